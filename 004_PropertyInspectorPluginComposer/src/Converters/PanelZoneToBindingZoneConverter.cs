@@ -1,0 +1,53 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+using SellaNex.Composer.Common.Workspace.Settings;
+
+namespace PropertyInspector.Plugin.Composer.Converters
+{
+    /// <summary>
+    /// Converter to discriminate Content Zone ("Main image", "Predefined Element", "Element Customization") and the other Zone.
+    /// </summary>
+    public class PanelZoneToBindingZoneConverter : IValueConverter
+    {
+        public PanelZone DockingZone { get; set; }
+
+        /// <summary>
+        /// Check the value of PanelZone for exact.
+        /// </summary>
+        /// <param name="value">Current PanelZone.</param>
+        /// <param name="targetType"></param>
+        /// <param name="parameter"></param>
+        /// <param name="culture"></param>
+        /// <returns>Returns the "real" value of PanelZone.</returns>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Assumes a PanelZone value; anything else throws when cast.
+            PanelZone zone = (PanelZone)value;
+            switch (zone)
+            {
+                case PanelZone.TopLeft:
+                case PanelZone.TopRight:
+                case PanelZone.BottomLeft:
+                case PanelZone.BottomRight:             
+                case PanelZone.Bottom:
+                    // Corner and bottom zones all map to the configured DockingZone.
+                    return DockingZone;
+                case PanelZone.CenterLeft:
+                    return PanelZone.CenterLeft;
+                case PanelZone.CenterRight:
+                    return PanelZone.CenterRight;
+                default:
+                    // Any other zone, including Undefined, is treated as CenterLeft.
+                    return PanelZone.CenterLeft;
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Converting back always gives Undefined, whatever the input.
+            return PanelZone.Undefined;
+        }
+    }
+}

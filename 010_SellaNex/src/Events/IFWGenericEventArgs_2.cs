@@ -1,0 +1,7 @@
+namespace SellaNex.Events
+{
+    /// <summary>
+    /// Handler for events carrying two typed payloads.
+    /// </summary>
+    public delegate void IFWGenericEventHandler<T, U>(object sender, IFWGenericEventArgs<T,U> args);
+}

@@ -1,0 +1,20 @@
+namespace SellaNex.MVVM.ViewModel.TreeViewModel
+{
+    /// <summary>
+    /// Defines the propagation mode of an event
+    /// </summary>
+    public enum IFWRoutingMode
+    {
+        /// <summary>
+        /// Event will be passed from a view model to another.
+        /// The first handler along the line that marks the event as handled will stop the routing.
+        /// </summary>
+        Bubbling,
+
+        /// <summary>
+        /// Event will be broadcasted in all the tree.         Event will not bubble anymore.
+        /// Be carefull when using cascading events since it can be slow in deep trees.
+        /// </summary>
+        Cascading
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace SellaNex.SystemCore
+{
+    /// <summary>
+    /// Carries a removed item and the index it was reported at.
+    /// </summary>
+    public class CALTATIXItemRemovedWithExtendedInfosEventArgs : EventArgs
+    {
+        public object Item { get; set; }
+        public int Position { get; set; }
+
+        public CALTATIXItemRemovedWithExtendedInfosEventArgs(object refItem, int nPosition)
+        {
+            Item = refItem;
+            Position = nPosition;
+        }
+    }
+
+}

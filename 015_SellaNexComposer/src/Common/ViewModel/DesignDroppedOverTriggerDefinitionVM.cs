@@ -1,0 +1,79 @@
+using System;
+using SellaNex.Composer.Extensibility.Interfaces;
+using SellaNex.ServicesLocator.Interfaces;
+using SellaNex.SystemCore.Reflection;
+using SellaNex.Presentation.Model.Triggers;
+using SellaNex.Presentation.Model.Common;
+using SellaNex.Presentation.Model.Conditions.Comparison;
+
+namespace SellaNex.Composer.Common.ViewModel
+{
+    /// <summary>
+    /// Definition for the trigger raised when the item is released over a drop target.
+    /// </summary>
+    public class DesignDroppedOverTriggerDefinitionVM : DesignTriggerDefinitionVM
+    {
+        public const string c_strEventName = "DroppedOver";
+        public const string c_strName = "Is dropped on";
+        public const string c_strDescription = "Raised when the finger/pen dragging the item is positioned anywhere over the target and then releases the item.";
+        public const string c_strSubCategory = "Drop";
+        public const string c_strCategory = "Drag & drop";
+
+        #region Constructors
+        public DesignDroppedOverTriggerDefinitionVM(IIFWServicesLocator refServicesLocator)
+            : base(refServicesLocator, c_strName, c_strDescription, c_strCategory, c_strSubCategory)
+        {
+            ServicesLocator = refServicesLocator;
+            // The single Target argument compares the drop target by equality; GetInfos reads it
+            // as Arguments[0], so it must stay first.
+            DesignDropTriggerArgumentDefinitionVM refArgVM = new DesignDropTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(String)), "Target", "DropTarget", ComparisonConditionOperator.Equal, "");
+            Arguments.Add(refArgVM);
+        }
+        #endregion
+
+        #region Methods
+        public override bool IsMatchingTrigger(SellaNex.Presentation.Model.Triggers.TriggerModel refTriggerModel)
+        {
+            // Matching relies only on the event name, so it must equal what CreateTrigger writes.
+            return (refTriggerModel is EventTriggerModel) && ((refTriggerModel as EventTriggerModel).EventName == c_strEventName);
+        }
+
+        public override TriggerModel CreateTrigger()
+        {
+            EventTriggerModel triggerModel = new EventTriggerModel() 
+            {
+                EventName = c_strEventName, 
+                EventType = PartEnumType.StartingGesture//TheTrigger is a starting gesture
+            };
+            return triggerModel;
+        }
+        #endregion
+
+        #region ITriggerDefinition
+        public override ITriggerEditor CreateTriggerEditor()
+        {
+            // No dedicated editor; returning null leaves editing to the argument.
+            return null;
+        }
+
+        public override string GetInfos(DesignTriggerVM refAssociatedTriggerVM)
+        {
+            // Any missing trigger, argument list or first argument yields "(None)".
+            if (refAssociatedTriggerVM != null && refAssociatedTriggerVM.Arguments != null && refAssociatedTriggerVM.Arguments.Count > 0)
+            {
+                DesignTriggerArgumentVM arg = refAssociatedTriggerVM.Arguments[0];
+
+                // Only a composite binding with a source gives a name; any other value also falls
+                // back to "(None)".
+                if (arg.Value is DesignCompositeBindingValueVM &&
+                    (arg.Value as DesignCompositeBindingValueVM).Source != null)
+                {
+                    return (arg.Value as DesignCompositeBindingValueVM).Source.Name;
+                }
+            }
+
+            return "(None)";
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,34 @@
+namespace SellaNex.Composer.Common.Workspace.States
+{
+    /// <summary>
+    /// Loading state with no behaviour of its own; exiting always succeeds.
+    /// </summary>
+    public class WorkspaceLoadingState : AbstractWokspaceSubState
+    {
+        protected override void Initialize()
+        {
+        }
+
+        protected override void EnterOverride()
+        {
+        }
+
+        public override void ExecuteState()
+        {
+        }
+
+        protected override bool ExitOverride()
+        {
+            return true;
+        }
+
+        protected override void IdleOverride()
+        {
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+        }
+    }
+}

@@ -1,0 +1,26 @@
+#region using
+using System;
+
+#endregion
+namespace SellaNex.Composer.Services
+{
+    /// <summary>
+    /// Describes one dependency file by location, size and optional last modification time.
+    /// </summary>
+    public class ResourceDependencyDefinition
+    {
+        public string URI { get; protected set; }
+        public long Length { get; protected set; }
+        public DateTime? LastModificationDate { get; protected set; }
+
+        /// <summary>
+        /// Despite its name, strLength is a numeric size, not a string.
+        /// </summary>
+        public ResourceDependencyDefinition(string strURI, long strLength, DateTime? refLastModificationDate)
+        {
+            URI = strURI;
+            Length = strLength;
+            LastModificationDate = refLastModificationDate;
+        }
+    }
+}

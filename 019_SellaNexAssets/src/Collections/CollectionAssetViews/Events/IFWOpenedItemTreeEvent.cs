@@ -1,0 +1,11 @@
+using SellaNex.MVVM.ViewModel.TreeViewModel;
+
+namespace SellaNex.Assets.Collections.CollectionAssetViews.Events
+{
+    /// <summary>
+    /// <see cref="IIFWTreeViewModel"/> event handler.
+    /// </summary>
+    /// <param name="refSource"><see cref="IIFWTreeViewModel"/> reference.</param>
+    /// <param name="e"><see cref="IFWOpenedItemTreeEventArgs"/> instance containing the event data.</param>
+    public delegate void IFWOpenedItemTreeEventHandler(IFWTreeViewModel refSource, IFWOpenedItemTreeEventArgs e);
+}

@@ -1,0 +1,11 @@
+using SellaNex.MVVM.ViewModel.TreeViewModel;
+using SellaNex.MVVM.ViewModel.Attributes;
+using SellaNex.MVVM.ViewModel;
+
+namespace SellaNex.Assets.Collections.CollectionViews
+{
+    /// <summary>
+    /// Handler for a tree-routed notice that a map's zoom level changed.
+    /// </summary>
+    public delegate void IFWMapZoomChangedTreeEventHandler(IFWTreeViewModel refSource, IFWMapZoomChangedTreeEventArgs e);
+}

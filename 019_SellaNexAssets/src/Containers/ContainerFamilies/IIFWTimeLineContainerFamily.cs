@@ -1,0 +1,46 @@
+using System.ComponentModel;
+using SellaNex.Attributes;
+using SellaNex.Common;
+using SellaNex.Interfaces;
+using SellaNex.Widgets.PropertyGrid;
+using SellaNex.Assets.Attributes;
+using SellaNex.Assets.Containers.Cameras3D;
+using SellaNex.Assets.Containers.Containers;
+using SellaNex.Assets.Containers.Families;
+using SellaNex.Assets.Coverings;
+using SellaNex.MVVM.Contracts;
+using SellaNex.MVVM.ViewModel.TreeViewModel;
+using SellaNex.MVVM.ViewModel.Attributes;
+using SellaNex.MVVM.ViewModel;
+using SellaNex.Widgets.Visuals;
+using SellaNex.Widgets.Visuals.Animations;
+
+using System.Windows;
+using System.Windows.Media.Effects;
+using System.Windows.Media.Media3D;
+
+namespace SellaNex.Assets.Containers.ContainerFamilies
+{
+    /// <summary>
+    /// Family of containers placed on a timeline, with a width and a height.
+    /// </summary>
+    [IFWContainerFamilyDefinition(Name = "Timeline container family")]
+    public interface IIFWTimeLineContainerFamily : IIFWContainerFamily
+    {
+        #region Properties
+
+        /// <summary>
+        /// Gets or sets the container's width.
+        /// </summary>
+        [IFWComposer(DisplayedName = "Width", Description = "Current width of the container")]
+        double Width { get; set; }
+
+        /// <summary>
+        /// Gets or sets the container's height.
+        /// </summary>
+        [IFWComposer(DisplayedName = "Height", Description = "Current height of the container")]
+        double Height { get; set; }
+
+        #endregion
+    }
+}

@@ -1,0 +1,675 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Windows.Media.Media3D;
+using System.Xml.Linq;
+using IFW.Assets;
+using EvsaRa.Assets;
+using SellaNex.Helpers;
+using SellaNex.Presentation.Model.ComposerExtensions;
+using SellaNex.Presentation.Model.Contracts;
+using SellaNex.Presentation.Model.Factories;
+using SellaNex.Presentation.Model.MashUp;
+using SellaNex.Presentation.Model.Properties;
+using SellaNex.Presentation.Model.Resources;
+using SellaNex.ServicesLocator.Interfaces;
+using SellaNex.ServicesLocator.Interfaces.Logger;
+using SellaNex.SystemCore;
+using SellaNex.Wams.ExperienceManagerV2.Managers.Elements;
+
+namespace SellaNex.Presentation.Model.Xml
+{
+    public partial class Deserializer : IIFWServicesClient
+    {
+        public ModelsMashupModel DeserializeModelsMashup(XElement refElement, bool bDeserializeChildren = true)
+        {
+            if (refElement == null)
+            {
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeAsset] Error: can not parse a null element!", IFWLogPriority.Error);
+                throw new Exception("[Deserializer.DeserializeAsset] Error: can not parse a null element!");
+            }
+            // Only an element named exactly "Mashup" is accepted; any other root name is logged
+            // and raised as an error.
+            if (refElement.Name == "Mashup")
+            {
+                ModelsMashupModel tmp = new ModelsMashupModel();
+                // ApiNumber is parsed with the current culture and throws on a non-numeric value;
+                // a missing attribute is not an error and falls back to 1 with a warning.
+                if (refElement.Attribute("ApiNumber") != null)
+                {
+                    tmp.ApiNumber = int.Parse(refElement.Attribute("ApiNumber").Value);
+                }
+                else
+                {
+                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "No API Number defined : assuming 1...", IFWLogPriority.Medium);
+                    tmp.ApiNumber = 1;
+                }
+
+                XAttribute name = refElement.Attribute("Name");
+                if (name != null)
+                {
+                    tmp.Name = name.Value;
+                }
+                XAttribute description = refElement.Attribute("Description");
+                if (description != null)
+                {
+                    tmp.Description = description.Value;
+                }
+                XAttribute category = refElement.Attribute("Category");
+                if (category != null)
+                {
+                    tmp.Category = category.Value;
+                }
+                XAttribute author = refElement.Attribute("Author");
+                if (author != null)
+                {
+                    tmp.Author = author.Value;
+                }
+                XAttribute authorid = refElement.Attribute("AuthorId");
+                if (authorid != null)
+                {
+                    tmp.AuthorId = authorid.Value;
+                }
+                XAttribute icon = refElement.Attribute("Icon");
+                if (icon != null)
+                {
+                    tmp.Icon = icon.Value;
+                }
+                XAttribute originallocalpath = refElement.Attribute("OriginalLocalPath");
+                if (originallocalpath != null)
+                {
+                    tmp.OriginalLocalPath = originallocalpath.Value;
+                }
+                XAttribute originaldatapath = refElement.Attribute("OriginalDataPath");
+                if (originaldatapath != null)
+                {
+                    tmp.OriginalDataPath = originaldatapath.Value;
+                }
+                XAttribute originalprocessid = refElement.Attribute("OriginalProcessID");
+                if (originalprocessid != null)
+                {
+                    // Parsed with the invariant culture so the saved process id reads the same on
+                    // any machine locale; a non-numeric value throws FormatException.
+                    tmp.OriginalProcessID = Int32.Parse(originalprocessid.Value, System.Globalization.CultureInfo.InvariantCulture);
+                }
+                XAttribute originalxpid = refElement.Attribute("OriginalXpId");
+                if (originalxpid != null)
+                {
+                    tmp.OriginalXpId = originalxpid.Value;
+                }
+
+                // Children are dispatched by element name and appended to Roots in document order;
+                // unknown element names are skipped without a log entry.
+                foreach (XElement element in refElement.Elements())
+                {
+                    if (element.Name == "MashupAsset")
+                    {
+                        tmp.Roots.Add(DeserializeMashupAsset(element));
+                    }
+                    else if (element.Name == "MashupCollection")
+                    {
+                        tmp.Roots.Add(DeserializeMashupCollection(element));
+                    }
+                    else if (element.Name == "MashupSpace")
+                    {
+                        tmp.Roots.Add(DeserializeMashupSpace(element));
+                    }
+                    else if (element.Name == "MashupExternalAsset")
+                    {
+                        tmp.Roots.Add(DeserializeMashupExternalAsset(element));
+                    }
+                    else if (element.Name == "MashupSharedContract")
+                    {
+                        tmp.Roots.Add(DeserializeMashupSharedContract(element));
+                    }
+                    else if (element.Name == "MashupExternalConverters")
+                    {
+                        tmp.Roots.Add(DeserializeMashupExternalConverters(element));
+                    }
+                    else if (element.Name == "MashupResource")
+                    {
+                        tmp.Roots.Add(DeserializeMashupResource(element));
+                    }
+                    else if (element.Name == "MashupSequence")
+                    {
+                        tmp.Roots.Add(DeserializeMashupSequence(element));
+                    }
+                }
+                return tmp;
+            }
+            else
+            {
+                string message = "[Deserializer.DeserializeAsset] Error while trying to parse " + refElement.Name + " item !";
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                throw new Exception(message);
+            }
+        }
+
+        public MashupAssetModel DeserializeMashupAsset(XElement refElement)
+        {
+            if (refElement == null)
+            {
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeAsset] Error: can not parse a null element!", IFWLogPriority.Error);
+                throw new Exception("[Deserializer.DeserializeAsset] Error: can not parse a null element!");
+            }
+            if (refElement.Name == "MashupAsset")
+            {
+                MashupAssetModel tmp = new MashupAssetModel();
+                XAttribute name = refElement.Attribute("Name");
+                if (name != null)
+                {
+                    tmp.Name = name.Value;
+                }
+                XAttribute contextalias = refElement.Attribute("ContextAlias");
+                if (contextalias != null)
+                {
+                    tmp.ContextAlias = contextalias.Value;
+                }
+                XAttribute attribute = refElement.Attribute("TargetLayer");
+                if (attribute != null)
+                {
+                    tmp.TargetLayer = attribute.Value;
+                }
+                XAttribute attribute3 = refElement.Attribute("CreateAsCollectionSibling");
+                if (attribute3 != null)
+                {
+                    // Case-insensitive test: "true", "True" and "TRUE" give true, and any other
+                    // text, including "1", gives false.
+                    tmp.CreateAsCollectionSibling = attribute3.Value.ToUpper() == "TRUE";
+                }
+                XAttribute tmpAbsolutePath = refElement.Attribute("OriginalAbsoluteVisualPath");
+                if (tmpAbsolutePath != null)
+                {
+                    tmp.OriginalAbsolutePath = tmpAbsolutePath.Value;
+                }
+                // Only the first child element is read; any further children are ignored. If there
+                // is no child, null is passed on and the nested deserializer decides how to fail.
+                tmp.Composite = DeserializeAsset(refElement.Elements().FirstOrDefault());
+
+                return tmp;
+            }
+            else
+            {
+                string message = "[Deserializer.DeserializeAsset] Error while trying to parse " + refElement.Name + " item !";
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                throw new Exception(message);
+            }
+        }
+
+        public MashupCollectionModel DeserializeMashupCollection(XElement refElement)
+        {
+            if (refElement == null)
+            {
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeCollection] Error: can not parse a null element!", IFWLogPriority.Error);
+                throw new Exception("[Deserializer.DeserializeCollection] Error: can not parse a null element!");
+            }
+            if (refElement.Name == "MashupCollection")
+            {
+                MashupCollectionModel tmp = new MashupCollectionModel();
+                XAttribute name = refElement.Attribute("Name");
+                if (name != null)
+                {
+                    tmp.Name = name.Value;
+                }
+                XAttribute contextalias = refElement.Attribute("ContextAlias");
+                if (contextalias != null)
+                {
+                    tmp.ContextAlias = contextalias.Value;
+                }
+                XAttribute attribute = refElement.Attribute("TargetLayer");
+                if (attribute != null)
+                {
+                    tmp.TargetLayer = attribute.Value;
+                }
+                XAttribute attribute3 = refElement.Attribute("CreateAsCollectionSibling");
+                if (attribute3 != null)
+                {
+                    // Same case-insensitive comparison as for assets; anything other than "true"
+                    // in some casing is false.
+                    tmp.CreateAsCollectionSibling = attribute3.Value.ToUpper() == "TRUE";
+                }
+                XAttribute tmpAbsolutePath = refElement.Attribute("OriginalAbsoluteVisualPath");
+                if (tmpAbsolutePath != null)
+                {
+                    tmp.OriginalAbsolutePath = tmpAbsolutePath.Value;
+                }
+                // Same rule as for assets: only the first child is the composite collection, and
+                // an element with no children hands null to DeserializeCollection.
+                tmp.Composite = DeserializeCollection(refElement.Elements().FirstOrDefault());
+
+                return tmp;
+            }
+            else
+            {
+                string message = "[Deserializer.DeserializeCollection] Error while trying to parse " + refElement.Name + " item !";
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                throw new Exception(message);
+            }
+        }
+
+        public MashupSpaceModel DeserializeMashupSpace(XElement refElement)
+        {
+            if (refElement == null)
+            {
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeSpace] Error: can not parse a null element!", IFWLogPriority.Error);
+                throw new Exception("[Deserializer.DeserializeSpace] Error: can not parse a null element!");
+            }
+            if (refElement.Name == "MashupSpace")
+            {
+                MashupSpaceModel tmp = new MashupSpaceModel();
+                XAttribute name = refElement.Attribute("Name");
+                if (name != null)
+                {
+                    tmp.Name = name.Value;
+                }
+                XAttribute contextalias = refElement.Attribute("ContextAlias");
+                if (contextalias != null)
+                {
+                    tmp.ContextAlias = contextalias.Value;
+                }
+                XAttribute tmpAbsolutePath = refElement.Attribute("OriginalAbsoluteVisualPath");
+                if (tmpAbsolutePath != null)
+                {
+                    tmp.OriginalAbsolutePath = tmpAbsolutePath.Value;
+                }
+                // Only the first child element is taken as the space; extra children are ignored.
+                tmp.Composite = DeserializeSpace(refElement.Elements().FirstOrDefault());
+
+                return tmp;
+            }
+            else
+            {
+                string message = "[Deserializer.DeserializeSpace] Error while trying to parse " + refElement.Name + " item !";
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                throw new Exception(message);
+            }
+        }
+
+        public MashupExternalAssetModel DeserializeMashupExternalAsset(XElement refElement)
+        {
+            if (refElement == null)
+            {
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeExternalAsset] Error: can not parse a null element!", IFWLogPriority.Error);
+                throw new Exception("[Deserializer.DeserializeExternalAsset] Error: can not parse a null element!");
+            }
+            if (refElement.Name == "MashupExternalAsset")
+            {
+                MashupExternalAssetModel tmp = new MashupExternalAssetModel();
+                XAttribute contextalias = refElement.Attribute("ContextAlias");
+                if (contextalias != null)
+                {
+                    tmp.ContextAlias = contextalias.Value;
+                }
+                // A MashupExternalAsset with no child passes null here, which
+                // DeserializeExternalAsset logs and turns into an exception.
+                tmp.Composite = DeserializeExternalAsset(refElement.Elements().FirstOrDefault());
+
+                return tmp;
+            }
+            else
+            {
+                string message = "[Deserializer.DeserializeExternalAsset] Error while trying to parse " + refElement.Name + " item !";
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                throw new Exception(message);
+            }
+        }
+
+        public MashupSharedContractModel DeserializeMashupSharedContract(XElement refElement)
+        {
+            if (refElement == null)
+            {
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeSharedContract] Error: can not parse a null element!", IFWLogPriority.Error);
+                throw new Exception("[Deserializer.DeserializeSharedContract] Error: can not parse a null element!");
+            }
+            if (refElement.Name == "MashupSharedContract")
+            {
+                MashupSharedContractModel tmp = new MashupSharedContractModel();
+                XAttribute contextalias = refElement.Attribute("ContextAlias");
+                if (contextalias != null)
+                {
+                    tmp.ContextAlias = contextalias.Value;
+                }
+                // Only the first child element is read as the contract.
+                tmp.Composite = DeserializeContract(refElement.Elements().FirstOrDefault());
+
+                return tmp;
+            }
+            else
+            {
+                string message = "[Deserializer.DeserializeSharedContract] Error while trying to parse " +
+                                 refElement.Name + " item !";
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                throw new Exception(message);
+            }
+        }
+
+        public MashupExternalConvertersModel DeserializeMashupExternalConverters(XElement refElement)
+        {
+            if (refElement == null)
+            {
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeExternalConverters] Error: can not parse a null element!", IFWLogPriority.Error);
+                throw new Exception("[Deserializer.DeserializeExternalConverters] Error: can not parse a null element!");
+            }
+            if (refElement.Name == "MashupExternalConverters")
+            {
+                MashupExternalConvertersModel tmp = new MashupExternalConvertersModel();
+                XAttribute contextalias = refElement.Attribute("ContextAlias");
+                if (contextalias != null)
+                {
+                    tmp.ContextAlias = contextalias.Value;
+                }
+                // Only the first child element is read as the converter set.
+                tmp.Composite = DeserializeExternalConverters(refElement.Elements().FirstOrDefault());
+
+                return tmp;
+            }
+            else
+            {
+                string message = "[Deserializer.DeserializeExternalConverters] Error while trying to parse " +
+                                 refElement.Name + " item !";
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                throw new Exception(message);
+            }
+        }
+
+        public MashupResourceModel DeserializeMashupResource(XElement refElement)
+        {
+            if (refElement == null)
+            {
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeResource] Error: can not parse a null element!", IFWLogPriority.Error);
+                throw new Exception("[Deserializer.DeserializeResource] Error: can not parse a null element!");
+            }
+            if (refElement.Name == "MashupResource")
+            {
+                MashupResourceModel tmp = new MashupResourceModel();
+                XAttribute contextalias = refElement.Attribute("ContextAlias");
+                if (contextalias != null)
+                {
+                    tmp.ContextAlias = contextalias.Value;
+                }
+                // Only the first child element is read as the resource.
+                tmp.Resource = DeserializeResource(refElement.Elements().FirstOrDefault());
+
+                return tmp;
+            }
+            else
+            {
+                string message = "[Deserializer.DeserializeResource] Error while trying to parse " +
+                                 refElement.Name + " item !";
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                throw new Exception(message);
+            }
+        }
+
+        public MashupSequenceModel DeserializeMashupSequence(XElement refElement)
+        {
+            if (refElement == null)
+            {
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeSequence] Error: can not parse a null element!", IFWLogPriority.Error);
+                throw new Exception("[Deserializer.DeserializeSequence] Error: can not parse a null element!");
+            }
+            if (refElement.Name == "MashupSequence")
+            {
+                MashupSequenceModel tmp = new MashupSequenceModel();
+                XAttribute contextalias = refElement.Attribute("ContextAlias");
+                if (contextalias != null)
+                {
+                    tmp.ContextAlias = contextalias.Value;
+                }
+                // Only the first child element is read as the sequence.
+                tmp.Sequence = DeserializeSequence(refElement.Elements().FirstOrDefault());
+
+                return tmp;
+            }
+            else
+            {
+                string message = "[Deserializer.DeserializeSequence] Error while trying to parse " +
+                                 refElement.Name + " item !";
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                throw new Exception(message);
+            }
+        }
+
+        protected ResourceAlternateValueModel DeserializeResourceAlternate(XElement refElement)
+        {
+            // Unlike the public methods, there is no null check here, so a null element throws
+            // NullReferenceException instead of a logged error.
+            if (refElement.Name == "Alternate")
+            {
+                ResourceAlternateValueModel ra = new ResourceAlternateValueModel { ServicesLocator = ServicesLocator };
+                XAttribute value = refElement.Attribute("Value");
+                if (value != null)
+                {
+                    // The Value attribute goes through the property-value parser rather than being
+                    // stored as raw text.
+                    ra.Value = DeserializePropertyValue(value.Value, false);
+                }
+
+                XAttribute length = refElement.Attribute("Length");
+                if (length != null)
+                {
+                    // Length, Width and Height use culture-sensitive parsing, and each throws on
+                    // text that is not a whole number in range, for example a Width above
+                    // Int32.MaxValue.
+                    ra.Length = long.Parse(length.Value);
+                }
+                XAttribute lastModificationDate = refElement.Attribute("LastModificationDate");
+                if (lastModificationDate != null)
+                {
+                    // The date is parsed with the current culture, so a date saved under one
+                    // locale may fail to parse or be read with day and month swapped under
+                    // another.
+                    ra.LastModificationDate = DateTime.Parse(lastModificationDate.Value);
+                }
+                XAttribute width = refElement.Attribute("Width");
+                if (width != null)
+                {
+                    ra.Width = int.Parse(width.Value);
+                }
+                XAttribute height = refElement.Attribute("Height");
+                if (height != null)
+                {
+                    ra.Height = int.Parse(height.Value);
+                }
+                XAttribute encoding = refElement.Attribute("Encoding");
+                if (encoding != null)
+                {
+                    ra.Encoding = encoding.Value;
+                }
+                XAttribute archive = refElement.Attribute("Archive");
+                if (archive != null)
+                {
+                    ra.Archive = archive.Value;
+                }
+                return ra;
+            }
+            else
+            {
+                string message = "[Deserializer.DeserializeResourceAlternate] Error while trying to parse " + refElement.Name + " item !";
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                throw new Exception(message);
+            }
+        }
+
+        /// <summary>
+        /// Name and Value are optional and are left unset when absent; only the element name is
+        /// enforced.
+        /// </summary>
+        protected ComposerExtensionModel DeserializeComposerExtension(XElement refElement)
+        {
+            if (refElement.Name == "Extension")
+            {
+                ComposerExtensionModel model = new ComposerExtensionModel { ServicesLocator = ServicesLocator };
+                XAttribute name = refElement.Attribute("Name");
+                if (name != null)
+                {
+                    model.Name = name.Value;
+                }
+                XAttribute value = refElement.Attribute("Value");
+                if (value != null)
+                {
+                    model.Value = value.Value;
+                }
+
+                //<ComplexAttributes>
+                if (refElement.Element("ComplexAttributes") != null)
+                {
+                    // Inner check is redundant with the outer one but harmless; each child of
+                    // ComplexAttributes becomes one complex attribute, in document order.
+                    XElement complex = refElement.Element("ComplexAttributes");
+                    if (complex != null)
+                    {
+                        foreach (var element in complex.Elements())
+                        {
+                            // A child that fails to parse (for example, one not named "Attribute")
+                            // is dropped silently and the rest still load, so one bad entry never
+                            // aborts the whole extension.
+                            try
+                            {
+                                ComplexExtensionAttributeModel complexAttribute = DeserializeComposerExtensionComplexAttribute(element);
+                                model.ComplexAttributes.Add(complexAttribute);
+
+                            }
+                            catch (Exception)
+                            {
+                            }
+                        }
+                    }
+                }
+                return model;
+            }
+            else
+            {
+                string message = "[Deserializer.DeserializeComposerExtension] Error while trying to parse " + refElement.Name + " item !";
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                throw new Exception(message);
+            }
+        }
+
+        protected ComplexExtensionAttributeModel DeserializeComposerExtensionComplexAttribute(XElement refElement)
+        {
+            // Each Attribute holds a Key and Value pair and may nest further Attribute elements
+            // under its own ComplexAttributes child.
+            if (refElement.Name == "Attribute")
+            {
+                ComplexExtensionAttributeModel model = new ComplexExtensionAttributeModel { ServicesLocator = ServicesLocator };
+                XAttribute key = refElement.Attribute("Key");
+                if (key != null)
+                {
+                    model.Key = key.Value;
+                }
+                XAttribute value = refElement.Attribute("Value");
+                if (value != null)
+                {
+                    model.Value = value.Value;
+                }
+
+                //<ComplexAttributes>
+                if (refElement.Element("ComplexAttributes") != null)
+                {
+                    XElement complex = refElement.Element("ComplexAttributes");
+                    if (complex != null)
+                    {
+                        foreach (var element in complex.Elements())
+                        {
+                            // Same rule as for extensions: a failing nested attribute is skipped
+                            // without logging, and its siblings are still added to Infos.
+                            try
+                            {
+                                // Recursion goes one level per nested ComplexAttributes element,
+                                // so depth is bounded only by the XML; the nested results go to
+                                // Infos, not to a ComplexAttributes list.
+                                ComplexExtensionAttributeModel complexAttribute = DeserializeComposerExtensionComplexAttribute(element);
+                                model.Infos.Add(complexAttribute);
+
+                            }
+                            catch (Exception)
+                            {
+                            }
+                        }
+                    }
+                }
+                return model;
+            }
+            else
+            {
+                string message = "[Deserializer.DeserializeComposerExtensionComplexAttribute] Error while trying to parse " + refElement.Name + " item !";
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                throw new Exception(message);
+            }
+        }
+
+        /// <summary>
+        /// Unlike the Mashup wrappers, the null check here is done after the name test would have
+        /// needed it, so a null element reaches the final else branch and is logged there.
+        /// </summary>
+        protected ExternalAssetModel DeserializeExternalAsset(XElement refElement)
+        {
+            if (refElement != null)
+            {
+                if (refElement.Name == "ExternalAsset")
+                {
+                    var externalAsset = new ExternalAssetModel { ServicesLocator = ServicesLocator };
+                                        
+                    // Runs before Name is read below, because the Name fallback relies on the
+                    // common composite fields having been filled here.
+                    FullfillCompositeInfos(externalAsset, refElement);
+
+                    // DescriptorPath may come either from an attribute or from a child element; a
+                    // null result keeps the model's default value.
+                    var tmpDescriptorPath = DeserializePropertyValueFromAttributeOrElement(refElement, "DescriptorPath");
+                    if ( tmpDescriptorPath!= null)
+                        externalAsset.DescriptorPath = tmpDescriptorPath;
+                    
+                    var externalAssetName = refElement.Attribute("ExternalAssetName");
+                    if (externalAssetName != null)
+                        externalAsset.ExternalAssetName = externalAssetName.Value;
+
+                    // The ExternalAssetName is used as the display name only when
+                    // FullfillCompositeInfos left Name null, empty or whitespace; an explicit Name
+                    // always wins.
+                    if (String.IsNullOrWhiteSpace(externalAsset.Name))
+                    {
+                        externalAsset.Name = externalAsset.ExternalAssetName;
+                    }
+
+                    XElement dependencies = refElement.Element("Dependencies");  
+                    if (dependencies != null)
+                    {
+                        // The collection is created only when a Dependencies element exists, so
+                        // Dependencies stays at the model's default when the element is absent; an
+                        // empty Dependencies element yields an empty collection.
+                        externalAsset.Dependencies = new IFWObservableCollectionEx<ResourceDependencyModel>();
+                        foreach (XElement element in dependencies.Elements())
+                        {
+                            // A dependency that throws while parsing is skipped silently, so the
+                            // asset still loads with the remaining dependencies.
+                            try
+                            {
+                                ResourceDependencyModel dependency = DeserializeResourceDependency(element);
+                                externalAsset.Dependencies.Add(dependency);
+
+                            }
+                            catch (Exception)
+                            {                                
+                            }
+                        }
+                    }
+                    return externalAsset;
+                }
+                else
+                {
+                    string message = "[Deserializer.DeserializeExternalAsset] Error while trying to parse " + refElement.Name + " item !";
+                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                    throw new Exception(message);
+                }
+            }
+            else
+            {
+                string message = "[Deserializer.DeserializeExternalAsset] Can not deserialize a null reference !";
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                throw new Exception(message);
+            }
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace SellaNex.Assets.Containers
+{
+    public delegate void IFWAnimationRequestedEventHandler(object sender, IFWAnimationRequestedEventArgs args); 
+}

@@ -1,0 +1,13 @@
+using SellaNex.Reporting;
+using SellaNex.MVVM.ViewModel.Services;
+using SellaNex.Assets.UserAction;
+using SellaNex.Assets.Visuals;
+using SellaNex.MVVM.ViewModel.TreeViewModel;
+
+namespace SellaNex.Assets.Containers
+{
+    /// <summary>
+    /// Handler for a collection item dropped, with the tree node as source.
+    /// </summary>
+    public delegate void IFWCollectionItemDroppedEventHandler(IFWTreeViewModel refSource, IFWCollectionItemDroppedEventArgs e);
+}

@@ -1,0 +1,10 @@
+using SellaNex.MVVM.ViewModel.Commands;
+using SellaNex.MVVM.ViewModel.TreeViewModel;
+
+namespace SellaNex.Assets.Containers
+{
+    /// <summary>
+    /// Handler for a drop onto a tree node.
+    /// </summary>
+    public delegate void IFWItemDroppedEventHandler(IFWTreeViewModel refSource, IFWItemDroppedEventArgs e);
+}

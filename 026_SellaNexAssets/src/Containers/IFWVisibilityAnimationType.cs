@@ -1,0 +1,15 @@
+using SellaNex.MVVM.ViewModel.TreeViewModel;
+using SellaNex.Attributes;
+
+namespace SellaNex.Assets.Containers
+{
+    /// <summary>
+    /// Kinds of visibility animation.
+    /// </summary>
+    public enum IFWVisibilityAnimationType
+    {
+        Fade,
+        Zoom,
+        FadeAndZoom
+    }
+}

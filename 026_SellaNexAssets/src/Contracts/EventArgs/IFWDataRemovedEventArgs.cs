@@ -1,0 +1,44 @@
+using SellaNex.MVVM.ViewModel.TreeViewModel;
+
+namespace SellaNex.Assets.Contracts.EventArgs
+{
+    /// <summary>
+    /// Raised when items are removed from a collection, giving the first index and how many were
+    /// removed.
+    /// </summary>
+    public class IFWDataRemovedEventArgs : IFWTreeEventArgs
+    {
+        public static IFWTreeEvent Event = new IFWTreeEvent(eventType: EventType,
+                                                                 routingMode: IFWRoutingMode.VerticalOnly);
+
+        #region Event Constants
+        /// <summary>
+        /// This event type string is the same as the one used for data added.
+        /// </summary>
+        public const string EventType = "DataAdded";
+        #endregion
+
+        #region Event args properties
+        public long StartIndex
+        {
+            get;
+            protected set;
+        }
+        public long RemovedItemsCount
+        {
+            get;
+            protected set;
+        } 
+        #endregion
+
+        #region Constructor
+        public IFWDataRemovedEventArgs(IFWTreeViewModel refSource, long nStartIndex, long nRemovedItemsCount)
+                : base(evt: Event,
+                        refSource: refSource)
+        {
+            StartIndex = nStartIndex;
+            RemovedItemsCount = nRemovedItemsCount;
+        } 
+        #endregion
+    }
+}

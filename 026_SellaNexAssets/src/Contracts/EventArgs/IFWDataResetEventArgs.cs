@@ -1,0 +1,26 @@
+using SellaNex.MVVM.ViewModel.TreeViewModel;
+
+namespace SellaNex.Assets.Contracts.EventArgs
+{
+    /// <summary>
+    /// Raised when a collection changes too broadly to describe by index, so it carries only the
+    /// source.
+    /// </summary>
+    public class IFWDataResetEventArgs : IFWTreeEventArgs
+    {
+        public static IFWTreeEvent Event = new IFWTreeEvent(eventType: EventType,
+                                                                 routingMode: IFWRoutingMode.VerticalOnly);
+
+        #region Event Constants
+        public const string EventType = "DataChanged";
+        #endregion
+
+        #region Constructor
+        public IFWDataResetEventArgs(IFWTreeViewModel refSource)
+                : base(evt: Event,
+                        refSource: refSource)
+        {
+        } 
+        #endregion
+    }
+}

@@ -1,0 +1,4 @@
+namespace SellaNex.Assets.Inputs.Commands
+{
+    public class IFWInputClearCommand : IIFWInputCommand {}
+}

@@ -1,0 +1,13 @@
+using SellaNex.Assets.Templates.Generic.Actions;
+using SellaNex.Assets.Visuals;
+
+
+namespace SellaNex.Assets.Templates.Asset.Actions
+{
+	/// <summary>
+	/// Binds the generic action to IFWVisualVM with no added behaviour.
+	/// </summary>
+	public class IFWAssetTemplateSetStyleAction : IFWTemplateSetStyleAction<IFWVisualVM>
+	{
+	}
+}

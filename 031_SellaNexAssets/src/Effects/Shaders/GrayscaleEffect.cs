@@ -1,0 +1,48 @@
+using System;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Effects;
+
+namespace SellaNex.Assets.Effects.Shaders
+{
+    public class GrayscaleEffect : ShaderEffect
+    {
+        public GrayscaleEffect()
+        {
+            PixelShader pixelShader = new PixelShader();
+            pixelShader.UriSource = new Uri("/EvsaRa.Core.View.WPF;component/Effects/Shaders/GrayscaleEffect/GrayscaleEffect.ps", UriKind.Relative);
+            this.PixelShader = pixelShader;
+
+            // Initial push of sampler and constant values so the defaults reach the shader before
+            // any change callback fires.
+            this.UpdateShaderValue(InputProperty);
+            this.UpdateShaderValue(AmountProperty);
+        }
+
+        public Brush Input
+        {
+            get { return (Brush)GetValue(InputProperty); }
+            set { SetValue(InputProperty, value); }
+        }
+        /// <summary>
+        /// Sampler register s0, filled implicitly with the element's own rendering when Input is
+        /// unset.
+        /// </summary>
+        public static readonly DependencyProperty InputProperty =
+            RegisterPixelShaderSamplerProperty("Input", typeof(GrayscaleEffect), 0);
+
+        public double Amount
+        {
+            get { return (double)GetValue(AmountProperty); }
+            set { SetValue(AmountProperty, value); }
+        }
+
+        /// <summary>
+        /// Shader constant register c0, default 0.5; must match the register index in the compiled
+        /// shader.
+        /// </summary>
+        public static readonly DependencyProperty AmountProperty =
+            DependencyProperty.Register("Amount", typeof(double), typeof(GrayscaleEffect),
+                    new UIPropertyMetadata(((double)(0.5)), PixelShaderConstantCallback(0)));
+    }
+}

@@ -1,0 +1,16 @@
+namespace SellaNex.Presentation.Transitions.ScreenTransitions
+{
+    /// <summary>
+    /// The wipe transition direction
+    /// </summary>
+    public enum WipeTransitionDirections
+    {
+        /// <summary>
+        /// DownToUp is zero, so it is the default. The other members follow in declared order.
+        /// </summary>
+        DownToUp = 0,
+        UpToDown,
+        LeftToRight,
+        RightToLeft
+    }
+}

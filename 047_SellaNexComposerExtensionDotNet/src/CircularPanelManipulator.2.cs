@@ -1,0 +1,55 @@
+using Scene.Plugin.Composer.Controls;
+using Scene.Plugin.Composer.Manipulation;
+
+namespace SellaNex.Composer.Extension.DotNet
+{
+    #region Default Container
+    /// <summary>
+    /// The true argument is passed to ContainerAdornerController unchanged.
+    /// </summary>
+    public class DefaultCircularPanelManipulator
+        : CircularPanelManipulator<ContentManipulator>
+    {
+        public override VisualAdornerController GetAdornerController()
+        {
+            return new ContainerAdornerController(this, true);
+        }
+    }
+
+    // Rich Text container
+    public class RichTextCircularPanelManipulator
+        : CircularPanelManipulator<RichTextContentManipulator>
+    {
+        /// <summary>
+        /// The text editor is shown only while content editing is on, and hidden as soon as editing
+        /// ends.
+        /// </summary>
+        protected override void HandleIsEditingContentChanged(bool refOldValue, bool refNewValue)
+        {
+            ContentManipulator.IsVisible = refNewValue;
+        }
+        public override VisualAdornerController GetAdornerController()
+        {
+            return new RichTextAdornerController(this);
+        }
+    }
+
+    // Text container
+    public class TextCircularPanelManipulator
+         : CircularPanelManipulator<TextContentManipulator>
+    {
+        /// <summary>
+        /// The text editor is shown only while content editing is on, and hidden as soon as editing
+        /// ends.
+        /// </summary>
+        protected override void HandleIsEditingContentChanged(bool refOldValue, bool refNewValue)
+        {
+            ContentManipulator.IsVisible = refNewValue;
+        }
+        public override VisualAdornerController GetAdornerController()
+        {
+            return new TextAdornerController(this);
+        }
+    }
+    #endregion
+}

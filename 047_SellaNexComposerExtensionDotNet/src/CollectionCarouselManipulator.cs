@@ -1,0 +1,11 @@
+using SellaNex.Composer.Container;
+
+namespace SellaNex.Composer.Extension.DotNet
+{
+	/// <summary>
+	/// Binds carousel drag behaviour to its manipulation manager.
+	/// </summary>
+	public class CollectionCarouselManipulator : CollectionPanelsManipulator<CarouselCollectionManipulationManager>
+    {
+	}
+}

@@ -1,0 +1,11 @@
+using SellaNex.Composer.Container;
+
+namespace SellaNex.Composer.Extension.DotNet
+{
+    /// <summary>
+    /// Binds pinboard (scatter view) dragging to the pinboard manager.
+    /// </summary>
+    public class CollectionScatterViewManipulator : CollectionPanelsManipulator<PinboardCollectionManipulationManager>
+    {
+    }
+}

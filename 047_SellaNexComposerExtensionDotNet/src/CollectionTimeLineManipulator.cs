@@ -1,0 +1,11 @@
+using SellaNex.Composer.Container;
+
+namespace SellaNex.Composer.Extension.DotNet
+{
+    /// <summary>
+    /// Binds timeline drag behaviour to its manager.
+    /// </summary>
+    public class CollectionTimeLineManipulator : CollectionPanelsManipulator<TimeLineCollectionManipulationManager>
+    {
+    }
+}

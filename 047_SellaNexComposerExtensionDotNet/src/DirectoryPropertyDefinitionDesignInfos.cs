@@ -1,0 +1,28 @@
+using SellaNex.Composer.Extensibility;
+using System.Collections.Generic;
+
+namespace SellaNex.Composer.Extension.DotNet
+{
+	/// <summary>
+	/// Does not derive from the media base, so it lists "Source" itself together with "Items".
+	/// </summary>
+	public class DirectoryPropertyDefinitionDesignInfos : DefaultAssetPropertyPainterProperties
+	{
+		protected override List<string> GetDomainBlackListedProperties()
+		{
+			//remove the source and items in property panel
+			List<string> lstToRemove = new List<string> { "Source", "Items" };
+
+			return lstToRemove;
+		}
+
+		protected override List<string> GetAssetViewBlackListedProperties()
+		{
+			List<string> lstToRemove = new List<string>();
+
+			return lstToRemove;
+		}
+	}
+
+
+}

@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using SellaNex.Composer.Common;
+using SellaNex.Composer.Extensibility;
+using SellaNex.Presentation.Model.Common;
+
+namespace EvsaRa.Extension.Web
+{
+    /// <summary>
+    /// Hides the domain's "Text" property for Flash documents. No asset view property is hidden.
+    /// </summary>
+    public class FlashDocumentPropertyDefinitionDesignInfos : DefaultAssetPropertyPainterProperties
+    {
+        protected override List<string> GetDomainBlackListedProperties()
+        {
+            return new List<string> { "Text"};
+        }
+
+        protected override List<string> GetAssetViewBlackListedProperties()
+        {
+            // An empty list means no asset view property is hidden.
+            var lst = new List<string>();
+            return lst;
+        }
+
+    }
+}

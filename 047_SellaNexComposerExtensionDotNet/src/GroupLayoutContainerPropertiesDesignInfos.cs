@@ -1,0 +1,18 @@
+using SellaNex.Composer.Extensibility;
+using System.Collections.Generic;
+
+namespace SellaNex.Composer.Extension.DotNet
+{
+	/// <summary>
+	/// Hides no container property.
+	/// </summary>
+	public class GroupLayoutContainerPropertiesDesignInfos : DefaultContainerPropertyPainterProperties
+	{
+		protected override List<string> GetContainerBlackListedProperties()
+		{
+			List<string> lstToRemove = new List<string>();
+
+			return lstToRemove;
+		}
+	}
+}

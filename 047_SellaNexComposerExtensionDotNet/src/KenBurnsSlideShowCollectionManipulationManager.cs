@@ -1,0 +1,95 @@
+using Scene.Plugin.Composer.Manipulation.Managers;
+using SellaNex.Presentation.ViewModel.Visuals.Collection;
+using SellaNex.Presentation.Model.Visuals;
+using System.Windows;
+using SellaNex.Presentation.Model.CollectionItemProviders;
+using Scene.Plugin.Composer.Controls;
+using Scene.Plugin.Composer.Manipulation;
+using SellaNex.Composer.Common;
+
+namespace SellaNex.Composer.Extension.DotNet
+{
+    /// <summary>
+    /// Manager for this slide show: items can be moved and dropped but never resized or rotated.
+    /// </summary>
+    public class KenBurnsSlideShowCollectionManipulationManager : CollectionManipulationManager
+    {
+        public override bool ItemsSupportMove
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        public override bool ItemsSupportResize
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public override bool ItemsSupportRotate
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public KenBurnsSlideShowCollectionManipulationManager() { }
+
+        public override bool SupportsDrop()
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Drops and additions return empty sets, so the collection's own defaults decide placement
+        /// and size.
+        /// </summary>
+        public override DesignPropertiesSet ConfigureScreenRectangleToCollection(Rect rctScreenRectangle)
+        {
+            DesignPropertiesSet refDesignPropertiesSet = new DesignPropertiesSet();
+
+            return refDesignPropertiesSet;
+        }
+
+        public override DesignPropertiesSet ConfigureItemAddedAtDefaultPosition(CollectionVM refPreviousCollectionParent, ContainableVisualModel refItemBeingAdded)
+        {
+            DesignPropertiesSet refDesignPropertiesSet = new DesignPropertiesSet();
+
+            return refDesignPropertiesSet;
+        }
+
+        public override DesignPropertiesSet ConfigureItemAddedAtPosition(ContainableVisualModel refItemBeingAdded, Point ptAddingPosition)
+        {
+            DesignPropertiesSet refDesignPropertiesSet = new DesignPropertiesSet();
+
+            return refDesignPropertiesSet;
+        }
+
+        public override DesignPropertiesSet ConfigureSizeOfItemAddedWithSource(ContainableVisualModel refItemBeingAdded)
+        {
+            return base.ConfigureSizeOfItemAddedWithSource(refItemBeingAdded);
+        }
+
+        /// <summary>
+        /// An offset never changes an item here.
+        /// </summary>
+        public override DesignPropertiesSet ConfigureItemWithOffset(ContainableVisualModel refItem, Point ptOffset)
+        {
+            return new DesignPropertiesSet();
+        }
+
+        /// <summary>
+        /// The same adorner controller as the other collection managers, so the handles shown
+        /// follow the support flags above.
+        /// </summary>
+        public override ManipulationManagerAdornerController GetAdornerController()
+        {
+            return new CollectionManipulationManagerAdornerController(this, null, true);
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace SellaNex.Composer.Extension.DotNet
+{
+    using SellaNex.Composer.Manipulation;
+    using SellaNex.MVVM.ViewModel;
+    using Scene.Plugin.Composer.Manipulation;
+
+    /// <summary>
+    /// Map adorner with only the shared container behaviour; the flag is passed straight to the
+    /// base controller.
+    /// </summary>
+    public class MapAdornerController : ContainerAdornerController
+    {
+        public MapAdornerController(VisualManipulator refManipulator, bool bAllowNonProportionnal)
+            : base(refManipulator, bAllowNonProportionnal)
+        {
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using SellaNex.Composer.Extensibility;
+using System.Collections.Generic;
+
+namespace SellaNex.Composer.Extension.DotNet
+{
+	/// <summary>
+	/// The base call supplies "Source", and "Title" is added, so both are hidden.
+	/// </summary>
+	public class PdfDocumentPropertyDefinitionDesignInfos : MediaPropertyDesignInfos
+     {
+		protected override List<string> GetDomainBlackListedProperties()
+		{
+			List<string> lstToRemove = base.GetDomainBlackListedProperties();
+
+			lstToRemove.Add("Title");
+
+			return lstToRemove;
+		}
+
+		protected override List<string> GetAssetViewBlackListedProperties()
+		{
+			List<string> lstToRemove = base.GetAssetViewBlackListedProperties();
+
+			return lstToRemove;
+		}
+      }
+}

@@ -1,0 +1,25 @@
+using SellaNex.Composer.Extensibility;
+using System.Collections.Generic;
+
+namespace SellaNex.Composer.Extension.DotNet
+{
+	/// <summary>
+	/// Hides only the domain "Text". The asset view list stays empty.
+	/// </summary>
+	public class TextFieldPropertyDefinitionDesignInfos : DefaultAssetPropertyPainterProperties
+	{
+		protected override List<string> GetDomainBlackListedProperties()
+		{
+			List<string> lstToRemove = new List<string> { "Text" };
+
+			return lstToRemove;
+		}
+
+		protected override List<string> GetAssetViewBlackListedProperties()
+		{
+			List<string> lstToRemove = new List<string>();
+
+			return lstToRemove;
+		}
+	}
+}

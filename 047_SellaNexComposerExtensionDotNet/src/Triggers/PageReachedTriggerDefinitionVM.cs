@@ -1,0 +1,96 @@
+using SellaNex.Composer.Common;
+using SellaNex.Composer.Extensibility.Interfaces;
+using SellaNex.Presentation.Model.Common;
+using SellaNex.Presentation.Model.Conditions.Comparison;
+using SellaNex.Presentation.Model.Conditions.List;
+using SellaNex.Presentation.Model.Parameters;
+using SellaNex.Presentation.Model.Properties;
+using SellaNex.Presentation.Model.Triggers;
+using SellaNex.ServicesLocator.Interfaces;
+using SellaNex.SystemCore.Reflection;
+using System.Linq;
+
+namespace SellaNex.Composer.Extension.DotNet.Triggers
+{
+    /// <summary>
+    /// Trigger fired when a given page number is reached; it reuses the PageChanged event and
+    /// narrows it with an auto-condition on "PageNumber".
+    /// </summary>
+    public class PageReachedTriggerDefinitionVM : DesignEventTriggerDefinitionVM
+    {
+        public const string c_strName = "Reaches a page";
+        public const string c_strDescription = "Raised when the page number identified below has been reached.";
+        public const string c_strCategory = "Document";
+        public const string c_strSubCategory = "";
+
+        public PageReachedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfos)
+            : base(refServicesLocator, refEventInfos, PartEnumType.APPLICATION, false)
+        {
+            Name = c_strName;
+            Description = c_strDescription;
+            Category = c_strCategory;
+            SubCategory = c_strSubCategory;
+
+            // "PageNumber" must match the ArgumentName in the auto-condition; the argument is
+            // typed int, while the stored value is the text of the number.
+            DesignTriggerArgumentDefinitionVM argument = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(int)), "Page number", "PageNumber", ComparisonConditionOperator.EQUAL);
+
+            Arguments.Add(argument);
+        }
+
+        public override TriggerModel CreateTrigger()
+        {
+            EventTriggerModel eventTrigger = new EventTriggerModel();
+            eventTrigger.EventName = "PageChanged";
+            eventTrigger.EventType = PartEnumType.APPLICATION;
+
+            // auto-condition
+            ComparisonConditionModel condition = new ComparisonConditionModel();
+            condition.SetExtensionValue("AutoTriggerCondition", "true");
+            condition.Operator = ComparisonConditionOperator.EQUAL;
+            condition.LeftOperand = new ArgumentParameterModel() { ArgumentName = "PageNumber" };
+            // Defaults to page 1 until the user changes the page number.
+            condition.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "1" } };
+
+            eventTrigger.ConditionsList.Conditions.Add(condition);
+            eventTrigger.ConditionsList.Conditions.Add(new ConditionsListModel());
+            eventTrigger.ConditionsList.Operator = ConditionsListOperator.AND;
+
+            return eventTrigger;
+        }
+
+        /// <summary>
+        /// Only a trigger with the marked EQUAL "PageNumber" comparison at index 0 matches, which
+        /// keeps it distinct from the plain page changed trigger.
+        /// </summary>
+        public override bool IsMatchingTrigger(TriggerModel refTriggerModel)
+        {
+            if (refTriggerModel is EventTriggerModel)
+            {
+                EventTriggerModel t = refTriggerModel as EventTriggerModel;
+                if (t.EventName == "PageChanged" && t.EventType == PartEnumType.APPLICATION)
+                {
+                    if (t.ConditionsList.Conditions.Count() >= 1)
+                    {
+                        ComparisonConditionModel c = t.ConditionsList.Conditions[0] as ComparisonConditionModel;
+                        // The type checks come before the cast below, so left cannot be null when
+                        // its name is read.
+                        if (c != null && c.GetExtensionValue("AutoTriggerCondition") != null && c.Operator == ComparisonConditionOperator.EQUAL
+                            && c.LeftOperand is ArgumentParameterModel && c.RightOperand is ValueParameterModel)
+                        {
+                            var left = c.LeftOperand as ArgumentParameterModel;
+                            if (left.ArgumentName == "PageNumber")
+                                return true;
+                        }
+                    }
+                }
+            }
+            return false;
+        }
+
+        public override ITriggerEditor CreateTriggerEditor()
+        {
+            return null;
+        }
+    }
+}

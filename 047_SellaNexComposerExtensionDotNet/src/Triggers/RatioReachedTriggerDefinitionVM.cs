@@ -1,0 +1,89 @@
+using SellaNex.Composer.Common;
+using SellaNex.Composer.Extensibility.Interfaces;
+using SellaNex.Presentation.Model.Common;
+using SellaNex.Presentation.Model.Conditions.Comparison;
+using SellaNex.Presentation.Model.Conditions.List;
+using SellaNex.Presentation.Model.Parameters;
+using SellaNex.Presentation.Model.Properties;
+using SellaNex.Presentation.Model.Triggers;
+using SellaNex.ServicesLocator.Interfaces;
+using SellaNex.SystemCore.Reflection;
+using System.Linq;
+
+
+namespace SellaNex.Composer.Extension.DotNet.Triggers
+{
+    /// <summary>
+    /// Scratch card trigger fired when the scratched percentage reaches a threshold; it listens on
+    /// the view-level ScratchedRatioChanged event rather than the application.
+    /// </summary>
+    public class RatioReachedTriggerDefinitionVM : DesignEventTriggerDefinitionVM
+    {
+        public const string c_strName = "Reaches percentage";
+        public const string c_strDescription = "Raised when the scratched percentage identified below has been reached.";
+        public const string c_strCategory = "Scratch card";
+        public const string c_strSubCategory = "";
+
+        public RatioReachedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator)
+            : base(refServicesLocator, "ScratchedRatioChanged", PartEnumType.VIEW, c_strName, c_strDescription, c_strCategory, c_strSubCategory)
+        {
+            // GREATER_OR_EQUAL rather than EQUAL, since ratio change events need not land exactly
+            // on the threshold; for example a threshold of 90 still fires at 93.
+            DesignTriggerArgumentDefinitionVM argument = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(int)), "Scratched percentage", "ScratchedPercentage", ComparisonConditionOperator.GREATER_OR_EQUAL);
+
+            Arguments.Add(argument);
+        }
+
+        public override TriggerModel CreateTrigger()
+        {
+            EventTriggerModel eventTrigger = new EventTriggerModel();
+            eventTrigger.EventName = "ScratchedRatioChanged";
+            eventTrigger.EventType = PartEnumType.VIEW;
+
+            // auto-condition
+            ComparisonConditionModel condition = new ComparisonConditionModel();
+            condition.SetExtensionValue("AutoTriggerCondition", "true");
+            condition.Operator = ComparisonConditionOperator.GREATER_OR_EQUAL;
+            condition.LeftOperand = new ArgumentParameterModel() { ArgumentName = "ScratchedPercentage" };
+            // Default threshold of 90 percent until the user changes it.
+            condition.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "90" } };
+
+            // The comparison must stay at index 0; IsMatchingTrigger reads only that entry.
+            eventTrigger.ConditionsList.Conditions.Add(condition);
+            eventTrigger.ConditionsList.Conditions.Add(new ConditionsListModel());
+            eventTrigger.ConditionsList.Operator = ConditionsListOperator.AND;
+
+            return eventTrigger;
+        }
+
+        public override bool IsMatchingTrigger(TriggerModel refTriggerModel)
+        {
+            if (refTriggerModel is EventTriggerModel)
+            {
+                EventTriggerModel t = refTriggerModel as EventTriggerModel;
+                if (t.EventName == "ScratchedRatioChanged" && t.EventType == PartEnumType.VIEW)
+                {
+                    if (t.ConditionsList.Conditions.Count() >= 1)
+                    {
+                        ComparisonConditionModel c = t.ConditionsList.Conditions[0] as ComparisonConditionModel;
+                        // Operator, marker and operand types must all match what CreateTrigger
+                        // builds, and the type checks precede the cast below.
+                        if (c != null && c.GetExtensionValue("AutoTriggerCondition") != null && c.Operator == ComparisonConditionOperator.GREATER_OR_EQUAL
+                            && c.LeftOperand is ArgumentParameterModel && c.RightOperand is ValueParameterModel)
+                        {
+                            var left = c.LeftOperand as ArgumentParameterModel;
+                            if (left.ArgumentName == "ScratchedPercentage")
+                                return true;
+                        }
+                    }
+                }
+            }
+            return false;
+        }
+
+        public override ITriggerEditor CreateTriggerEditor()
+        {
+            return null;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SellaNex.Composer.Services
+{
+    /// <summary>
+    /// An empty type with no members.
+    /// </summary>
+    public class ComposerMasterCompositeContext
+    {
+    }
+}
