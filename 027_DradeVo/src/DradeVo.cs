@@ -281,5 +281,13 @@ namespace DradeVo
         void Set(string key, string deviceKey, NetResponse response);
     }
 
+    /// <summary>
+    /// Client-side channel contract of WELTADORRemotePlayerClient: the host's operations.
+    /// </summary>
+    [ServiceContract]
+    public interface IRemotePlayerClient : IRemotePlayerHost
+    {
+    }
+
     #endregion
 }

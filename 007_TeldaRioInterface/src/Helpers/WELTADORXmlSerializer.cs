@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 
 namespace TeldaRio.Interface.Helpers
 {
-    public class WELTADORXmlSerializer
+    public class IFSXmlSerializer
     {
         /*
          * Method that deserializes an object where filename is the file 
