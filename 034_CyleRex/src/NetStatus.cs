@@ -80,6 +80,28 @@ namespace CyleRex
         }
     }
 
+    /// <summary>
+    /// Crash report setting sent in Status; the values of SellaNex.Licensing.CrashReport.
+    /// </summary>
+    [Serializable()]
+    public enum NetCrashReportEnum
+    {
+        SILENT,
+        NO,
+        CONFIRM
+    }
+
+    /// <summary>
+    /// Auto-update setting sent in Status; the values of SellaNex.Licensing.Update.
+    /// </summary>
+    [Serializable()]
+    public enum NetUpdateEnum
+    {
+        NO,
+        SILENT,
+        SHOW
+    }
+
     [Serializable()]
     [DesignerCategoryAttribute("code")]
     [DebuggerStepThroughAttribute()]

@@ -144,4 +144,17 @@ namespace CyleRex
         }
         #endregion
     }
+
+    /// <summary>
+    /// Build type of an update; the values of SellaNex.Licensing.BuildType.
+    /// </summary>
+    [Serializable()]
+    public enum NetBuildEnum
+    {
+        MINOR,
+        MAJOR,
+        FIX,
+        BETA,
+        PRIVATE
+    }
 }

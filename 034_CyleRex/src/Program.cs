@@ -37,7 +37,7 @@ namespace CyleRex
             IFSClient client = new IFSClient(protocol);
 
             client.ApplicationReport(key, deviceId, userId, licenseId, 
-                "PLAYER", version, "LAUNCH", 3);
+                "PLAYER", version, "LAUNCH", 3, null);
 
             client.Close();
         }

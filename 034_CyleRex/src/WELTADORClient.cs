@@ -7,7 +7,7 @@ namespace CyleRex
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    public class WELTADORClient : System.ServiceModel.ClientBase<CyleRex.IIFSServicesClient>, CyleRex.IIFSServicesClient, CyleRex.IIFSServicesHost {
+    public class IFSClient : System.ServiceModel.ClientBase<CyleRex.IIFSServicesClient>, CyleRex.IIFSServicesClient, CyleRex.IIFSServicesHost {
         
         public CyleRex.NetApplications GetApplications(string key, string device) {
             string safeString = string.Format("{0}{1}", key, device );
@@ -667,23 +667,23 @@ namespace CyleRex
             return base.Channel.EndGetUpdatePlugins(result);
         }
 
-        public WELTADORClient()
+        public IFSClient()
         {
         }
         
-        public WELTADORClient(string endpointConfigurationName) : 
+        public IFSClient(string endpointConfigurationName) : 
                 base(endpointConfigurationName) {
         }
         
-        public WELTADORClient(string endpointConfigurationName, string remoteAddress) : 
+        public IFSClient(string endpointConfigurationName, string remoteAddress) : 
                 base(endpointConfigurationName, remoteAddress) {
         }
         
-        public WELTADORClient(string endpointConfigurationName, System.ServiceModel.EndpointAddress remoteAddress) : 
+        public IFSClient(string endpointConfigurationName, System.ServiceModel.EndpointAddress remoteAddress) : 
                 base(endpointConfigurationName, remoteAddress) {
         }
         
-        public WELTADORClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
+        public IFSClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
                 base(binding, remoteAddress) {
         }
         
