@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using SellaNex.Input.Tag;
 using Microsoft.Surface.Presentation.Input;
+using TagData = SellaNex.Input.Tag.TagData;
 
 namespace SellaNex.Input
 {

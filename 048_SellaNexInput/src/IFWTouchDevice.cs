@@ -7,6 +7,7 @@ using System.Windows.Shapes;
 using SellaNex.Input.Tag;
 
 using Microsoft.Surface.Presentation.Input;
+using TagData = SellaNex.Input.Tag.TagData;
 
 namespace SellaNex.Input
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using SellaNex.Input.Controls;
-using Microsoft.Surface.Presentation;
 
 namespace SellaNex.Input
 {

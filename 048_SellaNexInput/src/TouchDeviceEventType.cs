@@ -8,6 +8,14 @@ namespace SellaNex.Input
         None = 0,
         TouchDown,
         TouchMove,
-        TouchUp
+        TouchUp,
+
+        // The names that the plug-ins give the contact events of the touch engines: a contact
+        // appears (down), moves, disappears (up) and is deleted (up, if it was still down).
+        Unknown = None,
+        Appear = TouchDown,
+        Move = TouchMove,
+        Disappear = TouchUp,
+        Deleted = TouchUp
     }
 }

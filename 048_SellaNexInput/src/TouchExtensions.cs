@@ -9,7 +9,6 @@ using System.Windows.Shapes;
 using System.Windows.Media.Animation;
 using System.Windows.Controls;
 using SellaNex.Input.Tag;
-using Microsoft.Surface.Presentation;
 
 namespace SellaNex.Input
 {

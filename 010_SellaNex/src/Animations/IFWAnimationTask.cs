@@ -5,8 +5,6 @@ using SellaNex.Animations.Tweening;
 
 namespace SellaNex.Animations
 {
-    public delegate T EndValueInitializer<T>(T startValue, T endValue);
-
     /// <summary>
     /// Animates one property of Target between its value at first run and EndValue.
     /// </summary>

@@ -31,4 +31,9 @@ namespace SellaNex.Events
             SecondParam = refSecondParam;
         }
     }
+
+    /// <summary>
+    /// Handler for events carrying one typed payload.
+    /// </summary>
+    public delegate void IFWGenericEventHandler<T>(object sender, IFWGenericEventArgs<T> args);
 }

@@ -5,7 +5,7 @@ using System.Text;
 
 namespace SellaNex.Helpers
 {
-    public static class CALTATIXHashHelper
+    public static class IFWHashHelper
     {
         /// <summary>
         /// The result is lowercase hex, two characters per byte, so byte 0x0A gives "0a". The text

@@ -5,12 +5,12 @@ namespace SellaNex.SystemCore
     /// <summary>
     /// Carries an added item and the index it was reported at.
     /// </summary>
-    public class CALTATIXItemAddedWithExtendedInfosEventArgs : EventArgs
+    public class IFWItemAddedWithExtendedInfosEventArgs : EventArgs
     {
         public object Item { get; set; }
         public int Position { get; set; }
 
-        public CALTATIXItemAddedWithExtendedInfosEventArgs(object refItem, int nPosition)
+        public IFWItemAddedWithExtendedInfosEventArgs(object refItem, int nPosition)
         {
             Item = refItem;
             Position = nPosition;

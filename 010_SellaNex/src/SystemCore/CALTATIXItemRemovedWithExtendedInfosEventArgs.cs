@@ -5,12 +5,12 @@ namespace SellaNex.SystemCore
     /// <summary>
     /// Carries a removed item and the index it was reported at.
     /// </summary>
-    public class CALTATIXItemRemovedWithExtendedInfosEventArgs : EventArgs
+    public class IFWItemRemovedWithExtendedInfosEventArgs : EventArgs
     {
         public object Item { get; set; }
         public int Position { get; set; }
 
-        public CALTATIXItemRemovedWithExtendedInfosEventArgs(object refItem, int nPosition)
+        public IFWItemRemovedWithExtendedInfosEventArgs(object refItem, int nPosition)
         {
             Item = refItem;
             Position = nPosition;

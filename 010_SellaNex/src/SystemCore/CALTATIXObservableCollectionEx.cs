@@ -8,23 +8,23 @@ namespace SellaNex.SystemCore
     /// Raises per-item added and removed events with positions, in addition to the standard change
     /// notification.
     /// </summary>
-    public class CALTATIXObservableCollectionEx<T> : CALTATIXObservableCollection<T>
+    public class IFWObservableCollectionEx<T> : IFWObservableCollection<T>
     {
         #region ItemAddedWithExtendedInfos Event
-        public event EventHandler<CALTATIXItemAddedWithExtendedInfosEventArgs> ItemAddedWithExtendedInfos;
+        public event EventHandler<IFWItemAddedWithExtendedInfosEventArgs> ItemAddedWithExtendedInfos;
         protected void RaiseItemAddedWithExtendedInfos(T refItem, int nItemPosition)
         {
             if (ItemAddedWithExtendedInfos != null)
-                ItemAddedWithExtendedInfos(this, new CALTATIXItemAddedWithExtendedInfosEventArgs(refItem, nItemPosition));
+                ItemAddedWithExtendedInfos(this, new IFWItemAddedWithExtendedInfosEventArgs(refItem, nItemPosition));
         }
         #endregion
 
         #region ItemRemovedWithExtendedInfos Event
-        public event EventHandler<CALTATIXItemRemovedWithExtendedInfosEventArgs> ItemRemovedWithExtendedInfos;
+        public event EventHandler<IFWItemRemovedWithExtendedInfosEventArgs> ItemRemovedWithExtendedInfos;
         protected void RaiseItemRemovedWithExtendedInfos(T refItem, int nItemPosition)
         {
             if (ItemRemovedWithExtendedInfos != null)
-                ItemRemovedWithExtendedInfos(this, new CALTATIXItemRemovedWithExtendedInfosEventArgs(refItem, nItemPosition));
+                ItemRemovedWithExtendedInfos(this, new IFWItemRemovedWithExtendedInfosEventArgs(refItem, nItemPosition));
         }
         #endregion
 

@@ -1,4 +1,3 @@
-using SellaNex.ConfigurationsOptions.Interface;
 namespace SellaNex.SystemCore
 {
     /// <summary>

@@ -10,10 +10,7 @@ using System.Xml.Linq;
 
 namespace SellaNex.SystemCore
 {
-    public delegate U ItemCreatorDelegate<T, U>(T refItem);
-    public delegate bool ItemEvaluationDelegate<T>(T refItem);
 
-    public delegate void FinalizeRemoveItemDelegate<T>(T refItem);
 
     /// <summary>
     /// Derived list that mirrors a source list of T as items of U. Entries are kept in step only

@@ -90,7 +90,7 @@ namespace SellaNex.RFID
             {
                 // On 64-bit the flag stays false, so Connect never starts polling and the device
                 // stays silent apart from this log entry.
-                SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(null, "IFWRFIDTouchatagDevice: x64 is not supported", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Normal);
+                SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(null, "IFWRFIDTouchatagDevice: x64 is not supported", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
             }
         }
 
@@ -211,7 +211,7 @@ namespace SellaNex.RFID
                     }
                     else
                     {
-                        SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(null, "IFWRFIDTouchatagDevice: " + strResourceName + " does not exist", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Normal);
+                        SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(null, "IFWRFIDTouchatagDevice: " + strResourceName + " does not exist", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
                     }
                 }
             }
@@ -275,7 +275,7 @@ namespace SellaNex.RFID
                     }
                     catch (Exception exc)
                     {
-                        SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(null, "MultitouchGestureManager: DLL export error",exc, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Normal);
+                        SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(null, "MultitouchGestureManager: DLL export error",exc, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
                     }
 
                     myStream.Close();
@@ -283,7 +283,7 @@ namespace SellaNex.RFID
                 }
                 else
                 {
-                    SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(null, "MultitouchGestureManager: " + strResourceName + " does not exist", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Normal);
+                    SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(null, "MultitouchGestureManager: " + strResourceName + " does not exist", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
                 }
             }
 
@@ -296,7 +296,7 @@ namespace SellaNex.RFID
             }
             catch (Exception exc)
             {
-                SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(null, "IFWRFIDTouchatagDevice: load library error", exc, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Normal);
+                SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(null, "IFWRFIDTouchatagDevice: load library error", exc, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
             }
         }
 
@@ -409,11 +409,11 @@ namespace SellaNex.RFID
                                 refDevice.connect(fielddeviceDesc[0]);
                                 bTryToConnect = true;
                                 bConnected = true;
-                                Helpers.IFWLoggerHelper.WriteGeneralEntry(null, "IFWRFIDTouchatagDevice: device connected", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Normal);
+                                Helpers.IFWLoggerHelper.WriteGeneralEntry(null, "IFWRFIDTouchatagDevice: device connected", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
                             }
                             catch (Exception exc)
                             {
-                                Helpers.IFWLoggerHelper.WriteWarningEntry(null, "IFWRFIDTouchatagDevice error: could not connect to device i.e. device must be used by another program, " + exc, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Normal);
+                                Helpers.IFWLoggerHelper.WriteWarningEntry(null, "IFWRFIDTouchatagDevice error: could not connect to device i.e. device must be used by another program, " + exc, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
                             }
                         }
 
@@ -489,7 +489,7 @@ namespace SellaNex.RFID
             }
             catch (Exception exc)
             {
-                Helpers.IFWLoggerHelper.WriteErrorEntry(null, "IFWRFIDTouchatagDevice error",exc, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Normal);
+                Helpers.IFWLoggerHelper.WriteErrorEntry(null, "IFWRFIDTouchatagDevice error",exc, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
             }
 
 
@@ -505,7 +505,7 @@ namespace SellaNex.RFID
             }
             catch (Exception exc)
             {
-                Helpers.IFWLoggerHelper.WriteErrorEntry(null, "IFWRFIDTouchatagDevice disconnect error",exc, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Normal);
+                Helpers.IFWLoggerHelper.WriteErrorEntry(null, "IFWRFIDTouchatagDevice disconnect error",exc, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
             }
         }
         #endregion
@@ -523,7 +523,7 @@ namespace SellaNex.RFID
                 {
                     string strOldTagID = this.m_strCurrentTagID;
                     this.m_strCurrentTagID = strTagID;
-                    SellaNex.Helpers.IFWLoggerHelper.WriteGeneralEntry(null, "Tag detected " + strTagID,SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Normal);
+                    SellaNex.Helpers.IFWLoggerHelper.WriteGeneralEntry(null, "Tag detected " + strTagID,SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
                     // A card swap is sent as Up for the old ID then Down for the new one, in that
                     // order, on the UI thread.
                     Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate
@@ -535,7 +535,7 @@ namespace SellaNex.RFID
                 else
                 {
                     this.m_strCurrentTagID = strTagID;
-                    SellaNex.Helpers.IFWLoggerHelper.WriteGeneralEntry(null, "Tag detected " + strTagID,SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Normal);
+                    SellaNex.Helpers.IFWLoggerHelper.WriteGeneralEntry(null, "Tag detected " + strTagID,SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
                     // The first card uses Send priority while a swap uses Normal, so a first Down
                     // can run ahead of queued Normal work.
                     Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, new Action(delegate

@@ -11,7 +11,7 @@ namespace SellaNex.DataModel.MetaModel
     public class IFWEnumerationValueMetaModel : IFWAbstractModel
     {
         protected SellaNex.Interfaces.IIFWResourceModel m_refValue;
-        public Interfaces.IIFWResourceModel Value
+        public IIFWResourceModel Value
         {
             get { return m_refValue; }
             set 
@@ -41,7 +41,7 @@ namespace SellaNex.DataModel.MetaModel
             // general property notification.
             if (ValueChanged != null)
             {
-                ValueChanged(this, new IFWPropertyChangedEventArgs<Interfaces.IIFWResourceModel>(refOldValue, refNewValue));
+                ValueChanged(this, new IFWPropertyChangedEventArgs<SellaNex.Interfaces.IIFWResourceModel>(refOldValue, refNewValue));
             }
         }
 
@@ -50,7 +50,7 @@ namespace SellaNex.DataModel.MetaModel
         }
 
         protected SellaNex.Interfaces.IIFWResourceModel m_refVisual;
-        public Interfaces.IIFWResourceModel Visual
+        public IIFWResourceModel Visual
         {
             get { return m_refVisual; }
             set
@@ -76,7 +76,7 @@ namespace SellaNex.DataModel.MetaModel
         {
             if (VisualChanged != null)
             {
-                VisualChanged(this, new IFWPropertyChangedEventArgs<Interfaces.IIFWResourceModel>(refOldValue, refNewValue));
+                VisualChanged(this, new IFWPropertyChangedEventArgs<SellaNex.Interfaces.IIFWResourceModel>(refOldValue, refNewValue));
             }
         }
 

@@ -53,7 +53,7 @@ namespace SellaNex.DataModel.MetaModel
         {
             if (NameChanged != null)
             {
-                NameChanged(this, new IFWPropertyChangedEventArgs<Interfaces.IIFWResourceModel>(refOldValue, refNewValue));
+                NameChanged(this, new IFWPropertyChangedEventArgs<SellaNex.Interfaces.IIFWResourceModel>(refOldValue, refNewValue));
             }
         }
 
@@ -95,7 +95,7 @@ namespace SellaNex.DataModel.MetaModel
         {
             if (IconChanged != null)
             {
-                IconChanged(this, new IFWPropertyChangedEventArgs<Interfaces.IIFWResourceModel>(refOldValue, refNewValue));
+                IconChanged(this, new IFWPropertyChangedEventArgs<SellaNex.Interfaces.IIFWResourceModel>(refOldValue, refNewValue));
             }
         }
 

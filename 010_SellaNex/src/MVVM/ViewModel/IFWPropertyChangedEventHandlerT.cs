@@ -1,5 +1,4 @@
 using System;
-using SellaNex.MVVM.ViewModel.Events;
 
 namespace SellaNex.MVVM.ViewModel
 {

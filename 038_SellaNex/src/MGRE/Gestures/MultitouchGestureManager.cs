@@ -16,8 +16,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 
-using Microsoft.Surface.Presentation;
-
 using SellaNex.Input;
 
 using SellaNex.Helpers;
@@ -671,7 +669,7 @@ namespace SellaNex.MGRE.Gestures
             {
                 // Any failure is logged and an empty list is returned, so input handling never
                 // throws out of a class handler.
-                IFWLoggerHelper.WriteErrorEntry(null, "Error processing touch event", ex, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(null, "Error processing touch event", ex, IFWLogPriority.High);
             }
 
             return refArgsCollection;

@@ -3,8 +3,6 @@
 using System;
 using System.Globalization;
 
-using SellaNex.MGRE.Utilities;
-
 using System.Windows;
 
 #endregion Using Directives

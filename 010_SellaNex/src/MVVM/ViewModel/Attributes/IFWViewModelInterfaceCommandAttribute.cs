@@ -1,5 +1,4 @@
 using System;
-using SellaNex.MVVM.ViewModel.InterfaceElement;
 
 namespace SellaNex.MVVM.ViewModel.Attributes
 {

@@ -1,7 +1,5 @@
 using System;
-using SellaNex.Extensions.Controls.MultiSelector;
 using SellaNex.Interfaces;
-using SellaNex.Interfaces.Attributes;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.SystemCore;
 
