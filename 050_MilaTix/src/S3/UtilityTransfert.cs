@@ -52,7 +52,7 @@ namespace MilaTix.S3
 
             // Sets a process-wide SDK flag, so it also affects other S3 clients in the same
             // process.
-            AWSConfigs.S3Config.UseSignatureVersion4 = true;
+            AWSConfigsS3.UseSignatureVersion4 = true;
 
             // The enum's Description holds the region system name, for example "eu-west-1" for
             // EUWest1.
@@ -115,7 +115,7 @@ namespace MilaTix.S3
             _AWSAccessKey = AWSAccessKey;
             _AWSSecretKey = AWSSecretKey;
             _AWSRegionName = AWSRegionName;
-            AWSConfigs.S3Config.UseSignatureVersion4 = true;
+            AWSConfigsS3.UseSignatureVersion4 = true;
 
             RegionEndpoint _region = RegionEndpoint.GetBySystemName(_AWSRegionName.ToDescription());
             AmazonS3Config config = new AmazonS3Config
@@ -134,7 +134,7 @@ namespace MilaTix.S3
             _AWSAccessKey = AWSAccessKey;
             _AWSSecretKey = AWSSecretKey;
             _AWSRegionName = AWSRegionName;
-            AWSConfigs.S3Config.UseSignatureVersion4 = true;
+            AWSConfigsS3.UseSignatureVersion4 = true;
 
             RegionEndpoint _region = RegionEndpoint.GetBySystemName(_AWSRegionName.ToDescription());
             AmazonS3Config config = new AmazonS3Config
@@ -165,7 +165,8 @@ namespace MilaTix.S3
                 _targetfilename = NormalizePath(_targetfilename);
 
                 request.Key = _targetfilename;
-                request.Timeout = new TimeSpan(0, 0, RequestTimeout);
+                // The served SDK's upload request has no Timeout; the client's own one is read per request.
+                ((ClientConfig)_TransferUtility.S3Client.Config).Timeout = new TimeSpan(0, 0, RequestTimeout);
                 _TransferUtility.Upload(request);
             }
         }
@@ -342,7 +343,8 @@ namespace MilaTix.S3
                 String _destinationfilename = destinationPath.EndsWith("/") ? destinationPath + destinationFilename : destinationPath + "/" + destinationFilename;
                 _destinationfilename = NormalizePath(_destinationfilename);
                 request.Key = _destinationfilename;
-                request.Timeout = new TimeSpan(0, 0, RequestTimeout);
+                // The served SDK's upload request has no Timeout; the client's own one is read per request.
+                ((ClientConfig)_TransferUtility.S3Client.Config).Timeout = new TimeSpan(0, 0, RequestTimeout);
                 _TransferUtility.Upload(request);
             }
         }
@@ -359,7 +361,8 @@ namespace MilaTix.S3
                 String _destinationfilename = destinationPath.EndsWith("/") ? destinationPath + destinationFilename : destinationPath + "/" + destinationFilename;
                 _destinationfilename = NormalizePath(_destinationfilename);
                 request.Key = _destinationfilename;
-                request.Timeout = new TimeSpan(0, 0, RequestTimeout);
+                // The served SDK's upload request has no Timeout; the client's own one is read per request.
+                ((ClientConfig)_TransferUtility.S3Client.Config).Timeout = new TimeSpan(0, 0, RequestTimeout);
                 _TransferUtility.Upload(request);
             }
         }
