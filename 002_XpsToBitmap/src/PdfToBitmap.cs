@@ -384,7 +384,7 @@ namespace XpsToBitmap
             // Nothing is logged if the log path was never resolved.
             if (!string.IsNullOrWhiteSpace(CrashLogPath))
             {
-                var ifwCrashInformations = SellaNex.Helpers.IFWCrashLogHelper.GenerateCrashInformationsFor(ServicesLocator:null, ex: ex);
+                var ifwCrashInformations = SellaNex.Helpers.IFWCrashLogHelper.GenerateCrashInformationsFor(refServicesLocator:null, ex: ex);
 
                 if (!string.IsNullOrWhiteSpace(pdfFilePath))
                 {

@@ -27,8 +27,9 @@ namespace TeldaRio
             // For type "Ftp" this gives
             // {directory}\Providers\Ftp\TeldaRio.Ftp.dll. The type name is
             // used verbatim as both folder and file name.
-            var filePath = $"{directory}\\Providers\\{type}\\TeldaRio.{type}.dll";
-            var path = $"{directory}\\Providers\\{type}";
+            // Path.Combine puts the platform's separator, a backslash on Windows.
+            var filePath = Path.Combine(directory, "Providers", type, $"TeldaRio.{type}.dll");
+            var path = Path.Combine(directory, "Providers", type);
 
             try
             {
@@ -87,7 +88,7 @@ namespace TeldaRio
         {
             var location = new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath;
             var directory = Path.GetDirectoryName(location);
-            var filePath = $"{directory}\\Providers\\{type}\\TeldaRio.{type}.dll";
+            var filePath = Path.Combine(directory, "Providers", type, $"TeldaRio.{type}.dll");
 
             try
             {

@@ -113,16 +113,30 @@ namespace LandeRa
             return UploadDictionaryValue(cmsServer, dictionaryId, key, System.IO.File.ReadAllBytes(filename));
         }
         /// <summary>
-        /// Only logs and always returns true; no data is sent.
+        /// Sends the raw bytes with PUT to {cmsServer}/values/{dictionaryId}/{key}; false on any
+        /// failure.
         /// </summary>
         public static bool UploadDictionaryValue(string cmsServer, string dictionaryId, string key, byte[] data)
         {
-            Console.WriteLine("UploadDictionaryValue dictionaryId=" + dictionaryId + " key=" + key);
-            return true;
+            try
+            {
+                Console.WriteLine("UploadDictionaryValue dictionaryId=" + dictionaryId + " key=" + key);
+                using (WebClient wc = new WebClient())
+                {
+                    string url = string.Format("{0}/values/{1}/{2}", cmsServer, dictionaryId, Uri.EscapeDataString(key));
+                    wc.UploadData(url, "PUT", data);
+                    return true;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("UploadDictionaryValue dictionaryId=" + dictionaryId + " key=" + key + " " + ex);
+                return false;
+            }
         }
         /// <summary>
-        /// Writes whatever the byte overload returns and always reports true; a missing file or bad
-        /// path throws instead of returning false.
+        /// Writes whatever the byte overload returns and always reports true; a failed download, a
+        /// missing file or a bad path throws instead of returning false.
         /// </summary>
         public static bool DownloadDictionaryValue(string cmsServer, string dictionaryId, string key, string filename)
         {
@@ -131,13 +145,24 @@ namespace LandeRa
         }
 
         /// <summary>
-        /// Always returns a single zero byte without contacting the server.
+        /// Returns the bytes of GET {cmsServer}/values/{dictionaryId}/{key}, or null on any failure.
         /// </summary>
         public static byte[] DownloadDictionaryValue(string cmsServer, string dictionaryId, string key)
         {
-            Console.WriteLine("DownloadDictionaryValue dictionaryId=" + dictionaryId + " key=" + key);
-            byte[] data = new byte[1];
-            return data;
+            try
+            {
+                Console.WriteLine("DownloadDictionaryValue dictionaryId=" + dictionaryId + " key=" + key);
+                using (WebClient wc = new WebClient())
+                {
+                    string url = string.Format("{0}/values/{1}/{2}", cmsServer, dictionaryId, Uri.EscapeDataString(key));
+                    return wc.DownloadData(url);
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("DownloadDictionaryValue dictionaryId=" + dictionaryId + " key=" + key + " " + ex);
+                return null;
+            }
         }
 
 

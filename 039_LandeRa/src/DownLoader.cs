@@ -81,8 +81,8 @@ namespace LandeRa
                 if (Exp.ApiNumber < 6)
                     throw new Exception("Your experience has been created with a composer before 4.1");
 
-                expDir = string.Format("{0}\\{1}", localFolder, IfxHelper.GetShortId(Exp.Id));
-                tempDir = string.Format("{0}\\{1}{2}", localFolder, Constants.TEMP_PREFIX, IfxHelper.GetShortId(Exp.Id));
+                expDir = string.Format("{0}/{1}", localFolder, IfxHelper.GetShortId(Exp.Id));
+                tempDir = string.Format("{0}/{1}{2}", localFolder, Constants.TEMP_PREFIX, IfxHelper.GetShortId(Exp.Id));
 
                 //Load the current experience (if experience was already downloaded )
                 Experience previous = null;
@@ -115,8 +115,8 @@ namespace LandeRa
                         {
                             string fileUri = string.Format("{0}/{1}/{2}", baseUri, xrf.Path, xrf.FileName);
 
-                            string targetDir = string.Format("{0}\\{1}", tempDir, xrf.Path);
-                            string destFile = string.Format("{0}\\{1}", targetDir, xrf.FileName);
+                            string targetDir = string.Format("{0}/{1}", tempDir, xrf.Path);
+                            string destFile = string.Format("{0}/{1}", targetDir, xrf.FileName);
                             // A server path that resolves outside the temporary folder (for
                             // example through "..") stops the whole download before anything is
                             // written.
@@ -170,8 +170,8 @@ namespace LandeRa
                         {
                             try
                             {
-                                string dir = string.Format("{0}\\{1}", expDir, xrf.Path);
-                                string file = string.Format("{0}\\{1}", dir, xrf.FileName);
+                                string dir = string.Format("{0}/{1}", expDir, xrf.Path);
+                                string file = string.Format("{0}/{1}", dir, xrf.FileName);
                                 // Paths outside the package folder are skipped quietly here rather
                                 // than aborting, because the new files are already in place.
                                 if (!IsInsideFolder(expDir, dir) || !IsInsideFolder(expDir, file))

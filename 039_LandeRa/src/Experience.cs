@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Xml.Serialization;
+using TeldaRio.Interface.Helpers;
 
 namespace LandeRa
 {
@@ -214,8 +215,8 @@ namespace LandeRa
 		{
 			get
 			{
-				// The published list sits next to the package as "<FileNamePath>\<Id>.publish".
-				return string.Format(@"{0}\{1}.publish", FileNamePath, Id);
+				// The published list sits next to the package as "<FileNamePath>/<Id>.publish".
+				return string.Format(@"{0}/{1}.publish", FileNamePath, Id);
 			}
 		}
 

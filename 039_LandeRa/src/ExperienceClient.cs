@@ -13,7 +13,6 @@ using LandeRa;
 using LandeRa.Log;
 using TeldaRio.Interface;
 
-using TeldaRio.Interface.Authentication;
 using TeldaRio.Interface.Log;
 
 using System.IO.Compression;
@@ -171,7 +170,7 @@ namespace LandeRa {
         public ILogger Logger {
             get {
                 if (_logger == null) {
-                    _logger = new DefaultLogger();
+                    _logger = new Log.DefaultLogger();
                 }
                 return _logger;
             }
@@ -307,7 +306,7 @@ namespace LandeRa {
                 string xmlDict2;
                 try {
                     xmlDict2 = CmsHelper.DownloadDictionaryValues(CMSServerUrl, valuesId);
-                    destValuesExperience = ManifestHelper.ExtractCmsManifest(xmlDict2);
+                    destValuesExperience = xmlDict2 == null ? null : ManifestHelper.ExtractCmsManifest(xmlDict2, Path.GetFileName(dictionaryValues));
                 } catch (ExperienceException) {
                 } catch (Exception ex) {
                     Logger.Warning("Technical error on UploadCMS", ex);
@@ -741,7 +740,7 @@ namespace LandeRa {
                                         _xpParameters.Add("Width", "" + localExperience.Width);
                                         _xpParameters.Add("NbSpaces", "" + localExperience.NbSpaces);
                                         byte[] file = File.ReadAllBytes(filepath);
-                                        String key = "ENCRYPTION_KEY_PLACEHOLDER";
+                                        String key = Constants.KEY;
                                         var cipherFile = TripleDESHelper.Encryption(file, key);
                                         store.Write(localExperience.Id, subpath + "2", cipherFile);
                                         break;
@@ -957,8 +956,8 @@ namespace LandeRa {
                 if (localExperience.ApiNumber < 6) {
                     throw Errors.Get(6402);
                 }
-                localExperience.LocalPath = String.Format("{0}\\{1}", localFolder, IfxHelper.GetShortId(localExperience.Id));
-                localExperience.LocalTempPath = String.Format("{0}\\{1}{2}", localFolder, "$__$", IfxHelper.GetShortId(localExperience.Id));
+                localExperience.LocalPath = String.Format("{0}/{1}", localFolder, IfxHelper.GetShortId(localExperience.Id));
+                localExperience.LocalTempPath = String.Format("{0}/{1}{2}", localFolder, "$__$", IfxHelper.GetShortId(localExperience.Id));
 
                 // Extraction IFX d'EXPERIENCE 
                 Experience localIFXExperience = null;
@@ -1041,15 +1040,15 @@ namespace LandeRa {
                                         continue;
                                     }
                                     string Url = String.Format("{0}/{1}/{2}", urlExperience, resToDownload.Path, Uri.EscapeDataString(resToDownload.FileName));
-                                    string localPath = String.Format("{0}\\{1}", localExperience.LocalTempPath, resToDownload.Path);
-                                    if (!IsInsideFolder(localExperience.LocalTempPath, localPath) || !IsInsideFolder(localExperience.LocalTempPath, String.Format("{0}\\{1}", localPath, resToDownload.FileName))) {
+                                    string localPath = String.Format("{0}/{1}", localExperience.LocalTempPath, resToDownload.Path);
+                                    if (!IsInsideFolder(localExperience.LocalTempPath, localPath) || !IsInsideFolder(localExperience.LocalTempPath, String.Format("{0}/{1}", localPath, resToDownload.FileName))) {
                                         throw Errors.Get(6405, ":" + Path.GetFileName(resToDownload.FileName));
                                     }
 
                                     if (!Directory.Exists(localPath)) {
                                         Directory.CreateDirectory(localPath);
                                     }
-                                    string localFile = String.Format("{0}\\{1}", localPath, resToDownload.FileName);
+                                    string localFile = String.Format("{0}/{1}", localPath, resToDownload.FileName);
 
                                     // Notification of download progress
                                     try {
@@ -1112,8 +1111,8 @@ namespace LandeRa {
                                 }
                                 var resPath = String.Format("{0}/{1}", resToDownload.Path, resToDownload.FileName);
                                 resPath = LandeRa.Helpers.PathHelper.Normalize(resPath);
-                                string localPath = String.Format("{0}\\{1}", localExperience.LocalTempPath, resToDownload.Path);
-                                if (!IsInsideFolder(localExperience.LocalTempPath, localPath) || !IsInsideFolder(localExperience.LocalTempPath, String.Format("{0}\\{1}", localPath, resToDownload.FileName)))
+                                string localPath = String.Format("{0}/{1}", localExperience.LocalTempPath, resToDownload.Path);
+                                if (!IsInsideFolder(localExperience.LocalTempPath, localPath) || !IsInsideFolder(localExperience.LocalTempPath, String.Format("{0}/{1}", localPath, resToDownload.FileName)))
                                 {
                                     throw Errors.Get(6405, ":" + Path.GetFileName(resToDownload.FileName));
                                 }
@@ -1129,7 +1128,7 @@ namespace LandeRa {
                                         throw Errors.Get(6900, ex.ToString(), ex);
                                     }
                                 }
-                                string localFile = String.Format("{0}\\{1}", localPath, resToDownload.FileName);
+                                string localFile = String.Format("{0}/{1}", localPath, resToDownload.FileName);
 
                                 try
                                 {
@@ -1219,7 +1218,7 @@ namespace LandeRa {
 
                     try {
                         foreach (var zipFileInfo in zips) {
-                            var zipPath = String.Format("{0}\\{1}", localExperience.LocalTempPath, zipFileInfo.FileName);
+                            var zipPath = String.Format("{0}/{1}", localExperience.LocalTempPath, zipFileInfo.FileName);
                             var zip = Ionic.Zip.ZipFile.Read(zipPath);
                             try {
                                 foreach (var entry in zip.Entries) {
@@ -1286,8 +1285,8 @@ namespace LandeRa {
                                 for (int i = 0; i < localIFXExperience.FilesToRemove.Count; i++) {
                                     try {
                                         var lResource = localIFXExperience.FilesToRemove[i];
-                                        var lPath = String.Format("{0}\\{1}", localExperience.LocalPath, lResource.Path);
-                                        var lFilename = String.Format("{0}\\{1}", lPath, lResource.FileName);
+                                        var lPath = String.Format("{0}/{1}", localExperience.LocalPath, lResource.Path);
+                                        var lFilename = String.Format("{0}/{1}", lPath, lResource.FileName);
                                         if (!IsInsideFolder(localExperience.LocalPath, lPath) || !IsInsideFolder(localExperience.LocalPath, lFilename)) {
                                             continue;
                                         }
@@ -1310,10 +1309,10 @@ namespace LandeRa {
                     }
                 }
 
-                string localIFXFilename = String.Format("{0}\\{1}", localExperience.LocalPath, localExperience.FileName);
+                string localIFXFilename = String.Format("{0}/{1}", localExperience.LocalPath, localExperience.FileName);
 
                 if (!mergeDifferential) {
-                    localIFXFilename = String.Format("{0}\\{1}", localExperience.LocalTempPath, localExperience.FileName);
+                    localIFXFilename = String.Format("{0}/{1}", localExperience.LocalTempPath, localExperience.FileName);
 
                     if (!Directory.Exists(localExperience.LocalTempPath)) {
                         Directory.CreateDirectory(localExperience.LocalTempPath);

@@ -34,7 +34,7 @@ namespace LandeRa
 				client.Open(xpId, apiKey, userName, password, ie, storageId, url, freeSpace, ExperienceClient.Mode.Write);
 				try
 				{
-					client.Upload(xpPath, null);
+					client.Upload(xpPath);
 
 				}
 				catch (Exception ex)

@@ -169,7 +169,7 @@ namespace TeldaRio.Box
       this._isUrlEnabled = IsDirectLinkEnabled();
 
       if (this.m_refConnectorConfiguration.AccessCode == null)
-        throw new StorageProviderException("No access code defined : has the box access been validated by the user ?");
+        throw new StorageProviderException("No access code defined : has the box access been validated by the user ?", null);
     }
     public void Dispose()
     {
@@ -352,7 +352,7 @@ namespace TeldaRio.Box
           return refBoxItem.Size.Value;
         }
 
-        throw new StorageProviderException("Unable to create " + folder + " : returned size is 0");
+        throw new StorageProviderException("Unable to create " + folder + " : returned size is 0", null);
       }
       catch (Exception ex)
       {

@@ -66,7 +66,7 @@ namespace TeldaRio.AmazonS3
             {
                 StorageEventArgs e = new StorageEventArgs();
                 e.StorageId = this._storageId;
-                e.StorageConfiguration = WELTADORXmlSerializer.StringUTF8Serialize<S3StorageConfiguration>(this.Config);
+                e.StorageConfiguration = IFSXmlSerializer.StringUTF8Serialize<S3StorageConfiguration>(this.Config);
                 OnConfigurationChange(this,e);
             }
         }
@@ -83,7 +83,7 @@ namespace TeldaRio.AmazonS3
                 // A null or unknown region name makes Enum.Parse throw. That error, and any
                 // deserialization or client error, reaches the caller as a
                 // StorageProviderException.
-                this.Config = WELTADORXmlSerializer.StringDeserialize<S3StorageConfiguration>(configuration);
+                this.Config = IFSXmlSerializer.StringDeserialize<S3StorageConfiguration>(configuration);
 
                 AWSRegion region = (AWSRegion)Enum.Parse(typeof(AWSRegion), this.Config.AWSRegionName);
                 _s3 = new UtilityTransfert(Config.AWSAccessKey, Config.AWSSecretKey, region);
@@ -110,7 +110,7 @@ namespace TeldaRio.AmazonS3
 
         public string GetConfiguration()
         {
-            return WELTADORXmlSerializer.StringSerialize<S3StorageConfiguration>(this.Config);
+            return IFSXmlSerializer.StringSerialize<S3StorageConfiguration>(this.Config);
         }
 
         /// <summary>

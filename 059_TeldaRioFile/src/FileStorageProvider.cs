@@ -33,7 +33,7 @@ namespace TeldaRio.File
             if (OnConfigurationChange != null)
             {
                 //time to serialize into string      
-                string configuration = WELTADORXmlSerializer.StringUTF8Serialize<FileStorageConfiguration>(Config);
+                string configuration = IFSXmlSerializer.StringUTF8Serialize<FileStorageConfiguration>(Config);
                 // Only raised when someone listens, so serialization is skipped when nothing would
                 // receive it.
                 OnConfigurationChange(this, new StorageEventArgs { StorageId = this._storageId, StorageConfiguration = configuration });
@@ -51,7 +51,7 @@ namespace TeldaRio.File
         {
             this._storageId = storageId;
             this._logger = logger;
-            this.Config = WELTADORXmlSerializer.StringDeserialize<FileStorageConfiguration>(configuration);
+            this.Config = IFSXmlSerializer.StringDeserialize<FileStorageConfiguration>(configuration);
             this.IsUrlEnabled = false;
         }
 
@@ -81,13 +81,15 @@ namespace TeldaRio.File
         {
             // Paths are joined with backslashes, so the layout is BaseDirectory\experienceId\name;
             // for example D:\store, 42 and a.png give D:\store\42\a.png.
-            string path = string.Format(@"{0}\{1}\{2}", this.Config.BaseDirectory, experienceId, name);
+            // The separator is the platform's (a backslash on Windows) so the same layout also
+            // holds under Mono on Linux.
+            string path = string.Format(@"{0}{3}{1}{3}{2}", this.Config.BaseDirectory, experienceId, name, System.IO.Path.DirectorySeparatorChar);
             // The separator is appended before normalizing so that a base of D:\store does not
             // also accept D:\store2 through the prefix test below.
-            string baseFull = System.IO.Path.GetFullPath(this.Config.BaseDirectory + @"\");
-            if (!baseFull.EndsWith(@"\"))
+            string baseFull = System.IO.Path.GetFullPath(this.Config.BaseDirectory + System.IO.Path.DirectorySeparatorChar);
+            if (!baseFull.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
             {
-                baseFull = baseFull + @"\";
+                baseFull = baseFull + System.IO.Path.DirectorySeparatorChar;
             }
             string fullPath = System.IO.Path.GetFullPath(path);
             // The check compares the normalized form, so ".." segments in experienceId or name
@@ -108,7 +110,7 @@ namespace TeldaRio.File
         /// <returns></returns>
         public string GetConfiguration()
         {
-            return WELTADORXmlSerializer.StringSerialize<FileStorageConfiguration>(this.Config);
+            return IFSXmlSerializer.StringSerialize<FileStorageConfiguration>(this.Config);
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using SellaNex.Events;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.Patterns.Command;
 using SellaNex.SystemCore;
 
 

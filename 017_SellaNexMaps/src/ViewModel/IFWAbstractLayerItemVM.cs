@@ -2,7 +2,6 @@ using System.Windows;
 
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Maps.Model.Layers;
 using SellaNex.Maps.ViewModel.Events;
 
 namespace SellaNex.Maps.ViewModel

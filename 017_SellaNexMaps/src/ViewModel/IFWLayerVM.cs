@@ -4,7 +4,6 @@ using SellaNex.Events;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
 using SellaNex.Maps.Model;
-using SellaNex.MVVM.ViewModel.Commands;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.SystemCore;
 using SellaNex.Maps.Model.Position;

@@ -19,19 +19,12 @@ using SellaNex.Extensibility;
 using SellaNex.Extensibility.PlugIns;
 using SellaNex.Helpers;
 using SellaNex.IO;
-using SellaNex.IO.IFDL;
-using SellaNex.IO.IFDL.Check.Typography;
-using SellaNex.IO.IFDL.Check.Layout;
-using SellaNex.IO.IFDL.Loader;
-using SellaNex.Logging;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Network.Datasets;
 using SellaNex.Network.Services;
-using SellaNex.RadarDetection;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.Settings;
-using Microsoft.Surface.Presentation.Controls;
 using System.Text.RegularExpressions;
 using SellaNex.Licensing;
 using SellaNex.ServicesLocator;
@@ -546,7 +539,7 @@ namespace SellaNex.Common
             {
                 // Each key names a property on this object, and the value is given as a string for
                 // conversion.
-                this.SetValueOfProperty(kvp.Key, kvp.Value);
+                IFWReflection.SetValueOfProperty(this, kvp.Key, kvp.Value);
             }
         }
 
@@ -920,7 +913,7 @@ namespace SellaNex.Common
                 var checkResult = IFWLicenseService.Instance.CheckLicense(value != null ? value.Item1 : null, value != null ? value.Item2 : null, true);
                 // License and user IDs are copied only when the check returns OK. Otherwise the
                 // server client keeps its defaults until a crash report refreshes them.
-                if (checkResult.ReturnCode == IFWCheckReturnCodes.OK)
+                if (checkResult.ReturnCode == LicenseCheckCodes.OK)
                 {
                     refIFSService.LicenseId = IFWLicenseService.Instance.LicenseId;
                     refIFSService.UserId = IFWLicenseService.Instance.UserId;

@@ -26,7 +26,7 @@ namespace SellaNex.Converters
                 if ( parameter is string )
                 {
                     var refRequestedLum = 0d;
-                    if ( ( parameter as string ).TryConvertToDouble( out refRequestedLum, CultureInfo.InvariantCulture, NumberStyles.Any ) )
+                    if ( IFWMathHelper.TryConvertToDouble( parameter as string, out refRequestedLum, CultureInfo.InvariantCulture, NumberStyles.Any ) )
                     {
                         var refDrawingColor = System.Drawing.Color.FromArgb( refResult.A, refResult.R, refResult.G, refResult.B );
 

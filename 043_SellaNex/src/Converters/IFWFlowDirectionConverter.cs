@@ -40,8 +40,6 @@ namespace SellaNex.Converters
                     return FlowDirection.RightToLeft;
                 // The vertical directions have no WPF equivalent, so they fall back to
                 // LeftToRight.
-                case Common.IFWFlowDirection.TopToBottom:
-                case Common.IFWFlowDirection.BottomToTop:
                 case Common.IFWFlowDirection.LeftToRight:
                 default:
                     return FlowDirection.LeftToRight;

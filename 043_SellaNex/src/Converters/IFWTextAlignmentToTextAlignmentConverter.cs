@@ -34,7 +34,7 @@ namespace SellaNex.Converters
                     return TextAlignment.Center;
                 case SellaNex.Common.IFWTextAlignment.Right:
                     return TextAlignment.Right;
-                case SellaNex.Common.IFWTextAlignment.Justified:
+                case SellaNex.Common.IFWTextAlignment.Justify:
                     return TextAlignment.Justify;
                 default:
                     // Any undefined value maps to Left.
@@ -66,7 +66,7 @@ namespace SellaNex.Converters
                     return IFWTextAlignment.Right;
 
                 case System.Windows.TextAlignment.Justify:
-                    return IFWTextAlignment.Justified;
+                    return IFWTextAlignment.Justify;
 
                 // Any other WPF alignment comes back as Left, so a round trip through this
                 // converter is lossy for those values.

@@ -11,7 +11,6 @@ using System.Xml.Linq;
 using SellaNex.Helpers;
 using System.IO;
 using Newtonsoft.Json.Linq;
-using SellaNex.Base.Security;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Cryptography
@@ -93,7 +92,7 @@ namespace SellaNex.Cryptography
                         }
                         catch (Exception ex)
                         {
-                            IFWLoggerHelper.WriteErrorEntry(null, "Unable to compute hash", ex, Logger.IFWLogPriority.Medium);
+                            IFWLoggerHelper.WriteErrorEntry(null, "Unable to compute hash", ex, ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
                             hashValue = false;
                         }
 
@@ -205,7 +204,7 @@ namespace SellaNex.Cryptography
                 }
                 catch (Exception ex)
                 {
-                    IFWLoggerHelper.WriteErrorEntry(null, "Unable to read Play Only file: " + path + ". " + ex, Logger.IFWLogPriority.Medium);
+                    IFWLoggerHelper.WriteErrorEntry(null, "Unable to read Play Only file: " + path + ". " + ex, ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
                 }
 
                 if (!String.IsNullOrEmpty(ifxOutput))

@@ -7,7 +7,6 @@ using System.Windows.Media;
 using SellaNex.Common;
 using SellaNex.IO;
 using SellaNex.Maths;
-using SellaNex.ServicesLocator.ConfigurationEntities;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 
 namespace SellaNex.Helpers

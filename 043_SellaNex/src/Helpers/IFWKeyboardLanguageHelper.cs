@@ -46,7 +46,7 @@ namespace SellaNex.Helpers
                 IFWKeyboardLanguage refKeyboardLanguage = refAvailableKeyboardLanguages[i];
                 // System and None resolve to other layouts, so indexing them would add duplicate
                 // English entries.
-                if (refKeyboardLanguage == IFWKeyboardLanguage.System || refKeyboardLanguage == IFWKeyboardLanguage.None)
+                if (refKeyboardLanguage == IFWKeyboardLanguage.Local || refKeyboardLanguage == IFWKeyboardLanguage.Undefined)
                     continue;
 
                 JObject refKeyboardJsonLayout = GetJsonObjectFromKeyboardLanguage(refKeyboardLanguage);
@@ -158,7 +158,7 @@ namespace SellaNex.Helpers
         {
             try
             {
-                if (refKeyboardLanguage == IFWKeyboardLanguage.System)
+                if (refKeyboardLanguage == IFWKeyboardLanguage.Local)
                 {
                     // Fills the language index on first use of System.
                     SaveKeyboardLayoutsByLanguage();
@@ -177,12 +177,12 @@ namespace SellaNex.Helpers
                         return refKeyboardLayoutByBCP47Language;
 
                     //If there's no matching, return the english keyboard
-                    return GetJsonObjectFromKeyboardLanguage(IFWKeyboardLanguage.English1US);
+                    return GetJsonObjectFromKeyboardLanguage(IFWKeyboardLanguage.USInternational);
                 }
-                else if (refKeyboardLanguage == IFWKeyboardLanguage.None)
+                else if (refKeyboardLanguage == IFWKeyboardLanguage.Undefined)
                 {
                     //If the keyboard language is not set yet, return the english keyboard
-                    return GetJsonObjectFromKeyboardLanguage(IFWKeyboardLanguage.English1US);
+                    return GetJsonObjectFromKeyboardLanguage(IFWKeyboardLanguage.USInternational);
                 }
 
                 // The enum Description is both the resource file name and the key inside the

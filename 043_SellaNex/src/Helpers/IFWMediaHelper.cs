@@ -18,10 +18,8 @@ using System.Windows.Xps.Packaging;
 using SellaNex.Base.Deferring;
 using SellaNex.Helpers.MediaInfos;
 using SellaNex.Helpers.Video;
-using SellaNex.TelveFen.XMLSerializerForContent.Types;
 using SellaNex.IO;
 using SellaNex.Maths;
-using SellaNex.Platform.Processes;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 
@@ -157,7 +155,7 @@ namespace SellaNex.Helpers
             {
                 // Any failure, including a document with no pages, ends up here and gives null.
                 // Failed results are not cached, so they are retried on every call.
-                IFWLoggerHelper.WriteErrorEntry(null, "Error getting pdf file infos for '" + documentUri + "'.", ex, IFWLogPriority.NORMAL);
+                IFWLoggerHelper.WriteErrorEntry(null, "Error getting pdf file infos for '" + documentUri + "'.", ex, IFWLogPriority.Medium);
             }
             return null;
         }
@@ -959,7 +957,7 @@ namespace SellaNex.Helpers
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteErrorEntry(null, "Error getting pdf file infos for '" + documentUri + "'.", ex, IFWLogPriority.NORMAL);
+                IFWLoggerHelper.WriteErrorEntry(null, "Error getting pdf file infos for '" + documentUri + "'.", ex, IFWLogPriority.Medium);
             }
             return null;
         }

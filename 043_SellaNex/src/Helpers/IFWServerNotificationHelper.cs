@@ -20,7 +20,7 @@ namespace SellaNex.Helpers
                 {
                     var ifsClientService = refServicesLocator.Resolve<IIFSClientService>();
 
-                    IFWLoggerHelper.WriteGeneralEntry(refServicesLocator, "Set state to EXCEPTION", ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                    IFWLoggerHelper.WriteGeneralEntry(refServicesLocator, "Set state to EXCEPTION", ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
 
                     ifsClientService.LicenseId = IFWLicenseService.Instance.LicenseId;
                     ifsClientService.UserId = IFWLicenseService.Instance.UserId;

@@ -1,4 +1,3 @@
-using SellaNex.UserInterface.Controls;
 using System;
 using System.Threading;
 using System.Windows.Threading;

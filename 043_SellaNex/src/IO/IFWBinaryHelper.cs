@@ -11,7 +11,7 @@ namespace SellaNex.IO
     /// Binary serialization helpers. Reads are limited by a binder to the target type's namespace
     /// and simple core types.
     /// </summary>
-    internal class IFWBinaryHelper
+    internal static class IFWBinaryHelper
     {
         /// <summary>
         /// An overridden SerializationBinder for deserializing objects from
@@ -106,7 +106,7 @@ namespace SellaNex.IO
         /// Never throws. Any failure, including a type the binder rejects, is logged and default(T)
         /// is returned.
         /// </summary>
-        public static T ReadFromBytes<T>(byte[] data)
+        public static T ReadFromBytes<T>(this byte[] data)
         {
             T data1 = default(T);
             try
@@ -116,7 +116,7 @@ namespace SellaNex.IO
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteDebugEntry(null, "[BinaryHelper] Error while reading bytes: " + ex, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriorityHelper.Debug);
+                IFWLoggerHelper.WriteDebugEntry(null, "[BinaryHelper] Error while reading bytes: " + ex, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Low);
             }
             return data1;
         }
@@ -125,7 +125,7 @@ namespace SellaNex.IO
         /// Not wrapped in try. Serialization errors, for example from a type not marked
         /// serializable, reach the caller.
         /// </summary>
-        public static byte[] GetBytes<T>(T binary)
+        public static byte[] GetBytes<T>(this T binary)
         {
             byte[] array;
 

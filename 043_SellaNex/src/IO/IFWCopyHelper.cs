@@ -1,6 +1,4 @@
-using SellaNex.Base.Collections;
 using SellaNex.Base.Deferring;
-using SellaNex.Collections.StringWrapper;
 using SellaNex.Diagnostics;
 using SellaNex.Helpers;
 using SellaNex.ServicesLocator.Interfaces;

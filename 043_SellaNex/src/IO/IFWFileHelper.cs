@@ -1,5 +1,4 @@
 using SellaNex.Common;
-using SellaNex.Common.Helpers;
 using SellaNex.Helpers;
 using SellaNex.Maths;
 using SellaNex.ServicesLocator.Interfaces;
@@ -827,7 +826,7 @@ namespace SellaNex.IO
         /// </summary>
         /// <param name="strFileName"></param>
         /// <returns></returns>
-        public static FileInfo TryCreateFileInfo(string strFileName, IIFWServicesLocator refServicesLocator)
+        public static FileInfo TryCreateFileInfo(string strFileName, IIFWServicesLocator refServicesLocator = null)
         {
             try
             {

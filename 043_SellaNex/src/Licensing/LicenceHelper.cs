@@ -57,7 +57,7 @@ namespace SellaNex.Licensing
             }
             else
             {
-                IFWLoggerHelper.WriteErrorEntry(null, "License file access timeout!", IFWLogPriority.Highest);
+                IFWLoggerHelper.WriteErrorEntry(null, "License file access timeout!", IFWLogPriority.High);
                 return null;
             }
         }
@@ -86,7 +86,7 @@ namespace SellaNex.Licensing
                     }
                     catch (Exception e1)
                     {
-                        IFWLoggerHelper.WriteErrorEntry(null, "Unable to set access rights on file '" + outputPath + "'.", e1, IFWLogPriority.Highest);
+                        IFWLoggerHelper.WriteErrorEntry(null, "Unable to set access rights on file '" + outputPath + "'.", e1, IFWLogPriority.High);
                     }
                 }
                 finally
@@ -96,7 +96,7 @@ namespace SellaNex.Licensing
             }
             else
             {
-                IFWLoggerHelper.WriteErrorEntry(null, "License file access timeout!", IFWLogPriority.Highest);
+                IFWLoggerHelper.WriteErrorEntry(null, "License file access timeout!", IFWLogPriority.High);
             }
         }
 
@@ -225,7 +225,7 @@ namespace SellaNex.Licensing
             }
             else
             {
-                IFWLoggerHelper.WriteErrorEntry(null, "License file access timeout!", IFWLogPriority.Highest);
+                IFWLoggerHelper.WriteErrorEntry(null, "License file access timeout!", IFWLogPriority.High);
                 return null;
             }
         }
@@ -254,7 +254,7 @@ namespace SellaNex.Licensing
                     }
                     catch (Exception e1)
                     {
-                        IFWLoggerHelper.WriteErrorEntry(null, "Unable to set access rights on file '" + outputPath + "'.", e1, IFWLogPriority.Highest);
+                        IFWLoggerHelper.WriteErrorEntry(null, "Unable to set access rights on file '" + outputPath + "'.", e1, IFWLogPriority.High);
                     }
                 }
                 finally
@@ -264,7 +264,7 @@ namespace SellaNex.Licensing
             }
             else
             {
-                IFWLoggerHelper.WriteErrorEntry(null, "License file access timeout!", IFWLogPriority.Highest);
+                IFWLoggerHelper.WriteErrorEntry(null, "License file access timeout!", IFWLogPriority.High);
             }
         }
 
@@ -342,7 +342,7 @@ namespace SellaNex.Licensing
             }
             else
             {
-                IFWLoggerHelper.WriteErrorEntry(null, "License file access timeout!", IFWLogPriority.Highest);
+                IFWLoggerHelper.WriteErrorEntry(null, "License file access timeout!", IFWLogPriority.High);
                 return null;
             }
         }

@@ -243,7 +243,7 @@ namespace SellaNex.Network
             }
 
             DownloadRemaining = m_refDownloadQueue.Count;
-            IFWLoggerHelper.WriteDebugEntry(null, "DownloadRemaining = " + DownloadRemaining, IFWLogPriority.Default);
+            IFWLoggerHelper.WriteDebugEntry(null, "DownloadRemaining = " + DownloadRemaining, IFWLogPriority.Medium);
         }
 
         /// <summary>

@@ -59,21 +59,21 @@ namespace SellaNex.Services
         {
             // Values not matched below fall back to Normal.
             DispatcherPriority dispatcherPriority = System.Windows.Threading.DispatcherPriority.Normal;
-            if (ePriority == IFWInvokationPriorities.High)
+            if (ePriority == IFWInvokationPriorities.eHigh)
             {
                 // Send is the highest priority, but BeginInvoke still queues the call rather than
                 // running it inline.
                 dispatcherPriority = System.Windows.Threading.DispatcherPriority.Send;
             }
-            else if (ePriority == IFWInvokationPriorities.Normal)
+            else if (ePriority == IFWInvokationPriorities.eNormal)
             {
                 dispatcherPriority = System.Windows.Threading.DispatcherPriority.Normal;
             }
-            else if (ePriority == IFWInvokationPriorities.Low)
+            else if (ePriority == IFWInvokationPriorities.eLow)
             {
                 dispatcherPriority = System.Windows.Threading.DispatcherPriority.Input;
             }
-            else if (ePriority == IFWInvokationPriorities.VeryLow)
+            else if (ePriority == IFWInvokationPriorities.eVeryLow)
             {
                 dispatcherPriority = System.Windows.Threading.DispatcherPriority.Background;
             }

@@ -27,14 +27,14 @@ namespace SellaNex.SystemCore
             // is still too short.
             bool bOneGoodDirectionAchieved = false;
             
-            if (refOrienationToTest != IFWOrientation.NONE)
+            if (refOrienationToTest != IFWOrientation.None)
             {
                 // For each flag of the given enum
                 foreach (IFWOrientation orientFlag in Enum.GetValues(typeof(IFWOrientation)))
                 {
                     // Each single flag set in the combined value is tested separately; NONE is
                     // skipped, so NONE alone yields null.
-                    if (orientFlag != IFWOrientation.NONE && (refOrienationToTest & orientFlag) == orientFlag)
+                    if (orientFlag != IFWOrientation.None && (refOrienationToTest & orientFlag) == orientFlag)
                     {
                         // Clone points
                         Point ptOrigin = new Point(ptOriginPoint.X, ptOriginPoint.Y);
@@ -50,9 +50,9 @@ namespace SellaNex.SystemCore
                         // Projections on the wanted axis
                         switch (orientFlag)
                         {
-                            case IFWOrientation.LEFT:
-                            case IFWOrientation.RIGHT:
-                            case IFWOrientation.HORIZONTAL:
+                            case IFWOrientation.Left:
+                            case IFWOrientation.Right:
+                            case IFWOrientation.Horizontal:
                                 // X axis
                                 ptOrigin.Y = 0;
                                 ptMove.Y = 0;
@@ -60,15 +60,15 @@ namespace SellaNex.SystemCore
                                 ptMoveHoriz.X = 0;
                             
                                 // Check direction
-                                if ((orientFlag == IFWOrientation.LEFT && ptMove.X > ptOrigin.X + dWrongDirectionThreshold) ||
-                                    (orientFlag == IFWOrientation.RIGHT && ptMove.X < ptOrigin.X - dWrongDirectionThreshold))
+                                if ((orientFlag == IFWOrientation.Left && ptMove.X > ptOrigin.X + dWrongDirectionThreshold) ||
+                                    (orientFlag == IFWOrientation.Right && ptMove.X < ptOrigin.X - dWrongDirectionThreshold))
                                 {
                                     bRightMvt = true;
                                 }
                                 break;
-                            case IFWOrientation.TOP:
-                            case IFWOrientation.BOTTOM:
-                            case IFWOrientation.VERTICAL:
+                            case IFWOrientation.Top:
+                            case IFWOrientation.Bottom:
+                            case IFWOrientation.Vertical:
                                 // Y axis
                                 ptOrigin.X = 0;
                                 ptMove.X = 0;
@@ -76,8 +76,8 @@ namespace SellaNex.SystemCore
                                 ptMoveHoriz.Y = 0;
                             
                                 // Check direction
-                                if ((orientFlag == IFWOrientation.TOP && ptMove.Y > ptOrigin.Y + dWrongDirectionThreshold) ||
-                                    (orientFlag == IFWOrientation.BOTTOM && ptMove.Y < ptOrigin.Y - dWrongDirectionThreshold))
+                                if ((orientFlag == IFWOrientation.Top && ptMove.Y > ptOrigin.Y + dWrongDirectionThreshold) ||
+                                    (orientFlag == IFWOrientation.Bottom && ptMove.Y < ptOrigin.Y - dWrongDirectionThreshold))
                                 {
                                     bRightMvt = true;
                                 }
@@ -91,28 +91,28 @@ namespace SellaNex.SystemCore
 
                         switch (orientFlag)
                         {
-                            case IFWOrientation.LEFT_TOP:
-                            case IFWOrientation.RIGHT_TOP:
-                            case IFWOrientation.LEFT_BOTTOM:
-                            case IFWOrientation.RIGHT_BOTTOM:
+                            case IFWOrientation.TopLeft:
+                            case IFWOrientation.TopRight:
+                            case IFWOrientation.BottomLeft:
+                            case IFWOrientation.BottomRight:
                                 // Angle criteria
                                 Vector vMove = (ptMove - ptOrigin);
                                 double fAngleRad = 0;
 
                                 // Compute angle
-                                if (orientFlag == IFWOrientation.LEFT_TOP)
+                                if (orientFlag == IFWOrientation.TopLeft)
                                 {
                                     fAngleRad = Vector.AngleBetween(new Vector(-1, -1), vMove) * (Math.PI / 180); // Degrees to radians
                                 }
-                                else if (orientFlag == IFWOrientation.RIGHT_TOP)
+                                else if (orientFlag == IFWOrientation.TopRight)
                                 {
                                     fAngleRad = Vector.AngleBetween(new Vector(1, -1), vMove) * (Math.PI / 180); // Degrees to radians
                                 }
-                                else if (orientFlag == IFWOrientation.LEFT_BOTTOM)
+                                else if (orientFlag == IFWOrientation.BottomLeft)
                                 {
                                     fAngleRad = Vector.AngleBetween(new Vector(-1, 1), vMove) * (Math.PI / 180); // Degrees to radians
                                 }
-                                else if (orientFlag == IFWOrientation.RIGHT_BOTTOM)
+                                else if (orientFlag == IFWOrientation.BottomRight)
                                 {
                                     fAngleRad = Vector.AngleBetween(new Vector(1, 1), vMove) * (Math.PI / 180); // Degrees to radians
                                 }
@@ -139,7 +139,7 @@ namespace SellaNex.SystemCore
 
                         // Perpendicular drift beyond the threshold rejects every flag except
                         // PRESS; for axis flags this is the absolute offset on the other axis.
-                        if (orientFlag != IFWOrientation.PRESS && fLengthOrthoDirection > dWrongDirectionThreshold)
+                        if (orientFlag != IFWOrientation.All && fLengthOrthoDirection > dWrongDirectionThreshold)
                         {
                             bRightMvt = true;
                         }

@@ -5,7 +5,7 @@ using System.Windows.Input;
 
 namespace Microsoft.Surface.Presentation.Input
 {
-    public static class InputDeviceExtensions
+    public static partial class InputDeviceExtensions
     {
         /// <summary>
         /// Position of the device relative to relativeTo (to the root of its window when null).

@@ -8,7 +8,7 @@ using System.Windows.Shapes;
 
 namespace Microsoft.Surface.Presentation.Input
 {
-    public static class TouchExtensions
+    public static partial class TouchExtensions
     {
         /// <summary>
         /// Orientation of the contact in degrees, relative to relativeTo.

@@ -85,6 +85,7 @@ namespace Program.Tests
         }
     }
 
+    [Collection("S3")]
     public class UtilityTransfertTests : IClassFixture<MotoS3Fixture>
     {
         const string Bucket = MotoS3Fixture.Bucket;

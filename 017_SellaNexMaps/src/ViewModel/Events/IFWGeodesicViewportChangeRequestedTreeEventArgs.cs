@@ -13,7 +13,7 @@ namespace SellaNex.Maps.ViewModel.Events
 		/// <summary>
 		/// Shared event key; handlers match on this instance, so it must not be reassigned.
 		/// </summary>
-		public static IFWTreeEvent VIEWPORT_CHANGE_REQUESTED = new IFWTreeEvent("ViewportChangeRequested", IFWRoutingMode.DirectMode);
+		public static IFWTreeEvent VIEWPORT_CHANGE_REQUESTED = new IFWTreeEvent("ViewportChangeRequested", IFWRoutingMode.Direct);
 		/// <summary>
 		/// Hidden from the composer's property browser, unlike the same properties on the
 		/// completed-change event.

@@ -9,7 +9,7 @@ namespace SellaNex.Maps.ViewModel.Events
 	/// </summary>
 	public class IFWGeodesicViewportChangedTreeEventArgs : IFWTreeEventArgs
 	{
-		public static IFWTreeEvent VIEWPORT_CHANGED = new IFWTreeEvent("ViewportChanged", IFWRoutingMode.DirectMode);
+		public static IFWTreeEvent VIEWPORT_CHANGED = new IFWTreeEvent("ViewportChanged", IFWRoutingMode.Direct);
 
 		/// <summary>
 		/// Browsable in the composer, so these values can be bound to once the change is done.

@@ -8,8 +8,8 @@ namespace SellaNex.Maps.ViewModel.Events
 	/// </summary>
 	public static class IFWMapEvents
 	{
-		public static IFWTreeEvent DisplayLabelsRequestedCascadingEventTreeEvent = new IFWTreeEvent("DisplayLabelsRequestedCascadingEvent", IFWRoutingMode.CascadingMode);
-		public static IFWTreeEvent ZoomLevelChangedCascadingEventTreeEvent = new IFWTreeEvent("ZoomLevelChangedCascadingEvent", IFWRoutingMode.CascadingMode);
-		public static IFWTreeEvent HideLabelsRequestedCascadingEventTreeEvent = new IFWTreeEvent("HideLabelsRequestedCascadingEvent", IFWRoutingMode.CascadingMode);
+		public static IFWTreeEvent DisplayLabelsRequestedCascadingEventTreeEvent = new IFWTreeEvent("DisplayLabelsRequestedCascadingEvent", IFWRoutingMode.Cascading);
+		public static IFWTreeEvent ZoomLevelChangedCascadingEventTreeEvent = new IFWTreeEvent("ZoomLevelChangedCascadingEvent", IFWRoutingMode.Cascading);
+		public static IFWTreeEvent HideLabelsRequestedCascadingEventTreeEvent = new IFWTreeEvent("HideLabelsRequestedCascadingEvent", IFWRoutingMode.Cascading);
 	}
 }

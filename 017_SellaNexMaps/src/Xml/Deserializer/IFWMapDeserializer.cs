@@ -7,11 +7,9 @@ using System.IO;
 using System.Reflection;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Maps.Model;
-using SellaNex.Maps.Model.Layers;
 using SellaNex.Maps.Model.Position;
 using SellaNex.Helpers;
 using System.Xml;
-using SellaNex.Exceptions.Exceptions;
 using System.Globalization;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 
@@ -151,7 +149,7 @@ namespace SellaNex.Maps.Xml.Deserializer
                         }
                         else
                         {
-                            IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Cannot deserialize Property node : " + eltPropertyElement, IFWLogPriority.Middle);
+                            IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Cannot deserialize Property node : " + eltPropertyElement, IFWLogPriority.Medium);
                         }
                     }
                 }
@@ -172,7 +170,7 @@ namespace SellaNex.Maps.Xml.Deserializer
                             }
                             else
                             {
-                                IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Cannot deserialize Layer node : " + eltLayerElement, IFWLogPriority.Middle);
+                                IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Cannot deserialize Layer node : " + eltLayerElement, IFWLogPriority.Medium);
                             }
                         }
                     }
@@ -182,7 +180,7 @@ namespace SellaNex.Maps.Xml.Deserializer
             }
             else
             {
-                IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Invalid map element : " + eltMapElement.Name, IFWLogPriority.Middle);
+                IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Invalid map element : " + eltMapElement.Name, IFWLogPriority.Medium);
             }
 
             return null;
@@ -208,7 +206,7 @@ namespace SellaNex.Maps.Xml.Deserializer
 
                     catch (Exception)
                     {
-                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing Name " + nameAttribute.Value, IFWLogPriority.Middle);
+                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing Name " + nameAttribute.Value, IFWLogPriority.Medium);
                     }
                 }
 
@@ -243,7 +241,7 @@ namespace SellaNex.Maps.Xml.Deserializer
                     }
                     else
                     {
-                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Invalid Layer Item : " + eltLayerItemXmlElement.Name, IFWLogPriority.Middle);
+                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Invalid Layer Item : " + eltLayerItemXmlElement.Name, IFWLogPriority.Medium);
                     }
 
                     if (refLayerItemModel != null)
@@ -255,7 +253,7 @@ namespace SellaNex.Maps.Xml.Deserializer
                 return refLayerModel;
             }
 
-            IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Invalid Layer element : " + eltLayerElement.Name, IFWLogPriority.Middle);
+            IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Invalid Layer element : " + eltLayerElement.Name, IFWLogPriority.Medium);
             return null;
         }
 
@@ -294,7 +292,7 @@ namespace SellaNex.Maps.Xml.Deserializer
                 return refPushpinModel;
             }
 
-            IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Invalid Pushpin element : " + eltPushpinElement.Name, IFWLogPriority.Middle);
+            IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Invalid Pushpin element : " + eltPushpinElement.Name, IFWLogPriority.Medium);
             return null;
         }
 
@@ -385,7 +383,7 @@ namespace SellaNex.Maps.Xml.Deserializer
 
                     catch (Exception)
                     {
-                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing Latitude " + latitudeAttribute.Value, IFWLogPriority.Middle);
+                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing Latitude " + latitudeAttribute.Value, IFWLogPriority.Medium);
                     }
                 }
 
@@ -399,7 +397,7 @@ namespace SellaNex.Maps.Xml.Deserializer
 
                     catch (Exception)
                     {
-                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing Longitude " + longitudeAttribute.Value, IFWLogPriority.Middle);
+                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing Longitude " + longitudeAttribute.Value, IFWLogPriority.Medium);
                     }
                 }
 
@@ -413,7 +411,7 @@ namespace SellaNex.Maps.Xml.Deserializer
 
                     catch (Exception)
                     {
-                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing Altitude " + altitudeAttribute.Value, IFWLogPriority.Middle);
+                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing Altitude " + altitudeAttribute.Value, IFWLogPriority.Medium);
                     }
                 }
 
@@ -443,7 +441,7 @@ namespace SellaNex.Maps.Xml.Deserializer
 
                     catch (Exception)
                     {
-                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing X coordinate " + xAttribute.Value, IFWLogPriority.Middle);
+                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing X coordinate " + xAttribute.Value, IFWLogPriority.Medium);
                     }
                 }
 
@@ -458,7 +456,7 @@ namespace SellaNex.Maps.Xml.Deserializer
 
                     catch (Exception)
                     {
-                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing Y coordinate " + yAttribute.Value, IFWLogPriority.Middle);
+                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing Y coordinate " + yAttribute.Value, IFWLogPriority.Medium);
                     }
                 }
 
@@ -489,7 +487,7 @@ namespace SellaNex.Maps.Xml.Deserializer
 
                     catch (Exception)
                     {
-                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing Latitude attribute" + latitudeAttribute.Value, IFWLogPriority.Middle);
+                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing Latitude attribute" + latitudeAttribute.Value, IFWLogPriority.Medium);
                     }
                 }
 
@@ -503,7 +501,7 @@ namespace SellaNex.Maps.Xml.Deserializer
 
                     catch (Exception)
                     {
-                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing Longitude attribute" + longitudeAttribute.Value, IFWLogPriority.Middle);
+                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing Longitude attribute" + longitudeAttribute.Value, IFWLogPriority.Medium);
                     }
                 }
 
@@ -517,7 +515,7 @@ namespace SellaNex.Maps.Xml.Deserializer
 
                     catch (Exception)
                     {
-                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing Altitude attribute" + altitudeAttribute.Value, IFWLogPriority.Middle);
+                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing Altitude attribute" + altitudeAttribute.Value, IFWLogPriority.Medium);
                     }
                 }
                 return refGeodesicPositionModel;
@@ -546,7 +544,7 @@ namespace SellaNex.Maps.Xml.Deserializer
 
                     catch (Exception)
                     {
-                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing XAttribute coordinate " + xAttribute.Value, IFWLogPriority.Middle);
+                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing XAttribute coordinate " + xAttribute.Value, IFWLogPriority.Medium);
                     }
                 }
 
@@ -560,7 +558,7 @@ namespace SellaNex.Maps.Xml.Deserializer
 
                     catch (Exception)
                     {
-                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing YAttribute coordinate " + yAttribute.Value, IFWLogPriority.Middle);
+                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, "Error while unserializing YAttribute coordinate " + yAttribute.Value, IFWLogPriority.Medium);
                     }
                 }
                 return refCartesianPositionModel;

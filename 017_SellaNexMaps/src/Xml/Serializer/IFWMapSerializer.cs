@@ -4,7 +4,6 @@ using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Maps.Model;
 using SellaNex.Helpers;
 using System.Xml;
-using SellaNex.Exceptions.Exceptions;
 using SellaNex.Maps.Model.Position;
 using System.Globalization;
 

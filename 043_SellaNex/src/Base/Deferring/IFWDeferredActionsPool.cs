@@ -8,7 +8,6 @@ using System.Windows.Threading;
 using SellaNex.Collections;
 using SellaNex.Helpers;
 using SellaNex.ServicesLocator.Interfaces.Logger;
-using SellaNex.ServicesLocator.Services.Logger;
 
 namespace SellaNex.Base.Deferring
 {

@@ -77,7 +77,7 @@ namespace SellaNex.Base.Deferring
             _backgroundTasksInfos.TryRemove( taskId, out refTaskInfo );
         }
 
-        public static IFWBackgroundTaskCancellationToken<T> StartNewBackgroundTask<T>( string taskId, IFWBackgroundTaskAction<T> action, Action<IFWBackgroundTaskResult<T>> resultHandler, Action<long> progressHandler )
+        public static IFWBackgroundTaskCancellationToken<T> StartNewBackgroundTask<T>( string taskId, IFWBackgroundTaskAction<T> action, Action<IFWBackgroundTaskResult<T>> resultHandler = null, Action<long> progressHandler = null )
         {
             // An existing entry for the id is reused and the action passed in is ignored. If the
             // id was registered with a different T, the cast gives null.
@@ -91,7 +91,7 @@ namespace SellaNex.Base.Deferring
             return refToken;
         }
 
-        public static IFWBackgroundTaskCancellationToken<T> StartNewTask<T>( string taskId, IFWBackgroundTaskAction<T> action, Action<IFWBackgroundTaskResult<T>> resultHandler, Action<long> progressHandler )
+        public static IFWBackgroundTaskCancellationToken<T> StartNewTask<T>( string taskId, IFWBackgroundTaskAction<T> action, Action<IFWBackgroundTaskResult<T>> resultHandler = null, Action<long> progressHandler = null )
         {
             var refBackgroundTaskInfo = _backgroundTasksInfos.GetOrAdd( taskId, id => new IFWBackgroundTaskInfo<T>( id, action ) ) as IFWBackgroundTaskInfo<T>;
 

@@ -133,7 +133,7 @@ namespace SellaNex.Helpers.Video
             switch (result.Status)
             {
                 case IFWProcessStatus.Failed:
-                    IFWLoggerHelper.WriteErrorEntry(null, "Cannot start ffmpeg process", IFWLogPriorityHelper.Error);
+                    IFWLoggerHelper.WriteErrorEntry(null, "Cannot start ffmpeg process", IFWLogPriority.High);
                     currentResult = new IFWAsyncVideoBitmapRenderResult(m_refRenderArgs.VideoSource, null, false,
                         new Exception("Cannot start ffmpeg process."));
                     break;
@@ -225,7 +225,7 @@ namespace SellaNex.Helpers.Video
                 string strCurrentDir = new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName + "\\";
                 string binPath = strCurrentDir + binaryToUse;
 
-                IFWLoggerHelper.WriteDebugEntry(null, "Search '" + binaryToUse + "' in entry path: " + binPath, IFWLogPriorityHelper.Debug);
+                IFWLoggerHelper.WriteDebugEntry(null, "Search '" + binaryToUse + "' in entry path: " + binPath, IFWLogPriority.Low);
                 if (File.Exists(binPath))
                     s_strFFmpegBinaryPath = binPath;
             }
@@ -233,7 +233,7 @@ namespace SellaNex.Helpers.Video
             if (string.IsNullOrEmpty(s_strFFmpegBinaryPath))
             {
                 string message = "IFWFFmpegBitmapVideoRender.Render: can't find '" + binaryToUse + "' to render video.";
-                IFWLoggerHelper.WriteErrorEntry(null, message, IFWLogPriorityHelper.Debug);
+                IFWLoggerHelper.WriteErrorEntry(null, message, IFWLogPriority.Low);
                 s_bFFmpegNotFound = true;
             }
 

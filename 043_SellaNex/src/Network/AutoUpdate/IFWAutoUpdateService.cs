@@ -14,9 +14,7 @@ using CyleRex;
 using SellaNex.Common;
 using SellaNex.Helpers;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Network.Plugins;
 using SellaNex.Network.Services;
-using SellaNex.Network.Services.Client;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.SystemCore;
@@ -522,7 +520,7 @@ namespace SellaNex.Network.AutoUpdate
             }
             else
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No new version available for download", IFWLogPriority.Normal);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No new version available for download", IFWLogPriority.Medium);
             }
         }
 
@@ -600,7 +598,7 @@ namespace SellaNex.Network.AutoUpdate
                     catch (Exception e)
                     {
                         Status = IFWAutoUpdateStatus.NewVersion;
-                        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to install the new update, Error:" + e.Message, IFWLogPriority.Normal);
+                        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to install the new update, Error:" + e.Message, IFWLogPriority.Medium);
                         return false;
                     }
                 }
@@ -613,7 +611,7 @@ namespace SellaNex.Network.AutoUpdate
             }
             else
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No new version available for install", IFWLogPriority.Normal);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No new version available for install", IFWLogPriority.Medium);
                 return false;
             }
 

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SellaNex.UPnP.Services;
-using SellaNex.UPnP.AV;
-using SellaNex.UPnP;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Net.Security;
@@ -13,13 +10,11 @@ using System.Management;
 using System.Runtime.InteropServices;
 using System.Runtime;
 using System.Windows.Threading;
-using ScheduleTimer;
 using System.ServiceModel;
 
 using System.ServiceModel.Channels;
 using SellaNex.ServicesLocator;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Network.AutoUpdate.Fault;
 
 namespace SellaNex.Network.IFS
 {

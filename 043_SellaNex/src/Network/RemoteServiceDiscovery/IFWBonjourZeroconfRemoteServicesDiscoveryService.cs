@@ -4,7 +4,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using SellaNex.Helpers;
-using SellaNex.MVVM.BaseModel;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;

@@ -7,8 +7,6 @@ using SellaNex.Events;
 using SellaNex.Helpers;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
-using SellaNex.Controls;
-using SellaNex.ScheduleTimer;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Network.AutoUpdate;
 

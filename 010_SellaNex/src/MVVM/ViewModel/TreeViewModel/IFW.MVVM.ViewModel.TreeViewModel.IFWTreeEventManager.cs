@@ -5,8 +5,8 @@ namespace SellaNex.MVVM.ViewModel.TreeViewModel
     internal static class IFWTreeEventManager
     {
         /// <summary>
-        /// Events whose routing mode is neither Bubbling nor Cascading are dropped without any
-        /// handler running.
+        /// Bubbling events climb the parents, cascading events walk the subtree, direct events reach
+        /// the source's own handlers only.
         /// </summary>
         internal static void TriggerTreeEvent(IFWTreeEventArgs refEventArgs)
         {
@@ -17,6 +17,10 @@ namespace SellaNex.MVVM.ViewModel.TreeViewModel
                     break;
                 case IFWRoutingMode.Cascading:
                     TriggerCascadingTreeEvent(refEventArgs, refEventArgs.OriginalSource);
+                    break;
+                case IFWRoutingMode.Direct:
+                    refEventArgs.IsPropagating = false;
+                    TriggerBubblingTreeEvent(refEventArgs, refEventArgs.OriginalSource);
                     break;
                 default:
                     break;

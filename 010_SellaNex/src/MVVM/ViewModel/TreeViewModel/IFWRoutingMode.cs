@@ -15,6 +15,11 @@ namespace SellaNex.MVVM.ViewModel.TreeViewModel
         /// Event will be broadcasted in all the tree.         Event will not bubble anymore.
         /// Be carefull when using cascading events since it can be slow in deep trees.
         /// </summary>
-        Cascading
+        Cascading,
+
+        /// <summary>
+        /// Event is handled by the view model that raises it only.
+        /// </summary>
+        Direct
     }
 }

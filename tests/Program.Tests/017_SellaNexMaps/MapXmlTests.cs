@@ -1,0 +1,139 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Schema;
+using SellaNex.Maps.Model;
+using SellaNex.Maps.Model.Position;
+using SellaNex.Maps.ViewModel;
+using SellaNex.Maps.Xml.Deserializer;
+using SellaNex.Maps.Xml.Serializer;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class MapXmlTests
+    {
+        const string TwoLayers =
+            "<Map GUID='map-1' Tag='city'>" +
+            " <Layers>" +
+            "  <Layer GUID='layer-geo' Tag='monuments'>" +
+            "   <Pushpin GUID='pin-1' Tag='a' Label='Tower' Description='Iron tower' ImageFile='tower.png'>" +
+            "    <Position><GeodesicPosition Latitude='48.8584' Longitude='2.2945' Altitude='35' /></Position>" +
+            "   </Pushpin>" +
+            "   <Pushpin GUID='pin-2' Tag='b' Label='Bridge' Description='' ImageFile='bridge.png'>" +
+            "    <Position><GeodesicPosition Latitude='-33.8523' Longitude='151.2108' Altitude='0' /></Position>" +
+            "   </Pushpin>" +
+            "  </Layer>" +
+            "  <Layer GUID='layer-plan' Tag='plan'>" +
+            "   <Pushpin GUID='pin-3' Tag='c' Label='Entrance' Description='Main door' ImageFile='door.png'>" +
+            "    <Position><CartesianPosition X='120.5' Y='-40.25' /></Position>" +
+            "   </Pushpin>" +
+            "  </Layer>" +
+            " </Layers>" +
+            "</Map>";
+
+        static string TempFile(string content)
+        {
+            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xml");
+            if (content != null)
+                File.WriteAllText(path, content);
+            return path;
+        }
+
+        static string Describe(IFWMapModel map)
+        {
+            return map.GUID + "|" + map.Tag + "|" + string.Join(";", map.Layers.Select(l =>
+                l.GUID + "/" + l.Tag + ":" + string.Join(",", l.Items.Cast<IFWPushpinModel>().Select(p =>
+                    p.GUID + "/" + p.Tag + "/" + p.Label + "/" + p.Description + "/" + p.ImageFile + "@" +
+                    (p.Position is IFWGeodesicPositionModel
+                        ? "geo " + ((IFWGeodesicPositionModel)p.Position).Latitude + " " + ((IFWGeodesicPositionModel)p.Position).Longitude + " " + ((IFWGeodesicPositionModel)p.Position).Altitude
+                        : "xy " + ((IFWCartesianPositionModel)p.Position).X + " " + ((IFWCartesianPositionModel)p.Position).Y)))));
+        }
+
+        [Fact]
+        public void MapLoadedFromFile_SavedAndLoadedAgain_KeepsLayersPinsAndPositions()
+        {
+            var source = TempFile(TwoLayers);
+            var saved = TempFile(null);
+            try
+            {
+                var map = new IFWMapDeserializer(null).LoadMapFromFile(source);
+                Assert.Equal("map-1|city|layer-geo/monuments:pin-1/a/Tower/Iron tower/tower.png@geo 48.8584 2.2945 35," +
+                             "pin-2/b/Bridge//bridge.png@geo -33.8523 151.2108 0;" +
+                             "layer-plan/plan:pin-3/c/Entrance/Main door/door.png@xy 120.5 -40.25", Describe(map));
+
+                Assert.True(new IFWMapSerializer(map, null).WriteToFile(saved));
+                var reloaded = new IFWMapDeserializer(null).LoadMapFromFile(saved);
+
+                Assert.Equal(Describe(map), Describe(reloaded));
+                Assert.Equal(saved, reloaded.MapDataFileName);
+                Assert.Equal(Describe(map), Describe(new IFWMapDeserializer(null).LoadMapFromString(new IFWMapSerializer(map, null).WriteToString())));
+            }
+            finally
+            {
+                File.Delete(source);
+                File.Delete(saved);
+            }
+        }
+
+        [Fact]
+        public void DataBoundPositions_AreReadAsAttributeNames()
+        {
+            var source = TempFile("<Map><Layers><Layer><Pushpin Label='Shop'><Position>" +
+                                  "<DynamicGeodesicPosition LatitudeAttribute='Lat' LongitudeAttribute='Lon' AltitudeAttribute='Alt' />" +
+                                  "</Position></Pushpin><Pushpin Label='Desk'><Position>" +
+                                  "<DynamicCartesianPosition XAttribute='PosX' YAttribute='PosY' />" +
+                                  "</Position></Pushpin></Layer></Layers></Map>");
+            try
+            {
+                var items = new IFWMapDeserializer(null).LoadMapFromFile(source).Layers.Single().Items.Cast<IFWPushpinModel>().ToList();
+
+                var geo = Assert.IsType<IFWGeodesicDynamicPositionModel>(items[0].Position);
+                Assert.Equal("Lat Lon Alt", geo.LatitudeAttribute + " " + geo.LongitudeAttribute + " " + geo.AltitudeAttribute);
+                var xy = Assert.IsType<IFWCartesianDynamicPositionModel>(items[1].Position);
+                Assert.Equal("PosX PosY", xy.XAttribute + " " + xy.YAttribute);
+            }
+            finally
+            {
+                File.Delete(source);
+            }
+        }
+
+        [Fact]
+        public void FileNotMatchingTheEmbeddedSchema_IsRejected()
+        {
+            var source = TempFile("<Map><Layers><Layer><Pushpin><Position><GeodesicPosition Latitude='north' /></Position></Pushpin></Layer></Layers></Map>");
+            try
+            {
+                Assert.Throws<XmlSchemaValidationException>(() => new IFWMapDeserializer(null).LoadMapFromFile(source));
+            }
+            finally
+            {
+                File.Delete(source);
+            }
+        }
+
+        [Fact]
+        public void MapViewModel_FollowsTheModelsLayersPinsAndPositions()
+        {
+            var map = new IFWMapDeserializer(null).LoadMapFromString(TwoLayers);
+            var vm = new IFWMapVM(map);
+
+            Assert.Equal(new[] { "layer-geo", "layer-plan" }, vm.Layers.Select(l => l.GUID));
+            var tower = Assert.IsType<IFWGeodesicPushpinVM>(vm.Layers[0].Items[0]);
+            Assert.Equal("Tower", tower.Label);
+            Assert.Equal(48.8584, tower.Position.Latitude);
+            Assert.IsType<IFWCartesianPushpinVM>(vm.Layers[1].Items.Single());
+
+            ((IFWGeodesicPositionModel)tower.Model.Position).Latitude = 10;
+            Assert.Equal(10, tower.Position.Latitude);
+
+            var added = new IFWLayerModel { GUID = "layer-new" };
+            map.Layers.Add(added);
+            Assert.Equal(new[] { "layer-geo", "layer-plan", "layer-new" }, vm.Layers.Select(l => l.GUID));
+            var addedVM = vm.Layers[2];
+            map.Layers.Remove(added);
+            Assert.Equal(new[] { "layer-geo", "layer-plan" }, vm.Layers.Select(l => l.GUID));
+            Assert.True(addedVM.HasBeenDisposed);
+        }
+    }
+}
