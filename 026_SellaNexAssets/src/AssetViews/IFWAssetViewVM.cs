@@ -11,7 +11,6 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using System;
 using System.ComponentModel;
-using System.IFWExceptions;
 
 namespace SellaNex.Assets.AssetViews
 {

@@ -272,7 +272,7 @@ namespace SellaNex.Assets.AssetViews
 
         [IFWComposer(Category = "Snapshot", DisplayedName = "Snapshot is taken", Description = "Raised when a snapshot is taken",IsBrowsable = false)]    
         [IFWViewModelInterfaceEvent(Description = "a snapshot is taken")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = SellaNex.MVVM.ViewModel.TreeViewModel.IFWRoutingMode.BottomUp)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = SellaNex.MVVM.ViewModel.TreeViewModel.IFWRoutingMode.Bubbling)]
         public override event IFWSnapshotTakenTreeEventHandler SnapshotTaken
         {
             add
@@ -304,7 +304,7 @@ namespace SellaNex.Assets.AssetViews
 
             if (refNewValue != null)
             {
-                if (refNewValue is IIFWDomainComponentsCollection == false)
+                if (refNewValue is IIFWContractsCollection == false)
                 {
                     // A collection view only works over a domain component collection, so any
                     // other contract is rejected before containers are built; the base handler has

@@ -201,7 +201,7 @@ namespace SellaNex.Assets.AssetViews
                     // silently here, with no log entry.
                     if (refCommand != null && Context != null && Context.RequestSource != null)
                         Context.RequestSource.HandleInputCommand(refCommand);
-                }, IFWInvokationPriorities.Normal);
+                }, IFWInvokationPriorities.eNormal);
             }
             else
                 IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Can't send input command because there is no IIFWInvokationService service added to ServicesLocator !", IFWLogPriority.Medium);

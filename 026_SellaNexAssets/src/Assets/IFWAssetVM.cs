@@ -2,8 +2,6 @@ using SellaNex.Assets.AssetViews;
 using SellaNex.Assets.Bindings;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Composites;
-using SellaNex.Assets.Constants;
-using SellaNex.Assets.Constants.Resolutors;
 using SellaNex.Assets.Containers;
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.DomainComponents;
@@ -80,7 +78,7 @@ namespace SellaNex.Assets.Assets
                     // and UriChanged already see the resolved DomainComponent, AssetView and
                     // RequestState.
                     HandleUriChanged(refOldValue, m_refUri);
-                    NotifyPropertyChanged(() => Uri);
+                    NotifyPropertyChanged("Uri");
                     RaiseUriChanged(refOldValue, m_refUri);
                 }
             }
@@ -127,7 +125,7 @@ namespace SellaNex.Assets.Assets
                     // Only a switch to eError triggers UpdateState here; other request states
                     // leave State as it is until another change recomputes it.
                     HandleRequestStateChanged(refOldValue, m_refRequestState);
-                    NotifyPropertyChanged(() => RequestState);
+                    NotifyPropertyChanged("RequestState");
                     RaiseRequestStateChanged(refOldValue, m_refRequestState);
                 }
             }
@@ -170,7 +168,7 @@ namespace SellaNex.Assets.Assets
                     m_refContract = value;
 
                     HandleContractChanged(refOldValue, m_refContract);
-                    NotifyPropertyChanged(() => Contract);
+                    NotifyPropertyChanged("Contract");
                     RaiseContractChanged(refOldValue, m_refContract);
                 }
             }
@@ -216,7 +214,7 @@ namespace SellaNex.Assets.Assets
                     // Order matters: the handler binds the part, takes a reference and recomputes
                     // State before listeners are told of the new value.
                     HandleDomainComponentChanged(refOldValue, m_refDomainComponent);
-                    NotifyPropertyChanged(() => DomainComponent);
+                    NotifyPropertyChanged("DomainComponent");
                     RaiseDomainComponentChanged(refOldValue, m_refDomainComponent);
                 }
             }
@@ -265,7 +263,7 @@ namespace SellaNex.Assets.Assets
                     RaiseViewChanged(refOldValue, m_refAssetView);
                     HandleAssetViewChanged(refOldValue, m_refAssetView);
                     RaiseAssetViewChanged(refOldValue, m_refAssetView);
-                    NotifyPropertyChanged(() => AssetView);
+                    NotifyPropertyChanged("AssetView");
                 }
             }
         }
@@ -307,7 +305,7 @@ namespace SellaNex.Assets.Assets
                 {
                     m_refHasDomainComponentBeenResolvedByUri = value;
 
-                    NotifyPropertyChanged(() => HasDomainComponentBeenResolvedByUri);
+                    NotifyPropertyChanged("HasDomainComponentBeenResolvedByUri");
                     RaiseHasDomainComponentBeenResolvedByUriChanged(refOldValue, m_refHasDomainComponentBeenResolvedByUri);
                 }
             }
@@ -350,7 +348,7 @@ namespace SellaNex.Assets.Assets
                 {
                     m_refHasAssetViewBeenResolvedOrGenerated = value;
 
-                    NotifyPropertyChanged(() => HasAssetViewBeenResolvedOrGenerated);
+                    NotifyPropertyChanged("HasAssetViewBeenResolvedOrGenerated");
                     RaiseHasAssetViewBeenResolvedOrGeneratedChanged(refOldValue, m_refHasAssetViewBeenResolvedOrGenerated);
                 }
             }
@@ -396,7 +394,7 @@ namespace SellaNex.Assets.Assets
                     m_refChildVisual = value;
 
                     HandleChildVisualChanged(refOldValue, m_refChildVisual);
-                    NotifyPropertyChanged(() => ChildVisual);
+                    NotifyPropertyChanged("ChildVisual");
                     RaiseChildVisualChanged(refOldValue, m_refChildVisual);
                 }
             }
@@ -872,7 +870,7 @@ namespace SellaNex.Assets.Assets
             // An uninitialised asset always asks to close its container.
             if ((State is IFWUninitializedStateVM))
             {
-                return IFWClosableState.Close;
+                return IFWClosableState.Closed;
             }
 
             if (DomainComponent != null)
@@ -881,23 +879,23 @@ namespace SellaNex.Assets.Assets
                 {
                     // For activity contracts the container closes while the activity runs and
                     // opens when it has stopped; any other activity state falls through to Open.
-                    if ((DomainComponent as IIFWActivityContract).ActivityState == IFWActivityStates.Active)
+                    if ((DomainComponent as IIFWActivityContract).ActivityState == IFWActivityStates.Running)
                     {
-                        return IFWClosableState.Close;
+                        return IFWClosableState.Closed;
                     }
                     else if ((DomainComponent as IIFWActivityContract).ActivityState == IFWActivityStates.Stopped)
                     {
-                        return IFWClosableState.Open;
+                        return IFWClosableState.Opened;
                     }
                 }
                 else
                 {
                     // A domain component with no activity contract keeps the container closed.
-                    return IFWClosableState.Close;
+                    return IFWClosableState.Closed;
                 }
             }
 
-            return IFWClosableState.Open;
+            return IFWClosableState.Opened;
         }
 
         /// <summary>
@@ -914,16 +912,16 @@ namespace SellaNex.Assets.Assets
                 return;
             }
 
-            if ((refRequestedOpeningState == IFWClosableState.Close) || (refRequestedOpeningState == IFWClosableState.ForceClose))
+            if ((refRequestedOpeningState == IFWClosableState.Closed) || (refRequestedOpeningState == IFWClosableState.Closed))
             {
                 // Update container state without raising events
-                ContainerInterface.InheritedOpeningState = (bIsNewContainer) ? IFWClosableState.Close : IFWClosableState.ForceClose;
+                ContainerInterface.InheritedOpeningState = (bIsNewContainer) ? IFWClosableState.Closed : IFWClosableState.Closed;
             }
 
-            if ((refRequestedOpeningState == IFWClosableState.Open) || (refRequestedOpeningState == IFWClosableState.ForceOpen))
+            if ((refRequestedOpeningState == IFWClosableState.Opened) || (refRequestedOpeningState == IFWClosableState.Opened))
             {
                 // Update container state without raising events
-                ContainerInterface.InheritedOpeningState = (bIsNewContainer) ? IFWClosableState.Open : IFWClosableState.ForceOpen;
+                ContainerInterface.InheritedOpeningState = (bIsNewContainer) ? IFWClosableState.Opened : IFWClosableState.Opened;
             }
         }
 
@@ -949,7 +947,7 @@ namespace SellaNex.Assets.Assets
                     if (refDomainComponent != null)
                     {
                         string sMessage = "IFWComponentVM.AssignDomainComponentToAssetView : Cannot assign domain component '" + refDomainComponent.Infos.Name + "' to Asset view '" + AssetView.Infos.Name + "' !";
-                        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, sMessage, IFWLogPriority.Normal);
+                        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, sMessage, IFWLogPriority.Medium);
                     }
                     else
                     {
@@ -1020,7 +1018,7 @@ namespace SellaNex.Assets.Assets
             }
             // Throw a warning
             if(State is IFWErrorStateVM)
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, (State as IFWErrorStateVM).ErrorMessage, IFWLogPriority.Normal);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, (State as IFWErrorStateVM).ErrorMessage, IFWLogPriority.Medium);
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using SellaNex.Assets.Common;
 using System.Linq;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Events;
-using SellaNex.SystemCore.Commands;
 using SellaNex.Assets.Composites;
 using SellaNex.Attributes;
 

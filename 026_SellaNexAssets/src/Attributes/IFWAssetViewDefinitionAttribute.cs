@@ -1,5 +1,4 @@
 using System;
-using SellaNex.Assets.ContractDefinitions;
 using SellaNex.Assets.Infos;
 
 

@@ -397,7 +397,7 @@ namespace SellaNex.Assets.Bindings
         // Methods
         public virtual IIFWBinding CreateBinding(IFWBindingInfos refBindingInfos)
         {
-            IIFWBinding refBinding = new IFWBinding(refBindingInfos);
+            IFWBinding refBinding = new IFWBinding(refBindingInfos);
             m_lstBindings.Add(refBinding);
             return refBinding;
         }
@@ -406,7 +406,7 @@ namespace SellaNex.Assets.Bindings
             object refValue = null;
             if (refBindingInfos != null)
             {
-                IIFWBinding refBinding = new IFWBinding(refBindingInfos);
+                IFWBinding refBinding = new IFWBinding(refBindingInfos);
                 refValue = refBinding.GetValue();
                 refBinding.Dispose(); // BindingInfos is owned by the binding object and must be disposed for disposing bindingInfos argument passed to the function through constructor of IFWBinding
             }

@@ -1,17 +1,13 @@
 using System.Collections.Generic;
 
-using SellaNex.Reporting;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Visuals;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.Composites;
 using SellaNex.Assets.Containers;
-using SellaNex.MVVM.ViewModel.Commands;
-using SellaNex.Assets.Collections.Commands;
 using SellaNex.Assets.Templates.Generic;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Assets.Composites.Collections;
 
 namespace SellaNex.Assets.Collections
 {

@@ -1,8 +1,6 @@
 using SellaNex.Assets.Visuals;
-using SellaNex.MVVM.Command;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.ServicesLocator;
-using SellaNex.Graphic.Geometry;
 
 namespace SellaNex.Assets.Collections
 {

@@ -8,33 +8,24 @@ using System.Windows;
 using System.Windows.Threading;
 using SellaNex.Animations;
 using SellaNex.Animations.Tweening;
-using SellaNex.Assets.AssetsManager;
 using SellaNex.Assets.Collections;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.Contracts.EventArgs;
-using SellaNex.Assets.Contracts.Serializers;
 using SellaNex.Assets.Containers;
 using SellaNex.Assets.Containers.Containers;
 using SellaNex.Assets.Infos;
-using SellaNex.Assets.Interfaces;
 using SellaNex.Assets.Services;
-using SellaNex.Assets.Serializers;
 using SellaNex.Assets.States;
-using SellaNex.Assets.Strategies;
 using SellaNex.Assets.Templates;
 using SellaNex.Assets.DomainComponents;
 using SellaNex.Assets.Visuals;
 using SellaNex.Base.Deferring;
-using SellaNex.Base.Delegates;
 using SellaNex.Events;
-using SellaNex.ExceptionManagement;
 using SellaNex.Helpers;
-using SellaNex.MVVM.Converters;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.Models;
 using SellaNex.ServicesLocator;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
@@ -752,7 +743,7 @@ namespace SellaNex.Assets.Collections
       if (refItem.Visual != null)
       {
         // The visual is given a priority one step lower than this collection's own priority.
-        refItem.Visual.Priority = Priority.DecreasePriority();
+        refItem.Visual.Priority = IFWDispatcherPriority.DecreasePriority(Priority);
 
         ChildrenVisuals.Add(refItem.Visual);
         RaiseChildVisualAdded(refItem.Visual);
@@ -845,7 +836,7 @@ namespace SellaNex.Assets.Collections
 
       if (args.NewValue != null)
       {
-        args.NewValue.Priority = Priority.DecreasePriority();
+        args.NewValue.Priority = IFWDispatcherPriority.DecreasePriority(Priority);
         ChildrenVisuals.Add(args.NewValue);
         RaiseChildVisualAdded(args.NewValue);
       }
@@ -920,7 +911,7 @@ namespace SellaNex.Assets.Collections
       m_bAreRealizedItemsUpdating = false;
       m_refLastRequestedProvider = null;
 
-      if (eResult == GetDataResults.Success)
+      if (eResult == GetDataResults.eSuccess)
       {
         // Update realized items.
         for (int i = 0; i != lstVisuals.Count; i++)
@@ -959,16 +950,16 @@ namespace SellaNex.Assets.Collections
               refRealizedItem.IsLoading = false;
               refRealizedItem.Provider = refProvider;
               refRealizedItem.Visual = lstVisuals[i];
-              refRealizedItem.Visual.Priority = Priority.DecreasePriority();
+              refRealizedItem.Visual.Priority = IFWDispatcherPriority.DecreasePriority(Priority);
             }
             else
             {
-              IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "Invalid case : An assined RealizedItem should not be reaffected.", IFWLogPriority.Warning);
+              IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "Invalid case : An assined RealizedItem should not be reaffected.", IFWLogPriority.Medium);
             }
           }
           else
           {
-            IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "Invalid case : couldn't find the realized item matching with the visual.", IFWLogPriority.Warning);
+            IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "Invalid case : couldn't find the realized item matching with the visual.", IFWLogPriority.Medium);
           }
         }
 
@@ -980,7 +971,7 @@ namespace SellaNex.Assets.Collections
         // On failure no further request is started, so the remaining loading items stay as they
         // are until something else triggers a realization update.
         m_bAreRealizedItemsUpdating = false;
-        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Collection's request error !. Error: " + eResult + "; StartIndex:" + nStartIndex + ";", IFWLogPriority.Warning);
+        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Collection's request error !. Error: " + eResult + "; StartIndex:" + nStartIndex + ";", IFWLogPriority.Medium);
       }
     }
     #endregion
@@ -2035,7 +2026,7 @@ namespace SellaNex.Assets.Collections
             strWarning += "and variation '" + refContainerVariationInfos.Name + "' !";
           }
 
-          IFWLoggerHelper.WriteWarningEntry(ServicesLocator, strWarning, IFWLogPriority.Critical);
+          IFWLoggerHelper.WriteWarningEntry(ServicesLocator, strWarning, IFWLogPriority.High);
 
           // A missing container for the family and variation is logged and then thrown, so the
           // failure reaches the caller of the registration.
@@ -2070,7 +2061,7 @@ namespace SellaNex.Assets.Collections
       {
         if (visual.ContainerInterface != null)
         {
-          visual.ContainerInterface.SetOpacity(0, 0.3, IFWTweeningTypes.Ease, 1, IFWAnimationRepeatBehaviors.Default, 0.0, false);
+          visual.ContainerInterface.SetOpacity(0, 0.3, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eSetStartValue, 0.0, false);
         }
         Thread.Sleep(80);
       }

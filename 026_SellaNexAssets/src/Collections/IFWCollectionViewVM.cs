@@ -199,7 +199,7 @@ namespace SellaNex.Assets.Collections
             get { return IFWCompositePartTypes.Visual; }
         }
 
-        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = TreeViewModel.IFWRoutingMode.Bubbling)]
+        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = MVVM.ViewModel.TreeViewModel.IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEventAttribute(Description = "a snapshot is taken")]
         [IFWComposerAttribute(Category = "Snapshot",
             DisplayedName = "Snapshot is taken",
@@ -359,7 +359,7 @@ namespace SellaNex.Assets.Collections
         {
             // HIGH or any higher priority gives 0, which creates the control right away; lower
             // priorities are deferred.
-            if (Collection != null && (int)Collection.Priority >= (int)IFWCollectionVMPriorities.HIGH)
+            if (Collection != null && (int)Collection.Priority >= (int)SellaNex.Base.Deferring.IFWDispatcherPriority.NORMAL_PRIORITY)
             {
                 return 0;
             }

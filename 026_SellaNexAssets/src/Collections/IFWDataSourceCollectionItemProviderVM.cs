@@ -13,7 +13,6 @@ using SellaNex.Attributes;
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.Contracts.EventArgs;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Core.MVVM.Visual.Common;
 
 namespace SellaNex.Assets.Collections
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using SellaNex.MVVM.Base;
 using SellaNex.SystemCore;
 using SellaNex.ServicesLocator;
 using SellaNex.ServicesLocator.Interfaces;

@@ -236,32 +236,32 @@ namespace SellaNex.Assets.Common
                                          IFWEffectsCollection refEffects,
 
                                          [IFWComposer(DisplayedName = "Duration (in seconds)")]
-                                         [IFWComposerParameter(Role = IFWComposerParameterRoles.Wait)]
+                                         [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
                                          [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d)]
                                          Double dDuration,
 
                                          [IFWComposer(DisplayedName = "Tweening type")]
-                                         [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
-                                         [IFWComposerParameter(Role = IFWComposerParameterRoles.Tweening)]
+                                         [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
+                                         [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
                                          IFWTweeningTypes eTweeningTypes,
 
                                          [IFWComposer(DisplayedName = "Running count")]
-                                         [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+                                         [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
                                          [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1L)]
                                          Int64 nRunningCount,
 
                                          [IFWComposer(DisplayedName = "Repeat behavior")]
-                                         [IFWComposerParameter(Role = IFWComposerParameterRoles.RepetitionBehavior)]
-                                         [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.Reverse)]
+                                         [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
+                                         [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
                                          IFWAnimationRepeatBehaviors eRepeatBehavior,
 
                                          [IFWComposer(DisplayedName = "Delay before repeat")]
-                                         [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatDelay)]
+                                         [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
                                          [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0d)]
                                          Double dDelayBeforeRepeat,
 
                                          [IFWComposer(DisplayedName = "Reset at end")]
-                                         [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetBehavior)]
+                                         [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
                                          [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
                                          Boolean bResetAtEnd)
         {

@@ -11,12 +11,7 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.Diagnostics;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.SystemCore.Serializer;
-using SellaNex.SystemCore.Services;
-using SellaNex.SystemCore.Visitor;
-using SellaNex.Widget.Input;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Assets.Common
@@ -28,7 +23,7 @@ namespace SellaNex.Assets.Common
         /// A single static tree event is shared by every item; handlers attach through the
         /// ActivityNotified accessors using the direct propagation mode.
         /// </summary>
-        public static IFWTreeEvent ActivityNotifiedTreeEvent = new IFWTreeEvent("ActivityNotified", IFWRoutingMode.DirectPropagation);
+        public static IFWTreeEvent ActivityNotifiedTreeEvent = new IFWTreeEvent("ActivityNotified", IFWRoutingMode.Direct);
 
         protected IFWAbstractLibraryItem() { }
 
@@ -251,7 +246,7 @@ namespace SellaNex.Assets.Common
                     // The value is concatenated into the message, so a null value leaves an empty
                     // text there.
                     IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to set property " + strPropertyName + " with value " + refValue, refException,
-                        SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                        SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                     return false;
                 }
                 return true;

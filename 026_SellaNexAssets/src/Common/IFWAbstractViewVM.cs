@@ -4,19 +4,14 @@ using System.Linq;
 using System.Windows.Input;
 using SellaNex.SystemCore;
 using SellaNex.Helpers;
-using SellaNex.Interfaces.Methods;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Assets.Interfaces;
-using SellaNex.Assets.Interfaces.Infos;
 using SellaNex.Assets.Infos;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.Assets.Visuals;
 using SellaNex.Assets.States;
 using SellaNex.Assets.Composites;
-using SellaNex.Assets.Interfaces.General;
 using SellaNex.Attributes;
-using SellaNex.Events.Touch;
 using System.ComponentModel;
 using SellaNex.Maths;
 using SellaNex.ServicesLocator.Interfaces.Logger;
@@ -728,7 +723,7 @@ namespace SellaNex.Assets.Common
 					}
 					// An unsupported gesture is logged as a warning and then ignored. No exception
 					// reaches the caller.
-					IFWLoggerHelper.WriteWarningEntry(ServicesLocator, strError, IFWLogPriority.Normal);
+					IFWLoggerHelper.WriteWarningEntry(ServicesLocator, strError, IFWLogPriority.Medium);
 					return;
 				}
 			}

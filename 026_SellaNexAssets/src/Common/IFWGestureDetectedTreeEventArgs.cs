@@ -29,7 +29,7 @@ namespace SellaNex.Assets.Common
         /// so the field must be initialized before any instance is built.
         /// </summary>
         public static IFWTreeEvent GestureDetectedTreeEvent = new IFWDispatchableTreeEvent("GestureDetected",
-                                                                                            IFWRoutingMode.Tunnel,
+                                                                                            IFWRoutingMode.Cascading,
                                                                                             IFWDispatchingModes.eDispatchedOnce);
     }
 }

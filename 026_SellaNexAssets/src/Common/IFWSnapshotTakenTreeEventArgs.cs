@@ -3,7 +3,6 @@ using System;
 using SellaNex.Assets.Composites;
 using SellaNex.Attributes;
 
-using SellaNex.Core.MVVM.Visual.Common;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
@@ -105,7 +104,7 @@ namespace SellaNex.Assets.Common
         /// <summary>
         /// Unlike the drag events, this one keeps being dispatched until a handler uses it.
         /// </summary>
-        public static IFWTreeEvent SNAPSHOT_TAKEN = new IFWDispatchableTreeEvent("SnapshotTaken", IFWRoutingMode.eDirect, IFWDispatchingModes.eDispatchedUntilUsed);
+        public static IFWTreeEvent SNAPSHOT_TAKEN = new IFWDispatchableTreeEvent("SnapshotTaken", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatchedUntilUsed);
         #endregion
     }
 }

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 
-using SellaNex.Reporting;
 using SellaNex.Attributes;
-using SellaNex.Patterns;
 using SellaNex.SystemCore;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Bindings;
@@ -13,28 +11,12 @@ using SellaNex.Assets.Bindings.Services;
 using SellaNex.Assets.Containers;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.MVVM.ViewModel.Commands;
-using SellaNex.MVVM.ViewModel.Commands.Generic;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.SystemCore.Reflection;
 using SellaNex.Assets.DomainComponents;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Assets.Composites.Commands;
-using SellaNex.Assets.Composites.Collections.Commands;
-using SellaNex.Assets.DomainComponents.Commands;
-using SellaNex.Assets.Metadata;
-using SellaNex.MVVM.ViewModel.Services;
-using SellaNex.Assets.Transformations.Commands;
-using SellaNex.Resources;
-using SellaNex.Assets.Maths;
-using SellaNex.Assets.Composites.Commands.Generic;
-using SellaNex.Assets.Composites.UserActions;
-using SellaNex.Assets.DomainComponents.Collections;
-using SellaNex.Assets.Composites.Collections;
 using SellaNex.Assets.Collections;
 using SellaNex.Assets.States;
-using SellaNex.TimerQueues;
-using SellaNex.Assets.Containers.Commands;
 
 namespace SellaNex.Assets.Composites
 {
@@ -49,11 +31,11 @@ namespace SellaNex.Assets.Composites
         IFWAbstractStateVM State { get; }
 
         [IFWViewModelInterfaceEvent(Description = "Event being raised when the dispatcher dispatchs an event")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         event EventDispatchedHandler EventDispatched;
 
         [IFWViewModelInterfaceEvent(Description = "Event being raised when the dispatcher dispatchs an \"ActivityNotified\" event")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         event IFWActivityNotifiedHandler ActivityNotified;
 
         /// <summary>

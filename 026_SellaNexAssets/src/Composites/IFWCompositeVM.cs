@@ -25,12 +25,12 @@ using System.Linq;
 
 namespace SellaNex.Assets.Composites
 {
-    public class IFWCompositeVM : IFWTreeViewModel, IIFWComposite
+    public class IFWCompositeVM : IFWTreeViewModel, IIFWComposite, IIFWAttachable
     {
         #region Public events
 
         // EventDispatched
-        public static IFWTreeEvent EventDispatchedTreeEvent = new IFWTreeEvent("EventDispatched");
+        public static IFWTreeEvent EventDispatchedTreeEvent = new IFWTreeEvent("EventDispatched", IFWRoutingMode.Bubbling);
         public event EventDispatchedHandler EventDispatched
         {
             add { AddTreeEventHandler(EventDispatchedTreeEvent, value); }
@@ -38,7 +38,7 @@ namespace SellaNex.Assets.Composites
         }
 
         // ActivityNotified
-        public static IFWTreeEvent ActivityNotifiedTreeEvent = new IFWTreeEvent("ActivityNotified");
+        public static IFWTreeEvent ActivityNotifiedTreeEvent = new IFWTreeEvent("ActivityNotified", IFWRoutingMode.Bubbling);
         public event IFWActivityNotifiedHandler ActivityNotified
         {
             add { AddTreeEventHandler(ActivityNotifiedTreeEvent, value); }
@@ -50,7 +50,7 @@ namespace SellaNex.Assets.Composites
         }
 
         // StopAnimationRequested
-        public static IFWTreeEvent StopAnimationRequestedTreeEvent = new IFWTreeEvent("StopAnimationRequested",IFWRoutingMode.eDirect);
+        public static IFWTreeEvent StopAnimationRequestedTreeEvent = new IFWTreeEvent("StopAnimationRequested",IFWRoutingMode.Direct);
         public event IFWTreeEventHandler StopAnimationRequested
         {
             add { AddTreeEventHandler(StopAnimationRequestedTreeEvent, value); }
@@ -407,7 +407,7 @@ namespace SellaNex.Assets.Composites
             {
                 string strWarningMessage = "BindToPart : A library item '" + refLibraryItem + "' without ServicesLocator " +
                     "was assigned as " + ePart + " part to a composite '" + this + "'";
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, strWarningMessage, IFWLogPriority.eHigh);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, strWarningMessage, IFWLogPriority.High);
             }
 
             if (m_mapPartTypeToPart == null)
@@ -632,7 +632,7 @@ namespace SellaNex.Assets.Composites
                 else
                 {
                     string strWarningMessage = "Unable to find part for Abstract Library Item " + sender + " : assuming domain";
-                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, strWarningMessage, IFWLogPriority.eHigh);
+                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, strWarningMessage, IFWLogPriority.High);
                 }
             }
 
@@ -857,13 +857,13 @@ namespace SellaNex.Assets.Composites
                 }
                 else
                 {
-                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "IFWCompositeVM.InvokeService : '" + strServiceName + "' service doesn't exist in composite " + ePart + " part.", IFWLogPriority.eCritical);
+                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "IFWCompositeVM.InvokeService : '" + strServiceName + "' service doesn't exist in composite " + ePart + " part.", IFWLogPriority.High);
                     return null;
                 }
             }
             else
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "IFWCompositeVM.InvokeService : The composite doesn't define any " + ePart + " part.", IFWLogPriority.eCritical);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "IFWCompositeVM.InvokeService : The composite doesn't define any " + ePart + " part.", IFWLogPriority.High);
                 return null;
             }
         }

@@ -6,11 +6,9 @@ namespace SellaNex.Assets.Composites
     using SellaNex.Assets.Infos;
     using SellaNex.Helpers;
     using SellaNex.MVVM.ViewModel.TreeViewModel;
-    using SellaNex.Services.Helpers;
     using SellaNex.ServicesLocator.Interfaces;
     using SellaNex.ServicesLocator.Interfaces.Logger;
     using System;
-    using System.IFW;
 
     /// <summary>
     /// Tree event that carries a dispatching mode, which IFWDispatchedEventArgs copies when

@@ -1,8 +1,6 @@
 using SellaNex.Animations;
-using SellaNex.Animations.Keyframing;
 using SellaNex.Animations.Tweening;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.Reflection.Attributes;
 using System;
 
 namespace SellaNex.Assets.Containers

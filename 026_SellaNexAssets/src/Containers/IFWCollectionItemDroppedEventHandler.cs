@@ -1,6 +1,3 @@
-using SellaNex.Reporting;
-using SellaNex.MVVM.ViewModel.Services;
-using SellaNex.Assets.UserAction;
 using SellaNex.Assets.Visuals;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 

@@ -7,7 +7,6 @@ using SellaNex.Animations.Tasks;
 using SellaNex.Animations.Tweening;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Composites;
-using SellaNex.Assets.Helpers;
 using SellaNex.Assets.Infos;
 using SellaNex.Assets.Services;
 using SellaNex.Assets.Visuals;
@@ -21,7 +20,6 @@ using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Maths;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
-using SellaNex.UI.Data;
 
 namespace SellaNex.Assets.Containers
 {
@@ -41,7 +39,7 @@ namespace SellaNex.Assets.Containers
         /// </summary>
         public static IFWTreeEvent ItemDroppedTreeEvent = new IFWTreeEvent(
             "ItemDropped",
-            IFWRoutingMode.eBubble);
+            IFWRoutingMode.Bubbling);
 
         /// <summary>
         /// <para>
@@ -50,7 +48,7 @@ namespace SellaNex.Assets.Containers
         /// </summary>
         public static IFWTreeEvent ShownTreeEvent = new IFWDispatchableTreeEvent(
             "Shown",
-            IFWRoutingMode.eBubble,
+            IFWRoutingMode.Bubbling,
             IFWDispatchingModes.eDispatchedOnce);
 
         /// <summary>
@@ -60,7 +58,7 @@ namespace SellaNex.Assets.Containers
         /// </summary>
         public static IFWTreeEvent HiddenTreeEvent = new IFWDispatchableTreeEvent(
             "Hidden",
-            IFWRoutingMode.eBubble,
+            IFWRoutingMode.Bubbling,
             IFWDispatchingModes.eDispatchedOnce);
 
         #endregion
@@ -901,11 +899,11 @@ namespace SellaNex.Assets.Containers
             {
                 if (refNewValue)
                 {
-                    Show(IFWVisibilityAnimationType.FadeAndZoom, 0, IFWTweeningTypes.QuadraticTweening, 0, IFWAnimationRepeatBehaviors.RestartEachCycle, 0, false);
+                    Show(IFWVisibilityAnimationType.FadeAndZoom, 0, IFWTweeningTypes.eEaseInOut, 0, IFWAnimationRepeatBehaviors.eSetStartValue, 0, false);
                 }
                 else
                 {
-                    Hide(IFWVisibilityAnimationType.FadeAndZoom, 0, IFWTweeningTypes.QuadraticTweening, 0, IFWAnimationRepeatBehaviors.RestartEachCycle, 0, false);
+                    Hide(IFWVisibilityAnimationType.FadeAndZoom, 0, IFWTweeningTypes.eEaseInOut, 0, IFWAnimationRepeatBehaviors.eSetStartValue, 0, false);
                 }
             }
         }
@@ -1087,7 +1085,7 @@ namespace SellaNex.Assets.Containers
         /// </para>
         /// </summary>
         [IFWViewModelInterfaceEvent()]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.eBubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWComposer(
             Category = "",
             SubCategory = " ",
@@ -1166,7 +1164,7 @@ namespace SellaNex.Assets.Containers
         /// Raised when this asset has been shown.
         /// </para>
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.eBubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when this asset has been shown.")]
         [IFWComposer(
             Category = "Container",
@@ -1196,7 +1194,7 @@ namespace SellaNex.Assets.Containers
         /// Occurs when the view becomes hidden.
         /// </para>
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.eBubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when this asset has been hidden.")]
         [IFWComposer(
             Category = "Container",
@@ -1229,7 +1227,7 @@ namespace SellaNex.Assets.Containers
         /// Raised when tapped.
         /// </para>
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.eBubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when item is tapped")]
         [IFWComposer(
             Category = "Touch and Gestures",
@@ -1249,7 +1247,7 @@ namespace SellaNex.Assets.Containers
         /// Raised when double tapped.
         /// </para>
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.eBubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when item is double-tapped")]
         [IFWComposer(
             Category = "Touch and Gestures",
@@ -1437,7 +1435,7 @@ namespace SellaNex.Assets.Containers
         /// Occurs when a snapshot is taken
         /// </para>
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.eBubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "a snapshot is taken")]
         [IFWComposer(
             Category = "Snapshot",
@@ -1848,11 +1846,11 @@ namespace SellaNex.Assets.Containers
             // Not_Dispatched; with Inherit or Opened, an inherited Inherit, Closed or
             // Not_Dispatched wins, so a closed parent keeps this container closed even when it
             // asks to be Opened.
-            if (OpeningState == IFWClosableState.Inherit || OpeningState == IFWClosableState.Opened)
+            if (OpeningState == IFWClosableState.Opening || OpeningState == IFWClosableState.Opened)
             {
-                if (InheritedOpeningState == IFWClosableState.Inherit ||
+                if (InheritedOpeningState == IFWClosableState.Opening ||
                     InheritedOpeningState == IFWClosableState.Closed ||
-                    InheritedOpeningState == IFWClosableState.Not_Dispatched)
+                    InheritedOpeningState == IFWClosableState.Closing)
                 {
                     refNewOpening = InheritedOpeningState;
                 }
@@ -1862,7 +1860,7 @@ namespace SellaNex.Assets.Containers
             // the result is already Opened, a new Inherit is not written, and when it is already
             // Closed, a new Not_Dispatched is not written, so moving within a group raises no
             // change and does not toggle IsVisible.
-            if (refNewOpening == IFWClosableState.Opened || refNewOpening == IFWClosableState.Inherit)
+            if (refNewOpening == IFWClosableState.Opened || refNewOpening == IFWClosableState.Opening)
             {
                 if (ResultingOpeningState != IFWClosableState.Opened)
                 {
@@ -1871,7 +1869,7 @@ namespace SellaNex.Assets.Containers
             }
             // This test runs after the previous block on purpose. At most one of the two blocks
             // matches, because the four states are split between them.
-            if (refNewOpening == IFWClosableState.Closed || refNewOpening == IFWClosableState.Not_Dispatched)
+            if (refNewOpening == IFWClosableState.Closed || refNewOpening == IFWClosableState.Closing)
             {
                 if (ResultingOpeningState != IFWClosableState.Closed)
                 {
@@ -1902,7 +1900,7 @@ namespace SellaNex.Assets.Containers
 
                 if (style == null)
                 {
-                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, string.Format("IFWContainerVM.UpdateContainerStyle : The style '{0}' wasn't found for container '{1}' !", sStyleName, Infos.Name), IFWLogPriority.Highest);
+                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, string.Format("IFWContainerVM.UpdateContainerStyle : The style '{0}' wasn't found for container '{1}' !", sStyleName, Infos.Name), IFWLogPriority.High);
                 }
             }
         }
@@ -1942,37 +1940,37 @@ namespace SellaNex.Assets.Containers
         public virtual void Show(
             [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
             [IFWComposer(DisplayedName = "Animation type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DiplayedName | IFWComposerParameterRoles.SuggestedValue)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
             IFWVisibilityAnimationType animationType,
 
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = .5)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             double dDuration,
 
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.LinearTweening)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
             [IFWComposer(DisplayedName = "Tweening type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             IFWTweeningTypes eTweeningTypes,
 
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
 
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.ReverseEachCycle)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
 
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             double dDelayBeforeRepeat,
 
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd)
         {
             // Show does nothing when the container is already visible and explicitly Opened. A
@@ -2065,37 +2063,37 @@ namespace SellaNex.Assets.Containers
         public virtual void Hide(
             [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
             [IFWComposer(DisplayedName = "Animation type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DiplayedName | IFWComposerParameterRoles.SuggestedValue)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
             IFWVisibilityAnimationType animationType,
 
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = .5)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             double dDuration,
 
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.LinearTweening)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
             [IFWComposer(DisplayedName = "Tweening type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             IFWTweeningTypes eTweeningTypes,
 
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
 
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.ReverseEachCycle)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
 
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             double dDelayBeforeRepeat,
 
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd)
         {
             // Hide does nothing when the container is already invisible and explicitly Closed.
@@ -2154,37 +2152,37 @@ namespace SellaNex.Assets.Containers
         public virtual void ToggleVisibility(
             [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
             [IFWComposer(DisplayedName = "Animation type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DiplayedName | IFWComposerParameterRoles.SuggestedValue)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
             IFWVisibilityAnimationType animationType,
 
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = .5)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             double dDuration,
 
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.LinearTweening)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
             [IFWComposer(DisplayedName = "Tweening type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             IFWTweeningTypes eTweeningTypes,
 
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
 
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.ReverseEachCycle)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
 
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             double dDelayBeforeRepeat,
 
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd)
         {
             if (!IsVisible)
@@ -2248,32 +2246,32 @@ namespace SellaNex.Assets.Containers
 
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = .5)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             double dDuration,
 
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.LinearTweening)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
             [IFWComposer(DisplayedName = "Tweening type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             IFWTweeningTypes eTweeningTypes,
 
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
 
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.ReverseEachCycle)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
 
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             double dDelayBeforeRepeat,
 
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd)
         {
             // Animate

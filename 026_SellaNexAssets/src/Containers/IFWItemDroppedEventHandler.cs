@@ -1,4 +1,3 @@
-using SellaNex.MVVM.ViewModel.Commands;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 
 namespace SellaNex.Assets.Containers

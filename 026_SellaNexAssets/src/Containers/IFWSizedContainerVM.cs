@@ -478,24 +478,24 @@ namespace SellaNex.Assets.Containers
       [IFWComposer(DisplayedName = "Scale factor")] 
       [IFWComposerRangeConstraint(Min = 0.5, Max = 10, Precision = 0.1)]
       [IFWViewModelInterfaceMethodArgument(Description = "Scale factor", DefaultValue = 1d)] double dScaleFactor,
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
       [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)] 
       [IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration, 
-      [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)] 
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+      [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)] 
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
       [IFWComposer(DisplayedName = "Tweening type")] IFWTweeningTypes eTweeningTypes,
       [IFWComposer(DisplayedName = "Running count")]
       [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)] 
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCont)]
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
       long nRunningCount,
-      [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.ResetAtRepeat)] 
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+      [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)] 
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
       [IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
       [IFWComposer(DisplayedName = "Delay before repeat")]
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
       [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)] double dDelayBeforeRepeat,
       [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
       [IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
     {
       // The combiner multiplies the value at animation start by the factor, so repeated calls
@@ -529,25 +529,25 @@ namespace SellaNex.Assets.Containers
       [IFWComposerRangeConstraint(Min = 0.5, Max = 10, Precision = 0.1)]
       [IFWViewModelInterfaceMethodArgument(Description = "Scale factor", DefaultValue = 1d)] double dScaleFactor,
       [IFWComposer(DisplayedName = "Duration (in seconds)")]
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
       [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)] double dDuration,
       [IFWComposer(DisplayedName = "Tweening type")] 
-      [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+      [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
       IFWTweeningTypes eTweeningTypes,
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCont)]
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
       [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
       [IFWComposer(DisplayedName = "Running count")] long nRunningCount,
-      [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.ResetAtRepeat)]
+      [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
       [IFWComposer(DisplayedName = "Repeat behavior")]
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
       IFWAnimationRepeatBehaviors eRepeatBehavior,
       [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
       [IFWComposer(DisplayedName = "Delay before repeat")] double dDelayBeforeRepeat,
       [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
       [IFWComposer(DisplayedName = "Reset at end")]
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
       bool bResetAtEnd)
     {
       // Width and height tasks are registered as one batch between Start and Stop.
@@ -588,22 +588,22 @@ namespace SellaNex.Assets.Containers
       [IFWComposer(DisplayedName = "Height")] double dHeight,
       [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
       [IFWComposer(DisplayedName = "Duration (in seconds)")]
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
       double dDuration, 
       [IFWComposer(DisplayedName = "Tweening type")]
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
-      [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)] IFWTweeningTypes eTweeningTypes,
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCont)]
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
+      [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)] IFWTweeningTypes eTweeningTypes,
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
       [IFWComposer(DisplayedName = "Running count")]
       [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)] long nRunningCount,
-      [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.ResetAtRepeat)]
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+      [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
       [IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
       [IFWComposer(DisplayedName = "Delay before repeat")]
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
       [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)] double dDelayBeforeRepeat,
       [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
-      [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+      [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
       [IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
     {
       // The two size tasks are grouped in one batch registration.

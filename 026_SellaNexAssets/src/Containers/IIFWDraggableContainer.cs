@@ -14,7 +14,7 @@ namespace SellaNex.Assets.Containers
     {
         //--------------------------------------------------------------------------
         // Drag Started       
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectEvent)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWViewModelInterfaceEvent(Description = "Raised when drag started")]
         [IFWComposer(DisplayedName = "DragStarted", Description = "Raised when ...", IsBrowsable = true, Family = " ", SubCategory = " ", Category = "Drag & drop")]
         event IFWTreeEventHandler DragStarted;
@@ -24,7 +24,7 @@ namespace SellaNex.Assets.Containers
         void RaiseDragStarted();
 
         // Drag Entered
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectEvent)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWViewModelInterfaceEvent(Description = "Raised when ...")]
         [IFWComposer(DisplayedName = "DragEnter", Description = "Raised when ...", IsBrowsable = true, Family = " ", SubCategory = " ", Category = "Drag & drop")]
         event IFWTreeEventHandler DragEnter;
@@ -34,7 +34,7 @@ namespace SellaNex.Assets.Containers
         void RaiseDragEnter(IFWVisualVM dropTarget);
 
         // Drag leave
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectEvent)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWViewModelInterfaceEvent(Description = "Raised when ...")]
         [IFWComposer(DisplayedName = "DragLeave", Description = "Raised when ...", IsBrowsable = true, Family = " ", SubCategory = " ", Category = "Drag & drop")]
         event IFWTreeEventHandler DragLeave;
@@ -42,7 +42,7 @@ namespace SellaNex.Assets.Containers
 
         // Dropped
         [IFWViewModelInterfaceEvent(Description = "Raised when ...")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectEvent)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposer(DisplayedName = "DroppedOver", Description = "Raised when ...", IsBrowsable = true, Family = " ", SubCategory = " ", Category = "Drag & drop")]
         event IFWTreeEventHandler DroppedOver;
         /// <summary>

@@ -16,12 +16,12 @@ namespace SellaNex.Assets.Contracts
         IFWActivityStates ActivityState { get; set; }
 
         // Start activity
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectEvent)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWViewModelInterfaceEvent]
         event IFWTreeEventHandler ActivityStarted;
 
         // Stop activity
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectEvent)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWViewModelInterfaceEvent]
         event IFWTreeEventHandler ActivityStopped;
 

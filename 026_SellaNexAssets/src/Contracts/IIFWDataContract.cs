@@ -1,4 +1,5 @@
 using System;
+using SellaNex.Attributes;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
@@ -29,7 +30,7 @@ namespace SellaNex.Assets.Contracts
         bool IsLoading { get; set; }
 
         [IFWViewModelInterfaceEvent]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectEvent)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         /// <summary>
         /// Event fired when source changes
         /// </summary>
@@ -38,7 +39,7 @@ namespace SellaNex.Assets.Contracts
         /// <summary>
         /// Raised directly to subscribers whenever IsLoading flips.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectEvent)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWViewModelInterfaceEvent]
         event IFWTreeEventHandler IsLoadingChanged; 
         /// <summary>

@@ -20,18 +20,18 @@ namespace SellaNex.Assets.Contracts
         /// requested.
         /// </summary>
         [IFWViewModelInterfaceEvent]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectEvent)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         event IFWTreeEventHandler<IFWCountChangedEventArgs> CountChanged;
 
         [IFWViewModelInterfaceEvent] 
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectEvent)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         event IFWTreeEventHandler<IFWDataAddedEventArgs> DataAdded;
 
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectEvent)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWViewModelInterfaceEvent]
         event IFWTreeEventHandler<IFWDataRemovedEventArgs> DataRemoved;
 
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectEvent)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWViewModelInterfaceEvent] 
         event IFWTreeEventHandler<IFWDataResetEventArgs> DataReset;
 

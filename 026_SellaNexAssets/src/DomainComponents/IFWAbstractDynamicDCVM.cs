@@ -1,6 +1,5 @@
 namespace SellaNex.Assets.DomainComponents
 {
-    using SellaNex.Assets.DomainComponents.Common;
     using SellaNex.Dynamic;
     using SellaNex.Events;
     using SellaNex.Helpers;

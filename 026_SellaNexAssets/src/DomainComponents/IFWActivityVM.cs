@@ -69,13 +69,13 @@ namespace SellaNex.Assets.DomainComponents
 		/// Activity started.
 		/// </summary>
 		public static IFWTreeEvent ActivityStartedTreeEvent = new IFWTreeEvent(
-			"ActivityStarted", IFWRoutingMode.TunnelDown);
+			"ActivityStarted", IFWRoutingMode.Cascading);
 
 		/// <summary>
 		/// Activity started.
 		/// </summary>
 		[IFWViewModelInterfaceEvent]
-		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.TunnelDown)]
+		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
 		public event IFWTreeEventHandler ActivityStarted
 		{
 			add { AddTreeEventHandler(ActivityStartedTreeEvent, value); }
@@ -96,13 +96,13 @@ namespace SellaNex.Assets.DomainComponents
 		/// Activity stopped.
 		/// </summary>
 		public static IFWTreeEvent ActivityStoppedTreeEvent = new IFWTreeEvent(
-			"ActivityStopped", IFWRoutingMode.TunnelDown);
+			"ActivityStopped", IFWRoutingMode.Cascading);
 
 		/// <summary>
 		/// Activity stopped.
 		/// </summary>
 		[IFWViewModelInterfaceEvent]
-		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.TunnelDown)]
+		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
 		public event IFWTreeEventHandler ActivityStopped
 		{
 			add { AddTreeEventHandler(ActivityStoppedTreeEvent, value); }

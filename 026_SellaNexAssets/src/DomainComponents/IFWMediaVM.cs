@@ -4,6 +4,7 @@ namespace SellaNex.Assets.DomainComponents
     using System.Threading;
     using System.Threading.Tasks;
     using Common;
+    using SellaNex.Common;
     using Contracts;
     using ExternalAssets.Export;
     using Helpers;
@@ -44,7 +45,7 @@ namespace SellaNex.Assets.DomainComponents
         /// <summary>
         /// Evaluated status of the file located by the URI, may be undefined
         /// </summary>
-        protected IFWFileExistingStatus m_refFileExistingStatus = IFWFileExistingStatus.Undefined;
+        protected IFWFileExistingStatus m_refFileExistingStatus = IFWFileExistingStatus.Indeterminate;
 
         /// <summary>
         /// The number of tries for getting size
@@ -88,7 +89,7 @@ namespace SellaNex.Assets.DomainComponents
         {
             // Undefined counts as existing here; only DoesNotExist gives false. The setter ignores
             // its value.
-            get { return FileExistingStatus != IFWFileExistingStatus.DoesNotExist; }
+            get { return FileExistingStatus != IFWFileExistingStatus.NonExistent; }
             set { /* Nothing */ }
         }
 
@@ -532,7 +533,7 @@ namespace SellaNex.Assets.DomainComponents
             m_refIsFileSizeComputing = false;
 
             //update existing status
-            FileExistingStatus = IFWFileExistingStatus.Undefined;
+            FileExistingStatus = IFWFileExistingStatus.Indeterminate;
             // Undefined is set first, so the state shows Loading until the new check ends. The
             // order matters: in the local case this call replaces Undefined at once, and in the
             // remote case later.
@@ -560,12 +561,12 @@ namespace SellaNex.Assets.DomainComponents
             {
 
                 // and if media does not exist
-                if (FileExistingStatus == IFWFileExistingStatus.DoesNotExist)
+                if (FileExistingStatus == IFWFileExistingStatus.NonExistent)
 
                     // set state view model as Error state -> indicating "file does not exist"
                     refState = new IFWErrorStateVM("File '" + Source.OriginalString + "' does not exist (" + Infos.Name + ")");
 
-                else if(FileExistingStatus == IFWFileExistingStatus.Undefined)
+                else if(FileExistingStatus == IFWFileExistingStatus.Indeterminate)
                     refState = new IFWLoadingStateVM(); 
             }
 
@@ -599,7 +600,7 @@ namespace SellaNex.Assets.DomainComponents
                 m_refFileSize = (IFWFileSize)0L;
                 m_bFileSizeComputing = false;
                 m_bFileSizeAlreadyComputed = true;
-                FileExistingStatus = IFWFileExistingStatus.DoesNotExist;
+                FileExistingStatus = IFWFileExistingStatus.NonExistent;
                 return;
             }
             // compute existing status synchronously if local file
@@ -639,7 +640,7 @@ namespace SellaNex.Assets.DomainComponents
             m_bFileSizeAlreadyComputed = false;
 
             // start computing
-            IFWFileExistingStatus refNewFileExistingStatus = IFWFileExistingStatus.DoesNotExist;
+            IFWFileExistingStatus refNewFileExistingStatus = IFWFileExistingStatus.NonExistent;
             try
             {
                 bool? nExistenceTest = Exist(currentSource, this);
@@ -647,9 +648,9 @@ namespace SellaNex.Assets.DomainComponents
                 // it counts as existing; only an explicit false, or an exception caught below,
                 // yields DoesNotExist.
                 if (nExistenceTest == null || nExistenceTest == true)
-                    refNewFileExistingStatus = IFWFileExistingStatus.Exists;
+                    refNewFileExistingStatus = IFWFileExistingStatus.Existing;
                 else if (nExistenceTest == false)
-                    refNewFileExistingStatus = IFWFileExistingStatus.DoesNotExist;
+                    refNewFileExistingStatus = IFWFileExistingStatus.NonExistent;
             }
             // handle error
             catch (Exception e)
@@ -657,7 +658,7 @@ namespace SellaNex.Assets.DomainComponents
                 // log error
                 IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error computing file status for " + currentSource, e, IFWLogPriority.High);
                 // return does not exist
-                refNewFileExistingStatus = IFWFileExistingStatus.DoesNotExist;
+                refNewFileExistingStatus = IFWFileExistingStatus.NonExistent;
             }
             return refNewFileExistingStatus;
         }

@@ -22,10 +22,10 @@ namespace SellaNex.Assets.Events
     {
         #region Constants
 
-        public static IFWTreeEvent DragStarted = new IFWDispatchableTreeEvent("DragStarted", IFWRoutingMode.eDirect, IFWDispatchingModes.eDispatchedOnce);
-        public static IFWTreeEvent DragEnter = new IFWDispatchableTreeEvent("DragEnter", IFWRoutingMode.eDirect, IFWDispatchingModes.eDispatchedOnce);
-        public static IFWTreeEvent DragLeave = new IFWDispatchableTreeEvent("DragLeave", IFWRoutingMode.eDirect, IFWDispatchingModes.eDispatchedOnce);
-        public static IFWTreeEvent DroppedOver = new IFWDispatchableTreeEvent("DroppedOver", IFWRoutingMode.eDirect, IFWDispatchingModes.eDispatchedOnce);
+        public static IFWTreeEvent DragStarted = new IFWDispatchableTreeEvent("DragStarted", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatchedOnce);
+        public static IFWTreeEvent DragEnter = new IFWDispatchableTreeEvent("DragEnter", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatchedOnce);
+        public static IFWTreeEvent DragLeave = new IFWDispatchableTreeEvent("DragLeave", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatchedOnce);
+        public static IFWTreeEvent DroppedOver = new IFWDispatchableTreeEvent("DroppedOver", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatchedOnce);
         #endregion
     }
 

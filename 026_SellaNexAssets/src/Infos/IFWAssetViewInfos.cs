@@ -1,8 +1,6 @@
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Contracts;
-using SellaNex.MVVM.Views.Control;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Linq;

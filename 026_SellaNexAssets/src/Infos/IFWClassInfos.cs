@@ -45,7 +45,7 @@ namespace SellaNex.Assets.Infos
 
             // Only members marked with the interface attribute are kept; the attribute is searched
             // on inherited declarations too, so an override of a marked base member stays exposed.
-            var lstTypeProperties = typType.ListAllProperties();
+            var lstTypeProperties = IFWReflection.ListAllProperties(typType);
             m_lstTypePropertyInfos = lstTypeProperties.Where(item =>
             {
                 return item.SystemInfo.GetCustomAttributes(typeof(IFWViewModelInterfacePropertyAttribute), true).Length != 0;
@@ -58,7 +58,7 @@ namespace SellaNex.Assets.Infos
 
 
             // events
-            var lstTypeEvents = typType.ListAllEvents();
+            var lstTypeEvents = IFWReflection.ListAllEvents(typType);
             m_lstTypeEventInfos = lstTypeEvents.Where(item =>
             {
                 // An event needs both the attribute and a handler shape of exactly two parameters
@@ -71,7 +71,7 @@ namespace SellaNex.Assets.Infos
             }).ToList();
 
             // Method
-            var lstTypeMethods = typType.ListAllMethods();
+            var lstTypeMethods = IFWReflection.ListAllMethods(typType);
             m_lstTypeMethodInfos = lstTypeMethods.Where(item =>
             {
                 return item.SystemInfo.GetCustomAttributes(typeof(IFWViewModelInterfaceMethodAttribute), true).Length != 0;

@@ -4,7 +4,6 @@ using SellaNex.SystemCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SellaNex.SystemCore.Serialization;
 
 namespace SellaNex.Assets.Infos
 {

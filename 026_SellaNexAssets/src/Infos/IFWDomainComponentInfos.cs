@@ -2,7 +2,6 @@ using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Contracts;
 using SellaNex.SystemCore;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.SystemCore.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,11 +7,9 @@ using SellaNex.Assets.Common;
 using SellaNex.Assets.Attributes;
 
 using SellaNex.Dynamic;
-using SellaNex.Dynamic.Bindings;
 using SellaNex.SystemCore;
 using SellaNex.SystemCore.Reflection;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Assets.Tools;
 
 namespace SellaNex.Assets.Infos
 {

@@ -134,7 +134,7 @@ namespace SellaNex.Assets.Inputs
                             {
                                 refLanguage = ServicesLocator.Resolve<IIFWRuntimeService>().RuntimeKeyboardLanguage;
 
-                                if (refNewValue.DesiredKeyboardLanguage != IFWKeyboardLanguage.None)
+                                if (refNewValue.DesiredKeyboardLanguage != IFWKeyboardLanguage.Undefined)
                                 {
                                     refLanguage = refNewValue.DesiredKeyboardLanguage;
                                 }

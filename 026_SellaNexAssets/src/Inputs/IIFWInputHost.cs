@@ -6,7 +6,6 @@ using SellaNex.MVVM.Contracts;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.Attributes;
-using SellaNex.MVVM.ViewModel.ExtensibleVM;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 
 namespace SellaNex.Assets.Inputs

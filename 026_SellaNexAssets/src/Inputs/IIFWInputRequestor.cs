@@ -3,7 +3,6 @@ using System.ComponentModel;
 using SellaNex.Common;
 using SellaNex.Attributes;
 using SellaNex.MVVM.Contracts;
-using SellaNex.MVVM.ViewModel.ExtensibleVM;
 using SellaNex.MVVM.ViewModel.Attributes;
 
 using SellaNex.Assets.AssetViews;

@@ -187,7 +187,7 @@ namespace SellaNex.Assets.Librairies
                         {
                             // Logged as a warning entry but with error priority; the caller gets
                             // null.
-                            IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "IFWContainersLibrary.IFWContainerInterfaceInfos : No variation for container family '" + refFamilyInfos.Name + "' !", IFWLogPriority.Error);
+                            IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "IFWContainersLibrary.IFWContainerInterfaceInfos : No variation for container family '" + refFamilyInfos.Name + "' !", IFWLogPriority.High);
                             return null;
                         }
                 }

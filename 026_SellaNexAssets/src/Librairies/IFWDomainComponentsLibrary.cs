@@ -1,5 +1,4 @@
 using SellaNex.Assets.DomainComponents;
-using SellaNex.Assets.Exceptions;
 using SellaNex.Assets.Infos;
 using SellaNex.Assets.Librairies.PlugIns;
 using SellaNex.Assets.Services;

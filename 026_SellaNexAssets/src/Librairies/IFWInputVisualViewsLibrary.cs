@@ -10,9 +10,9 @@ using SellaNex.Helpers;
 using SellaNex.ServicesLocator.Interfaces;
 
 using SellaNex.Assets.Infos;
+using SellaNex.Assets.Inputs.Variations;
 using SellaNex.Assets.AssetViews;
 using SellaNex.Assets.Services;
-using SellaNex.Assets.Inputs.Variations;
 using SellaNex.Assets.Librairies.PlugIns;
 
 
@@ -317,7 +317,7 @@ namespace SellaNex.Assets.Librairies
                         {
                             // An exact culture match ends the search at once, whatever the
                             // priority of the other views.
-                            if (level == IFWInputCultureMatching.StrictMatch)
+                            if (level == IFWInputCultureMatching.PerfectMatch)
                                 return view;
 
                             // A candidate replaces the current best when none is held yet, when it

@@ -1,4 +1,3 @@
-using SellaNex.Assets.Exceptions;
 using SellaNex.Assets.Infos;
 using SellaNex.Assets.Librairies.PlugIns;
 using SellaNex.Assets.Services;

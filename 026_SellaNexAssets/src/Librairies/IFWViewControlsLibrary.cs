@@ -1,11 +1,9 @@
 using SellaNex.Assets.AssetViews;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Controls;
-using SellaNex.Assets.Exceptions;
 using SellaNex.Assets.Infos;
 using SellaNex.Assets.Librairies.PlugIns;
 using SellaNex.Assets.Services;
-using SellaNex.Core;
 using SellaNex.Events;
 using SellaNex.Extensibility.Libraries;
 using SellaNex.ServicesLocator.Interfaces;

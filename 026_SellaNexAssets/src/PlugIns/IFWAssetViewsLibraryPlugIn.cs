@@ -11,7 +11,6 @@ namespace SellaNex.Assets.PlugIns
     using SellaNex.ServicesLocator.Interfaces.PlugIns;
     using System;
     using System.Collections.Generic;
-    using System.IFW;
     using System.Linq;
     using System.Reflection;
 
@@ -116,7 +115,7 @@ namespace SellaNex.Assets.PlugIns
                 {
                     string strMessage = "IFWAssetViewsLibraryPlugIn.PrepareAssetViewsInfos : In plug-in '" + this.Name + "' :"
                                       + "The Asset view type '" + type.ToString() + "' doesn't define any information and, thus, is not available for presentation.";
-                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strMessage, IFWLogPriority.eInfo);
+                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strMessage, IFWLogPriority.Low);
                 }
             }
         }

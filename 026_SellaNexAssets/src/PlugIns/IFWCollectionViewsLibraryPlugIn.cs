@@ -67,7 +67,7 @@ namespace SellaNex.Assets.PlugIns
                     string message = "IFWCollectionViewsLibraryPlugIn.PrepareCollectionViewsInfos : In plug-in '" + this.Name + "' :The Asset view type '" + typ.ToString() + "' doesn't define any information and, thus, is not available for presentation.";
                     // Logged through ServicesLocator, so the locator should be set before this
                     // runs.
-                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, message, IFWLogPriority.Severe);
+                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, message, IFWLogPriority.High);
                 }
             }
         }

@@ -11,7 +11,6 @@ namespace SellaNex.Assets.PlugIns
     using SellaNex.ServicesLocator.Interfaces.PlugIns;
     using System;
     using System.Collections.Generic;
-    using System.IFW;
     using System.Linq;
     using System.Reflection;
 
@@ -97,7 +96,7 @@ namespace SellaNex.Assets.PlugIns
                 } else {
                     string strMessage = "IFWContainerInterfacesLibraryPlugIn.PrepareContainerFamiliesInfos : In plug-in '" + this.Name + "' :"
                                       + "The container family type '" + type.ToString() + "' doesn't define any information and, thus, is not available for presentation.";
-                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strMessage, IFWLogPriority.eInfo);
+                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strMessage, IFWLogPriority.Low);
                 }
             }
         }
@@ -128,7 +127,7 @@ namespace SellaNex.Assets.PlugIns
                 {
                     string strMessage = "IFWContainerInterfacesLibraryPlugIn.PrepareContainerVariationsInfos : In plug-in '" + this.Name + "' :"
                                       + "The container interface type '" + type.ToString() + "' doesn't define any information and, thus, is not available for presentation.";
-                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strMessage, IFWLogPriority.eInfo);
+                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strMessage, IFWLogPriority.Low);
                 }
             }
         }
@@ -160,7 +159,7 @@ namespace SellaNex.Assets.PlugIns
                 {
                     string strMessage = "IFWContainerInterfacesLibraryPlugIn.PrepareContainerInterfacesInfos : In plug-in '" + this.Name + "' :"
                                       + "The container interface type '" + type.ToString() + "' doesn't define any information and, thus, is not available for presentation.";
-                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strMessage, IFWLogPriority.eInfo);
+                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strMessage, IFWLogPriority.Low);
                 }
             }
         }

@@ -9,7 +9,6 @@ namespace SellaNex.Assets.PlugIns
     using SellaNex.ServicesLocator.Interfaces.PlugIns;
     using System;
     using System.Collections.Generic;
-    using System.IFW;
     using System.Linq;
     using System.Reflection;
 
@@ -83,7 +82,7 @@ namespace SellaNex.Assets.PlugIns
                 {
                     string strMessage = "IFWContractsLibraryPlugIn.PrepareContractsInfos : In plug-in '" + this.Name + "' :"
                                       + "The contract type '" + type.ToString() + "' doesn't define any information and, thus, is not available for presentation.";
-                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strMessage, IFWLogPriority.eInfo);
+                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strMessage, IFWLogPriority.Low);
                 }
             }
 

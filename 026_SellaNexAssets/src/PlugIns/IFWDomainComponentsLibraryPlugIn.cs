@@ -9,7 +9,6 @@ namespace SellaNex.Assets.PlugIns
     using SellaNex.ServicesLocator.Interfaces.PlugIns;
     using System;
     using System.Collections.Generic;
-    using System.IFW;
     using System.Linq;
     using System.Reflection;
 
@@ -97,7 +96,7 @@ namespace SellaNex.Assets.PlugIns
                 {
                     string strMessage = "IFWDomainComponentsLibraryPlugIn.PrepareDomainComponentsInfos : In plug-in '" + this.Name + "' :"
                                       + "The domain component type '" + type + "' doesn't define any information and, thus, is not available for presentation.";
-                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strMessage, IFWLogPriority.eInfo);
+                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strMessage, IFWLogPriority.Low);
                 }
             }
         }

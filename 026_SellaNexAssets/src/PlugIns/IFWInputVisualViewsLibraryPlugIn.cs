@@ -5,13 +5,10 @@ using System.Reflection;
 using System.Security.Policy;
 using SellaNex.Assets.AssetViews;
 using SellaNex.Assets.Controls;
-using SellaNex.Assets.ContractDefinitions;
+using SellaNex.Assets.Infos;
 using SellaNex.Assets.Inputs.Families;
 using SellaNex.Assets.Inputs.Variations;
-using SellaNex.Assets.Infos;
 using SellaNex.Assets.Librairies.PlugIns;
-using SellaNex.Assets.Primitives;
-using SellaNex.Assets.Groups;
 using SellaNex.Helpers;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
@@ -89,7 +86,7 @@ namespace SellaNex.Assets.PlugIns
                     // Writing into log
                     string message = "IFWInputVisualInterfacesLibraryPlugIn.PrepareInputVisualFamiliesInfos : In plug-in '"
                                      + Name + "' :The input control family type '" + typ.ToString() + "' doesn't define any information and, thus, is not available for presentation.";
-                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, message, IFWLogPriority.Severe);
+                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, message, IFWLogPriority.High);
                 }
             }
         }
@@ -131,7 +128,7 @@ namespace SellaNex.Assets.PlugIns
                     // Writing into log
                     string message = "IFWInputVisualInterfacesLibraryPlugIn.PrepareInputVisualVariationsInfos : In plug-in '"
                                      + Name + "' :The input control interface type '" + typ.ToString() + "' doesn't define any information and, thus, is not available for presentation.";
-                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, message, IFWLogPriority.Severe);
+                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, message, IFWLogPriority.High);
                 }
             }
         }
@@ -170,7 +167,7 @@ namespace SellaNex.Assets.PlugIns
                 {
                     // Writing into log
                     string message = "IFWInputVisualViewsLibraryPlugIn.PrepareInputVisualViewsInfos : In plug-in '" + this.Name + "' :The Asset view type '" + typ.ToString() + "' doesn't define any information and, thus, is not available for presentation.";
-                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, message, IFWLogPriority.Severe);
+                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, message, IFWLogPriority.High);
                 }
             }
         }

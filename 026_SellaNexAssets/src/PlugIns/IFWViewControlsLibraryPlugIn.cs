@@ -100,14 +100,14 @@ namespace SellaNex.Assets.PlugIns
                     {
                         string strMessage = "IFWViewControlsLibraryPlugIn.PrepareViewControls : In plug-in '" + this.Name + "' :"
                                           + "The control '" + controlType + "' doesn't have a first attribute of type IFWViewControlDefinitionAttribute";
-                        IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strMessage, IFWLogPriority.eInfo);
+                        IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strMessage, IFWLogPriority.Low);
                     }
                 }
                 else if (!controlType.IsAbstract && !controlType.IsGenericType)
                 {
                     string strMessage = "IFWViewControlsLibraryPlugIn.PrepareViewControls : In plug-in '" + this.Name + "' :"
                                       + "The control '" + controlType + "' doesn't define any information and, thus, is not available for presentation.";
-                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strMessage, IFWLogPriority.eInfo);
+                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strMessage, IFWLogPriority.Low);
                 }
             }
         }

@@ -1,5 +1,4 @@
 using SellaNex.Attributes;
-using SellaNex.Logger;
 using SellaNex.MVVM.ViewModel.Attributes;
 using System;
 using System.ComponentModel;

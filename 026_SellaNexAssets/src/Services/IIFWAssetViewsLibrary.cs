@@ -2,7 +2,6 @@ using SellaNex.Assets.AssetViews;
 using SellaNex.Assets.DomainComponents;
 using SellaNex.Assets.Infos;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.ServicesLocator.Attributes;
 using SellaNex.ServicesLocator.Interfaces;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using SellaNex.Assets.AssetViews;
 using SellaNex.Assets.Infos;
-using SellaNex.Logger;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.ServicesLocator.Interfaces;
 using System;

@@ -1,7 +1,6 @@
 using SellaNex.Assets.Controls;
 using SellaNex.Assets.Infos;
 using SellaNex.Assets.Visuals;
-using SellaNex.ServicesLocator.Attributes;
 using SellaNex.ServicesLocator.Interfaces;
 using System;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SellaNex.Assets.Composites;
-using SellaNex.Assets.StylableObjects;
 
 
 namespace SellaNex.Assets.Templates

@@ -2,22 +2,15 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using SellaNex.SystemCore;
-using SellaNex.Reporting;
 using SellaNex.Attributes;
-using SellaNex.Patterns;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.MVVM.ViewModel.Services;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Assets.Visuals;
 using SellaNex.Assets.Templates.Generic;
-using SellaNex.Assets.Transformations;
-using SellaNex.Assets.Maths;
 using SellaNex.Events;
 using SellaNex.Assets.Contracts;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.MVVM.ViewModel.Commands.Generic;
-using SellaNex.Reflection;
 using System.Windows;
 
 namespace SellaNex.Assets.Templates

@@ -7,8 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using SellaNex.Helpers;
-using SellaNex.Assets.Shapes;
-using SellaNex.ServicesLocator.Interfaces.Plaster;
 
 namespace SellaNex.Assets.Tweening
 {

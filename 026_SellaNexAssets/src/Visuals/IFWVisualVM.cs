@@ -7,7 +7,6 @@ using SellaNex.Attributes;
 using SellaNex.Events;
 using SellaNex.SystemCore;
 using SellaNex.Helpers;
-using SellaNex.MVVM.Signals;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
@@ -1016,7 +1015,7 @@ namespace SellaNex.Assets.Visuals
 
 		#region TreeEvents
 
-		public static IFWTreeEvent RequestTemplateContextUpdatingTreeEvent = new IFWTreeEvent("RequestTemplateContextUpdating", IFWRoutingMode.Broadcast);
+		public static IFWTreeEvent RequestTemplateContextUpdatingTreeEvent = new IFWTreeEvent("RequestTemplateContextUpdating", IFWRoutingMode.Cascading);
 
 		public event IFWRequestTemplateContextUpdatingEventHandler RequestTemplateContextUpdating
 		{

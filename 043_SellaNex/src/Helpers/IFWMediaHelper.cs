@@ -38,11 +38,11 @@ namespace SellaNex.Helpers
         /// <summary>
         /// Name of the process for a xps rasterisation
         /// </summary>
-        const string XpsToBitmapProcess = "XpsToBitmap";
+        const string XpsToBitmapProcess = "XpsToBitmap.exe";
         /// <summary>
         /// Name of the process for a pdf rasterisation
         /// </summary>
-        const string PdfToBitmapProcess = "PdfToBitmap";
+        const string PdfToBitmapProcess = "PdfToBitmap.exe";
         /// <summary>
         /// Key for PdfTron
         /// </summary>

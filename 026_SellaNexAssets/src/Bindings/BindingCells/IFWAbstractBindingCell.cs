@@ -6,7 +6,6 @@ using System.Linq;
 
 using SellaNex.MVVM.ViewModel;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.IO;
 using SellaNex.Assets.Bindings.BindingCells;
 using SellaNex.Assets.Visuals;
 

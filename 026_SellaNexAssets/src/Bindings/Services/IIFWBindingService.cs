@@ -1,6 +1,5 @@
 using SellaNex.SystemCore;
 using SellaNex.Interfaces;
-using SellaNex.UIElements.Binding;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Assets.Bindings.Services

@@ -8,8 +8,7 @@ namespace SellaNex.Assets.Contracts.EventArgs
     /// </summary>
     public class IFWCountChangedEventArgs : IFWTreeEventArgs
     {
-        public static IFWTreeEvent Event = new IFWTreeEvent(eventType: EventType,
-                                                                 routingMode: IFWRoutingMode.VerticalOnly);
+        public static IFWTreeEvent Event = new IFWTreeEvent(EventType, IFWRoutingMode.Bubbling);
 
         #region Event Constants
         public const string EventType = "CountChanged";
@@ -25,8 +24,7 @@ namespace SellaNex.Assets.Contracts.EventArgs
 
         #region Constructor
         public IFWCountChangedEventArgs(IFWTreeViewModel refSource, long nCount)
-                : base(evt: Event,
-                        refSource: refSource)
+                : base(Event, refSource)
         {
             // Count is a long, so it can exceed int range; nothing here checks for negative
             // values.

@@ -8,8 +8,7 @@ namespace SellaNex.Assets.Contracts.EventArgs
     /// </summary>
     public class IFWDataAddedEventArgs : IFWTreeEventArgs
     {
-        public static IFWTreeEvent Event = new IFWTreeEvent(eventType: EventType,
-                                                                 routingMode: IFWRoutingMode.VerticalOnly);
+        public static IFWTreeEvent Event = new IFWTreeEvent(EventType, IFWRoutingMode.Bubbling);
 
         #region Event Constants
         public const string EventType = "DataAdded";
@@ -30,8 +29,7 @@ namespace SellaNex.Assets.Contracts.EventArgs
 
         #region Constructor
         public IFWDataAddedEventArgs(IFWTreeViewModel refSource, long nStartIndex, long nAddedItemsCount)
-                : base(evt: Event,
-                        refSource: refSource)
+                : base(Event, refSource)
         {
             // StartIndex is the index of the first added item; for three items added at index 5,
             // AddedItemsCount is 3 and the new items sit at 5 to 7.

@@ -8,8 +8,7 @@ namespace SellaNex.Assets.Contracts.EventArgs
     /// </summary>
     public class IFWDataRemovedEventArgs : IFWTreeEventArgs
     {
-        public static IFWTreeEvent Event = new IFWTreeEvent(eventType: EventType,
-                                                                 routingMode: IFWRoutingMode.VerticalOnly);
+        public static IFWTreeEvent Event = new IFWTreeEvent(EventType, IFWRoutingMode.Bubbling);
 
         #region Event Constants
         /// <summary>
@@ -33,8 +32,7 @@ namespace SellaNex.Assets.Contracts.EventArgs
 
         #region Constructor
         public IFWDataRemovedEventArgs(IFWTreeViewModel refSource, long nStartIndex, long nRemovedItemsCount)
-                : base(evt: Event,
-                        refSource: refSource)
+                : base(Event, refSource)
         {
             StartIndex = nStartIndex;
             RemovedItemsCount = nRemovedItemsCount;

@@ -8,8 +8,7 @@ namespace SellaNex.Assets.Contracts.EventArgs
     /// </summary>
     public class IFWDataResetEventArgs : IFWTreeEventArgs
     {
-        public static IFWTreeEvent Event = new IFWTreeEvent(eventType: EventType,
-                                                                 routingMode: IFWRoutingMode.VerticalOnly);
+        public static IFWTreeEvent Event = new IFWTreeEvent(EventType, IFWRoutingMode.Bubbling);
 
         #region Event Constants
         public const string EventType = "DataChanged";
@@ -17,8 +16,7 @@ namespace SellaNex.Assets.Contracts.EventArgs
 
         #region Constructor
         public IFWDataResetEventArgs(IFWTreeViewModel refSource)
-                : base(evt: Event,
-                        refSource: refSource)
+                : base(Event, refSource)
         {
         } 
         #endregion

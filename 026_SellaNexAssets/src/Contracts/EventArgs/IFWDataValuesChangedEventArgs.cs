@@ -7,8 +7,7 @@ namespace SellaNex.Assets.Contracts.EventArgs
     /// </summary>
     public class IFWDataValuesChangedEventArgs : IFWTreeEventArgs
     {
-        public static IFWTreeEvent Event = new IFWTreeEvent(eventType: EventType,
-                                                                 routingMode: IFWRoutingMode.VerticalOnly);
+        public static IFWTreeEvent Event = new IFWTreeEvent(EventType, IFWRoutingMode.Bubbling);
 
         #region Event Constants
         public const string EventType = "DataModified";
@@ -29,8 +28,7 @@ namespace SellaNex.Assets.Contracts.EventArgs
 
         #region Constructor
         public IFWDataValuesChangedEventArgs(IFWTreeViewModel refSource, long nStartIndex, long nEndIndex)
-                : base(evt: Event,
-                        refSource: refSource)
+                : base(Event, refSource)
         {
             // The two values are stored as given, with no check that StartIndex is not greater
             // than EndIndex.

@@ -3,6 +3,7 @@ using Google.Apis.Discovery.Schema;
 using Google.Apis.Json;
 using Google.Apis.Requests;
 using SellaNex.Assets.ExternalAssets.DomainComponents;
+using SellaNex.Assets.ExternalAssets.Protocols;
 using SellaNex.Common;
 using SellaNex.Cryptography;
 using SellaNex.Dynamic;
@@ -157,12 +158,12 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                                 available = LicenseEditionLevel.IsIncludedIn(signatureData.LicenseEdition,
                                     IFWLicenseService.Instance.EditionLevel);
                                 if (!available)
-                                    errorCode = IFWAvailabilityErrorCode.LicenseTooLow;
+                                    errorCode = IFWAvailabilityErrorCode.Error_XX_invalidEditionLevel;
                             }
                         }
                         else
                         {
-                            errorCode = IFWAvailabilityErrorCode.NoLicenseEdition;
+                            errorCode = IFWAvailabilityErrorCode.Error_XX_invalidEditionLevel;
                         }
                     }
                     else
@@ -176,18 +177,18 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                         }
                         else
                         {
-                            errorCode = IFWAvailabilityErrorCode.InvalidSignature;
+                            errorCode = IFWAvailabilityErrorCode.Error_XX_unsignedDescriptor;
                         }
                     }
-                    AvailabilityInfo = new IFWAvailabilityInfo(licenseEdition, available, errorCode);
+                    AvailabilityInfo = new IFWAvailabilityInfo(licenseEdition, available, errorCode, null, null);
                 }
             }
             catch (Exception e)
             {
                 // Any failure while reading or checking the file makes the descriptor unavailable,
                 // with LicensingFailure and the exception attached.
-                IFWLoggerHelper.WriteErrorEntry(message:"Unable to read IFD signature", exception:e);
-                AvailabilityInfo = new IFWAvailabilityInfo("ENTERPRISE", false, IFWAvailabilityErrorCode.LicensingFailure, exception: e);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to read IFD signature", e);
+                AvailabilityInfo = new IFWAvailabilityInfo("ENTERPRISE", false, IFWAvailabilityErrorCode.Error_XX_failChecking, null, e);
             }
             finally
             {
@@ -597,7 +598,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
             return wrappedService.DeserializeError(input);
         }
 
-        public bool HasFeature(Features feature)
+        public bool HasFeature(Google.Apis.Discovery.Features feature)
         {
             return wrappedService.HasFeature(feature);
         }
@@ -675,7 +676,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                 // Named types are added to DynamicTypes as a side effect of this call. The
                 // returned value is only checked so that a warning can be logged.
                 var type = GetDescriptorTypeFromSchema(schema.Id, schema.SchemaDetails);
-                if(type == null) IFWLoggerHelper.WriteWarningEntry(message: "Interface asset '" + Name + "' couldn't match a schema details to a type. \nSchemaDetails: "
+                if(type == null) IFWLoggerHelper.WriteWarningEntry(ServicesLocator, message: "Interface asset '" + Name + "' couldn't match a schema details to a type. \nSchemaDetails: "
                                                  + schema.SchemaDetails);
             }
 
@@ -694,7 +695,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                     } 
                     else if(!(type is IFWDynamicObjectTypeDescriptor))
                     {
-                        IFWLoggerHelper.WriteErrorEntry(message: "Interface asset descriptor: A schema and a resource with the same id must be an object type, not array or enumeration. Check the schema and resource '" + resource.Name + "' in external asset '" + Name + "'.");
+                        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message: "Interface asset descriptor: A schema and a resource with the same id must be an object type, not array or enumeration. Check the schema and resource '" + resource.Name + "' in external asset '" + Name + "'.");
                         continue;
                     }
                     
@@ -726,7 +727,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
 
             if (resource.Methods != null)
             {
-                foreach (var externalAssetMethod in resource.Methods.Values)
+                foreach (IFWExternalAssetMethod externalAssetMethod in resource.Methods.Values)
                 {
                     var name = externalAssetMethod.Name;
 
@@ -778,7 +779,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
 
                                 if (pType == null)
                                 {
-                                    IFWLoggerHelper.WriteWarningEntry(message: "Interface asset '" + Name + "' couldn't find type of parameter '" + parameter.Name + "' for method '" + name + "'.");
+                                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, message: "Interface asset '" + Name + "' couldn't find type of parameter '" + parameter.Name + "' for method '" + name + "'.");
                                     continue;
                                 }
 
@@ -833,7 +834,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                                     // Parameters of a method that is itself an external asset are
                                     // grouped under the method title. All others are grouped under
                                     // the resource title.
-                                    var composerConstInfo = new IFWComposerInfo(animationEditable.Name, animationEditable.Description, animationEditable.Title, externalAssetMethod.IsExternalAsset ? externalAssetMethod.Title : resource.Title, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.Input, true, false, constraint);
+                                    var composerConstInfo = new IFWComposerInfo(animationEditable.Name, animationEditable.Description, animationEditable.Title, externalAssetMethod.IsExternalAsset ? externalAssetMethod.Title : resource.Title, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.None, true, false, constraint);
                                     paramItem.RegisterMetadata("Composer", composerConstInfo);
                                 }
                                 parameters.Add(paramItem);
@@ -852,7 +853,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
 
                             if (pType == null)
                             {
-                                IFWLoggerHelper.WriteWarningEntry(message: "Interface asset '" + Name + "' couldn't find type of parameter '" + parameter.Name + "' for method '" + name + "'.");
+                                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, message: "Interface asset '" + Name + "' couldn't find type of parameter '" + parameter.Name + "' for method '" + name + "'.");
                                 continue;
                             }
 
@@ -897,7 +898,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                                     }
                                     constraint = new IFWComposerRangeConstraintInfo(min, max, 1);
                                 }
-                                var composerConstInfo = new IFWComposerInfo(animationEditable.Name, animationEditable.Description, animationEditable.Title, externalAssetMethod.IsExternalAsset ? externalAssetMethod.Title : resource.Title, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.Input, true, false, constraint);
+                                var composerConstInfo = new IFWComposerInfo(animationEditable.Name, animationEditable.Description, animationEditable.Title, externalAssetMethod.IsExternalAsset ? externalAssetMethod.Title : resource.Title, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.None, true, false, constraint);
                                 paramItem.RegisterMetadata("Composer", composerConstInfo);
                             }
 
@@ -961,7 +962,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                             categoryName = string.IsNullOrEmpty(resource.Title) ? resource.Name : resource.Title;
                         }
 
-                        var composerConstInfo = new IFWComposerInfo(externalAssetMethod.Name, externalAssetMethod.Description, externalAssetMethod.Title, categoryName, externalAssetMethod.SubCategory, string.Empty, string.Empty, IFWComposerResourceRole.Input, true, false, null);
+                        var composerConstInfo = new IFWComposerInfo(externalAssetMethod.Name, externalAssetMethod.Description, externalAssetMethod.Title, categoryName, externalAssetMethod.SubCategory, string.Empty, string.Empty, IFWComposerResourceRole.None, true, false, null);
                         methodDescriptor.RegisterMetadata("Composer", composerConstInfo);
                     }
                 }
@@ -989,7 +990,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                     var eventInfo = new IFWExternalEventInfo(resourceEvent.Name, resourceEvent.Description);
                     type.Events.Add(eventInfo);
 
-                    var constInfo = new IFWComposerInfo(resourceEvent.Name, resourceEvent.Description, resourceEvent.Title, resourceEvent.Category, resourceEvent.SubCategory, string.Empty, string.Empty, IFWComposerResourceRole.Input, true, false, null);
+                    var constInfo = new IFWComposerInfo(resourceEvent.Name, resourceEvent.Description, resourceEvent.Title, resourceEvent.Category, resourceEvent.SubCategory, string.Empty, string.Empty, IFWComposerResourceRole.None, true, false, null);
                     eventInfo.RegisterMetadata("Composer", constInfo);
 
                     if (resourceEvent.Properties != null)
@@ -999,7 +1000,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                             var propertyName = propertyPair.Key;
                             var propertyType = GetDescriptorTypeFromSchema(propertyName, propertyPair.Value);
                             if (propertyType == null)
-                                IFWLoggerHelper.WriteWarningEntry(message: "Interface asset '" + Name + "' couldn't match a schema details for event argument '" + propertyName + "'. \nSchemaDetails: "
+                                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, message: "Interface asset '" + Name + "' couldn't match a schema details for event argument '" + propertyName + "'. \nSchemaDetails: "
                                                  + propertyPair.Value);
 
                             // ReadOnly and Hidden default to false when the schema does not set
@@ -1033,7 +1034,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                                 double max = propertyPair.Value.Maximum != null ? (double)propertyPair.Value.Maximum : double.MaxValue;
                                 constraint = new IFWComposerRangeConstraintInfo(min, max, 1);
                             }
-                            var constInfo2 = new IFWComposerInfo(propertyName, propertyPair.Value.Description, propertyPair.Value.Title, propertyPair.Value.Title, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.Input, true, readOnly, constraint);
+                            var constInfo2 = new IFWComposerInfo(propertyName, propertyPair.Value.Description, propertyPair.Value.Title, propertyPair.Value.Title, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.None, true, readOnly, constraint);
                             pDescriptor.RegisterMetadata("Composer", constInfo2);
 
                             eventInfo.AddArgument(pDescriptor);
@@ -1210,7 +1211,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                                 }
                                 if (propType == null)
                                 {
-                                    IFWLoggerHelper.WriteWarningEntry(message: "Interface asset '" + Name + "' couldn't match a schema details for property '" + propName + "'. \nSchemaDetails: "
+                                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, message: "Interface asset '" + Name + "' couldn't match a schema details for property '" + propName + "'. \nSchemaDetails: "
                                                          + pre.Value);
                                 }
                             }
@@ -1241,7 +1242,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                                 double max = pre.Value.Maximum ?? double.MaxValue;
                                 constraint = new IFWComposerRangeConstraintInfo(min, max, 1);
                             }
-                            var constInfo = new IFWComposerInfo(propName, pre.Value.Description, pre.Value.Title, titleA, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.Input, true, readOnly, constraint);
+                            var constInfo = new IFWComposerInfo(propName, pre.Value.Description, pre.Value.Title, titleA, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.None, true, readOnly, constraint);
                             pDescriptor.RegisterMetadata("Composer", constInfo);
 
                             subType.AddProperty(pDescriptor);
@@ -1368,7 +1369,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                             return IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(object));
                         case JsonSchemaType.Array:
                         case JsonSchemaType.Any:
-                            IFWLoggerHelper.WriteWarningEntry(message: "External asset '" + Name + "' can't find a type named '" + typeName + "'");
+                            IFWLoggerHelper.WriteWarningEntry(ServicesLocator, message: "External asset '" + Name + "' can't find a type named '" + typeName + "'");
                             return null;
                         case JsonSchemaType.Null:
                         case JsonSchemaType.None:
@@ -1461,7 +1462,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                         IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Unresolved System Dependency " + refPath + " of the descriptor '" + Name + "'.");
                         // A missing file makes the descriptor unavailable with MissingDependency
                         // and the entry's error message.
-                        AvailabilityInfo = new IFWAvailabilityInfo("FREE", false, IFWAvailabilityErrorCode.MissingDependency, resultMessage);
+                        AvailabilityInfo = new IFWAvailabilityInfo("FREE", false, IFWAvailabilityErrorCode.Error_XX_systemDependencyNotFound, resultMessage, null);
                     }
                     else
                     {
@@ -1484,7 +1485,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                                 IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "System Dependency '" + refPath + "' of the descriptor '" + Name + "' is found in version '" + actDepVersion + "' but version '" + v + "' is required.");
                                 // An unreadable or older version makes the descriptor unavailable
                                 // with InvalidDependencyVersion.
-                                AvailabilityInfo = new IFWAvailabilityInfo("FREE", false, IFWAvailabilityErrorCode.InvalidDependencyVersion, resultMessage);
+                                AvailabilityInfo = new IFWAvailabilityInfo("FREE", false, IFWAvailabilityErrorCode.Error_XX_systemDependencyWrongVersion, resultMessage, null);
                             }
                         }
                     }
@@ -1523,7 +1524,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                 // For a file source, the path is appended to the descriptor's folder with a
                 // backslash. For example, "icons\a.png" next to "C:\x\d.json" gives
                 // "C:\x\icons\a.png". For other sources, the path is taken as it is.
-                return new Uri(folder + "\\" + path, UriKind.RelativeOrAbsolute);
+                return new Uri(System.IO.Path.Combine(folder, path), UriKind.RelativeOrAbsolute);
             }
             return new Uri(path, UriKind.RelativeOrAbsolute);
         }

@@ -151,19 +151,19 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
 
                 if (IFWLicenseService.Instance != null)
                 {
-                    IFWLicenseService.Instance.SignDocument(tempDescriptorPath);
+                    IFWLicenseService.Instance.SignDocument(tempDescriptorPath, descriptor.Id, true);
                 }
 
                 // This flag suppresses obsolete-descriptor reloads while the file is being deleted
                 // and replaced. If an exception is thrown before the reset line, the flag stays
                 // set.
                 m_bIsDescriptorRegenerating = true;
-                IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "ExcelUpdateDebug: Attempt to delete old ifd file from: " + filePath + " ...", IFWLogPriority.Normal);
+                IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "ExcelUpdateDebug: Attempt to delete old ifd file from: " + filePath + " ...", IFWLogPriority.Medium);
                 if (File.Exists(filePath))
                     File.Delete(filePath);
-                IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "ExcelUpdateDebug: Old ifd file successfully deleted: " + filePath, IFWLogPriority.Normal);
+                IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "ExcelUpdateDebug: Old ifd file successfully deleted: " + filePath, IFWLogPriority.Medium);
                 File.Move(tempDescriptorPath, filePath);
-                IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "ExcelUpdateDebug: New ifd successfully moved from " + tempDescriptorPath + " to " + filePath, IFWLogPriority.Normal);
+                IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "ExcelUpdateDebug: New ifd successfully moved from " + tempDescriptorPath + " to " + filePath, IFWLogPriority.Medium);
                 m_bIsDescriptorRegenerating = false;
             }
             catch (Exception ex)
@@ -178,7 +178,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
 
             if (protocolObject == null)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "Cannot generate a descriptor for file " + contextPath + " : no compliant protocol found !", IFWLogPriority.Normal);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "Cannot generate a descriptor for file " + contextPath + " : no compliant protocol found !", IFWLogPriority.Medium);
                 return false;
             }
 
@@ -186,7 +186,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
 
             if (descriptor == null)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Cannot generate a descriptor for file " + contextPath + " : the associated protocol does not support reflection !", IFWLogPriority.Normal);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Cannot generate a descriptor for file " + contextPath + " : the associated protocol does not support reflection !", IFWLogPriority.Medium);
                 return false;
             }
 
@@ -270,7 +270,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                     numTries++;
                     if (numTries < 10)
                     {
-                        IFWLoggerHelper.WriteDebugEntry(ServicesLocator, fullPath + " locked, waiting...", IFWLogPriority.Normal);
+                        IFWLoggerHelper.WriteDebugEntry(ServicesLocator, fullPath + " locked, waiting...", IFWLogPriority.Medium);
                         System.Threading.Thread.Sleep(50);
                     }
                     else

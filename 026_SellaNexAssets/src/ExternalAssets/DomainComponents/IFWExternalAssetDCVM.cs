@@ -487,7 +487,7 @@ namespace SellaNex.Assets.ExternalAssets.DomainComponents
                         IFWComposerInfo methodComposer = new IFWComposerInfo(strSetterName, composerMethodDisplayedName, composerMethodDisplayedName, strComposerCategory);
                         dynamicMethod.RegisterMetadata("Composer", methodComposer);
 
-                        IFWComposerInfo setterComposer = new IFWComposerInfo(refSetterParameter.Name, propertyComposer.DisplayedName, propertyComposer.DisplayedName);
+                        IFWComposerInfo setterComposer = new IFWComposerInfo(refSetterParameter.Name, propertyComposer.DisplayedName, propertyComposer.DisplayedName, strComposerCategory);
                         refSetterParameter.RegisterMetadata("Composer", setterComposer);
                     }
 

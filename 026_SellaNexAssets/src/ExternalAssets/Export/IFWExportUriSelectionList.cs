@@ -8,8 +8,6 @@ using System.Xml.Serialization;
 using SellaNex.Attributes;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.MVVM.Dynamic;
-using SellaNex.SystemCore.Attributes;
 using SellaNex.SystemCore.Reflection;
 
 using SellaNex.Assets.Contracts;
@@ -17,7 +15,6 @@ using SellaNex.Assets.Services;
 using SellaNex.Assets.Services.UriResolving;
 using SellaNex.Assets.DomainComponents;
 using SellaNex.Dynamic;
-using SellaNex.ComponentModel;
 
 namespace SellaNex.Assets.ExternalAssets.Export
 {

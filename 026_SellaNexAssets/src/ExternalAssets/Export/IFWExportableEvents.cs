@@ -7,11 +7,11 @@ namespace SellaNex.Assets.ExternalAssets.Export
         /// <summary>
         /// Tree event used when an asset has been authorized to be put into the sharing queue.
         /// </summary>
-        public static IFWTreeEvent HasBeenSelectedForExportTreeEvent = new IFWTreeEvent("HasBeenSelectedForExport", IFWRoutingMode.BUBBLE);
+        public static IFWTreeEvent HasBeenSelectedForExportTreeEvent = new IFWTreeEvent("HasBeenSelectedForExport", IFWRoutingMode.Bubbling);
 
         /// <summary>
         /// Tree event used when an asset has been forbidden to be put into the sharing queue.
         /// </summary>
-        public static IFWTreeEvent HasBeenUnselectedForExportTreeEvent = new IFWTreeEvent("HasBeenUnselectedForExport", IFWRoutingMode.BUBBLE);
+        public static IFWTreeEvent HasBeenUnselectedForExportTreeEvent = new IFWTreeEvent("HasBeenUnselectedForExport", IFWRoutingMode.Bubbling);
     }
 }

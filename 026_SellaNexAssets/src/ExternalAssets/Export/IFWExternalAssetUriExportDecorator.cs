@@ -1,6 +1,5 @@
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.Attributes;
-using SellaNex.Assets.Objects;
 using SellaNex.Attributes;
 using SellaNex.Common;
 using SellaNex.MVVM.ViewModel;
@@ -179,7 +178,7 @@ namespace SellaNex.Assets.ExternalAssets.Export
         {
             // This property has no setter. It is recomputed on each read from the byte total and
             // the current unit.
-            get { return ConvertSizeToStorageUnit(m_refItemsTotalFileSize.B); }
+            get { return ConvertSizeToStorageUnit((long)m_refItemsTotalFileSize.B); }
         }
         #endregion
         #endregion

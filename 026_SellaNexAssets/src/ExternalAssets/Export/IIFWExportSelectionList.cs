@@ -9,7 +9,7 @@ namespace SellaNex.Assets.ExternalAssets.Export
     /// <summary>
     /// Interface of list selection of sharing container
     /// </summary>
-    public interface IIFWExportSelectionList : IIFWDataSourceContract
+    public interface IIFWExportSelectionList : IIFWDataSourceContract, SellaNex.ServicesLocator.Interfaces.IIFWServicesClient
     {
         /// <summary>
         /// Wether items are split by type

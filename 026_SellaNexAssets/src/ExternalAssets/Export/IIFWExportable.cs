@@ -70,7 +70,7 @@ namespace SellaNex.Assets.ExternalAssets.Export
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Event fired when this item has been selected for export.")]
         [IFWComposer(Category = "Sharing queue", SubCategory = " ", Family = " ", DisplayedName = "Is added in sharing queue", Description = "Raised when this item is added in sharing queue.", IsBrowsable = true)]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectEvent)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         event IFWTreeEventHandler HasBeenSelectedForExport;
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace SellaNex.Assets.ExternalAssets.Export
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Raised when this item has been deselected for export.")]
         [IFWComposer(Category = "Sharing queue", SubCategory = " ", Family = " ", DisplayedName = "Is removed from sharing queue", Description = "Raised when this item is removed from sharing queue.", IsBrowsable = true)]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectEvent)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         event IFWTreeEventHandler HasBeenUnselectedForExport;
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace SellaNex.Assets.ExternalAssets.Export
         /// <param name="refList">List to add the exportable in</param>
         [IFWComposer(Category = "Sharing queue", SubCategory = " ", Family = " ", DisplayedName = "Add in sharing queue", Description = "Add this item in sharing queue.", IsBrowsable = true)]
         [IFWViewModelInterfaceMethod(Description = "Request the export for this item.")]
-        void RequestExport([IFWViewModelInterfaceMethodArgument(Description = "refList")][IFWComposer(DisplayedName = "Sharing interface", Description = "Interface Asset used for sharing.", IsBrowsable = true, Role = IFWComposerResourceRole.ExportableAsset)] IIFWExportSelectionList refList);
+        void RequestExport([IFWViewModelInterfaceMethodArgument(Description = "refList")][IFWComposer(DisplayedName = "Sharing interface", Description = "Interface Asset used for sharing.", IsBrowsable = true, Role = IFWComposerResourceRole.ExportInterface)] IIFWExportSelectionList refList);
 
         /// <summary>
         /// Deselect this item for export
@@ -104,7 +104,7 @@ namespace SellaNex.Assets.ExternalAssets.Export
         /// <param name="refList">List to remove the exportable from</param>
         [IFWComposer(Category = "Sharing queue", SubCategory = " ", Family = " ", DisplayedName = "Remove from sharing queue", Description = "Remove this item from sharing queue.", IsBrowsable = true)]
         [IFWViewModelInterfaceMethod(Description = "Deselect this item for export.")]
-        void CancelExport([IFWComposer(DisplayedName = "Sharing interface", Description = "Interface Asset used for sharing.", IsBrowsable = true, Role = IFWComposerResourceRole.ExportableAsset)][IFWViewModelInterfaceMethodArgument(Description = "refList")] IIFWExportSelectionList refList);
+        void CancelExport([IFWComposer(DisplayedName = "Sharing interface", Description = "Interface Asset used for sharing.", IsBrowsable = true, Role = IFWComposerResourceRole.ExportInterface)][IFWViewModelInterfaceMethodArgument(Description = "refList")] IIFWExportSelectionList refList);
 
         /// <summary>
         /// Used by export interface

@@ -1,7 +1,6 @@
 using System.Linq;
 using SellaNex.Assets.Attributes;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.Reflection;
 using SellaNex.SystemCore;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.MVVM.ViewModel;
@@ -11,7 +10,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols
     /// <summary>
     /// Base class for wrappers around objects supplied by an external asset protocol.
     /// </summary>
-    public abstract class IFWAbstractExternalObjectWrapper : Assets.DomainComponents.IFWAbstractDynamicDCVM
+    public abstract class IFWAbstractExternalObjectWrapper : SellaNex.Assets.DomainComponents.IFWAbstractDynamicDCVM
     {
         #region ProtocolChanged event
 
@@ -125,7 +124,13 @@ namespace SellaNex.Assets.ExternalAssets.Protocols
         }
 
         public abstract void InitializeWrapperFromTypeDescriptor();
-        internal abstract void ChangeWrappedObject(object newObject);
+        /// <summary>
+        /// Wrappers built once from their object refuse to wrap another one.
+        /// </summary>
+        internal virtual void ChangeWrappedObject(object newObject)
+        {
+            throw new System.NotSupportedException();
+        }
 
         public override void Dispose()
         {

@@ -276,7 +276,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols
                 {
                     throw new Exception("Undefined dynamic event " + strEventName + "!");
                 }
-                dynamicEventInfo = RegisterDynamicEvent(new IFWTreeEvent(strEventName), typeof(IFWTreeEventHandler));
+                dynamicEventInfo = RegisterDynamicEvent(new IFWTreeEvent(strEventName, IFWRoutingMode.Bubbling), typeof(IFWTreeEventHandler));
 
                 dynamicEventInfo.Metadatas[REFLECTION_INFO_METADATA] = eventInfo;
             }
@@ -303,7 +303,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols
                 }
                 // The registered name is taken from the reflected method, not from the request, so
                 // a request like "play" is stored as "Play".
-                dynamicMethodInfo = RegisterDynamicMethod(methodInfo.Name, methodInfo.GetMethodInfo());
+                dynamicMethodInfo = RegisterDynamicMethod(methodInfo.Name, IFWReflection.GetMethodInfo(methodInfo));
             }
 
             IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Invoking method " + strMethodName);
@@ -350,7 +350,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols
                 {
                     throw new Exception("Undefined dynamic method " + strMethodName);
                 }
-                dynamicMethodInfo = RegisterDynamicMethod(strMethodName, methodInfo.GetMethodInfo());
+                dynamicMethodInfo = RegisterDynamicMethod(strMethodName, IFWReflection.GetMethodInfo(methodInfo));
             }
             return dynamicMethodInfo;
         }
@@ -569,7 +569,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols
                         if (param.Value != null && param.ParameterType.IsInheritingType(typeof(EventArgs)))
                         {
                             // Reflection of all properties of EventArgs (SelectionChangedEventArgs for example)
-                            var properties = param.Value.ListAllProperties();
+                            var properties = IFWReflection.ListAllProperties(param.Value);
                             foreach (var propertyInfo in properties)
                             {
                                 if (propertyInfo.HasGetMethod)
@@ -602,7 +602,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols
                 // PropertyChanged is handled by the cache path, not exposed as a dynamic event.
                 if (refSystemEvent.Name != nameof(PropertyChanged))
                 {
-                    RegisterDynamicEvent(new IFWTreeEvent(refSystemEvent.Name), typeof(IFWTreeEventHandler));
+                    RegisterDynamicEvent(new IFWTreeEvent(refSystemEvent.Name, IFWRoutingMode.Bubbling), typeof(IFWTreeEventHandler));
                 }
             }
         }

@@ -90,12 +90,12 @@ namespace SellaNex.Assets.Features.AssetViews
     /// The icon shown while drawing tools are inactive; DrawingToolsIconActivated takes over when
     /// they are on.
     /// </summary>
-    [IFWComposer(Description = "Indicates the icon of drawing tools", DisplayedName = "Drawing tools", Category = "Tools", SubCategory = "Drawing tools", IsBrowsable = true, Role = IFWComposerResourceRole.ImageFile)]
+    [IFWComposer(Description = "Indicates the icon of drawing tools", DisplayedName = "Drawing tools", Category = "Tools", SubCategory = "Drawing tools", IsBrowsable = true, Role = IFWComposerResourceRole.Image)]
     [IFWViewModelInterfaceProperty]
     Uri DrawingToolsIcon { get; set; }
     event IFWPropertyChangedEventHandler<Uri> DrawingToolsIconChanged;
 
-    [IFWComposer(Description = "Indicates the icon of drawing tools when activated", DisplayedName = "Selected drawing tools", Category = "Tools", SubCategory = "Drawing tools", IsBrowsable = true, Role = IFWComposerResourceRole.ImageFile)]
+    [IFWComposer(Description = "Indicates the icon of drawing tools when activated", DisplayedName = "Selected drawing tools", Category = "Tools", SubCategory = "Drawing tools", IsBrowsable = true, Role = IFWComposerResourceRole.Image)]
     [IFWViewModelInterfaceProperty]
     Uri DrawingToolsIconActivated { get; set; }
     event IFWPropertyChangedEventHandler<Uri> DrawingToolsIconActivatedChanged;

@@ -15,6 +15,6 @@ namespace SellaNex.Assets.Inputs.EventArgs
             Requestor = refRequestor;
         }
 
-        public static IFWTreeEvent InputReleasedEvent = new IFWTreeEvent("InputReleased", IFWRoutingMode.Bubble);
+        public static IFWTreeEvent InputReleasedEvent = new IFWTreeEvent("InputReleased", IFWRoutingMode.Bubbling);
     }
 }

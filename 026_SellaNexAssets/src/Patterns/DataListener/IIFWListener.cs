@@ -8,4 +8,12 @@ namespace SellaNex.Assets.Patterns.DataListener
     void DataAdded(object refData);
     void DataRemoved(object refData);
   }
+
+  /// <summary>
+  /// A listener of the data of type T: the listeners manager offers it every item of the tree
+  /// that implements T.
+  /// </summary>
+  public interface IIFWListener<T> : IIFWListener
+  {
+  }
 }

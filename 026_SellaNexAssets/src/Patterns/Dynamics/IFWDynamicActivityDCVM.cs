@@ -6,7 +6,6 @@ using SellaNex.Events;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Reflection;
 
 namespace SellaNex.Assets.Patterns.Dynamics
 {

@@ -1,7 +1,6 @@
 using SellaNex.MVVM;
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.DomainComponents;
-using SellaNex.Assets.DomainComponents.Items;
 
 namespace SellaNex.Assets.Patterns.Dynamics
 {

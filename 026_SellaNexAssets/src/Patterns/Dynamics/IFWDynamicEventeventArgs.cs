@@ -23,7 +23,7 @@ namespace SellaNex.Assets.Patterns.Dynamics
 		/// The tree event for dynamic event
 		/// </summary>
 		public static IFWTreeEvent DynamicEventEvent = new IFWTreeEvent(
-			"DynamicEvent", IFWRoutingMode.TunnelDown);
+			"DynamicEvent", IFWRoutingMode.Cascading);
 
 		/// <summary>
 		/// The args always carry the shared DynamicEventEvent; the name tells listeners which

@@ -137,6 +137,13 @@ namespace SellaNex.Assets.Patterns.Extensible
 			}
 		}
 
+		/// <summary>
+		/// Notify the derived class instance that the model has been exchanged.
+		/// </summary>
+		protected virtual void HandleModelChanged(T refOldValue, T refNewValue)
+		{
+		}
+
 		protected virtual void HandleExtensionsChanged(IFWObservableCollection<IIFWExtension> refOldValue, IFWObservableCollection<IIFWExtension> refNewValue)
 		{
 			if (refOldValue != null)

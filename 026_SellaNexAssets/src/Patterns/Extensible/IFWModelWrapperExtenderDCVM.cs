@@ -6,7 +6,6 @@ using SellaNex.Assets.Contracts;
 using SellaNex.Assets.Patterns.DataListener;
 using SellaNex.DataModel;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.Reflection;
 
 namespace SellaNex.Assets.Patterns.Extensible
 {
@@ -48,6 +47,71 @@ namespace SellaNex.Assets.Patterns.Extensible
 			// The extension is built from the wrapped model alone, so extensions are tied to
 			// models as well as wrappers.
 			return (V)PrepareExtensionWithoutExtensible(refModel);
+		}
+
+		/// <summary>
+		/// Gets the extension of a model, creating and binding it on first request; every wrapper
+		/// of the same model shares it.
+		/// </summary>
+		/// <param name="refModel">The model.</param>
+		public IFWModelWrapperExtensionVM PrepareExtensionWithoutExtensible(IFWAbstractModel refModel)
+		{
+			return m_mapModelsToExtensions.GetOrAdd((T)refModel, model =>
+			{
+				V refExtension = base.PrepareExtensionForExtensible(null);
+				refExtension.Model = model;
+				BindToExtension(refExtension);
+				return refExtension;
+			});
+		}
+
+		/// <summary>
+		/// Forgets the extension of a model once no wrapper of that model holds it any more.
+		/// </summary>
+		/// <param name="refExtension">The extension.</param>
+		public void UnregisterExtensionWithoutExtensible(IFWModelWrapperExtensionVM refExtension)
+		{
+			T refModel = refExtension.Model as T;
+			List<U> lstWrappers;
+			if (refModel == null || (m_mapModelsToExtensibles.TryGetValue(refModel, out lstWrappers) && lstWrappers.Count > 0))
+			{
+				return;
+			}
+
+			V refRemoved;
+			if (m_mapModelsToExtensions.TryRemove(refModel, out refRemoved))
+			{
+				UnbindFromExtension(refRemoved);
+			}
+		}
+
+		protected override void HandleExtensionAttachedToExtensible(V refExtension, IIFWExtensible refExtensible)
+		{
+			T refModel = ((U)refExtensible).Model;
+			List<U> lstWrappers = m_mapModelsToExtensibles.GetOrAdd(refModel, model => new List<U>());
+			lock (lstWrappers)
+			{
+				lstWrappers.Add((U)refExtensible);
+			}
+		}
+
+		protected override void HandleExtensionRemovedFromExtensible(V refExtension, IIFWExtensible refExtensible)
+		{
+			T refModel = ((U)refExtensible).Model;
+			List<U> lstWrappers;
+			if (refModel != null && m_mapModelsToExtensibles.TryGetValue(refModel, out lstWrappers))
+			{
+				lock (lstWrappers)
+				{
+					lstWrappers.Remove((U)refExtensible);
+					if (lstWrappers.Count == 0)
+					{
+						List<U> lstRemoved;
+						m_mapModelsToExtensibles.TryRemove(refModel, out lstRemoved);
+					}
+				}
+			}
+			UnregisterExtensionWithoutExtensible(refExtension);
 		}
 
 		protected virtual void BindToExtension(V refExtension)

@@ -166,7 +166,7 @@ namespace SellaNex.Assets.PlugIns.GreyBox
                     {
                         strErrorMessage = refCurException.Message;
                     }
-                    IFWLoggerHelper.WriteErrorEntry(m_refServicesLocator, "Cannot load grey box stubs from memory ! " + strErrorMessage, IFWLogPriority.Highest);
+                    IFWLoggerHelper.WriteErrorEntry(m_refServicesLocator, "Cannot load grey box stubs from memory ! " + strErrorMessage, IFWLogPriority.High);
                 }
             }
             else
@@ -178,7 +178,7 @@ namespace SellaNex.Assets.PlugIns.GreyBox
                     {
                         // Compilation errors are logged only when a services locator was given;
                         // otherwise both type properties stay null silently.
-                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, refError.ToString(), IFWLogPriority.Highest);
+                        IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, refError.ToString(), IFWLogPriority.High);
                     }
                 }
             }

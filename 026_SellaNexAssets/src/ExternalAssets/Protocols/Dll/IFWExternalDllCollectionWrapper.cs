@@ -146,7 +146,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
             // of 0 and returns no data.
             if (!IsValidCollection())
             {
-                Helpers.IFWLoggerHelper.WriteErrorEntry(servicesLocator, "Invalid list type '" + wrappedCollection.GetType() + "'. Interface Asset dll can use only ILst, ICollection or IEnumerable<object>", ServicesLocator.Interfaces.Logger.IFWLogPriority.eHigh);
+                Helpers.IFWLoggerHelper.WriteErrorEntry(servicesLocator, "Invalid list type '" + wrappedCollection.GetType() + "'. Interface Asset dll can use only ILst, ICollection or IEnumerable<object>", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
             }
 
             var tmpNotify = wrappedCollection as INotifyCollectionChanged;

@@ -181,7 +181,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
 			    if (!m_bIsBackupWorkbook)
 				{
 					string strFileName = GetBackupFileName();
-					if (File.Exists(strFileName))
+					if (System.IO.File.Exists(strFileName))
 					{
 						Workbook = new XLWorkbook(strFileName, XLEventTracking.Disabled);
 						LastModificationDate = new FileInfo(m_sFilePath).LastWriteTime;
@@ -316,13 +316,13 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
 			try
 			{
 				// Problemes silloniant dans le read, en cas d'erreur, on ne plante plus
-				if (File.Exists(strBackupFileName))
-					File.Delete(strBackupFileName);
+				if (System.IO.File.Exists(strBackupFileName))
+					System.IO.File.Delete(strBackupFileName);
 
 				// The copy is taken right after a successful open. Later reads can use it while an
 				// outside program holds the original.
-				File.Copy(m_sFilePath, strBackupFileName);
-				File.SetAttributes(
+				System.IO.File.Copy(m_sFilePath, strBackupFileName);
+				System.IO.File.SetAttributes(
 					strBackupFileName,
 					FileAttributes.Hidden);    // Pour que l'utilisateur ne soit pas perturbé/intrigué
 			}

@@ -109,15 +109,15 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
 
 			switch (m_refCell.DataType)
 			{
-				case XLCellValues.Boolean:
+				case XLDataType.Boolean:
 					return TypeCode.Boolean;
-				case XLCellValues.DateTime:
+				case XLDataType.DateTime:
 					return TypeCode.DateTime;
-				case XLCellValues.TimeSpan:
+				case XLDataType.TimeSpan:
 					return TypeCode.Object;
-				case XLCellValues.Text:
+				case XLDataType.Text:
 					return TypeCode.String;
-				case XLCellValues.Number:
+				case XLDataType.Number:
 					return TypeCode.Double;
 				default:
 					return TypeCode.Object;

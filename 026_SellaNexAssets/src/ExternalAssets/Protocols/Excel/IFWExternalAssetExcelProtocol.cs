@@ -6,8 +6,6 @@ using System.Windows.Threading;
 using SellaNex.Assets.ExternalAssets.Descriptor;
 using SellaNex.Assets.ExternalAssets.DomainComponents;
 using SellaNex.Assets.ExternalAssets.Protocols.RestV1;
-using SellaNex.InstanceManagement.Interfaces;
-using SellaNex.InstanceManagement.Interfaces.InstanceRessources;
 using SellaNex.Helpers;
 using SellaNex.Exceptions;
 using SellaNex.Assets.DomainComponents;
@@ -16,7 +14,6 @@ using SellaNex.SystemCore.Reflection;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Error;
 using SellaNex.ServicesLocator.Interfaces.Logger;
-using SellaNex.ComponentModel;
 
 using Google.Apis.Discovery;
 using Google.Apis.Discovery.Schema;
@@ -55,7 +52,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
                 if (value > 0)
                 {
                     IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RequestDelay is ignored for Interface Asset with Excel protocol.",
-                            IFWLoggerConstants.PRIORITY_LOW);
+                            IFWLogPriority.Low);
                 }
             }
         }
@@ -144,7 +141,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
             {
                 return null;
             }
-            IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Getting Property " + strPropertyName, IFWLoggerConstants.PRIORITY_LOW);
+            IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Getting Property " + strPropertyName, IFWLogPriority.Low);
 
             if (m_refResources != null
                     && m_refResources.ContainsKey(strPropertyName))
@@ -160,7 +157,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Property " + strPropertyName + " does not exist !", ex, IFWLoggerConstants.PRIORITY_LOW);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Property " + strPropertyName + " does not exist !", ex, IFWLogPriority.Low);
                 return null;
             }
 
@@ -231,7 +228,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
 
             // The icon is written next to the workbook once; an existing file is kept, and
             // extraction failure is only logged.
-            if (!File.Exists(iconPath))
+            if (!System.IO.File.Exists(iconPath))
             {
                 try
                 {
@@ -538,16 +535,16 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
 
             switch (cell.DataType)
             {
-                case XLCellValues.Boolean:
+                case XLDataType.Boolean:
                     return IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(bool));
-                case XLCellValues.DateTime:
+                case XLDataType.DateTime:
                     return IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(DateTime));
-                case XLCellValues.Text:
+                case XLDataType.Text:
                 // Time spans are exposed as text since only bool, DateTime, double and string are
                 // mapped.
-                case XLCellValues.TimeSpan:
+                case XLDataType.TimeSpan:
                     return IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(string));
-                case XLCellValues.Number:
+                case XLDataType.Number:
                     return IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(double));
                 default:
                     return IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(string));

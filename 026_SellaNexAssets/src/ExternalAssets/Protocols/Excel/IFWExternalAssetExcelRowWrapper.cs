@@ -182,11 +182,11 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
             {
                 // Format errors are logged with the cell address and message only, other errors
                 // with the full exception.
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error in cell " + cell.Address.ToStringRelative(true) + " (Property Name = " + strPropertyName + ") -- Exception message: " + ex.Message, IFWLoggerConstants.PRIORITY_HIGH);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error in cell " + cell.Address.ToStringRelative(true) + " (Property Name = " + strPropertyName + ") -- Exception message: " + ex.Message, IFWLogPriority.High);
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Can't get cell value for cell '" + cell.Address.ToStringRelative(true) + "' (Property Name = " + strPropertyName + ").", ex, IFWLoggerConstants.PRIORITY_HIGH);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Can't get cell value for cell '" + cell.Address.ToStringRelative(true) + "' (Property Name = " + strPropertyName + ").", ex, IFWLogPriority.High);
             }
 
             refValue = null;

@@ -1107,7 +1107,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
                     m_refFilteredRows.Clear();
                 }
 
-                using (var filteredRows = Sheet.RowsUsed(FilterRow))
+                var filteredRows = Sheet.RowsUsed(FilterRow);
                 {
                     foreach (var row in filteredRows)
                     {

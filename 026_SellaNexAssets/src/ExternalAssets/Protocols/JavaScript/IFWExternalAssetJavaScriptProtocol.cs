@@ -73,7 +73,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
                     // The local path is URL-decoded so escaped characters such as %20 match the
                     // file name on disk.
                     string localPath = HttpUtility.UrlDecode(URI.LocalPath);
-                    Context.Run(File.ReadAllText(localPath));
+                    Context.Run(System.IO.File.ReadAllText(localPath));
                 }
             }
         }
@@ -126,7 +126,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
                         // returns null.
                         throw;
                     } catch (Exception e) {
-                        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error during external asset instance creation !", e, IFWLogPriority.Warning);
+                        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error during external asset instance creation !", e, IFWLogPriority.Medium);
                     }
                 } else {
                     // An unknown first segment, or a descriptor with no resources, throws rather

@@ -1,12 +1,9 @@
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Contracts;
-using SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Core;
 using SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded;
-using SellaNex.Assets.Interfaces.Parameters;
 using SellaNex.Common;
 using SellaNex.Dynamic;
 using SellaNex.Helpers;
-using SellaNex.MVVM.DomainObject;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
@@ -284,7 +281,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
                     // reach OnJavascriptTriggerDetected.
                     this.Context.WrapperInterface.ListenToJavascriptEvent(WrappedObjectId, evt.Name);
 
-                    IFWDynamicEventInfo eventInfo = this.RegisterDynamicEvent(new IFWTreeEvent(evt.Name, IFWRoutingMode.Tunnel), typeof(IFWTreeEventHandler));
+                    IFWDynamicEventInfo eventInfo = this.RegisterDynamicEvent(new IFWTreeEvent(evt.Name, IFWRoutingMode.Cascading), typeof(IFWTreeEventHandler));
                     var compInfo = evt.GetMetadata("Composer") as IFWComposerInfo;
                     if (compInfo != null)
                     {
@@ -358,7 +355,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
                 return;
             var invokationService = this.ServicesLocator.Resolve<IIFWInvokationService>();
 
-            IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Received event " + args.TriggerName + " from JS", IFWLogPriority.Debug);
+            IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Received event " + args.TriggerName + " from JS", IFWLogPriority.Low);
 
             // Triggers with no matching registered event are dropped after logging.
             var eventInfo = this.DynamicEvents.Where(item => item.Name == args.TriggerName).FirstOrDefault();
@@ -390,7 +387,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
                         }
                         catch (Exception e)
                         {
-                            IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Fail to convert trigger argument '" + argumentInfo.Name + "' of '" + eventDesc.Name + "' into " + argumentInfo.Type + ". Value=" + argument + ".\nExecption:" + e, IFWLogPriority.Debug);
+                            IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Fail to convert trigger argument '" + argumentInfo.Name + "' of '" + eventDesc.Name + "' into " + argumentInfo.Type + ". Value=" + argument + ".\nExecption:" + e, IFWLogPriority.Low);
                         }
                         parameters[argumentInfo.Name] = value;
                     }
@@ -425,7 +422,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
                 return;
             var invokationService = this.ServicesLocator.Resolve<IIFWInvokationService>();
 
-            IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Received property changed from JS: " + args.PropertyName, IFWLogPriority.Debug);
+            IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Received property changed from JS: " + args.PropertyName, IFWLogPriority.Low);
 
             // Only changes to properties known to this wrapper are forwarded to the main thread.
             var propertyInfo = this.Infos.GetPropertyByName(this, args.PropertyName, true);

@@ -116,7 +116,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
                 DynamicJsonArray jsarray = refInnerObj as DynamicJsonArray;
                 if (jsarray == null)
                 {
-                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "External Rest protocol: Unmanaged collection type '" + refInnerObj.GetType() + "'.", IFWLogPriority.eMedium);
+                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "External Rest protocol: Unmanaged collection type '" + refInnerObj.GetType() + "'.", IFWLogPriority.Medium);
                     return null;
                 }
                 // Only DynamicJsonArray values can be wrapped as collections; other collection
@@ -124,7 +124,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
                 return Protocol.CreateObjectWrapper(paramType, jsarray);
             }
 
-            IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "New value : wrapping " + refInnerObj + " as ExternalAssetRestObjectWrapper", IFWLogPriority.eMedium);
+            IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "New value : wrapping " + refInnerObj + " as ExternalAssetRestObjectWrapper", IFWLogPriority.Medium);
             return Protocol.CreateObjectWrapper(paramType, refInnerObj);
         }
 
@@ -134,7 +134,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
 
             if (JsonObjectInstance.TryGetMember(strPropertyName, out wrappedJsonObject) == false)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No declared property for " + strPropertyName, IFWLogPriority.eMedium);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No declared property for " + strPropertyName, IFWLogPriority.Medium);
                 return null;
             }
 

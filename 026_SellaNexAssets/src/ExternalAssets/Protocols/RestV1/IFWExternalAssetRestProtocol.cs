@@ -173,14 +173,14 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
                 return oldThread;
             else
             {
-                IFWLoggerHelper.WriteDebugEntry(null, "Update thread for async REST request. (descriptor id = '" + descriptorId + "')", IFWLogPriority.HIGHT);
+                IFWLoggerHelper.WriteDebugEntry(null, "Update thread for async REST request. (descriptor id = '" + descriptorId + "')", IFWLogPriority.High);
                 return CreateAsyncRequestThreadDelegate(descriptorId);
             }
         }
 
         private static Thread CreateAsyncRequestThreadDelegate(int descriptorId)
         {
-            IFWLoggerHelper.WriteDebugEntry(null, "Create thread for async REST request. (descriptor id = '" + descriptorId + "')", IFWLogPriority.HIGHT);
+            IFWLoggerHelper.WriteDebugEntry(null, "Create thread for async REST request. (descriptor id = '" + descriptorId + "')", IFWLogPriority.High);
             Thread refAsyncRequestThread = new Thread(AsyncRequestThreadDelegate) { Priority = ThreadPriority.Normal, IsBackground = true };
             refAsyncRequestThread.Start(descriptorId);
             return refAsyncRequestThread;

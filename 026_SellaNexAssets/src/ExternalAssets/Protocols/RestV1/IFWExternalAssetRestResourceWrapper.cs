@@ -8,7 +8,6 @@ using SellaNex.SystemCore.Reflection;
 using SellaNex.Assets.Attributes;
 using SellaNex.Dynamic;
 using SellaNex.Assets.Contracts;
-using SellaNex.Context;
 using SellaNex.Interfaces;
 using SellaNex.Assets.ExternalAssets.DomainComponents;
 using Google.Apis.Requests;
@@ -255,7 +254,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
 				}
 			}
 
-			IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Invoking method " + refRequestContext.MethodName, IFWLogPriority.Debug);
+			IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Invoking method " + refRequestContext.MethodName, IFWLogPriority.Low);
 			try
 			{
 				// The server URI may depend on call parameters. If it cannot be resolved, the
@@ -267,7 +266,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
 				IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator,
 					"Error updating REST Server URL : has it been set as parameter ?",
 					e,
-					IFWLogPriority.Debug);
+					IFWLogPriority.Low);
 				return;
 			}
 
@@ -285,7 +284,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
 
 						if(refTypeDescriptor == null)
 						{
-							IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Unable to find request type " + refRequestContext.Method.RequestType, IFWLogPriority.Debug);
+							IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Unable to find request type " + refRequestContext.Method.RequestType, IFWLogPriority.Low);
 							return;
 						}
 
@@ -350,7 +349,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
 					}
 					catch(Exception e)
 					{
-						IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error calling web service", e, IFWLogPriority.Debug);
+						IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error calling web service", e, IFWLogPriority.Low);
 						return;
 					}
 
@@ -407,7 +406,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
 			}
 			catch(Exception e)
 			{
-				IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error calling REST Web Service", e, IFWLogPriority.Debug);
+				IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error calling REST Web Service", e, IFWLogPriority.Low);
 			}
 		}
 
@@ -641,7 +640,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
 
 			// Refresh is created without parameters; InvokeDynamicMethod rebuilds its arguments
 			// from the stored property values.
-			this.m_refRefreshMethodInfo = new IFWDynamicMethodInfo(this, UNIQUE_METHOD_REFRESH_NAME, "Refresh the data", null);
+			this.m_refRefreshMethodInfo = new IFWDynamicMethodInfo(this, UNIQUE_METHOD_REFRESH_NAME, "Refresh the data", null, new IFWParameterInfo[0]);
 
 			IFWComposerInfo refInfo = new IFWComposerInfo(UNIQUE_METHOD_REFRESH_NAME, "Refresh the data", UNIQUE_METHOD_REFRESH_NAME, strCategory,
 				"", "", "", IFWComposerResourceRole.None, true, false, null);
@@ -660,7 +659,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
 			// Result starts as null until the first reply arrives.
 			if(this.Infos == null || this.Infos.GetPropertyByName(this, UNIQUE_METHOD_RESULT_NAME) == null)
 			{
-				IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Registering property Result", IFWLogPriority.Debug);
+				IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Registering property Result", IFWLogPriority.Low);
 				IFWDynamicPropertyInfo item = new IFWDynamicPropertyInfo(this, UNIQUE_METHOD_RESULT_NAME, typType, true, false);
 				this.m_mapDynamicPropertyNameToValue[UNIQUE_METHOD_RESULT_NAME] = null;
 				this.DynamicProperties.Add(item);

@@ -83,7 +83,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV2
 				}
 			}
 
-			IFWLoggerHelper.WriteErrorEntry( ServicesLocator, "Cannot find property " + strPropertyName + " in REST resource...", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error );
+			IFWLoggerHelper.WriteErrorEntry( ServicesLocator, "Cannot find property " + strPropertyName + " in REST resource...", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High );
 			return false;
 		}
 
@@ -185,7 +185,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV2
 
 				if ( !CheckRefreshParameters( dicParameters ) )
 				{
-					IFWLoggerHelper.WriteErrorEntry( ServicesLocator, "Invalid properties values to refresh '" + strServiceName + "'.", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error );
+					IFWLoggerHelper.WriteErrorEntry( ServicesLocator, "Invalid properties values to refresh '" + strServiceName + "'.", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High );
 					return null;
 				}
 			}
@@ -259,14 +259,14 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV2
 				}
 			}
 
-			IFWLoggerHelper.WriteDebugEntry( ServicesLocator, "Invoking method " + refRequestContext.MethodName, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Audit );
+			IFWLoggerHelper.WriteDebugEntry( ServicesLocator, "Invoking method " + refRequestContext.MethodName, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium );
 			try
 			{
 				Protocol.Descriptor.UpdateServerUri( refRequestContext.Parameters );
 			}
 			catch ( Exception e )
 			{
-				IFWLoggerHelper.WriteErrorEntry( ServicesLocator, "Error updating REST Server URL : has it been set as parameter ?", e, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Audit );
+				IFWLoggerHelper.WriteErrorEntry( ServicesLocator, "Error updating REST Server URL : has it been set as parameter ?", e, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium );
 				return;
 			}
 
@@ -281,7 +281,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV2
 						IFWDynamicObjectTypeDescriptor refRequestType = Protocol.Descriptor.GetDescriptorTypeByName( refRequestContext.Method.RequestType, null ) as IFWDynamicObjectTypeDescriptor;
 						if ( refRequestType == null )
 						{
-							IFWLoggerHelper.WriteErrorEntry( ServicesLocator, "Unable to find request type " + refRequestContext.Method.RequestType, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Audit );
+							IFWLoggerHelper.WriteErrorEntry( ServicesLocator, "Unable to find request type " + refRequestContext.Method.RequestType, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium );
 							return;
 						}
 
@@ -358,7 +358,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV2
 					}
 					catch ( Exception e )
 					{
-						IFWLoggerHelper.WriteErrorEntry( ServicesLocator, "Error calling web service", e, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Audit );
+						IFWLoggerHelper.WriteErrorEntry( ServicesLocator, "Error calling web service", e, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium );
 						return;
 					}
 
@@ -393,7 +393,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV2
 			}
 			catch ( Exception e )
 			{
-				IFWLoggerHelper.WriteErrorEntry( ServicesLocator, "Error calling REST Web Service", e, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Audit );
+				IFWLoggerHelper.WriteErrorEntry( ServicesLocator, "Error calling REST Web Service", e, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium );
 				return;
 			}
 		}
@@ -419,7 +419,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV2
 					// empty or only whitespace.
 					if ( val == null || ( val is string && String.IsNullOrWhiteSpace( ( val as string ) ) ) )
 					{
-						IFWLoggerHelper.WriteErrorEntry( ServicesLocator, "Missing required property '" + param.Name + "' value for Refresh.", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error );
+						IFWLoggerHelper.WriteErrorEntry( ServicesLocator, "Missing required property '" + param.Name + "' value for Refresh.", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High );
 						return false;
 					}
 				}
@@ -669,7 +669,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV2
 				throw new Exception( "A property with the name 'Result' is already referenced" );
 			}
 
-			IFWLoggerHelper.WriteDebugEntry( ServicesLocator, "Registering property Result", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Audit );
+			IFWLoggerHelper.WriteDebugEntry( ServicesLocator, "Registering property Result", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium );
 			IFWDynamicPropertyInfo property = new IFWDynamicPropertyInfo( this, UNIQUE_METHOD_RESULT_NAME, typType, true, false, null );
 			IFWComposerInfo info = new IFWComposerInfo( property.Name, property.Name, property.Name, category, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.None,  true, false, null );
 			property.RegisterMetadata( "Composer", info );

@@ -12,7 +12,6 @@ using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
 using SellaNex.SystemCore;
-using SellaNex.Assets.Contracts.ClassModels;
 
 
 namespace SellaNex.Assets.Patterns.Extensible.SelectionManagement
@@ -114,7 +113,7 @@ namespace SellaNex.Assets.Patterns.Extensible.SelectionManagement
         /// The event key lives on the event-args class so the args and this event share the same
         /// tree event instance.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel), IFWViewModelInterfaceEvent(Description = "Event fired when the selected items count has been changed")]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading), IFWViewModelInterfaceEvent(Description = "Event fired when the selected items count has been changed")]
         public event IFWTreeEventHandler SelectedItemsCountChanged
         {
             add { AddTreeEventHandler(IFWSelectedItemsCountChangedEventArgs.SelectedItemsCountChangedEvent, value); }
@@ -125,8 +124,8 @@ namespace SellaNex.Assets.Patterns.Extensible.SelectionManagement
             RaiseEvent(new IFWSelectedItemsCountChangedEventArgs(this, nSelectedItemCount));
         }
 
-        public static IFWTreeEvent ItemModelAddedTreeEvent = new IFWTreeEvent("ItemModelAdded", IFWRoutingMode.Tunnel);
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel), IFWViewModelInterfaceEvent(Description = "an item has been added")]
+        public static IFWTreeEvent ItemModelAddedTreeEvent = new IFWTreeEvent("ItemModelAdded", IFWRoutingMode.Cascading);
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading), IFWViewModelInterfaceEvent(Description = "an item has been added")]
         public event IFWTreeEventHandler ItemModelAdded
         {
             add { AddTreeEventHandler(ItemModelAddedTreeEvent, value); }
@@ -137,8 +136,8 @@ namespace SellaNex.Assets.Patterns.Extensible.SelectionManagement
             RaiseEvent(new IFWModelTreeEventArgs(ItemModelAddedTreeEvent, this, refNewItem));
         }
 
-        public static IFWTreeEvent ItemModelRemovedTreeEvent = new IFWTreeEvent("ItemModelRemoved", IFWRoutingMode.Tunnel);
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel), IFWViewModelInterfaceEvent(Description = "an item has been removed")]
+        public static IFWTreeEvent ItemModelRemovedTreeEvent = new IFWTreeEvent("ItemModelRemoved", IFWRoutingMode.Cascading);
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading), IFWViewModelInterfaceEvent(Description = "an item has been removed")]
         public event IFWTreeEventHandler ItemModelRemoved
         {
             add { AddTreeEventHandler(ItemModelRemovedTreeEvent, value); }
@@ -149,8 +148,8 @@ namespace SellaNex.Assets.Patterns.Extensible.SelectionManagement
             RaiseEvent(new IFWModelTreeEventArgs(ItemModelRemovedTreeEvent, this, refRemovedItem));
         }
 
-        public static IFWTreeEvent SelectionClearedTreeEvent = new IFWTreeEvent("SelectionCleared", IFWRoutingMode.Tunnel);
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel), IFWViewModelInterfaceEvent(Description = "all items have been removed from the selection")]
+        public static IFWTreeEvent SelectionClearedTreeEvent = new IFWTreeEvent("SelectionCleared", IFWRoutingMode.Cascading);
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading), IFWViewModelInterfaceEvent(Description = "all items have been removed from the selection")]
         public event IFWTreeEventHandler SelectionCleared
         {
             add { AddTreeEventHandler(SelectionClearedTreeEvent, value); }
@@ -161,11 +160,11 @@ namespace SellaNex.Assets.Patterns.Extensible.SelectionManagement
             RaiseEvent(new IFWTreeEventArgs(SelectionClearedTreeEvent, this));
         }
 
-        public static IFWTreeEvent SelectionClearRequestedTreeEvent = new IFWTreeEvent("SelectionClearRequested", IFWRoutingMode.Tunnel);
+        public static IFWTreeEvent SelectionClearRequestedTreeEvent = new IFWTreeEvent("SelectionClearRequested", IFWRoutingMode.Cascading);
         /// <summary>
         /// Raised when the last selected item is about to be removed from the selection and a confirmation is needed.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel), IFWViewModelInterfaceEvent(Description = "clearing the selection is requested")]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading), IFWViewModelInterfaceEvent(Description = "clearing the selection is requested")]
         public event IFWTreeEventHandler SelectionClearRequested
         {
             add { AddTreeEventHandler(SelectionClearRequestedTreeEvent, value); }
@@ -303,6 +302,30 @@ namespace SellaNex.Assets.Patterns.Extensible.SelectionManagement
         {
             refExtension.EvaluateIsSelectedDelegate = null;
             refExtension.IsSelectedChanged -= OnExtensibleIsSelectedChanged;
+        }
+
+        /// <summary>
+        /// Keeps Items in step with the extensions: a model whose extension becomes selected gets
+        /// a wrapper in Items, and loses it when the extension is deselected.
+        /// </summary>
+        protected virtual void OnExtensibleIsSelectedChanged(object sender, IFWPropertyChangedEventArgs<bool> e)
+        {
+            V refExtension = sender as V;
+            T refModel = refExtension != null ? refExtension.Model as T : null;
+            if (refModel == null || Items == null)
+            {
+                return;
+            }
+
+            U refWrapper = GetSelectionWrapperForModel(refModel);
+            if (e.NewValue && refWrapper == null)
+            {
+                Items.Add(CreateModelWrapperForSelection(refModel));
+            }
+            else if (!e.NewValue && refWrapper != null)
+            {
+                Items.Remove(refWrapper);
+            }
         }
 
         protected U GetSelectionWrapperForModel(T refModel)

@@ -4,9 +4,14 @@ using SellaNex.MVVM.ViewModel;
 namespace SellaNex.Assets.Patterns.Extensible.SelectionManagement
 {
     /// <summary>
+    /// Receives the requested IsSelected value and the extension, and returns a bool.
+    /// </summary>
+    public delegate bool IFWSelectionExtensionEvaluateIsSelectedDelegate(bool bNewIsSelectedValue, IIFWSelectionExtensionVM refSource);
+
+    /// <summary>
     /// Interface that describes an IFW selection extension.
     /// </summary>
-    public interface IIFWSelectionExtensionVM
+    public interface IIFWSelectionExtensionVM : IIFWExtension
     {
         /// <summary>
         /// Gets or sets the IsSelected property of the view model.

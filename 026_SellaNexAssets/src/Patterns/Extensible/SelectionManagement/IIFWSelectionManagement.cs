@@ -57,11 +57,11 @@ namespace SellaNex.Assets.Patterns.Extensible.SelectionManagement
         /// All selection events are routed locally on the tree, so they reach handlers on the
         /// raising node rather than travelling up or down the view model tree.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Local)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWViewModelInterfaceEvent(Description = "Event fired when the selected items count has been changed")]
         event IFWTreeEventHandler SelectedItemsCountChanged;
 
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Local)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWViewModelInterfaceEvent(Description = "Event fired when an item has been added")]
         event IFWTreeEventHandler ItemModelAdded;
 
@@ -70,19 +70,19 @@ namespace SellaNex.Assets.Patterns.Extensible.SelectionManagement
         /// item model is removed.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Event fired when an item has been added")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Local)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         event IFWTreeEventHandler ItemModelRemoved;
 
         /// <summary>
         /// Raised once for a whole clear, so listeners need not count individual ItemModelRemoved
         /// events.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Local)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWViewModelInterfaceEvent(Description = "Event fired when all items have been removed from the selection")]
         event IFWTreeEventHandler SelectionCleared;
 
         [IFWViewModelInterfaceEvent(Description = "Raised when clearing the selection is requested")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Local)]   
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]   
         event IFWTreeEventHandler SelectionClearRequested;
 
         #endregion

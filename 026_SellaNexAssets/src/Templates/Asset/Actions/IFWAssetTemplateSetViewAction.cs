@@ -4,7 +4,6 @@ using SellaNex.Assets.Infos;
 using SellaNex.Assets.Services;
 using SellaNex.Assets.Templates.Generic.Actions;
 using SellaNex.Assets.Visuals;
-using SellaNex.SystemCore.Configuration;
 
 
 namespace SellaNex.Assets.Templates.Asset.Actions

@@ -1,5 +1,4 @@
 using SellaNex.Assets.Composites;
-using SellaNex.Assets.Constraints.Datas;
 using SellaNex.Assets.Templates.Generic.Conditions;
 using SellaNex.Assets.Visuals;
 using SellaNex.MVVM.ViewModel;

@@ -146,7 +146,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format.JSON
                 }
                 catch (Exception ex)
                 {
-                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "Error converting " + refReturnValue + " to type " + payloadPropertyType.GetType() + " _ " + ex, IFWLogPriority.eMedium);
+                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "Error converting " + refReturnValue + " to type " + payloadPropertyType.GetType() + " _ " + ex, IFWLogPriority.Medium);
                     // A failed conversion is logged and the raw JSON value is returned, so callers
                     // can get a value of a type other than the declared one.
                     return refReturnValue;
@@ -158,7 +158,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format.JSON
                 var payloadArray = refReturnValue as DynamicJsonArray;
                 if (payloadArray == null)
                 {
-                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "JSON protocol: Unmanaged collection type '" + refReturnValue.GetType() + "'.", IFWLogPriority.eMedium);
+                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "JSON protocol: Unmanaged collection type '" + refReturnValue.GetType() + "'.", IFWLogPriority.Medium);
                     return null;
                 }
 
@@ -167,7 +167,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format.JSON
                 return Protocol.CreateObjectWrapper(payloadPropertyType, payloadArray);
             }
 
-            IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "New value : wrapping " + refReturnValue + " as ExternalAssetJSONObjectWrapper", IFWLogPriority.eMedium);
+            IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "New value : wrapping " + refReturnValue + " as ExternalAssetJSONObjectWrapper", IFWLogPriority.Medium);
 
             return Protocol.CreateObjectWrapper(payloadPropertyType, refReturnValue);
         }
@@ -181,7 +181,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format.JSON
             object refReturnValue = null;
             if (!JsonObjectInstance.TryGetMember(strPropertyName, out refReturnValue))
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No declared property for " + strPropertyName, IFWLogPriority.eMedium);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No declared property for " + strPropertyName, IFWLogPriority.Medium);
                 return null;
             }
             IFWTypeDescriptor refTypeDescriptor = refPropertyType;
@@ -191,7 +191,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format.JSON
             }
 
             // Registrer the property with value
-            var pDynamicPropertyInfo = RegisterDynamicProperty(strPropertyName, refTypeDescriptor);
+            var pDynamicPropertyInfo = RegisterDynamicProperty(strPropertyName, refTypeDescriptor, null, true, true);
             if (bInitializeValue)
             {
                 refReturnValue = GetPropertyValueFromInternalInstance(strPropertyName);

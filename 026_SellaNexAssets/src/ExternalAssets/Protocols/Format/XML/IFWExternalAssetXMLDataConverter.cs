@@ -4,7 +4,6 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 using SellaNex.Assets.ExternalAssets.Protocols.File;
-using SellaNex.Assets.ExternalAssets.Protocols.Http;
 using SellaNex.Helpers;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
@@ -76,7 +75,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format.XML
 
                 // A wrapped object of another type logs and returns null; a null object throws
                 // here.
-                IFWLoggerHelper.WriteErrorEntry(null, "Unsupported XML collection type " + wrappedObject.GetType(), IFWLogPriority.eMedium);
+                IFWLoggerHelper.WriteErrorEntry(null, "Unsupported XML collection type " + wrappedObject.GetType(), IFWLogPriority.Medium);
                 return null;
 
             }

@@ -144,7 +144,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format.XML
                 }
                 catch (Exception ex)
                 {
-                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "Error converting " + valueStr + " to type " + payloadPropertyType.GetType() +" _ "+ ex, IFWLogPriority.eMedium);
+                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "Error converting " + valueStr + " to type " + payloadPropertyType.GetType() +" _ "+ ex, IFWLogPriority.Medium);
                     // A failed conversion returns the raw string.
                     return valueStr;
                 }
@@ -155,7 +155,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format.XML
             }
             else
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "New value : wrapping " + refReturnValue + " as ExternalAssetXMLObjectWrapper", IFWLogPriority.eMedium);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "New value : wrapping " + refReturnValue + " as ExternalAssetXMLObjectWrapper", IFWLogPriority.Medium);
 
                 return Protocol.CreateObjectWrapper(payloadPropertyType, refReturnValue);
             }
@@ -168,7 +168,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format.XML
             object refReturnValue = null;
             if (!TryGetPropertyByName(strPropertyName, bCollection, out refReturnValue))
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No declared property for " + strPropertyName, IFWLogPriority.eMedium);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No declared property for " + strPropertyName, IFWLogPriority.Medium);
                 return null;
             }
 
@@ -179,7 +179,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format.XML
             }
 
             // Registrer the property with value
-            var pDynamicPropertyInfo = RegisterDynamicProperty(strPropertyName, refTypeDescriptor);
+            var pDynamicPropertyInfo = RegisterDynamicProperty(strPropertyName, refTypeDescriptor, null, true, true);
             if (bInitializeValue)
             {
                 refReturnValue = GetPropertyValueFromInternalInstance(strPropertyName);

@@ -92,7 +92,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded
         public object get(string serviceName) {
             // Unknown names yield null plus a log entry, never an exception.
             if (!m_dicServices.ContainsKey(serviceName)) {
-                IFWLoggerHelper.WriteErrorEntry(null, "Unknown JavaScript service " + serviceName, IFWLogPriority.Warning);
+                IFWLoggerHelper.WriteErrorEntry(null, "Unknown JavaScript service " + serviceName, IFWLogPriority.Medium);
                 return null;
             }
             return m_dicServices[serviceName];
@@ -101,7 +101,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded
         private object InstanciateService(string name, IIFWServicesLocator servicesLocator, IFWJavaScriptContext context) {
             // Make sure the service actually exists
             if (!SERVICES.ContainsKey(name)) {
-                IFWLoggerHelper.WriteWarningEntry(servicesLocator, "Unable to find service " + name + " : has it been registered ?", IFWLogPriority.Warning);
+                IFWLoggerHelper.WriteWarningEntry(servicesLocator, "Unable to find service " + name + " : has it been registered ?", IFWLogPriority.Medium);
                 return null;
             }
 
@@ -110,13 +110,13 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded
             // Get the constructors
             ConstructorInfo[] constructors = type.GetConstructors();
             if (constructors.Length == 0) {
-                IFWLoggerHelper.WriteErrorEntry(servicesLocator, "Unable to instantiate service " + name + " : no public constructor", IFWLogPriority.Warning);
+                IFWLoggerHelper.WriteErrorEntry(servicesLocator, "Unable to instantiate service " + name + " : no public constructor", IFWLogPriority.Medium);
                 return null;
             }
             // Only the first constructor returned by reflection is used; its order is not
             // guaranteed, so keep a single public constructor.
             if (constructors.Length > 1) {
-                IFWLoggerHelper.WriteWarningEntry(servicesLocator, "More than one constructor for service " + name + " : Taking the first one...", IFWLogPriority.Warning);
+                IFWLoggerHelper.WriteWarningEntry(servicesLocator, "More than one constructor for service " + name + " : Taking the first one...", IFWLogPriority.Medium);
             }
 
             // Build argument list for the constructor : supporting IIFWServicesLocator and IFWJavaScriptContext
@@ -136,7 +136,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded
                 // Create service instance with arguments!
                 return constructor.Invoke(arguments);
             } catch (Exception e) {
-                IFWLoggerHelper.WriteErrorEntry(servicesLocator, "Error creating service " + name, e, IFWLogPriority.Warning);
+                IFWLoggerHelper.WriteErrorEntry(servicesLocator, "Error creating service " + name, e, IFWLogPriority.Medium);
                 return null;
             }
         }

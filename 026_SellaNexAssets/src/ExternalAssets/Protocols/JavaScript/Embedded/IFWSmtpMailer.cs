@@ -73,7 +73,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded
                         // block the size check.
                         totalSize = totalSize + IFWFileHelper.GetFileSize(new Uri(attachment));
                     } catch(Exception e) {
-                        IFWLoggerHelper.WriteErrorEntry(null, "Error computing attachement size of " + attachment, e, IFWLogPriority.Warning);
+                        IFWLoggerHelper.WriteErrorEntry(null, "Error computing attachement size of " + attachment, e, IFWLogPriority.Medium);
                     }
                 }
                 // The oversize check stops sending only when an "error" callback is supplied;
@@ -137,7 +137,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded
                 CallWithMessage(callbacks, "success");
 
             } catch (Exception e) {
-                IFWLoggerHelper.WriteErrorEntry(null, "Error sending mail", e, IFWLogPriority.Warning);
+                IFWLoggerHelper.WriteErrorEntry(null, "Error sending mail", e, IFWLogPriority.Medium);
 
                 CallWithMessage(callbacks, "error", String.IsNullOrEmpty(e.Message) ? "Unknown error" : e.Message);
             }

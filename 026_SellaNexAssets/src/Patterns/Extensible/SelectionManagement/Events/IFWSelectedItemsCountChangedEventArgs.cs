@@ -8,7 +8,7 @@ namespace SellaNex.Assets.Patterns.Extensible.SelectionManagement.Events
     /// </summary>
     public class IFWSelectedItemsCountChangedEventArgs : IFWTreeEventArgs<int>
     {
-        public static IFWTreeEvent SelectedItemsCountChangedEvent = new IFWTreeEvent("SelectedItemsCountChanged", IFWRoutingMode.Tunnel);
+        public static IFWTreeEvent SelectedItemsCountChangedEvent = new IFWTreeEvent("SelectedItemsCountChanged", IFWRoutingMode.Cascading);
 
         public IFWSelectedItemsCountChangedEventArgs(IFWTreeViewModel refSource, int refItemsCount)
             : base(SelectedItemsCountChangedEvent, refSource, refItemsCount)

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ClosedXML.Excel;
+using Newtonsoft.Json;
+using SellaNex.Assets.Contracts;
+using SellaNex.Assets.ExternalAssets.Descriptor;
+using SellaNex.Assets.ExternalAssets.Protocols;
+using SellaNex.Assets.ExternalAssets.Protocols.Excel;
+using SellaNex.Assets.ExternalAssets.Protocols.RestV1;
+using SellaNex.Licensing;
+using SellaNex.ServicesLocator;
+using SellaNex.ServicesLocator.Interfaces.FileWatcher;
+using SellaNex.ServicesLocator.Services;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class ExternalAssetsTests : IDisposable
+    {
+        private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "026-" + Guid.NewGuid().ToString("N"));
+        private readonly IFWServicesLocator m_Locator = new IFWServicesLocator();
+
+        public ExternalAssetsTests()
+        {
+            Directory.CreateDirectory(m_Folder);
+            m_Locator.Add<IIFWFileWatchersService>(new IFWDefaultFileWatchersService());
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(m_Folder, true);
+        }
+
+        private IFWExternalAssetDescriptor ReadDescriptor(string fileName, object document)
+        {
+            string path = Path.Combine(m_Folder, fileName);
+            File.WriteAllText(path, JsonConvert.SerializeObject(document));
+            var manager = new IFWExternalAssetDescriptorManager { ServicesLocator = m_Locator };
+            return (IFWExternalAssetDescriptor)manager.ReadDescriptor(new Uri(path));
+        }
+
+        [Fact]
+        public void ExcelConnector_GivesTheRowsAndColumnsOfTheWorkbook()
+        {
+            string workbookPath = Path.Combine(m_Folder, "stock.xlsx");
+            using (var workbook = new XLWorkbook())
+            {
+                var sheet = workbook.AddWorksheet("Products");
+                sheet.Cell(1, 1).Value = "Name";
+                sheet.Cell(1, 2).Value = "Price";
+                sheet.Cell(2, 1).Value = "Pen";
+                sheet.Cell(2, 2).Value = 1.5;
+                sheet.Cell(3, 1).Value = "Book";
+                sheet.Cell(3, 2).Value = 12;
+                workbook.SaveAs(workbookPath);
+            }
+
+            // The descriptor is the one the program generates for a workbook, written as a document.
+            var generated = new IFWExternalAssetExcelProtocol(m_Locator, null).GenerateDescriptor(workbookPath);
+            var descriptor = ReadDescriptor("stock.ifd", IFWJsonWriter.Convert(generated));
+            var protocol = IFWExternalAssetFactory.CreateProtocolFromDescriptor(m_Locator, descriptor);
+
+            var products = (IFWExternalAssetExcelSheetWrapper)protocol.GetExternalAssetInstance(descriptor.GetExternalAssetByName("Products"));
+
+            Assert.Equal(new[] { "Name", "Price" }, products.ColumnHeaders.Keys.OrderBy(k => k));
+            Assert.Equal(2, products.Count);
+            var rows = products.GetData(products.StartIndex, 2);
+            object name, price;
+            ((SellaNex.Assets.DomainComponents.IFWAbstractDynamicDCVM)rows[1]).GetDynamicPropertyValue("Name", out name);
+            ((SellaNex.Assets.DomainComponents.IFWAbstractDynamicDCVM)rows[0]).GetDynamicPropertyValue("Price", out price);
+            Assert.Equal("Book", Convert.ToString(name));
+            Assert.Equal(1.5, Convert.ToDouble(price));
+            Assert.Null(protocol.GetPropertyValue("NoSuchSheet"));
+        }
+
+        [Fact]
+        public void JsonFileConnector_GivesTheItemsOfTheFile()
+        {
+            File.WriteAllText(Path.Combine(m_Folder, "team.json"),
+                "{ \"members\": [ { \"name\": \"Ada\", \"age\": 36 }, { \"name\": \"Alan\", \"age\": 41 } ] }");
+            var descriptor = ReadDescriptor("team.ifd", new Dictionary<string, object>
+            {
+                { "name", "team" }, { "version", "1.0" }, { "protocol", "file_json" },
+                { "if.dependencies", new[] { "team.json" } },
+                { "resources", new Dictionary<string, object> { { "Team", new Dictionary<string, object> { { "isInterfaceAsset", true } } } } },
+                { "schemas", new Dictionary<string, object>
+                    {
+                        { "Member", new { id = "Member", type = "object", properties = new { name = new { type = "string" }, age = new { type = "integer" } } } },
+                        { "Team", new { id = "Team", type = "object", properties = new Dictionary<string, object> { { "members", new { type = "array", items = new Dictionary<string, object> { { "$ref", "Member" } } } } } } }
+                    } }
+            });
+            var protocol = IFWExternalAssetFactory.CreateProtocolFromDescriptor(m_Locator, descriptor);
+
+            var team = (SellaNex.Assets.DomainComponents.IFWAbstractDynamicDCVM)protocol.GetPropertyValue("Team");
+            object members;
+            Assert.True(team.GetDynamicPropertyValue("members", out members));
+            var list = (IIFWDataSourceContract)members;
+
+            Assert.Equal(2, list.Count);
+            object name;
+            ((SellaNex.Assets.DomainComponents.IFWAbstractDynamicDCVM)list.GetItemAt(list.StartIndex + 1)).GetDynamicPropertyValue("name", out name);
+            Assert.Equal("Alan", Convert.ToString(name));
+        }
+
+        [Fact]
+        public void UnsignedDescriptor_IsRefusedBelowTheEnterpriseEdition()
+        {
+            // No licence is installed: the edition level is below ENTERPRISE and the signature of
+            // the descriptor cannot be accepted.
+            IFWLicenseService.Initialize(m_Locator);
+            File.WriteAllText(Path.Combine(m_Folder, "data.json"), "{ }");
+
+            var descriptor = ReadDescriptor("data.ifd", new Dictionary<string, object>
+            {
+                { "name", "data" }, { "version", "1.0" }, { "protocol", "file_json" },
+                { "if.dependencies", new[] { "data.json" } }
+            });
+
+            Assert.NotEqual("ENTERPRISE", IFWLicenseService.Instance.EditionLevel);
+            Assert.False(descriptor.AvailabilityInfo.IsAvailable);
+            Assert.NotEqual(IFWAvailabilityErrorCode.None, descriptor.AvailabilityInfo.Error);
+            Assert.Equal("ENTERPRISE", descriptor.AvailabilityInfo.EditionLevel);
+        }
+    }
+}
