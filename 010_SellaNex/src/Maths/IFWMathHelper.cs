@@ -16,7 +16,7 @@ namespace SellaNex.Maths
         /// <summary>
         /// Tells whether two doubles are equal within the default tolerance. Two NaN are equal.
         /// </summary>
-        public static bool Equal(double dValue1, double dValue2)
+        public static bool Equal(this double dValue1, double dValue2)
         {
             return Equal(dValue1, dValue2, c_dDefaultTolerance);
         }
@@ -25,7 +25,7 @@ namespace SellaNex.Maths
         /// Tells whether two doubles are equal within the given tolerance. Two NaN are equal, and
         /// infinities are equal only to the same infinity.
         /// </summary>
-        public static bool Equal(double dValue1, double dValue2, double dTolerance)
+        public static bool Equal(this double dValue1, double dValue2, double dTolerance)
         {
             if (dValue1 == dValue2)
                 return true;
@@ -39,7 +39,7 @@ namespace SellaNex.Maths
         /// <summary>
         /// Tells whether the value is a number, neither NaN nor infinite.
         /// </summary>
-        public static bool IsValidNumeric(double dValue)
+        public static bool IsValidNumeric(this double dValue)
         {
             return !double.IsNaN(dValue) && !double.IsInfinity(dValue);
         }
@@ -47,7 +47,7 @@ namespace SellaNex.Maths
         /// <summary>
         /// Tells whether the value is a valid number greater than zero.
         /// </summary>
-        public static bool IsPositiveNumeric(double dValue)
+        public static bool IsPositiveNumeric(this double dValue)
         {
             return IsValidNumeric(dValue) && dValue > 0;
         }

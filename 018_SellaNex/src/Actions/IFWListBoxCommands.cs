@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Expression.Interactivity.Core;
 using System.Windows.Interactivity;
 using SellaNex.Extensions;
 

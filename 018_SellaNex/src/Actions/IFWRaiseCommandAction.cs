@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using SellaNex.Commands;
-using Microsoft.Expression.Interactivity.Core;
 using System.Windows.Interactivity;
 
 namespace SellaNex.Actions

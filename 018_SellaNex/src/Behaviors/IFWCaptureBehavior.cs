@@ -138,9 +138,9 @@ namespace SellaNex.Behaviors
             {
                 if (wasHandled == false || CaptureInteractionWithinAssociatedObject == true)
                 {
-                    if (TouchExtensions.GetCaptured(e.Device) != element)
+                    if (Microsoft.Surface.Presentation.Input.TouchExtensions.GetCaptured(e.Device) != element)
                     {
-                        TouchExtensions.Capture(e.Device, element);
+                        Microsoft.Surface.Presentation.Input.TouchExtensions.Capture(e.Device, element);
                     }
                 }
             }
@@ -157,9 +157,9 @@ namespace SellaNex.Behaviors
             {
                 // Only a capture this element owns is released, leaving captures held by other
                 // elements alone.
-                if (TouchExtensions.GetCaptured(e.Device) == element)
+                if (Microsoft.Surface.Presentation.Input.TouchExtensions.GetCaptured(e.Device) == element)
                 {
-                    TouchExtensions.Capture(e.Device, null);
+                    Microsoft.Surface.Presentation.Input.TouchExtensions.Capture(e.Device, null);
                 }
             }
         }

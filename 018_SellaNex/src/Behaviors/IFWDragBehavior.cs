@@ -35,7 +35,7 @@ namespace SellaNex.Behaviors
         }
 
         public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register(
-            "Orientation", typeof(IFWOrientation), typeof(IFWDragBehavior), new FrameworkPropertyMetadata(IFWOrientation.East, (PropertyChangedCallback)null));
+            "Orientation", typeof(IFWOrientation), typeof(IFWDragBehavior), new FrameworkPropertyMetadata(IFWOrientation.Right, (PropertyChangedCallback)null));
 
         public IFWOrientation Orientation
         {

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Interactivity;
-using Microsoft.Expression.Interactivity.Core;
 using Microsoft.Expression.Interactivity;
 
 namespace SellaNex.Behaviors

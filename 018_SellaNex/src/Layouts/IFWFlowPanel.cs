@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.ComponentModel;
 using System.Collections.Generic;
 
-using Microsoft.Surface;
 using Microsoft.Surface.Presentation.Controls;
 
 using SellaNex.Notifiers;

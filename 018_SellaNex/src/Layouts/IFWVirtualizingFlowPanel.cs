@@ -125,7 +125,7 @@ namespace SellaNex.Layouts
 
         public static readonly DependencyProperty PathTypeProperty =
             DependencyProperty.Register("PathType", typeof(IFWPathType), typeof(IFWVirtualizingFlowPanel),
-                new FrameworkPropertyMetadata(IFWPathType.Line,
+                new FrameworkPropertyMetadata(IFWPathType.Linear,
                     FrameworkPropertyMetadataOptions.AffectsMeasure |
                     FrameworkPropertyMetadataOptions.AffectsArrange |
                     FrameworkPropertyMetadataOptions.AffectsRender,
@@ -671,7 +671,7 @@ namespace SellaNex.Layouts
                 /// Control points are useless since the path is a straight line.
                 /// </remarks>
                 /// </summary>
-                case IFWPathType.Line:
+                case IFWPathType.Linear:
                     segment = new LineSegment(PathEndPoint, false);
                     internalSegment = new LineSegment(realPathEndPoint, false);
                     break;
@@ -688,7 +688,7 @@ namespace SellaNex.Layouts
                 /// We need here to dispose of the two control points that we are currently using.
                 /// </remarks>
                 /// </summary>
-                case IFWPathType.Bezier:
+                case IFWPathType.CubicBezier:
                     segment = new BezierSegment(BezierControlPoint1, BezierControlPoint2, PathEndPoint, false);
                     internalSegment = new BezierSegment(realBezierControlPoint1, realBezierControlPoint2, realPathEndPoint, false);
                     break;

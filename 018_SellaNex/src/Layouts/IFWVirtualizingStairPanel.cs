@@ -8,7 +8,6 @@ using Microsoft.Surface.Presentation.Input;
 using System.Linq;
 using System.Windows.Controls.Primitives;
 using SellaNex.Maths;
-using SellaNex.UI.Touch;
 using SellaNex;
 
 namespace SellaNex.Layouts

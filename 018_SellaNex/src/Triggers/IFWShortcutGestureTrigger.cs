@@ -88,23 +88,23 @@ namespace SellaNex.Triggers
 					lExecuteTransition = ExecuteTriangleAction;
 					break;
 				case GestureTypes.ToLeft:
-					lGesture.GestureName = MultitouchGestureName.FlickLeft;
+					lGesture.GestureName = MultitouchGestureName.DirectionW;
 					lExecuteTransition = ExecuteToLeftAction;
 					break;
 				case GestureTypes.ToRight:
-					lGesture.GestureName = MultitouchGestureName.FlickRight;
+					lGesture.GestureName = MultitouchGestureName.DirectionE;
 					lExecuteTransition = ExecuteToRightAction;
 					break;
 				case GestureTypes.ToUp:
-					lGesture.GestureName = MultitouchGestureName.FlickUp;
+					lGesture.GestureName = MultitouchGestureName.DirectionN;
 					lExecuteTransition = ExecuteToUpAction;
 					break;
 				case GestureTypes.ToDown:
-					lGesture.GestureName = MultitouchGestureName.FlickDown;
+					lGesture.GestureName = MultitouchGestureName.DirectionS;
 					lExecuteTransition = ExecuteToDownAction;
 					break;
 				case GestureTypes.PigTail:
-					lGesture.GestureName = MultitouchGestureName.PigTail;
+					lGesture.GestureName = MultitouchGestureName.Pigtail;
 					lExecuteTransition = ExecutePigTailAction;
 					break;
 				case GestureTypes.Question:

@@ -7,7 +7,7 @@ namespace SellaNex.Triggers
     /// Trigger that binds a multi-touch ungrab gesture on the source to a routed command and runs
     /// the attached actions when that command executes.
     /// </summary>
-    public class IFWUngrabGestureTrigger : IFWTargetedTriggerBase<DependencyObject>
+    public class IFWUngrabGestureTrigger : IFWTargetedTriggerBase<UIElement>
     {
         /// <summary>
         /// Shared by every instance; each source gets its own CommandBinding, so routing only

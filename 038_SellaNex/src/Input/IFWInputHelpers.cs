@@ -10,7 +10,7 @@ namespace SellaNex.Input
         /// <summary>
         /// True for a real mouse event. False when the mouse event was promoted from touch.
         /// </summary>
-        public static bool MouseEventIsNotATouch(MouseEventArgs e)
+        public static bool MouseEventIsNotATouch(this MouseEventArgs e)
         {
             bool bResult = true;
 

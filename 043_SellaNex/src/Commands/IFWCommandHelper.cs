@@ -8,7 +8,7 @@ namespace SellaNex.Commands
         /// <summary>
         /// Runs the command only when CanExecute allows it; a null command does nothing.
         /// </summary>
-        public static void RaiseCommand(ICommand refCommand, object objArgs, IInputElement eltTriggering, IInputElement eltTarget)
+        public static void RaiseCommand(this ICommand refCommand, object objArgs, IInputElement eltTriggering, IInputElement eltTarget)
         {
             if (refCommand != null)
             {

@@ -91,7 +91,7 @@ namespace SellaNex.Controls.Common
                         }
                         catch (Exception e)
                         {
-                            IFWLoggerHelper.WriteDebugEntry(null, "Exception during resource dictionary creating URI:" + strUri + "'.\n" + e, IFWLogPriority.Important);
+                            IFWLoggerHelper.WriteDebugEntry(null, "Exception during resource dictionary creating URI:" + strUri + "'.\n" + e, IFWLogPriority.High);
                         }
                     }
                 }
@@ -114,7 +114,7 @@ namespace SellaNex.Controls.Common
                     {
                         // assemblyLoaded is filled by IsDotNetAssembly through ref, so it must
                         // come before IsResourceFound in this short-circuit chain.
-                        if (IsPluginAssembly(currentAssemblyPath) && IFWReflection.IsDotNetAssembly(currentAssemblyPath, ref assemblyLoaded, null) && IFWReflection.IsResourceFound(assemblyLoaded, strCompilatedGenericDictionaryPath))
+                        if (IsPluginAssembly(currentAssemblyPath) && IFWReflection.IsDotNetAssembly(currentAssemblyPath, out assemblyLoaded, null) && IFWReflection.IsResourceFound(assemblyLoaded, strCompilatedGenericDictionaryPath))
                         {
                             string strCurrentAssemblyName = assemblyLoaded.GetName().Name;
                             try
@@ -125,11 +125,11 @@ namespace SellaNex.Controls.Common
                                 };
 
                                 Resources.MergedDictionaries.Add(resourceDictionary);
-                                IFWLoggerHelper.WriteDebugEntry(null, "Generic dictionary loaded ('" + strGenericDictionaryPath + "') from '" + strCurrentAssemblyName + "' assembly", IFWLogPriority.Important);
+                                IFWLoggerHelper.WriteDebugEntry(null, "Generic dictionary loaded ('" + strGenericDictionaryPath + "') from '" + strCurrentAssemblyName + "' assembly", IFWLogPriority.High);
                             }
                             catch (Exception e)
                             {
-                                IFWLoggerHelper.WriteDebugEntry(null, "Error while merging Generic.Xaml from '" + strCurrentAssemblyName + "'.\n" + e, IFWLogPriority.Bug);
+                                IFWLoggerHelper.WriteDebugEntry(null, "Error while merging Generic.Xaml from '" + strCurrentAssemblyName + "'.\n" + e, IFWLogPriority.High);
                             }
                         }
                     }

@@ -182,7 +182,7 @@ namespace SellaNex.Controls.Common
             {
                 // Exceptions from touch handling are logged and swallowed here, so a failing
                 // handler never propagates out of the input event.
-                IFWLoggerHelper.WriteErrorEntry(null, "Button:OnTouchEnter error", ex, IFWLogPriority.Important);
+                IFWLoggerHelper.WriteErrorEntry(null, "Button:OnTouchEnter error", ex, IFWLogPriority.High);
             }
         }
 
@@ -203,7 +203,7 @@ namespace SellaNex.Controls.Common
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteErrorEntry(null, "Button:OnTouchDown error", ex, IFWLogPriority.Important);
+                IFWLoggerHelper.WriteErrorEntry(null, "Button:OnTouchDown error", ex, IFWLogPriority.High);
             }
         }
 
@@ -220,7 +220,7 @@ namespace SellaNex.Controls.Common
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteErrorEntry(null, "Button:OnTouchUp error", ex, IFWLogPriority.Important);
+                IFWLoggerHelper.WriteErrorEntry(null, "Button:OnTouchUp error", ex, IFWLogPriority.High);
             }
         }
 
@@ -240,7 +240,7 @@ namespace SellaNex.Controls.Common
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteErrorEntry(null, "Button:OnTouchMove error", ex, IFWLogPriority.Important);
+                IFWLoggerHelper.WriteErrorEntry(null, "Button:OnTouchMove error", ex, IFWLogPriority.High);
             }
         }
 
@@ -257,7 +257,7 @@ namespace SellaNex.Controls.Common
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteErrorEntry(null, "Button:OnTouchLeave error", ex, IFWLogPriority.Important);
+                IFWLoggerHelper.WriteErrorEntry(null, "Button:OnTouchLeave error", ex, IFWLogPriority.High);
             }
         }
 
@@ -274,7 +274,7 @@ namespace SellaNex.Controls.Common
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteErrorEntry(null, "Button:OnGotTouchCapture error", ex, IFWLogPriority.Important);
+                IFWLoggerHelper.WriteErrorEntry(null, "Button:OnGotTouchCapture error", ex, IFWLogPriority.High);
             }
         }
 
@@ -291,7 +291,7 @@ namespace SellaNex.Controls.Common
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteErrorEntry(null, "Button:OnLostTouchCapture error", ex, IFWLogPriority.Important);
+                IFWLoggerHelper.WriteErrorEntry(null, "Button:OnLostTouchCapture error", ex, IFWLogPriority.High);
             }
         }
 

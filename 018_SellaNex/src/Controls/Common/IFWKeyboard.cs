@@ -630,7 +630,7 @@ namespace SellaNex.Controls.Common
         /// <summary>
         /// Identifies the KeyboardLanguage dependency property.
         /// </summary>
-        public static readonly DependencyProperty KeyboardLanguageProperty = DependencyProperty.Register("KeyboardLanguage", typeof(IFWKeyboardLanguage), typeof(IFWKeyboard), new FrameworkPropertyMetadata(IFWKeyboardLanguage.UnitedStates, OnKeyboardLanguageChanged));
+        public static readonly DependencyProperty KeyboardLanguageProperty = DependencyProperty.Register("KeyboardLanguage", typeof(IFWKeyboardLanguage), typeof(IFWKeyboard), new FrameworkPropertyMetadata(IFWKeyboardLanguage.USInternational, OnKeyboardLanguageChanged));
 
         /// <summary>
         /// KeyboardLanguage is a dependancy property for the keyboard.  It determines which keyboard

@@ -465,7 +465,7 @@ namespace SellaNex.Controls.Common
 
                         // With Pressed mode, SendKey is raised on press and on every repeat. With
                         // Released mode, it is raised once on release.
-                        if (ClickMode == Enums.IFWReleaseButtonMode.Pressed) { RaiseSendKeyEvent(); }
+                        if (ClickMode == ClickMode.Press) { RaiseSendKeyEvent(); }
 
                         if (IsLongPressActivated)
                         {
@@ -500,7 +500,7 @@ namespace SellaNex.Controls.Common
                     if (IsLongPressActivated) { m_refTimer.Stop(); }
                     if (UseSystemInput) { Microsoft.Test.Keyboard.Release(m_KeyValue); }
 
-                    if (ClickMode == Enums.IFWReleaseButtonMode.Released) { RaiseSendKeyEvent(); }
+                    if (ClickMode == ClickMode.Release) { RaiseSendKeyEvent(); }
                 }
             }
         }
@@ -540,7 +540,7 @@ namespace SellaNex.Controls.Common
             {
                 if (UseSystemInput) { Microsoft.Test.Keyboard.Press(m_KeyValue); }
 
-                if (ClickMode == Enums.IFWReleaseButtonMode.Pressed) { RaiseSendKeyEvent(); }
+                if (ClickMode == ClickMode.Press) { RaiseSendKeyEvent(); }
 
                 m_refTimer.Interval = IntervalBetweenRepeat;
                 // The timer is restarted only while the button is still pressed, so releasing the
@@ -551,7 +551,7 @@ namespace SellaNex.Controls.Common
             {
                 if (UseSystemInput) { Microsoft.Test.Keyboard.Press(m_KeyValue); }
 
-                if (ClickMode == Enums.IFWReleaseButtonMode.Pressed) { RaiseSendKeyEvent(); }
+                if (ClickMode == ClickMode.Press) { RaiseSendKeyEvent(); }
 
                 if (IsPressed) { m_refTimer.Start(); }
             }

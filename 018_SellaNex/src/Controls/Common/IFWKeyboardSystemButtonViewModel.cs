@@ -3,8 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using SellaNex.Attributes;
 using SellaNex.Controls.Common.Enums;
-using SellaNex.Inputs;
-using SellaNex.Inputs.Datas;
 using SellaNex.MVVM.ViewModel.Attributes;
 
 namespace SellaNex.Controls.Common

@@ -2,7 +2,6 @@ using SellaNex.Attributes;
 using SellaNex.Controls.Common.Enums;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.UserInterface.ComponentModel.TypeConverters;
 
 
 namespace SellaNex.Controls.Common

@@ -507,7 +507,7 @@ namespace SellaNex.Controls.Common
             {
                 // Any failure while loading, cropping or saving ends up here. The pieces produced
                 // before the failure stay set, and the rest stay null.
-                IFWLoggerHelper.WriteErrorEntry(null, "Error slicing Nine Grid", ex, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(null, "Error slicing Nine Grid", ex, IFWLogPriority.High);
             }
             finally
             {

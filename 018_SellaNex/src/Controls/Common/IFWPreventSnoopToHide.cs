@@ -118,7 +118,7 @@ namespace SellaNex.Controls.Common
             if (!IsActive)
                 return;
 
-            IFWLoggerHelper.WriteErrorEntry(null, "Unauthorized changes of an image source has been detected. Application will shutdown !", IFWLogPriority.Critical);
+            IFWLoggerHelper.WriteErrorEntry(null, "Unauthorized changes of an image source has been detected. Application will shutdown !", IFWLogPriority.High);
             Application.Current.Shutdown();
 
         }
@@ -175,7 +175,7 @@ namespace SellaNex.Controls.Common
             if (!IsActive)
                 return;
 
-            IFWLoggerHelper.WriteErrorEntry(null, "Unauthorized changes of an UI property has been detected. Application will shutdown !", IFWLogPriority.Critical);
+            IFWLoggerHelper.WriteErrorEntry(null, "Unauthorized changes of an UI property has been detected. Application will shutdown !", IFWLogPriority.High);
             Application.Current.Shutdown();
 
 

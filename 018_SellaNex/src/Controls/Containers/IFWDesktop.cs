@@ -6,9 +6,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Input;
-using SellaNex.MGRE.Recognizer.Data;
-using SellaNex.MGRE.Recognizer;
-using Microsoft.Surface.Presentation.Generic;
 using SellaNex.MGRE.Gestures;
 using SellaNex.Input;
 using System.Windows.Controls.Primitives;
@@ -406,7 +403,7 @@ namespace SellaNex.Controls.Containers
 
                 MultitouchGestureManager.SetAreGesturesManaged(this.m_refPARTContentPresenter, true);
                 MultitouchGestureManipulation refGestureManipulation = new MultitouchGestureManipulation();
-                refGestureManipulation.GestureName = MultitouchGestureName.KEnableAll;
+                refGestureManipulation.GestureName = MultitouchGestureName.TranslateRotateScale;
                 // Two to ten contacts drive the full pan and zoom. A second binding below handles
                 // one-finger panning.
                 refGestureManipulation.MinContactPoints = 2;
@@ -417,7 +414,7 @@ namespace SellaNex.Controls.Containers
                 this.m_refPARTContentPresenter.InputBindings.Add(refGestureBinding);
 
                 MultitouchGestureManipulation refGestureManipulationOneTouch = new MultitouchGestureManipulation();
-                refGestureManipulationOneTouch.GestureName = MultitouchGestureName.KTranslateX;
+                refGestureManipulationOneTouch.GestureName = MultitouchGestureName.Translate;
                 refGestureManipulationOneTouch.MinContactPoints = 1;
                 refGestureManipulationOneTouch.MaxContactPoints = 1;
 

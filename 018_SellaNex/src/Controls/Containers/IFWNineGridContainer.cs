@@ -150,7 +150,7 @@ namespace SellaNex.Controls.Containers
             {
                 // The flag is reset so OnRender stops drawing until a retry succeeds.
                 m_bImagesReady = false;
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error slicing image", ex, IFWLogPriority.Highest);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error slicing image", ex, IFWLogPriority.High);
 
                 RetrySlicing();
             }
@@ -394,7 +394,7 @@ namespace SellaNex.Controls.Containers
             catch (Exception ex)
             {
                 m_bImagesReady = false;
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error slicing image", ex, IFWLogPriority.Highest);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error slicing image", ex, IFWLogPriority.High);
 
                 RetrySlicing();
             }
@@ -727,7 +727,7 @@ namespace SellaNex.Controls.Containers
             // try plus four retries, and then only the final error is logged.
             if (m_nRetryTimes > 3)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error slicing image and retry " + m_nRetryTimes + " times", IFWLogPriority.Highest);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error slicing image and retry " + m_nRetryTimes + " times", IFWLogPriority.High);
                 return;
             }
 
@@ -748,7 +748,7 @@ namespace SellaNex.Controls.Containers
                         catch (Exception ex)
                         {
                             m_bImagesReady = false;
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error slicing image", ex, IFWLogPriority.Highest);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error slicing image", ex, IFWLogPriority.High);
 
                             // A failed retry schedules the next one itself, so the chain ends only
                             // on success, on cancellation, or when the counter passes 3.

@@ -265,7 +265,7 @@ namespace SellaNex.Controls.Containers
                 {
                     Gesture = new MultitouchGestureManipulation()
                     {
-                        GestureName = MultitouchGestureName.TranslateResize,
+                        GestureName = MultitouchGestureName.TranslateRotateScale,
                         MinContactPoints = 2
                     },
                     Command = MultitouchGestureCommands.TranslateResize

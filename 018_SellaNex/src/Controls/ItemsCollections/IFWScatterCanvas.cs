@@ -262,7 +262,7 @@ namespace SellaNex.Controls.ItemsCollections
                     refCurrentSVI.PreviewMouseDown += OnIFWScatterViewItemPrewiewMouseDown;
 
                     // Update zindex for scatterViewItem
-                    Panel.SetZIndex(refCurrentSVI, ((refCurrentSVI.RelativeZIndex == IFWRelativeZIndex.VeryFront) ? Int32.MaxValue : m_nManipulatedScatterViewItemNumber));
+                    Panel.SetZIndex(refCurrentSVI, ((refCurrentSVI.RelativeZIndex == IFWRelativeZIndex.TopMost) ? Int32.MaxValue : m_nManipulatedScatterViewItemNumber));
 
                     // Affect CenterCoercer Delegate to the item
                     refCurrentSVI.CenterCoercer = ItemCenterCoercer;
@@ -321,7 +321,7 @@ namespace SellaNex.Controls.ItemsCollections
                 {
                     // Only Front items drop to 0. VeryFront items keep Int32.MaxValue and Back
                     // items keep their own value.
-                    if (refCurrentScatterItem.RelativeZIndex == IFWRelativeZIndex.Front)
+                    if (refCurrentScatterItem.RelativeZIndex == IFWRelativeZIndex.AboveInactiveItems)
                         Panel.SetZIndex(refCurrentScatterItem, 0);
                 }
 
@@ -339,15 +339,15 @@ namespace SellaNex.Controls.ItemsCollections
             switch (refIFWScatterViewItem.RelativeZIndex)
             {
                 // Back items never change their z-order when touched.
-                case IFWRelativeZIndex.Back:
+                case IFWRelativeZIndex.Static:
                     return;
-                case IFWRelativeZIndex.Front:
+                case IFWRelativeZIndex.AboveInactiveItems:
                     // The counter is incremented before it is assigned, so each newly touched
                     // Front item is strictly above all earlier ones.
                     UpdateForegroundZIndex();
                     Panel.SetZIndex(refIFWScatterViewItem, m_nManipulatedScatterViewItemNumber);
                     break;
-                case IFWRelativeZIndex.VeryFront:
+                case IFWRelativeZIndex.TopMost:
                     Panel.SetZIndex(refIFWScatterViewItem, Int32.MaxValue);
                     break;
             }

@@ -21,7 +21,7 @@ using SellaNex.MGRE.Gestures;
 using SellaNex.Notifiers;
 using System.Windows.Interactivity;
 using SellaNex.Controls.ItemsCollections.Behaviors;
-using SellaNex.Common.IFWDelegates;
+using static SellaNex.Common.IFWDelegates;
 
 namespace SellaNex.Controls.ItemsCollections
 {
@@ -867,7 +867,7 @@ namespace SellaNex.Controls.ItemsCollections
     public static readonly DependencyProperty RelativeZIndexProperty
       = DependencyProperty.Register(
           "RelativeZIndex", typeof(IFWRelativeZIndex), typeof(IFWScatterViewItem),
-           new FrameworkPropertyMetadata(IFWRelativeZIndex.Medium, OnRelativeZIndexChanged)
+           new FrameworkPropertyMetadata(IFWRelativeZIndex.Static, OnRelativeZIndexChanged)
        );
 
     /// <summary>
@@ -910,7 +910,7 @@ namespace SellaNex.Controls.ItemsCollections
       // ZIndex as it is.
       switch (refCoercionValue)
       {
-        case IFWRelativeZIndex.High:
+        case IFWRelativeZIndex.TopMost:
           Panel.SetZIndex(this, int.MaxValue);
           break;
       }
@@ -2074,7 +2074,7 @@ namespace SellaNex.Controls.ItemsCollections
     /// </summary>
     protected virtual void OnInputDeviceDown(InputEventArgs e)
     {
-      TouchExtensions.Capture(e.Device, this);
+      Microsoft.Surface.Presentation.Input.TouchExtensions.Capture(e.Device, this);
       e.Handled = true;
     }
 
@@ -2084,7 +2084,7 @@ namespace SellaNex.Controls.ItemsCollections
     /// </summary>
     protected virtual void OnGotInputDeviceCapture(InputEventArgs e)
     {
-      if (TouchExtensions.GetCaptured(e.Device) == this)
+      if (Microsoft.Surface.Presentation.Input.TouchExtensions.GetCaptured(e.Device) == this)
       {
         IsActive = true;
         MultitouchGestureManager.ProcessTouchDown(this, e.Device);
@@ -2094,7 +2094,7 @@ namespace SellaNex.Controls.ItemsCollections
 
     protected virtual void OnInputDeviceMove(InputEventArgs e)
     {
-      if (TouchExtensions.GetCaptured(e.Device) == this)
+      if (Microsoft.Surface.Presentation.Input.TouchExtensions.GetCaptured(e.Device) == this)
       {
         MultitouchGestureManager.ProcessTouchMove(this, e.Device);
         e.Handled = true;
@@ -2122,7 +2122,7 @@ namespace SellaNex.Controls.ItemsCollections
     /// </summary>
     protected virtual void OnInputDeviceUp(InputEventArgs e)
     {
-      TouchExtensions.Capture(e.Device, null);
+      Microsoft.Surface.Presentation.Input.TouchExtensions.Capture(e.Device, null);
       IsActive = TouchesCaptured.Count() != 0 || IsMouseCaptured;
       e.Handled = true;
     }

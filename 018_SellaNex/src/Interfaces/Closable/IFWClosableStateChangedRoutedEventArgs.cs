@@ -12,7 +12,7 @@ namespace SellaNex.Interfaces.Closable
         /// <summary>
         /// The parameterless constructor leaves OldState as Open and NewState as the enum default.
         /// </summary>
-        protected IFWClosableState m_eOldState = IFWClosableState.Open;
+        protected IFWClosableState m_eOldState = IFWClosableState.Opened;
         public IFWClosableState OldState
         {
             get { return m_eOldState; }

@@ -31,7 +31,7 @@ namespace SellaNex.Controls.Advanced.Events
 		/// With no arguments the change reads as Stopped to Running.
 		/// </summary>
 		protected IFWXamlStoryboardPlayerState m_eOldState = IFWXamlStoryboardPlayerState.Stopped;
-		protected IFWXamlStoryboardPlayerState m_eNewState = IFWXamlStoryboardPlayerState.Running;
+		protected IFWXamlStoryboardPlayerState m_eNewState = IFWXamlStoryboardPlayerState.Playing;
 		#endregion
 
 		#region Constructors

@@ -53,7 +53,7 @@ namespace SellaNex.Controls.Common.Media
 
         private static readonly DependencyPropertyKey CurrentStatePropertyKey =
             DependencyProperty.RegisterReadOnly("CurrentState", typeof(IFWMediaState), typeof(IFWMedia),
-                                                new FrameworkPropertyMetadata(IFWMediaState.Stop, OnCurrentStateChanged));
+                                                new FrameworkPropertyMetadata(IFWMediaState.Stopped, OnCurrentStateChanged));
 
         public static readonly DependencyProperty CurrentStateProperty = CurrentStatePropertyKey.DependencyProperty;
 
@@ -100,15 +100,15 @@ namespace SellaNex.Controls.Common.Media
             IFWMediaState eOldValue = ((IFWMediaState)e.OldValue);
             IFWMediaState eNewValue = ((IFWMediaState)e.NewValue);
 
-            if (eNewValue == IFWMediaState.Play)
+            if (eNewValue == IFWMediaState.Playing)
             {
                 RaisePlayingEvent();
             }
-            else if (eNewValue == IFWMediaState.Pause)
+            else if (eNewValue == IFWMediaState.Paused)
             {
                 RaisePausedEvent();
             }
-            else if (eNewValue == IFWMediaState.Stop)
+            else if (eNewValue == IFWMediaState.Stopped)
             {
                 RaiseStoppedEvent();
             }
@@ -250,9 +250,9 @@ namespace SellaNex.Controls.Common.Media
             {
                 // Seeking to a non-zero point while stopped switches to Pause. Without this, the
                 // next Play() would see Stop and reset the position to zero, losing the seek.
-                if (CurrentState == IFWMediaState.Stop && newPosition != TimeSpan.Zero)
+                if (CurrentState == IFWMediaState.Stopped && newPosition != TimeSpan.Zero)
                 {
-                    SetCurrentState(IFWMediaState.Pause);
+                    SetCurrentState(IFWMediaState.Paused);
                 }
                 base.Position = newPosition;
             }
@@ -453,7 +453,7 @@ namespace SellaNex.Controls.Common.Media
 
         protected virtual void OnDefaultImagePositionChanged(DependencyPropertyChangedEventArgs e)
         {
-            if (CurrentState == IFWMediaState.Stop)
+            if (CurrentState == IFWMediaState.Stopped)
             {
                 Position = GetValidDefaultImagePosition(DefaultImagePosition, false);
             }
@@ -567,7 +567,7 @@ namespace SellaNex.Controls.Common.Media
 
         public static readonly DependencyProperty BehaviorWhenEndedProperty =
             DependencyProperty.Register("BehaviorWhenEnded", typeof(IFWVideoBehaviorWhenEnded), typeof(IFWMedia),
-                                        new FrameworkPropertyMetadata(IFWVideoBehaviorWhenEnded.Restart,
+                                        new FrameworkPropertyMetadata(IFWVideoBehaviorWhenEnded.ShowStartupImage,
                                                                       OnBehaviorWhenEndedChanged));
 
         /// <summary>
@@ -1034,7 +1034,7 @@ namespace SellaNex.Controls.Common.Media
 
                 // The playing state is recorded before pausing. Any other state clears the flag,
                 // so showing the media again does not start it.
-                if (currentState == IFWMediaState.Play)
+                if (currentState == IFWMediaState.Playing)
                 {
                     m_bWasPlayingWhenHidden = true;
                     Pause();
@@ -1142,17 +1142,17 @@ namespace SellaNex.Controls.Common.Media
             }
             else
             {
-                if (BehaviorWhenEnded == IFWVideoBehaviorWhenEnded.Restart)
+                if (BehaviorWhenEnded == IFWVideoBehaviorWhenEnded.ShowStartupImage)
                 {
                     Stop();
                 }
-                else if (BehaviorWhenEnded == IFWVideoBehaviorWhenEnded.PauseAndQuit)
+                else if (BehaviorWhenEnded == IFWVideoBehaviorWhenEnded.ShowLastImage)
                 {
                     // Clean timer since no more required
                     StopAndRemoveHandlersOnTimer();
 
                     // On force manuellement l'état Stop.
-                    SetCurrentState(IFWMediaState.Stop);
+                    SetCurrentState(IFWMediaState.Stopped);
                 }
             }
         }
@@ -1284,7 +1284,7 @@ namespace SellaNex.Controls.Common.Media
             try
             {
                 // Put back position at zero when playing something that was stopped before
-                if (CurrentState == IFWMediaState.Stop)
+                if (CurrentState == IFWMediaState.Stopped)
                 {
                     Position = TimeSpan.Zero;
                 }
@@ -1307,7 +1307,7 @@ namespace SellaNex.Controls.Common.Media
                 // Playing/Paused/Stopped events fire for them.
                 if (!m_bFirstTimeLoaded)
                 {
-                    SetCurrentState(IFWMediaState.Play);
+                    SetCurrentState(IFWMediaState.Playing);
                 }
             }
             catch (Exception e)
@@ -1330,7 +1330,7 @@ namespace SellaNex.Controls.Common.Media
 
             if (!m_bFirstTimeLoaded)
             {
-                SetCurrentState(IFWMediaState.Pause);
+                SetCurrentState(IFWMediaState.Paused);
             }
         }
 
@@ -1347,7 +1347,7 @@ namespace SellaNex.Controls.Common.Media
 
             if (!m_bFirstTimeLoaded)
             {
-                SetCurrentState(IFWMediaState.Stop);
+                SetCurrentState(IFWMediaState.Stopped);
             }
 
             // Set image position for still frame
@@ -1382,11 +1382,11 @@ namespace SellaNex.Controls.Common.Media
 
         public void Navigate(TimeSpan position)
         {
-            if (CurrentState == IFWMediaState.Stop)
+            if (CurrentState == IFWMediaState.Stopped)
             {
                 // As in OnPositionChanged, a seek while stopped becomes Pause, so the next Play
                 // keeps the chosen position instead of resetting it to zero.
-                SetCurrentState(IFWMediaState.Pause);
+                SetCurrentState(IFWMediaState.Paused);
             }
             Position = position;
         }

@@ -259,7 +259,7 @@ namespace SellaNex.Controls.Common.Media
       }
       catch (OutOfMemoryException ex)
       {
-        IFWLoggerHelper.WriteErrorEntry(null, "Out of memory detected while converting bitmap video frame.", ex, ServicesLocator.Interfaces.Logger.IFWLogPriority.Warning);
+        IFWLoggerHelper.WriteErrorEntry(null, "Out of memory detected while converting bitmap video frame.", ex, ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
         // Collection is requested on the UI thread, then a dedicated exception type lets callers
         // tell renderer memory failures apart.
         this.InvokeOnUIThread(GC.Collect, System.Windows.Threading.DispatcherPriority.Normal);
@@ -269,7 +269,7 @@ namespace SellaNex.Controls.Common.Media
       {
         // Other errors are logged and swallowed, returning null so the caller keeps the previous
         // frame.
-        IFWLoggerHelper.WriteErrorEntry(null, "Error while converting bitmap video frame.", ex, ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+        IFWLoggerHelper.WriteErrorEntry(null, "Error while converting bitmap video frame.", ex, ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
         return null;
       }
 

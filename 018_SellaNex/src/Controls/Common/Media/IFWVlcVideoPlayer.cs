@@ -107,7 +107,7 @@ namespace SellaNex.Controls.Common.Media
         {
             if (oldSource != null && m_refCurrentMedia != null)
             {
-                if (CurrentState != IFWMediaState.Closed)
+                if (CurrentState != IFWMediaState.Stopped)
                 {
                     this.StopAndDispose();
                 }
@@ -178,7 +178,7 @@ namespace SellaNex.Controls.Common.Media
             DependencyProperty.RegisterReadOnly("CurrentState",
                                                 typeof(IFWMediaState),
                                                 typeof(IFWVlcVideoPlayer),
-                                                new FrameworkPropertyMetadata(IFWMediaState.Closed, OnCurrentStateChanged, CoerceCurrentState));
+                                                new FrameworkPropertyMetadata(IFWMediaState.Stopped, OnCurrentStateChanged, CoerceCurrentState));
 
         public static readonly DependencyProperty CurrentStateProperty = CurrentStatePropertyKey.DependencyProperty;
         private static void OnCurrentStateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -193,7 +193,7 @@ namespace SellaNex.Controls.Common.Media
 
         protected virtual void OnCurrentStateChanged(IFWMediaState oldCurrentState, IFWMediaState newCurrentState)
         {
-            if (newCurrentState == IFWMediaState.Closed)
+            if (newCurrentState == IFWMediaState.Stopped)
             {
                 // The flag marks this reset as internal, so OnPositionChanged does not send a seek
                 // to the player while it is closing.
@@ -211,11 +211,11 @@ namespace SellaNex.Controls.Common.Media
 
             switch (newCurrentState)
             {
-                case IFWMediaState.Pause:
+                case IFWMediaState.Paused:
                     this.RaisePausedEvent();
                     break;
 
-                case IFWMediaState.Play:
+                case IFWMediaState.Playing:
                     // The cached size is dropped on every Play. The next measure then reads the
                     // real size from the now-running player.
                     m_refNaturalVideoSize = null;
@@ -224,7 +224,7 @@ namespace SellaNex.Controls.Common.Media
                     this.RaisePlayingEvent();
                     break;
 
-                case IFWMediaState.Closed:
+                case IFWMediaState.Stopped:
                     this.RaiseStoppedEvent();
                     break;
             }
@@ -298,7 +298,7 @@ namespace SellaNex.Controls.Common.Media
             TimeSpan position = (TimeSpan)value;
 
             // A closed player always shows position zero, whatever value is assigned.
-            if (video.CurrentState == IFWMediaState.Closed)
+            if (video.CurrentState == IFWMediaState.Stopped)
                 position = TimeSpan.Zero;
 
             return position;
@@ -501,7 +501,7 @@ namespace SellaNex.Controls.Common.Media
             DependencyProperty.Register("BehaviorWhenEnded",
                                         typeof(IFWVideoBehaviorWhenEnded),
                                         typeof(IFWVlcVideoPlayer),
-                                        new FrameworkPropertyMetadata(IFWVideoBehaviorWhenEnded.Stay, OnBehaviorWhenEndedChanged));
+                                        new FrameworkPropertyMetadata(IFWVideoBehaviorWhenEnded.ShowStartupImage, OnBehaviorWhenEndedChanged));
 
         private static void OnBehaviorWhenEndedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -1124,7 +1124,7 @@ namespace SellaNex.Controls.Common.Media
             else
                 if (this.PauseWhenHidden)
                 {
-                    if (this.CurrentState == IFWMediaState.Play)
+                    if (this.CurrentState == IFWMediaState.Playing)
                     {
                         this.m_bWasPlayingWhenHidden = true;
                         this.Pause();
@@ -1162,7 +1162,7 @@ namespace SellaNex.Controls.Common.Media
 
                 // After a natural end with RestartMedia, the player is stopped and then played
                 // again, so both video and audio restart from the beginning.
-                bool stopBeforePlay = m_bMediaHasEnded && BehaviorWhenEnded == IFWVideoBehaviorWhenEnded.RestartMedia;
+                bool stopBeforePlay = m_bMediaHasEnded && BehaviorWhenEnded == IFWVideoBehaviorWhenEnded.ShowLastImage;
                 m_bMediaHasEnded = false;
 
                 var localPlayer = m_refVideoPlayer;
@@ -1204,7 +1204,7 @@ namespace SellaNex.Controls.Common.Media
         public virtual void Stop()
         {
             this.m_bShouldPlayAtLoad = false;
-            this.SetCurrentState(IFWMediaState.Closed);
+            this.SetCurrentState(IFWMediaState.Stopped);
         }
 
         /// <summary>
@@ -1247,7 +1247,7 @@ namespace SellaNex.Controls.Common.Media
         {
             this.m_refStartPlayPosition = null;
 
-            var wasPlayingBeforeLoad = this.CurrentState == IFWMediaState.Play;
+            var wasPlayingBeforeLoad = this.CurrentState == IFWMediaState.Playing;
 
             if (wasPlayingBeforeLoad)
             {
@@ -1329,7 +1329,7 @@ namespace SellaNex.Controls.Common.Media
                 {
                     // State and Loop are read again on the UI thread because they may have changed
                     // since the position event was raised on the player thread.
-                    if (this.CurrentState == IFWMediaState.Play && this.Loop && localPlayer != null)
+                    if (this.CurrentState == IFWMediaState.Playing && this.Loop && localPlayer != null)
                     {
                         localPlayer.Position = 0;
 
@@ -1353,12 +1353,12 @@ namespace SellaNex.Controls.Common.Media
 
         private void OnPlayerStopped(object sender, EventArgs eventArgs)
         {
-            this.InvokeOnUIThread(() => this.SetCurrentState(IFWMediaState.Closed), DispatcherPriority.Normal);
+            this.InvokeOnUIThread(() => this.SetCurrentState(IFWMediaState.Stopped), DispatcherPriority.Normal);
         }
 
         private void OnPlayerPlaying(object sender, EventArgs eventArgs)
         {
-            this.InvokeOnUIThread(() => this.SetCurrentState(IFWMediaState.Play), DispatcherPriority.Normal);
+            this.InvokeOnUIThread(() => this.SetCurrentState(IFWMediaState.Playing), DispatcherPriority.Normal);
 
             // A pending start position from ChangeSource is applied once, on the first Playing
             // event after the change.
@@ -1379,7 +1379,7 @@ namespace SellaNex.Controls.Common.Media
 
         private void OnPlayerPaused(object sender, EventArgs eventArgs)
         {
-            this.InvokeOnUIThread(() => this.SetCurrentState(IFWMediaState.Pause), DispatcherPriority.Normal);
+            this.InvokeOnUIThread(() => this.SetCurrentState(IFWMediaState.Paused), DispatcherPriority.Normal);
         }
 
         private void OnNothingSpecial(object sender, EventArgs eventArgs)
@@ -1411,14 +1411,14 @@ namespace SellaNex.Controls.Common.Media
                     Task.Factory.StartNew(this.StopAndPlay);
                 else
                 {
-                    this.SetCurrentState(IFWMediaState.Closed);
+                    this.SetCurrentState(IFWMediaState.Stopped);
 
                     switch (BehaviorWhenEnded)
                     {
-                        case IFWVideoBehaviorWhenEnded.Stay:
+                        case IFWVideoBehaviorWhenEnded.ShowStartupImage:
                             GoToStartUpPosition();
                             break;
-                        case IFWVideoBehaviorWhenEnded.RestartMedia:
+                        case IFWVideoBehaviorWhenEnded.ShowLastImage:
                             // Will be restart automatically durring next Play
                             break;
                     }

@@ -39,7 +39,7 @@ namespace SellaNex.Controls.Common.Media
 
         public void Error(string error)
         {
-            IFWLoggerHelper.WriteErrorEntry(null, LogPrefix + error, IFWLogPriority.Normal);
+            IFWLoggerHelper.WriteErrorEntry(null, LogPrefix + error, IFWLogPriority.Medium);
         }
     }
 
@@ -528,7 +528,7 @@ namespace SellaNex.Controls.Common.Media
                     }
                     else
                     {
-                        IFWLoggerHelper.WriteWarningEntry(null, "Webcam is already in use. Retry connecting... (" + i +").", IFWLogPriority.Normal);
+                        IFWLoggerHelper.WriteWarningEntry(null, "Webcam is already in use. Retry connecting... (" + i +").", IFWLogPriority.Medium);
                     }
                 }
 

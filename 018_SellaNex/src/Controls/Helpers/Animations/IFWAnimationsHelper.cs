@@ -105,22 +105,22 @@ namespace SellaNex.Controls.Helpers.Animations
         {
             switch (type)
             {
-                case IFWTweeningTypes.EaseIn:
+                case IFWTweeningTypes.eEaseIn:
                     return new CubicEase()
                     {
                         EasingMode = EasingMode.EaseIn
                     };
-                case IFWTweeningTypes.EaseOut:
+                case IFWTweeningTypes.eEaseOut:
                     return new CubicEase()
                     {
                         EasingMode = EasingMode.EaseOut
                     };
-                case IFWTweeningTypes.EaseInOut:
+                case IFWTweeningTypes.eEaseInOut:
                     return new CubicEase()
                     {
                         EasingMode = EasingMode.EaseInOut
                     };
-                case IFWTweeningTypes.Bounce:
+                case IFWTweeningTypes.eBounce:
                     return new BounceEase();
                 default:
                     return null;

@@ -78,7 +78,7 @@ namespace SellaNex.Controls.Helpers.Animations
             long nEndAnimationTimeout = 0;
             // With ReverseOnEnd one cycle plays forward then backward, so the backward leg lasts
             // as long as the forward one.
-            if (eRepeatBehavior == IFWAnimationRepeatBehaviors.ReverseOnEnd)
+            if (eRepeatBehavior == IFWAnimationRepeatBehaviors.eAutoReverse)
             {
                 nEndAnimationTimeout = m_nAnimationDuration;
             }
@@ -87,7 +87,7 @@ namespace SellaNex.Controls.Helpers.Animations
             // its start.
             if (nRunningCount > 1 || bResetValueAtEnd)
             {
-                if (eRepeatBehavior == IFWAnimationRepeatBehaviors.ReverseOnEnd)
+                if (eRepeatBehavior == IFWAnimationRepeatBehaviors.eAutoReverse)
                 {
                     m_nCycleDuration += nEndAnimationTimeout;
                 }
@@ -175,7 +175,7 @@ namespace SellaNex.Controls.Helpers.Animations
                 {
                     Storyboard.Seek(Target, TimeSpan.FromTicks(nTimeOffset), TimeSeekOrigin.BeginTime);
                 }
-                else if (RepeatBehavior == IFWAnimationRepeatBehaviors.ReverseOnEnd && nTimeOffset <= 2 * m_nAnimationDuration)
+                else if (RepeatBehavior == IFWAnimationRepeatBehaviors.eAutoReverse && nTimeOffset <= 2 * m_nAnimationDuration)
                 {
                     // Mirrors the time for the backward leg: animation 10, offset 14 seeks to 6.
                     long nOffset = Math.Max(2 * m_nAnimationDuration - nTimeOffset, 0);
@@ -187,10 +187,10 @@ namespace SellaNex.Controls.Helpers.Animations
                     // start (ReverseOnEnd, after its backward leg).
                     switch (RepeatBehavior)
                     {
-                        case IFWAnimationRepeatBehaviors.Restart:
+                        case IFWAnimationRepeatBehaviors.eSetStartValue:
                             Storyboard.Seek(Target, TimeSpan.FromTicks(Math.Max(m_nAnimationDuration, 0)), TimeSeekOrigin.BeginTime);
                             break;
-                        case IFWAnimationRepeatBehaviors.ReverseOnEnd:
+                        case IFWAnimationRepeatBehaviors.eAutoReverse:
                             Storyboard.Seek(Target, TimeSpan.Zero, TimeSeekOrigin.BeginTime);
                             break;
                         default:

@@ -479,7 +479,7 @@ namespace SellaNex.Controls.Helpers.Image
                 }
 
                 m_refLastRequestedResolution = desiredResolution;
-                m_refBitmapRequestCancellationToken = ImagesManager.RequestBitmap(this, FinalizeRequestBitmapResult, desiredResolution, forceRefresh: bForceRefresh);
+                m_refBitmapRequestCancellationToken = ImagesManager.RequestBitmap(this, FinalizeRequestBitmapResult, desiredResolution, bForceRefresh: bForceRefresh);
             }
         }
 
@@ -582,7 +582,7 @@ namespace SellaNex.Controls.Helpers.Image
             if (sourceUri != null && !sourceUri.IsFile)
             {
                 //Check if an image is locally cached
-                var localUriStr = IFWImageCacheHelper.GetLocalFilePath(sourceUri, ImageCacheType.Original);
+                var localUriStr = IFWImageCacheHelper.GetLocalFilePath(sourceUri, ImageCacheType.Image);
                 // A cached copy short-circuits the download, and setting Uri to it skips this
                 // method because the new URI is a file.
                 if (!String.IsNullOrWhiteSpace(localUriStr))
@@ -610,7 +610,7 @@ namespace SellaNex.Controls.Helpers.Image
                                 content = downloadStream.ToArray();
                             }
 
-                            IFWImageCacheHelper.StoreImage(sourceUri, ImageCacheType.Original, content, ImageCacheStoreCallback);
+                            IFWImageCacheHelper.StoreImage(sourceUri, ImageCacheType.Image, content, ImageCacheStoreCallback);
                         }
                     }
                     catch (Exception ex)
@@ -654,7 +654,7 @@ namespace SellaNex.Controls.Helpers.Image
             // early for this instance.
             if (!e.Cancelled && e.Error == null && e.Result != null)
             {
-                IFWImageCacheHelper.StoreImage(sourceUri, ImageCacheType.Original, e.Result, ImageCacheStoreCallback);
+                IFWImageCacheHelper.StoreImage(sourceUri, ImageCacheType.Image, e.Result, ImageCacheStoreCallback);
             }
         }
 

@@ -11,9 +11,17 @@ using SellaNex.Extensions;
 using SellaNex.Input;
 using SellaNex.MGRE.Gestures;
 using SellaNex.Controls.Common;
+using Logger = SellaNex.Helpers.IFWLoggerHelper;
 
 namespace SellaNex.Controls.ItemsCollections.Timeline
 {
+    /// <summary>
+    /// Timeline handlers for date and duration changes.
+    /// </summary>
+    public delegate void DateChangedEventHandler(object sender, DateChangedEventArgs args);
+
+    public delegate void DurationChangedEventHandler(object sender, DurationChangedEventArgs args);
+
     public class IFWTimeline : ItemsControl, IDisposable
     {
         #region Fields
@@ -728,7 +736,7 @@ namespace SellaNex.Controls.ItemsCollections.Timeline
             {
                 ApplyMutlitouchTransformation(refGestureEventArgs);
 
-                if (refGestureEventArgs.EventType == MultitouchGestureType.MgInertia)
+                if (refGestureEventArgs.EventType == MultitouchGestureEventType.Inertia)
                 {
                     // On gesture inertia, the timer coasts from the m_refPanSpeed left by the last
                     // continue step.
@@ -769,7 +777,7 @@ namespace SellaNex.Controls.ItemsCollections.Timeline
                 m_refInertiaTimer.Stop();
 
                 // Perform transformation
-                if (refGestureEventArgs.EventType == MultitouchGestureType.MgContinue)
+                if (refGestureEventArgs.EventType == MultitouchGestureEventType.Update)
                 {
                     // Parent element
                     UIElement refParentElement = VisualTreeHelper.GetParent(this) as UIElement;

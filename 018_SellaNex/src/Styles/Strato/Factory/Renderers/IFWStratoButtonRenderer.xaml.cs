@@ -157,7 +157,7 @@ namespace SellaNex.Styles.Strato.Factory.Renderers
 					// instead of an exception.
 					IFWLoggerHelper.WriteErrorEntry(null, "IFWStratoButtonRenderer::RenderState:" +
 						"\ncomputedSizeWidth: " + computedSize.Width + ", computedSizeHeight: " + computedSize.Height + "\nstrStateName: " + strStateName + ", strPlaneName: " + strPlaneName +
-						"\n" + e.Message, IFWLogPriority.HIGH);
+						"\n" + e.Message, IFWLogPriority.High);
 					return null;
 				}
 			}
