@@ -73,6 +73,19 @@ namespace SellaNex.Maps.Controls.BingMaps.Extended
 
 
 		/// <summary>
+		/// Each layer item is shown by a pushpin control, added to Children and listened to so a
+		/// touched pushpin comes to the front.
+		/// </summary>
+		protected virtual Control CreateLayerItemControl(IIFWLayerItemVM refLayerItemVM)
+		{
+			IFWBingMapExPushpin refLayerItem = new IFWBingMapExPushpin { ViewModel = refLayerItemVM as IFWAbstractGeodesicPushpinVM };
+			refLayerItem.PushpinTouched += OnPushpinTouched;
+			Children.Add(refLayerItem);
+			return refLayerItem;
+		}
+
+
+		/// <summary>
 		/// Only pushpins are detached and removed from Children here. Other control types are left
 		/// as they are.
 		/// </summary>

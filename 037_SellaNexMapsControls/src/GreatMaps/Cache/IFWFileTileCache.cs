@@ -21,11 +21,11 @@ namespace SellaNex.Maps.Controls.GreatMaps.Cache
 				tileUri = ComputeTileUri(providerId, x, y, zoom);
 			try
 			{
-				IFWImageCacheHelper.StoreImage(tileUri, ImageCacheType.TextFile, data, null);
+				IFWImageCacheHelper.StoreImage(tileUri, ImageCacheType.MapTile, data, null);
 			}
 			catch (Exception tryException)
 			{
-				IFWLoggerHelper.WriteErrorEntry(null, "Unable to store tile image in file cache!", tryException, IFWLogPriority.Critical);
+				IFWLoggerHelper.WriteErrorEntry(null, "Unable to store tile image in file cache!", tryException, IFWLogPriority.High);
 			}
 		}
 
@@ -34,7 +34,7 @@ namespace SellaNex.Maps.Controls.GreatMaps.Cache
 			if (tileUri == null)
 				tileUri = ComputeTileUri(providerId, x, y, zoom);
 
-			if (IFWImageCacheHelper.GetImage(tileUri, ImageCacheType.TextFile, out byte[] pData))
+			if (IFWImageCacheHelper.GetImage(tileUri, ImageCacheType.MapTile, out byte[] pData))
 				return pData;
 
 			return null;

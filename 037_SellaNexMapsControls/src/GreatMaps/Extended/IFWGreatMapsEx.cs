@@ -131,7 +131,7 @@ namespace SellaNex.Maps.Controls.GreatMaps.Extended
 
 			// The touched pushpin is matched to the layer wrapper that owns its control. A pushpin
 			// found in no layer is ignored.
-			var refGreatMapsExLayerVM = m_lstLayers.FirstOrDefault(refGreatMapsExLayerVM => refGreatMapsExLayerVM.HasPushpinControl(refPushpin));
+			var refGreatMapsExLayerVM = m_lstLayers.FirstOrDefault(refLayerVM => refLayerVM.HasPushpinControl(refPushpin));
 			if (refGreatMapsExLayerVM != null)
 			{ refGreatMapsExLayerVM.SetPushpinOnForeground(refPushpinLayer); }
 		}

@@ -284,6 +284,14 @@ namespace SellaNex.Maps.Controls.GreatMaps.Extended.ViewModel
         }
 
         /// <summary>
+        /// The pushpin control showing a layer item; it moves the marker to the item's position.
+        /// </summary>
+        protected virtual Control GetPushpinControl(IIFWLayerItemVM refLayerItemVM, GMapMarker marker)
+        {
+            return new IFWGreatMapsExPushpin { ViewModel = refLayerItemVM as IFWAbstractGeodesicPushpinVM, GMapMarker = marker };
+        }
+
+        /// <summary>
         /// Null markers and markers without a shape are ignored. A disposable shape is disposed
         /// before its control stops being tracked.
         /// </summary>

@@ -215,12 +215,12 @@ namespace SellaNex.Maps.Extended
             if (ViewModel != null && ViewModel.IsLabelDisplayed)
             {
                 // The label shows only when there is a view model and it asks for one. A null view
-                // model falls back to NoLabel.
-                State = IFWStratoPushpinVisualState.WithLabel;
+                // model falls back to Idle.
+                State = IFWStratoPushpinVisualState.LabelDisplayed;
             }
             else
             {
-                State = IFWStratoPushpinVisualState.NoLabel;
+                State = IFWStratoPushpinVisualState.Idle;
             }
         }
         /// <summary>
