@@ -13,7 +13,7 @@ namespace SellaNex.Helpers
 		/// <param name="refServicesLocator">The Services Locator to use, or null if the default one has to be used.</param>
 		/// <param name="message">The message to log</param>
 		/// <param name="priority">The log entry priority. Default is IFWLogPriority.Medium</param>
-		public static void WriteGeneralEntry(IIFWServicesLocator refServicesLocator, string message, IFWLogPriority priority = IFWLogPriority.Medium)
+		public static void WriteGeneralEntry(this IIFWServicesLocator refServicesLocator, string message, IFWLogPriority priority = IFWLogPriority.Medium)
 		{
 			// When a locator with a logger service is given, the resolved logger replaces the
 			// cached one for this call and every later call. Passing null reuses the last logger
@@ -33,7 +33,7 @@ namespace SellaNex.Helpers
 		/// <param name="refServicesLocator">The Services Locator to use, or null if the default one has to be used.</param>
 		/// <param name="message">The message to log</param>
 		/// <param name="priority">The log entry priority. Default is IFWLogPriority.Medium</param>
-		public static void WriteDebugEntry(IIFWServicesLocator refServicesLocator, string message, IFWLogPriority priority = IFWLogPriority.Medium)
+		public static void WriteDebugEntry(this IIFWServicesLocator refServicesLocator, string message, IFWLogPriority priority = IFWLogPriority.Medium)
 		{
 			// Same caching rule as WriteGeneralEntry: a non-null locator with a logger updates the
 			// shared static logger.
@@ -51,7 +51,7 @@ namespace SellaNex.Helpers
 		/// <param name="refServicesLocator">The Services Locator to use, or null if the default one has to be used.</param>
 		/// <param name="message">The message to log</param>
 		/// <param name="priority">The log entry priority. Default is IFWLogPriority.Medium</param>
-		public static void WriteWarningEntry(IIFWServicesLocator refServicesLocator, string message, IFWLogPriority priority = IFWLogPriority.Medium)
+		public static void WriteWarningEntry(this IIFWServicesLocator refServicesLocator, string message, IFWLogPriority priority = IFWLogPriority.Medium)
 		{
 			// Same caching rule as WriteGeneralEntry, so a null locator falls back to the last
 			// resolved logger.
@@ -69,7 +69,7 @@ namespace SellaNex.Helpers
 		/// <param name="refServicesLocator">The Services Locator to use, or null if the default one has to be used.</param>
 		/// <param name="message">The message to log</param>
 		/// <param name="priority">The log entry priority. Default is IFWLogPriority.Medium</param>
-		public static void WriteErrorEntry(IIFWServicesLocator refServicesLocator, string message, IFWLogPriority priority = IFWLogPriority.Medium)
+		public static void WriteErrorEntry(this IIFWServicesLocator refServicesLocator, string message, IFWLogPriority priority = IFWLogPriority.Medium)
 		{
 			// Same caching rule as WriteGeneralEntry.
 			if (refServicesLocator != null && refServicesLocator.HasService<IIFWLoggerService>()) s_refLoggerService = refServicesLocator.Resolve<IIFWLoggerService>();
@@ -87,7 +87,7 @@ namespace SellaNex.Helpers
 		/// <param name="message">The message to log</param>
 		/// <param name="ex">The exception which caused the error</param>
 		/// <param name="priority">The log entry priority. Default is IFWLogPriority.Medium</param>
-		public static void WriteErrorEntry(IIFWServicesLocator refServicesLocator, string message, Exception ex, IFWLogPriority priority = IFWLogPriority.Medium)
+		public static void WriteErrorEntry(this IIFWServicesLocator refServicesLocator, string message, Exception ex, IFWLogPriority priority = IFWLogPriority.Medium)
 		{
 			// Same caching rule as WriteGeneralEntry. The exception is passed through as is,
 			// possibly null.

@@ -78,6 +78,34 @@ namespace SellaNex.Licensing
         /// <summary>
         /// Catch-all, 40.
         /// </summary>
-        Error_Other = 40
+        Error_Other = 40,
+        /// <summary>
+        /// Answers of the floating-licence checks.
+        /// </summary>
+        SERVER_ERROR,
+        LOCAL_ERROR,
+        NO_INTERNET_CONNECTION,
+        LICENSE_NOT_ENOUGH_AVAILABLE,
+        LICENSE_OFFLINE_PERIOD_ENDED,
+        LICENSE_FLOATING_AWAY_FROM_HOST,
+        LICENSE_OFFLINE_TOO_OLD,
+        LICENSE_HAS_EXPIRED,
+        LICENSE_NOT_ACTIVATED_YET,
+        LICENSE_IS_INVALID,
+        LICENSE_IS_BANNED,
+        MACHINE_HAS_EXCEEDED_ACTIVATION_LIMIT,
+        LICENSE_REACHED_TRIAL_USAGE_LIMIT,
+        MEDIA_NOT_ACTIVATED_YET,
+        MEDIA_UNINSTALLED,
+        MEDIA_HAS_EXPIRED,
+        EXPERIENCE_INVALID,
+        EXPERIENCE_MAX_USAGE_REACHED,
+        EXPERIENCE_NOT_ACTIVATED_YET,
+        EXPERIENCE_HAS_EXPIRED,
+        LICENSE_NOT_PORTABLE,
+        COMPOSER_LICENSE_ISSUE,
+        MACHINE_CODE_ERROR,
+        IFS_CONNECTION_ERROR,
+        WRONG_LICENSE_MODE_USED
     }
 }

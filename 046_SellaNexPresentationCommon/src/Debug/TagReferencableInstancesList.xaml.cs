@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using SellaNex.Debug.Common;
 using SellaNex.SystemCore;
 using SellaNex.Events;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using SellaNex.Debug.Common;
 using SellaNex.SystemCore;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 

@@ -107,126 +107,126 @@ namespace SellaNex.Presentation.Common.Helpers
 
                 // Most codes have only an "ANY" entry. Application-specific entries below override
                 // it per application. Titles and messages fall back independently of each other.
-                refAnyTitles[LicenseCheckCodes.Code_001_InvalidLicense] = "Invalid license";
-                refAnyMessages[LicenseCheckCodes.Code_001_InvalidLicense] = "Your license is not valid.\nPlease select a valid license file.";
+                refAnyTitles[LicenseCheckCodes.Error_101] = "Invalid license";
+                refAnyMessages[LicenseCheckCodes.Error_101] = "Your license is not valid.\nPlease select a valid license file.";
 
-                refAnyTitles[LicenseCheckCodes.Code_002_InvalidLicense] = "Invalid license";
-                refAnyMessages[LicenseCheckCodes.Code_002_InvalidLicense] = "Your license is not valid.\nPlease select a valid license file.";
+                refAnyTitles[LicenseCheckCodes.Error_102] = "Invalid license";
+                refAnyMessages[LicenseCheckCodes.Error_102] = "Your license is not valid.\nPlease select a valid license file.";
 
-                refAnyTitles[LicenseCheckCodes.Code_003_IncorrectLicense] = "Incorrect license";
-                refAnyMessages[LicenseCheckCodes.Code_003_IncorrectLicense] = "Your license applies to a different product.\nPlease enter the appropriate license key.";
+                refAnyTitles[LicenseCheckCodes.Error_103] = "Incorrect license";
+                refAnyMessages[LicenseCheckCodes.Error_103] = "Your license applies to a different product.\nPlease enter the appropriate license key.";
 
-                refAnyTitles[LicenseCheckCodes.Code_004_LicenseAlreadyActivated] = "License already activated";
-                refAnyMessages[LicenseCheckCodes.Code_004_LicenseAlreadyActivated] = "Your license has already been activated on another machine.\nPlease select a valid license key.";
+                refAnyTitles[LicenseCheckCodes.Error_104] = "License already activated";
+                refAnyMessages[LicenseCheckCodes.Error_104] = "Your license has already been activated on another machine.\nPlease select a valid license key.";
 
                 // Code 005 has no "ANY" message, only Composer and Player ones. Its title still
                 // comes from "ANY".
-                refAnyTitles[LicenseCheckCodes.Code_005_ExpiredLicense] = "Expired license";
-                refComposerMessages[LicenseCheckCodes.Code_005_ExpiredLicense] = "Your license has expired.\nTo use Composer Free Edition, ensure that your Internet connection is working and allows TelveFen to access the Internet.\nOtherwise, please enter a valid license key for Pro or Enterprise Edition.";
-                refPlayerMessages[LicenseCheckCodes.Code_005_ExpiredLicense] = "Your license has expired.\nPlease select a valid license key.";
+                refAnyTitles[LicenseCheckCodes.Error_105] = "Expired license";
+                refComposerMessages[LicenseCheckCodes.Error_105] = "Your license has expired.\nTo use Composer Free Edition, ensure that your Internet connection is working and allows TelveFen to access the Internet.\nOtherwise, please enter a valid license key for Pro or Enterprise Edition.";
+                refPlayerMessages[LicenseCheckCodes.Error_105] = "Your license has expired.\nPlease select a valid license key.";
 
-                refAnyTitles[LicenseCheckCodes.Code_006_IncompatibleLicense] = "Incompatible license";
-                refAnyMessages[LicenseCheckCodes.Code_006_IncompatibleLicense] = "Your license is newer than and thus not compatible with this version of the product. Please update your product.";
+                refAnyTitles[LicenseCheckCodes.Error_106] = "Incompatible license";
+                refAnyMessages[LicenseCheckCodes.Error_106] = "Your license is newer than and thus not compatible with this version of the product. Please update your product.";
 
-                refAnyTitles[LicenseCheckCodes.Code_007_InvalidLicense] = "Invalid license";
-                refAnyMessages[LicenseCheckCodes.Code_007_InvalidLicense] = "Your license is not valid.\nPlease [url=http://support.vendor.example/discussions/installation]contact our Support team[/url] and let them know you have encountered error 107.";
+                refAnyTitles[LicenseCheckCodes.Error_107] = "Invalid license";
+                refAnyMessages[LicenseCheckCodes.Error_107] = "Your license is not valid.\nPlease [url=http://support.vendor.example/discussions/installation]contact our Support team[/url] and let them know you have encountered error 107.";
 
-                refAnyTitles[LicenseCheckCodes.Code_008_NoSecurityToken] = "Licence verification error";
-                refAnyMessages[LicenseCheckCodes.Code_008_NoSecurityToken] = "Your license could not be verified due to a time mismatch error.\nPlease set your computer clock to the present time and date, then restart the application.";
+                refAnyTitles[LicenseCheckCodes.Error_202] = "Licence verification error";
+                refAnyMessages[LicenseCheckCodes.Error_202] = "Your license could not be verified due to a time mismatch error.\nPlease set your computer clock to the present time and date, then restart the application.";
 
-                refAnyTitles[LicenseCheckCodes.Code_009_SecurityTokenOutOfDate] = "Licence verification error";
-                refAnyMessages[LicenseCheckCodes.Code_009_SecurityTokenOutOfDate] = "Your license must be verified by our server.\nPlease ensure that your Internet connection is working and allows TelveFen to access the Internet.";
+                refAnyTitles[LicenseCheckCodes.Error_203] = "Licence verification error";
+                refAnyMessages[LicenseCheckCodes.Error_203] = "Your license must be verified by our server.\nPlease ensure that your Internet connection is working and allows TelveFen to access the Internet.";
 
-                refAnyTitles[LicenseCheckCodes.Code_010_LicenseVerificationError] = "Licence verification error";
-                refAnyMessages[LicenseCheckCodes.Code_010_LicenseVerificationError] = "License cannot be verified.\nPlease ensure that your Internet connection is working and allow the application to access the Internet.";
+                refAnyTitles[LicenseCheckCodes.Error_204] = "Licence verification error";
+                refAnyMessages[LicenseCheckCodes.Error_204] = "License cannot be verified.\nPlease ensure that your Internet connection is working and allow the application to access the Internet.";
 
-                refAnyTitles[LicenseCheckCodes.Code_011_LicenseVerificationError] = "Unable to activate TelveFen";
-                refComposerMessages[LicenseCheckCodes.Code_011_LicenseVerificationError] = "TelveFen Composer requires activation by our server.\nPlease ensure that your Internet connection is working and allows TelveFen to access the Internet.";
-                refPlayerMessages[LicenseCheckCodes.Code_011_LicenseVerificationError] = "TelveFen Player requires activation by our server.\nPlease ensure that your Internet connection is working and allows TelveFen to access the Internet.";
+                refAnyTitles[LicenseCheckCodes.Error_205] = "Unable to activate TelveFen";
+                refComposerMessages[LicenseCheckCodes.Error_205] = "TelveFen Composer requires activation by our server.\nPlease ensure that your Internet connection is working and allows TelveFen to access the Internet.";
+                refPlayerMessages[LicenseCheckCodes.Error_205] = "TelveFen Player requires activation by our server.\nPlease ensure that your Internet connection is working and allows TelveFen to access the Internet.";
 
-                refAnyTitles[LicenseCheckCodes.Code_012_LicenseVerificationError] = "Unable to contact the TelveFen license server";
-                refAnyMessages[LicenseCheckCodes.Code_012_LicenseVerificationError] = "TelveFen requires Internet access to complete license activation.\nPlease make sure your PC permits this access.\n\nIf you can access the Internet using a Web browser on your PC, a corporate firewall may be blocking TelveFen. In this case, contact your IT organization about permitting TelveFen access to the Internet.";
+                refAnyTitles[LicenseCheckCodes.Error_206] = "Unable to contact the TelveFen license server";
+                refAnyMessages[LicenseCheckCodes.Error_206] = "TelveFen requires Internet access to complete license activation.\nPlease make sure your PC permits this access.\n\nIf you can access the Internet using a Web browser on your PC, a corporate firewall may be blocking TelveFen. In this case, contact your IT organization about permitting TelveFen access to the Internet.";
 
-                refAnyTitles[LicenseCheckCodes.Code_013_LicenseVerificationError] = "Unable to upgrade your license";
-                refAnyMessages[LicenseCheckCodes.Code_013_LicenseVerificationError] = "Your license needs to be upgraded by our server.\nPlease ensure that your Internet connection is working and allows TelveFen to access the Internet.";
+                refAnyTitles[LicenseCheckCodes.Error_207] = "Unable to upgrade your license";
+                refAnyMessages[LicenseCheckCodes.Error_207] = "Your license needs to be upgraded by our server.\nPlease ensure that your Internet connection is working and allows TelveFen to access the Internet.";
 
-                refAnyTitles[LicenseCheckCodes.Code_014_LicenseVerificationError] = "Unable to communicate with license server";
-                refComposerMessages[LicenseCheckCodes.Code_014_LicenseVerificationError] = "As a user of the Free Edition of TelveFen Composer, you must be connected to the Internet every time you launch Composer.\nPlease ensure your Internet connection is working and that TelveFen is permitted to access the Internet.\n\nTo work offline, you must [url=http://www.vendor.example/platform/pricing/]upgrade to either Composer Pro or Enterprise Edition[/url].";
-                refPlayerMessages[LicenseCheckCodes.Code_014_LicenseVerificationError] = "TelveFen Player is unable to communicate with our license server.\nPlease ensure that your Internet connection is working and allows TelveFen to access the Internet.";
+                refAnyTitles[LicenseCheckCodes.Error_208] = "Unable to communicate with license server";
+                refComposerMessages[LicenseCheckCodes.Error_208] = "As a user of the Free Edition of TelveFen Composer, you must be connected to the Internet every time you launch Composer.\nPlease ensure your Internet connection is working and that TelveFen is permitted to access the Internet.\n\nTo work offline, you must [url=http://www.vendor.example/platform/pricing/]upgrade to either Composer Pro or Enterprise Edition[/url].";
+                refPlayerMessages[LicenseCheckCodes.Error_208] = "TelveFen Player is unable to communicate with our license server.\nPlease ensure that your Internet connection is working and allows TelveFen to access the Internet.";
 
-                refAnyTitles[LicenseCheckCodes.Code_015_LicenseVerificationError] = "Unable to communicate with license server";
-                refAnyMessages[LicenseCheckCodes.Code_015_LicenseVerificationError] = "As a user of the Free Edition of TelveFen Composer, you must be connected to the Internet every time you play an experience.\nPlease ensure your Internet connection is working and that TelveFen is permitted to access the Internet.\n\nTo work offline, you must [url=http://www.vendor.example/platform/pricing/]upgrade to either Composer Pro or Enterprise Edition[/url].";
+                refAnyTitles[LicenseCheckCodes.Error_209] = "Unable to communicate with license server";
+                refAnyMessages[LicenseCheckCodes.Error_209] = "As a user of the Free Edition of TelveFen Composer, you must be connected to the Internet every time you play an experience.\nPlease ensure your Internet connection is working and that TelveFen is permitted to access the Internet.\n\nTo work offline, you must [url=http://www.vendor.example/platform/pricing/]upgrade to either Composer Pro or Enterprise Edition[/url].";
 
                 // Code 016 shows the full override. The Player title comes from the Player table
                 // ("Unable to activate TelveFen Player") instead of the "ANY" title, and the same
                 // holds for the message.
-                refAnyTitles[LicenseCheckCodes.Code_016_LicenseVerificationError] = "Unable to activate TelveFen";
-                refComposerTitles[LicenseCheckCodes.Code_016_LicenseVerificationError] = "Unable to activate TelveFen Composer";
-                refComposerMessages[LicenseCheckCodes.Code_016_LicenseVerificationError] = "TelveFen Composer requires activation by our server.\nPlease ensure that your Internet connection is working and allows TelveFen to access the Internet.";
-                refPlayerTitles[LicenseCheckCodes.Code_016_LicenseVerificationError] = "Unable to activate TelveFen Player";
-                refPlayerMessages[LicenseCheckCodes.Code_016_LicenseVerificationError] = "TelveFen Player requires activation by our server.\nPlease ensure that your Internet connection is working and allows TelveFen to access the Internet.";
+                refAnyTitles[LicenseCheckCodes.Error_210] = "Unable to activate TelveFen";
+                refComposerTitles[LicenseCheckCodes.Error_210] = "Unable to activate TelveFen Composer";
+                refComposerMessages[LicenseCheckCodes.Error_210] = "TelveFen Composer requires activation by our server.\nPlease ensure that your Internet connection is working and allows TelveFen to access the Internet.";
+                refPlayerTitles[LicenseCheckCodes.Error_210] = "Unable to activate TelveFen Player";
+                refPlayerMessages[LicenseCheckCodes.Error_210] = "TelveFen Player requires activation by our server.\nPlease ensure that your Internet connection is working and allows TelveFen to access the Internet.";
 
-                refAnyTitles[LicenseCheckCodes.Code_017_LicenseVerificationError] = "Unable to activate TelveFen";
-                refComposerTitles[LicenseCheckCodes.Code_017_LicenseVerificationError] = "Unable to activate TelveFen Composer";
-                refComposerMessages[LicenseCheckCodes.Code_017_LicenseVerificationError] = "Your PC appears to be offline and this is preventing TelveFen Composer from accessing the license server. Try again after ensuring your computer is online.";
-                refPlayerMessages[LicenseCheckCodes.Code_017_LicenseVerificationError] = "Your PC appears to be offline and this is preventing TelveFen Player from accessing the license server. Try again after ensuring your computer is online.";
+                refAnyTitles[LicenseCheckCodes.Error_211] = "Unable to activate TelveFen";
+                refComposerTitles[LicenseCheckCodes.Error_211] = "Unable to activate TelveFen Composer";
+                refComposerMessages[LicenseCheckCodes.Error_211] = "Your PC appears to be offline and this is preventing TelveFen Composer from accessing the license server. Try again after ensuring your computer is online.";
+                refPlayerMessages[LicenseCheckCodes.Error_211] = "Your PC appears to be offline and this is preventing TelveFen Player from accessing the license server. Try again after ensuring your computer is online.";
 
-                refAnyTitles[LicenseCheckCodes.Code_018_LicenseVerificationError] = "Cannot connect to the Server";
-                refComposerMessages[LicenseCheckCodes.Code_018_LicenseVerificationError] = "Your license cannot be released. Composer will retain the current license.";
-                refPlayerMessages[LicenseCheckCodes.Code_018_LicenseVerificationError] = "Your license cannot be released. TelveFen Player will retain the current license.";
+                refAnyTitles[LicenseCheckCodes.Error_212] = "Cannot connect to the Server";
+                refComposerMessages[LicenseCheckCodes.Error_212] = "Your license cannot be released. Composer will retain the current license.";
+                refPlayerMessages[LicenseCheckCodes.Error_212] = "Your license cannot be released. TelveFen Player will retain the current license.";
 
-                refAnyTitles[LicenseCheckCodes.LicenseCheckWebserviceUnknown] = "Cannot connect to the Server";
-                refComposerMessages[LicenseCheckCodes.LicenseCheckWebserviceUnknown] = "Your PC appears to be offline and this is preventing TelveFen Composer from accessing the license server. Try again after ensuring your computer is online.";
-                refPlayerMessages[LicenseCheckCodes.LicenseCheckWebserviceUnknown] = "Your PC appears to be offline and this is preventing TelveFen Player from accessing the license server. Try again after ensuring your computer is online.";
+                refAnyTitles[LicenseCheckCodes.Error_213] = "Cannot connect to the Server";
+                refComposerMessages[LicenseCheckCodes.Error_213] = "Your PC appears to be offline and this is preventing TelveFen Composer from accessing the license server. Try again after ensuring your computer is online.";
+                refPlayerMessages[LicenseCheckCodes.Error_213] = "Your PC appears to be offline and this is preventing TelveFen Player from accessing the license server. Try again after ensuring your computer is online.";
 
-                refAnyTitles[LicenseCheckCodes.Code_020_LicenseVerificationError] = "Logout failure: Unable to contact license server";
-                refComposerMessages[LicenseCheckCodes.Code_020_LicenseVerificationError] = "Logging out requires access to the TelveFen license server. Ensure your PC has a live Internet connection and can access http://dashboard.vendor.example then try again.";
-                refPlayerMessages[LicenseCheckCodes.Code_020_LicenseVerificationError] = "Logging out requires access to the TelveFen license server. Ensure your PC has a live Internet connection and can access http://dashboard.vendor.example then try again.";
+                refAnyTitles[LicenseCheckCodes.Error_214] = "Logout failure: Unable to contact license server";
+                refComposerMessages[LicenseCheckCodes.Error_214] = "Logging out requires access to the TelveFen license server. Ensure your PC has a live Internet connection and can access http://dashboard.vendor.example then try again.";
+                refPlayerMessages[LicenseCheckCodes.Error_214] = "Logging out requires access to the TelveFen license server. Ensure your PC has a live Internet connection and can access http://dashboard.vendor.example then try again.";
 
-                refAnyTitles[LicenseCheckCodes.Code_021_FileNotFound] = "License file not found";
-                refAnyMessages[LicenseCheckCodes.Code_021_FileNotFound] = "License file not found.\nPlease select a valid license file.";
+                refAnyTitles[LicenseCheckCodes.Error_301] = "License file not found";
+                refAnyMessages[LicenseCheckCodes.Error_301] = "License file not found.\nPlease select a valid license file.";
 
-                refAnyTitles[LicenseCheckCodes.Code_022_FileException] = "License file access rights error";
-                refAnyMessages[LicenseCheckCodes.Code_022_FileException] = "Your current license file cannot be accessed properly.\nPlease ensure you have read and write permissions set for the \"C:\\ProgramData\\SellaNex\\\" directory and its contents.";
+                refAnyTitles[LicenseCheckCodes.Error_302] = "License file access rights error";
+                refAnyMessages[LicenseCheckCodes.Error_302] = "Your current license file cannot be accessed properly.\nPlease ensure you have read and write permissions set for the \"C:\\ProgramData\\SellaNex\\\" directory and its contents.";
 
-                refAnyTitles[LicenseCheckCodes.Code_023_LicenseVerificationError] = "License check";
-                refAnyMessages[LicenseCheckCodes.Code_023_LicenseVerificationError] = "The existing license file appears to be corrupted.\nPlease select a valid license file.";
+                refAnyTitles[LicenseCheckCodes.Error_303] = "License check";
+                refAnyMessages[LicenseCheckCodes.Error_303] = "The existing license file appears to be corrupted.\nPlease select a valid license file.";
 
-                refAnyTitles[LicenseCheckCodes.Code_024_LicenseFileCorruption] = "License file corruption";
-                refAnyMessages[LicenseCheckCodes.Code_024_LicenseFileCorruption] = "Your current license file appears to be corrupted.\nPlease enter a license. If further attempts don't work, [url=http://support.vendor.example/discussions/installation]contact our Support team[/url]  and let them know you have encountered error 304.";
+                refAnyTitles[LicenseCheckCodes.Error_304] = "License file corruption";
+                refAnyMessages[LicenseCheckCodes.Error_304] = "Your current license file appears to be corrupted.\nPlease enter a license. If further attempts don't work, [url=http://support.vendor.example/discussions/installation]contact our Support team[/url]  and let them know you have encountered error 304.";
 
-                refAnyTitles[LicenseCheckCodes.Code_025_FileAccessException] = "License file access rights error";
-                refAnyMessages[LicenseCheckCodes.Code_025_FileAccessException] = "Your current license file cannot be accessed properly.\nPlease restart the application.";
+                refAnyTitles[LicenseCheckCodes.Error_305] = "License file access rights error";
+                refAnyMessages[LicenseCheckCodes.Error_305] = "Your current license file cannot be accessed properly.\nPlease restart the application.";
 
-                refAnyTitles[LicenseCheckCodes.Code_026_RequireLicenseForPlayer] = "TelveFen Player requires a license to run";
-                refAnyMessages[LicenseCheckCodes.Code_026_RequireLicenseForPlayer] = "TelveFen Player requires a license to run. Connect to your license dashboard to download licenses you already own or head to the Pricing Page to purchase a new license.";
+                refAnyTitles[LicenseCheckCodes.Error_306] = "TelveFen Player requires a license to run";
+                refAnyMessages[LicenseCheckCodes.Error_306] = "TelveFen Player requires a license to run. Connect to your license dashboard to download licenses you already own or head to the Pricing Page to purchase a new license.";
 
-                refAnyTitles[LicenseCheckCodes.Code_027_UnableToDeleteLicense] = "Logout failure: Unable to delete license file";
-                refAnyMessages[LicenseCheckCodes.Code_027_UnableToDeleteLicense] = " Logging out requires deletion of the existing license file. Please retry. You might want to restart Composer before attempting to log out.";
+                refAnyTitles[LicenseCheckCodes.Error_307] = "Logout failure: Unable to delete license file";
+                refAnyMessages[LicenseCheckCodes.Error_307] = " Logging out requires deletion of the existing license file. Please retry. You might want to restart Composer before attempting to log out.";
 
-                refAnyTitles[LicenseCheckCodes.Code_028_UnableToReleaseLicense] = "Logout failure: Additional Composers are running";
-                refAnyMessages[LicenseCheckCodes.Code_028_UnableToReleaseLicense] = "Make sure no other instance of Composer is running then try to log out again.";
+                refAnyTitles[LicenseCheckCodes.Error_308] = "Logout failure: Additional Composers are running";
+                refAnyMessages[LicenseCheckCodes.Error_308] = "Make sure no other instance of Composer is running then try to log out again.";
 
-                refAnyTitles[LicenseCheckCodes.Code_402_SomethingBadHappenedAtServerSide] = "License server error";
-                refAnyMessages[LicenseCheckCodes.Code_402_SomethingBadHappenedAtServerSide] = "There is a problem on the SellaNex license server and it is preventing us from validating your license. Please [url=http://support.vendor.example/discussions/installation]contact our Support team[/url] and let them know you have encountered error 402.";
+                refAnyTitles[LicenseCheckCodes.Error_402] = "License server error";
+                refAnyMessages[LicenseCheckCodes.Error_402] = "There is a problem on the SellaNex license server and it is preventing us from validating your license. Please [url=http://support.vendor.example/discussions/installation]contact our Support team[/url] and let them know you have encountered error 402.";
 
-                refAnyTitles[LicenseCheckCodes.Code_501_LicenseCorrupted] = "Licence verification error";
-                refAnyMessages[LicenseCheckCodes.Code_501_LicenseCorrupted] = "We are having trouble validating your license. It may be corrupted.\nPlease ensure that your Internet connection is working and then restart TelveFen If the problem continues, [url=http://support.vendor.example/discussions/installation]contact our Support team[/url] and let them know you have encountered error 501.";
+                refAnyTitles[LicenseCheckCodes.Error_501] = "Licence verification error";
+                refAnyMessages[LicenseCheckCodes.Error_501] = "We are having trouble validating your license. It may be corrupted.\nPlease ensure that your Internet connection is working and then restart TelveFen If the problem continues, [url=http://support.vendor.example/discussions/installation]contact our Support team[/url] and let them know you have encountered error 501.";
 
-                refAnyTitles[LicenseCheckCodes.Code_502_LicenseNotFoundInFile] = "Licence verification error";
-                refAnyMessages[LicenseCheckCodes.Code_502_LicenseNotFoundInFile] = "We are having trouble validating your license. It may be corrupted.\nPlease ensure that your Internet connection is working and then restart TelveFen. If the problem continues, [url=http://support.vendor.example/discussions/installation]contact our Support team[/url] and let them know you have encountered error 502.";
+                refAnyTitles[LicenseCheckCodes.Error_502] = "Licence verification error";
+                refAnyMessages[LicenseCheckCodes.Error_502] = "We are having trouble validating your license. It may be corrupted.\nPlease ensure that your Internet connection is working and then restart TelveFen. If the problem continues, [url=http://support.vendor.example/discussions/installation]contact our Support team[/url] and let them know you have encountered error 502.";
 
-                refAnyTitles[LicenseCheckCodes.Code_503_LicenseCorrupted] = "Licence verification error";
-                refAnyMessages[LicenseCheckCodes.Code_503_LicenseCorrupted] = "Your license appears to be corrupted.\nPlease contact our Support team at http://support.vendor.example/discussions/installation and let them know you have encountered Error 503.";
+                refAnyTitles[LicenseCheckCodes.Error_503] = "Licence verification error";
+                refAnyMessages[LicenseCheckCodes.Error_503] = "Your license appears to be corrupted.\nPlease contact our Support team at http://support.vendor.example/discussions/installation and let them know you have encountered Error 503.";
 
-                refAnyTitles[LicenseCheckCodes.Code_504_LicenseWithoutAProductId] = "Licence verification error";
-                refAnyMessages[LicenseCheckCodes.Code_504_LicenseWithoutAProductId] = "We are having trouble validating your license. It may be corrupted.\nPlease contact our Support team at http://support.vendor.example/discussions/installation and let them know you have encountered Error 504.";
+                refAnyTitles[LicenseCheckCodes.Error_504] = "Licence verification error";
+                refAnyMessages[LicenseCheckCodes.Error_504] = "We are having trouble validating your license. It may be corrupted.\nPlease contact our Support team at http://support.vendor.example/discussions/installation and let them know you have encountered Error 504.";
 
-                refAnyTitles[LicenseCheckCodes.Code_601_UserMinimalCredential] = "Insufficient user rights";
-                refAnyMessages[LicenseCheckCodes.Code_601_UserMinimalCredential] = "Your Windows account does not have sufficient user rights to run the application. Please contact your local IT Help Desk and request xxxx rights or [url=http://support.vendor.example/discussions/installation]contact our Support team[/url] and let them know you have encountered error 601.";
+                refAnyTitles[LicenseCheckCodes.Error_601] = "Insufficient user rights";
+                refAnyMessages[LicenseCheckCodes.Error_601] = "Your Windows account does not have sufficient user rights to run the application. Please contact your local IT Help Desk and request xxxx rights or [url=http://support.vendor.example/discussions/installation]contact our Support team[/url] and let them know you have encountered error 601.";
 
-                refAnyTitles[LicenseCheckCodes.Code_602_UnableToLaunchComposer] = "Unable to launch Composer";
-                refAnyMessages[LicenseCheckCodes.Code_602_UnableToLaunchComposer] = "A Windows error has prevented Composer from launching. If this happens again, please [url=http://support.vendor.example/discussions/installation]contact our Support team[/url] and let them know you have encountered error 602.";
+                refAnyTitles[LicenseCheckCodes.Error_602] = "Unable to launch Composer";
+                refAnyMessages[LicenseCheckCodes.Error_602] = "A Windows error has prevented Composer from launching. If this happens again, please [url=http://support.vendor.example/discussions/installation]contact our Support team[/url] and let them know you have encountered error 602.";
 
                 // Texts may carry [url=...]...[/url] tags. These are returned as they are and are
                 // not stripped here.
@@ -346,22 +346,22 @@ namespace SellaNex.Presentation.Common.Helpers
                 refAnyMessages[OpenProjectReturnCode.Error_736] = "You are not allowed to directly add, delete or modify contents in the TelveFen folder we created in your DropBox account. That's what the publishing capability of Composer is for. Publishing instructions can be found [url=http://support.vendor.example/kb/publish-share-and-deploy-experiences/publish-an-experience]here[/url].";
 
                 // Code 029 has both an "ANY" and a Player message. Composer gets the "ANY" one.
-                refAnyTitles[LicenseCheckCodes.Code_029_ActivationRequiresInternet] = "Unable to activate TelveFen";
-                refPlayerTitles[LicenseCheckCodes.Code_029_ActivationRequiresInternet] = "Unable to activate TelveFen Player";
-                refAnyMessages[LicenseCheckCodes.Code_029_ActivationRequiresInternet] = "To activate TelveFen please ensure that your Internet connection is working and allows TelveFen to access the Internet.";
-                refPlayerMessages[LicenseCheckCodes.Code_029_ActivationRequiresInternet] = "To activate this Player please ensure that your Internet connection is working and allows TelveFen to access the Internet.";
+                refAnyTitles[LicenseCheckCodes.Error_801] = "Unable to activate TelveFen";
+                refPlayerTitles[LicenseCheckCodes.Error_801] = "Unable to activate TelveFen Player";
+                refAnyMessages[LicenseCheckCodes.Error_801] = "To activate TelveFen please ensure that your Internet connection is working and allows TelveFen to access the Internet.";
+                refPlayerMessages[LicenseCheckCodes.Error_801] = "To activate this Player please ensure that your Internet connection is working and allows TelveFen to access the Internet.";
 
-                refAnyTitles[LicenseCheckCodes.Code_030_ActivationFileAccessException] = "Unable to activate TelveFen";
-                refPlayerTitles[LicenseCheckCodes.Code_030_ActivationFileAccessException] = "Unable to activate TelveFen Player";
-                refAnyMessages[LicenseCheckCodes.Code_030_ActivationFileAccessException] = "Your activation file cannot be accessed properly.\nPlease ensure you have read and write permissions set for this file.";
+                refAnyTitles[LicenseCheckCodes.Error_802] = "Unable to activate TelveFen";
+                refPlayerTitles[LicenseCheckCodes.Error_802] = "Unable to activate TelveFen Player";
+                refAnyMessages[LicenseCheckCodes.Error_802] = "Your activation file cannot be accessed properly.\nPlease ensure you have read and write permissions set for this file.";
 
-                refAnyTitles[LicenseCheckCodes.Code_031_ActivationFileNotFound] = "Unable to activate TelveFen";
-                refPlayerTitles[LicenseCheckCodes.Code_031_ActivationFileNotFound] = "Unable to activate TelveFen Player";
-                refAnyMessages[LicenseCheckCodes.Code_031_ActivationFileNotFound] = "Your activation file cannot be found in {0}.";
+                refAnyTitles[LicenseCheckCodes.Error_803] = "Unable to activate TelveFen";
+                refPlayerTitles[LicenseCheckCodes.Error_803] = "Unable to activate TelveFen Player";
+                refAnyMessages[LicenseCheckCodes.Error_803] = "Your activation file cannot be found in {0}.";
 
-                refAnyTitles[LicenseCheckCodes.Code_032_ActivationFileCorrupted] = "Unable to activate TelveFen";
-                refPlayerTitles[LicenseCheckCodes.Code_032_ActivationFileCorrupted] = "Unable to activate TelveFen Player";
-                refAnyMessages[LicenseCheckCodes.Code_032_ActivationFileCorrupted] = "Your activation file appears to be corrupted.";
+                refAnyTitles[LicenseCheckCodes.Error_804] = "Unable to activate TelveFen";
+                refPlayerTitles[LicenseCheckCodes.Error_804] = "Unable to activate TelveFen Player";
+                refAnyMessages[LicenseCheckCodes.Error_804] = "Your activation file appears to be corrupted.";
 
                 refAnyTitles[TelveFenErrorCode.Code_10001] = "Warning";
                 refAnyMessages[TelveFenErrorCode.Code_10001] = "For optimal video performance, you need to install DirectX 9 on this PC. For additional details and instructions, visit [url=http://support.vendor.example/kb/assets/video-asset-for-version-47#direct-x-9-and-windows]this page[/url].";
@@ -433,7 +433,7 @@ namespace SellaNex.Presentation.Common.Helpers
                 IFWLoggerHelper.WriteErrorEntry((ServicesLocator.Interfaces.IIFWServicesLocator)null,
                                                         "Error while getting title for error '" + error.ToString() + "(" + error.GetType() + ")'.",
                                                         ex,
-                                                        ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                                                        ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
             }
 
             // Final fallback for unknown codes or failures. For example, an unmapped code whose
@@ -482,7 +482,7 @@ namespace SellaNex.Presentation.Common.Helpers
                 IFWLoggerHelper.WriteErrorEntry((ServicesLocator.Interfaces.IIFWServicesLocator)null,
                                                         "Error while getting message for error '" + error.ToString() + "(" + error.GetType() + ")'.",
                                                         ex,
-                                                        ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                                                        ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
             }
             
             // Also reached when the code has no entry in either table. For example, Code_005 asked

@@ -92,7 +92,7 @@ namespace SellaNex.Presentation.Common.Services
             else
             {
                 // Logged with Alert priority so the dropped space name is not missed in the log.
-                IFWLoggerHelper.WriteWarningEntry(refServicesLocator, "Be careful: the space called '" + strNewCurrentSpaceName + "' can't be the current space because the player isn't in design mode", IFWLogPriority.Alert);
+                IFWLoggerHelper.WriteWarningEntry(refServicesLocator, "Be careful: the space called '" + strNewCurrentSpaceName + "' can't be the current space because the player isn't in design mode", IFWLogPriority.High);
             }
         }
     }

@@ -26,7 +26,7 @@ namespace SellaNex.Presentation.Common.Services
         protected bool m_refIsRunningUnitTests = false;
 
         protected string m_strRuntimeLanguage = "";
-        protected SellaNex.Common.IFWKeyboardLanguage m_strRuntimeKeyboardLanguage = SellaNex.Common.IFWKeyboardLanguage.EN_Default;
+        protected SellaNex.Common.IFWKeyboardLanguage m_strRuntimeKeyboardLanguage = SellaNex.Common.IFWKeyboardLanguage.USInternational;
 
         protected string m_strRuntimeLocalPath = null;
 

@@ -70,4 +70,11 @@ namespace SellaNex.Presentation.Common.Interfaces.Dialogs
         /// </summary>
         bool Multiselection { get; set; }
     }
+
+    /// <summary>
+    /// Interface to the save file dialog settings
+    /// </summary>
+    public interface ISaveFileDialogSettings : IFileDialogSettings
+    {
+    }
 }

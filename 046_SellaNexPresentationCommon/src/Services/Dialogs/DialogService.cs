@@ -65,7 +65,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
         public IFolderBrowserResult ShowFolderBrowserDialog(string description, string location, bool newFolder = true)
         {
             
-            this.ServicesLocator.WriteDebugEntry("Open folder browser dialog to '" + location + "'. Dialog title='" + description + "'.", IFWLogPriority.DEFAULT);
+            this.ServicesLocator.WriteDebugEntry("Open folder browser dialog to '" + location + "'. Dialog title='" + description + "'.", IFWLogPriority.Medium);
             CommonOpenFileDialog dialog = new CommonOpenFileDialog();
 
             dialog.IsFolderPicker = true;
@@ -94,7 +94,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 
         public DialogResult ShowOpenFileDialog(IOpenFileDialogSettings info)
         {
-            this.ServicesLocator.WriteDebugEntry("Open file dialog '" + info.Title + "'. File filters='" + info.Filters + "'.", IFWLogPriority.DEFAULT);
+            this.ServicesLocator.WriteDebugEntry("Open file dialog '" + info.Title + "'. File filters='" + info.Filters + "'.", IFWLogPriority.Medium);
             OpenFileDialog dialog = new OpenFileDialog(info);
 
             // The main window is focused before and after so that focus returns to the application
@@ -110,7 +110,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 
         public DialogResult ShowSaveFileDialog(ISaveFileDialogSettings info)
         {
-            this.ServicesLocator.WriteDebugEntry("Open save file dialog '" + info.Title + "'.", IFWLogPriority.DEFAULT);
+            this.ServicesLocator.WriteDebugEntry("Open save file dialog '" + info.Title + "'.", IFWLogPriority.Medium);
             SaveFileDialog dialog = new SaveFileDialog(info);
 
             System.Windows.Forms.DialogResult result = dialog.ShowDialog();
@@ -131,7 +131,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
             // required.
             if (actions == null || actions.Length == 0)
                 throw new ArgumentNullException("actions");
-            this.ServicesLocator.WriteDebugEntry("Show message box '" + title + "'. message='" + message + "'.", IFWLogPriority.DEFAULT);
+            this.ServicesLocator.WriteDebugEntry("Show message box '" + title + "'. message='" + message + "'.", IFWLogPriority.Medium);
             // Create the dialog window
             var messageBox = new Window();
             messageBox.SizeToContent = SizeToContent.WidthAndHeight;
@@ -230,19 +230,19 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                 return null;
             }
 
-            this.ServicesLocator.WriteDebugEntry("Check message box withcheckbox '" + title + "'. message='" + message + "'. CheckboxId='" + refMessageBoxCheckBoxInfos.CheckBoxId + "'", IFWLogPriority.DEFAULT);
+            this.ServicesLocator.WriteDebugEntry("Check message box withcheckbox '" + title + "'. message='" + message + "'. CheckboxId='" + refMessageBoxCheckBoxInfos.CheckBoxId + "'", IFWLogPriority.Medium);
 
             //Test if messageboxlist is initialized
-            if (Settings.Default.MessageBoxList == null)
+            if (Properties.Settings.Default.MessageBoxList == null)
             {
-                Settings.Default.MessageBoxList = new StringCollection();
+                Properties.Settings.Default.MessageBoxList = new StringCollection();
                 SaveSettings();
             }
 
             // Suppressed ids are read from persisted settings when bStoreUserPreference is true,
             // and otherwise from the in-memory list that lasts only as long as this service
             // instance. An empty or null id is never suppressed.
-            if (bStoreUserPreference && !string.IsNullOrEmpty(refMessageBoxCheckBoxInfos.CheckBoxId) && Settings.Default.MessageBoxList.Contains(refMessageBoxCheckBoxInfos.CheckBoxId))
+            if (bStoreUserPreference && !string.IsNullOrEmpty(refMessageBoxCheckBoxInfos.CheckBoxId) && Properties.Settings.Default.MessageBoxList.Contains(refMessageBoxCheckBoxInfos.CheckBoxId))
             {
                 return null;
             }
@@ -256,7 +256,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
             if (actions == null || actions.Length == 0)
                 throw new ArgumentNullException("actions");
 
-            this.ServicesLocator.WriteDebugEntry("Show message box withcheckbox '" + title + "'. message='" + message + "'.", IFWLogPriority.DEFAULT);
+            this.ServicesLocator.WriteDebugEntry("Show message box withcheckbox '" + title + "'. message='" + message + "'.", IFWLogPriority.Medium);
 
 
             // Create the dialog window
@@ -309,9 +309,9 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 
                                                               if (bStoreUserPreference)
                                                               {
-                                                                  if (!string.IsNullOrEmpty(refMessageBoxCheckBoxInfos.CheckBoxId) && !Settings.Default.MessageBoxList.Contains(refMessageBoxCheckBoxInfos.CheckBoxId))
+                                                                  if (!string.IsNullOrEmpty(refMessageBoxCheckBoxInfos.CheckBoxId) && !Properties.Settings.Default.MessageBoxList.Contains(refMessageBoxCheckBoxInfos.CheckBoxId))
                                                                   {
-                                                                      Settings.Default.MessageBoxList.Add(refMessageBoxCheckBoxInfos.CheckBoxId);
+                                                                      Properties.Settings.Default.MessageBoxList.Add(refMessageBoxCheckBoxInfos.CheckBoxId);
                                                                       SaveSettings();
                                                                   }
                                                               }
@@ -327,9 +327,9 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                                                           {
                                                               if (bStoreUserPreference)
                                                               {
-                                                                  if (!string.IsNullOrEmpty(refMessageBoxCheckBoxInfos.CheckBoxId) && Settings.Default.MessageBoxList.Contains(refMessageBoxCheckBoxInfos.CheckBoxId))
+                                                                  if (!string.IsNullOrEmpty(refMessageBoxCheckBoxInfos.CheckBoxId) && Properties.Settings.Default.MessageBoxList.Contains(refMessageBoxCheckBoxInfos.CheckBoxId))
                                                                   {
-                                                                      Settings.Default.MessageBoxList.Remove(refMessageBoxCheckBoxInfos.CheckBoxId);
+                                                                      Properties.Settings.Default.MessageBoxList.Remove(refMessageBoxCheckBoxInfos.CheckBoxId);
                                                                       SaveSettings();
                                                                   }
                                                               }
@@ -365,11 +365,11 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
         {
             try
             {
-                Settings.Default.Save();
+                Properties.Settings.Default.Save();
             }
             catch (Exception e)
             {
-                this.ServicesLocator.WriteErrorEntry("An error has occured while trying to save user settings" + e.StackTrace, IFWLogPriority.DEFAULT);
+                this.ServicesLocator.WriteErrorEntry("An error has occured while trying to save user settings" + e.StackTrace, IFWLogPriority.Medium);
             }
         }
 
@@ -378,7 +378,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
             if (actions == null || actions.Length == 0)
                 throw new ArgumentNullException("actions");
 
-            this.ServicesLocator.WriteDebugEntry("Show message box with guidance '" + title + "'. message='" + message + "'.", IFWLogPriority.DEFAULT);
+            this.ServicesLocator.WriteDebugEntry("Show message box with guidance '" + title + "'. message='" + message + "'.", IFWLogPriority.Medium);
 
 
             // Create the dialog window
@@ -434,7 +434,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 
         public void ShowDialog(IWindowContent content, bool isModal, bool transparentWindow = true)
         {
-            this.ServicesLocator.WriteDebugEntry("Show dialog '" + content.GetType() + "'. IsModel=" + isModal, IFWLogPriority.DEFAULT);
+            this.ServicesLocator.WriteDebugEntry("Show dialog '" + content.GetType() + "'. IsModel=" + isModal, IFWLogPriority.Medium);
             Window window;
             switch (content.Type)
             {
@@ -742,7 +742,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
         public StartupPanelVM ShowComposerStartupPanel()
         {
 
-            this.ServicesLocator.WriteDebugEntry("Show Composer Startup Panel.", IFWLogPriority.DEFAULT);
+            this.ServicesLocator.WriteDebugEntry("Show Composer Startup Panel.", IFWLogPriority.Medium);
             m_refComposerStartupWindow = new Window();
             m_refComposerStartupWindow.Owner = System.Windows.Application.Current.MainWindow;
             // These main-window handlers are never removed here, so they keep firing after the
@@ -784,7 +784,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
         public PlayerStartupPanelVM ShowPlayerStartupPanel()
         {
 
-            this.ServicesLocator.WriteDebugEntry("Show Player Startup Panel.", IFWLogPriority.DEFAULT);
+            this.ServicesLocator.WriteDebugEntry("Show Player Startup Panel.", IFWLogPriority.Medium);
             m_refPlayerStartupWindow = new Window();
             m_refPlayerStartupWindow.Owner = System.Windows.Application.Current.MainWindow;
             m_refPlayerStartupWindow.Topmost = false;
@@ -819,7 +819,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
         /// </summary>
         private void OnPanelIsVisibleChanged(object sender, IFWPropertyChangedEventArgs<bool> args)
         {
-            this.ServicesLocator.WriteDebugEntry("Startup Panel visibility changed. IsVisible=" + args.NewValue, IFWLogPriority.DEFAULT);
+            this.ServicesLocator.WriteDebugEntry("Startup Panel visibility changed. IsVisible=" + args.NewValue, IFWLogPriority.Medium);
             
             SetComposerWindowVisibilityFromPanel(args.NewValue);
 

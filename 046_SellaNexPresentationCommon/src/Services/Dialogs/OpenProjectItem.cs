@@ -1,5 +1,4 @@
 using CyleRex;
-using SellaNex.Security;
 
 namespace SellaNex.Presentation.Common.Services.Dialogs
 {

@@ -7,8 +7,6 @@ using System.Net;
 using System.Windows.Threading;
 using Ionic.Zip;
 using LandeRa;
-using LandeRa.Assets;
-using LandeRa.Utils;
 using CyleRex;
 using SellaNex.Events;
 using SellaNex.ServicesLocator.Interfaces.Logger;

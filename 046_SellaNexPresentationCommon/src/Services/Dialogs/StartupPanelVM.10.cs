@@ -1,15 +1,11 @@
 #region Using Directives
 
-using SellaNex.Authorization.Objects;
 using SellaNex.Helpers;
-using SellaNex.IFWMarketPlaceWS_W5;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Common.Helpers;
 using SellaNex.Presentation.Common.Interfaces.Dialogs;
 using SellaNex.Presentation.Common.Properties;
-using SellaNex.Security;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.ServicesLocator.Interfaces.Enums;
 using SellaNex.SystemCore;
 using System;
 using System.Collections.Generic;
@@ -402,7 +398,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
         var lastOppenedProject = LastOpenedItems.Where(item => item != null && !(item is OpenProjectItem)).FirstOrDefault();
 
         if (lastOppenedProject != null && lastOppenedProject.IsSharedByUser && lastOppenedProject.IsPlayOnly
-            && lastOppenedProject.ExperienceStatus == ExperienceStatus.Unlocked)
+            && lastOppenedProject.ExperienceStatus == ExperienceStatusType.Available)
         {
           StartExperienceDownload(lastOppenedProject);
           // The flag is set before the dialog is shown. AcknowledgePlayOnlyMessage clears it when
@@ -556,10 +552,10 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
     /// </summary>
     private void SaveTokenToSettings(RecentProjectItem refExperience, bool bHasToken)
     {
-      if (Settings.Default.ExperienceInfosByUser != null)
+      if (Properties.Settings.Default.ExperienceInfosByUser != null)
       {
         ExperienceInfosCollection userExperiences = null;
-        if (Settings.Default.ExperienceInfosByUser.TryGetValue(UserId, out userExperiences))
+        if (Properties.Settings.Default.ExperienceInfosByUser.TryGetValue(UserId, out userExperiences))
         {
           var experience = userExperiences.Where(info => info.ExperienceID == refExperience.ExperienceID).FirstOrDefault();
           experience.HasToken = bHasToken;
@@ -626,31 +622,31 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 
         // Starting from here, we work on finding the matching information in dedicated XP settings
 
-        if (Settings.Default.ExperienceInfosByUser == null)
+        if (Properties.Settings.Default.ExperienceInfosByUser == null)
         {
-          Settings.Default.ExperienceInfosByUser = new ExperienceInfosDictionary();
+          Properties.Settings.Default.ExperienceInfosByUser = new ExperienceInfosDictionary();
 
-          if (Settings.Default.ExperienceInfosList != null)
+          if (Properties.Settings.Default.ExperienceInfosList != null)
           {
-            refUserExperiences = Settings.Default.ExperienceInfosList;
-            Settings.Default.ExperienceInfosList = null;
+            refUserExperiences = Properties.Settings.Default.ExperienceInfosList;
+            Properties.Settings.Default.ExperienceInfosList = null;
           }
           else
           {
             refUserExperiences = new ExperienceInfosCollection();
           }
 
-          Settings.Default.ExperienceInfosByUser[UserId] = refUserExperiences;
+          Properties.Settings.Default.ExperienceInfosByUser[UserId] = refUserExperiences;
           ImportProjectsFromOldList(refUserExperiences);
         }
         else
         {
           // A user seen for the first time gets an empty collection, registered before the entry
           // is looked up.
-          if (Settings.Default.ExperienceInfosByUser.TryGetValue(UserId, out refUserExperiences) == false)
+          if (Properties.Settings.Default.ExperienceInfosByUser.TryGetValue(UserId, out refUserExperiences) == false)
           {
             refUserExperiences = new ExperienceInfosCollection();
-            Settings.Default.ExperienceInfosByUser[UserId] = refUserExperiences;
+            Properties.Settings.Default.ExperienceInfosByUser[UserId] = refUserExperiences;
           }
         }
 
@@ -778,10 +774,10 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 
       // Falls back to the stored access type, where only Read counts as read-only. An ID that is
       // unknown in both places returns false.
-      if (Settings.Default.ExperienceInfosByUser != null)
+      if (Properties.Settings.Default.ExperienceInfosByUser != null)
       {
         ExperienceInfosCollection refUserExperiences = null;
-        if (Settings.Default.ExperienceInfosByUser.TryGetValue(UserId, out refUserExperiences))
+        if (Properties.Settings.Default.ExperienceInfosByUser.TryGetValue(UserId, out refUserExperiences))
         {
           var tmpExperience = refUserExperiences.Where(info => info.ExperienceID == strPresentationID).FirstOrDefault();
 

@@ -1,42 +1,20 @@
 using System;
 using System.Linq;
 using System.Windows;
-using CodeProject.WPF.Controls.SlideListBox;
-using LandeRa.Common;
-using LandeRa.ExperienceManip;
-using LandeRa.ExperienceManip.DataModel;
-using LandeRa.ExperienceManip.IO;
-using LandeRa.ExperienceManip.IO.Archiving;
-using LandeRa.ExperienceManip.IO.Archiving.ToLocal;
-using LandeRa.ExperienceManip.IO.Archiving.ToLocal.Services;
-using LandeRa.ExperienceManip.IO.Archiving.Upload;
-using LandeRa.ExperienceManip.IO.Services.Upload;
-using CyleRex.Requests.Authentication;
+using LandeRa;
 using SellaNex.Events;
 using SellaNex.Helpers;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.SystemCore;
-using SellaNex.Triggers.Events;
-using SellaNex.UI.DataBinding;
-using SellaNex.UI.DataBinding.BindingGroups;
 using System.Linq.Expressions;
 using System.Security.Principal;
 using System.Windows.Interop;
 using System.Windows.Shell;
 using System.ServiceModel;
-using Presentation.Services.Experiences.Experience.Packaging;
 using System.Net.Mail;
-using SellaNex.Analytics;
-using SellaNex.Analytics.Proxy;
-using SellaNex.UI.Helpers;
 using Microsoft.Win32;
-using AppUpdaterService.UpdateProvider.Protocol;
 using System.Windows.Threading;
-using MahApps.Metro.Controls;
-using SellaNex.Applications.Instance;
-using SellaNex.Core.Logger;
 using SellaNex.Presentation.Common.Helpers;
-using SellaNex.Applications.ParametersManagement;
 
 namespace SellaNex.Presentation.Common.Services.Dialogs
 {
@@ -172,18 +150,18 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                     // file is always opened, even for a cloud project.
                     if (IsOnline)
                     {
-                        if (indicatedExperienceCorrectlyLoaded.ExperienceType == ExperienceType.Cloud || (indicatedExperienceCorrectlyLoaded.ExperienceType == ExperienceType.OldLocalNewCloud && indicatedExperienceCorrectlyLoaded.ExperienceStatus == Presentation.Services.Experiences.Experience.Packaging.ExperienceStatus.CloudReady))
+                        if (indicatedExperienceCorrectlyLoaded.ExperienceType == ExperienceType.Cloud || (indicatedExperienceCorrectlyLoaded.ExperienceType == ExperienceType.OldLocalNewCloud && indicatedExperienceCorrectlyLoaded.ExperienceStatus == ExperienceStatusType.Available))
                         {
                             StartExperienceDownload(indicatedExperienceCorrectlyLoaded);
                         }
                         else
                         {
-                            base.RaiseFileOpen(indicatedExperienceCorrectlyLoaded.Filename, false, false, false);
+                            RaiseFileOpen(indicatedExperienceCorrectlyLoaded.Filename, false, false, false);
                         }
                     }
                     else
                     {
-                        base.RaiseFileOpen(indicatedExperienceCorrectlyLoaded.Filename, false, false, false);
+                        RaiseFileOpen(indicatedExperienceCorrectlyLoaded.Filename, false, false, false);
                     }
 
                 }

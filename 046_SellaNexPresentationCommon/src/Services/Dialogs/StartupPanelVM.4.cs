@@ -10,19 +10,13 @@ using System.Windows.Input;
 using System.Windows.Resources;
 using System.Diagnostics;
 using SellaNex.Common;
-using SellaNex.Performance;
 using SellaNex.Network;
-using SellaNex.Network.Data;
-using SellaNex.Network.Authentication;
-using SellaNex.Network.Messages;
 using SellaNex.SystemCore;
 using SellaNex.Events;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Helpers;
 using SellaNex.ServicesLocator;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.ServicesLocator.Interfaces.PresentationSheets;
-using SellaNex.ServicesLocator.Interfaces.XPManager;
 using SellaNex.Licensing;
 using SellaNex.Presentation.Common.Helpers;
 #endregion Using directives
@@ -548,7 +542,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                         // A cloud item is only downloaded while online and while its status is
                         // ComputingState. In any other state the click does nothing apart from
                         // clearing the selection.
-                        if (IsOnline && refNewValue.ExperienceStatus == ExperienceStatus.ComputingState)
+                        if (IsOnline && refNewValue.ExperienceStatus == ExperienceStatusType.Available)
                         {
                             StartExperienceDownload(refNewValue);
                         }
@@ -608,7 +602,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
         {
             // Enabled only for the Registered and Unregistered licence states. Every other
             // activation state disables the command.
-            return ((LicenseStatus == LicenseActivationStatus.Registered) || (LicenseStatus == LicenseActivationStatus.Unregistered));
+            return ((LicenseStatus == LicenseActivationStatus.REGISTERED) || (LicenseStatus == LicenseActivationStatus.TRIAL));
         }
 
         /// <summary>

@@ -9,11 +9,8 @@ using System.Windows;
 using SellaNex.Presentation.Common.Properties;
 using SellaNex.Events;
 using SellaNex.Helpers;
-using SellaNex.MVVM.Command;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.ServicesLocator.Interfaces.Logger;
-using SellaNex.SystemCore.Extensions;
-using SellaNex.WCF.Interfaces;
 using System.Web;
 using LandeRa;
 
@@ -34,7 +31,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
         {
             try
             {
-                Settings.Default.Reload();
+                Properties.Settings.Default.Reload();
             }
             catch (Exception e)
             {
@@ -59,7 +56,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 
             // Get the Settings file
             // If that user has never logged in and never opened an experience, initialize the Dictionary in the settings file
-            if (Settings.Default.UpdateSettings)
+            if (Properties.Settings.Default.UpdateSettings)
             {
                 UpgradeSettings();
                 SaveSettings();
@@ -68,17 +65,17 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
             ExperienceInfosCollection experiencesList = null;
 
             // Import experiences history of the user into the main list
-            if (Settings.Default.ExperienceInfosByUser == null)
+            if (Properties.Settings.Default.ExperienceInfosByUser == null)
             {
                 // Settings without a per-user dictionary come from an older format. The old single
                 // ExperienceInfosList, or the older LastOpenedFiles list, is moved under the
                 // current user. The old field is then cleared so the migration happens only once.
-                Settings.Default.ExperienceInfosByUser = new ExperienceInfosDictionary();
+                Properties.Settings.Default.ExperienceInfosByUser = new ExperienceInfosDictionary();
 
-                if (Settings.Default.ExperienceInfosList != null)
+                if (Properties.Settings.Default.ExperienceInfosList != null)
                 {
-                    experiencesList = Settings.Default.ExperienceInfosList;
-                    Settings.Default.ExperienceInfosList = null;
+                    experiencesList = Properties.Settings.Default.ExperienceInfosList;
+                    Properties.Settings.Default.ExperienceInfosList = null;
                 }
                 else // user has never logged in, has a brand new Settings file and never opened an experience
                 {
@@ -87,14 +84,14 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 
                 // This entry is registered in the dictionary before the import. The import then
                 // fills the same collection instance that gets saved.
-                Settings.Default.ExperienceInfosByUser[UserId] = experiencesList;
+                Properties.Settings.Default.ExperienceInfosByUser[UserId] = experiencesList;
                 ImportProjectsFromOldList(experiencesList);
             }
             // Get the experiences history into the main list
-            else if (!Settings.Default.ExperienceInfosByUser.TryGetValue(UserId, out experiencesList))
+            else if (!Properties.Settings.Default.ExperienceInfosByUser.TryGetValue(UserId, out experiencesList))
             {
                 experiencesList = new ExperienceInfosCollection();
-                Settings.Default.ExperienceInfosByUser[UserId] = experiencesList;
+                Properties.Settings.Default.ExperienceInfosByUser[UserId] = experiencesList;
             }            
             
 
@@ -319,10 +316,10 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
         private void ImportProjectsFromOldList(ExperienceInfosCollection newExperiencesList)
         {
             // import from the old list
-            if (Settings.Default.LastOpenedFiles != null && 
-                Settings.Default.LastOpenedFiles.Count > 0)
+            if (Properties.Settings.Default.LastOpenedFiles != null && 
+                Properties.Settings.Default.LastOpenedFiles.Count > 0)
             {
-                foreach (string experience in Settings.Default.LastOpenedFiles)
+                foreach (string experience in Properties.Settings.Default.LastOpenedFiles)
                 {
                     string id = "";
                     string path = "";
@@ -357,7 +354,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                         DateTime.MinValue, string.Empty, ExperienceStatusType.Available, false, TargetPlatform.all.ToString()));
                 }
 
-                Settings.Default.LastOpenedFiles = null;
+                Properties.Settings.Default.LastOpenedFiles = null;
             }
         }
 
@@ -370,8 +367,8 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
             ExperienceInfosCollection experienceInfosCollection;
             // Nothing is written when the user has no history or the experience is not in it. Only
             // existing entries are updated.
-            if (Settings.Default.ExperienceInfosByUser != null &&
-                Settings.Default.ExperienceInfosByUser.TryGetValue(UserId, out experienceInfosCollection))
+            if (Properties.Settings.Default.ExperienceInfosByUser != null &&
+                Properties.Settings.Default.ExperienceInfosByUser.TryGetValue(UserId, out experienceInfosCollection))
             {
                 // update the Window info of the XP
                 var matchingExperience =

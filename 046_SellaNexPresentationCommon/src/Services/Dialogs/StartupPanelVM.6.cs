@@ -59,7 +59,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                     int iErrorCode;
                     // A non-numeric server error code is reported as 0.
                     ServicesLocator.Resolve<IIFSClientService>().SendReport("MC_LOCK_ERROR", int.TryParse(exp.ErrorCode, out iErrorCode) ? iErrorCode : 0, exp.ErrorMessage);
-                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Collaborative experience could not be locked: " + refRecentProjectItem.Filename + ". " + exp, IFWLogPriority.Debug3);
+                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Collaborative experience could not be locked: " + refRecentProjectItem.Filename + ". " + exp, IFWLogPriority.Low);
 
                     // Error code 4707 is shown as a warning, not an error. With bForceOpen set,
                     // the project is still opened, using the first boolean flag set to true
@@ -97,12 +97,12 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                                                                              "An unknown error occurred while trying to edit this experience. Please try again.",
                                                                              "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/error.png");
                     ServicesLocator.Resolve<IIFSClientService>().SendReport("MC_LOCK_ERROR", 0, exp.Message);
-                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Collaborative experience could not be locked: " + refRecentProjectItem.Filename + ". " + exp, IFWLogPriority.Debug3);
+                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Collaborative experience could not be locked: " + refRecentProjectItem.Filename + ". " + exp, IFWLogPriority.Low);
                     return;
                 }
                 refExpMngr = null;
                 ServicesLocator.Resolve<IIFSClientService>().SendReport("MC_LOCKED", 0, refRecentProjectItem.Filename + " by " + UserId);
-                IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Collaborative experience successfully locked: " + refRecentProjectItem.Filename + ".", IFWLogPriority.Debug3);
+                IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Collaborative experience successfully locked: " + refRecentProjectItem.Filename + ".", IFWLogPriority.Low);
 
                 if (bForceOpen)
                 {
@@ -143,18 +143,18 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                         {
                             int iErrorCode;
                             ServicesLocator.Resolve<IIFSClientService>().SendReport("MC_UNLOCK_ERROR", int.TryParse(exp.ErrorCode, out iErrorCode) ? iErrorCode : 0, exp.ErrorMessage);
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Collaborative experience could not be unlocked: " + item.Filename + ". " + exp, IFWLogPriority.Debug3);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Collaborative experience could not be unlocked: " + item.Filename + ". " + exp, IFWLogPriority.Low);
                             return;
                         }
                         catch (Exception exp)
                         {
                             ServicesLocator.Resolve<IIFSClientService>().SendReport("MC_UNLOCK_ERROR", 0, exp.Message);
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Collaborative experience could not be unlocked: " + item.Filename + ". " + exp, IFWLogPriority.Debug3);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Collaborative experience could not be unlocked: " + item.Filename + ". " + exp, IFWLogPriority.Low);
                             return;
                         }
                         refExpMngr = null;
                         ServicesLocator.Resolve<IIFSClientService>().SendReport("MC_UNLOCKED", 0, item.Filename + " by " + UserId);
-                        IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Collaborative experience successfully unlocked: " + item.Filename + ".", IFWLogPriority.Debug3);
+                        IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Collaborative experience successfully unlocked: " + item.Filename + ".", IFWLogPriority.Low);
                     }
                 }
             }
@@ -240,7 +240,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
             }
             catch (Exception exp)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "An error has occured while trying to upgrade user settings" + exp.StackTrace, IFWLogPriority.Debug3);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "An error has occured while trying to upgrade user settings" + exp.StackTrace, IFWLogPriority.Low);
             }
         }
 
@@ -252,7 +252,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
             }
             catch (Exception exp)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "An error has occured while trying to save user settings" + exp.StackTrace, IFWLogPriority.Debug3);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "An error has occured while trying to save user settings" + exp.StackTrace, IFWLogPriority.Low);
             }
         }
 
@@ -491,7 +491,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                     }
                     catch (Exception ex)
                     {
-                        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Could not remove experience: " + path + " . " + ex.StackTrace, IFWLogPriority.Debug3);
+                        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Could not remove experience: " + path + " . " + ex.StackTrace, IFWLogPriority.Low);
                     }
                 }
                 // Candidates are always built from the original path, giving "X_1", "X_2" and so
@@ -682,7 +682,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                     // GetIFXFile returns an empty string when the archive holds no .ifx file, and
                     // that empty path is passed to RaiseFileOpen.
                     this.RaiseFileOpen(GetIFXFile(targetPath), false, false, true);
-                    this.RaiseTemplateSampleDownloadCompleted();
+                    this.RaiseTemplateSampleDownloadCompleted(null);
                 }
                 else
                 {
@@ -725,7 +725,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
             NotifyPropertyChanged("CustomerEmail");
             NotifyPropertyChanged("EditionLevel");
 
-            RaiseLicenseChanged();
+            RaiseLicenseChanged(null);
         }
 
         private void SortProjects(bool isAlphabeticallySorted)

@@ -1,20 +1,16 @@
-using IFSCore;
 using LandeRa;
 using LandeRa.Log;
 using CyleRex;
 using SellaNex.Common;
 using SellaNex.Events;
 using SellaNex.Helpers;
-using SellaNex.Helpers.Markup;
 using SellaNex.IO;
-using SellaNex.MVVM.Commands;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Network;
 using SellaNex.Presentation.Common.Helpers;
 using SellaNex.Presentation.Common.Interfaces.Dialogs;
 using SellaNex.Presentation.Common.Services.Dialogs;
 using SellaNex.Presentation.Common.Services.Logs;
-using SellaNex.Presentation.Common.ViewModels;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.SystemCore;
@@ -153,7 +149,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 			{
 				waitingDialogService = ServicesLocator.Resolve<IWaitingDialogService>();
 				waitingDialogService.Show();
-				waitingDialogService.SetTopMost(topMost: true);
+				waitingDialogService.SetTopMost(isTopMost: true);
 				waitingDialogService.SetState("Deleting experience...");
 			}
 			try
@@ -170,7 +166,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 					// A purely local item disappears from the list. An item that also exists in
 					// the cloud stays in the list and becomes Cloud, so it can be downloaded
 					// again.
-					if (refProjectToBeDeleted.ExperienceType == ExperienceType.NewLocal)
+					if (refProjectToBeDeleted.ExperienceType == ExperienceType.Local)
 					{
 						if (LastOpenedItems.Contains(refProjectToBeDeleted))
 						{
@@ -197,7 +193,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 					{
 						waitingDialogService.Close();
 					}
-					if (refProjectToBeDeleted.ExperienceType == ExperienceType.NewLocal)
+					if (refProjectToBeDeleted.ExperienceType == ExperienceType.Local)
 					{
 						if (LastOpenedItems.Contains(refProjectToBeDeleted))
 						{
@@ -302,7 +298,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 
 		public void PublishCurrentExperience(string strID)
 		{
-			MCConfiguration = TelveFenMCHelper.GetMCConfiguration(ServicesLocator, bEnsureMCConfigurationFileExists: true);
+			MCConfiguration = TelveFenMCHelper.GetMCConfiguration(ServicesLocator, force: true);
 			MCBox = TelveFenMCHelper.DefaultBoxName;
 			m_refExperienceToBeUploaded = (from project in LastOpenedItems
 										   where project.ExperienceID == strID
@@ -385,12 +381,12 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 				}
 				catch (EndpointNotFoundException)
 				{
-					IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "INFO : Unable to retrieve the experiences from MC.", IFWLogPriority.Normal);
+					IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "INFO : Unable to retrieve the experiences from MC.", IFWLogPriority.Medium);
 				}
 				catch (Exception ex)
 				{
 					ServicesLocator.Resolve<IIFSClientService>().SendReport("MC_STATUS_ERROR", 0, ex.Message);
-					IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error while attempting to retrieve the shared experiences.", ex, IFWLogPriority.Normal);
+					IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error while attempting to retrieve the shared experiences.", ex, IFWLogPriority.Medium);
 				}
 				// Each failure leaves the list empty, so the caller receives an empty collection
 				// rather than null.
@@ -471,7 +467,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 
 		private void OnPublishExperienceEvent(object sender, IFWGenericEventArgs<RecentProjectItem> e)
 		{
-			MCConfiguration = TelveFenMCHelper.GetMCConfiguration(ServicesLocator, bEnsureMCConfigurationFileExists: true);
+			MCConfiguration = TelveFenMCHelper.GetMCConfiguration(ServicesLocator, force: true);
 			MCBox = TelveFenMCHelper.DefaultBoxName;
 			m_refExperienceToBeUploaded = e.Param;
 			if (TelveFenMCHelper.IsStorageConfigured || (!TelveFenMCHelper.IsStorageConfigured && MCConfiguration == null) || (m_refExperienceToBeUploaded != null && m_refExperienceToBeUploaded.IsSharedByUser && m_refExperienceToBeUploaded.HasWritingRights))

@@ -413,7 +413,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                             {
                                 RegisterExperienceChanges(refDownloadetItem.ExperienceID, strIfxFilePath);
                                 // !!! must be done after registed else we would loose link with the project
-                                refDownloadetItem.RaiseForceXPSelectionEvent();
+                                refDownloadetItem.RaiseForceXPSelectionEvent(null);
 
                                 // StartUp panel has been closed but user has requests a write access. processing must be resumed
                                 if (IsWaitingForActions)
@@ -586,7 +586,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 
             // Raised last, after counts, tab and filters are settled, so listeners see the final
             // state.
-            RaiseRetrieveExperiencesCompleted();
+            RaiseRetrieveExperiencesCompleted(null);
         }
         #endregion
     }

@@ -1,16 +1,13 @@
 using SellaNex.Common;
-using SellaNex.Controls.Components.BusyIndicator;
 using SellaNex.Helpers;
 using SellaNex.IO;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Network;
 using SellaNex.Presentation.Common.Helpers;
 using SellaNex.Presentation.Common.Interfaces.Dialogs;
-using SellaNex.Presentation.Common.services.dialogs.Startup;
 using SellaNex.Presentation.Common.Services.Logs;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.UI;
 using LandeRa;
 using Microsoft.Surface.Presentation.Controls;
 using System;
@@ -22,7 +19,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using SellaNex.Maths;
-using SellaNex.Presentation.Common.Services.Network;
 using SellaNex.Presentation.Common.Services;
 using ExperienceManagerException = LandeRa.ExperienceException;
 using System.Windows.Threading;
@@ -97,7 +93,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                 IFWLoggerHelper.WriteGeneralEntry(
                     ServicesLocator,
                     "Could not close WebClient " + x.Message,
-                    SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.HIGH);
+                    SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
             }
 
             if (e.Error != null)
@@ -160,7 +156,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                                               " an experience to MC: " + m_refExperienceToBeUploaded.Filename +
                                               " to " + m_refExperienceToBeUploaded.StorageName + ". " +
                                               ifx_ex.ErrorMessage + " " + ifx_ex.StackTrace,
-                            SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.HIGH);
+                            SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                     }
                 }
                 // Unknown exceptions
@@ -200,7 +196,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                                               " an experience to MC: " + m_refExperienceToBeUploaded.Filename +
                                               " to " + m_refExperienceToBeUploaded.StorageName + ". " +
                                               e.Error.Message + " " + e.Error.StackTrace,
-                                              SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.HIGH);
+                                              SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                     }
                 }
                 // Publishing finished in error. Raise to send the animation to close experiences.
@@ -227,7 +223,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                     {
                         if (!project.IsSharedByUser)
                         {
-                            if (project.ExperienceType == ExperienceType.LocalOnly)
+                            if (project.ExperienceType == ExperienceType.Local)
                             {
                                 // A first publish of a LocalOnly experience opens its Management
                                 // Console page directly. Other types get a dialog that asks first
@@ -295,7 +291,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                         ServicesLocator,
                         "Publish finished successfully: " + m_refExperienceToBeUploaded.Filename +
                         " in " + (int)watch.ElapsedMilliseconds + " miliseconds, to " + m_refExperienceToBeUploaded.StorageName + ".",
-                        SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.HIGH);
+                        SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                     // Send report
                     if (ServicesLocator != null)
                     {
@@ -383,7 +379,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                 IFWLoggerHelper.WriteGeneralEntry(
                     ServicesLocator,
                     "Could not close WebClient " + ex.Message,
-                    SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.HIGH);
+                    SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
             }
             if (IsWaitingForActions)
                 RaiseWriteAccessProcessingFinished();
@@ -434,7 +430,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                 IFWLoggerHelper.WriteGeneralEntry(
                     ServicesLocator,
                     "Could not close WebClient " + ex.Message,
-                    SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.HIGH);
+                    SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
             }
 
             // This event deactivates right animated teaser to show trash icon
@@ -479,7 +475,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                 ServicesLocator,
                 "Downloading from MC started: " + refRecentProjectItem.Filename +
                 " from " + refRecentProjectItem.StorageName + ".",
-                SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.HIGH);
+                SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
 
             m_refWebExperienceClient.Open("00000000-0000-0000-0000-000000000000",
                                                 DeviceId,
@@ -489,7 +485,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                                                 Version,
                                                 refRecentProjectItem.ExperienceID,
                                                 -1,
-                                                ExperienceClient.Mode.Download);
+                                                ExperienceClient.Mode.Read);
 
             m_refWebExperienceClient.Download(
                 refRecentProjectItem.Filename,
@@ -558,7 +554,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                         ServicesLocator,
                         "Could not migrate old downloaded experience, " + ExperienceNameToBeDownloaded + ", from " +
                         oldExpDirPath + " to " + newExpDirPath + ". Download continues to the new location, but differential download is lost. " + ex.Message,
-                        SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.MEDIUM);
+                        SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
                     // If the move fails, the old folder is sent to the recycle bin so it is not
                     // found again on the next download. The download goes ahead either way.
                     if (IFWFileHelper.MoveDirectoryToRecycleBin(oldExpDirPath))
@@ -566,7 +562,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                         IFWLoggerHelper.WriteGeneralEntry(
                         ServicesLocator,
                         "Old directory successfully moved to recycle bin: " + oldExpDirPath,
-                        SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.MEDIUM);
+                        SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
                     }
                 }
             }
@@ -588,7 +584,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                ServicesLocator,
                 "Publishing started: " + refRecentProjectItem.Filename +
                 " to " + refRecentProjectItem.StorageName + ".",
-                SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.HIGH);
+                SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
             
             m_refWebExperienceClient.Open("00000000-0000-0000-0000-000000000000",
                                                 DeviceId,
@@ -598,10 +594,10 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                                                 Version,
                                                 refRecentProjectItem.ExperienceID,
                                                 -1,
-                                                ExperienceClient.Mode.Upload);
+                                                ExperienceClient.Mode.Write);
 
             // Filename is the local experience file to send.
-            m_refWebExperienceClient.Upload(refRecentProjectItem.Filename, null);
+            m_refWebExperienceClient.Upload(refRecentProjectItem.Filename);
         }
 
         private void OnProgressDownload(object sender, ProgressDownloadEventArgs e)
@@ -662,7 +658,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                                           m_refExperienceToBeDownloaded.Filename +
                                           " from " + m_refExperienceToBeDownloaded.StorageName + ". " +
                                           ex.StackTrace,
-                                          SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.CRITICAL);
+                                          SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                 }
             }
         }
@@ -731,7 +727,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                                           m_refExperienceToBeUploaded.Filename +
                                           " to " + m_refExperienceToBeUploaded.StorageName +
                                           ". " + ex.Message + " . " + ex.StackTrace,
-                        SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.CRITICAL);
+                        SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                 }
             }
         }
@@ -771,7 +767,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                     // Items of every type except LocalOnly count as being in the cloud. The local
                     // filter above likewise accepts every type except Cloud, so a mixed type such
                     // as LocalCloud can pass both filters.
-                    if (IsFilterInTheCloudChecked && aProj.ExperienceType != ExperienceType.LocalOnly)
+                    if (IsFilterInTheCloudChecked && aProj.ExperienceType != ExperienceType.Local)
                         listCloud.Add(aProj);
                     if (IsFilterToBeDownloadedChecked)
                     {
@@ -784,7 +780,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                     {
                         // The to be published filter takes LocalOnly items and items whose local
                         // copy is newer, NewLocalOldCloud.
-                        if (aProj.ExperienceType == ExperienceType.LocalOnly || aProj.ExperienceType == ExperienceType.NewLocalOldCloud)
+                        if (aProj.ExperienceType == ExperienceType.Local || aProj.ExperienceType == ExperienceType.NewLocalOldCloud)
                             listToPub.Add(aProj);
                     }
                 }

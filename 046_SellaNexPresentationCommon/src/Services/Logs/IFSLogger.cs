@@ -21,12 +21,12 @@ namespace SellaNex.Presentation.Common.Services.Logs
 
         public void Debug(string message)
         {
-            IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, message, IFWLogPriority.Lowest);
+            IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, message, IFWLogPriority.Low);
         }
 
         public void Info(string message)
         {
-            IFWLoggerHelper.WriteGeneralEntry(m_refServicesLocator, message, IFWLogPriority.Lowest);
+            IFWLoggerHelper.WriteGeneralEntry(m_refServicesLocator, message, IFWLogPriority.Low);
         }
 
         public void Warning(string message, Exception ex = null)
@@ -39,14 +39,14 @@ namespace SellaNex.Presentation.Common.Services.Logs
                 complementaryMessage += " / " + ex.Message + "\r\n" + ex.StackTrace;
             }
 
-            IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, complementaryMessage, IFWLogPriority.Lowest);
+            IFWLoggerHelper.WriteWarningEntry(m_refServicesLocator, complementaryMessage, IFWLogPriority.Low);
         }
 
         public void Error(string message, Exception ex = null)
         {
             // Errors pass the exception through unchanged, so the receiving logger decides how to
             // format it.
-            IFWLoggerHelper.WriteErrorEntry(m_refServicesLocator, message, ex, IFWLogPriority.Lowest);
+            IFWLoggerHelper.WriteErrorEntry(m_refServicesLocator, message, ex, IFWLogPriority.Low);
         }
     }
 }
