@@ -10,6 +10,14 @@ namespace SellaNex.WebBrowser {
     using System.Windows.Media;
 
     public abstract class AbstractIFWWebView : ContentControl, IDisposable, INotifyPropertyChanged, IInputableElement {
+        /// <summary>
+        /// Priorities for WebEngineAttribute.Priority: among engines exported under one name, the
+        /// highest is used.
+        /// </summary>
+        public static class WebViewPriority {
+            public const int Default = 0;
+        }
+
         public static readonly DependencyProperty IsResponsiveProperty = DependencyProperty.Register("IsResponsive", typeof(bool),
             typeof(AbstractIFWWebView), new UIPropertyMetadata(true));
 

@@ -71,6 +71,10 @@ namespace SellaNex.WebBrowser
         /// Zoom factor (percent)
         /// </summary>
         protected int n_nZoomFactor = 100;
+        /// <summary>
+        /// Javascript to inject once the next main frame is loaded
+        /// </summary>
+        protected String m_refInjectedJSOnDocumentReady;
         #endregion
 
         #region Win32 API extern dll
@@ -672,6 +676,15 @@ namespace SellaNex.WebBrowser
         }
 
         /// <summary>
+        /// Inject JS when document is ready
+        /// </summary>
+        /// <param name="js"></param>
+        public override void SetInjectedJSOnDocumentReady(String js)
+        {
+            m_refInjectedJSOnDocumentReady = js;
+        }
+
+        /// <summary>
         /// Resize CefSharp webView
         /// </summary>
         /// <param name="width">Width of webView</param>
@@ -739,7 +752,7 @@ namespace SellaNex.WebBrowser
                     Command = MultitouchGestureCommands.Translate,
                     Gesture = new MultitouchGestureManipulation
                     {
-                        GestureName = MultitouchGestureName.OneFingerDrag,
+                        GestureName = MultitouchGestureName.Translate,
                         MinContactPoints = 1,
                         MaxContactPoints = 1
                     }
@@ -751,7 +764,7 @@ namespace SellaNex.WebBrowser
                     Command = MultitouchGestureCommands.TranslateScale,
                     Gesture = new MultitouchGestureManipulation
                     {
-                        GestureName = MultitouchGestureName.PinchSpread,
+                        GestureName = MultitouchGestureName.Scale,
                         MinContactPoints = 2,
                         MaxContactPoints = 3
                     }
@@ -800,7 +813,7 @@ namespace SellaNex.WebBrowser
                 {
                     return;
                 }
-                IFWLoggerHelper.WriteErrorEntry(null, "CefSharp engine crashed with cause '" + args.ErrorText + " (" + args.ErrorCode + ")', on URL '" + args.FailedUrl + "'", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(null, "CefSharp engine crashed with cause '" + args.ErrorText + " (" + args.ErrorCode + ")', on URL '" + args.FailedUrl + "'", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                 string htmlToLoad = String.Format("<html><body bgcolor=\"white\"><h2 style=\"position:absolute; top:50%; left:50%; transform:translate(-50%,-50%);\">Failed to load URL {0} with error {1} ({2}).</h2></body></html>", System.Net.WebUtility.HtmlEncode(args.FailedUrl), System.Net.WebUtility.HtmlEncode(args.ErrorText), args.ErrorCode);
                 args.Frame.LoadStringForUrl(htmlToLoad, args.FailedUrl);
             };
@@ -859,7 +872,7 @@ namespace SellaNex.WebBrowser
                     }
                     catch(Exception)
                     {
-                        IFWLoggerHelper.WriteErrorEntry(null, "CefSharp engine crashed because an action been called after CefSharp engine dispose'", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                        IFWLoggerHelper.WriteErrorEntry(null, "CefSharp engine crashed because an action been called after CefSharp engine dispose'", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                         return;
                     }
                 };
@@ -881,6 +894,12 @@ namespace SellaNex.WebBrowser
                     RaiseUrlChanged();
                 },
                 DispatcherPriority.Normal);
+                if(m_refInjectedJSOnDocumentReady != null)
+                {
+                    // The pending script runs once, then it is cleared.
+                    m_refBrowser.ExecuteScriptAsync(m_refInjectedJSOnDocumentReady);
+                    m_refInjectedJSOnDocumentReady = null;
+                }
             }
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using System.Windows;
-using SellaNex.Events.EventArgs;
 using SellaNex.Helpers;
 using SellaNex.IO;
 

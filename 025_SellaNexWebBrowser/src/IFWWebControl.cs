@@ -13,7 +13,6 @@ using SellaNex.Controls.Common;
 using CefSharp.Wpf;
 using System.Windows.Threading;
 using SellaNex.MGRE.Gestures;
-using SellaNex.Controls.Inputs;
 using System.Windows.Media.Effects;
 using SellaNex.Events;
 using SellaNex.Focus;
@@ -662,7 +661,7 @@ namespace SellaNex.WebBrowser
                 }
                 catch (Exception refException)
                 {
-                    IFWLoggerHelper.WriteErrorEntry(null, "Unable to create Web View", refException, IFWLogPriority.HIGH);
+                    IFWLoggerHelper.WriteErrorEntry(null, "Unable to create Web View", refException, IFWLogPriority.High);
                 }
             }
             if (m_refIFWWebView == null)
@@ -1201,7 +1200,7 @@ namespace SellaNex.WebBrowser
             ClosePopup();
             eventArgs.Handled = true;
             MultitouchGestureEventArgs args = eventArgs.Parameter as MultitouchGestureEventArgs;
-            if (args.EventType == TouchEventType.Down)
+            if (args.EventType == MultitouchGestureEventType.Begin)
             {
                 Point point = new Point(args.Coordinates2D.fX, args.Coordinates2D.fY);
                 m_refIFWWebView.InjectMouseMove(point, (sender as FrameworkElement).Parent as Visual, true);
@@ -1234,13 +1233,13 @@ namespace SellaNex.WebBrowser
             var point = new Point(args.Coordinates2D.fX, args.Coordinates2D.fY);
             m_refIFWWebView.InjectMouseMove(point, (sender as FrameworkElement).Parent as Visual, true);
 
-            if (args.EventType == TouchEventType.Down)
+            if (args.EventType == MultitouchGestureEventType.Begin)
             {
                 m_refIFWWebView.InjectMouseDown(point, System.Windows.Input.MouseButton.Left, (sender as FrameworkElement).Parent as Visual);
                 IFWFocusContext.SetIsFocusedInContext(m_refIFWWebView);
                 m_refIFWWebView.Focus();
             }
-            else if (args.EventType == TouchEventType.Up)
+            else if (args.EventType == MultitouchGestureEventType.Complete)
             {
                 m_refIFWWebView.InjectMouseUp(point, System.Windows.Input.MouseButton.Left, (sender as FrameworkElement).Parent as Visual);
             }
@@ -1265,7 +1264,7 @@ namespace SellaNex.WebBrowser
                 parent = m_refIFWWebView.Parent as FrameworkElement;
             }
 
-            if (args.EventType == TouchEventType.Down)
+            if (args.EventType == MultitouchGestureEventType.Begin)
             {
                 // The accumulator restarts on every new touch so that a previous gesture's
                 // remainder does not leak into this one. Moving the pointer first makes the wheel

@@ -207,13 +207,13 @@ namespace SellaNex.WebBrowser.CefSharp
                 // again without the address.
                 IFWLoggerHelper.WriteErrorEntry(null, 
                     "CefSharp engine crashed with cause '" + status + "', on URL '" + browserControl.Address + "'", 
-                    ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                    ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
             }
             catch(Exception)
             {
                 IFWLoggerHelper.WriteErrorEntry(null, 
                     "CefSharp engine crashed with cause '" + status + "'", 
-                    ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                    ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
             }
             // Raised on the thread CEF calls this on. Unlike the forbidden-link event, it is not
             // moved to the UI thread.
@@ -279,6 +279,12 @@ namespace SellaNex.WebBrowser.CefSharp
         #endregion
 
         #endregion
+
+        #endregion
+
+        #region Private variables
+
+        private CefSharpEngine _engine;
 
         #endregion
     }
