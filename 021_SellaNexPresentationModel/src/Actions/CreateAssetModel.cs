@@ -1,16 +1,13 @@
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.Presentation.Common.Resources;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.MashUp;
 using SellaNex.Presentation.Model.Model.ReferenceContext;
 using SellaNex.Presentation.Model.Model.Targets;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.SystemCore.Runtime.Serialization;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Common.Debug;
-using EvsaRa.Core;
 
 namespace SellaNex.Presentation.Model.Actions
 {

@@ -5,7 +5,6 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
 using SellaNex.Presentation.Common.Debug;
-using SellaNex.Presentation.Common.Resources;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.MashUp;
 using SellaNex.Presentation.Model.Model.ReferenceContext;
@@ -13,7 +12,6 @@ using SellaNex.Presentation.Model.Model.Targets;
 using SellaNex.Presentation.Model.Parameters;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.SystemCore.Runtime.Serialization;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 

@@ -10,16 +10,7 @@ using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.Presentation.Model.Model.Properties;
 using System;
-using SellaNex.Presentation.Model.Binders.RuleBasedBinder.Rules;
-using SellaNex.Presentation.Model.Binders.RuleBasedBinders.SemanticListeners.DataSource.Values;
-using SellaNex.Presentation.Model.Model.Enums;
 using SellaNex.Presentation.Model.CollectionItemProviders;
-using SellaNex.Presentation.Model.MashUp.General;
-using SellaNex.Presentation.Model.Binders.Rules;
-using SellaNex.Presentation.Model.Binders;
-using SellaNex.Presentation.Model.Model.Conditions;
-using SellaNex.Presentation.Model.Collections;
-using SellaNex.Presentation.Model.Model.Generic;
 
 namespace SellaNex.Presentation.Model.CollectionItemProviders
 {

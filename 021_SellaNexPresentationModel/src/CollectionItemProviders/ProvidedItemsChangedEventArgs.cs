@@ -1,6 +1,5 @@
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Presentation.Model.Collections;
 
 namespace SellaNex.Presentation.Model.CollectionItemProviders
 {

@@ -5,7 +5,6 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Presentation.Model.ModelListeners;
 using SellaNex.Presentation.Model.MashUp;
-using SellaNex.Presentation.Model.Model.Common;
 using SellaNex.Presentation.Model.Model.ReferenceContext;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.ServicesLocator.Interfaces;
@@ -695,6 +694,14 @@ namespace SellaNex.Presentation.Model.Common
         protected virtual void UnreferenceModel(AbstractModel refModel)
         {
             //Nothing to do because we define here much generic ; to work at component level in function of specific logic
+        }
+
+        /// <summary>
+        /// Name of the property that the given expression reads, as in GetPropertyName(() => Value).
+        /// </summary>
+        protected string GetPropertyName<T>(System.Linq.Expressions.Expression<Func<T>> refPropertyExpression)
+        {
+            return ((System.Linq.Expressions.MemberExpression)refPropertyExpression.Body).Member.Name;
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace SellaNex.Presentation.Model.Common
         /// <summary>
         /// Bubbling routes the event from this model up through its ancestors.
         /// </summary>
-        public static IFWTreeEvent ObsoletePropertyRemovedTreeEvent = new IFWTreeEvent("ObsoletePropertyRemoved", IFWRoutingModeConstants.BUBBLING);
+        public static IFWTreeEvent ObsoletePropertyRemovedTreeEvent = new IFWTreeEvent("ObsoletePropertyRemoved", IFWRoutingMode.Bubbling);
 
         public event IFWTreeEventHandler<IFWTreeEventArgs<PropertyModel>> ObsoletePropertyRemoved
         {

@@ -34,7 +34,7 @@ namespace SellaNex.Presentation.Model.Conditions
                     // so listeners reacting to the change already get item events from the new
                     // collection.
                     this.HandleComposerExtensionsChanged(refOldValue, m_refComposerExtensions);
-                    this.NotifyPropertyChanged<IFWObservableCollectionEx<ComposerExtensionModel>>("ComposerExtensions", refOldValue, value);
+                    this.NotifyPropertyChanged("ComposerExtensions", refOldValue, value);
                     this.RaiseComposerExtensionsChanged(refOldValue, m_refComposerExtensions);
                 }
             }

@@ -103,7 +103,7 @@ namespace SellaNex.Presentation.Model.Contracts
         /// This is one static event shared by all instances, and handlers are kept per node by the
         /// tree event system.
         /// </summary>
-        public static IFWTreeEvent UriValueChangedTreeEvent = new IFWTreeEvent("UriValueChanged", IFWRoutingMode.Bubble);
+        public static IFWTreeEvent UriValueChangedTreeEvent = new IFWTreeEvent("UriValueChanged", IFWRoutingMode.Bubbling);
         public event IFWTreeEventHandler<IFWTreeEventArgs<object>> UriValueChanged
         {
             add { AddTreeEventHandler(UriValueChangedTreeEvent, value); }

@@ -6,7 +6,6 @@ using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Sequences;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.MVVM.ViewModel.TreeViewModel.Interfaces;
 using SellaNex.SystemCore;
 
 namespace SellaNex.Presentation.Model.Contracts

@@ -5,7 +5,6 @@ using SellaNex.Presentation.Model.MashUp;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Sequences;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.MVVM.ViewModel.TreeViewModel.Interfaces;
 using SellaNex.SystemCore;
 
 using SellaNex.MVVM.ViewModel;

@@ -1,5 +1,4 @@
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Patterns.Graph;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Dependencies;
 using SellaNex.ServicesLocator.Interfaces;

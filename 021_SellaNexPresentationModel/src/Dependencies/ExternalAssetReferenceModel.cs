@@ -3,22 +3,15 @@ using System;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.Patterns;
-using SellaNex.Threads;
 
-using SellaNex.Presentation.FileManagement;
 
 using System.Windows;
 
-using SellaNex.Presentation.Model.Common.Resources;
 using SellaNex.Presentation.Model.Contracts;
 
-using SellaNex.Performance;
 
-using SellaNex.Presentation.Extensions;
 
 using SellaNex.Presentation.Model.Properties;
-using SellaNex.Presentation.Model.Assets;
 
 namespace SellaNex.Presentation.Model.Dependencies
 {

@@ -1,23 +1,11 @@
 using System.Linq;
-using SellaNex.Presentation.Model.Descriptors;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.Model.Collections;
-using SellaNex.Presentation.Model.Signals;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Commands;
-using SellaNex.Presentation.Model.Tasks;
-using SellaNex.Patterns.Graph;
-using SellaNex.Patterns.Ontology;
 using SellaNex.Presentation.Model.Contracts;
-using SellaNex.Presentation.Model.Events;
 using SellaNex.Presentation.Model.Dependencies;
-using SellaNex.Presentation.Model.Simulations;
-using SellaNex.Ontology.OWL2.Helper;
-using SellaNex.Ontology.OWL2;
 using SellaNex.Presentation.Model.Triggers;
 using SellaNex.Presentation.Model.Conditions;
-using SellaNex.Presentation.Model.Models;
 using SellaNex.Presentation.Model.Templates.Asset;
 
 namespace SellaNex.Presentation.Model.Dependencies

@@ -122,7 +122,7 @@ namespace SellaNex.Presentation.Model.Helpers
             {
                 IFWLoggerHelper.WriteErrorEntry(refServicesLocator,
                     "An error has occured while trying to clean up duplicated resources " + ex.Message,
-                    IFWLogPriority.eLow);
+                    IFWLogPriority.Low);
             }
             try
             {
@@ -134,7 +134,7 @@ namespace SellaNex.Presentation.Model.Helpers
             {
                 IFWLoggerHelper.WriteErrorEntry(refServicesLocator,
                     "An error has occured while trying to clean up scene snapshot resources " + ex.Message,
-                    IFWLogPriority.eLow);
+                    IFWLogPriority.Low);
             }
             try
             {
@@ -147,7 +147,7 @@ namespace SellaNex.Presentation.Model.Helpers
             {
                 IFWLoggerHelper.WriteErrorEntry(refServicesLocator,
                     "An error has occured while parsing the directory resources " + ex.Message,
-                    IFWLogPriority.eLow);
+                    IFWLogPriority.Low);
             }
             try
             {
@@ -157,7 +157,7 @@ namespace SellaNex.Presentation.Model.Helpers
             {
                 IFWLoggerHelper.WriteErrorEntry(refServicesLocator,
                     "An error has occured while trying to embed font resources " + ex.Message,
-                    IFWLogPriority.eLow);
+                    IFWLogPriority.Low);
             }
             try
             {
@@ -167,7 +167,7 @@ namespace SellaNex.Presentation.Model.Helpers
             {
                 IFWLoggerHelper.WriteErrorEntry(refServicesLocator,
                     "An error has occured while trying to embed files for external assets " + ex.Message,
-                    IFWLogPriority.eLow);
+                    IFWLogPriority.Low);
             }
             try
             {
@@ -180,7 +180,7 @@ namespace SellaNex.Presentation.Model.Helpers
             {
                 IFWLoggerHelper.WriteErrorEntry(refServicesLocator,
                     "An error has occured while trying to remove unused TelveFen styles " + ex.Message,
-                    IFWLogPriority.eLow);
+                    IFWLogPriority.Low);
             }
         }
 
@@ -754,7 +754,7 @@ namespace SellaNex.Presentation.Model.Helpers
                                         {
                                             IFWLoggerHelper.WriteErrorEntry(refServicesLocator,
                                                 "Unable to remove dependency file " + strPathToTest + ". " + ex,
-                                                IFWLogPriority.eMedium);
+                                                IFWLogPriority.Medium);
                                         }
                                     }
                                 }
@@ -1034,7 +1034,7 @@ namespace SellaNex.Presentation.Model.Helpers
                                 }
                                 catch (Exception ex)
                                 {
-                                    IFWLoggerHelper.WriteErrorEntry(refServicesLocator, "Can't get used typeface from model '" + strVisualValue + "'", ex, IFWLogPriority.eMedium);
+                                    IFWLoggerHelper.WriteErrorEntry(refServicesLocator, "Can't get used typeface from model '" + strVisualValue + "'", ex, IFWLogPriority.Medium);
                                 }
                             }
                         }
@@ -1131,7 +1131,7 @@ namespace SellaNex.Presentation.Model.Helpers
                                                         }
                                                         catch (Exception ex)
                                                         {
-                                                            IFWLoggerHelper.WriteErrorEntry(refServicesLocator, "Can't get used typeface from model '" + strValue + "'", ex, IFWLogPriority.eMedium);
+                                                            IFWLoggerHelper.WriteErrorEntry(refServicesLocator, "Can't get used typeface from model '" + strValue + "'", ex, IFWLogPriority.Medium);
                                                         }
                                                     }
                                                 }
@@ -1334,7 +1334,7 @@ namespace SellaNex.Presentation.Model.Helpers
             {
                 IFWLoggerHelper.WriteErrorEntry(refServicesLocator,
                     "An error has occured while trying to remove unused TelveFen styles : The TelveFen styles could not be retrieved.",
-                    IFWLogPriority.eLow);
+                    IFWLogPriority.Low);
                 return;
             }
 
@@ -1417,7 +1417,7 @@ namespace SellaNex.Presentation.Model.Helpers
                                             {
                                                 IFWLoggerHelper.WriteErrorEntry(refServicesLocator,
                                                                 "Can't move file to recycle bin='" + strIconFilepath +
-                                                                "') ", ex, IFWLogPriority.eMedium);
+                                                                "') ", ex, IFWLogPriority.Medium);
                                             }
                                         }
                                     }
@@ -1833,7 +1833,7 @@ namespace SellaNex.Presentation.Model.Helpers
                             {
                                 IFWLoggerHelper.WriteErrorEntry(servicesLocator,
                                     "Unable to send report error 732.",
-                                    IFWLogPriority.eMedium);
+                                    IFWLogPriority.Medium);
                             }
                         }
 
@@ -1880,7 +1880,7 @@ namespace SellaNex.Presentation.Model.Helpers
                     try
                     {
                         // Parser l'experience
-                        IFWLoggerHelper.WriteGeneralEntry(servicesLocator, "Parsing '" + strFilePath + "' TelveFen Experience file...", IFWLogPriority.eLow);
+                        IFWLoggerHelper.WriteGeneralEntry(servicesLocator, "Parsing '" + strFilePath + "' TelveFen Experience file...", IFWLogPriority.Low);
                         model = ConfigurationParser.Parse(servicesLocator, signedDocument, false);
                     }
                     catch (XmlSchemaValidationException validationException)
@@ -1921,7 +1921,7 @@ namespace SellaNex.Presentation.Model.Helpers
                         }
                         catch (Exception ex)
                         {
-                            IFWLoggerHelper.WriteErrorEntry(null, "Error checking directory", ex, IFWLogPriority.eMedium);
+                            IFWLoggerHelper.WriteErrorEntry(null, "Error checking directory", ex, IFWLogPriority.Medium);
                             return new OpenProjectResult
                             {
                                 IsSuccess = false,
@@ -1936,7 +1936,7 @@ namespace SellaNex.Presentation.Model.Helpers
                 catch (Exception ex)
                 {                    
                     IFWLoggerHelper.WriteErrorEntry(servicesLocator,
-                        "Error while openning project '" + strFilePath + "'.", ex, IFWLogPriority.eHigh);
+                        "Error while openning project '" + strFilePath + "'.", ex, IFWLogPriority.High);
 
                     return new OpenProjectResult
                     {

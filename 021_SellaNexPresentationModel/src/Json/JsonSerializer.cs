@@ -26,8 +26,6 @@ using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Remoting;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Sequences;
-using SellaNex.Presentation.Model.Targeting;
-using SellaNex.Presentation.Model.Targeting.Conditions.States;
 using SellaNex.Presentation.Model.Templates;
 using SellaNex.Presentation.Model.Templates.Asset;
 using SellaNex.Presentation.Model.Templates.Conditions;
@@ -78,7 +76,7 @@ namespace SellaNex.Presentation.Model.Json
             }
             catch (Exception)
             {
-                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Cannot delete serial temp file: " + tempFileName, IFWLogPriority.eMedium);
+                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Cannot delete serial temp file: " + tempFileName, IFWLogPriority.Medium);
             }
         }
         /// <summary>
@@ -230,7 +228,7 @@ namespace SellaNex.Presentation.Model.Json
             else
             {
                 string strErrorMessage = "[Serializer.SerializeAction] " + refActionModel.GetType().Name + " item is not a known action !";
-                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.eCritical);
+                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.High);
                 throw new Exception(strErrorMessage);
             }
             return jsonElement;
@@ -309,7 +307,7 @@ namespace SellaNex.Presentation.Model.Json
             
             var refErrorMessage = "[Serializer.SerializeAttachment] " + (refAttachmentModel).GetType().Name
                                   + " is not a known attachment !";
-            IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, refErrorMessage, IFWLogPriority.eCritical);
+            IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, refErrorMessage, IFWLogPriority.High);
             throw new Exception(refErrorMessage);
         }
         protected Dictionary<string, object> SerializeBlackFadeTransitionToJSON(BlackFadeTransitionModel refBlackFadeTransitionModel)
@@ -371,7 +369,7 @@ namespace SellaNex.Presentation.Model.Json
                 else
                 {
                     string strErrorMessage = "[Serializer.SerializeCollectionItemProvider] " + refCollectionItemProveriderModel.GetType().Name + " item is not a known collection item provider !";
-                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.eCritical);
+                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.High);
                     throw new Exception(strErrorMessage);
                 }
             }
@@ -426,7 +424,7 @@ namespace SellaNex.Presentation.Model.Json
             if (jsonParameter.Count == 0)
             {
                 string strErrorMessage = "[Serializer.SerializeComparisonConditionOperand] " + refOperandModel.GetType().Name + " item is not a known parameter !";
-                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.eCritical);
+                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.High);
                 throw new Exception(strErrorMessage);
             }
             return jsonParameter;
@@ -512,7 +510,7 @@ namespace SellaNex.Presentation.Model.Json
             else
             {
                 string strErrorMessage = "[Serializer.SerializeConditions] " + refConditionModel.GetType().Name + " item is not a known condition !";
-                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.eCritical);
+                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.High);
                 throw new Exception(strErrorMessage);
             }
         }
@@ -533,7 +531,7 @@ namespace SellaNex.Presentation.Model.Json
             
             string strErrorMessage = "[Serializer.SerializeContainableVisual] " + refContainableVisualModel.GetType().Name
                 + " item is not a known containable visual !";
-            IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.eCritical);
+            IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.High);
             throw new Exception(strErrorMessage);
             
         }
@@ -580,7 +578,7 @@ namespace SellaNex.Presentation.Model.Json
 
             string strErrorMessage = "[Serializer.SerializeDataSourceCollectionItemProvider] " + refCollectionItemProviderModel.GetType().Name
                 + " doesn't define any datasource !";
-            IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.eCritical);
+            IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.High);
             throw new Exception(strErrorMessage);
         }
         protected Dictionary<string, object> SerializeEventTriggerToJSON(EventTriggerModel refEventTriggerModel)
@@ -1675,7 +1673,7 @@ namespace SellaNex.Presentation.Model.Json
             }
 
             string strErrorMessage = "[Serializer.SerializeSequenceItem] " + refSequenceItemModel.GetType().Name + " item is unknown Sequence Item !";
-            IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.eCritical);
+            IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.High);
             throw new Exception(strErrorMessage);
         }
         protected Dictionary<string, object> SerializeServiceArgumentParameterToJSON(ServiceParameterModel refServiceParameterModel)
@@ -1712,7 +1710,7 @@ namespace SellaNex.Presentation.Model.Json
             {
                 string strErrorMessage = "[Serializer.SerializeServiceParameter] " + refServiceParameterModel.GetType().Name
                     + " item is not a known service parameter !";
-                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.eCritical);
+                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.High);
                 throw new Exception(strErrorMessage);
             }
         }
@@ -1925,7 +1923,7 @@ namespace SellaNex.Presentation.Model.Json
                 return SerializeCircularTransitionToJSON((CircularTransitionModel)refTransitionModel);
             }
             string strErrorMessage = "[Serializer.SerializeTransition] " + refTransitionModel.GetType().Name + " is not a known transition !";
-            IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.eCritical);
+            IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.High);
             throw new Exception(strErrorMessage);
         }
         protected void FullfillTransitionInfosToJSON(TransitionModel refTransitionModel, Dictionary<string, object> jsonElement)
@@ -2050,7 +2048,7 @@ namespace SellaNex.Presentation.Model.Json
 
             string strErrorMessage = "[Serializer.SerializeUri] " + refPropertyValueModel.GetType().Name
                  + " is not a known PropertyValueModel !";
-            IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.eCritical);
+            IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.High);
             throw new Exception(strErrorMessage);
         }
         private object SerializeUriToJSON(PropertyValueModel refPropertyValueModel)
@@ -2126,7 +2124,7 @@ namespace SellaNex.Presentation.Model.Json
 
             string strErrorMessage = "[Serializer.SerializeVisualCollectionItemProvider] " + refCollectionItemProviderModel.GetType().Name
                  + " doesn't own any containable visual !";
-            IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.eCritical);
+            IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, strErrorMessage, IFWLogPriority.High);
             throw new Exception(strErrorMessage);
         }
         protected Dictionary<string, object> SerializeWipeTransitionToJSON(WipeTransitionModel refWipeTransitionModel)

@@ -1,6 +1,5 @@
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.MVVM.ViewModel.TreeViewModel.Interfaces;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.SystemCore;
 

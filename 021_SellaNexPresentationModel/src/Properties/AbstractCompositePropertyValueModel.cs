@@ -1,14 +1,11 @@
 using System;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.SystemCore.Extensions;
 using SellaNex.Attributes;
-using SellaNex.Presentation.Model.Assets;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Model.ReferenceContext;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.Resx.Properties.FrameworkModels;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Presentation.Model.Properties

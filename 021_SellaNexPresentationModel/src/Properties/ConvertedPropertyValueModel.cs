@@ -5,7 +5,6 @@ using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.MashUp;
 using SellaNex.Presentation.Model.Parameters;
-using SellaNex.Presentation.ModelInterface.Properties;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 

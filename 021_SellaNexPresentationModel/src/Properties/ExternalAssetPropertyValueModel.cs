@@ -1,5 +1,4 @@
 using SellaNex.Attributes;
-using SellaNex.Presentation.Model.Assets;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Contracts;
 

@@ -7,7 +7,6 @@ using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.MashUp;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Presentation.Model.Projects;
 using SellaNex.Presentation.Model.Templates;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.SystemCore;

@@ -1,21 +1,10 @@
 using System.Diagnostics.CodeAnalysis;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Presentation.Context.Interfaces;
-using SellaNex.Presentation.Model.Common.ContextualHelp;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Resources;
-using SellaNex.Presentation.Model.Stylesheets;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.Model.Visuals.Visual.VisualState.Common;
-using SellaNex.Presentation.Model.Displayers;
-using SellaNex.Presentation.Model.Assets;
 using SellaNex.Presentation.Model.MashUp;
 using SellaNex.Presentation.Model.Services;
-using SellaNex.Presentation.Model.Services.Context;
-using SellaNex.Presentation.Model.Model.Resources;
-using SellaNex.Presentation.Model.Common.StateManager;
-using SellaNex.Presentation.Model.Common.StateManager.StateVaultLogic;
-using SellaNex.Presentation.Model.Help;
 
 namespace SellaNex.Presentation.Model.Properties
 {
@@ -37,7 +26,7 @@ namespace SellaNex.Presentation.Model.Properties
         /// <summary>
         /// CompositeNameChanged
         /// </summary>
-        public static IFWTreeEvent c_refCompositeNameChanged = new IFWTreeEvent("CompositeNameChanged", IFWRoutingMode.eBubbleOnly);
+        public static IFWTreeEvent c_refCompositeNameChanged = new IFWTreeEvent("CompositeNameChanged", IFWRoutingMode.Bubbling);
         #endregion //Predefined Events
     }
 }

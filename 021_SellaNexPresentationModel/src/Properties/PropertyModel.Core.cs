@@ -332,7 +332,7 @@ public string GetPropertyPath()
         return "ContainerInterface/" + Name;
     }
 
-    if (Type == PartEnumType.View)
+    if (Type == PartEnumType.Visual)
     {
         return "View/" + Name;
     }

@@ -1,23 +1,16 @@
 using SellaNex.Attributes;
-using SellaNex.MVVM.MenuViewModel;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Common;
 using SellaNex.Presentation.Common.Services;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Component;
 using SellaNex.Presentation.Model.Contracts;
-using SellaNex.Presentation.Model.Exceptions;
 using SellaNex.Presentation.Model.Model;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Uris;
 using SellaNex.ServicesLocator.Interfaces;
 using System.IO.Packaging;
-using SellaNex.Resources;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.Presentation.Model.CloneMashup;
-using SellaNex.Presentation.Model.Visuals.Resources.Texts;
-using SellaNex.Presentation.Model.Visuals.States;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Model.MashUp;
 

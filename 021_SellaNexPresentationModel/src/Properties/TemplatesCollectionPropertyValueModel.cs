@@ -3,7 +3,6 @@ using System;
 using SellaNex.Attributes;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.MashUp;
-using SellaNex.Presentation.Model.Projects;
 using SellaNex.Presentation.Model.Templates;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.MVVM.ViewModel;

@@ -1,10 +1,6 @@
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.MVVM.ViewModel.TreeViewModel.Interfaces;
-using SellaNex.Presentation.Model.Modeling;
-using SellaNex.Presentation.Model.Model.Interfaces;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.UI;
 using SellaNex.Attributes;
 using SellaNex.MVVM.ViewModel;
 using System.Windows;

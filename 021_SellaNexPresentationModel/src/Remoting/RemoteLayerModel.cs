@@ -1,21 +1,11 @@
 using System.Windows;
 using SellaNex.Collections;
-using SellaNex.Database.Binding.Services;
-using SellaNex.Expressions.Model.Serialization;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.Presentation.Model.Controlers;
-using SellaNex.Presentation.Model.Management;
-using SellaNex.Presentation.Model.Modeling;
-using SellaNex.Presentation.Model.Model.Interfaces;
 using SellaNex.Presentation.Model.Model.Targets;
 using SellaNex.Presentation.Model.Properties;
-using SellaNex.Presentation.Model.Serialization;
-using SellaNex.Presentation.Model.Serialization.Interfaces;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.UI;
-using SellaNex.Presentation.Common.Serialization;
 using SellaNex.Attributes;
 
 namespace SellaNex.Presentation.Model.Remoting

@@ -1,7 +1,4 @@
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.MVVM.ViewModel.TreeViewModel.Interfaces;
-using SellaNex.Presentation.Model.Modeling;
-using SellaNex.Presentation.Model.Model.Interfaces;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Attributes;
 using SellaNex.MVVM.ViewModel;

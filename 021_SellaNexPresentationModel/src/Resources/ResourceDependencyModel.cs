@@ -4,25 +4,15 @@ using System.Collections.Generic;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.Patterns;
-using SellaNex.Threads;
 
-using SellaNex.Presentation.FileManagement;
 
 using System.Windows;
 
 using SellaNex.Presentation.Model.Contracts;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Common.Descriptors;
-using SellaNex.Presentation.Model.Common.Properties;
-using SellaNex.Presentation.Model.Common.Transitions;
-using SellaNex.Presentation.Model.Assets;
 using SellaNex.Presentation.Model.MashUp;
 using SellaNex.Presentation.Model.Properties;
 
-using SellaNex.Presentation.Extensions;
-using SellaNex.Presentation.Tricks.DictionaryOfKeyValuePairs.Collections.ObjectModel;
-using SellaNex.Presentation.Tricks.DictionaryOfKeyValuePairs;
 
 namespace SellaNex.Presentation.Model.Resources
 {

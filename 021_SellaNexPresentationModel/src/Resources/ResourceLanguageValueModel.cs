@@ -1,14 +1,10 @@
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.Presentation.Model.Chip;
-using SellaNex.Presentation.Model.CommandManagement;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.MashUp;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Services;
-using SellaNex.Presentation.Model.Sources;
-using SellaNex.Presentation.Model.Views;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Presentation.Model.Resources

@@ -14,8 +14,6 @@ using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Events;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Experience.Common.Collections;
-using SellaNex.Presentation.Model.Mapping;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.Presentation.Model.Templates;
 
@@ -1476,7 +1474,7 @@ namespace SellaNex.Presentation.Model.Resources
             }
             else
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Invalide value as DefaultValue for resource '" + Key + "'", IFWLogPriority.ERROR);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Invalide value as DefaultValue for resource '" + Key + "'", IFWLogPriority.High);
             }
         }
 

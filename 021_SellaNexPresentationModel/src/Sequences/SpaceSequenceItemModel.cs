@@ -4,7 +4,6 @@ namespace SellaNex.Presentation.Model.Sequences
     using SellaNex.MVVM.ViewModel;
     using SellaNex.MVVM.ViewModel.TreeViewModel;
     using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-    using SellaNex.MVVM.ViewModel.TreeViewModel.Selectable.Attributes;
     using SellaNex.Presentation.Model.Common;
     using SellaNex.Presentation.Model.MashUp;
     using SellaNex.Presentation.Model.Properties;

@@ -3,8 +3,6 @@ using SellaNex.ServicesLocator.Interfaces.Resources;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Resources;
-using SellaNex.Imaging;
-using SellaNex.Imaging.Core;
 
 namespace SellaNex.Presentation.Model.Services
 {

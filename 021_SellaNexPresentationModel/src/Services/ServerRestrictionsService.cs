@@ -36,7 +36,7 @@ namespace SellaNex.Presentation.Model.Services
                 catch (System.Exception refException)
                 {
                     ServicesLocator.Resolve<IIFSClientService>().SendReport( "PAIN_ERROR", 0, refException.Message );
-                    Helpers.IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "INFO : Unable to get restriction infos for the current user", IFWLogPriority.Information);
+                    SellaNex.Helpers.IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "INFO : Unable to get restriction infos for the current user", IFWLogPriority.Low);
                 }
             }
         }

@@ -9,11 +9,9 @@ using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.Presentation.Model.Templates;
 using SellaNex.Presentation.Model.Templates.Generic;
-using SellaNex.Presentation.Common.Utilities.Undoredo;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Templates.Asset;
-using SellaNex.Presentation.Model.Template;
 using SellaNex.Presentation.Model.Templates.Generic.Actions;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Model.Templates.Asset.Actions;
@@ -553,7 +551,7 @@ namespace SellaNex.Presentation.Model.Style
             // Check style resource
             if (AssociatedResource == null)
             {
-                SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No associated resource for the style '" + Name + "'. The style can't be applied.", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No associated resource for the style '" + Name + "'. The style can't be applied.", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                 return;
             }
 
@@ -579,7 +577,7 @@ namespace SellaNex.Presentation.Model.Style
             // Check style resource
             if (AssociatedResource == null)
             {
-                SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No associated resource for the style '" + Name + "'. The style can't be applied.", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No associated resource for the style '" + Name + "'. The style can't be applied.", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                 return;
             }
 

@@ -1,5 +1,4 @@
 using SellaNex.Presentation.Model.Templates.Generic;
-using SellaNex.Serializers.Interfaces;
 
 namespace SellaNex.Presentation.Model.Templates
 {

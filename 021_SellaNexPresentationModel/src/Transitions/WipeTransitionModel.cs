@@ -1,6 +1,5 @@
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Model.Animations;
 using SellaNex.Presentation.Model.Common;
 
 namespace SellaNex.Presentation.Model.Transitions

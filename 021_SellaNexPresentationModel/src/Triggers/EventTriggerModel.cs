@@ -1,7 +1,5 @@
 using SellaNex.MVVM.ViewModel;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Imaging.Core;
-using SellaNex.Imaging;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.MashUp;

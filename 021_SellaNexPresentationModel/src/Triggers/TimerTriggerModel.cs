@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Model.Exceptions;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.ServicesLocator.Interfaces;
@@ -10,10 +9,8 @@ using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.MashUp;
 using System.Windows.Markup;
 using SellaNex.Attributes;
-using SellaNex.Attributes.Menu;
 using SellaNex.Presentation.Model.Model.ReferenceContext;
 using SellaNex.Presentation.Model.Resources;
-using SellaNex.Presentation.Model.Visuals.Properties;
 
 namespace SellaNex.Presentation.Model.Triggers
 {

@@ -6,9 +6,7 @@ using System.Linq;
 using SellaNex.Presentation.Common.Services;
 using SellaNex.ServicesLocator.Interfaces;
 using System.Windows.Markup;
-using SellaNex.MVVM.MenuViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.Assets.Models.Enums;
 
 namespace SellaNex.Presentation.Model.Uris
 {

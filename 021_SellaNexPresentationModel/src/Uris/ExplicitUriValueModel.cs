@@ -4,7 +4,6 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.ServicesLocator.Interfaces;
 using System.Windows.Markup;
-using SellaNex.MVVM.MenuViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
 
 namespace SellaNex.Presentation.Model.Uris

@@ -2,7 +2,6 @@ using SellaNex.Presentation.Common.Services;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.ServicesLocator.Interfaces;
 using System.Windows.Markup;
-using SellaNex.MVVM.MenuViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
 
 namespace SellaNex.Presentation.Model.Uris

@@ -150,7 +150,7 @@ namespace SellaNex.Presentation.Model.Utils
                 }
                 else
                 {
-                    Helpers.IFWLoggerHelper.WriteWarningEntry(null, "Unknown XML Node " + childNode.GetType() + " : " + childNode.ToString());
+                    SellaNex.Helpers.IFWLoggerHelper.WriteWarningEntry(null, "Unknown XML Node " + childNode.GetType() + " : " + childNode.ToString());
                 }
             }
 

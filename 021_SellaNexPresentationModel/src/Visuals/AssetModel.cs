@@ -16,7 +16,7 @@ namespace SellaNex.Presentation.Model.Visuals
         /// This is a tree-routed event, separate from UriChanged. It fires when data inside the
         /// held URI value changes, not when the URI reference is replaced.
         /// </summary>
-        public static IFWTreeEvent UriValueChangedTreeEvent = new IFWTreeEvent("UriValueChanged");
+        public static IFWTreeEvent UriValueChangedTreeEvent = new IFWTreeEvent("UriValueChanged", IFWRoutingMode.Bubbling);
 
         /// <summary>
         /// Facultatif.

@@ -5,14 +5,11 @@ using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Model.CollectionItemProviders;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Data;
 using SellaNex.Presentation.Model.Interfaces;
 using SellaNex.Presentation.Model.ModelListeners;
 using SellaNex.Presentation.Model.Properties;
-using SellaNex.Presentation.Model.Properties.Common;
 using SellaNex.SystemCore;
 using SellaNex.ServicesLocator;
-using SellaNex.Presentation.Model.Geometry;
 
 namespace SellaNex.Presentation.Model.Visuals
 {

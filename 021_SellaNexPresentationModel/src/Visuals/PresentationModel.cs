@@ -3,9 +3,7 @@
 using SellaNex.Common;
 using SellaNex.Events;
 using SellaNex.Helpers;
-using SellaNex.Logger;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.MVVM.ViewModel.Collections;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
 using SellaNex.Presentation.Common.Helpers;
@@ -23,9 +21,6 @@ using SellaNex.Presentation.Model.Sequences;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.Presentation.Model.Uris;
 using SellaNex.Presentation.XmlModel.Interfaces;
-using SellaNex.Presentation.XmlModel.Serialization.Attributes;
-using SellaNex.Presentation.XmlModel.Serialization.Constants;
-using SellaNex.Presentation.XmlModel.Serialization.Contracts;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Resources;
 using SellaNex.SystemCore;
@@ -831,7 +826,7 @@ namespace SellaNex.Presentation.Model.Visuals
     protected string m_strDataSetsFile;
     protected int m_nWidth = 1920;
     protected int m_nHeight = 1080;
-    protected IFWKeyboardLanguage m_refKeyboardLanguage = IFWKeyboardLanguage.FRENCH_AZERTY;
+    protected IFWKeyboardLanguage m_refKeyboardLanguage = IFWKeyboardLanguage.French;
 
     protected IFWObservableCollectionEx<LayerModel> m_refLayers;
     protected IFWObservableCollectionEx<SpaceModel> m_refSpaces;
@@ -851,7 +846,7 @@ namespace SellaNex.Presentation.Model.Visuals
     protected DateTime? m_refLastModificationDate = null;
     protected string m_refSnapshotPath;
 
-    protected Platform m_ePlatform = Platform.Windows;
+    protected Platform m_ePlatform = Platform.windows;
 
     protected IFWObservableCollectionEx<CMSModel> m_refCMSItems;
     protected bool m_refNavigateWithKeyboardEnabled;

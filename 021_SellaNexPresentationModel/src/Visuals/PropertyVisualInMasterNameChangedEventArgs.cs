@@ -31,6 +31,6 @@ namespace SellaNex.Presentation.Model.Visuals
         /// One shared event definition for all instances; routed bottom-up so ancestors of the
         /// sender receive it.
         /// </summary>
-        public static IFWTreeEvent VisualInMasterNameChangedTreeEvent  = new IFWTreeEvent("VisualInMasterNameChanged", IFWRoutingMode.BottomUp);
+        public static IFWTreeEvent VisualInMasterNameChangedTreeEvent  = new IFWTreeEvent("VisualInMasterNameChanged", IFWRoutingMode.Bubbling);
     }
 }

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Windows;
 using SellaNex.Common;
 using SellaNex.MVVM.ViewModel;
+using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
 using SellaNex.Presentation.Common;
 using SellaNex.Presentation.Model.Common;

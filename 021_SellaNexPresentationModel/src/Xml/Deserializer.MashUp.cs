@@ -3,19 +3,15 @@ using System.Linq;
 using System.Text;
 using System.Windows.Media.Media3D;
 using System.Xml.Linq;
-using IFW.Assets;
-using EvsaRa.Assets;
 using SellaNex.Helpers;
 using SellaNex.Presentation.Model.ComposerExtensions;
 using SellaNex.Presentation.Model.Contracts;
-using SellaNex.Presentation.Model.Factories;
 using SellaNex.Presentation.Model.MashUp;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.SystemCore;
-using SellaNex.Wams.ExperienceManagerV2.Managers.Elements;
 
 namespace SellaNex.Presentation.Model.Xml
 {
@@ -25,7 +21,7 @@ namespace SellaNex.Presentation.Model.Xml
         {
             if (refElement == null)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeAsset] Error: can not parse a null element!", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeAsset] Error: can not parse a null element!", IFWLogPriority.High);
                 throw new Exception("[Deserializer.DeserializeAsset] Error: can not parse a null element!");
             }
             // Only an element named exactly "Mashup" is accepted; any other root name is logged
@@ -140,7 +136,7 @@ namespace SellaNex.Presentation.Model.Xml
             else
             {
                 string message = "[Deserializer.DeserializeAsset] Error while trying to parse " + refElement.Name + " item !";
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.High);
                 throw new Exception(message);
             }
         }
@@ -149,7 +145,7 @@ namespace SellaNex.Presentation.Model.Xml
         {
             if (refElement == null)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeAsset] Error: can not parse a null element!", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeAsset] Error: can not parse a null element!", IFWLogPriority.High);
                 throw new Exception("[Deserializer.DeserializeAsset] Error: can not parse a null element!");
             }
             if (refElement.Name == "MashupAsset")
@@ -191,7 +187,7 @@ namespace SellaNex.Presentation.Model.Xml
             else
             {
                 string message = "[Deserializer.DeserializeAsset] Error while trying to parse " + refElement.Name + " item !";
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.High);
                 throw new Exception(message);
             }
         }
@@ -200,7 +196,7 @@ namespace SellaNex.Presentation.Model.Xml
         {
             if (refElement == null)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeCollection] Error: can not parse a null element!", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeCollection] Error: can not parse a null element!", IFWLogPriority.High);
                 throw new Exception("[Deserializer.DeserializeCollection] Error: can not parse a null element!");
             }
             if (refElement.Name == "MashupCollection")
@@ -242,7 +238,7 @@ namespace SellaNex.Presentation.Model.Xml
             else
             {
                 string message = "[Deserializer.DeserializeCollection] Error while trying to parse " + refElement.Name + " item !";
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.High);
                 throw new Exception(message);
             }
         }
@@ -251,7 +247,7 @@ namespace SellaNex.Presentation.Model.Xml
         {
             if (refElement == null)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeSpace] Error: can not parse a null element!", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeSpace] Error: can not parse a null element!", IFWLogPriority.High);
                 throw new Exception("[Deserializer.DeserializeSpace] Error: can not parse a null element!");
             }
             if (refElement.Name == "MashupSpace")
@@ -280,7 +276,7 @@ namespace SellaNex.Presentation.Model.Xml
             else
             {
                 string message = "[Deserializer.DeserializeSpace] Error while trying to parse " + refElement.Name + " item !";
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.High);
                 throw new Exception(message);
             }
         }
@@ -289,7 +285,7 @@ namespace SellaNex.Presentation.Model.Xml
         {
             if (refElement == null)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeExternalAsset] Error: can not parse a null element!", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeExternalAsset] Error: can not parse a null element!", IFWLogPriority.High);
                 throw new Exception("[Deserializer.DeserializeExternalAsset] Error: can not parse a null element!");
             }
             if (refElement.Name == "MashupExternalAsset")
@@ -309,7 +305,7 @@ namespace SellaNex.Presentation.Model.Xml
             else
             {
                 string message = "[Deserializer.DeserializeExternalAsset] Error while trying to parse " + refElement.Name + " item !";
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.High);
                 throw new Exception(message);
             }
         }
@@ -318,7 +314,7 @@ namespace SellaNex.Presentation.Model.Xml
         {
             if (refElement == null)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeSharedContract] Error: can not parse a null element!", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeSharedContract] Error: can not parse a null element!", IFWLogPriority.High);
                 throw new Exception("[Deserializer.DeserializeSharedContract] Error: can not parse a null element!");
             }
             if (refElement.Name == "MashupSharedContract")
@@ -338,7 +334,7 @@ namespace SellaNex.Presentation.Model.Xml
             {
                 string message = "[Deserializer.DeserializeSharedContract] Error while trying to parse " +
                                  refElement.Name + " item !";
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.High);
                 throw new Exception(message);
             }
         }
@@ -347,7 +343,7 @@ namespace SellaNex.Presentation.Model.Xml
         {
             if (refElement == null)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeExternalConverters] Error: can not parse a null element!", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeExternalConverters] Error: can not parse a null element!", IFWLogPriority.High);
                 throw new Exception("[Deserializer.DeserializeExternalConverters] Error: can not parse a null element!");
             }
             if (refElement.Name == "MashupExternalConverters")
@@ -367,7 +363,7 @@ namespace SellaNex.Presentation.Model.Xml
             {
                 string message = "[Deserializer.DeserializeExternalConverters] Error while trying to parse " +
                                  refElement.Name + " item !";
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.High);
                 throw new Exception(message);
             }
         }
@@ -376,7 +372,7 @@ namespace SellaNex.Presentation.Model.Xml
         {
             if (refElement == null)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeResource] Error: can not parse a null element!", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeResource] Error: can not parse a null element!", IFWLogPriority.High);
                 throw new Exception("[Deserializer.DeserializeResource] Error: can not parse a null element!");
             }
             if (refElement.Name == "MashupResource")
@@ -396,7 +392,7 @@ namespace SellaNex.Presentation.Model.Xml
             {
                 string message = "[Deserializer.DeserializeResource] Error while trying to parse " +
                                  refElement.Name + " item !";
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.High);
                 throw new Exception(message);
             }
         }
@@ -405,7 +401,7 @@ namespace SellaNex.Presentation.Model.Xml
         {
             if (refElement == null)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeSequence] Error: can not parse a null element!", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "[Deserializer.DeserializeSequence] Error: can not parse a null element!", IFWLogPriority.High);
                 throw new Exception("[Deserializer.DeserializeSequence] Error: can not parse a null element!");
             }
             if (refElement.Name == "MashupSequence")
@@ -425,7 +421,7 @@ namespace SellaNex.Presentation.Model.Xml
             {
                 string message = "[Deserializer.DeserializeSequence] Error while trying to parse " +
                                  refElement.Name + " item !";
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.High);
                 throw new Exception(message);
             }
         }
@@ -486,7 +482,7 @@ namespace SellaNex.Presentation.Model.Xml
             else
             {
                 string message = "[Deserializer.DeserializeResourceAlternate] Error while trying to parse " + refElement.Name + " item !";
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.High);
                 throw new Exception(message);
             }
         }
@@ -541,7 +537,7 @@ namespace SellaNex.Presentation.Model.Xml
             else
             {
                 string message = "[Deserializer.DeserializeComposerExtension] Error while trying to parse " + refElement.Name + " item !";
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.High);
                 throw new Exception(message);
             }
         }
@@ -594,7 +590,7 @@ namespace SellaNex.Presentation.Model.Xml
             else
             {
                 string message = "[Deserializer.DeserializeComposerExtensionComplexAttribute] Error while trying to parse " + refElement.Name + " item !";
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.High);
                 throw new Exception(message);
             }
         }
@@ -660,14 +656,14 @@ namespace SellaNex.Presentation.Model.Xml
                 else
                 {
                     string message = "[Deserializer.DeserializeExternalAsset] Error while trying to parse " + refElement.Name + " item !";
-                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.High);
                     throw new Exception(message);
                 }
             }
             else
             {
                 string message = "[Deserializer.DeserializeExternalAsset] Can not deserialize a null reference !";
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, message, IFWLogPriority.High);
                 throw new Exception(message);
             }
         }

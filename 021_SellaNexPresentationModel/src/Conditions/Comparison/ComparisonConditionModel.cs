@@ -80,7 +80,7 @@ namespace SellaNex.Presentation.Model.Conditions.Comparison
                 {
                     m_refLeftOperand = value;
                     this.HandleLeftOperandChanged(refOldValue, m_refLeftOperand);
-                    this.NotifyPropertyChanged<AbstractParameterModel>("LeftOperand", refOldValue, value);
+                    this.NotifyPropertyChanged("LeftOperand", refOldValue, value);
                     this.RaiseLeftOperandChanged(refOldValue, m_refLeftOperand);
                 }
             }
@@ -121,7 +121,7 @@ namespace SellaNex.Presentation.Model.Conditions.Comparison
                 {
                     m_refRightOperand = value;
                     this.HandleRightOperandChanged(refOldValue, m_refRightOperand);
-                    this.NotifyPropertyChanged<AbstractParameterModel>("RightOperand", refOldValue, value);
+                    this.NotifyPropertyChanged("RightOperand", refOldValue, value);
                     this.RaiseRightOperandChanged(refOldValue, m_refRightOperand);
                 }
             }

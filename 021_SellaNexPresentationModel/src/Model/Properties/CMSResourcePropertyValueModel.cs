@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SellaNex.Assets.CMS.Description;
 using SellaNex.Events;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
@@ -11,7 +10,6 @@ using SellaNex.Presentation.Model.Model.ReferenceContext;
 using SellaNex.Presentation.Model.Model.Templates.Asset.Actions;
 using SellaNex.Presentation.Model.CMS;
 using SellaNex.Presentation.Model.Properties;
-using SellaNex.Presentation.Model.Serialization.IFW;
 using SellaNex.Presentation.Model.Templates;
 using SellaNex.Presentation.Model.Templates.Asset;
 using SellaNex.ServicesLocator.Interfaces;

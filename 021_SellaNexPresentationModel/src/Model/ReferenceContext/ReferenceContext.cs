@@ -4,7 +4,6 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.Extensions;
 
 namespace SellaNex.Presentation.Model.Model.ReferenceContext
 {

@@ -1,21 +1,11 @@
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Patterns.Graph;
 using SellaNex.Presentation.Model.Templates.Asset;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Traces.Tasks;
-using SellaNex.Presentation.Model.Conditions.Logical;
-using SellaNex.Presentation.Model.Complexes.Sequential;
-using SellaNex.Presentation.Model.Complexes.Parallel;
-using SellaNex.Presentation.Model.Tasks;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Contracts;
 using SellaNex.Presentation.Model.Conditions.Comparison;
-using SellaNex.Presentation.Model.Commands;
-using SellaNex.Presentation.Model.Descriptors;
-using SellaNex.Presentation.Model.Traces.Content;
 using SellaNex.Presentation.Model.Triggers;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.Model.Simulations;
 
 namespace SellaNex.Presentation.Model.Model.ReferenceContext
 {

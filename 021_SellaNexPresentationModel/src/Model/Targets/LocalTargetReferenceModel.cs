@@ -11,13 +11,11 @@ using SellaNex.Presentation.Model.Remoting;
 using SellaNex.Presentation.Model.Model.ReferenceContext;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Model.Properties;
-using SellaNex.Presentation.Model.PointableObjects;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Visuals;
 
 using SellaNex.ServicesLocator;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Presentation.Common.ModelsPackage.Model;
 using SellaNex.Presentation.Model.MashUp;
 
 namespace SellaNex.Presentation.Model.Model.Targets

@@ -8,7 +8,6 @@ using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Remoting;
 using SellaNex.Presentation.Model.Model.ReferenceContext;
 using SellaNex.Presentation.Model.Properties;
-using SellaNex.Presentation.Model.PointableObjects;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Visuals;
 

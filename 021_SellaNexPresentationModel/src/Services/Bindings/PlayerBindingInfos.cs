@@ -16,7 +16,7 @@ namespace SellaNex.Presentation.Model.Services.Bindings
             string strSourcePropertyName,
             object refTargetObject,
             string strTargetPropertyName,
-            IFWBindingSourceType refSourceType = IFWBindingSourceType.NONE,
+            IFWBindingSourceType refSourceType = IFWBindingSourceType.AbsoluteSource,
             object refRelativeSourceObject = null) :
             base(
                 refSourceObject,

@@ -5,16 +5,11 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Remoting;
-using SellaNex.Presentation.Model.PointableObjects;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Visuals;
 
-using SellaNex.Presentation.Management.ModelLoader;
-using SellaNex.Presentation.Model.ModelGlobalCommand;
-using SellaNex.Presentation.Common.IServices.CommandsManager;
 using SellaNex.Presentation.Model.Templates.Generic.Conditions;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Common.ModelGlobalCommandManagement;
 
 namespace SellaNex.Presentation.Model.Templates.Conditions
 {

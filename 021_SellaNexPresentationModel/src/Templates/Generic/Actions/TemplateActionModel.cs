@@ -1,5 +1,4 @@
 using SellaNex.Presentation.Model;
-using SellaNex.Presentation.Model.PointableObjects;
 
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Visuals;

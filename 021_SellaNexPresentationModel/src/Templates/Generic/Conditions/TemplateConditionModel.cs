@@ -7,12 +7,8 @@ using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Model.Remoting;
 using SellaNex.Presentation.Model.Model.Targets;
-using SellaNex.Presentation.Model.PointableObjects;
 using SellaNex.Presentation.Model.Properties;
 
-using SellaNex.Presentation.Common.GlobalCommand;
-using SellaNex.Presentation.Common.GlobalCommand.GlobalCommand;
-using SellaNex.Presentation.Common.IServices.CommandsManager;
 
 using SellaNex.Presentation.Model.Common;
 

@@ -2,7 +2,6 @@ using System;
 
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Model.Properties;
-using SellaNex.Presentation.Common.IServices.CommandsManager;
 
 using SellaNex.Presentation.Model.Templates.Generic.Actions;
 using SellaNex.Presentation.Model.Common;
