@@ -85,7 +85,7 @@ namespace IxreLio
 			{
 				// Make sure not to run if already running
 
-				var lsPIds = System.Diagnostics.Process.GetProcessesByName( "NorreRo" ).Select( item => item.Id ).ToList();
+				var lsPIds = System.Diagnostics.Process.GetProcessesByName( "TelveFenDataTransfer" ).Select( item => item.Id ).ToList();
 				lsPIds.Remove( System.Diagnostics.Process.GetCurrentProcess().Id );
 				if ( lsPIds.Count() > 0 )
 				{

@@ -9,6 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.IO;
 using System.ComponentModel.Composition;
+using MouseButton = System.Windows.Input.MouseButton;
 
 namespace DranoVo
 {
@@ -382,7 +383,7 @@ namespace DranoVo
                 if (e.IsMainFrame && (!m_bIsManualLoading) && e.Url != LoadedUrl)
                 {
                     m_refWebView.Stop();
-                    RaiseForbiddenLinkClickedEvent(new UrlEventArgs() { Url = e.Url });
+                    RaiseForbiddenLinkClickedEvent(new SellaNex.WebBrowser.UrlEventArgs() { Url = e.Url });
                     return;
                 }
                 
@@ -411,7 +412,7 @@ namespace DranoVo
             NotifyPropertyChanged("IsResponsive");
         }
 
-        private void OnWebView_AddressChanged(object sender, UrlEventArgs e)
+        private void OnWebView_AddressChanged(object sender, Awesomium.Core.UrlEventArgs e)
         {
             LoadedUrl = e.Url;
             RaiseUrlChanged();

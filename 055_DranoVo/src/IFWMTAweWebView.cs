@@ -12,6 +12,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
+using UrlEventArgs = Awesomium.Core.UrlEventArgs;
 
 namespace DranoVo
 {

@@ -10,12 +10,7 @@ using System.ComponentModel.Composition;
 using Awesomium.Core;
 using Awesomium.Core.Data;
 //---- Project References ----//
-using CALTATIXCore;
-using CALTATIXCore.Event;
-using CALTATIXCore.Managers;
-using CALTATIXCore.Service;
-using CALTATIXWebBrowser;
-using CALTATIXWebBrowser.Engine;
+using SellaNex.WebBrowser;
 
 namespace DranoVo
 {

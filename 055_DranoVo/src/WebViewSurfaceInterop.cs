@@ -42,6 +42,46 @@ namespace DranoVo
         UInt16 wParamH;
     }
 
+    /// <summary>
+    /// The native INPUT structure given to SendInput: a type, then the keyboard, mouse or hardware
+    /// data in the same place. The offset 4 is the 32-bit layout, the only one Awesomium runs in.
+    /// </summary>
+    [StructLayout(LayoutKind.Explicit)]
+    public struct INPUT
+    {
+        [FieldOffset(0)]
+        public UInt32 type;
+        [FieldOffset(4)]
+        public KEYBDINPUT ki;
+        [FieldOffset(4)]
+        public MOUSEINPUT mi;
+        [FieldOffset(4)]
+        public HARDWAREINPUT hi;
+    }
+
+    public enum InputType : uint
+    {
+        INPUT_KEYBOARD = UnsafeMethods.INPUT_KEYBOARD
+    }
+
+    [Flags]
+    public enum KeyInputFlags : uint
+    {
+        KEYDOWN = 0,
+        KEYUP = UnsafeMethods.KEYEVENTF_KEYUP
+    }
+
+    public static class WebViewSurfaceInterop
+    {
+        /// <summary>
+        /// Copies one row of pixels; byteCount is in bytes. The rows copied never overlap.
+        /// </summary>
+        public static unsafe void CustomCopy(UInt32* dest, UInt32* src, int byteCount)
+        {
+            Buffer.MemoryCopy(src, dest, byteCount, byteCount);
+        }
+    }
+
     public static class UnsafeMethods
     {
 

@@ -25,6 +25,7 @@ namespace SellaNex.Common
                 {
                     XmlSerializer refXmlSerializer = new XmlSerializer(typeof(IFWStrokeInfoCollection));
                     refXmlSerializer.Serialize(refTxtWriter, this);
+                    refTxtWriter.Flush();
                     return XElement.Parse(Encoding.ASCII.GetString(refMemoryStream.ToArray()));
                 }
             }

@@ -80,7 +80,7 @@ namespace SellaNex.Presentation.Actions
         /// <summary>
         /// Instantiate the VM with its <paramref name="refModel"/>, <see cref="ServicesLocator"/> and <see cref="AttachedObject"/>
         /// </summary>
-        public ActionsGroupVM(ServicesLocator.IIFWServicesLocator refServicesLocator, IIFWAttachable refAttachedObject, SellaNex.Presentation.Model.Actions.ActionsGroupModel refModel)
+        public ActionsGroupVM(ServicesLocator.Interfaces.IIFWServicesLocator refServicesLocator, IIFWAttachable refAttachedObject, SellaNex.Presentation.Model.Actions.ActionsGroupModel refModel)
           : base(refServicesLocator, refAttachedObject, refModel) { }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace SellaNex.Presentation.Actions
             }
             else if (refActionModel is RemoteActionModel)
             {
-                refResult = new SellaNex.Presentation.Actions.Navigation.RemoteActionVM(ServicesLocator, AttachedObject, refActionModel as RemoteActionModel);
+                refResult = new SellaNex.Presentation.Actions.RemoteActionVM(ServicesLocator, AttachedObject, refActionModel as RemoteActionModel);
             }
             else if (refActionModel is CallUrlActionModel)
             {

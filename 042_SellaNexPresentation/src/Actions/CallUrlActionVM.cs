@@ -118,7 +118,7 @@ namespace SellaNex.Presentation.Actions
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Call Url '" + Url + "' failed. Error: " + ex.Message, IFWLogPriority.Urgent);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Call Url '" + Url + "' failed. Error: " + ex.Message, IFWLogPriority.High);
             }
         }
 
@@ -127,7 +127,7 @@ namespace SellaNex.Presentation.Actions
             // Any status other than Completed is logged as an error together with its message.
             if (refResponse.ResponseStatus == ResponseStatus.Completed)
                 return;
-            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Call Url '" + Url + "' failed. Error: " + refResponse.ErrorMessage, IFWLogPriority.Urgent);
+            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Call Url '" + Url + "' failed. Error: " + refResponse.ErrorMessage, IFWLogPriority.High);
         }
 
         private string ReplacePlaceHolder(string parameter)

@@ -6,12 +6,10 @@ using SellaNex.Assets.Common;
 using SellaNex.Assets.Containers;
 using SellaNex.Assets.DomainComponents;
 using SellaNex.Assets.Infos;
-using SellaNex.Assets.Messages;
 using SellaNex.Helpers;
 using SellaNex.Maths;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Presentation.Model.Actions;
-using SellaNex.Presentation.Model.Collection;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Triggers;
 using SellaNex.Presentation.Triggers.ActionArgumentsInterfaces;
@@ -27,7 +25,6 @@ using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.SystemCore;
 using SellaNex.Assets.Services;
 using CollectionVM = SellaNex.Presentation.ViewModel.Visuals.Collection.CollectionVM;
-using SellaNex.Presentation.Visuals.Asset;
 using System.Windows;
 using SellaNex.Services;
 using SellaNex.Presentation.Services;
@@ -223,7 +220,7 @@ namespace SellaNex.Presentation.Actions
                         {
                             // Here cloneView is always null, so formatting this message throws a
                             // NullReferenceException.
-                            IFWLoggerHelper.WriteWarningEntry(refTargetVisualsCollection.ServicesLocator, String.Format("The  default image style can't be found for the '{0}' renderer interface of asset '{1}'.", cloneAssetVM.AssetView.Infos.Name, cloneView.Infos.Name), IFWLogPriority.Warning);
+                            IFWLoggerHelper.WriteWarningEntry(refTargetVisualsCollection.ServicesLocator, String.Format("The  default image style can't be found for the '{0}' renderer interface of asset '{1}'.", cloneAssetVM.AssetView.Infos.Name, cloneView.Infos.Name), IFWLogPriority.Medium);
                         }
                     }
                 }                

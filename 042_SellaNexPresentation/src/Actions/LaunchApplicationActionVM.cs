@@ -85,7 +85,7 @@ namespace SellaNex.Presentation.Actions
             {
                 // Errors that escape the helper are logged, never rethrown, so a failed launch
                 // does not break the trigger chain.
-                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Launching application '" + ApplicationUri + "' failed. Error: " + exc.Message, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Launching application '" + ApplicationUri + "' failed. Error: " + exc.Message, IFWLogPriority.High);
             }
         }
 

@@ -88,7 +88,7 @@ namespace SellaNex.Presentation.Actions
         [Obsolete("Use new ctor with this parameters RemoteActionVM(IIFWServicesLocator refServicesLocator, IIFWAttachable refAttachedObject, RemoteActionModel refModel)")]
         public RemoteActionVM() { }
 
-        public RemoteActionVM(Interfaces.IIFWServicesLocator refServicesLocator, IIFWAttachable refAttachedObject, RemoteActionModel refModel)
+        public RemoteActionVM(ServicesLocator.Interfaces.IIFWServicesLocator refServicesLocator, IIFWAttachable refAttachedObject, RemoteActionModel refModel)
             :base(refServicesLocator, refAttachedObject, refModel)
         {
         }
@@ -208,7 +208,7 @@ namespace SellaNex.Presentation.Actions
 
                     switch (navigationAction.Type)
                     {
-                        case NavigationType.GoTo:
+                        case NavigationType.Normal:
                             // ScreenTransition is read here without a null check; a null
                             // transition throws and lands in the catch below, which logs it.
                             remoteControlService.GotoSpace(GetTargetNameForService(),
@@ -218,28 +218,28 @@ namespace SellaNex.Presentation.Actions
                                                            dicoPresentationTransitionInformations);
                             break;
 
-                        case NavigationType.GoBack:
+                        case NavigationType.Backward:
                             remoteControlService.GoBackward(GetTargetNameForService(),
                                                             navigationAction.ScreenTransition.GetType().Name,
                                                             navigationAction.ScreenTransition.Duration.ToString(),
                                                             dicoPresentationTransitionInformations);
                             break;
 
-                        case NavigationType.GoForward:
+                        case NavigationType.Forward:
                             remoteControlService.GoForward(GetTargetNameForService(),
                                                            navigationAction.ScreenTransition.GetType().Name,
                                                            navigationAction.ScreenTransition.Duration.ToString(),
                                                            dicoPresentationTransitionInformations);
                             break;
 
-                        case NavigationType.GoToNext:
+                        case NavigationType.Next:
                             remoteControlService.GoToNext(GetTargetNameForService(),
                                                           navigationAction.ScreenTransition.GetType().Name,
                                                           navigationAction.ScreenTransition.Duration.ToString(),
                                                           dicoPresentationTransitionInformations);
                             break;
 
-                        case NavigationType.GoToPrevious:
+                        case NavigationType.Previous:
                             remoteControlService.GoToPrevious(GetTargetNameForService(),
                                                               navigationAction.ScreenTransition.GetType().Name,
                                                               navigationAction.ScreenTransition.Duration.ToString(),
@@ -274,7 +274,7 @@ namespace SellaNex.Presentation.Actions
             {
                 // Every failure is logged at high priority and swallowed so the caller keeps
                 // going.
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error while executing remote action.", ex, IFWLogPriority.HIGH);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error while executing remote action.", ex, IFWLogPriority.High);
             }
         }
 

@@ -6,6 +6,7 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Services.Bindings;
+using SellaNex.Presentation.Services;
 using SellaNex.Presentation.ViewModel.Mapping;
 using SellaNex.Presentation.ViewModel.Visuals.Contract;
 using SellaNex.Presentation.ViewModel.Visuals.ExternalAsset;
@@ -167,7 +168,7 @@ namespace SellaNex.Presentation.Librairies
             }
 
             string strPropertyPath = refCompositePropertyValueModel.PropertyPath;
-            var refBindingInfos = new PlayerBindingInfos(refCompositePropertyValueModel as PropertyValueModel, refDataSource: refDataSource, strPropertyPath: strPropertyPath, refBindingContext: refCompositeContext);
+            var refBindingInfos = new PlayerBindingInfos(refCompositePropertyValueModel as PropertyValueModel, refDataSource, strPropertyPath, null, null, IFWBindingSourceType.AbsoluteSource, refCompositeContext);
 
             return refCompositePropertyValueModel.ServicesLocator.Resolve<IIFWBindingService>().EvaluateBinding(refBindingInfos);
         }

@@ -1,6 +1,5 @@
 using SellaNex.Assets.ExternalAssets;
 using SellaNex.Extensibility.Libraries;
-using SellaNex.Instrumentation;
 using SellaNex.Presentation.Attributes;
 using SellaNex.Presentation.Infos;
 using SellaNex.Presentation.Librairies.PlugIns;

@@ -2,10 +2,8 @@
 
 using  SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Presentation.Common.Interfaces;
-using SellaNex.Presentation.Common.Serialization;
 using SellaNex.Presentation.Model.Parameters;
 using SellaNex.Attributes;
-using SellaNex.Presentation.Common.Serialization.Exceptions;
 using SellaNex.MVVM.ViewModel;
 using  SellaNex.SystemCore.Reflection;
 using SellaNex.Assets.Composites;

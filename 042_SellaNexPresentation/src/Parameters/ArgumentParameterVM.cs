@@ -7,7 +7,6 @@ using SellaNex.Assets.Composites;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.JsonFramework;
 
 namespace SellaNex.Presentation.Parameters
 {

@@ -6,7 +6,6 @@ using SellaNex.Presentation.Model.Parameters;
 using SellaNex.Assets.Composites;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.JsonFramework;
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Visuals;

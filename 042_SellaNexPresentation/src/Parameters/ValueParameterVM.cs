@@ -8,7 +8,6 @@ using SellaNex.Assets.Composites;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.JsonFramework;
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Visuals;

@@ -1,5 +1,4 @@
 using SellaNex.Assets.Librairies.PlugIns;
-using SellaNex.Instrumentation;
 using SellaNex.Presentation.Attributes;
 using SellaNex.Presentation.Infos;
 using SellaNex.Presentation.Librairies.PlugIns;

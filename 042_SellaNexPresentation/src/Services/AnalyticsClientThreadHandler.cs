@@ -130,7 +130,7 @@ namespace SellaNex.Presentation.Services
                 }
                 catch (Exception exc)
                 {
-                    IFWLoggerHelper.WriteErrorEntry(null, "Error in analytics thread.", exc, IFWLogPriority.eError);
+                    IFWLoggerHelper.WriteErrorEntry(null, "Error in analytics thread.", exc, IFWLogPriority.High);
                     // Any other error drops the pipe and the outer loop reconnects; only a thread
                     // abort ends Run.
                     ShutdownPipedStream();

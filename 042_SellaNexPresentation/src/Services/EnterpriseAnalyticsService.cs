@@ -7,7 +7,6 @@ namespace SellaNex.Presentation.Services
     using SellaNex.Licensing;
     using SellaNex.ServicesLocator.Interfaces;
     using SellaNex.ServicesLocator.Interfaces.Logger;
-    using SellaNex.Presentation.Common.Diagnostics;
     using System;
     using System.Diagnostics;
     using System.Collections.Generic;
@@ -18,10 +17,6 @@ namespace SellaNex.Presentation.Services
     using System.IO;
     using System.ServiceModel;
     using System.ServiceModel.Web;
-    using SellaNex.Common.ReportTracking;
-    using SellaNex.Performance;
-    using SellaNex.Performance.Messages;
-    using SellaNex.Assets.Services.Updating;
     using SellaNex.Presentation.Model.Services;
     using SellaNex.Presentation.Model.Common;
     using SellaNex.Presentation.Visuals.Screen;
@@ -468,7 +463,7 @@ namespace SellaNex.Presentation.Services
                 catch
                 {
                     // If we can't get the friendly name, fall back to the version stored in the environment
-                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "Could not get \"friendly\" OS version. Trying to get the one stored in the Environment.", IFWLogPriority.Highest);
+                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "Could not get \"friendly\" OS version. Trying to get the one stored in the Environment.", IFWLogPriority.High);
                     osVersionDetails = Environment.OSVersion.VersionString;
                 }
 
@@ -480,7 +475,7 @@ namespace SellaNex.Presentation.Services
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Could not get any OS version.", ex, IFWLogPriority.Highest);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Could not get any OS version.", ex, IFWLogPriority.High);
             }
 
             return osVersionDetails;
@@ -537,7 +532,7 @@ namespace SellaNex.Presentation.Services
                 }
                 catch(Exception ex)
                 {
-                    IFWLoggerHelper.WriteErrorEntry(null, "Fail to start " + telveFenDataTransferLocation + " purge data process.", ex, IFWLogPriority.Highest);
+                    IFWLoggerHelper.WriteErrorEntry(null, "Fail to start " + telveFenDataTransferLocation + " purge data process.", ex, IFWLogPriority.High);
                 }
             }
         }

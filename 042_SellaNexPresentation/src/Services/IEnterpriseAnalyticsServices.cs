@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Presentation.Model.Screen;
 using SellaNex.Presentation.Visuals.Screen;
-using SellaNex.Presentation.Visuals.Controls;
-using SellaNex.Presentation.Model.Visuals.Controls;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Common;

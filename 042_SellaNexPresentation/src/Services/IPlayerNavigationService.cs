@@ -9,7 +9,6 @@ using System.Linq;
 using SellaNex.Presentation.Visuals.Screen;
 
 using SellaNex.Presentation.Visuals.Presentation;
-using SellaNex.Presentation.Common.Data;
 using System.Xml.Linq;
 using SellaNex.Presentation.Visuals.Presentation.Events;
 using SellaNex.Presentation.Transitions.ScreenTransitions;

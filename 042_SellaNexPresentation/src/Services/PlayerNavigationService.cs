@@ -1,13 +1,11 @@
 using SellaNex.Presentation.Actions.Services;
 using SellaNex.Presentation.Actions;
-using SellaNex.Presentation.Exceptions;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Helpers;
 using SellaNex.Presentation.Model.Model.Targets;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Xml;
 using SellaNex.Presentation.Transitions.ScreenTransitions;
-using SellaNex.Presentation.ViewModel.Helpers;
 using SellaNex.Presentation.ViewModel.Services.RemoteControl;
 using SellaNex.Presentation.Visuals.Presentation;
 using SellaNex.Presentation.Visuals.Presentation.Events;
@@ -154,7 +152,7 @@ namespace SellaNex.Presentation.Services
         /// </summary>
         public void GotoSpace(string name, AbstractScreenTransition refScreenTransition)
         {
-           NavigationRequestedEventArgs args = new NavigationRequestedEventArgs(null, NavigationType.Goto, name, refScreenTransition);
+           NavigationRequestedEventArgs args = new NavigationRequestedEventArgs(null, NavigationType.Normal, name, refScreenTransition);
            RaiseNavigationRequestedEvent(args);
         }
 
@@ -1082,7 +1080,7 @@ namespace SellaNex.Presentation.Services
                     action.ServicesLocator = this.ServicesLocator;
                     // CompositePartType All lets the service be looked up on any part of the
                     // composite, rather than one fixed part as in the listing helpers.
-                    action.CompositePartType = Assets.Composites.IFWCompositePartTypes.All;
+                    action.CompositePartType = Assets.Composites.IFWCompositePartTypes.Undefined;
                     action.ServiceName = strActionName;
 
                     // Every argument is passed as a string value; any conversion to the service's
@@ -1096,7 +1094,7 @@ namespace SellaNex.Presentation.Services
                         }
                     }
 
-                    action.Invoke();
+                    action.Invoke(null);
                     action.Dispose();
 
                     bResult = true;
@@ -1126,9 +1124,9 @@ namespace SellaNex.Presentation.Services
                     refResult = new Dictionary<string, string>();
 
                     List<Assets.Composites.IFWCompositePartTypes> lstTypes = new List<Assets.Composites.IFWCompositePartTypes>() { 
-                        Assets.Composites.IFWCompositePartTypes.Main, 
-                        Assets.Composites.IFWCompositePartTypes.UIComponent, 
-                        Assets.Composites.IFWCompositePartTypes.Services 
+                        Assets.Composites.IFWCompositePartTypes.Domain, 
+                        Assets.Composites.IFWCompositePartTypes.Visual, 
+                        Assets.Composites.IFWCompositePartTypes.Domain 
                     };
 
                     foreach(Assets.Composites.IFWCompositePartTypes type in lstTypes)
@@ -1200,9 +1198,9 @@ namespace SellaNex.Presentation.Services
                 try
                 {
                     List<Assets.Composites.IFWCompositePartTypes> lstTypes = new List<Assets.Composites.IFWCompositePartTypes>() { 
-                        Assets.Composites.IFWCompositePartTypes.Main, 
-                        Assets.Composites.IFWCompositePartTypes.UIComponent, 
-                        Assets.Composites.IFWCompositePartTypes.Services 
+                        Assets.Composites.IFWCompositePartTypes.Domain, 
+                        Assets.Composites.IFWCompositePartTypes.Visual, 
+                        Assets.Composites.IFWCompositePartTypes.Domain 
                     };
 
                     IFWMethodInfo refMethodInfo = null;
@@ -1249,9 +1247,9 @@ namespace SellaNex.Presentation.Services
             try
             {
                 List<Assets.Composites.IFWCompositePartTypes> lstTypes = new List<Assets.Composites.IFWCompositePartTypes>() { 
-                        Assets.Composites.IFWCompositePartTypes.Main, 
-                        Assets.Composites.IFWCompositePartTypes.UIComponent, 
-                        Assets.Composites.IFWCompositePartTypes.Services 
+                        Assets.Composites.IFWCompositePartTypes.Domain, 
+                        Assets.Composites.IFWCompositePartTypes.Visual, 
+                        Assets.Composites.IFWCompositePartTypes.Domain 
                     };
 
                 foreach(Assets.Composites.IFWCompositePartTypes eType in lstTypes)
@@ -1342,7 +1340,7 @@ namespace SellaNex.Presentation.Services
                 refOrigin.Target = refTargetReference;
                 refAction.Model = refOrigin;
                 refAction.ServicesLocator = this.ServicesLocator;
-                refAction.CompositePartType = Assets.Composites.IFWCompositePartTypes.All;
+                refAction.CompositePartType = Assets.Composites.IFWCompositePartTypes.Undefined;
                 refAction.ServiceName = strAction;
 
                 if (actionParameters != null && actionParameters.Count > 0)
@@ -1440,9 +1438,9 @@ namespace SellaNex.Presentation.Services
                     refResult = new List<IFWPropertyInfo>();
 
                     List<Assets.Composites.IFWCompositePartTypes> lstTypes = new List<Assets.Composites.IFWCompositePartTypes>() { 
-                        Assets.Composites.IFWCompositePartTypes.Main, 
-                        Assets.Composites.IFWCompositePartTypes.UIComponent, 
-                        Assets.Composites.IFWCompositePartTypes.Services };
+                        Assets.Composites.IFWCompositePartTypes.Domain, 
+                        Assets.Composites.IFWCompositePartTypes.Visual, 
+                        Assets.Composites.IFWCompositePartTypes.Domain };
 
                     foreach (Assets.Composites.IFWCompositePartTypes type in lstTypes)
                     {
@@ -1497,9 +1495,9 @@ namespace SellaNex.Presentation.Services
                 try
                 {
                     List<Assets.Composites.IFWCompositePartTypes> lstTypes = new List<Assets.Composites.IFWCompositePartTypes>() { 
-                        Assets.Composites.IFWCompositePartTypes.Main, 
-                        Assets.Composites.IFWCompositePartTypes.UIComponent, 
-                        Assets.Composites.IFWCompositePartTypes.Services 
+                        Assets.Composites.IFWCompositePartTypes.Domain, 
+                        Assets.Composites.IFWCompositePartTypes.Visual, 
+                        Assets.Composites.IFWCompositePartTypes.Domain 
                     };
 
                     Assets.Common.IFWAbstractLibraryItem refSource = null;

@@ -1,13 +1,11 @@
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Controls.Primitives;
-using SellaNex.Presentation.Common.Enums;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Windows.Media.Effects;
 using SellaNex.Assets.Visuals;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Assets.Visuals.Settings;
 using SellaNex.Presentation.Common.Interfaces;
 using SellaNex.Presentation.Visuals.Common;
 

@@ -2,25 +2,17 @@ using System;
 using System.ComponentModel;
 using SellaNex.Assets.Inputs;
 using SellaNex.Common;
-using SellaNex.Asset.Models;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.AssetViews;
-using SellaNex.Assets.View;
 using SellaNex.Attributes;
-using SellaNex.Kernel.Diagnostics;
 using SellaNex.Maths;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.Presentation.Common;
-using SellaNex.Services.Client;
-using SellaNex.Services.Common;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.Collections;
-using SellaNex.SystemCore.MVVM.ViewModel.Commands;
 using SellaNex.SystemCore.Reflection;
 using ColorCode = SellaNex.Common.IFWColor;
-using SellaNex.Services.Common.SensorServices;
 using SellaNex.Assets.Features.AssetViews;
 
 namespace SellaNex.Presentation.Views
@@ -30,17 +22,18 @@ namespace SellaNex.Presentation.Views
     /// </summary>
     public partial class ScreenViewVM : IFWAbstractViewVM, IIFWAnnotateConfigurableAssetView, IIFWToolAssetView, IIFWInputHost, IIFWServicesClient
     {
-        #region fields
+        #region event fields
 
-        /// <summary>
-        /// Uri: Tool icon when it is activated
-        /// </summary>
-        protected Uri m_refDrawingToolsIconActivated;
-
-        /// <summary>
-        /// Flag indicating if tool is activated
-        /// </summary>
-        protected bool m_refIsToolActivated;
+        // Handlers of the events below, kept by their add and remove accessors.
+        private IFWPropertyChangedEventHandler<Uri> ki;
+        private IFWPropertyChangedEventHandler<ColorCode> kj;
+        private IFWPropertyChangedEventHandler<double> kk;
+        private IFWPropertyChangedEventHandler<IFWInkEditingMode> kl;
+        private IFWPropertyChangedEventHandler<bool> km;
+        private IFWPropertyChangedEventHandler<ColorCode> kn;
+        private IFWPropertyChangedEventHandler<IFWAssetAnnotationConfiguration> ko;
+        private IFWPropertyChangedEventHandler<double> kp;
+        private IFWPropertyChangedEventHandler<double> kq;
 
         #endregion
 

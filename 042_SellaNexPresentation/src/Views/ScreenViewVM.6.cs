@@ -1,10 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using SellaNex.Assets.Architecture;
 using SellaNex.Assets.Composites;
-using SellaNex.Assets.Settings;
-using SellaNex.Assets.Units;
 using SellaNex.Assets.Infos;
 using SellaNex.Assets.Inputs;
 using SellaNex.Attributes;
@@ -16,20 +13,14 @@ using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Assets.Common;
 using SellaNex.Presentation.Visuals.Screen;
-using SellaNex.Presentation.Visuals.Culture;
 using SellaNex.Presentation.ViewModel.Visuals.Collection;
 using System.Windows.Ink;
-using SellaNex.Presentation.Visuals.Multimedia.Video;
 using StrokeCollection = System.Windows.Ink.StrokeCollection;
 using SellaNex.Assets.AssetViews;
 using System.Windows.Controls;
 using SellaNex.Assets.Features.AssetViews;
 using SellaNex.Presentation.Infos;
-using SellaNex.Presentation.Language;
-using SellaNex.Presentation.Visuals.Text;
-using SellaNex.Presentation.Visuals.Shapes;
 using SellaNex.Presentation.Visuals;
-using SellaNex.Presentation.Unit.Settings;
 
 namespace SellaNex.Presentation.Views
 {
@@ -174,7 +165,7 @@ namespace SellaNex.Presentation.Views
         /// </code>
         /// </example>  
         /// <seealso cref="F:SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeViewModel.AddTreeEventHandler(System.String,SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeEventHandler)"/>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description="Raised when navigation action is initiated.")]
         [IFWComposer(Category="Scene", SubCategory="On enter", Family=" ", DisplayedName="Is being entered", Description="Raised when navigation action is initiated.", IsBrowsable  = true)]
         public event IFWTreeEventHandler Entering
@@ -225,7 +216,7 @@ namespace SellaNex.Presentation.Views
         /// </code>
         /// </example>  
         /// <seealso cref="F:SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeViewModel.AddTreeEventHandler(System.String,SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeEventHandler)"/>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWComposer(Category="Scene", SubCategory="On enter", Family=" ", DisplayedName="Has been entered", Description="Raised when navigation action is completed.", IsBrowsable  = true)]
         [IFWViewModelInterfaceEvent(Description="Raised when navigation action is completed.")]
         public event IFWTreeEventHandler Entered
@@ -275,7 +266,7 @@ namespace SellaNex.Presentation.Views
         /// </example>  
         /// <seealso cref="F:SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeViewModel.AddTreeEventHandler(System.String,SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeEventHandler)"/>
         [IFWViewModelInterfaceEvent(Description="Raised when navigation action is initiated.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWComposer(Category="Scene", SubCategory="On leave", Family=" ", DisplayedName="Is being left", Description="Raised when navigation action is initiated.", IsBrowsable  = true)]
         public event IFWTreeEventHandler Leaving
         {
@@ -325,7 +316,7 @@ namespace SellaNex.Presentation.Views
         /// <seealso cref="F:SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeViewModel.AddTreeEventHandler(System.String,SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeEventHandler)"/>
         [IFWComposer(Category="Scene", SubCategory="On leave", Family=" ", DisplayedName="Has been left", Description="Raised when navigation action is completed.", IsBrowsable  = true)]
         [IFWViewModelInterfaceEvent(Description="Raised when navigation action is completed.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         public event IFWTreeEventHandler Left
         {
             add { AddTreeEventHandler(LeftTreeEvent, value); }
@@ -353,7 +344,7 @@ namespace SellaNex.Presentation.Views
         /// Please see the Observer design pattern for more information.
         /// </remarks>
         /// <seealso cref="F:SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeViewModel.AddTreeEventHandler(System.String,SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeEventHandler)"/>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description="Raised when a visual tag is set down.")]
         [IFWComposer(Category="Tags", SubCategory="Visual tag", Family=" ", DisplayedName="Detects a visual tag down", Description="Raised when a visual tag is set down.", IsBrowsable  = true)]
         public event VisualTagTreeEventHandler VisualTagDown
@@ -386,7 +377,7 @@ namespace SellaNex.Presentation.Views
         /// </remarks>
         /// <seealso cref="F:SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeViewModel.AddTreeEventHandler(System.String,SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeEventHandler)"/>
         [IFWComposer(Category="Tags", SubCategory="Visual tag", Family=" ", DisplayedName="Detects a visual tag move", Description="Raised when a visual tag is moved.", IsBrowsable  = true)]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description="Raised when a visual tag is moved.")]
         public event VisualTagTreeEventHandler VisualTagMove
         {
@@ -416,7 +407,7 @@ namespace SellaNex.Presentation.Views
         /// </remarks>
         /// <seealso cref="F:SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeViewModel.AddTreeEventHandler(System.String,SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeEventHandler)"/>
         [IFWViewModelInterfaceEvent(Description="Raised when a visual tag is lifted.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWComposer(Category="Tags", SubCategory="Visual tag", Family=" ", DisplayedName="Detects a visual tag up", Description="Raised when a visual tag is lifted.", IsBrowsable  = true)]
         public event VisualTagTreeEventHandler VisualTagUp
         {
@@ -447,7 +438,7 @@ namespace SellaNex.Presentation.Views
         /// <seealso cref="F:SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeViewModel.AddTreeEventHandler(System.String,SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeEventHandler)"/>
         [IFWComposer(Category="Key presses", SubCategory=" ", Family=" ", DisplayedName="Keyboard key(s) pressed", Description="Raised when the specified key or keyboard shortcut is pressed. For additional info, click [url=http://support.example/kb/triggers-and-actions/keyboard-triggers]here[/url].", IsBrowsable = true)]
         [IFWViewModelInterfaceEvent(Description="Raised when the specified key or keyboard shortcut is pressed. For additional info, click [url=http://support.example/kb/triggers-and-actions/keyboard-triggers]here[/url].")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         public event KeyboardTreeEventHandler KeyPressed
         {
             add { this.AddTreeEventHandler(KeyboardTreeEventArgs.KeyPressedTreeEvent, value); }
@@ -482,7 +473,7 @@ namespace SellaNex.Presentation.Views
         /// </remarks>
         /// <seealso cref="F:SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeViewModel.AddTreeEventHandler(System.String,SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeEventHandler)"/>
         [IFWComposer(Category="Tags", SubCategory="Input tag", Family=" ", DisplayedName="Detects a tag", Description="Raised when an input tag is detected.", IsBrowsable  = true)]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description="Raised when a tag is detected.")]
         public event RFIDTreeEventHandler RFIDTagDetected
         {
@@ -513,7 +504,7 @@ namespace SellaNex.Presentation.Views
         /// </remarks>
         /// <seealso cref="F:SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeViewModel.AddTreeEventHandler(System.String,SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeEventHandler)"/>
         [IFWViewModelInterfaceEvent(Description="Raised when a tag is lost.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWComposer(Category="Tags", SubCategory="Input tag", Family=" ", DisplayedName="Loses a tag", Description="Raised when an input tag is lost.", IsBrowsable  = true)]
         public event RFIDTreeEventHandler RFIDTagLost
         {

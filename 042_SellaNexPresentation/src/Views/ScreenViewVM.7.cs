@@ -1,7 +1,5 @@
 using SellaNex.Animations;
 using SellaNex.Animations.Tweening;
-using SellaNex.Assets.Actions.AnimationsController;
-using SellaNex.Assets.Annotations;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Composites;
 using SellaNex.Assets.Containers;
@@ -103,22 +101,22 @@ namespace SellaNex.Presentation.Views
         [IFWComposer(IsBrowsable = true, Category = "Scene", SubCategory = "Show / Hide", Family = " ", Description = "Show an asset identified using its Name property.", DisplayedName = "Show Asset")]
         [IFWViewModelInterfaceMethod(Description = "Show an asset identified using its Name property.")]
         public void Show([IFWComposer(DisplayedName = "Asset name")][IFWViewModelInterfaceMethodArgument(Description = "Asset name")] string strAssetName,
-                         [IFWComposer(DisplayedName = "Animation type")][IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.FADE)] IFWVisibilityAnimationType animationType,
+                         [IFWComposer(DisplayedName = "Animation type")][IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)] IFWVisibilityAnimationType animationType,
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.TweenDuration)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)] double dDuration,
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningTypes)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
                             [IFWComposer(DisplayedName = "Tweening type")]
-                            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.MODEQUAD)] IFWTweeningTypes eTweeningTypes,
+                            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eEaseInOut)] IFWTweeningTypes eTweeningTypes,
                         [IFWComposer(DisplayedName = "Running count")][IFWViewModelInterfaceMethodArgument(Description = "Repeat count", DefaultValue = 0)]
-                            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatCount)] long nRunningCount,
-                        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.Repeat_Reverse)]
-                            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+                            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)] long nRunningCount,
+                        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
+                            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
                             [IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)][IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)][IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
                             [IFWComposer(DisplayedName = "Delay before repeat")] double dDelayBeforeRepeat,
                         [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
-                            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAfterRepeat)][IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
+                            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)][IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
         {
             // An unknown name does nothing: no error is logged and no animation starts.
             IFWVisualVM assetVisual = GetVisualByName(strAssetName);
@@ -155,13 +153,13 @@ namespace SellaNex.Presentation.Views
         [IFWComposer(IsBrowsable = true, Category = "Scene", SubCategory = "Show / Hide", Family = " ", Description = "Hide an asset identified using its Name property.", DisplayedName = "Hide Asset")]
         [IFWViewModelInterfaceMethod(Description = "Hide an asset identified using its Name property.")]
         public void Hide([IFWViewModelInterfaceMethodArgument(Description = "Asset name")][IFWComposer(DisplayedName = "Asset name")] string strAssetName,
-                         [IFWComposer(DisplayedName = "Animation type")][IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.FADE)] IFWVisibilityAnimationType animationType,
-                        [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)][IFWComposerParameter(Role = IFWComposerParameterRoles.TweenDuration)][IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
-                        [IFWComposer(DisplayedName = "Tweening type")][IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningTypes)][IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.MODEQUAD)] IFWTweeningTypes eTweeningTypes,
-                        [IFWComposer(DisplayedName = "Running count")][IFWViewModelInterfaceMethodArgument(Description = "Repeat count", DefaultValue = 0)][IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatCount)] long nRunningCount,
-                        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.Repeat_Reverse)][IFWComposer(DisplayedName = "Repeat behavior")][IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)] IFWAnimationRepeatBehaviors eRepeatBehavior,
-                        [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)][IFWComposer(DisplayedName = "Delay before repeat")][IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)] double dDelayBeforeRepeat,
-                        [IFWComposer(DisplayedName = "Reset at end")][IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)][IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAfterRepeat)] bool bResetAtEnd)
+                         [IFWComposer(DisplayedName = "Animation type")][IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)] IFWVisibilityAnimationType animationType,
+                        [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)][IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)][IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
+                        [IFWComposer(DisplayedName = "Tweening type")][IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)][IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eEaseInOut)] IFWTweeningTypes eTweeningTypes,
+                        [IFWComposer(DisplayedName = "Running count")][IFWViewModelInterfaceMethodArgument(Description = "Repeat count", DefaultValue = 0)][IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)] long nRunningCount,
+                        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)][IFWComposer(DisplayedName = "Repeat behavior")][IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)] IFWAnimationRepeatBehaviors eRepeatBehavior,
+                        [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)][IFWComposer(DisplayedName = "Delay before repeat")][IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)] double dDelayBeforeRepeat,
+                        [IFWComposer(DisplayedName = "Reset at end")][IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)][IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)] bool bResetAtEnd)
         {
             // As with Show, an unknown name or a visual without a container is silently ignored.
             IFWVisualVM assetVisual = GetVisualByName(strAssetName);
@@ -228,14 +226,14 @@ namespace SellaNex.Presentation.Views
 
             if (refUri == null)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Create (action for Space): the uri shouldn't be empty !", IFWLogPriority.UrgentError);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Create (action for Space): the uri shouldn't be empty !", IFWLogPriority.High);
                 return;
             }
 
             //verify services
             if (!ServicesLocator.HasService<IIFWUriResolver>())
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Create (action for Space): the ServicesLocator must have an IIFWUriResolver service !", IFWLogPriority.UrgentError);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Create (action for Space): the ServicesLocator must have an IIFWUriResolver service !", IFWLogPriority.High);
                 return;
             }
 
@@ -243,7 +241,7 @@ namespace SellaNex.Presentation.Views
             // locator logs an error instead of failing inside Resolve.
             if (!ServicesLocator.HasService<IPlayerNavigationService>())
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Create (action for Space): the ServicesLocator must have an IPlayerNavigationService service !", IFWLogPriority.UrgentError);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Create (action for Space): the ServicesLocator must have an IPlayerNavigationService service !", IFWLogPriority.High);
                 return;
             }
 
@@ -260,7 +258,7 @@ namespace SellaNex.Presentation.Views
 
             if (resolvedUri == null)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Create (action for Space): we can't interprete the uri '" + refUri.OriginalString + "'", IFWLogPriority.UrgentError);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Create (action for Space): we can't interprete the uri '" + refUri.OriginalString + "'", IFWLogPriority.High);
                 return;
             }
 
@@ -450,12 +448,12 @@ namespace SellaNex.Presentation.Views
         [IFWViewModelInterfaceMethod(Description = "Move the keyboard to a specified location.")]
         public void AnimatedMoveTo([IFWViewModelInterfaceMethodArgument(Description = "X position", DefaultValue = 0.0)][IFWComposer(DisplayedName = "X")] double dX,
                                      [IFWViewModelInterfaceMethodArgument(Description = "Y position", DefaultValue = 0.0)][IFWComposer(DisplayedName = "Y")] double dY,
-                                     [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)][IFWComposerParameter(Role = IFWComposerParameterRoles.TweenDuration)][IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
-                                     [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningTypes)][IFWComposer(DisplayedName = "Tweening type")][IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)] IFWTweeningTypes eTweeningTypes,
-                                     [IFWComposer(DisplayedName = "Running count")][IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)][IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatCount)] long nRunningCount,
-                                     [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)][IFWComposer(DisplayedName = "Repeat behavior")][IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.Repeat)] IFWAnimationRepeatBehaviors eRepeatBehavior,
-                                        [IFWComposer(DisplayedName = "Delay before repeat")][IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)][IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)] double dDelayBeforeRepeat,
-                                     [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)][IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAfterRepeat)][IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
+                                     [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)][IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)][IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
+                                     [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)][IFWComposer(DisplayedName = "Tweening type")][IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)] IFWTweeningTypes eTweeningTypes,
+                                     [IFWComposer(DisplayedName = "Running count")][IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)][IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)] long nRunningCount,
+                                     [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)][IFWComposer(DisplayedName = "Repeat behavior")][IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)] IFWAnimationRepeatBehaviors eRepeatBehavior,
+                                        [IFWComposer(DisplayedName = "Delay before repeat")][IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)][IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)] double dDelayBeforeRepeat,
+                                     [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)][IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)][IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
         {
             // Only the current input visual moves, and only when its container supports
             // positioning. With no active keyboard the call does nothing.

@@ -5,21 +5,14 @@ using System.Windows;
 using SellaNex.Presentation.Common;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Attributes;
-using SellaNex.Assets.LibraryItems;
 using SellaNex.Assets.Infos;
 using SellaNex.Assets.Attributes;
-using SellaNex.Assets.Ports.EventArgs;
-using SellaNex.Assets.Signals;
-using SellaNex.Assets.Ports;
-using SellaNex.Assets.LibraryItems.Finders;
 using SellaNex.Assets.Visuals;
 using SellaNex.Assets.Containers;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Features.AssetViews;
-using SellaNex.Assets.Containers.Features;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.MVVM.ViewModel.DependecyInjection;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Assets.Composites;
 using SellaNex.Animations;
@@ -31,11 +24,16 @@ using SellaNex.Assets.Inputs.EventArgs;
 
 
 using SellaNex.Presentation.Infos;
+using SellaNex.Input.Tag;
 
 namespace SellaNex.Presentation.Views
 {	
 	public partial class ScreenViewVM : IFWAbstractViewVM, IIFWAnnotateConfigurableAssetView, IIFWToolAssetView, IIFWInputHost, IIFWServicesClient
 	{
+		// Handlers of RequestContextChanged and CurrentInputVisualChanged, kept by their add and remove accessors.
+		private IFWPropertyChangedEventHandler<IFWInputRequestContext> lo;
+		private IFWPropertyChangedEventHandler<IFWInputVisualVM> lp;
+
 		#region VisualEvents
 		/// <summary>
 		/// These events are routed directly to this view and do not travel through the tree.
@@ -64,16 +62,16 @@ namespace SellaNex.Presentation.Views
 		[IFWViewModelInterfaceMethodArgument(Description = "X offset", DefaultValue = 0.0)]double dX,
 			[IFWComposer(DisplayedName = "Y offset")]
 		[IFWViewModelInterfaceMethodArgument(Description = "Y offset", DefaultValue = 0.0)]double dY,
-			[IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)][IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)][IFWComposer(DisplayedName = "Duration (in seconds)")]double dDuration,
-			[IFWComposerParameter(Role = IFWComposerParameterRoles.LimitedValueRead)][IFWComposer(DisplayedName = "Tweening type")]
-		[IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]IFWTweeningTypes eTweeningTypes,
-		[IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)][IFWComposer(DisplayedName = "Running count")][IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]long nRunningCount,
-		[IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)][IFWComposer(DisplayedName = "Repeat behavior")]
-		[IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.PlayOnce)] IFWAnimationRepeatBehaviors eRepeatBehavior,
-		[IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)][IFWComposer(DisplayedName = "Delay before repeat")]
+			[IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)][IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)][IFWComposer(DisplayedName = "Duration (in seconds)")]double dDuration,
+			[IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)][IFWComposer(DisplayedName = "Tweening type")]
+		[IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]IFWTweeningTypes eTweeningTypes,
+		[IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)][IFWComposer(DisplayedName = "Running count")][IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]long nRunningCount,
+		[IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)][IFWComposer(DisplayedName = "Repeat behavior")]
+		[IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)] IFWAnimationRepeatBehaviors eRepeatBehavior,
+		[IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)][IFWComposer(DisplayedName = "Delay before repeat")]
 		[IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)] double dDelayBeforeRepeat,
 		[IFWComposer(DisplayedName = "Reset at end")]
-		[IFWComposerParameter(Role = IFWComposerParameterRoles.Boolean)][IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)] bool bResetAtEnd)
+		[IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)][IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)] bool bResetAtEnd)
 		{
 			// This does nothing while no keyboard is shown, or when its container cannot be
 			// positioned. Designers may trigger it at any time without a null check.
@@ -93,17 +91,17 @@ namespace SellaNex.Presentation.Views
 		public void RotateTo(
 		[IFWComposerRangeConstraint(Min = -720, Max = 720, Precision = 1)][IFWComposer(DisplayedName = "Angle")]
 		[IFWViewModelInterfaceMethodArgument(Description = "Specified angle", DefaultValue = 0.0)]double dAngle,
-			[IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)][IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)][IFWComposer(DisplayedName = "Duration (in seconds)")]double dDuration,
-			[IFWComposerParameter(Role = IFWComposerParameterRoles.LimitedValueRead)][IFWComposer(DisplayedName = "Tweening type")]
-		[IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]IFWTweeningTypes eTweeningTypes,
-		[IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)][IFWComposer(DisplayedName = "Running count")]
+			[IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)][IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)][IFWComposer(DisplayedName = "Duration (in seconds)")]double dDuration,
+			[IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)][IFWComposer(DisplayedName = "Tweening type")]
+		[IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]IFWTweeningTypes eTweeningTypes,
+		[IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)][IFWComposer(DisplayedName = "Running count")]
 		[IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)] long nRunningCount,
-		[IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)][IFWComposer(DisplayedName = "Repeat behavior")]
-		[IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.PlayOnce)] IFWAnimationRepeatBehaviors eRepeatBehavior,
-		[IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)][IFWComposer(DisplayedName = "Delay before repeat")]
+		[IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)][IFWComposer(DisplayedName = "Repeat behavior")]
+		[IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)] IFWAnimationRepeatBehaviors eRepeatBehavior,
+		[IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)][IFWComposer(DisplayedName = "Delay before repeat")]
 		[IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)] double dDelayBeforeRepeat,
 		[IFWComposer(DisplayedName = "Reset at end")]
-		[IFWComposerParameter(Role = IFWComposerParameterRoles.Boolean)][IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)] bool bResetAtEnd)
+		[IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)][IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)] bool bResetAtEnd)
 		{
 			// This does nothing unless a keyboard is shown and its container supports orientation.
 			// The composer limits the angle to -720..720, which allows up to two full turns in
@@ -123,12 +121,12 @@ namespace SellaNex.Presentation.Views
 		public void RotateBy(
 		[IFWViewModelInterfaceMethodArgument(Description = "Specified angle offset", DefaultValue = 0.0)]
 		[IFWComposerRangeConstraint(Min = -360, Max = 360, Precision = 1)][IFWComposer(DisplayedName = "Angle offset")]double dAngle,
-			[IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)][IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)][IFWComposer(DisplayedName = "Duration (in seconds)")]double dDuration, [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)][IFWComposerParameter(Role = IFWComposerParameterRoles.LimitedValueRead)][IFWComposer(DisplayedName = "Tweening type")]IFWTweeningTypes eTweeningTypes,
-			[IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)][IFWComposer(DisplayedName = "Running count")]	[IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]long nRunningCount,
-		[IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.PlayOnce)][IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)][IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
-		[IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)][IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)][IFWComposer(DisplayedName = "Delay before repeat")]double dDelayBeforeRepeat,
+			[IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)][IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)][IFWComposer(DisplayedName = "Duration (in seconds)")]double dDuration, [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)][IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)][IFWComposer(DisplayedName = "Tweening type")]IFWTweeningTypes eTweeningTypes,
+			[IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)][IFWComposer(DisplayedName = "Running count")]	[IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]long nRunningCount,
+		[IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)][IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)][IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
+		[IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)][IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)][IFWComposer(DisplayedName = "Delay before repeat")]double dDelayBeforeRepeat,
 		[IFWComposer(DisplayedName = "Reset at end")]
-		[IFWComposerParameter(Role = IFWComposerParameterRoles.Boolean)][IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)] bool bResetAtEnd)
+		[IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)][IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)] bool bResetAtEnd)
 		{
 			// This does nothing unless a keyboard is shown and its container supports orientation.
 			// The composer limits the offset to -360..360, so a single call turns at most one full
@@ -430,8 +428,8 @@ namespace SellaNex.Presentation.Views
         /// Dispatched bottom-up, so the most deeply nested view hears of a detected or lost RFID
         /// tag first.
         /// </summary>
-        public static IFWTreeEvent RFID_TAG_DETECTED = new IFWDispatchableTreeEvent("RFIDTagDetected", IFWRoutingMode.Direct, IFWDispatchingModes.BottomUp);
-        public static IFWTreeEvent RFID_TAG_LOST = new IFWDispatchableTreeEvent("RFIDTagLost", IFWRoutingMode.Direct, IFWDispatchingModes.BottomUp);
+        public static IFWTreeEvent RFID_TAG_DETECTED = new IFWDispatchableTreeEvent("RFIDTagDetected", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent RFID_TAG_LOST = new IFWDispatchableTreeEvent("RFIDTagLost", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
 
         [IFWComposer(Description = "Tag ID", DisplayedName = "Tag ID", Category = " ", IsBrowsable = true)]
         [IFWViewModelInterfaceProperty]
@@ -458,7 +456,7 @@ namespace SellaNex.Presentation.Views
         public static IFWTreeEvent VISUAL_TAG_UP = new IFWTreeEvent("VisualTagUp", IFWRoutingMode.Direct);
         [IFWComposer(Description = "Tag ID", DisplayedName = "Tag ID", Category = " ", IsBrowsable = true)]
         [IFWViewModelInterfaceProperty]
-        public VisualTagId TagId { get; protected set; }
+        public TagValue TagId { get; protected set; }
         [IFWComposer(Description = "X", DisplayedName = "X", Category = " ", IsBrowsable = true)]
         [IFWViewModelInterfaceProperty]
         public double X { get; protected set; }
@@ -470,13 +468,13 @@ namespace SellaNex.Presentation.Views
         public double Orientation { get; protected set; }
 
         /// <summary>
-        /// The numeric tag is wrapped in a VisualTagId. X, Y and orientation are stored unchanged,
+        /// The numeric tag is wrapped in a TagValue. X, Y and orientation are stored unchanged,
         /// in whatever units the tag source uses.
         /// </summary>
         public VisualTagTreeEventArgs(IFWTreeEvent refRoutedEvent, IFWTreeViewModel refViewModel, long tagId, double x, double y, double orientation) :
             base(refRoutedEvent, refViewModel)
         {
-            TagId = new VisualTagId(tagId);
+            TagId = new TagValue(tagId);
             X = x;
             Y = y;
             Orientation = orientation;

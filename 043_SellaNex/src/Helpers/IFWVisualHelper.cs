@@ -135,6 +135,16 @@ namespace SellaNex.Helpers
         }
 
         /// <summary>
+        /// The rotation of the element relative to the given ancestor, in degrees.
+        /// </summary>
+        public static double GetOrientation(UIElement element, Visual relativeTo)
+        {
+            Transform refTransform = element.TransformToAncestor(relativeTo) as Transform;
+            Matrix m = refTransform != null ? refTransform.Value : Matrix.Identity;
+            return Math.Atan2(m.M12, m.M11) * 180.0 / Math.PI;
+        }
+
+        /// <summary>
         /// The panning deceleration (device-independent pixels per squared millisecond) of a
         /// scroll viewer for a soft move speed between 0 and 1: 0 stops a flick almost at once,
         /// 1 lets it glide ten times longer than WPF's default.

@@ -21,6 +21,15 @@ namespace NetFwTypeLib
         INetFwRules Rules { [DispId(7)] [return: MarshalAs(UnmanagedType.Interface)] get; }
     }
 
+    /// <summary>
+    /// The firewall rule interface. Only its extension INetFwRule2 is called, so this local copy
+    /// holds no members: it is the base of INetFwRule2 and the parameter type of INetFwRules.Add.
+    /// </summary>
+    [ComImport, Guid("AF230D27-BABA-4E42-ACED-F524F22CFCE2"), TypeIdentifier]
+    public interface INetFwRule
+    {
+    }
+
     [ComImport, Guid("9C27C8DA-189B-4DDE-89F7-8B39A316782C"), TypeIdentifier]
     public interface INetFwRule2 : INetFwRule
     {

@@ -125,5 +125,7 @@ namespace GMap.NET.MapProviders
     public static class GMapProviders
     {
         public static readonly EmptyProvider EmptyProvider = new EmptyProvider();
+
+        public static readonly GoogleMapProvider GoogleMap = GoogleMapProvider.Instance;
     }
 }

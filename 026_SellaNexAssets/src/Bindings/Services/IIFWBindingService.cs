@@ -24,7 +24,7 @@ namespace SellaNex.Assets.Bindings.Services
     /// A binding that can be referenced and that evaluates its BindingInfos on demand through
     /// GetValue.
     /// </summary>
-    public interface IIFWBinding : IIFWReferencable
+    public interface IIFWBinding : IIFWReferencable, IIFWDisposable
     {
         IFWBindingInfos BindingInfos { get; set; }
         object GetValue();

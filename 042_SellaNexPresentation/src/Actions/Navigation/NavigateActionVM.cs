@@ -150,7 +150,7 @@ namespace SellaNex.Presentation.Actions.Navigation
 
         [Obsolete("Use new ctor with this parameters NavigateActionVM(IIFWServicesLocator refServicesLocator, IIFWAttachable refAttachedObject, NavigateModel refModel)")]
         public NavigateActionVM() { }
-        public NavigateActionVM(Interfaces.IIFWServicesLocator refServicesLocator, IIFWAttachable refAttachedObject, NavigateModel refModel)
+        public NavigateActionVM(ServicesLocator.Interfaces.IIFWServicesLocator refServicesLocator, IIFWAttachable refAttachedObject, NavigateModel refModel)
             : base(refServicesLocator, refAttachedObject, refModel)
         {
         }

@@ -44,7 +44,7 @@ namespace SellaNex.Presentation.Actions.Services
             // Item2 rather than the tuple itself.
             Tuple<object, IFWMethodInfo> refResult = new Tuple<object, IFWMethodInfo>(null, null);
 
-            if (eRequestedPART == IFWCompositePartTypes.VisualANDContainerPart)
+            if (eRequestedPART == IFWCompositePartTypes.Undefined)
             {
                 // If SetProperty and SetProperty Visual without Domain side effect
                 if ("SetProperty".Equals(strMethodName, StringComparison.OrdinalIgnoreCase))
@@ -73,18 +73,18 @@ namespace SellaNex.Presentation.Actions.Services
                 // 2 - Container Part
                 // 3 - Domain Part
                 // refResult is set in the first one found
-                refResult = InvokeServiceActionHelper.GetLibraryItemAndMethodToCall(strMethodName, refInvokeServiceModel, refCompositeContext, IFWCompositePartTypes.VisualPart, refServicesLocator, false);
+                refResult = InvokeServiceActionHelper.GetLibraryItemAndMethodToCall(strMethodName, refInvokeServiceModel, refCompositeContext, IFWCompositePartTypes.Visual, refServicesLocator, false);
                 // A result counts as found only when both the object and the method are set; a
                 // half-filled pair moves on to the next part.
                 if (refResult.Item1 == null || refResult.Item2 == null)
                 {
                     // The recursive calls pass false for logging, so a miss on one part writes
                     // nothing and only the combined miss below is reported.
-                    refResult = InvokeServiceActionHelper.GetLibraryItemAndMethodToCall(strMethodName, refInvokeServiceModel, refCompositeContext, IFWCompositePartTypes.ContainerPart, refServicesLocator, false);
+                    refResult = InvokeServiceActionHelper.GetLibraryItemAndMethodToCall(strMethodName, refInvokeServiceModel, refCompositeContext, IFWCompositePartTypes.Container, refServicesLocator, false);
 
                     if (refResult.Item1 == null || refResult.Item2 == null)
                     {
-                        refResult = InvokeServiceActionHelper.GetLibraryItemAndMethodToCall(strMethodName, refInvokeServiceModel, refCompositeContext, IFWCompositePartTypes.DomainPart, refServicesLocator, false);
+                        refResult = InvokeServiceActionHelper.GetLibraryItemAndMethodToCall(strMethodName, refInvokeServiceModel, refCompositeContext, IFWCompositePartTypes.Domain, refServicesLocator, false);
                     }
                 }
 
@@ -238,21 +238,21 @@ namespace SellaNex.Presentation.Actions.Services
 
             // The parts are tried one after another as in the service lookup, but this method
             // writes no log entries on any path.
-            if (eRequestedPART == IFWCompositePartTypes.VisualANDContainerPart)
+            if (eRequestedPART == IFWCompositePartTypes.Undefined)
             {
                 // for setproperties target thoses parts in this order:
                 // 1 - Visual Part
                 // 2 - Container Part
                 // 3 - Domain Part
                 // bResult is true for the first one found
-                bResult = InvokeServiceActionHelper.HasSettableProperty(refInvokeServiceModel, refCompositeContext, IFWCompositePartTypes.VisualPart, strPropertyName, refServicesLocator);
+                bResult = InvokeServiceActionHelper.HasSettableProperty(refInvokeServiceModel, refCompositeContext, IFWCompositePartTypes.Visual, strPropertyName, refServicesLocator);
                 if (!bResult)
                 {
-                    bResult = InvokeServiceActionHelper.HasSettableProperty(refInvokeServiceModel, refCompositeContext, IFWCompositePartTypes.ContainerPart, strPropertyName, refServicesLocator);
+                    bResult = InvokeServiceActionHelper.HasSettableProperty(refInvokeServiceModel, refCompositeContext, IFWCompositePartTypes.Container, strPropertyName, refServicesLocator);
 
                     if (!bResult)
                     {
-                        bResult = InvokeServiceActionHelper.HasSettableProperty(refInvokeServiceModel, refCompositeContext, IFWCompositePartTypes.DomainPart, strPropertyName, refServicesLocator);
+                        bResult = InvokeServiceActionHelper.HasSettableProperty(refInvokeServiceModel, refCompositeContext, IFWCompositePartTypes.Domain, strPropertyName, refServicesLocator);
                     }
                 }
             }

@@ -3,14 +3,11 @@
 using SellaNex.Assets.Attachments;
 using SellaNex.Assets.Composites;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.Conversion;
 using SellaNex.Helpers;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Model.Targets;
 using SellaNex.Presentation.Model.Remoting;
-using SellaNex.Presentation.Model.Transformers;
 using SellaNex.Presentation.Model.Parameters;
-using SellaNex.Presentation.Transformers;
 using SellaNex.Presentation.Triggers.ActionArgumentsInterfaces;
 using SellaNex.Presentation.ViewModel.Services;
 using SellaNex.ServicesLocator.Interfaces;
@@ -315,7 +312,7 @@ namespace SellaNex.Presentation.Actions.Services
                                     {
                                         IFWLoggerHelper.WriteErrorEntry(ServicesLocator,
                                             "InvokeServiceActionVM.Invoke : An error has occured when performing the action with async parameters "
-                                            + "'" + ServiceName + "' on the target " + "'" + pLocalProvider.Item1 + "': " + ex, IFWLogPriority.Critical);
+                                            + "'" + ServiceName + "' on the target " + "'" + pLocalProvider.Item1 + "': " + ex, IFWLogPriority.High);
                                     }
                                 }, DispatcherPriority.Normal);
                             });
@@ -325,7 +322,7 @@ namespace SellaNex.Presentation.Actions.Services
                             // This catch only covers setting up the wait; errors raised later
                             // inside the callback are not caught here.
                             IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "InvokeServiceActionVM.Invoke : An error has occured when waiting for async parameters of the action "
-                                + "'" + ServiceName + "' on the target " + "'" + pLocalProvider.Item1 + "': " + ex, IFWLogPriority.Critical);
+                                + "'" + ServiceName + "' on the target " + "'" + pLocalProvider.Item1 + "': " + ex, IFWLogPriority.High);
                         }
                     }
 
@@ -341,20 +338,20 @@ namespace SellaNex.Presentation.Actions.Services
                         {
                             IFWLoggerHelper.WriteErrorEntry(ServicesLocator,
                                 "InvokeServiceActionVM.Invoke : An error has occured when performing the action " + "'" + ServiceName + "' on the target "
-                                + "'" + pLocalProvider.Item1 + "': " + ex, IFWLogPriority.Critical);
+                                + "'" + pLocalProvider.Item1 + "': " + ex, IFWLogPriority.High);
                         }
                     }
                 }
                 else
                 {
                     IFWLoggerHelper.WriteErrorEntry(ServicesLocator,
-                                "InvokeServiceActionVM.Invoke : An error has occured when parsing parameters. " + "'" + ServiceName + "' cannot be invoked.", IFWLogPriority.Critical);                        
+                                "InvokeServiceActionVM.Invoke : An error has occured when parsing parameters. " + "'" + ServiceName + "' cannot be invoked.", IFWLogPriority.High);                        
                     return;
                 }                
             }
             else
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator,"InvokeServiceActionVM.Invoke: Can not call action '" + ServiceName + "'", IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator,"InvokeServiceActionVM.Invoke: Can not call action '" + ServiceName + "'", IFWLogPriority.High);
             }
         }
 
@@ -492,7 +489,7 @@ namespace SellaNex.Presentation.Actions.Services
                                                 "InvokeServiceActionVM.InvokeRemoteAction : An error has occured when performing the action with async parameters "
                                                 + "'" + strActionName + "' on a remote target "
                                                 + "'" + strHostName + "."
-                                                + strPresentationName + "': " + ex, IFWLogPriority.Critical);
+                                                + strPresentationName + "': " + ex, IFWLogPriority.High);
                                         }
                                     }, DispatcherPriority.Normal);
                                 });
@@ -502,7 +499,7 @@ namespace SellaNex.Presentation.Actions.Services
                                 IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "InvokeServiceActionVM.InvokeRemoteAction : An error has occured when waiting async parameters for the action "
                                     + "'" + strActionName + "' on a remote target "
                                     + "'" + strHostName + "."
-                                    + strPresentationName + "': " + ex, IFWLogPriority.Critical);
+                                    + strPresentationName + "': " + ex, IFWLogPriority.High);
                             }
 
                         }
@@ -540,7 +537,7 @@ namespace SellaNex.Presentation.Actions.Services
                                     "InvokeServiceActionVM.InvokeRemoteAction : An error has occured when performing the action "
                                     + "'" + strActionName + "' on a remote target "
                                     + "'" + strHostName + "."
-                                    + strPresentationName + "': " + ex, IFWLogPriority.Critical);
+                                    + strPresentationName + "': " + ex, IFWLogPriority.High);
                             }
                         }
                     }
@@ -548,7 +545,7 @@ namespace SellaNex.Presentation.Actions.Services
             }
             else
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "InvokeServiceActionVM.InvokeRemoteAction: the ServicesLocator is null or IPlayerRemoteControlService service does'nt exist", IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "InvokeServiceActionVM.InvokeRemoteAction: the ServicesLocator is null or IPlayerRemoteControlService service does'nt exist", IFWLogPriority.High);
             }
         }
     }

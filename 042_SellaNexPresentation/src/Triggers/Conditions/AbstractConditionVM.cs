@@ -50,7 +50,7 @@ namespace SellaNex.Presentation.Triggers.Conditions
             // Empty
         }
 
-        [Attributes.IstarSync(skip = true)]
+        [SellaNex.Attributes.IstarSync(skip = true)]
         public IIFWServicesLocator ServicesLocator { get; set; }
 
         public override void Dispose()
@@ -72,7 +72,7 @@ namespace SellaNex.Presentation.Triggers.Conditions
         
         #region IFWViewModel<ConditionModel> Members
 
-        [Attributes.IstarSync(skip = true)]
+        [SellaNex.Attributes.IstarSync(skip = true)]
         public ConditionModel Model
         {
             get { return m_refModel; }

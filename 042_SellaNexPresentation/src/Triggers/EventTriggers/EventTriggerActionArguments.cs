@@ -4,7 +4,6 @@ using SellaNex.Presentation.Triggers.ActionArgumentsInterfaces;
 using SellaNex.Assets.DomainComponents;
 using SellaNex.Assets.Containers;
 using SellaNex.Assets.Common;
-using SellaNex.Presentation.Triggers.BoolOperations;
 
 namespace SellaNex.Presentation.Triggers.EventTriggers
 {

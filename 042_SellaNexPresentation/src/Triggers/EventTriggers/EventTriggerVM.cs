@@ -15,7 +15,6 @@ using SellaNex.Helpers;
 using SellaNex.Interfaces;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.MVVM.ViewModel.PropertyChanged;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Presentation.Common.Interfaces;
 using SellaNex.Presentation.Model.Properties;
@@ -78,7 +77,7 @@ namespace SellaNex.Presentation.Triggers.EventTriggers
                 if (m_eCompositePartType != value)
                 {
                     m_eCompositePartType = value;
-                    NotifyPropertyChanged(() => CompositePartType);
+                    NotifyPropertyChanged("CompositePartType");
                 }
             }
         }
@@ -98,7 +97,7 @@ namespace SellaNex.Presentation.Triggers.EventTriggers
                     string strOldValue = m_strEventName;
                     m_strEventName = value;
                     HandleEventNameChanged(strOldValue, m_strEventName);
-                    NotifyPropertyChanged(() => EventName);
+                    NotifyPropertyChanged("EventName");
                 }
             }
         }
@@ -215,7 +214,7 @@ namespace SellaNex.Presentation.Triggers.EventTriggers
                 {
                     m_refSource = value;
                     HandleSourceChanged(strOldValue, m_refSource);
-                    NotifyPropertyChanged(() => Source);
+                    NotifyPropertyChanged("Source");
                     RaiseSourceChanged(strOldValue, m_refSource);
                 }
             }
@@ -482,7 +481,7 @@ namespace SellaNex.Presentation.Triggers.EventTriggers
                 // does not handle the same gesture twice.
                 if (bConditionIsTrue && (EventName == IFWEventTriggers.Tapped.Name 
                                          || EventName == IFWEventTriggers.DoubleTapped.Name
-                                         || refDispatchedEventArgs.DispatchingMode == IFWDispatchingModes.Tunnelling))
+                                         || refDispatchedEventArgs.DispatchingMode == IFWDispatchingModes.eDispatched))
                 {
                     // Global event => stop propagation
                     ((IFWTreeEventArgs)refDispatchedEventArgs).IsPropagating = false;

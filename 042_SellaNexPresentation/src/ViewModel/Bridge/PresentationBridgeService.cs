@@ -53,7 +53,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
             // number, including one no bridge handles, reports true.
             if (presentationModel != null && presentationModel.ApiNumber != 17)
             {
-                IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Upgrading TelveFen Experience from API number " + presentationModel.ApiNumber + " to " + 17, IFWLogPriority.Normal);
+                IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Upgrading TelveFen Experience from API number " + presentationModel.ApiNumber + " to " + 17, IFWLogPriority.Medium);
                 // A single pass works because each matching bridge raises ApiNumber, so the next
                 // bridge in the list sees the new number and also matches.
                 foreach (var bridge in bridges)
@@ -67,7 +67,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
             }
             else
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "TelveFen Experience is up to date : no need to upgrade", IFWLogPriority.Normal);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "TelveFen Experience is up to date : no need to upgrade", IFWLogPriority.Medium);
             }
             return false;
         }
@@ -80,7 +80,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
         {
             if (refModelsMashupModel != null && refModelsMashupModel.ApiNumber != 17)
             {
-                IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Upgrading Design Accelerator from API number " + refModelsMashupModel.ApiNumber + " to " + 17, IFWLogPriority.Normal);
+                IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Upgrading Design Accelerator from API number " + refModelsMashupModel.ApiNumber + " to " + 17, IFWLogPriority.Medium);
                 foreach (var bridge in bridges)
                 {
                     if (bridge.FromApiNumber == refModelsMashupModel.ApiNumber)
@@ -89,7 +89,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 return true;
             }
             // Null is logged under the name "[unknown]" rather than being dereferenced.
-            IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Design Accelerator " + ((refModelsMashupModel == null) ? "[unknown]": refModelsMashupModel.Name) + " is up to date : no need to upgrade", IFWLogPriority.Normal);
+            IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Design Accelerator " + ((refModelsMashupModel == null) ? "[unknown]": refModelsMashupModel.Name) + " is up to date : no need to upgrade", IFWLogPriority.Medium);
             return false;
         }
         #endregion

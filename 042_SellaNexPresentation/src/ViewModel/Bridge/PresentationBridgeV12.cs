@@ -13,7 +13,6 @@ using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Uris;
 using System.Collections.Specialized;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Common.Properties;
 using SellaNex.Helpers;
 
 namespace SellaNex.Presentation.ViewModel.Bridge

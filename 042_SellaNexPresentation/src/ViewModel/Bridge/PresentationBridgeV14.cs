@@ -61,7 +61,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 VisualModel visual = (VisualModel)refModel;
                 if (visual != null)
                 {
-                    PropertyModel AvailableColorsProperty = visual.Properties.FirstOrDefault(model => model.Type == PartEnumType.CollectionPart && model.Name == "AvailableColors");
+                    PropertyModel AvailableColorsProperty = visual.Properties.FirstOrDefault(model => model.Type == PartEnumType.Container && model.Name == "AvailableColors");
                     // Only string values in the older text form are converted; values that are not
                     // strings are left untouched.
                     if (AvailableColorsProperty != null && AvailableColorsProperty.RuntimeData is string)
@@ -74,10 +74,10 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                             IFWColorCollection colors = converter.ConvertFrom(null, CultureInfo.InvariantCulture, AvailableColorsProperty.RuntimeData) as IFWColorCollection;
                             // The text color list is rewritten as serialized JSON and flagged with
                             // the Json format.
-                            AvailableColorsProperty.Value = new ValuePropertyValueModel { ExplicitValue = colors.Serialize().ToString(), ValueFormat = ValuePropertyValueFormats.Json };
+                            AvailableColorsProperty.Value = new ValuePropertyValueModel { ExplicitValue = colors.Serialize().ToString(), ValueFormat = ValuePropertyValueFormats.eXml };
                         }
                     }
-                    PropertyModel AvailableStrokesProperty = visual.Properties.FirstOrDefault(model => model.Type == PartEnumType.CollectionPart && model.Name == "AvailableStrokes");
+                    PropertyModel AvailableStrokesProperty = visual.Properties.FirstOrDefault(model => model.Type == PartEnumType.Container && model.Name == "AvailableStrokes");
                     // Same conversion as AvailableColors, applied to stroke collections.
                     if (AvailableStrokesProperty != null && AvailableStrokesProperty.RuntimeData is string)
                     {
@@ -85,7 +85,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                         if (converter != null && converter.CanConvertFrom(AvailableStrokesProperty.RuntimeData.GetType()))
                         {
                             IFWStrokeInfoCollection strokes = converter.ConvertFrom(null, CultureInfo.InvariantCulture, AvailableStrokesProperty.RuntimeData) as IFWStrokeInfoCollection;
-                            AvailableStrokesProperty.Value = new ValuePropertyValueModel { ExplicitValue = strokes.Serialize().ToString(), ValueFormat = ValuePropertyValueFormats.Json };
+                            AvailableStrokesProperty.Value = new ValuePropertyValueModel { ExplicitValue = strokes.Serialize().ToString(), ValueFormat = ValuePropertyValueFormats.eXml };
                         }
                     }
                 }

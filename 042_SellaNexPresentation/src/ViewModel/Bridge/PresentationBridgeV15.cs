@@ -176,7 +176,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                     var valueProperty = valueParam.Value as ValuePropertyValueModel;
                     // Already serialized values are skipped, so running this conversion again does
                     // not re-convert them.
-                    if (valueProperty != null && valueProperty.ValueFormat == ValuePropertyValueFormats.ExplicitString)
+                    if (valueProperty != null && valueProperty.ValueFormat == ValuePropertyValueFormats.ePlain)
                     {
                         var oldFont = valueProperty.ExplicitValue;
 
@@ -188,7 +188,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                             var newFont = fontInfo.GetDefaultTypeface();
                             // The plain font string is replaced by a serialized default typeface,
                             // and the format changes to SerializeObject to match.
-                            valueParam.Value = new ValuePropertyValueModel { ExplicitValue = newFont.Serialize().ToString(), ValueFormat = ValuePropertyValueFormats.SerializeObject };
+                            valueParam.Value = new ValuePropertyValueModel { ExplicitValue = newFont.Serialize().ToString(), ValueFormat = ValuePropertyValueFormats.eXml };
                         }
                         else
                         {
@@ -228,7 +228,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                     {
                         var encryptedPassword = new IFWEncryptedString(password);
 
-                        passwordProperty.Value = new ValuePropertyValueModel { ExplicitValue = encryptedPassword.Serialize().ToString(), ValueFormat = ValuePropertyValueFormats.SerializeObject };
+                        passwordProperty.Value = new ValuePropertyValueModel { ExplicitValue = encryptedPassword.Serialize().ToString(), ValueFormat = ValuePropertyValueFormats.eXml };
                     }
                 }
             }
@@ -239,7 +239,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
             var fontProperty = visual.Properties.FirstOrDefault(prop => (prop.Name == propertyName));
             // Conversion requires an explicit-string value with runtime data; serialized or bound
             // values are left unchanged.
-            if (fontProperty != null && fontProperty.Value is ValuePropertyValueModel && fontProperty.RuntimeData != null && ((ValuePropertyValueModel)fontProperty.Value).ValueFormat == ValuePropertyValueFormats.ExplicitString)
+            if (fontProperty != null && fontProperty.Value is ValuePropertyValueModel && fontProperty.RuntimeData != null && ((ValuePropertyValueModel)fontProperty.Value).ValueFormat == ValuePropertyValueFormats.ePlain)
             {
                 var oldFont = fontProperty.RuntimeData.ToString();
 
@@ -248,7 +248,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 if (fontInfo != null)
                 {
                     var newFont = fontInfo.GetDefaultTypeface();
-                    fontProperty.Value = new ValuePropertyValueModel { ExplicitValue = newFont.Serialize().ToString(), ValueFormat = ValuePropertyValueFormats.SerializeObject };
+                    fontProperty.Value = new ValuePropertyValueModel { ExplicitValue = newFont.Serialize().ToString(), ValueFormat = ValuePropertyValueFormats.eXml };
                 }
                 else
                 {

@@ -6,18 +6,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.Model.Spaces;
-using SellaNex.Presentation.Model.Assets;
-using SellaNex.Presentation.Model.Interactions;
 using SellaNex.Presentation.Model.Resources;
-using SellaNex.Presentation.Model.StageBricks.Enums;
-using SellaNex.Presentation.Model.Resources.MashUp;
-using SellaNex.Presentation.Model.EventBricks;
-using SellaNex.Presentation.Model.StageBricks.Options;
-using SellaNex.Presentation.Model.StageBricks;
-using SellaNex.Presentation.Model.EventBricks.Enums;
-using SellaNex.Presentation.Model.EventBricks.Options;
-using SellaNex.Presentation.Model.ZoningDescriptors;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Uris;
 
@@ -25,9 +14,7 @@ using SellaNex.MVVM.ViewModel.TreeViewModel;
 
 using SellaNex.SystemCore;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.ServicesLocator.Interfaces.Runtime;
 using SellaNex.ServicesLocator.Interfaces.Logger;
-using SellaNex.Assets.Core.Contracts;
 using SellaNex.Assets.ExternalAssets.Descriptor;
 using SellaNex.Helpers;
 
@@ -149,7 +136,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 {
                     // Only a value-type property is renamed; a property of another part type with
                     // the same name is left as is.
-                    PropertyModel initialFocus = collection.Properties.FirstOrDefault((model) => model.Name == "InitialFocusItem" && model.Type == PartEnumType.Value);
+                    PropertyModel initialFocus = collection.Properties.FirstOrDefault((model) => model.Name == "InitialFocusItem" && model.Type == PartEnumType.Visual);
                     if (initialFocus != null)
                     {
                         // The clone keeps the old value and type, so only the name changes.
@@ -219,7 +206,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                         }
                         catch (Exception e)
                         {
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error converting Interface Asset : continuing...", e, IFWLogPriority.Normal);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error converting Interface Asset : continuing...", e, IFWLogPriority.Medium);
                         }
                     }
                 }

@@ -1,7 +1,6 @@
 using SellaNex.Presentation.Model.MashUp;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Model.Triggers;
-using SellaNex.Presentation.Model.Visuals.Carousel;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Properties;
 
@@ -124,7 +123,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 // type.
                 if (triggerModel.EventName == "Tapped")
                 {
-                    triggerModel.EventType = Common.PartEnumType.INTRINSIC;
+                    triggerModel.EventType = Model.Common.PartEnumType.Visual;
                 }
             }
         }
@@ -208,12 +207,12 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                     // A match needs both the name and the intrinsic type; a same-named property of
                     // another type does not count and a second one is added.
                     var shadowProp = refColModel.Properties.FirstOrDefault(model => model.Name == CAROUSEL_SHOW_SHADOW_DEFINITION_NAME
-                                                                                    && model.Type == Common.PartEnumType.INTRINSIC);
+                                                                                    && model.Type == Model.Common.PartEnumType.Visual);
                     if (shadowProp == null)
                     {
                         var prop = new PropertyModel();
                         prop.Name = CAROUSEL_SHOW_SHADOW_DEFINITION_NAME;
-                        prop.Type = Common.PartEnumType.INTRINSIC;
+                        prop.Type = Model.Common.PartEnumType.Visual;
                         prop.ServicesLocator = ServicesLocator;
 
                         shadowProp = prop;
@@ -232,12 +231,12 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 {
                     const string FLAT_BACKGROUND_PROP_NAME = "BackgroundFlat";
                     var flatBackgroundProp = refColModel.Properties.FirstOrDefault(model => model.Name == FLAT_BACKGROUND_PROP_NAME
-                                                                                        && model.Type == Common.PartEnumType.INTRINSIC);
+                                                                                        && model.Type == Model.Common.PartEnumType.Visual);
                     if(flatBackgroundProp == null)
                     {
                         var prop = new PropertyModel();
                         prop.Name = FLAT_BACKGROUND_PROP_NAME;
-                        prop.Type = Common.PartEnumType.INTRINSIC;
+                        prop.Type = Model.Common.PartEnumType.Visual;
                         prop.ServicesLocator = ServicesLocator;
 
                         flatBackgroundProp = prop;

@@ -193,7 +193,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
         /// <param name="tweeningType">The type of tweening animation of the animation (optional)</param>
         private static void AddAnimationParameters(InvokeServiceModel action,
             AbstractParameterModel durationParameter = null,
-            IFWTweeningTypes tweeningType = IFWTweeningTypes.NONE
+            IFWTweeningTypes tweeningType = IFWTweeningTypes.eLinear
         )
         {
             // A caller-supplied duration replaces the "0" default; it is added first so dDuration
@@ -216,7 +216,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
             });
 
             // The tweening and repeat values are stored as enum names from ToString(), e.g.
-            // IFWTweeningTypes.NONE gives the text "NONE".
+            // IFWTweeningTypes.eLinear gives the text "NONE".
             action.Parameters.Add(new ServiceParameterModel
             {
                 ParamName = "eTweeningTypes",
@@ -248,7 +248,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 {
                     Value = new ValuePropertyValueModel()
                     {
-                        ExplicitValue = IFWAnimationRepeatBehaviors.NONE.ToString()
+                        ExplicitValue = IFWAnimationRepeatBehaviors.eSetStartValue.ToString()
                     }
                 }
             });
@@ -322,30 +322,30 @@ namespace SellaNex.Presentation.ViewModel.Bridge
         /// </summary>
         private static List<Tuple<PartEnumType, string, UpdateActionDelegate>> s_sActionBridgeInfos = new List<Tuple<PartEnumType, string, UpdateActionDelegate>>
         {
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "Show", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "Hide", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "ToggleVisibility", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.WIDGET, "Show", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.WIDGET, "Hide", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "SetOpacity", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "ScaleBy", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "ScaleTo", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "Resize", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "RotateBy", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "RotateTo", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.WIDGET, "SetVolume", UpdateActionToAnimated),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.WIDGET, "SetFontSize", UpdateActionToAnimated),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.WIDGET, "SetFontColor", UpdateActionToAnimated),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "MoveRotateResize", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "ShowAtLocation", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "AnimatedMoveTo", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "AnimatedMoveBy", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "Maximize", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "Minimize", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "GoToNormal", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "ToggleMaximize", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.VGROUP, "ToggleMinimize", UpdateAnimatedActions),
-            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.PARTIALVIEW, "SetRatioValue", UpdateSetRatioValue)
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "Show", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "Hide", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "ToggleVisibility", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Visual, "Show", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Visual, "Hide", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "SetOpacity", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "ScaleBy", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "ScaleTo", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "Resize", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "RotateBy", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "RotateTo", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Visual, "SetVolume", UpdateActionToAnimated),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Visual, "SetFontSize", UpdateActionToAnimated),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Visual, "SetFontColor", UpdateActionToAnimated),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "MoveRotateResize", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "ShowAtLocation", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "AnimatedMoveTo", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "AnimatedMoveBy", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "Maximize", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "Minimize", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "GoToNormal", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "ToggleMaximize", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "ToggleMinimize", UpdateAnimatedActions),
+            new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Visual, "SetRatioValue", UpdateSetRatioValue)
         };
     }
 }

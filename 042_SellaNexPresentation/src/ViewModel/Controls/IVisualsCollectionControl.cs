@@ -1,11 +1,7 @@
 using System;
 using System.Windows;
-using SellaNex.Presentation.Visuals.Controls;
-using SellaNex.Presentation.Visuals.Collections;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Assets.Controls;
-using SellaNex.Presentation.Model.Screen;
-using SellaNex.Presentation.Common.Data;
 
 namespace SellaNex.Presentation.ViewModel.Controls
 {

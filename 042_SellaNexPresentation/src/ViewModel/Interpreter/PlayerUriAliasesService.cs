@@ -1,6 +1,5 @@
 using System;
 using SellaNex.Assets.Services;
-using SellaNex.Resources.Services;
 using SellaNex.SystemCore;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.IO;

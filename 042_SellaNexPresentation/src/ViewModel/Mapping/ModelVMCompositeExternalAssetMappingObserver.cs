@@ -81,7 +81,7 @@ namespace SellaNex.Presentation.ViewModel.Mapping
                     this.BindingTargetObject,
                     this.BindingTargetPropertyPath,
                     this.BindingTargetComposite,
-                    Assets.Bindings.Services.IFWBindingSourceType.eModelAndVMComposite);
+                    Assets.Bindings.Services.IFWBindingSourceType.AbsoluteSource);
 
                 // Disposing inside the handler removes this observer from MappingAdded while the
                 // event is being raised; the delegate list already being invoked is unaffected.

@@ -72,7 +72,7 @@ namespace SellaNex.Presentation.ViewModel.Mapping
                     this.BindingTargetObject,
                     this.BindingTargetPropertyPath,
                     this.BindingTargetComposite,
-                        Assets.Bindings.Services.IFWBindingSourceType.eModelAndVMComposite);
+                        Assets.Bindings.Services.IFWBindingSourceType.AbsoluteSource);
 
                 // The observer fires once: after binding it unsubscribes and clears its
                 // references, so later mappings for the same path create no second binding.

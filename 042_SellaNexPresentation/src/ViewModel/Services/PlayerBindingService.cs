@@ -8,7 +8,6 @@ using System.Linq;
 using SellaNex.Interfaces;
 using SellaNex.Helpers;
 using SellaNex.Events;
-using SellaNex.Threading;
 using SellaNex.Common;
 using SellaNex.Assets.Bindings;
 using SellaNex.Assets.Bindings.BindingCells;
@@ -16,17 +15,12 @@ using SellaNex.Presentation.Model.Services.Bindings;
 using SellaNex.Presentation.Services;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.Assets.Bindings.Services;
-using SellaNex.Presentation.Common.Diagnostics;
 using SellaNex.Presentation.Model;
 using SellaNex.Assets.Composites;
 using SellaNex.Presentation.Visuals.Common;
 using SellaNex.Presentation.Model.Contracts;
-using SellaNex.Extensions.Javascript.IFWJavascript.Extensions;
-using SellaNex.MVVM.Model.TreeModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Presentation.Model.Properties;
-using SellaNex.Assets.Services.SharedContracts;
-using SellaNex.Presentation.Model.Visuals.ComponentStates;
 using SellaNex.ServicesLocator.Interfaces;
 /// <summary>
 /// Binding service for the player: it resolves array-key cells that hold nested expressions, and it

@@ -1,6 +1,5 @@
 using SellaNex.Network;
 using SellaNex.Network.RemoteServiceDiscovery;
-using SellaNex.ServicesLocator.Component;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.Presentation.ViewModel.Services.RemoteControl;
@@ -189,7 +188,7 @@ namespace SellaNex.Presentation.ViewModel.Services
             }
             catch (System.Exception e)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'gotospace': " + e, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'gotospace': " + e, IFWLogPriority.High);
             }
         }
 
@@ -203,7 +202,7 @@ namespace SellaNex.Presentation.ViewModel.Services
             }
             catch (System.Exception e)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'backward': " + e, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'backward': " + e, IFWLogPriority.High);
             }
         }
 
@@ -217,7 +216,7 @@ namespace SellaNex.Presentation.ViewModel.Services
             }
             catch (System.Exception e)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'forward': " + e, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'forward': " + e, IFWLogPriority.High);
             }
         }
 
@@ -231,7 +230,7 @@ namespace SellaNex.Presentation.ViewModel.Services
             }
             catch (System.Exception e)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'previous': " + e, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'previous': " + e, IFWLogPriority.High);
             }
         }
 
@@ -245,7 +244,7 @@ namespace SellaNex.Presentation.ViewModel.Services
             }
             catch (System.Exception e)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'next': " + e, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'next': " + e, IFWLogPriority.High);
             }
         }
 
@@ -258,7 +257,7 @@ namespace SellaNex.Presentation.ViewModel.Services
             }
             catch (System.Exception e)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'exit': " + e, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'exit': " + e, IFWLogPriority.High);
             }
         }
 
@@ -272,7 +271,7 @@ namespace SellaNex.Presentation.ViewModel.Services
             }
             catch (System.Exception e)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'rotate': " + e, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'rotate': " + e, IFWLogPriority.High);
             }
         }
 
@@ -288,7 +287,7 @@ namespace SellaNex.Presentation.ViewModel.Services
             }
             catch (System.Exception e)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'runapplication': " + e, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'runapplication': " + e, IFWLogPriority.High);
             }
         }
 
@@ -304,7 +303,7 @@ namespace SellaNex.Presentation.ViewModel.Services
             }
             catch (System.Exception e)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'callurl': " + e, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call 'callurl': " + e, IFWLogPriority.High);
             }
         }
        
@@ -345,7 +344,7 @@ namespace SellaNex.Presentation.ViewModel.Services
             }
             catch (Exception e)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call current space action '" + strAction + "': " + e, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call current space action '" + strAction + "': " + e, IFWLogPriority.High);
             }
         }        
 
@@ -379,7 +378,7 @@ namespace SellaNex.Presentation.ViewModel.Services
             }
             catch (Exception e)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call action '" + strAction + "' of asset or collection '" + strAssetOrCollection + "': " + e, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call action '" + strAction + "' of asset or collection '" + strAssetOrCollection + "': " + e, IFWLogPriority.High);
             }
         }
         #endregion
@@ -470,7 +469,7 @@ namespace SellaNex.Presentation.ViewModel.Services
         {            
             if (String.IsNullOrEmpty(strActionQuery))
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "No action defined for remote " + strHostNameAndOrPresentationName, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "No action defined for remote " + strHostNameAndOrPresentationName, IFWLogPriority.High);
                 return false;
             }
 
@@ -499,13 +498,13 @@ namespace SellaNex.Presentation.ViewModel.Services
                     }
                     catch (System.Exception e)
                     {
-                        IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call remote action '" + strActionQuery + "': " + e, IFWLogPriority.Critical);
+                        IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "RemoteControl: can not call remote action '" + strActionQuery + "': " + e, IFWLogPriority.High);
                     }
                 }
             }
             else
             {                
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "No matching host name of presentation for " + strHostNameAndOrPresentationName, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "No matching host name of presentation for " + strHostNameAndOrPresentationName, IFWLogPriority.High);
             }
 
             return executed;
@@ -529,7 +528,7 @@ namespace SellaNex.Presentation.ViewModel.Services
                 }
                 else
                 {
-                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No Remote Services Discovery Service found !", IFWLogPriority.Critical);
+                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No Remote Services Discovery Service found !", IFWLogPriority.High);
                     return null;
                 }
 
@@ -554,7 +553,7 @@ namespace SellaNex.Presentation.ViewModel.Services
                     strPresentationName = strSplit[1];
                 }
 
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Looking for presentation " + strPresentationName + " on host " + strHost, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Looking for presentation " + strPresentationName + " on host " + strHost, IFWLogPriority.High);
 
                 List<IFWRemoteService> listRemoteServices = refIIFWRemoteServicesDiscoveryService.GetAvailableRemoteServices();
 
@@ -801,7 +800,7 @@ namespace SellaNex.Presentation.ViewModel.Services
                 }
                 catch (System.Exception e)
                 {
-                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "WebService: can not call URL " + strUrl + ": " + e, IFWLogPriority.Critical);
+                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "WebService: can not call URL " + strUrl + ": " + e, IFWLogPriority.High);
                 }
             }
 

@@ -34,11 +34,9 @@ using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Services;
 using SellaNex.Presentation.Triggers.ActionArgumentsInterfaces;
 using SellaNex.Presentation.ViewModel.Mapping;
-using SellaNex.Presentation.ViewModel.Properties;
 using SellaNex.Presentation.ViewModel.Visuals.Asset;
 using SellaNex.Presentation.ViewModel.Visuals.Collection;
 using SellaNex.Presentation.ViewModel.Visuals.ExternalAsset;
-using SellaNex.Presentation.ViewModel.Visuals.Presentation;
 using SellaNex.Presentation.ViewModel.Visuals.Properties;
 using SellaNex.Presentation.Visuals.Layer;
 using SellaNex.Presentation.Visuals.Presentation;
@@ -241,7 +239,7 @@ namespace SellaNex.Presentation.Visuals.Common
             {
                 string strBindingSourcePropertyPath = refVisualPropertyValueModel.Composite.GetFullPath().Substring("current://".Length) + "/" + refVisualPropertyValueModel.PropertyPath;
 
-                refPlayerBindingInfos = new PlayerBindingInfos(refVisualPropertyValueModel, null, strBindingSourcePropertyPath, null, null, IFWBindingSourceType.AbsolutePath, refCompositeContext);
+                refPlayerBindingInfos = new PlayerBindingInfos(refVisualPropertyValueModel, null, strBindingSourcePropertyPath, null, null, IFWBindingSourceType.BindingContext, refCompositeContext);
 
                 return refVisualPropertyValueModel.ServicesLocator.Resolve<IIFWBindingService>().EvaluateBinding(refPlayerBindingInfos);
             }
@@ -263,7 +261,7 @@ namespace SellaNex.Presentation.Visuals.Common
 
                 string strBindingSourcePropertyPath = refVisualPropertyValueModel.PropertyPath;
 
-                refPlayerBindingInfos = new PlayerBindingInfos(refVisualPropertyValueModel, refVisualVM, strBindingSourcePropertyPath, null, null, IFWBindingSourceType.RelativePath, refCompositeContext);
+                refPlayerBindingInfos = new PlayerBindingInfos(refVisualPropertyValueModel, refVisualVM, strBindingSourcePropertyPath, null, null, IFWBindingSourceType.AbsoluteSource, refCompositeContext);
 
                 return refVisualPropertyValueModel.ServicesLocator.Resolve<IIFWBindingService>().EvaluateBinding(refPlayerBindingInfos);
             }
@@ -293,7 +291,7 @@ namespace SellaNex.Presentation.Visuals.Common
                 // is passed, the binding service resolves the source from the absolute path alone.
                 string strBindingSourcePropertyPath = refVisualPropertyValueModel.Composite.GetFullPath().Substring("current://".Length) + "/" + refVisualPropertyValueModel.PropertyPath;
 
-                return CreateBinding(refVisualPropertyValueModel, null, strBindingSourcePropertyPath, refTargetObject, strTargetPropertyPath, refTargetedComposite, IFWBindingSourceType.AbsolutePath);
+                return CreateBinding(refVisualPropertyValueModel, null, strBindingSourcePropertyPath, refTargetObject, strTargetPropertyPath, refTargetedComposite, IFWBindingSourceType.BindingContext);
             }
             else  //autre cas : visual standard, ou bien bindChild
             {
@@ -344,7 +342,7 @@ namespace SellaNex.Presentation.Visuals.Common
 
             string strBindingSourcePropertyPath = refBindingPropertyValueModel.PropertyPath;
 
-            var refPlayerBindingInfos = new PlayerBindingInfos(refBindingPropertyValueModel, null, strBindingSourcePropertyPath, null, null, IFWBindingSourceType.AbsolutePath, refCompositeContext);
+            var refPlayerBindingInfos = new PlayerBindingInfos(refBindingPropertyValueModel, null, strBindingSourcePropertyPath, null, null, IFWBindingSourceType.BindingContext, refCompositeContext);
 
             return refBindingPropertyValueModel.ServicesLocator.Resolve<IIFWBindingService>().EvaluateBinding(refPlayerBindingInfos);
         }
@@ -360,7 +358,7 @@ namespace SellaNex.Presentation.Visuals.Common
 
             string strBindingSourcePropertyPath = refBindingPropertyValueModel.PropertyPath;
 
-            return CreateBinding(refBindingPropertyValueModel, null, strBindingSourcePropertyPath, refTargetObject, strTargetPropertyPath, refTargetedComposite, IFWBindingSourceType.AbsolutePath);
+            return CreateBinding(refBindingPropertyValueModel, null, strBindingSourcePropertyPath, refTargetObject, strTargetPropertyPath, refTargetedComposite, IFWBindingSourceType.BindingContext);
         }
 
         #endregion
@@ -437,7 +435,7 @@ namespace SellaNex.Presentation.Visuals.Common
 
                     object refPropertyValue;
 
-                    if (refVisualVM.TryGetValueOfProperty(strPropertyPartName, out refPropertyValue) == false)
+                    if (IFWReflection.TryGetValueOfProperty(refVisualVM, strPropertyPartName, out refPropertyValue) == false)
                     {
                         IFWLoggerHelper.WriteWarningEntry(refVisualVM.ServicesLocator, "The property '" + strPropertyPartName + "' can't be found on the visual called '" + refVisualVM.Name + "' (" + strVisualPath + ")");
                         return false;
@@ -453,7 +451,7 @@ namespace SellaNex.Presentation.Visuals.Common
         /// holds right after creation. Without a resolvable binding service, no binding is made and
         /// null is returned, while the target keeps whatever it had.
         /// </summary>
-        public static object CreateBinding(PropertyValueModel refPropertyValueModel, object refSourceObject, string strSourcePropertyPath, object refTargetObject, string strTargetPropertyPath, IIFWComposite refTargetedComposite, IFWBindingSourceType refBindingSourceType = IFWBindingSourceType.RelativePath)
+        public static object CreateBinding(PropertyValueModel refPropertyValueModel, object refSourceObject, string strSourcePropertyPath, object refTargetObject, string strTargetPropertyPath, IIFWComposite refTargetedComposite, IFWBindingSourceType refBindingSourceType = IFWBindingSourceType.AbsoluteSource)
         {
             object refValueSource = null;
             IIFWBindingService refBindingService = null;
@@ -534,7 +532,7 @@ namespace SellaNex.Presentation.Visuals.Common
             // The container, synchronized properties and slot assignment are set before
             // InitializeProperties runs, so property values land on a layer that is already
             // placed.
-            refLayerVM.ContainerInterface = new IFWDefaultContainerVM { ContainerContentRelation = ContainerContentRelations.ParentContainedITemChild, ServicesLocator = refVisualVM.ServicesLocator };
+            refLayerVM.ContainerInterface = new IFWDefaultContainerVM { ContainerContentRelation = ContainerContentRelations.ContainerFocused, ServicesLocator = refVisualVM.ServicesLocator };
             refLayerVM.SynchronizeVMFromModel("Name");
             refLayerVM.SynchronizeVMFromModel("Visual");
             refLayerVM.SynchronizeVMFromModel("Style");
@@ -631,7 +629,7 @@ namespace SellaNex.Presentation.Visuals.Common
         /// Properties are applied in model order, optionally restricted to one part type and to an
         /// explicit name/part list.
         /// </summary>
-        public static void InitializeProperties(CompositeModel refCompositeM, IFWCompositeVM refComposite, IFWCompositePartTypes refCompositePart = IFWCompositePartTypes.Any, List<Tuple<string, IFWCompositePartTypes>> filteredProperties = null)
+        public static void InitializeProperties(CompositeModel refCompositeM, IFWCompositeVM refComposite, IFWCompositePartTypes refCompositePart = IFWCompositePartTypes.Undefined, List<Tuple<string, IFWCompositePartTypes>> filteredProperties = null)
         {
             if (refCompositeM == null || refCompositeM.Properties == null)
             {
@@ -658,12 +656,12 @@ namespace SellaNex.Presentation.Visuals.Common
                 // is then filtered as if it had that part.
                 Enum.TryParse(refPropertyModel.Type.ToString(), out refPropertyCompositePart);
 
-                if (bIsAssetReference && refPropertyCompositePart == IFWCompositePartTypes.Layout)
+                if (bIsAssetReference && refPropertyCompositePart == IFWCompositePartTypes.Container)
                 {
                     continue;
                 }
 
-                if (refCompositePart != IFWCompositePartTypes.Any && refCompositePart != refPropertyCompositePart)
+                if (refCompositePart != IFWCompositePartTypes.Undefined && refCompositePart != refPropertyCompositePart)
                 {
                     continue;
                 }
@@ -746,7 +744,7 @@ namespace SellaNex.Presentation.Visuals.Common
                 // returned.
                 foreach (var property in refContractModel.Properties)
                 {
-                    SetPropertyFromPropertyValueModel(refServicesLocator, null, refDomainComponentVM, property.Name, property.Value);
+                    SetPropertyFromPropertyValueModel(property.Value, refDomainComponentVM, property.Name, null);
                 }
             }
 
@@ -829,7 +827,7 @@ namespace SellaNex.Presentation.Visuals.Common
 
             // Layout failures are not reported. For domain component and view parts, the message
             // is built only when the part itself exists, but it is never written anywhere.
-            if (bPropertyAcquired == false && refPropertyCompositePart != IFWCompositePartTypes.Layout)
+            if (bPropertyAcquired == false && refPropertyCompositePart != IFWCompositePartTypes.Container)
             {
                 string strMessageForFailedProperty = null;
                 string strVisualName = "";
@@ -840,7 +838,7 @@ namespace SellaNex.Presentation.Visuals.Common
                     strVisualName = refVisualVM.Name;
                 }
 
-                if (refPropertyCompositePart == IFWCompositePartTypes.DomainComponent)
+                if (refPropertyCompositePart == IFWCompositePartTypes.Domain)
                 {
                     var refComposite = refCompositeVM as IIFWDomainComponentComposite;
                     if (refComposite != null && refComposite.DomainComponent != null)
@@ -849,7 +847,7 @@ namespace SellaNex.Presentation.Visuals.Common
                     }
                 }
 
-                if (refPropertyCompositePart == IFWCompositePartTypes.View)
+                if (refPropertyCompositePart == IFWCompositePartTypes.Visual)
                 {
                     var refComposite = (refCompositeVM as IIFWViewComposite);
                     if (refComposite != null && refComposite.View != null)
@@ -863,13 +861,13 @@ namespace SellaNex.Presentation.Visuals.Common
         /// <summary>
         /// Reference-like value models create live bindings to the target property. Other models
         /// are evaluated once. Either way, the resulting value is then written directly to the
-        /// target property path.
+        /// target property path. Returns whether that write succeeded.
         /// </summary>
-        public static void SetPropertyFromPropertyValueModel(PropertyValueModel refPropertyValueModel, object refTargetObject, string strTargetPropertyPath, IIFWComposite refTargetComposite)
+        public static bool SetPropertyFromPropertyValueModel(PropertyValueModel refPropertyValueModel, object refTargetObject, string strTargetPropertyPath, IIFWComposite refTargetComposite)
         {
             if (refPropertyValueModel == null || refTargetObject == null)
             {
-                return;
+                return false;
             }
 
             object objectPropertyValue;
@@ -901,7 +899,7 @@ namespace SellaNex.Presentation.Visuals.Common
 
             // This direct write follows any binding made above. A null result, such as an
             // unresolved source, overwrites the target's current value with null.
-            IFWReflection.SetValueOfProperty(refTargetObject, strTargetPropertyPath, objectPropertyValue);
+            return IFWReflection.SetValueOfProperty(refTargetObject, strTargetPropertyPath, objectPropertyValue);
         }
         
         /// <summary>
@@ -1048,17 +1046,17 @@ namespace SellaNex.Presentation.Visuals.Common
 
                             // A part type that is none of the three keeps the action's default
                             // PartType.
-                            if (refSetPropertyActionM.NestedProperty.Type == PartEnumType.DomainComponent)
+                            if (refSetPropertyActionM.NestedProperty.Type == PartEnumType.Domain)
                             {
-                                refSetPropertyAction.PartType = IFWCompositePartTypes.DomainComponent;
+                                refSetPropertyAction.PartType = IFWCompositePartTypes.Domain;
                             }
-                            else if (refSetPropertyActionM.NestedProperty.Type == PartEnumType.View)
+                            else if (refSetPropertyActionM.NestedProperty.Type == PartEnumType.Visual)
                             {
-                                refSetPropertyAction.PartType = IFWCompositePartTypes.View;
+                                refSetPropertyAction.PartType = IFWCompositePartTypes.Visual;
                             }
-                            else if (refSetPropertyActionM.NestedProperty.Type == PartEnumType.Layout)
+                            else if (refSetPropertyActionM.NestedProperty.Type == PartEnumType.Container)
                             {
-                                refSetPropertyAction.PartType = IFWCompositePartTypes.Layout;
+                                refSetPropertyAction.PartType = IFWCompositePartTypes.Container;
                             }
 
                             refSetPropertyAction.PropertyName = refSetPropertyActionM.NestedProperty.Name;

@@ -1,39 +1,23 @@
-using SellaNex.MVVM.Commands;
 
 using SellaNex.Assets.Assets;
 using SellaNex.Assets.Attachments;
-using SellaNex.Assets.CompositionsDisplay;
 using SellaNex.Assets.DomainComponents;
-using SellaNex.Assets.PresentationObjects.DomainComponents;
 using SellaNex.Assets.Inputs;
-using SellaNex.Assets.Resources;
-using SellaNex.Assets.Sounds;
 
 using SellaNex.ServicesLocator.Interfaces;
 
-using SellaNex.Presentation.ViewModel.Common;
 using SellaNex.Presentation.Visuals.Common;
-using SellaNex.Presentation.Visuals.Common.Interfaces;
 using SellaNex.Presentation.ViewModel.Visuals.ExternalAsset;
-using SellaNex.Presentation.ViewModel.Providers.ExternalAssets;
-using SellaNex.Presentation.ViewModel.Export;
 
 using SellaNex.Presentation.Common;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Interfaces;
-using SellaNex.Presentation.Model.Interactions.Custom;
-using SellaNex.Presentation.Model.Layouts;
-using SellaNex.Presentation.Model.Paths;
 using SellaNex.Presentation.Model.Properties;
-using SellaNex.Presentation.Model.Scenario.ProjectStructure.Interfaces;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.Model.Layer;
 
 using SellaNex.Presentation.ViewModel.Visuals.Properties;
 using SellaNex.Presentation.ViewModel.Visuals.Collection;
 using SellaNex.Presentation.ViewModel.Visuals.Attachments;
-using SellaNex.Presentation.ViewModel.Visuals.Position;
-using SellaNex.Presentation.ViewModel.Visuals.Inputs.DisplayingInputs;
 
 namespace SellaNex.Presentation.Visuals.Layer
 {

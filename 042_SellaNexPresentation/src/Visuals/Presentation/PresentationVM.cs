@@ -57,9 +57,9 @@ namespace SellaNex.Presentation.Visuals.Presentation
     {
 
         #region Public events
-        public static IFWTreeEvent NavigationRequestedEvent = new IFWTreeEvent("NavigationRequested", IFWRoutingMode.BUBBLE);
-        public static IFWTreeEvent ChangeLanguageRequestedEvent = new IFWTreeEvent("ChangeLanguageRequested", IFWRoutingMode.BUBBLE);
-        public static IFWTreeEvent FlipPresentationRequestedEvent = new IFWTreeEvent("FlipPresentationRequested", IFWRoutingMode.BUBBLE);
+        public static IFWTreeEvent NavigationRequestedEvent = new IFWTreeEvent("NavigationRequested", IFWRoutingMode.Bubbling);
+        public static IFWTreeEvent ChangeLanguageRequestedEvent = new IFWTreeEvent("ChangeLanguageRequested", IFWRoutingMode.Bubbling);
+        public static IFWTreeEvent FlipPresentationRequestedEvent = new IFWTreeEvent("FlipPresentationRequested", IFWRoutingMode.Bubbling);
 
         public event NavigationRequestedDelegate NavigationRequested
         {
@@ -105,7 +105,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
         protected CollectionVM m_refTopLayer = null;
 
         protected string m_refLanguage = "";
-        protected IFWKeyboardLanguage m_refKeyboardLanguage = IFWKeyboardLanguage.en_77;
+        protected IFWKeyboardLanguage m_refKeyboardLanguage = IFWKeyboardLanguage.USInternational;
 
         protected int m_nWidth = 1920;
         protected int m_nHeight = 1080;
@@ -121,7 +121,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
         protected bool m_bAllowRemoteControl = false;
         protected bool m_bPlayOnly = false;
 
-        protected Platform m_ePlatform = Platform.desktop;
+        protected Platform m_ePlatform = Platform.windows;
 
         protected bool m_refNavigateWithKeyboardEnabled = false;
 
@@ -478,7 +478,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
                 }
 
                 //initialise les propriétés
-                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Children, null);
+                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Container, null);
 
                 m_bSettingModel = false;
 
@@ -1476,7 +1476,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
                 {
                     if (refResult.AffectedProperties != null && refResult.AffectedProperties.Count > 0)
                     {
-                        PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Children, refResult.AffectedProperties);
+                        PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Container, refResult.AffectedProperties);
                     }
                 }
             }
@@ -1806,7 +1806,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
             switch (refNavigationType)
             {
                 // Navigation directe
-                case NavigationType.GoTo:
+                case NavigationType.Normal:
                     refTargetScreen = GetScreenByName(strTargetScreenName);
                     strLogMsg = "The navigation can't be performed";
                     // This message reads CurrentScreen.Name while the target is being set up, so a
@@ -1825,7 +1825,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
                         refTargetScreen = GetScreenByName(strPreviousSpaceName);
                         if (refTargetScreen == null)
                         {
-                            IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "The navigation history contains an unknown space called '" + strPreviousSpaceName + "'", IFWLogPriority.HIGH);
+                            IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "The navigation history contains an unknown space called '" + strPreviousSpaceName + "'", IFWLogPriority.High);
                         }
                     }
                     strLogMsg = "The navigation history is empty. Backward navigation isn't available.";
@@ -1841,14 +1841,14 @@ namespace SellaNex.Presentation.Visuals.Presentation
                         refTargetScreen = GetScreenByName(strNextSpaceName);
                         if (refTargetScreen == null)
                         {
-                            IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "The navigation history contains an unknown space called '" + strNextSpaceName + "'", IFWLogPriority.HIGH);
+                            IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "The navigation history contains an unknown space called '" + strNextSpaceName + "'", IFWLogPriority.High);
                         }
                     }
                     strLogMsg = "The navigation history is empty. Forward navigation isn't available.";
                     strLogMsg2 = "The forward navigation can't be performed because the space '" + strNextSpaceName + "' is already displayed";
                     break;
                 // Navigation en arrière (dans la séquence)
-                case NavigationType.GoPrevious:
+                case NavigationType.Previous:
                     string strPrevSpaceName = null;
                     // Sequence navigation needs both Model and CurrentScreen to be non-null; a
                     // false result or an empty name leaves the target null and only a warning is
@@ -1864,7 +1864,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
                     strLogMsg2 = "";
                     break;
                 // Navigation en avant (dans la séquence)
-                case NavigationType.GoNext:
+                case NavigationType.Next:
                     string strNtSpaceName = null;
                     if (Model.Sequence.GetNextSpaceName(CurrentScreen.Name, out strNtSpaceName))
                     {
@@ -1882,13 +1882,13 @@ namespace SellaNex.Presentation.Visuals.Presentation
             // so the history stacks are left unchanged.
             if (refTargetScreen == null)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, strLogMsg, IFWLogPriority.HIGH);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, strLogMsg, IFWLogPriority.High);
                 return;
             }
 
             if (refTargetScreen == CurrentScreen)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, strLogMsg2, IFWLogPriority.HIGH);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, strLogMsg2, IFWLogPriority.High);
                 return;
             }
 
@@ -1939,9 +1939,9 @@ namespace SellaNex.Presentation.Visuals.Presentation
             switch (refNavigationType)
             {
                 // Navigation directe
-                case NavigationType.GoTo:
-                case NavigationType.GoPrevious:
-                case NavigationType.GoNext:
+                case NavigationType.Normal:
+                case NavigationType.Previous:
+                case NavigationType.Next:
                     PreviousScreens.Push(CurrentScreen.Name);
                     NextScreens.Clear();
                     break;

@@ -10,7 +10,6 @@ using SellaNex.Helpers;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.Presentation.Interactions;
 using SellaNex.Presentation.Common.Interfaces;
 using SellaNex.Presentation.ViewModel.Controls;
 using SellaNex.Presentation.ViewModel.Mapping;
@@ -29,16 +28,13 @@ using SellaNex.Assets.Visuals;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.Presentation.Views;
 using SellaNex.Presentation.Services;
-using SellaNex.Helpers.IO;
 using SellaNex.Presentation.Visuals.Layer;
 using SellaNex.Presentation.Visuals.Common;
 using SellaNex.Maths;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.MVVM.ViewModel.DependencyManagement.Attributes;
 using SellaNex.Presentation.Infos;
 using SellaNex.Presentation.Model.Services.Bindings;
 using SellaNex.Assets.Collections;
-using SellaNex.Presentation.ViewModel.Properties;
 
 namespace SellaNex.Presentation.Visuals.Screen
 {
@@ -153,7 +149,7 @@ namespace SellaNex.Presentation.Visuals.Screen
                 // resolving the view include the screen name.
                 SynchronizeVMFromModel("Visual");
 
-                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.AllContainers);
+                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Container);
 
                 m_bSettingModel = false;
             }
@@ -229,7 +225,7 @@ namespace SellaNex.Presentation.Visuals.Screen
                 // during model setup where HandleModelChanged initializes everything itself.
                 if (Model != null && !m_bSettingModel && refApplyTemplateResult.AffectedProperties != null && refApplyTemplateResult.AffectedProperties.Count > 0)
                 {
-                    PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.AllContainers, refApplyTemplateResult.AffectedProperties);
+                    PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Container, refApplyTemplateResult.AffectedProperties);
                 }
             }
             return refApplyTemplateResult;

@@ -60,7 +60,7 @@ namespace SellaNex.Presentation.Visuals.Services
                 IFWAbstractLibraryItem refPart = refComposite.GetPart(ePart);
                 // Returns false without calling the helper when the composite has no part of that
                 // type.
-                return refPart != null && PresentationHelper.SetPropertyFromPropertyValueModel(this.ServicesLocator, refComposite, refPart, strPropertyName, refValue as PropertyValueModel);
+                return refPart != null && PresentationHelper.SetPropertyFromPropertyValueModel(refValue as PropertyValueModel, refPart, strPropertyName, refComposite);
             }
             else
                 return refComposite.GetPart(ePart).SetProperty(strPropertyName, refValue);

@@ -6,7 +6,6 @@ using Windows.Devices.Bluetooth.Advertisement;
 using Windows.Foundation;
 using Windows.Storage.Streams;
 using WinBeacon.Stack.Controllers;
-using WinBeacon.Stack.Hci.Commands.LeCommand;
 using Noesis.Javascript;
 using WinBeacon.Stack;
 using SellaNex.Assets.ExternalAssets.Protocols.JavaScript;

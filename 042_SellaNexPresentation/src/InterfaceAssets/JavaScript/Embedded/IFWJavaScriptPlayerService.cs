@@ -8,18 +8,13 @@ using SellaNex.Presentation.Model.Interfaces;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
-using SellaNex.ServicesLocator.Items;
 using SellaNex.Common;
 using System.Windows;
 using SellaNex.Presentation.Services;
 using System.Management;
 using SellaNex.Presentation.Common.Helpers;
 using SellaNex.Helpers;
-using SellaNex.Presentation.Office.Feeding.Services;
-using SellaNex.Data.Services;
 using WinBeacon.Stack.Controllers;
-using WinBeacon.Stack.Hci.Commands.LeCommand;
-using SellaNex.Presentation.Services.UserInteractions;
 
 namespace SellaNex.Presentation.InterfaceAssets.JavaScript.Embedded
 {
@@ -154,7 +149,7 @@ namespace SellaNex.Presentation.InterfaceAssets.JavaScript.Embedded
 				}
 				catch
 				{
-					IFWLoggerHelper.WriteWarningEntry(null, "Could not get \"friendly\" OS version. Trying to get the one stored in the Environment.", IFWLogPriority.Info);
+					IFWLoggerHelper.WriteWarningEntry(null, "Could not get \"friendly\" OS version. Trying to get the one stored in the Environment.", IFWLogPriority.Low);
 					OSVersion = Environment.OSVersion.VersionString;
 				}
 				// Strips a leading vendor word so the result reads like "Windows 10 Pro".
@@ -165,7 +160,7 @@ namespace SellaNex.Presentation.InterfaceAssets.JavaScript.Embedded
 			}
 			catch(Exception exc)
 			{
-				IFWLoggerHelper.WriteErrorEntry(null, "Could not get any OS version.", exc, IFWLogPriority.Info);
+				IFWLoggerHelper.WriteErrorEntry(null, "Could not get any OS version.", exc, IFWLogPriority.Low);
 			}
 			return OSVersion;
 		}
@@ -189,7 +184,7 @@ namespace SellaNex.Presentation.InterfaceAssets.JavaScript.Embedded
 				}
 				catch
 				{
-					IFWLoggerHelper.WriteWarningEntry(null, "Could not get OS version number from WMI. Trying to get the one stored in the Environment.", IFWLogPriority.Info);
+					IFWLoggerHelper.WriteWarningEntry(null, "Could not get OS version number from WMI. Trying to get the one stored in the Environment.", IFWLogPriority.Low);
 					OSVersion = Environment.OSVersion.Version.Major.ToString();
 				}
 				if (OSVersion.StartsWith("Microsoft"))
@@ -199,7 +194,7 @@ namespace SellaNex.Presentation.InterfaceAssets.JavaScript.Embedded
 			}
             catch (Exception exc)
             {
-                IFWLoggerHelper.WriteErrorEntry(null, "Could not get any OS version number.", exc, IFWLogPriority.Info);
+                IFWLoggerHelper.WriteErrorEntry(null, "Could not get any OS version number.", exc, IFWLogPriority.Low);
             }
 
 			return OSVersion;

@@ -524,13 +524,13 @@ namespace SellaNex.Presentation.Triggers.Conditions.Comparison
                     switch (this.Operator)
                     {
                         case ComparisonConditionOperator.Contains:
-                        case ComparisonConditionOperator.NotContains:
+                        case ComparisonConditionOperator.DoesNotContain:
                         case ComparisonConditionOperator.StartsWith:
-                        case ComparisonConditionOperator.NotStartsWith:
+                        case ComparisonConditionOperator.DoesNotStartWith:
                         case ComparisonConditionOperator.EndsWith:
-                        case ComparisonConditionOperator.NotEndsWith:
-                        case ComparisonConditionOperator.Match:
-                        case ComparisonConditionOperator.NotMatch:
+                        case ComparisonConditionOperator.DoesNotEndWith:
+                        case ComparisonConditionOperator.Matches:
+                        case ComparisonConditionOperator.DoesNotMatch:
                             isSpecialOperator = true;
                             break;
                     }
@@ -554,23 +554,23 @@ namespace SellaNex.Presentation.Triggers.Conditions.Comparison
                         {
                             case ComparisonConditionOperator.Contains:
                                 return firstString.Contains(secondString);
-                            case ComparisonConditionOperator.NotContains:
+                            case ComparisonConditionOperator.DoesNotContain:
                                 return !firstString.Contains(secondString);
                             case ComparisonConditionOperator.StartsWith:
                                 return firstString.StartsWith(secondString);
-                            case ComparisonConditionOperator.NotStartsWith:
+                            case ComparisonConditionOperator.DoesNotStartWith:
                                 return !firstString.StartsWith(secondString);
                             case ComparisonConditionOperator.EndsWith:
                                 return firstString.EndsWith(secondString);
-                            case ComparisonConditionOperator.NotEndsWith:
+                            case ComparisonConditionOperator.DoesNotEndWith:
                                 return !firstString.EndsWith(secondString);
-                            case ComparisonConditionOperator.Match:
+                            case ComparisonConditionOperator.Matches:
                                 // The right operand is used as a regular expression pattern and
                                 // the left as the input. An invalid pattern throws, which the
                                 // catch turns into false.
                                 Regex refRegExMatch = new Regex(secondString);
                                 return refRegExMatch.IsMatch(firstString);
-                            case ComparisonConditionOperator.NotMatch:
+                            case ComparisonConditionOperator.DoesNotMatch:
                                 Regex refRegExNotMatch = new Regex(secondString);
                                 return !refRegExNotMatch.IsMatch(firstString);
                         }
@@ -615,13 +615,13 @@ namespace SellaNex.Presentation.Triggers.Conditions.Comparison
                             {
                                 case ComparisonConditionOperator.Equal:
                                     return refDblValueOne == refDblValueTwo;
-                                case ComparisonConditionOperator.Greater:
+                                case ComparisonConditionOperator.GreaterThan:
                                     return refDblValueOne > refDblValueTwo;
-                                case ComparisonConditionOperator.GreaterOrEqual:
+                                case ComparisonConditionOperator.GreaterThanOrEqual:
                                     return refDblValueOne >= refDblValueTwo;
-                                case ComparisonConditionOperator.Less:
+                                case ComparisonConditionOperator.LessThan:
                                     return refDblValueOne < refDblValueTwo;
-                                case ComparisonConditionOperator.LessOrEqual:
+                                case ComparisonConditionOperator.LessThanOrEqual:
                                     return refDblValueOne <= refDblValueTwo;
                                 case ComparisonConditionOperator.NotEqual:
                                     return refDblValueOne != refDblValueTwo;
@@ -637,13 +637,13 @@ namespace SellaNex.Presentation.Triggers.Conditions.Comparison
                         {
                             case ComparisonConditionOperator.Equal:
                                 return string.Compare(refStringOne, refStringTwo, StringComparison.Ordinal) == 0;
-                            case ComparisonConditionOperator.Greater:
+                            case ComparisonConditionOperator.GreaterThan:
                                 return string.Compare(refStringOne, refStringTwo, StringComparison.Ordinal) > 0;
-                            case ComparisonConditionOperator.GreaterOrEqual:
+                            case ComparisonConditionOperator.GreaterThanOrEqual:
                                 return string.Compare(refStringOne, refStringTwo, StringComparison.Ordinal) >= 0;
-                            case ComparisonConditionOperator.Less:
+                            case ComparisonConditionOperator.LessThan:
                                 return string.Compare(refStringOne, refStringTwo, StringComparison.Ordinal) < 0;
-                            case ComparisonConditionOperator.LessOrEqual:
+                            case ComparisonConditionOperator.LessThanOrEqual:
                                 return string.Compare(refStringOne, refStringTwo, StringComparison.Ordinal) <= 0;
                             case ComparisonConditionOperator.NotEqual:
                                 return string.Compare(refStringOne, refStringTwo, StringComparison.Ordinal) != 0;
@@ -674,19 +674,19 @@ namespace SellaNex.Presentation.Triggers.Conditions.Comparison
                             bexpression = Expression.Equal(paramLeft, paramRight);
                             break;
 
-                        case ComparisonConditionOperator.Greater:
+                        case ComparisonConditionOperator.GreaterThan:
                             bexpression = Expression.GreaterThan(paramLeft, paramRight);
                             break;
 
-                        case ComparisonConditionOperator.GreaterOrEqual:
+                        case ComparisonConditionOperator.GreaterThanOrEqual:
                             bexpression = Expression.GreaterThanOrEqual(paramLeft, paramRight);
                             break;
 
-                        case ComparisonConditionOperator.Less:
+                        case ComparisonConditionOperator.LessThan:
                             bexpression = Expression.LessThan(paramLeft, paramRight);
                             break;
 
-                        case ComparisonConditionOperator.LessOrEqual:
+                        case ComparisonConditionOperator.LessThanOrEqual:
                             bexpression = Expression.LessThanOrEqual(paramLeft, paramRight);
                             break;
 

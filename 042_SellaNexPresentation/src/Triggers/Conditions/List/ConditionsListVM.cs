@@ -207,11 +207,11 @@ namespace SellaNex.Presentation.Triggers.Conditions.List
                     bool b = refCondition.Evaluate(refArguments);
                     switch (Operator)
                     {
-                        case ConditionsListOperator.AND:
+                        case ConditionsListOperator.And:
                             if (!b)
                                 return false;
                             break;
-                        case ConditionsListOperator.OR:
+                        case ConditionsListOperator.Or:
                             if (b)
                                 return true;
                             break;
@@ -222,9 +222,9 @@ namespace SellaNex.Presentation.Triggers.Conditions.List
                 // and false for OR.
                 switch (Operator)
                 {
-                    case ConditionsListOperator.AND:
+                    case ConditionsListOperator.And:
                         return true;
-                    case ConditionsListOperator.OR:
+                    case ConditionsListOperator.Or:
                         return false;
                 }
             }

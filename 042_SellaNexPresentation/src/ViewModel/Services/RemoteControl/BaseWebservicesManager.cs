@@ -1,3 +1,4 @@
+using SellaNex.Helpers;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using System;
@@ -106,7 +107,7 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
 
         protected virtual void NotifyError(string strError, System.Exception ex = null)
         {
-            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, this.GetType() + " error: " + strError, ex, IFWLogPriority.Critical);
+            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, this.GetType() + " error: " + strError, ex, IFWLogPriority.High);
         }
 
         /// <summary>

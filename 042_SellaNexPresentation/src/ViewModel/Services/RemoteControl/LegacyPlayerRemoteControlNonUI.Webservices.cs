@@ -1,11 +1,9 @@
-using Microsoft.Practices.ServiceLocation;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization.Json;
 using System.ServiceModel.Description;
 using System.ServiceModel.Web;
-using NotificationHelper = SellaNex.Utilities.NotificationHelper;
 
 namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
 {

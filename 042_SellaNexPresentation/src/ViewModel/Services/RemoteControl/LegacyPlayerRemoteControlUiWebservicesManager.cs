@@ -2,14 +2,12 @@ using SellaNex.Helpers;
 using SellaNex.Presentation.EasterEgg;
 using SellaNex.Presentation.Model;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Input;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.Presentation.Services;
 using SellaNex.Presentation.ViewModel.Services.RemoteControl.Response;
 using SellaNex.RFID;
 using SellaNex.ServicesLocator;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.UI.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -1930,7 +1928,7 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
             }
             catch (Exception e)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "WebService: can not call easter egg: " + e, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Normal); // Do not log error in this case because testability > can > server error log
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "WebService: can not call easter egg: " + e, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium); // Do not log error in this case because testability > can > server error log
             }
             return bResult;
         }

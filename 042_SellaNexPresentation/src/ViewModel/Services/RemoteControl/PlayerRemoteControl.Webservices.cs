@@ -1,4 +1,3 @@
-using Microsoft.Practices.ServiceLocation;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -7,7 +6,6 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Web;
-using NotificationHelper = SellaNex.Utilities.NotificationHelper;
 
 namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
 {

@@ -26,7 +26,7 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
     {
         public static Stream GetStreamFromFile(Uri refUri, WebOperationContext refWebOperationContext)
         {
-            IO.Stream refStreamReturned = null;
+            System.IO.Stream refStreamReturned = null;
 
             if (refUri != null
                 &&
@@ -41,7 +41,7 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
 
                 if (!String.IsNullOrEmpty(strExtension))
                 {
-                    refStreamReturned = new IO.FileStream(refUri.LocalPath, IO.FileMode.Open, IO.FileAccess.Read, IO.FileShare.Read);
+                    refStreamReturned = new System.IO.FileStream(refUri.LocalPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
                     refWebOperationContext.OutgoingResponse.ContentType = GetMimeType(strExtension);
                 }
             }

@@ -13,7 +13,6 @@ using SellaNex.Assets.Bindings;
 using SellaNex.Assets.Composites;
 using SellaNex.Assets.Containers;
 using SellaNex.Assets.Contracts;
-using SellaNex.Assets.Data;
 using SellaNex.Assets.DomainComponents;
 using SellaNex.Assets.ExternalAssets.Export;
 using SellaNex.Assets.Infos;
@@ -21,13 +20,9 @@ using SellaNex.Assets.Services;
 using SellaNex.Assets.States;
 using SellaNex.Assets.Bindings.Services;
 using SellaNex.Assets.Templates;
-using SellaNex.Assets.Deployments;
 using SellaNex.Helpers;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.MVVM.View;
-using SellaNex.MVVM.View.Bindings;
-using SellaNex.MVVM.View.SmartTagHost;
 using SellaNex.Presentation.Common;
 using SellaNex.Presentation.Common.Interfaces;
 using SellaNex.Presentation.Model.Common;
@@ -35,21 +30,15 @@ using SellaNex.Presentation.Model.Contracts;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Templates;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.Model.Parts;
 using SellaNex.Presentation.Model.Language;
-using SellaNex.Presentation.ViewModel.Infos;
 using SellaNex.Presentation.ViewModel.Master;
 using SellaNex.Presentation.ViewModel.Mapping;
 using SellaNex.Presentation.ViewModel.Visuals.Attachments;
 using SellaNex.Presentation.ViewModel.Visuals.Properties;
 using SellaNex.Presentation.Visuals.Common;
-using SellaNex.ServicesLocator.Factories;
-using SellaNex.Presentation.Common.CommonVMs;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.SystemCore;
-using SellaNex.Types;
-using SellaNex.Services.Inputs;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Attachments;
 using SellaNex.Attributes;
@@ -197,7 +186,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Asset
 			else if(DomainComponent is IIFWDataContract && (DomainComponent as IIFWDataContract).Source == null
 				// No Uri defined in the Model !
 				&& Model != null && Model.Properties != null && Model.Properties.Count > 0
-					&& Model.Properties.Any((refPropertyModel) => { return refPropertyModel.Name == "Source" && refPropertyModel.Type == PartEnumType.Binding ; }))
+					&& Model.Properties.Any((refPropertyModel) => { return refPropertyModel.Name == "Source" && refPropertyModel.Type == PartEnumType.Visual ; }))
 			{
 				State = new IFWUninitializedStateVM();
 			}
@@ -458,7 +447,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Asset
 
 				// Initialize all properties from the Model's.  This method triggers the BusinessChanged event. For the moment, no modification on model is
 				// made by this method on the Asset type
-				PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.All);
+				PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Undefined);
 
 				// Subscribed only after initialization, so the model's Uri changes during setup
 				// don't reach OnModelUriValueChanged.
@@ -528,7 +517,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Asset
 
 					if (refResult.AffectedProperties != null && refResult.AffectedProperties.Count > 0)
 					{
-						PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.All, refResult.AffectedProperties);
+						PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Undefined, refResult.AffectedProperties);
 					}
 
 					// Updates flushable state now that visual is created (template may have changed Domain)
@@ -599,7 +588,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Asset
 					ApplyTemplates();
 				}
 				// n.b.: m_refModel can be null before deserialization
-				PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.DomainComponent);
+				PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Domain);
 			}
 		}
 

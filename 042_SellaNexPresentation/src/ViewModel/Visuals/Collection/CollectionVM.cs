@@ -7,45 +7,31 @@ using System.Windows;
 using System.Windows.Controls;
 
 using SellaNex.SystemCore;
-using SellaNex.Statistics;
-using SellaNex.Drawing;
 using SellaNex.Presentation.ViewModel.Mapping;
-using SellaNex.Presentation.ViewModel.Visuals.DataSources;
-using SellaNex.Presentation.ViewModel.Visuals.Containers;
 using SellaNex.Presentation.ViewModel.Visuals.Asset;
 using SellaNex.Behaviors;
 using SellaNex.Common;
 using SellaNex.Presentation.Visuals.Common;
 using SellaNex.Presentation.Common;
 using SellaNex.Presentation.Common.Interfaces;
-using SellaNex.Presentation.Model.Visuals.DataSources;
 using SellaNex.Presentation.Model;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Model.Templates;
 using SellaNex.Presentation.Model.Properties;
-using SellaNex.Presentation.Model.Events;
-using SellaNex.Presentation.Model.Commands;
-using SellaNex.Presentation.Model.Commands.Properties;
 using SellaNex.Presentation.Model.CollectionItemProviders;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.Helpers;
-using SellaNex.Assets.Visuals.DataSources;
 using SellaNex.Assets.Visuals;
 using SellaNex.Assets.Containers;
 using SellaNex.Assets.Collections;
 using SellaNex.Assets.Templates;
 using SellaNex.Assets.Templates.Generic;
 using SellaNex.Assets.Services;
-using SellaNex.Assets.Feedbacks;
 using SellaNex.Assets.Infos;
 using SellaNex.Assets.Attachments;
 using SellaNex.Assets.Common;
-using SellaNex.Assets.Mapping;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Presentation.ViewModel.Visuals.Transition.Interface;
-using SellaNex.Presentation.ViewModel.Visuals.Transition.Helper;
-using SellaNex.Presentation.ViewModel.Visuals.Transition.Content;
 
 using SellaNex.Assets.Composites;
 using SellaNex.MVVM.ViewModel;
@@ -373,7 +359,6 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Collection
 
                 case IFWClosableState.Opened:
                 case IFWClosableState.Opening:
-                case IFWClosableState.OpenCanceled:
                 default:
                     break;
             }
@@ -526,7 +511,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Collection
                         SynchronizeVMFromModel("ContainerStyle");
 
                     if (result.AffectedProperties != null && result.AffectedProperties.Count > 0)
-                        PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Templates, result.AffectedProperties);
+                        PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Domain, result.AffectedProperties);
                 }
             }
 
@@ -610,7 +595,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Collection
                 SynchronizeVMFromModel("Container");
                 SynchronizeVMFromModel("ContainerStyle");
 
-                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Templates);
+                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Domain);
 
                 m_bSettingModel = false;
             }
@@ -669,12 +654,12 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Collection
                                 }
                                 else
                                 {
-                                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "The style " + Model.Style + " can't be found for the '" + View.Infos.Name + "' view of collection '" + Name + "'.", IFWLogPriority.Normal);
+                                    IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "The style " + Model.Style + " can't be found for the '" + View.Infos.Name + "' view of collection '" + Name + "'.", IFWLogPriority.Medium);
                                 }
                             }
                             else
                             {
-                                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "The style " + Model.Style + " can't be applied on collection '" + Model.Name + "', for it doesn't define any collection view.", IFWLogPriority.Normal);
+                                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "The style " + Model.Style + " can't be applied on collection '" + Model.Name + "', for it doesn't define any collection view.", IFWLogPriority.Medium);
                             }
                         }
                     }
@@ -712,19 +697,19 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Collection
                                 ApplyTemplates();
                             }
 
-                            PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.View);
+                            PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Visual);
                             HasVisualBeenSetByModel = true;
 
                             if (bUsedDefaultView)
                             {
-                                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "The collection '" + Model.Name + "' has been added with the default visual (the visual '" + Model.Visual + "' doesn't exist).", IFWLogPriority.Informational);
+                                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "The collection '" + Model.Name + "' has been added with the default visual (the visual '" + Model.Visual + "' doesn't exist).", IFWLogPriority.Low);
                             }
 
                             RaiseViewInfosInitialized();
                         }
                         else
                         {
-                            IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "The collection '" + Model.Name + "' can't be added, because of its wrong visual name.", IFWLogPriority.Informational);
+                            IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "The collection '" + Model.Name + "' can't be added, because of its wrong visual name.", IFWLogPriority.Low);
                         }
                     }
                     break;

@@ -252,7 +252,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Contract
 
                 // Attachment and property parts are initialized only after the domain component
                 // has been resolved from the model.
-                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Attachment | IFWCompositePartTypes.Property, null);
+                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Domain | IFWCompositePartTypes.Domain, null);
 
                 refNewValue.UriValueChanged += OnModelUriValueChanged;
             }
@@ -268,7 +268,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Contract
             {
                 if (!m_bSettingModel)
                 {
-                    PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.None, null);
+                    PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Undefined, null);
                 }
             }
         }
@@ -318,7 +318,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Contract
                         {
                             // When the domain name is not known to the library, only a warning is
                             // logged and the current component is kept.
-                            IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "The domain component '" + Model.Domain + "' can't be found for the asset '" + Name + "'.", IFWLogPriority.Normal);
+                            IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "The domain component '" + Model.Domain + "' can't be found for the asset '" + Name + "'.", IFWLogPriority.Medium);
                         }
                     }
                     break;
@@ -340,7 +340,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Contract
                         {
                             // When the contract type is not known to the library, only a warning
                             // is logged and Contract keeps its previous value.
-                            IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "The contract type " + Model.Type + " can't be found for the asset '" + Name + "'.", IFWLogPriority.Normal);
+                            IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "The contract type " + Model.Type + " can't be found for the asset '" + Name + "'.", IFWLogPriority.Medium);
                         }
                     }
                     break;

@@ -3,13 +3,11 @@ using System.Linq;
 using System.Windows.Markup;
 
 using SellaNex.Assets.Assets;
-using SellaNex.Assets.Compositions;
 using SellaNex.SystemCore;
 using SellaNex.Presentation.Common;
 using SellaNex.Presentation.Common.Interfaces;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Contracts;
-using SellaNex.Presentation.Model.Paths;
 using SellaNex.Presentation.Model.Properties;
 
 using SellaNex.Assets.Common;
@@ -19,14 +17,8 @@ using SellaNex.Assets.Composites;
 using SellaNex.Assets.DomainComponents;
 using SellaNex.Assets.Bindings;
 using SellaNex.Assets.Bindings.Services;
-using SellaNex.Assets.CompositionsDisplay;
-using SellaNex.Presentation.Visuals.Description;
 using SellaNex.Presentation.Visuals.Common;
-using SellaNex.Presentation.Visuals.Common.Interfaces;
-using SellaNex.Notifications.Interfaces;
-using SellaNex.Scenario.Interpretor.Interface.Model;
 using SellaNex.ServicesLocator.Interfaces.Error;
-using SellaNex.SystemCore.Diagnostics;
 using SellaNex.Attributes;
 
 using SellaNex.Presentation.ViewModel.Visuals.Properties;
@@ -35,19 +27,10 @@ using SellaNex.Presentation.Services;
 using SellaNex.Assets.ExternalAssets.DomainComponents;
 using SellaNex.Presentation.ViewModel.Visuals.Attachments;
 using SellaNex.Assets.States;
-using SellaNex.Presentation.ViewModel.Common;
-using SellaNex.Presentation.ViewModel.Providers.ExternalAssets;
 using SellaNex.Presentation.Model.Transitions;
-using SellaNex.Presentation.ViewModel.Visuals.Common;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Scenario.Environment.Model.Description;
-using SellaNex.Services.SpellChecker.IFWGenericSpellChecker;
-using SellaNex.Assets.PresentationObjects.DomainComponents;
-using SellaNex.MVVM.Commands;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using Ifw.Components;
-using Ifw.Components.PresentationObjects;
 
 using CM = SellaNex.Presentation.Common;
 
@@ -308,7 +291,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.ExternalAsset
 
                 // Only attachments and widgets are initialised here; the other parts are set by
                 // the synchronisation above.
-                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Attachments | IFWCompositePartTypes.WidgetsAndOthers);
+                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Domain | IFWCompositePartTypes.Domain);
             }
         }
 
@@ -338,7 +321,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.ExternalAsset
             // HandleModelChanged, for example through a binding.
             if ( null != refNewValue && null != Model && m_bSettingModel == false)
             {
-                PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.All);
+                PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Undefined);
             }
         }
         
@@ -382,7 +365,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.ExternalAsset
                 case "DescriptorPath":
                     if ((null != TypedDomainComponent) && (null != Model.DescriptorPath))
                     {
-                        PresentationHelper.SetPropertyFromPropertyValueModel(ServicesLocator, null, DomainComponent, "DescriptorPath", Model.DescriptorPath);
+                        PresentationHelper.SetPropertyFromPropertyValueModel(Model.DescriptorPath, DomainComponent, "DescriptorPath", null);
                     }
                     break;
                 case "ExternalAssetName":
@@ -454,7 +437,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.ExternalAsset
             }
             else
             {
-                refBindingInfo.TargetObject.SetValueOfProperty(refBindingInfo.TargetPropertyName, refValue);
+                IFWReflection.SetValueOfProperty(refBindingInfo.TargetObject, refBindingInfo.TargetPropertyName, refValue);
             }
         }
 

@@ -189,6 +189,34 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Properties
         }
 
         /// <summary>
+        /// Moves the model subscriptions (model property changes, added property models and the
+        /// runtime data changes bubbling up from the property models) from the old model to the
+        /// new one.
+        /// </summary>
+        protected void HandleModelChanged(T refOldValue, T refNewValue)
+        {
+            if (refOldValue != null)
+            {
+                refOldValue.PropertyChanged -= OnModelPropertyChanged;
+                refOldValue.RemoveTreeEventHandler(PropertyModel.RuntimeDataChangedTreeEvent, new IFWTreeEventHandler<IFWTreeEventArgs<object>>(OnRuntimeDataChangedPropertyModel));
+                if (refOldValue.Properties != null)
+                {
+                    refOldValue.Properties.ItemAdded -= OnPropertiesItemAdded;
+                }
+            }
+
+            if (refNewValue != null)
+            {
+                refNewValue.PropertyChanged += OnModelPropertyChanged;
+                refNewValue.AddTreeEventHandler(PropertyModel.RuntimeDataChangedTreeEvent, new IFWTreeEventHandler<IFWTreeEventArgs<object>>(OnRuntimeDataChangedPropertyModel));
+                if (refNewValue.Properties != null)
+                {
+                    refNewValue.Properties.ItemAdded += OnPropertiesItemAdded;
+                }
+            }
+        }
+
+        /// <summary>
         /// Handles AttachedObject changed
         /// </summary>
         /// <param name="refOldValue"></param>
