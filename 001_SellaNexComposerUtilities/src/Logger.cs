@@ -10,7 +10,7 @@ namespace SellaNex.Composer.Utilities
     /// Singleton that keeps every accepted entry as a timestamped line in Messages; each category
     /// is dropped when its HasToLog flag is false.
     /// </summary>
-    public class Logger : CALTATIXViewModel, IIFWLoggerService
+    public class Logger : IFWViewModel, IIFWLoggerService
     {
         /// <summary>
         /// référence sur l'instance singleton de la classe Logger
@@ -82,7 +82,7 @@ namespace SellaNex.Composer.Utilities
             set { m_bHasToLogGeneralInfos = value; }
         }
 
-        private CALTATIXObservableCollection<string> m_refMessages = new CALTATIXObservableCollection<string>();
+        private IFWObservableCollection<string> m_refMessages = new IFWObservableCollection<string>();
 
         private Logger(IIFWServicesLocator locator) : base()
         {
@@ -93,7 +93,7 @@ namespace SellaNex.Composer.Utilities
         }
 
 
-        public CALTATIXObservableCollection<string> Messages 
+        public IFWObservableCollection<string> Messages 
         {
             get
             {
@@ -107,7 +107,7 @@ namespace SellaNex.Composer.Utilities
             }
         }
 
-        public void WriteGeneralEntry(string message, CALTATIXLogPriority priority)
+        public void WriteGeneralEntry(string message, IFWLogPriority priority)
         {
             if (HasToLogGeneralInfos)
             {
@@ -118,7 +118,7 @@ namespace SellaNex.Composer.Utilities
         }
 
 
-        public void WriteDebugEntry(string message, CALTATIXLogPriority priority)
+        public void WriteDebugEntry(string message, IFWLogPriority priority)
         {
             if (HasToLogDebugInfos)
             {
@@ -127,7 +127,7 @@ namespace SellaNex.Composer.Utilities
             }
         }
 
-        public void WriteWarningEntry(string message, CALTATIXLogPriority priority)
+        public void WriteWarningEntry(string message, IFWLogPriority priority)
         {
             if (HasToLogWarnings)
             {
@@ -135,7 +135,7 @@ namespace SellaNex.Composer.Utilities
                 RegisterMessage(log);
             }
         }
-        public void WriteErrorEntry(string message, CALTATIXLogPriority priority)
+        public void WriteErrorEntry(string message, IFWLogPriority priority)
         {
             if (HasToLogErrors)
             {
@@ -149,7 +149,7 @@ namespace SellaNex.Composer.Utilities
         /// Writes two entries sharing one prefix, the message first and then the exception text
         /// with its stack trace; a null exception gives only the first entry.
         /// </summary>
-        public void WriteErrorEntry(string message, CALTATIXLogPriority priority, Exception ex)
+        public void WriteErrorEntry(string message, IFWLogPriority priority, Exception ex)
         {
             if (HasToLogErrors)
             {
@@ -176,35 +176,35 @@ namespace SellaNex.Composer.Utilities
         /// </summary>
         public static void Info(string message)
         {
-           Logger.Instance.m_refIIFWLoggerService.WriteGeneralEntry(message, CALTATIXLogPriority.Low);
+           Logger.Instance.m_refIIFWLoggerService.WriteGeneralEntry(message, IFWLogPriority.Low);
         }
 
         public static void Log(string message)
         {
-            Logger.Instance.m_refIIFWLoggerService.WriteGeneralEntry(message, CALTATIXLogPriority.Medium);
+            Logger.Instance.m_refIIFWLoggerService.WriteGeneralEntry(message, IFWLogPriority.Medium);
         }
 
-        public static void Log(string message, CALTATIXLogPriority priority)
+        public static void Log(string message, IFWLogPriority priority)
         {
             Logger.Instance.m_refIIFWLoggerService.WriteGeneralEntry(message, priority);
         }
 
         public static void Debug(string message)
         {
-            Logger.Instance.m_refIIFWLoggerService.WriteDebugEntry(message, CALTATIXLogPriority.Low);
+            Logger.Instance.m_refIIFWLoggerService.WriteDebugEntry(message, IFWLogPriority.Low);
         }
 
-        public static void Debug(string message, CALTATIXLogPriority priority)
+        public static void Debug(string message, IFWLogPriority priority)
         {
             Logger.Instance.m_refIIFWLoggerService.WriteDebugEntry(message, priority);
         }
 
         public static void Warn(string message)
         {
-            Logger.Instance.m_refIIFWLoggerService.WriteWarningEntry(message, CALTATIXLogPriority.Low);
+            Logger.Instance.m_refIIFWLoggerService.WriteWarningEntry(message, IFWLogPriority.Low);
         }
 
-        public static void Warn(string message, CALTATIXLogPriority priority)
+        public static void Warn(string message, IFWLogPriority priority)
         {
             Logger.Instance.m_refIIFWLoggerService.WriteWarningEntry(message, priority);
         }
@@ -213,10 +213,10 @@ namespace SellaNex.Composer.Utilities
         {
             // Error shortcuts without a priority use Low, like Info, Debug and Warn; only
             // Log(string) defaults to Medium.
-            Logger.Instance.m_refIIFWLoggerService.WriteErrorEntry(message, CALTATIXLogPriority.Low);
+            Logger.Instance.m_refIIFWLoggerService.WriteErrorEntry(message, IFWLogPriority.Low);
         }
 
-        public static void Error(string message, CALTATIXLogPriority priority)
+        public static void Error(string message, IFWLogPriority priority)
         {
             Logger.Instance.m_refIIFWLoggerService.WriteErrorEntry(message, priority);
         }
