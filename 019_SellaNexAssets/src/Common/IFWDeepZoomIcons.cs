@@ -1,11 +1,6 @@
 using System;
-using SellaNex.Assets.Common.DeepZoom;
-using SellaNex.Assets.Common.DeepZoom.Animations;
 using SellaNex.Common;
-using SellaNex.Plugin;
-using SellaNex.Plugin.Attributes;
 using System.Windows;
-using SellaNex.Medias;
 using SellaNex.Assets.Common;
 
 namespace SellaNex.Assets.Common

@@ -663,27 +663,27 @@ namespace SellaNex.Assets.Containers
             [IFWViewModelInterfaceMethodArgument(Description = "Height", DefaultValue = 1.0)]
             [IFWComposerRangeConstraint(Min = 0, Max = 10000, Precision = 0.1)]
             double dHeight,
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
             double dDuration,
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.None)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
             [IFWComposer(DisplayedName = "Tweening type")]
             IFWTweeningTypes eTweeningTypes,
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             [IFWComposer(DisplayedName = "Running count")]
             long nRunningCount,
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
             double dDelayBeforeRepeat,
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
             bool bResetAtEnd)
@@ -790,27 +790,27 @@ namespace SellaNex.Assets.Containers
             double dY,
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             double dDuration,
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             [IFWComposer(DisplayedName = "Tweening type")]
             IFWTweeningTypes eTweeningTypes,
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             double dDelayBeforeRepeat,
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd)
         {
             // Opening a batch keeps the X and Y tasks grouped, so both axes run from the same
@@ -873,27 +873,27 @@ namespace SellaNex.Assets.Containers
             double dY,
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             double dDuration,
             [IFWComposer(DisplayedName = "Tweening type")]
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             IFWTweeningTypes eTweeningTypes,
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWComposer(DisplayedName = "Running count")]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             double dDelayBeforeRepeat,
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd)
         {
             // Opening a batch keeps the two relative-move tasks grouped, so both offsets are
@@ -955,27 +955,27 @@ namespace SellaNex.Assets.Containers
             double dAngle,
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             double dDuration,
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             [IFWComposer(DisplayedName = "Tweening type")]
             IFWTweeningTypes eTweeningTypes,
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWComposer(DisplayedName = "Running count")]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
             double dDelayBeforeRepeat,
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd)
         {
             // Passing null instead of a combiner makes dAngle an absolute target. RotateTo
@@ -1020,26 +1020,26 @@ namespace SellaNex.Assets.Containers
             double dAngle,
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             double dDuration,
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             [IFWComposer(DisplayedName = "Tweening type")]
             IFWTweeningTypes eTweeningTypes,
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWComposer(DisplayedName = "Running count")]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
             double dDelayBeforeRepeat,
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             [IFWComposer(DisplayedName = "Reset at end")]
             bool bResetAtEnd)
         {
@@ -1086,32 +1086,32 @@ namespace SellaNex.Assets.Containers
             [IFWComposer(DisplayedName = "Y")]
             [IFWViewModelInterfaceMethodArgument(Description = "Y position", DefaultValue = 0.0)]
             double dY,
-            [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.None)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
             [IFWComposer(DisplayedName = "Animation type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.VisibilityAnimationType)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
             IFWVisibilityAnimationType animationType,
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
             double dDuration,
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             [IFWComposer(DisplayedName = "Tweening type")]
             IFWTweeningTypes eTweeningTypes,
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWComposer(DisplayedName = "Running count")]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
             double dDelayBeforeRepeat,
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             [IFWComposer(DisplayedName = "Reset at end")]
             bool bResetAtEnd)
         {
@@ -1189,28 +1189,28 @@ namespace SellaNex.Assets.Containers
             [IFWComposer(DisplayedName = "Scale factor")]
             double dScaleFactor,
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
             double dDuration,
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.None)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
             [IFWComposer(DisplayedName = "Tweening type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             IFWTweeningTypes eTweeningTypes,
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             double dDelayBeforeRepeat,
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd)
         {
             // This override only re-declares the action with this class's composer metadata and
@@ -1242,27 +1242,27 @@ namespace SellaNex.Assets.Containers
             [IFWComposerRangeConstraint(Min = 0.5, Max = 10, Precision = 0.1)]
             double dScaleFactor,
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
             double dDuration,
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             [IFWComposer(DisplayedName = "Tweening type")]
             IFWTweeningTypes eTweeningTypes,
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWComposer(DisplayedName = "Running count")]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
             double dDelayBeforeRepeat,
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             [IFWComposer(DisplayedName = "Reset at end")]
             bool bResetAtEnd)
         {
@@ -1298,28 +1298,28 @@ namespace SellaNex.Assets.Containers
             [IFWComposer(DisplayedName = "Height")]
             double dHeight,
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
             double dDuration,
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             [IFWComposer(DisplayedName = "Tweening type")]
             IFWTweeningTypes eTweeningTypes,
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWComposer(DisplayedName = "Running count")]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
             double dDelayBeforeRepeat,
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd)
         {
             base.Resize(dWidth, dHeight, dDuration, eTweeningTypes, nRunningCount, eRepeatBehavior, dDelayBeforeRepeat, bResetAtEnd);
@@ -1344,33 +1344,33 @@ namespace SellaNex.Assets.Containers
         [IFWComposer(Category = "Visibility & Effects", SubCategory = "Visibility", Family = " ", DisplayedName = "Show", Description = "Show this asset with or without animation.", IsBrowsable = true)]
         [IFWViewModelInterfaceMethod(Description = "Show this asset with or without animation.")]
         public override void Show(
-            [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.VisibilityAnimationType)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
             [IFWComposer(DisplayedName = "Animation type")]
             IFWVisibilityAnimationType animationType,
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
             double dDuration,
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             [IFWComposer(DisplayedName = "Tweening type")]
             IFWTweeningTypes eTweeningTypes,
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             double dDelayBeforeRepeat,
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd)
         {
             base.Show(animationType, dDuration, eTweeningTypes, nRunningCount, eRepeatBehavior, dDelayBeforeRepeat, bResetAtEnd);
@@ -1395,33 +1395,33 @@ namespace SellaNex.Assets.Containers
         [IFWComposer(Category = "Visibility & Effects", SubCategory = "Visibility", Family = " ", DisplayedName = "Toggle Visibility", Description = "Show this asset if hidden, hide it if shown.", IsBrowsable = true)]
         [IFWComposerAnimatedAction(ImpactedProperties = new[] { "IsVisible" })]
         public override void ToggleVisibility(
-            [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.VisibilityAnimationType)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
             [IFWComposer(DisplayedName = "Animation type")]
             IFWVisibilityAnimationType animationType,
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             double dDuration,
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             [IFWComposer(DisplayedName = "Tweening type")]
             IFWTweeningTypes eTweeningTypes,
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             double dDelayBeforeRepeat,
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd)
         {
             base.ToggleVisibility(animationType, dDuration, eTweeningTypes, nRunningCount, eRepeatBehavior, dDelayBeforeRepeat, bResetAtEnd);
@@ -1445,33 +1445,33 @@ namespace SellaNex.Assets.Containers
         [IFWComposer(Category = "Visibility & Effects", SubCategory = "Visibility", Family = " ", DisplayedName = "Hide", Description = "Hide this asset with or without animation.", IsBrowsable = true)]
         [IFWComposerAnimatedAction(ImpactedProperties = new[] { "IsVisible" })]
         public override void Hide(
-            [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.VisibilityAnimationType)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
             [IFWComposer(DisplayedName = "Animation type")]
             IFWVisibilityAnimationType animationType,
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
             double dDuration,
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             [IFWComposer(DisplayedName = "Tweening type")]
             IFWTweeningTypes eTweeningTypes,
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             double dDelayBeforeRepeat,
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd)
         {
             base.Hide(animationType, dDuration, eTweeningTypes, nRunningCount, eRepeatBehavior, dDelayBeforeRepeat, bResetAtEnd);
@@ -1539,7 +1539,7 @@ namespace SellaNex.Assets.Containers
         /// <primary>true</primary>
         [IFWComposer(Category = "Visibility", SubCategory = "", Family = " ", DisplayedName = "Is shown", Description = "Raised when this asset has been shown.", IsBrowsable = true)]
         [IFWViewModelInterfaceEvent(Description = "Raised when this asset becomes visible.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Route)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         public override event IFWTreeEventHandler Shown
         {
             add
@@ -1564,7 +1564,7 @@ namespace SellaNex.Assets.Containers
         /// <primary>true</primary>
         [IFWComposer(Category = "Visibility", SubCategory = "", Family = " ", DisplayedName = "Is hidden", Description = "Raised when this asset has been hidden.", IsBrowsable = true)]
         [IFWViewModelInterfaceEvent(Description = "Raised when this asset is hidden.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Route)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         public override event IFWTreeEventHandler Hidden
         {
             add

@@ -28,22 +28,22 @@ namespace SellaNex.Assets.Containers
         /// <summary>
         ///     Tree event raised when the asset has been maximized
         /// </summary>
-        public static IFWTreeEvent MaximizedTreeEvent = new IFWDispatchableTreeEvent("Maximized", IFWRoutingMode.Direct, IFWDispatchingModes.DispatchToChildren);
+        public static IFWTreeEvent MaximizedTreeEvent = new IFWDispatchableTreeEvent("Maximized", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
 
         /// <summary>
         ///     Tree event raised when the asset has been unmaximized
         /// </summary>
-        public static IFWTreeEvent UnmaximizedTreeEvent = new IFWDispatchableTreeEvent("Unmaximized", IFWRoutingMode.Direct, IFWDispatchingModes.DispatchToChildren);
+        public static IFWTreeEvent UnmaximizedTreeEvent = new IFWDispatchableTreeEvent("Unmaximized", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
 
         /// <summary>
         ///     Tree event raised when the asset has been minimized
         /// </summary>
-        public static IFWTreeEvent MinimizedTreeEvent = new IFWDispatchableTreeEvent("Minimized", IFWRoutingMode.Direct, IFWDispatchingModes.DispatchToChildren);
+        public static IFWTreeEvent MinimizedTreeEvent = new IFWDispatchableTreeEvent("Minimized", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
 
         /// <summary>
         ///     Tree event raised when the asset has been unminimized
         /// </summary>
-        public static IFWTreeEvent UnminimizedTreeEvent = new IFWDispatchableTreeEvent("Unminimized", IFWRoutingMode.Direct, IFWDispatchingModes.DispatchToChildren);
+        public static IFWTreeEvent UnminimizedTreeEvent = new IFWDispatchableTreeEvent("Unminimized", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
 
         /// <summary>
         /// Resolved from the services locator. It can be null, and it is read only through a null
@@ -2590,32 +2590,32 @@ namespace SellaNex.Assets.Containers
         [IFWViewModelInterfaceMethod(Description = "Maximize this asset.")]
         public void Maximize(
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.3)]
             double dDuration,
 
             [IFWComposer(DisplayedName = "Tweening type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningType)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
             IFWTweeningTypes eTweeningTypes,
 
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             long nRunningCount,
 
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.RepeatForever)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
 
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTimeBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             double dDelayBeforeRepeat,
 
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             bool bResetAtEnd)
         {
@@ -2664,32 +2664,32 @@ namespace SellaNex.Assets.Containers
         [IFWViewModelInterfaceMethod(Description = "Minimize this asset.")]
         public void Minimize(
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.3)]
             double dDuration,
 
             [IFWComposer(DisplayedName = "Tweening type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningType)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
             IFWTweeningTypes eTweeningTypes,
 
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             long nRunningCount,
 
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.RepeatForever)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
 
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTimeBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             double dDelayBeforeRepeat,
 
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             bool bResetAtEnd)
         {
@@ -2734,32 +2734,32 @@ namespace SellaNex.Assets.Containers
         [IFWViewModelInterfaceMethod(Description = "Switch between this item’s maximized state and its latest non-maximized state.")]
         public void ToggleMaximize(
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.3)]
             double dDuration,
 
             [IFWComposer(DisplayedName = "Tweening type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningType)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
             IFWTweeningTypes eTweeningTypes,
 
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             long nRunningCount,
 
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.RepeatForever)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
 
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTimeBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             double dDelayBeforeRepeat,
 
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             bool bResetAtEnd)
         {
@@ -2845,32 +2845,32 @@ namespace SellaNex.Assets.Containers
         [IFWViewModelInterfaceMethod(Description = "Switch between this item’s minimized state and its latest non-minimized state.")]
         public void ToggleMinimize(
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.3)]
             double dDuration,
 
             [IFWComposer(DisplayedName = "Tweening type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningType)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
             IFWTweeningTypes eTweeningTypes,
 
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             long nRunningCount,
 
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.RepeatForever)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
 
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTimeBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             double dDelayBeforeRepeat,
 
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             bool bResetAtEnd)
         {
@@ -2954,32 +2954,32 @@ namespace SellaNex.Assets.Containers
         [IFWViewModelInterfaceMethod(Description = "Resize asset to its normal state.")]
         public void GoToNormal(
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.3)]
             double dDuration,
 
             [IFWComposer(DisplayedName = "Tweening type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningType)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
             IFWTweeningTypes eTweeningTypes,
 
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             long nRunningCount,
 
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.RepeatForever)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
 
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTimeBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             double dDelayBeforeRepeat,
 
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             bool bResetAtEnd)
         {

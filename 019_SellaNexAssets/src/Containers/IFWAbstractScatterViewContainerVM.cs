@@ -285,7 +285,7 @@ namespace SellaNex.Assets.Containers
         /// </summary>
         [IFWComposer(Category = "Visibility", Family = " ", SubCategory = "", DisplayedName = "Is shown", Description = "Raised when this asset has been shown.", IsBrowsable = true)]
         [IFWViewModelInterfaceEvent(Description = "Raised when this asset becomes visible.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         public override event IFWTreeEventHandler Shown
         {
             // Shown is routed as a tree event in tunnel mode, through the tree event store rather
@@ -299,7 +299,7 @@ namespace SellaNex.Assets.Containers
         /// </summary>
         [IFWComposer(Category = "Visibility", Family = " ", SubCategory = "", DisplayedName = "Is hidden", Description = "Raised when this asset has been hidden.", IsBrowsable = true)]
         [IFWViewModelInterfaceEvent(Description = "Raised when this asset is hidden.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         public override event IFWTreeEventHandler Hidden
         {
             add { AddTreeEventHandler(HiddenTreeEvent, value); }
@@ -345,7 +345,7 @@ namespace SellaNex.Assets.Containers
         /// <summary>
         /// New containers start with Above as their relative stacking.
         /// </summary>
-        protected IFWRelativeZIndex m_refRelativeZIndex = IFWRelativeZIndex.Above;
+        protected IFWRelativeZIndex m_refRelativeZIndex = IFWRelativeZIndex.AboveInactiveItems;
         protected IFWColor m_refBackgroundColor;
 
         protected void OnNestedViewStateChanged(object sender, IFWPropertyChangedEventArgs<IFWAbstractStateVM> args)
@@ -475,27 +475,27 @@ namespace SellaNex.Assets.Containers
                             double dHeight,
                     [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d)]
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
                             double dDuration,
-                    [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+                    [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
                         [IFWComposer(DisplayedName = "Tweening type")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningMode)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
                             IFWTweeningTypes eTweeningTypes,
                     [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
                         [IFWComposer(DisplayedName = "Running count")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRunningCount)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
                             long nRunningCount,
-                    [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.OscillateOnce)]
+                    [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
                         [IFWComposer(DisplayedName = "Repeat behavior")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
                             IFWAnimationRepeatBehaviors eRepeatBehavior,
                     [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
                         [IFWComposer(DisplayedName = "Delay before repeat")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDelayBeforeRepeat)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
                             double dDelayBeforeRepeat,
                     [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
                         [IFWComposer(DisplayedName = "Reset at end")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
                             bool bResetAtEnd)
         {
             // Inertia is stopped first, so touch momentum does not keep writing X and Y while the
@@ -539,27 +539,27 @@ namespace SellaNex.Assets.Containers
                         double dY,
                     [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d)]
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
                         double dDuration,
-                    [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+                    [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
                         [IFWComposer(DisplayedName = "Tweening type")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningMode)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
                         IFWTweeningTypes eTweeningTypes,
                     [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
                         [IFWComposer(DisplayedName = "Running count")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRunningCount)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
                         long nRunningCount,
-                    [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.OscillateOnce)]
+                    [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
                         [IFWComposer(DisplayedName = "Repeat behavior")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
                         IFWAnimationRepeatBehaviors eRepeatBehavior,
                     [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
                         [IFWComposer(DisplayedName = "Delay before repeat")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDelayBeforeRepeat)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
                         double dDelayBeforeRepeat,
                     [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
                         [IFWComposer(DisplayedName = "Reset at end")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
                         bool bResetAtEnd)
         {
             RaiseStopInertiaRequested();
@@ -587,27 +587,27 @@ namespace SellaNex.Assets.Containers
                         double dY,
                     [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d)]
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
                         double dDuration,
-                    [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+                    [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
                         [IFWComposer(DisplayedName = "Tweening type")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningMode)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
                         IFWTweeningTypes eTweeningTypes,
                     [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
                         [IFWComposer(DisplayedName = "Running count")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRunningCount)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
                         long nRunningCount,
-                    [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.OscillateOnce)]
+                    [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
                         [IFWComposer(DisplayedName = "Repeat behavior")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
                         IFWAnimationRepeatBehaviors eRepeatBehavior,
                     [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
                         [IFWComposer(DisplayedName = "Delay before repeat")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDelayBeforeRepeat)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
                         double dDelayBeforeRepeat,
                     [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
                         [IFWComposer(DisplayedName = "Reset at end")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
                         bool bResetAtEnd)
         {
             RaiseStopInertiaRequested();
@@ -634,27 +634,27 @@ namespace SellaNex.Assets.Containers
                             double dAngle,
                    [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d)]
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
                             double dDuration,
-                    [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+                    [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
                         [IFWComposer(DisplayedName = "Tweening type")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningMode)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
                             IFWTweeningTypes eTweeningTypes,
                     [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
                         [IFWComposer(DisplayedName = "Running count")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRunningCount)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
                             long nRunningCount,
-                    [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.OscillateOnce)]
+                    [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
                         [IFWComposer(DisplayedName = "Repeat behavior")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
                             IFWAnimationRepeatBehaviors eRepeatBehavior,
                     [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
                         [IFWComposer(DisplayedName = "Delay before repeat")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDelayBeforeRepeat)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
                             double dDelayBeforeRepeat,
                     [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
                         [IFWComposer(DisplayedName = "Reset at end")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
                             bool bResetAtEnd)
         {
             // RotateTo neither stops inertia nor opens a batch, unlike the move actions.
@@ -672,27 +672,27 @@ namespace SellaNex.Assets.Containers
                             double dAngle,
                     [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d)]
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
                             double dDuration,
-                    [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+                    [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
                         [IFWComposer(DisplayedName = "Tweening type")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningMode)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
                             IFWTweeningTypes eTweeningTypes,
                     [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
                         [IFWComposer(DisplayedName = "Running count")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRunningCount)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
                             long nRunningCount,
-                    [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.OscillateOnce)]
+                    [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
                         [IFWComposer(DisplayedName = "Repeat behavior")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
                             IFWAnimationRepeatBehaviors eRepeatBehavior,
                     [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
                         [IFWComposer(DisplayedName = "Delay before repeat")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDelayBeforeRepeat)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
                             double dDelayBeforeRepeat,
                     [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
                         [IFWComposer(DisplayedName = "Reset at end")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
                             bool bResetAtEnd)
         {
             // The offset is added to the starting orientation. For example, 45 plus 90 gives 135.
@@ -711,31 +711,31 @@ namespace SellaNex.Assets.Containers
                         [IFWViewModelInterfaceMethodArgument(Description = "Y position", DefaultValue = 0d)]
                             double dY,
                         [IFWComposer(DisplayedName = "Animation type")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationType)]
-                        [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.None)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
+                        [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
                             IFWVisibilityAnimationType animationType,
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d)]
                             double dDuration,
                         [IFWComposer(DisplayedName = "Tweening type")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningMode)]
-                        [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
+                        [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
                             IFWTweeningTypes eTweeningTypes,
                         [IFWComposer(DisplayedName = "Running count")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRunningCount)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
                             long nRunningCount,
                         [IFWComposer(DisplayedName = "Repeat behavior")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
-                        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.OscillateOnce)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
+                        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
                             IFWAnimationRepeatBehaviors eRepeatBehavior,
                         [IFWComposer(DisplayedName = "Delay before repeat")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDelayBeforeRepeat)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
                             double dDelayBeforeRepeat,
                         [IFWComposer(DisplayedName = "Reset at end")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
                             bool bResetAtEnd)
         {
@@ -765,27 +765,27 @@ namespace SellaNex.Assets.Containers
                             double dScaleFactor,
                     [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d)]
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
                             double dDuration,
-                    [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+                    [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
                         [IFWComposer(DisplayedName = "Tweening type")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningMode)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
                             IFWTweeningTypes eTweeningTypes,
                     [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
                         [IFWComposer(DisplayedName = "Running count")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRunningCount)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
                             long nRunningCount,
-                    [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.OscillateOnce)]
+                    [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
                         [IFWComposer(DisplayedName = "Repeat behavior")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
                             IFWAnimationRepeatBehaviors eRepeatBehavior,
                     [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
                         [IFWComposer(DisplayedName = "Delay before repeat")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDelayBeforeRepeat)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
                             double dDelayBeforeRepeat,
                     [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
                         [IFWComposer(DisplayedName = "Reset at end")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
                             bool bResetAtEnd)
         {
             // ScaleBy, ScaleTo, Resize, Show, ToggleVisibility and Hide only forward to the base
@@ -803,27 +803,27 @@ namespace SellaNex.Assets.Containers
                             double dScaleFactor,
                     [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d)]
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
                             double dDuration,
-                    [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+                    [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
                         [IFWComposer(DisplayedName = "Tweening type")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningMode)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
                             IFWTweeningTypes eTweeningTypes,
                     [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
                         [IFWComposer(DisplayedName = "Running count")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRunningCount)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
                             long nRunningCount,
-                    [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.OscillateOnce)]
+                    [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
                         [IFWComposer(DisplayedName = "Repeat behavior")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
                             IFWAnimationRepeatBehaviors eRepeatBehavior,
                     [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
                         [IFWComposer(DisplayedName = "Delay before repeat")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDelayBeforeRepeat)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
                             double dDelayBeforeRepeat,
                     [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
                         [IFWComposer(DisplayedName = "Reset at end")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
                             bool bResetAtEnd)
         {
             base.ScaleTo(dScaleFactor, dDuration, eTweeningTypes, nRunningCount, eRepeatBehavior, dDelayBeforeRepeat, bResetAtEnd);
@@ -843,27 +843,27 @@ namespace SellaNex.Assets.Containers
                             double dHeight,
                     [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d)]
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
                             double dDuration,
-                    [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+                    [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
                         [IFWComposer(DisplayedName = "Tweening type")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningMode)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
                             IFWTweeningTypes eTweeningTypes,
                     [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
                         [IFWComposer(DisplayedName = "Running count")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRunningCount)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
                             long nRunningCount,
-                    [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.OscillateOnce)]
+                    [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
                         [IFWComposer(DisplayedName = "Repeat behavior")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
                             IFWAnimationRepeatBehaviors eRepeatBehavior,
                     [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
                         [IFWComposer(DisplayedName = "Delay before repeat")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDelayBeforeRepeat)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
                             double dDelayBeforeRepeat,
                     [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
                         [IFWComposer(DisplayedName = "Reset at end")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
                             bool bResetAtEnd)
         {
             base.Resize(dWidth, dHeight, dDuration, eTweeningTypes, nRunningCount, eRepeatBehavior, dDelayBeforeRepeat, bResetAtEnd);
@@ -874,31 +874,31 @@ namespace SellaNex.Assets.Containers
         [IFWComposer(Category = "Visibility & Effects", Family = " ", SubCategory = "Visibility", DisplayedName = "Show", Description = "Show this asset with or without animation.", IsBrowsable = true)]
         public override void Show(
                         [IFWComposer(DisplayedName = "Animation type")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationType)]
-                        [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.None)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
+                        [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
                             IFWVisibilityAnimationType animationType,
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d)]
                             double dDuration,
                         [IFWComposer(DisplayedName = "Tweening type")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningMode)]
-                        [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
+                        [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
                             IFWTweeningTypes eTweeningTypes,
                         [IFWComposer(DisplayedName = "Running count")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRunningCount)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
                             long nRunningCount,
                         [IFWComposer(DisplayedName = "Repeat behavior")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
-                        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.OscillateOnce)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
+                        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
                             IFWAnimationRepeatBehaviors eRepeatBehavior,
                         [IFWComposer(DisplayedName = "Delay before repeat")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDelayBeforeRepeat)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
                             double dDelayBeforeRepeat,
                         [IFWComposer(DisplayedName = "Reset at end")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
                             bool bResetAtEnd)
         {
@@ -910,31 +910,31 @@ namespace SellaNex.Assets.Containers
         [IFWComposer(Category = "Visibility & Effects", Family = " ", SubCategory = "Visibility", DisplayedName = "Toggle Visibility", Description = "Show this asset if hidden, hide it if shown.", IsBrowsable = true)]
         public override void ToggleVisibility(
                         [IFWComposer(DisplayedName = "Animation type")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationType)]
-                        [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.None)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
+                        [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
                             IFWVisibilityAnimationType animationType,
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d)]
                             double dDuration,
                         [IFWComposer(DisplayedName = "Tweening type")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningMode)]
-                        [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
+                        [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
                             IFWTweeningTypes eTweeningTypes,
                         [IFWComposer(DisplayedName = "Running count")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRunningCount)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
                             long nRunningCount,
                         [IFWComposer(DisplayedName = "Repeat behavior")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
-                        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.OscillateOnce)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
+                        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
                             IFWAnimationRepeatBehaviors eRepeatBehavior,
                         [IFWComposer(DisplayedName = "Delay before repeat")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDelayBeforeRepeat)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
                             double dDelayBeforeRepeat,
                         [IFWComposer(DisplayedName = "Reset at end")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
                             bool bResetAtEnd)
         {
@@ -946,31 +946,31 @@ namespace SellaNex.Assets.Containers
         [IFWComposer(Category = "Visibility & Effects", Family = " ", SubCategory = "Visibility", DisplayedName = "Hide", Description = "Hide this asset with or without animation.", IsBrowsable = true)]
         public override void Hide(
                         [IFWComposer(DisplayedName = "Animation type")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationType)]
-                        [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.None)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
+                        [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
                             IFWVisibilityAnimationType animationType,
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d)]
                             double dDuration,
                         [IFWComposer(DisplayedName = "Tweening type")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningMode)]
-                        [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
+                        [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
                             IFWTweeningTypes eTweeningTypes,
                         [IFWComposer(DisplayedName = "Running count")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRunningCount)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
                             long nRunningCount,
                         [IFWComposer(DisplayedName = "Repeat behavior")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
-                        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.OscillateOnce)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
+                        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
                             IFWAnimationRepeatBehaviors eRepeatBehavior,
                         [IFWComposer(DisplayedName = "Delay before repeat")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDelayBeforeRepeat)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
                             double dDelayBeforeRepeat,
                         [IFWComposer(DisplayedName = "Reset at end")]
-                        [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
                         [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
                             bool bResetAtEnd)
         {

@@ -17,8 +17,8 @@ namespace SellaNex.Assets.Containers
         /// <summary>
         /// Coordinates start at zero rather than null, so getters never return null.
         /// </summary>
-        protected IFWLatitude m_refLatitude = new Common.IFWLatitude(0);
-        protected IFWLongitude m_refLongitude = new Common.IFWLongitude(0);
+        protected IFWLatitude m_refLatitude = new SellaNex.Common.IFWLatitude(0);
+        protected IFWLongitude m_refLongitude = new SellaNex.Common.IFWLongitude(0);
         protected double m_refHeading = 0;
 
         #region Properties
@@ -33,7 +33,7 @@ namespace SellaNex.Assets.Containers
             {
                 IFWLatitude refOldValue = m_refLatitude;
                 // Null resets the coordinate to a fresh zero latitude instead of storing null.
-                IFWLatitude refNewValue = value ?? new Common.IFWLatitude(0);
+                IFWLatitude refNewValue = value ?? new SellaNex.Common.IFWLatitude(0);
 
                 // Order on success is store, hook, property notification, then typed event;
                 // overrides of the hook see the stored value before any listener.
@@ -47,13 +47,13 @@ namespace SellaNex.Assets.Containers
             }
         }
 
-        public event MVVM.ViewModel.IFWPropertyChangedEventHandler<Common.IFWLatitude> LatitudeChanged;
+        public event MVVM.ViewModel.IFWPropertyChangedEventHandler<SellaNex.Common.IFWLatitude> LatitudeChanged;
 
         protected void RaiseLatitudeChanged(IFWLatitude refOldValue, IFWLatitude refNewValue)
         {
             if (LatitudeChanged != null)
             {
-                LatitudeChanged(this, new MVVM.ViewModel.IFWPropertyChangedEventArgs<Common.IFWLatitude>(refOldValue, refNewValue));
+                LatitudeChanged(this, new MVVM.ViewModel.IFWPropertyChangedEventArgs<SellaNex.Common.IFWLatitude>(refOldValue, refNewValue));
             }
         }
 
@@ -78,7 +78,7 @@ namespace SellaNex.Assets.Containers
             {
                 IFWLongitude refOldValue = m_refLongitude;
                 // Same null-to-zero rule as latitude.
-                IFWLongitude refNewValue = value ?? new Common.IFWLongitude(0);
+                IFWLongitude refNewValue = value ?? new SellaNex.Common.IFWLongitude(0);
 
                 if (ValidateLongitudeChange(refOldValue, refNewValue))
                 {
@@ -90,13 +90,13 @@ namespace SellaNex.Assets.Containers
             }
         }
 
-        public event MVVM.ViewModel.IFWPropertyChangedEventHandler<Common.IFWLongitude> LongitudeChanged;
+        public event MVVM.ViewModel.IFWPropertyChangedEventHandler<SellaNex.Common.IFWLongitude> LongitudeChanged;
 
         protected void RaiseLongitudeChanged(IFWLongitude refOldValue, IFWLongitude refNewValue)
         {
             if (LongitudeChanged != null)
             {
-                LongitudeChanged(this, new MVVM.ViewModel.IFWPropertyChangedEventArgs<Common.IFWLongitude>(refOldValue, refNewValue));
+                LongitudeChanged(this, new MVVM.ViewModel.IFWPropertyChangedEventArgs<SellaNex.Common.IFWLongitude>(refOldValue, refNewValue));
             }
         }
 

@@ -11,6 +11,7 @@ using SellaNex.Assets.Containers.Variations;
 using SellaNex.SystemCore.Reflection;
 using SellaNex.MVVM.Contracts;
 using SellaNex.MVVM.ViewModel;
+using TreeViewModel = SellaNex.MVVM.ViewModel.TreeViewModel;
 namespace SellaNex.Assets.Containers
 {
     #region Container definition
@@ -34,7 +35,7 @@ namespace SellaNex.Assets.Containers
         {
             // Compatible lets this container be swapped with other compatible containers without
             // losing its content; the static container sets Incompatible instead.
-            ContainerContentRelation = ContainerContentRelations.Compatible;
+            ContainerContentRelation = ContainerContentRelations.Balanced;
         }
 
         #endregion Constructors
@@ -225,7 +226,7 @@ namespace SellaNex.Assets.Containers
         /// </summary>
         [IFWComposer(IsBrowsable = true, Description = "Raised when this asset has been pinned.", DisplayedName = "Is pinned", Category = "Container", SubCategory = "Pin", Family = " ")]
         [IFWViewModelInterfaceEvent(Description = "Raised when this asset has been pinned.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = TreeViewModel.IFWRoutingMode.BUBBLE)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = TreeViewModel.IFWRoutingMode.Bubbling)]
         public event TreeViewModel.IFWTreeEventHandler Pinned
         {
             add
@@ -250,7 +251,7 @@ namespace SellaNex.Assets.Containers
         /// </summary>
         [IFWComposer(IsBrowsable = true, Description = "Raised when this asset has been unpinned.", DisplayedName = "Is unpinned", Category = "Container", SubCategory = "Pin", Family = " ")]
         [IFWViewModelInterfaceEvent(Description = "Raised when this asset has been unpinned.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = TreeViewModel.IFWRoutingMode.BUBBLE)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = TreeViewModel.IFWRoutingMode.Bubbling)]
         public event TreeViewModel.IFWTreeEventHandler Unpinned
         {
             add
@@ -332,8 +333,8 @@ namespace SellaNex.Assets.Containers
         /// plain tree event; both bubble, and they are not interchangeable when handlers rely on
         /// dispatching.
         /// </summary>
-        public static TreeViewModel.IFWTreeEvent PinnedTreeEvent = new IFWDispatchableTreeEvent("Pinned", TreeViewModel.IFWRoutingMode.BUBBLE, IFWDispatchingModes.TUNNELINGUp);
-        public static TreeViewModel.IFWTreeEvent UnpinnedTreeEvent = new TreeViewModel.IFWTreeEvent("Unpinned", TreeViewModel.IFWRoutingMode.BUBBLE);
+        public static TreeViewModel.IFWTreeEvent PinnedTreeEvent = new IFWDispatchableTreeEvent("Pinned", TreeViewModel.IFWRoutingMode.Bubbling, IFWDispatchingModes.eDispatched);
+        public static TreeViewModel.IFWTreeEvent UnpinnedTreeEvent = new TreeViewModel.IFWTreeEvent("Unpinned", TreeViewModel.IFWRoutingMode.Bubbling);
 
         #endregion IIFWPinContainerVariation
     }

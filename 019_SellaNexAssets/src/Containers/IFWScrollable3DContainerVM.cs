@@ -102,7 +102,7 @@ namespace SellaNex.Assets.Containers
         /// </summary>
         [IFWComposer(Category = "Triggers", SubCategory = " ", Family = " ",
             DisplayedName = "Moved into focus", Description = "Items in focus can be opened and accept trigger events", IsBrowsable = true)]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Raised when item is moved in focus")]
         public event IFWTreeEventHandler MovedIntoFocus
         {
@@ -126,7 +126,7 @@ namespace SellaNex.Assets.Containers
         }
 
 
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Raised when item is moved out of focus")]
         [IFWComposer(Category = "Triggers", SubCategory = " ", Family = " ",
             DisplayedName = "Moved out of focus", Description = "Raised when item is moved out of focus", IsBrowsable = true)]
@@ -154,12 +154,12 @@ namespace SellaNex.Assets.Containers
         /// <summary>
         /// Represents the event when this item is moved into focus.
         /// </summary>
-        public static IFWTreeEvent MovedIntoFocusTreeEvent = new IFWDispatchableTreeEvent("MovedIntoFocus", IFWRoutingMode.Tunnel, IFWDispatchingModes.Centralized);
+        public static IFWTreeEvent MovedIntoFocusTreeEvent = new IFWDispatchableTreeEvent("MovedIntoFocus", IFWRoutingMode.Cascading, IFWDispatchingModes.eDispatched);
 
         /// <summary>
         /// Represents the event when this item is moved out of focus.
         /// </summary>
-        public static IFWTreeEvent MovedOutOfFocusTreeEvent = new IFWDispatchableTreeEvent("MovedOutOfFocus", IFWRoutingMode.Tunnel, IFWDispatchingModes.Centralized);
+        public static IFWTreeEvent MovedOutOfFocusTreeEvent = new IFWDispatchableTreeEvent("MovedOutOfFocus", IFWRoutingMode.Cascading, IFWDispatchingModes.eDispatched);
 
         /// <summary>
         /// Occurs when scrolling this item into focus is requested.
@@ -197,11 +197,11 @@ namespace SellaNex.Assets.Containers
             // relation.
             if (this.IsFocused)
             {
-                this.ContainerContentRelation = ContainerContentRelations.LooselyCoupled;
+                this.ContainerContentRelation = ContainerContentRelations.Balanced;
             }
             else
             {
-                this.ContainerContentRelation = ContainerContentRelations.None;
+                this.ContainerContentRelation = ContainerContentRelations.ContainerExclusive;
             }
         }
     }

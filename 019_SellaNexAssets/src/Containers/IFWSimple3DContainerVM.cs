@@ -73,7 +73,7 @@ namespace SellaNex.Assets.Containers
         /// </summary>
         public IFWSimple3DContainerVM()
         {
-            this.ContainerContentRelation = ContainerContentRelations.IndirectSynchro;
+            this.ContainerContentRelation = ContainerContentRelations.Balanced;
         }
 
         /// <summary>
@@ -95,26 +95,26 @@ namespace SellaNex.Assets.Containers
                                         [IFWViewModelInterfaceMethodArgument(Description = "Opacity")]
                                         double dOpacity,
                                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
-                                        [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+                                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
                                         [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
                                         double dDuration,
-                                        [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningMode)]
+                                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
                                         [IFWComposer(DisplayedName = "Tweening type")]
-                                        [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+                                        [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
                                         IFWTweeningTypes eTweeningTypes,
                                         [IFWComposer(DisplayedName = "Running count")]
-                                        [IFWComposerParameter(Role = IFWComposerParameterRoles.CountRunning)]
+                                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
                                         [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
                                         long nRunningCount,
-                                        [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+                                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
                                         [IFWComposer(DisplayedName = "Repeat behavior")]
-                                        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.Restart)]
+                                        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
                                         IFWAnimationRepeatBehaviors eRepeatBehavior,
-                                        [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+                                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
                                         [IFWComposer(DisplayedName = "Delay before repeat")]
                                         [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
                                         double dDelayBeforeRepeat,
-                                        [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+                                        [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
                                         [IFWComposer(DisplayedName = "Reset at end")]
                                         [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
                                         bool bResetAtEnd)

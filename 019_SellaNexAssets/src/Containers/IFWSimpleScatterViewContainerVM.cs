@@ -27,7 +27,7 @@ namespace SellaNex.Assets.Containers
         {
             // Compatible, like the pinnable container, so content can move between these two
             // variations.
-            ContainerContentRelation = ContainerContentRelations.Compatible;
+            ContainerContentRelation = ContainerContentRelations.Balanced;
         }
     }
 }

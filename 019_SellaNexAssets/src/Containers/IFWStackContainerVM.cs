@@ -19,7 +19,7 @@ namespace SellaNex.Assets.Containers
         {
             // Set in the constructor so that every instance lays out its contents with the
             // grow-and-stack relation from the start.
-            ContainerContentRelation = ContainerContentRelations.GrowAndStack;
+            ContainerContentRelation = ContainerContentRelations.ContainerFocused;
         }
     
         protected override void HandleResultingOpeningStateChanged(IFWClosableState refOldValue, IFWClosableState refNewValue) 
@@ -29,13 +29,13 @@ namespace SellaNex.Assets.Containers
             // here re-enters this handler with a final state, which matches neither branch, so the
             // recursion stops after one level.
             base.HandleResultingOpeningStateChanged(refOldValue, refNewValue);
-                if (refNewValue == IFWClosableState.TurningOn)
+                if (refNewValue == IFWClosableState.Opening)
                 {
-                    ResultingOpeningState = IFWClosableState.Open;
+                    ResultingOpeningState = IFWClosableState.Opened;
                 }
-                else if (refNewValue == IFWClosableState.TurningOff)
+                else if (refNewValue == IFWClosableState.Closing)
                 {
-                    ResultingOpeningState = IFWClosableState.Close;
+                    ResultingOpeningState = IFWClosableState.Closed;
                 }
         }
     }

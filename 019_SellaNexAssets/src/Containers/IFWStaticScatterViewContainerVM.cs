@@ -30,10 +30,10 @@ namespace SellaNex.Assets.Containers
         {
             // Incompatible marks this container as not interchangeable with the compatible scatter
             // view variations.
-            ContainerContentRelation = ContainerContentRelations.Incompatible;
+            ContainerContentRelation = ContainerContentRelations.ContentExclusive;
             // Static containers sit at the back of the relative z order, so free assets are drawn
             // above them.
-            RelativeZIndex = IFWRelativeZIndex.Back;
+            RelativeZIndex = IFWRelativeZIndex.Static;
         }
 
         /// <summary>

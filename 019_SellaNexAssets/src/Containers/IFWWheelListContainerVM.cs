@@ -1,11 +1,7 @@
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Common;
-using SellaNex.Assets.Containers.Contents;
 using SellaNex.Assets.Containers.ContainerFamilies;
 using SellaNex.Assets.Features.Contracts;
-using SellaNex.Assets.Features.WebAccess;
-using SellaNex.Assets.Interactions.Contracts;
-using SellaNex.Assets.MediasGallery.Contracts;
 using SellaNex.Assets.Containers.Variations;
 using SellaNex.Attributes;
 using SellaNex.Interfaces;

@@ -24,18 +24,18 @@ namespace SellaNex.Assets.Controller3D
         /// <summary>
         /// These events are shared static instances, and handlers identify them by reference.
         /// </summary>
-        public static IFWTreeEvent s_refFocusCameraEvent = new IFWTreeEvent("FocusCamera");
-        public static IFWTreeEvent s_refUnfocusCameraEvent = new IFWTreeEvent("UnfocusCamera");
+        public static IFWTreeEvent s_refFocusCameraEvent = new IFWTreeEvent("FocusCamera", IFWRoutingMode.Direct);
+        public static IFWTreeEvent s_refUnfocusCameraEvent = new IFWTreeEvent("UnfocusCamera", IFWRoutingMode.Direct);
         /// <summary>
         /// The gesture events are built as dispatchable tree events, unlike the focus and unfocus
         /// events above.
         /// </summary>
-        public static IFWTreeEvent s_refUpGestureEvent = new IFWDispatchableTreeEvent("UpGesture");
-        public static IFWTreeEvent s_refDownGestureEvent = new IFWDispatchableTreeEvent("DownGesture");
-        public static IFWTreeEvent s_refLeftGestureEvent = new IFWDispatchableTreeEvent("LeftGesture");
-        public static IFWTreeEvent s_refRightGestureEvent = new IFWDispatchableTreeEvent("RightGesture");
-        public static IFWTreeEvent s_refPushGestureEvent = new IFWDispatchableTreeEvent("PushGesture");
-        public static IFWTreeEvent s_refPullGestureEvent = new IFWDispatchableTreeEvent("PullGesture");
+        public static IFWTreeEvent s_refUpGestureEvent = new IFWDispatchableTreeEvent("UpGesture", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent s_refDownGestureEvent = new IFWDispatchableTreeEvent("DownGesture", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent s_refLeftGestureEvent = new IFWDispatchableTreeEvent("LeftGesture", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent s_refRightGestureEvent = new IFWDispatchableTreeEvent("RightGesture", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent s_refPushGestureEvent = new IFWDispatchableTreeEvent("PushGesture", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent s_refPullGestureEvent = new IFWDispatchableTreeEvent("PullGesture", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
 
         protected IIFWServicesLocator m_refServicesLocator;
         protected IFWVisualVM m_refRoot;

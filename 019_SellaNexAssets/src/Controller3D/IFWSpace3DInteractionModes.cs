@@ -1,4 +1,3 @@
-using SellaNex.Assets.Containers.Cameras3D;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.MVVM.ViewModel;

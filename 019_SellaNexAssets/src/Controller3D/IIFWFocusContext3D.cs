@@ -1,4 +1,3 @@
-using SellaNex.Assets.Containers.Cameras3D;
 using SellaNex.Interfaces;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.MVVM.ViewModel;

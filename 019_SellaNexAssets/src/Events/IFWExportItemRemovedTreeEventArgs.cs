@@ -11,7 +11,7 @@ namespace SellaNex.Assets.Events
     /// </summary>
     public class IFWExportItemRemovedTreeEventArgs : IFWTreeEventArgs
     {
-        public static IFWTreeEvent ITEM_REMOVED = new IFWTreeEvent("ItemRemoved", IFWRoutingMode.Unespecified);
+        public static IFWTreeEvent ITEM_REMOVED = new IFWTreeEvent("ItemRemoved", IFWRoutingMode.Bubbling);
 
         [IFWViewModelInterfaceProperty]
         [IFWComposer(DisplayedName = "Item", Category = " ", Description = "Indicates the item", IsBrowsable = true)]

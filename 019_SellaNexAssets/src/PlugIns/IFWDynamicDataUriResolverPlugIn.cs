@@ -4,7 +4,6 @@ using System.ComponentModel.Composition;
 using SellaNex.Assets.Librairies.PlugIns;
 using SellaNex.Assets.Services;
 using SellaNex.Assets.Collections.CollectionViews;
-using System.IFWDataHelper;
 using System.IO;
 using SellaNex.Assets.ExternalAsset.DomainComponents;
 using SellaNex.Assets.ExternalAssets.DomainComponents;

@@ -5,7 +5,6 @@ using System.ComponentModel.Composition;
 using SellaNex.Assets.Librairies.PlugIns;
 using SellaNex.Assets.Services;
 using SellaNex.Assets.Collections.CollectionViews;
-using System.IFWDataHelper;
 using SellaNex.Assets.Web.DomainComponents;
 using SellaNex.Assets.Web.AssetViews;
 using SellaNex.Assets.DomainComponents;

@@ -1,7 +1,6 @@
 using SellaNex.Assets.DomainComponents;
 using SellaNex.Assets.Services;
 using SellaNex.Attributes;
-using SellaNex.MVVM.ModelView;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using System;

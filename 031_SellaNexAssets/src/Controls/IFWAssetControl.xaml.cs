@@ -4,8 +4,6 @@ using SellaNex.Assets.Controls;
 using SellaNex.Assets.Templates;
 using SellaNex.Assets.Templates.Asset;
 using SellaNex.Assets.Visuals;
-using SellaNex.Help.XML;
-using SellaNex.Resources;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 using System.ComponentModel;

@@ -1,7 +1,4 @@
 using SellaNex.Assets.Inputs;
-using SellaNex.Assets.Templates.Input;
-using SellaNex.InputSystem.Generic;
-using SellaNex.InputSystem.Pointer;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 using System.Windows;

@@ -736,7 +736,7 @@ namespace SellaNex.Assets.Controls
         {
             if (IsNotifyVisualActivity && ViewModel != null)
             {
-                ViewModel.RaiseActivityNotified(IFWCompositePartTypes.VIEW);
+                ViewModel.RaiseActivityNotified(IFWCompositePartTypes.Visual);
             }
         }
 
@@ -955,7 +955,7 @@ namespace SellaNex.Assets.Controls
                         if (refVisualControl != null
                             && refVisualControl.Visual != null)
                         {
-                            IIFWDraggableContainer refDraggableContainerSource = refVisualControl.Visual.GetPart(IFWCompositePartTypes.CONTROLLER) as IIFWDraggableContainer;
+                            IIFWDraggableContainer refDraggableContainerSource = refVisualControl.Visual.GetPart(IFWCompositePartTypes.Container) as IIFWDraggableContainer;
                             if (refDraggableContainerSource != null)
                             {
                                 refDraggableContainerSource.RaiseDragEnter(this.ViewModel);
@@ -982,7 +982,7 @@ namespace SellaNex.Assets.Controls
                         if (refVisualControl != null
                             && refVisualControl.Visual != null)
                         {
-                            IIFWDraggableContainer refDraggableContainerSource = refVisualControl.Visual.GetPart(IFWCompositePartTypes.CONTROLLER) as IIFWDraggableContainer;
+                            IIFWDraggableContainer refDraggableContainerSource = refVisualControl.Visual.GetPart(IFWCompositePartTypes.Container) as IIFWDraggableContainer;
                             if (refDraggableContainerSource != null)
                             {
                                 refDraggableContainerSource.RaiseDragLeave(this.ViewModel);

@@ -176,7 +176,7 @@ namespace SellaNex.Assets.PlugIns
 			}
 			catch (Exception ex)
 			{
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error while loading style from plugins '" + strAssemblyName + "'.", ex, IFWLogPriority.HIGH);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error while loading style from plugins '" + strAssemblyName + "'.", ex, IFWLogPriority.High);
 			}
 		}
 

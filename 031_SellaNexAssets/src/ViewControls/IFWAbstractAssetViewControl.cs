@@ -164,6 +164,20 @@ namespace SellaNex.Assets.ViewControls
             }
         }
 
+        /// <summary>
+        /// Called after DomainComponent has changed, with the old and new components.
+        /// </summary>
+        protected virtual void OnDomainComponentChanged(U oldValue, U newValue)
+        {
+        }
+
+        /// <summary>
+        /// Called when the view model's containment relation changes.
+        /// </summary>
+        protected virtual void OnContainerContentRelationChanged(object sender, IFWPropertyChangedEventArgs<ContainerContentRelations> args)
+        {
+        }
+
         private void OnInterfaceDomainComponentChanged(object sender, IFWPropertyChangedEventArgs<U> e)
         {
             // Keeps the read-only property in line with the view model, whichever way it changed.

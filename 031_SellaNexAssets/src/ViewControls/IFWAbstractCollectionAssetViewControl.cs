@@ -184,6 +184,21 @@ namespace SellaNex.Assets.ViewControls
         }
 
         /// <summary>
+        /// The view shows as loading while deferred containers are still being added.
+        /// </summary>
+        protected override void UpdateLoadingState()
+        {
+            if (TypedInterface != null && m_refDeferredContainers != null && !m_refDeferredContainers.IsSynchronized)
+            {
+                TypedInterface.SwitchStateToLoading();
+            }
+            else
+            {
+                base.UpdateLoadingState();
+            }
+        }
+
+        /// <summary>
         /// Méthode earlybound qui sert à déterminer quelle interface est susceptible de déclencher un élément de collection
         /// </summary>
         /// <param name="refSource">Interface à évaluer</param>

@@ -390,6 +390,13 @@ namespace SellaNex.Assets.ViewControls
         }
 
         /// <summary>
+        /// Called when the view model's containment relation changes.
+        /// </summary>
+        protected virtual void OnContainerContentRelationChanged(object sender, IFWPropertyChangedEventArgs<ContainerContentRelations> args)
+        {
+        }
+
+        /// <summary>
         /// Occurs when the Collection dependency property value has changed. 
         /// This row is a pure convenient, because dependency properties already have their internal support for property changed events.
         /// </summary>

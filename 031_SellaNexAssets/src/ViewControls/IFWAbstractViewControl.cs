@@ -212,7 +212,25 @@ namespace SellaNex.Assets.ViewControls
         protected abstract void GetTemplateParts();
         protected abstract void BindToTemplateParts();
 
-        protected abstract void InitializeTemplatePartsFromAssetViewVM(T refAssetViewVM);
+        /// <summary>
+        /// Fills the template parts from the view model once they are resolved. Views whose parts
+        /// take nothing from the view model keep this empty default.
+        /// </summary>
+        protected virtual void InitializeTemplatePartsFromAssetViewVM(T refAssetViewVM)
+        {
+        }
+
+        /// <summary>
+        /// Reports the view's loading state to its view model. By default the view is ready as
+        /// soon as its controls are prepared; views that fill in their items later override it.
+        /// </summary>
+        protected virtual void UpdateLoadingState()
+        {
+            if (TypedInterface != null)
+            {
+                TypedInterface.SwitchStateToNominal();
+            }
+        }
 
         protected virtual void OnInterfaceChanged(IFWAbstractViewVM oldInterface, IFWAbstractViewVM newInterface)
         {
@@ -405,7 +423,7 @@ namespace SellaNex.Assets.ViewControls
                     // The event position is the control's center on screen, shifted 20 right and
                     // 20 up, with the orientation turned 5 degrees more.
                     Point ptScreen = PointToScreen(new Point(ActualWidth / 2, ActualHeight / 2));
-                    double dOrientation = this.GetOrientation(this.GetWindow());
+                    double dOrientation = IFWVisualHelper.GetOrientation(this, this.GetWindow());
                     dOrientation += 5;
                     ptScreen.X += 20;
                     ptScreen.Y -= 20;
@@ -569,10 +587,10 @@ namespace SellaNex.Assets.ViewControls
                     return new MultitouchGestureTap { GestureName = enumValue };
                 case MultitouchGestureName.Ungrab:
                     return new MultitouchGestureUngrab { GestureName = enumValue };
-                case MultitouchGestureName.ManipulationDrag:
-                case MultitouchGestureName.ManipulationPivot:
-                case MultitouchGestureName.ManipulationResize:
-                case MultitouchGestureName.ManipulationRotate:
+                case MultitouchGestureName.Translate:
+                case MultitouchGestureName.TranslateRotateScale:
+                case MultitouchGestureName.Scale:
+                case MultitouchGestureName.Rotate:
                     return new MultitouchGestureManipulation { GestureName = enumValue };
                 default:
                     //Standard
@@ -802,7 +820,7 @@ namespace SellaNex.Assets.ViewControls
             FrameworkElement refElement = refCapturedElement as FrameworkElement;
             if (refElement != null)
             {
-                IIFWVisualControl refVisualAncestor = refElement.FindClassAncestor<IIFWVisualControl>();
+                IIFWVisualControl refVisualAncestor = refElement.FindAncestor<IIFWVisualControl>();
                 // A nested visual control with its own active tap behavior and a different view
                 // model handles the tap, so this view stays silent.
                 if (refVisualAncestor != null && refVisualAncestor != this && refVisualAncestor.ViewModel != null && refVisualAncestor.ViewModel.View != null &&
@@ -827,7 +845,7 @@ namespace SellaNex.Assets.ViewControls
                     else //Tap on the top part of the window.
                         offsetY = 100;
 
-                    double dOrientation = this.GetOrientation(refWindow);
+                    double dOrientation = IFWVisualHelper.GetOrientation(this, refWindow);
                     RotateTransform rotationTransform = new RotateTransform(dOrientation);
                     Point v = new Point(0, offsetY);
                     Point transformedOffset = rotationTransform.Transform(v);
@@ -857,7 +875,7 @@ namespace SellaNex.Assets.ViewControls
             FrameworkElement refElement = refCapturedElement as FrameworkElement;
             if (refElement != null)
             {
-                IIFWVisualControl refVisualAncestor = refElement.FindClassAncestor<IIFWVisualControl>();
+                IIFWVisualControl refVisualAncestor = refElement.FindAncestor<IIFWVisualControl>();
                 if (refVisualAncestor != null && refVisualAncestor != this && refVisualAncestor.ViewModel != null && refVisualAncestor.ViewModel.View != null &&
                     refVisualAncestor.ViewModel.View.IsTapBehaviorActive && refVisualAncestor.ViewModel.View != TypedInterface)
                 {

@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using SellaNex.Events;
 using SellaNex.Assets.Infos;
 using SellaNex.Assets.Common;
+using SellaNex.Base.Deferring;
 
 namespace SellaNex.Assets.ViewControls
 {

@@ -12,7 +12,6 @@ namespace SellaNex.Assets.ViewControls
 	using SellaNex.Events;
 	using SellaNex.MVVM.ViewModel;
 	using SellaNex.SystemCore;
-	using SellaNex.SystemCore.Collections.Specialized;
 
 	/// <summary>
 	/// Base for collection controls whose items may still be loading. Such an item first gets a

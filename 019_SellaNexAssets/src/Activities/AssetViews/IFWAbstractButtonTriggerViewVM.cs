@@ -232,7 +232,7 @@ namespace SellaNex.Assets.Activities.AssetViews
             // so the setter never throws.
             if (refRequestedValue < c_dFONTSIZE_MINIMUM || refRequestedValue > c_dFONTSIZE_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font size is not within the interval [" + c_dFONTSIZE_MINIMUM + "," + c_dFONTSIZE_MAXIMUM + "]", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font size is not within the interval [" + c_dFONTSIZE_MINIMUM + "," + c_dFONTSIZE_MAXIMUM + "]", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
             }
             // This check repeats the condition above instead of returning from inside the if. An
             // override that changes the bounds must change both places so that logging and the
@@ -1145,7 +1145,7 @@ namespace SellaNex.Assets.Activities.AssetViews
             // rejected value is logged at error priority and leaves the property unchanged.
             if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, strPropertyName + " is not within the interval [#00000000, #FFFFFFFF]", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, strPropertyName + " is not within the interval [#00000000, #FFFFFFFF]", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                 return false;
             }
             return true;

@@ -195,7 +195,7 @@ namespace SellaNex.Assets.Activities.AssetViews
             // rejected.
             if (refRequestedValue < c_dFONTSIZE_MINIMUM || refRequestedValue > c_dFONTSIZE_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font size is not within the interval [" + c_dFONTSIZE_MINIMUM + "," + c_dFONTSIZE_MAXIMUM + "]", IFWLogPriority.WARNING);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font size is not within the interval [" + c_dFONTSIZE_MINIMUM + "," + c_dFONTSIZE_MAXIMUM + "]", IFWLogPriority.Medium);
             }
             // When the check fails, the setter leaves the old size unchanged and raises no event.
             // The warning above is the only trace of the rejected value.
@@ -671,7 +671,7 @@ namespace SellaNex.Assets.Activities.AssetViews
 
 		#region Text Horizontal Alignment
 
-		protected IFWHorizontalAlignment m_refTextHorizontalAlignment = IFWHorizontalAlignment.Alignment_Center;
+		protected IFWHorizontalAlignment m_refTextHorizontalAlignment = IFWHorizontalAlignment.Center;
 
 		/// <summary>
 		/// Property defining the text horizontal alignment
@@ -717,7 +717,7 @@ namespace SellaNex.Assets.Activities.AssetViews
 	
 		#region Text Vertical Alignment
 
-		protected IFWVerticalAlignment m_refTextVerticalAlignment = IFWVerticalAlignment.Alignment_Center;
+		protected IFWVerticalAlignment m_refTextVerticalAlignment = IFWVerticalAlignment.Center;
 
 		/// <summary>
 		/// Property defining the Text VerticalAlignment of the text
@@ -809,12 +809,12 @@ namespace SellaNex.Assets.Activities.AssetViews
 		#endregion //TextMargin
 
         // Create a new instance of the class IFWTreeEvent.
-        public static IFWTreeEvent ReleasedTreeEvent = new IFWTreeEvent("Released", IFWRoutingMode.DIRECT);
+        public static IFWTreeEvent ReleasedTreeEvent = new IFWTreeEvent("Released", IFWRoutingMode.Direct);
         /// <summary>
         /// Raised when the button is released.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Raised when the button is released.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposer(Category = "Toggle Button", SubCategory = " ", Family = " ", DisplayedName = "Is released", Description = "Raised when the button is released.", IsBrowsable = false)]
         public event IFWTreeEventHandler Released
         {
@@ -841,12 +841,12 @@ namespace SellaNex.Assets.Activities.AssetViews
 
 
         // Create a new instance of the class IFWTreeEvent.
-        public static IFWTreeEvent PressedTreeEvent = new IFWTreeEvent("Pressed", IFWRoutingMode.DIRECT);
+        public static IFWTreeEvent PressedTreeEvent = new IFWTreeEvent("Pressed", IFWRoutingMode.Direct);
         /// <summary>
         /// Raised when the button is pressed.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Raised when the button is pressed.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposer(Category = "Toggle Button", SubCategory = " ", Family = " ", DisplayedName = "Is pressed", Description = "Raised when the button is pressed.", IsBrowsable = false)]
         public event IFWTreeEventHandler Pressed
         {
@@ -876,7 +876,7 @@ namespace SellaNex.Assets.Activities.AssetViews
 		/// </summary>
 		[IFWViewModelInterfaceEvent(Description = "Raised when item is tapped")]
         [IFWComposer(Category = "Touch and Gestures", SubCategory = " ", Family = " ", DisplayedName = "Is tapped", Description = "Raised when item is tapped", IsBrowsable = false)]
-		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
 		public override event IFWTappedTreeEventHandler Tapped
 		{
 			add
@@ -899,7 +899,7 @@ namespace SellaNex.Assets.Activities.AssetViews
 		/// Raised when item is double tapped
 		/// </summary>
 		[IFWViewModelInterfaceEvent(Description = "Raised when item is double-tapped")]
-		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposer(Category = "Touch and Gestures", SubCategory = " ", Family = " ", DisplayedName = "Is double tapped", Description = "Raised when item is double tapped", IsBrowsable = false)]
         public override event IFWTappedTreeEventHandler DoubleTapped
 		{
@@ -919,7 +919,7 @@ namespace SellaNex.Assets.Activities.AssetViews
         /// Raised when a snapshot is taken
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "a snapshot is taken")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
 		[IFWComposer(Category = "Snapshot", DisplayedName = "Snapshot is taken", Description = "Raised when a snapshot is taken", IsBrowsable = false)]
 		public override event IFWSnapshotTakenTreeEventHandler SnapshotTaken
         {
@@ -958,7 +958,7 @@ namespace SellaNex.Assets.Activities.AssetViews
             // the property name and are not stored.
             if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, strPropertyName + " is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.WARNING);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, strPropertyName + " is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Medium);
                 return false;
             }
             return true;

@@ -54,7 +54,7 @@ namespace SellaNex.Assets.Activities.AssetViews
 		 Description = "Raised when a snapshot is taken",
 		 IsBrowsable = false)]		  
 	    [IFWViewModelInterfaceEvent(Description = "a snapshot is taken")]
-		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.ORIGIN_TO_ROOT)]
+		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         public override event IFWSnapshotTakenTreeEventHandler SnapshotTaken
         {
             // Handlers are stored through the tree-event registry under SNAPSHOT_TAKEN rather than

@@ -4,18 +4,13 @@ using System.ComponentModel.Composition;
 using System.Windows;
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Activities.Contracts;
-using SellaNex.Automation;
 using SellaNex.Maths;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.Media.BitmapEffects;
 using SellaNex.Attributes;
-using SellaNex.Animation.Timeline;
 using System.Xml.Linq;
 using SellaNex.Common;
-using SellaNex.Skeletons.AssetManagement;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.Assets.Activities.AssetViews.MVVM;
 
 namespace SellaNex.Assets.Activities.AssetViews
 {

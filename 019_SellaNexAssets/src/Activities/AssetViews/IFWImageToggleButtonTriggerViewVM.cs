@@ -2,15 +2,11 @@ using System;
 using SellaNex.Attributes;
 using SellaNex.Assets.Attributes;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.Assets.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Assets.Activities.Contracts;
 using SellaNex.SystemCore.Reflection;
 using SellaNex.Common;
 using System.ComponentModel;
-using SellaNex.Assets.Activities.AssetViews.Converter;
-using SellaNex.Assets.virtualTouch;
-using SellaNex.Assets.Activities.Models;
 
 namespace SellaNex.Assets.Activities.AssetViews
 {
@@ -60,7 +56,7 @@ namespace SellaNex.Assets.Activities.AssetViews
         /// This image is used when the current state is 'Released' and the content is 'not checked'. 
         /// </summary>
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(DisplayedName = "Released Unchecked image", Category = "Image", IsBrowsable = true, Role = IFWComposerResourceRole.File)]
+        [IFWComposer(DisplayedName = "Released Unchecked image", Category = "Image", IsBrowsable = true, Role = IFWComposerResourceRole.Image)]
         public Uri ReleasedUncheckedImage
         {
             get
@@ -129,7 +125,7 @@ namespace SellaNex.Assets.Activities.AssetViews
         /// This image is used when the current state is 'Released' and the content is 'checked'. 
         /// </summary>
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(DisplayedName = "Released Checked image", Category = "Image", IsBrowsable = true, Role = IFWComposerResourceRole.File)]
+        [IFWComposer(DisplayedName = "Released Checked image", Category = "Image", IsBrowsable = true, Role = IFWComposerResourceRole.Image)]
         public Uri ReleasedCheckedImage
         {
             get
@@ -190,7 +186,7 @@ namespace SellaNex.Assets.Activities.AssetViews
         /// <summary>
         /// This image is used when the current state is 'Pressed' and the content is 'not checked'. 
         /// </summary>
-        [IFWComposer(DisplayedName = "Pressed Unchecked image", Category = "Image", IsBrowsable = true, Role = IFWComposerResourceRole.File)]
+        [IFWComposer(DisplayedName = "Pressed Unchecked image", Category = "Image", IsBrowsable = true, Role = IFWComposerResourceRole.Image)]
         [IFWViewModelInterfaceProperty]
         public Uri PressedUncheckedImage
         {
@@ -251,7 +247,7 @@ namespace SellaNex.Assets.Activities.AssetViews
         /// <summary>
         /// This image is used when the current state is 'Pressed' and the content is 'checked'. 
         /// </summary>
-        [IFWComposer(DisplayedName = "Pressed Checked image", Category = "Image", IsBrowsable = true, Role = IFWComposerResourceRole.File)]
+        [IFWComposer(DisplayedName = "Pressed Checked image", Category = "Image", IsBrowsable = true, Role = IFWComposerResourceRole.Image)]
         [IFWViewModelInterfaceProperty]
         public Uri PressedCheckedImage
         {

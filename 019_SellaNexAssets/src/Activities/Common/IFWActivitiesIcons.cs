@@ -1,9 +1,5 @@
 using System;
-using SellaNex.Activities;
-using SellaNex.Assets.Activities.UsbExport;
 using SellaNex.Common;
-using SellaNex.Plugin;
-using SellaNex.Plugin.Attributes;
 
 namespace SellaNex.Assets.Activities.Common
 {

@@ -72,7 +72,7 @@ namespace SellaNex.Assets.Activities.Contracts
         /// </summary>
         [IFWComposer(Category = "USB Export", SubCategory = " ", Family = " ", DisplayedName = "Has completed the export", Description = "Raised when the USB export process has completed.", IsBrowsable = true)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the USB export process has completed.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         event IFWTreeEventHandler ExportCompleted;
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace SellaNex.Assets.Activities.Contracts
         /// </summary>
         [IFWComposer(Category = "USB Export", SubCategory = " ", Family = " ", DisplayedName = "Is cleared", Description = "Raised with the USB export queue has been cleared.", IsBrowsable = true)]
         [IFWViewModelInterfaceEvent(Description = "Raised with the USB export queue has been cleared.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         event IFWTreeEventHandler Cleared;
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace SellaNex.Assets.Activities.Contracts
         /// </summary>
         [IFWComposer(Category = "USB Export", SubCategory = " ", Family = " ", DisplayedName = "Has an item added", Description = "Raised when an item has been added to the USB export queue.", IsBrowsable = true)]
         [IFWViewModelInterfaceEvent(Description = "Raised when an item has been added to the USB export queue.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         event IFWExportItemAddedTreeEventHandler ItemAdded;
 
         /// <summary>

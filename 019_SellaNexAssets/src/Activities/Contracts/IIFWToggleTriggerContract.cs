@@ -26,14 +26,14 @@ namespace SellaNex.Assets.Activities.Contracts
         /// Occurs when the toggle trigger is pushed.
         /// </summary>
         [IFWViewModelInterfaceEvent()]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         event IFWTreeEventHandler Checked;
 
         /// <summary>
         /// Occurs when the toggle trigger is released.
         /// </summary>
         [IFWViewModelInterfaceEvent()]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         event IFWTreeEventHandler Unchecked;
 
         /// <summary>

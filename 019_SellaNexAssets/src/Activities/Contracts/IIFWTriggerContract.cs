@@ -32,7 +32,7 @@ namespace SellaNex.Assets.Activities.Contracts
         /// Occurs when the trigger is triggered.
         /// </summary>
         [IFWViewModelInterfaceEvent()]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         event IFWTreeEventHandler Triggered;
 
         /// <summary>

@@ -1,7 +1,5 @@
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.DomainComponents;
-using SellaNex.Innovation.Licensing.Features.Contracts;
-using SellaNex.License;
 using SellaNex.ServicesLocator.Interfaces.Analytics;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.MVVM.ViewModel;

@@ -1,12 +1,10 @@
 using SellaNex.Assets.Activities.Contracts;
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.DomainComponents;
-using SellaNex.Logging;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.ServicesLocator.Interfaces.Logging;
 using SellaNex.ServicesLocator.Interfaces.Timers;
 using System;
 
@@ -22,13 +20,13 @@ namespace SellaNex.Assets.Activities.DomainComponents
         #region constants
 
         public static IFWTreeEvent CancelledTreeEvent =
-            new IFWTreeEvent("Cancelled", IFWRoutingMode.BUBBLE);
+            new IFWTreeEvent("Cancelled", IFWRoutingMode.Bubbling);
 
         public static IFWTreeEvent ValidatedTreeEvent =
-            new IFWTreeEvent("Validated", IFWRoutingMode.BUBBLE);
+            new IFWTreeEvent("Validated", IFWRoutingMode.Bubbling);
 
         public static IFWTreeEvent TimeoutElapsedTreeEvent =
-            new IFWTreeEvent("TimeoutElapsed", IFWRoutingMode.BUBBLE);
+            new IFWTreeEvent("TimeoutElapsed", IFWRoutingMode.Bubbling);
 
         #endregion
 
@@ -330,7 +328,7 @@ namespace SellaNex.Assets.Activities.DomainComponents
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void OnTimerElapsed(object sender, EventArgs e)
+        private void OnTimerElapsed(object sender, System.EventArgs e)
         {
             // A tick that arrives after StopTimer finds no timer and does nothing.
             if (this.m_timer != null)

@@ -33,7 +33,7 @@ namespace SellaNex.Assets.Activities.DomainComponents
         /// Event corresponding to the <see cref="Cancelled"/> event.
         /// </summary>
         /// <remarks>In normal conditions, should never be used.</remarks>
-        public static IFWTreeEvent CancelledTreeEvent = new IFWTreeEvent("Cancelled", IFWRoutingMode.CriticalDirect);
+        public static IFWTreeEvent CancelledTreeEvent = new IFWTreeEvent("Cancelled", IFWRoutingMode.Direct);
         
         /// <summary>
         /// Occurs when the confirm activity is cancelled
@@ -66,7 +66,7 @@ namespace SellaNex.Assets.Activities.DomainComponents
         /// Event corresponding to the <see cref="Validated"/> event.
         /// </summary>
         /// <remarks>In normal conditions, should never be used.</remarks>
-        public static IFWTreeEvent ValidatedTreeEvent = new IFWTreeEvent("Validated", IFWRoutingMode.CriticalDirect);
+        public static IFWTreeEvent ValidatedTreeEvent = new IFWTreeEvent("Validated", IFWRoutingMode.Direct);
 
         /// <summary>
         /// Occurs when the confirm activity is validated

@@ -6,14 +6,14 @@ namespace SellaNex.Assets.Activities.DomainComponents
     using System.Linq;
     using System.Windows;
     using System.Windows.Threading;
-    using Assets.Activities.Contracts;
-    using Assets.Activities.Common;
-    using Assets.Attributes;
-    using Assets.DomainComponents;
-    using Assets.ExternalAssets;
-    using Assets.ExternalAssets.Export;
-    using Assets.Services.VisualNaming;
-    using Assets.Visuals;
+    using SellaNex.Assets.Activities.Contracts;
+    using SellaNex.Assets.Activities.Common;
+    using SellaNex.Assets.Attributes;
+    using SellaNex.Assets.DomainComponents;
+    using SellaNex.Assets.ExternalAssets;
+    using SellaNex.Assets.ExternalAssets.Export;
+    using SellaNex.Assets.Services.VisualNaming;
+    using SellaNex.Assets.Visuals;
     using SellaNex.Attributes;
     using SellaNex.Common;
     using EventArgs;
@@ -238,7 +238,7 @@ namespace SellaNex.Assets.Activities.DomainComponents
         /// </summary>
         /// <param name="sender">sender</param>
         /// <param name="e">e</param>
-        protected void OnCartItemAdded(object sender, Events.IFWGenericEventArgs<object> e)
+        protected void OnCartItemAdded(object sender, SellaNex.Events.IFWGenericEventArgs<object> e)
         {
             // A non-IIFWExportable payload is forwarded as a null item.
             RaiseItemAdded(e.Param as IIFWExportable);
@@ -1456,13 +1456,13 @@ namespace SellaNex.Assets.Activities.DomainComponents
                 // AccessDenied. Any other error, or an abort with no errors at all (such as a
                 // cancel), leaves ErrorType as it was. CancelExport sets it to RequestAborted
                 // before cancelling, so that value is what remains in that case.
-                if (e.NewState == IFWCopyState.Abort)
+                if (e.NewState == IFWCopyState.Cancelled)
                 {
                     if (m_refCopyHelper.Errors.Count != 0)
                     {
                         var last = m_refCopyHelper.Errors.Last();
 
-                        if (last.Value == IFWSystemErrors.BrokenPipe)
+                        if (last.Value == IFWSystemErrors.KEY_REMOVED)
                         {
                             ErrorType = IFWUsbErrorType.KeyRemovedDuringTransfer;
 
@@ -1476,7 +1476,7 @@ namespace SellaNex.Assets.Activities.DomainComponents
                     // most one of the two branches assigns ErrorType.
                     if (m_refCopyHelper.Errors.Count != 0)
                     {
-                        if (m_refCopyHelper.Errors.Last().Value == IFWSystemErrors.UnauthorizedAccess)
+                        if (m_refCopyHelper.Errors.Last().Value == IFWSystemErrors.ACCESS_DENIED)
                         {
                             ErrorType = IFWUsbErrorType.AccessDenied;
 
@@ -1527,7 +1527,7 @@ namespace SellaNex.Assets.Activities.DomainComponents
 
                 if (m_refCopyHelper.Errors.Count != 0)
                 {
-                    if (m_refCopyHelper.Errors.Last().Value == IFWSystemErrors.BrokenPipe)
+                    if (m_refCopyHelper.Errors.Last().Value == IFWSystemErrors.KEY_REMOVED)
                     {
                         // This writes the field directly instead of going through the setter.
                         // ErrorTypeChanged and the property notification are therefore not raised
@@ -1649,7 +1649,7 @@ namespace SellaNex.Assets.Activities.DomainComponents
             {
                 // Stopping still counts as in progress, so the UI keeps showing the copy until the
                 // helper settles.
-                IsCopyInProgress = m_refCopyHelper.State == IFWCopyState.Busy || m_refCopyHelper.State == IFWCopyState.Stopping;
+                IsCopyInProgress = m_refCopyHelper.State == IFWCopyState.InProgress || m_refCopyHelper.State == IFWCopyState.Cancelling;
             }
             else
             {
@@ -1706,8 +1706,8 @@ namespace SellaNex.Assets.Activities.DomainComponents
         protected void UpdateCancelledOrHasError()
         {
             // Any recorded error counts even if the helper's state is Done or DoneWithError.
-            CancelledOrHasError = m_refCopyHelper.Errors.Count != 0 || m_refCopyHelper.State == IFWCopyState.Abort ||
-                                  m_refCopyHelper.State == IFWCopyState.Error;
+            CancelledOrHasError = m_refCopyHelper.Errors.Count != 0 || m_refCopyHelper.State == IFWCopyState.Cancelled ||
+                                  m_refCopyHelper.State == IFWCopyState.DoneWithError;
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace SellaNex.Assets.Activities.DomainComponents
         /// Event corresponding to the <see cref="Closed"/> event.
         /// </summary>
         /// <remarks>In normal conditions, should never be used.</remarks>
-        public static IFWTreeEvent ClosedTreeEvent = new IFWTreeEvent("Closed", IFWRoutingMode.CriticalDirect);
+        public static IFWTreeEvent ClosedTreeEvent = new IFWTreeEvent("Closed", IFWRoutingMode.Direct);
 
         /// <summary>
         /// Occurs when the message box activity is closed

@@ -4,11 +4,9 @@ namespace SellaNex.Assets.Activities.DomainComponents
     using SellaNex.Assets.Attributes;
     using SellaNex.Assets.Contracts;
     using SellaNex.Assets.DomainComponents;
-    using SellaNex.MVVM.Commands.Commands;
     using SellaNex.MVVM.ViewModel;
     using SellaNex.MVVM.ViewModel.Attributes;
     using SellaNex.MVVM.ViewModel.TreeViewModel;
-    using SellaNex.ServicesLocator.Interfaces.Persistence.Entities;
     using SellaNex.Attributes;
 
     /// <summary>
@@ -255,13 +253,13 @@ namespace SellaNex.Assets.Activities.DomainComponents
         /// Reference to Check tree event.
         /// </summary>
         static public IFWTreeEvent CheckedTreeEvent =
-            new IFWTreeEvent("Checked", IFWRoutingMode.BUBBLE);
+            new IFWTreeEvent("Checked", IFWRoutingMode.Bubbling);
 
 
         /// <summary>
         /// Allows to observe checked event.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BUBBLE)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the button is checked.")]
         [SellaNex.Attributes.IFWComposerAttribute(DisplayedName = "Is checked", Description = "Raised when the button is checked.", IsBrowsable = true, Category = "Toggle Button", SubCategory = " ", Family =" ")]
         public event SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeEventHandler Checked
@@ -290,13 +288,13 @@ namespace SellaNex.Assets.Activities.DomainComponents
         /// Reference to Unchecked tree event.
         /// </summary>
         static public IFWTreeEvent UncheckedTreeEvent =
-            new IFWTreeEvent("Unchecked", IFWRoutingMode.BUBBLE);
+            new IFWTreeEvent("Unchecked", IFWRoutingMode.Bubbling);
 
 
         /// <summary>
         /// Allows to observe UnChecked event.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BUBBLE)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the button is unchecked.")]
         [SellaNex.Attributes.IFWComposerAttribute(DisplayedName = "Is unchecked", Description = "Raised when the button is unchecked.", IsBrowsable = true, Category = "Toggle Button", SubCategory = " ", Family = " ")]
         public event SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeEventHandler Unchecked

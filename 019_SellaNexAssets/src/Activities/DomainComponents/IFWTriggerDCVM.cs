@@ -4,11 +4,9 @@ namespace SellaNex.Assets.Activities.DomainComponents
     using SellaNex.Assets.Attributes;
     using SellaNex.Assets.Contracts;
     using SellaNex.Assets.DomainComponents;
-    using SellaNex.MVVM.Commands.Commands;
     using SellaNex.MVVM.ViewModel;
     using SellaNex.MVVM.ViewModel.Attributes;
     using SellaNex.MVVM.ViewModel.TreeViewModel;
-    using SellaNex.ServicesLocator.Interfaces.Persistence.Entities;
     using SellaNex.Attributes;
 
     /// <summary>
@@ -168,7 +166,7 @@ namespace SellaNex.Assets.Activities.DomainComponents
         /// Reference to Triggered tree event.
         /// </summary>
         static public IFWTreeEvent TriggeredTreeEvent =
-            new IFWTreeEvent("Triggered", IFWRoutingMode.BUBBLE);
+            new IFWTreeEvent("Triggered", IFWRoutingMode.Bubbling);
 
 
         #endregion

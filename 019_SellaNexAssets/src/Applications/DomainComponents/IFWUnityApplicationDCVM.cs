@@ -3,15 +3,13 @@
 using SellaNex.Attributes;
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Contracts;
-using SellaNex.Assets.Descriptors;
 using SellaNex.Assets.DomainComponents;
-using SellaNex.Assets.Exceptions;
 using SellaNex.Assets.Shapes.Contracts;
 using SellaNex.Assets.States;
 using SellaNex.Diagnostics;
-using SellaNex.Diagnostics.Log;
 using SellaNex.Dynamic;
 using SellaNex.MVVM.ViewModel;
+using TreeViewModel = SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.ServicesLocator.Interfaces;
@@ -64,7 +62,7 @@ namespace SellaNex.Assets.Applications.DomainComponents
         protected string m_refUnityApplicationID;
         protected IntPtr m_refUnityWindowHandle;
 
-        public static TreeViewModel.IFWTreeEvent ApplicationDescriptorChangedTreeEvent = new IFWTreeEvent("ApplicationDescriptorChanged", TreeViewModel.IFWRoutingMode.BUBBLE);
+        public static TreeViewModel.IFWTreeEvent ApplicationDescriptorChangedTreeEvent = new IFWTreeEvent("ApplicationDescriptorChanged", TreeViewModel.IFWRoutingMode.Bubbling);
 
         /// <summary>
         /// Guards the pending capture, the pending notification list and m_bIsDispatchPending,
@@ -106,7 +104,7 @@ namespace SellaNex.Assets.Applications.DomainComponents
 
         // Editable
 
-        [IFWComposer(DisplayedName = "Content", IsBrowsable = true, Category = "Application", Role = IFWComposerResourceRole.File)]
+        [IFWComposer(DisplayedName = "Content", IsBrowsable = true, Category = "Application", Role = IFWComposerResourceRole.Image)]
         [IFWViewModelInterfaceProperty]
         public virtual Uri ApplicationDescriptor
         {
@@ -134,7 +132,7 @@ namespace SellaNex.Assets.Applications.DomainComponents
         }
 
         [IFWViewModelInterfaceEvent]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = TreeViewModel.IFWRoutingMode.BUBBLE)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = TreeViewModel.IFWRoutingMode.Bubbling)]
         [IFWComposer(Category = "Content", SubCategory = "", Family = " ", DisplayedName = "Application file path updated",
             Description = "Raised when the application file path has been changed.", IsBrowsable = false)]
         public event IFWTreeEventHandler ApplicationDescriptorChanged
@@ -514,7 +512,7 @@ namespace SellaNex.Assets.Applications.DomainComponents
                     // Register triggers
                     foreach (IFWUnityApplicationTriggerDescription refTrigger in refDescriptor.Triggers)
                     {
-                        IFWTreeEvent refTreeEvent = new IFWTreeEvent(refTrigger.Name);
+                        IFWTreeEvent refTreeEvent = new IFWTreeEvent(refTrigger.Name, IFWRoutingMode.Bubbling);
                         // Triggers are raised later by name from RaiseTriggerDTO. A name missing
                         // from the descriptor has no event, and such triggers are ignored.
                         IFWDynamicEventInfo refDynamicEvent = RegisterDynamicEvent(refTreeEvent, typeof(IFWUnityTreeEventHandler));

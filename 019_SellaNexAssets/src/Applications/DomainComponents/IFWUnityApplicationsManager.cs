@@ -44,7 +44,7 @@ namespace SellaNex.Assets.Applications.DomainComponents
 
         #region Win32 Imports
 
-        private nint HWND_BOTTOM = new System.IntPtr(1);
+        private IntPtr HWND_BOTTOM = new System.IntPtr(1);
 
         private const int GWL_EX_STYLE = -20;
         private const int WS_EX_APPWINDOW = 0x00040000;
@@ -65,17 +65,17 @@ namespace SellaNex.Assets.Applications.DomainComponents
         public const int c_nOutOfScreenScreenPosition = 10000;
 
         [DllImport("User32.dll", SetLastError = true)]
-        private static extern bool ShowWindow(nint hwnd, int nCommand);
+        private static extern bool ShowWindow(IntPtr hwnd, int nCommand);
 
         [DllImport("User32.dll")]
-        private static extern bool SetWindowPos(nint hWnd, nint hWndInsertAfter,
+        private static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter,
         int nX, int nY, int nWidth, int nHeight, uint uFlags);
 
         [DllImport("user32.dll", SetLastError = true)]
-        private static extern int GetWindowLong(nint hWnd, int nIndex);
+        private static extern int GetWindowLong(IntPtr hWnd, int nIndex);
 
         [DllImport("user32.dll")]
-        private static extern int SetWindowLong(nint hWnd, int nIndex, int dwNewLong);
+        private static extern int SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong);
 
         #endregion
 
@@ -289,7 +289,7 @@ namespace SellaNex.Assets.Applications.DomainComponents
 
                                 process.WaitForInputIdle();
 
-                                nint _appWin = process.MainWindowHandle;
+                                IntPtr _appWin = process.MainWindowHandle;
 
                                 // The window is moved off-screen at 100x100, matching the launch
                                 // size. It is removed from the taskbar by swapping the app-window

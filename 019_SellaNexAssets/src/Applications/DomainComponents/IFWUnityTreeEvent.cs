@@ -1,22 +1,14 @@
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.Attributes;
-using SellaNex.Assets.Containers.Descriptors;
 using SellaNex.Assets.Containers.Families;
 using SellaNex.Interfaces;
 using SellaNex.IO;
-using SellaNex.Log;
-using SellaNex.Messaging;
 using SellaNex.MVVM;
-using SellaNex.MVVM.Attributes;
 using SellaNex.MVVM.Contracts;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Reflection;
-using SellaNex.Resources;
-using SellaNex.Security;
 using SellaNex.ServicesLocator;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Settings.Factories;
 using SellaNex.Assets.Applications.DomainComponents;
 
 namespace SellaNex.Assets.Applications.DomainComponents

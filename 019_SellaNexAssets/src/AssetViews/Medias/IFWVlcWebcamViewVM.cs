@@ -105,7 +105,7 @@ namespace SellaNex.Assets.AssetViews.Medias
         /// per instance through AddTreeEventHandler, and the same event object identifies them when
         /// raised.
         /// </summary>
-        public static IFWTreeEvent StartedTreeEvent = new IFWTreeEvent("Started", IFWRoutingMode.TunnelBroadcast);
+        public static IFWTreeEvent StartedTreeEvent = new IFWTreeEvent("Started", IFWRoutingMode.Cascading);
 
         /// <summary>
         ///     Raised when video begins to stream from the webcam.
@@ -113,7 +113,7 @@ namespace SellaNex.Assets.AssetViews.Medias
         [IFWComposer(Category = "Webcam", DisplayedName = "Starts capture",
             Description = "Raised when video begins to stream from the webcam.", IsBrowsable = true)]
         [IFWViewModelInterfaceEvent(Description = "Raised when video begins to stream from the webcam.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.TunnelBroadcast)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         public event IFWTreeEventHandler Started
         {
             add { AddTreeEventHandler(StartedTreeEvent, value); }
@@ -131,14 +131,14 @@ namespace SellaNex.Assets.AssetViews.Medias
             RaiseEvent(eventArgs);
         }
 
-        public static IFWTreeEvent StoppedTreeEvent = new IFWTreeEvent("Stopped", IFWRoutingMode.TunnelBroadcast);
+        public static IFWTreeEvent StoppedTreeEvent = new IFWTreeEvent("Stopped", IFWRoutingMode.Cascading);
 
         /// <summary>
         ///     Raised when video stops streaming from the webcam.
         /// </summary>
         [IFWComposer(Category = "Webcam", DisplayedName = "Stops capture",
             Description = "Raised when video stops streaming from the webcam.", IsBrowsable = true)]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.TunnelBroadcast)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Raised when video stops streaming from the webcam.")]
         public event IFWTreeEventHandler Stopped
         {

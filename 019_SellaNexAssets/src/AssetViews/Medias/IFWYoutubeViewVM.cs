@@ -17,11 +17,7 @@ using SellaNex.Assets.Medias.AssetViews.Events;
 using SellaNex.Assets.Contracts.Medias;
 using SellaNex.Assets.DomainComponents.Medias;
 using SellaNex.Assets.Medias.Common;
-using SellaNex.Assets.Storyboards.Elements.Camera.Windows3d;
-using SellaNex.Assets.Storyboards.Elements.Common;
-using SellaNex.Assets.Storyboards.Elements.Physic.Windows3d.GeometryModel3d;
 using SellaNex.Attributes;
-using SellaNex.Resources;
 using SellaNex.Helpers;
 using SellaNex.Animations;
 using SellaNex.Animations.Tasks;
@@ -1245,32 +1241,32 @@ namespace SellaNex.Assets.AssetViews.Medias
 			double dVolume,
 
 			[IFWViewModelInterfaceMethodArgument(Description="Duration", DefaultValue=0.5d)]
-			[IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDuration)]
+			[IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
 			[IFWComposer(DisplayedName = "Duration (in seconds)")]
 			double dDuration,
 
-			[IFWViewModelInterfaceMethodArgument(Description="Tweening type", DefaultValue=IFWTweeningTypes.Linear)]
-			[IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningTypes)]
+			[IFWViewModelInterfaceMethodArgument(Description="Tweening type", DefaultValue=IFWTweeningTypes.eLinear)]
+			[IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
 			[IFWComposer(DisplayedName = "Tweening type")]
 			IFWTweeningTypes eTweeningTypes,
 
 			[IFWViewModelInterfaceMethodArgument(Description="Running count", DefaultValue=1)]
-			[IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRunningCount)]
+			[IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
 			[IFWComposer(DisplayedName = "Running count")]
 			long nRunningCount,
 
-			[IFWViewModelInterfaceMethodArgument(Description="Repeat behavior", DefaultValue=IFWAnimationRepeatBehaviors.Count)]
-			[IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
+			[IFWViewModelInterfaceMethodArgument(Description="Repeat behavior", DefaultValue=IFWAnimationRepeatBehaviors.eSetStartValue)]
+			[IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
 			[IFWComposer(DisplayedName = "Repeat behavior")]
 			IFWAnimationRepeatBehaviors eRepeatBehavior,
 
 			[IFWViewModelInterfaceMethodArgument(Description="Delay before repeat", DefaultValue=0)]
-			[IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDelayBeforeRepeat)]
+			[IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
 			[IFWComposer(DisplayedName = "Delay before repeat")]
 			double dDelayBeforeRepeat,
 
 			[IFWViewModelInterfaceMethodArgument(Description="Reset at end", DefaultValue=false)]
-			[IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+			[IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
 			[IFWComposer(DisplayedName = "Reset at end")]
 			bool bResetAtEnd
 		)

@@ -2,25 +2,16 @@ using SellaNex.Attributes;
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Containers;
-using SellaNex.Assets.Containers.Descriptors;
 using SellaNex.Assets.Containers.Families;
-using SellaNex.Assets.Containers.ViewModels;
 using SellaNex.Interfaces;
 using SellaNex.IO;
-using SellaNex.Log;
-using SellaNex.Messaging;
 using SellaNex.MVVM;
-using SellaNex.MVVM.Attributes;
 using SellaNex.MVVM.Contracts;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Reflection;
-using SellaNex.Resources;
-using SellaNex.Security;
 using SellaNex.ServicesLocator;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Settings.Factories;
 using SellaNex.Assets.CollectionViews.EffectsStack;
 
 namespace SellaNex.Assets.CollectionViews.EffectsStack

@@ -1,7 +1,6 @@
 using SellaNex.Assets.AssetViews;
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Medias.Contracts;
-using SellaNex.Assets.Medias.ViewModels;
 using SellaNex.Attributes;
 using SellaNex.MVVM.ViewModel.Attributes;
 using System;

@@ -1,4 +1,3 @@
-using SellaNex.Assets.VisualItems;
 
 namespace SellaNex.Assets.Collections.CollectionViews
 {

@@ -7,12 +7,9 @@ using SellaNex.Maths;
 using SellaNex.Assets.Composites;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Helpers;
-using SellaNex.Assets.Transforms;
-using SellaNex.Data.Containers.Maths;
 using SellaNex.Assets.Containers.ContainerFamilies;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Assets.Collections.CollectionPresenters;
 using SellaNex.Assets.Collections.CollectionAssetViews.Events;
 
 namespace SellaNex.Assets.Collections.CollectionViews
@@ -30,7 +27,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
 		/// Represents the <see cref="MovedToPrevious"/> tree event
 		/// </summary>
         public static IFWTreeEvent MovedToPreviousTreeEvent = new IFWDispatchableTreeEvent(
-            "MovedToPrevious", IFWRoutingMode.DIRECT, IFWDispatchingModes.VISUAL);
+            "MovedToPrevious", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
 		#endregion
 
         #region MovedToNext member
@@ -38,7 +35,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// Represents the <see cref="MovedToNext"/> tree event
         /// </summary>
         public static IFWTreeEvent MovedToNextTreeEvent = new IFWDispatchableTreeEvent(
-            "MovedToNext", IFWRoutingMode.DIRECT, IFWDispatchingModes.VISUAL);
+            "MovedToNext", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
         #endregion
 
         #region Members
@@ -156,7 +153,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
                 IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator,
                     "Recenter time is not within the interval [" +
                     c_dRECENTER_TIME_MINIMUM + "," + c_dRECENTER_TIME_MAXIMUM + "]",
-                    IFWLogPriority.ERROR);
+                    IFWLogPriority.High);
                 return false;
             }
             // A value equal to the current one, as judged by IFWMathHelper.Equal, returns false
@@ -248,7 +245,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         [IFWViewModelInterfaceEventAttribute(
             Description = "Raised when this Collection is moved to the previous item.")]
         [IFWViewModelInterfaceTreeEventAttribute(
-            RoutingMode = IFWRoutingMode.DIRECT)]
+            RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposerAttribute(Category = "Collection", SubCategory = " ",
             Family = " ", DisplayedName = "Moved to previous",
             Description = "Raised when this Collection is moved to the previous item.", IsBrowsable = true)]
@@ -305,7 +302,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         [IFWViewModelInterfaceEventAttribute(
             Description = "Raised when this Collection is moved to the next item.")]
         [IFWViewModelInterfaceTreeEventAttribute(
-            RoutingMode = IFWRoutingMode.DIRECT)]
+            RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposerAttribute(Category = "Collection", SubCategory = " ",
             Family = " ", DisplayedName = "Moved to next",
             Description = "Raised when this Collection is moved to the next item.", IsBrowsable = true)]
@@ -354,7 +351,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
 
         #region ReachedIndex
         [IFWViewModelInterfaceTreeEventAttribute(
-            RoutingMode = IFWRoutingMode.DIRECT)]
+            RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposerAttribute(Category = "Collection", SubCategory = " ",
             Family = " ", DisplayedName = "Reached index",
             Description = "Raised when the index in parameter has been reached.", IsBrowsable = true)]

@@ -1,6 +1,4 @@
 using System;
-using SellaNex.Assets.Collections.CollectionLayouts;
-using SellaNex.Assets.Collections.Collections;
 using SellaNex.Assets.Composites;
 using SellaNex.Assets.Containers;
 using SellaNex.Assets.Features.AssetViews;
@@ -9,7 +7,6 @@ using SellaNex.Attributes;
 using SellaNex.Common;
 using SellaNex.Events;
 using SellaNex.Helpers;
-using SellaNex.MVVM.Behaviors;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
@@ -521,8 +518,8 @@ namespace SellaNex.Assets.Collections.CollectionViews
             if (refRequestedValue < c_nSCROLL_BY_MINIMUM
              || refRequestedValue > c_nSCROLL_BY_MAXIMUM)
             {
-                this.ServicesLocator.WriteDebugEntry("Scroll by is not within the interval [" + c_nSCROLL_BY_MINIMUM + "," + c_nSCROLL_BY_MAXIMUM + "]",
-                    IFWLogPriority.Warning);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Scroll by is not within the interval [" + c_nSCROLL_BY_MINIMUM + "," + c_nSCROLL_BY_MAXIMUM + "]",
+                    IFWLogPriority.Medium);
 
                 return false;
             }
@@ -682,8 +679,8 @@ namespace SellaNex.Assets.Collections.CollectionViews
             if (refRequestedValue < c_dSOFT_MOVE_SPEED_MINIMUM
              || refRequestedValue > c_dSOFT_MOVE_SPEED_MAXIMUM)
             {
-                this.ServicesLocator.WriteDebugEntry("Soft move speed is not within the interval [" + c_dSOFT_MOVE_SPEED_MINIMUM + "," + c_dSOFT_MOVE_SPEED_MAXIMUM + "]",
-                    IFWLogPriority.Warning);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Soft move speed is not within the interval [" + c_dSOFT_MOVE_SPEED_MINIMUM + "," + c_dSOFT_MOVE_SPEED_MAXIMUM + "]",
+                    IFWLogPriority.Medium);
 
                 return false;
             }
@@ -776,8 +773,8 @@ namespace SellaNex.Assets.Collections.CollectionViews
             if (refRequestedValue < c_dELASTICITY_MINIMUM
              || refRequestedValue > c_dELASTICITY_MAXIMUM)
             {
-                this.ServicesLocator.WriteDebugEntry("Elasticity is not within the interval [" + c_dELASTICITY_MINIMUM + "," + c_dELASTICITY_MAXIMUM + "]",
-                    IFWLogPriority.Warning);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Elasticity is not within the interval [" + c_dELASTICITY_MINIMUM + "," + c_dELASTICITY_MAXIMUM + "]",
+                    IFWLogPriority.Medium);
 
                 return false;
             }
@@ -954,7 +951,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
 
         protected virtual void HandleSelectedIndexChanged(int refOldValue, int refNewValue)
         {
-            this.ServicesLocator.WriteDebugEntry("SelectedIndex: " + refNewValue, IFWLogPriority.High);
+            IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "SelectedIndex: " + refNewValue, IFWLogPriority.High);
 
             // OldSelectedIndex is recorded only for a previous index greater than zero. A change
             // away from index 0 or from a negative index leaves OldSelectedIndex unchanged.
@@ -1376,7 +1373,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// <summary>
         /// Gets or sets the path to a navigation icon.
         /// </summary>
-        [IFWComposerAttribute(Description = "Indicates navigation icon", DisplayedName = "Navigation", Category = "Controls", Role = IFWComposerResourceRole.NavigationIcon, IsBrowsable = true)]
+        [IFWComposerAttribute(Description = "Indicates navigation icon", DisplayedName = "Navigation", Category = "Controls", Role = IFWComposerResourceRole.Icon, IsBrowsable = true)]
         [IFWViewModelInterfaceProperty]
         public Uri NavigationIcon
         {
@@ -1521,14 +1518,14 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// The event is routed to all generations of the tree but dispatched only to this element
         /// itself.
         /// </summary>
-        public static IFWTreeEvent LastItemReachedTreeEvent = new IFWDispatchableTreeEvent("LastItemReached", IFWRoutingMode.AllGenerations, IFWDispatchingModes.SelfOnly);
+        public static IFWTreeEvent LastItemReachedTreeEvent = new IFWDispatchableTreeEvent("LastItemReached", IFWRoutingMode.Cascading, IFWDispatchingModes.eDispatchedOnce);
 
         /// <summary>
         /// Occurs when the last item has been reached.
         /// </summary>
         [IFWComposerAttribute(Category = "Collection", SubCategory = " ", Family = " ", DisplayedName = "Last item is reached", Description = "Raised when the last item has been reached.", IsBrowsable = true)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the last item has been reached.")]
-        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.AllGenerations)]
+        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.Cascading)]
         public virtual event IFWTreeEventHandler LastItemReached
         {
             add { this.AddTreeEventHandler(LastItemReachedTreeEvent, value); }
@@ -1540,7 +1537,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// </summary>
         public void RaiseLastItemReached()
         {
-            this.ServicesLocator.WriteDebugEntry("Last item reached !!", IFWLogPriority.High);
+            IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Last item reached !!", IFWLogPriority.High);
 
             // This raises a routed tree event built on LastItemReachedTreeEvent, with this view
             // model as its source.
@@ -1605,7 +1602,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
                  nRelativeIndex >= this.Collection.FirstRealizedItemIndex + this.Collection.MaxRealizedItemsCount) &&
                 this.Collection.MaxRealizedItemsCount >= 0)
             {
-                this.ServicesLocator.WriteErrorEntry("OpenItem: Can't perform this action because Index '" + nIndex + "' is not a visible item the collection '" + Collection.Name + "' !", IFWLogPriority.High);
+                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "OpenItem: Can't perform this action because Index '" + nIndex + "' is not a visible item the collection '" + Collection.Name + "' !", IFWLogPriority.High);
                 return;
             }
 
@@ -1623,7 +1620,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
 
                 if (refItemVisual == null)
                 {
-                    this.ServicesLocator.WriteErrorEntry("OpenItem: Can't perform this action because Index '" + nIndex + "' doesn't correspond to a visual in the collection '" + (this.Collection).Name + "' !", IFWLogPriority.High);
+                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "OpenItem: Can't perform this action because Index '" + nIndex + "' doesn't correspond to a visual in the collection '" + (this.Collection).Name + "' !", IFWLogPriority.High);
                     return;
                 }
                 

@@ -51,7 +51,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// A static, direct-routed tree event shared by all instances. The Scrolled accessors
         /// register handlers against it.
         /// </summary>
-        public static IFWTreeEvent ScrolledTreeEvent = new IFWDispatchableTreeEvent("Scrolled", IFWRoutingMode.Direct);
+        public static IFWTreeEvent ScrolledTreeEvent = new IFWDispatchableTreeEvent("Scrolled", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
 
         #endregion
 
@@ -569,7 +569,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             {
                 IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "ScrollToAsset: Can't perform this action " +
                                          "because there is no visual called '" + strAssetName + "' in the collection '" +
-                                         Collection.Name + "' !", IFWLogPriority.Error);
+                                         Collection.Name + "' !", IFWLogPriority.High);
                 return;
             }
 
@@ -596,7 +596,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             {
                 IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "OpenAsset: Can't perform this action " +
                                          "because there is no visual called '" + assetName + "' in the collection '" +
-                                         Collection.Name + "' !", IFWLogPriority.Error);
+                                         Collection.Name + "' !", IFWLogPriority.High);
                 return;
             }
 
@@ -606,7 +606,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             {
                 IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "OpenAsset: Can't perform this action " +
                                          "because there is visual called '" + assetName + "' in the collection '" +
-                                         Collection.Name + "' is not visible!", IFWLogPriority.Error);
+                                         Collection.Name + "' is not visible!", IFWLogPriority.High);
                 return;
             }
 
@@ -639,9 +639,10 @@ namespace SellaNex.Assets.Collections.CollectionViews
                         {
 
                             contVisualVM.ContainerInterface.Hide(
-                                    IFWVisibilityAnimationType.Manual,   // Animation type
+                                    IFWVisibilityAnimationType.Fade,   // Animation type
                                     0.5,                                       // Duration
-                                    Animations.Tweening.IFWTweeningTypes.CubicOut
+                                    Animations.Tweening.IFWTweeningTypes.eEaseOut,
+                                    1, Animations.IFWAnimationRepeatBehaviors.eAutoReverse, 0, false
                                     );
                         }
                     }

@@ -19,13 +19,13 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// Static, so every instance shares one event identity. Handlers from all instances are
         /// keyed on this object.
         /// </summary>
-        public static IFWTreeEvent MovedBackwardTreeEvent = new IFWDispatchableTreeEvent("MovedBackward", IFWRoutingMode.Bubble, IFWDispatchingModes.DispatchedByList);
-        public static IFWTreeEvent MovedForwardTreeEvent = new IFWDispatchableTreeEvent("MovedForward", IFWRoutingMode.Bubble, IFWDispatchingModes.DispatchedByList);
+        public static IFWTreeEvent MovedBackwardTreeEvent = new IFWDispatchableTreeEvent("MovedBackward", IFWRoutingMode.Bubbling, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent MovedForwardTreeEvent = new IFWDispatchableTreeEvent("MovedForward", IFWRoutingMode.Bubbling, IFWDispatchingModes.eDispatched);
         #endregion
 
         #region Event MovedBackward
 
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when this Collection is moved backward.")]
         [IFWComposer(Category = "Collection", SubCategory = " ", Family = " ", DisplayedName = "Is moved backward", Description = "Raised when this Collection is moved backward.", IsBrowsable = true)]
         public virtual event IFWTreeEventHandler MovedBackward
@@ -67,7 +67,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         #endregion
 
         #region Event MovedForward
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when this Collection is moved forward.")]
         [IFWComposer(Category = "Collection", SubCategory = " ", Family = " ", DisplayedName = "Is moved forward", Description = "Raised when this Collection is moved forward.", IsBrowsable = true)]
         public virtual event IFWTreeEventHandler MovedForward

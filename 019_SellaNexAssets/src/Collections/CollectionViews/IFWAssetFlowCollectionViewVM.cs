@@ -17,7 +17,6 @@ using SellaNex.Assets.Collections.CollectionAssetViews;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.Assets.Visuals;
-using SellaNex.Transitions;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.MVVM.ViewModel;
 using System.Windows.Media;
@@ -25,8 +24,6 @@ using Microsoft.Win32;
 using System.IO;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
-using SellaNex.Assets.VisualizationDescriptor.Metadatas;
-using SellaNex.Assets.Visuals.OperationVisuals;
 
 namespace SellaNex.Assets.Collections.CollectionViews
 {
@@ -461,7 +458,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             // value stays as it was.
             if (refRequestedValue < c_dCURTAIN_APERTURE_MINIMUM || refRequestedValue > c_dCURTAIN_APERTURE_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Curtain aperture is not within the interval [" + c_dCURTAIN_APERTURE_MINIMUM + "," + c_dCURTAIN_APERTURE_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Curtain aperture is not within the interval [" + c_dCURTAIN_APERTURE_MINIMUM + "," + c_dCURTAIN_APERTURE_MAXIMUM + "]", IFWLogPriority.High);
 
                 return false;
             }
@@ -535,7 +532,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             // value is kept.
             if (refRequestedValue < c_dWING_SPAN_MINIMUM || refRequestedValue > c_dWING_SPAN_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Wing span is not within the interval [" + c_dWING_SPAN_MINIMUM + "," + c_dWING_SPAN_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Wing span is not within the interval [" + c_dWING_SPAN_MINIMUM + "," + c_dWING_SPAN_MAXIMUM + "]", IFWLogPriority.High);
 
                 return false;
             }
@@ -611,7 +608,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             // such as 5.01 is refused and logged.
             if (refRequestedValue < c_dEXPANSION_FACTOR_MINIMUM || refRequestedValue > c_dEXPANSION_FACTOR_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Expansion factor is not within the interval [" + c_dEXPANSION_FACTOR_MINIMUM + "," + c_dEXPANSION_FACTOR_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Expansion factor is not within the interval [" + c_dEXPANSION_FACTOR_MINIMUM + "," + c_dEXPANSION_FACTOR_MAXIMUM + "]", IFWLogPriority.High);
 
                 return false;
             }
@@ -733,7 +730,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             // composer. A code-set value outside it is logged and ignored.
             if (refRequestedValue < c_dTRANSPARENCY_FACTOR_MINIMUM || refRequestedValue > c_dTRANSPARENCY_FACTOR_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Transparency factor is not within the interval [" + c_dTRANSPARENCY_FACTOR_MINIMUM + "," + c_dTRANSPARENCY_FACTOR_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Transparency factor is not within the interval [" + c_dTRANSPARENCY_FACTOR_MINIMUM + "," + c_dTRANSPARENCY_FACTOR_MAXIMUM + "]", IFWLogPriority.High);
 
                 return false;
             }
@@ -867,7 +864,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             // the composer range attribute uses, so the two limits cannot drift apart.
             if (refRequestedValue < c_dSWIPE_SENSITIVITY_THRESHOLD_MINIMUM || refRequestedValue > c_dSWIPE_SENSITIVITY_THRESHOLD_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Swipe sensitivity threshold is not within the interval [" + c_dSWIPE_SENSITIVITY_THRESHOLD_MINIMUM + "," + c_dSWIPE_SENSITIVITY_THRESHOLD_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Swipe sensitivity threshold is not within the interval [" + c_dSWIPE_SENSITIVITY_THRESHOLD_MINIMUM + "," + c_dSWIPE_SENSITIVITY_THRESHOLD_MAXIMUM + "]", IFWLogPriority.High);
 
                 return false;
             }
@@ -992,7 +989,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             // attribute through the constants. For example, 0.4 is logged and refused.
             if (refRequestedValue < c_dINITIAL_RECENTER_TIME_MINIMUM || refRequestedValue > c_dINITIAL_RECENTER_TIME_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Initial recenter time is not within the interval [" + c_dINITIAL_RECENTER_TIME_MINIMUM + "," + c_dINITIAL_RECENTER_TIME_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Initial recenter time is not within the interval [" + c_dINITIAL_RECENTER_TIME_MINIMUM + "," + c_dINITIAL_RECENTER_TIME_MAXIMUM + "]", IFWLogPriority.High);
 
                 return false;
             }
@@ -1703,7 +1700,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             DisplayedName = "Is scrolled",
             Description = "Raised when this Collection has been scrolled.",
             IsBrowsable = true)]
-        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.Discovery)]
+        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEventAttribute(
             Description = "Raised when this Collection has been scrolled.")]
         public override event IFWTreeEventHandler Scrolled
@@ -1735,7 +1732,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             DisplayedName = "Is moved to the previous item",
             Description = "Raised when this Collection is moved to the previous item.",
             IsBrowsable = true)]
-        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.Discovery)]
+        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEventAttribute(
             Description = "Raised when this Collection is moved to the previous item.")]
         public override event IFWTreeEventHandler MovedToPrevious
@@ -1766,7 +1763,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             DisplayedName = "Is moved to the next item",
             Description = "Raised when this Collection is moved to the next item.",
             IsBrowsable = true)]
-        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.Discovery)]
+        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEventAttribute(
             Description = "Raised when this Collection is moved to the next item.")]
         public override event IFWTreeEventHandler MovedToNext
@@ -1798,7 +1795,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             IsBrowsable = true)]
         [IFWViewModelInterfaceEventAttribute(
             Description = "Raised when the index in parameter has been reached.")]
-        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.Discovery)]
+        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.Cascading)]
         public override event IFWReachedIndexTreeEventHandler ReachedIndex
         {
             add
@@ -1829,7 +1826,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             IsBrowsable = true)]
         [IFWViewModelInterfaceEventAttribute(
             Description = "Raised when the last item has been reached.")]
-        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.Discovery)]
+        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.Cascading)]
         public override event IFWTreeEventHandler LastItemReached
         {
             add
@@ -1883,7 +1880,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             // subclass override runs here, before the subclass constructor body has executed. If
             // the field already holds XPositive_YPositive, the equality check rejects it and no
             // event is raised.
-            Axis = IFWAxis.XPositive_YPositive;
+            Axis = IFWAxis.Horizontal;
         }
         #endregion
 

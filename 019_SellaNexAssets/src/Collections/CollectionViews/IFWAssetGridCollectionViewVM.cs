@@ -103,16 +103,16 @@ namespace SellaNex.Assets.Collections.CollectionViews
         // The validator would already reject an Up or Down scroll under a horizontal axis, so here
         // the setter gets Left. For example, switching from Vertical with ScrollDirection Down
         // gives ScrollDirection Left.
-        if (ScrollDirection != IFWScrollDirection.Left && ScrollDirection != IFWScrollDirection.Right)
+        if (ScrollDirection != IFWScrollDirection.LeftToRight && ScrollDirection != IFWScrollDirection.RightToLeft)
         {
-          ScrollDirection = IFWScrollDirection.Left;
+          ScrollDirection = IFWScrollDirection.LeftToRight;
         }
 
         // The fill direction runs across the scroll axis, so a horizontal grid fills Up or Down. A
         // leftover Left or Right becomes Up.
-        if (FillDirection != IFWScrollDirection.Up && FillDirection != IFWScrollDirection.Down)
+        if (FillDirection != IFWScrollDirection.TopToBottom && FillDirection != IFWScrollDirection.BottomToTop)
         {
-          FillDirection = IFWScrollDirection.Up;
+          FillDirection = IFWScrollDirection.TopToBottom;
         }
 
         // In a horizontal grid only the horizontal alignment follows ScrollDirection and
@@ -132,15 +132,15 @@ namespace SellaNex.Assets.Collections.CollectionViews
 
         // This mirrors the horizontal case. A leftover Left or Right scroll becomes Up, so the
         // validator accepts it under the vertical axis.
-        if (ScrollDirection != IFWScrollDirection.Up && ScrollDirection != IFWScrollDirection.Down)
+        if (ScrollDirection != IFWScrollDirection.TopToBottom && ScrollDirection != IFWScrollDirection.BottomToTop)
         {
-          ScrollDirection = IFWScrollDirection.Up;
+          ScrollDirection = IFWScrollDirection.TopToBottom;
         }
 
         // A leftover Up or Down fill becomes Left.
-        if (FillDirection != IFWScrollDirection.Left && FillDirection != IFWScrollDirection.Right)
+        if (FillDirection != IFWScrollDirection.LeftToRight && FillDirection != IFWScrollDirection.RightToLeft)
         {
-          FillDirection = IFWScrollDirection.Left;
+          FillDirection = IFWScrollDirection.LeftToRight;
         }
 
         // In a vertical grid only the vertical alignment is driven by the scroll direction, so the
@@ -365,14 +365,14 @@ namespace SellaNex.Assets.Collections.CollectionViews
       // Check for the compatibility between Axis and ScrollDirection value
       if (Axis == IFWAxis.Horizontal)
       {
-        if (refRequestedValue == IFWScrollDirection.Up || refRequestedValue == IFWScrollDirection.Down)
+        if (refRequestedValue == IFWScrollDirection.TopToBottom || refRequestedValue == IFWScrollDirection.BottomToTop)
         {
           return false;
         }
       }
       else if (Axis == IFWAxis.Vertical)
       {
-        if (refRequestedValue == IFWScrollDirection.Left || refRequestedValue == IFWScrollDirection.Right)
+        if (refRequestedValue == IFWScrollDirection.LeftToRight || refRequestedValue == IFWScrollDirection.RightToLeft)
         {
           return false;
         }
@@ -402,7 +402,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
     /// <summary>
     /// FillDirection property.
     /// </summary>
-    protected IFWScrollDirection m_refFillDirection = IFWScrollDirection.Up;
+    protected IFWScrollDirection m_refFillDirection = IFWScrollDirection.TopToBottom;
 
     /// <summary>
     /// Get or set the indicates the fill direction.
@@ -461,14 +461,14 @@ namespace SellaNex.Assets.Collections.CollectionViews
       // Check for the compatibility between Axis and ScrollDirection / FillDirection value
       if (Axis == IFWAxis.Horizontal)
       {
-        if (refRequestedValue == IFWScrollDirection.Left || refRequestedValue == IFWScrollDirection.Right)
+        if (refRequestedValue == IFWScrollDirection.LeftToRight || refRequestedValue == IFWScrollDirection.RightToLeft)
         {
           return false;
         }
       }
       else if (Axis == IFWAxis.Vertical)
       {
-        if (refRequestedValue == IFWScrollDirection.Up || refRequestedValue == IFWScrollDirection.Down)
+        if (refRequestedValue == IFWScrollDirection.TopToBottom || refRequestedValue == IFWScrollDirection.BottomToTop)
         {
           return false;
         }
@@ -1418,15 +1418,15 @@ namespace SellaNex.Assets.Collections.CollectionViews
     {
       if (Axis == IFWAxis.Horizontal)
       {
-        InvertRowsOrder = FillDirection == IFWScrollDirection.Down;
-        InvertColumnsOrder = ScrollDirection == IFWScrollDirection.Right;
+        InvertRowsOrder = FillDirection == IFWScrollDirection.BottomToTop;
+        InvertColumnsOrder = ScrollDirection == IFWScrollDirection.RightToLeft;
       }
       else if (Axis == IFWAxis.Vertical)
       {
         // In a vertical grid, scrolling moves through rows, so a Down scroll reverses row order,
         // and a Right fill reverses column order.
-        InvertRowsOrder = ScrollDirection == IFWScrollDirection.Down;
-        InvertColumnsOrder = FillDirection == IFWScrollDirection.Right;
+        InvertRowsOrder = ScrollDirection == IFWScrollDirection.BottomToTop;
+        InvertColumnsOrder = FillDirection == IFWScrollDirection.RightToLeft;
       }
     }
 
@@ -1437,22 +1437,22 @@ namespace SellaNex.Assets.Collections.CollectionViews
     {
       if (Axis == IFWAxis.Horizontal)
       {
-        if (ScrollDirection == IFWScrollDirection.Left)
+        if (ScrollDirection == IFWScrollDirection.LeftToRight)
         {
           HorizontalContentAlignment = CenterJustify ? IFWHorizontalAlignment.Center : IFWHorizontalAlignment.Left;
         }
-        else if (ScrollDirection == IFWScrollDirection.Right)
+        else if (ScrollDirection == IFWScrollDirection.RightToLeft)
         {
           HorizontalContentAlignment = CenterJustify ? IFWHorizontalAlignment.Center : IFWHorizontalAlignment.Right;
         }
       }
       else if (Axis == IFWAxis.Vertical)
       {
-        if (ScrollDirection == IFWScrollDirection.Up)
+        if (ScrollDirection == IFWScrollDirection.TopToBottom)
         {
           VerticalContentAlignment = CenterJustify ? IFWVerticalAlignment.Center : IFWVerticalAlignment.Top;
         }
-        else if (ScrollDirection == IFWScrollDirection.Down)
+        else if (ScrollDirection == IFWScrollDirection.BottomToTop)
         {
           VerticalContentAlignment = CenterJustify ? IFWVerticalAlignment.Center : IFWVerticalAlignment.Bottom;
         }

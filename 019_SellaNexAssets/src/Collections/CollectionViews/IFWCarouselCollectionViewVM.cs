@@ -10,7 +10,6 @@ using SellaNex.Assets.Composites;
 using SellaNex.Attributes;
 using SellaNex.Interfaces;
 
-using SellaNex.MVVM.ViewModel.Events;
 using SellaNex.Assets.Collections.CollectionAssetViews.Events;
 using SellaNex.Assets.Visuals;
 using SellaNex.Assets.Containers;
@@ -18,7 +17,6 @@ using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Containers.ContainerFamilies;
 using SellaNex.Common;
 using SellaNex.Maths;
-using SellaNex.Assets.Containers.ContainerFamilies.Lenses;
 using SellaNex.Assets.Collections.CollectionViews.Common;
 
 namespace SellaNex.Assets.Collections.CollectionViews
@@ -35,7 +33,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// <summary>
         /// Gets/Sets the Orientation of the carousel.
         /// </summary> 
-        protected IFWAxis m_refAxis = IFWAxis.X;
+        protected IFWAxis m_refAxis = IFWAxis.Horizontal;
 
         /// <summary>
         /// Gets/Sets the Orientation of the carousel
@@ -185,7 +183,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             // angle.
             if (refRequestedValue < c_dVIEW_ANGLE_MINIMUM || refRequestedValue > c_dVIEW_ANGLE_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "View angle is not within the interval [" + c_dVIEW_ANGLE_MINIMUM + "," + c_dVIEW_ANGLE_MAXIMUM + "]", IFWLogPriority.INFORMATION);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "View angle is not within the interval [" + c_dVIEW_ANGLE_MINIMUM + "," + c_dVIEW_ANGLE_MAXIMUM + "]", IFWLogPriority.Low);
                 return false;
             }
 
@@ -272,7 +270,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             // the composer range attribute on Diameter, with a step of 0.1.
             if (refRequestedValue < c_dDIAMETER_MINIMUM || refRequestedValue > c_dDIAMETERE_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Diameter is not within the interval [" + c_dDIAMETER_MINIMUM + "," + c_dDIAMETERE_MAXIMUM + "]", IFWLogPriority.INFORMATION);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Diameter is not within the interval [" + c_dDIAMETER_MINIMUM + "," + c_dDIAMETERE_MAXIMUM + "]", IFWLogPriority.Low);
                 return false;
             }
 
@@ -549,7 +547,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// <summary>
         /// Raised when the scroll of carousel has been started.
         /// </summary>
-        public static IFWTreeEvent StartedScrollingTreeEvent = new IFWDispatchableTreeEvent("StartedScrolling", IFWRoutingMode.Direct, IFWDispatchingModes.NonRemoteable);
+        public static IFWTreeEvent StartedScrollingTreeEvent = new IFWDispatchableTreeEvent("StartedScrolling", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatchedOnce);
 
         /// <summary>
         /// Raised when the scroll of carousel has been started.

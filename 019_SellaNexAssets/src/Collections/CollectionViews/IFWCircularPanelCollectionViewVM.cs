@@ -3,11 +3,8 @@ using System.Windows.Media;
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Containers;
 using SellaNex.Assets.Containers.ContainerFamilies;
-using SellaNex.Assets.Primitives;
-using SellaNex.Assets.PrimitivesVM;
 using SellaNex.Attributes;
 using SellaNex.Common;
-using SellaNex.Logging;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.Services;
@@ -90,7 +87,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// The IFWCircularPanelCollectionViewVM.StartedScrolling event allows the control layer to be informed when scroll has been started.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Raised when the scroll of Circular Panel has been started.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.CHILD_TO_PARENT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWComposer(Category = "Circular Panel", SubCategory = " ", Family = " ", DisplayedName = "Starts scrolling", Description = "Raised when the scroll of Circular Panel has been started.", IsBrowsable = false)]
         public event IFWTreeEventHandler StartedScrolling
         {
@@ -104,7 +101,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// This event is static and public, so subscribers and RaiseStartedScrolling all refer to
         /// the same event instance. It is created as a dispatched event.
         /// </summary>
-        public static IFWTreeEvent StartedScrollingTreeEvent = new IFWDispatchableTreeEvent("StartedScrolling", IFWRoutingMode.CHILD_TO_PARENT, IFWDispatchingModes.DISPATCHED);
+        public static IFWTreeEvent StartedScrollingTreeEvent = new IFWDispatchableTreeEvent("StartedScrolling", IFWRoutingMode.Bubbling, IFWDispatchingModes.eDispatched);
 
         /// <summary>
         /// Nothing in this class calls this method, so derived classes or the control layer must
@@ -123,7 +120,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// behave as in the base class.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Raised when the last item has been reached.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.CHILD_TO_PARENT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWComposer(Category = "Circular Panel", SubCategory = " ", Family = " ", DisplayedName = "Last item is reached", Description = "Raised when the last item has been reached.", IsBrowsable = true)]
         public override event IFWTreeEventHandler LastItemReached
         {

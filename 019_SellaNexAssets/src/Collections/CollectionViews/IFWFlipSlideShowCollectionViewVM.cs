@@ -1,10 +1,8 @@
 using System;
-using SellaNex.Assets.AssetsVMCore.Settings;
 using SellaNex.Assets.Containers.Containers;
 using SellaNex.Assets.Visuals;
 using SellaNex.Attributes;
 using SellaNex.Events;
-using SellaNex.MVVM.Messenger;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Assets.Attributes;
@@ -13,7 +11,6 @@ using SellaNex.MVVM.ViewModel.Attributes;
 using System.Collections.Generic;
 using System.Linq;
 using SellaNex.Assets.Containers.ContainerFamilies;
-using SellaNex.Assets.Managers;
 
 namespace SellaNex.Assets.Collections.CollectionViews
 {
@@ -123,7 +120,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             }
         }
 
-        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.DataModelToViewModel)]
+        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Raised when this Collection has been scrolled.")]
         [IFWComposerAttribute(Category = "Flip Chart", SubCategory = " ", Family = " ", DisplayedName = "Is scrolled", Description = "Raised when this Collection has been scrolled.", IsBrowsable = true)]
         public override event IFWTreeEventHandler Scrolled
@@ -139,7 +136,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
 
         }
 
-        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.DataModelToViewModel)]
+        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Raised when this Collection is moved to the next item.")]
         [IFWComposerAttribute(Category = "Flip Chart", SubCategory = " ", Family = " ", DisplayedName = "Is moved to next item", Description = "Raised when this Collection is moved to the next item.", IsBrowsable = true)]
         public override event IFWTreeEventHandler MovedToNext
@@ -154,7 +151,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             }
         }
 
-        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.DataModelToViewModel)]
+        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Raised when this Collection is moved to the previous item.")]
         [IFWComposerAttribute(Category = "Flip Chart", SubCategory = " ", Family = " ", DisplayedName = "Is moved to the previous item", Description = "Raised when this Collection is moved to the previous item.", IsBrowsable = true)]
         public override event IFWTreeEventHandler MovedToPrevious
@@ -169,7 +166,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             }
         }
 
-        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.DataModelToViewModel)]
+        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the last item has been reached.")]
         [IFWComposerAttribute(Category = "Flip Chart", SubCategory = " ", Family = " ", DisplayedName = "Last item is reached", Description = "Raised when the last item has been reached.", IsBrowsable = true)]
         public override event IFWTreeEventHandler LastItemReached
@@ -184,7 +181,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             }
         }
 
-        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.DataModelToViewModel)]
+        [IFWViewModelInterfaceTreeEventAttribute(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the index in parameter has been reached.")]
         [IFWComposerAttribute(Category = "Flip Chart", SubCategory = " ", Family = " ", DisplayedName = "Reaches index", Description = "Raised when the index in parameter has been reached.", IsBrowsable = true)]
         public override event IFWReachedIndexTreeEventHandler ReachedIndex

@@ -4,7 +4,6 @@ using SellaNex.Assets.Collections;
 using SellaNex.Assets.Collections.CollectionViews.Common;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Containers.ContainerFamilies;
-using SellaNex.Assets.Helpers;
 using SellaNex.Assets.Visuals;
 using SellaNex.Attributes;
 using SellaNex.Common;

@@ -23,7 +23,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// <summary>
         ///   Storage variable for the 'HelixOrientation'property.
         /// </summary>
-        protected IFWAxis m_refHelixOrientation = IFWAxis.Y;
+        protected IFWAxis m_refHelixOrientation = IFWAxis.Vertical;
         #endregion Helix Orientation
 
         #region Angular Pace

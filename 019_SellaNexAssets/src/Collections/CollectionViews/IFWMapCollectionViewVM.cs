@@ -212,7 +212,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         {
             // One-way link: true maps to File and false to None, so this flag drives CacheType.
             // Setting CacheType directly never updates this flag, and the two can disagree.
-            CacheType = refNewValue ? IFWTileCacheType.File : IFWTileCacheType.None;
+            CacheType = refNewValue ? IFWTileCacheType.File : IFWTileCacheType.Memory;
         }
 
         /// <summary>
@@ -471,7 +471,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// </summary>
 		[IFWComposer(Category = "Map", SubCategory = "", Family = " ", DisplayedName = "Display mode is changed", Description = "Raised when the display mode is changed.", IsBrowsable = true)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the display mode is changed.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.AllNodes)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         public event IFWMapDisplayModeChangedTreeEventHandler DisplayModeChanged
         {
             add

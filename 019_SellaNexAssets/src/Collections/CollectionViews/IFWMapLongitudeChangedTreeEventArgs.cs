@@ -14,7 +14,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// <summary>
         /// Identify the LongitudeChanged event.
         /// </summary>
-        public static IFWTreeEvent LONGITUDE_CHANGED = new IFW.Assets.Composites.IFWDispatchableTreeEvent("LongitudeChanged", IFWRoutingMode.Tunnel, IFWDispatchingModes.DispatchAtFirstHandledEvent);
+        public static IFWTreeEvent LONGITUDE_CHANGED = new IFW.Assets.Composites.IFWDispatchableTreeEvent("LongitudeChanged", IFWRoutingMode.Cascading, IFWDispatchingModes.eDispatchedUntilUsed);
         #endregion
 
         #region Public methods

@@ -15,7 +15,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// Identify the viewport change request event.
         /// Raised when a viewport change is requested.
         /// </summary>
-        public static IFWTreeEvent VIEWPORT_CHANGE_REQUESTED = new IFW.Assets.Composites.IFWDispatchableTreeEvent("ViewportChangeRequested", IFWRoutingMode.Tunnel, IFWDispatchingModes.DispatchAtFirstHandledEvent);
+        public static IFWTreeEvent VIEWPORT_CHANGE_REQUESTED = new IFW.Assets.Composites.IFWDispatchableTreeEvent("ViewportChangeRequested", IFWRoutingMode.Cascading, IFWDispatchingModes.eDispatchedUntilUsed);
         #endregion
 
         #region Public methods

@@ -12,7 +12,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// browser; every instance passes it to the base.
         /// </summary>
         public static IFWTreeEvent REACHED_DATE = new Composites.IFWDispatchableTreeEvent("ReachedDate",
-                IFWRoutingMode.TUNNEL, Composites.IFWDispatchingModes.Browser);
+                IFWRoutingMode.Cascading, Composites.IFWDispatchingModes.eDispatched);
         [IFWViewModelInterfaceProperty]
         [IFWComposer(Description = "Indicates the date time.", DisplayedName = "Date", Category = " ",
             IsBrowsable = true)]

@@ -338,12 +338,12 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// this type.
         /// </summary>
         public static IFWTreeEvent ScrolledTreeEvent = new IFWDispatchableTreeEvent(
-            "Scrolled", IFWRoutingMode.DIRECT, IFWDispatchingModes.UI_THREAD);
+            "Scrolled", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
         /// <summary>
         /// Scrolled event provides a way for the application to be notified when the collection is scrolled.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Raised when this Collection has been scrolled.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposer(Category = "Collection", SubCategory = " ", Family = " ", DisplayedName = "Is scrolled", Description = "Raised when this Collection has been scrolled.", IsBrowsable = true)]
         public virtual event IFWTreeEventHandler Scrolled
         {
@@ -360,12 +360,12 @@ namespace SellaNex.Assets.Collections.CollectionViews
         }
 
         public static IFWTreeEvent MovedToPreviousTreeEvent = new IFWDispatchableTreeEvent(
-            "MovedToPrevious", IFWRoutingMode.DIRECT, IFWDispatchingModes.UI_THREAD);
+            "MovedToPrevious", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
         /// <summary>
         /// MovedToPrevious event provides a way for the application to be notified when the collection is scrolled to the previous item.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Raised when this Collection is moved to the previous item.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposer(Category = "Collection", SubCategory = " ", Family = " ", DisplayedName = "Is moved to the previous item", Description = "Raised when this Collection is moved to the previous item.", IsBrowsable = true)]
         public virtual event IFWTreeEventHandler MovedToPrevious
         {
@@ -382,12 +382,12 @@ namespace SellaNex.Assets.Collections.CollectionViews
         }
 
         public static IFWTreeEvent MovedToNextTreeEvent = new IFWDispatchableTreeEvent(
-            "MovedToNext", IFWRoutingMode.DIRECT, IFWDispatchingModes.UI_THREAD);
+            "MovedToNext", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
         /// <summary>
         /// MovedToNext event provides a way for the application to be notified when the collection is scrolled to the next item.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Raised when this Collection is moved to the next item.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposer(Category = "Collection", SubCategory = " ", Family = " ", DisplayedName = "Is moved to the next item", Description = "Raised when this Collection is moved to the next item.", IsBrowsable = true)]
         public virtual event IFWTreeEventHandler MovedToNext
         {
@@ -407,7 +407,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// ReachedIndex event provides a way for the application to be notified when the given index is reached.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Raised when the index in parameter has been reached.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposer(Category = "Collection", SubCategory = " ", Family = " ", DisplayedName = "Reached index", Description = "Raised when the index in parameter has been reached.", IsBrowsable = true)]
         public virtual event IFWReachedIndexTreeEventHandler ReachedIndex
         {
@@ -427,7 +427,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// FocusCameraRequested event provides a way for the 3D collection view to notify that it requests for camera focus.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Raised when item requests camera focus.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposer(Category = "Focusing", SubCategory = " ", Family = " ", DisplayedName = "Camera focus requested", Description = "Raised when item request focus.", IsBrowsable = false)]
         public event IFWTreeEventHandler FocusCameraRequested
         {
@@ -439,7 +439,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// UnfocusCameraRequested event provides a way for the 3D collection view to notify that it requests for camera unfocus.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Raised when item requests camera unfocus.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposer(Category = "Unfocusing", SubCategory = " ", Family = " ", DisplayedName = "Camera unfocus requested", Description = "Raised when item request Unfocus.", IsBrowsable = false)]
         public event IFWTreeEventHandler UnfocusCameraRequested
         {
@@ -448,7 +448,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         }
 
         [IFWViewModelInterfaceEvent(Description = "Raised when an up gesture is handled by the item.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposer(Category = "Gestures", SubCategory = " ", Family = " ", DisplayedName = "Up gesture", Description = "Raised when an up gesture is handled.", IsBrowsable = false)]
         public event IFWTreeEventHandler UpGesture
         {
@@ -457,7 +457,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         }
 
         [IFWViewModelInterfaceEvent(Description = "Raised when an Down gesture is handled by the item.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposer(Category = "Gestures", SubCategory = " ", Family = " ", DisplayedName = "Down gesture", Description = "Raised when an Down gesture is handled.", IsBrowsable = false)]
         public event IFWTreeEventHandler DownGesture
         {
@@ -466,7 +466,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         }
 
         [IFWViewModelInterfaceEvent(Description = "Raised when an Left gesture is handled by the item.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposer(Category = "Gestures", SubCategory = " ", Family = " ", DisplayedName = "Left gesture", Description = "Raised when an Left gesture is handled.", IsBrowsable = false)]
         public event IFWTreeEventHandler LeftGesture
         {
@@ -475,7 +475,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         }
 
         [IFWViewModelInterfaceEvent(Description = "Raised when an Right gesture is handled by the item.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposer(Category = "Gestures", SubCategory = " ", Family = " ", DisplayedName = "Right gesture", Description = "Raised when an Right gesture is handled.", IsBrowsable = false)]
         public event IFWTreeEventHandler RightGesture
         {
@@ -484,7 +484,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         }
 
         [IFWViewModelInterfaceEvent(Description = "Raised when an Push gesture is handled by the item.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposer(Category = "Gestures", SubCategory = " ", Family = " ", DisplayedName = "Push gesture", Description = "Raised when an Push gesture is handled.", IsBrowsable = false)]
         public event IFWTreeEventHandler PushGesture
         {
@@ -493,7 +493,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         }
 
         [IFWViewModelInterfaceEvent(Description = "Raised when an Pull gesture is handled by the item.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         [IFWComposer(Category = "Gestures", SubCategory = " ", Family = " ", DisplayedName = "Pull gesture", Description = "Raised when an Pull gesture is handled.", IsBrowsable = false)]
         public event IFWTreeEventHandler PullGesture
         {
@@ -933,7 +933,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         {
             if (refRequestedValue < c_dRECENTER_TIME_MINIMUM || refRequestedValue > c_dRECENTER_TIME_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Recenter time is not within the interval [" + c_dRECENTER_TIME_MINIMUM + "," + c_dRECENTER_TIME_MAXIMUM + "]", IFWLogPriority.LOW);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Recenter time is not within the interval [" + c_dRECENTER_TIME_MINIMUM + "," + c_dRECENTER_TIME_MAXIMUM + "]", IFWLogPriority.Low);
                 return false;
             }
             // Compared with a tolerance, so a value that differs only by floating error is not
@@ -952,7 +952,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             // composer range for it stops at 2. Values from 2 to 10 pass here.
             if (refRequestedValue < c_dRECENTER_TIME_MINIMUM || refRequestedValue > c_dRECENTER_TIME_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Navigation time is not within the interval [" + c_dRECENTER_TIME_MINIMUM + "," + c_dRECENTER_TIME_MAXIMUM + "]", IFWLogPriority.LOW);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Navigation time is not within the interval [" + c_dRECENTER_TIME_MINIMUM + "," + c_dRECENTER_TIME_MAXIMUM + "]", IFWLogPriority.Low);
                 return false;
             }
             return !IFWMathHelper.Equal(refOldValue, refRequestedValue);
@@ -970,7 +970,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         {
             if (refRequestedValue < c_dSOFT_MOVE_SPEED_MINIMUM || refRequestedValue > c_dSOFT_MOVE_SPEED_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Soft move speed is not within the interval [" + c_dSOFT_MOVE_SPEED_MINIMUM + "," + c_dSOFT_MOVE_SPEED_MAXIMUM + "]", IFWLogPriority.LOW);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Soft move speed is not within the interval [" + c_dSOFT_MOVE_SPEED_MINIMUM + "," + c_dSOFT_MOVE_SPEED_MAXIMUM + "]", IFWLogPriority.Low);
                 return false;
             }
             return !IFWMathHelper.Equal(refOldValue, refRequestedValue);
@@ -1198,7 +1198,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
 
             if (item == null)
             {
-                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "ScrollToAsset: Can't perform this action because there is no visual called '" + strAssetName + "' in the collection '" + Collection.Name + "' !", IFWLogPriority.HIGH);
+                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "ScrollToAsset: Can't perform this action because there is no visual called '" + strAssetName + "' in the collection '" + Collection.Name + "' !", IFWLogPriority.High);
                 return;
             }
 

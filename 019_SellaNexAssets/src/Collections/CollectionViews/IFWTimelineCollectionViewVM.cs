@@ -631,7 +631,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
 		/// </summary>
 		[IFWComposer(DisplayedName = "Viewport is changed", IsBrowsable = true, Category = "Timeline", SubCategory = " ", Family = " ", Description = "Raised when Viewport changed")]
 		[IFWViewModelInterfaceEvent(Description = "Raised when Viewport changed")]
-		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectOnly)]
+		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
 		public override event IFWViewportChangedTreeEventHandler ViewportChanged
 		{
 			add
@@ -653,7 +653,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
 		/// </summary>
 		[IFWComposer(DisplayedName = "Is scrolled", IsBrowsable = true, Category = "Timeline", SubCategory = " ", Family = " ", Description = "Raised when this Collection has been scrolled.")]
 		[IFWViewModelInterfaceEvent(Description = "Raised when this Collection has been scrolled.")]
-		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectOnly)]
+		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
 		public override event IFWTreeEventHandler Scrolled
 		{
 			add
@@ -673,7 +673,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
 		/// </summary>
 		[IFWComposer(Category = "Timeline", SubCategory = " ", Family = " ", DisplayedName = "Reached date", Description = "Raised when the specified date is reached.", IsBrowsable = true)]
 		[IFWViewModelInterfaceEvent(Description = "Raised when the specified date is reached.")]
-		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DirectOnly)]
+		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
 		public event IFWReachedDateTreeEventHandler ReachedDate
 		{
 			add

@@ -15,7 +15,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// Identify the viewport changed event.
         /// Raised when Viewport property changed
         /// </summary>
-        public static IFWTreeEvent VIEWPORT_CHANGED = new IFWTreeEvent("ViewportChanged", IFWRoutingMode.Tunnel);
+        public static IFWTreeEvent VIEWPORT_CHANGED = new IFWTreeEvent("ViewportChanged", IFWRoutingMode.Cascading);
         #endregion
 
         #region Public methods

@@ -30,7 +30,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// <summary>
         /// The request Axis value.
         /// </summary>
-        protected IFWAxis m_refAxis = IFWAxis.YAxis;
+        protected IFWAxis m_refAxis = IFWAxis.Vertical;
 
         /// <summary>
         /// The request ShowCurtainShadows value.
@@ -962,7 +962,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// <summary>
         /// Raised when this Collection has been scrolled.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when this Collection has been scrolled.")]
         [IFWComposer(Category = "Item Picker",
                    SubCategory = @" ",
@@ -994,7 +994,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// <summary>
         /// Raised when the index in parameter has been reached.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the index in parameter has been reached.")]
         [IFWComposer(Category = "Item Picker",
                    SubCategory = @" ",

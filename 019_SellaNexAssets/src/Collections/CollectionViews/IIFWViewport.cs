@@ -3,6 +3,8 @@ using System.Windows;
 using SellaNex.Assets.Visuals;
 using SellaNex.Assets.Containers;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
+using SellaNex.MVVM.Contracts;
+using SellaNex.MVVM.ViewModel;
 using IFW = SellaNex;
 using IFW_IF_ViewModel_Property = SellaNex.MVVM.ViewModel.Attributes.IFWViewModelInterfacePropertyAttribute;
 using IFW_IF_ViewModel_TreeEvent = SellaNex.MVVM.ViewModel.Attributes.IFWViewModelInterfaceTreeEventAttribute;
@@ -12,6 +14,15 @@ using IFW_IF_ViewModel_MethodArgument = SellaNex.MVVM.ViewModel.Attributes.IFWVi
 
 namespace SellaNex.Assets.Collections.CollectionViews
 {
+    /// <summary>
+    /// A view model with a viewport; ViewportChanged carries no data, so handlers read the new
+    /// state from the sender.
+    /// </summary>
+    public interface IIFWViewport : IIFWViewModel
+    {
+        event EventHandler ViewportChanged;
+    }
+
 	/// <summary>
 	/// Carries either a name or a visual. The name constructor leaves Visual null, and the visual
 	/// constructor takes the name from the visual.
@@ -75,7 +86,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         }
 
         [IFW.Attributes.IFWComposerAttribute(Category = "Collection", SubCategory = " ", Family = " ", DisplayedName = "Viewport is changed", Description = "Raised when Viewport changed", IsBrowsable = true)]
-        [IFW_IF_ViewModel_TreeEvent(RoutingMode = IFW.MVVM.ViewModel.TreeViewModel.IFWRoutingMode.Tunnel)]
+        [IFW_IF_ViewModel_TreeEvent(RoutingMode = IFW.MVVM.ViewModel.TreeViewModel.IFWRoutingMode.Cascading)]
         [IFW_IF_ViewModel_Event(Description = "Raised when Viewport changed")]
         public virtual event IFWViewportChangedTreeEventHandler ViewportChanged
         {

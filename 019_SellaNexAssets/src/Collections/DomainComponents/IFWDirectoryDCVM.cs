@@ -335,7 +335,7 @@ namespace SellaNex.Assets.Collections.DomainComponents
             // Any file that fails to resolve sets Failure during the loop. Success is applied
             // afterwards only if nothing moved the state away from InProcess, so a single failure
             // marks the whole load as failed. The setter ignores assignments of the current value.
-            RequestState = IFWRequestorStates.InProcess;
+            RequestState = IFWRequestorStates.eRequesting;
             DirectoryInfo refSourceDirectory = new DirectoryInfo(strSourcePath);
             if (refSourceDirectory.Exists)
             {
@@ -345,8 +345,8 @@ namespace SellaNex.Assets.Collections.DomainComponents
                     CreateAssetForFile(refFile);
                 }
             }
-            if (RequestState == IFWRequestorStates.InProcess)
-                RequestState = IFWRequestorStates.Success;
+            if (RequestState == IFWRequestorStates.eRequesting)
+                RequestState = IFWRequestorStates.eResolved;
         }
         protected void CreateAssetForFile(FileInfo refFile)
         {
@@ -388,7 +388,7 @@ namespace SellaNex.Assets.Collections.DomainComponents
                         }
                         else
                         {
-                            RequestState = IFWRequestorStates.Failure;
+                            RequestState = IFWRequestorStates.eError;
                         }
                         // The result is disposed once its domain component has been taken. The
                         // component stays alive through the reference that Items adds when the
@@ -397,12 +397,12 @@ namespace SellaNex.Assets.Collections.DomainComponents
                     }
                     else
                     {
-                        RequestState = IFWRequestorStates.Failure;
+                        RequestState = IFWRequestorStates.eError;
                     }
                 }
                 else
                 {
-                    RequestState = IFWRequestorStates.Failure;
+                    RequestState = IFWRequestorStates.eError;
                 }
             }
         }
@@ -585,11 +585,11 @@ namespace SellaNex.Assets.Collections.DomainComponents
                 }
                 // The callback runs synchronously before GetData returns, so CancelRequest has
                 // nothing pending to cancel.
-                dlgCallback(nQueryId, GetDataResults.Success, nStartIndex, refResultDomainComponentsList);
+                dlgCallback(nQueryId, GetDataResults.eSuccess, nStartIndex, refResultDomainComponentsList);
             }
             else 
             {
-                dlgCallback(nQueryId, GetDataResults.Failure, nStartIndex, null);
+                dlgCallback(nQueryId, GetDataResults.eConnexionError, nStartIndex, null);
             }
         }
         public List<IIFWContract> GetData(long nStartIndex, long nItemsCount)

@@ -10,9 +10,6 @@ using SellaNex.Assets.Collections.Contracts;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.DomainComponents;
-using SellaNex.Assets.Exceptions;
-using SellaNex.Assets.Managers.ContractManager;
-using SellaNex.Assets.Medias.Services.ContentEdition;
 using SellaNex.Assets.Requestors;
 using SellaNex.Assets.Services;
 using SellaNex.Assets.Services.UriResolving;
@@ -221,19 +218,19 @@ namespace SellaNex.Assets.Collections.DomainComponents
                         }
                         else
 						{
-							RequestState = IFWRequestorStates.ResolutionError;
+							RequestState = IFWRequestorStates.eError;
 						}
 
                         result.Dispose();
                     }
                     else
                     {
-                        RequestState = IFWRequestorStates.ResolutionError;
+                        RequestState = IFWRequestorStates.eError;
                     }
                 }
                 else
                 {
-                    RequestState = IFWRequestorStates.ResolutionError;
+                    RequestState = IFWRequestorStates.eError;
                 }
 
                 return refContract;

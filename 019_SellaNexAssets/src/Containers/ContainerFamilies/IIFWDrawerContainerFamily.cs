@@ -1,5 +1,4 @@
 using SellaNex.Attributes;
-using SellaNex.Widgets.PropertyGrid;
 
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Containers.Families;

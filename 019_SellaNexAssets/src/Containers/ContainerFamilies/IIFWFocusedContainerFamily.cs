@@ -3,21 +3,14 @@ using System;
 using SellaNex.Attributes;
 using SellaNex.Common;
 using SellaNex.Interfaces;
-using SellaNex.Widgets.PropertyGrid;
 
-using SellaNex.Reflection;
 
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Containers.Containers;
-using SellaNex.Assets.Containers.ContainerViews;
-using SellaNex.Assets.Containers.Events;
-using SellaNex.Assets.Coverings;
 using SellaNex.MVVM.Contracts;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Widgets.Visuals;
-using SellaNex.Widgets.Visuals.Animations;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Media3D;
 using System.Windows;

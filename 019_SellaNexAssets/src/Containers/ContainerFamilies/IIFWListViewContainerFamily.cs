@@ -1,4 +1,3 @@
-using SellaNex.Widgets.PropertyGrid;
 
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Containers.Families;

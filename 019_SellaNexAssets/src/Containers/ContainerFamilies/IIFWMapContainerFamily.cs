@@ -1,7 +1,6 @@
 using SellaNex.Attributes;
 using SellaNex.Common;
 using SellaNex.Interfaces;
-using SellaNex.Widgets.PropertyGrid;
 
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Containers.Families;

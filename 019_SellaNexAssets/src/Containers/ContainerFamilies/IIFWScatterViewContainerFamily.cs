@@ -3,7 +3,6 @@ using System.ComponentModel;
 using SellaNex.Attributes;
 using SellaNex.Common;
 using SellaNex.Interfaces;
-using SellaNex.Widgets.PropertyGrid;
 
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Containers.Containers;

@@ -5,7 +5,6 @@ using System.Windows.Media.Media3D;
 using SellaNex.Attributes;
 
 using SellaNex.Assets.Attributes;
-using SellaNex.Assets.Containers.Cameras3D;
 using SellaNex.Assets.Containers.Containers;
 using SellaNex.Assets.Containers.Families;
 using SellaNex.MVVM.Contracts;

@@ -1,6 +1,5 @@
 using SellaNex.Attributes;
 using SellaNex.Interfaces;
-using SellaNex.Widgets.PropertyGrid;
 
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Containers.Families;

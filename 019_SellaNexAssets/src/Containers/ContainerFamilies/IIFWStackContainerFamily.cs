@@ -3,7 +3,6 @@ using SellaNex.Attributes;
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Containers.Containers;
 using SellaNex.Assets.Containers.Families;
-using SellaNex.Widgets.PropertyGrid;
 
 using SellaNex.MVVM.Contracts;
 using SellaNex.MVVM.ViewModel.TreeViewModel;

@@ -2,18 +2,13 @@ using System.ComponentModel;
 using SellaNex.Attributes;
 using SellaNex.Common;
 using SellaNex.Interfaces;
-using SellaNex.Widgets.PropertyGrid;
 using SellaNex.Assets.Attributes;
-using SellaNex.Assets.Containers.Cameras3D;
 using SellaNex.Assets.Containers.Containers;
 using SellaNex.Assets.Containers.Families;
-using SellaNex.Assets.Coverings;
 using SellaNex.MVVM.Contracts;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Widgets.Visuals;
-using SellaNex.Widgets.Visuals.Animations;
 
 using System.Windows;
 using System.Windows.Media.Effects;

@@ -3,7 +3,6 @@ using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Containers.ContainerFamilies;
 using SellaNex.Assets.Containers.Variations;
 using SellaNex.Attributes;
-using SellaNex.Extensions.Maths;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.Maths;
@@ -323,7 +322,7 @@ public class IFWFrameScatterViewContainerVM : IFWAbstractManipulableScatterViewC
         : base()
     {
         // Set after the base constructor so these values override whatever the base assigned.
-        ContainerContentRelation = ContainerContentRelations.ManyObjectIntoOneContainer;
+        ContainerContentRelation = ContainerContentRelations.ContainerFocused;
         DisplayButtonsFlat = true;
     }
 

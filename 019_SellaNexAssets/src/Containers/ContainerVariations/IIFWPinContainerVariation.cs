@@ -4,7 +4,6 @@ using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.Attributes;
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Containers.Variations;
-using SellaNex.Widgets.PropertyGrid;
 using SellaNex.MVVM.ViewModel;
 
 namespace SellaNex.Assets.Containers.ContainerVariations

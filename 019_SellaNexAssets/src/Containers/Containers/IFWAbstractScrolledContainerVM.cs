@@ -6,6 +6,7 @@ using SellaNex.Assets.Common;
 using SellaNex.Assets.Composites;
 using SellaNex.Assets.Containers.ContainerFamilies;
 using SellaNex.Assets.Events;
+using SellaNex.Assets.Visuals;
 using SellaNex.Attributes;
 using SellaNex.Maths;
 using SellaNex.MVVM.ViewModel;
@@ -24,12 +25,12 @@ namespace SellaNex.Assets.Containers.Containers
         /// <summary>
         /// Rooting event for MovedOnScreen event
         /// </summary>
-        public static IFWTreeEvent MovedOnScreenTreeEvent = new IFWDispatchableTreeEvent("MovedOnScreen", IFWRoutingMode.TunnelDispatchLocalization, IFWDispatchingModes.DispatchToDisplayZones);
+        public static IFWTreeEvent MovedOnScreenTreeEvent = new IFWDispatchableTreeEvent("MovedOnScreen", IFWRoutingMode.Cascading, IFWDispatchingModes.eDispatched);
 
         /// <summary>
         /// Rooting event for MovedOffScreen event
         /// </summary>
-        public static IFWTreeEvent MovedOffScreenTreeEvent = new IFWDispatchableTreeEvent("MovedOffScreen", IFWRoutingMode.TunnelDispatchLocalization, IFWDispatchingModes.DispatchToDisplayZones);
+        public static IFWTreeEvent MovedOffScreenTreeEvent = new IFWDispatchableTreeEvent("MovedOffScreen", IFWRoutingMode.Cascading, IFWDispatchingModes.eDispatched);
 
         #endregion
 
@@ -465,7 +466,7 @@ namespace SellaNex.Assets.Containers.Containers
         /// <summary>
         /// Occurs when item is moved on-screen
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.TunnelDispatchLocalization)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Raised when item is moved on-screen")]
         [IFWComposer(Category = "Triggers", DisplayedName = "Moved on-screen", Description = "Raised when item is moved on-screen", IsBrowsable = false)]
         public event IFWTreeEventHandler MovedOnScreen
@@ -489,7 +490,7 @@ namespace SellaNex.Assets.Containers.Containers
         /// <summary>
         /// Occurs when item is moved offscreen
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.TunnelDispatchLocalization)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Raised when item is moved offscreen")]
         [IFWComposer(Category = "Triggers", DisplayedName = "Moved offscreen", Description = "Raised when item is moved offscreen", IsBrowsable = false)]
         public event IFWTreeEventHandler MovedOffScreen
@@ -521,7 +522,7 @@ namespace SellaNex.Assets.Containers.Containers
         {
             // The initial relation matches IsInteractionEnabled's default of true. If that default
             // changes, this line and ComputeContainerContentRelation need to stay consistent.
-            ContainerContentRelation = ContainerContentRelations.Common;
+            ContainerContentRelation = ContainerContentRelations.Balanced;
         }
 
         #endregion
@@ -679,10 +680,10 @@ namespace SellaNex.Assets.Containers.Containers
             // other cases.
             if (!IsInteractionEnabled)
             {
-                return ContainerContentRelations.Independent;
+                return ContainerContentRelations.ContainerExclusive;
             }
 
-            return ContainerContentRelations.Common;
+            return ContainerContentRelations.Balanced;
         }
 
 
@@ -708,7 +709,7 @@ namespace SellaNex.Assets.Containers.Containers
         /// <summary>
         /// Occurs when drag started
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.TunnelDispatchLocalization)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Raised when drag started")]
         [IFWComposer(Category = "Drag & drop", DisplayedName = "DragStarted", Description = "Raised when ...")]
         public event IFWTreeEventHandler DragStarted
@@ -733,7 +734,7 @@ namespace SellaNex.Assets.Containers.Containers
         /// <summary>
         /// Occurs when a drag'n drop enters
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.TunnelDispatchLocalization)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Raised when ...")]
         [IFWComposer(Category = "Drag & drop", DisplayedName = "DragEnter", Description = "Raised when ...")]
         public event IFWTreeEventHandler DragEnter
@@ -755,7 +756,7 @@ namespace SellaNex.Assets.Containers.Containers
         /// <summary>
         /// Occurs when a drag'n drop leave
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.TunnelDispatchLocalization)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Raised when ...")]
         [IFWComposer(Category = "Drag & drop", DisplayedName = "DragLeave", Description = "Raised when ...")]
         public event IFWTreeEventHandler DragLeave
@@ -777,7 +778,7 @@ namespace SellaNex.Assets.Containers.Containers
         /// <summary>
         /// occurs when a drag'n drop is dropped over the container
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.TunnelDispatchLocalization)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Raised when ...")]
         [IFWComposer(Category = "Drag & drop", DisplayedName = "DroppedOver", Description = "Raised when ...")]
         public event IFWTreeEventHandler DroppedOver

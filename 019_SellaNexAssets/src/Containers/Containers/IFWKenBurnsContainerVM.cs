@@ -7,10 +7,7 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.Assets.Features.Contracts;
 using System.Windows;
-using SellaNex.Assets.Containers.Layouts;
 using SellaNex.Assets.Medias.Contracts;
-using SellaNex.Assets.Interactions.Common;
-using SellaNex.Kinect.InteractionEvents;
 
 namespace SellaNex.Assets.Containers.Containers
 {

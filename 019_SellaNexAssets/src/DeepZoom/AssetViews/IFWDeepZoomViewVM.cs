@@ -191,7 +191,7 @@ namespace SellaNex.Assets.DeepZoom.AssetViews
             // 0.1 and 5 are accepted and 0.09 or 5.01 are not.
             if (refRequestedValue < c_dMINMAXZOOM_MINIMUM || refRequestedValue > c_dMINMAXZOOM_MAXIMUM)
             {
-                this.ServicesLocator.WriteDebugEntry("Zoom is not within the interval [" + c_dMINMAXZOOM_MINIMUM + "," + c_dMINMAXZOOM_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Zoom is not within the interval [" + c_dMINMAXZOOM_MINIMUM + "," + c_dMINMAXZOOM_MAXIMUM + "]", IFWLogPriority.High);
                 return false;
             }
             // Equals is used instead of == so that a NaN request compared with a NaN field counts
@@ -272,7 +272,7 @@ namespace SellaNex.Assets.DeepZoom.AssetViews
             // it is rejected.
             if (refRequestedValue < c_dMINMAXZOOM_MINIMUM || refRequestedValue > c_dMINMAXZOOM_MAXIMUM)
             {
-                this.ServicesLocator.WriteDebugEntry("MinZoom is not within the interval [" + c_dMINMAXZOOM_MINIMUM + "," + c_dMINMAXZOOM_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "MinZoom is not within the interval [" + c_dMINMAXZOOM_MINIMUM + "," + c_dMINMAXZOOM_MAXIMUM + "]", IFWLogPriority.High);
             }
             // Unlike Zoom, this returns true for an in-range value even when it equals the current
             // one. Setting MinZoom to its present value therefore still runs the handler, notifies
@@ -345,7 +345,7 @@ namespace SellaNex.Assets.DeepZoom.AssetViews
         {
             if (refRequestedValue < c_dMINMAXZOOM_MINIMUM || refRequestedValue > c_dMINMAXZOOM_MAXIMUM)
             {
-                this.ServicesLocator.WriteDebugEntry("MaxZoom is not within the interval [" + c_dMINMAXZOOM_MINIMUM + "," + c_dMINMAXZOOM_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "MaxZoom is not within the interval [" + c_dMINMAXZOOM_MINIMUM + "," + c_dMINMAXZOOM_MAXIMUM + "]", IFWLogPriority.High);
             }
             // Like MinZoom, an in-range value equal to the current one is accepted and
             // re-notified. No ordering against MinZoom or Zoom is enforced.
@@ -608,7 +608,7 @@ namespace SellaNex.Assets.DeepZoom.AssetViews
             // this setter.
             if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
             {
-                this.ServicesLocator.WriteDebugEntry("Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.High);
                 return false;
             }
             // The != comparison is an IFWColor operator, or a reference comparison if the type
@@ -771,7 +771,7 @@ namespace SellaNex.Assets.DeepZoom.AssetViews
             // case behaves as for TextColor and throws at ToString.
             if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
             {
-                this.ServicesLocator.WriteDebugEntry("Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.High);
                 return false;
             }
             return true;

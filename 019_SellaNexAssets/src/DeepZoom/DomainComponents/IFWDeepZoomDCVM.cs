@@ -1,14 +1,11 @@
 using System;
 using SellaNex.Assets.Attributes;
-using SellaNex.Assets.Common.Interactions;
 using SellaNex.Assets.DeepZoom.Contracts;
 using SellaNex.Assets.DomainComponents;
-using SellaNex.Assets.ResourcesAccessor;
 using SellaNex.Attributes;
 using SellaNex.MVVM.ViewModel.Attributes;
 using System.Windows;
 using SellaNex.Common;
-using SellaNex.Common.Interactions;
 using System.IO;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Assets.Common;

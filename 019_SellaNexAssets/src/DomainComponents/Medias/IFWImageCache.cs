@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SellaNex.EventLogger.ServicesLocator.Interfaces;
 using SellaNex.Helpers;
-using SellaNex.Helpers.Logging;
 using SellaNex.ServicesLocator;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 
@@ -19,7 +17,7 @@ namespace SellaNex.Assets.DomainComponents.Medias
             // A null uri is a miss rather than a dictionary exception.
             if (uri != null && s_LoadedImages.ContainsKey(uri))
             {
-                IFWLoggerHelper.WriteGeneralEntry(null, "Image " + uri + " is in cache :)", IFWLogPriority.Info);
+                IFWLoggerHelper.WriteGeneralEntry(null, "Image " + uri + " is in cache :)", IFWLogPriority.Low);
                 return s_LoadedImages[uri].Bytes;
             }
             return null;

@@ -12,7 +12,6 @@ using SellaNex.Dynamic;
 using SellaNex.Events;
 using SellaNex.SystemCore;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.Utilities;
 
 namespace SellaNex.Assets.ExternalAsset.AssetViews
 {

@@ -95,7 +95,7 @@ namespace SellaNex.Assets.ExternalAsset.DomainComponents
                 }
                 else
                 {
-                    RegisterDynamicProperty(strPropertyName, typeof(string), refAttr.Value);
+                    RegisterDynamicProperty(strPropertyName, typeof(string), refAttr.Value, true, true);
                 }
             }
 
@@ -129,7 +129,7 @@ namespace SellaNex.Assets.ExternalAsset.DomainComponents
                 }
                 else
                 {
-                    RegisterDynamicProperty(strPropertyName, typeof(IFWObservableCollection<IFWXmlDataDCVM>), refAttrMap, true);
+                    RegisterDynamicProperty(strPropertyName, typeof(IFWObservableCollection<IFWXmlDataDCVM>), refAttrMap, true, true);
                 }
 
             }
@@ -144,7 +144,7 @@ namespace SellaNex.Assets.ExternalAsset.DomainComponents
  	         base.OnChildAdded(sender, e);
              if (e is IIFWContract)
              {
-                 (e as IIFWContract).ServicesLocator = ServicesLocator;
+                 (e as SellaNex.Assets.Common.IFWAbstractLibraryItem).ServicesLocator = ServicesLocator;
                  (e as IIFWContract).AddReference();
              }
         }
@@ -153,7 +153,7 @@ namespace SellaNex.Assets.ExternalAsset.DomainComponents
             base.OnChildRemoved(sender, e);
             if (e is IIFWContract)
             {
-                (e as IIFWContract).ServicesLocator = null;
+                (e as SellaNex.Assets.Common.IFWAbstractLibraryItem).ServicesLocator = null;
                 (e as IIFWContract).RemoveReference();
             }
         }
@@ -165,7 +165,7 @@ namespace SellaNex.Assets.ExternalAsset.DomainComponents
             {
                 if (item is IIFWContract)
                 {
-                    (item as IIFWContract).ServicesLocator = ServicesLocator;
+                    (item as SellaNex.Assets.Common.IFWAbstractLibraryItem).ServicesLocator = ServicesLocator;
                 }
             }
         }

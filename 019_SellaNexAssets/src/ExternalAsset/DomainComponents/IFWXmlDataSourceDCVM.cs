@@ -11,7 +11,6 @@ using SellaNex.Helpers;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 
-using ServicesLocator = SellaNex.FrameworkManager.ServicesLocator;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Assets.ExternalAsset.DomainComponents
@@ -202,13 +201,13 @@ namespace SellaNex.Assets.ExternalAsset.DomainComponents
         protected override void OnItemAdded(object sender, SellaNex.Events.IFWGenericEventArgs<object> e)
         {
             base.OnItemAdded(sender, e);
-            (e.Param as IIFWContract).ServicesLocator = this.ServicesLocator;
+            (e.Param as SellaNex.Assets.Common.IFWAbstractLibraryItem).ServicesLocator = this.ServicesLocator;
         }
 
         protected override void OnItemRemoved(object sender, SellaNex.Events.IFWGenericEventArgs<object> e)
         {
             base.OnItemRemoved(sender, e);
-            (e.Param as IIFWContract).ServicesLocator = null;
+            (e.Param as SellaNex.Assets.Common.IFWAbstractLibraryItem).ServicesLocator = null;
         }
         #endregion
 

@@ -6,12 +6,10 @@ using System.Xml.XPath;
 
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Contracts;
-using SellaNex.FrameworkManager;
 using SellaNex.Helpers;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 
-using ServicesLocator = SellaNex.FrameworkManager.ServicesLocator;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Assets.ExternalAsset.DomainComponents

@@ -41,7 +41,7 @@ namespace SellaNex.Assets.Features.Contracts
         /// <summary>
         /// Routed forward through the tree as well as raised as a view model event.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = MVVM.ViewModel.TreeViewModel.IFWRoutingMode.Forward)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = MVVM.ViewModel.TreeViewModel.IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent]
         event IFWPropertyChangedEventHandler<string> TitleChanged;
 

@@ -1,5 +1,3 @@
-using SellaNex.Plugin.Attributes;
-using SellaNex.Reflection.Attributes;
 
 namespace SellaNex.Assets.Inputs.Commands
 {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 
 using SellaNex.Attributes;
-using SellaNex.SystemCore.Extensions;
 using SellaNex.Assets.Inputs.Commands;
 
 using SellaNex.Assets.Attributes;

@@ -1,6 +1,5 @@
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Contracts;
-using SellaNex.Assets.Database.Contracts;
 using SellaNex.Assets.Medias.AssetViews.Events;
 using SellaNex.Attributes;
 using SellaNex.MVVM.Contracts;
@@ -77,28 +76,28 @@ namespace SellaNex.Assets.Inputs.Contracts
         /// Occurs when [text changed].
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Text Changed")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         event IFWTreeEventHandler<string, string> TextChanged;
 
         /// <summary>
         /// Occurs when [invalid character entered].
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Invalid character entered")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         event IFWInvalidCharacterEnteredTreeEventHandler InvalidCharacterEntered;
 
         /// <summary>
         /// Occurs when [invalid text entered].
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Invalid text entered")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         event IFWTreeEventHandler InvalidTextEntered;
 
         /// <summary>
         /// Occurs when [text validated].
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Text validated")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         event IFWTreeEventHandler TextValidated;
 
         #endregion //Events

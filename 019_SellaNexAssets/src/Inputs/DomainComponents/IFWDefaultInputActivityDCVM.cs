@@ -54,7 +54,7 @@ namespace SellaNex.Assets.Inputs.DomainComponents
                     m_refInputManager = new IFWInputManagerService();
                     this.ServicesLocator.Add<IIFWInputManagerService>(m_refInputManager);
                     // Integer and text entry both map to the alphanumeric on-screen keyboard.
-                    m_refInputManager.SetInputVisualConfigurationForDataType(IFWInputDataType.Int32, "Keyboard", "Alphanumeric");
+                    m_refInputManager.SetInputVisualConfigurationForDataType(IFWInputDataType.Number, "Keyboard", "Alphanumeric");
                     m_refInputManager.SetInputVisualConfigurationForDataType(IFWInputDataType.String, "Keyboard", "Alphanumeric");
                 }
             }

@@ -53,9 +53,9 @@ namespace SellaNex.Assets.Inputs.DomainComponents
         /// <summary>
         /// All three tree events bubble up the tree. Handlers on ancestors receive them too.
         /// </summary>
-        public static IFWTreeEvent TextChangedTreeEvent = new IFWTreeEvent("TextChanged", IFWRoutingMode.Bubble); 
-        public static IFWTreeEvent InvalidTextEnteredTreeEvent = new IFWTreeEvent("InvalidTextEntered", IFWRoutingMode.Bubble);
-        public static IFWTreeEvent TextValidatedTreeEvent = new IFWTreeEvent("TextValidated", IFWRoutingMode.Bubble); 
+        public static IFWTreeEvent TextChangedTreeEvent = new IFWTreeEvent("TextChanged", IFWRoutingMode.Bubbling); 
+        public static IFWTreeEvent InvalidTextEnteredTreeEvent = new IFWTreeEvent("InvalidTextEntered", IFWRoutingMode.Bubbling);
+        public static IFWTreeEvent TextValidatedTreeEvent = new IFWTreeEvent("TextValidated", IFWRoutingMode.Bubbling); 
         
         #endregion
 
@@ -463,7 +463,7 @@ namespace SellaNex.Assets.Inputs.DomainComponents
         /// TextChanged Event.
         /// </summary>
         [IFWComposer(Category = "Text Input", SubCategory = " ", Family = " ", DisplayedName = "Text is updated", Description = "Raised every time a character is typed into this Text Input asset.", IsBrowsable = true)]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Text changed")]
         public event IFWTreeEventHandler<string, string> TextChanged
         {
@@ -486,7 +486,7 @@ namespace SellaNex.Assets.Inputs.DomainComponents
         /// InvalidCharacterEntered Event. 
         /// </summary>
         [IFWComposer(Category = "Text Input", SubCategory = "Validation", Family = " ", DisplayedName = "Identifies an invalid character", Description = "Raised as soon as a user types a character outside the scope of the regular expression or expected character format.", IsBrowsable = true)]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when an invalid char has been entered")]
         public event IFWInvalidCharacterEnteredTreeEventHandler InvalidCharacterEntered
         {
@@ -509,7 +509,7 @@ namespace SellaNex.Assets.Inputs.DomainComponents
         /// InvalidTextEntered Event. 
         /// </summary>
         [IFWComposer(Category = "Text Input", SubCategory = "Validation", Family = " ", DisplayedName = "Identifies invalid text", Description = "Raised when this Text Input asset loses focus. Occurs when overall text violates expected character format or length presets.", IsBrowsable = true)]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when an invalid text has been entered")]
         public event IFWTreeEventHandler InvalidTextEntered
         {
@@ -532,7 +532,7 @@ namespace SellaNex.Assets.Inputs.DomainComponents
         /// TextValidated Event. 
         /// </summary>
         [IFWComposer(Category = "Text Input", SubCategory = "Validation", Family = " ", DisplayedName = "Validates the entered text", Description = "Raised when this Text Input asset loses focus and the text is found to be valid.", IsBrowsable = true)]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the text is validated.")]
         public event IFWTreeEventHandler TextValidated
         {

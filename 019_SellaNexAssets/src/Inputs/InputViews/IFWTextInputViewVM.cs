@@ -507,7 +507,7 @@ namespace SellaNex.Assets.Inputs.InputViews
             // unchanged.
             if (refRequestedValue < c_FONTSIZE_MINIMUM || refRequestedValue > c_FONTSIZE_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font size is not within the interval [" + c_FONTSIZE_MINIMUM + "," + c_FONTSIZE_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font size is not within the interval [" + c_FONTSIZE_MINIMUM + "," + c_FONTSIZE_MAXIMUM + "]", IFWLogPriority.High);
             }
 
             // No equality check is made here, so setting the current size again still raises
@@ -1113,7 +1113,7 @@ namespace SellaNex.Assets.Inputs.InputViews
         /// <summary>
         /// Backing field of <see cref="TextVerticalAlignment"/>
         /// </summary>
-        protected IFWVerticalAlignment m_refTextVerticalAlignment = IFWVerticalAlignment.MIDDLE;
+        protected IFWVerticalAlignment m_refTextVerticalAlignment = IFWVerticalAlignment.Center;
 
         /// <summary>
         /// Raised when <see cref="TextVerticalAlignment"/> changed
@@ -2366,7 +2366,7 @@ namespace SellaNex.Assets.Inputs.InputViews
             // Same range rule as FontSize: values outside [1, 1638] are logged and rejected.
             if (refRequestedValue < c_FONTSIZE_MINIMUM || refRequestedValue > c_FONTSIZE_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font size is not within the interval [" + c_FONTSIZE_MINIMUM + "," + c_FONTSIZE_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font size is not within the interval [" + c_FONTSIZE_MINIMUM + "," + c_FONTSIZE_MAXIMUM + "]", IFWLogPriority.High);
             }
 
             return refRequestedValue >= c_FONTSIZE_MINIMUM && refRequestedValue <= c_FONTSIZE_MAXIMUM;
@@ -2908,7 +2908,7 @@ namespace SellaNex.Assets.Inputs.InputViews
         /// <summary>
         /// Raised when an input is requested
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BroadCast)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Event raised when an input is requested")]        
         public event IFWTreeEventHandler InputRequested
         {
@@ -2942,7 +2942,7 @@ namespace SellaNex.Assets.Inputs.InputViews
         /// <summary>
         /// Raised when an input is released
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BroadCast)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Event raised when an input is Released")]        
         public event IFWTreeEventHandler InputReleased
         {
@@ -2972,7 +2972,7 @@ namespace SellaNex.Assets.Inputs.InputViews
         /// <summary>
         /// Raised when enter key is pressed
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BroadCast)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Enter key pressed")]        
         [IFWComposer(Category = "Text Input", SubCategory = " ", Family = " ",
             DisplayedName = "Enter key is pressed", Description = "Raised when this Text Input asset has focus and the Enter key is pressed on the keyboard.", IsBrowsable = true)]
@@ -2992,7 +2992,7 @@ namespace SellaNex.Assets.Inputs.InputViews
         /// <summary>
         /// Event tree identifier for <see cref="EnterKeyPressed"/>
         /// </summary>
-        public static IFWTreeEvent EnterKeyPressedTreeEvent = new IFWTreeEvent("EnterKeyPressed", IFWRoutingMode.BroadCast);
+        public static IFWTreeEvent EnterKeyPressedTreeEvent = new IFWTreeEvent("EnterKeyPressed", IFWRoutingMode.Cascading);
 
         /// <summary>
         /// Raises the <see cref="EnterKeyPressed"/>
@@ -3009,7 +3009,7 @@ namespace SellaNex.Assets.Inputs.InputViews
         /// <summary>
         /// Raised when edition mode begin
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BroadCast)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "In editing mode")]
         [IFWComposer(Category = "Text Input", SubCategory = " ", Family = " ",
             DisplayedName = "Is given focus", Description = "Raised when this Text Input asset is selected for text entry.", IsBrowsable = true)]
@@ -3039,7 +3039,7 @@ namespace SellaNex.Assets.Inputs.InputViews
         /// <summary>
         /// Raised when edition mode ends
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BroadCast)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Out of editing mode")]        
         [IFWComposer(Category = "Text Input", SubCategory = " ", Family = " ",
             DisplayedName = "Loses focus", Description = "Raised when focus moves to a different asset in the scene.", IsBrowsable = true)]
@@ -3068,12 +3068,12 @@ namespace SellaNex.Assets.Inputs.InputViews
         /// <summary>
         /// Event tree identifier for <see cref="StartEditing"/>
         /// </summary>
-        public static IFWTreeEvent StartEditingTreeEvent = new IFWTreeEvent("StartEditing", IFWRoutingMode.BroadCast);
+        public static IFWTreeEvent StartEditingTreeEvent = new IFWTreeEvent("StartEditing", IFWRoutingMode.Cascading);
 
         /// <summary>
         /// Event tree identifier for <see cref="StopEditing"/>
         /// </summary>
-        public static IFWTreeEvent StopEditingTreeEvent = new IFWTreeEvent("StopEditing", IFWRoutingMode.BroadCast);
+        public static IFWTreeEvent StopEditingTreeEvent = new IFWTreeEvent("StopEditing", IFWRoutingMode.Cascading);
 
         /// <summary>
         /// When string is given as input
@@ -3310,7 +3310,7 @@ namespace SellaNex.Assets.Inputs.InputViews
                     // the data is marked numeric.
                     if (this.DomainComponent != null && this.DomainComponent.CharacterType == IFWTextInputCharacterType.Numeric)
                     {
-                        context = new IFWInputRequestContext(this, IFWInputDataType.Numeric);
+                        context = new IFWInputRequestContext(this, IFWInputDataType.Number);
                         context.DesiredInputKeyboardDataType = IFWInputDataType.None;
                     }
 
@@ -3321,7 +3321,7 @@ namespace SellaNex.Assets.Inputs.InputViews
                 case IFWKeyboardType.NUMPAD:
                     // NUMPAD always asks for numeric data, whatever the domain component's
                     // character type.
-                    context = new IFWInputRequestContext(this, IFWInputDataType.Numeric);
+                    context = new IFWInputRequestContext(this, IFWInputDataType.Number);
                     break;
                 case IFWKeyboardType.UNDEFINED:
                     {
@@ -3342,7 +3342,7 @@ namespace SellaNex.Assets.Inputs.InputViews
                                     context = new IFWInputRequestContext(this, IFWInputDataType.Email);
                                     break;
                                 case IFWTextInputCharacterType.Numeric:
-                                    context = new IFWInputRequestContext(this, IFWInputDataType.Numeric);
+                                    context = new IFWInputRequestContext(this, IFWInputDataType.Number);
                                     break;
                             }
                         }
@@ -3384,7 +3384,7 @@ namespace SellaNex.Assets.Inputs.InputViews
             // mismatch is logged under the given property name and rejected.
             if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
             {
-                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strPropertyName + " is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, strPropertyName + " is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.High);
 
                 return false;
             }

@@ -1,7 +1,5 @@
-using System.Windows.Controls.Maps;
 using SellaNex.Common;
 using SellaNex.Maps;
-using SellaNex.Plugin.Attributes;
 using System;
 
 namespace SellaNex.Assets.Maps.Common

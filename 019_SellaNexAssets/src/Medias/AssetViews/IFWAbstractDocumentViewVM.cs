@@ -7,12 +7,8 @@ using System.Windows.Media;
 using SellaNex.Common;
 using SellaNex.Assets.Medias.Contracts;
 using System.Windows.Controls;
-using SellaNex.Assets.Common.Exceptions;
 using SellaNex.ServicesLocator;
-using SellaNex.Assets.Features.Enums;
 using SellaNex.Assets.Features.AssetViews;
-using SellaNex.Resources;
-using SellaNex.XAML.ValueConverters;
 using SellaNex.Assets.Medias.AssetViews.Events;
 using SellaNex.Maths;
 using SellaNex.Attributes;
@@ -401,7 +397,7 @@ namespace SellaNex.Assets.Medias.AssetViews
             // call.
             if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                 return false;
             }
 
@@ -923,7 +919,7 @@ namespace SellaNex.Assets.Medias.AssetViews
             // rejected.
             bool res = colorRegex.IsMatch(refRequestedValue.ToString());
             if (!res)
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Color is not within the interval [#FF000000, #FFFFFFFF]", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Color is not within the interval [#FF000000, #FFFFFFFF]", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
 
             // When the value matches the pattern, it is accepted even if it equals the current
             // color. So assigning the same color notifies and raises ColorChanged again.
@@ -1354,7 +1350,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// Raised when moved to the previous page.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Raised when moved to the previous page.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = TreeViewModel.IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = TreeViewModel.IFWRoutingMode.Bubbling)]
         [IFWComposer(Category = "Document", SubCategory = " ", Family = " ", DisplayedName = "Is moved to the previous page", Description = "Raised when moved to the previous page.", IsBrowsable = true)]
         public event TreeViewModel.IFWTreeEventHandler MovedToPreviousPage
         {
@@ -1372,7 +1368,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// <summary>
         /// Represents the MovedToPreviousPage event
         /// </summary>
-        public static new TreeViewModel.IFWTreeEvent MovedToPreviousPageTreeEvent = new TreeViewModel.IFWTreeEvent("MovedToPreviousPage", TreeViewModel.IFWRoutingMode.Bubble);
+        public static new TreeViewModel.IFWTreeEvent MovedToPreviousPageTreeEvent = new TreeViewModel.IFWTreeEvent("MovedToPreviousPage", TreeViewModel.IFWRoutingMode.Bubbling);
 
         /// <summary>
         /// Method to raise the MovedToPreviousPage event
@@ -1390,7 +1386,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// Raised when moved to the next page.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Raised when moved to the next page.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = TreeViewModel.IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = TreeViewModel.IFWRoutingMode.Bubbling)]
         [IFWComposer(Category = "Document", SubCategory = " ", Family = " ", DisplayedName = "Is moved to the next page", Description = "Raised when moved to the next page.", IsBrowsable = true)]
         public event TreeViewModel.IFWTreeEventHandler MovedToNextPage
         {
@@ -1406,7 +1402,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// <summary>
         /// Represents the MovedToNextPage event
         /// </summary>
-        public static new TreeViewModel.IFWTreeEvent MovedToNextPageTreeEvent = new TreeViewModel.IFWTreeEvent("MovedToNextPage", TreeViewModel.IFWRoutingMode.Bubble);
+        public static new TreeViewModel.IFWTreeEvent MovedToNextPageTreeEvent = new TreeViewModel.IFWTreeEvent("MovedToNextPage", TreeViewModel.IFWRoutingMode.Bubbling);
 
         /// <summary>
         /// Method to raise the MovedToNextPage event
@@ -1424,7 +1420,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// Raised when the first page has been reached.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Raised when the first page has been reached.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = TreeViewModel.IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = TreeViewModel.IFWRoutingMode.Bubbling)]
         [IFWComposer(Category = "Document", SubCategory = " ", Family = " ", DisplayedName = "Is moved to the first page", Description = "Raised when the first page has been reached.", IsBrowsable = true)]
         public event TreeViewModel.IFWTreeEventHandler MovedToFirstPage
         {
@@ -1440,7 +1436,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// <summary>
         /// Represents the MovedToFirstPage event
         /// </summary>
-        public static new TreeViewModel.IFWTreeEvent MovedToFirstPageTreeEvent = new TreeViewModel.IFWTreeEvent("MovedToFirstPage", TreeViewModel.IFWRoutingMode.Bubble);
+        public static new TreeViewModel.IFWTreeEvent MovedToFirstPageTreeEvent = new TreeViewModel.IFWTreeEvent("MovedToFirstPage", TreeViewModel.IFWRoutingMode.Bubbling);
 
         /// <summary>
         /// Method to raise the MovedToFirstPage event
@@ -1457,7 +1453,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// Raised when the last page has been reached.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Raised when the last page has been reached.")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = TreeViewModel.IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = TreeViewModel.IFWRoutingMode.Bubbling)]
         [IFWComposer(Category = "Document", SubCategory = " ", Family = " ", DisplayedName = "Is moved to the last page", Description = "Raised when the last page has been reached.", IsBrowsable = true)]
         public event TreeViewModel.IFWTreeEventHandler MovedToLastPage
         {
@@ -1473,7 +1469,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// <summary>
         /// Represents the MovedToLastPage event
         /// </summary>
-        public static new TreeViewModel.IFWTreeEvent MovedToLastPageTreeEvent = new TreeViewModel.IFWTreeEvent("MovedToLastPage", TreeViewModel.IFWRoutingMode.Bubble);
+        public static new TreeViewModel.IFWTreeEvent MovedToLastPageTreeEvent = new TreeViewModel.IFWTreeEvent("MovedToLastPage", TreeViewModel.IFWRoutingMode.Bubbling);
 
         /// <summary>
         /// Method to raise the MovedToLastPage event
@@ -1490,7 +1486,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// Event being raised when the current page has changed.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Event being raised when the current page has changed")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = TreeViewModel.IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = TreeViewModel.IFWRoutingMode.Bubbling)]
         [IFWComposer(Category = "Document", SubCategory = " ", Family = " ", DisplayedName = "Page is changed", Description = "Event being raised when the current page has changed.", IsBrowsable = true)]
         public event IFWPageChangedTreeEventHandler PageChanged
         {

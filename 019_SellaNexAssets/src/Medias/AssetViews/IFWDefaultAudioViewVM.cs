@@ -451,7 +451,7 @@ namespace SellaNex.Assets.Medias.AssetViews
                 IFWLoggerHelper.WriteDebugEntry(
                     this.ServicesLocator,
                     "Volume is not within the interval [" + c_dVOLUME_MINIMUM + "," + c_dVOLUME_MAXIMUM + "]",
-                    IFWLogPriority.NORMAL);
+                    IFWLogPriority.Medium);
             }
 
             // Both bounds are inclusive. For example, 0.0 and 1.0 are accepted, while 1.01 or -0.1
@@ -519,7 +519,7 @@ namespace SellaNex.Assets.Medias.AssetViews
                 IFWLoggerHelper.WriteDebugEntry(
                     this.ServicesLocator,
                     "Speed is not within the interval [" + c_dSPEED_MINIMUM + "," + c_dSPEED_MAXIMUM + "]",
-                    IFWLogPriority.NORMAL);
+                    IFWLogPriority.Medium);
             }
 
             return refRequestedValue >= c_dSPEED_MINIMUM && refRequestedValue <= c_dSPEED_MAXIMUM;
@@ -542,11 +542,11 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// This is kept beside Ended as a separate tree event. Raising one does not raise the
         /// other.
         /// </summary>
-        public static readonly IFWTreeEvent MediaEndedTreeEvent = new IFWTreeEvent("MediaEnded", IFWRoutingMode.BUBBLE);
+        public static readonly IFWTreeEvent MediaEndedTreeEvent = new IFWTreeEvent("MediaEnded", IFWRoutingMode.Bubbling);
         /// <summary>
         /// Raised when end of the audio has been reached.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BUBBLE)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent]
         [Obsolete("'MediaEnded' event (=trigger) is deprecated, use 'Ended' instead")]
         public event IFWTreeEventHandler MediaEnded
@@ -569,11 +569,11 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// <summary>
         /// This bubbles up the tree like the other playback triggers defined here.
         /// </summary>
-        public static readonly IFWTreeEvent EndedTreeEvent = new IFWTreeEvent("Ended", IFWRoutingMode.BUBBLE);
+        public static readonly IFWTreeEvent EndedTreeEvent = new IFWTreeEvent("Ended", IFWRoutingMode.Bubbling);
         /// <summary>
         /// Raised when end of the audio has been reached.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BUBBLE)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when end of the audio has been reached.")]
         [IFWComposer(Category = "Audio", SubCategory = " ", Family = " ", DisplayedName = "Ends", Description = "Raised when end of the audio has been reached.", IsBrowsable = true)]
         public event IFWTreeEventHandler Ended
@@ -593,11 +593,11 @@ namespace SellaNex.Assets.Medias.AssetViews
             this.RaiseEvent(new IFWTreeEventArgs(IFWDefaultAudioViewVM.EndedTreeEvent, this));
         }
 
-        public static readonly IFWTreeEvent PausedTreeEvent = new IFWTreeEvent("Paused", IFWRoutingMode.BUBBLE);
+        public static readonly IFWTreeEvent PausedTreeEvent = new IFWTreeEvent("Paused", IFWRoutingMode.Bubbling);
         /// <summary>
         /// Raised when the audio has been paused.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BUBBLE)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the audio has been paused.")]
         [IFWComposer(Category = "Audio", DisplayedName = "Is paused", Description = "Raised when the audio has been paused.", IsBrowsable = true)]
         public event IFWTreeEventHandler Paused
@@ -616,11 +616,11 @@ namespace SellaNex.Assets.Medias.AssetViews
             this.RaiseEvent(new IFWTreeEventArgs(IFWDefaultAudioViewVM.PausedTreeEvent, this));
         }
 
-        public static readonly IFWTreeEvent PlayingTreeEvent = new IFWTreeEvent("Playing", IFWRoutingMode.BUBBLE);
+        public static readonly IFWTreeEvent PlayingTreeEvent = new IFWTreeEvent("Playing", IFWRoutingMode.Bubbling);
         /// <summary>
         /// Raised when the audio begins to play.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BUBBLE)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the audio begins to play.")]
         [IFWComposer(Category = "Audio", DisplayedName = "Starts to play", Description = "Raised when the audio begins to play.", IsBrowsable = true)]
         public event IFWTreeEventHandler Playing
@@ -639,11 +639,11 @@ namespace SellaNex.Assets.Medias.AssetViews
             this.RaiseEvent(new IFWTreeEventArgs(IFWDefaultAudioViewVM.PlayingTreeEvent, this));
         }
 
-        public static readonly IFWTreeEvent LoopedTreeEvent = new IFWTreeEvent("Looped", IFWRoutingMode.BUBBLE);
+        public static readonly IFWTreeEvent LoopedTreeEvent = new IFWTreeEvent("Looped", IFWRoutingMode.Bubbling);
         /// <summary>
         /// Raised when the audio has looped.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BUBBLE)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the audio has looped.")]
         [IFWComposer(Category = "Audio", DisplayedName = "Loops", Description = "Raised when the audio has looped.", IsBrowsable = true)]
         public event IFWTreeEventHandler Looped
@@ -663,11 +663,11 @@ namespace SellaNex.Assets.Medias.AssetViews
             this.RaiseEvent(new IFWTreeEventArgs(IFWDefaultAudioViewVM.LoopedTreeEvent, this));
         }
 
-        public static readonly IFWTreeEvent RewoundTreeEvent = new IFWTreeEvent("Rewound", IFWRoutingMode.BUBBLE);
+        public static readonly IFWTreeEvent RewoundTreeEvent = new IFWTreeEvent("Rewound", IFWRoutingMode.Bubbling);
         /// <summary>
         /// Raised when the audio has been rewound.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BUBBLE)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the audio has been rewound.")]
         [IFWComposer(Category = "Audio", DisplayedName = "Is rewound", Description = "Raised when the audio has been rewound.", IsBrowsable = true)]
         public event IFWTreeEventHandler Rewound
@@ -690,7 +690,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// <summary>
         /// Raised when the volume has been changed.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BUBBLE)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the volume has been changed.")]
         [IFWComposer(Category = "Audio", SubCategory = " ", Family = " ", DisplayedName = "Volume is changed", Description = "Raised when the volume has been changed.", IsBrowsable = true)]
         public event IFWVolumeChangedTreeEventHandler VolumeChanged
@@ -713,11 +713,11 @@ namespace SellaNex.Assets.Medias.AssetViews
             this.RaiseEvent(new IFWVolumeChangedTreeEventArgs(this, dOldVolume, dNewVolume));
         }
 
-        public static readonly IFWTreeEvent TimelineMovedTreeEvent = new IFWTreeEvent("TimelineMoved", IFWRoutingMode.BUBBLE);
+        public static readonly IFWTreeEvent TimelineMovedTreeEvent = new IFWTreeEvent("TimelineMoved", IFWRoutingMode.Bubbling);
         /// <summary>
         /// Raised when the timeline has been moved by the user.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BUBBLE)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the timeline has been moved by the user.")]
         [IFWComposer(Category = "Audio", SubCategory = " ", Family = " ", DisplayedName = "Timeline is moved", Description = "Raised when the timeline has been moved by the user.", IsBrowsable = true)]
         public event IFWTreeEventHandler TimelineMoved
@@ -740,7 +740,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// <summary>
         /// Raised when the time has been changed.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BUBBLE)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the time has been changed.")]
         [IFWComposer(Category = "Audio", SubCategory = " ", Family = " ", DisplayedName = "Reaches time", Description = "Raised when the time has been changed.", IsBrowsable = true)]
         public event IFWReachedTimeTreeEventHandler ReachedTime
@@ -765,7 +765,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// <summary>
         /// Raised when a snapshot is taken
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BUBBLE)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "a snapshot is taken")]
         [IFWComposer(Category = "Snapshot", DisplayedName = "Snapshot is taken", Description = "Raised when a snapshot is taken", IsBrowsable = false)]
         public override event IFWSnapshotTakenTreeEventHandler SnapshotTaken
@@ -954,7 +954,7 @@ namespace SellaNex.Assets.Medias.AssetViews
                  this.ServicesLocator,
                  "SetTimeline (Audio): you can't set the position at '" + refPosition +
                  "' because the duration of the audio is only '" + this.DomainComponent.Duration + "'",
-                 IFWLogPriority.HIGH);
+                 IFWLogPriority.High);
             }
         }
 
@@ -974,22 +974,22 @@ namespace SellaNex.Assets.Medias.AssetViews
         public void SetVolume([IFWViewModelInterfaceMethodArgument(Description = "Volume of the audio", DefaultValue = 0.0)]
         [IFWComposerRangeConstraint(Max = c_dVOLUME_MAXIMUM, Min = c_dVOLUME_MINIMUM, Precision = 0.1)]
         [IFWComposer(DisplayedName = "Volume")] double dVolume,
-        [IFWComposerParameter(Role = IFWComposerParameterRoles.DURATION)]
+        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
         [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
         [IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
-        [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
-        [IFWComposerParameter(Role = IFWComposerParameterRoles.TWEENING)]
+        [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
+        [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
         [IFWComposer(DisplayedName = "Tweening type")] IFWTweeningTypes eTweeningTypes,
-        [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)] [IFWComposer(DisplayedName = "Running count")][IFWComposerParameter(Role = IFWComposerParameterRoles.RUNNING_COUNT)] long nRunningCount,
+        [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)] [IFWComposer(DisplayedName = "Running count")][IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)] long nRunningCount,
         [IFWComposer(DisplayedName = "Repeat behavior")]
-        [IFWComposerParameter(Role = IFWComposerParameterRoles.REPEAT_BEHAVIOR)]
-        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.Restart)] IFWAnimationRepeatBehaviors eRepeatBehavior,
+        [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
+        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)] IFWAnimationRepeatBehaviors eRepeatBehavior,
         [IFWComposer(DisplayedName = "Delay before repeat")]
         [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
-        [IFWComposerParameter(Role = IFWComposerParameterRoles.DELAY_BEFORE_REPEAT)] double dDelayBeforeRepeat,
+        [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)] double dDelayBeforeRepeat,
         [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
         [IFWComposer(DisplayedName = "Reset at end")]
-        [IFWComposerParameter(Role = IFWComposerParameterRoles.RESET_AT_END)] bool bResetAtEnd)
+        [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)] bool bResetAtEnd)
         {
             // The task drives the property by the name "Volume", so that string must match the
             // property name exactly. Duration and repeat delay are turned into ticks; for example,
@@ -1121,7 +1121,7 @@ namespace SellaNex.Assets.Medias.AssetViews
             {
                 IFWLoggerHelper.WriteDebugEntry(
                     this.ServicesLocator,
-                    "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.NORMAL);
+                    "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Medium);
             }
             return bIsValid;
         }
@@ -1318,7 +1318,7 @@ namespace SellaNex.Assets.Medias.AssetViews
             {
                 IFWLoggerHelper.WriteDebugEntry(
                     this.ServicesLocator,
-                    "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.NORMAL);
+                    "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Medium);
                 return false;
             }
             // Equality here uses the == operator on IFWColor, as the other color setters do.
@@ -1866,7 +1866,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// Navigation icon of the 'Play' button of the control bar.
         /// </summary>
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(Description = "Indicates play button icon", DisplayedName = "Play", Category = "Controls", Role = IFWComposerResourceRole.SINGLE_PICTURE, IsBrowsable = true)]
+        [IFWComposer(Description = "Indicates play button icon", DisplayedName = "Play", Category = "Controls", Role = IFWComposerResourceRole.Image, IsBrowsable = true)]
         public Uri PlayButtonIcon
         {
             get
@@ -1913,7 +1913,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         protected Uri m_refPauseButtonIcon;
 
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(Description = "Indicates pause button icon", DisplayedName = "Pause", Category = "Controls", Role = IFWComposerResourceRole.SINGLE_PICTURE, IsBrowsable = true)]
+        [IFWComposer(Description = "Indicates pause button icon", DisplayedName = "Pause", Category = "Controls", Role = IFWComposerResourceRole.Image, IsBrowsable = true)]
         public Uri PauseButtonIcon
         {
             get
@@ -1958,7 +1958,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         protected Uri m_refRewindButtonIcon;
 
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(Description = "Indicates rewind button icon", DisplayedName = "Rewind", Category = "Controls", Role = IFWComposerResourceRole.SINGLE_PICTURE, IsBrowsable = true)]
+        [IFWComposer(Description = "Indicates rewind button icon", DisplayedName = "Rewind", Category = "Controls", Role = IFWComposerResourceRole.Image, IsBrowsable = true)]
         public Uri RewindButtonIcon
         {
             get
@@ -2003,7 +2003,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         protected Uri m_refMuteIcon;
 
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(Description = "Indicates mute icon", DisplayedName = "Mute", Category = "Controls", Role = IFWComposerResourceRole.SINGLE_PICTURE, IsBrowsable = true)]
+        [IFWComposer(Description = "Indicates mute icon", DisplayedName = "Mute", Category = "Controls", Role = IFWComposerResourceRole.Image, IsBrowsable = true)]
         public Uri MuteIcon
         {
             get
@@ -2048,7 +2048,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         protected Uri m_refVolumeLevel1Icon;
 
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(Description = "Indicates volume icone level 1", DisplayedName = "Sound 0%-33%", Category = "Controls", Role = IFWComposerResourceRole.SINGLE_PICTURE, IsBrowsable = true)]
+        [IFWComposer(Description = "Indicates volume icone level 1", DisplayedName = "Sound 0%-33%", Category = "Controls", Role = IFWComposerResourceRole.Image, IsBrowsable = true)]
         public Uri VolumeLevel1Icon
         {
             get
@@ -2093,7 +2093,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         protected Uri m_refVolumeLevel2Icon;
 
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(Description = "Indicates volume icone level 1", DisplayedName = "Sound 33%-66%", Category = "Controls", Role = IFWComposerResourceRole.SINGLE_PICTURE, IsBrowsable = true)]
+        [IFWComposer(Description = "Indicates volume icone level 1", DisplayedName = "Sound 33%-66%", Category = "Controls", Role = IFWComposerResourceRole.Image, IsBrowsable = true)]
         public Uri VolumeLevel2Icon
         {
             get
@@ -2138,7 +2138,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         protected Uri m_refVolumeLevel3Icon;
 
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(Description = "Indicates volume icone level 1", DisplayedName = "Sound 66%-100%", Category = "Controls", Role = IFWComposerResourceRole.SINGLE_PICTURE, IsBrowsable = true)]
+        [IFWComposer(Description = "Indicates volume icone level 1", DisplayedName = "Sound 66%-100%", Category = "Controls", Role = IFWComposerResourceRole.Image, IsBrowsable = true)]
         public Uri VolumeLevel3Icon
         {
             get
@@ -2220,7 +2220,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         protected Uri m_refExportButtonIcon;
 
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(Description = "Sharing icon", DisplayedName = "Sharing", Category = "Tools", SubCategory = "Sharing tool", Role = IFWComposerResourceRole.SINGLE_PICTURE, IsBrowsable = true)]
+        [IFWComposer(Description = "Sharing icon", DisplayedName = "Sharing", Category = "Tools", SubCategory = "Sharing tool", Role = IFWComposerResourceRole.Image, IsBrowsable = true)]
         public Uri ExportButtonIcon
         {
             get
@@ -2265,7 +2265,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         protected Uri m_refExportButtonIconSelected;
 
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(Description = "Selected for sharing icon", DisplayedName = "Selected sharing", Category = "Tools", SubCategory = "Sharing tool", Role = IFWComposerResourceRole.SINGLE_PICTURE, IsBrowsable = true)]
+        [IFWComposer(Description = "Selected for sharing icon", DisplayedName = "Selected sharing", Category = "Tools", SubCategory = "Sharing tool", Role = IFWComposerResourceRole.Image, IsBrowsable = true)]
         public Uri ExportButtonIconSelected
         {
             get

@@ -1401,7 +1401,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// <summary>
         /// Drawing mode activated.
         /// </summary>
-        public static IFWTreeEvent DrawingModeActivatedTreeEvent = new IFWTreeEvent("DrawingModeActivated", IFWRoutingMode.Local);
+        public static IFWTreeEvent DrawingModeActivatedTreeEvent = new IFWTreeEvent("DrawingModeActivated", IFWRoutingMode.Direct);
         /// <summary>
         /// Occurs when AnnotationState is activated.
         /// </summary>
@@ -1424,7 +1424,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// <summary>
         /// Drawing mode Deactivated.
         /// </summary>
-        public static IFWTreeEvent DrawingModeDeactivatedTreeEvent = new IFWTreeEvent("DrawingModeDeactivated", IFWRoutingMode.Local);
+        public static IFWTreeEvent DrawingModeDeactivatedTreeEvent = new IFWTreeEvent("DrawingModeDeactivated", IFWRoutingMode.Direct);
         /// <summary>
         /// Occurs when AnnotationState is Deactivated.
         /// </summary>

@@ -581,7 +581,7 @@ namespace SellaNex.Assets.Medias.AssetViews
 			// null. A null value throws here instead of being rejected.
 			if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
 			{
-				IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Error);
+				IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.High);
 				return false;
 			}
 					
@@ -651,7 +651,7 @@ namespace SellaNex.Assets.Medias.AssetViews
 			// A null colour throws on ToString here.
 			if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
 			{
-				IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Error);
+				IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.High);
 				return false;
 			}
 
@@ -1011,7 +1011,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         {
             if (refRequestedValue < c_dXROTATION_MINIMUM || refRequestedValue > c_dXROTATION_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "XRotation is not within the interval [" + c_dXROTATION_MINIMUM + "," + c_dXROTATION_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "XRotation is not within the interval [" + c_dXROTATION_MINIMUM + "," + c_dXROTATION_MAXIMUM + "]", IFWLogPriority.High);
             }
 
             // Out-of-range values are logged above and then rejected here. Equality is tested with
@@ -1070,7 +1070,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         {
             if (refRequestedValue < c_dYROTATION_MINIMUM || refRequestedValue > c_dYROTATION_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "YRotation is not within the interval [" + c_dYROTATION_MINIMUM + "," + c_dYROTATION_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "YRotation is not within the interval [" + c_dYROTATION_MINIMUM + "," + c_dYROTATION_MAXIMUM + "]", IFWLogPriority.High);
             }
 
             // The range 0..360 is inclusive at both ends, so 0 and 360 are both accepted even
@@ -1128,7 +1128,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         {
             if (refRequestedValue < c_dZROTATION_MINIMUM || refRequestedValue > c_dZROTATION_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "ZRotation is not within the interval [" + c_dZROTATION_MINIMUM + "," + c_dZROTATION_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "ZRotation is not within the interval [" + c_dZROTATION_MINIMUM + "," + c_dZROTATION_MAXIMUM + "]", IFWLogPriority.High);
             }
 
             // The log entry and the rejection are separate steps. Changing the range in one place
@@ -1189,7 +1189,7 @@ namespace SellaNex.Assets.Medias.AssetViews
 		{
 			if (refRequestedValue < c_dZOOM_MINIMUM || refRequestedValue > c_dZOOM_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Zoom is not within the interval [" + c_dZOOM_MINIMUM + "," + c_dZOOM_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Zoom is not within the interval [" + c_dZOOM_MINIMUM + "," + c_dZOOM_MAXIMUM + "]", IFWLogPriority.High);
 			}
 
 			// Unlike the rotation validators, this one has no equality test. Setting the same
@@ -1349,7 +1349,7 @@ namespace SellaNex.Assets.Medias.AssetViews
 		{
 			if (refRequestedValue < c_dMINZOOM_MINIMUM || refRequestedValue > c_dMINZOOM_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "MinZoom is not within the interval [" + c_dMINZOOM_MINIMUM + "," + c_dMINZOOM_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "MinZoom is not within the interval [" + c_dMINZOOM_MINIMUM + "," + c_dMINZOOM_MAXIMUM + "]", IFWLogPriority.High);
 			}
 
 			// Nothing keeps MinZoom at or below MaxZoom or Zoom. MinZoom = 8 with MaxZoom = 2 is
@@ -1406,7 +1406,7 @@ namespace SellaNex.Assets.Medias.AssetViews
 		{
 			if (refRequestedValue < c_dMAXZOOM_MINIMUM || refRequestedValue > c_dMAXZOOM_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "MaxZoom is not within the interval [" + c_dMAXZOOM_MINIMUM + "," + c_dMAXZOOM_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "MaxZoom is not within the interval [" + c_dMAXZOOM_MINIMUM + "," + c_dMAXZOOM_MAXIMUM + "]", IFWLogPriority.High);
 			}
 
 			// Like MinZoom, this has no equality test and no ordering check against MinZoom or
@@ -1467,7 +1467,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         {
             if (refRequestedValue < c_dANIMATION_SPEED_MINIMUM || refRequestedValue > c_dANIMATION_SPEED_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "ViewResetSpeed is not within the interval [" + c_dANIMATION_SPEED_MINIMUM + "," + c_dANIMATION_SPEED_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "ViewResetSpeed is not within the interval [" + c_dANIMATION_SPEED_MINIMUM + "," + c_dANIMATION_SPEED_MAXIMUM + "]", IFWLogPriority.High);
             }
 
             // Out-of-range speeds are only logged. Any value that differs is still stored, so 30
@@ -1525,7 +1525,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         {
             if (refRequestedValue < c_dANIMATION_SPEED_MINIMUM || refRequestedValue > c_dANIMATION_SPEED_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "AnimationSpeed is not within the interval [" + c_dANIMATION_SPEED_MINIMUM + "," + c_dANIMATION_SPEED_MAXIMUM + "]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "AnimationSpeed is not within the interval [" + c_dANIMATION_SPEED_MINIMUM + "," + c_dANIMATION_SPEED_MAXIMUM + "]", IFWLogPriority.High);
             }
 
             // Out-of-range speeds are only logged and still applied. The range attribute limits
@@ -2288,10 +2288,10 @@ namespace SellaNex.Assets.Medias.AssetViews
                 // The reset animates the Current* properties, not
                 // XRotation/YRotation/ZRotation/Zoom. Those four stay the configured targets, and
                 // the view tracks the Current* values.
-                IFWDoubleAnimationTask dXAnimation = new IFWDoubleAnimationTask(0, this, "CurrentXRotation", XRotation, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.QuadraticEaseInOut, 1, IFWAnimationRepeatBehaviors.Reverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dYAnimation = new IFWDoubleAnimationTask(0, this, "CurrentYRotation", YRotation, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.QuadraticEaseInOut, 1, IFWAnimationRepeatBehaviors.Reverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dZAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZRotation", ZRotation, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.QuadraticEaseInOut, 1, IFWAnimationRepeatBehaviors.Reverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dZoomAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZoom", Zoom, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.QuadraticEaseInOut, 1, IFWAnimationRepeatBehaviors.Reverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask dXAnimation = new IFWDoubleAnimationTask(0, this, "CurrentXRotation", XRotation, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask dYAnimation = new IFWDoubleAnimationTask(0, this, "CurrentYRotation", YRotation, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask dZAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZRotation", ZRotation, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask dZoomAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZoom", Zoom, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
                 // This fires ViewportResetted only after the 1000 delay, so listeners see it once
                 // the four one-second animations have had time to run. If the animation duration
                 // changes, this delay has to change with it.
@@ -2387,10 +2387,10 @@ namespace SellaNex.Assets.Medias.AssetViews
                 // SetViewport accepts dX, dY, dZ and dZoom without checking them. The range
                 // attributes only constrain the composer's input, so code callers can animate
                 // outside 0..360 or 0.5..10.
-                IFWDoubleAnimationTask dXAnimation = new IFWDoubleAnimationTask(0, this, "CurrentXRotation", dX, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.QuadraticEaseInOut, 1, IFWAnimationRepeatBehaviors.Reverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dYAnimation = new IFWDoubleAnimationTask(0, this, "CurrentYRotation", dY, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.QuadraticEaseInOut, 1, IFWAnimationRepeatBehaviors.Reverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dZAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZRotation", dZ, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.QuadraticEaseInOut, 1, IFWAnimationRepeatBehaviors.Reverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dZoomAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZoom", dZoom, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.QuadraticEaseInOut, 1, IFWAnimationRepeatBehaviors.Reverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask dXAnimation = new IFWDoubleAnimationTask(0, this, "CurrentXRotation", dX, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask dYAnimation = new IFWDoubleAnimationTask(0, this, "CurrentYRotation", dY, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask dZAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZRotation", dZ, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask dZoomAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZoom", dZoom, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
                 // ViewportChanged carries the requested values, not whatever the Current*
                 // properties reached. This matters if another animation or user interaction
                 // interrupts this one.

@@ -117,7 +117,7 @@ namespace SellaNex.Assets.Medias.AssetViews
 
             if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
             {
-                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Debug);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Low);
                 return false;
             }
             return true;
@@ -158,7 +158,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         {
             if (refRequestedValue < 1.0d || refRequestedValue > 1638.0d)
             {
-                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font size is not within the interval [1,1638]", IFWLogPriority.Debug);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font size is not within the interval [1,1638]", IFWLogPriority.Low);
             }
             return (refRequestedValue >= 1.0d && refRequestedValue <= 1638.0d);
         }

@@ -5,10 +5,8 @@ namespace SellaNex.Assets.Medias.AssetViews
     using SellaNex.Animations.Tweening;
     using SellaNex.Assets.AssetViews;
     using SellaNex.Assets.Attributes;
-    using SellaNex.Assets.Maps.Modules.Contracts;
     using SellaNex.Assets.Medias.Common;
     using SellaNex.Assets.Medias.Contracts;
-    using SellaNex.Assets.Medias.EvsaRahapes;
     using SellaNex.Attributes;
     using SellaNex.Common;
     using SellaNex.Helpers;
@@ -89,7 +87,7 @@ namespace SellaNex.Assets.Medias.AssetViews
             // its ToString output matches IFWColor.ColorRegex.
             if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
             {
-                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Warning);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Medium);
                 return false;
             }
 
@@ -141,7 +139,7 @@ namespace SellaNex.Assets.Medias.AssetViews
                 // The message is built from the constants, but the test uses literals. A change to
                 // one bound must be made in the constants, in these literals and in both
                 // IFWComposerRangeConstraint attributes so that they stay in agreement.
-                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font size is not within the interval [" + c_dFONTSIZE_MINIMUM + "," + c_dFONTSIZE_MAXIMUM + "]", IFWLogPriority.Warning);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font size is not within the interval [" + c_dFONTSIZE_MINIMUM + "," + c_dFONTSIZE_MAXIMUM + "]", IFWLogPriority.Medium);
             }
             // The interval is inclusive at both ends, and the check runs on doubles, so the int
             // argument is compared without truncation. 1 and 1638 pass, while 0 and 1639 are
@@ -545,12 +543,12 @@ namespace SellaNex.Assets.Medias.AssetViews
         [IFWComposer(Category = "Text", SubCategory = "Font", Family = " ", DisplayedName = "Set font color", Description = "Change the color of the text.", IsBrowsable = true)]
         [IFWComposerAnimatedAction(ImpactedProperties = new string[] { "FontColor" })]
         public void SetFontColor([IFWViewModelInterfaceMethodArgument(Description = "Font color", DefaultValueResourceName = "DEFAULT_FONT_COLOR", DefaultValueResourceType = typeof(IFWMediaParametersDefaultValues)), IFWComposer(DisplayedName = "Font color")] IFWColor value,
-                                                 [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d), IFWComposerParameter(Role = IFWComposerParameterRoles.Duration), IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
-                                                 [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear), IFWComposerParameter(Role = IFWComposerParameterRoles.Tweening), IFWComposer(DisplayedName = "Tweening type")] IFWTweeningTypes eTweeningTypes,
-                                                 [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1), IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount), IFWComposer(DisplayedName = "Running count")] long nRunningCount,
-                                                 [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.RestartAnimation), IFWComposerParameter(Role = IFWComposerParameterRoles.Repeat), IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
-                                                 [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0), IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat), IFWComposer(DisplayedName = "Delay before repeat")] double dDelayBeforeRepeat,
-                                                 [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false), IFWComposerParameter(Role = IFWComposerParameterRoles.ReversedEnd), IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
+                                                 [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d), IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration), IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
+                                                 [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear), IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening), IFWComposer(DisplayedName = "Tweening type")] IFWTweeningTypes eTweeningTypes,
+                                                 [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1), IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount), IFWComposer(DisplayedName = "Running count")] long nRunningCount,
+                                                 [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue), IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior), IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
+                                                 [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0), IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat), IFWComposer(DisplayedName = "Delay before repeat")] double dDelayBeforeRepeat,
+                                                 [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false), IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd), IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
         {
             // A null colour schedules nothing, and the call returns without a log entry or any
             // change.
@@ -573,12 +571,12 @@ namespace SellaNex.Assets.Medias.AssetViews
         [IFWComposer(Category = "Text", SubCategory = "Font", Family = " ", DisplayedName = "Set font size", Description = "Change the size of the text.", IsBrowsable = true)]
         [IFWComposerAnimatedAction(ImpactedProperties = new string[] { "FontSize" })]
         public void SetFontSize([IFWViewModelInterfaceMethodArgument(Description = "Font size", DefaultValue = 12), IFWComposer(DisplayedName = "Font size"), IFWComposerRangeConstraint(Min = 1d, Max = 1638d, Precision = 1d)] int value,
-                                [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d), IFWComposerParameter(Role = IFWComposerParameterRoles.Duration), IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
-                                [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear), IFWComposerParameter(Role = IFWComposerParameterRoles.Tweening), IFWComposer(DisplayedName = "Tweening type")] IFWTweeningTypes eTweeningTypes,
-                                [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1), IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount), IFWComposer(DisplayedName = "Running count")] long nRunningCount,
-                                [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.RestartAnimation), IFWComposerParameter(Role = IFWComposerParameterRoles.Repeat), IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
-                                [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0), IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat), IFWComposer(DisplayedName = "Delay before repeat")] double dDelayBeforeRepeat,
-                                [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false), IFWComposerParameter(Role = IFWComposerParameterRoles.ReversedEnd), IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
+                                [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d), IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration), IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
+                                [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear), IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening), IFWComposer(DisplayedName = "Tweening type")] IFWTweeningTypes eTweeningTypes,
+                                [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1), IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount), IFWComposer(DisplayedName = "Running count")] long nRunningCount,
+                                [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue), IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior), IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
+                                [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0), IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat), IFWComposer(DisplayedName = "Delay before repeat")] double dDelayBeforeRepeat,
+                                [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false), IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd), IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
         {
             // There is no range check here. Each value the task writes goes through the FontSize
             // setter, where values outside 1 to 1638 are logged and dropped.

@@ -31,7 +31,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         [SuppressMessage("ReSharper", "RedundantOverridenMember")]
         [IFWComposer(DisplayedName = "Snapshot is taken", Description = "Raised when a snapshot is taken", Category = "Snapshot", IsBrowsable = false)]
         [IFWViewModelInterfaceEvent(Description = "a snapshot is taken")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         public override event IFWSnapshotTakenTreeEventHandler SnapshotTaken
         {
             // Handlers go to the tree event store under SNAPSHOT_TAKEN, so the event bubbles to

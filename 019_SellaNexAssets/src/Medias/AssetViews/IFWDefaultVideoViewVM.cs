@@ -8,7 +8,6 @@ using SellaNex.Assets.Medias.Common;
 using SellaNex.Assets.Medias.Contracts;
 using SellaNex.Assets.Medias.DomainComponents;
 using SellaNex.Attributes;
-using SellaNex.Attributes.AttributesHelper;
 using SellaNex.Common;
 using SellaNex.Helpers;
 using SellaNex.Maths;
@@ -601,7 +600,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// </summary>
         /// <value>The image to display when the video is not playing.</value>
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(DisplayedName = "Image", IsBrowsable = true, Category = "Appearance", Role = IFWComposerResourceRole.OpenFile, SubCategory = "When stopped")]
+        [IFWComposer(DisplayedName = "Image", IsBrowsable = true, Category = "Appearance", Role = IFWComposerResourceRole.Image, SubCategory = "When stopped")]
         public Uri InitialView
         {
 			get { return m_refInitialView; }
@@ -728,7 +727,7 @@ namespace SellaNex.Assets.Medias.AssetViews
             // Out-of-range values only produce a debug log entry. The caller gets no error and the
             // volume keeps its old value. For example, 1.2 is refused and 1.0 stays.
             if (refRequestedValue < c_dVOLUME_MINIMUM || refRequestedValue > c_dVOLUME_MAXIMUM)
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Volume is not within the interval [" + c_dVOLUME_MINIMUM + "," + c_dVOLUME_MAXIMUM + "]", IFWLogPriority.Locutor);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Volume is not within the interval [" + c_dVOLUME_MINIMUM + "," + c_dVOLUME_MAXIMUM + "]", IFWLogPriority.Low);
 
             // Both bounds are inclusive. 0.0 (silent) and 1.0 are valid.
             return refRequestedValue >= c_dVOLUME_MINIMUM && refRequestedValue <= c_dVOLUME_MAXIMUM;
@@ -786,7 +785,7 @@ namespace SellaNex.Assets.Medias.AssetViews
                 return false;
 
             if (refRequestedValue < c_dSPEED_MINIMUM || refRequestedValue > c_dSPEED_MAXIMUM)
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Volume is not within the interval [" + c_dSPEED_MINIMUM + "," + c_dSPEED_MAXIMUM + "]", IFWLogPriority.Locutor);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Volume is not within the interval [" + c_dSPEED_MINIMUM + "," + c_dSPEED_MAXIMUM + "]", IFWLogPriority.Low);
 
             return refRequestedValue >= c_dSPEED_MINIMUM && refRequestedValue <= c_dSPEED_MAXIMUM;
         }
@@ -1095,7 +1094,7 @@ namespace SellaNex.Assets.Medias.AssetViews
 			// value is not accepted here.
 			if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
 			{
-				IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Locutor);
+				IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Low);
 				return false;
 			}
 
@@ -1579,7 +1578,7 @@ namespace SellaNex.Assets.Medias.AssetViews
 			// still notifies and raises ColorChanged.
 			if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
 			{
-				IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Locutor);
+				IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Low);
 				return false;
 			}
 
@@ -2802,7 +2801,7 @@ namespace SellaNex.Assets.Medias.AssetViews
 				return;
 			}
 
-			IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "SetTimeline (Video): you can't set the position at '" + refPosition + "' because the duration of the video is only '" + DomainComponent.Duration + "'", IFWLogPriority.Error);
+			IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "SetTimeline (Video): you can't set the position at '" + refPosition + "' because the duration of the video is only '" + DomainComponent.Duration + "'", IFWLogPriority.High);
 		}
 
 		/// <summary>
@@ -2824,28 +2823,28 @@ namespace SellaNex.Assets.Medias.AssetViews
             [IFWComposerRangeConstraint(Min = c_dVOLUME_MINIMUM, Max = c_dVOLUME_MAXIMUM, Precision = 0.1)]
             double dVolume,
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]			
             double dDuration,
             [IFWComposer(DisplayedName = "Tweening type")]
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = Animations.Tweening.IFWTweeningTypes.Linear)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = Animations.Tweening.IFWTweeningTypes.eLinear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             Animations.Tweening.IFWTweeningTypes eTweeningTypes,
             [IFWComposer(DisplayedName = "Running count")]
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = Animations.IFWAnimationRepeatBehaviors.Loop)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = Animations.IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             Animations.IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWComposer(DisplayedName = "Delay before repeat")]
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             double dDelayBeforeRepeat,
             [IFWComposer(DisplayedName = "Reset at end")]
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd
             )
 		{

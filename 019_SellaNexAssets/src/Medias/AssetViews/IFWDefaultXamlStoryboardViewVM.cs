@@ -1,6 +1,5 @@
 using System;
 using SellaNex.Attributes;
-using SellaNex.Collections.Generic;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
@@ -8,7 +7,6 @@ using SellaNex.Assets;
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.AssetViews;
 using SellaNex.Assets.Features;
-using SellaNex.Assets.Features.EventArgs.TreeEventArgs;
 using SellaNex.Assets.Features.AssetViews;
 using SellaNex.Assets.Medias.Contracts;
 using SellaNex.Common;
@@ -168,7 +166,7 @@ namespace SellaNex.Assets.Medias.AssetViews
             // 0.2 or 40 are logged and rejected, leaving the speed unchanged.
             if (refRequestedValue < c_dSPEED_MINIMUM || refRequestedValue > c_dSPEED_MAXIMUM)
             {
-                Helpers.IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Volume is not within the interval [" + c_dSPEED_MINIMUM + "," + c_dSPEED_MAXIMUM + "]", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                Helpers.IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Volume is not within the interval [" + c_dSPEED_MINIMUM + "," + c_dSPEED_MAXIMUM + "]", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                 return false;
             }
 
@@ -295,7 +293,7 @@ namespace SellaNex.Assets.Medias.AssetViews
             // IFWColor.ToString produces. A value that does not match is logged and not stored.
             if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
             {
-                Helpers.IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                Helpers.IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                 return false;
             }
 
@@ -459,7 +457,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         {
             if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
             {
-                Helpers.IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                Helpers.IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                 return false;
             }
             
@@ -559,7 +557,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// If sets, it means that the player has ended playing the asset.
         /// </summary>
         [IFWViewModelInterfaceEvent]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel | IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading | IFWRoutingMode.Bubbling)]
         public event IFWTreeEventHandler StoryboardEnded
         {
             // Handlers are not stored in a delegate field. They are registered in the tree-event
@@ -581,14 +579,14 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// Sent when snapshot is taken.
         /// </summary>
         [IFWComposer(Category = "Snapshot", DisplayedName = "Snapshot is taken", Description = "Raised when a snapshot is taken", IsBrowsable = false)]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel | IFWRoutingMode.Bubble, Description = "a snapshot is taken")]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading | IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "a snapshot is taken")]
-        public override event Assets.Common.IFWSnapshotTakenTreeEventHandler SnapshotTaken
+        public override event SellaNex.Assets.Common.IFWSnapshotTakenTreeEventHandler SnapshotTaken
         {
             // Subscriptions are kept in the tree-event system under the shared SNAPSHOT_TAKEN key
             // rather than in a local delegate.
-            add { this.AddTreeEventHandler(Assets.Common.IFWSnapshotTakenTreeEventArgs.SNAPSHOT_TAKEN, value); }
-            remove { this.RemoveTreeEventHandler(Assets.Common.IFWSnapshotTakenTreeEventArgs.SNAPSHOT_TAKEN, value); }
+            add { this.AddTreeEventHandler(SellaNex.Assets.Common.IFWSnapshotTakenTreeEventArgs.SNAPSHOT_TAKEN, value); }
+            remove { this.RemoveTreeEventHandler(SellaNex.Assets.Common.IFWSnapshotTakenTreeEventArgs.SNAPSHOT_TAKEN, value); }
         }
 
         #endregion
@@ -779,7 +777,7 @@ namespace SellaNex.Assets.Medias.AssetViews
 
         #region InitialView (System.Uri)
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(DisplayedName = "Initial view", Category = "Collection behavior", Role = IFWComposerResourceRole.Name, IsBrowsable = false)]
+        [IFWComposer(DisplayedName = "Initial view", Category = "Collection behavior", Role = IFWComposerResourceRole.None, IsBrowsable = false)]
         public System.Uri InitialView
         {
             get
@@ -886,7 +884,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         #endregion
 
         #region ExportButtonIcon (System.Uri)
-        [IFWComposer(Category = "Tools", SubCategory = "Sharing tool", Description = "Sharing icon", DisplayedName = "Sharing", Role = IFWComposerResourceRole.File | IFWComposerResourceRole.Image, IsBrowsable = true)]
+        [IFWComposer(Category = "Tools", SubCategory = "Sharing tool", Description = "Sharing icon", DisplayedName = "Sharing", Role = IFWComposerResourceRole.Image | IFWComposerResourceRole.Image, IsBrowsable = true)]
         [IFWViewModelInterfaceProperty]
         public System.Uri ExportButtonIcon
         {
@@ -913,7 +911,7 @@ namespace SellaNex.Assets.Medias.AssetViews
 
         #region ExportButtonIconSelected (System.Uri)
 
-        [IFWComposer(Category = "Tools", SubCategory = "Sharing tool", Description = "Selected for sharing icon", DisplayedName = "Selected sharing", Role = IFWComposerResourceRole.File | IFWComposerResourceRole.Image, IsBrowsable = true)]
+        [IFWComposer(Category = "Tools", SubCategory = "Sharing tool", Description = "Selected for sharing icon", DisplayedName = "Selected sharing", Role = IFWComposerResourceRole.Image | IFWComposerResourceRole.Image, IsBrowsable = true)]
         [IFWViewModelInterfaceProperty]
         public System.Uri ExportButtonIconSelected
         {
@@ -1636,7 +1634,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// Shared by all instances and routed both tunnel and bubble. It is the key under which
         /// StoryboardEnded handlers are stored.
         /// </summary>
-        public static IFWTreeEvent StoryboardEndedTreeEvent = new IFWTreeEvent("StoryboardEnded", IFWRoutingMode.Tunnel | IFWRoutingMode.Bubble);
+        public static IFWTreeEvent StoryboardEndedTreeEvent = new IFWTreeEvent("StoryboardEnded", IFWRoutingMode.Cascading | IFWRoutingMode.Bubbling);
 
         #endregion
 

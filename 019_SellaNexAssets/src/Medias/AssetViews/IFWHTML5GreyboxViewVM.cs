@@ -2,19 +2,15 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
 
-using Microsoft.Practices.Unity;
 
 using SellaNex.Attributes;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 
-using SellaNex.Assets.ViewModel;
 using SellaNex.Assets.AssetViews;
 using SellaNex.Assets.Attributes;
 
-using SellaNex.Assets.Medias.AssetViews.AssetViewEvents;
 using SellaNex.Assets.Medias.Contracts;
-using SellaNex.Assets.Medias.Assets2D;
 
 namespace SellaNex.Assets.Medias.AssetViews
 {

@@ -2,21 +2,17 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
 
-using Microsoft.Practices.Unity;
 
 using SellaNex.Attributes;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.Common;
 
-using SellaNex.Assets.ViewModel;
 using SellaNex.Assets.AssetViews;
 using SellaNex.Assets.Attributes;
 
-using SellaNex.Assets.Medias.AssetViews.AssetViewEvents;
 using SellaNex.Assets.Medias.Contracts;
 using SellaNex.Assets.Medias.Common;
-using SellaNex.Assets.Medias.Assets3D;
 
 namespace SellaNex.Assets.Medias.AssetViews
 {

@@ -192,7 +192,7 @@ namespace SellaNex.Assets.Medias.AssetViews
       {
         // Out of range is logged at medium priority but not thrown; the setter simply ignores the
         // value. For example, 0 or 101 are logged and dropped, while 1 and 100 are both accepted.
-        IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Brush size is not within the interval [" + c_nBRUSH_SIZE_MINIMUM + "," + c_nBRUSH_SIZE_MAXIMUM + "]", IFWLogPriority.MEDIUM);
+        IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Brush size is not within the interval [" + c_nBRUSH_SIZE_MINIMUM + "," + c_nBRUSH_SIZE_MAXIMUM + "]", IFWLogPriority.Medium);
       }
 
       // The bounds are inclusive and match the designer range constraint on the property, so the

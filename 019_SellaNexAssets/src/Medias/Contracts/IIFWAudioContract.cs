@@ -1,6 +1,5 @@
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Contracts;
-using SellaNex.Assets.Database.Contracts;
 using SellaNex.Assets.ExternalAssets.Export;
 using SellaNex.Assets.Features.Contracts;
 using SellaNex.Attributes;
@@ -60,7 +59,7 @@ namespace SellaNex.Assets.Medias.Contracts
         void InitializeAudioAttributes(TimeSpan timDuration);
 
         [IFWViewModelInterfaceEvent()]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = MVVM.ViewModel.TreeViewModel.IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = MVVM.ViewModel.TreeViewModel.IFWRoutingMode.Direct)]
         event IFWPropertyChangedEventHandler<bool> CanSeekChanged;
 
         #endregion
@@ -79,7 +78,7 @@ namespace SellaNex.Assets.Medias.Contracts
         }
 
         [IFWViewModelInterfaceEvent()]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = MVVM.ViewModel.TreeViewModel.IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = MVVM.ViewModel.TreeViewModel.IFWRoutingMode.Direct)]
         event IFWPropertyChangedEventHandler<string> TitleChanged;
 
         #endregion

@@ -1,5 +1,5 @@
+using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Contracts;
-using SellaNex.Assets.Database.Contracts;
 using SellaNex.Assets.ExternalAssets.Export;
 using SellaNex.Assets.Features.Contracts;
 using SellaNex.Attributes;

@@ -1,6 +1,5 @@
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Contracts;
-using SellaNex.Assets.Database.Contracts;
 using SellaNex.Attributes;
 using SellaNex.IO;
 using SellaNex.MVVM.Contracts;

@@ -1,6 +1,5 @@
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Contracts;
-using SellaNex.Assets.Database.Contracts;
 using SellaNex.Assets.ExternalAssets.Export;
 using SellaNex.Assets.Medias.AssetViews.Events;
 using SellaNex.Attributes;
@@ -35,7 +34,7 @@ namespace SellaNex.Assets.Medias.Contracts
         #region Events
 
         [IFWViewModelInterfaceEvent()]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         event IFWTreeEventHandler ContentChanged;
 
         #endregion //Events

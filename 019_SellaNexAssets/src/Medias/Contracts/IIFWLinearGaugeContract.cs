@@ -2,7 +2,6 @@ using SellaNex.Animations;
 using SellaNex.Animations.Tweening;
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Contracts;
-using SellaNex.Assets.Database.Contracts;
 using SellaNex.Assets.Events;
 using SellaNex.Attributes;
 using SellaNex.Interfaces;
@@ -93,28 +92,28 @@ namespace SellaNex.Assets.Medias.Contracts
         /// Occurs when [ratio value changed].
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Event being raised when the gauge ratio changed")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         event RatioValueChangedTreeEventHandler RatioValueChanged;
 
         /// <summary>
         /// Occurs when [source empty gauge changed].
         /// </summary>
         [IFWViewModelInterfaceEvent()]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         event IFWTreeEventHandler SourceEmptyGaugeChanged;
 
         /// <summary>
         /// Occurs when [source full gauge changed].
         /// </summary>
         [IFWViewModelInterfaceEvent()]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         event IFWTreeEventHandler SourceFullGaugeChanged;
 
         /// <summary>
         /// Raised when IsLoading flips, so views can show or hide a loading state.
         /// </summary>
         [IFWViewModelInterfaceEvent()]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.DIRECT)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Direct)]
         event IFWTreeEventHandler IsLoadingChanged;
 
         #endregion //Events

@@ -187,14 +187,14 @@ namespace SellaNex.Assets.Medias.Contracts
         /// starts or ends. Its arguments carry no loading value, so a handler has to read IsLoading
         /// itself.
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent()]
         event IFWTreeEventHandler IsLoadingChanged;
 
         /// <summary>
         /// Event being raised when EmitParticle asked
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Tunnel)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = "Event being raised when EmitParticle asked")]
         event EmitParticleTreeEventHandler EmitParticleAsked;
     }

@@ -32,7 +32,7 @@ namespace SellaNex.Assets.Medias.Contracts
         /// Occurs when the scratched ratio changed.
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = "Event being raised when the scratched percentage changed")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         event ScratchedRatioChangedTreeEventHandler ScratchedRatioChanged;
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace SellaNex.Assets.Medias.Contracts
         /// Occurs when [text changed].
         /// </summary>
         [IFWViewModelInterfaceEvent]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         event IFWTreeEventHandler TextChanged;
     }
 }

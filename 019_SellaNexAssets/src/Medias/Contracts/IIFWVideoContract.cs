@@ -99,7 +99,7 @@ namespace SellaNex.Assets.Medias.Contracts
         /// Occurs when can seek changed.
         /// </summary>
         [IFWViewModelInterfaceEvent]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         event IFWPropertyChangedEventHandler<bool> CanSeekChanged;
     }
 }

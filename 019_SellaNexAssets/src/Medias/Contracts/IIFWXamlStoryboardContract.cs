@@ -64,14 +64,14 @@ namespace SellaNex.Assets.Medias.Contracts
         /// Occurs when the XAML has changed.
         /// </summary>
         [IFWViewModelInterfaceEvent()]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         event IFWTreeEventHandler SourceXamlChanged;
 
         /// <summary>
         /// Occurs when the XAML Storyboard has changed.
         /// </summary>
         [IFWViewModelInterfaceEvent()]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         event IFWTreeEventHandler SourceStoryboardChanged;
     }
 }

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.IO;
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.ExternalAssets.Export;
-using SellaNex.Assets.Serialization;
 using SellaNex.ServicesLocator;
 using SellaNex.Assets.DomainComponents;
 using SellaNex.MVVM.ViewModel;
@@ -12,7 +11,6 @@ using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Assets.Features.Contracts;
 using SellaNex.Assets.Medias.Contracts;
 using SellaNex.Attributes;
-using SellaNex.MVVM.ViewModel.Helpers;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.Assets.Medias.DomainComponents.Events;
 using SellaNex.Common;
@@ -327,7 +325,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
             add { AddTreeEventHandler(AnnotationsChangedTreeEvent, value); } 
             remove { RemoveTreeEventHandler(AnnotationsChangedTreeEvent, value); } 
         } 
-        public static IFWTreeEvent AnnotationsChangedTreeEvent = new IFWTreeEvent("AnnotationsChanged"); 
+        public static IFWTreeEvent AnnotationsChangedTreeEvent = new IFWTreeEvent("AnnotationsChanged", IFWRoutingMode.Cascading); 
 
         public void RaiseAnnotationsChanged() 
         { 
@@ -342,7 +340,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
             add { AddTreeEventHandler(AllowAnnotationsChangedTreeEvent, value); } 
             remove { RemoveTreeEventHandler(AllowAnnotationsChangedTreeEvent, value); } 
         } 
-        public static IFWTreeEvent AllowAnnotationsChangedTreeEvent = new IFWTreeEvent("AllowAnnotationsChanged"); 
+        public static IFWTreeEvent AllowAnnotationsChangedTreeEvent = new IFWTreeEvent("AllowAnnotationsChanged", IFWRoutingMode.Cascading); 
 
         public void RaiseAllowAnnotationsChanged() 
         { 

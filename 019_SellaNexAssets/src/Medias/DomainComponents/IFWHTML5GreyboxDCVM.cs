@@ -1,16 +1,11 @@
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Medias.Contracts;
-using SellaNex.Assets.Medias.Services.ContentEdition;
 using SellaNex.Assets.Medias.Common;
-using SellaNex.Assets.Medias.Contracts.Greyboxes;
-using SellaNex.Assets.Medias.Enums.Greyboxes;
-using SellaNex.Assets.Services.IntelligentParameter;
 using SellaNex.Assets.Services.UriResolving;
 using SellaNex.Common;
 using SellaNex.Interfaces;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Services.IntelligentParameter.Enums.Models;
 using System.ComponentModel;
 using SellaNex.Assets.DomainComponents;
 using SellaNex.Attributes;

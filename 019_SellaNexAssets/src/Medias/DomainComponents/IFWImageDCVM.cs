@@ -151,7 +151,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
     {
       // With an in-memory buffer, the file status follows the buffer and not the source. A null
       // buffer reports NotExist.
-      base.FileExistingStatus = (refNewValue == null) ? IFWFileExistingStatus.NotExist : IFWFileExistingStatus.Exist;
+      base.FileExistingStatus = (refNewValue == null) ? IFWFileExistingStatus.NonExistent : IFWFileExistingStatus.Existing;
       base.UpdateState();
       return;
     }
@@ -165,7 +165,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
     {
       get
       {
-        return IFWImageCacheHelper.IsInCache(this.Source, ImageCacheType.Original);
+        return IFWImageCacheHelper.IsInCache(this.Source, ImageCacheType.Image);
       }
     }
 
@@ -174,7 +174,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
     {
       get
       {
-        return IFWImageCacheHelper.GetLocalFilePath(this.Source, ImageCacheType.Original);
+        return IFWImageCacheHelper.GetLocalFilePath(this.Source, ImageCacheType.Image);
       }
     }
 

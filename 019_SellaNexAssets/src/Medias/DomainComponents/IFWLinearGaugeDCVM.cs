@@ -198,7 +198,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
 		/// Gets/sets the Source of Image corresponding to empty Gauge content.
         /// </summary>
         [IFWViewModelInterfaceProperty()]
-		[IFWComposer(DisplayedName = "Empty gauge image", Description = "sets the image corresponding to the empty gauge", IsBrowsable = true, Category = "Linear Gauge", Role = IFWComposerResourceRole.Uri)]
+		[IFWComposer(DisplayedName = "Empty gauge image", Description = "sets the image corresponding to the empty gauge", IsBrowsable = true, Category = "Linear Gauge", Role = IFWComposerResourceRole.Image)]
         public virtual Uri SourceEmptyGauge
         {
             get { return m_refSourceEmptyGauge; }
@@ -252,7 +252,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
 		/// Gets/sets the Source of Image corresponding to full Gauge content.
 		/// </summary>
 		[IFWViewModelInterfaceProperty()]
-		[IFWComposer(DisplayedName = "Full gauge image", Description = "sets the image corresponding to the full gauge", IsBrowsable = true, Category = "Linear Gauge", Role = IFWComposerResourceRole.Uri)]
+		[IFWComposer(DisplayedName = "Full gauge image", Description = "sets the image corresponding to the full gauge", IsBrowsable = true, Category = "Linear Gauge", Role = IFWComposerResourceRole.Image)]
 		public virtual Uri SourceFullGauge
 		{
 			get { return m_refSourceFullGauge; }
@@ -521,7 +521,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
 
 
 		#region Icon property
-		public Common.IFWIcon Icon
+		public SellaNex.Common.IFWIcon Icon
 		{
 			get
 			{
@@ -704,27 +704,27 @@ namespace SellaNex.Assets.Medias.DomainComponents
 			double dRatioValue,
 			[IFWComposer(DisplayedName = "Duration (in seconds)")]
 			[IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
-			[IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+			[IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
 			double dDuration,
 			[IFWComposer(DisplayedName = "Tweening type")]
-			[IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
-			[IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)]
+			[IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
+			[IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
 			IFWTweeningTypes eTweeningTypes,
 			[IFWComposer(DisplayedName = "Running count")]
 			[IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
-			[IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+			[IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
 			long nRunningCount,
 			[IFWComposer(DisplayedName = "Repeat behavior")]
-			[IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.Loop)]
-			[IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+			[IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+			[IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
 			IFWAnimationRepeatBehaviors eRepeatBehavior,
 			[IFWComposer(DisplayedName = "Delay before repeat")]
 			[IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
-			[IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+			[IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
 			double dDelayBeforeRepeat,
 			[IFWComposer(DisplayedName = "Reset at end")]
 			[IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
-			[IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+			[IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
 			bool bResetAtEnd)
 		{
 			// Seconds are turned into TimeSpan ticks of 100 ns. For example, the default 0.5 s

@@ -1452,7 +1452,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
             IsBrowsable = false)]
         [IFWViewModelInterfaceEvent]
         [IFWViewModelInterfaceTreeEvent(
-            RoutingMode = IFWRoutingMode.Bubble)]
+            RoutingMode = IFWRoutingMode.Bubbling)]
         public event IFWTreeEventHandler SourceParticleImageChanged
         {
             // Handlers are stored by the base class under SourceParticleImageChangedTreeEvent, not
@@ -1479,7 +1479,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
         /// and raise paths.
         /// </summary>
         public static IFWTreeEvent SourceParticleImageChangedTreeEvent = new IFWTreeEvent(
-            "SourceParticleImageChanged", IFWRoutingMode.Bubble);
+            "SourceParticleImageChanged", IFWRoutingMode.Bubbling);
 
         #endregion
 
@@ -1521,7 +1521,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
             IsBrowsable = false)]
         [IFWViewModelInterfaceEvent]
         [IFWViewModelInterfaceTreeEvent(
-            RoutingMode = IFWRoutingMode.Bubble)]
+            RoutingMode = IFWRoutingMode.Bubbling)]
         public event IFWTreeEventHandler IsLoadingChanged
         {
             // Subscriptions go to the base tree-event store under IsLoadingChangedTreeEvent, so
@@ -1544,7 +1544,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
         /// Routed event <see cref="IsLoadingChanged"/>.
         /// </summary>
         public static IFWTreeEvent IsLoadingChangedTreeEvent = new IFWTreeEvent(
-            "IsLoadingChanged", IFWRoutingMode.Bubble);
+            "IsLoadingChanged", IFWRoutingMode.Bubbling);
 
         #endregion
 

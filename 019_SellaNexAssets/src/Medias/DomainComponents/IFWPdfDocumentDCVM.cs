@@ -12,7 +12,6 @@ namespace SellaNex.Assets.Medias.DomainComponents
     using SellaNex.Assets.Attributes;
     using SellaNex.Assets.Common;
     using SellaNex.Assets.DomainComponents;
-    using SellaNex.Assets.Extensions.DomainComponents;
     using SellaNex.Assets.ExternalAssets.Export;
     using SellaNex.Assets.Features.Contracts;
     using SellaNex.Assets.Medias.Common;
@@ -188,13 +187,13 @@ namespace SellaNex.Assets.Medias.DomainComponents
         {
             switch (refNewValue)
             {
-                case IFWThumbCreationPolicy.Default:
+                case IFWThumbCreationPolicy.InSameDirectory:
                     {
                         this.ThumbnailCreationPath = s_strDEFAULT_THUMB_CREATION_PATH;
                         break;
                     }
 
-                case IFWThumbCreationPolicy.Temporary:
+                case IFWThumbCreationPolicy.InTemporaryUserDirectory:
                     {
                         this.ThumbnailCreationPath = s_strTEMPORARY_THUMBNAIL_CREATION_PATH;
                         break;
@@ -408,6 +407,13 @@ namespace SellaNex.Assets.Medias.DomainComponents
                 this.IsContentLoadedChanged(this, new IFWPropertyChangedEventArgs<bool>(refOldValue, refNewValue));
             }
         } // !RaiseIsContentLoadedChanged()
+
+        /// <summary>
+        /// Called when IsContentLoaded changes, before bindings and listeners are told.
+        /// </summary>
+        protected virtual void HandleIsContentLoadedChanged(bool refOldValue, bool refNewValue)
+        {
+        }
 
 
         /// <summary>
@@ -643,7 +649,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
         protected void TryToLoadDocument()
         {
             if (Source == null || DocumentDataClientsCount == 0 || m_bHasDocumentAlreadyBeenLoaded ||
-                FileExistingStatus != IFWFileExistingStatus.Exists)
+                FileExistingStatus != IFWFileExistingStatus.Existing)
             {
                 return;
             }
@@ -778,12 +784,12 @@ namespace SellaNex.Assets.Medias.DomainComponents
                 // leave Loading.
                 m_refRasterizeCancellationToken = null;
 
-                if (result.Status == IFWProcessStatus.Aborted)
+                if (result.Status == IFWProcessStatus.Failed)
                 {
                     GoToErrorState("Error when loading (3) '" + result.DocumentUri + "'");
                 }
 
-                if (result.Status == IFWProcessStatus.Completed)
+                if (result.Status == IFWProcessStatus.Exited)
                 {
                     if (result.ExitCode != 0 && result.ExitCode != -1) // no log processing exit code : ERROR
                     {

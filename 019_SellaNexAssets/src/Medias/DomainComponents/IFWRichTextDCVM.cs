@@ -115,13 +115,13 @@ namespace SellaNex.Assets.Medias.DomainComponents
 		/// One shared routed-event identity for all rich text blocks; the TextChanged accessors
 		/// below register against it.
 		/// </summary>
-		public static IFWTreeEvent TextChangedTreeEvent = new IFWTreeEvent("TextChanged", IFWRoutingMode.BubblingTrigger);
+		public static IFWTreeEvent TextChangedTreeEvent = new IFWTreeEvent("TextChanged", IFWRoutingMode.Bubbling);
 
 
 		/// <summary>
 		/// Evenement raised when the text has changed
 		/// </summary>
-		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BubblingTrigger)]
+		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
 		[IFWViewModelInterfaceEvent(Description = "Evenement raised when the text has changed")]
 		public event IFWTreeEventHandler TextChanged
 		{

@@ -100,7 +100,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
 		/// The event name string differs from the member name; routing relies on this object, not
 		/// the name.
 		/// </summary>
-		public static IFWTreeEvent ResetScratchedRatioAskedTreeEvent = new IFWTreeEvent("ScratchedRatioReseted", IFWRoutingMode.BubblingTrigger);
+		public static IFWTreeEvent ResetScratchedRatioAskedTreeEvent = new IFWTreeEvent("ScratchedRatioReseted", IFWRoutingMode.Bubbling);
 		/// <summary>
 		/// Event asking the View to delete the scratched content
 		/// </summary>
@@ -125,7 +125,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
 		/// <summary>
 		/// Event being raised when the scratched percentage has changed
 		/// </summary>
-		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BubblingTrigger)]
+		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
 		[IFWViewModelInterfaceEvent(Description = "Event being raised when the scratched percentage has changed")]
 		public event ScratchedRatioChangedTreeEventHandler ScratchedRatioChanged
 		{

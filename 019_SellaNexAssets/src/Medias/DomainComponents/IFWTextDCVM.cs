@@ -87,13 +87,13 @@ namespace SellaNex.Assets.Medias.DomainComponents
 
 		#region Public events
 
-		public static IFWTreeEvent TextChangedTreeEvent = new IFWTreeEvent("TextChanged", IFWRoutingMode.BubblingTrigger);
+		public static IFWTreeEvent TextChangedTreeEvent = new IFWTreeEvent("TextChanged", IFWRoutingMode.Bubbling);
 
 
 		/// <summary>
 		/// Evenement raised when the text has changed
 		/// </summary>
-		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BubblingTrigger)]
+		[IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
 		[IFWViewModelInterfaceEvent(Description = "Evenement raised when the text has changed")]
 		public event IFWTreeEventHandler TextChanged
 		{

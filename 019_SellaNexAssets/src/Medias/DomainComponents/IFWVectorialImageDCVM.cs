@@ -151,7 +151,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
         {
             // No bitmap is created and the handler is not called when the file is known to be
             // missing; callers must not wait for a callback in that case.
-            if (FileExistingStatus == IFWFileExistingStatus.FileNotFound)
+            if (FileExistingStatus == IFWFileExistingStatus.NonExistent)
                 return;
 
             try

@@ -17,16 +17,10 @@ using SellaNex.Interfaces;
 using SellaNex.ServicesLocator;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
-using SellaNex.Framework;
-using SellaNex.SerializationHelpers;
 using SellaNex.Helpers;
 using SellaNex.Helpers.Video;
-using SellaNex.MVVM.HelperVM;
-using SellaNex.MVVM.Command;
-using SellaNex.MVVM.Events;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.MVVM.ViewModel.Collection;
 using SellaNex.Helpers.MediaInfos;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using System.Windows.Media.Effects;
@@ -34,9 +28,7 @@ using System.Windows.Media.Effects;
 using SellaNex.Attributes;
 using SellaNex.Assets.DomainComponents;
 using SellaNex.Assets.States;
-using SellaNex.Assets.Utils;
 using SellaNex.Assets.Features.Contracts;
-using SellaNex.Assets.Media.Common;
 
 using ISellaNexIAssetsDomainComponents = global::SellaNex.Assets.DomainComponents;
 using SellaNex.Assets.Attributes;
@@ -522,7 +514,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
     /// <summary>
     /// The tree events tunnel. The instances are static, so all videos share one event identity.
     /// </summary>
-    public static IFWTreeEvent AnnotationsChangedTreeEvent = new IFWTreeEvent("AnnotationsChanged", IFWRoutingMode.Tunnel);
+    public static IFWTreeEvent AnnotationsChangedTreeEvent = new IFWTreeEvent("AnnotationsChanged", IFWRoutingMode.Cascading);
 
     public event IFWTreeEventHandler AnnotationsChanged
     {
@@ -535,7 +527,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
       RaiseEvent(new IFWTreeEventArgs(AnnotationsChangedTreeEvent, this));
     }
 
-    public static IFWTreeEvent AllowAnnotationsChangedTreeEvent = new IFWTreeEvent("AllowAnnotationsChanged", IFWRoutingMode.Tunnel);
+    public static IFWTreeEvent AllowAnnotationsChangedTreeEvent = new IFWTreeEvent("AllowAnnotationsChanged", IFWRoutingMode.Cascading);
 
     public event IFWTreeEventHandler AllowAnnotationsChanged
     {
@@ -663,7 +655,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
     {
       // Video infos are requested only once the file is reported accessible. The base handler runs
       // afterwards, whether or not the request threw.
-      if (refNewValue == IFWFileExistingStatus.ACCESSIBLE)
+      if (refNewValue == IFWFileExistingStatus.Existing)
       {
         if (Source != null)
         {

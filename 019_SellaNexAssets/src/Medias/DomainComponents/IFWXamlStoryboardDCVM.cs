@@ -10,7 +10,6 @@ using SellaNex.ServicesLocator;
 using SellaNex.Helpers;
 using SellaNex.Assets.Medias.Common;
 using SellaNex.Common;
-using SellaNex.Logger;
 using SellaNex.Assets.Medias.Contracts;
 using SellaNex.Assets.Attributes;
 using System.Windows.Controls;
@@ -56,7 +55,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
         /// the routing mode of SourceXamlChangedTreeEvent.
         /// </summary>
         [IFWViewModelInterfaceEvent]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Preview)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         public event IFWTreeEventHandler SourceXamlChanged
         {
             add { AddTreeEventHandler(SourceXamlChangedTreeEvent, value); }
@@ -66,7 +65,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
         /// Static and shared by every instance, so handlers are keyed by this one event identity
         /// across the tree.
         /// </summary>
-        public static IFWTreeEvent SourceXamlChangedTreeEvent = new IFWTreeEvent("SourceXamlChanged", IFWRoutingMode.Preview);
+        public static IFWTreeEvent SourceXamlChangedTreeEvent = new IFWTreeEvent("SourceXamlChanged", IFWRoutingMode.Cascading);
         protected void RaiseSourceXamlChanged()
         {
             RaiseEvent(new IFWTreeEventArgs(SourceXamlChangedTreeEvent, this));
@@ -92,13 +91,13 @@ namespace SellaNex.Assets.Medias.DomainComponents
         #region SourceStoryboard
 
         [IFWViewModelInterfaceEvent]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Preview)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         public event IFWTreeEventHandler SourceStoryboardChanged
         {
             add { AddTreeEventHandler(SourceStoryboardChangedTreeEvent, value); }
             remove { RemoveTreeEventHandler(SourceStoryboardChangedTreeEvent, value); }
         }
-        public static IFWTreeEvent SourceStoryboardChangedTreeEvent = new IFWTreeEvent("SourceStoryboardChanged", IFWRoutingMode.Preview);
+        public static IFWTreeEvent SourceStoryboardChangedTreeEvent = new IFWTreeEvent("SourceStoryboardChanged", IFWRoutingMode.Cascading);
         protected void RaiseSourceStoryboardChanged()
         {
             RaiseEvent(new IFWTreeEventArgs(SourceStoryboardChangedTreeEvent, this));
@@ -399,7 +398,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
         /// <summary>
         /// Static and shared by all instances, like the other tree-event identities in this class.
         /// </summary>
-        public static IFWTreeEvent AnnotationsChangedTreeEvent = new IFWTreeEvent("AnnotationsChanged", IFWRoutingMode.Preview);
+        public static IFWTreeEvent AnnotationsChangedTreeEvent = new IFWTreeEvent("AnnotationsChanged", IFWRoutingMode.Cascading);
         public void RaiseAnnotationsChanged()
         {
             RaiseEvent(new IFWTreeEventArgs(AnnotationsChangedTreeEvent, this));
@@ -417,7 +416,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
         /// <summary>
         /// Static and shared by all instances, like the other tree-event identities in this class.
         /// </summary>
-        public static IFWTreeEvent AllowAnnotationsChangedTreeEvent = new IFWTreeEvent("AllowAnnotationsChanged", IFWRoutingMode.Preview);
+        public static IFWTreeEvent AllowAnnotationsChangedTreeEvent = new IFWTreeEvent("AllowAnnotationsChanged", IFWRoutingMode.Cascading);
         public void RaiseAllowAnnotationsChanged()
         {
             RaiseEvent(new IFWTreeEventArgs(AllowAnnotationsChangedTreeEvent, this));

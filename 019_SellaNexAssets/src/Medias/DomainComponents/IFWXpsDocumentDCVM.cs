@@ -1,9 +1,7 @@
 using SellaNex.Helpers;
 using SellaNex.Helpers.MediaInfos;
 using SellaNex.IO;
-using SellaNex.Logger;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Threading;
 using System;
 using System.IO;
 using System.Windows;
@@ -70,10 +68,10 @@ namespace SellaNex.Assets.Medias.DomainComponents
                 // is attempted on a finished process.
                 m_refRasterizeCancellationToken = null;
                 // If the process failed, jump to error state
-                if (result.Status == IFWProcessStatus.Error)
+                if (result.Status == IFWProcessStatus.Failed)
                     GoToErrorState("Error when loading (3) '" + result.DocumentUri + "'");
                 // If the process completed but XpsToBitmap process failed,  jump to error state
-                else if (result.Status == IFWProcessStatus.Completed && result.ExitCode != 0 && result.ExitCode != -1)
+                else if (result.Status == IFWProcessStatus.Exited && result.ExitCode != 0 && result.ExitCode != -1)
                 {
                     // The log path is resolved to an absolute path so the message shows a location
                     // the user can open.

@@ -636,26 +636,26 @@ namespace SellaNex.Assets.Shapes.AssetViews
             IFWColor color,
             [IFWComposerAttribute(DisplayedName = "Duration (in seconds)")]
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = .5)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunDuration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             double dDuration,
             [IFWComposerAttribute(DisplayedName = "Tweening type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningType)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
             IFWTweeningTypes eTweeningTypes,
             [IFWComposerAttribute(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             long nRunningCount,
             [IFWComposerAttribute(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.Reverse)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWComposerAttribute(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             double dDelayBeforeRepeat,
             [IFWComposerAttribute(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             bool bResetAtEnd
             )
@@ -688,26 +688,26 @@ namespace SellaNex.Assets.Shapes.AssetViews
             IFWColor color,
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = .5)]
             [IFWComposerAttribute(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunDuration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             double dDuration,
             [IFWComposerAttribute(DisplayedName = "Tweening type")]
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningType)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             IFWTweeningTypes eTweeningTypes,
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWComposerAttribute(DisplayedName = "Running count")]
             long nRunningCount,
             [IFWComposerAttribute(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.Reverse)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWComposerAttribute(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             double dDelayBeforeRepeat,
             [IFWComposerAttribute(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             bool bResetAtEnd
             )
@@ -734,27 +734,27 @@ namespace SellaNex.Assets.Shapes.AssetViews
             [IFWViewModelInterfaceMethodArgument(Description = "Outline thickness", DefaultValue = 0)]
             double thickness,
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = .5)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunDuration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             [IFWComposerAttribute(DisplayedName = "Duration (in seconds)")]
             double dDuration,
             [IFWComposerAttribute(DisplayedName = "Tweening type")]
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationTweeningType)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             IFWTweeningTypes eTweeningTypes,
             [IFWComposerAttribute(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             long nRunningCount,
             [IFWComposerAttribute(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationRepeatBehavior)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.Reverse)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWComposerAttribute(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationDelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             double dDelayBeforeRepeat,
             [IFWComposerAttribute(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.AnimationResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             bool bResetAtEnd
             )

@@ -24,12 +24,12 @@ namespace SellaNex.Assets.Shapes.AssetViews
         [IFWComposer(Category = "Ellipse", SubCategory = " ", Family = " ", DisplayedName = "Set fill color",
             Description = "Set fill color.", IsBrowsable = true)]
         public override void SetBackgroundColor([IFWViewModelInterfaceMethodArgument(Description = "Fill color", DefaultValueResourceName="DEFAULT_FONT_COLOR", DefaultValueResourceType = typeof(IFWMediaParametersDefaultValues))] [IFWComposer(DisplayedName = "Fill color")] IFWColor color,
-            [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)] [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)] [IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)] [IFWComposerParameter(Role = IFWComposerParameterRoles.Tweening)] [IFWComposer(DisplayedName = "Tweening type")] IFWTweeningTypes eTweeningTypes,
-            [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)] [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)] [IFWComposer(DisplayedName = "Running count")] long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.Reverse)] [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)] [IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
-            [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)] [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)] [IFWComposer(DisplayedName = "Delay before repeat")] double dDelayBeforeRepeat,
-            [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)] [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)] [IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
+            [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)] [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)] [IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)] [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)] [IFWComposer(DisplayedName = "Tweening type")] IFWTweeningTypes eTweeningTypes,
+            [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)] [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)] [IFWComposer(DisplayedName = "Running count")] long nRunningCount,
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)] [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)] [IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
+            [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)] [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)] [IFWComposer(DisplayedName = "Delay before repeat")] double dDelayBeforeRepeat,
+            [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)] [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)] [IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
         {
             // This override adds no behaviour. It exists so the fill action carries the Ellipse
             // category, the display names and the per-argument defaults used by the designer and
@@ -52,12 +52,12 @@ namespace SellaNex.Assets.Shapes.AssetViews
             Description = "Set outline color.", IsBrowsable = true)]
         public override void SetBorderColor(
             [IFWViewModelInterfaceMethodArgument(Description = "Outline color", DefaultValueResourceName="DEFAULT_FONT_COLOR", DefaultValueResourceType = typeof(IFWMediaParametersDefaultValues))] [IFWComposer(DisplayedName = "Outline color")] IFWColor color,
-            [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)] [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)] [IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)]  [IFWComposerParameter(Role = IFWComposerParameterRoles.Tweening)] [IFWComposer(DisplayedName = "Tweening type")] IFWTweeningTypes eTweeningTypes,
-            [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]  [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)] [IFWComposer(DisplayedName = "Running count")] long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.Reverse)] [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)] [IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
-            [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)] [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)] [IFWComposer(DisplayedName = "Delay before repeat")] double dDelayBeforeRepeat,
-            [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)] [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)] [IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
+            [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)] [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)] [IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]  [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)] [IFWComposer(DisplayedName = "Tweening type")] IFWTweeningTypes eTweeningTypes,
+            [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]  [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)] [IFWComposer(DisplayedName = "Running count")] long nRunningCount,
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)] [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)] [IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
+            [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)] [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)] [IFWComposer(DisplayedName = "Delay before repeat")] double dDelayBeforeRepeat,
+            [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)] [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)] [IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
         {
             // Like the fill action, this override only forwards to the base with identical
             // argument order. It is here to attach the outline-colour metadata. The default
@@ -76,12 +76,12 @@ namespace SellaNex.Assets.Shapes.AssetViews
             Description = "Set outline thickness.", IsBrowsable = true)]
         public override void SetBorderThickness(
             [IFWComposerRangeConstraint(Min = 0, Max=50, Precision=1)] [IFWComposer(DisplayedName = "Outline thickness")] [IFWViewModelInterfaceMethodArgument(Description = "Outline thickness", DefaultValue = 0)] double thickness,
-            [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)] [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)] [IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
-            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)] [IFWComposerParameter(Role = IFWComposerParameterRoles.Tweening)] [IFWComposer(DisplayedName = "Tweening type")] IFWTweeningTypes eTweeningTypes,
-            [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)] [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)] [IFWComposer(DisplayedName = "Running count")] long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.Reverse)] [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)] [IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
-            [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)] [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)] [IFWComposer(DisplayedName = "Delay before repeat")] double dDelayBeforeRepeat,
-            [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)] [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)] [IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
+            [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)] [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)] [IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
+            [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)] [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)] [IFWComposer(DisplayedName = "Tweening type")] IFWTweeningTypes eTweeningTypes,
+            [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)] [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)] [IFWComposer(DisplayedName = "Running count")] long nRunningCount,
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eAutoReverse)] [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)] [IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
+            [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)] [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)] [IFWComposer(DisplayedName = "Delay before repeat")] double dDelayBeforeRepeat,
+            [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)] [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)] [IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
         {
             // The Min 0, Max 50 and Precision 1 settings on the thickness argument are attributes
             // only. Nothing in this method clamps or rounds the value, so a script caller can pass

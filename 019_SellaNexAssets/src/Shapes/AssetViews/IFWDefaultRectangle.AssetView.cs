@@ -248,27 +248,27 @@ namespace SellaNex.Assets.Shapes.AssetViews
             IFWColor color,
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             double dDuration,
             [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = default(IFWTweeningTypes))]
             [IFWComposer(DisplayedName = "Tweening type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Tweening)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             IFWTweeningTypes eTweeningTypes,
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
             [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWDefaultValues.REPEAT_BEHAVIOR)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             double dDelayBeforeRepeat,
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd)
         {
             // The body only forwards to the base. The attributes on this override are what list
@@ -295,27 +295,27 @@ namespace SellaNex.Assets.Shapes.AssetViews
             IFWColor color,
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             double dDuration,
             [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = default(IFWTweeningTypes))]
             [IFWComposer(DisplayedName = "Tweening type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Tweening)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             IFWTweeningTypes eTweeningTypes,
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
             [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWDefaultValues.REPEAT_BEHAVIOR)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             double dDelayBeforeRepeat,
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd)
         {
             // This forwards to the base unchanged. The attributes expose it as "Set outline color"
@@ -343,27 +343,27 @@ namespace SellaNex.Assets.Shapes.AssetViews
             double thickness,
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             double dDuration,
             [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = default(IFWTweeningTypes))]
             [IFWComposer(DisplayedName = "Tweening type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Tweening)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             IFWTweeningTypes eTweeningTypes,
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
             [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWDefaultValues.REPEAT_BEHAVIOR)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             double dDelayBeforeRepeat,
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd)
         {
             // This forwards to the base unchanged. The 0–50 range on thickness is a designer
@@ -385,27 +385,27 @@ namespace SellaNex.Assets.Shapes.AssetViews
             double radius,
             [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)]
             [IFWComposer(DisplayedName = "Duration (in seconds)")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
             double dDuration,
             [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = default(IFWTweeningTypes))]
             [IFWComposer(DisplayedName = "Tweening type")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.Tweening)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)]
             IFWTweeningTypes eTweeningTypes,
             [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]
             [IFWComposer(DisplayedName = "Running count")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
             [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWDefaultValues.REPEAT_BEHAVIOR)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]
             [IFWComposer(DisplayedName = "Delay before repeat")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
             double dDelayBeforeRepeat,
             [IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]
             [IFWComposer(DisplayedName = "Reset at end")]
-            [IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)]
+            [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
             bool bResetAtEnd)
         {
             // The task finds its target by the property name "CornerRadius". Renaming that

@@ -1,7 +1,6 @@
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Shapes.Contracts;
 using SellaNex.Attributes;
-using SellaNex.Core.MathObjects;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
 

@@ -4,7 +4,6 @@ using SellaNex.Assets.DomainComponents;
 using SellaNex.Assets.Shapes.Contracts;
 using SellaNex.Attributes;
 using SellaNex.Common;
-using SellaNex.MVVM.ModelView;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.ServicesLocator;
 

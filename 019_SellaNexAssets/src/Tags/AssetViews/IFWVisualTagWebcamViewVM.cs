@@ -3,7 +3,6 @@ using SellaNex.Assets.AssetViews;
 using SellaNex.Assets.Tags.AssetViews.Events;
 using SellaNex.Assets.Tags.Contracts;
 using SellaNex.Attributes;
-using SellaNex.Core.ErrorManager;
 using SellaNex.Helpers;
 using SellaNex.Maths;
 using SellaNex.MVVM.ViewModel;

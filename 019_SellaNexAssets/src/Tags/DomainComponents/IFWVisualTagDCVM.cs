@@ -5,7 +5,6 @@ namespace SellaNex.Assets.Tags.DomainComponents
     using SellaNex.Assets.DomainComponents;
     using SellaNex.Assets.Attributes;
     using SellaNex.Assets.Tags.Contracts;
-    using SellaNex.ServicesLocator.Interfaces.Persistence.Entities;
     using SellaNex.MVVM.ViewModel.Attributes;
 
     /// <summary>

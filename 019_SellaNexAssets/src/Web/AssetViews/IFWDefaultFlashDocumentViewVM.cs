@@ -89,12 +89,12 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Represents an <see cref="IFWTreeEvent"/> raised when the animation was paused
         /// </summary>
-        public static IFWTreeEvent PausedTreeEvent = new IFWTreeEvent("Paused", IFWRoutingMode.Bubble);
+        public static IFWTreeEvent PausedTreeEvent = new IFWTreeEvent("Paused", IFWRoutingMode.Bubbling);
 
         /// <summary>
         /// Raises or subscribes to the <see cref="PausedTreeEvent"/> event
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the Flash media is paused.")]
         [IFWComposerAttribute(Category = "Flash", DisplayedName = "Is paused", Description = "Raised when the flash media has been paused.", IsBrowsable = true)]
         public event IFWTreeEventHandler Paused
@@ -121,13 +121,13 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Represents an <see cref="IFWTreeEvent"/> raised when the animation begins to play
         /// </summary>
-        public static IFWTreeEvent PlayingTreeEvent = new IFWTreeEvent("Playing", IFWRoutingMode.Bubble);
+        public static IFWTreeEvent PlayingTreeEvent = new IFWTreeEvent("Playing", IFWRoutingMode.Bubbling);
 
 
         /// <summary>
         /// Raises or subscribes to the <see cref="PlayingTreeEvent"/> event
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the Flash media begins to play.")]
         [IFWComposerAttribute(Category = "Flash", DisplayedName = "Starts to play", Description = "Raised when the Flash media begins to play.", IsBrowsable = true)]
         public event IFWTreeEventHandler Playing
@@ -152,13 +152,13 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Represents an <see cref="IFWTreeEvent"/> raised when the animation was stopped
         /// </summary>
-        public static IFWTreeEvent StoppedTreeEvent = new IFWTreeEvent("Stopped", IFWRoutingMode.Bubble);
+        public static IFWTreeEvent StoppedTreeEvent = new IFWTreeEvent("Stopped", IFWRoutingMode.Bubbling);
 
 
         /// <summary>
         /// Raises or subscribes to the <see cref="StoppedTreeEvent"/> event
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the Flash media is stopped.")]
         [IFWComposerAttribute(Category = "Flash", DisplayedName = "Is stopped", Description = "Raised when the Flash media is stopped.", IsBrowsable = true)]
         public event IFWTreeEventHandler Stopped
@@ -183,13 +183,13 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Represents an <see cref="IFWTreeEvent"/> raised when the animation has been reloaded
         /// </summary>
-        public static IFWTreeEvent ReloadedTreeEvent = new IFWTreeEvent("Reloaded", IFWRoutingMode.Bubble);
+        public static IFWTreeEvent ReloadedTreeEvent = new IFWTreeEvent("Reloaded", IFWRoutingMode.Bubbling);
 
 
         /// <summary>
         /// Raises or subscribes to the <see cref="ReloadedTreeEvent"/> event
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Raised when the Flash media is reloaded.")]
         [IFWComposerAttribute(Category = "Flash", DisplayedName = "Is reloaded", Description = "Raised when the Flash media is reloaded.", IsBrowsable = true)]
         public event IFWTreeEventHandler Reloaded
@@ -1016,7 +1016,7 @@ namespace SellaNex.Assets.Web.AssetViews
             // change event.
             if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
             {
-                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.High);
                 return false;
             }
 
@@ -1529,7 +1529,7 @@ namespace SellaNex.Assets.Web.AssetViews
             // A null requested color would throw NullReferenceException here.
             if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
             {
-                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.Error);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.High);
                 return false;
             }
 
@@ -2253,7 +2253,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Represents the IFWInputRequested RoutedEvent
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Event raised when an input is requested")]
         public event IFWTreeEventHandler InputRequested
         {
@@ -2284,7 +2284,7 @@ namespace SellaNex.Assets.Web.AssetViews
             this.IsInEdition = true;
             // The request always asks for wide text with English as the desired language, whatever
             // Keyboard or FlowDirection hold.
-            IFWInputRequestContext requestContext = new IFWInputRequestContext(this, IFWInputDataType.WText)
+            IFWInputRequestContext requestContext = new IFWInputRequestContext(this, IFWInputDataType.String)
             {
                 DesiredLanguage = "en"
             };
@@ -2298,7 +2298,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Represents the IFWInputReleased RoutedEvent
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubble)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Bubbling)]
         [IFWViewModelInterfaceEvent(Description = "Event raised when an input is Released")]
         public event IFWTreeEventHandler InputReleased
         {

@@ -4,11 +4,8 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
-using SellaNex.Assets.AssetDescriptions;
-using SellaNex.Assets.Web.Proxies;
 using SellaNex.Assets.Web.Contracts;
 using SellaNex.Assets.AssetViews;
-using SellaNex.Assets.Proxies;
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.Attributes;
 using SellaNex.Attributes;
@@ -17,7 +14,6 @@ using SellaNex.Maths;
 using SellaNex.Common;
 using SellaNex.SystemCore.Reflection;
 using SellaNex.Assets.Web.AssetViews.Events;
-using SellaNex.Mime;
 using SellaNex.Helpers;
 using SellaNex.Assets.Inputs.InputViews;
 using SellaNex.Assets.Inputs;
@@ -40,47 +36,47 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Event to raise when a user clicks the backward button
         /// </summary>
-        public static IFWTreeEvent BrowsedBackTreeEvent = new IFWTreeEvent(@"BrowsedBack", IFWRoutingMode.BROADCAST);
+        public static IFWTreeEvent BrowsedBackTreeEvent = new IFWTreeEvent(@"BrowsedBack", IFWRoutingMode.Cascading);
 
         /// <summary>
         /// Event to raise when a user clicks the forward button
         /// </summary>
-        public static IFWTreeEvent BrowsedForwardTreeEvent = new IFWTreeEvent(@"BrowsedForward", IFWRoutingMode.BROADCAST);
+        public static IFWTreeEvent BrowsedForwardTreeEvent = new IFWTreeEvent(@"BrowsedForward", IFWRoutingMode.Cascading);
 
         /// <summary>
         /// Event to raise when a user clicks the reload button
         /// </summary>
-        public static IFWTreeEvent ReloadedTreeEvent = new IFWTreeEvent(@"Reloaded", IFWRoutingMode.BROADCAST);
+        public static IFWTreeEvent ReloadedTreeEvent = new IFWTreeEvent(@"Reloaded", IFWRoutingMode.Cascading);
 
         /// <summary>
         /// Event to raise when a user clicks the stop loading button
         /// </summary>
-        public static IFWTreeEvent LoadingStoppedTreeEvent = new IFWTreeEvent(@"LoadingStopped", IFWRoutingMode.BROADCAST);
+        public static IFWTreeEvent LoadingStoppedTreeEvent = new IFWTreeEvent(@"LoadingStopped", IFWRoutingMode.Cascading);
 
         /// <summary>
         /// Event to raise when the keyboard is shown
         /// </summary>
-        public static IFWTreeEvent KeyboardShownTreeEvent = new IFWTreeEvent(@"KeyboardShown", IFWRoutingMode.BROADCAST);
+        public static IFWTreeEvent KeyboardShownTreeEvent = new IFWTreeEvent(@"KeyboardShown", IFWRoutingMode.Cascading);
 
         /// <summary>
         /// Event to raise when the keyboard is hidden
         /// </summary>
-        public static IFWTreeEvent KeyboardHiddenTreeEvent = new IFWTreeEvent(@"KeyboardHidden", IFWRoutingMode.BROADCAST);
+        public static IFWTreeEvent KeyboardHiddenTreeEvent = new IFWTreeEvent(@"KeyboardHidden", IFWRoutingMode.Cascading);
 
         /// <summary>
         /// Event to raise when the user tries to navigate to a forbidden url
         /// </summary>
-        public static IFWTreeEvent ForbiddenUrlRequestedTreeEvent = new IFWTreeEvent(@"ForbiddenUrlRequested", IFWRoutingMode.BROADCAST);
+        public static IFWTreeEvent ForbiddenUrlRequestedTreeEvent = new IFWTreeEvent(@"ForbiddenUrlRequested", IFWRoutingMode.Cascading);
 
         /// <summary>
         /// Event to raise when the user tries to click a forbidden navigation link
         /// </summary>
-        public static IFWTreeEvent ForbiddenLinkClickTreeEvent = new IFWTreeEvent(@"ForbiddenLinkClick", IFWRoutingMode.BROADCAST);
+        public static IFWTreeEvent ForbiddenLinkClickTreeEvent = new IFWTreeEvent(@"ForbiddenLinkClick", IFWRoutingMode.Cascading);
 
         /// <summary>
         /// Event to raise when the user clicks the backward button
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BROADCAST)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = @"Raised when the Web browser is navigated backward.")]
         [IFWComposer(Category = @"Web Browser", SubCategory = " ", Family = " ", DisplayedName = @"Is browsed back", Description = @"Raised when the Web browser is navigated backward.", IsBrowsable = true)]
         public event IFWTreeEventHandler BrowsedBack
@@ -110,7 +106,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Event to raise when the user clicks the forward button
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BROADCAST)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = @"Raised when the Web browser is navigated forward.")]
         [IFWComposer(Category = @"Web Browser", SubCategory = " ", Family = " ", DisplayedName = @"Is browsed forward", Description = @"Raised when the Web browser is navigated forward.", IsBrowsable = true)]
         public event IFWTreeEventHandler BrowsedForward
@@ -136,7 +132,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Event to raise when the user clicks the reload button
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BROADCAST)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = @"Raised when a user refreshes the Web browser.")]
         [IFWComposer(Category = @"Web Browser", SubCategory = " ", Family = " ", DisplayedName = @"Is reloaded", Description = @"Raised when a user refreshes the Web browser.", IsBrowsable = true)]
         public event IFWTreeEventHandler Reloaded
@@ -162,7 +158,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Event to raise when the user clicks the stop loading button
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BROADCAST)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = @"Raised when a user stops a webpage from loading.")]
         [IFWComposer(Category = @"Web Browser", SubCategory = " ", Family = " ", DisplayedName = @"Loading is stopped", Description = @"Raised when a user stops a webpage from loading.", IsBrowsable = true)]
         public event IFWTreeEventHandler LoadingStopped
@@ -188,7 +184,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Event to raise when the url has changed
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BROADCAST)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = @"Raised when the URL has been changed.")]
         [IFWComposer(Category = @"Web Browser", SubCategory = " ", Family = " ", DisplayedName = @"URL changed", Description = @"Raised when the URL has been changed.", IsBrowsable = true)]
         public event IFWUrlChangedTreeEventHandler UrlChanged
@@ -218,7 +214,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Event to raise when a link has been clicked
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BROADCAST)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = @"Raised when a link has been clicked.")]
         [IFWComposer(Category = @"Web Browser", SubCategory = " ", Family = " ", DisplayedName = @"Link is clicked", Description = @"Raised when a link has been clicked.", IsBrowsable = true)]
         public event IFWLinkClickedTreeEventHandler LinkClicked
@@ -246,7 +242,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Event to raise when the keyboard is shown
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BROADCAST)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = @"Raised when the keyboard becomes visible.")]
         [IFWComposer(Category = @"Web Browser", SubCategory = @"Keyboard", Family = " ", DisplayedName = @"Keyboard is shown", Description = @"Raised when the keyboard becomes visible.", IsBrowsable = true)]
         public event IFWTreeEventHandler KeyboardShown
@@ -272,7 +268,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Event to raise when the keyboard is hidden
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BROADCAST)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = @"Raised when the keyboard is hidden.")]
         [IFWComposer(Category = @"Web Browser", SubCategory = @"Keyboard", Family = " ", DisplayedName = @"Keyboard is hidden", Description = @"Raised when the keyboard is hidden.", IsBrowsable = true)]
         public event IFWTreeEventHandler KeyboardHidden
@@ -298,7 +294,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Event to raise if the user tries to navigate to a website that is not in the whitelist
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BROADCAST)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = @"Raised when the user attempts to navigate to a website not in the whitelist.")]
         [IFWComposer(Category = @"Web Browser", SubCategory = @"Navigation", Family = " ", DisplayedName = @"Detects submission of blacklisted URL", Description = @"Raised when the user attempts to navigate to a website not in the whitelist.", IsBrowsable = true)]
         public event IFWTreeEventHandler ForbiddenUrlRequested
@@ -325,7 +321,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Event to raise if the user tries to click a link while the navigation is disallowed
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BROADCAST)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = @"Raised when the user attempts to navigate to a website not in the whitelist.")]
         [IFWComposer(Category = @"Web Browser", SubCategory = @"Navigation", Family = " ", DisplayedName = @"Detects disallowed navigation", Description = @"Raised when the 'Allow Navigation' property is set to false and the user clicks a link.", IsBrowsable = true)]
         public event IFWTreeEventHandler ForbiddenLinkClick
@@ -1097,7 +1093,7 @@ namespace SellaNex.Assets.Web.AssetViews
             // match is logged as an error and dropped without an event, and the old colour stays.
             if (!IFWColor.ColorRegex.IsMatch(refRequestedValue.ToString()))
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.ERROR);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font color is not within the interval [#00000000, #FFFFFFFF]", IFWLogPriority.High);
                 return false;
             }
 
@@ -2051,7 +2047,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Raised when the InteractionMode property is changed
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BROADCAST)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = @"Raised when the interaction mode is changed.")]
         [IFWComposer(Category = @"Web Browser", SubCategory = " ", Family = " ", DisplayedName = @"Interaction mode changes", Description = @"Raised when the interaction mode is changed.", IsBrowsable = true)]
         public event IFWInteractionModeChangedTreeEventHandler InteractionModeChanged
@@ -2277,7 +2273,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// Gets or sets KeyboardButtonIcon property value
         /// </summary>
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(Description = @"Indicates keyboard button icon", DisplayedName = @"Keyboard", IsBrowsable = true, Category = @"Controls", Role = IFWComposerResourceRole.IMAGE)]
+        [IFWComposer(Description = @"Indicates keyboard button icon", DisplayedName = @"Keyboard", IsBrowsable = true, Category = @"Controls", Role = IFWComposerResourceRole.Image)]
         public Uri KeyboardButtonIcon
         {
             get { return m_refKeyboardButtonIcon; }
@@ -2349,7 +2345,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// Gets or sets RefreshButtonIcon value
         /// </summary>
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(Description = @"Indicates refresh button icon", DisplayedName = @"Refresh", IsBrowsable = true, Category = @"Controls", Role = IFWComposerResourceRole.IMAGE)]
+        [IFWComposer(Description = @"Indicates refresh button icon", DisplayedName = @"Refresh", IsBrowsable = true, Category = @"Controls", Role = IFWComposerResourceRole.Image)]
         public Uri RefreshButtonIcon
         {
             get { return m_refRefreshButtonIcon; }
@@ -2420,7 +2416,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// Gets or sets StopLoadingButtonIcon value
         /// </summary>
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(Description = @"Indicates stop loading button icon", DisplayedName = @"Stop loading", IsBrowsable = true, Category = @"Controls", Role = IFWComposerResourceRole.IMAGE)]
+        [IFWComposer(Description = @"Indicates stop loading button icon", DisplayedName = @"Stop loading", IsBrowsable = true, Category = @"Controls", Role = IFWComposerResourceRole.Image)]
         public Uri StopLoadingButtonIcon
         {
             get { return m_refStopLoadingButtonIcon; }
@@ -2491,7 +2487,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// Gets or sets NavigationIcon property value
         /// </summary>
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(Description = @"Indicates navigation icon", DisplayedName = @"Navigation", IsBrowsable = true, Category = @"Controls", Role = IFWComposerResourceRole.IMAGE)]
+        [IFWComposer(Description = @"Indicates navigation icon", DisplayedName = @"Navigation", IsBrowsable = true, Category = @"Controls", Role = IFWComposerResourceRole.Image)]
         public Uri NavigationIcon
         {
             get { return m_refNavigationIcon; }
@@ -2976,7 +2972,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// Event raised when an input is requested
         /// </summary>
         [IFWViewModelInterfaceEvent(Description = @"Event raised when an input is requested")]
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BROADCAST)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         public event IFWTreeEventHandler InputRequested
         {
             add
@@ -3020,7 +3016,7 @@ namespace SellaNex.Assets.Web.AssetViews
         /// <summary>
         /// Event raised when an input is released
         /// </summary>
-        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.BROADCAST)]
+        [IFWViewModelInterfaceTreeEvent(RoutingMode = IFWRoutingMode.Cascading)]
         [IFWViewModelInterfaceEvent(Description = @"Event raised when an input is Released")]
         public event IFWTreeEventHandler InputReleased
         {

@@ -1,6 +1,5 @@
 using System;
 using SellaNex.Common;
-using SellaNex.Plugin.Attributes;
 
 namespace SellaNex.Assets.Web.Common
 {

@@ -39,14 +39,14 @@ namespace SellaNex.Assets.Web.DomainComponents
         /// Each command is a routed tree event identified by its name. Handlers are kept per event
         /// object, so these shared instances must stay the same for the lifetime of the process.
         /// </summary>
-        public static IFWTreeEvent RefreshTreeEvent = new IFWTreeEvent("Refresh", IFWRoutingMode.Unespecified);
-        public static IFWTreeEvent StopLoadingTreeEvent = new IFWTreeEvent("StopLoading", IFWRoutingMode.Unespecified);
-        public static IFWTreeEvent BackwardTreeEvent = new IFWTreeEvent("Backward", IFWRoutingMode.Unespecified);
-        public static IFWTreeEvent ForwardTreeEvent = new IFWTreeEvent("Forward", IFWRoutingMode.Unespecified);
-        public static IFWTreeEvent GoHomeTreeEvent = new IFWTreeEvent("GoHome", IFWRoutingMode.Unespecified);
-        public static IFWTreeEvent NavigateTreeEvent = new IFWTreeEvent("Navigate", IFWRoutingMode.Unespecified);
-        public static IFWTreeEvent ClearCacheTreeEvent = new IFWTreeEvent("ClearCache", IFWRoutingMode.Unespecified);
-        public static IFWTreeEvent MuteAllTreeEvent = new IFWTreeEvent("MuteAll", IFWRoutingMode.Unespecified);
+        public static IFWTreeEvent RefreshTreeEvent = new IFWTreeEvent("Refresh", IFWRoutingMode.Bubbling);
+        public static IFWTreeEvent StopLoadingTreeEvent = new IFWTreeEvent("StopLoading", IFWRoutingMode.Bubbling);
+        public static IFWTreeEvent BackwardTreeEvent = new IFWTreeEvent("Backward", IFWRoutingMode.Bubbling);
+        public static IFWTreeEvent ForwardTreeEvent = new IFWTreeEvent("Forward", IFWRoutingMode.Bubbling);
+        public static IFWTreeEvent GoHomeTreeEvent = new IFWTreeEvent("GoHome", IFWRoutingMode.Bubbling);
+        public static IFWTreeEvent NavigateTreeEvent = new IFWTreeEvent("Navigate", IFWRoutingMode.Bubbling);
+        public static IFWTreeEvent ClearCacheTreeEvent = new IFWTreeEvent("ClearCache", IFWRoutingMode.Bubbling);
+        public static IFWTreeEvent MuteAllTreeEvent = new IFWTreeEvent("MuteAll", IFWRoutingMode.Bubbling);
         
         public IFWWebPageDCVM()
         { }
@@ -408,7 +408,7 @@ namespace SellaNex.Assets.Web.DomainComponents
         /// The state is Loading while IsLoading is true and Nominal otherwise. The Loading state is
         /// built with false.
         /// </summary>
-        protected override Assets.States.IFWAbstractStateVM ComputeDesiredState()
+        protected override SellaNex.Assets.States.IFWAbstractStateVM ComputeDesiredState()
         {
             IFWAbstractStateVM r_refDesiredState = new IFWNominalStateVM();
             if (this.IsLoading && !(r_refDesiredState is IFWErrorStateVM))

@@ -16,7 +16,7 @@ namespace SellaNex.Assets.Collections.CollectionAssetViews.Events
 		/// Identify the OpenedItem event.
 		/// Raised when item is opened
 		/// </summary>
-		public static IFWTreeEvent OPENED_ITEM = new IFWTreeEvent("OpenedItem", IFWRoutingMode.Tunnel);
+		public static IFWTreeEvent OPENED_ITEM = new IFWTreeEvent("OpenedItem", IFWRoutingMode.Cascading);
 		#endregion
 
 		#region Public methods

@@ -15,7 +15,7 @@ namespace SellaNex.Assets.Collections.CollectionAssetViews.Events
 		/// <summary>
 		/// Identify the ReachedIndex event.
 		/// </summary>
-		public static IFWTreeEvent REACHED_INDEX = new IFW.Assets.Composites.IFWDispatchableTreeEvent("ReachedIndex", IFWRoutingMode.Tunnel, IFWDispatchingModes.DispatchAtFirstHandledEvent);
+		public static IFWTreeEvent REACHED_INDEX = new IFW.Assets.Composites.IFWDispatchableTreeEvent("ReachedIndex", IFWRoutingMode.Cascading, IFWDispatchingModes.eDispatchedUntilUsed);
 		#endregion
 
 		#region Public methods

@@ -3,17 +3,11 @@ using System.ComponentModel;
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Containers.ContainerFamilies;
-using SellaNex.Assets.Containers.Contents;
 using SellaNex.Assets.Containers.Variations;
-using SellaNex.Assets.Features.WebAccess;
-using SellaNex.Assets.Interactions.Contracts;
-using SellaNex.Assets.MediasGallery.Contracts;
 using SellaNex.Attributes;
 using SellaNex.Interfaces;
 using SellaNex.MVVM.Contracts;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.Kinect.InteractionEvents;
-using SellaNex.Assets.Containers.Layouts;
 using SellaNex.Maths;
 using SellaNex.MVVM.ViewModel;
 

@@ -19,7 +19,7 @@ namespace SellaNex.Assets.Medias.AssetViews.Events
         /// Single static event identity passed to the base constructor; every instance of these
         /// args reports this same event.
         /// </summary>
-        public static IFWTreeEvent VIEWPORT_CHANGED = new IFWTreeEvent("ViewportChanged");
+        public static IFWTreeEvent VIEWPORT_CHANGED = new IFWTreeEvent("ViewportChanged", IFWRoutingMode.Direct);
         #endregion
 
         #region IFW3DViewportTreeEventArgsContract implementation

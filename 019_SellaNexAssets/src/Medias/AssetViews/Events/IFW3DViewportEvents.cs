@@ -1,6 +1,4 @@
-using SellaNex.Assets.Database.Contracts;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Kernel.Geometry.Base;
 using SellaNex.Assets.Medias.AssetViews.Events;
 
 namespace SellaNex.Assets.Medias.AssetViews.Events

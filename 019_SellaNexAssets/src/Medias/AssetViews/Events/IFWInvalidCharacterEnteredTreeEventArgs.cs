@@ -22,7 +22,7 @@ namespace SellaNex.Assets.Medias.AssetViews.Events
         /// This static variable defines the tree event.
         /// </summary>
         public static IFWTreeEvent INVALID_CHARACTER_ENTERED =
-            new IFWTreeEvent("InvalidCharacterEntered", IFWRoutingMode.ORIGIN_TO_ROOT);
+            new IFWTreeEvent("InvalidCharacterEntered", IFWRoutingMode.Bubbling);
 
         #endregion
 

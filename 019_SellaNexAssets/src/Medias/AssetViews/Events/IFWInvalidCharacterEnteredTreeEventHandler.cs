@@ -1,5 +1,4 @@
 using SellaNex.Assets.Medias.AssetViews.Events;
-using SellaNex.MVVM.Utils.ViewModel.Providers;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 
 namespace SellaNex.Assets.Medias.AssetViews.Events

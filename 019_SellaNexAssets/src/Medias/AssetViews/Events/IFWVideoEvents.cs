@@ -11,7 +11,7 @@ namespace SellaNex.Assets.Medias.AssetViews.Events
     /// </summary>
     public class IFWVolumeChangedTreeEventArgs : IFWTreeEventArgs
     {
-        public static IFWTreeEvent VOLUME_CHANGED = new IFWTreeEvent("VolumeChanged");
+        public static IFWTreeEvent VOLUME_CHANGED = new IFWTreeEvent("VolumeChanged", IFWRoutingMode.Direct);
 
         [IFWViewModelInterfaceProperty]
         [IFWComposer(Description = "Indicates the old value.", DisplayedName = "Old value", Category = " ", IsBrowsable = true)]
@@ -44,7 +44,7 @@ namespace SellaNex.Assets.Medias.AssetViews.Events
         /// A separate IFWTreeEvent instance from the 2D class's field, even though the name is the
         /// same.
         /// </summary>
-        public static IFWTreeEvent VIEWPORT_CHANGE_REQUESTED = new IFWTreeEvent("ViewportChangeRequested");
+        public static IFWTreeEvent VIEWPORT_CHANGE_REQUESTED = new IFWTreeEvent("ViewportChangeRequested", IFWRoutingMode.Direct);
 
         /// <summary>
         /// The four request values are hidden in the authoring tool (IsBrowsable = false), unlike
@@ -101,7 +101,7 @@ namespace SellaNex.Assets.Medias.AssetViews.Events
     /// </summary>
     public class IFWViewportChangedTreeEventArgs : IFWTreeEventArgs
     {
-        public static IFWTreeEvent VIEWPORT_CHANGED = new IFWTreeEvent("ViewportChanged");
+        public static IFWTreeEvent VIEWPORT_CHANGED = new IFWTreeEvent("ViewportChanged", IFWRoutingMode.Direct);
 
         [IFWViewModelInterfaceProperty]
         [IFWComposer(Description = "Indicates the x-axis value for top left corner of viewport", DisplayedName = "X", Category = " ", IsBrowsable = true)]
@@ -157,7 +157,7 @@ namespace SellaNex.Assets.Medias.AssetViews.Events
         /// <summary>
         /// Uses the same name string as the 3D request's event.
         /// </summary>
-        public static IFWTreeEvent VIEWPORT_CHANGE_REQUESTED = new IFWTreeEvent("ViewportChangeRequested");
+        public static IFWTreeEvent VIEWPORT_CHANGE_REQUESTED = new IFWTreeEvent("ViewportChangeRequested", IFWRoutingMode.Direct);
 
         [IFWViewModelInterfaceProperty]
         [IFWComposer(Description = "Indicates the x-axis value for top left corner of viewport", DisplayedName = "X", Category = " ", IsBrowsable = false)]
@@ -206,7 +206,7 @@ namespace SellaNex.Assets.Medias.AssetViews.Events
     /// </summary>
     public class IFWPageChangedTreeEventArgs : IFWTreeEventArgs
     {
-        public static IFWTreeEvent PAGE_CHANGED = new IFWTreeEvent("PageChanged");
+        public static IFWTreeEvent PAGE_CHANGED = new IFWTreeEvent("PageChanged", IFWRoutingMode.Bubbling);
 
         [IFWViewModelInterfaceProperty]
         [IFWComposer(Description = "Indicates the page number.", DisplayedName = "PageNumber", Category = " ", IsBrowsable = true)]
@@ -227,7 +227,7 @@ namespace SellaNex.Assets.Medias.AssetViews.Events
     /// </summary>
     public class IFWReachedTimeTreeEventArgs : IFWTreeEventArgs
     {
-        public static IFWTreeEvent REACHED_TIME = new IFWTreeEvent("ReachedTime");
+        public static IFWTreeEvent REACHED_TIME = new IFWTreeEvent("ReachedTime", IFWRoutingMode.Direct);
 
         [IFWViewModelInterfaceProperty]
         [IFWComposer(Description = "Indicates the reached time", DisplayedName = "Time", Category = " ", IsBrowsable = true)]

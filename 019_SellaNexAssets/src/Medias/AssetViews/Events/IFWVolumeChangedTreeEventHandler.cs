@@ -1,4 +1,3 @@
-using SellaNex.Assets.Database.Contracts;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Assets.Medias.AssetViews.Events;
 

@@ -17,7 +17,7 @@ namespace SellaNex.Assets.Medias.DomainComponents.Events
         /// <summary>
         /// Event that inform the new ratio after removed
         /// </summary>
-        public static IFWTreeEvent SCRATCHED_RATIO_CHANGED = new IFWTreeEvent("ScratchedRatioChanged");
+        public static IFWTreeEvent SCRATCHED_RATIO_CHANGED = new IFWTreeEvent("ScratchedRatioChanged", IFWRoutingMode.Bubbling);
 
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace SellaNex.Assets.Web.AssetViews.Events
         /// <summary>
         /// Event raised when the interaction mode is changed
         /// </summary>
-        public static readonly IFWTreeEvent INTERACTION_MODE_CHANGED = new IFWTreeEvent("INTERACTION_MODE_CHANGED", IFWRoutingMode.BROADCAST);
+        public static readonly IFWTreeEvent INTERACTION_MODE_CHANGED = new IFWTreeEvent("INTERACTION_MODE_CHANGED", IFWRoutingMode.Cascading);
 
         #endregion
         #region Constructor / Destructor
@@ -50,7 +50,7 @@ namespace SellaNex.Assets.Web.AssetViews.Events
         /// <summary>
         /// Backing member of OldValue property
         /// </summary>
-        protected InteractionMode m_refOldValue = InteractionMode.VIEW_ONLY;
+        protected InteractionMode m_refOldValue = InteractionMode.InteractWithContent;
 
         /// <summary>
         /// Gets or sets OldValue property value
@@ -120,7 +120,7 @@ namespace SellaNex.Assets.Web.AssetViews.Events
         /// <summary>
         /// Backing member of NewValue property
         /// </summary>
-        protected InteractionMode m_refNewValue = InteractionMode.VIEW_ONLY;
+        protected InteractionMode m_refNewValue = InteractionMode.InteractWithContent;
 
         /// <summary>
         /// Gets or sets NewValue property value

@@ -22,7 +22,7 @@ namespace SellaNex.Assets.Web.AssetViews.Events
         /// <summary>
         /// Event raised when a link has been clicked
         /// </summary>
-        public static readonly IFWTreeEvent LINK_CLICKED = new IFWTreeEvent("LINK_CLICKED", IFWRoutingMode.BROADCAST);
+        public static readonly IFWTreeEvent LINK_CLICKED = new IFWTreeEvent("LINK_CLICKED", IFWRoutingMode.Cascading);
 
         #endregion
         #region Constructor / Destructor

@@ -22,7 +22,7 @@ namespace SellaNex.Assets.Web.AssetViews.Events
         /// <summary>
         /// Event raised when the url changed
         /// </summary>
-        public static readonly IFWTreeEvent URL_CHANGED = new IFWTreeEvent("URL_CHANGED", IFWRoutingMode.BROADCAST);
+        public static readonly IFWTreeEvent URL_CHANGED = new IFWTreeEvent("URL_CHANGED", IFWRoutingMode.Cascading);
 
         #endregion
         #region Constructor / Destructor
