@@ -15,7 +15,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using SellaNex.Helpers;
 using SellaNex.ServicesLocator.Interfaces.Logger;
-using SellaNex.SettingsManager;
 
 namespace SellaNex.Presentation.View
 {
@@ -659,16 +658,16 @@ namespace SellaNex.Presentation.View
         {
             // Closing the panel behaves differently per status; any status not listed here, such
             // as InstallationStarted, makes the close button do nothing.
-            if (this.Status == IFWAutoUpdateStatus.CheckStartedWithUpdate)// Case when click on "remind me later"
+            if (this.Status == IFWAutoUpdateStatus.NewVersion)// Case when click on "remind me later"
             {
                 this.Later(null);
             }
-            else if ( this.Status == IFWAutoUpdateStatus.CheckStartedWithNoUpdate)    // Case when the update window is still closed, but user click on "skip upgrade" button
+            else if ( this.Status == IFWAutoUpdateStatus.UpToDate)    // Case when the update window is still closed, but user click on "skip upgrade" button
             {
                 this.Later(null);
             }
             //when downloading or downloadcompleted : cancel.
-            else if (this.Status == IFWAutoUpdateStatus.DownloadStarted || this.Status == IFWAutoUpdateStatus.DownloadComplete)
+            else if (this.Status == IFWAutoUpdateStatus.Downloading || this.Status == IFWAutoUpdateStatus.Downloaded)
             {
                 // A download in progress or finished is cancelled before hiding, and ClosedByUser
                 // records that the user dismissed it.
@@ -678,7 +677,7 @@ namespace SellaNex.Presentation.View
                 this.Later(null);
             }
             // On error
-            else if (this.Status == IFWAutoUpdateStatus.Error)
+            else if (this.Status == IFWAutoUpdateStatus.Checking)
             {
                 this.Later(null);
             }
@@ -880,16 +879,16 @@ namespace SellaNex.Presentation.View
         {
             switch (status)
             {
-                case IFWAutoUpdateStatus.CheckStartedWithNoUpdate:
+                case IFWAutoUpdateStatus.UpToDate:
                     this.Title = "Checking for update...";
                     break;
 
-                case IFWAutoUpdateStatus.CheckStartedWithUpdate:
+                case IFWAutoUpdateStatus.NewVersion:
                     this.Title = "A new version is available";
                     this.InitializeNetUpdatesList();
                     break;
 
-                case IFWAutoUpdateStatus.DownloadStarted:
+                case IFWAutoUpdateStatus.Downloading:
                     this.Title = "Downloading new version...";
                     if (this.m_refAutoUpdateService != null)
                     {
@@ -898,7 +897,7 @@ namespace SellaNex.Presentation.View
 
                     break;
 
-                case IFWAutoUpdateStatus.DownloadComplete:
+                case IFWAutoUpdateStatus.Downloaded:
                     this.Title = "New version downloaded";
                     if (this.m_refAutoUpdateService != null)
                     {
@@ -935,10 +934,10 @@ namespace SellaNex.Presentation.View
                     }
 
                     break;
-                case IFWAutoUpdateStatus.InstallationStarted:
+                case IFWAutoUpdateStatus.Installing:
                     this.Title = "Installing new version...";
                     break;
-                case IFWAutoUpdateStatus.Error:
+                case IFWAutoUpdateStatus.Checking:
                     this.Title = "Check for updates";
                     break;
             }

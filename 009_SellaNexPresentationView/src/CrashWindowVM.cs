@@ -243,7 +243,7 @@ namespace SellaNex.Presentation.View
 
                 // The failure is logged as an information entry, not an error.
                 IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "INFO : Unable to send crash report.",
-                            IFWLogPriority.NORMAL);
+                            IFWLogPriority.Medium);
             }
             //Remove logs
             IFWCrashLogHelper.RemoveLog(CrashInformations.LogFile);
@@ -269,7 +269,7 @@ namespace SellaNex.Presentation.View
             catch (Exception ex)
             {
                 IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error calling FAQ", ex,
-                    IFWLogPriority.NORMAL);
+                    IFWLogPriority.Medium);
             }
         }
 

@@ -401,7 +401,7 @@ namespace SellaNex.Presentation.View
                 IFWLoggerHelper.WriteGeneralEntry(
                     ServicesLocator,
                     "INFO : Exception while trying to send crash report.",
-                    SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Fatal);
+                    SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
             }
 
             // Removed log file

@@ -142,7 +142,7 @@ namespace SellaNex.Presentation.View
         {
             // Synchronizing is only offered right after a successful remote check, so a sync
             // always follows a fresh check.
-            return DatasetsService.Status == IFWDataSetsServiceStatus.CheckRemoteSucceeded;
+            return DatasetsService.Status == IFWDataSetsServiceStatus.UpdateAvailable;
         }
 
         #endregion

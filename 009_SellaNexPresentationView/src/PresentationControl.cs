@@ -1,7 +1,6 @@
 #region Using directives
 
 using SellaNex.Presentation.Model.Services;
-using SellaNex.Presentation.Visuals.Classes;
 using SellaNex.Presentation.Visuals.Presentation;
 using SellaNex.Presentation.Visuals.Screen;
 using SellaNex.Presentation.View.Transitions;
@@ -19,21 +18,16 @@ using SellaNex.Base.Deferring;
 using SellaNex.IO;
 using System.ComponentModel;
 using SellaNex.Controls.Common;
-using SellaNex.IO.Zip;
 using SellaNex.Helpers;
 using SellaNex.Presentation.ViewModel.Controls;
 using System.Windows.Media;
 using SellaNex.Presentation.Views;
 using System.Diagnostics;
 using SellaNex.Common;
-using SellaNex.Assets.Visuals.Classes;
 using System.Resources;
-using SellaNex.Networking.Helpers;
 using System.Windows.Input;
 using SellaNex.Maths;
 using System.Windows.Shapes;
-using SellaNex.Licensing.Enums;
-using SellaNex.Licensing.Interfaces;
 using SellaNex.Licensing;
 using System.Windows.Media.Animation;
 using System.Windows;
@@ -190,7 +184,7 @@ namespace SellaNex.Presentation.View
                     // each get.
                     var tablet = targets.Where((target) => target.Width == m_refPresentationVM.Width &&
                                                                                  target.Height == m_refPresentationVM.Height &&
-                        (target.Platform == Platform.Tablet || target.Platform == Platform.TabletTFL)).FirstOrDefault();
+                        (target.Platform == Platform.ios || target.Platform == Platform.android)).FirstOrDefault();
 
                     if (tablet != null)
                         return true;
@@ -796,7 +790,7 @@ namespace SellaNex.Presentation.View
                 {
                     if (oScreenVM.ScreenView != null)
                     {
-                        oScreenVM.ScreenView.ScreenLoadingMode = ScreenLoadingMode.Default;
+                        oScreenVM.ScreenView.ScreenLoadingMode = ScreenLoadingMode.OnlyBackground;
                     }
                     oScreenVM.HandleEntered();
                 }
@@ -994,7 +988,7 @@ namespace SellaNex.Presentation.View
                     StartDispatcherMeasure("==> First space " + this.ViewModel.Name + " display");
                     if (oScreen != null && oScreen.ScreenView != null)
                     {
-                        oScreen.ScreenView.ScreenLoadingMode = ScreenLoadingMode.Default;
+                        oScreen.ScreenView.ScreenLoadingMode = ScreenLoadingMode.OnlyBackground;
 
                         m_refCurrentScreenControl = CreateScreenControl(oScreen);
 
@@ -1296,7 +1290,7 @@ namespace SellaNex.Presentation.View
             {
                 // Forced loading is set before the control is created. NotifyTransitionEnded sets
                 // it back to Default once the screen has entered.
-                refTargetScreen.ScreenView.ScreenLoadingMode = ScreenLoadingMode.Forced;
+                refTargetScreen.ScreenView.ScreenLoadingMode = ScreenLoadingMode.Complete;
             }
 
             m_refCurrentScreenControl = CreateScreenControl(refTargetScreen);

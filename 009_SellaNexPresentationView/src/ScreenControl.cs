@@ -19,19 +19,12 @@ using SellaNex.Presentation.ViewModel.Controls;
 using SellaNex.Presentation.Visuals.Presentation;
 using SellaNex.Presentation.Visuals.Screen;
 
-using SellaNex.Presentation.Visuals.Element;
-using SellaNex.Presentation.Visuals.HTML;
-using SellaNex.Presentation.Visuals.Video;
-using SellaNex.Presentation.Visuals.Area;
 
-using SellaNex.Presentation.Visuals.Shape;
 
-using SellaNex.Presentation.Visuals.Map;
 
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Model.Common;
 
-using SellaNex.Presentation.Commands.Screen.Helpers;
 
 #endregion
 

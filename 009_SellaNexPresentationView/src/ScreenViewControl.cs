@@ -18,7 +18,6 @@ using SellaNex.Assets.Inputs;
 using SellaNex.Assets.ViewControls;
 using SellaNex.Controls.Common;
 using SellaNex.Controls.Common.Annotations;
-using SellaNex.Controls.Common.Items;
 using SellaNex.MGRE.Gestures;
 using SellaNex.Common;
 using SellaNex.Interfaces;
@@ -32,11 +31,8 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 
 using SellaNex.Presentation.Common.Services;
-using SellaNex.Presentation.View.Commands;
-using SellaNex.Presentation.ViewModel.Processes;
 using SellaNex.Presentation.ViewModel.Visuals.Asset;
 using SellaNex.Presentation.Views;
-using SellaNex.Presentation.Visuals.Environment;
 using SellaNex.Presentation.Visuals.Screen;
 
 using SellaNex.Styles.Strato.Controls;
@@ -349,7 +345,7 @@ namespace SellaNex.Presentation.View
                     // The 0.5 s hide animation matches the 500 ms timer below. With animation the
                     // temporary position is not restored; only the timer is torn down when it
                     // fires.
-                    m_refPART_InputHostContainer.ContainerInterface.Hide(IFWVisibilityAnimationType.BottomLeft, TypedInterface.InputShowHideWithAnimation ? .5 : 0D, Animations.Tweening.IFWTweeningTypes.Sinusoidal);
+                    m_refPART_InputHostContainer.ContainerInterface.Hide(IFWVisibilityAnimationType.Fade, TypedInterface.InputShowHideWithAnimation ? .5 : 0D, Animations.Tweening.IFWTweeningTypes.eEaseInOut, 1, Animations.IFWAnimationRepeatBehaviors.eAutoReverse, 0, false);
                                     
                     if (TypedInterface.InputShowHideWithAnimation)
                     {
@@ -398,6 +394,19 @@ namespace SellaNex.Presentation.View
                 }
             }
             m_ptTemporaryContainerPosition = null;
+        }
+
+        protected void SaveTemporaryInputHostContainerPosition()
+        {
+            // Only the first position is kept, so ClearTemporaryInfos puts the container back
+            // where it stood before any location request.
+            if (m_ptTemporaryContainerPosition != null || m_refPART_InputHostContainer == null) return;
+
+            var refContainerWithPosition = m_refPART_InputHostContainer.ContainerInterface as IIFWContainerWithPosition;
+            if (refContainerWithPosition != null)
+            {
+                m_ptTemporaryContainerPosition = new Point(refContainerWithPosition.X, refContainerWithPosition.Y);
+            }
         }
         
         protected void ShowInputHostContainer()
@@ -452,7 +461,7 @@ namespace SellaNex.Presentation.View
                 {
                     // No animation in design mode or when animation is turned off. Duration 0
                     // shows it immediately.
-                    refHostContainer.Show(IFWVisibilityAnimationType.BottomLeft, m_isInDesignMode || !TypedInterface.InputShowHideWithAnimation ? 0 : .5, Animations.Tweening.IFWTweeningTypes.Sinusoidal);
+                    refHostContainer.Show(IFWVisibilityAnimationType.Fade, m_isInDesignMode || !TypedInterface.InputShowHideWithAnimation ? 0 : .5, Animations.Tweening.IFWTweeningTypes.eEaseInOut, 1, Animations.IFWAnimationRepeatBehaviors.eAutoReverse, 0, false);
                     // Re-layout is queued at Background priority so it runs after the show has
                     // been processed by the dispatcher, making the host pick up the new content
                     // size.
@@ -547,7 +556,7 @@ namespace SellaNex.Presentation.View
                     {
                         // The placeholder context is created once, in the runtime language, and
                         // reused. The elapsed handler recognises it by reference.
-                        m_refTemporaryDesignModeRequestContext = new IFWInputRequestContext(null, IFWInputDataType.FullText)
+                        m_refTemporaryDesignModeRequestContext = new IFWInputRequestContext(null, IFWInputDataType.String)
                         {
                             DesiredLanguage = sLanguage
                         };
@@ -1008,7 +1017,7 @@ namespace SellaNex.Presentation.View
 
             // Layers are shown at once in design mode or parallel loading. In any other loading
             // mode they stay collapsed here and are revealed elsewhere.
-            if (bIsInDesignMode || TypedInterface.ScreenLoadingMode == ScreenLoadingMode.Parallel)
+            if (bIsInDesignMode || TypedInterface.ScreenLoadingMode == ScreenLoadingMode.Complete)
             {
                 if (m_refPART_BottomLayer != null)
                 {

@@ -2,6 +2,8 @@
 // 2.0): SurfaceDragDrop with its routed events and handlers, the cursor that a drag moves, and the
 // arguments that the events carry.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 
@@ -85,8 +87,66 @@ namespace Microsoft.Surface.Presentation
         }
     }
 
+    /// <summary>
+    /// Raised on the drag source once the drop is done.
+    /// </summary>
+    public class SurfaceDragCompletedEventArgs : SurfaceDragDropEventArgs
+    {
+        public SurfaceDragCompletedEventArgs(RoutedEvent routedEvent, SurfaceDragCursor cursor)
+            : base(routedEvent, cursor)
+        {
+        }
+
+        protected override void InvokeEventHandler(Delegate genericHandler, object genericTarget)
+        {
+            ((EventHandler<SurfaceDragCompletedEventArgs>)genericHandler)(genericTarget, this);
+        }
+    }
+
     public static class SurfaceDragDrop
     {
+        public static readonly RoutedEvent DragCompletedEvent = EventManager.RegisterRoutedEvent("DragCompleted", RoutingStrategy.Bubble, typeof(EventHandler<SurfaceDragCompletedEventArgs>), typeof(SurfaceDragDrop));
+        public static readonly RoutedEvent DragCanceledEvent = EventManager.RegisterRoutedEvent("DragCanceled", RoutingStrategy.Bubble, typeof(EventHandler<SurfaceDragDropEventArgs>), typeof(SurfaceDragDrop));
+
+        /// <summary>
+        /// Drags data from dragSource through the platform drag and drop, which runs until the drop
+        /// (the contacts themselves are not tracked: no cursor visual is shown). Then raises
+        /// DragCompleted, or DragCanceled when nothing took the drop, on dragSource.
+        /// </summary>
+        public static SurfaceDragCursor BeginDragDrop(FrameworkElement dragSource, FrameworkElement draggedElement, FrameworkElement cursorVisual, object data, IEnumerable<InputDevice> devices, DragDropEffects allowedEffects)
+        {
+            SurfaceDragCursor cursor = new SurfaceDragCursor(dragSource, cursorVisual, data, devices.FirstOrDefault(), allowedEffects);
+
+            cursor.Effects = DragDrop.DoDragDrop(draggedElement, data, allowedEffects);
+            cursor.IsCanceled = cursor.Effects == DragDropEffects.None;
+
+            if (cursor.IsCanceled)
+                dragSource.RaiseEvent(new SurfaceDragDropEventArgs(DragCanceledEvent, cursor));
+            else
+                dragSource.RaiseEvent(new SurfaceDragCompletedEventArgs(DragCompletedEvent, cursor));
+            return cursor;
+        }
+
+        public static void AddDragCompletedHandler(DependencyObject element, EventHandler<SurfaceDragCompletedEventArgs> handler)
+        {
+            AddHandler(element, DragCompletedEvent, handler);
+        }
+
+        public static void RemoveDragCompletedHandler(DependencyObject element, EventHandler<SurfaceDragCompletedEventArgs> handler)
+        {
+            RemoveHandler(element, DragCompletedEvent, handler);
+        }
+
+        public static void AddDragCanceledHandler(DependencyObject element, EventHandler<SurfaceDragDropEventArgs> handler)
+        {
+            AddHandler(element, DragCanceledEvent, handler);
+        }
+
+        public static void RemoveDragCanceledHandler(DependencyObject element, EventHandler<SurfaceDragDropEventArgs> handler)
+        {
+            RemoveHandler(element, DragCanceledEvent, handler);
+        }
+
         public static readonly RoutedEvent DragEnterEvent = EventManager.RegisterRoutedEvent("DragEnter", RoutingStrategy.Bubble, typeof(EventHandler<SurfaceDragDropEventArgs>), typeof(SurfaceDragDrop));
         public static readonly RoutedEvent DragLeaveEvent = EventManager.RegisterRoutedEvent("DragLeave", RoutingStrategy.Bubble, typeof(EventHandler<SurfaceDragDropEventArgs>), typeof(SurfaceDragDrop));
         public static readonly RoutedEvent DragOverEvent = EventManager.RegisterRoutedEvent("DragOver", RoutingStrategy.Bubble, typeof(EventHandler<SurfaceDragDropEventArgs>), typeof(SurfaceDragDrop));

@@ -1,17 +1,13 @@
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.DomainComponents;
-using SellaNex.Assets.Assets.Definitions;
 using SellaNex.Assets.Contracts;
 using SellaNex.Attributes;
 using SellaNex.Extensions;
 using SellaNex.Helpers;
 using SellaNex.Presentation.Contracts;
 using SellaNex.Presentation.Model;
-using SellaNex.Presentation.Model.Entities;
 using SellaNex.Presentation.Model.Language;
-using SellaNex.Presentation.Model.Modes;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.Model.Zones;
 using SellaNex.Presentation.Services;
 using SellaNex.Presentation.ViewModel;
 using SellaNex.Presentation.Model.Resources;
@@ -19,7 +15,6 @@ using SellaNex.MVVM.Contracts;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.ICommand;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.SystemCore;
@@ -141,7 +136,7 @@ namespace SellaNex.Presentation.DomainComponents
         /// <summary>
         /// @copydoc IIFWActivityContract::ChangeLanguageRequestedTreeEvent
         /// </summary>
-        public static IFWTreeEvent ChangeLanguageRequestedTreeEvent = new IFWTreeEvent("ChangeLanguageRequested", IFWRoutingMode.BubbleToRoot);
+        public static IFWTreeEvent ChangeLanguageRequestedTreeEvent = new IFWTreeEvent("ChangeLanguageRequested", IFWRoutingMode.Bubbling);
        
         /// <summary>
         /// @copydoc IIFWActivityContract::ChangedLangugeRequested

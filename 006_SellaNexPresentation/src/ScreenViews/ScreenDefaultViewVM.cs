@@ -12,7 +12,6 @@ using SellaNex.Presentation.Visuals.Screen;
 using SellaNex.Presentation.Attributes;
 using SellaNex.Assets.Common;
 using SellaNex.Presentation.Views;
-using SellaNex.Presentation.ViewModel.Visuals.Presentation;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 
@@ -411,12 +410,12 @@ namespace SellaNex.Presentation.ScreenViews
         [IFWViewModelInterfaceMethod(Description = "Change the effects on the scene background.")]
         [IFWComposer(Category = "Visibility & Effects", SubCategory = "Effects", Family = " ", DisplayedName = "Apply background effects", Description = "Apply visual effects on this scene's background.", IsBrowsable = true)]
         public virtual void ChangeBackgroundEffect([IFWComposer(DisplayedName = "Effects")][IFWViewModelInterfaceMethodArgument(Description = "Effects")]IFWEffectsCollection refBackgroundEffects,
-                                        [IFWComposer(DisplayedName = "Duration (in seconds)")][IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d)][IFWComposerParameter(Role = IFWComposerParameterRoles.Duration)] double dDuration,
-                                        [IFWComposer(DisplayedName = "Tweening type")][IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.Linear)][IFWComposerParameter(Role = IFWComposerParameterRoles.TweeningType)] IFWTweeningTypes eTweeningTypes,
-                                        [IFWComposer(DisplayedName = "Running count")][IFWComposerParameter(Role = IFWComposerParameterRoles.RunningCount)][IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)] long nRunningCount,
-                                        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.RepeatForever)][IFWComposerParameter(Role = IFWComposerParameterRoles.RepeatBehavior)][IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
-                                        [IFWComposer(DisplayedName = "Delay before repeat")][IFWComposerParameter(Role = IFWComposerParameterRoles.DelayBeforeRepeat)][IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]double dDelayBeforeRepeat,
-                                        [IFWComposer(DisplayedName = "Reset at end")][IFWComposerParameter(Role = IFWComposerParameterRoles.ResetAtEnd)][IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]bool bResetAtEnd)
+                                        [IFWComposer(DisplayedName = "Duration (in seconds)")][IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d)][IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)] double dDuration,
+                                        [IFWComposer(DisplayedName = "Tweening type")][IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)][IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)] IFWTweeningTypes eTweeningTypes,
+                                        [IFWComposer(DisplayedName = "Running count")][IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)][IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)] long nRunningCount,
+                                        [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)][IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)][IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
+                                        [IFWComposer(DisplayedName = "Delay before repeat")][IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)][IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)]double dDelayBeforeRepeat,
+                                        [IFWComposer(DisplayedName = "Reset at end")][IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)][IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]bool bResetAtEnd)
         {
             // Demand a transaction so to properly manage the animation relative tasks
             (ServicesLocator.Resolve<IIFWTasksSchedulerService>() as IIFWTasksSchedulerService).StartBatchTasksRegistrations();

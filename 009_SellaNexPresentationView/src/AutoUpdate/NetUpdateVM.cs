@@ -337,7 +337,7 @@ namespace SellaNex.Presentation.View.AutoUpdate
                 // Without a services locator the failure is dropped silently.
                 if (m_refServicesLocator != null)
                 {
-                    IFWLoggerHelper.WriteErrorEntry(m_refServicesLocator, e.Message, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Fatal);
+                    IFWLoggerHelper.WriteErrorEntry(m_refServicesLocator, e.Message, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                 }
             }
         }

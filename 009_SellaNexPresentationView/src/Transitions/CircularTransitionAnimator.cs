@@ -62,7 +62,7 @@ namespace SellaNex.Presentation.View.Transitions
                 {
                     // On the source the transparent stop sits inside, so a clear hole spreads
                     // outward over the old screen.
-                    case CircularTransitionDirections.InToOut:
+                    case CircularTransitionDirections.Openning:
                         {
                             refSourceFirstStop = new GradientStop(Color.FromArgb(0, 0, 0, 0), -0.3);
                             refSourceSecondStop = new GradientStop(Color.FromArgb(255, 0, 0, 0), 0.0);
@@ -70,7 +70,7 @@ namespace SellaNex.Presentation.View.Transitions
                         break;
                     // The stops start outside the radius and move by -1.3 toward the centre. For
                     // example 1.3 and 1.0 end at 0.0 and -0.3.
-                    case CircularTransitionDirections.OutToIn:
+                    case CircularTransitionDirections.Closing:
                         {
                             refSourceFirstStop = new GradientStop(Color.FromArgb(0, 0, 0, 0), 1.3);
                             refSourceSecondStop = new GradientStop(Color.FromArgb(255, 0, 0, 0), 1.0);
@@ -133,13 +133,13 @@ namespace SellaNex.Presentation.View.Transitions
                 double dblTargetAnimateValue = 1.3;
                 switch (Direction)
                 {
-                    case CircularTransitionDirections.InToOut:
+                    case CircularTransitionDirections.Openning:
                         {
                             refTargetFirstStop = new GradientStop(Color.FromArgb(255, 0, 0, 0), -0.3);
                             refTargetSecondStop = new GradientStop(Color.FromArgb(0, 0, 0, 0), 0.0);
                         }
                         break;
-                    case CircularTransitionDirections.OutToIn:
+                    case CircularTransitionDirections.Closing:
                         {
                             refTargetFirstStop = new GradientStop(Color.FromArgb(255, 0, 0, 0), 1.3);
                             refTargetSecondStop = new GradientStop(Color.FromArgb(0, 0, 0, 0), 1.0);

@@ -43,20 +43,20 @@ namespace SellaNex.Presentation.View.Transitions
 
                 switch (Direction)
                 {
-                    case WipeTransitionDirections.TOP:
+                    case WipeTransitionDirections.DownToUp:
                         // For TOP the gradient runs from bottom to top, so the edge moves upward.
                         transitionBrush.EndPoint = new Point(0.5, 0);
                         transitionBrush.StartPoint = new Point(0.5, 1);
                         break;
-                    case WipeTransitionDirections.BOTTOM:
+                    case WipeTransitionDirections.UpToDown:
                         transitionBrush.StartPoint = new Point(0.5, 0);
                         transitionBrush.EndPoint = new Point(0.5, 1);
                         break;
-                    case WipeTransitionDirections.LEFT:
+                    case WipeTransitionDirections.LeftToRight:
                         transitionBrush.StartPoint = new Point(0, 0.5);
                         transitionBrush.EndPoint = new Point(1, 0.5);
                         break;
-                    case WipeTransitionDirections.RIGHT:
+                    case WipeTransitionDirections.RightToLeft:
                         transitionBrush.EndPoint = new Point(0, 0.5);
                         transitionBrush.StartPoint = new Point(1, 0.5);
                         break;
@@ -104,19 +104,19 @@ namespace SellaNex.Presentation.View.Transitions
 
                 switch (Direction)
                 {
-                    case WipeTransitionDirections.TOP:
+                    case WipeTransitionDirections.DownToUp:
                         transitionBrush.EndPoint = new Point(0.5, 0);
                         transitionBrush.StartPoint = new Point(0.5, 1);
                         break;
-                    case WipeTransitionDirections.BOTTOM:
+                    case WipeTransitionDirections.UpToDown:
                         transitionBrush.StartPoint = new Point(0.5, 0);
                         transitionBrush.EndPoint = new Point(0.5, 1);
                         break;
-                    case WipeTransitionDirections.LEFT:
+                    case WipeTransitionDirections.LeftToRight:
                         transitionBrush.StartPoint = new Point(0, 0.5);
                         transitionBrush.EndPoint = new Point(1, 0.5);
                         break;
-                    case WipeTransitionDirections.RIGHT:
+                    case WipeTransitionDirections.RightToLeft:
                         transitionBrush.EndPoint = new Point(0, 0.5);
                         transitionBrush.StartPoint = new Point(1, 0.5);
                         break;

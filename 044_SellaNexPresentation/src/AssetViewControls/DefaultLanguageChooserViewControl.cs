@@ -432,7 +432,7 @@ namespace SellaNex.Presentation.AssetViewControls
 
                 switch (this.TypedInterface.Direction)
                 {
-                    case OpeningDirection.UP:
+                    case OpeningDirection.UpToDown:
                         if (m_refPARTTongue != null)
                         {
                             // NaN lets the cross axis size itself, and 0 collapses the opening
@@ -448,7 +448,7 @@ namespace SellaNex.Presentation.AssetViewControls
                         // change is a layout reset, not something the user watches.
                         VisualStateManager.GoToState(this, "UpToDown", false);
                         break;
-                    case OpeningDirection.DOWN:
+                    case OpeningDirection.DownToUp:
                         if (m_refPARTTongue != null)
                         {
                             m_refPARTTongue.Width = Double.NaN;
@@ -459,7 +459,7 @@ namespace SellaNex.Presentation.AssetViewControls
 
                         VisualStateManager.GoToState(this, "DownToUp", false);
                      break;
-                    case OpeningDirection.LEFT:
+                    case OpeningDirection.RightToLeft:
                         if (m_refPARTTongue != null)
                         {
                             m_refPARTTongue.Height = Double.NaN;
@@ -470,7 +470,7 @@ namespace SellaNex.Presentation.AssetViewControls
 
                         VisualStateManager.GoToState(this, "RightToLeft", false);
                         break;
-                    case OpeningDirection.RIGHT:
+                    case OpeningDirection.LeftToRight:
                         if (m_refPARTTongue != null)
                         {
                             m_refPARTTongue.Height = Double.NaN;
@@ -636,20 +636,20 @@ namespace SellaNex.Presentation.AssetViewControls
                 ThicknessAnimation tongueMarginAnimation = null;
                 switch (this.TypedInterface.Direction)
                 {
-                    case OpeningDirection.UP:
+                    case OpeningDirection.UpToDown:
                         // The margin on the side away from the anchored edge goes negative by the
                         // same amount the panel grows. The panel then extends past its layout slot
                         // in the opening direction. For example, 3 items give a bottom margin of
                         // -249.
                         tongueMarginAnimation = new ThicknessAnimation(new Thickness(), new Thickness(0, 0, 0, -m_refPARTAvailableLanguages.Items.Count * m_dFlagContainerWidth), new Duration(TimeSpan.FromMilliseconds(500)));
                         break;
-                    case OpeningDirection.DOWN:
+                    case OpeningDirection.DownToUp:
                         tongueMarginAnimation = new ThicknessAnimation(new Thickness(), new Thickness(0, -m_refPARTAvailableLanguages.Items.Count * m_dFlagContainerWidth, 0, 0), new Duration(TimeSpan.FromMilliseconds(500)));
                         break;
-                    case OpeningDirection.LEFT:
+                    case OpeningDirection.RightToLeft:
                         tongueMarginAnimation = new ThicknessAnimation(new Thickness(), new Thickness(-m_refPARTAvailableLanguages.Items.Count * m_dFlagContainerWidth, 0, 0 ,0), new Duration(TimeSpan.FromMilliseconds(500)));
                         break;
-                    case OpeningDirection.RIGHT:
+                    case OpeningDirection.LeftToRight:
                         tongueMarginAnimation = new ThicknessAnimation(new Thickness(), new Thickness(0, 0, -m_refPARTAvailableLanguages.Items.Count * m_dFlagContainerWidth, 0), new Duration(TimeSpan.FromMilliseconds(500)));
                         break;
                 }
@@ -669,16 +669,16 @@ namespace SellaNex.Presentation.AssetViewControls
                 // matches the axis that UpdateDirection set to 0.
                 switch (this.TypedInterface.Direction)
                 {
-                    case OpeningDirection.UP:
+                    case OpeningDirection.UpToDown:
                         Storyboard.SetTargetProperty(tongueDimensionAnimation, new PropertyPath(FrameworkElement.HeightProperty));
                         break;
-                    case OpeningDirection.DOWN:
+                    case OpeningDirection.DownToUp:
                         Storyboard.SetTargetProperty(tongueDimensionAnimation, new PropertyPath(FrameworkElement.HeightProperty));
                         break;
-                    case OpeningDirection.LEFT:
+                    case OpeningDirection.RightToLeft:
                         Storyboard.SetTargetProperty(tongueDimensionAnimation, new PropertyPath(FrameworkElement.WidthProperty));
                         break;
-                    case OpeningDirection.RIGHT:
+                    case OpeningDirection.LeftToRight:
                         Storyboard.SetTargetProperty(tongueDimensionAnimation, new PropertyPath(FrameworkElement.WidthProperty));
                         break;
                 }
@@ -735,16 +735,16 @@ namespace SellaNex.Presentation.AssetViewControls
 
                 switch (this.TypedInterface.Direction)
                 {
-                    case OpeningDirection.UP:
-                    case OpeningDirection.DOWN:
+                    case OpeningDirection.UpToDown:
+                    case OpeningDirection.DownToUp:
                         // The start value is the current rendered size rather than the computed
                         // open size, so closing mid-opening shrinks from where the panel actually
                         // is.
                         tongueDimensionAnimation.From = m_refPARTTongue.ActualHeight;
                         Storyboard.SetTargetProperty(tongueDimensionAnimation, new PropertyPath(FrameworkElement.HeightProperty));
                         break;
-                    case OpeningDirection.LEFT:
-                    case OpeningDirection.RIGHT:
+                    case OpeningDirection.RightToLeft:
+                    case OpeningDirection.LeftToRight:
                         tongueDimensionAnimation.From = m_refPARTTongue.ActualWidth; 
                         Storyboard.SetTargetProperty(tongueDimensionAnimation, new PropertyPath(FrameworkElement.WidthProperty));
                         break;

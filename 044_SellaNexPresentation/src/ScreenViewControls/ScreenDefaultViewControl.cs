@@ -220,12 +220,12 @@ namespace SellaNex.Presentation.ScreenViewControls
                     {
                         case "RFIDTagDetected":
 
-                            refRfidTag.State = RFID.IFWRFIDState.Detected;
+                            refRfidTag.State = RFID.IFWRFIDState.Down;
                             break;
 
                         case "RFIDTagLost":
 
-                            refRfidTag.State = RFID.IFWRFIDState.Lost;
+                            refRfidTag.State = RFID.IFWRFIDState.Up;
                             break;
                     }
                     refRfidTag.Tag = null;

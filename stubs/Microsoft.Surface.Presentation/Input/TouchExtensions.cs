@@ -19,6 +19,15 @@ namespace Microsoft.Surface.Presentation.Input
         }
 
         /// <summary>
+        /// Position of the contact relative to relativeTo, as InputDeviceExtensions gives it (a plain
+        /// static call, so that extension calls on InputDevice stay unambiguous).
+        /// </summary>
+        public static Point GetPosition(InputDevice inputDevice, IInputElement relativeTo)
+        {
+            return InputDeviceExtensions.GetPosition(inputDevice, relativeTo);
+        }
+
+        /// <summary>
         /// Ellipse that fits the contact, relative to relativeTo; null when the device reports no
         /// contact shape.
         /// </summary>

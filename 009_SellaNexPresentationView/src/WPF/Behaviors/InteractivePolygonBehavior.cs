@@ -4,7 +4,6 @@ using System.Windows.Shapes;
 using System.Windows;
 using SellaNex.MVVM.ViewModel;
 using System.Windows.Input;
-using SellaNex.LoggingService;
 
 namespace SellaNex.Presentation.View.WPF.Behaviors
 {

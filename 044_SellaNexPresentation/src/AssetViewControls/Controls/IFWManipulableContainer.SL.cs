@@ -17,7 +17,6 @@ namespace SellaNex.Presentation.AssetViewControls.Controls
     using System.Windows.Threading;
     using System.Xaml;
     using SellaNex.Common;
-    using SellaNex.ControlLibrary;
     using SellaNex.Events;
     using SellaNex.Helpers;
     using SellaNex.Input;
@@ -28,12 +27,10 @@ namespace SellaNex.Presentation.AssetViewControls.Controls
     using SellaNex.Presentation.Model.Style;
     using SellaNex.Presentation.Model.Visuals;
     using SellaNex.Presentation.ViewModel;
-    using SellaNex.Presentation.ViewModel.Attributes;
     using SellaNex.Presentation.Visuals.Common;
     using SellaNex.ServicesLocator.Interfaces;
     using SellaNex.ServicesLocator.Interfaces.Logger;
     using SellaNex.Styles.Strato.Controls;
-    using SellaNex.Presentation.Model.Visuals.Content;
     using System.ComponentModel;
     using Microsoft.Surface.Presentation.Input;
     using SellaNex.Assets.Features.AssetViews;
@@ -881,7 +878,7 @@ namespace SellaNex.Presentation.AssetViewControls.Controls
                 {
                     // Get the stylable props list
                     List<StylableProperty> stylablePropsList = ServicesLocator.Resolve<IExperienceStylesService>().GetStylablePropertiesForType(
-                        StylablePropertyType.StylableProperty);
+                        StylablePropertyType.Display);
 
                     // Apply every stylable property defined in the style model
                     foreach (StylableProperty prop in stylablePropsList)
@@ -896,7 +893,7 @@ namespace SellaNex.Presentation.AssetViewControls.Controls
                             // Properties the style does not define keep their current value.
                             if (propValue != null)
                             {
-                                PresentationHelper.SetPropertyFromPropertyValueModel(propValue, this, prop.PropertyName);
+                                PresentationHelper.SetPropertyFromPropertyValueModel(propValue, this, prop.PropertyName, null);
                             }
                         }
                     }
@@ -905,7 +902,7 @@ namespace SellaNex.Presentation.AssetViewControls.Controls
                 {
                     // A missing style is logged as critical but does not throw, so the container
                     // still shows with its existing button look.
-                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "IFWManipulableContainer.UpdateCloseButtonStyle() : The default current style could not be found. Potential major side effects.", IFWLogPriority.Gravity_Critical);
+                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "IFWManipulableContainer.UpdateCloseButtonStyle() : The default current style could not be found. Potential major side effects.", IFWLogPriority.High);
                 }
             }
         }

@@ -1,18 +1,9 @@
 using SellaNex.Assets.Common;
 using SellaNex.Assets.PlugIns;
-using SellaNex.Data;
 using System.Collections.Concurrent;
-using SellaNex.Assets.Timers;
 using SellaNex.Assets.Services;
-using SellaNex.Streams.Platform;
-using SellaNex.Streams.Platform.IO;
-using SellaNex.Streams.Platform.Video;
-using SellaNex.Streams.Platform.Audio;
 using System.Windows;
 using SellaNex.Presentation.View;
-using SellaNex.Media.Engine;
-using SellaNex.CorePlay.ViewModel;
-using SellaNex.Streams;
 
 namespace SellaNex.Presentation.PlugIns
 {

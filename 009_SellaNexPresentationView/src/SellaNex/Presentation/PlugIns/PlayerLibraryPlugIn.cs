@@ -12,7 +12,6 @@ using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.PlugIns;
 using SellaNex.Presentation.Infos;
 using SellaNex.Presentation.Librairies.PlugIns;
-using SellaNex.Presentation.View.WPF.Controls;
 using SellaNex.Presentation.Views;
 
 namespace SellaNex.Presentation.PlugIns

@@ -1,7 +1,6 @@
 #region
 
 using SellaNex.Assets.Attributes;
-using SellaNex.Assets.Base;
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.Controls;
 using SellaNex.Assets.ViewControls;
