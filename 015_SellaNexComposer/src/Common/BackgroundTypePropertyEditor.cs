@@ -1,4 +1,3 @@
-using SellaNex.Composer.Utilities.Commands;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Composer.Contracts.Services;

@@ -2,9 +2,7 @@ using System;
 using SellaNex.Composer.Utilities;
 using SellaNex.MVVM.ViewModel;
 using System.Windows;
-using SellaNex.Presentation.Model.ViewModels.Properties;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Presentation.Model.ViewModels.Cms;
 using SellaNex.Events;
 
 namespace SellaNex.Composer.Common

@@ -1,8 +1,6 @@
 using System;
-using Sellanex.Presentation.Composition.Converters;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Assets.Config.InteractionMachines;
 using SellaNex.Presentation.Common;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Extensibility.Helpers;

@@ -5,7 +5,6 @@ using SellaNex.Composer.Common.Interfaces.Providers;
 using SellaNex.SystemCore;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Common.Interfaces;
-using SellaNex.Composer.Common.Interfaces.ServicesClient;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
 

@@ -1,5 +1,4 @@
 using SellaNex.Composer.Common.Interfaces.Editors;
-using SellaNex.Composer.Common.Interfaces.Designer;
 
 namespace SellaNex.Composer.Common
 {

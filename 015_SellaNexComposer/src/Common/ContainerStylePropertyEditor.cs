@@ -1,9 +1,7 @@
 using System.Linq;
 using SellaNex.Composer.Common.Interfaces.Services;
-using SellaNex.Composer.Common.Messages;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Common;
-using SellaNex.Presentation.Messaging.Interfaces.Services;
 using SellaNex.SystemCore;
 
 namespace SellaNex.Composer.Common

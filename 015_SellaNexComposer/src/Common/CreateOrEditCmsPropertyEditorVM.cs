@@ -1,15 +1,10 @@
 using System;
 using System.Windows;
-using System.Web.Script.Serialization;
 using System.Linq;
 
 using SellaNex.Presentation.Common;
-using SellaNex.Company.Project.Structure;
-using Sellanex.Presentation.Composition.Converters;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Reporting.Binding;
-using SellaNex.Presentation.Assets.Config.InteractionMachines;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Model.CMS;
 using SellaNex.MVVM.ViewModel.TreeViewModel;

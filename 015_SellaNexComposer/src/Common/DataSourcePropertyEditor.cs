@@ -1,4 +1,3 @@
-using SellaNex.Composer.Common.Interfaces.Factories;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility.Helpers;
@@ -9,7 +8,6 @@ using SellaNex.Presentation.Common.Services.Dialogs;
 using SellaNex.Presentation.Model;
 using SellaNex.Presentation.Model.CollectionItemProviders;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Config;
 using SellaNex.Presentation.Model.Contracts;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.ServicesLocator.Interfaces;
@@ -22,7 +20,6 @@ using System.Windows.Input;
 using System.Linq;
 using System;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.Model.Catalogs;
 
 namespace SellaNex.Composer.Common
 {

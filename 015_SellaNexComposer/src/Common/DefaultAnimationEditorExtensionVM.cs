@@ -5,11 +5,9 @@ using System.Windows;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.SystemCore;
-using SellaNex.Binding;
 using SellaNex.Composer.Extensibility.Helpers;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility.Interfaces;
-using SellaNex.Composer.ViewModels;
 
 namespace SellaNex.Composer.Common
 {

@@ -1,12 +1,7 @@
-using SellaNex.ServicesLocator.Extensions;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.ServicesLocator.Interfaces.ObjectDesigner;
-using SellaNex.ServicesLocator.Interfaces.Persistence;
 
-using SellaNex.PropertyEditor.Interfaces;
 
 using SellaNex.Composer.Extensibility.Helpers;
-using SellaNex.Composer.Extensibility.Extensions;
 
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model;

@@ -6,8 +6,6 @@ using SellaNex.MVVM.ViewModel;
 
 using SellaNex.ServicesLocator.Interfaces;
 using System.Windows.Controls;
-using SellaNex.Presentation.Model.Fetchers;
-using SellaNex.Design.Definitions;
 
 namespace SellaNex.Composer.Common
 {

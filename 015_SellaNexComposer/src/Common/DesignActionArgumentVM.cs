@@ -2,7 +2,6 @@ using System;
 using SellaNex.SystemCore.Reflection;
 using SellaNex.Presentation.Model;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.PropertyElements.ViewModel.XAMLObjects;
 using SellaNex.Base;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.ServicesLocator.Interfaces;

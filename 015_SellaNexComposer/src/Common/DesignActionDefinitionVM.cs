@@ -6,7 +6,6 @@ using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.View;
 using System;
 using System.Windows;
 
@@ -370,6 +369,14 @@ namespace SellaNex.Composer.Common
         /// </summary>
         /// <returns></returns>
         public abstract IActionEditor CreateActionEditor(bool bIsRemote = false);
+
+        /// <summary>
+        /// Short text shown with an action of this kind; none unless a definition gives one.
+        /// </summary>
+        public virtual string GetInfos(DesignActionVM refAssociatedActionVM)
+        {
+            return null;
+        }
 
         #endregion // Abstract methods
 

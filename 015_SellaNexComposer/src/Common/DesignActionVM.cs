@@ -1,21 +1,14 @@
 using System.Windows;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Common.Resources;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Methods;
 using SellaNex.Presentation.Model.Model.Targets;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Remoting;
 using SellaNex.Presentation.Model.Templates;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.ViewModel.Common.Resources;
-using SellaNex.Presentation.ViewModel.Properties.Services;
 using SellaNex.Interfaces;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Composer.Common.Actions.Services;
-using SellaNex.Composer.Common.Internationalization;
-using SellaNex.Composer.Common.Interfaces.Presenters;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Services;
@@ -23,8 +16,6 @@ using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 using SellaNex.Events;
 using SellaNex.Presentation.Model.Model;
-using SellaNex.Composer.Contracts.Interfaces.Services;
-using SellaNex.Composer.Utilities.Asset;
 
 using System;
 using System.Linq;
@@ -632,6 +623,18 @@ namespace SellaNex.Composer.Common
 
         protected virtual void HandleInfosChanged(string refOldValue, string refNewValue)
         {
+        }
+
+        /// <summary>
+        /// Method to be called in order to update infos
+        /// </summary>
+        protected void UpdateInfos()
+        {
+            // Infos is left unchanged while there is no definition.
+            if (Definition != null)
+            {
+                Infos = Definition.GetInfos(this);
+            }
         }
 
         /// <summary>

@@ -8,12 +8,8 @@ using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.MVVM.ViewModel.TreeViewModel.Node;
 using SellaNex.Presentation.Model.Common;
 
-using SellaNex.MVVM.ViewModel.AssetTreeViewModel;
-using SellaNex.MVVM.ViewModel.TreeViewModel.Node.PropertyNode;
-using SellaNex.MVVM.ViewModel.TreeViewModel.Node.GroupNode;
 
 namespace SellaNex.Composer.Common
 {

@@ -1,5 +1,4 @@
 using SellaNex.Composer.Common.Interfaces.Providers;
-using SellaNex.ExceptionManagement;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore.Reflection;

@@ -8,7 +8,6 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.MVVM.ViewModel.TreeViewModel.Node;
 
 namespace SellaNex.Composer.Common
 {

@@ -9,11 +9,7 @@ using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Visuals.VisualItems;
-using SellaNex.WizardStep;
-using SellaNex.Composer.Common.Interfaces.MasterViews;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Composer.Contracts.MasterViewWindows;
 using SellaNex.Presentation.Model.Model.Properties;
 
 namespace SellaNex.Composer.Common
@@ -454,10 +450,10 @@ namespace SellaNex.Composer.Common
 
                 // Autoplay is always on and controls always hidden; only loop and volume come from
                 // the editor.
-                SetProperty(model.BackgroundAsset, "Autoplay", PartEnumType.Static, "true");
-                SetProperty(model.BackgroundAsset, "PlayLoop",PartEnumType.Static, loop.ToString());
-                SetProperty(model.BackgroundAsset, "Volume", PartEnumType.Static, volume.ToString(CultureInfo.InvariantCulture));
-                SetProperty(model.BackgroundAsset, "ShowControls", PartEnumType.Static, "false");
+                SetProperty(model.BackgroundAsset, "Autoplay", PartEnumType.Visual, "true");
+                SetProperty(model.BackgroundAsset, "PlayLoop",PartEnumType.Visual, loop.ToString());
+                SetProperty(model.BackgroundAsset, "Volume", PartEnumType.Visual, volume.ToString(CultureInfo.InvariantCulture));
+                SetProperty(model.BackgroundAsset, "ShowControls", PartEnumType.Visual, "false");
 
                 ResourcePropertyValueModel resource = new ResourcePropertyValueModel();
                 resource.Resource = refResourceModel;

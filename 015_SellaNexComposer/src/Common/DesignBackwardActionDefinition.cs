@@ -28,9 +28,9 @@ namespace SellaNex.Composer.Common
         /// </summary>
         public override bool IsMatchingAction(ActionModel refActionModel)
         {
-            return (refActionModel is NavigateModel && (refActionModel as NavigateModel).Type == NavigationType.Back) ||
+            return (refActionModel is NavigateModel && (refActionModel as NavigateModel).Type == NavigationType.Backward) ||
                 (refActionModel is RemoteActionModel && (refActionModel as RemoteActionModel).Action is NavigateModel &&
-                ((refActionModel as RemoteActionModel).Action as NavigateModel).Type == NavigationType.Back);
+                ((refActionModel as RemoteActionModel).Action as NavigateModel).Type == NavigationType.Backward);
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace SellaNex.Composer.Common
         public override ActionModel CreateAction(object objActionTarget)
         {
             var newAction = new NavigateModel();
-            newAction.Type = NavigationType.Back;
+            newAction.Type = NavigationType.Backward;
             newAction.Transition = new ZoomOutTransitionModel() { Duration = TimeSpan.FromMilliseconds(300) };
 
             if (objActionTarget is RemotePresentationModel)

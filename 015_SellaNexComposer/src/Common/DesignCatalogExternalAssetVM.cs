@@ -4,7 +4,6 @@ using System.Web;
 
 using SellaNex.Assets.ExternalAssets.Descriptor;
 using SellaNex.Composer.Common.Helpers;
-using SellaNex.Composer.Common.Interfaces.Designer;
 using SellaNex.Helpers;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Contracts;

@@ -221,7 +221,7 @@ namespace SellaNex.Composer.Common
                         {
                             // Read failures are logged and reported to the user without being
                             // rethrown, so the previous descriptor stays in place.
-                            IFWLoggerHelper.WriteErrorEntry(m_refServicesLocator, "Error reloading descriptor", exception, ServicesLocator.Interfaces.Logger.IFWLogPriority.eError);
+                            IFWLoggerHelper.WriteErrorEntry(m_refServicesLocator, "Error reloading descriptor", exception, ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                             if (this.m_refServicesLocator.HasService<ServicesLocator.Interfaces.Error.IIFWErrorService>())
                             {
                                 this.m_refServicesLocator.Resolve<ServicesLocator.Interfaces.Error.IIFWErrorService>().NotifyError("Error reading descriptor from " + obsoleteDescriptor.Source + " : " + exception.Message);
@@ -230,7 +230,7 @@ namespace SellaNex.Composer.Common
                     }
                 };
 
-                m_refServicesLocator.Resolve<IIFWInvokationService>().InvokeOnMainThread(actionToExecute, IFWInvokationPriorities.eHighPriority);
+                m_refServicesLocator.Resolve<IIFWInvokationService>().InvokeOnMainThread(actionToExecute, IFWInvokationPriorities.eHigh);
             }
         }
         #endregion //Methods non public

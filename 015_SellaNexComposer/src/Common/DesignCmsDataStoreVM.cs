@@ -6,7 +6,6 @@ using SellaNex.Composer.Common.Infos;
 using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Helpers;
-using SellaNex.Composer.ViewModels;
 using SellaNex.Events;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;

@@ -70,6 +70,14 @@ namespace SellaNex.Composer.Common
         protected virtual void HandleResourceChanged(CMSResourceModel refOldValue, CMSResourceModel refNewValue)
         {
         }
+
+        /// <summary>
+        /// A CMS resource is no property of a design composite: there is no definition to resolve, so null.
+        /// </summary>
+        public override DesignNamedValueDefinitionVM GetBindingSource(CompositeModel refOwner, string strReferenceTag, DesignBindingContext refContext = null)
+        {
+            return null;
+        }
         
         public override bool Equals(object obj)
         {

@@ -8,14 +8,11 @@ using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Common.Interfaces.Providers;
 using SellaNex.Composer.Common.Interfaces.Services;
-using SellaNex.Composer.Common.Middleware;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.CollectionItemProviders;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Serializer;
-using SellaNex.Serializer.Wrapper;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 

@@ -42,13 +42,10 @@ using SellaNex.SystemCore.Reflection;
 
 using SellaNex.Composer.Common.Perspective;
 using SellaNex.Composer.Services;
-using SellaNex.Composer.Common.Actions;
-using SellaNex.Composer.Common.Triggers;
 using SellaNex.Composer.Common.Properties;
 using SellaNex.Composer.Common.Infos;
 using SellaNex.Composer.Common.Interfaces;
 using InnerWrapper = SellaNex.Composer.Wrapper;
-using InnerWrapperDI = SellaNex.Composer.Wrapper.DesignInfos;
 using InnerEventArgs = SellaNex.Events;
 using ExtensibilityComposer = SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility;
@@ -304,19 +301,19 @@ namespace SellaNex.Composer.Common
 				this.m_refPlayerPerspective.PlayerWrapper.UnbindFromCompositePropertyEventMethodDefinitionsRemovedEvent(refOldValue, this.OnCompositePropertyEventMethodDefinitionsRemoved);
 
 				// Reset all PropertiesByParts
-				this.m_mapPartToWrapperProperties[PartEnumType.ACTIVITY] = new List<IFWPropertyInfo>();
-				this.m_mapPartToWrapperProperties[PartEnumType.CONTAINER] = new List<IFWPropertyInfo>();
-				this.m_mapPartToWrapperProperties[PartEnumType.VIEW] = new List<IFWPropertyInfo>();
+				this.m_mapPartToWrapperProperties[PartEnumType.Domain] = new List<IFWPropertyInfo>();
+				this.m_mapPartToWrapperProperties[PartEnumType.Container] = new List<IFWPropertyInfo>();
+				this.m_mapPartToWrapperProperties[PartEnumType.Visual] = new List<IFWPropertyInfo>();
 
 				// Reset all EventsByParts
-				this.m_mapPartToWrapperEvents[PartEnumType.ACTIVITY] = new List<IFWEventInfo>();
-				this.m_mapPartToWrapperEvents[PartEnumType.CONTAINER] = new List<IFWEventInfo>();
-				this.m_mapPartToWrapperEvents[PartEnumType.VIEW] = new List<IFWEventInfo>();
+				this.m_mapPartToWrapperEvents[PartEnumType.Domain] = new List<IFWEventInfo>();
+				this.m_mapPartToWrapperEvents[PartEnumType.Container] = new List<IFWEventInfo>();
+				this.m_mapPartToWrapperEvents[PartEnumType.Visual] = new List<IFWEventInfo>();
 
 				// Reset all MethodsByParts
-				this.m_mapPartToWrapperMethods[PartEnumType.ACTIVITY] = new List<IFWMethodInfo>();
-				this.m_mapPartToWrapperMethods[PartEnumType.CONTAINER] = new List<IFWMethodInfo>();
-				this.m_mapPartToWrapperMethods[PartEnumType.VIEW] = new List<IFWMethodInfo>();
+				this.m_mapPartToWrapperMethods[PartEnumType.Domain] = new List<IFWMethodInfo>();
+				this.m_mapPartToWrapperMethods[PartEnumType.Container] = new List<IFWMethodInfo>();
+				this.m_mapPartToWrapperMethods[PartEnumType.Visual] = new List<IFWMethodInfo>();
 
 				// Gestures is set to null, not left as an empty list. Null therefore means "no
 				// gestures", and it is rebuilt only when the new instance reports at least one.
@@ -1055,21 +1052,21 @@ namespace SellaNex.Composer.Common
 
 			// Initializing all PropertiesByParts => RAZ
 			this.m_mapPartToWrapperProperties = new Dictionary<PartEnumType, List<IFWPropertyInfo>>();
-			this.m_mapPartToWrapperProperties[PartEnumType.ACTIVITY] = new List<IFWPropertyInfo>();
-			this.m_mapPartToWrapperProperties[PartEnumType.CONTAINER] = new List<IFWPropertyInfo>();
-			this.m_mapPartToWrapperProperties[PartEnumType.VIEW] = new List<IFWPropertyInfo>();
+			this.m_mapPartToWrapperProperties[PartEnumType.Domain] = new List<IFWPropertyInfo>();
+			this.m_mapPartToWrapperProperties[PartEnumType.Container] = new List<IFWPropertyInfo>();
+			this.m_mapPartToWrapperProperties[PartEnumType.Visual] = new List<IFWPropertyInfo>();
 
 			// Initializing all EventsByParts => RAZ
 			this.m_mapPartToWrapperEvents = new Dictionary<PartEnumType, List<IFWEventInfo>>();
-			this.m_mapPartToWrapperEvents[PartEnumType.ACTIVITY] = new List<IFWEventInfo>();
-			this.m_mapPartToWrapperEvents[PartEnumType.CONTAINER] = new List<IFWEventInfo>();
-			this.m_mapPartToWrapperEvents[PartEnumType.VIEW] = new List<IFWEventInfo>();
+			this.m_mapPartToWrapperEvents[PartEnumType.Domain] = new List<IFWEventInfo>();
+			this.m_mapPartToWrapperEvents[PartEnumType.Container] = new List<IFWEventInfo>();
+			this.m_mapPartToWrapperEvents[PartEnumType.Visual] = new List<IFWEventInfo>();
 
 			// Initializing all MethodsByParts => RAZ
 			this.m_mapPartToWrapperMethods = new Dictionary<PartEnumType, List<IFWMethodInfo>>();
-			this.m_mapPartToWrapperMethods[PartEnumType.ACTIVITY] = new List<IFWMethodInfo>();
-			this.m_mapPartToWrapperMethods[PartEnumType.CONTAINER] = new List<IFWMethodInfo>();
-			this.m_mapPartToWrapperMethods[PartEnumType.VIEW] = new List<IFWMethodInfo>();
+			this.m_mapPartToWrapperMethods[PartEnumType.Domain] = new List<IFWMethodInfo>();
+			this.m_mapPartToWrapperMethods[PartEnumType.Container] = new List<IFWMethodInfo>();
+			this.m_mapPartToWrapperMethods[PartEnumType.Visual] = new List<IFWMethodInfo>();
 
 			// Initializing observable collection declared in this composite
 			this.Properties = new IFWObservableCollection<DesignPropertyDefinitionVM>();

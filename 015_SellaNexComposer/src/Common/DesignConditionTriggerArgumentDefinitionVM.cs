@@ -2,36 +2,14 @@ using System;
 using SellaNex.Collections;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Interfaces.Providers;
-using SellaNex.Composer.Common.Providers;
 using SellaNex.Events;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Common.Device;
-using SellaNex.Presentation.Common.Device.Connections;
 using SellaNex.Presentation.Common.Interfaces;
-using SellaNex.Presentation.Data.Conditions;
-using SellaNex.Presentation.Data.Properties.Actions;
-using SellaNex.Presentation.Data.Properties.Triggers;
-using SellaNex.Presentation.Model.Assets;
-using SellaNex.Presentation.Model.Assets.Properties.DevicePropertyValueTarget;
-using SellaNex.Presentation.Model.Assets.ProvidersIdentifier;
-using SellaNex.Presentation.Model.Assets.Relations;
-using SellaNex.Presentation.Model.Assets.Runtime;
-using SellaNex.Presentation.Model.Assets.TargetValue;
-using SellaNex.Presentation.Model.CodeAsset;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Conditions.Comparison;
-using SellaNex.Presentation.Model.Conditions.Value;
-using SellaNex.Presentation.Model.Devices.Connections;
-using SellaNex.Presentation.Model.Devices.DeviceDriver;
-using SellaNex.Presentation.Model.Devices.DeviceInstance;
-using SellaNex.Presentation.Model.Devices.Plugins;
-using SellaNex.Presentation.Model.Domain;
-using SellaNex.Presentation.Model.DragAndDrop;
-using SellaNex.Presentation.Model.Visitors;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.TargetValue.Converters;
 
 namespace SellaNex.Composer.Common
 {

@@ -8,7 +8,6 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Parameters;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Uris;
-using SellaNex.Presentation.Model.Events.Triggers;
 using SellaNex.Presentation.Model.Conditions.Comparison;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Presentation.Model.Resources;

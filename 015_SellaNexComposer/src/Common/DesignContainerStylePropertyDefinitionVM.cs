@@ -1,8 +1,6 @@
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Interfaces.Providers;
 using SellaNex.Composer.Services;
-using SellaNex.ExceptionManagement;
-using SellaNex.ExperienceManager.ExperiencesManager.Model;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore.Reflection;

@@ -1,6 +1,5 @@
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Modes;
 using SellaNex.Presentation.Model.Visuals;
 using System;
 

@@ -1,6 +1,4 @@
-using SellaNex.Core.DataPerformance;
 using SellaNex.Extensions;
-using SellaNex.Interactions.VMD.Controls.V3.Converter;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Presentation.Common;
@@ -15,7 +13,6 @@ using SellaNex.Presentation.Model.Uris;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.SystemCore.ResourceWatching;
 using System;
 using System.Collections.Generic;
 using System.Linq;

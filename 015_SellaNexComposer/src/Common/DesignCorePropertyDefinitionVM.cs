@@ -9,22 +9,14 @@ using SellaNex.Presentation.Model.Model.Properties;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.ApplicationModel.Interfaces;
 using SellaNex.Composer.Common.Interfaces.Providers;
 using SellaNex.Composer.Extensibility.Services;
 using SellaNex.SystemCore;
-using SellaNex.Presentation.Model.Model.Exceptions;
-using SellaNexApp = SellaNex.Application;
 using SellaNex.Presentation.Model.Interfaces;
 using SellaNex.Events;
-using SellaNex.LogServicesV2.Base;
 using System.ComponentModel;
 using SellaNex.Common;
-using SellaNex.View;
-using SellaNex.Presentation.Common.Utils;
 using System.Windows;
-using SellaNex.PerformanceMonitoring.V1;
-using SellaNex.ExperienceManagerV2.Services.Interfaces;
 
 namespace SellaNex.Composer.Common
 {

@@ -1,4 +1,3 @@
-using SellaNex.Composer.Utilities.PropertiesManagement;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.Common

@@ -6,19 +6,15 @@ namespace SellaNex.Composer.Common
     using System.Globalization;
     using System.Windows;
 
-    using SellaNex.Composer.Common.Projects;
     using SellaNex.Composer.Contracts.Services;
-    using SellaNex.Composer.Contracts.ViewModels;
     using SellaNex.Presentation.Model.Common;
 
     using ServicesLocator.Interfaces;
     using SellaNex.Composer.Common.Services;
 
-    using SellaNex.Models.ExperienceManager;
     using SellaNex.Presentation.Model.Properties;
     using SellaNex.Presentation.Model.Visuals;
     using SellaNex.Presentation.Model.Actions;
-    using SellaNex.Presentation.Model.Controllers;
     using SellaNex.Presentation.Model.Parameters;
 
     #endregion

@@ -1,12 +1,10 @@
 #region Using Directives
 
-using SellaNex.MVVM.Commands;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore.Reflection;
 using System;
 using System.ComponentModel;
-using ComposerTools = SellaNex.Composer.Common.ComposerTools;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Triggers;
 using ModelParameters = SellaNex.Presentation.Model.Parameters;

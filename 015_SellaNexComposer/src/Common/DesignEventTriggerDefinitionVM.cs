@@ -2,22 +2,17 @@
 
 using SellaNex.Assets.ExternalAssets.Descriptor;
 using SellaNex.Composer.Common;
-using SellaNex.MVVM.Commands.Async;
 using SellaNex.Common;
 using SellaNex.Composer.Extensibility.Interfaces;
-using SellaNex.Presentation.Common.Interfaces.Services;
-using SellaNex.Presentation.Model.Managers;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.Web;
 
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using ComposerTools = SellaNex.Composer.Common.ComposerTools;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Triggers;
 using ModelParameters = SellaNex.Presentation.Model.Parameters;
@@ -25,7 +20,6 @@ using SellaNex.Presentation.Model.Helpers;
 using SellaNex.Presentation.Model.Conditions;
 using SellaNex.Presentation.Model.Conditions.List;
 using SellaNex.Presentation.Model.Conditions.Comparison;
-using SellaNex.Presentation.Model.Common.Enumeration;
 
 #endregion
 
@@ -57,7 +51,7 @@ namespace SellaNex.Composer.Common
             }
         }
         
-        protected PartEnumType m_refEventType = PartEnumType.Framework;
+        protected PartEnumType m_refEventType = PartEnumType.Domain;
         public PartEnumType EventType
         {
             get

@@ -1,11 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using SellaNex.Presentation.Common.Commands;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Cues;
 using SellaNex.Presentation.Model.Properties;
-using SellaNex.Presentation.Model.Service;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.Presentation.Model.Style;
 using SellaNex.Presentation.Model.Templates;
@@ -24,7 +21,7 @@ namespace SellaNex.Composer.Common
         /// Shared sentinel that is compared by reference. It stands for "no style" and is never
         /// applied.
         /// </summary>
-        public static readonly ExperienceStyleModel CustomExperienceStyle = new ExperienceStyleModel(null, "Custom", null);
+        public static readonly ExperienceStyleModel CustomExperienceStyle = new ExperienceStyleModel(null, "Custom", (TemplatesCollectionModel)null);
 
         public VisualModel OwnerVisualModel
         {

@@ -3,12 +3,10 @@ using System.Linq;
 
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Extensibility.External;
 using SellaNex.Presentation.Model.Contracts;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Parameters;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Composer.Common.Extensibility;
 using SellaNex.Composer.Common.ExternalAssets;
 using SellaNex.SystemCore.Reflection;
 

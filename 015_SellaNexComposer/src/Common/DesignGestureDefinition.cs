@@ -4,7 +4,6 @@ using System.Windows;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.SystemCore.Reflection;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Common.ViewModel.Properties;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Model.Triggers;
 using SellaNex.Presentation.Model.Properties;
@@ -203,7 +202,7 @@ namespace SellaNex.Composer.Common
         /// HasSpecifications starts true in the field, so passing true raises nothing; passing
         /// false runs the hook and raises events during construction.
         /// </summary>
-        public DesignGestureDefinition(string strModelName, string strDescription, string strDisplayedName, string strCategory, bool bHasSpecifications, string strSpecificationDisplayedName = "")
+        public DesignGestureDefinition(string strModelName, string strDescription, string strDisplayedName, string strCategory, bool bHasSpecifications = false, string strSpecificationDisplayedName = "")
         {
             // ModelName is set first so a later DisplayedName listener could already read the
             // fallback.

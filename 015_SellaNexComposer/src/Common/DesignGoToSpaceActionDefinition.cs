@@ -27,9 +27,9 @@ namespace SellaNex.Composer.Common
         /// </summary>
         public override bool IsMatchingAction(ActionModel refActionModel)
         {
-            return (refActionModel is NavigateModel && (refActionModel as NavigateModel).Type == NavigationType.SpaceActivityId) ||
+            return (refActionModel is NavigateModel && (refActionModel as NavigateModel).Type == NavigationType.Normal) ||
                 (refActionModel is RemoteActionModel && (refActionModel as RemoteActionModel).Action is NavigateModel &&
-                ((refActionModel as RemoteActionModel).Action as NavigateModel).Type == NavigationType.SpaceActivityId);
+                ((refActionModel as RemoteActionModel).Action as NavigateModel).Type == NavigationType.Normal);
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace SellaNex.Composer.Common
         public override ActionModel CreateAction(object objActionTarget)
         {
             var newAction = new NavigateModel();
-            newAction.Type = NavigationType.SpaceActivityId;
+            newAction.Type = NavigationType.Normal;
             newAction.Transition = new ZoomInTransitionModel { Duration = TimeSpan.FromMilliseconds(300) };
 
             if (objActionTarget is RemotePresentationModel)

@@ -6,7 +6,6 @@ using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Contracts;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.SystemCore.Exception;
 using SellaNex.ServicesLocator.Interfaces;
 using System;
 using System.Collections.Generic;
@@ -274,7 +273,7 @@ namespace SellaNex.Composer.Common
                 object value = null;
                 if (refRC.GetCompositeProperty(
                     id,
-                    PartEnumType.PropertyDefinition,
+                    PartEnumType.Visual,
                     "Height",
                     out value))
                 {
@@ -317,7 +316,7 @@ namespace SellaNex.Composer.Common
 
             // The stored starting-height record belongs to this property, so it is dropped when
             // the property is removed.
-            var refInitialHeightPropertyModel = OwnerModel.Properties.Where(item => item.Name == "InitialHeight" && item.Type == PartEnumType.ModelControllerDefinition).FirstOrDefault();
+            var refInitialHeightPropertyModel = OwnerModel.Properties.Where(item => item.Name == "InitialHeight" && item.Type == PartEnumType.Visual).FirstOrDefault();
             if (refInitialHeightPropertyModel != null)
             {
                 refInitialHeightPropertyModel.Value = null;
@@ -335,7 +334,7 @@ namespace SellaNex.Composer.Common
                 // coefficient would be 1.
                 double dOldHeight = GetCurrentHeight();
 
-                PropertyModel refInitialHeightPropertyModel = OwnerModel.Properties.Where(item => item.Name == "InitialHeight" && item.Type == PartEnumType.ModelControllerDefinition).FirstOrDefault();
+                PropertyModel refInitialHeightPropertyModel = OwnerModel.Properties.Where(item => item.Name == "InitialHeight" && item.Type == PartEnumType.Visual).FirstOrDefault();
                 // On first use, a record of the current value is created so that every branch
                 // below finds one to replace.
                 if (refInitialHeightPropertyModel == null)
@@ -345,7 +344,7 @@ namespace SellaNex.Composer.Common
 
                     refInitialHeightPropertyModel = new PropertyModel();
                     refInitialHeightPropertyModel.Name = "InitialHeight";
-                    refInitialHeightPropertyModel.Type = PartEnumType.ModelControllerDefinition;
+                    refInitialHeightPropertyModel.Type = PartEnumType.Visual;
                     OwnerModel.Properties.Add(refInitialHeightPropertyModel);
                     refInitialHeightPropertyModel.Value = refInitialHeightPropertyValueModel;
                 }
@@ -358,7 +357,7 @@ namespace SellaNex.Composer.Common
                     // The value is parsed with the invariant culture. A value of zero or less is
                     // clamped to 1, so the record and the children's scale are never zero or
                     // negative.
-                    if (((DesignExplicityValueVM)Value).ExplicitValue.TryConvertToDouble(out dNewHeigth, CultureInfo.InvariantCulture, NumberStyles.Any))
+                    if (IFWMathHelper.TryConvertToDouble(((DesignExplicityValueVM)Value).ExplicitValue, out dNewHeigth, CultureInfo.InvariantCulture, NumberStyles.Any))
                     {
                         // If parsing fails, execution falls out of this block, so the record is
                         // not updated and the children are not touched.
@@ -376,7 +375,7 @@ namespace SellaNex.Composer.Common
 
                         refInitialHeightPropertyModel = new PropertyModel();
                         refInitialHeightPropertyModel.Name = "InitialHeight";
-                        refInitialHeightPropertyModel.Type = PartEnumType.ModelControllerDefinition;
+                        refInitialHeightPropertyModel.Type = PartEnumType.Visual;
                         OwnerModel.Properties.Add(refInitialHeightPropertyModel);
                         refInitialHeightPropertyModel.Value = refInitialHeightPropertyValueModel;
                         // Children are resized only for a fixed numeric value. Bindings and
@@ -396,7 +395,7 @@ namespace SellaNex.Composer.Common
                     VisualPropertyValueModel propertyValueModel = new VisualPropertyValueModel();
                     PropertyModel refInitialWidthPropertyModel = new PropertyModel();
                     refInitialWidthPropertyModel.Name = "InitialHeight";
-                    refInitialWidthPropertyModel.Type = PartEnumType.ModelControllerDefinition;
+                    refInitialWidthPropertyModel.Type = PartEnumType.Visual;
                     OwnerModel.Properties.Add(refInitialWidthPropertyModel);
                     refInitialWidthPropertyModel.Value = propertyValueModel;
 
@@ -419,7 +418,7 @@ namespace SellaNex.Composer.Common
                             VisualPropertyValueModel refInitialWidthPropertyValueModel = new VisualPropertyValueModel();
                             PropertyModel refInitialWidthPropertyModel = new PropertyModel();
                             refInitialWidthPropertyModel.Name = "InitialHeight";
-                            refInitialWidthPropertyModel.Type = PartEnumType.ModelControllerDefinition;
+                            refInitialWidthPropertyModel.Type = PartEnumType.Visual;
                             OwnerModel.Properties.Add(refInitialWidthPropertyModel);
                             refInitialWidthPropertyModel.Value = refInitialWidthPropertyValueModel;
 
@@ -435,7 +434,7 @@ namespace SellaNex.Composer.Common
                             ExternalAssetPropertyValueModel refInitialWidthPropertyValueModel = new ExternalAssetPropertyValueModel();
                             PropertyModel refInitialWidthPropertyModel = new PropertyModel();
                             refInitialWidthPropertyModel.Name = "InitialHeight";
-                            refInitialWidthPropertyModel.Type = PartEnumType.ModelControllerDefinition;
+                            refInitialWidthPropertyModel.Type = PartEnumType.Visual;
                             OwnerModel.Properties.Add(refInitialWidthPropertyModel);
                             refInitialWidthPropertyModel.Value = refInitialWidthPropertyValueModel;
 
@@ -467,7 +466,7 @@ namespace SellaNex.Composer.Common
 
                     PropertyModel refInitialWidthPropertyModel = new PropertyModel();
                     refInitialWidthPropertyModel.Name = "InitialHeight";
-                    refInitialWidthPropertyModel.Type = PartEnumType.ModelControllerDefinition;
+                    refInitialWidthPropertyModel.Type = PartEnumType.Visual;
                     refInitialWidthPropertyModel.Value = refInitialWidthPropertyValueModel;
                     OwnerModel.Properties.Add(refInitialWidthPropertyModel);
                 }

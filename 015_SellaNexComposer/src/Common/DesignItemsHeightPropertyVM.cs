@@ -4,7 +4,6 @@ using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Common;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.CollectionItemProviders;
-using SellaNex.Presentation.Model.DataBinding;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Maths;

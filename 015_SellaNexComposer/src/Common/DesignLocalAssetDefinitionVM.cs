@@ -12,22 +12,13 @@ using SellaNex.Composer.Contracts;
 using SellaNex.Helpers;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Common.Editors;
-using SellaNex.Composer.Common.Components;
-using SellaNex.Presentation.Scenes.Model;
-using SellaNex.MVVM.Model;
 using SellaNex.Composer.Common.Infos;
-using SellaNex.Composer.Common.Client.Design.Infos;
 using SellaNex.Composer.Common.Interfaces.Editors;
 using SellaNex.Presentation.Model.Contracts;
 using SellaNex.Composer.Common.Interfaces.Services;
-using SellaNex.Composer.Common.Client.Design.Definitions.Triggers;
-using SellaNex.Composer.Common.Client.Design.Definitions.Actions;
 using Ionic.Zip;
-using SellaNex.Characteristics.Common.Data;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using System.IO.Compression;
-using SellaNex.Presentation.Player.Client;
-using SellaNex.Presentation.Player.Commands;
 using SellaNex.Composer.Contracts.Services;
 
 #endregion

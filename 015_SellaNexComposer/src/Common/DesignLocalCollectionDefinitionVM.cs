@@ -13,11 +13,6 @@ using SellaNex.ServicesLocator.Interfaces;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
-using SellaNex.Presentation.Player.Client.Schemas;
-using SellaNex.Composer.Common.Client.Design.Infos;
-using SellaNex.Composer.Common.Client.Design.Definitions.Actions;
-using SellaNex.Composer.Common.Client.Design.Definitions.Triggers;
-using SellaNex.Composer.Common.Client.Design.Definitions.Properties;
 
 #endregion
 
@@ -43,9 +38,9 @@ namespace SellaNex.Composer.Common
             {
                 // The collection's capabilities come from its PartCollection sub-definition. If
                 // that part is missing or of another type, the answer is false.
-                if (this.m_mapPartsDefinitions.ContainsKey(PartEnumType.PartCollection))
+                if (this.m_mapPartsDefinitions.ContainsKey(PartEnumType.Container))
                 {
-                    var refSubDefinition = m_mapPartsDefinitions[PartEnumType.PartCollection];
+                    var refSubDefinition = m_mapPartsDefinitions[PartEnumType.Container];
                     if (refSubDefinition is DesignPartCollectionViewDefinitionVM)
                     {
                         return ((DesignPartCollectionViewDefinitionVM)refSubDefinition).CanBeUnGrouped;
@@ -63,9 +58,9 @@ namespace SellaNex.Composer.Common
         {
             get
             {
-                if (this.m_mapPartsDefinitions.ContainsKey(PartEnumType.PartCollection))
+                if (this.m_mapPartsDefinitions.ContainsKey(PartEnumType.Container))
                 {
-                    var refSubDefinition = m_mapPartsDefinitions[PartEnumType.PartCollection];
+                    var refSubDefinition = m_mapPartsDefinitions[PartEnumType.Container];
                     if (refSubDefinition is DesignPartCollectionViewDefinitionVM)
                     {
                         return ((DesignPartCollectionViewDefinitionVM)refSubDefinition).CanApplySpreadingOrAlignment;

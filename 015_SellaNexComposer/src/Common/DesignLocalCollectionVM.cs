@@ -3,10 +3,6 @@ namespace SellaNex.Composer.Common
     using SellaNex.Composer.Contracts.Services;
     using SellaNex.Composer.Helpers;
     using SellaNex.Composer.Common.Interfaces.Services;
-    using SellaNex.Composer.Common.Triggers;
-    using SellaNex.Composer.Common.Enums;
-    using SellaNex.Composer.Common.StateSets;
-    using SellaNex.Composer.Utilities.CommonFreeFormConstants;
     using SellaNex.Composer.Extensibility.Services;
 
     using SellaNex.Events;
@@ -15,15 +11,12 @@ namespace SellaNex.Composer.Common
     using SellaNex.Presentation.Model.Common;
     using SellaNex.Presentation.Model.Visuals;
     using SellaNex.Presentation.Model.Contracts;
-    using SellaNex.Presentation.Model.Common.Enums;
     using SellaNex.Presentation.Model.Properties;
     using SellaNex.Presentation.Model.Helpers;
     using SellaNex.Presentation.Model.CollectionItemProviders;
     using SellaNex.Presentation.Model.ComposerExtensions;
     using SellaNex.ServicesLocator.Interfaces;
-    using SellaNex.ServicesLocator.Common;
     using SellaNex.SystemCore;
-    using SellaNex.Utilities.Exceptions.Common;
 
     using System;
     using System.Collections.Generic;
@@ -548,7 +541,7 @@ namespace SellaNex.Composer.Common
                 // The old context must be captured before MoveItem, because the move replaces it
                 // and the old path is needed to rebase bindings.
                 VisualContext refOldContext = refContainableItemToMove.VisualContext;
-                CollectionModel refOldCollectionModel = refContainableItemToMove.GetAncestor<CollectionModel>();
+                CollectionModel refOldCollectionModel = PresentationModelHelper.GetAncestor<CollectionModel>(refContainableItemToMove);
 
                 // Configuration changes are gathered only when the item comes from another
                 // collection. They are applied last, after the move and the context rewrite.
@@ -589,7 +582,7 @@ namespace SellaNex.Composer.Common
                 VisualContext refOldContext = refDataSourceModel.VisualContext;
 
                 //Move the model
-                CollectionModel refOldCollection = refDataSourceModel.GetAncestor<CollectionModel>();
+                CollectionModel refOldCollection = PresentationModelHelper.GetAncestor<CollectionModel>(refDataSourceModel);
                 refOldCollection.Providers.Remove(refDataSourceModel);
 
                 // The provider is removed before clamping, so a move within the same collection
@@ -707,7 +700,7 @@ namespace SellaNex.Composer.Common
             if (refContainableItemToMove != null)
             {
                 VisualContext refOldContext = refContainableItemToMove.VisualContext;
-                CollectionModel refOldCollectionModel = refContainableItemToMove.GetAncestor<CollectionModel>();
+                CollectionModel refOldCollectionModel = PresentationModelHelper.GetAncestor<CollectionModel>(refContainableItemToMove);
 
                 if (refOldCollectionModel != null)
                 {

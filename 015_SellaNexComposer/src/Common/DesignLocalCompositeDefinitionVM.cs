@@ -6,13 +6,8 @@ using SellaNex.Composer.Common.Interfaces.Editors;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Model.BasicTypes;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Contracts;
-using SellaNex.Presentation.Model.Detail;
-using SellaNex.Presentation.Model.MultiView;
-using SellaNex.Presentation.Model.Widgets;
-using SellaNex.Presentation.Model.Widgets.TileBased;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.Common

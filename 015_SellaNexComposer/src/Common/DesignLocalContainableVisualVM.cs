@@ -1,7 +1,5 @@
 using SellaNex.Composer.Common;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Presentation.Common.Model.Visuals;
-using SellaNex.Presentation.Extension;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Services;

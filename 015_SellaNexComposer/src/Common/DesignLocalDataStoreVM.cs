@@ -1,7 +1,6 @@
 namespace SellaNex.Composer.Common
 {
     using SellaNex.MVVM.ViewModel;
-    using SellaNex.Presentation.Common.Translation;
     using SellaNex.Composer.Common.Interfaces;
     using SellaNex.Composer.Common.Interfaces.Providers;
     using System.Collections.Generic;

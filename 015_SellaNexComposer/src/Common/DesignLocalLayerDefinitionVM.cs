@@ -6,20 +6,14 @@ using SellaNex.Presentation.Model.Visuals;
 using SellaNex.ServicesLocator.Interfaces;
 
 
-using SellaNex.MVVM.Common;
 using SellaNex.Composer.Contracts;
 using SellaNex.Helpers;
-using SellaNex.Characteristics.Common.Data.ValuesCriteria;
 using SellaNex.Composer.Extensibility;
 
 using SellaNex.Composer.Common.Editors;
-using SellaNex.Composer.Common.Components;
-using SellaNex.Presentation.Scenes.Model;
-using SellaNex.MVVM.Model;
 using SellaNex.Composer.Common.Infos;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Contracts;
-using SellaNex.Composer.Common.Client.Design.Infos;
 using SellaNex.Composer.Common.Interfaces.Editors;
 using SellaNex.Composer.Contracts.Services;
 using System.Collections.Concurrent;

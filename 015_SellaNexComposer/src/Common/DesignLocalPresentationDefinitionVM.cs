@@ -7,39 +7,25 @@ using System.Linq;
 
 using SellaNex.SystemCore;
 using SellaNex.Events;
-using SellaNex.Backbone.MessageManager;
 
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Composer.OperationManagement;
 using SellaNex.Presentation.Model;
 using SellaNex.Presentation.Model.Properties;
-using SellaNex.Presentation.Model.Assets;
 using SellaNex.Presentation.Model.Contracts;
 
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Configuration;
 
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Behaviours.Exceptions;
-using SellaNex.Composer.Serialization;
 using SellaNex.Composer.Wrapper;
 using SellaNex.Presentation.Common.Helpers;
-using SellaNex.Composer.ViewModel.Shared;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Services;
-using SellaNex.Composer.ExternalAssets.Manager;
-using SellaNex.Composer.Presentation.Services;
-using SellaNex.Presentation.Model.Interactions;
 using SellaNex.Composer.Extensibility;
-using SellaNex.Composer.Definition;
 using SellaNex.SystemCore.Reflection;
 using Ionic.Zip;
-using SellaNex.Utilities;
-using SellaNex.Presentation.Model.LoadingIndicator;
 using SellaNex.Composer.ExternalAssets.Repository;
 using SellaNex.Composer.Common.ExternalAssets;
 using Microsoft.Win32;
-using SellaNex.Presentation.Model.Assets.AssetDescriptor;
 using SellaNex.Composer.Common.Interfaces.Services;
 
 #endregion

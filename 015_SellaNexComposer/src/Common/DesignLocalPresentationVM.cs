@@ -5,45 +5,28 @@ using System.Linq;
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.Infos;
 using SellaNex.Assets.ExternalAssets.Descriptor;
-using SellaNex.Composer.Common.Factories;
 using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Composer.Extensibility.Interfaces.Presentation;
 using SellaNex.Composer.Extensibility.Helpers;
 using SellaNex.Composer.Helpers;
 using SellaNex.Events;
 using SellaNex.Helpers;
-using SellaNex.MVVM.Command;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Presentation.Common.Enum;
-using SellaNex.Presentation.Common.Exceptions;
 using SellaNex.Presentation.Common.Helpers;
-using SellaNex.Presentation.Model.Adapter;
-using SellaNex.Presentation.Model.Behaviors;
 using SellaNex.Presentation.Model.CMS;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.ComposerExtensions;
-using SellaNex.Presentation.Model.DataBinding;
-using SellaNex.Presentation.Model.Drawings.ModelAdapters;
 using SellaNex.Presentation.Model.Helpers;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Resources;
-using SellaNex.Presentation.Model.Resources.Font;
 using SellaNex.Presentation.Model.Sequences;
-using SellaNex.Presentation.Model.Shapes;
-using SellaNex.Presentation.Model.States;
-using SellaNex.Presentation.Model.Texts;
 using SellaNex.Presentation.Model.Uris;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.ProfileLoader.Interfaces;
-using SellaNex.Resources;
-using SellaNex.Resources.Dictionaries;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 using SellaNex.SystemCore.Reflection;
-using TriggersHelpers.DataBinding.Converters;
 using System.IO;
 using SellaNex.Composer.Common.ExternalAssets;
 using SellaNex.Presentation.Model.Contracts;
@@ -312,7 +295,7 @@ namespace SellaNex.Composer.Common
                     UndoHelper.EnableUndoManager(this.ServicesLocator);
                     UndoHelper.ClearUndoRedoStacks(this.ServicesLocator);
                 },
-                IFWInvokationPriorities.NORMAL);
+                IFWInvokationPriorities.eNormal);
         }
 
         /// <summary>

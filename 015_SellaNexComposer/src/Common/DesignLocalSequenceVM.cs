@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Composer.Contracts.Services.UndoRedoService;
 using SellaNex.Events;
 using SellaNex.Interfaces;
 using SellaNex.MVVM.ViewModel;
@@ -16,7 +15,7 @@ using SellaNex.Presentation.Model.Sequences;
 using SellaNex.Presentation.XmlModel.Interfaces;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.Diagnostics;
+using SellaNex.MVVM.ViewModel.TreeViewModel;
 
 namespace SellaNex.Composer.Common
 {

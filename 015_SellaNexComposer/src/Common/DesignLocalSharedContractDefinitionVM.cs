@@ -1,16 +1,8 @@
 using SellaNex.Composer.Common.Interfaces.Editors;
-using SellaNex.Composer.Contracts.Interaction;
 using SellaNex.Composer.Extensibility;
-using SellaNex.Composer.Interfaces;
-using SellaNex.Composer.Wrapper.Comparison.Primitives;
-using SellaNex.Composer.Wrapper.Interfaces;
-using SellaNex.Composer.Wrapper.Interfaces.Bare;
-using SellaNex.Framework.PresentationValidator;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Model.BasicTypes;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Contracts;
-using SellaNex.Presentation.Model.Widgets.TileBased;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 

@@ -1,6 +1,5 @@
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Composer.Utilities.Log;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.ServicesLocator.Interfaces;

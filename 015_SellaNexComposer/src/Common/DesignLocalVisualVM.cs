@@ -5,17 +5,10 @@ using SellaNex.Presentation.Model.CollectionItemProviders;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Composer.Messaging;
-using SellaNex.Composer.Messaging.Messages;
 using System;
 using System.Collections.Generic;
-using SellaNex.Presentation.Model.Providers.Common;
 using System.Linq;
-using SellaNex.Presentation.Model.Providers.ColorProviders;
-using SellaNex.Composer.Contracts.Misc.TerminalAlignment;
-using SellaNex.Service.Project;
 using System.Globalization;
-using SellaNex.Presentation.Model.Providers.MiscProviders;
 
 namespace SellaNex.Composer.Common
 {

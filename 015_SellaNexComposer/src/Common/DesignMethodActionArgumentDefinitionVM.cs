@@ -1,7 +1,5 @@
 using SellaNex.Attributes;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Reflection;
-using SellaNex.Reflection.Presentation;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore.Reflection;
 using System;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Composer.Contracts.ViewModels;
 using SellaNex.SystemCore;
 using SellaNex.Events;
 using SellaNex.Presentation.Model.Actions;

@@ -11,12 +11,9 @@ using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Remoting;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.ApplicationModel.Interfaces;
 using SellaNex.Composer.Common.Interfaces.Providers;
 using SellaNex.Composer.Extensibility.Services;
 using SellaNex.SystemCore;
-using SellaNex.Presentation.Model.Model.Exceptions;
-using SellaNexApp = SellaNex.Application;
 using SellaNex.Common;
 using System.Windows;
 using SellaNex.Helpers;
@@ -89,7 +86,7 @@ namespace SellaNex.Composer.Common
 
                     if (refParameterComposerInfos != null && refParameterComposerInfos.Constraint is IFWComposerRangeConstraintInfo)
                         Arguments.Add(new DesignMethodActionRangeNumericArgumentDefinitionVM(m_refServicesLocator, refParameterInfos));
-                    else if (refParameterComposerInfos != null && refParameterComposerInfos.Role == IFWComposerResourceRole.Editable)
+                    else if (refParameterComposerInfos != null && refParameterComposerInfos.Role == IFWComposerResourceRole.None)
                         Arguments.Add(new DesignMethodActionExportInterfaceArgumentDefinitionVM(m_refServicesLocator, refParameterInfos));
                     else if (refParameterInfos.Type == IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(IFWLatitude)))
                         Arguments.Add(new DesignMethodActionLatitudeArgumentDefinitionVM(m_refServicesLocator, refParameterInfos));

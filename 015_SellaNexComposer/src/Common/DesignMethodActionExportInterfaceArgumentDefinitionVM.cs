@@ -1,4 +1,3 @@
-using SellaNex.Reflection.Presentation;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore.Reflection;
 

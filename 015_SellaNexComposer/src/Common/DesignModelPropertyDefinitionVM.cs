@@ -9,22 +9,14 @@ using SellaNex.Presentation.Model.Model.Properties;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.ApplicationModel.Interfaces;
 using SellaNex.Composer.Common.Interfaces.Providers;
 using SellaNex.Composer.Extensibility.Services;
 using SellaNex.SystemCore;
-using SellaNex.Presentation.Model.Model.Exceptions;
-using SellaNexApp = SellaNex.Application;
 using SellaNex.Presentation.Model.Interfaces;
 using SellaNex.Events;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.LogServicesV2.Base;
 using SellaNex.Common;
-using SellaNex.View;
-using SellaNex.Presentation.Common.Utils;
 using System.Windows;
-using SellaNex.PerformanceMonitoring.V1;
-using SellaNex.ExperienceManagerV2.Services.Interfaces;
 
 namespace SellaNex.Composer.Common
 {
@@ -39,7 +31,7 @@ namespace SellaNex.Composer.Common
         /// The field must equal DomainComponent before the constructor runs; a DomainComponent
         /// passed to the constructor then hits the equality check and raises no change.
         /// </summary>
-        protected PartEnumType m_refOwnerPartType = PartEnumType.DomainComponent;
+        protected PartEnumType m_refOwnerPartType = PartEnumType.Domain;
 
         /// <summary>
         /// Get or set the <see cref="PartEnumType"/> of the owner <see cref="Type"/>.
@@ -157,11 +149,11 @@ namespace SellaNex.Composer.Common
 
             // The part type picks the binding prefix; for example, a Presenter property "Title"
             // binds as "ContainerInterface/Title". Other part types get no prefix.
-            if (OwnerPartType == PartEnumType.DomainComponent)
+            if (OwnerPartType == PartEnumType.Domain)
                 strBinding = "DomainComponent/";
-            else if (OwnerPartType == PartEnumType.View)
+            else if (OwnerPartType == PartEnumType.Visual)
                 strBinding = "View/";
-            else if (OwnerPartType == PartEnumType.Presenter)
+            else if (OwnerPartType == PartEnumType.Visual)
                 strBinding = "ContainerInterface/";
 
             m_strBindingName = strBinding + refPropertyInfos.Name;

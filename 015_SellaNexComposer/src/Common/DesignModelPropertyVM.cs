@@ -1,9 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using SellaNex.Composer.Common.Descriptors;
 using SellaNex.Composer.Common.Perspective;
-using SellaNex.Composer.Contracts.Model.Common;
 using SellaNex.Composer.Services;
 using SellaNex.Composer.Utilities;
 using SellaNex.Events;
@@ -12,7 +10,6 @@ using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Uris;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Composer.Services.Types;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Model.Contracts;
@@ -304,6 +301,15 @@ namespace SellaNex.Composer.Common
 
             PropertyValueModel = refValue;
             UpdateBindingSummaryProvider();
+        }
+
+        /// <summary>
+        /// Handles the property value model changed.
+        /// </summary>
+        /// <param name="refOldValue">The old value.</param>
+        /// <param name="refNewValue">The new value.</param>
+        protected virtual void HandlePropertyValueModelChanged(PropertyValueModel refOldValue, PropertyValueModel refNewValue)
+        {
         }
 
         /// <summary>

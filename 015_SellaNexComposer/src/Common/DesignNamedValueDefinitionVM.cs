@@ -4,8 +4,6 @@ using SellaNex.Events;
 
 using SellaNex.MVVM.ViewModel;
 using System.Windows.Controls;
-using SellaNex.Presentation.Model.Fetchers;
-using SellaNex.Design.Definitions;
 
 
 namespace SellaNex.Composer.Common

@@ -9,7 +9,6 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Common.Debug;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Contracts;
-using SellaNex.Presentation.Model.Contracts.Core;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.ServicesLocator.Interfaces;

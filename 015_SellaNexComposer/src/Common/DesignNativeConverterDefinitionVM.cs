@@ -4,7 +4,6 @@ using System.Globalization;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Parameters;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Extensibility.External;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore.Reflection;

@@ -5,7 +5,6 @@ using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Common;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.CollectionItemProviders;
-using SellaNex.Presentation.Model.DataBinding;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Maths;
 using SellaNex.Composer.Common.Interfaces.Services;
@@ -14,7 +13,6 @@ using SellaNex.Composer.Services;
 using SellaNex.SystemCore;
 using System.Windows.Controls;
 using SellaNex.Composer.Common.Properties;
-using SellaNex.Presentation.Model.Annotations;
 
 namespace SellaNex.Composer.Common
 {
@@ -159,7 +157,7 @@ namespace SellaNex.Composer.Common
             if (pElementIdentifier != null)
             {
                 object pValueToGet = null;
-                if (refRuntimeController.GetCompositeProperty(pElementIdentifier, PartEnumType.VISUAL, "Height", out pValueToGet))
+                if (refRuntimeController.GetCompositeProperty(pElementIdentifier, PartEnumType.Visual, "Height", out pValueToGet))
                 {
                     return (double)pValueToGet;
                 }

@@ -11,12 +11,10 @@ using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.Utilities;
 using SellaNex.Presentation.Model;
 using SellaNex.Presentation.Model.CollectionItemProviders;
 using SellaNex.Composer.Common.Perspective;
 
-using SellaNex.Composer.Services.ModelService;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.Common

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using SellaNex.Presentation.Model.Drawing;
 using SellaNex.Presentation.Model.Parameters;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.SystemCore;
@@ -12,13 +11,7 @@ using SellaNex.Composer.Common.Interfaces.Providers;
 using SellaNex.Presentation.Model;
 using SellaNex.Presentation.Model.Contracts;
 using SellaNex.Presentation.Model.Style;
-using SellaNex.TimelineEditor.Model.Track;
-using SellaNex.Presentation.Resources;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Behavior.Contracts;
-using SellaNex.Presentation.Model.PresentationProviders;
-using SellaNex.Composer.Services.PresentationRegistry;
-using SellaNex.Presentation.Model.Screen;
 
 namespace SellaNex.Composer.Common
 {

@@ -1,9 +1,7 @@
 using SellaNex.Helpers;
 using SellaNex.Composer.Common.Interfaces.Services;
-using SellaNex.Composer.Common.Services.Features;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Model.Compositions;
 using SellaNex.Presentation.Model.Remoting;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;

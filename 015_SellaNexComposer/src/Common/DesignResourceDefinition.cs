@@ -13,16 +13,12 @@ using System.Text.RegularExpressions;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Helpers;
-using SellaNex.Constants;
 using SellaNex.Presentation.Common.Services;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Services;
 using SellaNex.Composer.Extensibility.Helpers;
 using SellaNex.Composer.Extensibility.Librairies;
-using SellaNex.Composer.Model;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Composer.Update;
-using SellaNex.Resources.FamilyDefinition.ContentConverters;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Controls.Helpers.Image;
 using SellaNex.Presentation.Model.Properties;
@@ -36,10 +32,6 @@ using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.ServicesLocator.Interfaces;
 
 using SellaNex.Network;
-using SellaNex.UI.Updater;
-using SellaNex.Constants.Types;
-using SellaNex.Presentation.Model.Colors;
-using Microsoft.Windows.Controls;
 
 #endregion
 
@@ -47,6 +39,7 @@ namespace SellaNex.Composer.Common
 {
     /// <summary>
     /// Design-time shared definition for a resource
+using Microsoft.Windows.Controls;
     /// </summary>
     public class DesignResourceDefinition : IFWViewModel
     {
@@ -791,7 +784,7 @@ namespace SellaNex.Composer.Common
                 }
                 catch (Exception ex)
                 {
-                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error reading resource file info", ex, IFWLogPriority.Error);
+                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error reading resource file info", ex, IFWLogPriority.High);
                 }
 
                 // Directory resources are copied synchronously here; files go through Embed and
@@ -983,7 +976,7 @@ namespace SellaNex.Composer.Common
                     }
                     catch (Exception e)
                     {
-                        IFWLoggerHelper.WriteWarningEntry(null, "Unable to copy the resource file exception: " + e.StackTrace, IFWLogPriority.Error);
+                        IFWLoggerHelper.WriteWarningEntry(null, "Unable to copy the resource file exception: " + e.StackTrace, IFWLogPriority.High);
                         Status = ResourceDefinitionStatus.NotFound;
                     }
                 }
@@ -1470,7 +1463,7 @@ namespace SellaNex.Composer.Common
                         }
                         catch (Exception ex)
                         {
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Could not rename (for replacing purpose) existing resource: " + strOldPath, ex, IFWLogPriority.Error);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Could not rename (for replacing purpose) existing resource: " + strOldPath, ex, IFWLogPriority.High);
                         }
                     }
                 }

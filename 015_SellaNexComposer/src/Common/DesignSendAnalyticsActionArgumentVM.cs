@@ -6,7 +6,6 @@ using SellaNex.Composer.Contracts.Services;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Composer.Assets.Services;
 using SellaNex.Presentation.Model.Contracts;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Model.Uris;

@@ -164,16 +164,16 @@ namespace SellaNex.Composer.Common
                     case IFWComposerResourceRole.Document:
                         AssociatedResourceFamilyName = "Document";
                         break;
-                    case IFWComposerResourceRole.Audio:
+                    case IFWComposerResourceRole.Sound:
                         AssociatedResourceFamilyName = "Audio";
                         break;
-                    case IFWComposerResourceRole.DZC:
+                    case IFWComposerResourceRole.DeepZoom:
                         AssociatedResourceFamilyName = "Deep Zoom image";
                         break;
-                    case IFWComposerResourceRole.Model3D:
+                    case IFWComposerResourceRole.Object3D:
                         AssociatedResourceFamilyName = "3D Model";
                         break;
-                    case IFWComposerResourceRole.Unity3DModel:
+                    case IFWComposerResourceRole.UnityApplication:
                         AssociatedResourceFamilyName = "Unity application";
                         break;
                     // Roles not listed here leave the family name null without throwing.

@@ -1,12 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using SellaNex.Display;
 using SellaNex.Presentation.Common;
-using SellaNex.Presentation.Common.Commands;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.ConcaveHulls;
 using SellaNex.Presentation.Model.Properties;
-using SellaNex.Presentation.Model.Service;
 using SellaNex.Presentation.Model.Uris;
 using SellaNex.ServicesLocator.Interfaces;
 using System.Windows.Media.Animation;

@@ -1,6 +1,4 @@
 using SellaNex.Common;
-using SellaNex.Presentation.Model.Drawing;
-using SellaNex.Presentation.Model.Geometry;
 using SellaNex.Presentation.Model.Style;
 using SellaNex.Composer.Common.Interfaces.Providers;
 using SellaNex.ServicesLocator.Interfaces;

@@ -67,7 +67,7 @@ namespace SellaNex.Composer.Common
                             PropertyModel newPropertyModel = new PropertyModel
                             {
                                 Name = "SimulatedBackgroundColor",
-                                Type = PartEnumType.Styles,
+                                Type = PartEnumType.Visual,
                                 ServicesLocator = ServicesLocator
                             } as PropertyModel;
 

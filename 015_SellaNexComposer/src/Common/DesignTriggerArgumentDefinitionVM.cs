@@ -1,8 +1,6 @@
 using SellaNex.Events;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.MVVM.ViewModel.ViewModel;
 using SellaNex.SystemCore;
-using SellaNex.Visualization.Common.Base;
 using SellaNex.Composer.Common;
 using SellaNex.SystemCore.Reflection;
 using SellaNex.ServicesLocator.Interfaces;

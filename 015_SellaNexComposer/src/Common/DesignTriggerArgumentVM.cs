@@ -3,8 +3,6 @@ using SellaNex.Presentation.Model.Transitions;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.MVVM.ViewModel;
 
-using Ifw.Composer.AppModelAccess;
-using Ifw.ComposerAppModelAccess;
 using SellaNex.ServicesLocator.Interfaces;
 
 

@@ -1,12 +1,9 @@
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Composer.Menu.Commands;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.MVVM.Windows;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.CMS;
 using SellaNex.Presentation.Model.Conditions.Comparison;
-using SellaNex.Presentation.Model.Model.Common;
 using SellaNex.Presentation.Model.Parameters;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Resources;

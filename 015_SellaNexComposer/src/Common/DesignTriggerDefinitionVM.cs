@@ -1,28 +1,17 @@
 using System;
-using SellaNex.Presentation.Common.Linq;
-using SellaNex.Presentation.Common.Validation;
 using SellaNex.Presentation.Model;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Triggers;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.PropertyElements.ViewModel.XAMLObjects;
-using SellaNex.Presentation.Validation.Interfaces;
 using SellaNex.Composer.Extensibility.Services;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Composer.Core.Designers;
-using SellaNex.Composer.Extensibility.EditionContract;
 using SellaNex.Composer.Extensibility.Interfaces;
 using SellaNex.Composer.Utilities;
 using SellaNex.Composer.Common.ViewModel;
-using SellaNex.MVVM.Command;
 using SellaNex.Events;
-using SellaNex.Events.Patterns;
 
-using SellaNex.Presentation.Model.Properties.Constraints;
 using SellaNex.Base;
-using SellaNex.Presentation.Model.Blocks;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.Collections.Generic;
 
 namespace SellaNex.Composer.Common
 {

@@ -1,4 +1,3 @@
-using SellaNex.MVVM.Commands;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore.Reflection;
 

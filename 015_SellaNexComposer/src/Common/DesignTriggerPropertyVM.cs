@@ -1,6 +1,5 @@
 using System;
 using SellaNex.Composer.PropertiesManagement;
-using SellaNex.Composer.Utilities.PropertiesManagement;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.Common

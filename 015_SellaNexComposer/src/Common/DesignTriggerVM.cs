@@ -606,7 +606,7 @@ namespace SellaNex.Composer.Common
                     // For local and remote targets the change comes from a nested node, so the
                     // owning action is found by walking up to the nearest ActionModel. Nodes
                     // outside any action are ignored.
-                    ActionModel actionParent = (refArgs.OriginalSource as PropertyValueModel).GetAncestor<ActionModel>();
+                    ActionModel actionParent = PresentationModelHelper.GetAncestor<ActionModel>((refArgs.OriginalSource as PropertyValueModel));
                     if (actionParent != null)
                     {
                         Actions.UpdateItemSynchronisation(actionParent);
@@ -615,7 +615,7 @@ namespace SellaNex.Composer.Common
                 //value property of remote target
                 else if (refArgs.OriginalSource is RemoteCompositeModel && (refArgs.OriginalSource.Parent is RemoteTargetReferenceModel))
                 {
-                    ActionModel actionParent = (refArgs.OriginalSource as RemoteCompositeModel).GetAncestor<ActionModel>();
+                    ActionModel actionParent = PresentationModelHelper.GetAncestor<ActionModel>((refArgs.OriginalSource as RemoteCompositeModel));
                     if (actionParent != null)
                     {
                         Actions.UpdateItemSynchronisation(actionParent);
@@ -1162,13 +1162,13 @@ namespace SellaNex.Composer.Common
         {
             if (ConditionsModel != null)
             {
-                if (ConditionsModel.Operator == ConditionsListOperator.AndAlso)
+                if (ConditionsModel.Operator == ConditionsListOperator.And)
                 {
-                    ConditionsModel.Operator = ConditionsListOperator.OrElse;
+                    ConditionsModel.Operator = ConditionsListOperator.Or;
                 }
                 else
                 {
-                    ConditionsModel.Operator = ConditionsListOperator.AndAlso;
+                    ConditionsModel.Operator = ConditionsListOperator.And;
                 }
             }
         }

@@ -16,15 +16,11 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 
-using SellaNex.Utilities;
 
 #endregion
 
 using TypHelper = System.IFWTypeHelper;
-using ImageHelper = SellaNex.Composer.Extensibility.Helpers.ImageHelper;
-using StringHelper = SellaNex.Composer.Extensibility.Helpers.StringHelper;
 using SellaNex.Common;
-using SellaNex.Presentation.Common.Interfaces.CustomTypeConverters;
 using SellaNex.Composer.Utilities;
 
 namespace SellaNex.Composer.Common

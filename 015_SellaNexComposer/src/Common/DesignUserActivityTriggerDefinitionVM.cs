@@ -1,5 +1,4 @@
 using System.ComponentModel.Composition;
-using SellaNex.Events.Patterns;
 using SellaNex.ServicesLocator;
 using SellaNex.Composer.Extensibility.Interfaces;
 using SellaNex.Composer.Common.ViewModel;

@@ -1,15 +1,7 @@
 using System;
 using SellaNex.Collections;
-using SellaNex.Composer.Common.Edition.Properties;
-using SellaNex.Composer.Common.Edition.Properties.DataType;
 using SellaNex.Composer.Common.Interfaces.Providers;
 using SellaNex.Presentation.Common.Interfaces;
-using SellaNex.Presentation.Common.Providers;
-using SellaNex.Presentation.Model.Assets;
-using SellaNex.Presentation.Model.CodeAsset;
-using SellaNex.Presentation.Model.Domain;
-using SellaNex.Presentation.Model.Permissions;
-using SellaNex.Presentation.Model.Profiles;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore.Reflection;
 

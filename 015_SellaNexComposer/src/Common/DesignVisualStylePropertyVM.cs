@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Linq;
 
-using SellaNex.Assets.Components.DataTypes;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility.Helpers;
@@ -68,7 +67,7 @@ namespace SellaNex.Composer.Common
             var modelCleaner = new ModelCleaner(this.ServicesLocator,
                                                 this.ServicesLocator.Resolve<IPresentationService>().PresentationModel);
             // Runs over the whole presentation model on every visual change, not just the owner.
-            modelCleaner.Process(cleanRefsAndMetaData: true);
+            modelCleaner.Process();
         }
 
         protected void OnStyleChanged(object sender, IFWPropertyChangedEventArgs<string> args)
@@ -429,12 +428,12 @@ namespace SellaNex.Composer.Common
                 var heightModel = refCollectionModel.Properties.FirstOrDefault(x => x.Name == "Height");
                 if (widthModel == null)
                 {
-                    widthModel = new PropertyModel { Name = "Width", Type = PartEnumType.CV_EXPLICIT };
+                    widthModel = new PropertyModel { Name = "Width", Type = PartEnumType.Visual };
                     refCollectionModel.Properties.Add(widthModel);
                 }
                 if (heightModel == null)
                 {
-                    heightModel = new PropertyModel { Name = "Height", Type = PartEnumType.CV_EXPLICIT };
+                    heightModel = new PropertyModel { Name = "Height", Type = PartEnumType.Visual };
                     refCollectionModel.Properties.Add(heightModel);
                 }
                 // Invariant culture stores 1.5 as "1.5" on every locale, which matches how
@@ -451,7 +450,7 @@ namespace SellaNex.Composer.Common
                 {
                     // This uses the current culture, unlike the Width and Height written above.
                     var initialWidthValueModel = new ValuePropertyValueModel { ExplicitValue = dParentGroupWidth.ToString() };
-                    var initialWidthPropModel = new PropertyModel { Name = "InitialWidth", Type = PartEnumType.SYSTEM, Value = initialWidthValueModel };
+                    var initialWidthPropModel = new PropertyModel { Name = "InitialWidth", Type = PartEnumType.Domain, Value = initialWidthValueModel };
                     refCollectionModel.Properties.Add(initialWidthPropModel);
                 }
             }
@@ -461,7 +460,7 @@ namespace SellaNex.Composer.Common
                 if (initHeightModel == null)
                 {
                     var initialHeightValueModel = new ValuePropertyValueModel { ExplicitValue = dParentGroupHeight.ToString() };
-                    var initialHeightPropModel = new PropertyModel { Name = "InitialHeight", Type = PartEnumType.SYSTEM, Value = initialHeightValueModel };
+                    var initialHeightPropModel = new PropertyModel { Name = "InitialHeight", Type = PartEnumType.Domain, Value = initialHeightValueModel };
                     refCollectionModel.Properties.Add(initialHeightPropModel);
                 }
             }

@@ -1,5 +1,4 @@
 using System.Windows;
-using SellaNex.Presentation.Model.Expressions;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.Common

@@ -1,6 +1,4 @@
 using SellaNex.Composer.Extensibility.Attributes;
-using SellaNex.SemanticCore.SemanticModel.Common;
-using SellaNex.SemanticCore.SemanticModel.Operations;
 using SellaNex.ServicesLocator.Interfaces;
 using System;
 using System.Collections.Generic;

@@ -3,16 +3,7 @@ using SellaNex.Presentation.Common;
 using SellaNex.Presentation.Model.Style;
 using System.Collections.Generic;
 
-using SellaNex.Presentation.Messaging.Interfaces.Services;
-using SellaNex.Presentation.Messaging.Interfaces.Components;
 using SellaNex.Presentation.Model.Services;
-using SellaNex.Presentation.Qualitometry.Common;
-using SellaNex.Presentation.Qualitometry.Entities.DesignAssistant;
-using SellaNex.Presentation.Qualitometry.Entities.DesignAssistant.Messages;
-using SellaNex.Presentation.Qualitometry.Entities.DesignAssistant.Publications;
-using SellaNex.Presentation.Qualitometry.Entities.DesignAssistant.Subscriptions;
-using SellaNex.Presentation.Qualitometry.Entities.DesignAssistant.Subscriptions.Args;
-using SellaNex.Composer.Common.Messages;
 
 namespace SellaNex.Composer.Common
 {

@@ -116,7 +116,7 @@ namespace SellaNex.Composer.Common
             base.HandleDesignNamedValueChanged(refOldValue, refNewValue);
             // Changes the editor makes itself are skipped, so the selection is not rebuilt from
             // its own write.
-            if (refNewValue != null && !m_bIgnoreDesignValueChanges)
+            if (refNewValue != null && !m_Updating)
             {
                 UpdateSelectedValueFromDesignValue(refNewValue.Value);
             }
@@ -126,7 +126,7 @@ namespace SellaNex.Composer.Common
         {
             base.OnDesignNamedValueValueChanged(sender, args);
 
-            if (!m_bIgnoreDesignValueChanges)
+            if (!m_Updating)
             {
                 UpdateSelectedValueFromDesignValue(args.NewValue);
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Presentation.Model.Expressions;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Composer.Extensibility.Helpers;
 using SellaNex.Helpers;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using SellaNex.Composer.Common.Infos;
 using SellaNex.Composer.Common.Services;
-using SellaNex.Composer.Common.Services.Properties;
 using SellaNex.Composer.PropertiesManagement;
 using SellaNex.Interfaces;
 using SellaNex.MVVM.ViewModel;

@@ -94,7 +94,7 @@ namespace SellaNex.Composer.Common
             }
 
             IFWObservableCollection<DesignResourceDefinition> imagesResources = new IFWObservableCollection<DesignResourceDefinition>(
-                m_refResourcesLibraryService.GetResources(m_refDesigPropertyDefinitionVM as IResourcePropertyDefinition)
+                m_refResourcesLibraryService.GetResources(m_refDesigPropertyDefinitionVM as IResourcePropertyDefinition, false)
                 );
 
             if (imagesResources != null)

@@ -12,10 +12,8 @@ namespace SellaNex.Composer.Common
     using SellaNex.Presentation.Model.Resources;
     using SellaNex.Presentation.Model.Visuals;
 
-    using Interfaces.Managers;
     using Interfaces.Services;
 
-    using SellaNex.Composer.Common.Interfaces.Factories;
     using SellaNex.Composer.Common.Interfaces.Services;
 
     using SellaNex.MVVM.ViewModel;
@@ -25,10 +23,7 @@ namespace SellaNex.Composer.Common
     using SellaNex.Composer.Common.Services;
     using SellaNex.Helpers;
 
-    using SellaNex.Presentation.Model.Catalogs;
 
-    using SellaNex.SystemCore.TemplatesEngines;
-    using SellaNex.Templates;
 
     using SellaNex.Composer.Extensibility.Helpers;
     using SellaNex.Composer.Extensibility.Librairies;

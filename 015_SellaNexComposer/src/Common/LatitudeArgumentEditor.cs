@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Common;
-using SellaNex.Geometry;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.Common

@@ -3,7 +3,6 @@ using System.Linq;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Common;
-using SellaNex.Geometry;
 
 namespace SellaNex.Composer.Common
 {

@@ -4,18 +4,11 @@ using System.ComponentModel;
 using SellaNex.Events;
 using SellaNex.SystemCore;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.ServicesLocator.Configuration;
-using SellaNex.Composer.Utilities.Communication;
-using SellaNex.Composer.Utilities.Database;
 using SellaNex.Presentation.Model;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Triggers;
-using SellaNex.Presentation.Model.Serialize;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Composer.Common.ViewModel;
-using SellaNex.Services.Interfaces;
-using SellaNex.Serializer.Json;
-using SellaNex.Powerpoint.Interfaces;
 using SellaNex.Presentation.Common;
 
 namespace SellaNex.Composer.Common

@@ -2,14 +2,11 @@ using SellaNex.SystemCore;
 using System.Windows;
 using System.Windows.Controls;
 using SellaNex.Events;
-using SellaNex.UserInterface.AdvancedControls;
-using SellaNex.UserInterface.Extensions;
 using SellaNex.Presentation.Model.Parameters;
 using SellaNex.Presentation.Model.Model.Properties;
 using SellaNex.Presentation.Model.Uris;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Composer.Contracts.ViewModels;
 
 namespace SellaNex.Composer.Common
 {

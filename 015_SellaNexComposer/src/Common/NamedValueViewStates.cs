@@ -11,6 +11,16 @@ namespace SellaNex.Composer.Common {
 		Editable,
 
 		/// <summary>
+		/// Value is bound to a source that is not available (not assigned by NamedValueViewVM).
+		/// </summary>
+		Bound_Unavailable,
+
+		/// <summary>
+		/// Value is bound and waits for its source to update (not assigned by NamedValueViewVM).
+		/// </summary>
+		Bound_WaitingForUpdate,
+
+		/// <summary>
 		/// Value is bound.
 		/// </summary>
 		Bound

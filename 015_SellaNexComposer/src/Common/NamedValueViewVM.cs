@@ -1,12 +1,9 @@
 using System;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.MVVM.View;
 using System.Windows;
 using SellaNex.ServicesLocator.Interfaces;
 using System.Web.Configuration;
 using SellaNex.SystemCore;
-using SellaNex.Core.Interfaces.v1;
-using SellaNex.Network.Interfaces.Client;
 using SellaNex.Composer.Utilities;
 using System.Diagnostics;
 
@@ -618,16 +615,6 @@ namespace SellaNex.Composer.Common
 
 
 
-    /// <summary>
-    /// Only Editable and Bound are assigned in this class.
-    /// </summary>
-    public enum NamedValueViewStates
-    {
-        Editable,
-        Bound_Unavailable,
-        Bound_WaitingForUpdate,
-        Bound,
-    }
 
 
 

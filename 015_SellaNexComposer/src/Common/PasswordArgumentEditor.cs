@@ -3,27 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.ServicesLocator.Extensions;
-using SellaNex.ServicesLocator.Interfaces.ObjectDesigner;
-using SellaNex.ServicesLocator.Interfaces.Persistence;
-using SellaNex.ServicesLocator.Interfaces.Exceptions;
-using SellaNex.ServicesLocator.Interfaces.Engines;
 using SellaNex.ServicesLocator.Interfaces.Timers;
 
 using SellaNex.MVVM.ViewModel;
-using SellaNex.MVVM.View;
-using SellaNex.MVVM.View.ToolkitEvents;
 
-using SellaNex.Platform.ExperienceManager.ClientLogin.Manager;
 
-using SellaNex.Patterns.Command;
 
 using SellaNex.Presentation.ViewModel;
-using SellaNex.Configurator;
 
-using SellaNex.Composer.Extensibility.XMLSerializableOperation;
 using SellaNex.Composer.Extensibility.Helpers;
-using SellaNex.Composer.Utilities.Packaging;
 
 using SellaNex.Cryptography;
 

@@ -9,12 +9,9 @@ using SellaNex.Composer.Extensibility.Librairies;
 using SellaNex.Helpers;
 
 using SellaNex.Presentation.Common.Services.Dialogs;
-using SellaNex.Presentation.Common.Interfaces.Commands;
 using SellaNex.Presentation.Model;
 
-using SellaNex.Composer.Core;
 using SellaNex.Composer.Common.Interfaces.Services;
-using SellaNex.Composer.Common.Interfaces.Managers;
 
 namespace SellaNex.Composer.Common
 {

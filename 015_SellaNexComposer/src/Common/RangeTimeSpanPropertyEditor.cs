@@ -8,7 +8,6 @@ using SellaNex.Composer.Extensibility.Librairies;
 using SellaNex.Helpers;
 using SellaNex.Presentation.Model;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Config;
 using SellaNex.Presentation.Model.Visuals;
 
 namespace SellaNex.Composer.Common
@@ -120,7 +119,7 @@ namespace SellaNex.Composer.Common
                     catch (Exception refException)
                     {
                         IFWLoggerHelper.WriteDebugEntry(null, "Unable to get duration of the video asset '" + m_refOwnerModel.Name + "'.",
-                            IFWLogPriority.Error);
+                            IFWLogPriority.High);
                     };
 
                     // Skipped if GetDesignComposite or anything outside the inner try throws,

@@ -1,15 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using SellaNex.Composer.Common.Interfaces.Services;
-using SellaNex.Presentation.Common.Commands;
-using SellaNex.Presentation.Common.Command;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.ViewModel.Common.DesignProperties;
 using SellaNex.SystemCore;
-using SellaNex.UI.Extensions.Controls.Commands;
-using SellaNex.UI.Extensions.Controls.Dialogs;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.MVVM.ViewModel;
 

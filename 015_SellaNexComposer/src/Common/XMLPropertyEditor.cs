@@ -1,11 +1,7 @@
 using System.ComponentModel.Composition;
-using SellaNex.Composer.Common.Gestures;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.ServicesLocator.Attributes;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Composer.Common;
-using SellaNex.Presentation.Model.Qualifier;
-using SellaNex.Presentation.Model.Expressions;
 using SellaNex.Composer.Common.Properties;
 using SellaNex.Composer.Common.Editors;
 

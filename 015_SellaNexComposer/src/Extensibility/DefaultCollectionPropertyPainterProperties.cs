@@ -1,8 +1,5 @@
-using SellaNex.Composer.Common.Constants;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Composer.Interfaces.Services;
-using SellaNex.Composer.Contracts.Providers;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Services;
 using System.Collections.Generic;

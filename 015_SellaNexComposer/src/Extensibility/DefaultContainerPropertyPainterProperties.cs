@@ -1,9 +1,6 @@
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.Constants;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Composer.Interfaces.Services;
-using SellaNex.Composer.Contracts.Providers;
 using SellaNex.Composer.Contracts.Services;
 using System.Collections.Generic;
 using SellaNex.Presentation.Model.Properties;

@@ -148,7 +148,7 @@ namespace SellaNex.Composer.Extensibility
         /// <summary>
         /// Gets the class of element managed by the instances of this view model.
         /// </summary>
-        public override Presentation.Model.Common.PartEnumType Part { get { return ( Presentation.Model.Common.PartEnumType.VIEW ); } }
+        public override Presentation.Model.Common.PartEnumType Part { get { return ( Presentation.Model.Common.PartEnumType.Visual ); } }
 
         /// <summary>
         /// Constructor.
@@ -338,7 +338,7 @@ namespace SellaNex.Composer.Extensibility
         /// <summary>
         /// Gets the class of element managed by the instances of this view model.
         /// </summary>
-        public override Presentation.Model.Common.PartEnumType Part { get { return ( Presentation.Model.Common.PartEnumType.CONTAINER ); } }
+        public override Presentation.Model.Common.PartEnumType Part { get { return ( Presentation.Model.Common.PartEnumType.Container ); } }
 
         /// <summary>
         /// Constructor.
@@ -358,7 +358,7 @@ namespace SellaNex.Composer.Extensibility
         /// <summary>
         /// Gets the class of element managed by the instances of this view model.
         /// </summary>
-        public override Presentation.Model.Common.PartEnumType Part { get { return ( Presentation.Model.Common.PartEnumType.DOMAIN ); } }
+        public override Presentation.Model.Common.PartEnumType Part { get { return ( Presentation.Model.Common.PartEnumType.Domain ); } }
 
         /// <summary>
         /// Constructor.
@@ -378,7 +378,7 @@ namespace SellaNex.Composer.Extensibility
         /// <summary>
         /// Gets the class of element managed by the instances of this view model.
         /// </summary>
-        public override Presentation.Model.Common.PartEnumType Part { get { return ( Presentation.Model.Common.PartEnumType.DOMAIN ); } }
+        public override Presentation.Model.Common.PartEnumType Part { get { return ( Presentation.Model.Common.PartEnumType.Domain ); } }
 
         /// <summary>
         /// Constructor.

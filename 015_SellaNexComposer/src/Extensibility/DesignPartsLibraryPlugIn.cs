@@ -11,9 +11,6 @@ using System.IO;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.ExternalAssets;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.Composer.Common.Domain;
-using SellaNex.Composer.Common.Architecture;
-using SellaNex.Composer.Common.Architecture.ViewModels;
 
 namespace SellaNex.Composer.Extensibility
 {
@@ -299,7 +296,7 @@ namespace SellaNex.Composer.Extensibility
                         {
                             // Critical is logged instead of throwing, so one bad duplicate does
                             // not stop the remaining types from registering.
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "A design info is already associated to type " + itemType.ToString(), IFWLogPriority.Critical);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "A design info is already associated to type " + itemType.ToString(), IFWLogPriority.High);
                         }
                     }
 
@@ -315,7 +312,7 @@ namespace SellaNex.Composer.Extensibility
                         }
                         else
                         {
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "A design info is already associated to type " + itemType.ToString(), IFWLogPriority.Critical);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "A design info is already associated to type " + itemType.ToString(), IFWLogPriority.High);
                         }
                     }
 
@@ -331,7 +328,7 @@ namespace SellaNex.Composer.Extensibility
                         }
                         else
                         {
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "A design info is already associated to type " + itemType.ToString(), IFWLogPriority.Critical);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "A design info is already associated to type " + itemType.ToString(), IFWLogPriority.High);
                         }
                     }
 
@@ -347,7 +344,7 @@ namespace SellaNex.Composer.Extensibility
                         }
                         else
                         {
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "A design info is already associated to type " + itemType.ToString(), IFWLogPriority.Critical);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "A design info is already associated to type " + itemType.ToString(), IFWLogPriority.High);
                         }
                     }
 
@@ -365,7 +362,7 @@ namespace SellaNex.Composer.Extensibility
                         }
                         else
                         {
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "A design info is already associated to type " + itemType.ToString(), IFWLogPriority.Critical);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "A design info is already associated to type " + itemType.ToString(), IFWLogPriority.High);
                         }
                     }
 
@@ -383,7 +380,7 @@ namespace SellaNex.Composer.Extensibility
                         }
                         else
                         {
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "A design info is already associated to type " + itemType.ToString(), IFWLogPriority.Critical);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "A design info is already associated to type " + itemType.ToString(), IFWLogPriority.High);
                         }
                     }
                     // Converters
@@ -408,7 +405,7 @@ namespace SellaNex.Composer.Extensibility
                 {
                     // A missing dependency usually shows up while attributes are read, and it is
                     // reported against the whole assembly rather than the type.
-                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "File not found (dependency ?) when parsing plug-in " + refAssembly.FullName, IFWLogPriority.Critical);
+                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "File not found (dependency ?) when parsing plug-in " + refAssembly.FullName, IFWLogPriority.High);
                 }
             }
         }

@@ -6,7 +6,6 @@ using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.PlugIns;
 using SellaNex.SystemCore;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.Plugins.Composer.Utilities.ExternalAssetsUtils;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.ExternalAssets;
 

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using SellaNex.Authoring.Helpers;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Interfaces.Providers;
 using SellaNex.Presentation.Common;

@@ -1,6 +1,5 @@
 using SellaNex.Composer.Common;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Composer.Utilities.Extensions;
 using SellaNex.SystemCore;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Model.Contracts;
@@ -10,11 +9,8 @@ using SellaNex.Presentation.Common;
 using SellaNex.Presentation.Model;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Common.Interfaces.Providers;
-using SellaNex.ExperienceManagerV2.Contracts.Services;
 using SellaNex.Composer.Services;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Configuration;
-using SellaNex.Composer.ShellControls.Controls;
 using System.Linq;
 using SellaNex.Events;
 

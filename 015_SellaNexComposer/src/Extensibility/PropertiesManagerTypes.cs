@@ -1,5 +1,4 @@
 using SellaNex.Composer.Common.Interfaces.Providers;
-using SellaNex.Composer.Utils;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.Extensibility

@@ -13,7 +13,7 @@ namespace SellaNex.Composer.Extensibility
   public class SubCategoryInPropertyManagerVM : IFWTreeViewModel
     {
         #region Fields
-        public static IFWTreeEvent s_ISPROPERTIESDISPLAYCOMPLETEDCHANGED = new IFWTreeEvent("IsPropertiesDisplayCompletedChangedEvent");
+        public static IFWTreeEvent s_ISPROPERTIESDISPLAYCOMPLETEDCHANGED = new IFWTreeEvent("IsPropertiesDisplayCompletedChangedEvent", IFWRoutingMode.Bubbling);
 
         protected int m_refPosition;
         protected PropertiesSubCategoryVM m_refSubCategory;

@@ -317,9 +317,9 @@ namespace SellaNex.Composer.Helpers
                         // The binding path is "<kind>/<name>". A property whose type is none of
                         // the three known kinds gets an empty kind, giving the path "/<name>".
                         string strKind = "";
-                        if (refPropertyToDelete.Type == PartEnumType.DomainComponent) strKind = "DomainComponent";
-                        else if (refPropertyToDelete.Type == PartEnumType.ContainerInterface) strKind = "ContainerInterface";
-                        else if (refPropertyToDelete.Type == PartEnumType.View) strKind = "View";
+                        if (refPropertyToDelete.Type == PartEnumType.Domain) strKind = "DomainComponent";
+                        else if (refPropertyToDelete.Type == PartEnumType.Container) strKind = "ContainerInterface";
+                        else if (refPropertyToDelete.Type == PartEnumType.Visual) strKind = "View";
 
                         var refMCVM_Binding = refMCVM_Composite.GetPropertyForBindingPath(strKind + "/" + refPropertyToDelete.Name, "MCl_PC_2");
 
@@ -549,7 +549,7 @@ namespace SellaNex.Composer.Helpers
                 {
                     NavigateModel refNavigateModel = refActionModel as NavigateModel;
 
-                    if (refNavigateModel.Type == NavigationType.To)
+                    if (refNavigateModel.Type == NavigationType.Normal)
                     {
                         SpaceModel refTargetSpace = refNavigateModel.GetTargetSpace();
                         // A null target space counts as missing, so a "To" navigation with no
@@ -927,7 +927,7 @@ namespace SellaNex.Composer.Helpers
             }
             catch (Exception refE)
             {
-                SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(null, "Error getting definition from model : " + refCompositeModel.Name, refE, ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(null, "Error getting definition from model : " + refCompositeModel.Name, refE, ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
 
                 // The result leans towards keeping bindings on external assets whose definition
                 // cannot be read. Other composite kinds are reported invalid.

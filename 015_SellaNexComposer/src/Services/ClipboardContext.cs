@@ -1,5 +1,3 @@
-using SellaNex.Composer.Common.Constants;
-using SellaNex.Composer.Contracts.Providers;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 using SellaNex.Presentation.Model.Actions;
@@ -10,10 +8,7 @@ using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.Presentation.Model.Triggers;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Composer.PerspectiveLibrary;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Reactive.Core.Interface;
-using SellaNex.Reactive.Core.Lib;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Contracts.Services;
@@ -21,13 +16,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SellaNex.Presentation.Model.Contracts;
-using SellaNex.Composer.Interfaces.Services;
 using System.Windows;
 using System.Xml.Linq;
 using System.Globalization;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Contracts;
-using SellaNex.Composer.Constants;
 
 namespace SellaNex.Composer.Services
 {
@@ -315,11 +308,11 @@ namespace SellaNex.Composer.Services
 
             // Only a plain value is read as a position; a property bound to another value leaves
             // the coordinate null.
-            oXPropertyModel = this.m_refPastedAsset.Properties.Where(p => p.Type == Presentation.Model.Common.PartEnumType.Parameter && p.Name == "X").FirstOrDefault();
+            oXPropertyModel = this.m_refPastedAsset.Properties.Where(p => p.Type == Presentation.Model.Common.PartEnumType.Visual && p.Name == "X").FirstOrDefault();
             if (oXPropertyModel != null && oXPropertyModel.Value is ValuePropertyValueModel)
                 iX = double.Parse((oXPropertyModel.RuntimeData).ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
-            oYPropertyModel = this.m_refPastedAsset.Properties.Where(p => p.Type == Presentation.Model.Common.PartEnumType.Parameter && p.Name == "Y").FirstOrDefault();
+            oYPropertyModel = this.m_refPastedAsset.Properties.Where(p => p.Type == Presentation.Model.Common.PartEnumType.Visual && p.Name == "Y").FirstOrDefault();
             if (oYPropertyModel != null && oYPropertyModel.Value is ValuePropertyValueModel)
                 iY = double.Parse((oYPropertyModel.RuntimeData).ToString(), System.Globalization.CultureInfo.InvariantCulture);
 

@@ -10,17 +10,11 @@ using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Triggers;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.MVVM.ViewModel.Common.PropertyGrid;
 using SellaNex.Presentation.Model.Sequences;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.MVVM.ViewModel.Common.Messages;
-using SellaNex.Presentation.Model.Common.Actions;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.MVVM.ViewModel.Common.Messages.SystemMessages;
 using SellaNex.Presentation.Model.Contracts;
-using SellaNex.Presentation.Model.Contracts.Services;
-using SellaNex.Presentation.Model.Exceptions;
 
 
 namespace SellaNex.Composer.Services

@@ -40,10 +40,10 @@ namespace SellaNex.Composer.Services
             if (ex is SellaNex.Assets.ExternalAssets.Protocols.Excel.ClosedXMLException)
             {
                 IDialogService serv = this.ServicesLocator.Resolve<IDialogService>();
-                string title = ErrorRessourcesHelper.GetTitle(TelveFenErrorCode.ToolBox_Update_ClosedXMLException,
-                    SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.Toolbox);
-                string content = ErrorRessourcesHelper.GetMessage(TelveFenErrorCode.ToolBox_Update_ClosedXMLException,
-                    SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.Toolbox,
+                string title = ErrorRessourcesHelper.GetTitle(TelveFenErrorCode.Code_10005,
+                    SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.Composer);
+                string content = ErrorRessourcesHelper.GetMessage(TelveFenErrorCode.Code_10005,
+                    SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.Composer,
                     (ex as SellaNex.Assets.ExternalAssets.Protocols.Excel.ClosedXMLException).ExcelFileName,
                     (ex as SellaNex.Assets.ExternalAssets.Protocols.Excel.ClosedXMLException).ColumnNumber,
                     (ex as SellaNex.Assets.ExternalAssets.Protocols.Excel.ClosedXMLException).HasUnsupportedFormula ? " This column header should not contain a formula." : "");
@@ -56,10 +56,10 @@ namespace SellaNex.Composer.Services
                 // A temporary directory failure leaves the composer unusable, so this box offers
                 // only an Exit action, which shuts the application down.
                 IDialogService serv = ServicesLocator.Resolve<IDialogService>();
-                string title = ErrorRessourcesHelper.GetTitle(TelveFenErrorCode.ToolBox_Update_TemporaryDirectory,
-                    SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.Toolbox);
-                string content = ErrorRessourcesHelper.GetMessage(TelveFenErrorCode.ToolBox_Update_TemporaryDirectory,
-                    SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.Toolbox,
+                string title = ErrorRessourcesHelper.GetTitle(TelveFenErrorCode.Code_10006,
+                    SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.Composer);
+                string content = ErrorRessourcesHelper.GetMessage(TelveFenErrorCode.Code_10006,
+                    SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.Composer,
                     (ex as SellaNex.IO.TemporaryDirectoryException).TemporaryDirectory);
                 serv.ShowMessageBox(title, content, "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/error.png", null,
                     new SellaNex.Presentation.Common.Interfaces.Dialogs.MessageBoxAction()

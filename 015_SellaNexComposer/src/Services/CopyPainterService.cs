@@ -4,7 +4,6 @@ using System.Linq;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Composer.Contracts.Designers.VariationPropertyList;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Model.Resources;

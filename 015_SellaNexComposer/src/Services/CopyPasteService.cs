@@ -1,21 +1,17 @@
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility.Contracts;
 using SellaNex.Composer.Extensibility.Helpers;
-using SellaNex.Composer.Extensibility.Interfaces.Services.Player;
 using SellaNex.Composer.Extensibility.Services;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.Commands;
 using SellaNex.Composer.Common.Services;
 using SellaNex.Composer.Common.Toolbox;
-using SellaNex.Composer.Common.Commands.Container;
 using SellaNex.Composer.Common.Interfaces.Services;
-using SellaNex.Composer.Common.Features.UndoHistory;
 using SellaNex.Helpers;
 using SellaNex.IO;
 using SellaNex.Parsers.Html;
-using SellaNex.Presentation.Common.Exceptions;
 using SellaNex.Presentation.Common.Services;
 using SellaNex.Presentation.Model.Helpers;
+using SellaNex.Presentation.Model.Interfaces;
 using SellaNex.Presentation.Model.MashUp;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Visuals;
@@ -25,19 +21,19 @@ using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Xml;
 using SellaNex.Presentation.Model.Sequences;
 using SellaNex.Presentation.Model.Services;
-using SellaNex.ServicesLocator.Exceptions;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.SystemCore;
-using Microsoft.Windows.Controls;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Microsoft.Windows.Controls;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls.Primitives;
+using RichTextBox = System.Windows.Controls.RichTextBox;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
@@ -270,7 +266,7 @@ namespace SellaNex.Composer.Services
                 }
                 catch (Exception refError)
                 {
-                    IFWLoggerHelper.WriteWarningEntry(this.m_refServicesLocator, "[CopyPastService.CopyForClipboard] Exception occured while serial model for clipboard, Exception:" + refError.StackTrace, IFWLogPriority.Debug);
+                    IFWLoggerHelper.WriteWarningEntry(this.m_refServicesLocator, "[CopyPastService.CopyForClipboard] Exception occured while serial model for clipboard, Exception:" + refError.StackTrace, IFWLogPriority.Low);
                 }
                 #endregion
 
@@ -294,7 +290,7 @@ namespace SellaNex.Composer.Services
                 }
                 catch (Exception refError)
                 {
-                    IFWLoggerHelper.WriteWarningEntry(this.m_refServicesLocator, "[CopyPastService.CopyForClipboard] Exception occured while Creating context for cloned items:" + refError.StackTrace, IFWLogPriority.Debug);
+                    IFWLoggerHelper.WriteWarningEntry(this.m_refServicesLocator, "[CopyPastService.CopyForClipboard] Exception occured while Creating context for cloned items:" + refError.StackTrace, IFWLogPriority.Low);
                     ClearContext();
                 }
                 #endregion
@@ -444,7 +440,7 @@ namespace SellaNex.Composer.Services
                 {
                     // Any failure while reading or pasting the clipboard XML is logged and the
                     // paste is silently dropped.
-                    IFWLoggerHelper.WriteWarningEntry(this.m_refServicesLocator, "[CopyPastService.CopyForClipboard] Exception occured while pasting model from clipboard, Exception:" + refError.StackTrace, IFWLogPriority.Debug);
+                    IFWLoggerHelper.WriteWarningEntry(this.m_refServicesLocator, "[CopyPastService.CopyForClipboard] Exception occured while pasting model from clipboard, Exception:" + refError.StackTrace, IFWLogPriority.Low);
                 }
             }
             else if (Clipboard.ContainsImage())
@@ -1689,7 +1685,7 @@ namespace SellaNex.Composer.Services
                 {
                     if (!(refCurrentSelection is CollectionModel))
                     {
-                        var refCollection = refCurrentSelection.GetAncestor<CollectionModel>();
+                        var refCollection = PresentationModelHelper.GetAncestor<CollectionModel>(refCurrentSelection);
                         refCurrentSelection = refCollection != null ? refCollection : refCurrentSelection;
                     }
 

@@ -1,18 +1,14 @@
-using SellaNex.Application.Messages;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Common.Toolbox;
-using SellaNex.Composer.Common.Views.Services;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility.Contracts;
 using SellaNex.Composer.Extensibility.Helpers;
-using SellaNex.Composer.Services.ComponentsServices;
 using SellaNex.Composer.Utilities;
 using SellaNex.Composer.ViewModel;
 using SellaNex.Events;
 using SellaNex.Helpers;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Model.Cassiopee;
 using SellaNex.Presentation.Model.CollectionItemProviders;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Contracts;
@@ -30,7 +26,6 @@ using System.Linq;
 using System.Windows;
 using System.IO;
 using SellaNex.Composer.Common.Workspace.Panels;
-using SellaNex.Composer.Contracts.Services.XmlFormatter;
 namespace SellaNex.Composer.Services
 {
     /// <summary>
@@ -1143,7 +1138,7 @@ namespace SellaNex.Composer.Services
                         }
                         catch (Exception ex)
                         {
-                            IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, ex.Message, IFWLogPriority.Error);
+                            IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, ex.Message, IFWLogPriority.High);
                         }
                     }
                 }

@@ -1,6 +1,5 @@
 using System.Windows;
 using SellaNex.Composer.Common.Interfaces;
-using SellaNex.Composer.Common.Workspace.Views;
 
 namespace SellaNex.Composer.Services
 {

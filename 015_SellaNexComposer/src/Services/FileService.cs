@@ -4,10 +4,11 @@ using SellaNex.Helpers;
 using SellaNex.IO;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
-using IO = System.IO;
 
 namespace SellaNex.Composer.Services
 {
+    using IO = System.IO;
+
     public class FileService : IFileService, IIFWService, IIFWServicesClient
     {
         #region IIFWServicesClient

@@ -6,11 +6,9 @@ namespace SellaNex.Composer.Services
     using System.Collections.Generic;
     using SellaNex.Composer.Contracts.Services;
     using SellaNex.Composer.Contracts;
-    using Microsoft.Practices.Unity;
     using System.Windows;
     using SellaNex.ServicesLocator;
     using SellaNex.ServicesLocator.Interfaces;
-    using SellaNex.Composer.Contracts.Views;
     using SellaNex.MVVM.ViewModel;
 
     #endregion

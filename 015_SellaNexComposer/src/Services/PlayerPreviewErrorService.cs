@@ -33,10 +33,10 @@ namespace SellaNex.Composer.Services
                 IDialogService serv = ServicesLocator.Resolve<IDialogService>();
                 // The DashboardPreview application key selects the preview's variant of the Excel
                 // column error title and message.
-                string title = ErrorRessourcesHelper.GetTitle(TelveFenErrorCode.ToolBox_Update_ClosedXMLException,
-                    SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.DashboardPreview);
-                string content = ErrorRessourcesHelper.GetMessage(TelveFenErrorCode.ToolBox_Update_ClosedXMLException,
-                    SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.DashboardPreview,
+                string title = ErrorRessourcesHelper.GetTitle(TelveFenErrorCode.Code_10005,
+                    SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.Player);
+                string content = ErrorRessourcesHelper.GetMessage(TelveFenErrorCode.Code_10005,
+                    SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.Player,
                     (ex as SellaNex.Assets.ExternalAssets.Protocols.Excel.ClosedXMLException).ExcelFileName,
                     (ex as SellaNex.Assets.ExternalAssets.Protocols.Excel.ClosedXMLException).ColumnNumber,
                     (ex as SellaNex.Assets.ExternalAssets.Protocols.Excel.ClosedXMLException).HasUnsupportedFormula ? " This column header should not contain a formula." : "");
@@ -81,10 +81,10 @@ namespace SellaNex.Composer.Services
             if (ex is SellaNex.Assets.ExternalAssets.Protocols.Excel.ClosedXMLException)
             {
                 IDialogService serv = ServicesLocator.Resolve<IDialogService>();
-                string title = ErrorRessourcesHelper.GetTitle(TelveFenErrorCode.ToolBox_Update_ClosedXMLException,
-                    SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.DashboardPreview);
-                string content = ErrorRessourcesHelper.GetMessage(TelveFenErrorCode.ToolBox_Update_ClosedXMLException,
-                    SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.DashboardPreview,
+                string title = ErrorRessourcesHelper.GetTitle(TelveFenErrorCode.Code_10005,
+                    SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.Player);
+                string content = ErrorRessourcesHelper.GetMessage(TelveFenErrorCode.Code_10005,
+                    SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.Player,
                     (ex as SellaNex.Assets.ExternalAssets.Protocols.Excel.ClosedXMLException).ExcelFileName,
                     (ex as SellaNex.Assets.ExternalAssets.Protocols.Excel.ClosedXMLException).ColumnNumber,
                     (ex as SellaNex.Assets.ExternalAssets.Protocols.Excel.ClosedXMLException).HasUnsupportedFormula ? " This column header should not contain a formula." : "");

@@ -8,7 +8,6 @@ namespace SellaNex.Composer.Services
     using SellaNex.Composer.Contracts.Services;
     using SellaNex.Composer.Contracts;
     using SellaNex.ServicesLocator.Interfaces;
-    using Microsoft.Practices.Unity;
     using System.Windows;
 
     #endregion

@@ -575,10 +575,10 @@ namespace SellaNex.Composer.Services
             }
             catch (ReflectionTypeLoadException ex)
             {
-                Logger.Warn("Exception while loading assemblies from directory '" + strPluginsAssembliesDirectory + ": " + ex.Message, IFWLogPriority.Normal);
+                Logger.Warn("Exception while loading assemblies from directory '" + strPluginsAssembliesDirectory + ": " + ex.Message, IFWLogPriority.Medium);
                 foreach (Exception loaderException in ex.LoaderExceptions)
                 {
-                    Logger.Warn("LoaderException while loading assemblies from directory '" + strPluginsAssembliesDirectory + ": " + loaderException.Message, IFWLogPriority.Normal);
+                    Logger.Warn("LoaderException while loading assemblies from directory '" + strPluginsAssembliesDirectory + ": " + loaderException.Message, IFWLogPriority.Medium);
                 }
 
                 var detailedMessage = PlayerLoggerHelper.GetEndUserReadableException(ex);
@@ -757,7 +757,7 @@ namespace SellaNex.Composer.Services
                 }
 
                 // This point is reached only when the file does not exist.
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Cannot open presentation file '" + this.FileName + "'. : \n" + strError, IFWLogPriority.Normal);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Cannot open presentation file '" + this.FileName + "'. : \n" + strError, IFWLogPriority.Medium);
                 return new OpenProjectResult() { IsSuccess = false, FilePath = this.FileName, ReturnCode = OpenProjectReturnCode.ERROR_33 };
             }
             catch (Exception)
@@ -914,7 +914,7 @@ namespace SellaNex.Composer.Services
                                                                               "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/error.png",
                                                                               null,
                                                                               new MessageBoxAction[] { MessageBoxAction.OK });
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to sign project: '" + strTempFileIFX + "'.", e, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to sign project: '" + strTempFileIFX + "'.", e, IFWLogPriority.High);
                 // Returning false here skips the .json export, the upload and the report.
                 return false;
             }
@@ -951,7 +951,7 @@ namespace SellaNex.Composer.Services
 
             }
             // The timing and optimizer stats are logged and sent on every successful save.
-            IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Optimization report = " + optimInfos, IFWLogPriority.Error);
+            IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Optimization report = " + optimInfos, IFWLogPriority.High);
             if (this.ServicesLocator.HasService<IIFSClientService>())
             {
                 this.ServicesLocator.Resolve<IIFSClientService>().SendReport("OPTIMIZATION", 0, optimInfos);
@@ -1232,7 +1232,7 @@ namespace SellaNex.Composer.Services
             }
             catch (Exception e)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to sign project: '" + this.FileName + "'.", e, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to sign project: '" + this.FileName + "'.", e, IFWLogPriority.High);
                 // The signing exception is logged first; callers only see a generic failure.
                 throw new Exception("Unable to create new project !");
             }
@@ -1490,7 +1490,7 @@ namespace SellaNex.Composer.Services
             bottomLayer.Properties.Add(new PropertyModel()
             {
                 Name = "ItemShadow",
-                Type = PartEnumType.Method,
+                Type = PartEnumType.Visual,
                 Value = new ValuePropertyValueModel { ExplicitValue = "NoShadow" }
             });
 
@@ -1500,7 +1500,7 @@ namespace SellaNex.Composer.Services
             refMiddleLayer.Properties.Add(new PropertyModel()
             {
                 Name = "ItemShadow",
-                Type = PartEnumType.Method,
+                Type = PartEnumType.Visual,
                 Value = new ValuePropertyValueModel { ExplicitValue = "NoShadow" }
             });
 
@@ -1510,7 +1510,7 @@ namespace SellaNex.Composer.Services
             refTopLayer.Properties.Add(new PropertyModel()
             {
                 Name = "ItemShadow",
-                Type = PartEnumType.Method,
+                Type = PartEnumType.Visual,
                 Value = new ValuePropertyValueModel { ExplicitValue = "NoShadow" }
             });
 
@@ -1892,7 +1892,7 @@ namespace SellaNex.Composer.Services
                 UndoHelper.TryStartActionRecording(ServicesLocator, "Change '" + strPropertyName + "' property.");
             }
 
-            PropertyModel refProp = InternalSetProperty(refModel, strPropertyName, PartEnumType.Attached, strPropertyValue);
+            PropertyModel refProp = InternalSetProperty(refModel, strPropertyName, PartEnumType.Visual, strPropertyValue);
 
             if (bUndoable)
             {
@@ -2110,7 +2110,7 @@ namespace SellaNex.Composer.Services
                 UndoHelper.TryStartActionRecording(ServicesLocator, "Change '" + strPropertyName + "' property.");
             }
 
-            PropertyModel refProp = InternalSetProperty(refModel, strPropertyName, PartEnumType.Method, strPropertyValue);
+            PropertyModel refProp = InternalSetProperty(refModel, strPropertyName, PartEnumType.Visual, strPropertyValue);
 
             if (bUndoable)
             {
@@ -2159,21 +2159,21 @@ namespace SellaNex.Composer.Services
                     collection.Properties.Add(new PropertyModel
                     {
                         Name = "X",
-                        Type = PartEnumType.Attached,
+                        Type = PartEnumType.Visual,
                         Value = new ValuePropertyValueModel { ExplicitValue = ((int)position.Value.X).ToString() }
                     });
 
                     collection.Properties.Add(new PropertyModel
                     {
                         Name = "Y",
-                        Type = PartEnumType.Attached,
+                        Type = PartEnumType.Visual,
                         Value = new ValuePropertyValueModel { ExplicitValue = ((int)position.Value.Y).ToString() }
                     });
                 }
-                collection.Properties.Add(new PropertyModel { Name = "Width", Type = PartEnumType.Attached, Value = new ValuePropertyValueModel { ExplicitValue = "1200" } });
-                collection.Properties.Add(new PropertyModel { Name = "Height", Type = PartEnumType.Attached, Value = new ValuePropertyValueModel { ExplicitValue = "600" } });
-                collection.Properties.Add(new PropertyModel { Name = "ItemWidth", Type = PartEnumType.Method, Value = new ValuePropertyValueModel { ExplicitValue = "300" } });
-                collection.Properties.Add(new PropertyModel { Name = "ItemHeight", Type = PartEnumType.Method, Value = new ValuePropertyValueModel { ExplicitValue = "300" } });
+                collection.Properties.Add(new PropertyModel { Name = "Width", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel { ExplicitValue = "1200" } });
+                collection.Properties.Add(new PropertyModel { Name = "Height", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel { ExplicitValue = "600" } });
+                collection.Properties.Add(new PropertyModel { Name = "ItemWidth", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel { ExplicitValue = "300" } });
+                collection.Properties.Add(new PropertyModel { Name = "ItemHeight", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel { ExplicitValue = "300" } });
 
                 if (refContainer is SpaceModel)
                 {
@@ -2557,7 +2557,7 @@ namespace SellaNex.Composer.Services
                     {
                         var refCreateTrigger = new EventTriggerModel
                         {
-                            EventType = PartEnumType.Attached,
+                            EventType = PartEnumType.Visual,
                             EventName = "ItemDropped",
                             Actions =
                             {
@@ -2612,7 +2612,7 @@ namespace SellaNex.Composer.Services
                     {
                         new EventTriggerModel
                         {
-                            EventType = PartEnumType.Attached,
+                            EventType = PartEnumType.Visual,
                             EventName = "ItemDropped",
                             Actions =
                             {
@@ -2621,7 +2621,7 @@ namespace SellaNex.Composer.Services
                         },
                         new EventTriggerModel
                         {
-                            EventType = PartEnumType.Method,
+                            EventType = PartEnumType.Visual,
                             EventName = "CollectionItemDropped",
                             Actions =
                             {
@@ -2645,17 +2645,17 @@ namespace SellaNex.Composer.Services
                 AssetModel refAssetModel = refModel as AssetModel;
                 CollectionModel refConcernedCollection = refParentINamedModel as CollectionModel;
                 var refPropItemStartDate = (from element in refAssetModel.Properties
-                                            where element.Name == "ItemStartDate" && element.Type == PartEnumType.Attached
+                                            where element.Name == "ItemStartDate" && element.Type == PartEnumType.Visual
                                             select element).FirstOrDefault();
                 // An asset that already has an ItemStartDate is left untouched; only newly dropped
                 // assets get a date.
                 if (refPropItemStartDate == null)
                 {
                     var refTimeFrameStartProperty = (from element in refConcernedCollection.Properties
-                                                     where element.Name == "TimeFrameStart" && element.Type == PartEnumType.Method
+                                                     where element.Name == "TimeFrameStart" && element.Type == PartEnumType.Visual
                                                      select element).FirstOrDefault();
                     var refDurationProperty = (from element in refConcernedCollection.Properties
-                                               where element.Name == "TimeFrameDuration" && element.Type == PartEnumType.Method
+                                               where element.Name == "TimeFrameDuration" && element.Type == PartEnumType.Visual
                                                select element).FirstOrDefault();
 
                     if (refTimeFrameStartProperty != null && refDurationProperty != null)
@@ -2674,12 +2674,12 @@ namespace SellaNex.Composer.Services
 
                         this.InternalSetProperty(refAssetModel,
                                                  "ItemStartDate",
-                                                 PartEnumType.Attached,
+                                                 PartEnumType.Visual,
                                                  DtMediane.ToString(CultureInfo.InvariantCulture));
 
                         // Force width to 150pix
-                        this.InternalSetProperty(refAssetModel, "Width", PartEnumType.Attached, "150");
-                        this.InternalSetProperty(refAssetModel, "Y", PartEnumType.Attached, ((int)ptOffset.Y).ToString(CultureInfo.InvariantCulture));
+                        this.InternalSetProperty(refAssetModel, "Width", PartEnumType.Visual, "150");
+                        this.InternalSetProperty(refAssetModel, "Y", PartEnumType.Visual, ((int)ptOffset.Y).ToString(CultureInfo.InvariantCulture));
                     }
                 }
             }

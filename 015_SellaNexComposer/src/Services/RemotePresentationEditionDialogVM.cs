@@ -4,9 +4,7 @@ using System.Windows.Input;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Common.Interfaces.Dialogs;
 using SellaNex.Presentation.Model.Remoting;
-using SellaNex.Control.Extensions;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Common.Commands;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility.Helpers;
 
@@ -118,7 +116,7 @@ namespace SellaNex.Composer.Services
         #region Methods (Constructors)
 
             public RemotePresentationEditionDialogVM(IIFWServicesLocator refServicesLocator, RemotePresentationModel refExistingModel = null)
-                : base(WindowType.WizardWithCancelButton)
+                : base(WindowType.Normal)
             {
                 this.Title = "Remote TelveFen Experience selector";
 

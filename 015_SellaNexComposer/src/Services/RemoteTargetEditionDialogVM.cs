@@ -690,7 +690,7 @@ namespace SellaNex.Composer.Services
         /// <param name="refServicesLocator"></param>
         /// <param name="refRemotePresentationModel"></param>
         public RemoteTargetEditionDialogVM(IIFWServicesLocator refServicesLocator, RemotePresentationModel refRemotePresentationModel)
-            : base(WindowType.Application)
+            : base(WindowType.Normal)
         {
             Title = "Remote Target Selector";
 
@@ -728,7 +728,7 @@ namespace SellaNex.Composer.Services
         /// <param name="refServicesLocator"></param>
         /// <param name="refRemoteCompositeModel"></param>
         public RemoteTargetEditionDialogVM(IIFWServicesLocator refServicesLocator, RemoteCompositeModel refRemoteCompositeModel)
-            : base(WindowType.Application)
+            : base(WindowType.Normal)
         {
             Title = "Remote Target Selector";
 

@@ -512,7 +512,7 @@ namespace SellaNex.Composer.Services
                                 File.Move(sourcePath, destinationPath);
                                 if (bIsRenaming)
                                 {
-                                    resource.ContentFinalize(destinationPath);
+                                    resource.ContentFinalize(destinationPath, null);
                                 }
                             }
                         }
@@ -667,7 +667,7 @@ namespace SellaNex.Composer.Services
                 // error text gets the generic one.
                 if(errors.Contains("process out of memory"))
                 {
-                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Unable to import Photoshop file from " + strOriginalPSDPath + ". " + errors, IFWLogPriority.Critical);
+                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Unable to import Photoshop file from " + strOriginalPSDPath + ". " + errors, IFWLogPriority.High);
                     throw new PhotoshopImporterException()
                     {
                         Title = "Unsuccessful Photoshop Document Import",
@@ -678,7 +678,7 @@ namespace SellaNex.Composer.Services
                     }; 
                 }
 
-                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Unable to import Photoshop file from " + strOriginalPSDPath + ". " + errors, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Unable to import Photoshop file from " + strOriginalPSDPath + ". " + errors, IFWLogPriority.High);
                 throw new PhotoshopImporterException()
                 {
                     Title = "Unsuccessful Photoshop Document Import",
@@ -869,7 +869,7 @@ namespace SellaNex.Composer.Services
             {
                 // Codes 2 and below 0 always throw. Only 0 and 1 can return files.
                 case 2:
-                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error 2:  One or more images have not been generated; " + strOriginalPSDPath + ".", IFWLogPriority.Critical);
+                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error 2:  One or more images have not been generated; " + strOriginalPSDPath + ".", IFWLogPriority.High);
                     throw new PhotoshopImporterException()
                     {
                         Title = "Unsuccessful Photoshop Document Import",
@@ -879,7 +879,7 @@ namespace SellaNex.Composer.Services
                         Actions = new MessageBoxAction[] { MessageBoxAction.OK }
                     };
                 case 1:
-                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error 1:  Generated images can have errors comparing to the Photoshop file; " + strOriginalPSDPath + ". Details: " + strPhotoshopErrorDetails + ". ", IFWLogPriority.Critical);
+                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error 1:  Generated images can have errors comparing to the Photoshop file; " + strOriginalPSDPath + ". Details: " + strPhotoshopErrorDetails + ". ", IFWLogPriority.High);
                     // Code 1 with images is a partial success. The files are returned and a
                     // warning is stored for display after the waiting dialog closes. The warning
                     // includes any "Warning: " lines collected from the importer's output.
@@ -953,7 +953,7 @@ namespace SellaNex.Composer.Services
                     }
                     else
                     {
-                        IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error 0:  No image has been generated; " + strOriginalPSDPath + ".", IFWLogPriority.Critical);
+                        IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error 0:  No image has been generated; " + strOriginalPSDPath + ".", IFWLogPriority.High);
                         throw new PhotoshopImporterException()
                         {
                             Title = "Unsuccessful Photoshop Document Import",
@@ -964,7 +964,7 @@ namespace SellaNex.Composer.Services
                         };
                     }
                 case -1:
-                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error -1:  Unknown error; " + strOriginalPSDPath + ".", IFWLogPriority.Critical);
+                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error -1:  Unknown error; " + strOriginalPSDPath + ".", IFWLogPriority.High);
                     throw new PhotoshopImporterException()
                     {
                         Title = "Unsuccessful Photoshop Document Import",
@@ -974,7 +974,7 @@ namespace SellaNex.Composer.Services
                         Actions = new MessageBoxAction[] { MessageBoxAction.OK }
                     };
                 case -2:
-                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error -2:  Incorrect arguments to the Photoshop Importer process; " + strOriginalPSDPath + ".", IFWLogPriority.Critical);
+                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error -2:  Incorrect arguments to the Photoshop Importer process; " + strOriginalPSDPath + ".", IFWLogPriority.High);
                     throw new PhotoshopImporterException()
                     {
                         Title = "Unsuccessful Photoshop Document Import",
@@ -984,7 +984,7 @@ namespace SellaNex.Composer.Services
                         Actions = new MessageBoxAction[] { MessageBoxAction.OK }
                     };
                 case -3:
-                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error -3:  Could not access the file path; " + strOriginalPSDPath + ".", IFWLogPriority.Critical);
+                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error -3:  Could not access the file path; " + strOriginalPSDPath + ".", IFWLogPriority.High);
                     throw new PhotoshopImporterException()
                     {
                         Title = "Unsuccessful Photoshop Document Import",
@@ -994,7 +994,7 @@ namespace SellaNex.Composer.Services
                         Actions = new MessageBoxAction[] { MessageBoxAction.OK }
                     };
                 case -4:
-                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error -4:  File doesn't have the right format; " + strOriginalPSDPath + ".", IFWLogPriority.Critical);
+                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error -4:  File doesn't have the right format; " + strOriginalPSDPath + ".", IFWLogPriority.High);
                     throw new PhotoshopImporterException()
                     {
                         Title = "Unsuccessful Photoshop Document Import",
@@ -1004,7 +1004,7 @@ namespace SellaNex.Composer.Services
                         Actions = new MessageBoxAction[] { MessageBoxAction.OK }
                     };
                 case -5:
-                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error -5:  Unvalid .psd file; " + strOriginalPSDPath + ".", IFWLogPriority.Critical);
+                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error -5:  Unvalid .psd file; " + strOriginalPSDPath + ".", IFWLogPriority.High);
                     throw new PhotoshopImporterException()
                     {
                         Title = "Unsuccessful Photoshop Document Import",
@@ -1014,7 +1014,7 @@ namespace SellaNex.Composer.Services
                         Actions = new MessageBoxAction[] { MessageBoxAction.OK }
                     };
                 case -6:
-                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error -6:  The Photoshop Importer tool can't read the file; " + strOriginalPSDPath + ".", IFWLogPriority.Critical);
+                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error -6:  The Photoshop Importer tool can't read the file; " + strOriginalPSDPath + ".", IFWLogPriority.High);
                     throw new PhotoshopImporterException()
                     {
                         Title = "Unsuccessful Photoshop Document Import",
@@ -1024,7 +1024,7 @@ namespace SellaNex.Composer.Services
                         Actions = new MessageBoxAction[] { MessageBoxAction.OK }
                     };
                 case -7:
-                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error -7:  The file contains color types that the Photoshop Importer tool doesn't support; " + strOriginalPSDPath + ".", IFWLogPriority.Critical);
+                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error -7:  The file contains color types that the Photoshop Importer tool doesn't support; " + strOriginalPSDPath + ".", IFWLogPriority.High);
                     throw new PhotoshopImporterException()
                     {
                         Title = "Unsuccessful Photoshop Document Import",
@@ -1034,7 +1034,7 @@ namespace SellaNex.Composer.Services
                         Actions = new MessageBoxAction[] { MessageBoxAction.OK }
                     };
                 case -8:
-                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error -8:  The file contains image data compressed in a way that the the Photoshop Importer tool doesn't support; " + strOriginalPSDPath + ".", IFWLogPriority.Critical);
+                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer error -8:  The file contains image data compressed in a way that the the Photoshop Importer tool doesn't support; " + strOriginalPSDPath + ".", IFWLogPriority.High);
                     throw new PhotoshopImporterException()
                     {
                         Title = "Unsuccessful Photoshop Document Import",
@@ -1044,7 +1044,7 @@ namespace SellaNex.Composer.Services
                         Actions = new MessageBoxAction[] { MessageBoxAction.OK }
                     };
                 default:
-                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer unknown error: " + strOriginalPSDPath + ".", IFWLogPriority.Critical);
+                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Photoshop Importer unknown error: " + strOriginalPSDPath + ".", IFWLogPriority.High);
                     throw new PhotoshopImporterException()
                     {
                         Title = "Unsuccessful Photoshop Document Import",
@@ -1139,7 +1139,7 @@ namespace SellaNex.Composer.Services
                     }));
                 }
 
-                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Unable to import Photoshop file. Exception: " + task.Exception, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Unable to import Photoshop file. Exception: " + task.Exception, IFWLogPriority.High);
             }
         }
 

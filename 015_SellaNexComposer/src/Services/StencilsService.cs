@@ -94,7 +94,7 @@ namespace SellaNex.Composer.Services
                 }
             }
             catch (Exception ex) {
-                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error while creating an archive for the given mashup : " + ex.Message, IFWLogPriority.Debug);
+                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error while creating an archive for the given mashup : " + ex.Message, IFWLogPriority.Low);
             }
 
             return null;
@@ -152,7 +152,7 @@ namespace SellaNex.Composer.Services
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error while creating an archive for the given mashup : " + ex.Message, IFWLogPriority.Debug);
+                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error while creating an archive for the given mashup : " + ex.Message, IFWLogPriority.Low);
             }
         }
         /// <summary>
@@ -211,7 +211,7 @@ namespace SellaNex.Composer.Services
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error reading mashup " + strMashupFileName, ex, IFWLogPriority.Debug);
+                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error reading mashup " + strMashupFileName, ex, IFWLogPriority.Low);
                 objMashup = null;
             }
             return objMashup;
@@ -261,11 +261,19 @@ namespace SellaNex.Composer.Services
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error reading mashup " + strMashupFileName, ex, IFWLogPriority.Debug);
+                IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error reading mashup " + strMashupFileName, ex, IFWLogPriority.Low);
                 objMashup = null;
             }
             return objMashup;
         }
+        /// <summary>
+        /// Called by the injector for each root item once it is injected; nothing more to do for a
+        /// design accelerator here.
+        /// </summary>
+        protected virtual void FinalizePasteMashupItemModel(MashupItemModel refInjectedModel)
+        {
+        }
+
         /// <summary>
         /// Pastes the mashup into the container and returns the pasted models, or null when the
         /// mashup is null.
@@ -390,7 +398,7 @@ namespace SellaNex.Composer.Services
                         CompositeModel refCompositeModel = null;
                         foreach (AbstractModel item in lstModels)
                         {
-                            refCompositeModel = PresentationModel.GetCompositeByPath(item as VisualModel, lstGuid, ref strNewPropertyPath);
+                            refCompositeModel = PresentationModel.GetCompositeByPath(item as VisualModel, lstGuid, out strNewPropertyPath);
                             if (refCompositeModel != null)
                                 break;
                         }

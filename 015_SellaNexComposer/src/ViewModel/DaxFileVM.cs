@@ -994,7 +994,7 @@ namespace SellaNex.Composer.ViewModel
             // A null icon leaves the previous limits unchanged rather than resetting them to 200.
             if (refNewValue != null)
             {
-                var imageSize = Helpers.IFWMediaHelper.GetImageSizeFromUri(refNewValue);
+                var imageSize = SellaNex.Helpers.IFWMediaHelper.GetImageSizeFromUri(refNewValue);
                 // An empty size means the size could not be read. The previous limits are kept.
                 if (imageSize != Size.Empty)
                 {

@@ -2,7 +2,6 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Presentation.Common.Services.Dialogs;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.StringTools;
 using System.Xml.Serialization;
 
 namespace SellaNex.Composer.ViewModel

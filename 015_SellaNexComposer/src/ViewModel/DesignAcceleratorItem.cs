@@ -19,7 +19,7 @@ namespace SellaNex.Composer.ViewModel
         /// Bubbling, so handlers on ancestor tree nodes receive the request along with the item
         /// that raised it.
         /// </summary>
-        public static IFWTreeEvent StartDownloadTreeEvent = new IFWTreeEvent(name: "StartDownload", routingMode: IFWRoutingMode.Bubbling);
+        public static IFWTreeEvent StartDownloadTreeEvent = new IFWTreeEvent("StartDownload", IFWRoutingMode.Bubbling);
         public event IFWTreeEventHandler<IFWTreeEventArgs<DesignAcceleratorPanelItem>> StartDownload
         {
             add { AddTreeEventHandler(StartDownloadTreeEvent, value); }
@@ -38,7 +38,7 @@ namespace SellaNex.Composer.ViewModel
         /// Also bubbling, but it carries no payload; handlers use the event source to tell which
         /// item asked.
         /// </summary>
-        public static IFWTreeEvent CancelDownloadTreeEvent = new IFWTreeEvent(name: "CancelDownload", routingMode: IFWRoutingMode.Bubbling);
+        public static IFWTreeEvent CancelDownloadTreeEvent = new IFWTreeEvent("CancelDownload", IFWRoutingMode.Bubbling);
         public event IFWTreeEventHandler<IFWTreeEventArgs> CancelDownload
         {
             add { AddTreeEventHandler(CancelDownloadTreeEvent, value); }

@@ -3,12 +3,7 @@ using System.ComponentModel;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.SystemCore;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.MVVM.ViewModel.PresentationModelManager.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.MVVM.ViewModel.Validation;
-using SellaNex.MVVM.ViewModel.Validation.Rule;
-using SellaNex.MVVM.ViewModel.Validation.ValidationRule;
-using SellaNex.MVVM.ViewModel.Validation.Delegates;
 using SellaNex.Composer.Contracts.Services;
 
 namespace SellaNex.Composer.ViewModel

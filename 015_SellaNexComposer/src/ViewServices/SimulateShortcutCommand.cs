@@ -5,7 +5,6 @@ namespace SellaNex.Composer.ViewServices
     using System;
     using System.Windows.Input;
 
-    using Microsoft.Practices.Unity;
 
     using SellaNex.Composer.Extensibility;
     using SellaNex.MVVM.ViewModel;

@@ -2,7 +2,6 @@ namespace SellaNex.Composer.Wrapper
 {
     using SellaNex.MVVM.ViewModel;
     using SellaNex.Presentation.Model.Common;
-    using SellaNex.SystemCore.Notification;
     using SellaNex.SystemCore.Reflection;
     using System;
     using System.Collections.Generic;

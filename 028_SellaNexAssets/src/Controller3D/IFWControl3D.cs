@@ -4,7 +4,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Media3D;
 
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Utils;
 using SellaNex.MVVM.ViewModel;
 
 namespace SellaNex.Assets.Controller3D

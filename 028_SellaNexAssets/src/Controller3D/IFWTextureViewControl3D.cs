@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 
@@ -104,6 +105,41 @@ namespace SellaNex.Assets.Controller3D
             UpdateMeshGeometry();
             UpdateImage();
         }
+        #region Touch and mouse callbacks
+
+        // Pointer positions are taken in the viewport, as the other 3D asset views do.
+        protected void OnTouchDown(object sender, TouchEventArgs refArgs)
+        {
+            HandlePointerDown(refArgs.GetTouchPoint(ViewportDescription.Viewport).Position);
+        }
+
+        protected void OnTouchMove(object sender, TouchEventArgs refArgs)
+        {
+            HandlePointerMove(refArgs.GetTouchPoint(ViewportDescription.Viewport).Position);
+        }
+
+        protected void OnTouchUp(object sender, TouchEventArgs refArgs)
+        {
+            HandlePointerUp(refArgs.GetTouchPoint(ViewportDescription.Viewport).Position);
+        }
+
+        protected void OnMouseDown(object sender, MouseButtonEventArgs refArgs)
+        {
+            HandlePointerDown(refArgs.GetPosition(ViewportDescription.Viewport));
+        }
+
+        protected void OnMouseMove(object sender, MouseEventArgs refArgs)
+        {
+            HandlePointerMove(refArgs.GetPosition(ViewportDescription.Viewport));
+        }
+
+        protected void OnMouseUp(object sender, MouseButtonEventArgs refArgs)
+        {
+            HandlePointerUp(refArgs.GetPosition(ViewportDescription.Viewport));
+        }
+
+        #endregion
+
         private Point HandlePointerDown(Point ptTouchPos)
         {
             m_bHasContact = true;

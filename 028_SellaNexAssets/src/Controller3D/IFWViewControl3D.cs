@@ -2,7 +2,6 @@ namespace SellaNex.Assets.Controller3D
 {
     using System;
     using System.Collections.Generic;
-    using IFWControls;
     using SellaNex.Assets.AssetViews;
     using SellaNex.Assets.Common;
     using SellaNex.Assets.Contracts;
@@ -116,7 +115,7 @@ namespace SellaNex.Assets.Controller3D
                 // The nearest enclosing view control decides who owns the tap. A nested control
                 // with its own active tap behaviour and a different view model keeps the tap, so
                 // outer and inner views never both react to one gesture.
-                IIFWViewControl refOwnerControl = refDependencyObject.FindClassAncestor<IIFWViewControl>();
+                IIFWViewControl refOwnerControl = refDependencyObject.FindAncestor<IIFWViewControl>();
                 if ((refOwnerControl != null) && (refOwnerControl != this) && (refOwnerControl.Interface != null) &&
                     (refOwnerControl.Interface.IsTapBehaviorActive) && (refOwnerControl.Interface != TypedInterface))
                 {
@@ -152,7 +151,7 @@ namespace SellaNex.Assets.Controller3D
             DependencyObject refDependencyObject = refCapturedElement as DependencyObject;
             if (refDependencyObject != null)
             {
-                IIFWViewControl refOwnerControl = refDependencyObject.FindClassAncestor<IIFWViewControl>();
+                IIFWViewControl refOwnerControl = refDependencyObject.FindAncestor<IIFWViewControl>();
                 if ((refOwnerControl != null) && (refOwnerControl != this) && (refOwnerControl.Interface != null) &&
                     (refOwnerControl.Interface.IsTapBehaviorActive) && (refOwnerControl.Interface != TypedInterface))
                 {

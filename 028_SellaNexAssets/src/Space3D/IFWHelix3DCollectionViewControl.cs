@@ -12,19 +12,13 @@ using System.Windows.Media.Media3D;
 using System.ComponentModel;
 using System.IO;
 
-using SellaNex.Utilities;
 using SellaNex.Common;
-using SellaNex.Core.Container;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Assets.Specifications;
 using SellaNex.Assets.ViewControls;
 using SellaNex.Assets.Collections.CollectionViews;
-using SellaNex.Assets.Controllers;
-using SellaNex.Assets.Collections.CollectionControls;
 using SellaNex.Assets.Controls; 
 using SellaNex.Assets.Controller3D;
 using SellaNex.Assets.Containers.ContainerControls;
-using SellaNex.Assets.Resources;
 #endregion
 
 namespace SellaNex.Assets.Space3D

@@ -45,6 +45,14 @@ namespace SellaNex.Presentation.Common.Helpers
         /// "Player_WhiteLabel".
         /// </summary>
         private const string WhitLabelApplicationSuffix = "_WhiteLabel";
+
+        /// <summary>
+        /// Message box icons shipped in this assembly's Resources/Images.
+        /// </summary>
+        public const string errorImageUri = "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/error.png";
+        public const string warningImageUri = "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/warning.png";
+        public const string infoImageUri = "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/information.png";
+        public const string questionImageUri = "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/question.png";
         #endregion Fields
 
         #region Properties
@@ -393,7 +401,7 @@ namespace SellaNex.Presentation.Common.Helpers
         /// Returns the title for an error. A null error gives an empty string. Any other code
         /// always gives non-blank text. Args are passed to string.Format.
         /// </summary>
-        public static string GetTitle(object error, ApplicationEnum application, params object[] args)
+        public static string GetTitle(object error, ApplicationEnum application = ApplicationEnum.Composer, params object[] args)
         {
             // Checked before Initialize, so a null error never triggers the table build.
             if (error == null)
@@ -448,7 +456,7 @@ namespace SellaNex.Presentation.Common.Helpers
         /// Same lookup chain, formatting and fallback as GetTitle, but against the message tables.
         /// A code can resolve its title and its message from different tables.
         /// </summary>
-        public static string GetMessage(object error, ApplicationEnum application, params object[] args)
+        public static string GetMessage(object error, ApplicationEnum application = ApplicationEnum.Composer, params object[] args)
         {
             if (error == null)
                 return string.Empty;

@@ -27,6 +27,14 @@ namespace pdftron.PDF
         private readonly List<Page> m_lstPages = new List<Page>();
         private Dictionary<int, string> m_mapObjects;
 
+        /// <summary>
+        /// A new document with no pages.
+        /// </summary>
+        public PDFDoc()
+        {
+            m_mapObjects = new Dictionary<int, string>();
+        }
+
         public PDFDoc(string strFilePath)
             : this(File.ReadAllBytes(strFilePath))
         {
@@ -87,6 +95,43 @@ namespace pdftron.PDF
             if (nPageNumber < 1 || nPageNumber > m_lstPages.Count)
                 return null;
             return m_lstPages[nPageNumber - 1];
+        }
+
+        /// <summary>
+        /// Writes the document as a PDF file whose pages are blank pages of the document's page
+        /// sizes (the stand-in keeps no page content). The save options change nothing here.
+        /// </summary>
+        public void Save(string strFilePath, pdftron.SDF.SDFDoc.SaveOptions eOptions)
+        {
+            List<string> lstObjects = new List<string>();
+            StringBuilder refKids = new StringBuilder();
+            lstObjects.Add("<< /Type /Catalog /Pages 2 0 R >>");
+            lstObjects.Add(null);
+            foreach (Page refPage in m_lstPages)
+            {
+                refKids.Append(lstObjects.Count + 1).Append(" 0 R ");
+                lstObjects.Add(string.Format(CultureInfo.InvariantCulture, "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 {0} {1}] >>", refPage.GetPageWidth(), refPage.GetPageHeight()));
+            }
+            lstObjects[1] = "<< /Type /Pages /Kids [" + refKids.ToString().TrimEnd() + "] /Count " + m_lstPages.Count + " >>";
+
+            StringBuilder refOutput = new StringBuilder("%PDF-1.4\n");
+            List<int> lstOffsets = new List<int>();
+            for (int i = 0; i < lstObjects.Count; i++)
+            {
+                lstOffsets.Add(refOutput.Length);
+                refOutput.Append(i + 1).Append(" 0 obj\n").Append(lstObjects[i]).Append("\nendobj\n");
+            }
+            int nXref = refOutput.Length;
+            refOutput.Append("xref\n0 ").Append(lstObjects.Count + 1).Append("\n0000000000 65535 f \n");
+            foreach (int nOffset in lstOffsets)
+                refOutput.Append(nOffset.ToString("D10", CultureInfo.InvariantCulture)).Append(" 00000 n \n");
+            refOutput.Append("trailer\n<< /Size ").Append(lstObjects.Count + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(nXref).Append("\n%%EOF\n");
+            File.WriteAllBytes(strFilePath, s_refLatin1.GetBytes(refOutput.ToString()));
+        }
+
+        internal void AppendPages(PDFDoc refSource)
+        {
+            m_lstPages.AddRange(refSource.m_lstPages);
         }
 
         public void Close()

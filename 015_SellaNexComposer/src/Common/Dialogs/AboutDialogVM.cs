@@ -1,5 +1,4 @@
 using SellaNex.Common;
-using SellaNex.Common.Interfaces;
 using SellaNex.Licensing;
 using SellaNex.Presentation.Common.Interfaces.Dialogs;
 using SellaNex.ServicesLocator.Interfaces;

@@ -4,7 +4,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.IO;
-using SellaNex.Composer.Services.Interfaces;
 using SellaNex.Composer.Common.Dialogs;
 
 namespace SellaNex.Composer.Common.Dialogs
@@ -30,7 +29,7 @@ namespace SellaNex.Composer.Common.Dialogs
             }
         }
 
-        public CreditsDialogVM() : base(Presentation.Common.Interfaces.Dialogs.WindowType.WITHOUT_HEADER)
+        public CreditsDialogVM() : base(Presentation.Common.Interfaces.Dialogs.WindowType.Normal)
         {
             this.Title = "Credits";
 

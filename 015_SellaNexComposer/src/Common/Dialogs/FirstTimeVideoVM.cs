@@ -4,7 +4,6 @@ using System.Reflection;
 using System.IO;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Events;
-using SellaNex.Network.Common;
 using SellaNex.Network;
 
 namespace SellaNex.Composer.Common.Dialogs

@@ -10,17 +10,14 @@ using SellaNex.Presentation.Common.Interfaces.Dialogs;
 using SellaNex.Common;
 using SellaNex.Presentation.Common.Services.Dialogs;
 using SellaNex.ServicesLocator.Interfaces.Logger;
-using SellaNex.Common.Helpers;
 using SellaNex.Helpers;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Common.Services;
 using SellaNex.Licensing;
 using System.Windows.Forms;
-using SellaNex.MVVM.Commands;
 using System.Security.Principal;
 using System.Security.AccessControl;
 using System.Net.Mail;
-using WRE;
 using System.Windows;
 using System.Diagnostics;
 using Microsoft.Win32;
@@ -218,13 +215,13 @@ namespace SellaNex.Composer.Common.Dialogs
                 // Return codes not listed here produce no dialog and no other action.
                 switch (result.ReturnCode)
                 {
-                    case LicenseCheckCodes.Success:
+                    case LicenseCheckCodes.OK:
                         // On success this method does nothing more than set the wait cursor.
                         System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;                       
                         break;
                     // Licence access and blocked or end-of-support cases offer only Exit. The
                     // ticket failure below offers Cancel and Retry.
-                    case LicenseCheckCodes.SafeNetNotAccessible:
+                    case LicenseCheckCodes.Error_305:
                         if (m_refServicesLocator != null && m_refServicesLocator.HasService<IDialogService>())
                         {
                             IDialogService dialogServ = m_refServicesLocator.Resolve<IDialogService>();
@@ -242,7 +239,7 @@ namespace SellaNex.Composer.Common.Dialogs
                         break;
                     // Only this case offers Retry, which logs in again with the same Email and
                     // Password.
-                    case LicenseCheckCodes.CannotGetAuthenticationTicket:
+                    case LicenseCheckCodes.Error_206:
                         if (m_refServicesLocator != null && m_refServicesLocator.HasService<IDialogService>())
                         {
                             IDialogService dialogServ = m_refServicesLocator.Resolve<IDialogService>();
@@ -259,7 +256,7 @@ namespace SellaNex.Composer.Common.Dialogs
                                 retryActionMsb);
                         }
                         break;
-                    case LicenseCheckCodes.SwBlockedByServer:
+                    case LicenseCheckCodes.LICENSE_IS_BANNED:
                         if (m_refServicesLocator != null && m_refServicesLocator.HasService<IDialogService>())
                         {
                             IDialogService dialogServ = m_refServicesLocator.Resolve<IDialogService>();
@@ -276,7 +273,7 @@ namespace SellaNex.Composer.Common.Dialogs
                                 );
                         }
                         break;
-                    case LicenseCheckCodes.SwEndOfSupport:
+                    case LicenseCheckCodes.Error_106:
                         if (m_refServicesLocator != null && m_refServicesLocator.HasService<IDialogService>())
                         {
                             IDialogService dialogServ = m_refServicesLocator.Resolve<IDialogService>();
@@ -295,7 +292,7 @@ namespace SellaNex.Composer.Common.Dialogs
                         break;
                     // Title and text come from the server result here, not from
                     // ErrorRessourcesHelper.
-                    case LicenseCheckCodes.NoActiveLicenseKeyAvaible:
+                    case LicenseCheckCodes.Error_Other:
                         if (m_refServicesLocator != null && m_refServicesLocator.HasService<IDialogService>())
                         {
                             IDialogService dialogServ = m_refServicesLocator.Resolve<IDialogService>();
@@ -352,7 +349,7 @@ namespace SellaNex.Composer.Common.Dialogs
 
             IFWLicenseCheckResult result = IFWLicenseService.Instance.Login(Email, Password);
 
-            if (result.ReturnCode == LicenseCheckCodes.Success)
+            if (result.ReturnCode == LicenseCheckCodes.OK)
             {
                 return true;
             }

@@ -31,7 +31,7 @@ namespace SellaNex.Composer.Common.Dialogs
         /// ItemSize is still 0 here, so the preview rectangle stays 0 x 0 until a caller sets
         /// ItemSize.
         /// </summary>
-        public NewPresentationType(string manufacturer, string nameInit, int width, int height, Platform platform = Platform.Windows, bool isCustom = false)
+        public NewPresentationType(string manufacturer, string nameInit, int width, int height, Platform platform = Platform.windows, bool isCustom = false)
         {
             this.presentationTypeName = nameInit;
             this.presentationWidth = width;

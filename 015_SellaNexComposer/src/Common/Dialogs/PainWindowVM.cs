@@ -4,9 +4,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 
 using SellaNex.Common;
-using SellaNex.Composer.Common.Interfaces.Dialogs;
 using SellaNex.Composer.Common.States;
-using SellaNex.Domain.Common.Events;
 using SellaNex.Helpers;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Common.Interfaces.Dialogs;

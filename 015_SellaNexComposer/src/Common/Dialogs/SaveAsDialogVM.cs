@@ -57,7 +57,7 @@ namespace SellaNex.Composer.Common.Dialogs
         /// Proposes a folder and a name that are not yet taken, so the dialog opens ready to
         /// submit.
         /// </summary>
-        public SaveAsDialogVM(IIFWServicesLocator refServicesLocator, bool bForceUseMyDocumentsFolder = false) : base(WindowType.DisplayCloseCancel)
+        public SaveAsDialogVM(IIFWServicesLocator refServicesLocator, bool bForceUseMyDocumentsFolder = false) : base(WindowType.Normal)
         {
             m_cmdSelectLocationCommand = new IFWDelegateCommand(ExecuteSelectLocationCommand, CanExecuteSelectLocationCommand);
 

@@ -1,9 +1,6 @@
 using SellaNex.Attributes;
 using SellaNex.Common;
 using SellaNex.Composer.Common.Dialogs;
-using SellaNex.Composer.Common.Settings;
-using SellaNex.Composer.Common.Stencils;
-using SellaNex.Composer.Common.Watermark;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Services;
 using SellaNex.Composer.Utilities;
@@ -505,7 +502,7 @@ namespace SellaNex.Composer.Common.Dialogs
         /// steps read it through ServicesLocator.
         /// </summary>
         public SaveDesignAcceleratorDialogVM(IIFWServicesLocator refServicesLocator)
-            : base(WindowType.DESKTOP_CLOSABLE)
+            : base(WindowType.Normal)
         {
             this.ServicesLocator = refServicesLocator;
 

@@ -4,7 +4,6 @@ using System;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Common.Referencing;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;

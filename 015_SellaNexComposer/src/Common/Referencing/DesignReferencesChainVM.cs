@@ -79,6 +79,41 @@ namespace SellaNex.Composer.Common.Referencing
         {            
         }
 
+        /// <summary>
+        /// Creates the node view-model matching the kind of the context; derived contexts are
+        /// tested before their base, and any other context gets the generic node.
+        /// </summary>
+        protected IDesignReferenceNode CreateReferenceNode(ReferenceContext refReferenceContext)
+        {
+            if (refReferenceContext is NavigateTargetReferenceContext)
+                return new DesignNavigateTargetReferenceNodeVM(ServicesLocator, (NavigateTargetReferenceContext)refReferenceContext);
+            if (refReferenceContext is ActionArgumentReferenceContext)
+                return new DesignActionArgumentReferenceNodeVM(ServicesLocator, (ActionArgumentReferenceContext)refReferenceContext);
+            if (refReferenceContext is ActionTargetReferenceContext)
+                return new DesignActionTargetReferenceNodeVM(ServicesLocator, (ActionTargetReferenceContext)refReferenceContext);
+            if (refReferenceContext is TriggerConditionArgumentReferenceContext)
+                return new DesignTriggerConditionArgumentReferenceNodeVM(ServicesLocator, (TriggerConditionArgumentReferenceContext)refReferenceContext);
+            if (refReferenceContext is TriggerArgumentReferenceContext)
+                return new DesignTriggerArgumentReferenceNodeVM(ServicesLocator, (TriggerArgumentReferenceContext)refReferenceContext);
+            if (refReferenceContext is TriggerPropertyReferenceContext)
+                return new DesignTriggerPropertyReferenceNodeVM(ServicesLocator, (TriggerPropertyReferenceContext)refReferenceContext);
+            if (refReferenceContext is CMSResourceReferenceContext)
+                return new DesignCmsResourceReferenceNodeVM(ServicesLocator, (CMSResourceReferenceContext)refReferenceContext);
+            if (refReferenceContext is CompositePropertyReferenceContext)
+                return new DesignCompositePropertyReferenceNodeVM(ServicesLocator, (CompositePropertyReferenceContext)refReferenceContext);
+            if (refReferenceContext is CompositeReferenceContext)
+                return new DesignCompositeReferenceNodeVM(ServicesLocator, (CompositeReferenceContext)refReferenceContext);
+            if (refReferenceContext is ContextPropertyReferenceContext)
+                return new DesignContextPropertyReferenceNodeVM(ServicesLocator, (ContextPropertyReferenceContext)refReferenceContext);
+            if (refReferenceContext is ConverterReferenceContext)
+                return new DesignConverterReferenceNodeVM(ServicesLocator, (ConverterReferenceContext)refReferenceContext);
+            if (refReferenceContext is DataSourceReferenceContext)
+                return new DesignDataSourceReferenceNodeVM(ServicesLocator, (DataSourceReferenceContext)refReferenceContext);
+            if (refReferenceContext is TemplatePropertyReferenceContext)
+                return new DesignTemplatePropertyReferenceNodeVM(ServicesLocator, (TemplatePropertyReferenceContext)refReferenceContext);
+            return new DesignReferenceNodeVM<ReferenceContext>(ServicesLocator, refReferenceContext);
+        }
+
         protected virtual void HandleContextNodesChanged(IFWObservableCollection<IDesignReferenceNode> refOldValue, IFWObservableCollection<IDesignReferenceNode> refNewValue)
         {
         }

@@ -1,6 +1,5 @@
 #region Usings
 
-using SellaNex.Configuration;
 using SellaNex.Diagnostics;
 using SellaNex.Events;
 using SellaNex.MVVM.ViewModel;

@@ -232,7 +232,7 @@ namespace SellaNex.Composer.Common.States
         /// <param name="idleMode">switch to idle mode after exit the current state.</param>
         /// <param name="args">Switch state arguments.</param>
         /// <param name="exitAllIdleStates">Exit all idle states</param>
-        public void GoToState(Type stateType, bool idleMode, ComposerStateArguments args = null, bool exitAllIdleStates = false)
+        public void GoToState(Type stateType, bool idleMode = false, ComposerStateArguments args = null, bool exitAllIdleStates = false)
         {
             // Matches the exact runtime type; a subclass of stateType does not match.
             ComposerState refState = _states.FirstOrDefault(composerState => composerState.GetType() == stateType);
@@ -329,7 +329,7 @@ namespace SellaNex.Composer.Common.States
 
                     if (!currentExit)
                     {
-                        IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Exit all idle states : fail to exit state '" + idleState.GetType() + "'.", IFWLogPriority.Error);
+                        IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Exit all idle states : fail to exit state '" + idleState.GetType() + "'.", IFWLogPriority.High);
                     }
 
                     // Once any exit fails, exit stays false for the rest of the loop.
@@ -338,7 +338,7 @@ namespace SellaNex.Composer.Common.States
 
                 if (!exit)
                 {
-                    IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Fail to exit all idle states.'", IFWLogPriority.Error);
+                    IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Fail to exit all idle states.'", IFWLogPriority.High);
                     // The current state is left untouched when any idle state refuses to exit.
                     return false;
                 }
@@ -366,7 +366,7 @@ namespace SellaNex.Composer.Common.States
                         // overwrite its result, so this one is dropped.
                         if (stateTransitionIdSavedBeforeExit != _stateTransitionId)
                         {
-                            IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Exiting state '" + currentState.GetType() + "' triggers other switch request. We stop the current transition.", IFWLogPriority.Error);
+                            IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Exiting state '" + currentState.GetType() + "' triggers other switch request. We stop the current transition.", IFWLogPriority.High);
                             return false;
                         }
                     }
@@ -395,7 +395,7 @@ namespace SellaNex.Composer.Common.States
                 {
                     // A state that refused Exit stays current and nothing is pushed onto the
                     // history.
-                    IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Fail to exit state '" + currentState.GetType() + "'.", IFWLogPriority.Error);
+                    IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Fail to exit state '" + currentState.GetType() + "'.", IFWLogPriority.High);
                     return false;
                 }
                 return true;

@@ -2,7 +2,6 @@ using SellaNex.Composer.Common.States.Arguments;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Network.Services;
-using SellaNex.MVVM.View;
 using SellaNex.Presentation.Common.Helpers;
 using SellaNex.Presentation.Common.Services.Dialogs;
 using SellaNex.ServicesLocator.Interfaces.Logger;
@@ -119,8 +118,8 @@ namespace SellaNex.Composer.Common.States
                     // Without an update service a manual check cannot run, so the user gets a
                     // message and the tool goes back to the state it came from.
                     ServicesLocator.Resolve<IDialogService>().ShowMessageBox(
-                       ErrorRessourcesHelper.GetTitle(TelveFenErrorCode.MissingParam, ErrorRessourcesHelper.ApplicationEnum.Presentation_Common),
-                       ErrorRessourcesHelper.GetMessage(TelveFenErrorCode.MissingParam, ErrorRessourcesHelper.ApplicationEnum.Presentation_Common),
+                       ErrorRessourcesHelper.GetTitle(TelveFenErrorCode.Code_10004, ErrorRessourcesHelper.ApplicationEnum.Player),
+                       ErrorRessourcesHelper.GetMessage(TelveFenErrorCode.Code_10004, ErrorRessourcesHelper.ApplicationEnum.Player),
                        @"pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/information.png"
                     );
 
@@ -136,7 +135,7 @@ namespace SellaNex.Composer.Common.States
                     // On an automatic check the window shows for a new version, or for an
                     // up-to-date version whose HasMSUExpired is set; Checking defers the decision
                     // to the status handler.
-                    if (AutoUpdateService.Status == IFWAutoUpdateStatus.NewVersionDetected || (AutoUpdateService.Status == IFWAutoUpdateStatus.VersionUpToDate && AutoUpdateService.HasMSUExpired))
+                    if (AutoUpdateService.Status == IFWAutoUpdateStatus.NewVersion || (AutoUpdateService.Status == IFWAutoUpdateStatus.UpToDate && AutoUpdateService.HasMSUExpired))
                     {
                         RequestShowUpdateWindow();
                     }
@@ -221,7 +220,7 @@ namespace SellaNex.Composer.Common.States
                         IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Shutdown application because a new version is installing.", IFWLogPriority.High);
                         break;
                     }
-                case IFWAutoUpdateStatus.NewVersionDetected:
+                case IFWAutoUpdateStatus.NewVersion:
                     {
                         // Consume the flag before showing the window so the fallback switch below
                         // does not also fire.
@@ -233,7 +232,7 @@ namespace SellaNex.Composer.Common.States
                         IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "New version detected.");
                         break;
                     }
-                case IFWAutoUpdateStatus.VersionUpToDate:
+                case IFWAutoUpdateStatus.UpToDate:
                     {
                         // When the version is up to date, the window is shown only if
                         // HasMSUExpired is set; otherwise the flag stays set and the step below

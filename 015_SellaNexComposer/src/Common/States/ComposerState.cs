@@ -388,7 +388,7 @@ namespace SellaNex.Composer.Common.States
         /// </summary>
         /// <param name="nextState">Type of the next Composer state</param>
         /// <param name="requireIdleMode">Flag to specify if the current state must stop or must "idle"</param>
-        protected void RequestSwitchState(Type nextState, bool requireIdleMode, ComposerStateArguments args, bool exitAllIdleState = false)
+        protected void RequestSwitchState(Type nextState, bool requireIdleMode = false, ComposerStateArguments args = null, bool exitAllIdleState = false)
         {
             // With no subscriber the request is silently dropped and no state change happens.
             if (SwitchStateRequested != null)
@@ -407,7 +407,7 @@ namespace SellaNex.Composer.Common.States
         /// Request to go to the previous state
         /// </summary>
         /// <param name="requireIdleMode">Flag to specify if the current state must stop or must "idle"</param>
-        protected void RequestGoToPrevious(bool requireIdleMode)
+        protected void RequestGoToPrevious(bool requireIdleMode = false)
         {
             // GoToPrevious requests carry no arguments and no target type; whoever handles
             // SwitchStateRequested decides the previous state.

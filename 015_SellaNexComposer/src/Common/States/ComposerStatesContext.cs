@@ -1,14 +1,8 @@
 using System;
 
-using SellaNex.Presentation.Common.Context;
 using SellaNex.Composer.Common.States.Arguments;
-using SellaNex.Composer.Common.Services.Registration;
-using SellaNex.Composer.Common.Managers.Registration;
 using SellaNex.Presentation.Common.Services;
-using SellaNex.Experiences.Serialization.Managers;
 using SellaNex.Composer.Common.Services;
-using SellaNex.Composer.Common.Serialization;
-using SellaNex.Composer.Common.Context;
 using SellaNex.MVVM.ViewModel;
 
 namespace SellaNex.Composer.Common.States

@@ -1,8 +1,5 @@
 using SellaNex.Composer.Common.Dialogs;
-using SellaNex.Composer.Common.Services.CIS;
-using SellaNex.Composer.Common.Serialization.Project;
 using SellaNex.Composer.Common.Services;
-using SellaNex.Composer.Common.Services.Registration;
 using SellaNex.Presentation.Common.Services.Dialogs;
 using System;
 using System.Xml.Serialization;

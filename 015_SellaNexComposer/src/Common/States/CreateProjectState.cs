@@ -3,12 +3,8 @@ using System;
 using SellaNex.Presentation.Common.Services.Dialogs;
 using SellaNex.Composer.Common.Dialogs;
 using SellaNex.Composer.Common.States.Arguments;
-using SellaNex.Composer.Common.Services.Registration;
-using SellaNex.Composer.Common.Managers.Registration;
-using SellaNex.Composer.Common.Serialization;
 using SellaNex.Composer.Common.Services;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Composer.Common.Context;
 
 namespace SellaNex.Composer.Common.States
 {
@@ -97,7 +93,7 @@ namespace SellaNex.Composer.Common.States
 		public override void ExecuteState()
 		{
 			// Runs after EnterOverride, which is what sets the dialog shown here.
-			this.ServicesLocator.Resolve<IDialogService>().ShowDialog(this.NewExperienceDialog);
+			this.ServicesLocator.Resolve<IDialogService>().ShowDialog(this.NewExperienceDialog, true);
 		}
 
 		protected override bool ExitOverride()

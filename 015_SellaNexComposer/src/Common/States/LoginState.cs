@@ -13,16 +13,9 @@ using SellaNex.Presentation.Common.Helpers;
 using SellaNex.Presentation.Common.Interfaces.Dialogs;
 using SellaNex.Presentation.Common.Services.Dialogs;
 using SellaNex.ServicesLocator.Interfaces.Logger;
-using SellaNex.ServicesLocator.Interfaces.ServicesLocator;
 using SellaNex.Monitoring;
 using SellaNex.SystemCore;
 using SellaNex.Presentation.Common;
-using SellaNex.Presentation.Common.Events;
-using SellaNex.Composer.Utilities.Helpers;
-using SellaNex.MVVM.ViewModel.DefaultCommands;
-using SellaNex.MVVM.ViewModel.DefaultMessages;
-using SellaNex.SystemCore.MVVM;
-using SellaNex.Composer.Utilities.Maintainability.state;
 using System.Windows;
 
 namespace SellaNex.Composer.Common.States
@@ -322,14 +315,14 @@ namespace SellaNex.Composer.Common.States
                                     else
                                     {
                                         IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Try to log with invalid key.",
-                                            IFWLogPriority.Critical);
+                                            IFWLogPriority.High);
 
                                     }
                                 }
                                 catch (Exception exception)
                                 {
                                     IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error trying to login with key.", exception,
-                                            IFWLogPriority.Critical);
+                                            IFWLogPriority.High);
 
                                 }
                             }
@@ -340,7 +333,7 @@ namespace SellaNex.Composer.Common.States
             catch (Exception ex)
             {
                 IFWLoggerHelper.WriteErrorEntry(ServicesLocator,"Error while searching for key arguments in url-protocol", ex,
-                                            IFWLogPriority.Critical);
+                                            IFWLogPriority.High);
             }
         }
 
@@ -375,7 +368,7 @@ namespace SellaNex.Composer.Common.States
 			// NoLicenseKeyEntered there is nothing to log out, so the login dialog is shown
 			// instead. The early return skips the rest of the method, because Logout clears
 			// Arguments itself.
-			if (loginStateArgs != null && (loginStateArgs.IsLogoutRequired && currentLicenseCheckStatus.ReturnCode != LicenseCheckCodes.NoLicenseKeyEntered))
+			if (loginStateArgs != null && (loginStateArgs.IsLogoutRequired && currentLicenseCheckStatus.ReturnCode != LicenseCheckCodes.Error_301))
             {
                 // Important: logout shall be done before updating arguments
                 Logout();
@@ -409,7 +402,7 @@ namespace SellaNex.Composer.Common.States
                 DisplayName = "Log out",
                 Action = () =>
                 {
-                    InvokeOnUIThread(Logout);
+                    this.InvokeOnUIThread(Logout);
                     return true;
                 }
             };
@@ -419,14 +412,14 @@ namespace SellaNex.Composer.Common.States
             // failures offer only Exit, and inactive license keys offer Exit and Retry.
             switch (currentLicenseCheckStatus.ReturnCode)
             {
-                case LicenseCheckCodes.LicenseServerMissingInformation:
-                case LicenseCheckCodes.LicenseServerNoValidServiceClientId:
-                case LicenseCheckCodes.LicenseServerNoValidServiceApplicationId:
-                case LicenseCheckCodes.LicenseServerInternalError:
-                case LicenseCheckCodes.LicenseServerInvalidUrl:
-                case LicenseCheckCodes.LicenseServerInvalidHttpStatusCode:
-                case LicenseCheckCodes.AllLicenseKeysNotApplicableIsActive:
-                case LicenseCheckCodes.LicenseKeyInactiveForced:
+                case LicenseCheckCodes.Error_Other:
+                // case LicenseServerNoValidServiceClientId: same member (Error_Other) as a label above
+                // case LicenseServerNoValidServiceApplicationId: same member (Error_Other) as a label above
+                case LicenseCheckCodes.SERVER_ERROR:
+                case LicenseCheckCodes.Error_206:
+                // case LicenseServerInvalidHttpStatusCode: same member (Error_Other) as a label above
+                // case AllLicenseKeysNotApplicableIsActive: same member (Error_Other) as a label above
+                case LicenseCheckCodes.LICENSE_IS_BANNED:
                     ServicesLocator.Resolve<IDialogService>()
                         .ShowMessageBox(
                             ErrorRessourcesHelper.GetTitle(currentLicenseCheckStatus.ReturnCode, ErrorRessourcesHelper.ApplicationEnum.Composer),
@@ -441,14 +434,14 @@ namespace SellaNex.Composer.Common.States
                     break;
 
 
-                case LicenseCheckCodes.LicenseServerNewUpdateAvailable:
+                case LicenseCheckCodes.Error_106:
                     var checkUpdateAction = new MessageBoxAction
                     {
                         Name = "CheckUpdate",
                         DisplayName = "Check for update",
                         Action = () =>
                         {
-                            InvokeOnUIThread(() => RequestSwitchState(typeof(AutoUpdateState),false));
+                            this.InvokeOnUIThread(() => RequestSwitchState(typeof(AutoUpdateState),false));
                             return true;
                         }
                     };
@@ -466,15 +459,15 @@ namespace SellaNex.Composer.Common.States
                             exitAction, checkUpdateAction);
                     break;
 
-                case LicenseCheckCodes.LicenseServerDatabaseDown:
-                case LicenseCheckCodes.LicenseServerIncorrectBackendConfig:
-                case LicenseCheckCodes.LicenseServerInstanceMigration:
-                case LicenseCheckCodes.LicenseServerInvalidBackendInformation:
-                case LicenseCheckCodes.LicenseServerMessageQueueingError:
-                case LicenseCheckCodes.LicenseServerMQConnectionLost:
-                case LicenseCheckCodes.LicenseServerQueueNotFound:
-                case LicenseCheckCodes.LicenseServerQueueWithoutConsumers:
-                case LicenseCheckCodes.LicenseServerUnAuthorizedAction:
+                case LicenseCheckCodes.Error_402:
+                // case LicenseServerIncorrectBackendConfig: same member (Error_402) as a label above
+                // case LicenseServerInstanceMigration: same member (Error_402) as a label above
+                // case LicenseServerInvalidBackendInformation: same member (Error_402) as a label above
+                // case LicenseServerMessageQueueingError: same member (Error_402) as a label above
+                // case LicenseServerMQConnectionLost: same member (Error_402) as a label above
+                // case LicenseServerQueueNotFound: same member (Error_402) as a label above
+                // case LicenseServerQueueWithoutConsumers: same member (Error_402) as a label above
+                // case LicenseServerUnAuthorizedAction: same member (Error_402) as a label above
                     ServicesLocator.Resolve<IDialogService>()
                         .ShowMessageBox(
                             ErrorRessourcesHelper.GetTitle(currentLicenseCheckStatus.ReturnCode, ErrorRessourcesHelper.ApplicationEnum.Composer),
@@ -490,7 +483,7 @@ namespace SellaNex.Composer.Common.States
 
                 // This status carries its own title and message, so the resource helper used by
                 // the other cases is bypassed.
-                case LicenseCheckCodes.ActivationServiceMustRestartSession:
+                case LicenseCheckCodes.Error_305:
 	                ServicesLocator.Resolve<IDialogService>()
 	                    .ShowMessageBox(
 	                        currentLicenseCheckStatus.ErrorTitle,
@@ -504,14 +497,14 @@ namespace SellaNex.Composer.Common.States
 	                        exitAction, forceLoginAction);
                     break;
            
-                case LicenseCheckCodes.LicenseKeyInactiveMissingInformation:
-                case LicenseCheckCodes.LicenseKeyInactiveTimeLimitation:
-                case LicenseCheckCodes.LicenseKeyInactiveMaxConnectionReached:
-                case LicenseCheckCodes.LicenseKeyInactiveMaxAppConnectionReached:
-                case LicenseCheckCodes.LicenseKeyInactiveBlockedSystemDate:
-                case LicenseCheckCodes.LicenseKeyInactiveNoLicenseFeatureForApplication:
-                case LicenseCheckCodes.LicenseKeyInactiveNonLinked:
-                case LicenseCheckCodes.LicenseKeyInactiveStopped:
+                // case LicenseKeyInactiveMissingInformation: same member (Error_Other) as a label above
+                case LicenseCheckCodes.Error_105:
+                case LicenseCheckCodes.LICENSE_NOT_ENOUGH_AVAILABLE:
+                case LicenseCheckCodes.MACHINE_HAS_EXCEEDED_ACTIVATION_LIMIT:
+                case LicenseCheckCodes.Error_202:
+                case LicenseCheckCodes.Error_103:
+                // case LicenseKeyInactiveNonLinked: same member (Error_Other) as a label above
+                // case LicenseKeyInactiveStopped: same member (Error_Other) as a label above
                     ServicesLocator.Resolve<IDialogService>()
                         .ShowMessageBox(
                             ErrorRessourcesHelper.GetTitle(currentLicenseCheckStatus.ReturnCode, ErrorRessourcesHelper.ApplicationEnum.Composer),
@@ -527,17 +520,17 @@ namespace SellaNex.Composer.Common.States
 
                 // Showing the login dialog ends the pass. The state changes only when a later
                 // status change re-runs ExecuteState.
-                case LicenseCheckCodes.NoLicenseKeyEntered:
+                case LicenseCheckCodes.Error_301:
                     LoginDialog = new LoginDialogVM(Context, ServicesLocator);
                     return;
 
-                case LicenseCheckCodes.LicenseKeyInactiveAwaitingActivation:
+                case LicenseCheckCodes.LICENSE_NOT_ACTIVATED_YET:
                     return;
 
                 // Authorized and in-progress statuses show no dialog. Only Authorized leads to a
                 // state switch below.
-                case LicenseCheckCodes.Authorized:
-                case LicenseCheckCodes.LicenseCheckInProgress:
+                case LicenseCheckCodes.OK:
+                // case LicenseCheckInProgress: same member (Error_Other) as a label above
                     break;
 
                 // Any status not listed above falls back to an error box whose only button is
@@ -560,7 +553,7 @@ namespace SellaNex.Composer.Common.States
             // The status is read again instead of reusing currentLicenseCheckStatus.
             // NoLicenseKeyEntered and LicenseKeyInactiveAwaitingActivation have already returned,
             // so only a status still Authorized at this point leaves the state.
-            if (SellaNex.Licensing.IFWLicenseService.Instance.CurrentLicenseCheckStatus.ReturnCode == LicenseCheckCodes.Authorized)
+            if (SellaNex.Licensing.IFWLicenseService.Instance.CurrentLicenseCheckStatus.ReturnCode == LicenseCheckCodes.OK)
             {
                 // IsRuntimeLicenseChanged is set only by OnLicenseCheckCodeChanged when the
                 // license changed while another state was active. After a successful check the app
@@ -629,7 +622,7 @@ namespace SellaNex.Composer.Common.States
 
             // NoLicenseKeyEntered is the status that means the logout succeeded. In that case no
             // message is shown, and the resulting status change brings up the login dialog.
-            if (res.ReturnCode != LicenseCheckCodes.NoLicenseKeyEntered)
+            if (res.ReturnCode != LicenseCheckCodes.Error_301)
             {
                 if (waitingService != null)
                 {
@@ -640,7 +633,7 @@ namespace SellaNex.Composer.Common.States
 
                 // If the user was not authorized before logging out, the close button becomes
                 // Exit, because returning to the previous state without a license is not offered.
-                if (oldLicenseCheckStatus.ReturnCode != LicenseCheckCodes.Authorized)
+                if (oldLicenseCheckStatus.ReturnCode != LicenseCheckCodes.OK)
                 {
                     closeAction = new MessageBoxAction()
                     {
@@ -663,7 +656,7 @@ namespace SellaNex.Composer.Common.States
                             DisplayName = "Retry",
                             Action = () =>
                             {
-                                InvokeOnUIThread(Logout);
+                                this.InvokeOnUIThread(Logout);
                                 return true;
                             }
                         });
@@ -741,7 +734,7 @@ namespace SellaNex.Composer.Common.States
             }
             else
             {
-				if (SellaNex.Licensing.IFWLicenseService.Instance.CurrentLicenseCheckStatus.ReturnCode != LicenseCheckCodes.Authorized)
+				if (SellaNex.Licensing.IFWLicenseService.Instance.CurrentLicenseCheckStatus.ReturnCode != LicenseCheckCodes.OK)
 				{
 					RequestSwitchState(this.GetType(), true, new LoginStateArguments { IsRuntimeLicenseChanged = true }, false);
 				}
@@ -755,7 +748,7 @@ namespace SellaNex.Composer.Common.States
         {
             // Logout is offered only to an authorized user. The service instance is checked for
             // null because this can run when the menu is queried.
-            return SellaNex.Licensing.IFWLicenseService.Instance != null && SellaNex.Licensing.IFWLicenseService.Instance.CurrentLicenseCheckStatus.ReturnCode == LicenseCheckCodes.Authorized;
+            return SellaNex.Licensing.IFWLicenseService.Instance != null && SellaNex.Licensing.IFWLicenseService.Instance.CurrentLicenseCheckStatus.ReturnCode == LicenseCheckCodes.OK;
         }
 
         private void ExecuteLogoutCommand(object o)
@@ -789,7 +782,7 @@ namespace SellaNex.Composer.Common.States
             if (ServicesLocator != null && ServicesLocator.HasService<IIFWMonitoringService>())
             {
                 ServicesLocator.Resolve<IIFWMonitoringService>()
-                    .SendIFSReport("LOGIN_FORGOT_PASSWORD_CLICKED");
+                    .SendIFSReport("LOGIN_FORGOT_PASSWORD_CLICKED", 0, string.Empty);
             }
         }
         #endregion

@@ -206,7 +206,7 @@ namespace SellaNex.Composer.Common.States
                     }
                     catch (Exception error)
                     {
-                        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "The URL for the Pain Window is invalid: " + netPainWindow.Url + ". " + error.StackTrace, IFWLogPriority.eError);
+                        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "The URL for the Pain Window is invalid: " + netPainWindow.Url + ". " + error.StackTrace, IFWLogPriority.High);
                         return false;
                     }
 

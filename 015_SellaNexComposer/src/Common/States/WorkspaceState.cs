@@ -13,7 +13,6 @@ using SellaNex.Composer.Extensibility.Helpers;
 using SellaNex.Composer.Extensibility.Services;
 using SellaNex.Composer.Services;
 using SellaNex.Composer.Utilities;
-using SellaNex.Composer.Utilities.Helpers.Components;
 using SellaNex.Controls.Common.Media;
 using SellaNex.Cryptography;
 using SellaNex.Events;
@@ -38,7 +37,6 @@ using SellaNex.Presentation.Model.Xml;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.ServicesLocator.Interfaces.PlugIns;
-using SellaNex.SystemCore.Collections;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -931,7 +929,7 @@ namespace SellaNex.Composer.Common.States
                                                                                  "An error has happened during the import of the Powerpoint presentation \nError : " + exception.Message,
                                                                                  ErrorRessourcesHelper.errorImageUri,
                                                                                  null,
-                                                                                 new MessageBoxAction(MessageBoxAction.OK));
+                                                                                 MessageBoxAction.OK);
                         if (ServicesLocator.HasService<IWaitingDialogService>())
                         {
                             ServicesLocator.Resolve<IWaitingDialogService>().Close();
@@ -998,7 +996,7 @@ namespace SellaNex.Composer.Common.States
                     case OpenProjectReturnCode.FilepathInPublicDropboxSyncedFolder:
                         if (openProjectresult.Exception != null)
                         {
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error (" + openProjectresult.ReturnCode + ") opening project", openProjectresult.Exception, IFWLogPriority.ERROR);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error (" + openProjectresult.ReturnCode + ") opening project", openProjectresult.Exception, IFWLogPriority.High);
                         }
 
                         if (ServicesLocator.HasService<IDialogService>())
@@ -1140,7 +1138,7 @@ namespace SellaNex.Composer.Common.States
                     // The query is lazy, so Count() and the foreach below each run it again. An
                     // asset counts only when its type is known and its availability error has the
                     // ExplicitlyLocked or the NotEnoughLicenses flag set.
-                    var unavailableIaList = from asset in ServicesLocator.Resolve<IPresentationService>().Presentation.ExternalAssets where asset.ExternalAssetType != null && (asset.ExternalAssetType.Catalog.Descriptor.AvailabilityInfo.Error.HasFlag(Licensing.IFWAvailabilityErrorCode.ExplicitlyLocked) || asset.ExternalAssetType.Catalog.Descriptor.AvailabilityInfo.Error.HasFlag(Licensing.IFWAvailabilityErrorCode.NotEnoughLicenses)) select asset;
+                    var unavailableIaList = from asset in ServicesLocator.Resolve<IPresentationService>().Presentation.ExternalAssets where asset.ExternalAssetType != null && (asset.ExternalAssetType.Catalog.Descriptor.AvailabilityInfo.Error.HasFlag(Licensing.IFWAvailabilityErrorCode.Error_XX_unsignedDescriptor) || asset.ExternalAssetType.Catalog.Descriptor.AvailabilityInfo.Error.HasFlag(Licensing.IFWAvailabilityErrorCode.Error_XX_invalidEditionLevel)) select asset;
 
                     if (unavailableIaList.Count() != 0)
                     {
@@ -1664,13 +1662,13 @@ namespace SellaNex.Composer.Common.States
                             if (storedProject != null)
                             {
                                 //transform shared to own hosted if needed
-                                if (storedProject.ExperienceType == ExperienceType.shared)
+                                if (storedProject.ExperienceType == ExperienceType.LocalCloud)
                                 {
                                     // Once a shared experience is saved locally by someone who did
                                     // not share it, it is stored as hosted.
                                     if (!storedProject.IsSharedByUser)
                                     {
-                                        storedProject.ExperienceType = ExperienceType.hosted;
+                                        storedProject.ExperienceType = ExperienceType.Cloud;
                                     }
                                 }
 
@@ -1963,7 +1961,7 @@ namespace SellaNex.Composer.Common.States
                     // recovery file. An interrupted write therefore never replaces the previous
                     // good copy.
                     string fileName = Path.Combine(directory, Path.GetRandomFileName() + ".ifx");
-                    bool isSerialized = serializer.SerializeFile(m_refPresentationService.PresentationModel, fileName, false, false);
+                    serializer.SerializeFile(m_refPresentationService.PresentationModel, fileName, false, false);
 
                     if (ServicesLocator != null && ServicesLocator.HasService<IUndoManagerService>())
                     {
@@ -2016,12 +2014,12 @@ namespace SellaNex.Composer.Common.States
                         }
                         else
                         {
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to restore recovery file because its signature is corrupted.", IFWLogPriority.DEBUG);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to restore recovery file because its signature is corrupted.", IFWLogPriority.Low);
                         }
                     }
                     catch (Exception e)
                     {
-                        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to restore recovery file because we cannot check its signature.", e, IFWLogPriority.DEBUG);
+                        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to restore recovery file because we cannot check its signature.", e, IFWLogPriority.Low);
                     }
                 }
 
@@ -2073,7 +2071,7 @@ namespace SellaNex.Composer.Common.States
                                                                                                   }
                                                                                                   catch (Exception e)
                                                                                                   {
-                                                                                                      IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to reload sign project after recovery: '" + signedProject.FilePath + "'.", e, IFWLogPriority.ERROR);
+                                                                                                      IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to reload sign project after recovery: '" + signedProject.FilePath + "'.", e, IFWLogPriority.High);
                                                                                                   }
                                                                                                   return true;
                                                                                               }
@@ -2102,7 +2100,7 @@ namespace SellaNex.Composer.Common.States
             }
             catch (Exception exception)
             {
-                IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Unable to remove the file :" + strRecoveryFile + ". " + exception, IFWLogPriority.INFO);
+                IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Unable to remove the file :" + strRecoveryFile + ". " + exception, IFWLogPriority.Low);
             }
         }
 
@@ -2355,13 +2353,13 @@ namespace SellaNex.Composer.Common.States
 
                 if (IFWFileHelper.MoveDirectoryToRecycleBin(projectRootFolder))
                 {
-                    IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Directory successfully deleted: " + projectRootFolder, IFWLogPriority.INFO);
+                    IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Directory successfully deleted: " + projectRootFolder, IFWLogPriority.Low);
                 }
                 else
                 {
                     if (IFWFileHelper.MoveDirectoryContentsFirstToRecycleBin(projectRootFolder))
                     {
-                        IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Directory successfully deleted: " + projectRootFolder, IFWLogPriority.INFO);
+                        IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Directory successfully deleted: " + projectRootFolder, IFWLogPriority.Low);
                     }
                 }
             }
@@ -2435,8 +2433,8 @@ namespace SellaNex.Composer.Common.States
                 var result = ServicesLocator.Resolve<IDialogService>()
                                             .ShowMessageBoxWithCheckBox(
                                                 new MessageBoxCheckBoxInfos {CheckBoxId = "UnusedResourcesCleanUpMessageBox", CheckBoxMessage = "Don't show again."},
-                                                ErrorRessourcesHelper.GetTitle(TelveFenErrorCode.RemoveUnreferencedDataBeforePublish),
-                                                ErrorRessourcesHelper.GetMessage(TelveFenErrorCode.RemoveUnreferencedDataBeforePublish),
+                                                ErrorRessourcesHelper.GetTitle(TelveFenErrorCode.Code_10002),
+                                                ErrorRessourcesHelper.GetMessage(TelveFenErrorCode.Code_10002),
                                                 ErrorRessourcesHelper.infoImageUri,
                                                 null,
                                                 false,
@@ -2489,13 +2487,13 @@ namespace SellaNex.Composer.Common.States
                     }
                     else
                     {
-                        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No XP to publish... Go back to XP panel.", IFWLogPriority.ERROR);
+                        IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "No XP to publish... Go back to XP panel.", IFWLogPriority.High);
                         RequestSwitchState(typeof(XPPanelState), false, null);
                     }
                 }
                 else
                 {
-                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to publish experience because the project is still modified. " + Context.ProjectFileName, IFWLogPriority.ERROR);
+                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to publish experience because the project is still modified. " + Context.ProjectFileName, IFWLogPriority.High);
                 }
             }
         }
@@ -2575,13 +2573,13 @@ namespace SellaNex.Composer.Common.States
 
                                 if (fileInfo.Length != resModel.Length)
                                 {
-                                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Play Only corrupted experience. The following resource doesn't have the expected size: " + stringPath + ". ", IFWLogPriority.ERROR);
+                                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Play Only corrupted experience. The following resource doesn't have the expected size: " + stringPath + ". ", IFWLogPriority.High);
                                     return false;
                                 }
                             }
                             else if (!Directory.Exists(stringPath))
                             {
-                                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Play Only corrupted experience. The following resource doesn't exist: " + stringPath + ". ", IFWLogPriority.ERROR);
+                                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Play Only corrupted experience. The following resource doesn't exist: " + stringPath + ". ", IFWLogPriority.High);
                                 return false;
                             }
                         }
@@ -2629,13 +2627,13 @@ namespace SellaNex.Composer.Common.States
 
                                             if (fileInfo.Length != depModel.Length)
                                             {
-                                                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Play Only corrupted experience. The following resource dependency doesn't have the expected size: " + depStringPath + ". ", IFWLogPriority.ERROR);
+                                                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Play Only corrupted experience. The following resource dependency doesn't have the expected size: " + depStringPath + ". ", IFWLogPriority.High);
                                                 return false;
                                             }
                                         }
                                         else if (!Directory.Exists(depStringPath))
                                         {
-                                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Play Only corrupted experience. The following resource dependency doesn't exist: " + depStringPath + ". ", IFWLogPriority.ERROR);
+                                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Play Only corrupted experience. The following resource dependency doesn't exist: " + depStringPath + ". ", IFWLogPriority.High);
                                             return false;
                                         }
                                     }
@@ -3065,7 +3063,7 @@ namespace SellaNex.Composer.Common.States
             catch (Exception e)
             {
                 // Failing to open the browser is only logged. The user sees nothing.
-                IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Could not reach experience on MC: " + e.Message, IFWLogPriority.ERROR);
+                IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Could not reach experience on MC: " + e.Message, IFWLogPriority.High);
             }
         }
 

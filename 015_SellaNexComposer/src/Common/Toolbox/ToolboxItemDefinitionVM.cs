@@ -1,9 +1,5 @@
 using System;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Common.Session;
-using SellaNex.Presentation.Common.Session.Descriptors;
-using SellaNex.Composer.Contracts.Session;
-using SellaNex.Composer.Contracts.ViewModel;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Presentation.Model.MashUp;

@@ -5,11 +5,8 @@ using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Interfaces;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Composer.Common.View.Exceptions;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Triggers;
-using SellaNex.Presentation.Model.Triggers.Parameters;
-using SellaNex.Presentation.Model.Triggers.Filters;
 
 namespace SellaNex.Composer.Common.ViewModel
 {

@@ -2,7 +2,6 @@ using System;
 
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Common.ViewModel;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Presentation.Model;

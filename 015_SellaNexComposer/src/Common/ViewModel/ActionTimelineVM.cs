@@ -1,4 +1,3 @@
-using SellaNex.Composer.Edition.Actions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -494,7 +493,7 @@ namespace SellaNex.Composer.Common.ViewModel
                 {
                     IFWAnimationRepeatBehaviors repeatBehavior = (IFWAnimationRepeatBehaviors)(this.m_refRepeatBehaviorArgument.Value as DesignExplicityValueVM).ExplicitValue;
 
-                    if(repeatBehavior == IFWAnimationRepeatBehaviors.eForwardAndReverse)
+                    if(repeatBehavior == IFWAnimationRepeatBehaviors.eAutoReverse)
                         this.IsAutoReverse = true;
                     else
                         this.IsAutoReverse = false;                        

@@ -1,4 +1,3 @@
-using SellaNex.Composer.Common.Utilities;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility.Contracts;
 using SellaNex.Composer.Extensibility.Helpers;

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 
-using SellaNex.Asset.Models;
-using SellaNex.Asset.Models.MediaResources;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Logger;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Common.Perspective;
 using SellaNex.Composer.Common.Services;
-using SellaNex.Presentation.Model.Scenes;
 using SellaNex.Events;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model;
@@ -850,7 +846,7 @@ namespace SellaNex.Composer.Common.ViewModel
                 // The rebuild is queued at DataBind priority and m_bIsUpdatePending collapses
                 // every request made before it runs into one pass, so several actions added or
                 // removed in a row trigger a single rebuild rather than one per change.
-                ServicesLocator.Resolve<IIFWInvokationService>().InvokeOnMainThread(UpdateTimeLineDeferred, IFWInvokationPriorities.DataBind);
+                ServicesLocator.Resolve<IIFWInvokationService>().InvokeOnMainThread(UpdateTimeLineDeferred, IFWInvokationPriorities.eNormal);
             }
 		}
 

@@ -1,6 +1,5 @@
 using System.Linq;
 using SellaNex.Presentation.Model.Actions;
-using SellaNex.Presentation.Model.Diagrams;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Extensibility.Interfaces;
 using SellaNex.MVVM.ViewModel;

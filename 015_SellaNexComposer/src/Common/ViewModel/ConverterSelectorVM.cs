@@ -6,7 +6,6 @@ using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.SystemCore;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.UILogic.Events.Args;
 
 namespace SellaNex.Composer.Common.ViewModel
 {

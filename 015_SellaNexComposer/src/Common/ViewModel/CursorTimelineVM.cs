@@ -4,10 +4,8 @@ using System;
 
 using SellaNex.Composer.Common.ViewModel;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Services.Controls;
 using SellaNex.Composer.Common.Services;
 
-using SellaNex.Presentation.Control;
 
 using SellaNex.MVVM.ViewModel;
 

@@ -1,5 +1,4 @@
 using SellaNex.Presentation.Model.Actions;
-using SellaNex.Presentation.Model.Diagrams;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Extensibility.Interfaces;
 

@@ -1,7 +1,6 @@
 using SellaNex.Composer.Common.ViewModels.TriggerEditors;
 using SellaNex.Composer.Extensibility.Helpers;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Common.Enum;
 using SellaNex.Presentation.Model.Conditions.Comparison;
 using SellaNex.Presentation.Model.Parameters;
 using SellaNex.Presentation.Model.Properties;
@@ -9,7 +8,6 @@ using SellaNex.Presentation.Model.Triggers;
 using SellaNex.Presentation.Model.Utils;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.Tools;
 using System;
 using System.ComponentModel;
 using System.Linq;

@@ -2,8 +2,6 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Triggers;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.UIEngine.Logic;
-using SellaNex.UIEngine.Logic.DataModel;
 using SellaNex.Composer.Extensibility.Helpers;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Composer.Common.ViewModels.TriggerEditors;

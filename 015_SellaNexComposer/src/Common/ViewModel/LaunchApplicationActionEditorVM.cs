@@ -1,6 +1,5 @@
 using System.Linq;
 using SellaNex.Presentation.Model.Actions;
-using SellaNex.Presentation.Model.Diagrams;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Extensibility.Interfaces;
 using SellaNex.MVVM.ViewModel;
@@ -236,7 +235,7 @@ namespace SellaNex.Composer.Common.ViewModel
 
             IDialogService browser = this.ServicesLocator.Resolve<IDialogService>();
             // If the dialog is cancelled, ApplicationPath and the model stay as they were.
-            if (browser.ShowOpenFileDialog(myFileSettings) == DialogResult.Ok)
+            if (browser.ShowOpenFileDialog(myFileSettings) == DialogResult.OK)
             {
                 // The first entry is read without checking the count, on the basis that an Ok
                 // result with single selection returns exactly one name.

@@ -3,11 +3,9 @@ namespace SellaNex.Composer.Common.ViewModel
     using System;
     using System.Linq;
     using InteractivityPanel.Plugin.Composer.ViewModels.ActionEditors.Transitions;
-    using SellaNex.Composer.Common.ViewModel.Actions;
     using SellaNex.Composer.Contracts.Services;
     using SellaNex.Composer.Extensibility.Helpers;
     using SellaNex.MVVM.ViewModel;
-    using SellaNex.Presentation.Common.Utils;
     using SellaNex.Presentation.Model.Actions;
     using SellaNex.Presentation.Model.Common;
     using SellaNex.Presentation.Model.Properties;

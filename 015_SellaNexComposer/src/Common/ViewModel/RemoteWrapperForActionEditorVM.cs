@@ -1,7 +1,6 @@
 namespace SellaNex.Composer.Common.ViewModel
 {
     using SellaNex.Composer.Extensibility.Interfaces;
-    using SellaNex.Composer.Extensibility.ViewModel;
     using SellaNex.MVVM.ViewModel;
     using SellaNex.Presentation.Model.Remoting;
     using System;

@@ -1,5 +1,3 @@
-using SellaNex.Composer.Common.Extensibility;
-using SellaNex.Composer.Common.Extensibility.Environment;
 using SellaNex.Composer.Common.Properties;
 using SellaNex.Composer.Common.States;
 using SellaNex.Composer.Common.Workspace.Panels;
@@ -11,7 +9,6 @@ using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Services;
 using SellaNex.Composer.Services;
 using SellaNex.Composer.Utilities;
-using SellaNex.Composer.Utilities.SplashScreen;
 using SellaNex.Helpers;
 using SellaNex.Licensing;
 using SellaNex.MVVM.ViewModel;
@@ -553,8 +550,8 @@ namespace SellaNex.Composer.Common.Workspace
 				// m_refPlayToolbarCommand must be set first, because UpdatePlayCommandTooltip does
 				// nothing while it is null.
 				UpdatePlayCommandTooltip(usePlayer
-					? SellaNex.Presentation.Common.Helpers.Platform.Windows
-					: SellaNex.Presentation.Common.Helpers.Platform.TabletsKiosks);
+					? SellaNex.Presentation.Common.Helpers.Platform.windows
+					: SellaNex.Presentation.Common.Helpers.Platform.android);
 				Toolbar.Items.Add(m_refPlayToolbarCommand);
 
 				var usePlayerEvent=IFWReflection.GetEventInfo(refNewValue, "UsePlayerWindowsChanged");
@@ -1044,9 +1041,9 @@ namespace SellaNex.Composer.Common.Workspace
 			{
 				IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error code 602: ",ex);
 				this.ServicesLocator.Resolve<IDialogService>().ShowMessageBox(
-					ErrorRessourcesHelper.GetTitle(LicenseCheckCodes.PlugInNotFoundByComposer,
+					ErrorRessourcesHelper.GetTitle(LicenseCheckCodes.Error_602,
 						ErrorRessourcesHelper.ApplicationEnum.Composer),
-					ErrorRessourcesHelper.GetMessage(LicenseCheckCodes.PlugInNotFoundByComposer,
+					ErrorRessourcesHelper.GetMessage(LicenseCheckCodes.Error_602,
 						ErrorRessourcesHelper.ApplicationEnum.Composer),
 					"pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/error.png",
 					null,
@@ -1557,11 +1554,11 @@ namespace SellaNex.Composer.Common.Workspace
 		{
 			if(args.NewValue)
 			{
-				UpdatePlayCommandTooltip(SellaNex.Presentation.Common.Helpers.Platform.Windows);
+				UpdatePlayCommandTooltip(SellaNex.Presentation.Common.Helpers.Platform.windows);
 			}
 			else
 			{
-				UpdatePlayCommandTooltip(SellaNex.Presentation.Common.Helpers.Platform.TabletsKiosks);
+				UpdatePlayCommandTooltip(SellaNex.Presentation.Common.Helpers.Platform.android);
 			}
 		}
 
@@ -1576,14 +1573,11 @@ namespace SellaNex.Composer.Common.Workspace
 			}
 			switch (platform)
 			{
-				case Platform.Windows:
-				case Platform.WindowsXpTouch:
+				case Platform.windows:
 					m_refPlayToolbarCommand.Tooltip="Play\n(Windows)";
 					break;
 
-				case Platform.Android:
-				case Platform.Kiosks:
-				case Platform.TabletsKiosks:
+				case Platform.android:
 					m_refPlayToolbarCommand.Tooltip="Play\n(Tablets/Kiosks)";
 					break;
 			}

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Services;
-using SellaNex.Composer.Workspace.Helpers.DragAndDrop;
 using SellaNex.Events;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.ServicesLocator.Interfaces;

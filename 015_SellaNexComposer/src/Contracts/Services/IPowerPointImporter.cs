@@ -1,6 +1,5 @@
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Composer.Contracts.Resources ;
 
 namespace SellaNex.Composer.Contracts.Services {
 	#region interface IPowerPointImporter

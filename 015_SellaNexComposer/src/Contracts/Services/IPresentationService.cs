@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SellaNex.ExperienceManagerCommon.ExternalAssets.Container;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Composer.ExternalAssets.Repository;
 using SellaNex.Extensibility.Libraries;
@@ -12,7 +11,6 @@ using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Sequences;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.Model.Runtime;
 using SellaNex.Presentation.XmlModel.Interfaces;
 using SellaNex.ServicesLocator.Interfaces;
 
@@ -303,7 +301,7 @@ namespace SellaNex.Composer.Contracts.Services
         /// <param name="navigateWithKeyboard">if set to <c>true</c> [navigate with keyboard].</param>
         /// <param name="platform">Nouvelle platforme.</param>
         /// <param name="AllowRemoteControl">if set to <c>true</c> [allow remote control] [pixel sense only].</param>
-        void ChangePresentationSettings(string name, string strLoadingIndicatorStyle, int dWidth, int dHeight, SpaceModel startupSpace = null, bool navigateWithKeyboard = true, bool AllowRemoteControl = false, Platform platform = Platform.PKWall);
+        void ChangePresentationSettings(string name, string strLoadingIndicatorStyle, int dWidth, int dHeight, SpaceModel startupSpace = null, bool navigateWithKeyboard = true, bool AllowRemoteControl = false, Platform platform = Platform.windows);
 
         /// <summary>
         /// Met à jour l'asset de démarrage

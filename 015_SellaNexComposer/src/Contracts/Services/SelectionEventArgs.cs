@@ -1,7 +1,6 @@
 using SellaNex.Composer.Services;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.Services;
 using SellaNex.Presentation.XmlModel.Interfaces;
 using System;
 

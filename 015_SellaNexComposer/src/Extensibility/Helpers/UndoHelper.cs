@@ -1,7 +1,7 @@
 namespace SellaNex.Composer.Extensibility.Helpers
 {
     using System.Collections.Generic;
-    using Contracts.Services;
+    using SellaNex.Composer.Contracts.Services;
     using Presentation.Model.Common;
     using Presentation.XmlModel.Interfaces;
     using ServicesLocator.Interfaces;

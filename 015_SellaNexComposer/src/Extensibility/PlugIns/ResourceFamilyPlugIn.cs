@@ -4,8 +4,6 @@ using System.Linq;
 using System.Reflection;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Extensibility.Attributes;
-using SellaNex.SemanticCore.SemanticModel.Common;
-using SellaNex.SemanticCore.SemanticModel.Operations;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.Extensibility.PlugIns

@@ -26,7 +26,7 @@ namespace SellaNex.Composer.Extensibility.Services
         /// <param name="strParentCollectionViewName">The parent collection design view name.</param>
         /// <param name="strContainerName">The container property name of the item to design.</param>
         /// <returns>The design info if existing; null otherwise.</returns>
-        T GetAssetDesignInfoProperties<T>(String strfDomainComponentName, String strfViewName, String strParentCollectionViewName, String strContainerName)
+        T GetAssetDesignInfoProperties<T>(String strfDomainComponentName, String strfViewName, String strParentCollectionViewName, String strContainerName = null)
             where T : class;
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace SellaNex.Composer.Extensibility.Services
         /// <param name="strParentCollectionViewName">The parent collection design view name.</param>
         /// <param name="strContainerName">The container property name of the item to design.</param>
         /// <returns>The design info if existing; null otherwise.</returns>
-        T GetCollectionDesignInfoProperties<T>(String strViewName, String strParentCollectionViewName, String strContainerName)
+        T GetCollectionDesignInfoProperties<T>(String strViewName, String strParentCollectionViewName, String strContainerName = null)
             where T : class;
 
         /// <summary>

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Windows;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Composer.Plugins;
 using SellaNex.Composer.Common.Toolbox;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.SystemCore;

@@ -4,14 +4,12 @@ using System.Linq;
 using SellaNex.Extensibility;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Extensibility.Libraries;
-using SellaNex.Configuration;
 using SellaNex.Composer.Extensibility.PlugIns;
 using System.Reflection;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.Extensibility.Services;
 using SellaNex.Composer.Extensibility.Infos;
 using SellaNex.Composer.Common;
-using SellaNex.Presentation.MVVM.Resources;
 using SellaNex.Composer.PropertiesManagement;
 
 namespace SellaNex.Composer.Libraries.Extensibility
@@ -153,7 +151,7 @@ namespace SellaNex.Composer.Libraries.Extensibility
         /// <param name="strParentCollectionName">The name of the composite containing the asset which configuration will be retrieved</param>
         /// <param name="strContainerName">The name of the container containing the asset which configuration will be retrieved</param>
         /// <returns>The properties (defined by T) of the asset defined by the arguments if matching (and by order of importance) informations exist.</returns>
-        public T GetAssetDesignInfoProperties<T>( string strDomainComponentName, string strViewName, string strParentCollectionName, string strContainerName )
+        public T GetAssetDesignInfoProperties<T>( string strDomainComponentName, string strViewName, string strParentCollectionName, string strContainerName = null )
             where T : class
         {
             // Gets the list of the descriptor definitions matching the given arguments
@@ -214,7 +212,7 @@ namespace SellaNex.Composer.Libraries.Extensibility
         /// <param name="strParentCollectionName">The name of the composite containing the asset which configuration will be retrieved</param>
         /// <param name="strContainerName">The name of the container containing the collection which configuration will be retrieved</param>
         /// <returns>The properties (defined by T) of the collection defined by the arguments if matching (and by order of importance) informations exist.</returns>
-        public T GetCollectionDesignInfoProperties<T>( string strViewName, string strParentCollectionName, string strContainerName )
+        public T GetCollectionDesignInfoProperties<T>( string strViewName, string strParentCollectionName, string strContainerName = null )
             where T : class
         {
             // Gets the list of the descriptor definitions matching the given arguments

@@ -1,6 +1,5 @@
 using SellaNex.Composer.Common;
 using SellaNex.Extensibility.Libraries;
-using SellaNex.SemanticCore.SemanticModel.Common;
 using SellaNex.ServicesLocator.Interfaces;
 using System;
 using System.Collections.Generic;

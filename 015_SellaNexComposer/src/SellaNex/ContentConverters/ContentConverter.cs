@@ -1,5 +1,4 @@
 using SellaNex.SystemCore;
-using SellaNex.Composer.Contracts.ApplicationContext;
 using System;
 
 namespace SellaNex.ContentConverters

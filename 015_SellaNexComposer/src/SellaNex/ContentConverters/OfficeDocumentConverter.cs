@@ -40,7 +40,7 @@ namespace SellaNex.ContentConverters
                     if (result == MessageBoxResult.Yes)
                     {
                         string path;
-                        if (Wow.Is64BitOperatingSystem)
+                        if (Environment.Is64BitOperatingSystem)
                             path = Path.Combine(Directory.GetCurrentDirectory(), "PDFPrinter\\x64\\pdfnetDriver_x64.msi");
                         else
                             path = Path.Combine(Directory.GetCurrentDirectory(), "PDFPrinter\\x86\\pdfnetDriver_x86.msi");

@@ -7,7 +7,6 @@ using SellaNex.Helpers;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.ViewModel.Common;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.SystemCore;
@@ -730,7 +729,7 @@ namespace SellaNex.Composer.ViewModel.Selector
                         return true;
                     }
                     else
-                        IFWLoggerHelper.WriteWarningEntry(this.ServicesLocator, "Warning : No design infos was found for the given action model. No item is selected", IFWLogPriority.Warning);
+                        IFWLoggerHelper.WriteWarningEntry(this.ServicesLocator, "Warning : No design infos was found for the given action model. No item is selected", IFWLogPriority.Medium);
                 }
             }
             else if (this.Action == null && this.NoSelectionNode != null)

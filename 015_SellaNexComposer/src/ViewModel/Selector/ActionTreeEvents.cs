@@ -22,7 +22,7 @@ namespace SellaNex.Composer.ViewModel.Selector
         /// A single shared descriptor identifies this event type; handlers match on it, so it must
         /// not be reassigned.
         /// </summary>
-        public static IFWTreeEvent Event = new IFWTreeEvent("GenericActionSelected", IFWRoutingMode.Tunneling);
+        public static IFWTreeEvent Event = new IFWTreeEvent("GenericActionSelected", IFWRoutingMode.Cascading);
     }
 
     /// <summary>
@@ -40,7 +40,7 @@ namespace SellaNex.Composer.ViewModel.Selector
             Target = refTarget;
         }
 
-        public static IFWTreeEvent Event = new IFWTreeEvent("InvokeServiceActionSelected", IFWRoutingMode.Tunneling);
+        public static IFWTreeEvent Event = new IFWTreeEvent("InvokeServiceActionSelected", IFWRoutingMode.Cascading);
     }
 
     /// <summary>
@@ -58,7 +58,7 @@ namespace SellaNex.Composer.ViewModel.Selector
             Target = refTarget;
         }
 
-        public static IFWTreeEvent Event = new IFWTreeEvent("LocalInvokeServiceActionSelected", IFWRoutingMode.Tunneling);
+        public static IFWTreeEvent Event = new IFWTreeEvent("LocalInvokeServiceActionSelected", IFWRoutingMode.Cascading);
     }
 
     /// <summary>
@@ -76,7 +76,7 @@ namespace SellaNex.Composer.ViewModel.Selector
             Target = refTarget;
         }
 
-        public static IFWTreeEvent Event = new IFWTreeEvent("RemoteInvokeServiceActionSelected", IFWRoutingMode.Tunneling);
+        public static IFWTreeEvent Event = new IFWTreeEvent("RemoteInvokeServiceActionSelected", IFWRoutingMode.Cascading);
     }
 
     /// <summary>
@@ -91,6 +91,6 @@ namespace SellaNex.Composer.ViewModel.Selector
 
         }
 
-        public static IFWTreeEvent Event = new IFWTreeEvent("SelectionReset", IFWRoutingMode.Tunneling);
+        public static IFWTreeEvent Event = new IFWTreeEvent("SelectionReset", IFWRoutingMode.Cascading);
     }
 }

@@ -10,7 +10,7 @@ namespace SellaNex.Composer.ViewModel.Selector
 		/// <summary>
 		/// Event instance
 		/// </summary>
-		public static IFWTreeEvent Event = new IFWTreeEvent( "ItemClicked" , IFWRoutingMode.Own );
+		public static IFWTreeEvent Event = new IFWTreeEvent( "ItemClicked" , IFWRoutingMode.Direct );
 
 		/// <summary>
 		/// The item being clicked

@@ -18,6 +18,6 @@ namespace SellaNex.Composer.ViewModel.Selector
             Item = refItem;
         }
 
-        public static IFWTreeEvent Event = new IFWTreeEvent("ItemSelected");
+        public static IFWTreeEvent Event = new IFWTreeEvent("ItemSelected", IFWRoutingMode.Bubbling);
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Composer.Persistency.Protocols.Exchange;
 using SellaNex.Composer.Utilities;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Common;
@@ -14,7 +13,6 @@ using SellaNex.Composer.ViewModel.TreeStructure;
 using System.Collections.Concurrent;
 using Google.Apis.Discovery;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Composer.ViewModel.PropertyExplorer;
 
 #endregion
 

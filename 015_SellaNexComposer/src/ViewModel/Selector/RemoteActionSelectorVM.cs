@@ -6,22 +6,17 @@ using System.Windows;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
+using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Presentation.Model;
-using SellaNex.Presentation.Model.Content;
-using SellaNex.Presentation.Model.Scene;
 using SellaNex.Presentation.Model.Actions;
-using SellaNex.Presentation.Model.Actions.Definition;
 
 using SellaNex.Composer.Common;
 using SellaNex.Composer.ViewModel.Selector;
 using SellaNex.Composer.ViewModel.TreeStructure;
-using SellaNex.Composer.ViewModel.Selector.Scene;
 using SellaNex.Composer.ViewModel.Selector.RemoteTarget;
 using SellaNex.Composer.Extensibility.Services;
 using SellaNex.Composer.Extensibility.Interfaces;
 using SellaNex.Presentation.Model.Remoting;
-using SellaNex.Composer.ViewModel.TreeStructure.Results;
-using SellaNex.Composer.ViewModel.TreeStructure.Results.Definition;
 using SellaNex.Composer.Contracts.Services;
 
 
@@ -95,7 +90,7 @@ namespace SellaNex.Composer.ViewModel.Selector
         public RemoteActionSelectorVM(IIFWServicesLocator refServicesLocator) : base(refServicesLocator)
         {
             // Any tree item raising this event forces a full rebuild of the action columns.
-            AddTreeEventHandler(RemoteTreeItemVM.UpdateAvailableRemoteActionsTreeEvent, OnUpdateTreeStructureNeeded);
+            AddTreeEventHandler(RemoteTreeItemVM.UpdateAvailableRemoteActionsTreeEvent, new IFWTreeEventHandler(OnUpdateTreeStructureNeeded));
         }
 
         #endregion
@@ -308,7 +303,7 @@ namespace SellaNex.Composer.ViewModel.Selector
         {
             // Unhooks the tree event first, so a late event cannot rebuild columns during
             // disposal.
-            base.RemoveTreeEventHandler(RemoteTreeItemVM.UpdateAvailableRemoteActionsTreeEvent, OnUpdateTreeStructureNeeded);
+            base.RemoveTreeEventHandler(RemoteTreeItemVM.UpdateAvailableRemoteActionsTreeEvent, new IFWTreeEventHandler(OnUpdateTreeStructureNeeded));
 
             // Clearing the selector through the property unsubscribes from it and releases its
             // "RAS_MTS" reference.

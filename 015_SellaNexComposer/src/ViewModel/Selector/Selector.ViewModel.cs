@@ -1,25 +1,8 @@
 using SellaNex.Composer.Common;
-using SellaNex.Composer.GroupNodes;
-using SellaNex.Composer.UserActions;
-using SellaNex.Composer.ViewModel.Event;
-using SellaNex.Composer.ViewModel.SetBindingNodes;
-using SellaNex.Composer.ViewModel.StructuralComposition;
 using SellaNex.Composer.ViewModel.TreeStructure;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Presentation.ExperienceManager.v2.Repository;
-using SellaNex.Presentation.ExperienceManager.v2.Model;
-using SellaNex.Presentation.ExperienceManager.v2.Model.Scene.ControlDefinitions;
-using SellaNex.Presentation.ExperienceManager.v2.Model.Setbinding;
-using SellaNex.Presentation.ExperienceManager.v2.Model.Setbinding.Definitions;
-using SellaNex.Presentation.ExperienceManager.v2.Model.Setbinding.Emitters;
-using SellaNex.Presentation.ExperienceManager.v2.Model.Setbinding.Receivers;
-using SellaNex.Presentation.ExperienceManager.v2.Model.Setbinding.Transducers;
-using SellaNex.Presentation.ExperienceManager.v2.Model.StructuralComposition;
 using SellaNex.Composer.ViewModel;
-using SellaNex.Composer.Model.ActionCommands;
-using SellaNex.Presentation.Model.Notification;
-using SellaNex.Composer.ViewModel.Selector.StructuralComposition;
 using SellaNex.SystemCore;
 
 namespace SellaNex.Composer.ViewModel.Selector

@@ -7,10 +7,6 @@ using SellaNex.SystemCore;
 using SellaNex.Composer.ViewModel.Selector;
 
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.ServicesFramework.Interfaces;
-using SellaNex.Interfaces.Services;
-using SellaNex.Composer.Interfaces;
-using SellaNex.Composer.Interfaces.Services;
 using SellaNex.Composer.Contracts.Services;
 
 using SellaNex.Composer.Common;

@@ -7,13 +7,9 @@ using SellaNex.Presentation.Model.Common;
 using SellaNex.SystemCore;
 using SellaNex.Presentation.Common;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.ServicesFramework.Interfaces;
-using SellaNex.Composer.Interfaces;
-using SellaNex.Composer.Interfaces.Services;
 using SellaNex.Composer.Contracts.Services;
 
 using SellaNex.Presentation.Model.Remoting;
-using SellaNex.Common.Interfaces.Services;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Common;
 
@@ -59,6 +55,6 @@ namespace SellaNex.Composer.ViewModel.Selector
         /// <summary>
         /// All trigger selection events share this identity, and handlers match on this instance.
         /// </summary>
-        public static IFWTreeEvent Event = new IFWTreeEvent("TriggerSelected");
+        public static IFWTreeEvent Event = new IFWTreeEvent("TriggerSelected", IFWRoutingMode.Bubbling);
     }
 }

@@ -8,7 +8,7 @@ namespace SellaNex.Composer.ViewModel.TreeStructure
 /// </summary>
 public class DisplayChildrenNodesRequestedEventArgs : IFWTreeEventArgs
 	{
-		public static IFWTreeEvent Event = new IFWTreeEvent( "DisplayChildrenNodesRequested", IFWRoutingMode.BUBBLING );
+		public static IFWTreeEvent Event = new IFWTreeEvent( "DisplayChildrenNodesRequested", IFWRoutingMode.Bubbling );
 		
 		public string ColumnTitle { get; protected set; }
 		public IEnumerable<TreeNodeVM> ChildrenNodes { get; protected set; }

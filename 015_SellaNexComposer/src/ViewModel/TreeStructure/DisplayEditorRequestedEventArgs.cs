@@ -8,7 +8,7 @@ namespace SellaNex.Composer.ViewModel.TreeStructure
 	/// </summary>
 	public class DisplayEditorRequestedEventArgs : IFWTreeEventArgs
 	{
-		public static		IFWTreeEvent	Event = new IFWTreeEvent( "DisplayEditorRequested", IFWRoutingMode.BUBBLING );
+		public static		IFWTreeEvent	Event = new IFWTreeEvent( "DisplayEditorRequested", IFWRoutingMode.Bubbling );
 
 		public ICustomEditor		Editor 		{ get; protected set; }
 

@@ -8,7 +8,7 @@ namespace SellaNex.Composer.ViewModel.TreeStructure
 	/// </summary>
 	public class RemoveFollowingColumnsRequestedEventArgs : IFWTreeEventArgs
 	{
-		public static		IFWTreeEvent	Event = new IFWTreeEvent( "RemoveFollowingColumnsRequested", IFWRoutingMode.BUBBLING );
+		public static		IFWTreeEvent	Event = new IFWTreeEvent( "RemoveFollowingColumnsRequested", IFWRoutingMode.Bubbling );
 
 		public RemoveFollowingColumnsRequestedEventArgs( IFWTreeViewModel refSource )
 			: base( Event, refSource )

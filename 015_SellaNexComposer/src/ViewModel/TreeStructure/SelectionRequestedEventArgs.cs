@@ -7,7 +7,7 @@ namespace SellaNex.Composer.ViewModel.TreeStructure
 	/// </summary>
 	public class SelectionRequestedEventArgs : IFWTreeEventArgs
 	{
-		public static	IFWTreeEvent	Event = new IFWTreeEvent( "SelectionRequested", IFWRoutingMode.BUBBLING );
+		public static	IFWTreeEvent	Event = new IFWTreeEvent( "SelectionRequested", IFWRoutingMode.Bubbling );
 		
 		public TreeNodeVM	SelectionCandidate { get; protected set; }
 

@@ -4,7 +4,6 @@ using SellaNex.Assets.Containers;
 using SellaNex.Helpers;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.UI.Control;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -59,6 +58,15 @@ namespace SellaNex.Assets.Activities.AssetViewControls
             {
                 return (bool)GetValue(IFWAbstractButtonTriggerViewControl<T>.IsInteractivityEnabledProperty);
             }
+        }
+
+        /// <summary>
+        /// The button takes input unless its container keeps all input for itself.
+        /// </summary>
+        private void UpdateManipulation(T refAssetViewVM)
+        {
+            if (refAssetViewVM != null)
+                SetIsInteractivityEnabled(refAssetViewVM.ContainerContentRelation != SellaNex.Assets.Containers.ContainerContentRelations.ContainerExclusive);
         }
 
         protected void SetIsInteractivityEnabled(bool value)

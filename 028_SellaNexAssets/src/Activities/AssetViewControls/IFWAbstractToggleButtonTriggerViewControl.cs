@@ -61,6 +61,15 @@ namespace SellaNex.Assets.Activities.AssetViewControls
         }
 
         /// <summary>
+        /// The button takes input unless its container keeps all input for itself.
+        /// </summary>
+        private void UpdateManipulation(T refAssetViewVM)
+        {
+            if (refAssetViewVM != null)
+                SetIsInteractivityEnabled(refAssetViewVM.ContainerContentRelation != SellaNex.Assets.Containers.ContainerContentRelations.ContainerExclusive);
+        }
+
+        /// <summary>
         /// Sets the value of the <see cref="IsInteractivityEnabled"/> property.
         /// </summary>
         /// <param name="value">The new value.</param>
@@ -567,7 +576,7 @@ namespace SellaNex.Assets.Activities.AssetViewControls
         /// Gets the synonyms.
         /// </summary>
         /// <returns>List of strings</returns>
-        protected override string[] GetSynonym()
+        protected virtual string[] GetSynonym()
         {
             // The label text, lower-cased, is the only synonym. With no text part, null is
             // returned instead of an empty array.
@@ -615,8 +624,8 @@ namespace SellaNex.Assets.Activities.AssetViewControls
 
                 // The Strato toggle button takes its colour through WidgetColor. Any other toggle
                 // button gets a SolidColorBrush as its Background.
-                if (m_refPARTToggleButton is SellaNex.Styles.Strato.Controls.IFWStratoToggleButton)
-                    ((SellaNex.Styles.Strato.Controls.IFWStratoToggleButton)m_refPARTToggleButton).WidgetColor = Color.FromArgb(refBackgroundColor.A, refBackgroundColor.R, refBackgroundColor.G, refBackgroundColor.B);
+                if (m_refPARTToggleButton is SellaNex.Styles.Strato.Interfaces.IIFWStratoToggleControl)
+                    ((SellaNex.Styles.Strato.Interfaces.IIFWStratoToggleControl)m_refPARTToggleButton).WidgetColor = Color.FromArgb(refBackgroundColor.A, refBackgroundColor.R, refBackgroundColor.G, refBackgroundColor.B);
                 else
                     m_refPARTToggleButton.Background = new SolidColorBrush(Color.FromArgb(refBackgroundColor.A, refBackgroundColor.R, refBackgroundColor.G, refBackgroundColor.B)) ;
             }

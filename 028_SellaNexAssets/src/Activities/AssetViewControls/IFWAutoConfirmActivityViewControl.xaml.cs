@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using SellaNex.Assets.Activities.Contracts;
 using SellaNex.Assets.Activities.AssetViews;
 using SellaNex.Assets.Attributes;
-using SellaNex.Assets.Base.Contracts;
 using SellaNex.Assets.ViewControls;
 using SellaNex.Controls.Common;
 using SellaNex.MVVM.ViewModel;

@@ -12,8 +12,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using SellaNex.Styles.Strato.Controls;
 using SellaNex.Styles.Strato.Interfaces;
-using SellaNex.Styles.Strato.Utils;
-using SellaNex.UserInterface;
 using SellaNex.Assets.Attributes;
 
 namespace SellaNex.Assets.Activities.AssetViewControls

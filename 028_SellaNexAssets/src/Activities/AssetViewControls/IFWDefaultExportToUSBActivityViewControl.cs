@@ -121,7 +121,7 @@ namespace SellaNex.Assets.Activities.AssetViewControls
                 MBinding.Bindings.Add(new Binding("IsDone") { Source = DomainComponent });
                 MBinding.Bindings.Add(new Binding("IsCopyInProgress") { Source = DomainComponent });
                 MBinding.Bindings.Add(new Binding("CancelledOrHasError") { Source = DomainComponent });
-                MBinding.Converter = new IFWMultipleBooleansToVisibilityConverter { TrueMeansVisible = false, Operator = IFWMultipleBooleansToVisibilityConverter.LogicOperator.OR };
+                MBinding.Converter = new IFWMultipleBooleansToVisibilityConverter { TrueMeansVisible = false, Operator = IFWMultipleBooleansToVisibilityConverter.LogicOperator.Or };
                 m_refPARTCopyBtn.SetBinding(VisibilityProperty, MBinding);
                 m_refPARTCopyBtn.Click += OnCopyClick;
             }
@@ -172,7 +172,7 @@ namespace SellaNex.Assets.Activities.AssetViewControls
             // VIEWS BINDINGS
             if (m_refPARTCopyingLayer != null)
             {
-                Binding VisibilityBind = new Binding("IsCopyInProgress") { Source = DomainComponent, Converter = new IFWBooleanToVisibilityConverter() };
+                Binding VisibilityBind = new Binding("IsCopyInProgress") { Source = DomainComponent, Converter = new BooleanToVisibilityConverter() };
                 m_refPARTCopyingLayer.SetBinding(VisibilityProperty, VisibilityBind);
             }
             else
@@ -182,7 +182,7 @@ namespace SellaNex.Assets.Activities.AssetViewControls
 
             if (m_refPARTDoneLayer != null)
             {
-                Binding VisibilityBind = new Binding("IsDone") { Source = DomainComponent, Converter = new IFWBooleanToVisibilityConverter() };
+                Binding VisibilityBind = new Binding("IsDone") { Source = DomainComponent, Converter = new BooleanToVisibilityConverter() };
                 m_refPARTDoneLayer.SetBinding(VisibilityProperty, VisibilityBind);
             }
             else
@@ -204,7 +204,7 @@ namespace SellaNex.Assets.Activities.AssetViewControls
 
             if (m_refPARTErrorLayer != null)
             {
-                Binding VisibilityBind = new Binding("CancelledOrHasError") { Source = DomainComponent, Converter = new IFWBooleanToVisibilityConverter() };
+                Binding VisibilityBind = new Binding("CancelledOrHasError") { Source = DomainComponent, Converter = new BooleanToVisibilityConverter() };
                 m_refPARTErrorLayer.SetBinding(VisibilityProperty, VisibilityBind);
             }
             else
@@ -495,7 +495,7 @@ namespace SellaNex.Assets.Activities.AssetViewControls
                     case IFWUsbErrorType.AccessDenied:
                         m_refPARTErrorMessage.Text = TypedInterface.AccessDeniedMessage;
                         break;
-                    case IFWUsbErrorType.KeyRemoved:
+                    case IFWUsbErrorType.KeyRemovedDuringTransfer:
                         m_refPARTErrorMessage.Text = TypedInterface.KeyRemovedMessage;
                         break;
                     case IFWUsbErrorType.RequestAborted:

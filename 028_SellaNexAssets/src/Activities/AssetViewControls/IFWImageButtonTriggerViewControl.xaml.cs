@@ -6,7 +6,6 @@ using SellaNex.Assets.Activities.AssetViews;
 using SellaNex.Assets.Attributes;
 using SellaNex.Common;
 using SellaNex.Controls.Common;
-using SellaNex.Imaging.Media;
 using SellaNex.MVVM.ViewModel;
 
 namespace SellaNex.Assets.Activities.AssetViewControls

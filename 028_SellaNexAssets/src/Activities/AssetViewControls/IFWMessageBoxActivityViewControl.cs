@@ -145,15 +145,15 @@ namespace SellaNex.Assets.Activities.AssetViewControls
     {
       if (m_PARTCloseButton != null)
       {
-        // Only MessageBoxType.User shows the close button and hides the loading indicator; every
+        // Only MessageBoxType.Confirm shows the close button and hides the loading indicator; every
         // other type does the reverse, so exactly one of the two is visible once both parts are
         // present.
-        m_PARTCloseButton.Visibility = type == MessageBoxType.User ? Visibility.Visible : Visibility.Collapsed;
+        m_PARTCloseButton.Visibility = type == MessageBoxType.Confirm ? Visibility.Visible : Visibility.Collapsed;
       }
 
       if (m_PARTLoadingIndicator != null)
       {
-        m_PARTLoadingIndicator.Visibility = type == MessageBoxType.User ? Visibility.Collapsed : Visibility.Visible;
+        m_PARTLoadingIndicator.Visibility = type == MessageBoxType.Confirm ? Visibility.Collapsed : Visibility.Visible;
       }
     }
   }

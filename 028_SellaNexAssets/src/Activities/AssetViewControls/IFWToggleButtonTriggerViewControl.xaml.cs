@@ -4,7 +4,6 @@ using System.Windows;
 using SellaNex.Assets.Activities.AssetViewControls;
 using SellaNex.Assets.Activities.AssetViews;
 using SellaNex.Assets.Attributes;
-using SellaNex.Imaging.Media;
 using SellaNex.MVVM.ViewModel;
 
 namespace SellaNex.Assets.Activities.AssetViewControls

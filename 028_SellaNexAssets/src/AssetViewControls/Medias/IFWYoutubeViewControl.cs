@@ -5,9 +5,7 @@ using SellaNex.Assets.Contracts;
 using SellaNex.Assets.Contracts.Medias;
 using SellaNex.Assets.DomainComponents.Medias;
 using SellaNex.Assets.ViewControls;
-using SellaNex.ComponentModel;
 using SellaNex.Controls.Common.Media;
-using SellaNex.Logging;
 using SellaNex.MGRE.Gestures;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.ServicesLocator.Interfaces;
@@ -186,8 +184,8 @@ namespace SellaNex.Assets.AssetViewControls.Medias
 
 				switch (state)
 				{
-					case ContainerContentRelations.ContainedByOwner:
-					case ContainerContentRelations.ContainedByInstantiator:
+					case ContainerContentRelations.ContainerExclusive:
+					case ContainerContentRelations.ContainerFocused:
 						// Only the owned and instantiated relations give feedback and make the
 						// player clickable; every other relation turns hit testing off.
 						m_refPARTManipulationFeedback.DoFeedback(ServicesLocator);

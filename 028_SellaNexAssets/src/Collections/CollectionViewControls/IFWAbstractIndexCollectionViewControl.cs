@@ -149,7 +149,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             }
         }
 
-        protected override void OnAssetViewVMContainerContentRelationChanged(object sender, IFWPropertyChangedEventArgs<Assets.Containers.ContainerContentRelations> args)
+        protected override void OnAssetViewVMContainerContentRelationChanged(object sender, IFWPropertyChangedEventArgs<SellaNex.Assets.Containers.ContainerContentRelations> args)
         {
             base.OnAssetViewVMContainerContentRelationChanged(sender, args);
             // Update visual states
@@ -185,6 +185,15 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             // Update visual states
             UpdateNavigationBarVisibility(TypedInterface);
             UpdateVisualStates(true);
+        }
+
+        /// <summary>
+        /// The scroll arrows follow the view model's ShowControls.
+        /// </summary>
+        protected void UpdateNavigationBarVisibility(T refAssetViewVM)
+        {
+            if (refAssetViewVM != null)
+                SetShowScrollArrows(refAssetViewVM.ShowControls);
         }
 
         /// <summary>
@@ -503,7 +512,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             }
         }
 
-        public override void ScrollToVisual(Assets.Visuals.IFWVisualVM refVisual)
+        public override void ScrollToVisual(SellaNex.Assets.Visuals.IFWVisualVM refVisual)
         {
             if (Collection == null) return;
 

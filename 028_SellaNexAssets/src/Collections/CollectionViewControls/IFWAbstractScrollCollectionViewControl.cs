@@ -9,13 +9,9 @@ using SellaNex.Assets.Containers;
 using SellaNex.Assets.Controls;
 using SellaNex.Assets.Visuals;
 using SellaNex.Common;
-using SellaNex.Common.Events;
-using SellaNex.Common.MVVM.ViewModel.Commands;
 using SellaNex.Controls.Features;
 using SellaNex.Helpers;
-using SellaNex.MVVM.Behaviors.Input;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Styles.Strato.Behaviors.Input.Touch;
 using SellaNex.Styles.Strato.Controls;
 using SellaNex.SystemCore;
 using SellaNex.Assets.ViewControls;
@@ -227,13 +223,13 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                 // Drag direction is perpendicular to the scroll axis: a collection laid out along
                 // X drags vertically, any other axis drags horizontally, so a drag gesture is not
                 // confused with a scroll.
-                return (refCollectionWithOrientation.Axis == IFWAxis.X) ? IFWOrientation.VerticalOnly : IFWOrientation.HorizontalOnly;
+                return (refCollectionWithOrientation.Axis == IFWAxis.Horizontal) ? IFWOrientation.Vertical : IFWOrientation.Horizontal;
             }
             else
             {
                 // A view model without an axis gets horizontal-only dragging, the same result as a
                 // non-X axis.
-                return IFWOrientation.HorizontalOnly;
+                return IFWOrientation.Horizontal;
             }
         }
 
@@ -247,6 +243,18 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         }
 
         protected abstract void UpdateCaptureThiefProperties();
+
+        /// <summary>
+        /// The user scrolls the items unless the container takes every manipulation
+        /// (ContainerExclusive). A null model leaves the current value unchanged.
+        /// </summary>
+        protected virtual void UpdateManipulation(T refAssetViewVM)
+        {
+            if (refAssetViewVM != null)
+            {
+                SetIsScrollingEnabled(refAssetViewVM.ContainerContentRelation != ContainerContentRelations.ContainerExclusive);
+            }
+        }
 
         #region helpers
         protected virtual void UpdateContainersDragDropBehavior()
@@ -380,11 +388,11 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             if (capturedFrameworkElement == null)
                 return;
 
-            IIFWContainerControl refCapturedElementContainerControl = IFWVisualHelper.FindClassAncestor<IIFWContainerControl>(capturedFrameworkElement);
+            IIFWContainerControl refCapturedElementContainerControl = IFWVisualHelper.FindAncestor<IIFWContainerControl>(capturedFrameworkElement);
             // Both lookups use the same ancestor search, so equality means the captured element's
             // nearest container is the one that hosts this view, not one of its items; tap
             // recognition then proceeds normally.
-            IIFWContainerControl thisTyped = IFWVisualHelper.FindClassAncestor<IIFWContainerControl>(this);
+            IIFWContainerControl thisTyped = IFWVisualHelper.FindAncestor<IIFWContainerControl>(this);
             if (thisTyped == refCapturedElementContainerControl)
             {
                 base.ManageTapRecognition(refCapturedElement, localPosition, screenPosition);

@@ -2,7 +2,6 @@
 
 using System.Windows;
 
-using SellaNex.Permissions;
 using SellaNex.Assets.Collections.CollectionViews;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 

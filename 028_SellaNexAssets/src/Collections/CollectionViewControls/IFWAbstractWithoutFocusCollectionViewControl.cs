@@ -89,7 +89,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                 return;
             }
 
-            if (refOwnerOrientation.Axis == IFWAxis.X)
+            if (refOwnerOrientation.Axis == IFWAxis.Horizontal)
             {
                 // A 1-pixel tolerance treats an offset within one pixel of either end as being at
                 // that end, so rounding does not leave a button enabled with nowhere to go.
@@ -99,7 +99,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             else
             {
                 // If the axis is neither X nor Y, the button states are left as they are.
-                if (refOwnerOrientation.Axis == IFWAxis.Y)
+                if (refOwnerOrientation.Axis == IFWAxis.Vertical)
                 {
                     m_refPARTNextBtn.IsEnabled = (m_refInternalScrollViewer.VerticalOffset + m_refInternalScrollViewer.ViewportHeight < m_refInternalScrollViewer.ExtentHeight - 1);
                     m_refPARTPreviousBtn.IsEnabled = (m_refInternalScrollViewer.VerticalOffset > 1);

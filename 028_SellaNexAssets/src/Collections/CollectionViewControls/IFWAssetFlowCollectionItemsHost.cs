@@ -16,7 +16,6 @@ using SellaNex.Assets.Containers.ContainerControls;
 using SellaNex.Common;
 using SellaNex.Notifiers;
 using SellaNex.Helpers;
-using SellaNex.UI.Controls;
 using SellaNex.Events;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Controls.Containers;
@@ -816,7 +815,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region PathType Property
         public static readonly DependencyProperty PathTypeProperty =
             DependencyProperty.Register("PathType", typeof(IFWPathType),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(IFWPathType.LINE,
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(IFWPathType.Linear,
             FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsArrange
             | FrameworkPropertyMetadataOptions.AffectsRender,
             new PropertyChangedCallback(OnPathTypeChanged)));
@@ -1873,15 +1872,15 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
 
             switch (PathType)
             {
-                case IFWPathType.LINE:
+                case IFWPathType.Linear:
                     segment1 = new LineSegment(PathEndPoint, false);
                     segment2 = new LineSegment(realPathEndPoint, false);
                     break;
-                case IFWPathType.QUADRATIC_BEZIER_CURVE:
+                case IFWPathType.QuadraticBezier:
                     segment1 = new QuadraticBezierSegment(BezierControlPoint1, PathEndPoint, false);
                     segment2 = new QuadraticBezierSegment(realPathControlPoint1, realPathEndPoint, false);
                     break;
-                case IFWPathType.BEZIER_CURVE:
+                case IFWPathType.CubicBezier:
                     segment1 = new BezierSegment(BezierControlPoint1, BezierControlPoint2, PathEndPoint, false);
                     segment2 = new BezierSegment(realPathControlPoint1, realPathControlPoint2, realPathEndPoint, false);
                     break;

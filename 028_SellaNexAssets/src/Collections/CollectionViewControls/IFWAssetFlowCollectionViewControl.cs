@@ -14,10 +14,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
     using SellaNex.Assets.Collections.CollectionViews;
     using SellaNex.Converters;
     using SellaNex.Helpers;
-    using SellaNex.Motion;
-    using SellaNex.Motion.Engine.Tween;
     using SellaNex.Controls.Common;
-    using SellaNex.Controls.CollectionViewControls;
     using System.Windows.Media;
     using SellaNex.MVVM.ViewModel;
 

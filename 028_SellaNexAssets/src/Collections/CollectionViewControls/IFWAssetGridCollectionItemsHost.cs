@@ -441,7 +441,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                     m_bAreChildrenMeasureValid = true;
                 }
 
-                if (CollectionViewVM.Axis == IFWAxis.X)
+                if (CollectionViewVM.Axis == IFWAxis.Horizontal)
                 {
                     // On the X axis, with several rows centred vertically, the extent height is
                     // stretched to the viewport height. ArrangeOverride then spreads the rows
@@ -486,7 +486,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                 double itemWidth = CollectionViewVM.ItemWidth;
                 double itemHeight = CollectionViewVM.ItemHeight;
 
-                if (CollectionViewVM.Axis == IFWAxis.X)
+                if (CollectionViewVM.Axis == IFWAxis.Horizontal)
                 {
                     double offsetY = m_extent.Height;
                     // Along the cross axis each row gets an equal band of the extent, and each
@@ -637,7 +637,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
 
             if (Collection != null && CollectionViewVM != null)
             {
-                if (CollectionViewVM.Axis == IFWAxis.X)
+                if (CollectionViewVM.Axis == IFWAxis.Horizontal)
                 {
                     // The main-axis length is the number of whole columns needed times the item
                     // pitch. For example, 10 items in 3 rows need 4 columns, and with width 100
@@ -667,7 +667,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                 long iLowerBoundIndex = 0;
                 long iUpperBoundIndex = 0;
 
-                if (CollectionViewVM.Axis == IFWAxis.X)
+                if (CollectionViewVM.Axis == IFWAxis.Horizontal)
                 {
                     double dOffset = ParentScrollViewer.ContentHorizontalOffset;
                     if (CollectionViewVM.AdditionalLoadedItems > 0)

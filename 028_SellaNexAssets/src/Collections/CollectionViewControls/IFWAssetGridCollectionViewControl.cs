@@ -10,12 +10,9 @@ using SellaNex.Assets.Collections.CollectionViews;
 using SellaNex.Common;
 using SellaNex.Controls.Common;
 using SellaNex.Controls.Containers;
-using SellaNex.Controls.Inputs.Physical.Surface.PopInPopOut;
 using SellaNex.Helpers;
-using SellaNex.MVVM.View.Interfaces;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Notifiers;
-using SellaNex.Styles.Helpers;
 using SellaNex.Styles.Strato.Controls;
 using Microsoft.Surface.Presentation.Controls;
 namespace SellaNex.Assets.Collections.CollectionViewControls
@@ -149,7 +146,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                 }
             }
         }
-        protected void OnAssetViewVMStateChanged(object sender, IFWPropertyChangedEventArgs<Assets.States.IFWAbstractStateVM> args)
+        protected void OnAssetViewVMStateChanged(object sender, IFWPropertyChangedEventArgs<SellaNex.Assets.States.IFWAbstractStateVM> args)
         {
             TryToStartScrollViewerAnimation();
         }
@@ -513,7 +510,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         {
             if (m_refInternalScrollViewer == null || TypedInterface == null ||
                 (TypedInterface != null && !TypedInterface.InitialScrollEffect)) return;
-            if (TypedInterface.State is Assets.States.IFWNominalStateVM)
+            if (TypedInterface.State is SellaNex.Assets.States.IFWNominalStateVM)
             {
                 if (m_refInternalScrollViewer.IsLoaded && IsSynchronized)
                 {

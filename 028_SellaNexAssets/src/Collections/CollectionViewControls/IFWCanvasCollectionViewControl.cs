@@ -3,20 +3,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
 
-using SellaNex.Utilities;
 using SellaNex.MVVM.ViewModel;
 
-using SellaNex.Assets.Specifications;
 using SellaNex.Assets.ViewControls;
 using SellaNex.Assets.Collections.CollectionViews;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Containers;
-using SellaNex.Assets.Resources;
-using SellaNex.Assets.Collections.CollectionControls;
-using SellaNex.Assets.Controllers;
 using SellaNex.Assets.Controls;
 using SellaNex.Assets.Events;
-using SellaNex.Core.Container;
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Containers.ContainerControls;
 #endregion

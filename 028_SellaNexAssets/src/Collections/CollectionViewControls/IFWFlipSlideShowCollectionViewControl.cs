@@ -13,7 +13,6 @@ using SellaNex.Controls.ItemsCollections;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Styles.Strato.Controls;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.UIManager.View;
 using SellaNex.Assets.Controls;
 
 namespace SellaNex.Assets.Collections.CollectionViewControls
@@ -805,7 +804,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             }
             else
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "ScrollTo (Flip Slideshow): the index '" + nIndex + "' is invalid !", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "ScrollTo (Flip Slideshow): the index '" + nIndex + "' is invalid !", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
             }
         }
         #endregion

@@ -80,7 +80,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         protected IFWGreatMapsPureImageConfiguration m_refPureImageConfiguration = new IFWGreatMapsPureImageConfiguration()
         {
             IsVisisble = true,
-            CacheType = IFWTileCacheType.Mixed,
+            CacheType = IFWTileCacheType.Memory,
             Opacity = 1f
         };
 		#endregion
@@ -497,13 +497,13 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                 // content takes them. Other values leave the current setting as it is.
                 switch (state)
                 {
-                    case ContainerContentRelations.Backgroung:
-                    case ContainerContentRelations.SimpleContent:
-                    case ContainerContentRelations.Floating:
+                    case ContainerContentRelations.Undefined:
+                    case ContainerContentRelations.Balanced:
+                    case ContainerContentRelations.ContainerFocused:
                         m_refPARTMap.IsHitTestVisible = false;
                         break;
-                    case ContainerContentRelations.DirectAndIndirectContent:
-                    case ContainerContentRelations.DirectContent:
+                    case ContainerContentRelations.ContentFocused:
+                    case ContainerContentRelations.ContentExclusive:
                         m_refPARTMap.IsHitTestVisible = true;
                         break;
                 }

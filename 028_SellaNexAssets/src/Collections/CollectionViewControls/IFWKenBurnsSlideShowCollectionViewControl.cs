@@ -321,11 +321,11 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             tYRandom = dAbsSign * tYRandom;
 
             bool bWay;
-            if (this.TypedInterface.TransitionMode == IFWKenBurnsSlideShowCollectionViewVM.TransitionModes.ZoomIn)
+            if (this.TypedInterface.TransitionMode == IFWKenBurnsSlideShowCollectionViewVM.TransitionModes.FadeZoomInMode)
             {
                 bWay = true;
             }
-            else if (this.TypedInterface.TransitionMode == IFWKenBurnsSlideShowCollectionViewVM.TransitionModes.ZoomOut)
+            else if (this.TypedInterface.TransitionMode == IFWKenBurnsSlideShowCollectionViewVM.TransitionModes.FadeZoomOutMode)
             {
                 bWay = false;
             }

@@ -7,7 +7,6 @@ using SellaNex.Attributes;
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.ViewControls;
 using SellaNex.Assets.Collections.CollectionViews;
-using SellaNex.Assets.Images.ImageViewControls;
 using SellaNex.Assets.Containers.ContainerControls;
 
 #endregion

@@ -87,7 +87,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                                 {
                                     uiItem.IsEnabled = false;
 
-                                    if (TypedInterface.BackgroundFilterOnMaximize == BackgroundItemsAppareances.Blur)
+                                    if (TypedInterface.BackgroundFilterOnMaximize == BackgroundItemsAppareances.BlurItems)
                                     {
                                         BlurEffect blur = new BlurEffect();
                                         blur.Radius = 4;
@@ -97,7 +97,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                                         // completely but leaves it in the layout.
                                         uiItem.Opacity = 0.7 * opa;                               
                                     }
-                                    else if (TypedInterface.BackgroundFilterOnMaximize == BackgroundItemsAppareances.BlackAndWhite)
+                                    else if (TypedInterface.BackgroundFilterOnMaximize == BackgroundItemsAppareances.None)
                                     {
                                         uiItem.Opacity = 0.3 * opa;
                                     }
@@ -292,7 +292,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                 // applies its filter.
                 if (m_refMaximizedScatterViewContainerInterface != null)
                 {
-                    (m_refMaximizedScatterViewContainerInterface as IFWAbstractManipulableScatterViewContainerVM).GoToNormal(0.2);
+                    (m_refMaximizedScatterViewContainerInterface as IFWAbstractManipulableScatterViewContainerVM).GoToNormal(0.2, SellaNex.Animations.Tweening.IFWTweeningTypes.eLinear, 1, SellaNex.Animations.IFWAnimationRepeatBehaviors.eSetStartValue, 0, false);
                     SetIsItemMaximized(false);
                 }
 
@@ -485,7 +485,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             {
                 // Interaction is enabled only for the ContainerItems and ContainerItemsAndIternal
                 // relations. A null model leaves the current value unchanged.
-                if (refCollectionViewVM.ContainerContentRelation == ContainerContentRelations.ContainerItemsAndIternal || refCollectionViewVM.ContainerContentRelation == ContainerContentRelations.ContainerItems)
+                if (refCollectionViewVM.ContainerContentRelation == ContainerContentRelations.ContainerFocused || refCollectionViewVM.ContainerContentRelation == ContainerContentRelations.ContainerFocused)
                 {
                     SetIsInteractionEnabled(true);
                 }

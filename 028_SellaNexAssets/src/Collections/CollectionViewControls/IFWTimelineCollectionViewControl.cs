@@ -64,7 +64,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             // Lets a parent viewport take the touch capture from the scroll viewer, so gestures
             // along the main viewport axis reach the parent.
             IFWCaptureThief.SetAllowsParentToStealCapture(m_refInternalScrollViewer, true);
-            IFWCaptureThief.SetParentStealCaptureOrientation(m_refInternalScrollViewer, IFWOrientation.MainViewport);
+            IFWCaptureThief.SetParentStealCaptureOrientation(m_refInternalScrollViewer, IFWOrientation.None);
         }
 
         /// <summary>

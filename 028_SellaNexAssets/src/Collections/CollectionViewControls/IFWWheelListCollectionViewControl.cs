@@ -96,7 +96,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                 return;
 
             IFWCaptureThief.SetAllowsParentToStealCapture(m_refInternalScrollViewer, true);
-            IFWCaptureThief.SetParentStealCaptureOrientation(m_refInternalScrollViewer, TypedInterface.Axis == IFWAxis.IFW_AXIS_X ? IFWOrientation.IFW_ORIENTATION_HORIZONTAL : IFWOrientation.IFW_ORIENTATION_VERTICAL);
+            IFWCaptureThief.SetParentStealCaptureOrientation(m_refInternalScrollViewer, TypedInterface.Axis == IFWAxis.Horizontal ? IFWOrientation.Horizontal : IFWOrientation.Vertical);
         }
 
         protected override void ClearTemplateParts()
@@ -269,14 +269,14 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                 AutoReverse = bMustGoBackAtTheEnd
             };
 
-            if (TypedInterface.Axis == IFWAxis.IFW_AXIS_X)
+            if (TypedInterface.Axis == IFWAxis.Horizontal)
             {
                 kOffsetAnimation.From = m_refInternalScrollViewer.HorizontalScrollOffset;
                 kOffsetAnimation.To = kOffsetAnimation.From + TypedInterface.ItemWidth * kHintScroll;
 
                 Storyboard.SetTargetProperty(kOffsetAnimation, new PropertyPath(IFWScrollViewer.HorizontalScrollOffsetProperty));
             }
-            else if (TypedInterface.Axis == IFWAxis.IFW_AXIS_Y)
+            else if (TypedInterface.Axis == IFWAxis.Vertical)
             {
                 kOffsetAnimation.From = m_refInternalScrollViewer.VerticalScrollOffset;
                 kOffsetAnimation.To = kOffsetAnimation.From + TypedInterface.ItemHeight * kHintScroll;

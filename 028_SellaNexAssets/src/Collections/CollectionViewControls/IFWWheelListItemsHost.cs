@@ -8,7 +8,6 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
     using System.Windows.Media.Animation;
     using SellaNex.Controls.Containers;
     using SellaNex.Assets.Visuals;
-    using SellaNex.MVVM.View;
     using SellaNex.Assets.Collections.CollectionViews;
     using System.Windows.Input;
     using SellaNex.Helpers;

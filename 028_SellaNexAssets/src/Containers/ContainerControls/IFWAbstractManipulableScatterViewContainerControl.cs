@@ -131,7 +131,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
         public static readonly DependencyProperty ItemShadowProperty =
             DependencyProperty.Register("ItemShadow", typeof(IFWItemsShadow),
             typeof(IFWAbstractManipulableScatterViewContainerControl), new FrameworkPropertyMetadata(
-                IFWItemsShadow.Light, OnItemShadowChanged));
+                IFWItemsShadow.RectangularShadow, OnItemShadowChanged));
 
         /// <summary>
         /// The static callback passes the change on to the virtual instance method, so subclasses
@@ -181,21 +181,21 @@ namespace SellaNex.Assets.Containers.ContainerControls
 
                 if (IsMaximized == true)
                 {
-                    abstractManipulableContainerVM.ContainerContentRelation = ContainerContentRelations.ContainerMaximized;
+                    abstractManipulableContainerVM.ContainerContentRelation = ContainerContentRelations.ContainerExclusive;
                 }
                 else if (IsMinimized == true)
                 {
-                    abstractManipulableContainerVM.ContainerContentRelation = ContainerContentRelations.Containershowtransform;
+                    abstractManipulableContainerVM.ContainerContentRelation = ContainerContentRelations.ContainerExclusive;
                 }
                 else
                 {
                     if (AnnotationMenuOpened == false && NeedsToolbarTemporary == false && IsActive == false)
                     {
-                        abstractManipulableContainerVM.ContainerContentRelation = ContainerContentRelations.ContentToFront;
+                        abstractManipulableContainerVM.ContainerContentRelation = ContainerContentRelations.ContentFocused;
                     }
                     else
                     {
-                        abstractManipulableContainerVM.ContainerContentRelation = ContainerContentRelations.ContainerToFront;
+                        abstractManipulableContainerVM.ContainerContentRelation = ContainerContentRelations.ContainerFocused;
                     }
                 }
             }
@@ -261,8 +261,8 @@ namespace SellaNex.Assets.Containers.ContainerControls
                         // For these two position modes the minimized spot starts at wherever the
                         // item first appears, so minimizing before any move leaves the icon in
                         // place.
-                        if (refContainer.MinimizePosition == MinimizePositions.UseCurrentPosition ||
-                            refContainer.MinimizePosition == MinimizePositions.UseLastNormalStatePosition)
+                        if (refContainer.MinimizePosition == MinimizePositions.MinimizeToCurrentPosition ||
+                            refContainer.MinimizePosition == MinimizePositions.MinimizeToInitialPosition)
                         {
                             refContainer.MinimizedX = Center.X;
                             refContainer.MinimizedY = Center.Y;
@@ -384,15 +384,15 @@ namespace SellaNex.Assets.Containers.ContainerControls
             {
                 switch (shadow)
                 {
-                    case IFWItemsShadow.Dark:
+                    case IFWItemsShadow.DropShadow:
                         itemPart.Effect = new DropShadowEffect();
                         break;
 
-                    case IFWItemsShadow.None:
+                    case IFWItemsShadow.NoShadow:
                         itemPart.Effect = null;
                         break;
 
-                    case IFWItemsShadow.Light:
+                    case IFWItemsShadow.RectangularShadow:
                         itemPart.Effect = null;
                         break;
                 }
@@ -502,7 +502,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 bool bIsItDragging = false;
                 if (IsActive)
                 {
-                    if (Microsoft.Surface.Presentation.Input.TouchExtensions.GetInputDevicesCaptured(this).Any())
+                    if (Microsoft.Surface.Presentation.Input.InputElementExtensions.GetInputDevicesCapturedWithin(this).Any())
                     {
                         bIsItDragging = true;
                     }
@@ -580,7 +580,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
             Point ptDragPosition = currentCenter;
             // With a captured device, the finger position is used as the drop point rather than
             // the item center, so the target under the finger wins.
-            InputDevice refDevice = Microsoft.Surface.Presentation.Input.TouchExtensions.GetInputDevicesCaptured(this).FirstOrDefault();
+            InputDevice refDevice = Microsoft.Surface.Presentation.Input.InputElementExtensions.GetInputDevicesCapturedWithin(this).FirstOrDefault();
             if (refDevice != null)
             {
                 ptDragPosition = refDevice.GetPosition(refWindow);
@@ -635,7 +635,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                         if (refVisualControl == null)
                         {
                             UIElement refHitElement = candidate.VisualHit as UIElement;
-                            refVisualControl = IFWVisualHelper.FindClassAncestor<IIFWVisualControl>(refHitElement);
+                            refVisualControl = IFWVisualHelper.FindAncestor<IIFWVisualControl>(refHitElement);
                         }
 
                         if (refVisualControl != null && ((UIElement)refVisualControl).IsHitTestVisible &&
@@ -807,11 +807,11 @@ namespace SellaNex.Assets.Containers.ContainerControls
             IFWPinnableState pinState = (IFWPinnableState)e.NewValue;
             switch (pinState)
             {
-                case IFWPinnableState.Locked:
+                case IFWPinnableState.Pinned:
                     SetIsManipulable(false);
                     break;
 
-                case IFWPinnableState.Unlocked:
+                case IFWPinnableState.Unpinned:
                     SetIsManipulable(true);
                     break;
             }
@@ -886,7 +886,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             refGestureBinding.Command = MultitouchGestureCommands.Translate;
                             refGestureBinding.Gesture = new MultitouchGestureManipulation
                             {
-                                GestureName = MultitouchGestureName.OneFingerTranslate
+                                GestureName = MultitouchGestureName.Translate
                             };
                             InputBindings.Add(refGestureBinding);
                         }
@@ -896,7 +896,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             refGestureBinding.Command = MultitouchGestureCommands.TranslateRotate;
                             refGestureBinding.Gesture = new MultitouchGestureManipulation
                             {
-                                GestureName = MultitouchGestureName.TwoFingersTranslateRotate
+                                GestureName = MultitouchGestureName.TranslateRotateScale
                             };
                             InputBindings.Add(refGestureBinding);
 
@@ -905,7 +905,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             refGestureBinding2.Command = MultitouchGestureCommands.InteractionTechniqueRotateAndTranslate;
                             refGestureBinding2.Gesture = new MultitouchGestureManipulation
                             {
-                                GestureName = MultitouchGestureName.OneFingerTranslate,
+                                GestureName = MultitouchGestureName.Translate,
                                 MinContactPoints = 1,
                                 MaxContactPoints = 1
                             };
@@ -917,7 +917,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             refGestureBinding.Command = MultitouchGestureCommands.TranslateResize;
                             refGestureBinding.Gesture = new MultitouchGestureManipulation
                             {
-                                GestureName = MultitouchGestureName.TwoFingersTranslateRotate
+                                GestureName = MultitouchGestureName.TranslateRotateScale
                             };
                             InputBindings.Add(refGestureBinding);
 
@@ -926,7 +926,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             refGestureBinding2.Command = MultitouchGestureCommands.Translate;
                             refGestureBinding2.Gesture = new MultitouchGestureManipulation
                             {
-                                GestureName = MultitouchGestureName.OneFingerTranslate,
+                                GestureName = MultitouchGestureName.Translate,
                                 MinContactPoints = 1,
                                 MaxContactPoints = 1
                             };
@@ -938,7 +938,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             refGestureBinding.Command = MultitouchGestureCommands.TranslateRotateResize;
                             refGestureBinding.Gesture = new MultitouchGestureManipulation
                             {
-                                GestureName = MultitouchGestureName.TwoFingersTranslateRotate
+                                GestureName = MultitouchGestureName.TranslateRotateScale
                             };
                             InputBindings.Add(refGestureBinding);
 
@@ -947,7 +947,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             refGestureBinding2.Command = MultitouchGestureCommands.InteractionTechniqueRotateAndTranslate;
                             refGestureBinding2.Gesture = new MultitouchGestureManipulation
                             {
-                                GestureName = MultitouchGestureName.OneFingerTranslate,
+                                GestureName = MultitouchGestureName.Translate,
                                 MinContactPoints = 1,
                                 MaxContactPoints = 1
                             };
@@ -967,7 +967,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             refGestureBinding.Command = MultitouchGestureCommands.Rotate;
                             refGestureBinding.Gesture = new MultitouchGestureManipulation
                             {
-                                GestureName = MultitouchGestureName.TwoFingersTranslateRotate
+                                GestureName = MultitouchGestureName.TranslateRotateScale
                             };
                             InputBindings.Add(refGestureBinding);
 
@@ -976,7 +976,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             refGestureBinding2.Command = MultitouchGestureCommands.InteractionTechniqueRotateAndTranslate;
                             refGestureBinding2.Gesture = new MultitouchGestureManipulation
                             {
-                                GestureName = MultitouchGestureName.OneFingerTranslate,
+                                GestureName = MultitouchGestureName.Translate,
                                 MinContactPoints = 1,
                                 MaxContactPoints = 1
                             };
@@ -988,7 +988,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             refGestureBinding.Command = MultitouchGestureCommands.Resize;
                             refGestureBinding.Gesture = new MultitouchGestureManipulation
                             {
-                                GestureName = MultitouchGestureName.TwoFingersTranslateRotate
+                                GestureName = MultitouchGestureName.TranslateRotateScale
                             };
                             InputBindings.Add(refGestureBinding);
                         }
@@ -998,7 +998,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             refGestureBinding.Command = MultitouchGestureCommands.RotateResize;
                             refGestureBinding.Gesture = new MultitouchGestureManipulation
                             {
-                                GestureName = MultitouchGestureName.TwoFingersTranslateRotate
+                                GestureName = MultitouchGestureName.TranslateRotateScale
                             };
                             InputBindings.Add(refGestureBinding);
 
@@ -1007,7 +1007,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             refGestureBinding2.Command = MultitouchGestureCommands.InteractionTechniqueRotateAndTranslate;
                             refGestureBinding2.Gesture = new MultitouchGestureManipulation
                             {
-                                GestureName = MultitouchGestureName.OneFingerTranslate,
+                                GestureName = MultitouchGestureName.Translate,
                                 MinContactPoints = 1,
                                 MaxContactPoints = 1
                             };
@@ -1472,7 +1472,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
 
                 // Only the fixed-position mode follows MinimizedX and MinimizedY while minimized.
                 // The other modes keep wherever the icon has been moved to.
-                if (containerVM.MinimizePosition == MinimizePositions.UseFixedPosition)
+                if (containerVM.MinimizePosition == MinimizePositions.MinimizeToFixedPosition)
                 {
                     Center = new Point(Center.X, containerVM.MinimizedY);
                 }
@@ -1487,7 +1487,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 IFWAbstractManipulableScatterViewContainerVM containerVM =
                     (IFWAbstractManipulableScatterViewContainerVM)ContainerInterface;
 
-                if (containerVM.MinimizePosition == MinimizePositions.UseFixedPosition)
+                if (containerVM.MinimizePosition == MinimizePositions.MinimizeToFixedPosition)
                 {
                     Center = new Point(containerVM.MinimizedX, Center.Y);
                 }
@@ -1728,7 +1728,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                         // leave events are raised for such a round trip.
                         if (resetAtEnd)
                         {
-                            SwitchToMinimized(0, 1, 0, IFWTweeningTypes.EaseInOut, false, IFWAnimationRepeatBehaviors.Default, () =>
+                            SwitchToMinimized(0, 1, 0, IFWTweeningTypes.eEaseInOut, false, IFWAnimationRepeatBehaviors.eSetStartValue, () =>
                             {
                                 IFWAbstractManipulableScatterViewContainerVM refContainer = ContainerInterface as IFWAbstractManipulableScatterViewContainerVM;
                                 if (refContainer != null)
@@ -1748,7 +1748,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
 
                         if (resetAtEnd)
                         {
-                            SwitchToMaximized(0, 1, 0, IFWTweeningTypes.EaseInOut, false, IFWAnimationRepeatBehaviors.Default, () =>
+                            SwitchToMaximized(0, 1, 0, IFWTweeningTypes.eEaseInOut, false, IFWAnimationRepeatBehaviors.eSetStartValue, () =>
                             {
                                 IFWAbstractManipulableScatterViewContainerVM refContainer = ContainerInterface as IFWAbstractManipulableScatterViewContainerVM;
                                 if (refContainer != null)
@@ -1768,7 +1768,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
 
                         if (resetAtEnd)
                         {
-                            SwitchToNormal(0, 1, 0, IFWTweeningTypes.EaseInOut, false, IFWAnimationRepeatBehaviors.Default, () =>
+                            SwitchToNormal(0, 1, 0, IFWTweeningTypes.eEaseInOut, false, IFWAnimationRepeatBehaviors.eSetStartValue, () =>
                             {
                                 IFWAbstractManipulableScatterViewContainerVM refContainer = ContainerInterface as IFWAbstractManipulableScatterViewContainerVM;
                                 if (refContainer != null)
@@ -2173,7 +2173,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                                 new Action(() =>
                                 {
                                     SwitchToMaximized(duration, 1, 0,
-                                        IFWTweeningTypes.Linear, false, IFWAnimationRepeatBehaviors.Default, null,
+                                        IFWTweeningTypes.eLinear, false, IFWAnimationRepeatBehaviors.eSetStartValue, null,
                                         bIsInit);
                                 }), DispatcherPriority.Normal);
 
@@ -2189,7 +2189,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                                 new Action(() =>
                                 {
                                     SwitchToMinimized(duration, 1, 0,
-                                        IFWTweeningTypes.Linear, false, IFWAnimationRepeatBehaviors.Default, null,
+                                        IFWTweeningTypes.eLinear, false, IFWAnimationRepeatBehaviors.eSetStartValue, null,
                                         bIsInit);
                                 }), DispatcherPriority.Normal);
 
@@ -2205,7 +2205,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                                 new Action(() =>
                                 {
                                     SwitchToNormal(duration, 1, 0,
-                                        IFWTweeningTypes.Linear, false, IFWAnimationRepeatBehaviors.Default, null,
+                                        IFWTweeningTypes.eLinear, false, IFWAnimationRepeatBehaviors.eSetStartValue, null,
                                         bIsInit);
                                 }), DispatcherPriority.Normal);
 
@@ -2758,7 +2758,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
 
                         // In the current-position mode, the normal state reopens wherever the icon
                         // was dragged to.
-                        if (refContainer.MinimizePosition == MinimizePositions.UseCurrentPosition)
+                        if (refContainer.MinimizePosition == MinimizePositions.MinimizeToCurrentPosition)
                         {
                             m_ptNormalStateCenter = base.Center;
                         }

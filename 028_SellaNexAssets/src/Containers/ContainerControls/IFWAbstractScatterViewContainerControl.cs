@@ -4,17 +4,17 @@ namespace SellaNex.Assets.Containers.ContainerControls
 {
     #region Usings
 
-    using Assets.Containers.Containers.Events;
-    using Assets.Containers.ContainerFamilies;
-    using Assets.Common;
-    using Assets.Controls;
-    using Assets.Features.AssetViews;
-    using Assets.Visuals;
-    using Assets.Composites;
-    using Assets.ExternalAssets.Export;
-    using Assets.DomainComponents;
-    using Assets.ExternalAssets;
-    using Assets.States;
+    using SellaNex.Assets.Containers.Containers.Events;
+    using SellaNex.Assets.Containers.ContainerFamilies;
+    using SellaNex.Assets.Common;
+    using SellaNex.Assets.Controls;
+    using SellaNex.Assets.Features.AssetViews;
+    using SellaNex.Assets.Visuals;
+    using SellaNex.Assets.Composites;
+    using SellaNex.Assets.ExternalAssets.Export;
+    using SellaNex.Assets.DomainComponents;
+    using SellaNex.Assets.ExternalAssets;
+    using SellaNex.Assets.States;
     using Styles.Strato.Controls;
     using Styles.Strato.Interfaces;
 
@@ -28,7 +28,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
     using SellaNex.Controls.ItemsCollections;
     using SellaNex.Controls.Helpers.Animations;
 
-    using Converters;
+    using SellaNex.Converters;
 
     using MVVM.ViewModel;
     using MVVM.ViewModel.TreeViewModel;
@@ -505,7 +505,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                         // orientation stored in its model. User rotation is not copied into that
                         // model.
                         if (!(Interface is IFWAbstractManipulableScatterViewContainerVM) ||
-                        (Interface as IFWAbstractManipulableScatterViewContainerVM).InitialViewState == ScatterViewInitialViewStates.None) // Allow to preserve a PropertyContainer keeped on the display surface when switched from desktop to tablet mode
+                        (Interface as IFWAbstractManipulableScatterViewContainerVM).InitialViewState == ScatterViewInitialViewStates.Normal) // Allow to preserve a PropertyContainer keeped on the display surface when switched from desktop to tablet mode
                             (Interface as IFWAbstractScatterViewContainerVM).Orientation = Orientation;
                     }
 
@@ -593,12 +593,12 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 {
                     if (ServicesLocator != null && ServicesLocator.HasService<IIFWTasksSchedulerService>())
                     {
-                        Storyboard refStoryboard = IFWAnimationsHelper.CreateShowItemStoryboard(TimeSpan.FromMilliseconds(500), IFWTweeningTypes.OutExponential, true, true);
+                        Storyboard refStoryboard = IFWAnimationsHelper.CreateShowItemStoryboard(TimeSpan.FromMilliseconds(500), IFWTweeningTypes.eEaseOut, true, true);
 
                         // Shown is raised when the show animation is queued, not when it ends.
                         ContainerInterface.RaiseShown();
 
-                        IFWStoryboardAnimationTask refTask = new IFWStoryboardAnimationTask(refStoryboard, refFrameworkElement);
+                        IFWStoryboardAnimationTask refTask = new IFWStoryboardAnimationTask(refStoryboard, refFrameworkElement, null, 1, false, SellaNex.Animations.IFWAnimationRepeatBehaviors.eSetStartValue, 0);
                         
                         ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(refTask);
                     }
@@ -625,7 +625,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                     {
                         if (ServicesLocator != null && ServicesLocator.HasService<IIFWTasksSchedulerService>())
                         {
-                            Storyboard refStoryboard = IFWAnimationsHelper.CreateHideItemStoryboard(TimeSpan.FromMilliseconds(500), IFWTweeningTypes.OutExponential, true, true);
+                            Storyboard refStoryboard = IFWAnimationsHelper.CreateHideItemStoryboard(TimeSpan.FromMilliseconds(500), IFWTweeningTypes.eEaseOut, true, true);
 
                             // The Closed state and the Hidden event wait for the hide animation to
                             // end, so the content is animated out before the template switches
@@ -640,7 +640,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                                     });
 
 
-                            IFWStoryboardAnimationTask refTask = new IFWStoryboardAnimationTask(refStoryboard, refFrameworkElement, refEndAction);
+                            IFWStoryboardAnimationTask refTask = new IFWStoryboardAnimationTask(refStoryboard, refFrameworkElement, refEndAction, 1, false, SellaNex.Animations.IFWAnimationRepeatBehaviors.eSetStartValue, 0);
 
                             ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(refTask);
                         }
@@ -1060,8 +1060,8 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 {
                     // Both reflects both flags: Both sets resize and fade, Resize sets resize
                     // only, and Fade sets fade only.
-                    bool bVisibilityAnimationTypeIsResize = ((args.VisibilityAnimationType == IFWVisibilityAnimationType.Resize) || (args.VisibilityAnimationType == IFWVisibilityAnimationType.Both));
-                    bool bVisibilityAnimationTypeIsFade = ((args.VisibilityAnimationType == IFWVisibilityAnimationType.Fade) || (args.VisibilityAnimationType == IFWVisibilityAnimationType.Both));
+                    bool bVisibilityAnimationTypeIsResize = ((args.VisibilityAnimationType == IFWVisibilityAnimationType.Zoom) || (args.VisibilityAnimationType == IFWVisibilityAnimationType.FadeAndZoom));
+                    bool bVisibilityAnimationTypeIsFade = ((args.VisibilityAnimationType == IFWVisibilityAnimationType.Fade) || (args.VisibilityAnimationType == IFWVisibilityAnimationType.FadeAndZoom));
 
                     // args.Duration is read as ticks, 100 ns each. For example, 5,000,000 ticks
                     // gives a 500 ms animation.
@@ -1088,8 +1088,8 @@ namespace SellaNex.Assets.Containers.ContainerControls
             {
                 if (ServicesLocator != null && ServicesLocator.HasService<IIFWTasksSchedulerService>())
                 {
-                    bool bVisibilityAnimationTypeIsResize = ((args.VisibilityAnimationType == IFWVisibilityAnimationType.Resize) || (args.VisibilityAnimationType == IFWVisibilityAnimationType.Both));
-                    bool bVisibilityAnimationTypeIsFade = ((args.VisibilityAnimationType == IFWVisibilityAnimationType.Fade) || (args.VisibilityAnimationType == IFWVisibilityAnimationType.Both));
+                    bool bVisibilityAnimationTypeIsResize = ((args.VisibilityAnimationType == IFWVisibilityAnimationType.Zoom) || (args.VisibilityAnimationType == IFWVisibilityAnimationType.FadeAndZoom));
+                    bool bVisibilityAnimationTypeIsFade = ((args.VisibilityAnimationType == IFWVisibilityAnimationType.Fade) || (args.VisibilityAnimationType == IFWVisibilityAnimationType.FadeAndZoom));
 
                     // The duration is in ticks, as in OnShowAnimationRequested.
                     Storyboard refStoryboard = IFWAnimationsHelper.CreateHideItemStoryboard(TimeSpan.FromTicks(args.Duration), args.Easing, bVisibilityAnimationTypeIsResize, bVisibilityAnimationTypeIsFade);
@@ -1281,7 +1281,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 // Each relation value maps to one visual state in the
                 // ContainerContentRelationStates group. A null container leaves the current state
                 // unchanged.
-                if (ContainerInterface.ContainerContentRelation == ContainerContentRelations.None)
+                if (ContainerInterface.ContainerContentRelation == ContainerContentRelations.ContainerExclusive)
                 {
                     VisualStateManager.GoToState(this, "Undefined", bUseTransition);
                 }
@@ -1293,7 +1293,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 {
                     VisualStateManager.GoToState(this, "ContainerFocused", bUseTransition);
                 }
-                else if (ContainerInterface.ContainerContentRelation == ContainerContentRelations.ContainerContentBalanced)
+                else if (ContainerInterface.ContainerContentRelation == ContainerContentRelations.Balanced)
                 {
                     VisualStateManager.GoToState(this, "Balanced", bUseTransition);
                 }
@@ -1338,7 +1338,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 // A manipulable container whose InitialViewState is not None keeps its stored
                 // size, so the rendered size is not copied into it.
                 if (!(refScatterContainer is IFWAbstractManipulableScatterViewContainerVM) || // Allow to preserve a PropertyContainer keeped on the display surface when switched from desktop to tablet mode
-                    (refScatterContainer as IFWAbstractManipulableScatterViewContainerVM).InitialViewState == ScatterViewInitialViewStates.None)
+                    (refScatterContainer as IFWAbstractManipulableScatterViewContainerVM).InitialViewState == ScatterViewInitialViewStates.Normal)
                 {
                     // A container in the loading state never has its model size overwritten. Its
                     // size set from XAML or in code stays in place until it leaves that state.
@@ -1484,11 +1484,11 @@ namespace SellaNex.Assets.Containers.ContainerControls
                     // UpdateExportToUSBButton.
                     if (!refExportablePart.IsSelectedForExport)
                     {
-                        refExportablePart.RequestExport();
+                        refExportablePart.RequestExport(null);
                     }
                     else
                     {
-                        refExportablePart.CancelExport();
+                        refExportablePart.CancelExport(null);
                     }
                 }
             }

@@ -6,7 +6,6 @@ using SellaNex.Helpers;
 using SellaNex.MVVM.ViewModel;
 
 using SellaNex.Assets.Attributes;
-using SellaNex.Assets.Containers.Containers.AssetFlow;
 using SellaNex.Assets.Containers.ContainerControls.Common;
 
 using SellaNex.Assets.Containers.ContainerFamilies;

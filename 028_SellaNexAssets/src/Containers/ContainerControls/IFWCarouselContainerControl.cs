@@ -4,13 +4,10 @@ using System.Windows.Controls;
 
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Assets.Attributes;
-using SellaNex.Assets.Containers.Common;
 using SellaNex.Assets.Containers.ContainerControls.Common;
-using SellaNex.Assets.Containers.Containers.AssetCarousel;
 using SellaNex.Assets.Containers.Containers;
 using SellaNex.Helpers;
 using SellaNex.Maths;
-using SellaNex.Maths.Matrix;
 
 
 namespace SellaNex.Assets.Containers.ContainerControls

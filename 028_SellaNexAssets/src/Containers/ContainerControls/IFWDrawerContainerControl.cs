@@ -501,15 +501,15 @@ namespace SellaNex.Assets.Containers.ContainerControls
             {
                 switch(this.Position)
                 {
-                    case IFWDrawerSections.Top:
-                    case IFWDrawerSections.Bottom:
+                    case IFWDrawerSections.Header:
+                    case IFWDrawerSections.Content:
                         // Top and Bottom drawers share one relation; every other position,
                         // including ones added to the enum later, takes the default branch.
-                        this.ContainerInterface.ContainerContentRelation = ContainerContentRelations.InvisibleContentFilling;
+                        this.ContainerInterface.ContainerContentRelation = ContainerContentRelations.ContainerExclusive;
                         break;
                     default:
                         // ContentSizing is the fallback for Left, Right and any other section.
-                        this.ContainerInterface.ContainerContentRelation = ContainerContentRelations.ContentSizing;
+                        this.ContainerInterface.ContainerContentRelation = ContainerContentRelations.ContentFocused;
                         break;
                 }
             }

@@ -282,7 +282,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
         {
             RaiseDisposing();
 
-            this.DisposeGeneric<FrameworkElement>();
+            this.DisposeGeneric();
 
             UnbindFromTemplateParts();
             ClearTemplateParts();

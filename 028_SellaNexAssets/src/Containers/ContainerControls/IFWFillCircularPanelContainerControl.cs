@@ -8,11 +8,9 @@ using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Containers.Containers;
 using SellaNex.Assets.Collections.CollectionViewControls.Controls;
 using SellaNex.Assets.Controls;
-using SellaNex.Assets.Utils;
 using SellaNex.Helpers;
 using SellaNex.Assets.Containers.ContainerFamilies;
 using SellaNex.Maths;
-using SellaNex.Assets.Containers.Common;
 
 namespace SellaNex.Assets.Containers.ContainerControls
 {

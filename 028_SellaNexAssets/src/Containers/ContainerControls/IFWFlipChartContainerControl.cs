@@ -198,7 +198,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
 					Command = SelectNext,
 					Gesture = new MultitouchGestureSymbol
 						{
-							GestureName = MultitouchGestureName.SwipeRight
+							GestureName = MultitouchGestureName.DirectionE
 						}
 				});
 			InputBindings.Add(new MultitouchGestureBinding
@@ -206,7 +206,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
 					Command = SelectPrevious,
 					Gesture = new MultitouchGestureSymbol
 						{
-							GestureName = MultitouchGestureName.SwipeLeft
+							GestureName = MultitouchGestureName.DirectionW
 						}
 				});
 		}

@@ -8,6 +8,7 @@ using SellaNex.Assets.Attributes;
 using SellaNex.Commands;
 using SellaNex.Controls.Common;
 using SellaNex.MVVM.ViewModel;
+using SellaNex.Assets.Containers.ContainerVariations;
 
 namespace SellaNex.Assets.Containers.ContainerControls
 {
@@ -170,19 +171,19 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 // maximized is reported as Maximized.
                 if (IsMinimized)
                 {
-                    refScatterVM.ContainerContentRelation = ContainerContentRelations.Minimized;
+                    refScatterVM.ContainerContentRelation = ContainerContentRelations.Undefined;
                 }
                 else if (IsMaximized)
                 {
-                    refScatterVM.ContainerContentRelation = ContainerContentRelations.Maximized;
+                    refScatterVM.ContainerContentRelation = ContainerContentRelations.ContainerExclusive;
                 }
                 else if (IsActive)
                 {
-                    refScatterVM.ContainerContentRelation = ContainerContentRelations.Focused;
+                    refScatterVM.ContainerContentRelation = ContainerContentRelations.ContentFocused;
                 }
                 else
                 {
-                    refScatterVM.ContainerContentRelation = ContainerContentRelations.Normal;
+                    refScatterVM.ContainerContentRelation = ContainerContentRelations.Balanced;
                 }
             }
 
@@ -243,7 +244,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 {
                     // Handles only switch to Resize while the window is Focused or Active; any
                     // other relation leaves them Idle.
-                    IFWFrameScatterViewHandleManipulationMode refHandleState = (refFSVVM.ContainerContentRelation == ContainerContentRelations.Focused || refFSVVM.ContainerContentRelation == ContainerContentRelations.Active)
+                    IFWFrameScatterViewHandleManipulationMode refHandleState = (refFSVVM.ContainerContentRelation == ContainerContentRelations.ContentFocused || refFSVVM.ContainerContentRelation == ContainerContentRelations.ContentFocused)
                                                                              ? IFWFrameScatterViewHandleManipulationMode.Resize
                                                                              : IFWFrameScatterViewHandleManipulationMode.Idle;
 

@@ -140,7 +140,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
         {
             base.BindToTemplateParts();
 
-            MultitouchGestureSymbol moveLeftGesture = new MultitouchGestureSymbol { GestureName = MultitouchGestureName.MoveLeft }, moveRightGesture = new MultitouchGestureSymbol { GestureName = MultitouchGestureName.MoveRight };
+            MultitouchGestureSymbol moveLeftGesture = new MultitouchGestureSymbol { GestureName = MultitouchGestureName.DirectionW }, moveRightGesture = new MultitouchGestureSymbol { GestureName = MultitouchGestureName.DirectionE };
 
             // A leftward swipe runs SelectNext and a rightward swipe runs SelectPrevious, so the
             // content follows the finger's direction.

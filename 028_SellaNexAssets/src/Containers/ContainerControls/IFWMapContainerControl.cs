@@ -27,8 +27,8 @@ namespace SellaNex.Assets.Containers.ContainerControls
     [TemplatePart(Name = "PART_Icon", Type = typeof(Medias.AssetViewControls.IFWDefaultIconViewControl))]
     [TemplatePart(Name = "PART_Thumbnail", Type = typeof(Medias.AssetViewControls.IFWDefaultThumbnailableViewControl))]
     [TemplateVisualState(Name = "Opened", GroupName = "CloseStatesGroup")]
-    [TemplatePart(Name = "PART_VisualHost", Type = typeof(Controls.IFWVisualHostControl))]
-    public class IFWMapContainerControl : ContentControl, Controls.IIFWContainerControl
+    [TemplatePart(Name = "PART_VisualHost", Type = typeof(SellaNex.Assets.Controls.IFWVisualHostControl))]
+    public class IFWMapContainerControl : ContentControl, SellaNex.Assets.Controls.IIFWContainerControl
     {
         #region Dependency properties
 
@@ -331,7 +331,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
         private bool m_bUseTransitions;
         private VisualStateGroup m_refCloseStatesGroup;
 
-        protected Controls.IFWVisualHostControl m_refPARTVisualHost;
+        protected SellaNex.Assets.Controls.IFWVisualHostControl m_refPARTVisualHost;
         protected Medias.AssetViewControls.IFWDefaultThumbnailableViewControl m_refPARTThumbnail;
         protected Medias.AssetViewControls.IFWDefaultIconViewControl m_refPARTIcon;
         protected bool m_bIsThumbnailInitialized;
@@ -402,7 +402,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
 
         protected virtual void GetTemplateParts()
         {
-            m_refPARTVisualHost = GetTemplateChild("PART_VisualHost") as Controls.IFWVisualHostControl;
+            m_refPARTVisualHost = GetTemplateChild("PART_VisualHost") as SellaNex.Assets.Controls.IFWVisualHostControl;
             m_refPARTThumbnail = GetTemplateChild("PART_Thumbnail") as Medias.AssetViewControls.IFWDefaultThumbnailableViewControl;
             m_refPARTIcon = GetTemplateChild("PART_Icon") as Medias.AssetViewControls.IFWDefaultIconViewControl;
         }
@@ -778,7 +778,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 // ContainerInterface must be an IIFWMapContainerFamily here or the cast throws.
                 // Its latitude and longitude are cast to double for GMap.NET.
                 var map = (ContainerFamilies.IIFWMapContainerFamily)ContainerInterface;
-                var pos = refContainingGreatMaps.FromLatLngToLocal(new GMap.NET.PointLatLng((double)map.Latitude, (double)map.Longitude));
+                var pos = refContainingGreatMaps.FromLatLngToLocal(new GMap.NET.PointLatLng(map.Latitude.Value, map.Longitude.Value));
                 return new Point(pos.X, pos.Y);
             }
 

@@ -167,7 +167,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
 				var refToggleContainerVM = ContainerInterface as IFWPinnableScatterViewContainerVM;
 				if (refToggleContainerVM.IsPinned && !IsMaximized)
 				{
-					refToggleContainerVM.ContainerContentRelation = ContainerContentRelations.Normal_Pinned_Position;
+					refToggleContainerVM.ContainerContentRelation = ContainerContentRelations.Balanced;
 					return;
 				}
 
@@ -175,7 +175,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
 			}
 		}
 
-		protected override void OnContainerInterfaceInitialViewStateChanged(object sender, IFWPropertyChangedEventArgs<Microsoft.Surface.Presentation.Controls.ScatterViewInitialViewStates> args)
+		protected override void OnContainerInterfaceInitialViewStateChanged(object sender, IFWPropertyChangedEventArgs<SellaNex.Assets.Containers.ScatterViewInitialViewStates> args)
 		{
 			base.OnContainerInterfaceInitialViewStateChanged(sender, args);
 			if (ContainerInterface != null && ContainerInterface is IFWPinnableScatterViewContainerVM)
@@ -183,7 +183,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
 				var refToggleContainerVM = ContainerInterface as IFWPinnableScatterViewContainerVM;
 				// Starting maximized forces unpinned, keeping maximized and pinned mutually
 				// exclusive.
-				if (refToggleContainerVM.InitialViewState == Microsoft.Surface.Presentation.Controls.ScatterViewInitialViewStates.Maximized)
+				if (refToggleContainerVM.InitialViewState == SellaNex.Assets.Containers.ScatterViewInitialViewStates.Maximized)
 				{
 					refToggleContainerVM.IsPinned = false;
 				}

@@ -6,7 +6,6 @@ namespace SellaNex.Assets.Containers.ContainerControls
     using SellaNex.Assets.Common;
     using SellaNex.Assets.Controller3D;
     using SellaNex.Assets.Controls;
-    using SellaNex.Assets.Maths;
     using SellaNex.MVVM.ViewModel;
 
     /// <summary>

@@ -39,7 +39,6 @@ using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Styles.Strato.Controls;
 using SellaNex.Styles.Strato.Interfaces;
-using SellaNex.Styles.Strato.Objects;
 using SellaNex.SystemCore;
 
 namespace SellaNex.Assets.Containers.ContainerControls
@@ -88,7 +87,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
         /// This is the orientation reused whenever drag and drop is re-enabled from a view model
         /// change; UpdateDragDropBehavior replaces it.
         /// </summary>
-        protected IFWOrientation m_refLastDragAndDropBehavior = IFWOrientation.Directional;
+        protected IFWOrientation m_refLastDragAndDropBehavior = IFWOrientation.None;
 
         protected IFWVisualHostControl m_refPARTVisualHost;
         protected IFWDefaultThumbnailableViewControl m_refPARTThumbnail;

@@ -1,23 +1,11 @@
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Containers.ContainerControls.Common;
-using SellaNex.Assets.Containers.ContainerVMs;
-using SellaNex.Assets.DependencyProperties;
-using SellaNex.Color;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Utilities.Containers;
 using SellaNex.Assets.Controls;
-using SellaNex.Assets.Containers.ContainerVMs.Common;
-using SellaNex.Assets.Commands;
-using SellaNex.Assets.Encoders;
-using SellaNex.Assets.Controller.Common;
-using SellaNex.Threading;
-using SellaNex.Assets.Common.ViewHelpers;
-using SellaNex.Assets.Controls.Common;
-using SellaNex.Assets.Behaviours;
 using SellaNex.Assets.Attributes;
 
 

@@ -523,7 +523,7 @@ namespace SellaNex.Assets.Controls.Particle
         /// OnApplyTemplate.
         /// </summary>
         public static readonly DependencyProperty GravityModeProperty = DependencyProperty.Register("GravityMode", typeof(Medias.Common.IFWGravityMode), typeof(IFWParticleControl),
-            new FrameworkPropertyMetadata(Medias.Common.IFWGravityMode.AIRLESS, new PropertyChangedCallback(OnGravityModeChanged), new CoerceValueCallback(CoerceGravityMode)));
+            new FrameworkPropertyMetadata(Medias.Common.IFWGravityMode.None, new PropertyChangedCallback(OnGravityModeChanged), new CoerceValueCallback(CoerceGravityMode)));
 
         public Medias.Common.IFWGravityMode GravityMode
         {
@@ -558,7 +558,7 @@ namespace SellaNex.Assets.Controls.Particle
         #region ParticleType
 
         public static readonly DependencyProperty ParticleTypeProperty = DependencyProperty.Register("ParticleType", typeof(Medias.Common.IFWParticleType), typeof(IFWParticleControl),
-            new FrameworkPropertyMetadata(Medias.Common.IFWParticleType.BALL, new PropertyChangedCallback(OnParticleTypeChanged), new CoerceValueCallback(CoerceParticleType)));
+            new FrameworkPropertyMetadata(Medias.Common.IFWParticleType.Sphere, new PropertyChangedCallback(OnParticleTypeChanged), new CoerceValueCallback(CoerceParticleType)));
 
         public Medias.Common.IFWParticleType ParticleType
         {
@@ -593,7 +593,7 @@ namespace SellaNex.Assets.Controls.Particle
         #region ParticleEffect
 
         public static readonly DependencyProperty ParticleEffectProperty = DependencyProperty.Register("ParticleEffect", typeof(Medias.Common.IFWParticleEffect), typeof(IFWParticleControl),
-            new FrameworkPropertyMetadata(Medias.Common.IFWParticleEffect.NO_EFFECT, new PropertyChangedCallback(OnParticleEffectChanged), new CoerceValueCallback(CoerceParticleEffect)));
+            new FrameworkPropertyMetadata(Medias.Common.IFWParticleEffect.Diffuse, new PropertyChangedCallback(OnParticleEffectChanged), new CoerceValueCallback(CoerceParticleEffect)));
 
         public Medias.Common.IFWParticleEffect ParticleEffect
         {
@@ -1069,7 +1069,7 @@ namespace SellaNex.Assets.Controls.Particle
                     {
                         // With no colour collection, only FLASK particles are emitted. Any other
                         // type emits nothing.
-                        if (ParticleType == Medias.Common.IFWParticleType.FLASK)
+                        if (ParticleType == Medias.Common.IFWParticleType.Sphere)
                             EmitParticle(spawnMousePoint, Colors.Transparent);
                     }
                 }

@@ -42,7 +42,7 @@ namespace SellaNex.Assets.Controls.Particle
             particleModel = new GeometryModel3D();
             particleModel.Geometry = new MeshGeometry3D();
             particleColor = color;
-            particleType = IFWParticleType.Fog;
+            particleType = IFWParticleType.Simple;
             particleEffect = IFWParticleEffect.Diffuse;
             particleImage = null;
             GravityEnable = true;
@@ -88,7 +88,7 @@ namespace SellaNex.Assets.Controls.Particle
 
             switch (this.particleType)
             {
-                case IFWParticleType.Small_star:
+                case IFWParticleType.Sphere:
                     RadialGradientBrush starParticleImageBrush = new RadialGradientBrush();
                     starParticleImageBrush.GradientStops.Add(new GradientStop(Color.FromArgb(255, color.R, color.G, color.B), 0));
                     starParticleImageBrush.GradientStops.Add(new GradientStop(Color.FromArgb(255, color.R, color.G, color.B), 1));
@@ -97,7 +97,7 @@ namespace SellaNex.Assets.Controls.Particle
 
                     break;
 
-                case IFWParticleType.Fog:
+                case IFWParticleType.Simple:
                     RadialGradientBrush fogParticleImageBrush = new RadialGradientBrush();
                     fogParticleImageBrush.GradientStops.Add(new GradientStop(Color.FromArgb(255, color.R, color.G, color.B), 0.25));
                     fogParticleImageBrush.GradientStops.Add(new GradientStop(Color.FromArgb(0, color.R, color.G, color.B), 1.0));
@@ -106,7 +106,7 @@ namespace SellaNex.Assets.Controls.Particle
 
                     break;
 
-                case IFWParticleType.Colorful:
+                case IFWParticleType.Vortex:
                     RadialGradientBrush colorfulParticleImageBrush = new RadialGradientBrush();
                     colorfulParticleImageBrush.GradientStops.Add(new GradientStop(Color.FromArgb(0, color.R, color.G, color.B), 0));
                     colorfulParticleImageBrush.GradientStops.Add(new GradientStop(Color.FromArgb(255, color.R, color.G, color.B), 0.75));
@@ -115,7 +115,7 @@ namespace SellaNex.Assets.Controls.Particle
 
                     break;
 
-                case IFWParticleType.Ring:
+                case IFWParticleType.Donut:
                     RadialGradientBrush ringParticleImageBrush = new RadialGradientBrush();
 
                     ringParticleImageBrush.GradientStops.Add(new GradientStop(Color.FromArgb(0, color.R, color.G, color.B), 0));
@@ -128,7 +128,7 @@ namespace SellaNex.Assets.Controls.Particle
 
                 // With no custom image the brush stays null, so the material is built with a null
                 // brush.
-                case IFWParticleType.Custom:
+                case IFWParticleType.Image:
 
                     if (this.particleImage != null)
                     {
@@ -162,7 +162,7 @@ namespace SellaNex.Assets.Controls.Particle
 
                     break;
 
-                case IFWParticleEffect.Radiation:
+                case IFWParticleEffect.Emissive:
                     EmissiveMaterial emissive = new EmissiveMaterial(brush);
 
                     this.particleModel.Material = emissive;
@@ -193,7 +193,7 @@ namespace SellaNex.Assets.Controls.Particle
         {
             switch (gravityMode)
             {
-                case IFWGravityMode.Undimensional:
+                case IFWGravityMode.None:
                     this.gravityDirection = new Vector(0, 0);
                     this.GravityEnable = false;
                     break;

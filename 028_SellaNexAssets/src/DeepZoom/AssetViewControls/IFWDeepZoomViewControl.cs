@@ -8,18 +8,14 @@ using SellaNex.Assets.DeepZoom.Contracts;
 using SellaNex.Assets.DeepZoom.AssetViews;
 using SellaNex.Assets.States;
 using SellaNex.Maths;
-using SellaNex.Assets.Controls.Utils;
-using SellaNex.Assets.Messaging;
 using SellaNex.Assets.DomainComponents;
 using Microsoft.Surface.Presentation.Controls;
 using System.Windows.Media;
 using SellaNex.Styles.Strato.Controls;
 using System.ComponentModel;
-using SellaNex.Reporting.Services.Log;
 using SellaNex.Assets.DeepZoom.AssetViewControls.Controls;
 using DeepZoom;
 using System.Windows.Threading;
-using SellaNex.Configurations;
 using SellaNex.Assets.Attributes;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
@@ -364,7 +360,7 @@ namespace SellaNex.Assets.DeepZoom.AssetViewControls
                 // and loading is cleared.
                 if (DomainComponent is IFWMediaVM)
                 {
-                    (DomainComponent as IFWMediaVM).FileExistingStatus = SellaNex.Common.IFWFileExistingStatus.MUST_EXIST;
+                    (DomainComponent as IFWMediaVM).FileExistingStatus = SellaNex.Common.IFWFileExistingStatus.Existing;
                 }
                 DomainComponent.IsLoading = false;
             }
@@ -521,7 +517,7 @@ namespace SellaNex.Assets.DeepZoom.AssetViewControls
                 {
                     // Only MUST_EXIST binds the source. Any other status is shown as a
                     // missing-file error and the image is hidden.
-                    if (refDeepZoomDCVM.FileExistingStatus == SellaNex.Common.IFWFileExistingStatus.MUST_EXIST)
+                    if (refDeepZoomDCVM.FileExistingStatus == SellaNex.Common.IFWFileExistingStatus.Existing)
                     {
                         // Bind the source
                         m_refPARTMultiScaleImage.ImageSource = refDeepZoomDCVM.Source;
@@ -660,8 +656,8 @@ namespace SellaNex.Assets.DeepZoom.AssetViewControls
             if (refAssetViewVM != null)
             {
                 // The asset can be manipulated if it is the target display element of the DisplayTarget
-                if (refAssetViewVM.ContainerContentRelation == Containers.ContainerContentRelations.MANIPULATION_TARGET ||
-                    refAssetViewVM.ContainerContentRelation == Containers.ContainerContentRelations.MALLEABLE_TARGET)
+                if (refAssetViewVM.ContainerContentRelation == Containers.ContainerContentRelations.ContentExclusive ||
+                    refAssetViewVM.ContainerContentRelation == Containers.ContainerContentRelations.ContentFocused)
                 {
                     bCanBeManipulated = true;
                 }

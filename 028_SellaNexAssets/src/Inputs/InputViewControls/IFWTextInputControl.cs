@@ -158,7 +158,7 @@ namespace SellaNex.Assets.Inputs.InputViewControls
             }
         }
 
-        protected void OnFlashTimerTick(object sender, EventArgs e)
+        protected void OnFlashTimerTick(object sender, System.EventArgs e)
         {
             StopFlashTimer(TypedInterface);
         }
@@ -974,14 +974,14 @@ namespace SellaNex.Assets.Inputs.InputViewControls
             switch (TypedInterface.HideInstruction)
             {
                 // Visible only without text and with no keyboard opened
-                case IFWTextInputHideInstruction.NoTextAndKeyboardClosed:
+                case IFWTextInputHideInstruction.WhenCharacterIsTyped:
                     // In this mode the hint is hidden as soon as the keyboard opens, even when the
                     // field is empty.
                     m_PARTInstructionText.Visibility = !bIsInEdition && strText.Length == 0 ? Visibility.Visible : Visibility.Collapsed;
                     break;
 
                 // Visible only without text
-                case IFWTextInputHideInstruction.NotEditableWithoutText:
+                case IFWTextInputHideInstruction.WhenEnterEditState:
                     // In this mode the hint ignores edition state and hides only once text exists.
                     m_PARTInstructionText.Visibility = strText.Length == 0 ? Visibility.Visible : Visibility.Collapsed;
                     break;

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SellaNex.Assets.Attributes;
+using SellaNex.Assets.Inputs.Commands;
 using SellaNex.Assets.Inputs.InputViews;
 using SellaNex.Assets.ViewControls;
 using SellaNex.Controls;
@@ -162,6 +163,58 @@ namespace SellaNex.Assets.Inputs.InputViewControls
             return IFWStringHelper.CombineDiacriticChar(DiacriticBuffer.Value, keyStringValue);
         }
 
+        #region Keyboard handlers
+
+        /// <summary>
+        /// A character key: an accent key is kept in DiacriticBuffer, the next letter is combined
+        /// with it; the text goes to the input that requested the keyboard.
+        /// </summary>
+        private void InputButtonSendKey(object sender, IFWSendKeyRoutedEventArgs e)
+        {
+            string value = e.InputKeyValue;
+            if (String.IsNullOrEmpty(value) || TypedInterface == null)
+                return;
+
+            if (!e.IgnoreDiacritic && IFWStringHelper.IsDiacriticChar(value) && DiacriticBuffer == null)
+            {
+                DiacriticBuffer = value[0];
+            }
+            else
+            {
+                string combined = e.IgnoreDiacritic ? String.Empty : ResolveDiacriticTable(value);
+                TypedInterface.SendInputCommand(new IFWInputInsertStringCommand { Value = String.IsNullOrEmpty(combined) ? value : combined });
+                DiacriticBuffer = null;
+            }
+            e.Handled = true;
+        }
+
+        /// <summary>
+        /// A system key (Return, Backspace, arrows...) goes to the input by its Key name.
+        /// </summary>
+        private void SystemButtonSendKey(object sender, RoutedEventArgs e)
+        {
+            IFWKeyboardSystemButton refKey = e.OriginalSource as IFWKeyboardSystemButton;
+            if (refKey != null && TypedInterface != null)
+                TypedInterface.SendInputCommand(new IFWKeyboardInputCommand { Key = refKey.KeyValue.ToString() });
+            e.Handled = true;
+        }
+
+        private void SpecialSystemKeyDownHandler(object sender, RoutedEventArgs e)
+        {
+            SellaNex.Events.IFWGenericRoutedEventArgs<Key> args = e as SellaNex.Events.IFWGenericRoutedEventArgs<Key>;
+            if (args != null && TypedInterface != null)
+                TypedInterface.SendInputCommand(new IFWKeyboardKeyDownInputCommand { Key = args.Param.ToString() });
+        }
+
+        private void SpecialSystemKeyUpHandler(object sender, RoutedEventArgs e)
+        {
+            SellaNex.Events.IFWGenericRoutedEventArgs<Key> args = e as SellaNex.Events.IFWGenericRoutedEventArgs<Key>;
+            if (args != null && TypedInterface != null)
+                TypedInterface.SendInputCommand(new IFWKeyboardKeyUpInputCommand { Key = args.Param.ToString() });
+        }
+
+        #endregion Keyboard handlers
+
         #region CommandBinding
 
         private void ExecuteClearDiacriticBuffer(object sender, ExecutedRoutedEventArgs e)
@@ -189,7 +242,7 @@ namespace SellaNex.Assets.Inputs.InputViewControls
             if ((this.TypedInterface != null) &&
                 (this.TypedInterface.Context != null) &&
                 (m_refPARTKeyboard != null) &&
-                (this.TypedInterface.Context.DataType == IFWInputDataType.NUMERIC))
+                (this.TypedInterface.Context.DataType == IFWInputDataType.Number))
             {
                 // Opens the alphanumeric keyboard on its numeric page when the request asks for a
                 // number; false skips the transition animation.

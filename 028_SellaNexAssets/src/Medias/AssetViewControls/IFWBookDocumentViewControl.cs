@@ -30,7 +30,6 @@ namespace SellaNex.Assets.Medias.AssetViewControls
     using SellaNex.MVVM.ViewModel.TreeViewModel;
     using SellaNex.Styles.Strato.Controls;
     using ServicesLocator.Interfaces.Logger;
-    using SystemCore.IFWExtensions;
 
     [TemplatePart(Name = "PART_Book", Type = typeof(IFWBook))]
     [TemplatePart(Name = "PART_PreviousBtn", Type = typeof(Button))]
@@ -957,7 +956,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             if (refAssetViewVM != null && this.m_refPARTBook != null)
             {
                 // A nested book cannot be turned or flicked. Every other relation enables it.
-                if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Nested)
+                if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ContainerFocused)
                 {
                     this.m_refPARTBook.IsEnabled = false;
                     this.SetIsFlickingEnabled(false);
@@ -978,9 +977,9 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                 {
                     // The bar is shown only when controls are enabled and the item is focused,
                     // selected or multi-selected, or when thumbs are shown.
-                    if ((refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Focused) ||
-                        (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Selected) ||
-                        (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.MultiSelected) ||
+                    if ((refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ContentFocused) ||
+                        (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ContentFocused) ||
+                        (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ContentFocused) ||
                         this.AreThumbsVisible)
                     {
                         this.SetIsNavigationBarVisible(true);

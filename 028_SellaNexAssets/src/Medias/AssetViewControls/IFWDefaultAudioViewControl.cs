@@ -299,12 +299,12 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 		{
 			// Selecting the item starts the temporary bar period; entering an interactive mode
 			// stops the timer, leaving bar visibility to the other rules in UpdateVisualStates.
-			if (args.NewValue == ContainerContentRelations.Selected)
+			if (args.NewValue == ContainerContentRelations.ContentFocused)
 			{
 				RestartTemporaryToolbarTimer();
 			}
-			else if (args.NewValue == ContainerContentRelations.ModalManipulated ||
-			         args.NewValue == ContainerContentRelations.Interacted)
+			else if (args.NewValue == ContainerContentRelations.ContentExclusive ||
+			         args.NewValue == ContainerContentRelations.ContentFocused)
 			{
 				StopTemporaryToolbarTimer();
 			}
@@ -613,9 +613,9 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 			// only when the container lets the content be interacted with or selected.
 			if (TypedInterface.CurrentState == IFWMediaState.Playing)
 			{
-				if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ModalManipulated ||
-				    TypedInterface.ContainerContentRelation == ContainerContentRelations.Interacted ||
-				    TypedInterface.ContainerContentRelation == ContainerContentRelations.Selected)
+				if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentExclusive ||
+				    TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentFocused ||
+				    TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentFocused)
 				{
 					RestartTemporaryToolbarTimer();
 					VisualStateManager.GoToState(this, "NavigationBarVisible", true);
@@ -996,7 +996,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 					VisualStateManager.GoToState(this, "NavigationBarVisible", true);
 				}
 				else if (refAssetViewVM.CurrentState != IFWMediaState.Playing &&
-				         refAssetViewVM.ContainerContentRelation != ContainerContentRelations.Manipulated)
+				         refAssetViewVM.ContainerContentRelation != ContainerContentRelations.ContentFocused)
 				{
 					VisualStateManager.GoToState(this, "NavigationBarVisible", true);
 				}
@@ -1011,8 +1011,8 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 		{
 			if (refAssetViewVM != null)
 			{
-				if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ModalManipulated ||
-				    refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Interacted)
+				if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ContentExclusive ||
+				    refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ContentFocused)
 				{
 					SetIsInteractivityEnabled(true);
 				}

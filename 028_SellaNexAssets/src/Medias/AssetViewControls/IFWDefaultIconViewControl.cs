@@ -6,8 +6,6 @@ using SellaNex.Controls;
 using SellaNex.Controls.Common;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.ViewControls;
-using SellaNex.Assets.ViewModels.Common;
-using SellaNex.Assets.ViewModels.AssetViews;
 
 namespace SellaNex.Assets.Medias.AssetViewControls
 {
@@ -215,7 +213,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                 // rest of the view from working.
                 Helpers.IFWLoggerHelper.WriteErrorEntry(
                     ServicesLocator, @"IFWDefaultIconViewControl: Can't set icon", refExcept,
-                    SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.WarningPriority);
+                    SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
             }
         }
 

@@ -10,8 +10,6 @@ using SellaNex.Maths;
 using SellaNex.Controls.Common;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Attributes;
-using SellaNex.Assets.ViewModels.Common;
-using SellaNex.Assets.ViewModels.AssetViews;
 using SellaNex.Assets.ViewControls;
 using SellaNex.Controls.Common.Annotations;
 using SellaNex.Assets.Medias.Contracts;
@@ -27,7 +25,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
     [IFWViewControlDefinition(InterfaceType = typeof(IFWDefaultImageViewVM))]
     [TemplatePart(Name = _PART_Image_, Type = typeof(IFWImageControl))]
     [TemplatePart(Name = _PART_AnnotationControl_, Type = typeof(IFWAnnotationControl))]
-    [TemplatePart(Name = _PART_ManipulationFeedback_, Type = typeof(Controls.Features.IIFWFeedbackProvider))]
+    [TemplatePart(Name = _PART_ManipulationFeedback_, Type = typeof(SellaNex.Controls.Features.IIFWFeedbackProvider))]
     public class IFWDefaultImageViewControl : IFWAbstractAssetViewControl<IFWDefaultImageViewVM, IIFWImageContract>
     {
         #region Constants
@@ -329,8 +327,8 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             {
                 // Only an image at the root of a publication or a container is interactive; an
                 // image nested inside another asset is not.
-                if (refAssetViewVM.ContainerContentRelation == Assets.Containers.ContainerContentRelations.PublicationRoot ||
-                    refAssetViewVM.ContainerContentRelation == Assets.Containers.ContainerContentRelations.ContainerRoot)
+                if (refAssetViewVM.ContainerContentRelation == SellaNex.Assets.Containers.ContainerContentRelations.ContainerExclusive ||
+                    refAssetViewVM.ContainerContentRelation == SellaNex.Assets.Containers.ContainerContentRelations.ContainerFocused)
                 {
                     SetIsInteractivityEnabled(true);
                 }
@@ -405,7 +403,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                 {
                     // On failure the previous Source stays in place; no image is cleared.
                     IFWLoggerHelper.WriteErrorEntry((SellaNex.ServicesLocator.Interfaces.IIFWServicesLocator)null,
-                        "Error creating bitmap", ex, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.HighRisk);
+                        "Error creating bitmap", ex, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                 }
             }
             // The control is measured again after every source change, because MeasureOverride

@@ -448,7 +448,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             {
                 // When the domain size is not positive, the poster's pixel size is used as the
                 // video size so measure has an aspect ratio before the stream opens.
-                if(this.TypedInterface != null && this.TypedInterface.IdleImageType == IFWVideoIdleImageType.GeneratedFromVideoStream
+                if(this.TypedInterface != null && this.TypedInterface.IdleImageType == IFWVideoIdleImageType.VideoFrame
                     && this.DomainComponent != null && (!IFWMathHelper.IsPositiveNumeric(this.DomainComponent.VideoWidth) || !IFWMathHelper.IsPositiveNumeric(this.DomainComponent.VideoHeight)))
                 {
                     // If there is no video width or height correctly initialized, we set ones from the image poster
@@ -884,10 +884,10 @@ namespace SellaNex.Assets.Medias.AssetViewControls
         {
             // Over a desktop the bar is shown for 5 s. On a map or desktop the timer is stopped
             // and the bar follows the media state. The volume popup always closes.
-            if (args.NewValue == ContainerContentRelations.OverDesktop)
+            if (args.NewValue == ContainerContentRelations.Undefined)
                 RestartTemporaryToolbarTimer();
-            else if (args.NewValue == ContainerContentRelations.OnMap ||
-                args.NewValue == ContainerContentRelations.OnDesktop)
+            else if (args.NewValue == ContainerContentRelations.Undefined ||
+                args.NewValue == ContainerContentRelations.Undefined)
                 StopTemporaryToolbarTimer();
 
             UpdateManipulation(this.TypedInterface);
@@ -1055,8 +1055,8 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                     // source. This uses the same distant-file and generated-poster exception as
                     // the stop path in UpdateCurrentVideoState.
                     if (m_refPARTVideo != null &&
-                        this.TypedInterface.BehaviorWhenEnded == IFWVideoBehaviorWhenEnded.Stop &&
-                        (!m_bIsDistantFile || this.TypedInterface.IdleImageType != IFWVideoIdleImageType.GeneratedFromVideoStream))
+                        this.TypedInterface.BehaviorWhenEnded == IFWVideoBehaviorWhenEnded.ShowStartupImage &&
+                        (!m_bIsDistantFile || this.TypedInterface.IdleImageType != IFWVideoIdleImageType.VideoFrame))
                         m_refPARTVideo.LoadSource = false;
                 }
             }
@@ -1110,7 +1110,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                     m_refPARTVideo.Navigate(m_refSourceChangePosition);
                 }
                 else if(this.ServicesLocator.HasService<IIFWRuntimeService>() && !this.ServicesLocator.Resolve<IIFWRuntimeService>().IsInDesignMode
-                    && !(m_bIsDistantFile && this.TypedInterface.IdleImageType == IFWVideoIdleImageType.GeneratedFromVideoStream))
+                    && !(m_bIsDistantFile && this.TypedInterface.IdleImageType == IFWVideoIdleImageType.VideoFrame))
                 {
                     // Autoplay on open needs the control to be visible, unless PauseWhenHidden is
                     // off.
@@ -1441,8 +1441,8 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                 return false;
 
             // If the control is inside a map or a desktop, nothing can be done
-            if (this.TypedInterface.ContainerContentRelation == ContainerContentRelations.InMap ||
-                this.TypedInterface.ContainerContentRelation == ContainerContentRelations.InDesktop)
+            if (this.TypedInterface.ContainerContentRelation == ContainerContentRelations.Undefined ||
+                this.TypedInterface.ContainerContentRelation == ContainerContentRelations.Undefined)
                 return false;
 
             // sliders are dragging
@@ -1451,7 +1451,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
             // If the video is not played or the control is over a desktop
             if(this.TypedInterface.CurrentState != IFWMediaState.Playing
-                && this.TypedInterface.ContainerContentRelation != ContainerContentRelations.OverDesktop)
+                && this.TypedInterface.ContainerContentRelation != ContainerContentRelations.Undefined)
                 return false;
 
             // Returning true tells the caller that the tap was used to show the controls.
@@ -1866,8 +1866,8 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                 // map or desktop. In every other case it is hidden.
                 if (refAssetViewVM.CurrentState != IFWMediaState.Playing)
                 {
-                    if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.OnMap ||
-                        refAssetViewVM.ContainerContentRelation == ContainerContentRelations.OnDesktop)
+                    if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined ||
+                        refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined)
                     {
                         VisualStateManager.GoToState(this, "NavigationBarVisible", true);
                         return;
@@ -1888,8 +1888,8 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             {
                 // Interactivity is enabled only on a map or desktop. Every other relation disables
                 // it.
-                if(refAssetViewVM.ContainerContentRelation == ContainerContentRelations.OnMap
-                    || refAssetViewVM.ContainerContentRelation == ContainerContentRelations.OnDesktop)
+                if(refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined
+                    || refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined)
                     SetIsInteractivityEnabled(true);
                 else
                     SetIsInteractivityEnabled(false);
@@ -1911,7 +1911,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
             switch (refAssetViewVM.IdleImageType)
             {
-                case IFWVideoIdleImageType.GeneratedFromVideoStream:
+                case IFWVideoIdleImageType.VideoFrame:
                     {
                         // Test if no source was define, if it is the case no thumbnail can be generate.
                         if (this.DomainComponent == null || this.DomainComponent.Source == null)
@@ -1941,7 +1941,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                     }
                     break;
 
-                case IFWVideoIdleImageType.StaticImage:
+                case IFWVideoIdleImageType.Image:
                     {
                         // If an initial image is defined
                         if (refAssetViewVM.InitialView != null)
@@ -1966,10 +1966,10 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                     result.Exception,
                     IFWLogPriority.Medium);
 
-                if (this.TypedInterface != null && this.TypedInterface.IdleImageType == IFWVideoIdleImageType.GeneratedFromVideoStream)
+                if (this.TypedInterface != null && this.TypedInterface.IdleImageType == IFWVideoIdleImageType.VideoFrame)
                     SwitchToNominal();
             }
-            else if (this.TypedInterface != null && this.TypedInterface.IdleImageType == IFWVideoIdleImageType.GeneratedFromVideoStream)
+            else if (this.TypedInterface != null && this.TypedInterface.IdleImageType == IFWVideoIdleImageType.VideoFrame)
                 SetPosterUri(result.RenderedImage);
         }
 
@@ -2004,7 +2004,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                 // whatever LoadSource said before.
                 if (m_bIsDistantFile
                     && this.TypedInterface != null && (
-                        this.TypedInterface.IdleImageType == IFWVideoIdleImageType.GeneratedFromVideoStream))
+                        this.TypedInterface.IdleImageType == IFWVideoIdleImageType.VideoFrame))
                     m_refPARTVideo.LoadSource = true;
 
                 // The current position and playing state are saved before the source is replaced.
@@ -2185,7 +2185,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                                 if (m_refPARTVideo.CurrentState != refAssetViewVM.CurrentState)
                                     m_refPARTVideo.Stop();
 
-                                if (refAssetViewVM.BehaviorWhenEnded == IFWVideoBehaviorWhenEnded.StayOnLastImage)
+                                if (refAssetViewVM.BehaviorWhenEnded == IFWVideoBehaviorWhenEnded.ShowLastImage)
                                 {
                                     // The PART_Video's Position property clamps the video position to 0.5 second before the end, at least fir Windows XP, 
                                     // so for Windows Xp not detecting the end of the video, we set a "pseudo-end duration" of 0.5 second for poster image.
@@ -2210,7 +2210,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                                 // asked for it. A distant file that also generates its poster from
                                 // the stream keeps its source loaded.
                                 if (m_bUnloadSourceRequestedWhenStopped &&
-                                    (!m_bIsDistantFile || this.TypedInterface.IdleImageType != IFWVideoIdleImageType.GeneratedFromVideoStream))
+                                    (!m_bIsDistantFile || this.TypedInterface.IdleImageType != IFWVideoIdleImageType.VideoFrame))
                                     m_refPARTVideo.LoadSource = false;
 
                                 // The unload request is a one-shot flag. It is always cleared
@@ -2219,7 +2219,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                             }
                             break;
 
-                        case IFWMediaState.Error:
+                        case IFWMediaState.Failed:
                             {
                                 if (this.TypedInterface != null && this.DomainComponent != null)
                                 {

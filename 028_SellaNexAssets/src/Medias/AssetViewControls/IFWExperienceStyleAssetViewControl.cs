@@ -15,7 +15,6 @@ using SellaNex.Assets.AssetViews;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Containers;
 using SellaNex.Assets.Contracts.Medias;
-using SellaNex.Assets.Extensions.Utilities;
 using SellaNex.Assets.Medias.AssetViews;
 using SellaNex.Assets.Medias.Controls;
 using SellaNex.Assets.ViewControls;

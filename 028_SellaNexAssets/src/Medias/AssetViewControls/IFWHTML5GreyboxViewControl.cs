@@ -6,8 +6,6 @@ using SellaNex.Assets.ViewControls;
 using SellaNex.Helpers;
 using SellaNex.Assets.Medias.Contracts;
 using SellaNex.Assets.Medias.AssetViews;
-using SellaNex.Assets.ViewModels.Common;
-using SellaNex.Assets.ViewModels.AssetViews;
 
 namespace SellaNex.Assets.Medias.AssetViewControls
 {

@@ -4,12 +4,10 @@ using System.Windows;
 
 using SellaNex.Assets.ViewControls;
 using SellaNex.Controls.Common;
-using SellaNex.Guard;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Assets.Containers;
 using SellaNex.Assets.Medias.AssetViews;
 using SellaNex.Assets.Medias.Contracts;
-using SellaNex.Assets.Gestures;
 using SellaNex.Assets.Attributes;
 using System.ComponentModel;
 using SellaNex.Events;
@@ -266,7 +264,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             if (refAssetViewVM != null)
             {
                 // Update container-contained mode
-                if ((refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Dragged) || (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Scratched))
+                if ((refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ContentFocused) || (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ContentExclusive))
                     bCanBeManipulated = true;
 
                 // With a null view model the dependency property keeps its previous value, while

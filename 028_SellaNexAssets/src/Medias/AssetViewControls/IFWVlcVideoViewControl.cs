@@ -236,7 +236,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             {
                 // Is media dimension unknown
                 if (TypedInterface != null 
-                    && TypedInterface.IdleImageType == IFWVideoIdleImageType.FirstFramePicture 
+                    && TypedInterface.IdleImageType == IFWVideoIdleImageType.VideoFrame 
                     && DomainComponent != null)
                 {
                     // When width or height is not yet known, the poster image size serves as the
@@ -706,11 +706,11 @@ namespace SellaNex.Assets.Medias.AssetViewControls
         {
             // Becoming Current starts the hide countdown, leaving to Last or Next stops it, and
             // other relations leave the timer as it is.
-            if (args.NewValue == ContainerContentRelations.Current)
+            if (args.NewValue == ContainerContentRelations.ContentFocused)
             {
                 RestartTemporaryToolbarTimer();
             }
-            else if (args.NewValue == ContainerContentRelations.Last || args.NewValue == ContainerContentRelations.Next)
+            else if (args.NewValue == ContainerContentRelations.Undefined || args.NewValue == ContainerContentRelations.Undefined)
             {
                 StopTemporaryToolbarTimer();
             }
@@ -1207,7 +1207,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             }
 
             // If we are in not responsive state, no need to go further
-            if (TypedInterface.ContainerContentRelation == ContainerContentRelations.Before || TypedInterface.ContainerContentRelation == ContainerContentRelations.After)
+            if (TypedInterface.ContainerContentRelation == ContainerContentRelations.Undefined || TypedInterface.ContainerContentRelation == ContainerContentRelations.Undefined)
             {
                 return false;
             }
@@ -1219,7 +1219,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             }
 
             // Don't follow up if not playing and still in current relation
-            if (TypedInterface.CurrentState != IFWMediaState.Playing && TypedInterface.ContainerContentRelation != ContainerContentRelations.Current)
+            if (TypedInterface.CurrentState != IFWMediaState.Playing && TypedInterface.ContainerContentRelation != ContainerContentRelations.ContentFocused)
             {
                 return false;
             }
@@ -1629,7 +1629,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                         // Control bar is used depending on media state.
                         if (refAssetViewVM.CurrentState != IFWMediaState.Playing)
                         {
-                            if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Next || refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Last)
+                            if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined || refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined)
                             {
                                 VisualStateManager.GoToState(this, "NavigationBarVisible", true);
                             }
@@ -1654,7 +1654,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             {
                 // Interactivity is true only for Next and Last. Current, Before and After disable
                 // it.
-                if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Next || refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Last)
+                if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined || refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined)
                 {
                     SetIsInteractivityEnabled(true);
                 }
@@ -1686,7 +1686,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
             switch (refAssetViewVM.IdleImageType)
             {
-                case IFWVideoIdleImageType.FirstFramePicture:
+                case IFWVideoIdleImageType.VideoFrame:
                     {
                         if (DomainComponent == null || DomainComponent.Source == null)
                         {
@@ -1717,7 +1717,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                         break;
                     }
 
-                case IFWVideoIdleImageType.ImageDefinedByService:
+                case IFWVideoIdleImageType.Image:
                     {
                         if (refAssetViewVM.InitialView != null)
                         {
@@ -1738,7 +1738,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             if (result.Succeed)
             {
                 // Set poster to null when may have been externally set or working
-                if (TypedInterface != null && TypedInterface.IdleImageType == IFWVideoIdleImageType.FirstFramePicture)
+                if (TypedInterface != null && TypedInterface.IdleImageType == IFWVideoIdleImageType.VideoFrame)
                 {
                     SetPosterUri(result.RenderedImage);
                 }
@@ -1749,7 +1749,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                 
                 // If rendering fails, the state still leaves loading, so the control is not stuck
                 // waiting for a poster that will never come.
-                if (TypedInterface != null && TypedInterface.IdleImageType == IFWVideoIdleImageType.FirstFramePicture)
+                if (TypedInterface != null && TypedInterface.IdleImageType == IFWVideoIdleImageType.VideoFrame)
                 {
                     SwitchToNominal();
                 }
@@ -1912,7 +1912,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                                 }
 
                                 // Update poster display when it shoud be shown (especially when video end)
-                                if (refAssetViewVM.BehaviorWhenEnded == IFWVideoBehaviorWhenEnded.Stop && refAssetViewVM.IdleImageType == IFWVideoIdleImageType.ImageDefinedByService)
+                                if (refAssetViewVM.BehaviorWhenEnded == IFWVideoBehaviorWhenEnded.ShowStartupImage && refAssetViewVM.IdleImageType == IFWVideoIdleImageType.Image)
                                 {
                                     UpdatePoster(refAssetViewVM);
                                 }
@@ -1922,7 +1922,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                                 }
                                 break;
 
-                            case IFWMediaState.Error:
+                            case IFWMediaState.Failed:
                                 if (TypedInterface != null && DomainComponent != null)
                                 {
                                     // The error is forwarded to the view model and logged, and

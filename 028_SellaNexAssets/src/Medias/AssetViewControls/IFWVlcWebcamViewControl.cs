@@ -103,7 +103,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             if(refAssetViewVM != null && m_refPARTWebcamRenderer != null)
             {
                 // Restore state
-                if(refAssetViewVM.CurrentState == IFWMediaState.Started)
+                if(refAssetViewVM.CurrentState == IFWMediaState.Playing)
                     m_refPARTWebcamRenderer.Play();
 
                 // Handling of design mode
@@ -191,10 +191,10 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
             switch (args.NewValue)
             {
-                case IFWMediaState.Started:
+                case IFWMediaState.Playing:
                     // Play is only called when the renderer is not already started, so a state
                     // that came back from the renderer itself does not restart the feed.
-                    if (m_refPARTWebcamRenderer.CurrentState != IFWMediaState.Started)
+                    if (m_refPARTWebcamRenderer.CurrentState != IFWMediaState.Playing)
                         m_refPARTWebcamRenderer.Play();
                     break;
                 case IFWMediaState.Stopped:

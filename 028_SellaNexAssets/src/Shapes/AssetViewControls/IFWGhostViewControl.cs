@@ -2,7 +2,6 @@ using SellaNex.Assets.Shapes.AssetViews;
 using SellaNex.Assets.ViewControls;
 using SellaNex.Assets.Attributes;
 using SellaNex.Attributes;
-using SellaNex.Reflection.AttributedModel;
 using SellaNex.Assets.Shapes.Contracts;
 
 namespace SellaNex.Assets.Shapes.AssetViewControls

@@ -19,7 +19,6 @@ using SellaNex.Attributes;
 using SellaNex.MVVM.ViewModel;
 using Size = System.Windows.Size;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.UserInterface;
 using SellaNex.Assets.ViewControls;
 
 namespace SellaNex.Assets.Shapes.AssetViewControls
@@ -170,7 +169,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
             {
                 // Input is forwarded only under the two crush relations, and only while the
                 // application runs.
-                if (TypedInterface.ContainerContentRelation == ContainerContentRelations.OneWayCrush || TypedInterface.ContainerContentRelation == ContainerContentRelations.MutualCrush)
+                if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerExclusive || TypedInterface.ContainerContentRelation == ContainerContentRelations.Balanced)
                 {
                     if (DomainComponent.IsRunning)
                     {
@@ -219,7 +218,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
         {
             if (TypedInterface != null)
             {
-                if (TypedInterface.ContainerContentRelation == ContainerContentRelations.OneWayCrush || TypedInterface.ContainerContentRelation == ContainerContentRelations.MutualCrush)
+                if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerExclusive || TypedInterface.ContainerContentRelation == ContainerContentRelations.Balanced)
                 {
                     if (DomainComponent.IsRunning)
                     {
@@ -554,15 +553,15 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
                 if (DomainComponent != null && TypedInterface != null)
                 {
                     float dRatio = 1.0f;
-                    if (TypedInterface.RenderingQuality == IFWRenderingQualities.Best)
+                    if (TypedInterface.RenderingQuality == IFWRenderingQualities.Highest)
                     {
                         dRatio = 1.0f;
                     }
-                    else if (TypedInterface.RenderingQuality == IFWRenderingQualities.Good)
+                    else if (TypedInterface.RenderingQuality == IFWRenderingQualities.High)
                     {
                         dRatio = 0.8f;
                     }
-                    else if (TypedInterface.RenderingQuality == IFWRenderingQualities.Normal)
+                    else if (TypedInterface.RenderingQuality == IFWRenderingQualities.Medium)
                     {
                         dRatio = 0.6f;
                     }
@@ -570,7 +569,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
                     {
                         dRatio = 0.4f;
                     }
-                    else if (TypedInterface.RenderingQuality == IFWRenderingQualities.Worst)
+                    else if (TypedInterface.RenderingQuality == IFWRenderingQualities.VeryLow)
                     {
                         dRatio = 0.2f;
                     }

@@ -22,7 +22,6 @@ using SellaNex.Assets.Web.AssetViews;
 using SellaNex.Assets.Web.AssetViews.Events;
 using SellaNex.Controls.Common;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Styles.Strato.Commands;
 using SellaNex.Styles.Strato.Controls;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.Controls.Features;
@@ -30,7 +29,6 @@ using SellaNex.Assets.Inputs.InputViews;
 using SellaNex.Assets.Inputs;
 using SellaNex.WebBrowser;
 using SellaNex.ServicesLocator.Interfaces.PlugIns;
-using SellaNex.ServicesLocator.Interfaces.Controls.Features;
 using SellaNex.Commands;
 using SellaNex.Focus;
 
@@ -470,7 +468,7 @@ namespace SellaNex.Assets.Web.AssetViewControls
                 m_refPARTWebBrowser.RenderWidth = refAssetViewVM.RenderWidth;
                 // In the other modes the height comes from UpdateRenderMode, called through
                 // UpdateAll, either from the current layout or not at all.
-                if (refAssetViewVM.RenderMode == RenderMode.CustomRenderSize)
+                if (refAssetViewVM.RenderMode == RenderMode.FixedSize)
                 {
                     m_refPARTWebBrowser.RenderHeight = refAssetViewVM.RenderHeight;
                 }
@@ -1073,11 +1071,11 @@ namespace SellaNex.Assets.Web.AssetViewControls
                     {
                         // The render mode is read when the task fires, not when the width changed.
                         // In Stretch mode the new width is dropped.
-                        if (TypedInterface.RenderMode == RenderMode.CustomRenderSize)
+                        if (TypedInterface.RenderMode == RenderMode.FixedSize)
                         {
                             m_refPARTWebBrowser.RenderWidth = args.NewValue;
                         }
-                        else if (TypedInterface.RenderMode == RenderMode.PreserveRatio)
+                        else if (TypedInterface.RenderMode == RenderMode.AssetRatio)
                         {
                             m_refPARTWebBrowser.RenderWidth = args.NewValue;
                             // In PreserveRatio a new width needs a new height, so the ratio is
@@ -1091,7 +1089,7 @@ namespace SellaNex.Assets.Web.AssetViewControls
 
         void OnAssetViewVMRenderHeightChanged(object sender, IFWPropertyChangedEventArgs<int> args)
         {
-            if (m_refPARTWebBrowser != null && TypedInterface.RenderMode == RenderMode.CustomRenderSize)
+            if (m_refPARTWebBrowser != null && TypedInterface.RenderMode == RenderMode.FixedSize)
             {
                 {
                     m_refPARTWebBrowser.RenderHeight = args.NewValue;
@@ -1151,8 +1149,8 @@ namespace SellaNex.Assets.Web.AssetViewControls
                 else
                     m_refPARTKeyboardButton.Visibility = Visibility.Collapsed;
 
-                if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerCapturingFocusOrTapsInside
-                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.Content)
+                if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentExclusive
+                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentFocused)
                     m_refPARTKeyboardButton.IsEnabled = true;
                 else
                     m_refPARTKeyboardButton.IsEnabled = false;
@@ -1218,9 +1216,9 @@ namespace SellaNex.Assets.Web.AssetViewControls
             // Despite its name, isDisabled is true for the relations that let the URL box be
             // edited.
             var isDisabled = 
-                TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerCapturingContent
-                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerCapturingFocusOrTapsInside
-                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.Content;
+                TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerExclusive
+                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentExclusive
+                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentFocused;
 
             if (m_refPARTTextCurrentURL != null)
             {
@@ -1404,17 +1402,17 @@ namespace SellaNex.Assets.Web.AssetViewControls
                 // Detach first so switching modes never stacks duplicate handlers; only
                 // PreserveRatio attaches it again below.
                 m_refPARTWebBrowser.SizeChanged -= OnWebBrowserSizeChanged;
-                if (mode == RenderMode.Stretch)
+                if (mode == RenderMode.AssetSize)
                 {
                     m_refPARTWebBrowser.UseCustomRenderSize = false;
                 }
-                else if (mode == RenderMode.CustomRenderSize)
+                else if (mode == RenderMode.FixedSize)
                 {
                     m_refPARTWebBrowser.RenderHeight = TypedInterface.RenderHeight;
                     m_refPARTWebBrowser.RenderWidth = TypedInterface.RenderWidth;
                     m_refPARTWebBrowser.UseCustomRenderSize = true;
                 }
-                else if (mode == RenderMode.PreserveRatio)
+                else if (mode == RenderMode.AssetRatio)
                 {
                     m_refPARTWebBrowser.RenderWidth = TypedInterface.RenderWidth;
                     // Without a laid-out height the ratio is not computed here; the size handler
@@ -1441,10 +1439,10 @@ namespace SellaNex.Assets.Web.AssetViewControls
                 // Other interaction modes leave InteractWithContent unchanged.
                 switch (refAssetViewVM.InteractionMode)
                 {
-                    case InteractionMode.Full:
+                    case InteractionMode.InteractWithWebControl:
                         m_refPARTWebBrowser.InteractWithContent = true;
                         break;
-                    case InteractionMode.NavigationOnly:
+                    case InteractionMode.InteractWithContent:
                         m_refPARTWebBrowser.InteractWithContent = false;
                         break;
                 }
@@ -1455,8 +1453,8 @@ namespace SellaNex.Assets.Web.AssetViewControls
         {
             // Tap recognition is passed to the base only when the container owns taps; otherwise
             // the page handles its own input.
-            if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerTapsInside
-                || TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerTapsOutside)
+            if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerFocused
+                || TypedInterface.ContainerContentRelation == ContainerContentRelations.Balanced)
             {
                 base.ManageTapRecognition(refCapturedElement, localPosition, screenPosition);
             }
@@ -1477,8 +1475,8 @@ namespace SellaNex.Assets.Web.AssetViewControls
 
             if (m_refPARTWebBrowser != null && TypedInterface != null)
             {
-                if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerCapturingFocusOrTapsInside
-                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.Content)
+                if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentExclusive
+                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentFocused)
                 {
                     TypedInterface.RaiseKeyboardShown();
                     TypedInterface.StartEdition();
@@ -1505,7 +1503,7 @@ namespace SellaNex.Assets.Web.AssetViewControls
             if (part == null || (part is T) == false)
                 throw new Exception("An IFWWebPageRenderer must have a " + name + " with " + typeof(T).Name + " type");
 
-            return (T)part;
+            return (T)(object)part;
         }
         #endregion
         void UpdateSource()
@@ -1721,9 +1719,9 @@ namespace SellaNex.Assets.Web.AssetViewControls
             {
                 switch (TypedInterface.ContainerContentRelation)
                 {
-                    case ContainerContentRelations.ContainerTapsInside:
-                    case ContainerContentRelations.ContainerTapsOutside:
-                    case ContainerContentRelations.ContainerCapturingContent:
+                    case ContainerContentRelations.ContainerFocused:
+                    case ContainerContentRelations.Balanced:
+                    case ContainerContentRelations.ContainerExclusive:
 
                         // When the container takes input, the open keyboard is closed but
                         // remembered, so it can be reopened once the content gets input back.
@@ -1740,7 +1738,7 @@ namespace SellaNex.Assets.Web.AssetViewControls
 
                         // Only ContainerCapturingContent keeps the navigation buttons enabled
                         // while the page itself stops taking hits.
-                        var isControlsContainerTemplatePart = TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerCapturingContent;
+                        var isControlsContainerTemplatePart = TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerExclusive;
                         
                         if (m_refPARTControlsContainer != null)
                             m_refPARTControlsContainer.IsEnabled = isControlsContainerTemplatePart;
@@ -1749,8 +1747,8 @@ namespace SellaNex.Assets.Web.AssetViewControls
                             m_refPARTAddressBar.Opacity = 0;
 
                         break;
-                    case ContainerContentRelations.Content:
-                    case ContainerContentRelations.ContainerCapturingFocusOrTapsInside:
+                    case ContainerContentRelations.ContentFocused:
+                    case ContainerContentRelations.ContentExclusive:
                         // Restores edition that was closed when the container took over; the flag
                         // is then reset so it is restored only once.
                         if (m_refPARTWebBrowser != null && TypedInterface != null && m_bKeyboardWasOpened)

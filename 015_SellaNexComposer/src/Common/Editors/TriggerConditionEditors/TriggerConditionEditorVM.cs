@@ -734,26 +734,26 @@ namespace SellaNex.Composer.Common.Editors.TriggerConditionEditors
             // offered only for numeric and untyped operands.
             if(commonType == typeof(bool) || commonType.IsEnum)
             {
-                AvailableOperators.Add(new TriggerConditionType("Equals", ComparisonConditionOperator.Equals));
-                AvailableOperators.Add(new TriggerConditionType("Does not equal", ComparisonConditionOperator.DoesNotEquals));
+                AvailableOperators.Add(new TriggerConditionType("Equals", ComparisonConditionOperator.Equal));
+                AvailableOperators.Add(new TriggerConditionType("Does not equal", ComparisonConditionOperator.NotEqual));
             }
             else if (commonType == typeof(int) || commonType == typeof(float) || commonType == typeof(double))
             {
-                AvailableOperators.Add(new TriggerConditionType("Equals", ComparisonConditionOperator.Equals));
-                AvailableOperators.Add(new TriggerConditionType("Does not equal", ComparisonConditionOperator.DoesNotEquals));
+                AvailableOperators.Add(new TriggerConditionType("Equals", ComparisonConditionOperator.Equal));
+                AvailableOperators.Add(new TriggerConditionType("Does not equal", ComparisonConditionOperator.NotEqual));
                 AvailableOperators.Add(new TriggerConditionType("Is less than", ComparisonConditionOperator.LessThan));
-                AvailableOperators.Add(new TriggerConditionType("Is less than or equal to", ComparisonConditionOperator.LessThanOrEquals));
+                AvailableOperators.Add(new TriggerConditionType("Is less than or equal to", ComparisonConditionOperator.LessThanOrEqual));
                 AvailableOperators.Add(new TriggerConditionType("Is greater than", ComparisonConditionOperator.GreaterThan));
-                AvailableOperators.Add(new TriggerConditionType("Is greater than or equal to", ComparisonConditionOperator.GreaterThanOrEquals));
+                AvailableOperators.Add(new TriggerConditionType("Is greater than or equal to", ComparisonConditionOperator.GreaterThanOrEqual));
             }
             else
             {
-                AvailableOperators.Add(new TriggerConditionType("Equals", ComparisonConditionOperator.Equals));
-                AvailableOperators.Add(new TriggerConditionType("Does not equal", ComparisonConditionOperator.DoesNotEquals));
+                AvailableOperators.Add(new TriggerConditionType("Equals", ComparisonConditionOperator.Equal));
+                AvailableOperators.Add(new TriggerConditionType("Does not equal", ComparisonConditionOperator.NotEqual));
                 AvailableOperators.Add(new TriggerConditionType("Is less than", ComparisonConditionOperator.LessThan));
-                AvailableOperators.Add(new TriggerConditionType("Is less than or equal to", ComparisonConditionOperator.LessThanOrEquals));
+                AvailableOperators.Add(new TriggerConditionType("Is less than or equal to", ComparisonConditionOperator.LessThanOrEqual));
                 AvailableOperators.Add(new TriggerConditionType("Is greater than", ComparisonConditionOperator.GreaterThan));
-                AvailableOperators.Add(new TriggerConditionType("Is greater than or equal to", ComparisonConditionOperator.GreaterThanOrEquals));
+                AvailableOperators.Add(new TriggerConditionType("Is greater than or equal to", ComparisonConditionOperator.GreaterThanOrEqual));
                 AvailableOperators.Add(new TriggerConditionType("Contains", ComparisonConditionOperator.Contains));
                 AvailableOperators.Add(new TriggerConditionType("Does not contain", ComparisonConditionOperator.DoesNotContain));
                 AvailableOperators.Add(new TriggerConditionType("Starts with", ComparisonConditionOperator.StartsWith));

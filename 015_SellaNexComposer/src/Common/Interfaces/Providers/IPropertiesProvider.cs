@@ -4,7 +4,6 @@ using System.ComponentModel;
 using SellaNex.Composer.Common.Infos;
 using SellaNex.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.Composer.Services.Undo;
 
 namespace SellaNex.Composer.Common.Interfaces.Providers {
 	/// <summary>

@@ -1,10 +1,8 @@
-using SellaNex.Composer.Common.Collections.Composites;
 using SellaNex.Presentation.Model.Common ;
 using SellaNex.Presentation.Model.Contracts;
 using SellaNex.Presentation.Model.Remoting;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Composer.Services.Properties;
 
 namespace SellaNex.Composer.Common.Interfaces.Services {
 	/// <summary>

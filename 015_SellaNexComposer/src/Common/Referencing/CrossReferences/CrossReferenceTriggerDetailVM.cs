@@ -6,13 +6,9 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.MVVM.ViewModel.Validation.Attributes;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.Validation;
-using SellaNex.SystemCore.Validation.Attributes;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.SystemCore.Validation.ValidationAttributes;
 
 namespace SellaNex.Composer.Common.Referencing.CrossReferences
 {

@@ -2,12 +2,10 @@ using System;
 using System.Linq;
 
 using SellaNex.Composer.Common.Interfaces.Services;
-using SellaNex.Composer.Common.Interfaces.ViewModels.DataManager;
 
 using SellaNex.MVVM.ViewModel;
 
 using SellaNex.Presentation.Model.Model.ReferenceContext;
-using SellaNex.Presentation.Model.Model.ReferenceContext.References;
 
 using SellaNex.ServicesLocator.Interfaces;
 

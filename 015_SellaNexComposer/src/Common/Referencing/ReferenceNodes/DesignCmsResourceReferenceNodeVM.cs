@@ -1,5 +1,4 @@
 using SellaNex.Composer.Common.Interfaces.Services;
-using SellaNex.MVVM.Pattern.UnitOfWork;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Contracts;
 using SellaNex.Presentation.Model.Model.ReferenceContext;

@@ -1,6 +1,4 @@
 using SellaNex.Composer.Common.Interfaces.Services;
-using SellaNex.Composer.Extensibility.Descriptions;
-using SellaNex.Composer.UserReferences.ReferenceNodes;
 using SellaNex.Composer.Utilities;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Model.ReferenceContext;

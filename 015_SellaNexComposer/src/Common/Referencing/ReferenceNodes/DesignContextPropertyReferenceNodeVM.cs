@@ -1,9 +1,7 @@
 using SellaNex.Composer.Common.Interfaces.Services;
-using SellaNex.MVVM.Pattern.UnitOfWork;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Contracts;
-using SellaNex.Presentation.Model.ExternalAsset;
 using SellaNex.Presentation.Model.Model.ReferenceContext;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.ServicesLocator.Interfaces;
@@ -257,16 +255,16 @@ namespace SellaNex.Composer.Common.Referencing.ReferenceNodes
                 // The manager returns the definition under the hold "DCPRN_UP_1" and reports the
                 // owning asset through the out parameter; the hold is released once the composite
                 // and property have been taken.
-                DesignPropertyDefinitionVM l_refDesignPropertyDefinition = ServicesLocator.Resolve<IDesignCompositeManager>().GetExternalAssetProperty(refOwner: "DCPRN_UP_1",
-                                                                                                                                                        refContext: ReferenceContext.TemplateContext,
-                                                                                                                                                        refOwningAsset: out l_refOwningAsset,
-                                                                                                                                                        refBindingPath: ReferenceContext.PropertyPath);
+                DesignPropertyDefinitionVM l_refDesignPropertyDefinition = ServicesLocator.Resolve<IDesignCompositeManager>().GetExternalAssetProperty(strReferenceTag: "DCPRN_UP_1",
+                                                                                                                                                        refTemplateContext: ReferenceContext.TemplateContext,
+                                                                                                                                                        refOwningExternalAsset: out l_refOwningAsset,
+                                                                                                                                                        strBindingPath: ReferenceContext.PropertyPath);
 
                 if (l_refDesignPropertyDefinition != null)
                 {
                     // The composite comes back held under "DCPRN_UP_2"; setting DesignComposite
                     // adds this node's lasting hold, so the temporary one is released below.
-                    DesignComposite = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refModel: l_refOwningAsset, refOwner: "DCPRN_UP_2");
+                    DesignComposite = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refComposite: l_refOwningAsset, strDesignCompositeReferenceTag: "DCPRN_UP_2");
 
                     // The same pattern applies here: the call's hold "DCPRN_UP_3" is released once
                     // the setter has taken the node's own hold, so the property never drops to

@@ -1,6 +1,5 @@
 using System.Linq;
 
-using SellaNex.Composer.Common.Interfaces.ViewModels.DataManager;
 
 using SellaNex.MVVM.ViewModel;
 

@@ -1,5 +1,4 @@
 using SellaNex.Composer.Common.Interfaces.Services;
-using SellaNex.MVVM.Pattern.UnitOfWork;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Model.ReferenceContext;
 using SellaNex.ServicesLocator.Interfaces;
@@ -226,7 +225,7 @@ namespace SellaNex.Composer.Common.Referencing.ReferenceNodes
                 refNewValue.DataSourceProviderChanged += OnReferenceContextDataSourceProviderChanged;
                 // The manager's result is cast with as, so a composite that is not a
                 // DesignLocalCollectionVM leaves DesignCollection null.
-                DesignCollection = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refModel: refNewValue.Collection, refOwner: "DDSRN_HRCC") as DesignLocalCollectionVM;
+                DesignCollection = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refComposite: refNewValue.Collection, strDesignCompositeReferenceTag: "DDSRN_HRCC") as DesignLocalCollectionVM;
                 // This releases the temporary "DDSRN_HRCC" hold; the setter above has already
                 // added the node's own hold, so the collection stays referenced.
                 DesignCollection.RemoveReference("DDSRN_HRCC");
@@ -247,7 +246,7 @@ namespace SellaNex.Composer.Common.Referencing.ReferenceNodes
             {
                 if (ReferenceContext.DataSourceProvider != null)
                 {
-                    DesignDataSource = DesignCollection.GetDataSourceFromModel(refModel: ReferenceContext.DataSourceProvider);
+                    DesignDataSource = DesignCollection.GetDataSourceFromModel(refDataSourceModel: ReferenceContext.DataSourceProvider);
                 }
                 else
                 {

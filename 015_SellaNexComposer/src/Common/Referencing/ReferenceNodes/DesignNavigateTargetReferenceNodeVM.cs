@@ -3,7 +3,6 @@ using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Presentation.Model.Model.ReferenceContext;
 using System;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Composer.Common.Fwi;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Extensions;
 

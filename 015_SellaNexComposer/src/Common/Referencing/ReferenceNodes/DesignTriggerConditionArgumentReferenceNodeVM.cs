@@ -1,7 +1,6 @@
 using SellaNex.SystemCore;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Composer.Common.Fwi;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Extensions;
 using SellaNex.Presentation.Model.Model.ReferenceContext;
@@ -311,11 +310,11 @@ namespace SellaNex.Composer.Common.Referencing.ReferenceNodes
             {
                 if (ReferenceContext != null)
                 {
-                    if (ReferenceContext.OperandType == OperandTypes.LeftOperand)
+                    if (ReferenceContext.OperandType == OperandTypes.eLeft)
                     {
                         DesignTriggerConditionArgument = DesignTriggerCondition.LeftOperand;
                     }
-                    else if (ReferenceContext.OperandType == OperandTypes.RightOperand)
+                    else if (ReferenceContext.OperandType == OperandTypes.eRight)
                     {
                         DesignTriggerConditionArgument = DesignTriggerCondition.RightOperand;
                     }

@@ -2,14 +2,10 @@ using System;
 using System.Windows;
 
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.MVVM.Services;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Actions;
-using SellaNex.Presentation.Model.Base;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Diaporama;
 using SellaNex.Presentation.Model.Remoting;
-using SellaNex.Presentation.Model.Samples;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 
@@ -29,7 +25,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
         protected string m_refActionName;
         protected string m_refTargetName;
         protected string m_refActionIcon;
-        protected CALTATIXSynchronizedCollection<DesignActionArgumentVM, DesignActionArgumentReferenceSummaryVM> m_lstActionArgumentsSummaries;
+        protected IFWSynchronizedCollection<DesignActionArgumentVM, DesignActionArgumentReferenceSummaryVM> m_lstActionArgumentsSummaries;
 
         #endregion
 
@@ -43,10 +39,10 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
             // initialised its own fields.
             Action = refAction;
 
-            ShowTargetDetails = new CALTATIXDelegateCommand(ExecuteShowTargetDetails, CanExecuteShowTargetDetails);
+            ShowTargetDetails = new IFWDelegateCommand(ExecuteShowTargetDetails, CanExecuteShowTargetDetails);
             // Commands are created after Action is set, so nothing in the Action setter path may
             // touch ShowTargetDetails or ShowActionDetails during construction.
-            ShowActionDetails = new CALTATIXDelegateCommand(ExecuteShowActionDetails, CanExecuteShowActionDetails);
+            ShowActionDetails = new IFWDelegateCommand(ExecuteShowActionDetails, CanExecuteShowActionDetails);
         }
 
         #endregion
@@ -77,12 +73,12 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
             }
         }
 
-        public event CALTATIXPropertyChangedEventHandler<DesignActionVM> ActionChanged;
+        public event IFWPropertyChangedEventHandler<DesignActionVM> ActionChanged;
 
         protected void RaiseActionChanged(DesignActionVM refOldValue, DesignActionVM refNewValue)
         {
             if (ActionChanged != null)
-                ActionChanged(this, new CALTATIXPropertyChangedEventArgs<DesignActionVM>(refOldValue, refNewValue));
+                ActionChanged(this, new IFWPropertyChangedEventArgs<DesignActionVM>(refOldValue, refNewValue));
         }
 
         public ActionModel ActionModel
@@ -106,12 +102,12 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
             }
         }
 
-        public event CALTATIXPropertyChangedEventHandler<ActionModel> ActionModelChanged;
+        public event IFWPropertyChangedEventHandler<ActionModel> ActionModelChanged;
 
         protected void RaiseActionModelChanged(ActionModel refOldValue, ActionModel refNewValue)
         {
             if (ActionModelChanged != null)
-                ActionModelChanged(this, new CALTATIXPropertyChangedEventArgs<ActionModel>(refOldValue, refNewValue));
+                ActionModelChanged(this, new IFWPropertyChangedEventArgs<ActionModel>(refOldValue, refNewValue));
         }
 
         public string ActionName
@@ -137,12 +133,12 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
             }
         }
 
-        public event CALTATIXPropertyChangedEventHandler<string> ActionNameChanged;
+        public event IFWPropertyChangedEventHandler<string> ActionNameChanged;
 
         protected void RaiseActionNameChanged(string refOldValue, string refNewValue)
         {
             if (ActionNameChanged != null)
-                ActionNameChanged(this, new CALTATIXPropertyChangedEventArgs<string>(refOldValue, refNewValue));
+                ActionNameChanged(this, new IFWPropertyChangedEventArgs<string>(refOldValue, refNewValue));
         }
 
         public string TargetName
@@ -166,12 +162,12 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
             }
         }
 
-        public event CALTATIXPropertyChangedEventHandler<string> TargetNameChanged;
+        public event IFWPropertyChangedEventHandler<string> TargetNameChanged;
 
         protected void RaiseTargetNameChanged(string refOldValue, string refNewValue)
         {
             if (TargetNameChanged != null)
-                TargetNameChanged(this, new CALTATIXPropertyChangedEventArgs<string>(refOldValue, refNewValue));
+                TargetNameChanged(this, new IFWPropertyChangedEventArgs<string>(refOldValue, refNewValue));
         }
 
         public string ActionIcon
@@ -195,15 +191,15 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
             }
         }
 
-        public event CALTATIXPropertyChangedEventHandler<string> ActionIconChanged;
+        public event IFWPropertyChangedEventHandler<string> ActionIconChanged;
 
         protected void RaiseActionIconChanged(string refOldValue, string refNewValue)
         {
             if (ActionIconChanged != null)
-                ActionIconChanged(this, new CALTATIXPropertyChangedEventArgs<string>(refOldValue, refNewValue));
+                ActionIconChanged(this, new IFWPropertyChangedEventArgs<string>(refOldValue, refNewValue));
         }
 
-        public CALTATIXSynchronizedCollection<DesignActionArgumentVM, DesignActionArgumentReferenceSummaryVM> ActionArgumentsSummaries
+        public IFWSynchronizedCollection<DesignActionArgumentVM, DesignActionArgumentReferenceSummaryVM> ActionArgumentsSummaries
         {
             get
             {
@@ -211,7 +207,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
             }
             set
             {
-                CALTATIXSynchronizedCollection<DesignActionArgumentVM, DesignActionArgumentReferenceSummaryVM> refOldValue = m_lstActionArgumentsSummaries;
+                IFWSynchronizedCollection<DesignActionArgumentVM, DesignActionArgumentReferenceSummaryVM> refOldValue = m_lstActionArgumentsSummaries;
                 // Unlike the other properties, this setter has no Handle hook. Replacing the
                 // collection here does not dispose the previous one.
                 if (refOldValue != value)
@@ -225,27 +221,27 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
             }
         }
 
-        public event CALTATIXPropertyChangedEventHandler<CALTATIXSynchronizedCollection<DesignActionArgumentVM, DesignActionArgumentReferenceSummaryVM>> ActionArgumentsSummariesChanged;
+        public event IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignActionArgumentVM, DesignActionArgumentReferenceSummaryVM>> ActionArgumentsSummariesChanged;
 
-        protected void RaiseActionArgumentsSummariesChanged(CALTATIXSynchronizedCollection<DesignActionArgumentVM, DesignActionArgumentReferenceSummaryVM> refOldValue, CALTATIXSynchronizedCollection<DesignActionArgumentVM, DesignActionArgumentReferenceSummaryVM> refNewValue)
+        protected void RaiseActionArgumentsSummariesChanged(IFWSynchronizedCollection<DesignActionArgumentVM, DesignActionArgumentReferenceSummaryVM> refOldValue, IFWSynchronizedCollection<DesignActionArgumentVM, DesignActionArgumentReferenceSummaryVM> refNewValue)
         {
             if (ActionArgumentsSummariesChanged != null)
-                ActionArgumentsSummariesChanged(this, new CALTATIXPropertyChangedEventArgs<CALTATIXSynchronizedCollection<DesignActionArgumentVM, DesignActionArgumentReferenceSummaryVM>>(refOldValue, refNewValue));
+                ActionArgumentsSummariesChanged(this, new IFWPropertyChangedEventArgs<IFWSynchronizedCollection<DesignActionArgumentVM, DesignActionArgumentReferenceSummaryVM>>(refOldValue, refNewValue));
         }
 
         #endregion
 
         #region Commands
 
-        public CALTATIXDelegateCommand ShowTargetDetails { get; protected set; }
+        public IFWDelegateCommand ShowTargetDetails { get; protected set; }
 
-        public CALTATIXDelegateCommand ShowActionDetails { get; protected set; }
+        public IFWDelegateCommand ShowActionDetails { get; protected set; }
 
         #endregion
 
         #region Private methods
 
-        protected void OnActionArgumentValueChanged(object sender, Events.CALTATIXGenericEventArgs<DesignActionArgumentVM> e)
+        protected void OnActionArgumentValueChanged(object sender, Events.IFWGenericEventArgs<DesignActionArgumentVM> e)
         {
             // Only the summary mapped to the changed argument (e.Param) is resynchronised. This
             // assumes a collection exists whenever the subscription is active, which
@@ -296,7 +292,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
         {
             if (refOldValue != null)
             {
-                ((CALTATIXObservableCollection<DesignActionArgumentReferenceSummaryVM>)ActionArgumentsSummaries).Dispose();
+                ((IFWObservableCollection<DesignActionArgumentReferenceSummaryVM>)ActionArgumentsSummaries).Dispose();
                 ActionArgumentsSummaries = null;
 
                 refOldValue.ArgumentValueUpdated -= OnActionArgumentValueChanged;
@@ -338,7 +334,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
                 // The collection follows the action's "Arguments" property. Arguments rejected by
                 // the evaluation delegate get no summary, and summaries removed from the
                 // collection are disposed through FinalizeRemoveActionArgumentSummary.
-                ActionArgumentsSummaries = new CALTATIXSynchronizedCollection<DesignActionArgumentVM, DesignActionArgumentReferenceSummaryVM>(refNewValue,
+                ActionArgumentsSummaries = new IFWSynchronizedCollection<DesignActionArgumentVM, DesignActionArgumentReferenceSummaryVM>(refNewValue,
                                                                                                                                            "Arguments",
                                                                                                                                            ActionArgumentSummaryEvaluationDelegate,
                                                                                                                                            CreateActionArgumentSummaryForDesignAction,
@@ -379,7 +375,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
         /// </summary>
         protected virtual void FinalizeRemoveActionArgumentSummary(DesignActionArgumentReferenceSummaryVM refElement)
         {
-            ((CALTATIXDisposableObject)refElement).Dispose();
+            ((IFWDisposableObject)refElement).Dispose();
         }
 
         #endregion

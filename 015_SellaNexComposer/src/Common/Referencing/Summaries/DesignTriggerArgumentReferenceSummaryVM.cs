@@ -3,7 +3,6 @@ using System.Linq;
 using SellaNex.Composer.Common.Referencing.ReferenceNodes;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.MVVM.ModelService;
 using SellaNex.Composer.Utilities;
 
 namespace SellaNex.Composer.Common.Referencing.Summaries

@@ -4,7 +4,6 @@ using SellaNex.Composer.Common.Workspace.Settings;
 using SellaNex.Composer.Common.States;
 using SellaNex.Composer.Common.Workspace.States;
 using SellaNex.Composer.Common.Workspace.Toolbar;
-using SellaNex.Composer.Common.Workspace.Views.TabbedWindow;
 using SellaNex.Composer.Common.Workspace.Help;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;

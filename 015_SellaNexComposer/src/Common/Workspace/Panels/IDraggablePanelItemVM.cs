@@ -1,5 +1,3 @@
-using SellaNex.Composer.Common.Collections ;
-using SellaNex.Composer.Real.PropertiesModel ;
 using SellaNex.Composer.Services ;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.ServicesLocator.Interfaces;

@@ -13,7 +13,7 @@ namespace SellaNex.Composer.Common.Workspace.Panels {
 	/// <summary>
 	/// Defines panel information.
 	/// </summary>
-	public interface IPanel : IExtension, INotifyPropertyChanged, IIFWServicesClient, IIFWDisposable {
+	public interface IPanel : IExtension, INotifyPropertyChanged, IIFWServicesClient, IIFWDisposable, IIFWReferencable {
 
 		/// <summary>
 		/// Panel name.

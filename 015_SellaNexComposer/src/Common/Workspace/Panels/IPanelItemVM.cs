@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.SystemCore;
-using SellaNex.MVVM.Converters;
 
 
 namespace SellaNex.Composer.Common.Workspace.Panels {

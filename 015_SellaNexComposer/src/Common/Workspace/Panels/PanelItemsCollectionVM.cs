@@ -20,21 +20,6 @@ using SellaNex.SystemCore;
 
 namespace SellaNex.Composer.Common.Workspace.Panels
 {
-    public enum PanelItemVisualState
-    {
-        FullDetails,
-        Normal,
-        List,
-        Minimized
-    }
-
-    public enum PanelItemsSizeState
-    {
-        Normal,
-        Minimum,
-        Maximum,
-    }
-
     public abstract class PanelItemsCollectionVM : AbstractPanel
     {
         public const int MinimizeWidthThreshold = 50;

@@ -9,7 +9,6 @@ using SellaNex.Common;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Common.Referencing.CrossReferences;
 using SellaNex.Composer.Common.Workspace.Settings;
-using SellaNex.Composer.Common.Workspace.Views.UserControls.QuickAccess;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.Extensibility.Contracts;
@@ -746,10 +745,6 @@ namespace SellaNex.Composer.Common.Workspace.Panels
                     return new Point(requestorBounds.Left - Settings.Width + offsetX, requestorBounds.Bottom + offsetY);
                 case IFWOrientation.BottomRight:
                     return new Point(requestorBounds.Right + offsetX, requestorBounds.Bottom + offsetY);
-                case IFWOrientation.TopLeftBoundToBottomLeft:
-                    // This case falls through to the throw after the switch, the same as None, so
-                    // neither one yields a location.
-                    break;
                 default:
                     throw new ArgumentOutOfRangeException("placement", placement, null);
             }

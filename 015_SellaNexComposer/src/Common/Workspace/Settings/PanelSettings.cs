@@ -96,7 +96,7 @@ namespace SellaNex.Composer.Common.Workspace.Settings
             {
                 this.ZoneChanged(
                     sender: this,
-                    e: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<SellaNex.Composer.Common.Workspace.Settings.PanelZone>(
+                    args: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<SellaNex.Composer.Common.Workspace.Settings.PanelZone>(
                         refOldValue, 
                         refNewValue));
             }
@@ -193,7 +193,7 @@ namespace SellaNex.Composer.Common.Workspace.Settings
             {
                 this.PreviousDockZoneChanged(
                     sender: this,
-                    e: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<SellaNex.Composer.Common.Workspace.Settings.PanelZone>(
+                    args: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<SellaNex.Composer.Common.Workspace.Settings.PanelZone>(
                         refOldValue, 
                         refNewValue));
             }
@@ -262,7 +262,7 @@ namespace SellaNex.Composer.Common.Workspace.Settings
             {
                 this.IsVisibleChanged(
                     sender: this,
-                    e: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<bool>(
+                    args: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<bool>(
                         refOldValue, 
                         refNewValue));
             }
@@ -331,7 +331,7 @@ namespace SellaNex.Composer.Common.Workspace.Settings
             {
                 this.PanelIndexChanged(
                     sender: this,
-                    e: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<int>(
+                    args: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<int>(
                         refOldValue, 
                         refNewValue));
             }
@@ -400,7 +400,7 @@ namespace SellaNex.Composer.Common.Workspace.Settings
             {
                 this.WidthChanged(
                     sender: this,
-                    e: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<double>(
+                    args: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<double>(
                         refOldValue, 
                         refNewValue));
             }
@@ -472,7 +472,7 @@ namespace SellaNex.Composer.Common.Workspace.Settings
             {
                 this.HeightChanged(
                     sender: this,
-                    e: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<double>(
+                    args: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<double>(
                         refOldValue, 
                         refNewValue));
             }
@@ -541,7 +541,7 @@ namespace SellaNex.Composer.Common.Workspace.Settings
             {
                 this.MinWidthChanged(
                     sender: this,
-                    e: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<double>(
+                    args: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<double>(
                         refOldValue, 
                         refNewValue));
             }
@@ -610,7 +610,7 @@ namespace SellaNex.Composer.Common.Workspace.Settings
             {
                 this.MinHeightChanged(
                     sender: this,
-                    e: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<double>(
+                    args: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<double>(
                         refOldValue, 
                         refNewValue));
             }
@@ -679,7 +679,7 @@ namespace SellaNex.Composer.Common.Workspace.Settings
             {
                 this.MaxWidthChanged(
                     sender: this,
-                    e: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<double>(
+                    args: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<double>(
                         refOldValue, 
                         refNewValue));
             }
@@ -748,7 +748,7 @@ namespace SellaNex.Composer.Common.Workspace.Settings
             {
                 this.MaxHeightChanged(
                     sender: this,
-                    e: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<double>(
+                    args: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<double>(
                         refOldValue, 
                         refNewValue));
             }
@@ -817,7 +817,7 @@ namespace SellaNex.Composer.Common.Workspace.Settings
             {
                 this.TopChanged(
                     sender: this,
-                    e: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<double>(
+                    args: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<double>(
                         refOldValue, 
                         refNewValue));
             }
@@ -886,7 +886,7 @@ namespace SellaNex.Composer.Common.Workspace.Settings
             {
                 this.LeftChanged(
                     sender: this,
-                    e: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<double>(
+                    args: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<double>(
                         refOldValue, 
                         refNewValue));
             }
@@ -955,7 +955,7 @@ namespace SellaNex.Composer.Common.Workspace.Settings
             {
                 this.ItemsSettingsChanged(
                     sender: this,
-                    e: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<SellaNex.Composer.Common.Workspace.Settings.PanelItemsSettings>(
+                    args: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<SellaNex.Composer.Common.Workspace.Settings.PanelItemsSettings>(
                         refOldValue, 
                         refNewValue));
             }
@@ -1027,7 +1027,7 @@ namespace SellaNex.Composer.Common.Workspace.Settings
             {
                 this.HelpSettingsChanged(
                     sender: this,
-                    e: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<SellaNex.Composer.Common.Workspace.Settings.HelpSettings>(
+                    args: new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<SellaNex.Composer.Common.Workspace.Settings.HelpSettings>(
                         refOldValue, 
                         refNewValue));
             }

@@ -73,7 +73,7 @@ namespace SellaNex.Composer.Common.Workspace.Toolbar
             }
             catch (Exception e)
             {
-                Helpers.IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Can't send report for search action. Error: " + e, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Warning);
+                SellaNex.Helpers.IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Can't send report for search action. Error: " + e, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
             }
         }
     }

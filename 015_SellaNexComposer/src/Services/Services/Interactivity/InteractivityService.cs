@@ -7,7 +7,6 @@ using ServiceLocator = SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Extensibility.Services;
 using SellaNex.Composer.Common.Interfaces.Services;
 using ComposerCommon = SellaNex.Composer.Common;
-using ComposerInteractivity = SellaNex.Composer.Services.Interactivity;
 
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Model.Targets;

@@ -4,7 +4,6 @@ namespace SellaNex.Composer.ViewModel.Selector.LocalVisualTarget
 
     using SellaNex.Composer.Common;
     using SellaNex.Composer.Common.Interfaces.Services;
-    using SellaNex.Composer.Common.Logger;
     using SellaNex.MVVM.ViewModel;
     using SellaNex.Presentation.Model.Common;
     using SellaNex.Presentation.Model.Visuals;

@@ -87,7 +87,7 @@ namespace SellaNex.Composer.ViewModel.Selector.LocalVisualTarget
                 IsExpanded = true;
                 m_bDontValidateActionTreeManipulationWhenIsExpandedChanges = false;
             }
-            AddTreeEventHandler(ItemSelectedEventArgs.Event, OnItemSelected);
+            AddTreeEventHandler(ItemSelectedEventArgs.Event, new IFWTreeEventHandler<ItemSelectedEventArgs>(OnItemSelected));
         }
         #endregion
 
@@ -138,7 +138,7 @@ namespace SellaNex.Composer.ViewModel.Selector.LocalVisualTarget
                 {             
                     m_refPresentationService.Presentation.ValidateHasActionTargetTreeBeenManipulated();
                 }
-                if (m_eTreeType == SelectorTreeTypes.eTriggerActionTargetSelectorTree)
+                if (m_eTreeType == SelectorTreeTypes.eActionsTargetSelectorTree)
                 {
                     ComposerExtensionModel item = (Model as CompositeModel).ComposerExtensions.Where(composerExtension => composerExtension.Name == "IsExpandedInTriggerActionsView").FirstOrDefault();
                     if (item != null)
@@ -147,7 +147,7 @@ namespace SellaNex.Composer.ViewModel.Selector.LocalVisualTarget
                     ComposerExtensionModel compositeExtension = new ComposerExtensionModel() { Name = "IsExpandedInTriggerActionsView", Value = IsExpanded.ToString() };
                     (Model as CompositeModel).ComposerExtensions.Add(compositeExtension);
                 }
-                if ((m_eTreeType == SelectorTreeTypes.eBindingSelectorTree) || (m_eTreeType == SelectorTreeTypes.eTriggerActionTargetSelectorTree))
+                if ((m_eTreeType == SelectorTreeTypes.eBindingSelectorTree) || (m_eTreeType == SelectorTreeTypes.eActionsTargetSelectorTree))
                 {
                     ComposerExtensionModel item2 = (Model as CompositeModel).ComposerExtensions.Where(composerExtension => composerExtension.Name == "IsExpandedInBindingViews").FirstOrDefault();
                     if (item2 != null)
@@ -192,7 +192,7 @@ namespace SellaNex.Composer.ViewModel.Selector.LocalVisualTarget
                             IsExpanded = false;
                         }
                     }
-                    else if (m_eTreeType == SelectorTreeTypes.eTriggerActionTargetSelectorTree)
+                    else if (m_eTreeType == SelectorTreeTypes.eActionsTargetSelectorTree)
                     {
                         ComposerExtensionModel composerExtension = (Model as CompositeModel).ComposerExtensions.Where(item => item.Name == "IsExpandedInTriggerActionsView").FirstOrDefault();
                         if (composerExtension != null)
@@ -237,7 +237,7 @@ namespace SellaNex.Composer.ViewModel.Selector.LocalVisualTarget
         /// </summary>
         public override void Dispose()
         {
-            RemoveTreeEventHandler(ItemSelectedEventArgs.Event, OnItemSelected);
+            RemoveTreeEventHandler(ItemSelectedEventArgs.Event, new IFWTreeEventHandler<ItemSelectedEventArgs>(OnItemSelected));
             base.Dispose();
         }
         #endregion

@@ -1,21 +1,15 @@
 using System;
 using System.Runtime.CompilerServices;
-using SellaNex.ComponentModel;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.MVVM.ViewModel.Commands;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.MVVM.ViewModel.TreeViewModel.Common;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Interfaces.Services;
-using SellaNex.Composer.Common.Naming;
-using SellaNex.Composer.Common.ViewModel.Services;
 using SellaNex.Presentation.Model.CollectionItemProviders;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.Reflections;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.ViewModel.Selector.LocalVisualTarget

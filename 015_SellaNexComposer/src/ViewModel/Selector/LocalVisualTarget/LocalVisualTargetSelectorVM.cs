@@ -6,7 +6,6 @@ using SellaNex.Composer.ViewModel.TreeStructure;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Common;
 using SellaNex.Presentation.Model.Common; 
-using SellaNex.Composer.Resources;
 
 namespace SellaNex.Composer.ViewModel.Selector.LocalVisualTarget
 {

@@ -7,13 +7,9 @@ using SellaNex.Presentation.Model.Common;
 using SellaNex.SystemCore;
 using SellaNex.Presentation.Common;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.ServicesFramework.Interfaces;
-using SellaNex.Composer.Interfaces;
-using SellaNex.Composer.Interfaces.Services;
 using SellaNex.Composer.Contracts.Services;
 
 using SellaNex.Presentation.Model.Remoting;
-using SellaNex.Common.Interfaces.Services;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Common;
 

@@ -7,13 +7,9 @@ using SellaNex.Presentation.Model.Common;
 using SellaNex.SystemCore;
 using SellaNex.Presentation.Common;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.ServicesFramework.Interfaces;
-using SellaNex.Composer.Interfaces;
-using SellaNex.Composer.Interfaces.Services;
 using SellaNex.Composer.Contracts.Services;
 
 using SellaNex.Presentation.Model.Remoting;
-using SellaNex.Common.Interfaces.Services;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Common;
 
@@ -32,7 +28,7 @@ namespace SellaNex.Composer.ViewModel.Selector.RemoteTarget
         /// One shared event identity for all remote items. Handlers registered through the event
         /// below match on this instance.
         /// </summary>
-        public static IFWTreeEvent UpdateAvailableRemoteActionsTreeEvent = new IFWTreeEvent("UpdateAvailableRemoteActions");
+        public static IFWTreeEvent UpdateAvailableRemoteActionsTreeEvent = new IFWTreeEvent("UpdateAvailableRemoteActions", IFWRoutingMode.Bubbling);
 
         protected IFWDelegateCommand m_refEdit = null;
         protected IFWDelegateCommand m_refDelete = null;

@@ -880,7 +880,7 @@ namespace SellaNex.Composer.ViewModel.ViewModel.Stencils
 
             // The selected space is the fallback target when the copy/paste service returns no
             // root for the current selection.
-            var compositeModel = ServicesLocator.Resolve<ISelectionService>().GetSelectedSpace();
+            CompositeModel compositeModel = ServicesLocator.Resolve<ISelectionService>().GetSelectedSpace();
 
             var selectionService = ServicesLocator.Resolve<ISelectionService>();
 

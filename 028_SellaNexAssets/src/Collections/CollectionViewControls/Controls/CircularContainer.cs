@@ -14,9 +14,7 @@ using SellaNex.Behaviors;
 using SellaNex.Common;
 
 using SellaNex.Controls.Common;
-using SellaNex.Controls.Shapes;
 
-using SellaNex.Globalization;
 
 using SellaNex.MVVM.ViewModel;
 
@@ -309,7 +307,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
             // Lets a parent take touch capture once the movement passes the thresholds set below.
             // This is what lets the container be dragged as a whole.
             IFWCaptureThief.AllowsParentToStealCaptureProperty.OverrideMetadata(typeFromHandle, new FrameworkPropertyMetadata(true));
-            IFWCaptureThief.ParentStealCaptureOrientationProperty.OverrideMetadata(typeFromHandle, new FrameworkPropertyMetadata(IFWOrientation.Position));
+            IFWCaptureThief.ParentStealCaptureOrientationProperty.OverrideMetadata(typeFromHandle, new FrameworkPropertyMetadata(IFWOrientation.None));
             IFWCaptureThief.InputToStealThresholdProperty.OverrideMetadata(typeFromHandle, new FrameworkPropertyMetadata(1));
             IFWCaptureThief.ParentStealCaptureRadiusThresholdProperty.OverrideMetadata(typeFromHandle, new FrameworkPropertyMetadata(30.0d));
             IFWCaptureThief.ParentStealCaptureWrongDirectionThresholdProperty.OverrideMetadata(typeFromHandle, new FrameworkPropertyMetadata(5.0d));
@@ -344,7 +342,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
                 return;
 
             if (ContainerInterface.IsDragDropEnabled)
-                AddDragAndDropBehavior(IFWOrientation.Up);
+                AddDragAndDropBehavior(IFWOrientation.Top);
             else
                 RemoveDragAndDropBehavior();
         }

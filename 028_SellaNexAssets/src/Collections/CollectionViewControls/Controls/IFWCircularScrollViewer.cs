@@ -226,7 +226,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
             // phases.
             MultitouchGestureBinding gestureBinding = new MultitouchGestureBinding();
             MultitouchGestureManipulation manipulationGesture = new MultitouchGestureManipulation();
-            manipulationGesture.GestureName = MultitouchGestureName.Manipulation;
+            manipulationGesture.GestureName = MultitouchGestureName.TranslateRotateScale;
             manipulationGesture.MinContactPoints = 1;
             gestureBinding.Gesture = manipulationGesture;
             gestureBinding.Command = MultitouchGestureCommands.Translate;

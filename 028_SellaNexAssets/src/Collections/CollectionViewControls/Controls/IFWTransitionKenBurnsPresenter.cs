@@ -45,11 +45,11 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
         }
         public static void AddPreviousTransitionStartedHandler(DependencyObject element, RoutedEventHandler handler)
         {
-            Events.IFWRoutedEventHelper.AddHandler(element, PreviousTransitionStartedEvent, handler);
+            SellaNex.Events.IFWRoutedEventHelper.AddHandler(element, PreviousTransitionStartedEvent, handler);
         }
         public static void RemovePreviousTransitionStartedHandler(DependencyObject element, RoutedEventHandler handler)
         {
-            Events.IFWRoutedEventHelper.RemoveHandler(element, PreviousTransitionStartedEvent, handler);
+            SellaNex.Events.IFWRoutedEventHelper.RemoveHandler(element, PreviousTransitionStartedEvent, handler);
         }
         protected RoutedEventArgs RaisePreviousTransitionStartedEvent()
         {
@@ -59,7 +59,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
         {
             if (target == null) return null;
             RoutedEventArgs args = new RoutedEventArgs() { RoutedEvent = PreviousTransitionStartedEvent };
-            Events.IFWRoutedEventHelper.RaiseEvent(target, args);
+            SellaNex.Events.IFWRoutedEventHelper.RaiseEvent(target, args);
             return args;
         }
 
@@ -71,11 +71,11 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
         }
         public static void AddPreviousTransitionEndedHandler(DependencyObject element, RoutedEventHandler handler)
         {
-            Events.IFWRoutedEventHelper.AddHandler(element, PreviousTransitionEndedEvent, handler);
+            SellaNex.Events.IFWRoutedEventHelper.AddHandler(element, PreviousTransitionEndedEvent, handler);
         }
         public static void RemovePreviousTransitionEndedHandler(DependencyObject element, RoutedEventHandler handler)
         {
-            Events.IFWRoutedEventHelper.RemoveHandler(element, PreviousTransitionEndedEvent, handler);
+            SellaNex.Events.IFWRoutedEventHelper.RemoveHandler(element, PreviousTransitionEndedEvent, handler);
         }
         protected RoutedEventArgs RaisePreviousTransitionEndedEvent()
         {
@@ -85,7 +85,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
         {
             if (target == null) return null;
             RoutedEventArgs args = new RoutedEventArgs() { RoutedEvent = PreviousTransitionEndedEvent };
-            Events.IFWRoutedEventHelper.RaiseEvent(target, args);
+            SellaNex.Events.IFWRoutedEventHelper.RaiseEvent(target, args);
             return args;
         }
 
@@ -97,11 +97,11 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
         }
         public static void AddNextTransitionStartedHandler(DependencyObject element, RoutedEventHandler handler)
         {
-            Events.IFWRoutedEventHelper.AddHandler(element, NextTransitionStartedEvent, handler);
+            SellaNex.Events.IFWRoutedEventHelper.AddHandler(element, NextTransitionStartedEvent, handler);
         }
         public static void RemoveNextTransitionStartedHandler(DependencyObject element, RoutedEventHandler handler)
         {
-            Events.IFWRoutedEventHelper.RemoveHandler(element, NextTransitionStartedEvent, handler);
+            SellaNex.Events.IFWRoutedEventHelper.RemoveHandler(element, NextTransitionStartedEvent, handler);
         }
         protected RoutedEventArgs RaiseNextTransitionStartedEvent()
         {
@@ -111,7 +111,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
         {
             if (target == null) return null;
             RoutedEventArgs args = new RoutedEventArgs() { RoutedEvent = NextTransitionStartedEvent };
-            Events.IFWRoutedEventHelper.RaiseEvent(target, args);
+            SellaNex.Events.IFWRoutedEventHelper.RaiseEvent(target, args);
             return args;
         }
 
@@ -123,11 +123,11 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
         }
         public static void AddNextTransitionEndedHandler(DependencyObject element, RoutedEventHandler handler)
         {
-            Events.IFWRoutedEventHelper.AddHandler(element, NextTransitionEndedEvent, handler);
+            SellaNex.Events.IFWRoutedEventHelper.AddHandler(element, NextTransitionEndedEvent, handler);
         }
         public static void RemoveNextTransitionEndedHandler(DependencyObject element, RoutedEventHandler handler)
         {
-            Events.IFWRoutedEventHelper.RemoveHandler(element, NextTransitionEndedEvent, handler);
+            SellaNex.Events.IFWRoutedEventHelper.RemoveHandler(element, NextTransitionEndedEvent, handler);
         }
         protected RoutedEventArgs RaiseNextTransitionEndedEvent()
         {
@@ -137,7 +137,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
         {
             if (target == null) return null;
             RoutedEventArgs args = new RoutedEventArgs() { RoutedEvent = NextTransitionEndedEvent };
-            Events.IFWRoutedEventHelper.RaiseEvent(target, args);
+            SellaNex.Events.IFWRoutedEventHelper.RaiseEvent(target, args);
             return args;
         }
 

@@ -1,4 +1,3 @@
-using SellaNex.Controls.Panels;
 using System;
 using System.Windows;
 
@@ -6,7 +5,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
 {
     /// <summary>
     /// Scroll state for a round viewer; offsets are measured along the circle rather than along a
-    /// line.
+    /// line. Scrolling contract between a circular panel and its IFWCircularScrollViewer.
     /// </summary>
     public interface IIFWCircularScrollInfo
     {
@@ -38,13 +37,13 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
         double Offset { get; }
 
         /// <summary>
-        /// Scrolls the viewport to the given offset.
+        /// Scrolls the viewport to the given offset. Offset is read-only here, so changes go through SetOffset.
         /// </summary>
         /// <param name="newOffset">New offset of the viewport's content</param>
         void SetOffset(double newOffset);
 
         /// <summary>
-        /// Gets the offset of the specified element.
+        /// Gets the offset of the specified element. Item index i selects which item's offset is returned.
         /// </summary>
         /// <param name="i">Index of the element.</param>
         /// <returns>The relative offset of the element.</returns>

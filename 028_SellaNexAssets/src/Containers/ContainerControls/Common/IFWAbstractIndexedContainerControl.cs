@@ -1,6 +1,5 @@
 using System.Windows;
 
-using SellaNex.Assets.Collections.Controls;
 using SellaNex.Assets.Containers.ContainerFamilies;
 using SellaNex.Collections;
 using SellaNex.Controls.Common;

@@ -1,12 +1,9 @@
-using IFWInternationalizationManager;
-using SellaNex.Assets.Commands;
 using SellaNex.Assets.Common;
 using SellaNex.Assets.Containers.ContainerFamilies;
 using SellaNex.Assets.Containers.Containers;
 using SellaNex.Assets.Controls;
 using SellaNex.Assets.DomainComponents;
 using SellaNex.Assets.Features.Contracts;
-using SellaNex.Assets.Interfaces;
 using SellaNex.Assets.Medias.AssetViewControls;
 using SellaNex.Assets.Medias.AssetViews;
 using SellaNex.Assets.Visuals;
@@ -15,7 +12,6 @@ using SellaNex.Commands;
 using SellaNex.Common;
 using SellaNex.Controls.ItemsCollections;
 using SellaNex.Events;
-using SellaNex.FrameworkElementExtend;
 using SellaNex.Helpers;
 using SellaNex.Interfaces;
 using SellaNex.MVVM.ViewModel;
@@ -385,14 +381,14 @@ namespace SellaNex.Assets.Containers.ContainerControls.Common
         /// <summary>
         /// Unknown until a caller supplies an orientation.
         /// </summary>
-        protected IFWOrientation m_refLastDragAndDropBehavior = IFWOrientation.Unknown;
+        protected IFWOrientation m_refLastDragAndDropBehavior = IFWOrientation.None;
         #endregion DRAG AND DROP & TAP BEHAVIORS
 
         #region DEPENDENCY PROPERTIES - VIEW MODELS UPDATE - VIEW UPDATE
 
         protected void ExecuteItemDropped(object sender, ExecutedRoutedEventArgs args)
         {
-            IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "==> DROPPED !", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Debug);
+            IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "==> DROPPED !", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Low);
             OpenItem(args);
         }
 
@@ -439,7 +435,7 @@ namespace SellaNex.Assets.Containers.ContainerControls.Common
 
         protected virtual void ExecuteOpenItem(object sender, ExecutedRoutedEventArgs e)
         {
-            IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "==> OPEN ITEM ON TAP !", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Debug);
+            IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "==> OPEN ITEM ON TAP !", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Low);
 
             OpenItem(e);
         }

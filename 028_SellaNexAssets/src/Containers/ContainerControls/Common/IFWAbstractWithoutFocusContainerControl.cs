@@ -1,6 +1,5 @@
 using System.Windows;
 
-using SellaNex.Assets.Collections.Controls;
 using SellaNex.Assets.Containers.ContainerFamilies;
 
 namespace SellaNex.Assets.Containers.ContainerControls.Common

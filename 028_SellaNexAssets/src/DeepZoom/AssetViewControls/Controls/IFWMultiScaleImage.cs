@@ -35,7 +35,7 @@ namespace SellaNex.Assets.DeepZoom.AssetViewControls.Controls
         private const string s_strDEEP_ZOOM_EXTENSION = ".dzi";
         private const string s_strDEEP_ZOOM_FOLDER_SUFFIX = "_files";
         private const string s_strTEMP_DEEP_ZOOM_FOLDER_NAME = "DeepZoom";
-        private const string s_strBITMAP_TO_DEEP_ZOOM = "BitmapToDeepZoom";
+        private const string s_strBITMAP_TO_DEEP_ZOOM = "BitmapToDeepZoom.exe";
 
         #endregion
 
@@ -397,7 +397,7 @@ namespace SellaNex.Assets.DeepZoom.AssetViewControls.Controls
             if (eventArgs.Parameter is MultitouchGestureEventArgs)
             {
                 MultitouchGestureEventArgs mgEvent = eventArgs.Parameter as MultitouchGestureEventArgs;
-                if (mgEvent.EventType != EventType.UnDef)
+                if (mgEvent.EventType != 0) // 0: no event type (the MultitouchGestureEventType codes start at 1)
                 {
                     // Reading the animated offset, removing the animation clock, and writing the
                     // value back freezes the view where it currently is. Without this, a running
@@ -643,7 +643,7 @@ namespace SellaNex.Assets.DeepZoom.AssetViewControls.Controls
                 String strBitmapToDeepZoomFinderEntryPath = strEntryFolder + s_strBITMAP_TO_DEEP_ZOOM;
 
                 if (this.ServicesLocator != null)
-                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Search 'BitmapToDeepZoom' in entry path: " + strBitmapToDeepZoomFinderEntryPath, IFWLogPriority.Normal);
+                    IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Search 'BitmapToDeepZoom' in entry path: " + strBitmapToDeepZoomFinderEntryPath, IFWLogPriority.Medium);
 
                 if (File.Exists(strBitmapToDeepZoomFinderEntryPath))
                 {
@@ -656,7 +656,7 @@ namespace SellaNex.Assets.DeepZoom.AssetViewControls.Controls
             if (String.IsNullOrEmpty(strBitmapToDeepZoomPath))
             {
                 if (this.ServicesLocator != null)
-                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "StartBitmapToDeepZoomProcess: can't find 'BitmapToDeepZoom' to create deep zoom structure", IFWLogPriority.Normal);
+                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "StartBitmapToDeepZoomProcess: can't find 'BitmapToDeepZoom' to create deep zoom structure", IFWLogPriority.Medium);
                 else
                     System.Console.WriteLine("StartBitmapToDeepZoomProcess: can't find 'BitmapToDeepZoom' to create deep zoom structure");
             }

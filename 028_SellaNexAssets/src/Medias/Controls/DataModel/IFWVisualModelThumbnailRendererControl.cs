@@ -11,9 +11,6 @@ using SellaNex.DataModel.Interfaces;
 using SellaNex.Interfaces;
 using SellaNex.IO;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.UIToolkit;
-using SellaNex.Assets.Extensions.Services.Ressources.DataModel.Desktop;
-using SellaNex.Assets.Resources;
 using SellaNex.Assets.Services;
 using SellaNex.Assets.Services.UriResolving;
 

@@ -19,6 +19,12 @@ namespace SellaNex.Assets.Medias.Controls.DataModel
 
 		#endregion
 
+		private static void OnServicesLocatorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			var thisInstance = (IFWVisualModelThumbnailsList)(d);
+			thisInstance.OnServicesLocatorChanged((IIFWServicesLocator)e.OldValue, (IIFWServicesLocator)e.NewValue);
+		}
+
 		/// <summary>
 		/// Only items that already have a container are updated. Containers made later get the
 		/// locator in GetContainerForItemOverride.

@@ -60,7 +60,7 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Document
             m_refOptimizerService.AddAnalyzedAsset("document");
 
             // get the source property
-            PropertyModel refSourceProperty = asset.Properties.FirstOrDefault(model => model.Type == PartEnumType.Instance && model.Name == "Source");
+            PropertyModel refSourceProperty = asset.Properties.FirstOrDefault(model => model.Type == PartEnumType.Visual && model.Name == "Source");
             if (refSourceProperty == null || refSourceProperty.RuntimeData == null)
             {
                 return;
@@ -74,7 +74,7 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Document
             }
             if(!System.IO.File.Exists(refUriSource.LocalPath))
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "File not found : can't generate pages for '" + refUriSource + "' (asset: '" + asset.GetFullPath() + "')", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Average);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "File not found : can't generate pages for '" + refUriSource + "' (asset: '" + asset.GetFullPath() + "')", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
                 return;
             }
 
@@ -87,7 +87,7 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Document
             refResource = presentationModel.Resources.FirstOrDefault(model => model.RuntimeData == refUriSource);
             if (refResource == null)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "Unable to find document resource for file " + refUriSource, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Average);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "Unable to find document resource for file " + refUriSource, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
                 return;
             }
 
@@ -103,7 +103,7 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Document
             }
 
             // get the dpi
-            var refDPIProperty = asset.Properties.FirstOrDefault(model => model.Type == PartEnumType.Instance && model.Name == "DPIToUse");
+            var refDPIProperty = asset.Properties.FirstOrDefault(model => model.Type == PartEnumType.Visual && model.Name == "DPIToUse");
             // Defaults to 96; values under 72 or not convertible also fall back to 96. A value of
             // 150.7 becomes 150.
             int iDPI = 96;

@@ -8,8 +8,6 @@ using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Common.Helpers;
 using SellaNex.Composer.Common.Services.Optimizer;
 using SellaNex.Composer.Extensibility.Librairies;
-using SellaNex.Composer.UI.Services;
-using SellaNex.Composer.Utilities.Helpers;
 using SellaNex.Controls.Helpers.Image;
 using SellaNex.Helpers;
 using SellaNex.IO;
@@ -78,8 +76,8 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Images
 			// Optimize references widths and heights
 			Parallel.ForEach( lstReferences, ( compositeModel ) =>
 			{
-				var widthPropertyModel = compositeModel.Properties.FirstOrDefault( model => model.Type == PartEnumType.Attribute && model.Name == "Width" );
-				var heightPropertyModel = compositeModel.Properties.FirstOrDefault( model => model.Type == PartEnumType.Attribute && model.Name == "Height" );
+				var widthPropertyModel = compositeModel.Properties.FirstOrDefault( model => model.Type == PartEnumType.Visual && model.Name == "Width" );
+				var heightPropertyModel = compositeModel.Properties.FirstOrDefault( model => model.Type == PartEnumType.Visual && model.Name == "Height" );
 
 				double width = Double.NaN;
 				double height = Double.NaN;
@@ -87,10 +85,10 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Images
 				// A value that is present but does not convert becomes positive infinity rather
 				// than NaN. An unreadable size then still counts as positive, and the parent
 				// fallback is skipped.
-				if( widthPropertyModel != null && ! widthPropertyModel.RuntimeData.TryConvertToDouble( out width, CultureInfo.InvariantCulture ) )
+				if( widthPropertyModel != null && ! IFWMathHelper.TryConvertToDouble(widthPropertyModel.RuntimeData, out width, CultureInfo.InvariantCulture ) )
 					width = Double.PositiveInfinity;
 
-				if( heightPropertyModel != null && ! heightPropertyModel.RuntimeData.TryConvertToDouble( out height, CultureInfo.InvariantCulture ) )
+				if( heightPropertyModel != null && ! IFWMathHelper.TryConvertToDouble(heightPropertyModel.RuntimeData, out height, CultureInfo.InvariantCulture ) )
 					height = Double.PositiveInfinity;
 
 				// if the control doesn't have Widht and Height properties ( ImageControl Brush for example ), get 
@@ -101,13 +99,13 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Images
 					var collectionModel = compositeModel.ParentNode as CollectionModel;
 					if( collectionModel != null )
 					{
-						var itemWidthPropertyModel = collectionModel.Properties.FirstOrDefault( model => model.Type == PartEnumType.Element && model.Name == "ItemWidth" );
-						var itemHeightPropertyModel = collectionModel.Properties.FirstOrDefault( model => model.Type == PartEnumType.Element && model.Name == "ItemHeight" );
+						var itemWidthPropertyModel = collectionModel.Properties.FirstOrDefault( model => model.Type == PartEnumType.Visual && model.Name == "ItemWidth" );
+						var itemHeightPropertyModel = collectionModel.Properties.FirstOrDefault( model => model.Type == PartEnumType.Visual && model.Name == "ItemHeight" );
 
-						if( itemWidthPropertyModel != null && !itemWidthPropertyModel.RuntimeData.TryConvertToDouble( out width, CultureInfo.InvariantCulture ) )
+						if( itemWidthPropertyModel != null && !IFWMathHelper.TryConvertToDouble(itemWidthPropertyModel.RuntimeData, out width, CultureInfo.InvariantCulture ) )
 							width = Double.PositiveInfinity;
 
-						if( itemHeightPropertyModel != null && !itemHeightPropertyModel.RuntimeData.TryConvertToDouble( out height, CultureInfo.InvariantCulture ) )
+						if( itemHeightPropertyModel != null && !IFWMathHelper.TryConvertToDouble(itemHeightPropertyModel.RuntimeData, out height, CultureInfo.InvariantCulture ) )
 							height = Double.PositiveInfinity;
 					}
 				}

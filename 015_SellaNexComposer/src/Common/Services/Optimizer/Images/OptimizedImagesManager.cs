@@ -90,7 +90,7 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Images
 				int decodePixelHeight;
 				imageSource.GetUsedResolution( out resolution, out decodePixelWidth, out decodePixelHeight );
 
-				if( resolution == IFWImageResolution.NotLoad )
+				if( resolution == IFWImageResolution.Custom )
 					return;
 
 				var originalFileInfo = new FileInfo(imageSource.Uri.LocalPath);
@@ -165,7 +165,7 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Images
 					}
 					catch ( Exception e )
 					{
-						IFWLoggerHelper.WriteErrorEntry(null, "Error while saving optimized image.", e, IFWLogPriority.Error);
+						IFWLoggerHelper.WriteErrorEntry(null, "Error while saving optimized image.", e, IFWLogPriority.High);
 					}
 					finally
 					{

@@ -418,7 +418,7 @@ namespace InteractivityPanel.Plugin.Composer.ViewModels.ActionEditors.Transition
     {
         #region Properties
 
-        protected DirectionEnumType m_refDirection = DirectionEnumType.Right;
+        protected DirectionEnumType m_refDirection = DirectionEnumType.LeftToRight;
 
         /// <summary>
         /// Get/Set the slide direction
@@ -462,7 +462,7 @@ namespace InteractivityPanel.Plugin.Composer.ViewModels.ActionEditors.Transition
         {
             Name = "Slide";
             TransitionModel = new SlideTransitionModel();
-            (TransitionModel as SlideTransitionModel).Direction = DirectionEnumType.Right;
+            (TransitionModel as SlideTransitionModel).Direction = DirectionEnumType.LeftToRight;
         }
         #endregion
 

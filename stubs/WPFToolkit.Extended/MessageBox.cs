@@ -1,0 +1,34 @@
+// Stands in for the Extended WPF Toolkit's Microsoft.Windows.Controls.MessageBox (a styled message
+// box): shows the standard WPF message box with the same text, caption, buttons and image.
+using System.Windows;
+
+namespace Microsoft.Windows.Controls
+{
+    public static class MessageBox
+    {
+        public static MessageBoxResult Show(string messageText)
+        {
+            return System.Windows.MessageBox.Show(messageText);
+        }
+
+        public static MessageBoxResult Show(string messageText, string caption)
+        {
+            return System.Windows.MessageBox.Show(messageText, caption);
+        }
+
+        public static MessageBoxResult Show(string messageText, string caption, MessageBoxButton button)
+        {
+            return System.Windows.MessageBox.Show(messageText, caption, button);
+        }
+
+        public static MessageBoxResult Show(string messageText, string caption, MessageBoxButton button, MessageBoxImage icon)
+        {
+            return System.Windows.MessageBox.Show(messageText, caption, button, icon);
+        }
+
+        public static MessageBoxResult Show(string messageText, string caption, MessageBoxButton button, MessageBoxImage icon, MessageBoxResult defaultResult)
+        {
+            return System.Windows.MessageBox.Show(messageText, caption, button, icon, defaultResult);
+        }
+    }
+}
