@@ -8,6 +8,12 @@ namespace Debug.Plugin.Composer.ViewModel
 {
   public partial class LoggerPanel : AbstractPanel
   {
+    // Size the panel opens with before the user resizes it.
+    private const double DEFAULT_PANEL_WIDTH = 400;
+    private const double DEFAULT_PANEL_HEIGHT = 200;
+
+    private Logger m_refLogger;
+
     #region Public properties
 
     /// <summary>
@@ -59,7 +65,7 @@ namespace Debug.Plugin.Composer.ViewModel
       MainMenuItemInfos visibilityItem = new MainMenuItemInfos
       {
         Header = "Logger",
-        MenuCategory = MainMenuItemInfos.MenuCategories.View,
+        MenuCategory = MainMenuItemInfos.MenuCategories.ViewMenu,
         IndexInMenu = GetVisibilityMenuIndex()
       };
 
@@ -79,7 +85,7 @@ namespace Debug.Plugin.Composer.ViewModel
       Settings.MinWidth = 100;
       Settings.MinHeight = 50;
 
-      Settings.Zone = PanelZone.BOTTOM;
+      Settings.Zone = PanelZone.FirstColumn;
     }
 
     /// <summary>

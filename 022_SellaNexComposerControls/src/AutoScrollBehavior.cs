@@ -317,6 +317,37 @@ namespace SellaNex.Composer.Controls
         }
 
         /// <summary>
+        /// Depth-first search for the first element whose DataContext is a local tree item showing the
+        /// given model; returns null when none is found.
+        /// </summary>
+        protected FrameworkElement GetLocalItemForModel(FrameworkElement refRoot, CompositeModel refModel)
+        {
+            if (refRoot == null)
+            {
+                return null;
+            }
+
+            var refItem = refRoot.DataContext as LocalTreeItemVM;
+            if (refItem != null && refItem.Model == refModel)
+            {
+                return refRoot;
+            }
+
+            int iVisualChildrenCount = VisualTreeHelper.GetChildrenCount(refRoot);
+            for (int i = 0; i != iVisualChildrenCount; ++i)
+            {
+                FrameworkElement refChild = VisualTreeHelper.GetChild(refRoot, i) as FrameworkElement;
+                FrameworkElement refReturn = GetLocalItemForModel(refChild, refModel);
+                if (refReturn != null)
+                {
+                    return refReturn;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
         /// Lazily yields every descendant of type T in depth-first pre-order; a null root yields
         /// nothing.
         /// </summary>

@@ -86,7 +86,7 @@ namespace SellaNex.Composer.Controls
 
             // Drags are allowed in both directions, and a MinDisplacement of zero is raised to 1
             // so a plain click does not start a drag; a nonzero value set beforehand is kept.
-            Orientation = IFWOrientation.Both;
+            Orientation = IFWOrientation.Horizontal | IFWOrientation.Vertical;
             if (MinDisplacement == 0)
             {
                 MinDisplacement = 1;

@@ -105,7 +105,7 @@ namespace SellaNex.Composer.Controls
                     var item = FontTypefacesList.ItemContainerGenerator.ContainerFromItem(FontTypefacesList.SelectedItem) as FrameworkElement;
                     if (item != null)
                     {
-                        IScrollInfo scrollInfo = IFWVisualHelper.FindClassAncestor<IScrollInfo>(item);
+                        IScrollInfo scrollInfo = IFWVisualHelper.FindAncestor<IScrollInfo>(item);
                         // The ancestor search result is used without a null check, so the
                         // container must sit inside an IScrollInfo panel.
                         scrollInfo.SetVerticalOffset(rowInd2);

@@ -240,7 +240,7 @@ namespace SellaNex.Composer.Controls
 
                 var quickAccessProvider = this.ServicesLocator.Resolve<IQuickAccessService>();
                 quickAccessProvider.RequireQuickAccess(new Rect(topLeft, bottomRight),
-                    SellaNex.Common.IFWOrientation.BottomCenter, this.QuickAccessOffsetX, this.QuickAccessOffsetY);
+                    SellaNex.Common.IFWOrientation.Bottom, this.QuickAccessOffsetX, this.QuickAccessOffsetY);
 
                 // Subscribes on every request and only unsubscribes when the panel hides; repeated
                 // requests while it stays visible add the handler more than once.

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Threading;
 using SellaNex.Helpers;
 using System.Windows.Threading;
-using TelveFenComposerApp.Utilities;
 using System.Reflection;
 using SellaNex.Common;
 using SellaNex.ServicesLocator.Interfaces.Logger;
@@ -74,7 +73,7 @@ namespace TelveFenComposerApp
             catch (Exception ex)
             {
                 // The error is logged, then rethrown so the process still fails.
-                IFWLoggerHelper.WriteErrorEntry(null, ex.Message, ex, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(null, ex.Message, ex, IFWLogPriority.High);
                 throw;
             }
         }

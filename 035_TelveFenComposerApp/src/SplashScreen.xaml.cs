@@ -14,7 +14,7 @@ namespace TelveFenComposerApp
     /// <summary>
     /// Interaction logic for SplashScreen.xaml
     /// </summary>
-    public partial class ComposerSplashScreen : SplashScreen
+    public partial class ComposerSplashScreen : SellaNex.Helpers.SplashScreen
     {
         #region Fields
 
@@ -62,7 +62,7 @@ namespace TelveFenComposerApp
 
             if (_point > 0)
             {
-                IFWLoggerHelper.WriteGeneralEntry(null, "Splashscreen score: " + _point, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Info);
+                IFWLoggerHelper.WriteGeneralEntry(null, "Splashscreen score: " + _point, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Low);
             }
 
             base.OnClosed(e);

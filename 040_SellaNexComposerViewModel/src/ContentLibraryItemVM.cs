@@ -713,7 +713,7 @@ namespace SellaNex.Composer.ViewModel
         {
             // Only the Missing status gets an icon. Every other status, and a null resource,
             // clears both icons to an empty string rather than null.
-            if (Resource != null && Resource.Status == ResourceDefinitionStatus.Missing)
+            if (Resource != null && Resource.Status == ResourceDefinitionStatus.NotFound)
             {
                 StatusIcon = "MissingLinkStatusIcon";
                 StatusIconOver = "MissingLinkStatusIconOver";

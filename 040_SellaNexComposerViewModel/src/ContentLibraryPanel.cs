@@ -666,7 +666,7 @@ namespace SellaNex.Composer.ViewModel
             service.AddMenuItem(new MainMenuItemInfos
             {
                 Header = "Import files...",
-                MenuCategory = MainMenuItemInfos.MenuCategories.File,
+                MenuCategory = MainMenuItemInfos.MenuCategories.FileMenu,
                 InputKey = Key.F,
                 InputModifierKeys = ModifierKeys.Control | ModifierKeys.Shift,
                 IndexInMenu = 301,
@@ -677,7 +677,7 @@ namespace SellaNex.Composer.ViewModel
             service.AddMenuItem(new MainMenuItemInfos
             {
                 Header = "Import folder...",
-                MenuCategory = MainMenuItemInfos.MenuCategories.File,
+                MenuCategory = MainMenuItemInfos.MenuCategories.FileMenu,
                 InputKey = Key.D,
                 InputModifierKeys = ModifierKeys.Control | ModifierKeys.Shift,
                 IndexInMenu = 302,
@@ -716,7 +716,7 @@ namespace SellaNex.Composer.ViewModel
             Settings.Width = 236;
             Settings.MinWidth = 100;
             Settings.MaxWidth = 500;
-            Settings.Zone = PanelZone.Left;
+            Settings.Zone = PanelZone.FirstColumn;
         }
 
         /// <summary>
@@ -907,16 +907,16 @@ namespace SellaNex.Composer.ViewModel
 
         public override PanelItemVisualState GetState()
         {
-            var state = PanelItemVisualState.Regular;
+            var state = PanelItemVisualState.Normal;
             // Sizes within 0.1 of the minimum or maximum item size select the small or large
             // visual; anything between stays regular.
             if (IFWMathHelper.Equal(Settings.ItemsSettings.ItemsSize, Settings.ItemsSettings.MinItemSize, 0.1))
             {
-                state = PanelItemVisualState.Small;
+                state = PanelItemVisualState.List;
             }
             else if (IFWMathHelper.Equal(Settings.ItemsSettings.ItemsSize, Settings.ItemsSettings.MaxItemSize, 0.1))
             {
-                state = PanelItemVisualState.Large;
+                state = PanelItemVisualState.FullDetails;
             }
             return state;
         }
@@ -1361,7 +1361,7 @@ namespace SellaNex.Composer.ViewModel
                         {
                             // A failure to launch the browser is logged rather than allowed to
                             // abort the import.
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, e.Message, IFWLogPriority.Priority_1);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, e.Message, IFWLogPriority.Medium);
                         }
                     }
                 }
@@ -1529,7 +1529,7 @@ namespace SellaNex.Composer.ViewModel
             {
                 string objEle = Path.GetFileNameWithoutExtension(citem.Name);
                 if (!string.IsNullOrWhiteSpace(objEle)
-                    && citem.Resource.Status == ResourceDefinitionStatus.Initialized)
+                    && citem.Resource.Status == ResourceDefinitionStatus.Available)
                     return true;
             }
             return false;
@@ -1638,7 +1638,7 @@ namespace SellaNex.Composer.ViewModel
             };
 
             var dialogService = ServicesLocator.Resolve<IDialogService>();
-            if (dialogService.ShowOpenFileDialog(settings) == DialogResult.Ok)
+            if (dialogService.ShowOpenFileDialog(settings) == DialogResult.OK)
             {
                 UndoHelper.TryStartActionRecording(ServicesLocator, "Add resource", null, false);
                 AddNewFiles(settings.FileNames);
@@ -1652,7 +1652,7 @@ namespace SellaNex.Composer.ViewModel
             var dialogService = ServicesLocator.Resolve<IDialogService>();
             var settings = dialogService.ShowFolderBrowserDialog("Folder", "", false);
 
-            if (settings.Result == DialogResult.Ok)
+            if (settings.Result == DialogResult.OK)
             {
                 var folderName = System.IO.Path.GetFileName(settings.SelectedPath);
 
@@ -1746,7 +1746,7 @@ namespace SellaNex.Composer.ViewModel
             {
                 string objEle = Path.GetFileNameWithoutExtension(citem.Name);
                 if (!string.IsNullOrWhiteSpace(objEle)
-                    && citem.Resource.Status == ResourceDefinitionStatus.Initialized)
+                    && citem.Resource.Status == ResourceDefinitionStatus.Available)
                     return true;
             }
             return false;
@@ -1805,7 +1805,7 @@ namespace SellaNex.Composer.ViewModel
 
                         // File resources get a file dialog limited to their own extension;
                         // folders, and resources with no extension, get a folder browser.
-                        if (item.Resource.SourceType != ResourceDefinitionType.Folder && ext != null)
+                        if (item.Resource.SourceType != ResourceDefinitionType.Directory && ext != null)
                         {
                             OpenFileDialogSettings settings = new OpenFileDialogSettings()
                             {
@@ -1817,7 +1817,7 @@ namespace SellaNex.Composer.ViewModel
                                 CheckPathExists = true
                             };
 
-                            if (dialogService.ShowOpenFileDialog(settings) == DialogResult.Ok)
+                            if (dialogService.ShowOpenFileDialog(settings) == DialogResult.OK)
                             {
                                 item.Resource.ReplaceUri(settings.FileName);
                                 RefreshFilteredView();
@@ -1829,7 +1829,7 @@ namespace SellaNex.Composer.ViewModel
                         {
                             var settings = dialogService.ShowFolderBrowserDialog("Folder", "", false);
 
-                            if (settings.Result == DialogResult.Ok && item != null)
+                            if (settings.Result == DialogResult.OK && item != null)
                             {
                                 string path = settings.SelectedPath + "\\";
                                 item.Resource.ReplaceUri(path);

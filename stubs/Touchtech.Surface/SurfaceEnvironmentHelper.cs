@@ -12,5 +12,15 @@ namespace Touchtech.Surface
         {
             get { return false; }
         }
+
+        /// <summary>
+        /// Turns off the Surface input layer when not on Surface hardware, so the program takes
+        /// plain mouse/touch input. No Surface input layer is present here, so nothing is suppressed
+        /// and it returns false.
+        /// </summary>
+        public static bool TrySuppressSurfaceInputOnNonSurfaceHardware()
+        {
+            return false;
+        }
     }
 }

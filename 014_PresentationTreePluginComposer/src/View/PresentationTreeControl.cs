@@ -149,7 +149,7 @@ namespace PresentationTree.Plugin.Composer.View
                 if (refTreeControl != null)
                 {
                     // Manage drag and drop between presentations
-                    if (m_refDragAndDropManager != null && m_refDragAndDropManager.IsAllowedDrop(DropTargetType.TreeView))
+                    if (m_refDragAndDropManager != null && m_refDragAndDropManager.IsAllowedDrop(DropTargetType.Spaces))
                     {
                         // The per-drag handlers are added on each entry and removed together in
                         // CleanUpDragFeedback, which every leave, drop, cancel or completion
@@ -259,7 +259,7 @@ namespace PresentationTree.Plugin.Composer.View
                                 m_refReorderAdorner.UpdateMousePosition(args.GetPosition(m_refReorderAdorner.AdornedElement));
 
                                 // If user is on the node reorder position, start the timer if needed
-                                if (m_refReorderAdorner.ReorderPosition == ReorderPositionType.On && m_refOpenNodeTimer == null)
+                                if (m_refReorderAdorner.ReorderPosition == ReorderPositionType.Inside && m_refOpenNodeTimer == null)
                                 {
                                     m_refOpenNodeTimer = new DispatcherTimer();
                                     // A one second hover over the middle of a node expands it
@@ -332,7 +332,7 @@ namespace PresentationTree.Plugin.Composer.View
                         int iInsertPosition = int.MaxValue;
 
                         // Insert items at end if presentation was selected with "On", otherwise insert just after the hovered node
-                        if (m_refReorderAdorner.ReorderPosition == ReorderPositionType.On && refNode.VisualObject is SequenceModel)
+                        if (m_refReorderAdorner.ReorderPosition == ReorderPositionType.Inside && refNode.VisualObject is SequenceModel)
                         {
                             refParent = (SequenceModel)refNode.VisualObject;
                             iInsertPosition = refParent.Items.Count;
@@ -345,7 +345,7 @@ namespace PresentationTree.Plugin.Composer.View
                             iInsertPosition = refParent.Items.IndexOf(refNode.SequenceItemModelRef);
 
                             // Check insertion position to remove problem with adorner position when adorner is Bottom
-                            if (m_refReorderAdorner.ReorderPosition == ReorderPositionType.Bottom)
+                            if (m_refReorderAdorner.ReorderPosition == ReorderPositionType.After)
                             {
                                 iInsertPosition++;
                             }

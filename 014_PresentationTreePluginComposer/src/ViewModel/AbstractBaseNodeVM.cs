@@ -483,7 +483,7 @@ namespace PresentationTree.Plugin.Composer.ViewModel
         /// BothWays routing is requested from the tree framework.
         /// </summary>
         public static IFWTreeEvent SpaceAddedTreeEvent =
-            new IFWTreeEvent("SpaceAdded", IFWRoutingMode.BothWays);
+            new IFWTreeEvent("SpaceAdded", IFWRoutingMode.Cascading);
 
         public event IFWTreeEventHandler<IFWTreeEventArgs<SpaceNodeVM>> SpaceAdded
         {

@@ -5,12 +5,8 @@ using SellaNex.Attributes;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.MVVM.ViewModel.TreeViewModel.EventArgs;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.Extensions;
-using PresentationTree.Plugin.Composer.Announcements;
-using PresentationTree.Plugin.Composer.Sequence;
 
 namespace PresentationTree.Plugin.Composer.ViewModel
 {

@@ -1,17 +1,10 @@
 using System.Xml.Serialization;
 using SellaNex.Attributes;
-using SellaNex.MVVM.Commands;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
-using SellaNex.MVVM.ViewModel.TreeViewModel.EventArgs;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.Extensions;
-using PresentationTree.Plugin.Composer.Announcements;
-using PresentationTree.Plugin.Composer.Enums;
-using PresentationTree.Plugin.Composer.Feedbacks;
-using PresentationTree.Plugin.Composer.Sequence;
 
 namespace PresentationTree.Plugin.Composer.ViewModel
 {

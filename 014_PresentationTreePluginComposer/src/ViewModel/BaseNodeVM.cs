@@ -2,14 +2,9 @@ using System.ComponentModel;
 
 using SellaNex.SystemCore;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Presentation.Common.Interactions;
-using SellaNex.Presentation.Model.Images;
-using SellaNex.Presentation.Model.RadialMenu;
 using SellaNex.Presentation.Model.Sequences;
-using SellaNex.Presentation.XmlModel.Common;
 using SellaNex.Presentation.XmlModel.Interfaces;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Menu;
 
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
@@ -17,11 +12,9 @@ using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel.Attributes;
 using SellaNex.Composer.Utilities;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Composer.Extensibility.Contracts.Services;
 using SellaNex.Composer.Extensibility.Helpers;
 using SellaNex.Composer.Common.Workspace.Panels;
 using SellaNex.Composer.Controls.Converters;
-using SellaNex.Presentation.Common.Behaviors;
 using SellaNex.Attributes;
 using System.ComponentModel.Composition;
 
@@ -43,7 +36,7 @@ namespace PresentationTree.Plugin.Composer.ViewModel
         /// </summary>
         public static IFWTreeEvent SelectedParentChangedEvent = new IFWTreeEvent(
             "SelectedParentChanged", 
-            IFWRoutingMode.Bubble);
+            IFWRoutingMode.Bubbling);
 
         public event IFWTreeEventHandler<IFWTreeEventArgs<INamedModel>> SelectedParentChanged
         {

@@ -9,7 +9,6 @@ using SellaNex.Composer.Extensibility.Helpers;
 using SellaNex.Licensing;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.MVVM.ViewModel.Services;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Picture.Editor;
 using SellaNex.Presentation.Model.ComposerExtensions;
@@ -53,13 +52,13 @@ namespace PresentationTree.Plugin.Composer.ViewModel
         protected BaseNodeVM m_refSelectedNode;
 
         public static IFWTreeEvent PresentationTreeSelectionChangedEventTreeEvent =
-            new IFWTreeEvent("PresentationTreeSelectionChanged", IFWRoutingMode.BUBBLE);
+            new IFWTreeEvent("PresentationTreeSelectionChanged", IFWRoutingMode.Bubbling);
 
         public static IFWTreeEvent IsAllowingDropUpdatedEventTreeEvent =
-            new IFWTreeEvent("IsAllowingDropUpdatedEvent", IFWRoutingMode.BUBBLE);
+            new IFWTreeEvent("IsAllowingDropUpdatedEvent", IFWRoutingMode.Bubbling);
 
         public static IFWTreeEvent ClearNotificationRequestedTreeEvent =
-                new IFWTreeEvent("ClearNotificationRequested", IFWRoutingMode.BUBBLE);
+                new IFWTreeEvent("ClearNotificationRequested", IFWRoutingMode.Bubbling);
 
         public override string Name
         {
@@ -518,7 +517,7 @@ namespace PresentationTree.Plugin.Composer.ViewModel
         {
             base.Settings.ItemsSettings = base.Settings.ItemsSettings ?? new PanelItemsSettings();
             base.Settings.ItemsSettings.ItemsSize = 90;
-            base.Settings.Zone = PanelZone.Left;
+            base.Settings.Zone = PanelZone.FirstColumn;
             this.ItemSize = 90;
         }
 
@@ -742,7 +741,7 @@ namespace PresentationTree.Plugin.Composer.ViewModel
                     PresentationItems.Add(spaceNodeVm);
                     // SpaceAdded is raised for every space so that OnSpaceNodeAdded can push its
                     // notification, including for spaces that are already in the file.
-                    RaiseEvent(new IFWTreeEventArgs<SpaceNodeVM>(SpaceAddedTreeEvent, this, spaceNodeVm));
+                    RaiseEvent(new IFWTreeEventArgs<SpaceNodeVM>(AbstractBaseNodeVM.SpaceAddedTreeEvent, this, spaceNodeVm));
 
                     spaceNodeVm.ThumbnailWidth = ThumbnailWidth;
                     spaceNodeVm.ThumbnailHeight = ThumbnailHeight;
@@ -764,7 +763,7 @@ namespace PresentationTree.Plugin.Composer.ViewModel
                     var children = sequenceNodeVm.GetAllChildrenSpace();
                     foreach (var child in children)
                     {
-                        RaiseEvent(new IFWTreeEventArgs<SpaceNodeVM>(SpaceAddedTreeEvent, this, child));
+                        RaiseEvent(new IFWTreeEventArgs<SpaceNodeVM>(AbstractBaseNodeVM.SpaceAddedTreeEvent, this, child));
                     }
 
                     PresentationItems.Last().ThumbnailWidth = ThumbnailWidth;
@@ -823,7 +822,7 @@ namespace PresentationTree.Plugin.Composer.ViewModel
                     // Thumbnail sizes are set in the initializer, before insertion, so the node
                     // never appears at a default size.
                     PresentationItems.Insert(e.NewStartingIndex, space);
-                    RaiseEvent(new IFWTreeEventArgs<SpaceNodeVM>(SpaceAddedTreeEvent, this, space));
+                    RaiseEvent(new IFWTreeEventArgs<SpaceNodeVM>(AbstractBaseNodeVM.SpaceAddedTreeEvent, this, space));
                 }
                 else if (item is SequenceModel)
                 {

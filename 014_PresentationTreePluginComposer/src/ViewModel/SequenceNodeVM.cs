@@ -5,24 +5,15 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using SellaNex.DragAndDrop.Interfaces;
-using SellaNex.Presentation.Utilities.DragAndDrop;
-using SellaNex.Presentation.ViewModels;
 using SellaNex.Presentation.Model.ComposerExtensions;
 using SellaNex.Presentation.Model.Sequences;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Composer.Controls.Interfaces;
 using SellaNex.Presentation.XmlModel.Interfaces;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.Presentation.Model.Sequences.Descriptors;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Common;
-using SellaNex.Presentation.Resources.Styles;
-using SellaNex.Presentation.Model.Components.Descriptors;
-using SellaNex.Composer.Contracts.Designers;
 using SellaNex.Composer.Utilities;
-using SellaNex.Composer.Controls.ViewModel;
 
 namespace PresentationTree.Plugin.Composer.ViewModel
 {

@@ -15,7 +15,7 @@ namespace PresentationTree.Plugin.Composer.ViewModel
         /// <summary>
         /// Created hidden; the popup stays invisible until IsVisible is set.
         /// </summary>
-        public SpacesPopupVM() : base(WindowType.COMPOSER_FRAME)
+        public SpacesPopupVM() : base(WindowType.Normal)
         {
             this.IsVisible = false;
         }

@@ -10,7 +10,6 @@ using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.Extensibility.Contracts;
-using SellaNex.Composer.Presentations;
 using SellaNex.Licensing;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Common.Notification;
@@ -674,7 +673,7 @@ namespace SellaNex.Composer.ExternalAssets.InstancesList
             this.Settings.MinWidth = 236;
             this.Settings.MaxWidth = 500;
             this.Settings.PanelIndex = 0;
-            this.Settings.Zone = PanelZone.Right;
+            this.Settings.Zone = PanelZone.FourthColumn;
             // HelpSettings can be null here, so it is checked before use.
             if (this.Settings.HelpSettings != null)
             {
@@ -699,8 +698,8 @@ namespace SellaNex.Composer.ExternalAssets.InstancesList
                 panelSettings.Height = 400;
                 panelSettings.MinWidth = 236;
                 panelSettings.MaxWidth = 500;
-                panelSettings.Zone = PanelZone.Right;
-                panelSettings.PreviousDockZone = PanelZone.RightFull;
+                panelSettings.Zone = PanelZone.FourthColumn;
+                panelSettings.PreviousDockZone = PanelZone.FourthColumn;
             }
         }
 
@@ -773,7 +772,7 @@ namespace SellaNex.Composer.ExternalAssets.InstancesList
 
         public override PanelItemVisualState GetState()
         {
-            return PanelItemVisualState.Small;
+            return PanelItemVisualState.Minimized;
         }
 
         public override void Dispose()

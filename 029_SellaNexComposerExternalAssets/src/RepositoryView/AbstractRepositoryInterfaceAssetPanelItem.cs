@@ -3,20 +3,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SellaNex.Composer.ExternalAssets.Properties;
 using SellaNex.Composer.Common.ExternalAssets;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Composer.Common.Workspace.Panels;
-using SellaNex.Presentation.Common.Interfaces.Workspace.Panels;
-using SellaNex.Composer.Common.Services.Export;
-using SellaNex.Composer.Common.Workspace.Catalogs;
-using SellaNex.Composer.ExternalAssets.Helpers;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Xaml;
-using SellaNex.Presentation.Helpers;
-using SellaNex.Composer.Common.Services.Messages;
-using SellaNex.Composer.ExternalAssets.Services;
 
 #endregion
 
@@ -32,7 +24,7 @@ namespace SellaNex.Composer.ExternalAssets.RepositoryView
         /// <summary>
         /// Reference value of the <see cref="VisualState" /> property.
         /// </summary>
-        protected PanelItemVisualState m_refVisualState = PanelItemVisualState.NonSelected;
+        protected PanelItemVisualState m_refVisualState = PanelItemVisualState.Normal;
 
         /// <summary>
         /// Command that executed when the item need to be added to the presentation

@@ -146,7 +146,7 @@ namespace SellaNex.Composer.ExternalAssets.RepositoryView
                 CheckPathExists = true
             };
 
-            if (oDialogService.ShowOpenFileDialog(oDialogSettings) == DialogResult.Ok)
+            if (oDialogService.ShowOpenFileDialog(oDialogSettings) == DialogResult.OK)
             {
                 string strIfiDirPath = null;
                 string strExcelFilePath = null;
@@ -231,7 +231,7 @@ namespace SellaNex.Composer.ExternalAssets.RepositoryView
                         catch (Exception) { }
                     }
 
-                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error opening the Excel file", e, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Critical);
+                    IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error opening the Excel file", e, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
 
                     this.ServicesLocator.Resolve<IDialogService>().ShowMessageBox("Import Excel file", "Error opening the Excel file : " + strFileToImportPath, "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/error.png", new MessageBoxDetails { Exception = e }, MessageBoxAction.OK);
                 }

@@ -150,7 +150,7 @@ namespace SellaNex.Composer.ExternalAssets.RepositoryView
                     // "Enterprise".
                     String strEditionLevel = oTextInfo.ToTitleCase(m_refDescriptor.AvailabilityInfo.EditionLevel.ToLowerInvariant());
 
-                    if (m_refDescriptor.AvailabilityInfo.Error.HasFlag(IFWAvailabilityErrorCode.EditionLevelNotAllowed) || m_refDescriptor.AvailabilityInfo.Error.HasFlag(IFWAvailabilityErrorCode.ExpirationDateNotAllowedFequency))
+                    if (m_refDescriptor.AvailabilityInfo.Error.HasFlag(IFWAvailabilityErrorCode.Error_XX_invalidEditionLevel) || m_refDescriptor.AvailabilityInfo.Error.HasFlag(IFWAvailabilityErrorCode.Error_XX_invalidEditionLevel))
                     {
                         IsHigherEdition = true;
 
@@ -166,8 +166,8 @@ namespace SellaNex.Composer.ExternalAssets.RepositoryView
 
                     // Checked after the edition check, so when both apply, this error message
                     // replaces the edition link.
-                    if (m_refDescriptor.AvailabilityInfo.Error.HasFlag(IFWAvailabilityErrorCode.VersionIsNotSupported) ||
-                        m_refDescriptor.AvailabilityInfo.Error.HasFlag(IFWAvailabilityErrorCode.ExpirationDateNotAllowed))
+                    if (m_refDescriptor.AvailabilityInfo.Error.HasFlag(IFWAvailabilityErrorCode.Error_XX_systemDependencyWrongVersion) ||
+                        m_refDescriptor.AvailabilityInfo.Error.HasFlag(IFWAvailabilityErrorCode.Error_XX_failChecking))
                     {
                         IsPluginNeeded = true;
 

@@ -445,7 +445,7 @@ namespace SellaNex.Composer.ExternalAssets.RepositoryView
             this.Settings.MinWidth = 250.0;
             this.Settings.MinHeight = 300.0;
 
-            this.Settings.Zone = SellaNex.Composer.Common.Workspace.Settings.PanelZone.Focus;
+            this.Settings.Zone = SellaNex.Composer.Common.Workspace.Settings.PanelZone.FirstColumn;
 
 			if (this.Settings.HelpSettings != null)
 			{
@@ -1182,7 +1182,7 @@ namespace SellaNex.Composer.ExternalAssets.RepositoryView
 					}
 				}
 
-				IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error opening the Excel file", e, IFWLogPriority.Error);
+				IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error opening the Excel file", e, IFWLogPriority.High);
 				
 				var refDialogService = this.ServicesLocator.Resolve<IDialogService>();
 				const string Caption = "Import Excel file";
@@ -1230,7 +1230,7 @@ namespace SellaNex.Composer.ExternalAssets.RepositoryView
 					}
 					catch (Exception e)
 					{
-						IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Could not copy " + strFilePath + " to the XP at " + strOutputExcelFolder, e, IFWLogPriority.Error);
+						IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Could not copy " + strFilePath + " to the XP at " + strOutputExcelFolder, e, IFWLogPriority.High);
 					}
 				}
 			}

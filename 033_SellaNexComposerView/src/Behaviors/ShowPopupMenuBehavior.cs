@@ -74,13 +74,13 @@ namespace SellaNex.Composer.View.Behaviors
     {
       if (refOldWindow != null)
       {
-        refOldWindow.RemoveHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler(OnMouseDown));
+        refOldWindow.RemoveHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler(OnMouseDown));
         refOldWindow.Deactivated -= OnParentWindowDeactivated;
       }
       if (refNewWindow != null)
       {
         // handledEventsToo is true so clicks already handled by controls still close the popup.
-        refNewWindow.AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler(OnMouseDown), true);
+        refNewWindow.AddHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler(OnMouseDown), true);
         refNewWindow.Deactivated += OnParentWindowDeactivated;
       }
     }
@@ -138,7 +138,7 @@ namespace SellaNex.Composer.View.Behaviors
       {
         // Also listens on the main window, since the active window found later may be a different
         // window.
-        Application.Current.MainWindow.AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler(OnApplicationMouseDown), true);
+        Application.Current.MainWindow.AddHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler(OnApplicationMouseDown), true);
       }
     }
 

@@ -1,3 +1,4 @@
+using System;
 using SellaNex.Composer.Common.Workspace.Toolbar;
 using SellaNex.Helpers;
 using SellaNex.MVVM.ViewModel;

@@ -64,7 +64,7 @@ namespace SellaNex.Composer.View.Controls
 			// a preceding press still runs the click command below but never selects.
 			if (CanBeSelected && bShouldSelect)
 			{
-				PanelItemsCollection itemsCollection = IFWVisualHelper.FindClassAncestor<PanelItemsCollection>(this);
+				PanelItemsCollection itemsCollection = IFWVisualHelper.FindAncestor<PanelItemsCollection>(this);
 				if (itemsCollection != null && itemsCollection.Panel != null)
 				{
 					// Shift alone gives MultipleAdd, Ctrl alone gives Switch, Shift with Ctrl
@@ -77,16 +77,16 @@ namespace SellaNex.Composer.View.Controls
 						{
 							if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
 							{
-								selectionMode = PanelItemSelectionMode.AddToSelection;
+								selectionMode = PanelItemSelectionMode.ToggleRange;
 							}
 							else
 							{
-								selectionMode = PanelItemSelectionMode.MultipleAdd;
+								selectionMode = PanelItemSelectionMode.Range;
 							}
 						}
 						else if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
 						{
-							selectionMode = PanelItemSelectionMode.Switch;
+							selectionMode = PanelItemSelectionMode.Toggle;
 						}
 
 					}

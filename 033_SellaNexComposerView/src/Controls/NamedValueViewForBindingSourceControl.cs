@@ -113,7 +113,7 @@ namespace SellaNex.Composer.View.Controls
 					// Only edition values may be dropped onto a binding source; the per-drag
 					// handlers added here are removed in CleanUpDragFeedback.
 					if (m_refDragAndDropManager != null &&
-						m_refDragAndDropManager.IsAllowedDrop(DropTargetType.FormattingEvaluationExpressionScope) &&
+						m_refDragAndDropManager.IsAllowedDrop(DropTargetType.PropertyPanel) &&
 						m_refDragAndDropManager.DraggedData is NamedValueViewForEditionVM)
 					{
 						AllowDrop = true;

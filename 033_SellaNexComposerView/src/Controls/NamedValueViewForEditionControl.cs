@@ -21,7 +21,7 @@ namespace SellaNex.Composer.View.Controls
 		public static readonly DependencyProperty NamedValueViewStateProperty =
 			DependencyProperty.Register("NamedValueViewState", typeof(NamedValueViewStates), typeof(NamedValueViewForEditionControl),
 				new FrameworkPropertyMetadata(
-					NamedValueViewStates.None,
+					NamedValueViewStates.Editable,
 					OnNamedValueViewStateChanged
 				)
 			);
@@ -251,7 +251,7 @@ namespace SellaNex.Composer.View.Controls
 			if (ViewModel != null)
 			{
 				if (ViewModel.IsSelected ||
-					(ViewModel as NamedValueViewForEditionVM).ViewType == NamedValueViewTypes.Result)
+					(ViewModel as NamedValueViewForEditionVM).ViewType == NamedValueViewTypes.eBindingValues)
 				{
 
 					if (e.Param is FrameworkElement)
@@ -263,7 +263,7 @@ namespace SellaNex.Composer.View.Controls
 							// Only binding sources may be dropped here; handlers added here are
 							// removed in CleanUpDragFeedback.
 							if (m_refDragAndDropManager != null &&
-								m_refDragAndDropManager.IsAllowedDrop(DropTargetType.FormattingEvaluationExpressionScope) &&
+								m_refDragAndDropManager.IsAllowedDrop(DropTargetType.PropertyPanel) &&
 								m_refDragAndDropManager.DraggedData is NamedValueViewForBindingSourceVM)
 							{
 								AllowDrop = true;

@@ -287,7 +287,7 @@ namespace SellaNex.Composer.View.Controls
             bool animationInProgress = true;
             switch (args.NewValue)
             {
-                case WorkspaceColumnMode.ColumnSlidingTop:
+                case WorkspaceColumnMode.Tabbed:
                     {
                         IEnumerable<IPanel> animatedPanels = Column.Panels.Where(p => p.AnimateVisibility);
                         if (m_refPanelControls != null && animatedPanels.Any())
@@ -301,7 +301,7 @@ namespace SellaNex.Composer.View.Controls
                                 }
                                 else
                                 {
-                                    IFWLoggerHelper.WriteErrorEntry(null, "Error while changing column mode: the control cannot be found.", IFWLogPriority.Error);
+                                    IFWLoggerHelper.WriteErrorEntry(null, "Error while changing column mode: the control cannot be found.", IFWLogPriority.High);
                                 }
                             }
                             // When panels animate their own visibility, row updates wait for each
@@ -315,7 +315,7 @@ namespace SellaNex.Composer.View.Controls
                     }
                     break;
 
-                case WorkspaceColumnMode.GridRows:
+                case WorkspaceColumnMode.Splitted:
                     {
                         if (Column.Panels.Count > 0)
                         {
@@ -454,7 +454,7 @@ namespace SellaNex.Composer.View.Controls
 
         protected void CheckRowAndSplitter(int requiredIndex)
         {
-            if (Column == null || Column.Mode != WorkspaceColumnMode.GridRows || m_partMainGrid == null)
+            if (Column == null || Column.Mode != WorkspaceColumnMode.Splitted || m_partMainGrid == null)
             {
                 return;
             }
@@ -488,7 +488,7 @@ namespace SellaNex.Composer.View.Controls
 
         private void UpdateEnabledSplitters()
         {
-            if (Column == null || Column.Mode != WorkspaceColumnMode.GridRows)
+            if (Column == null || Column.Mode != WorkspaceColumnMode.Splitted)
             {
                 return;
             }
@@ -673,7 +673,7 @@ namespace SellaNex.Composer.View.Controls
                 }
                 catch (Exception ex)
                 {
-                    IFWLoggerHelper.WriteErrorEntry(null, "Error while hiding workspace column.", ex, IFWLogPriority.Error);
+                    IFWLoggerHelper.WriteErrorEntry(null, "Error while hiding workspace column.", ex, IFWLogPriority.High);
                 }
 
             }, DispatcherPriority.Normal);
@@ -727,7 +727,7 @@ namespace SellaNex.Composer.View.Controls
                 }
                 catch (Exception ex)
                 {
-                    IFWLoggerHelper.WriteErrorEntry(null, "Error while animating workspace column width.", ex, IFWLogPriority.Error);
+                    IFWLoggerHelper.WriteErrorEntry(null, "Error while animating workspace column width.", ex, IFWLogPriority.High);
                 }
 
             }, DispatcherPriority.Loaded);
@@ -754,7 +754,7 @@ namespace SellaNex.Composer.View.Controls
 
             switch (Column.Mode)
             {
-                case WorkspaceColumnMode.ColumnSlidingTop:
+                case WorkspaceColumnMode.Tabbed:
                     {
                         // Rows are cleared only when no panel still animates; otherwise the row
                         // update is left for later completions.
@@ -772,7 +772,7 @@ namespace SellaNex.Composer.View.Controls
                     }
                     break;
 
-                case WorkspaceColumnMode.GridRows:
+                case WorkspaceColumnMode.Splitted:
                     {
                         if (Column.Panels.Count > 0)
                         {

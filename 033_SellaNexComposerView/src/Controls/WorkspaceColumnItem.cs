@@ -9,7 +9,7 @@ namespace SellaNex.Composer.View.Controls
     using System.Windows.Media.Animation;
     using System.Windows.Threading;
     using Common.Workspace.Panels;
-    using Helpers;
+    using SellaNex.Helpers;
     using MVVM.ViewModel;
     using ServicesLocator.Interfaces.Logger;
 

@@ -2,6 +2,7 @@ namespace SellaNex.Composer.View.Controls
 {
     #region Usings
 
+    using System;
     using System.Windows;
     using Common.States;
     using Common.Workspace;

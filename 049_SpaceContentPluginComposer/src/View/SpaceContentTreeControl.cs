@@ -14,16 +14,11 @@ using SellaNex.Helpers;
 using SellaNex.Events;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.App.Contracts;
 using SellaNex.SystemCore;
 using SellaNex.Composer.Controls.Controls.Adorners;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Common.Commands;
 using SellaNex.Composer.Services;
-using SellaNex.Presentation.Composition.Containers;
 
-using SellaNex.Composer.Common.Attributes.Workflow;
-using SellaNex.Presentation.Model.Attributes;
 using SpaceContent.Plugin.Composer.ViewModel;
 
 namespace SpaceContent.Plugin.Composer.View
@@ -396,7 +391,7 @@ bool newCanDragData = oSpaceContentTreeControl.CanDragData;
 
                 if (element != null)
                 {
-                    if ((m_refDragAndDropManager != null) && m_refDragAndDropManager.IsAllowedDrop(DropTargetType.eItemsNode))
+                    if ((m_refDragAndDropManager != null) && m_refDragAndDropManager.IsAllowedDrop(DropTargetType.SpaceContent))
                     {
                         // The per-drag handlers are attached only when the manager accepts an
                         // items-node target; otherwise AllowDrop is cleared and no feedback is
@@ -508,7 +503,7 @@ bool newCanDragData = oSpaceContentTreeControl.CanDragData;
                                     // Hovering over the on position for one second expands the
                                     // node; the timer is only created when none is already
                                     // running.
-                                    if (m_refReorderAdorner.ReorderPosition == ReorderPositionType.eOn
+                                    if (m_refReorderAdorner.ReorderPosition == ReorderPositionType.Inside
                                         && m_refOpenNodeTimer == null)
                                     {
                                     	m_refOpenNodeTimer = new DispatcherTimer();
@@ -564,7 +559,7 @@ bool newCanDragData = oSpaceContentTreeControl.CanDragData;
                 {
                     FrameworkElement refElement = (FrameworkElement)m_refReorderAdorner.AdornedElement;
                     BaseNodeVM refSelectedNode = refElement.DataContext as BaseNodeVM;
-                    if (refSelectedNode != null && (m_refReorderAdorner.ReorderPosition != ReorderPositionType.eNone))
+                    if (refSelectedNode != null && (m_refReorderAdorner.ReorderPosition != ReorderPositionType.None))
                     {
                         IItemsNode refItemsNode = null;
                         // Dropping on a node appends it: with 3 children the index is 3. Before
@@ -572,7 +567,7 @@ bool newCanDragData = oSpaceContentTreeControl.CanDragData;
                         // and after it gives 2.
                         int iNodeIndex = Int32.MaxValue;
 
-                        if (m_refReorderAdorner.ReorderPosition == ReorderPositionType.eOn)
+                        if (m_refReorderAdorner.ReorderPosition == ReorderPositionType.Inside)
                         {
                             // An on position assumes the hovered node holds children; a node that
                             // is not an IItemsNode throws an invalid cast here.
@@ -584,7 +579,7 @@ bool newCanDragData = oSpaceContentTreeControl.CanDragData;
                             refItemsNode = (IItemsNode)(object)refSelectedNode.ParentNode;
                             iNodeIndex = refItemsNode.Items.IndexOf((IContainableNode)(object)refSelectedNode);
 
-                            if (m_refReorderAdorner.ReorderPosition == ReorderPositionType.eAfter)
+                            if (m_refReorderAdorner.ReorderPosition == ReorderPositionType.After)
                                 iNodeIndex++;
                         }
 

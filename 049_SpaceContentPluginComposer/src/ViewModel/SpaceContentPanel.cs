@@ -15,17 +15,13 @@ using SellaNex.Composer.Common.Workspace.Toolbar;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Contracts;
-using SellaNex.Composer.Model.Document;
 using SellaNex.Composer.Common.Workspace.Settings;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Composer.Model.AssetPack;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.Extensibility.Services;
 using SellaNex.Composer.Services;
 using SellaNex.Presentation.Model.CollectionItemProviders;
-using SellaNex.Composer.Contracts.LoadSave;
-using SellaNex.Composer.Services.Saving;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Properties;
 
@@ -34,7 +30,7 @@ namespace SpaceContent.Plugin.Composer.ViewModel
     /// <summary>
     /// Exported through MEF as an IPanel, and shown in both associated perspectives.
     /// </summary>
-    [PanelTemplate(TemplateType = PanelTemplateType.eMinimizedOnDocking, TemplateKey = "SpaceContentPanel_MinimizedDataTemplate")]
+    [PanelTemplate(TemplateType = PanelTemplateType.Minimized, TemplateKey = "SpaceContentPanel_MinimizedDataTemplate")]
     [AssociatedPerspective(Perspective = ".NET")]
     [AssociatedPerspective(Perspective = "HTML")]
     [Export(typeof(IPanel))]
@@ -380,7 +376,7 @@ namespace SpaceContent.Plugin.Composer.ViewModel
             base.Settings.MinHeight = 400;
             base.Settings.Height = 500;
             base.Settings.PanelIndex = 1;
-            base.Settings.Zone = PanelZone.eMiddleRight;
+            base.Settings.Zone = PanelZone.ThirdColumn;
             base.Settings.IsVisible = true;
         }
 
@@ -423,7 +419,7 @@ namespace SpaceContent.Plugin.Composer.ViewModel
             {
                 refPopUpMenuService = this.ServicesLocator.Resolve<IPopUpMenuService>();
 
-                DesignAssetLibrary refDesignLibrary = this.ServicesLocator.Resolve<IPlayerPerspectiveProviderService>().PlayerPerspectiveProvider.DesignLibrary;
+                IComposerDesignLibrary refDesignLibrary = this.ServicesLocator.Resolve<IPlayerPerspectiveProviderService>().PlayerPerspectiveProvider.DesignLibrary;
 
                 // Items left over from the previous menu are cleared first. With an empty
                 // selection, nothing is added afterwards and no menu is shown.

@@ -15,7 +15,6 @@ using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Error;
 using SellaNex.ServicesLocator.Interfaces.FileWatcher;
 using SellaNex.ServicesLocator.Services;
-using ErrorService = SellaNex.Composer.Services.ErrorService;
 
 namespace SellaNex.Composer.Html5
 {

@@ -38,7 +38,7 @@ namespace InteractivityPanel.Plugin.Composer.Behaviors
 
             m_refRFIDBinding = new IFWRFIDBinding();
             // The input binding is created with the AppFocused state.
-            m_refRFIDBinding.State = IFWRFIDState.AppFocused;
+            m_refRFIDBinding.State = IFWRFIDState.None;
             var command = new RoutedUICommand();
             m_refRFIDBinding.Command = command;
             AssociatedObject.InputBindings.Add(m_refRFIDBinding);

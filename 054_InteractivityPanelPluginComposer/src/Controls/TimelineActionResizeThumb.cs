@@ -1,6 +1,5 @@
 using InteractivityPanel.Plugin.Composer.Controls;
 using SellaNex.Controls;
-using SellaNex.Controls.Input;
 using SellaNex.Controls.ItemsCollections.Timeline;
 using SellaNex.Helpers;
 using System;

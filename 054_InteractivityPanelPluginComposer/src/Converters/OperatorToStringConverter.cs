@@ -12,7 +12,7 @@ namespace InteractivityPanel.Plugin.Composer.Converters
       if (value != null && value is ConditionsListOperator)
       {
         // Every operator value other than AND is shown as the ANY wording.
-        if ((ConditionsListOperator)value == ConditionsListOperator.CONDITIONS_LIST_OPERATOR_AND)
+        if ((ConditionsListOperator)value == ConditionsListOperator.And)
           return "ALL conditions must be true";
         else
           return "ANY condition must be true";

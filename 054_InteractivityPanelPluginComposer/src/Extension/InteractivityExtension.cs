@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using SellaNex.Composer.Common;
+using SellaNex.Composer.Common.ViewModel;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Services;
@@ -67,6 +68,10 @@ namespace InteractivityPanel.Plugin.Composer.Extension
 
       //we handle the selected item changed event
       refSelectionService.SelectionChanged += OnSelectionChanged;
+
+      // The trigger and action edition is offered as the window service that the panel and the
+      // action editors resolve.
+      ServicesLocator.Add<ITriggerActionWindowService>(new TriggerActionsEditionVM(ServicesLocator));
     }
 
     /// <summary>
@@ -75,6 +80,8 @@ namespace InteractivityPanel.Plugin.Composer.Extension
     /// </summary>
     public void Dispose()
     {
+      if (ServicesLocator != null)
+        ServicesLocator.Remove<ITriggerActionWindowService>();
     }
 
     /// <summary>

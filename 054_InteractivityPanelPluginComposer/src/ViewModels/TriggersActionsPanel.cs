@@ -30,7 +30,7 @@ namespace InteractivityPanel.Plugin.Composer.ViewModels
   /// Triggers Actions Panel, Provides information about model's relations
   /// </summary>
   [Export(typeof(IPanel))]
-  [PanelTemplateAttribute(TemplateType = PanelTemplateType.StandardMenuItemIcon, TemplateKey = "TriggersActionsPanel_MinimizedDataTemplate")]
+  [PanelTemplateAttribute(TemplateType = PanelTemplateType.Minimized, TemplateKey = "TriggersActionsPanel_MinimizedDataTemplate")]
   [AssociatedPerspectiveAttribute(Perspective = "HTML")]
   [AssociatedPerspectiveAttribute(Perspective = ".NET")]
   public partial class TriggersActionsPanel : AbstractPanel
@@ -374,7 +374,7 @@ namespace InteractivityPanel.Plugin.Composer.ViewModels
       Settings.MinWidth = 277;
       Settings.MaxWidth = 800;
       Settings.MinHeight = 200;
-      Settings.Zone = SellaNex.Composer.Common.Workspace.Settings.PanelZone.Bottom;
+      Settings.Zone = SellaNex.Composer.Common.Workspace.Settings.PanelZone.FirstColumn;
     }
 
     /// <inheritdoc select="summary"/>
@@ -401,6 +401,48 @@ namespace InteractivityPanel.Plugin.Composer.ViewModels
       // Add trigger is enabled only when the composite's definition already contains at least one
       // trigger. An empty trigger list disables it.
       return DesignComposite != null && DesignComposite.Definition != null && DesignComposite.Definition.Triggers.FirstOrDefault() != null;
+    }
+
+    /// <summary>
+    /// Adds the definition's default trigger to the composite and selects it, as one undo step.
+    /// </summary>
+    protected virtual void ExecuteAddTrigger(object objParameter)
+    {
+      if (DesignComposite != null)
+      {
+        var trigger = (DesignComposite.Definition as DesignLocalCompositeDefinitionVM).GetDefaultTrigger();
+        if (trigger != null)
+        {
+          UndoHelper.TryStartActionRecording(base.ServicesLocator, "A new trigger");
+          var triggerVM = DesignComposite.AddTrigger(trigger);
+          base.ServicesLocator.Resolve<ISelectionService>().Select(triggerVM);
+          UndoHelper.TryStopActionRecording(base.ServicesLocator);
+        }
+      }
+    }
+
+    /// <summary>
+    /// Called when the DesignComposite has changed: moves the reference and the visual handler to the
+    /// new composite, refreshes its icon and rebuilds the trigger thumbs.
+    /// </summary>
+    protected virtual void HandleDesignCompositeChanged(DesignLocalCompositeVM refOldValue, DesignLocalCompositeVM refNewValue)
+    {
+      if (refOldValue != null)
+      {
+        if (refOldValue.Model is SellaNex.Presentation.Model.Visuals.VisualModel)
+          (refOldValue.Model as SellaNex.Presentation.Model.Visuals.VisualModel).VisualChanged -= OnModelVisualChanged;
+        refOldValue.RemoveReference("TAP_DC");
+      }
+
+      if (refNewValue != null)
+      {
+        refNewValue.AddReference("TAP_DC");
+        if (refNewValue.Model is SellaNex.Presentation.Model.Visuals.VisualModel)
+          (refNewValue.Model as SellaNex.Presentation.Model.Visuals.VisualModel).VisualChanged += OnModelVisualChanged;
+      }
+
+      CompositeIcon = (refNewValue != null && refNewValue.IconsSet != null) ? refNewValue.IconsSet.SmallIcon : string.Empty;
+      CreateModelAttachements();
     }
     #endregion
 

@@ -1,5 +1,4 @@
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Runtime.NET;
 using SellaNex.ServicesLocator.Interfaces;
 using System.Windows.Controls;
 using System.Windows;

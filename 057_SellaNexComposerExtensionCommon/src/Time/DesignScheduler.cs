@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Assets.Manager.Descriptor;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
@@ -10,15 +9,9 @@ using SellaNex.Presentation.Model.Parameters;
 using System.Windows;
 using SellaNex.SystemCore.Reflection;
 using SellaNex.Assets.ExternalAssets.Descriptor;
-using SellaNex.Composer.Extension.Common.Time.Editors;
-using SellaNex.Composer.Extension.Common.Time.Properties;
-using SellaNex.Presentation.Model.ValueObjects;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Common;
-using Editors = SellaNex.Composer.ComplexAsset.Time.Editors;
-using Properties = SellaNex.Composer.ComplexAsset.Time.Properties;
 using SellaNex.Presentation.Model.Triggers;
-using SellaNex.Backup.Services;
 
 namespace SellaNex.Composer.Extension.Common.Time
 {

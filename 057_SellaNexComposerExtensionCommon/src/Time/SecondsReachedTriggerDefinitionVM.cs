@@ -2,18 +2,14 @@ using System;
 using System.Linq;
 
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Assets.Manager.Descriptor;
+using SellaNex.SystemCore.Reflection;
 using SellaNex.Composer.Common;
 using SellaNex.Presentation.Model.Triggers;
 using SellaNex.Presentation.Model.Conditions.Comparison;
 using SellaNex.Presentation.Model.Parameters;
 using SellaNex.Composer.Extensibility.Interfaces;
 using SellaNex.Assets.ExternalAssets.Descriptor;
-using SellaNex.Composer.Extension.Common.Time.Editors;
-using SellaNex.Presentation.Model.ValueObjects;
 using SellaNex.Presentation.Model.Properties;
-using Editors = SellaNex.Composer.ComplexAsset.Time.Editors;
-using Properties = SellaNex.Composer.ComplexAsset.Time.Properties;
 using SellaNex.Presentation.Model.Conditions;
 using SellaNex.Presentation.Model.Conditions.List;
 using SellaNex.Presentation.Model.Common;
@@ -34,7 +30,7 @@ namespace SellaNex.Composer.Extension.Common.Time
         #endregion
         #region Constructor
         public SecondsReachedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfo, IFWExternalAssetDescriptor refDescriptor)
-            : base(refServicesLocator, refEventInfo, PartEnumType.Original)
+            : base(refServicesLocator, refEventInfo, PartEnumType.Domain)
         {
             Name = c_strName;
             Description = c_strDescription;
@@ -46,7 +42,7 @@ namespace SellaNex.Composer.Extension.Common.Time
 
             // The Int32 argument "Seconds" uses the Equals operator, the same one that
             // CreateTrigger writes into the model.
-            DesignTriggerArgumentDefinitionVM refArgument = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(Int32)), "Seconds", "Seconds", ComparisonConditionOperator.Equals, "");
+            DesignTriggerArgumentDefinitionVM refArgument = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(Int32)), "Seconds", "Seconds", ComparisonConditionOperator.Equal, "");
             this.Arguments.Add(refArgument);
         }
         #endregion
@@ -57,12 +53,12 @@ namespace SellaNex.Composer.Extension.Common.Time
             // Here the event name is "TimeChanged" with a capital T, which differs from the simple
             // time trigger; IsMatchingTrigger checks the same casing.
             refTrigger.EventName = "TimeChanged";
-            refTrigger.EventType = PartEnumType.Original;
+            refTrigger.EventType = PartEnumType.Domain;
             ComparisonConditionModel refComparison = new ComparisonConditionModel();
             // The "AutoTriggerCondition" marker is what IsMatchingTrigger looks for, so a trigger
             // built here is recognised again as this definition.
             refComparison.SetExtensionValue("AutoTriggerCondition", "true");
-            refComparison.Operator = ComparisonConditionOperator.Equals;
+            refComparison.Operator = ComparisonConditionOperator.Equal;
             refComparison.LeftOperand = new ArgumentParameterModel() { ArgumentName = "Seconds" };
             // A new trigger starts with Seconds == 60. The value is stored as text in the model.
             refComparison.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "60" } };
@@ -81,14 +77,14 @@ namespace SellaNex.Composer.Extension.Common.Time
                 EventTriggerModel refTrigger = refTriggerModel as EventTriggerModel;
 
                 // At least one condition is required, because the comparison is read at index 0.
-                if (refTrigger.EventName == "TimeChanged" && refTrigger.EventType == PartEnumType.Original && refTrigger.ConditionsList.Conditions.Count() >= 1)
+                if (refTrigger.EventName == "TimeChanged" && refTrigger.EventType == PartEnumType.Domain && refTrigger.ConditionsList.Conditions.Count() >= 1)
                 {
                     ComparisonConditionModel refComparison = refTrigger.ConditionsList.Conditions[0] as ComparisonConditionModel;
 
                     // Only the presence of the marker is checked, not its value. The right operand
                     // must be a fixed value, but the value itself is not compared, so any seconds
                     // value matches.
-                    if (refComparison != null && refComparison.GetExtensionValue("AutoTriggerCondition") != null && refComparison.Operator == ComparisonConditionOperator.Equals && refComparison.LeftOperand is ArgumentParameterModel && refComparison.RightOperand is ValueParameterModel)
+                    if (refComparison != null && refComparison.GetExtensionValue("AutoTriggerCondition") != null && refComparison.Operator == ComparisonConditionOperator.Equal && refComparison.LeftOperand is ArgumentParameterModel && refComparison.RightOperand is ValueParameterModel)
                     {
                         ArgumentParameterModel refLeftOperand = refComparison.LeftOperand as ArgumentParameterModel;
                         if (refLeftOperand.ArgumentName == "Seconds")

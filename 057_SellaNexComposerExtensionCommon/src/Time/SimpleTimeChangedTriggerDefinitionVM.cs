@@ -2,12 +2,11 @@ using System;
 using System.Linq;
 
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Assets.Manager.Descriptor;
+using SellaNex.SystemCore.Reflection;
 using SellaNex.Composer.Common;
 using SellaNex.Presentation.Model.Triggers;
 using SellaNex.Composer.Extensibility.Interfaces;
 using SellaNex.Assets.ExternalAssets.Descriptor;
-using SellaNex.Composer.Extension.Common.Time.Editors;
 using SellaNex.Presentation.Model.Common;
 
 namespace SellaNex.Composer.Extension.Common.Time
@@ -29,7 +28,7 @@ namespace SellaNex.Composer.Extension.Common.Time
         /// Trigger definition for a plain "timeChanged" event with no condition attached.
         /// </summary>
         public SimpleTimeChangedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfo, IFWExternalAssetDescriptor refDescriptor)
-            : base(refServicesLocator, refEventInfo, PartEnumType.Original)
+            : base(refServicesLocator, refEventInfo, PartEnumType.Domain)
         {
             Name = c_strName;
             Description = c_strDescription;
@@ -46,7 +45,7 @@ namespace SellaNex.Composer.Extension.Common.Time
             // Lowercase "timeChanged" keeps this trigger apart from the Seconds trigger, which
             // uses "TimeChanged".
             refTrigger.EventName = "timeChanged";
-            refTrigger.EventType = PartEnumType.Original;
+            refTrigger.EventType = PartEnumType.Domain;
             return refTrigger;
         }
 
@@ -58,7 +57,7 @@ namespace SellaNex.Composer.Extension.Common.Time
 
                 // The trigger matches only when there are no conditions at all, so a conditioned
                 // trigger on the same event is not taken for this one.
-                if (refTrigger.EventName == "timeChanged" && refTrigger.EventType == PartEnumType.Original && refTrigger.ConditionsList.Conditions.Count() == 0)
+                if (refTrigger.EventName == "timeChanged" && refTrigger.EventType == PartEnumType.Domain && refTrigger.ConditionsList.Conditions.Count() == 0)
                 {
                     return true;
                 }

@@ -42,7 +42,7 @@ namespace SellaNex.Composer.Extension.Common.Time
         /// <param name="refEventInfo">Trigger associated event info</param>
         /// <param name="refDescriptor">Asset descriptor</param>
         public SimpleTimeReachedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfo, IFWExternalAssetDescriptor refDescriptor)
-            : base(refServicesLocator, refEventInfo, PartEnumType.Context, false)
+            : base(refServicesLocator, refEventInfo, PartEnumType.Domain, false)
         {
             // The name, description and category match those of TimeReachedTriggerDefinitionVM, so
             // both definitions appear under the same label. Only the event name and argument
@@ -82,14 +82,14 @@ namespace SellaNex.Composer.Extension.Common.Time
             // exact string is needed for the trigger to be recognised again. It also differs from
             // the "TimeChanged" name that the other time definitions test.
             refEventTrigger.EventName = "timeChanged";
-            refEventTrigger.EventType = PartEnumType.Context;
+            refEventTrigger.EventType = PartEnumType.Domain;
 
             var cond1 = new ComparisonConditionModel();
             // The auto-trigger tag marks the condition as part of the trigger definition.
             // IsMatchingTrigger only inspects tagged conditions. The tag also makes
             // TimeChangedTriggerDefinitionVM reject this trigger, because that class requires zero
             // tagged conditions.
-            cond1.SetExtensionValue(Constants.c_AutoTriggerConditionKeyword, "true");
+            cond1.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
             cond1.Operator = ComparisonConditionOperator.Equal;
             cond1.LeftOperand =  new ArgumentParameterModel() { ArgumentName = "hours" };
             // The value is the string "0", not an Int32, because explicit values are stored as
@@ -98,14 +98,14 @@ namespace SellaNex.Composer.Extension.Common.Time
             refEventTrigger.ConditionsList.Conditions.Add(cond1);
 
             var cond2 = new ComparisonConditionModel();
-            cond2.SetExtensionValue(Constants.c_AutoTriggerConditionKeyword, "true");
+            cond2.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
             cond2.Operator = ComparisonConditionOperator.Equal;
             cond2.LeftOperand = new ArgumentParameterModel() { ArgumentName = "minutes" };
             cond2.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "0" } };
             refEventTrigger.ConditionsList.Conditions.Add(cond2);
             
             var cond3 = new ComparisonConditionModel();
-            cond3.SetExtensionValue(Constants.c_AutoTriggerConditionKeyword, "true");
+            cond3.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
             cond3.Operator = ComparisonConditionOperator.Equal;
             cond3.LeftOperand = new ArgumentParameterModel() { ArgumentName = "seconds" };
             cond3.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "0" } };
@@ -136,7 +136,7 @@ namespace SellaNex.Composer.Extension.Common.Time
             {
                 EventTriggerModel objEvetTrigger = refTriggerModel as EventTriggerModel;
                 if (objEvetTrigger.EventName == "timeChanged" &&
-                    objEvetTrigger.EventType == PartEnumType.Context &&
+                    objEvetTrigger.EventType == PartEnumType.Domain &&
                     objEvetTrigger.ConditionsList.Conditions.Count() >= 3)
                 {
                     var cond = objEvetTrigger.ConditionsList.Conditions[0] as ComparisonConditionModel;
@@ -145,7 +145,7 @@ namespace SellaNex.Composer.Extension.Common.Time
                         // Conditions 0 and 1 can only cause a rejection. That happens when they
                         // are tagged equality comparisons whose argument name is unknown. Any
                         // other shape continues to the next index without deciding anything.
-                        if (cond.GetExtensionValue(Constants.c_AutoTriggerConditionKeyword) != null &&
+                        if (cond.GetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken) != null &&
                             cond.Operator == ComparisonConditionOperator.Equal &&
                             cond.LeftOperand is ArgumentParameterModel && cond.RightOperand is ValueParameterModel)
                         {
@@ -166,7 +166,7 @@ namespace SellaNex.Composer.Extension.Common.Time
                     cond = objEvetTrigger.ConditionsList.Conditions[1] as ComparisonConditionModel;
                     if (cond != null)
                     {
-                        if (cond.GetExtensionValue(Constants.c_AutoTriggerConditionKeyword) != null &&
+                        if (cond.GetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken) != null &&
                             cond.Operator == ComparisonConditionOperator.Equal &&
                             cond.LeftOperand is ArgumentParameterModel && cond.RightOperand is ValueParameterModel)
                         {
@@ -186,7 +186,7 @@ namespace SellaNex.Composer.Extension.Common.Time
                     cond = objEvetTrigger.ConditionsList.Conditions[2] as ComparisonConditionModel;
                     if (cond != null)
                     {
-                        if (cond.GetExtensionValue(Constants.c_AutoTriggerConditionKeyword) != null &&
+                        if (cond.GetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken) != null &&
                             cond.Operator == ComparisonConditionOperator.Equal &&
                             cond.LeftOperand is ArgumentParameterModel && cond.RightOperand is ValueParameterModel)
                         {

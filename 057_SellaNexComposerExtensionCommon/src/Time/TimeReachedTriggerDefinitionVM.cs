@@ -42,7 +42,7 @@ namespace SellaNex.Composer.Extension.Common.Time
         /// <param name="refEventInfo">Trigger associated event info</param>
         /// <param name="refDescriptor">Asset descriptor</param>
         public TimeReachedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfo, IFWExternalAssetDescriptor refDescriptor)
-            : base(refServicesLocator, refEventInfo, PartEnumType.Context, false)
+            : base(refServicesLocator, refEventInfo, PartEnumType.Domain, false)
         {
             // The label matches SimpleTimeReachedTriggerDefinitionVM, but this class uses
             // "TimeChanged" and capitalised argument names. Because matching is case-sensitive,
@@ -79,14 +79,14 @@ namespace SellaNex.Composer.Extension.Common.Time
             // author sets them.
             EventTriggerModel refEventTrigger = new EventTriggerModel();
             refEventTrigger.EventName = "TimeChanged";
-            refEventTrigger.EventType = PartEnumType.Context;
+            refEventTrigger.EventType = PartEnumType.Domain;
 
             var cond1 = new ComparisonConditionModel();
             // The auto-trigger tag marks this condition as part of the definition. Removing it
             // would stop IsMatchingTrigger from recognising the trigger. It would also let
             // TimeChangedTriggerDefinitionVM claim the trigger, because that class matches when no
             // tagged condition is present.
-            cond1.SetExtensionValue(Constants.c_AutoTriggerConditionKeyword, "true");
+            cond1.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
             cond1.Operator = ComparisonConditionOperator.Equal;
             cond1.LeftOperand =  new ArgumentParameterModel() { ArgumentName = "Hours" };
             // The value is stored as the text "0" and is meant to be replaced with the target
@@ -95,14 +95,14 @@ namespace SellaNex.Composer.Extension.Common.Time
             refEventTrigger.ConditionsList.Conditions.Add(cond1);
 
             var cond2 = new ComparisonConditionModel();
-            cond2.SetExtensionValue(Constants.c_AutoTriggerConditionKeyword, "true");
+            cond2.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
             cond2.Operator = ComparisonConditionOperator.Equal;
             cond2.LeftOperand = new ArgumentParameterModel() { ArgumentName = "Minutes" };
             cond2.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "0" } };
             refEventTrigger.ConditionsList.Conditions.Add(cond2);
             
             var cond3 = new ComparisonConditionModel();
-            cond3.SetExtensionValue(Constants.c_AutoTriggerConditionKeyword, "true");
+            cond3.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
             cond3.Operator = ComparisonConditionOperator.Equal;
             cond3.LeftOperand = new ArgumentParameterModel() { ArgumentName = "Seconds" };
             cond3.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "0" } };
@@ -133,7 +133,7 @@ namespace SellaNex.Composer.Extension.Common.Time
             {
                 EventTriggerModel objEvetTrigger = refTriggerModel as EventTriggerModel;
                 if (objEvetTrigger.EventName == "TimeChanged" &&
-                    objEvetTrigger.EventType == PartEnumType.Context &&
+                    objEvetTrigger.EventType == PartEnumType.Domain &&
                     objEvetTrigger.ConditionsList.Conditions.Count() >= 3)
                 {
                     var cond = objEvetTrigger.ConditionsList.Conditions[0] as ComparisonConditionModel;
@@ -142,7 +142,7 @@ namespace SellaNex.Composer.Extension.Common.Time
                         // Conditions 0 and 1 can only reject, and only when they are tagged
                         // equality comparisons naming an unknown argument. Any other shape is
                         // passed over.
-                        if (cond.GetExtensionValue(Constants.c_AutoTriggerConditionKeyword) != null &&
+                        if (cond.GetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken) != null &&
                             cond.Operator == ComparisonConditionOperator.Equal &&
                             cond.LeftOperand is ArgumentParameterModel && cond.RightOperand is ValueParameterModel)
                         {
@@ -162,7 +162,7 @@ namespace SellaNex.Composer.Extension.Common.Time
                     cond = objEvetTrigger.ConditionsList.Conditions[1] as ComparisonConditionModel;
                     if (cond != null)
                     {
-                        if (cond.GetExtensionValue(Constants.c_AutoTriggerConditionKeyword) != null &&
+                        if (cond.GetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken) != null &&
                             cond.Operator == ComparisonConditionOperator.Equal &&
                             cond.LeftOperand is ArgumentParameterModel && cond.RightOperand is ValueParameterModel)
                         {
@@ -182,7 +182,7 @@ namespace SellaNex.Composer.Extension.Common.Time
                     cond = objEvetTrigger.ConditionsList.Conditions[2] as ComparisonConditionModel;
                     if (cond != null)
                     {
-                        if (cond.GetExtensionValue(Constants.c_AutoTriggerConditionKeyword) != null &&
+                        if (cond.GetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken) != null &&
                             cond.Operator == ComparisonConditionOperator.Equal &&
                             cond.LeftOperand is ArgumentParameterModel && cond.RightOperand is ValueParameterModel)
                         {

@@ -1,7 +1,4 @@
 using SellaNex.Composer.Common.Perspective;
-using SellaNex.Composer.Contracts.Services.Utilities;
-using SellaNex.Composer.Extensibility.Services.Agent;
-using SellaNex.Composer.HTML.Presentation;
 using SellaNex.Presentation.Model.Contracts;
 using SellaNex.Presentation.Model.Properties;
 

@@ -1,5 +1,4 @@
 using SellaNex.Composer.Libraries.Extensibility;
-using SellaNex.Presentation.Model.Composites;
 using SellaNex.Presentation.Model.Contracts;
 
 using System.Windows;

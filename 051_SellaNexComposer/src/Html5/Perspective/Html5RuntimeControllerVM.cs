@@ -1,5 +1,4 @@
 using SellaNex.Composer.Common.Perspective;
-using SellaNex.Presentation.Model.Composites;
 using SellaNex.Presentation.Model.Contracts;
 using System.Windows;
 using System.Windows.Media.Animation;

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using SellaNex.Composer.Common;
-using IFWCore.Extensions;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Params;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Sequences;
@@ -16,8 +14,6 @@ using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.XmlModel.Interfaces;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Composer.Shell.Commands;
-using SellaNex.Composer.Shell.Infrastructure;
 using SellaNex.Composer.Extensibility.PlugIns;
 using SellaNex.Composer.Helpers;
 using SellaNex.Composer.Utilities;
@@ -367,12 +363,12 @@ namespace DefaultPowerPointImporter.Plugin.Composer
 					buttonModel.Container = "Default";
 
 					// Define the value of "Text"                
-					ServicesLocator.Resolve<IPresentationService>().SetVisualProperty(buttonModel, "Text", spaceSequenceItemModel.GetSpace().Name);
+					ServicesLocator.Resolve<IPresentationService>().SetVisualProperty(buttonModel, "Text", spaceSequenceItemModel.GetSpace().Name, true);
 
 					// Define the value of some container properties
-					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Orientation", "0");
-					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Width", "100");
-					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Height", "100");
+					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Orientation", "0", true);
+					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Width", "100", true);
+					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Height", "100", true);
 
 					// Set the X position
 					double dXPosition = 100 * dNavigationButtonXPositionIndex + 200;
@@ -386,19 +382,19 @@ namespace DefaultPowerPointImporter.Plugin.Composer
 						dNavigationButtonYPositionIndex++;
 					}
 
-					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "X", dXPosition.ToString());
+					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "X", dXPosition.ToString(), true);
 					// The counter advances after X is set, so a wrapped button at X 0 leaves the
 					// next one at index 1.
 					dNavigationButtonXPositionIndex++;
 
 					// Set the Y position
 					double dYPosition = 100 * dNavigationButtonYPositionIndex + 200;
-					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Y", dYPosition.ToString());
+					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Y", dYPosition.ToString(), true);
 
 
 					var eventTriggerToolModel = new EventTriggerModel();
 					eventTriggerToolModel.EventName = "Triggered";
-					eventTriggerToolModel.EventType = PartEnumType.NotSelected;
+					eventTriggerToolModel.EventType = PartEnumType.Visual;
 					buttonModel.Attachments.Add(eventTriggerToolModel);
 
 					// Create a navigate action
@@ -421,12 +417,12 @@ namespace DefaultPowerPointImporter.Plugin.Composer
 					buttonModel.Container = "Default";
 
 					// Define the value of "Text"                
-					ServicesLocator.Resolve<IPresentationService>().SetVisualProperty(buttonModel, "Text", "Home");
+					ServicesLocator.Resolve<IPresentationService>().SetVisualProperty(buttonModel, "Text", "Home", true);
 
 					// Define the value of some container properties
-					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Orientation", "0");
-					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Width", "100");
-					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Height", "100");
+					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Orientation", "0", true);
+					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Width", "100", true);
+					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Height", "100", true);
 
 					// Set the X position
 					double dXPosition = 100 * dNavigationButtonXPositionIndex + 200;
@@ -440,17 +436,17 @@ namespace DefaultPowerPointImporter.Plugin.Composer
 						dNavigationButtonYPositionIndex++;
 					}
 
-					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "X", dXPosition.ToString());
+					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "X", dXPosition.ToString(), true);
 
 					// Set the Y position
 					double dYPosition = 100 * dNavigationButtonYPositionIndex + 200;
-					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Y", dYPosition.ToString());
+					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Y", dYPosition.ToString(), true);
 
 					dNavigationButtonXPositionIndex++;
 
 					var eventTriggerToolModel = new EventTriggerModel();
 					eventTriggerToolModel.EventName = "Triggered";
-					eventTriggerToolModel.EventType = PartEnumType.NotSelected;
+					eventTriggerToolModel.EventType = PartEnumType.Visual;
 					buttonModel.Attachments.Add(eventTriggerToolModel);
 
 					// Create a navigate action
@@ -473,12 +469,12 @@ namespace DefaultPowerPointImporter.Plugin.Composer
 					buttonModel.Container = "Default";
 
 					// Define the value of "Text"                
-					ServicesLocator.Resolve<IPresentationService>().SetVisualProperty(buttonModel, "Text", SpaceSequenceItems[0].GetSpace().Name);
+					ServicesLocator.Resolve<IPresentationService>().SetVisualProperty(buttonModel, "Text", SpaceSequenceItems[0].GetSpace().Name, true);
 
 					// Define the value of some container properties
-					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Orientation", "0");
-					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Width", "100");
-					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Height", "100");
+					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Orientation", "0", true);
+					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Width", "100", true);
+					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Height", "100", true);
 
 					// Set the X position
 					var dXPosition = 100 * dNavigationButtonXPositionIndex + 200;
@@ -492,15 +488,15 @@ namespace DefaultPowerPointImporter.Plugin.Composer
 						dNavigationButtonYPositionIndex++;
 					}
 
-					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "X", dXPosition.ToString());
+					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "X", dXPosition.ToString(), true);
 
 					// Set the Y position
 					var dYPosition = 100 * dNavigationButtonYPositionIndex + 200;
-					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Y", dYPosition.ToString());
+					ServicesLocator.Resolve<IPresentationService>().SetContainerProperty(buttonModel, "Y", dYPosition.ToString(), true);
 					dNavigationButtonXPositionIndex++;
 					var eventTriggerToolModel = new EventTriggerModel();
 					eventTriggerToolModel.EventName = "Triggered";
-					eventTriggerToolModel.EventType = PartEnumType.NotSelected;
+					eventTriggerToolModel.EventType = PartEnumType.Visual;
 					buttonModel.Attachments.Add(eventTriggerToolModel);
 
 					// Create a navigate action

@@ -687,7 +687,7 @@ namespace SellaNex.Composer.ViewModel
             }
             catch (Exception exc)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, exc.Message, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, exc.Message, IFWLogPriority.High);
             }
         }
         private void ExecuteDataTrackingDashboardCommand(object o)
@@ -706,7 +706,7 @@ namespace SellaNex.Composer.ViewModel
             }
             catch (Exception exc)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, exc.Message, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, exc.Message, IFWLogPriority.High);
             }
         }
 
@@ -730,7 +730,7 @@ namespace SellaNex.Composer.ViewModel
             }
             catch (Exception exc)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, exc.Message, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, exc.Message, IFWLogPriority.High);
             }
         }
 
@@ -754,7 +754,7 @@ namespace SellaNex.Composer.ViewModel
             }
             catch (Exception exc)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, exc.Message, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, exc.Message, IFWLogPriority.High);
             }
         }
 
@@ -777,7 +777,7 @@ namespace SellaNex.Composer.ViewModel
             }
             catch (Exception exc)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, exc.Message, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, exc.Message, IFWLogPriority.High);
             }
         }
 
@@ -801,7 +801,7 @@ namespace SellaNex.Composer.ViewModel
             }
             catch (Exception exc)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, exc.Message, IFWLogPriority.Critical);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, exc.Message, IFWLogPriority.High);
             }
         }
 
@@ -848,7 +848,7 @@ namespace SellaNex.Composer.ViewModel
             var parentMenu = new MainMenuItemInfos
             {
                 Header = "Exit",
-                MenuCategory = MainMenuItemInfos.MenuCategories.File,
+                MenuCategory = MainMenuItemInfos.MenuCategories.FileMenu,
                 IndexInMenu = 601,
                 Commands =
                 {
@@ -869,14 +869,14 @@ namespace SellaNex.Composer.ViewModel
             var parentMenu = new MainMenuItemInfos
             {
                 Header = "Get online help",
-                MenuCategory = MainMenuItemInfos.MenuCategories.Help,
+                MenuCategory = MainMenuItemInfos.MenuCategories.HelpMenu,
                 IndexInMenu = 1,
             };
 
             var documentationMenuItem = new MainMenuItemInfos
             {
                 Header = "Documentation",
-                MenuCategory = MainMenuItemInfos.MenuCategories.Help,
+                MenuCategory = MainMenuItemInfos.MenuCategories.HelpMenu,
                 InputKey = Key.F1,
                 AutoRegisterShortcut = true,
                 IndexInMenu = 1
@@ -889,7 +889,7 @@ namespace SellaNex.Composer.ViewModel
             var supportMenuItem = new MainMenuItemInfos
             {
                 Header = "Support discussions",
-                MenuCategory = MainMenuItemInfos.MenuCategories.Help,
+                MenuCategory = MainMenuItemInfos.MenuCategories.HelpMenu,
                 IndexInMenu = 2
             };
             supportMenuItem.Commands.Add(SupportCommand);
@@ -899,7 +899,7 @@ namespace SellaNex.Composer.ViewModel
             var tutorialMenuItem = new MainMenuItemInfos
             {
                 Header = "Tutorial",
-                MenuCategory = MainMenuItemInfos.MenuCategories.Help,
+                MenuCategory = MainMenuItemInfos.MenuCategories.HelpMenu,
                 IndexInMenu = 3
             };
             tutorialMenuItem.Commands.Add(TutorialCommand);
@@ -909,7 +909,7 @@ namespace SellaNex.Composer.ViewModel
             var onlineVideosMenuItem = new MainMenuItemInfos
             {
                 Header = "Instructional videos",
-                MenuCategory = MainMenuItemInfos.MenuCategories.Help,
+                MenuCategory = MainMenuItemInfos.MenuCategories.HelpMenu,
                 IndexInMenu = 4
             };
             onlineVideosMenuItem.Commands.Add(InstructionalVideosCommand);
@@ -925,7 +925,7 @@ namespace SellaNex.Composer.ViewModel
             var myTelveFenMenuItem = new MainMenuItemInfos
             {
                 Header = "Visit \"My TelveFen\" website",
-                MenuCategory = MainMenuItemInfos.MenuCategories.Help,
+                MenuCategory = MainMenuItemInfos.MenuCategories.HelpMenu,
                 IndexInMenu = 102,
             };
             myTelveFenMenuItem.Commands.Add(MyTelveFenCommand);
@@ -935,7 +935,7 @@ namespace SellaNex.Composer.ViewModel
             var dataTrackingDashboardMenuItem = new MainMenuItemInfos
             {
                 Header = "Consult Data Tracking dashboard",
-                MenuCategory = MainMenuItemInfos.MenuCategories.Help,
+                MenuCategory = MainMenuItemInfos.MenuCategories.HelpMenu,
                 IndexInMenu = 103,
             };
             dataTrackingDashboardMenuItem.Commands.Add(DataTrackingDashboardCommand);
@@ -944,7 +944,7 @@ namespace SellaNex.Composer.ViewModel
             var sendDiagnosticMenuItem = new MainMenuItemInfos
             {
                 Header = "Send diagnostic",
-                MenuCategory = MainMenuItemInfos.MenuCategories.Help,
+                MenuCategory = MainMenuItemInfos.MenuCategories.HelpMenu,
                 IndexInMenu = 105,
             };
             sendDiagnosticMenuItem.Commands.Add(SendDiagnosticCommand);

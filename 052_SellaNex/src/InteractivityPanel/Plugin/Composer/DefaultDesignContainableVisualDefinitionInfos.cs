@@ -1,6 +1,7 @@
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Common;
+using SellaNex.Composer.Common.ViewModel;
 using System.Collections.Generic;
 using SellaNex.Composer.Common.Infos;
 using SellaNex.Composer.Extensibility.Services;
@@ -214,7 +215,7 @@ namespace InteractivityPanel.Plugin.Composer
                 disabledTriggers.Add(new BlacklistedItemDefinition()
                 {
                     Name = "Gesture detected",
-                    Part = SellaNex.Presentation.Model.Common.PartEnumType.BE
+                    Part = SellaNex.Presentation.Model.Common.PartEnumType.Visual
                 });
             }
 

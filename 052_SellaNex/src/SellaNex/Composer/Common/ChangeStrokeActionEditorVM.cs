@@ -6,11 +6,9 @@ using SellaNex.SystemCore;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.ViewModel.Base;
 using SellaNex.Assets.Visuals;
 using SellaNex.Assets.Features.AssetViews;
 
-using SellaNex.Composer.Extensibility.Settings;
 using SellaNex.Composer.Common.ViewModel;
 using SellaNex.Composer.Controls;
 using SellaNex.Composer.Extensibility.Helpers;

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Core.DomainComponents.HtmlText.Editors;
 using SellaNex.Composer.Common.Editors;
 using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Common.Interfaces.Providers;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility.Services;
-using SellaNex.Presentation.Common.Editors;
 using SellaNex.Presentation.Model.CollectionItemProviders;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Visuals;

@@ -5,12 +5,9 @@ using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Parameters;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.SystemCore.Logging;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.Composer.Common.Interfaces.Xml;
 using SellaNex.SystemCore;
 using System.Windows;
-using SellaNex.Presentation.Common.Editors;
 using SellaNex.Assets.Infos;
 
 namespace SellaNex.Composer.Common
@@ -69,7 +66,7 @@ namespace SellaNex.Composer.Common
                     strContentName = strResourceFamilyName;
                 }
 
-                return new DesignDotNetChangeContentActionDefinition(refServicesLocator, definition, PartEnumType.DomainComponent, strResourceFamilyName, strDescription, strCategory, strSubCategory, strContentName);
+                return new DesignDotNetChangeContentActionDefinition(refServicesLocator, definition, PartEnumType.Domain, strResourceFamilyName, strDescription, strCategory, strSubCategory, strContentName);
             }
 
             // Thrown when the component type has no ChangeContent method, so a misconfigured

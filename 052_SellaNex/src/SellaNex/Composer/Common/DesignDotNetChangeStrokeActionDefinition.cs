@@ -1,13 +1,10 @@
 using System;
 using SellaNex.Composer.Common.Interfaces.Editors;
-using SellaNex.Presentation.Common.Editors;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Composites;
 using SellaNex.Presentation.Model.Parameters;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 using SellaNex.SystemCore.Reflection;
-using SellaNex.SystemCore.Series;
 
 namespace SellaNex.Composer.Common
 {

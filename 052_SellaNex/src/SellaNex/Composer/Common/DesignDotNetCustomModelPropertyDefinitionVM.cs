@@ -3,11 +3,9 @@ using System.ComponentModel;
 using SellaNex.Assets.Composites;
 using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Common.Interfaces.Providers;
-using SellaNex.Presentation.Common.Editors;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.Logging;
 using SellaNex.SystemCore.Reflection;
 
 namespace SellaNex.Composer.Common

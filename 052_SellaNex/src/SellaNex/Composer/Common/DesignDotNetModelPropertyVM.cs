@@ -146,14 +146,14 @@ namespace SellaNex.Composer.Common
         protected IFWCompositePartTypes ConvertPartTypes(PartEnumType ePartType)
         {
             // Any part type that is not Model or Visual falls back to the domain component part.
-            if (ePartType == PartEnumType.Model)
-                return IFWCompositePartTypes.ModelComposite;
-            else if (ePartType == PartEnumType.DomainComponent)
-                return IFWCompositePartTypes.DomainComponent;
+            if (ePartType == PartEnumType.Domain)
+                return IFWCompositePartTypes.Domain;
+            else if (ePartType == PartEnumType.Domain)
+                return IFWCompositePartTypes.Domain;
             else if (ePartType == PartEnumType.Visual)
                 return IFWCompositePartTypes.Visual;
             else
-                return IFWCompositePartTypes.DomainComponent;
+                return IFWCompositePartTypes.Domain;
         }
 
         public override void Dispose()

@@ -1,17 +1,12 @@
 using System;
 using System.Linq;
 using System.Windows;
-using Core.DomainComponents.HtmlText.Editors;
 using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Common.Interfaces.Providers;
-using SellaNex.Composer.Common.Interfaces.Xml;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Presentation.Common.Editors;
-using SellaNex.Presentation.Common.ExtensionData;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.Logging;
 using SellaNex.SystemCore.Reflection;
 
 namespace SellaNex.Composer.Common
@@ -79,7 +74,7 @@ namespace SellaNex.Composer.Common
         }
 
 
-        public override SellaNex.Presentation.Common.Editors.PropertyEditor CreatePropertyEditor(DesignPropertyVM refProperty)
+        public override PropertyEditor CreatePropertyEditor(DesignPropertyVM refProperty)
         {
             // Expects a DesignDotNetPropertyVM; any other property type reaches the editor as
             // null.

@@ -8,15 +8,11 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Media;
-using SellaNex.Assets.Base;
 using SellaNex.Assets.Composites;
 using SellaNex.Assets.DomainComponents;
-using SellaNex.Assets.Labelling;
-using SellaNex.Assets.Medias.AssetEditors;
 using SellaNex.Assets.Medias.AssetViews;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Assets.Visuals;
-using SellaNex.Composer.Common.Interfaces.EditingContext;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Extensibility.Helpers;
 using SellaNex.Events;
@@ -453,7 +449,7 @@ namespace SellaNex.Composer.Common
             var item = e.Param as PropertyModel;
             // Only the "Text" input replaces TextPropertyModel, and Value is refreshed for any
             // added property. If the added item is not a PropertyModel, this throws.
-            if (item.Name == "Text" && item.Type == PartEnumType.Input)
+            if (item.Name == "Text" && item.Type == PartEnumType.Visual)
             {
                 TextPropertyModel = item;
             }
@@ -473,7 +469,7 @@ namespace SellaNex.Composer.Common
             var item = e.Param as PropertyModel;
             // Removing the "Text" input clears TextPropertyModel, which unsubscribes from its
             // changes and sets Value to null.
-            if (item.Name == "Text" && item.Type == PartEnumType.Input)
+            if (item.Name == "Text" && item.Type == PartEnumType.Visual)
             {
                 TextPropertyModel = null;
             }
@@ -598,7 +594,7 @@ namespace SellaNex.Composer.Common
                 PropertyModel p = OwnerModel.Properties
                     .Where(item =>
                         item.Name == "Text"
-                     && item.Type == PartEnumType.Input)
+                     && item.Type == PartEnumType.Visual)
                     .FirstOrDefault();
                 TextPropertyModel = p;
             }
@@ -649,7 +645,7 @@ namespace SellaNex.Composer.Common
                 PropertyModel textModel = new PropertyModel()
                 {
                     Name = "Text",
-                    Type = PartEnumType.Input,
+                    Type = PartEnumType.Visual,
                     Value = valueProperty
                 };
                 // Adding the property raises ItemAdded, and OnPropertiesItemAdded then sets
@@ -718,7 +714,7 @@ namespace SellaNex.Composer.Common
             PropertyModel textModel = OwnerModel.Properties
                                                 .Where(item =>
                                                     item.Name == "Text"
-                                                 && item.Type == PartEnumType.Input)
+                                                 && item.Type == PartEnumType.Visual)
                                                 .FirstOrDefault();
             if (textModel != null)
             {
@@ -866,7 +862,7 @@ namespace SellaNex.Composer.Common
                                 VisualPropertyValueModel vpm = new VisualPropertyValueModel();
                                 PropertyModel pm = new PropertyModel();
                                 pm.Name = "Text";
-                                pm.Type = PartEnumType.Input;
+                                pm.Type = PartEnumType.Visual;
                                 // The property is added to the collection before its value is
                                 // filled in. The ItemAdded handler therefore sees a property whose
                                 // value is empty at first.
@@ -883,7 +879,7 @@ namespace SellaNex.Composer.Common
                                 ExternalAssetPropertyValueModel evpm = new ExternalAssetPropertyValueModel();
                                 PropertyModel pm = new PropertyModel();
                                 pm.Name = "Text";
-                                pm.Type = PartEnumType.Input;
+                                pm.Type = PartEnumType.Visual;
                                 OwnerModel.Properties.Add(pm);
                                 pm.Value = evpm;
                                 string path = (refProperty as DesignCompositeBindingValueVM).PropertyPath;
@@ -918,7 +914,7 @@ namespace SellaNex.Composer.Common
                         PropertyModel textModel = new PropertyModel()
                         {
                             Name = "Text",
-                            Type = PartEnumType.Input,
+                            Type = PartEnumType.Visual,
                             Value = bind
                         };
                         OwnerModel.Properties.Add(textModel);

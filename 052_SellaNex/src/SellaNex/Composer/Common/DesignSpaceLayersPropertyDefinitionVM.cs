@@ -3,7 +3,6 @@ using System.Linq;
 using SellaNex.Assets.Composites;
 using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Common.Interfaces.Providers;
-using SellaNex.Presentation.Common.Editors;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;

@@ -4,24 +4,14 @@ using SellaNex.Assets.Common;
 using SellaNex.Assets.Visuals;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Layout;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.Visuals.Controls;
-using SellaNex.Presentation.Visuals.Layout;
 using SellaNex.Presentation.Visuals.Screen;
 using SellaNex.Presentation.ViewModel;
 using System.ComponentModel;
-using SellaNex.Framework.Assets.Visuals;
-using SellaNex.Framework.Presentation.ViewModel;
-using SellaNex.Logger.Extensions;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Assets.Composites;
-using SellaNex.Assets.Core;
-using SellaNex.Assets.Extensions;
-using SellaNex.Assets.Tools;
 using System.Collections.Generic;
-using SellaNex.Logger.Interfaces;
 using System.Linq.Expressions;
 
 namespace SellaNex.Composer.Common
@@ -232,7 +222,7 @@ namespace SellaNex.Composer.Common
 					// Only a Core property whose name equals the definition's LayerPropertyName
 					// counts. A missing property leaves MainLayerPropertyModel null.
 					newMainLayerPropertyModel = layer.Properties.FirstOrDefault(item => item.Name == (this.Definition as DesignSpaceLayersPropertyDefinitionVM).LayerPropertyName
-									&& item.Type == PartEnumType.Core);
+									&& item.Type == PartEnumType.Visual);
 				}
 			}
 
@@ -304,7 +294,7 @@ namespace SellaNex.Composer.Common
 			var definition = this.Definition as DesignSpaceLayersPropertyDefinitionVM;
 
 			var existingProperty = layer.Properties.Where(item => item.Name == definition.LayerPropertyName
-								&& item.Type == PartEnumType.Core).FirstOrDefault();
+								&& item.Type == PartEnumType.Visual).FirstOrDefault();
 
 			// When the layer lacks the property, one is first created from CurrentValue, so that
 			// the removal below always has an existing entry to remove and fires ItemRemoved.
@@ -313,7 +303,7 @@ namespace SellaNex.Composer.Common
 				var valueToSet = this.ConvertValueToPropertyValueModel(this.CurrentValue);
 				existingProperty = new PropertyModel();
 				existingProperty.Name = definition.LayerPropertyName;
-				existingProperty.Type = PartEnumType.Core;
+				existingProperty.Type = PartEnumType.Visual;
 				layer.Properties.Add(existingProperty);
 				existingProperty.Value = valueToSet;
 			}
@@ -329,7 +319,7 @@ namespace SellaNex.Composer.Common
 				var valueToSet = this.ConvertValueToPropertyValueModel(value);
 				var newProperty = new PropertyModel();
 				newProperty.Name = definition.LayerPropertyName;
-				newProperty.Type = PartEnumType.Core;
+				newProperty.Type = PartEnumType.Visual;
 				layer.Properties.Add(newProperty);
 				newProperty.Value = valueToSet;
 			}
@@ -355,7 +345,7 @@ namespace SellaNex.Composer.Common
 
 			// addedProperty and definition are dereferenced without null checks, so this handler
 			// assumes the event carries a PropertyModel and the definition is set.
-			if (addedProperty.Name == definition.LayerPropertyName && addedProperty.Type == PartEnumType.Core)
+			if (addedProperty.Name == definition.LayerPropertyName && addedProperty.Type == PartEnumType.Visual)
 			{
 				this.MainLayerPropertyModel = addedProperty;
 			}
@@ -365,7 +355,7 @@ namespace SellaNex.Composer.Common
 			PropertyModel removedProperty = e.Param as PropertyModel;
 			var definition = this.Definition as DesignSpaceLayersPropertyDefinitionVM;
 
-			if (removedProperty.Name == definition.LayerPropertyName && removedProperty.Type == PartEnumType.Core)
+			if (removedProperty.Name == definition.LayerPropertyName && removedProperty.Type == PartEnumType.Visual)
 			{
 				this.MainLayerPropertyModel = null;
 			}

@@ -4,7 +4,6 @@ using SellaNex.Composer.Common.Interfaces.Providers;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.Composer.Common.Extensibility.Services;
 
 namespace SellaNex.Composer.Common
 {

@@ -1,29 +1,17 @@
 using SellaNex.Assets.Composites;
 using SellaNex.Assets.Visuals;
-using SellaNex.Framework.Conversion;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Common;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Visuals;
 using System;
-using SellaNex.Presentation.Visuals.Layout;
 using SellaNex.Presentation.Visuals.Screen;
 using SellaNex.Presentation.ViewModel;
 using SellaNex.Presentation.Model;
-using SellaNex.Presentation.Visuals.Controls;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Services.Interfaces.Presentation;
 using SellaNex.SystemCore;
-using SellaNex.Presentation.ViewModel.Contracts;
-using SellaNex.Framework.Presentation.ViewModel;
-using SellaNex.Logger.Extensions;
-using SellaNex.Assets.Extensions;
-using SellaNex.Framework.Assets.Visuals;
 using SellaNex.Assets.Common;
-using SellaNex.Assets.Core;
-using SellaNex.Assets.Tools;
-using SellaNex.Logger.Interfaces;
 
 namespace SellaNex.Composer.Common
 {

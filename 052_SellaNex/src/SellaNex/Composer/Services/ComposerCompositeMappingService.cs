@@ -13,9 +13,7 @@ using SellaNex.Presentation.ViewModel.Master;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Events;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Utilities.Tools.Collections;
 using SellaNex.Presentation.Visuals.Presentation;
-using SellaNex.Presentation.Model.Composites;
 using SellaNex.Assets.Services;
 using SellaNex.Assets.Composites;
 
@@ -112,7 +110,7 @@ namespace SellaNex.Composer.Services
             // Per-model listeners are called after the general event, and only for the model they
             // were registered on.
             if (m_mapModelToMappingListeners.ContainsKey(refFirstArgument))
-                m_mapModelToMappingListeners[refFirstArgument](refFirstArgument, refSecondArgument, MappingAction.MAPPING_ADDED);
+                m_mapModelToMappingListeners[refFirstArgument](refFirstArgument, refSecondArgument, MappingAction.eViewModelAttached);
         }
 
 
@@ -123,7 +121,7 @@ namespace SellaNex.Composer.Services
                 MappingRemoved(this, new IFWGenericEventArgs<CompositeModel, IFWCompositeVM>(refFirstArgument, refSecondArgument));
 
             if (m_mapModelToMappingListeners.ContainsKey(refFirstArgument))
-                m_mapModelToMappingListeners[refFirstArgument](refFirstArgument, refSecondArgument, MappingAction.MAPPING_REMOVED);
+                m_mapModelToMappingListeners[refFirstArgument](refFirstArgument, refSecondArgument, MappingAction.eViewModelDetached);
         }
 
         public event EventHandler<IFWGenericEventArgs<CompositeModel, IFWCompositeVM>> MasterRootMappingAdded;
@@ -133,7 +131,7 @@ namespace SellaNex.Composer.Services
                 MasterRootMappingAdded(this, new IFWGenericEventArgs<CompositeModel, IFWCompositeVM>(refFirstArgument, refSecondArgument));
 
             if (m_mapModelToMasterRootMappingListeners.ContainsKey(refFirstArgument))
-                m_mapModelToMasterRootMappingListeners[refFirstArgument](refFirstArgument, refSecondArgument, MappingAction.MAPPING_ADDED);
+                m_mapModelToMasterRootMappingListeners[refFirstArgument](refFirstArgument, refSecondArgument, MappingAction.eViewModelAttached);
         }
 
         public event EventHandler<IFWGenericEventArgs<CompositeModel, IFWCompositeVM>> MasterRootMappingRemoved;
@@ -143,7 +141,7 @@ namespace SellaNex.Composer.Services
                 MasterRootMappingRemoved(this, new IFWGenericEventArgs<CompositeModel, IFWCompositeVM>(refFirstArgument, refSecondArgument));
 
             if (m_mapModelToMasterRootMappingListeners.ContainsKey(refFirstArgument))
-                m_mapModelToMasterRootMappingListeners[refFirstArgument](refFirstArgument, refSecondArgument, MappingAction.MAPPING_REMOVED);
+                m_mapModelToMasterRootMappingListeners[refFirstArgument](refFirstArgument, refSecondArgument, MappingAction.eViewModelDetached);
         }
         #endregion
 

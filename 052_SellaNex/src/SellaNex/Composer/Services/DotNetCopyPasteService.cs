@@ -6,7 +6,6 @@ using System.Windows.Media;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Helpers;
-using SellaNex.Presentation.Visuals.Visuals;
 using SellaNex.Presentation.ViewModel.Visuals;
 using System.Collections.Generic;
 using System.Linq;
@@ -277,6 +276,15 @@ namespace SellaNex.Composer.Services
                 refNewGroupCollection.RemoveReference("CPS_ExGrCd_Col");
                 refParentCollection.RemoveReference("CPS_ExGrCd");
             }
+        }
+
+        /// <summary>
+        /// Grouping is offered when the selection holds at least one visual, the elements
+        /// ExecuteGroupCommand gathers into the new group.
+        /// </summary>
+        protected override bool CanExecuteGroupCommand(object refParam)
+        {
+            return m_refSelectionService.Selection.OfType<DesignLocalVisualVM>().Any();
         }
     }
 }

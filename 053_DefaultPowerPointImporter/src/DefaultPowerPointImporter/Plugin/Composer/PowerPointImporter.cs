@@ -347,32 +347,32 @@ namespace DefaultPowerPointImporter.Plugin.Composer
 
                 LinkSlide.Properties.Add(new PropertyModel
                 {
-                    Type = SellaNex.Presentation.Model.Common.PartEnumType.Native,
+                    Type = SellaNex.Presentation.Model.Common.PartEnumType.Visual,
                     Name = "ReleasedImage",
                     Value = new ResourcePropertyValueModel() { Resource = resourceThumb }
                 });
 
                 LinkSlide.Properties.Add(new PropertyModel
                 {
-                    Type = SellaNex.Presentation.Model.Common.PartEnumType.Native,
+                    Type = SellaNex.Presentation.Model.Common.PartEnumType.Visual,
                     Name = "PressedImage",
                     Value = new ResourcePropertyValueModel() { Resource = resourceThumb }
                 });
 
                 // Swiping north or south from any slide leads back to Home.
-                CreateGestureTrigger("DirectionN", space, root, SellaNex.Presentation.Model.Common.DirectionEnumType.Bottom, TimeSpan.FromMilliseconds(500));
-                CreateGestureTrigger("DirectionS", space, root, SellaNex.Presentation.Model.Common.DirectionEnumType.Top, TimeSpan.FromMilliseconds(500));
+                CreateGestureTrigger("DirectionN", space, root, SellaNex.Presentation.Model.Common.DirectionEnumType.UpToDown, TimeSpan.FromMilliseconds(500));
+                CreateGestureTrigger("DirectionS", space, root, SellaNex.Presentation.Model.Common.DirectionEnumType.DownToUp, TimeSpan.FromMilliseconds(500));
 
                 // Slides are chained in order: west goes to the next slide and east to the
                 // previous one. From the first slide, east leads to Home.
                 if (lastSpace != null)
                 {
-                    CreateGestureTrigger("DirectionW", lastSpace, space, SellaNex.Presentation.Model.Common.DirectionEnumType.Right, TimeSpan.FromMilliseconds(500));
-                    CreateGestureTrigger("DirectionE", space, lastSpace, SellaNex.Presentation.Model.Common.DirectionEnumType.Left, TimeSpan.FromMilliseconds(500));
+                    CreateGestureTrigger("DirectionW", lastSpace, space, SellaNex.Presentation.Model.Common.DirectionEnumType.LeftToRight, TimeSpan.FromMilliseconds(500));
+                    CreateGestureTrigger("DirectionE", space, lastSpace, SellaNex.Presentation.Model.Common.DirectionEnumType.RightToLeft, TimeSpan.FromMilliseconds(500));
                 }
                 else
                 {
-                    CreateGestureTrigger("DirectionE", space, root, SellaNex.Presentation.Model.Common.DirectionEnumType.Left, TimeSpan.FromMilliseconds(500));
+                    CreateGestureTrigger("DirectionE", space, root, SellaNex.Presentation.Model.Common.DirectionEnumType.RightToLeft, TimeSpan.FromMilliseconds(500));
                 }
                 
                     lastSpace = space;
@@ -384,7 +384,7 @@ namespace DefaultPowerPointImporter.Plugin.Composer
             if (lastSpace != null)
             {
                 // West from the last slide goes back to Home, which closes the loop.
-                CreateGestureTrigger("DirectionW", lastSpace, root, SellaNex.Presentation.Model.Common.DirectionEnumType.Right, TimeSpan.FromMilliseconds(500));
+                CreateGestureTrigger("DirectionW", lastSpace, root, SellaNex.Presentation.Model.Common.DirectionEnumType.LeftToRight, TimeSpan.FromMilliseconds(500));
             }
 
             if (PresentationModel != null && PresentationModel.Spaces != null && PresentationModel.Spaces.Count > 0)
@@ -402,7 +402,7 @@ namespace DefaultPowerPointImporter.Plugin.Composer
         {
             EventTriggerModel trigger = new EventTriggerModel();
             trigger.EventName = "GestureDetected";
-            trigger.EventType = SellaNex.Presentation.Model.Common.PartEnumType.Native;
+            trigger.EventType = SellaNex.Presentation.Model.Common.PartEnumType.Visual;
 
             trigger.ConditionsList = new ConditionsListModel
             {
@@ -411,7 +411,7 @@ namespace DefaultPowerPointImporter.Plugin.Composer
 
             ComparisonConditionModel conditionTriggerN = new ComparisonConditionModel
             {
-                Operator = ComparisonConditionOperator.Equals,
+                Operator = ComparisonConditionOperator.Equal,
                 LeftOperand = new ArgumentParameterModel
                 {
                     ArgumentName = "GestureName",
@@ -460,7 +460,7 @@ namespace DefaultPowerPointImporter.Plugin.Composer
         private void OnResourceStatusChanged(object sender, SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<ResourceDefinitionStatus> args)
         {
             // The handler unsubscribes on disposal so it runs only once per resource.
-            if (args.NewValue == ResourceDefinitionStatus.Disposed)
+            if (args.NewValue == ResourceDefinitionStatus.Checking)
             {
                 (sender as DesignResourceDefinition).StatusChanged -= OnResourceStatusChanged;
                 RemoveSourceFile(sender as DesignResourceDefinition);
@@ -515,7 +515,7 @@ namespace DefaultPowerPointImporter.Plugin.Composer
 
             EventTriggerModel eventTrigger = new EventTriggerModel();
             eventTrigger.EventName = "Released";
-            eventTrigger.EventType = SellaNex.Presentation.Model.Common.PartEnumType.Native;
+            eventTrigger.EventType = SellaNex.Presentation.Model.Common.PartEnumType.Visual;
             asset.Attachments.Add(eventTrigger);
 
             NavigateModel navigate = new NavigateModel();
@@ -524,7 +524,7 @@ namespace DefaultPowerPointImporter.Plugin.Composer
             if (transition == null)
             {
                 SlideTransitionModel tsm = new SlideTransitionModel();
-                tsm.Direction = SellaNex.Presentation.Model.Common.DirectionEnumType.Right;
+                tsm.Direction = SellaNex.Presentation.Model.Common.DirectionEnumType.LeftToRight;
                 transition = tsm;
             }
 

@@ -2,16 +2,13 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Controls;
-using SellaNex.Assets.Manager.Descriptor;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Extension.Common.DesignInfos.PartDefinitions.TextToSpeech.Properties;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.PropertiesManagement;
 using SellaNex.SystemCore.Reflection;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Model.Properties;
-using SellaNex.Composer.Extension.Common.DesignInfos.PartDefinitions.TextToSpeech.Editors;
 
 namespace SellaNex.Composer.Extension.Common.DesignInfos.PartDefinitions.TextToSpeech
 {
@@ -38,11 +35,11 @@ namespace SellaNex.Composer.Extension.Common.DesignInfos.PartDefinitions.TextToS
                 new CategoryStructureDefinition(0, "", "",
                     new SubCategoryStructureDefinition[]{
                         new SubCategoryStructureDefinition(null, "", // No name
-                            new PropertyStructureDefinition(0, "Voice"),
+                            new PropertyStructureDefinition[]{ new PropertyStructureDefinition(0, "Voice"),
                             new PropertyStructureDefinition(1, "Volume"),
                             new PropertyStructureDefinition(2, "Speed"),
                             new PropertyStructureDefinition(3, "IsReading"),
-                            new PropertyStructureDefinition(4, "InstalledVoices")
+                            new PropertyStructureDefinition(4, "InstalledVoices") }
                         )
                     })};
             s_refStructure = new PropertiesStructureDefinition(refCategories);

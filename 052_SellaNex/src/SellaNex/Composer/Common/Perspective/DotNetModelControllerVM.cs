@@ -64,7 +64,7 @@ namespace SellaNex.Composer.Common.Perspective
 		{
 			// This controller does not hold model state. Every change notification is only logged
 			// at CONFIG priority.
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set " + refModelInstanceId.ToString() + " name : " + strName, IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set " + refModelInstanceId.ToString() + " name : " + strName, IFWLogPriority.Medium);
 		}
 
 		/// <summary>
@@ -73,7 +73,7 @@ namespace SellaNex.Composer.Common.Perspective
 		/// <param name="refModelInstanceId">The identifier of the composite instance to delete.</param>
 		public override void DeleteCompositeModel(object refModelInstanceId)
 		{
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Delete comp " + refModelInstanceId.ToString(), IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Delete comp " + refModelInstanceId.ToString(), IFWLogPriority.Medium);
 		}
 
 		/// <summary>
@@ -90,7 +90,7 @@ namespace SellaNex.Composer.Common.Perspective
 			// example "ASSET_3/String/Text". Two properties with the same type and name on one
 			// composite get the same id.
 			String strCreatedPropertyInstanceId = refCompositeInstanceId.ToString() + "/" + refPropertyModel.Type.ToString() + "/" + refPropertyModel.Name;
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Create prop " + strCreatedPropertyInstanceId, IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Create prop " + strCreatedPropertyInstanceId, IFWLogPriority.Medium);
 
 			// A non-null id is always returned, so callers always get an id to pass back to
 			// UpdateCompositeProperty and DeletePropertyModel.
@@ -105,7 +105,7 @@ namespace SellaNex.Composer.Common.Perspective
 		public override void UpdateCompositeProperty(object objModelInstanceId, PropertyModel refPropertyModel)
 		{
 			// Unlike the other messages, this one has no space between "prop" and the id.
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Update prop" + objModelInstanceId.ToString(), IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Update prop" + objModelInstanceId.ToString(), IFWLogPriority.Medium);
 		}
 
 		/// <summary>
@@ -114,7 +114,7 @@ namespace SellaNex.Composer.Common.Perspective
 		/// <param name="objModelInstanceId">The identifier of the property instance to delete.</param>
 		public override void DeletePropertyModel(object objModelInstanceId)
 		{
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Delete prop " + objModelInstanceId.ToString(), IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Delete prop " + objModelInstanceId.ToString(), IFWLogPriority.Medium);
 		}
 
 		/// <summary>
@@ -124,7 +124,7 @@ namespace SellaNex.Composer.Common.Perspective
 		/// <param name="strVisualName">The new visual name.</param>
 		public override void SetVisualName(object refModelInstanceId, string strVisualName)
 		{
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set visual name " + refModelInstanceId.ToString() + " to " + strVisualName, IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set visual name " + refModelInstanceId.ToString() + " to " + strVisualName, IFWLogPriority.Medium);
 		}
 
 		/// <summary>
@@ -134,7 +134,7 @@ namespace SellaNex.Composer.Common.Perspective
 		/// <param name="strStyleName">The new style name.</param>
 		public override void SetStyleName(object refModelInstanceId, string strStyleName)
 		{
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set style name " + refModelInstanceId.ToString() + " to " + strStyleName, IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set style name " + refModelInstanceId.ToString() + " to " + strStyleName, IFWLogPriority.Medium);
 		}
 
 		/// <summary>
@@ -146,7 +146,7 @@ namespace SellaNex.Composer.Common.Perspective
 		public override void AddToCollection(object refModelInstanceId, object refCollectionModelInstanceId, int nIndex)
 		{
 			// A negative nIndex means append; it is logged as is, for example "at -1".
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Add " + refModelInstanceId.ToString() + " to " + refCollectionModelInstanceId.ToString() + " at " + nIndex.ToString(), IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Add " + refModelInstanceId.ToString() + " to " + refCollectionModelInstanceId.ToString() + " at " + nIndex.ToString(), IFWLogPriority.Medium);
 		}
 
 		/// <summary>
@@ -156,7 +156,7 @@ namespace SellaNex.Composer.Common.Perspective
 		/// <param name="strContainerName">The new container name.</param>
 		public override void SetContainerName(object refModelInstanceId, string strContainerName)
 		{
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set container name " + refModelInstanceId.ToString() + " to " + strContainerName, IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set container name " + refModelInstanceId.ToString() + " to " + strContainerName, IFWLogPriority.Medium);
 		}
 
 		/// <summary>
@@ -166,7 +166,7 @@ namespace SellaNex.Composer.Common.Perspective
 		/// <param name="strContainerStyleName">The new container style name.</param>
 		public override void SetContainerStyleName(object refModelInstanceId, string strContainerStyleName)
 		{
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set container style " + refModelInstanceId.ToString() + " to " + strContainerStyleName, IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set container style " + refModelInstanceId.ToString() + " to " + strContainerStyleName, IFWLogPriority.Medium);
 		}
 
 		/// <summary>
@@ -180,7 +180,7 @@ namespace SellaNex.Composer.Common.Perspective
 			// The counter starts at 0 as a default field value, so the first asset is "ASSET_0",
 			// then "ASSET_1". The ++ is not synchronised, and the counter is never reset within
 			// one instance.
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Create asset " + strGeneratedAssetInstanceId, IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Create asset " + strGeneratedAssetInstanceId, IFWLogPriority.Medium);
 
 			// Asset, collection, space and resource ids each come from their own counter, so
 			// "ASSET_0" and "COLLECTION_0" can both exist.
@@ -196,7 +196,7 @@ namespace SellaNex.Composer.Common.Perspective
 		{
 			// refDomainComponent.Data has ToString called on it directly, so a null Data throws
 			// here.
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set asset domain " + refModelInstanceId.ToString() + " to " + refDomainComponent.Data.ToString(), IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set asset domain " + refModelInstanceId.ToString() + " to " + refDomainComponent.Data.ToString(), IFWLogPriority.Medium);
 		}
 
 		/// <summary>
@@ -208,7 +208,7 @@ namespace SellaNex.Composer.Common.Perspective
 			// Generate collection ids in the AEMF solution compliant way: "COLLECTION_#", # being consecutive.
 			string strGeneratedCollectionInstanceId = "COLLECTION_" + m_nNextCollectionId++;
 			// Collection ids run from "COLLECTION_0" upwards, independent of the asset counter.
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Create collection " + strGeneratedCollectionInstanceId, IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Create collection " + strGeneratedCollectionInstanceId, IFWLogPriority.Medium);
 
 			return strGeneratedCollectionInstanceId;
 		}
@@ -221,7 +221,7 @@ namespace SellaNex.Composer.Common.Perspective
 		/// <param name="nIndex">The index of the collection in the space; negative value means append at the end.</param>
 		public override void AddToSpace(object refModelInstanceId, object refSpaceModelInstanceId, int nIndex)
 		{
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Add collection " + refModelInstanceId.ToString() + " to Space " + refSpaceModelInstanceId.ToString() + " at index " + nIndex, IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Add collection " + refModelInstanceId.ToString() + " to Space " + refSpaceModelInstanceId.ToString() + " at index " + nIndex, IFWLogPriority.Medium);
 		}
 		
 		/// <summary>
@@ -235,7 +235,7 @@ namespace SellaNex.Composer.Common.Perspective
 			string strGeneratedSpaceInstanceId = "SPACE_" + m_nNextSpaceId++;
 			// nSpacePosition does not affect the id. Spaces are numbered only in order of
 			// creation.
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Create space " + strGeneratedSpaceInstanceId.ToString(), IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Create space " + strGeneratedSpaceInstanceId.ToString(), IFWLogPriority.Medium);
 
 			return strGeneratedSpaceInstanceId;
 		}
@@ -250,7 +250,7 @@ namespace SellaNex.Composer.Common.Perspective
 			string strGeneratedPresentationInstanceId = "PRESENTATION_0";
 			// The same presentation id is returned on every call, so a second presentation would
 			// share "PRESENTATION_0".
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Create presentation " + strGeneratedPresentationInstanceId, IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Create presentation " + strGeneratedPresentationInstanceId, IFWLogPriority.Medium);
 
 			return strGeneratedPresentationInstanceId;
 		}
@@ -262,7 +262,7 @@ namespace SellaNex.Composer.Common.Perspective
 		/// <param name="dWidth">The new width.</param>
 		public override void SetPresentationWidth(object refModelInstanceId, double dWidth)
 		{
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set " + refModelInstanceId.ToString() + " width to " + dWidth.ToString(), IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set " + refModelInstanceId.ToString() + " width to " + dWidth.ToString(), IFWLogPriority.Medium);
 		}
 
 		/// <summary>
@@ -272,7 +272,7 @@ namespace SellaNex.Composer.Common.Perspective
 		/// <param name="dHeight">The new height.</param>
 		public override void SetPresentationHeight(object refModelInstanceId, double dHeight)
 		{
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set " + refModelInstanceId.ToString() + " height to " + dHeight.ToString(), IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set " + refModelInstanceId.ToString() + " height to " + dHeight.ToString(), IFWLogPriority.Medium);
 		}
 
 		/// <summary>
@@ -282,7 +282,7 @@ namespace SellaNex.Composer.Common.Perspective
 		/// <param name="strLoadingIndicatorName">The new loading indicator IPF file name.</param>
 		public override void SetPresentationLoadingIndicator(object refModelInstanceId, string strLoadingIndicatorName)
 		{
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set " + refModelInstanceId.ToString() + " loading indicator to " + strLoadingIndicatorName, IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set " + refModelInstanceId.ToString() + " loading indicator to " + strLoadingIndicatorName, IFWLogPriority.Medium);
 		}
 
 		/// <summary>
@@ -292,7 +292,7 @@ namespace SellaNex.Composer.Common.Perspective
 		/// <param name="platform">The new platform.</param>
 		public override void SetPresentationPlatform(object refModelInstanceId, Platform platform)
 		{
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set " + refModelInstanceId.ToString() + " platform to " + platform.ToString(), IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Set " + refModelInstanceId.ToString() + " platform to " + platform.ToString(), IFWLogPriority.Medium);
 		}
 
 		/// <summary>
@@ -307,7 +307,7 @@ namespace SellaNex.Composer.Common.Perspective
 
 			// The resource key is only used for logging. The id comes solely from the counter, so
 			// the same key created twice gets two ids.
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Create resource " + strGeneratedResourceInstanceId + " for " + refResourceModel.Key.ToString(), IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Create resource " + strGeneratedResourceInstanceId + " for " + refResourceModel.Key.ToString(), IFWLogPriority.Medium);
 
 			return strGeneratedResourceInstanceId;
 		}
@@ -320,7 +320,7 @@ namespace SellaNex.Composer.Common.Perspective
 		public override void UpdateResourceModel(object objModelInstanceId, SellaNex.Presentation.Model.Resources.ResourceModel refResourceModel)
 		{
 			// The resource id stays the same on update, and only the new key is logged.
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Update resource " + objModelInstanceId.ToString() + " to " + refResourceModel.Key.ToString(), IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Update resource " + objModelInstanceId.ToString() + " to " + refResourceModel.Key.ToString(), IFWLogPriority.Medium);
 		}
 
 		/// <summary>
@@ -331,7 +331,7 @@ namespace SellaNex.Composer.Common.Perspective
 		{
 			// The resource counter is not decremented, so ids of deleted resources are not handed
 			// out again.
-			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Delete resource " + objModelInstanceId.ToString(), IFWLogPriority.CONFIG);
+			IFWLoggerHelper.WriteDebugEntry(m_refServicesLocator, "Delete resource " + objModelInstanceId.ToString(), IFWLogPriority.Medium);
 		}
 		
 		#endregion // AbstractModelControllerVM overriden methods

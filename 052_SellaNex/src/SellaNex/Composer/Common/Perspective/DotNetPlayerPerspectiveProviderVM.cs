@@ -5,7 +5,6 @@ using System.ComponentModel;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Composer.Wrapper;
-using SellaNex.Composer.Tools;
 using SellaNex.Composer.Common;
 using System.Windows;
 
@@ -142,7 +141,7 @@ namespace SellaNex.Composer.Common.Perspective
             var lInputManagerSvc = new Assets.Inputs.Services.IFWInputManagerService();
             base.ServicesLocator.Add<Assets.Inputs.Services.IIFWInputManagerService>(lInputManagerSvc);
             lInputManagerSvc.SetInputVisualConfigurationForDataType(Assets.Inputs.IFWInputDataType.String, "Keyboard", "Alphanumeric");
-            lInputManagerSvc.SetInputVisualConfigurationForDataType(Assets.Inputs.IFWInputDataType.Char, "Keyboard", "Alphanumeric");
+            lInputManagerSvc.SetInputVisualConfigurationForDataType(Assets.Inputs.IFWInputDataType.String, "Keyboard", "Alphanumeric");
             lInputManagerSvc.SetInputVisualConfigurationForDataType(Assets.Inputs.IFWInputDataType.Number, "Keyboard", "Numeric");
 
             base.ServicesLocator.Add<Presentation.ViewModel.Bridge.IPresentationBridgeService>(new Presentation.ViewModel.Bridge.PresentationBridgeService(this.ServicesLocator));
@@ -269,7 +268,7 @@ namespace SellaNex.Composer.Common.Perspective
                             {
                                 lDesiredWidth = lDesiredHeigth * lAspectRatio;
                             }
-                            lResult = Helpers.IFWScreenshotMaker.GetBitmapFrameFromUIElement(lVisualControl,
+                            lResult = SellaNex.Helpers.IFWScreenshotMaker.GetBitmapFrameFromUIElement(lVisualControl,
                                                                                   lDesiredWidth, lDesiredHeigth,
                                                                                   System.Windows.Media.Stretch.Uniform,
                                                                                   System.Windows.Media.AlignmentX.Center,

@@ -121,7 +121,7 @@ namespace SellaNex.Composer.Common.Perspective
 
             // A change of screen view can change the composite's container, so the container info
             // is sent again before the new part's members are reported.
-            if (ePartType == PartEnumType.ScreenView)
+            if (ePartType == PartEnumType.Visual)
             {
                 NotifyCompositeContainerChanged(refComposite, GetCompositeContainerInfo(refComposite));
             }
@@ -167,7 +167,7 @@ namespace SellaNex.Composer.Common.Perspective
             PartEnumType ePartType = ConvertPartEnumType(refLibraryItem.PartType);
 
             // As on add, a screen-view change re-sends the container info.
-            if (ePartType == PartEnumType.ScreenView)
+            if (ePartType == PartEnumType.Visual)
             {
                 NotifyCompositeContainerChanged(refComposite, GetCompositeContainerInfo(refComposite));
             }
@@ -698,7 +698,7 @@ namespace SellaNex.Composer.Common.Perspective
                     refStyleWrapper.StyleName = null;
                     refStyleWrapper.IsBrowsable = refComposerInfos.IsBrowsable;
                     // The value fetched here is not used, so space entries never get icons.
-                    var refIconSetDef = this.ServicesLocator.Resolve<IPlayerPerspectiveProviderService>().PlayerPerspectiveProvider.DesignLibrary.GetSpaceDesignInfoProperties<IDesignCompositeDefinitionInfos>();
+                    var refIconSetDef = this.ServicesLocator.Resolve<IPlayerPerspectiveProviderService>().PlayerPerspectiveProvider.DesignLibrary.GetSpaceDesignInfoProperties<IDesignCompositeDefinitionInfos>(infosViewScreen.Name);
 
                     DesignPartScreenViewDefinitionVM refViewDef = DesignPartLibrary.GetScreenViewInfos(infosViewScreen.Name);
                     refStyleWrapper.Name = refViewDef.Name;
@@ -719,7 +719,7 @@ namespace SellaNex.Composer.Common.Perspective
                         refStyleWrapper.StyleName = infosStyle.Name;
                         refStyleWrapper.IsBrowsable = refComposerInfos.IsBrowsable;
 
-                        var refIconSetDef = this.ServicesLocator.Resolve<IPlayerPerspectiveProviderService>().PlayerPerspectiveProvider.DesignLibrary.GetSpaceDesignInfoProperties<IDesignCompositeDefinitionInfos>();
+                        var refIconSetDef = this.ServicesLocator.Resolve<IPlayerPerspectiveProviderService>().PlayerPerspectiveProvider.DesignLibrary.GetSpaceDesignInfoProperties<IDesignCompositeDefinitionInfos>(infosViewScreen.Name);
 
                         DesignPartScreenViewDefinitionVM refViewDef = DesignPartLibrary.GetScreenViewInfos(infosViewScreen.Name);
                         refStyleWrapper.Name = refViewDef.Name;
@@ -931,7 +931,7 @@ namespace SellaNex.Composer.Common.Perspective
 
             IFWCompositeVM refComposite = refCompositeId as IFWCompositeVM;
 
-            IFWAbstractLibraryItem viewLibraryItem = refComposite.GetPart(IFWCompositePartTypes.View);
+            IFWAbstractLibraryItem viewLibraryItem = refComposite.GetPart(IFWCompositePartTypes.Visual);
             if (viewLibraryItem != null)
             {
                 IFWViewInfos viewInfos = viewLibraryItem.Infos as IFWViewInfos;
@@ -1036,25 +1036,34 @@ namespace SellaNex.Composer.Common.Perspective
         #region Utils
 
         /// <summary>
+        /// A composite counts as ready once it holds at least one part, the parts whose members
+        /// RegisterCompositePart reports to the composer.
+        /// </summary>
+        protected bool ComputeAreCompositePartsReady(IFWCompositeVM refComposite)
+        {
+            return refComposite.GetParts().Count > 0;
+        }
+
+        /// <summary>
         /// Maps runtime part types to wrapper part types. View becomes Visual, and any other
         /// unlisted value falls back to DomainComponent.
         /// </summary>
         protected PartEnumType ConvertPartEnumType(IFWCompositePartTypes ePartType)
         {
-            if (ePartType == IFWCompositePartTypes.ScreenView)
+            if (ePartType == IFWCompositePartTypes.Visual)
             {
-                return PartEnumType.ScreenView;
+                return PartEnumType.Visual;
             }
-            else if (ePartType == IFWCompositePartTypes.DomainComponent)
+            else if (ePartType == IFWCompositePartTypes.Domain)
             {
-                return PartEnumType.DomainComponent;
+                return PartEnumType.Domain;
             }
-            else if (ePartType == IFWCompositePartTypes.View)
+            else if (ePartType == IFWCompositePartTypes.Visual)
             {
                 return PartEnumType.Visual;
             }
 
-            return PartEnumType.DomainComponent;
+            return PartEnumType.Domain;
         }
 
         #endregion

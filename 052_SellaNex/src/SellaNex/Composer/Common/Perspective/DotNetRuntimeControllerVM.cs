@@ -20,7 +20,6 @@ using SellaNex.Presentation.Model.Remoting;
 using SellaNex.Presentation.Model.Triggers;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Services;
-using SellaNex.Presentation.Services.Remoting;
 using SellaNex.Presentation.Triggers;
 using SellaNex.Presentation.ViewModel.Services;
 using SellaNex.Presentation.ViewModel.Visuals.ExternalAsset;
@@ -300,7 +299,7 @@ namespace SellaNex.Composer.Common.Perspective
         {
             objValue = null;
 
-            return (objInstanceId as IFWCompositeVM).GetPartPropertyValue(ConvertPartEnumType(ePartEnumType), strPropertyName, ref objValue);
+            return (objInstanceId as IFWCompositeVM).GetPartPropertyValue(ConvertPartEnumType(ePartEnumType), strPropertyName, out objValue);
         }
         
         public override bool SetCompositeProperty(object objInstanceId, PartEnumType ePartEnumType, string strPropertyName, object objValue)
@@ -328,7 +327,7 @@ namespace SellaNex.Composer.Common.Perspective
             }
             else if (strBindingPath.StartsWith("View"))
             {
-                refPart = refComposite.GetPart(IFWCompositePartTypes.View);
+                refPart = refComposite.GetPart(IFWCompositePartTypes.Visual);
             }
             else if (strBindingPath.StartsWith("Container"))
             {
@@ -342,7 +341,7 @@ namespace SellaNex.Composer.Common.Perspective
                     strBindingPath = strBindingPath.Substring(strBindingPath.IndexOf('/') + 1);
                 }
 
-                objValue = ServicesLocator.Resolve<IIFWBindingService>().EvaluateBinding(new IFWBindingInfos(refPart, strBindingPath, null, null, IFWBindingSourceType.Data, refComposite));
+                objValue = ServicesLocator.Resolve<IIFWBindingService>().EvaluateBinding(new IFWBindingInfos(refPart, strBindingPath, null, null, IFWBindingSourceType.AbsoluteSource, refComposite));
                 return true;
             }
 
@@ -386,7 +385,7 @@ namespace SellaNex.Composer.Common.Perspective
                 {
                     mapPartsToProperties = m_mapDomainToPropertyListeners;
                 }
-                else if (ePartEnumType == PartEnumType.View)
+                else if (ePartEnumType == PartEnumType.Visual)
                 {
                     mapPartsToProperties = m_mapVisualToPropertyListeners;
                 }
@@ -413,7 +412,7 @@ namespace SellaNex.Composer.Common.Perspective
                             (refPart as IIFWDynamicType).DynamicPropertyValueChanged += OnDomainDynamicPropertyValueChanged;
                         }
                     }
-                    else if (ePartEnumType == PartEnumType.View)
+                    else if (ePartEnumType == PartEnumType.Visual)
                     {
                         refPart.PropertyChanged += OnVisualPropertyChanged;
                         if (refPart is IIFWDynamicType)
@@ -482,7 +481,7 @@ namespace SellaNex.Composer.Common.Perspective
                 {
                     mapPartsToProperties = m_mapDomainToPropertyListeners;
                 }
-                else if (refPart.PartType == IFWCompositePartTypes.View)
+                else if (refPart.PartType == IFWCompositePartTypes.Visual)
                 {
                     mapPartsToProperties = m_mapVisualToPropertyListeners;
                 }
@@ -514,7 +513,7 @@ namespace SellaNex.Composer.Common.Perspective
                                     (refPart as IIFWDynamicType).DynamicPropertyValueChanged -= OnDomainDynamicPropertyValueChanged;
                                 }
                             }
-                            else if (refPart.PartType == IFWCompositePartTypes.View)
+                            else if (refPart.PartType == IFWCompositePartTypes.Visual)
                             {
                                 refPart.PropertyChanged -= OnVisualPropertyChanged;
                                 if (refPart is IIFWDynamicType)
@@ -754,9 +753,9 @@ namespace SellaNex.Composer.Common.Perspective
             {
                 return IFWCompositePartTypes.Domain;
             }
-            else if(ePartType == PartEnumType.View)
+            else if(ePartType == PartEnumType.Visual)
             {
-                return IFWCompositePartTypes.View;
+                return IFWCompositePartTypes.Visual;
             }
 
             return IFWCompositePartTypes.Domain; //Whatever

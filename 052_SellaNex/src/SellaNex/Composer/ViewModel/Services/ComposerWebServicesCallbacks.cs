@@ -32,7 +32,7 @@ namespace SellaNex.Composer.ViewModel.Services
             // Without a locator the message only goes to the console.
             if (ServicesLocator != null)
             {
-                SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(ServicesLocator, strError, ex, IFWLogPriority.Normal);
+                SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(ServicesLocator, strError, ex, IFWLogPriority.Medium);
             }
             else
             {

@@ -12,7 +12,6 @@ using SellaNex.ServicesLocator.Interfaces.Logger;
 using SellaNex.Presentation.ViewModel.Services.RemoteControl;
 using SellaNex.Presentation.Model.Xml;
 using SellaNex.Licensing;
-using IFWLicensingHelpers;
 using SellaNex.Composer.Contracts.Services;
 
 namespace SellaNex.Composer.ViewModel.Services

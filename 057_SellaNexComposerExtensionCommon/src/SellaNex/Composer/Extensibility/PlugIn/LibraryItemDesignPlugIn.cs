@@ -1,6 +1,5 @@
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Runtime.NET.Design;
 using System.ComponentModel.Composition;
 
 namespace SellaNex.Composer.Extensibility.PlugIn

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.Attributes;
 using SellaNex.Composer.Common.Infos;
 using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Common.Interfaces.Editors;
@@ -9,23 +8,15 @@ using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Common.Rational;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Controls;
-using SellaNex.Composer.Controls.Presenters;
-using SellaNex.Composer.Extensions.Naming;
 using SellaNex.Composer.PropertiesManagement;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.EventSystems.Actions;
-using SellaNex.Presentation.Model.Geometries;
-using SellaNex.Presentation.Model.Geometries.Brushes;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Services;
-using SellaNex.Presentation.Model.Services.Converting;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.ResourcesManagement;
 using SellaNex.Presentation.ViewModel;
-using SellaNex.Presentation.ViewModel.ResourcesPreview;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 
@@ -78,7 +69,7 @@ namespace InteractivityPanel.Plugin.Composer.DesignInfos.Infos
 
                     new SubCategoryStructureDefinition( 11, PropertyPanelRational.TITLE_CONTROLS_CONTROLS_STYLE,
                                                         new PropertyStructureDefinition[]{ 
-                                                        new PropertyStructureDefinition(101, "UseExperienceStyle" + StylablePropertyType.ControlsExperience),
+                                                        new PropertyStructureDefinition(101, "UseExperienceStyle" + StylablePropertyType.Control),
                                                         new PropertyStructureDefinition(102, "ControlsFillColor"),
                                                         new PropertyStructureDefinition(103, "ControlsOutlineColor"),
                                                         new PropertyStructureDefinition(104, "ControlsFlat"),
@@ -132,7 +123,7 @@ namespace InteractivityPanel.Plugin.Composer.DesignInfos.Infos
                                                        
                                                        new SubCategoryStructureDefinition( 20, PropertyPanelRational.TITLE_TOOLS_BUTTONS_STYLE,
                                                         new PropertyStructureDefinition[]{ 
-                                                        new PropertyStructureDefinition(0, "UseExperienceStyle" + StylablePropertyType.ToolButtonsExperience),
+                                                        new PropertyStructureDefinition(0, "UseExperienceStyle" + StylablePropertyType.Tool),
                                                         new PropertyStructureDefinition(1, "ToolButtonsFillColor"),
                                                         new PropertyStructureDefinition(2, "ToolButtonsOutlineColor"),
                                                         new PropertyStructureDefinition(3, "ToolButtonsPressedColor"),

@@ -3,7 +3,6 @@ using System.Linq;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Infos;
 using SellaNex.Composer.Common.Interfaces.Editors;
-using SellaNex.Composer.Common.PropertyDefinition;
 using SellaNex.Composer.Common.Rational;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility;
@@ -36,10 +35,10 @@ namespace InteractivityPanel.Plugin.Composer.DesignInfos.Infos
             // Effects (20).
             CategoryStructureDefinition[] arrCategories = new CategoryStructureDefinition[]{
                 new CategoryStructureDefinition(PropertyPanelRational.POS_APPEARANCE, PropertyPanelRational.TITLE_APPEARANCE, PropertyPanelRational.ICON_APPEARANCE, new SubCategoryStructureDefinition[]{
-                    new SubCategoryStructureDefinition(20, PropertyPanelRational.TITLE_EFFECTS, new PropertyStructureDefinition(1,"Opacity"), new PropertyStructureDefinition(2, "Effects")),
-                    new SubCategoryStructureDefinition(10, PropertyPanelRational.TITLE_CONTROLS, new PropertyStructureDefinition(100, "ShowControls"), new PropertyStructureDefinition(101, "ShowScrollIndicator")),
-                    new SubCategoryStructureDefinition(11, PropertyPanelRational.TITLE_CONTROLS_CONTROLS_STYLE, 
-                        new PropertyStructureDefinition(101, "UseExperienceStyle"+StylablePropertyType.ControlsIcons),
+                    new SubCategoryStructureDefinition(20, PropertyPanelRational.TITLE_EFFECTS, new PropertyStructureDefinition[]{ new PropertyStructureDefinition(1,"Opacity"), new PropertyStructureDefinition(2, "Effects") }),
+                    new SubCategoryStructureDefinition(10, PropertyPanelRational.TITLE_CONTROLS, new PropertyStructureDefinition[]{ new PropertyStructureDefinition(100, "ShowControls"), new PropertyStructureDefinition(101, "ShowScrollIndicator") }),
+                    new SubCategoryStructureDefinition(11, PropertyPanelRational.TITLE_CONTROLS_CONTROLS_STYLE, new PropertyStructureDefinition[]{
+                        new PropertyStructureDefinition(101, "UseExperienceStyle"+StylablePropertyType.Control),
                         new PropertyStructureDefinition(102, "ControlsFillColor"),
                         new PropertyStructureDefinition(103, "ControlsOutlineColor"),
                         new PropertyStructureDefinition(104, "ControlsFlat"),
@@ -57,7 +56,7 @@ namespace InteractivityPanel.Plugin.Composer.DesignInfos.Infos
                         new PropertyStructureDefinition(116, "RefreshButtonIcon"),
                         new PropertyStructureDefinition(117, "StopLoadingButtonIcon"),
                         new PropertyStructureDefinition(118, "NavigationIcon"),
-                        new PropertyStructureDefinition(119, "ResetButtonIcon"))
+                        new PropertyStructureDefinition(119, "ResetButtonIcon") })
                 }),                                                
                 new CategoryStructureDefinition(PropertyPanelRational.POS_BEHAVIOR, PropertyPanelRational.TITLE_BEHAVIOR, null)
                 };

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using SellaNex.Assets.Enums;
 using SellaNex.Composer.Common;
+using SellaNex.Composer.Common.ViewModel;
+using SellaNex.Assets.Collections.CollectionViews;
 using SellaNex.Composer.Common.Impactors;
 using SellaNex.Composer.Common.Infos;
 using SellaNex.Composer.Common.Interfaces;
@@ -14,8 +16,6 @@ using SellaNex.Composer.Extensibility.Contracts;
 using SellaNex.Composer.Extensibility.Services;
 using SellaNex.Composer.PropertiesManagement;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Extensions;
-using SellaNex.Presentation.Interfaces;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.Presentation.Visuals.Screen;
@@ -72,7 +72,7 @@ namespace InteractivityPanel.Plugin.Composer.DesignInfos.Infos
 							    PropertyPanelRational.TITLE_TOOLS_BUTTONS_STYLE,	
 								new PropertyStructureDefinition[]
 								{
-									new PropertyStructureDefinition(0, "UseExperienceStyle" + StylablePropertyType.ToolButtons),
+									new PropertyStructureDefinition(0, "UseExperienceStyle" + StylablePropertyType.Tool),
 									new PropertyStructureDefinition(1, "ToolButtonsFillColor"),
 									new PropertyStructureDefinition(2, "ToolButtonsOutlineColor"),
 									new PropertyStructureDefinition(3, "ToolButtonsPressedColor"),

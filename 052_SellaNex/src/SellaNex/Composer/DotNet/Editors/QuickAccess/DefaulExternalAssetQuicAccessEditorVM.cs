@@ -3,7 +3,6 @@ using System.Linq;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.SystemCore;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Presentation.ViewModel.Base;
 using SellaNex.Assets.Visuals;
 using SellaNex.Composer.Common;
 using System.Collections.Generic;
