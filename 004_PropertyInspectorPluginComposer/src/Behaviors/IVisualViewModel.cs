@@ -1,5 +1,4 @@
 using System.Windows;
-using SellaNex.Composer.Contracts.Behaviors;
 
 namespace PropertyInspector.Plugin.Composer.Behaviors
 {

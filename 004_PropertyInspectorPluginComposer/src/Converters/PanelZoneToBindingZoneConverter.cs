@@ -27,20 +27,17 @@ namespace PropertyInspector.Plugin.Composer.Converters
             PanelZone zone = (PanelZone)value;
             switch (zone)
             {
-                case PanelZone.TopLeft:
-                case PanelZone.TopRight:
-                case PanelZone.BottomLeft:
-                case PanelZone.BottomRight:             
-                case PanelZone.Bottom:
+                case PanelZone.FirstColumn:
+                case PanelZone.FourthColumn:
                     // Corner and bottom zones all map to the configured DockingZone.
                     return DockingZone;
-                case PanelZone.CenterLeft:
-                    return PanelZone.CenterLeft;
-                case PanelZone.CenterRight:
-                    return PanelZone.CenterRight;
+                case PanelZone.SecondColumn:
+                    return PanelZone.SecondColumn;
+                case PanelZone.ThirdColumn:
+                    return PanelZone.ThirdColumn;
                 default:
                     // Any other zone, including Undefined, is treated as CenterLeft.
-                    return PanelZone.CenterLeft;
+                    return PanelZone.SecondColumn;
             }
         }
 

@@ -8,7 +8,6 @@ using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Common.ViewModel;
 using SellaNex.Composer.Common.Workspace.Settings;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Composer.Controls.ViewModel.Extensibility;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Helpers;
 using SellaNex.Composer.ViewModel;
@@ -21,11 +20,8 @@ using SellaNex.Presentation.Model.CMS;
 using SellaNex.Presentation.Model.Contracts;
 using SellaNex.Presentation.Model.Triggers;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.Model.Widgets;
-using SellaNex.Composer.Common.Linguistic;
 using SellaNex.Composer.Common.Referencing.Summaries;
 using SellaNex.Composer.Common.Referencing.ReferenceNodes;
-using SellaNex.Composer.Common.Widgets.Providers;
 
 namespace PropertyInspector.Plugin.Composer.ViewModel
 {
@@ -1061,7 +1057,7 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
                                     if(visual != null && visual.VisualContext is TemplateContext)
                                     {
                                         ExternalAssetModel extAsset = null;
-                                        DesignPropertyDefinitionVM property = ServicesLocator.Resolve<IDesignCompositeManager>().GetExternalAssetProperty("BSPPC_USTM", visual.VisualContext as TemplateContext, ref extAsset);
+                                        DesignPropertyDefinitionVM property = ServicesLocator.Resolve<IDesignCompositeManager>().GetExternalAssetProperty("BSPPC_USTM", visual.VisualContext as TemplateContext, out extAsset);
                                         if(property != null)
                                         {
                                             // The reference tagged "BSPPC_USTM" that
@@ -1185,7 +1181,7 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
                         // The external asset comes back through the ref parameter. A non-null
                         // property carries a reference tagged "BSPP_OSTMC", and both branches
                         // below release it.
-                        DesignPropertyDefinitionVM errorProperty = ServicesLocator.Resolve<IDesignCompositeManager>().GetExternalAssetProperty("BSPP_OSTMC", visualTemplate, ref extAsset);
+                        DesignPropertyDefinitionVM errorProperty = ServicesLocator.Resolve<IDesignCompositeManager>().GetExternalAssetProperty("BSPP_OSTMC", visualTemplate, out extAsset);
                         // A template-context provider is built only when the template's external
                         // asset is the very model being targeted. Any other asset falls through to
                         // the common code below.
@@ -1243,12 +1239,12 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
         /// Request the properties panel switch to binding mode
         /// </summary>
         /// <param name="zone">Panel zone where to display the panel (bottom by default)</param>
-        public void SwitchToBindingMode(PanelZone zone = PanelZone.Auto)
+        public void SwitchToBindingMode(PanelZone zone = PanelZone.Undefined)
         {
             // Auto always resolves to the bottom zone.
-            if(zone == PanelZone.Auto)
+            if(zone == PanelZone.Undefined)
             {
-                zone = PanelZone.Bottom;
+                zone = PanelZone.FirstColumn;
             }
             // A new state object is assigned every time, so calling this again while already
             // opened still passes the default validator's inequality test. It resets the source

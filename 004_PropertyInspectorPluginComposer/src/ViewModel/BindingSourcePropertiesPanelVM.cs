@@ -13,18 +13,15 @@ using System.Windows.Controls;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Composer.Common.States;
-using SellaNex.Composer.Diagnostics.PresentationEvents;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Composer.Contracts.Commands.Presentation.RuntimeService;
 using SellaNex.Composer.Services;
-using SellaNex.Composer.Contracts.RuntimeControlModel;
-using SellaNex.Composer.Contracts.Services.Events.Identification;
 using System.Windows.Threading;
 using SellaNex.Extensibility;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Common.PropertiesManagement;
-using SellaNex.Composer.Services.Events.Identification;
 using SellaNex.Composer.Common.Services.Events;
+using SellaNex.Composer.Common.Workspace.Toolbar;
+using PropertyInspector.Plugin.Composer.Controls.TypeEditors;
 
 #endregion Using Directives
 
@@ -220,15 +217,12 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
                     {
                         // None means the state has no preference, so the zone already in the
                         // settings is left as it is.
-                        case PanelZone.None:
+                        case PanelZone.Undefined:
                             // no zone, keep current one.
                             break;
 
-                        case PanelZone.Dynamic:
-                        case PanelZone.Left:
-                        case PanelZone.Right:
-                        case PanelZone.Bottom:
-                        case PanelZone.Top:
+                        case PanelZone.FirstColumn:
+                        case PanelZone.FourthColumn:
                             {
                                 // Always force panel to be floating if IsDockingEnabled setting says so
                                 bool bForceFloating;
@@ -254,7 +248,7 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
                                 // used before.
                                 if (IsDockingEnabled && Settings.GetSpecificSetting<bool>(FORCE_DOCKED, out bForceDocked) && bForceDocked)
                                 {
-                                    Settings.Zone = PanelZone.Left;
+                                    Settings.Zone = PanelZone.FirstColumn;
                                 }
                                 else
                                 {
@@ -266,7 +260,7 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
 
                         // A hidden zone disables docking and falls back to floating so the panel
                         // still has a zone it can be shown in.
-                        case PanelZone.Hidden:
+                        case PanelZone.Temporary:
                             IsDockingEnabled = false;
                             Settings.Zone = PanelZone.Floating;
                             break;
@@ -287,7 +281,7 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
             if (PropertiesPanelContent != null && PropertiesPanelContent.CurrentPickerState != null)
                 return PropertiesPanelContent.CurrentPickerState.PanelZone;
 
-            return PanelZone.None;
+            return PanelZone.Undefined;
         }
 
         protected void UpdateStateFromVisibility()
@@ -298,7 +292,7 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
                     PropertiesPanelContent.CurrentPickerState is ClosedBindingPanelState)
                 {
                     // None leaves the choice of zone to the binding mode.
-                    PropertiesPanelContent.SwitchToBindingMode(PanelZone.None);
+                    PropertiesPanelContent.SwitchToBindingMode(PanelZone.Undefined);
                 }
                 else if (!this.IsVisible &&
                          !(PropertiesPanelContent.CurrentPickerState is ClosedBindingPanelState))
@@ -334,7 +328,7 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
                 switch (GetZoneFromState())
                 {
                     case PanelZone.Floating:
-                    case PanelZone.None:
+                    case PanelZone.Undefined:
                         Settings.SetSpecificSetting(FORCE_DOCKED, true);
                         Settings.SetSpecificSetting(FORCE_FLOATING, false);
                         break;
@@ -374,7 +368,7 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
             // Both force flags start cleared, so the picker state alone decides the zone at first.
             Settings.SetSpecificSetting(FORCE_DOCKED, false);
             Settings.SetSpecificSetting(FORCE_FLOATING, false);
-            Settings.Zone = PanelZone.Left;
+            Settings.Zone = PanelZone.FirstColumn;
         }
 
         public override void UpgradeSettings(PanelSettings panelSettings, int fromVersion, int toVersion)
@@ -388,5 +382,33 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
             PropertiesPanelContent = null;
             base.Dispose();
         }
+    }
+
+    /// <summary>
+    /// Picks which help caption the binding source properties panel shows for the current
+    /// selection.
+    /// </summary>
+    public enum BindingSourcePropertiesPanelHelpCaptionTypes
+    {
+        // no item selected or selected item doesn't offer any binding source or binding target
+        eNoSourceOrTargetSelectedProperty,
+        // binding source property selected
+        eBindingSourcePropertySelected,
+        // binding target property selected, but selected binding target does not have a binding property and 
+        //     main selected item does not allow to create new binding properties
+        eBindingTargetWithoutBindingPropertySelected,
+        // binding target property selected, but selected binding target has a binding property that has been selected
+        eBindingTargetWithBindingPropertySelected
+    }
+
+    /// <summary>
+    /// Opening state of the binding source properties panel; eFetching lies between closed and
+    /// opened.
+    /// </summary>
+    public enum BindingSourcePropertiesPanelOpeningStates
+    {
+        eClosed,
+        eOpened,
+        eFetching
     }
 }

@@ -1,8 +1,6 @@
 #region Using Directives
 
 using SellaNex.Composer.Common.PropertiesManagement;
-using SellaNex.Modelisation.Models.Connection.Definition;
-using SellaNex.Modelisation.Models.Connection.Interfaces;
 using SellaNex.SystemCore;
 
 #endregion

@@ -8,7 +8,6 @@ using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Services;
 using SellaNex.Composer.Services;
-using SellaNex.Composer.Services.Events.Identification;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.ServicesLocator.Interfaces;
 using System;

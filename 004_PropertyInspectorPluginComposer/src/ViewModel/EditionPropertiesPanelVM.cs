@@ -23,7 +23,7 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
     /// and name the template used when the panel is collapsed.
     /// </summary>
     [Export(typeof(IPanel))]
-    [PanelTemplate(TemplateType = PanelTemplateType.Collapsed, TemplateKey = "EditionPropertiesPanelVM_MinimizedDataTemplate")]
+    [PanelTemplate(TemplateType = PanelTemplateType.Minimized, TemplateKey = "EditionPropertiesPanelVM_MinimizedDataTemplate")]
     [AssociatedPerspective(Perspective = ".NET")]
     [AssociatedPerspective(Perspective = "HTML")]
     public class EditionPropertiesPanelVM : AbstractPanel
@@ -175,7 +175,7 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
             Settings.MaxWidth = 800;
             Settings.Width = 400;
             Settings.Height = 800;
-            Settings.Zone = PanelZone.Right;
+            Settings.Zone = PanelZone.FourthColumn;
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using SellaNex.Composer.Controls;
 using SellaNex.Controls;
-using SellaNex.Graphic.Media.Animation;
 using SellaNex.Helpers;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,3 @@
-using SellaNex.Infrastructure;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using System.Windows;
 using System.Xml.Schema;

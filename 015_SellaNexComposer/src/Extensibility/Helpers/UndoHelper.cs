@@ -1,5 +1,6 @@
 namespace SellaNex.Composer.Extensibility.Helpers
 {
+    using System;
     using System.Collections.Generic;
     using SellaNex.Composer.Contracts.Services;
     using Presentation.Model.Common;
@@ -117,7 +118,7 @@ namespace SellaNex.Composer.Extensibility.Helpers
         /// Enables the pres model undo manager.
         /// </summary>
         /// <param name="refServicesLocator">The Services Locator.</param>
-        public static void EnableUndoManager(IIFWServicesLocator refServicesLocator)
+        public static IDisposable EnableUndoManager(IIFWServicesLocator refServicesLocator)
         {
             // Takes a non-null locator; DisableUndoManager also accepts null.
             if (refServicesLocator.HasService<IPresentationService>())
@@ -128,13 +129,16 @@ namespace SellaNex.Composer.Extensibility.Helpers
                     refServicesLocator.Resolve<IUndoManagerService>().EnableUndoManagement(refPresService.PresentationModel);
                 }
             }
+
+            // Disposing the returned scope disables the undo manager again.
+            return new UndoManagerScope(() => DisableUndoManager(refServicesLocator));
         }
 
         /// <summary>
         /// Disables the pres model undo manager.
         /// </summary>
         /// <param name="refServicesLocator">The Services Locator.</param>
-        public static void DisableUndoManager(IIFWServicesLocator refServicesLocator)
+        public static IDisposable DisableUndoManager(IIFWServicesLocator refServicesLocator)
         {
             // A null locator is accepted and nothing happens.
             if (refServicesLocator != null && refServicesLocator.HasService<IPresentationService>())
@@ -144,6 +148,30 @@ namespace SellaNex.Composer.Extensibility.Helpers
                 {
                     refServicesLocator.Resolve<IUndoManagerService>().DisableUndoManagement(refPresService.PresentationModel);
                 }
+            }
+
+            // Disposing the returned scope enables the undo manager again.
+            return new UndoManagerScope(() => { if (refServicesLocator != null) EnableUndoManager(refServicesLocator); });
+        }
+
+        /// <summary>
+        /// Runs its action once, when disposed.
+        /// </summary>
+        private sealed class UndoManagerScope : IDisposable
+        {
+            private Action m_refOnDispose;
+
+            public UndoManagerScope(Action refOnDispose)
+            {
+                m_refOnDispose = refOnDispose;
+            }
+
+            public void Dispose()
+            {
+                Action refOnDispose = m_refOnDispose;
+                m_refOnDispose = null;
+                if (refOnDispose != null)
+                    refOnDispose();
             }
         }
 
