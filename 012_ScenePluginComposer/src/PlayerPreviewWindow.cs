@@ -3,24 +3,16 @@ using System.Windows;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Presentation.Common.Interfaces.Dialogs;
-using SellaNex.Presentation.Common.Resources;
 using SellaNex.Presentation.Common.Services;
 using SellaNex.Presentation.Common.Services.Dialogs;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Composer.Controls.User;
 using SellaNex.Presentation.Visuals.Presentation;
 using SellaNex.SystemCore;
-using ExperienceManager.Constants;
-using ExperienceManager.Services.XBundle;
-using ExperienceManager.Services.PreferencesService;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
 using SellaNex.Presentation.Common.Interfaces;
-using SellaNex.Presentation.Common.Interfaces.Services;
-using ExperienceManager.Services;
 using SellaNex.ServicesLocator;
-using ExperienceManager.Old;
 using FrameworkEvents = SellaNex.Events.IFWCommonEvents;
 
 namespace Scene.Plugin.Composer

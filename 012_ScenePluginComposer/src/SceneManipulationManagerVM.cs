@@ -793,7 +793,7 @@ namespace Scene.Plugin.Composer
           IComposerDesignLibrary refDesignLibrary = ServicesLocator.Resolve<IPlayerPerspectiveProviderService>().PlayerPerspectiveProvider.DesignLibrary;
 
           // for each layer
-          foreach ( LayerModel aryLayerModel in ( ( refDesignSpace as IDesignComposite ).Model as SpaceModel ).Layers )
+          foreach ( LayerModel aryLayerModel in ( ( refDesignSpace as DesignLocalCompositeVM ).Model as SpaceModel ).Layers )
           {
             DesignLocalCollectionVM refLocalCollectionVM = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite( aryLayerModel, "SPACE" ) as DesignLocalCollectionVM;
             if ( refLocalCollectionVM != null )
@@ -1092,9 +1092,9 @@ namespace Scene.Plugin.Composer
         EditedManipulationManager.IsAdornerVisible = true;
       }
 
-      else if ( refManager != null && CurrentSelection.Count() == 1 && ( CurrentSelection.First() as IDesignComposite ).Model is CollectionModel && ( CurrentSelection.First() as IDesignComposite ).Model.IsTreeAncestorOf( refManager.Model ) )
+      else if ( refManager != null && CurrentSelection.Count() == 1 && ( CurrentSelection.First() as DesignLocalCompositeVM ).Model is CollectionModel && ( CurrentSelection.First() as DesignLocalCompositeVM ).Model.IsTreeAncestorOf( refManager.Model ) )
       {
-        CollectionModel refCollectionModel = ( CurrentSelection.First() as IDesignComposite ).Model as CollectionModel;
+        CollectionModel refCollectionModel = ( CurrentSelection.First() as DesignLocalCompositeVM ).Model as CollectionModel;
 
         // select ancestor manager and show manager's adorner
         SelectedManipulators.Clear();
@@ -1115,7 +1115,7 @@ namespace Scene.Plugin.Composer
         {
           if ( refVisual is DesignLocalContainableVisualVM )
           {
-            ContainableVisualModel refModel = ( refVisual as IDesignComposite ).Model as ContainableVisualModel;
+            ContainableVisualModel refModel = ( refVisual as DesignLocalCompositeVM ).Model as ContainableVisualModel;
 
             if ( mapSelectedManipulator.ContainsKey( refModel ) )
             {
@@ -1399,6 +1399,14 @@ namespace Scene.Plugin.Composer
       }
 
       return null;
+    }
+
+    /// <summary>
+    /// Returns associated manipulator of the visual edited through the given design view model.
+    /// </summary>
+    public VisualManipulator GetAssociatedManipulator( DesignLocalVisualVM refVisual )
+    {
+      return GetAssociatedManipulator( refVisual.Model as ContainableVisualModel );
     }
 
     /// <summary>

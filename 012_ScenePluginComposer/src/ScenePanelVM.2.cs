@@ -2,100 +2,36 @@
 
 
 using SellaNex.MVVM.ViewModel;
-using SellaNex.MVVM.ViewModel.Arguments;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.Composer.Contracts.Generic;
 using SellaNex.SystemCore;
-using SellaNex.MVVM.ViewModel.Validation;
 using SellaNex.Composer.Extensibility.Attributes;
-using SellaNex.Composer.ViewServices.Attributes;
 using System;
 using SellaNex.Composer.Common.Workspace.Panels;
 using SellaNex.Events;
 using System.ComponentModel.Composition;
-using SellaNex.Composer.Contracts.Controls;
 using System.Windows.Media;
 using System.Windows;
-using SellaNex.Composer.ViewServices.PanelsLayout;
 using System.ComponentModel;
 using SellaNex.Composer.Common;
+using static SellaNex.Composer.ViewServices.KeyShortCutService;
+using SellaNex.Presentation.XmlModel.Interfaces;
+using SellaNex.Presentation.Model.Common;
+using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Contracts.Services;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using SellaNex.Permissions;
-using SellaNex.Composer.Adapters.Manager;
-using SellaNex.Composer.Common.Resources;
-using SellaNex.Composer.ViewServices.Preferences;
 
 using SellaNex.Composer.Common.Workspace;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.Behaviors;
 using SellaNex.Composer.Contracts;
-using SellaNex.Composer.Contracts.Controls;
-using SellaNex.Composer.Contracts.Generic;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Composer.Contracts.View;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.ViewServices;
-using SellaNex.Composer.ViewServices.KeyShortCutService;
-using SellaNex.Composer.ViewServices.Utils.Collaboration;
-using SellaNex.Composer.ViewServices.Attributes;
-using SellaNex.Composer.ViewServices.Localization;
-using SellaNex.Composer.ViewServices.PanelsLayout;
 using SellaNex.Presentation.Common;
-using SellaNex.Presentation.Common.Dialogs.NewSequenceWizard;
-using SellaNex.Presentation.Common.UndoRedo;
 using SellaNex.Presentation.Model.Contracts;
-using SellaNex.Presentation.Model.Contracts.Services;
-using SellaNex.Presentation.Model.Content;
-using SellaNex.Presentation.Model.Image;
-using SellaNex.Presentation.Model.Video;
-using SellaNex.Presentation.Model.Sound;
 using SellaNex.Presentation.Model.Sequences;
-using SellaNex.Presentation.ViewModel.Contracts;
-using SellaNex.Presentation.ViewModel.Contracts.Services;
-using SellaNex.Presentation.ViewModel.Content;
-using SellaNex.Presentation.ViewModel.Content.Services;
-using SellaNex.Presentation.ViewModel.Elements;
-using SellaNex.Presentation.ViewModel.Elements.Compositions;
-using SellaNex.Presentation.ViewModel.Elements.SubSpace;
-using SellaNex.Presentation.ViewModel.Factories.Builders;
-using SellaNex.Presentation.ViewModel.Factories.UndoCommands;
-using SellaNex.Presentation.ViewModel.Image;
-using SellaNex.Presentation.ViewModel.Video;
-using SellaNex.Presentation.ViewModel.Sound;
-using SellaNex.Presentation.ViewModel.Sequences.PlayList;
-using SellaNex.Presentation.ViewModel.Arguments;
-using SellaNex.Presentation.ViewModel.Triggered;
-using SellaNex.Presentation.ViewModel.Triggers;
-using SellaNex.Presentation.ViewModel.Actions;
-using SellaNex.Presentation.ViewModel.Scene;
-using SellaNex.Presentation.ViewModel.Generic;
-using SellaNex.Presentation.ViewModel.Sequences;
-using SellaNex.Presentation.View.WPF.Content;
-using SellaNex.Presentation.View.WPF.Content.Sound;
-using SellaNex.Presentation.View.WPF.ImageView;
-using SellaNex.Presentation.View.WPF.VideoView;
-using SellaNex.Presentation.View.WPF.Interactions;
-using SellaNex.Presentation.View.WPF.SchemeView.Action;
-using SellaNex.Presentation.View.WPF.SchemeView.Trigger;
-using SellaNex.Presentation.View.WPF.SchemeView.Triggered;
-using SellaNex.Presentation.View.WPF.Sequences;
-using SellaNex.Presentation.ViewModel.Transactions;
-using SellaNex.Presentation.ViewModel.Sequences.Statechart;
-using SellaNex.Action.Presentation.ViewModel.Actions.ShowHide;
-using SellaNex.Button.Presentation.ViewModel.Elements.Contents;
-using SellaNex.Button.Presentation.View.WPF.Elements.Contents;
 using SellaNex.Presentation.Model;
-using SellaNex.Presentation.ViewModel.Export;
-using SellaNex.Presentation.ViewModel.Collaboration;
-using SellaNex.Presentation.ViewModel.Feedback;
-using SellaNex.Composer.Common.Dialogues;
-using SellaNex.Presentation.ViewModel.Delegates;
-using SellaNex.Presentation.ViewModel.Queues.Contracts;
-using SellaNex.Presentation.ViewModel.Contracts.View;
-using SellaNex.Presentation.ViewModel.Settings;
 
     
     
@@ -851,6 +787,49 @@ namespace Scene.Plugin.Composer
                  return m_refSetImageBackgroundCommand ?? (m_refSetImageBackgroundCommand = new IFWDelegateCommand(param => ExecuteSetImageBackgroundCommand(param), param => CanExecuteSetImageBackgroundCommand(param)));
             }
         }
+        /// <summary>
+        /// Opens the editor of the selected space's background image.
+        /// </summary>
+        private void ExecuteSetImageBackgroundCommand(object param)
+        {
+            OpenSpaceBackgroundEditor("Image", "ScP_SEIBCmd");
+        }
+
+        /// <summary>
+        /// Opens the editor of the selected space's background video.
+        /// </summary>
+        private void ExecuteSetVideoBackgroundCommand(object param)
+        {
+            OpenSpaceBackgroundEditor("Video", "ScP_SEVBCmd");
+        }
+
+        /// <summary>
+        /// Opens the source editor of the given background property ("Image" or "Video") of the
+        /// selected space; the composite is taken and released under the given tag.
+        /// </summary>
+        private void OpenSpaceBackgroundEditor(string strPropertyName, string strReferenceTag)
+        {
+            CompositeModel refSpace = ServicesLocator.Resolve<ISelectionService>().GetSelectedSequenceOrSpace() as CompositeModel;
+            if (refSpace == null)
+                return;
+
+            DesignLocalCompositeVM refComposite = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refSpace, strReferenceTag);
+            if (refComposite != null)
+            {
+                DesignPropertyVM refProperty = refComposite.GetProperty(strPropertyName);
+                if (refProperty != null)
+                {
+                    PropertyEditor refEditor = strPropertyName == "Image"
+                        ? ((DesignBackgroundImagePropertyDefinitionVM)refProperty.Definition).CreatePropertyEditor(refProperty)
+                        : ((DesignBackgroundVideoPropertyDefinitionVM)refProperty.Definition).CreatePropertyEditor(refProperty);
+
+                    ContextualSourceEditorDialog.Open(refEditor as SpaceBackgroundAssetPropertyEditor);
+                }
+
+                refComposite.RemoveReference(strReferenceTag);
+            }
+        }
+
         private bool CanExecuteSetImageBackgroundCommand(object param)
         {
             // When the services locator or selection service is missing, the command stays
@@ -860,7 +839,7 @@ namespace Scene.Plugin.Composer
                 ISelectionService selectionService = ServicesLocator.Resolve<ISelectionService>();
                 if (selectionService != null)
                 {
-                    ModelElement selectedSequence = selectionService.GetSelectedSequenceOrSpace();
+                    INamedModel selectedSequence = selectionService.GetSelectedSequenceOrSpace();
                     // A sequence cannot take an image background; a space or any other selection,
                     // or no selection, keeps the command available.
                     if (selectedSequence is SequenceModel)
@@ -892,7 +871,7 @@ namespace Scene.Plugin.Composer
                 ISelectionService selectionService = ServicesLocator.Resolve<ISelectionService>();
                 if (selectionService != null)
                 {
-                    ModelElement selectedSequence = selectionService.GetSelectedSequenceOrSpace();
+                    INamedModel selectedSequence = selectionService.GetSelectedSequenceOrSpace();
                     if (selectedSequence is SequenceModel)
                     {
                         return false;

@@ -1,11 +1,4 @@
-using SellaNex.Composer.Common.DragDrop;
-using SellaNex.Composer.Common.Events.PlayerEditor;
-using SellaNex.Composer.Common.Events.PlayerEditor.Project;
-using SellaNex.Composer.Common.Events.PlayerEditor.Undo;
-using SellaNex.Composer.Common.Events.PlayerEditor.Window;
-using SellaNex.Composer.Common.Extensions;
 using SellaNex.Composer.Common.Services;
-using SellaNex.Composer.Common.Windows;
 using SellaNex.Composer.Common.Workspace.Panels;
 using SellaNex.Composer.Contracts;
 using SellaNex.Composer.Contracts.Services;
@@ -13,68 +6,36 @@ using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.Extensibility.Helpers;
 using SellaNex.Composer.Extensibility.Services;
-using SellaNex.Composer.Remoting;
 using SellaNex.Composer.Utilities;
 using SellaNex.Helpers;
 using SellaNex.IO;
-using SellaNex.MVVM.Command;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.Presentation.Common;
-using SellaNex.Presentation.Common.DragDrop;
-using SellaNex.Presentation.Common.Events;
-using SellaNex.Presentation.Common.Project;
 using SellaNex.Presentation.Common.Services;
-using SellaNex.Presentation.Common.Undo;
-using SellaNex.Presentation.Common.Windows;
 using SellaNex.Presentation.Model;
-using SellaNex.Security.WCF;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Logger;
-using SellaNex.ServicesLocator.Interfaces.Task;
-using MainMenuService;
 using Microsoft.Windows.Controls;
-using MouseActionService;
-using Scene.Plugin.Composer.Configuration;
 using Scene.Plugin.Composer.Controls;
-using Scene.Plugin.Composer.Core.GAD;
-using Scene.Plugin.Composer.Events;
-using Scene.Plugin.Composer.Helpers;
-using Scene.Plugin.Composer.Helpers.ContentChangeSender;
-using Scene.Plugin.Composer.Helpers.MagneticGuides;
-using Scene.Plugin.Composer.Resources;
-using Scene.Plugin.Composer.Services;
-using Scene.Plugin.Composer.Services.Undo;
 using System;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
 using System.Runtime.Remoting.Channels;
 using System.Windows.Input;
-using ContextMenuService;
 using SellaNex.Composer.ExternalAssets;
-using SellaNex.Presentation.View.WPF.Services;
 using Microsoft.Surface.Presentation.Input;
 using System.Windows;
 using System.Windows.Controls;
 using SellaNex.Presentation.View.WPF;
-using SellaNex.Presentation.View.WPF.Commands;
-using Scene.Plugin.Composer.SceneContent;
 using System.Drawing.Imaging;
 using System.Windows.Media.Animation;
-using SellaNex.UserInput;
 using ItemCollection = System.Windows.Controls.ItemCollection;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using SellaNex.Composer.Common;
-using Scene.Plugin.Composer.Converters;
-using SellaNex.UserInput.Gesture;
-using SellaNex.Automation;
-using SellaNex.Automation.Elements;
-using SellaNex.Automation.Helpers;
-using Scene.Plugin.Composer.Manipulations;
 using System.Windows.Interop;
 using SellaNex.Composer.Common.Workspace;
-using SellaNex.Presentation.ViewModel.Attributes;
 namespace Scene.Plugin.Composer
 {
     public partial class ScenePanelVM : AbstractScenePanelVM
@@ -227,7 +188,7 @@ namespace Scene.Plugin.Composer
             menuItem.Commands.Add(ZoomInCommand);
             menuItem.Header = "Zoom in";
             menuItem.IndexInMenu = 0;
-            menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.View;
+            menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.ViewMenu;
             // InputKey and InputModifierKeys here only label the entry. The real shortcuts are
             // registered in InitializeKeyShortcuts, which also binds the numpad keys, so the two
             // places must be kept in step.
@@ -241,7 +202,7 @@ namespace Scene.Plugin.Composer
             menuItem.IndexInMenu = 1;
             menuItem.InputKey = Key.OemMinus;
             menuItem.InputModifierKeys = ModifierKeys.Control;
-            menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.View;
+            menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.ViewMenu;
             refMainMenuService.AddMenuItem(menuItem);
 
             menuItem = new MainMenuItemInfos();
@@ -250,7 +211,7 @@ namespace Scene.Plugin.Composer
             menuItem.IndexInMenu = 2;
             menuItem.InputKey = Key.D0;
             menuItem.InputModifierKeys = ModifierKeys.Control;
-            menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.View;
+            menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.ViewMenu;
             refMainMenuService.AddMenuItem(menuItem);
 
             menuItem = new MainMenuItemInfos();
@@ -259,7 +220,7 @@ namespace Scene.Plugin.Composer
             menuItem.InputKey = Key.D1;
             menuItem.InputModifierKeys = ModifierKeys.Control;
             menuItem.IndexInMenu = 3;
-            menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.View;
+            menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.ViewMenu;
             refMainMenuService.AddMenuItem(menuItem);
 
             menuItem = new MainMenuItemInfos();
@@ -270,7 +231,7 @@ namespace Scene.Plugin.Composer
             // This index is in the Scenario category, so it does not clash with index 1 used by
             // Zoom out in the View category.
             menuItem.IndexInMenu = 1;
-            menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.Scenario;
+            menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.PresentationMenu;
             refMainMenuService.AddMenuItem(menuItem);
 
             // The player entries, dynamic guides, magnetism and rulers items run later on the UI
@@ -290,7 +251,7 @@ namespace Scene.Plugin.Composer
                     menuItem = new MainMenuItemInfos();
                     menuItem.IndexInMenu = 2;
                     menuItem.IsSeparator = true;
-                    menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.Scenario;
+                    menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.PresentationMenu;
                     refMainMenuService.AddMenuItem(menuItem);
 
                     // Both player entries share ChangePlayerCommand. The Token set to the header
@@ -305,7 +266,7 @@ namespace Scene.Plugin.Composer
                     // The two checkable entries take opposite values of UsePlayerWindows, so
                     // exactly one of them starts checked.
                     menuItem.IsChecked = UsePlayerWindows;
-                    menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.Scenario;
+                    menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.PresentationMenu;
                     refMainMenuService.AddMenuItem(menuItem);
 
                     menuItem = new MainMenuItemInfos();
@@ -315,7 +276,7 @@ namespace Scene.Plugin.Composer
                     menuItem.IndexInMenu = 4;
                     menuItem.IsCheckable = true;
                     menuItem.IsChecked = !UsePlayerWindows;
-                    menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.Scenario;
+                    menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.PresentationMenu;
                     refMainMenuService.AddMenuItem(menuItem);
                 }
                 else
@@ -326,7 +287,7 @@ namespace Scene.Plugin.Composer
                     if (!(ServicesLocator.Resolve<IIFWRuntimeService>() as IPlayerRuntimeStatusService).IsRunningUnitTests)
                     {
                         string sErrorMsg = "Exception while checking HTML5 Player.";
-                        IFWLoggerHelper.WriteWarningEntry(ServicesLocator, sErrorMsg, IFWLogPriority.Critical);
+                        IFWLoggerHelper.WriteWarningEntry(ServicesLocator, sErrorMsg, IFWLogPriority.High);
                         Microsoft.Windows.Controls.MessageBox.Show(sErrorMsg, "HTML5 Player error", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
@@ -343,7 +304,7 @@ namespace Scene.Plugin.Composer
                 // InitializeKeyShortcuts has no entry for it. The same applies to Ctrl+M for
                 // magnetism.
                 menuItem.AutoRegisterShortcut = true;
-                menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.View;
+                menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.ViewMenu;
                 menuItem.IndexInMenu = 5;
                 menuItem.Commands.Add(ToggleDynamicGuidesVisibilityCommand);
                 refMainMenuService.AddMenuItem(menuItem);
@@ -355,7 +316,7 @@ namespace Scene.Plugin.Composer
                 menuItem.InputKey = Key.M;
                 menuItem.InputModifierKeys = ModifierKeys.Control;
                 menuItem.AutoRegisterShortcut = true;
-                menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.View;
+                menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.ViewMenu;
                 menuItem.IndexInMenu = 6;
                 menuItem.Commands.Add(ToggleMagnetismCommand);
                 refMainMenuService.AddMenuItem(menuItem);
@@ -363,7 +324,7 @@ namespace Scene.Plugin.Composer
                 // show/hide rulers grids and guides
                 menuItem = new MainMenuItemInfos();
                 menuItem.Header = "Rulers, grids & guides...";
-                menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.View;
+                menuItem.MenuCategory = MainMenuItemInfos.MenuCategories.ViewMenu;
                 menuItem.IndexInMenu = 7;
                 menuItem.Commands.Add(ToggleRulersAndGridsWindowCommand);
                 refMainMenuService.AddMenuItem(menuItem);

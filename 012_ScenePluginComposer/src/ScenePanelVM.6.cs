@@ -22,7 +22,6 @@ using SellaNex.Assets.Librairies;
 using SellaNex.Assets.Resolvers;
 using SellaNex.Assets.Services;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.Contribution;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Common.Workspace.Panels;
 using SellaNex.Composer.Common.Workspace.Settings;
@@ -30,7 +29,6 @@ using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.Extensibility.Contracts;
 using SellaNex.Composer.Services;
-using SellaNex.Composer.Services.Menus;
 using SellaNex.IO;
 using SellaNex.Network;
 using SellaNex.Presentation.Common.Services;
@@ -46,13 +44,9 @@ using SellaNex.Presentation.Services;
 using SellaNex.Presentation.View;
 using SellaNex.Presentation.ViewModel.Interpreter;
 using SellaNex.Presentation.ViewModel.Services;
-using SellaNex.Presentation.Visuals.Assets;
-using SellaNex.Presentation.Visuals.Descriptor;
 using SellaNex.Presentation.Visuals.Services;
 using SellaNex.Presentation.XmlModel.Interfaces;
-using SellaNex.Resources;
 using SellaNex.ServicesLocator;
-using SellaNex.ServicesLocator.Accessors;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.Error;
 using SellaNex.ServicesLocator.Interfaces.FileWatcher;
@@ -70,10 +64,6 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 
 
-using SellaNex.Presentation.Common.Services.Menu;
-using SellaNex.Window.OpenGL;
-using SellaNex.Window.OpenGLView;
-using SellaNex.Composer.Services.Dialogs;
 
 using WMessageBox = Microsoft.Windows.Controls.MessageBox;
 
@@ -244,11 +234,11 @@ namespace Scene.Plugin.Composer
 			// Alpha and AlphaNumeric input both use the alphanumeric on-screen keyboard; Numeric
 			// uses the numeric one.
 			PreviewWindowServicesLocator.Add<IIFWInputManagerService>(inputManagerService);
-			inputManagerService.SetInputVisualConfigurationForDataType(IFWInputDataType.Alpha,
+			inputManagerService.SetInputVisualConfigurationForDataType(IFWInputDataType.String,
 				"Keyboard", "Alphanumeric", null);
-			inputManagerService.SetInputVisualConfigurationForDataType(IFWInputDataType.AlphaNumeric,
+			inputManagerService.SetInputVisualConfigurationForDataType(IFWInputDataType.String,
 				"Keyboard", "Alphanumeric", null);
-			inputManagerService.SetInputVisualConfigurationForDataType(IFWInputDataType.Numeric,
+			inputManagerService.SetInputVisualConfigurationForDataType(IFWInputDataType.Number,
 				"Keyboard", "Numeric", null);
 
 			IIFWVisualControlsFactory playerVisualControlsFactory = new PlayerVisualControlsFactory();
@@ -364,7 +354,7 @@ namespace Scene.Plugin.Composer
 		public override void SetDefaultSettingsValues()
 		{
 			Settings.IsVisible = true;
-			Settings.Zone = PanelZone.Document;
+			Settings.Zone = PanelZone.MainFrame;
 		}
 
 		public override void UpgradeSettings(SellaNex.Composer.Common.Workspace.Settings.PanelSettings panelSettings,

@@ -13,7 +13,6 @@ namespace Scene.Plugin.Composer
     using SellaNex.Events;
     using SellaNex.Extensions;
     using SellaNex.Helpers;
-    using SellaNex.Helpers.Handlers.Commands;
     using SellaNex.Licensing;
     using SellaNex.MVVM.ViewModel.Attributes;
     using SellaNex.Presentation.Common.Helpers;
@@ -206,7 +205,7 @@ namespace Scene.Plugin.Composer
             }
             catch (Exception e)
             {
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error while checking before switching to Play mode", e, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Error while checking before switching to Play mode", e, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                 ServicesLocator.Resolve<IDialogService>().ShowMessageBox(ErrorRessourcesHelper.GetTitle(20053 /*Unable to play project*/),
                     ErrorRessourcesHelper.GetMessage(20053 /*Unable to switch to Play Mode*/), ApplicationImages.Error, null, MessageBoxAction.OK);
                 return;
@@ -226,7 +225,7 @@ namespace Scene.Plugin.Composer
             {
                 var result = IFWLicenseService.Instance.CheckLicense();
 
-                if (result.ReturnCode != LicenseCheckCodes.Success)
+                if (result.ReturnCode != LicenseCheckCodes.OK)
                 {
                     var actionBack = new MessageBoxAction
                     {
@@ -244,8 +243,8 @@ namespace Scene.Plugin.Composer
                     };
 
                     string ans = ServicesLocator.Resolve<IDialogService>().ShowMessageBox(
-                                ErrorRessourcesHelper.GetTitle(LicenseCheckCodes.EditionRestoreFailed),
-                                ErrorRessourcesHelper.GetMessage(LicenseCheckCodes.EditionRestoreFailed),
+                                ErrorRessourcesHelper.GetTitle(LicenseCheckCodes.Error_Other),
+                                ErrorRessourcesHelper.GetMessage(LicenseCheckCodes.Error_Other),
                                 ApplicationImages.Warning, null, actionBack, actionRetry);
 
                     // The dialog returns the Name of the chosen action. Only "Back" cancels. Any
@@ -434,7 +433,7 @@ namespace Scene.Plugin.Composer
             }
 
             var result = IFWLicenseService.Instance.CheckLicense();
-            if (result.ReturnCode != LicenseCheckCodes.Success)
+            if (result.ReturnCode != LicenseCheckCodes.OK)
             {
                 if (waitingDialog != null)
                     waitingDialog.Close();

@@ -8,13 +8,11 @@ namespace Scene.Plugin.Composer
     using SellaNex.MVVM.ViewModel;
     using SellaNex.MVVM.ViewModel.Attributes;
     using SellaNex.Composer.Common;
-    using SellaNex.Composer.Common.Interaction;
     using SellaNex.Presentation.View.WPF;
     using System.Windows;
     using SellaNex.Presentation.Common.Services.Dialogs;
     using SellaNex.Presentation.Common.Interfaces.Dialogs;
     using System.Windows.Input;
-    using SellaNex.Presentation.ViewModel.Dialogs;
     using SellaNex.Presentation.Common.Services;
     using SellaNex.SystemCore;
     using SellaNex.Presentation.Model.Visuals;
@@ -25,10 +23,7 @@ namespace Scene.Plugin.Composer
     using SellaNex.Presentation.Model.Common;
     using SellaNex.Presentation.Model.ComposerExtensions;
     using SellaNex.Composer.Contracts.Services;
-    using SellaNex.Composer.Contracts.Services.Events;
     using SellaNex.Events;
-    using SellaNex.Presentation.Common.Services.ViewType;
-    using SellaNex.Composer.Common.History;
 
     #endregion
 

@@ -419,7 +419,7 @@ namespace Scene.Plugin.Composer
                 {
                     // With no stored choice, WINDOWS and TABLET platforms map to the Windows
                     // player and every other platform maps to the tablet player.
-                    UsePlayerWindows = platform == Platform.WINDOWS || platform == Platform.TABLET;
+                    UsePlayerWindows = platform == Platform.windows || platform == Platform.android;
                 }
 
                 IMainMenuService refMainMenuService = ServicesLocator.Resolve<IMainMenuService>();
@@ -507,7 +507,7 @@ namespace Scene.Plugin.Composer
                         }
                         catch (Exception ex)
                         {
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Could not convert string to Color: " + refColorAttribute.Value + ". " + ex.StackTrace, IFWLogPriority.MEDIUM);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Could not convert string to Color: " + refColorAttribute.Value + ". " + ex.StackTrace, IFWLogPriority.Medium);
                         }
                     }
                 }
@@ -539,7 +539,7 @@ namespace Scene.Plugin.Composer
                         }
                         catch (Exception ex)
                         {
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Could not convert string to Color: " + refColorAttribute.Value + ". " + ex.StackTrace, IFWLogPriority.MEDIUM);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Could not convert string to Color: " + refColorAttribute.Value + ". " + ex.StackTrace, IFWLogPriority.Medium);
                         }
                     }
                 }

@@ -1,4 +1,5 @@
 using System;
+using Scene.Plugin.Composer.ViewModel.CommandArgs;
 using System.ComponentModel.Composition;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -16,75 +17,31 @@ using System.CodeDom.Compiler;
 
 using SellaNex.Composer.Common.Workspace;
 using SellaNex.Composer.Common.Workspace.Panels;
-using SellaNex.Composer.Common.Math;
-using SellaNex.Composer.ExternalAssets.Models;
-using SellaNex.Composer.ExternalAssets.Services;
-using SellaNex.Composer.ExternalAssets.GenericEditors.ViewModel;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.Extensibility.Contracts;
-using SellaNex.Composer.Extensibility.Models;
-using SellaNex.Composer.Extensibility.UI.Attributes;
 using SellaNex.Composer.Utilities;
-using SellaNex.Composer.Utilities.Interfaces;
-using SellaNex.Designer.DotNet.Services;
 using SellaNex.Events;
-using SellaNex.Events.Interfaces;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
 using SellaNex.Presentation.Common;
-using SellaNex.Presentation.Common.ComponentModel;
-using SellaNex.Presentation.Common.Interfaces.Services;
 using SellaNex.Presentation.Common.Interfaces.Dialogs;
 using SellaNex.Presentation.Common.Controls;
-using SellaNex.Presentation.Common.Converters;
 using SellaNex.Presentation.Common.Helpers;
-using SellaNex.Presentation.Common.Images;
-using SellaNex.Presentation.Common.WPF.Media.Effects;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.Common.ComponentModel;
-using SellaNex.Presentation.Model.Localization;
 using SellaNex.Presentation.Model.Services;
-using SellaNex.Presentation.Model.Texts;
-using SellaNex.Presentation.Model.Visuals.Stencils;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Model.ComposerExtensions;
-using SellaNex.Presentation.Model.ComposerExtensions.Manifest;
-using SellaNex.Presentation.MVVM.ViewModel.Commands;
-using SellaNex.Presentation.View.WPF.Common;
-using SellaNex.Presentation.View.WPF.Common.Controls;
-using SellaNex.Presentation.ViewModel.Common;
-using SellaNex.Presentation.ViewModel.Common.AttachedProperties.Selection;
-using SellaNex.Presentation.ViewModel.Common.Controls;
-using SellaNex.Presentation.ViewModel.Common.Controls.Selection;
-using SellaNex.Presentation.ViewModel.Common.Dialogs;
-using SellaNex.Presentation.ViewModel.Common.Localization;
-using SellaNex.Presentation.ViewModel.Common.Plugins;
-using SellaNex.Presentation.ViewModel.Common.Visuals.GraphicalAsset;
-using SellaNex.Presentation.XmlModel.Common;
 using SellaNex.Presentation.XmlModel.Interfaces;
-using SellaNex.Presentation.XmlModel.Settings;
-using SellaNex.Presentation.XmlModel.Utilities;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
-using SellaNex.Presentation.XmlModel.Visuals;
-using SellaNex.Composer.Contracts.Framework.Services;
-using SellaNex.Composer.Contracts.Framework.Events.Interface;
-using SellaNex.Presentation.Common.Interfaces.ModalNavigation;
-using SellaNex.Composer.Common.EngineModelServices;
-using SellaNex.SystemCore.Types;
-using SellaNex.Presentation.ViewModel.Common.WeakEvents;
-using SellaNex.Presentation.ViewModel.Common.Helpers;
-using SellaNex.Presentation.ViewModel.Common.Adorners.Containers;
-using SellaNex.Presentation.Model.Common.Workspace;
 
 namespace Scene.Plugin.Composer
 {
     [Export(typeof(IPanel))]
-    [IFWViewModelInterface(Description = "ScenePanelVM", IsGenerated = true)]
     [AssociatedPerspective(Perspective = ".NET")]    
     public partial class ScenePanelVM : AbstractScenePanelVM
     {
@@ -249,23 +206,15 @@ namespace Scene.Plugin.Composer
         protected double m_refContentHeight;
         protected double m_refTranslateX;
 
-        [field: NonSerialized()]
-        public event IFWPropertyChangedEventHandler<double> TranslateXChanged;
 
         protected double m_refTranslateY;
 
-        [field: NonSerialized()]
-        public event IFWPropertyChangedEventHandler<double> TranslateYChanged;
 
         protected double m_refViewPortX;
 
-        [field: NonSerialized()]
-        public event IFWPropertyChangedEventHandler<double> ViewPortXChanged;
 
         protected double m_refViewPortY;
 
-        [field: NonSerialized()]
-        public event IFWPropertyChangedEventHandler<double> ViewPortYChanged;
 
 
         protected Boolean m_refShowRulersAndGridsWindow;

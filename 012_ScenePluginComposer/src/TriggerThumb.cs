@@ -2,24 +2,10 @@ using System;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.Services.AssetProvider;
-using SellaNex.MVVM.Model;
 using SellaNex.SystemCore;
 using SellaNex.MVVM.ViewModel;
-using ExperienceManager.Helpers;
 using System.Windows;
-using SellaNex.ResourceModel.Services;
-using ExperienceManager.Constants;
-using ExperienceManager.ViewModel.Explorer;
-using ExperienceManager.DataModel.ModelExtensions;
-using ExperienceManager.DataModel;
 using SellaNex.Presentation.XmlModel.Interfaces;
-using SellaNex.Models;
-using ExperienceManager.Services.PreferencesService;
-using SellaNex.Composer.Controls.Behaviors;
-using ExperienceManager.ViewModel;
-using ExperienceManager.Xml;
-using IFW = InteractiveFrameworkBase;
 using FrameworkEvents = SellaNex.Events.IFWCommonEvents;
 
 namespace Scene.Plugin.Composer
@@ -30,7 +16,7 @@ namespace Scene.Plugin.Composer
     /// </summary>
     public class ThumbIsSelectedEventArgs : IFWTreeEventArgs
     {
-        public static IFWTreeEvent Event = new IFWTreeEvent("ThumbIsSelectedEventArgs", IFWRoutingMode.Tunneling);
+        public static IFWTreeEvent Event = new IFWTreeEvent("ThumbIsSelectedEventArgs", IFWRoutingMode.Cascading);
 
         public TriggerThumb Thumb { get; protected set; }
 

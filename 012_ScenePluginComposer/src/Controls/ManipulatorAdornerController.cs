@@ -6,7 +6,6 @@ namespace Scene.Plugin.Composer.Controls
 	using System.Windows.Input;
 	using SellaNex.Composer.Common;
 	using SellaNex.ServicesLocator.Interfaces;
-	using SellaNex.WPF;
 
 	using Scene.Plugin.Composer.Manipulation;	
 	#endregion

@@ -12,26 +12,18 @@ using SellaNex.Helpers;
 using SellaNex.Assets.Visuals;
 using SellaNex.Assets;
 using SellaNex.Assets.Controls;
-using SellaNex.UserInput.Service;
 using SellaNex.Input;
 using SellaNex.Events;
 using SellaNex.Interfaces;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Common.Activities;
-using SellaNex.Presentation.Common.View;
 using SellaNex.Presentation.Model;
-using SellaNex.Presentation.Model.Values.Color;
 using SellaNex.Presentation.Common;
-using SellaNex.Assets.Utils;
-using SellaNex.Presentation.Common.ViewModel;
 using SellaNex.Presentation.Model.Triggers;
 using SellaNex.Presentation.View;
 using SellaNex.Licensing;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.Composer.Utilities;
 using SellaNex.Presentation.Common.Services;
-using SellaNex.Helpers.Algorithm;
-using SellaNex.Windows;
 
 namespace Scene.Plugin.Composer.Controls
 {

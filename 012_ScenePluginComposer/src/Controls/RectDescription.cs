@@ -57,11 +57,11 @@ namespace Scene.Plugin.Composer.Controls
                 }
             }
         }
-        public event CALTATIXPropertyChangedEventHandler<FrameworkElement> ZoneContentChanged;
+        public event IFWPropertyChangedEventHandler<FrameworkElement> ZoneContentChanged;
         protected void RaiseZoneContentChanged(FrameworkElement refOldValue, FrameworkElement refNewValue)
         {
             if (ZoneContentChanged != null)
-                ZoneContentChanged(this, new CALTATIXPropertyChangedEventArgs<FrameworkElement>(refOldValue, refNewValue));
+                ZoneContentChanged(this, new IFWPropertyChangedEventArgs<FrameworkElement>(refOldValue, refNewValue));
         }
         /// <summary>
         /// A value counts as a change only when it differs from the current one (reference
@@ -93,11 +93,11 @@ namespace Scene.Plugin.Composer.Controls
                 }
             }
         }
-        public event CALTATIXPropertyChangedEventHandler<AdornerAnchorPosition> CenterPositionChanged;
+        public event IFWPropertyChangedEventHandler<AdornerAnchorPosition> CenterPositionChanged;
         protected void RaiseCenterPositionChanged(AdornerAnchorPosition refOldValue, AdornerAnchorPosition refNewValue)
         {
             if (CenterPositionChanged != null)
-                CenterPositionChanged(this, new CALTATIXPropertyChangedEventArgs<AdornerAnchorPosition>(refOldValue, refNewValue));
+                CenterPositionChanged(this, new IFWPropertyChangedEventArgs<AdornerAnchorPosition>(refOldValue, refNewValue));
         }
         protected virtual bool ValidateCenterPositionChange(AdornerAnchorPosition refOldValue, AdornerAnchorPosition refRequestedValue)
         { return refOldValue != refRequestedValue; }
@@ -124,11 +124,11 @@ namespace Scene.Plugin.Composer.Controls
                 }
             }
         }
-        public event CALTATIXPropertyChangedEventHandler<AdornerAnchorPosition> CenterScalePositionChanged;
+        public event IFWPropertyChangedEventHandler<AdornerAnchorPosition> CenterScalePositionChanged;
         protected void RaiseCenterScalePositionChanged(AdornerAnchorPosition refOldValue, AdornerAnchorPosition refNewValue)
         {
             if (CenterScalePositionChanged != null)
-                CenterScalePositionChanged(this, new CALTATIXPropertyChangedEventArgs<AdornerAnchorPosition>(refOldValue, refNewValue));
+                CenterScalePositionChanged(this, new IFWPropertyChangedEventArgs<AdornerAnchorPosition>(refOldValue, refNewValue));
         }
         protected virtual bool ValidateCenterScalePositionChange(AdornerAnchorPosition refOldValue, AdornerAnchorPosition refRequestedValue)
         { return refOldValue != refRequestedValue; }
@@ -155,11 +155,11 @@ namespace Scene.Plugin.Composer.Controls
                 }
             }
         }
-        public event CALTATIXPropertyChangedEventHandler<AdornerAnchorPosition> TopCenterPositionChanged;
+        public event IFWPropertyChangedEventHandler<AdornerAnchorPosition> TopCenterPositionChanged;
         protected void RaiseTopCenterPositionChanged(AdornerAnchorPosition refOldValue, AdornerAnchorPosition refNewValue)
         {
             if (TopCenterPositionChanged != null)
-                TopCenterPositionChanged(this, new CALTATIXPropertyChangedEventArgs<AdornerAnchorPosition>(refOldValue, refNewValue));
+                TopCenterPositionChanged(this, new IFWPropertyChangedEventArgs<AdornerAnchorPosition>(refOldValue, refNewValue));
         }
         protected virtual bool ValidateTopCenterPositionChange(AdornerAnchorPosition refOldValue, AdornerAnchorPosition refRequestedValue)
         { return refOldValue != refRequestedValue; }
@@ -186,11 +186,11 @@ namespace Scene.Plugin.Composer.Controls
                 }
             }
         }
-        public event CALTATIXPropertyChangedEventHandler<AdornerAnchorPosition> LeftCenterPositionChanged;
+        public event IFWPropertyChangedEventHandler<AdornerAnchorPosition> LeftCenterPositionChanged;
         protected void RaiseLeftCenterPositionChanged(AdornerAnchorPosition refOldValue, AdornerAnchorPosition refNewValue)
         {
             if (LeftCenterPositionChanged != null)
-                LeftCenterPositionChanged(this, new CALTATIXPropertyChangedEventArgs<AdornerAnchorPosition>(refOldValue, refNewValue));
+                LeftCenterPositionChanged(this, new IFWPropertyChangedEventArgs<AdornerAnchorPosition>(refOldValue, refNewValue));
         }
         protected virtual bool ValidateLeftCenterPositionChange(AdornerAnchorPosition refOldValue, AdornerAnchorPosition refRequestedValue)
         { return refOldValue != refRequestedValue; }
@@ -220,11 +220,11 @@ namespace Scene.Plugin.Composer.Controls
                 }
             }
         }
-        public event CALTATIXPropertyChangedEventHandler<bool> RotateChanged;
+        public event IFWPropertyChangedEventHandler<bool> RotateChanged;
         protected void RaiseRotateChanged(bool refOldValue, bool refNewValue)
         {
             if (RotateChanged != null)
-                RotateChanged(this, new CALTATIXPropertyChangedEventArgs<bool>(refOldValue, refNewValue));
+                RotateChanged(this, new IFWPropertyChangedEventArgs<bool>(refOldValue, refNewValue));
         }
         protected virtual bool ValidateRotateChange(bool refOldValue, bool refRequestedValue)
         { return refOldValue != refRequestedValue; }

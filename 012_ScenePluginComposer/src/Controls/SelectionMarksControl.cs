@@ -11,6 +11,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
+using Scene.Plugin.Composer.Manipulation;
 
 
 namespace Scene.Plugin.Composer.Controls
@@ -218,6 +219,36 @@ namespace Scene.Plugin.Composer.Controls
                 }
             }
 		}
+
+        /// <summary>
+        /// Rebuilds the marks from the bounding boxes of the selected containables known by the
+        /// visual guides service: edges and center along the ruler's orientation.
+        /// </summary>
+        private void UpdateMarks()
+        {
+            Marks.Clear();
+
+            if (m_refIVisualGuidesManagementService == null)
+                return;
+
+            foreach (ContainableVisualManipulationInfos refInfos in m_refIVisualGuidesManagementService.Containables.OfType<ContainableVisualManipulationInfos>())
+            {
+                ISelectableManipulator refManipulator = refInfos.Manipulator as ISelectableManipulator;
+                if (refManipulator != null && refManipulator.IsSelected)
+                {
+                    Rect rctBoundingBox = refInfos.BoundingBox;
+
+                    if (Orientation == RulerOrientation.Horizontal)
+                    {
+                        Marks.Add(new SelectionMarks(rctBoundingBox.Left, rctBoundingBox.Left + rctBoundingBox.Width / 2, rctBoundingBox.Right));
+                    }
+                    else
+                    {
+                        Marks.Add(new SelectionMarks(rctBoundingBox.Top, rctBoundingBox.Top + rctBoundingBox.Height / 2, rctBoundingBox.Bottom));
+                    }
+                }
+            }
+        }
 
 		/// <summary>
 		/// Moving the handler from the old ruler to the new one keeps only one ruler driving

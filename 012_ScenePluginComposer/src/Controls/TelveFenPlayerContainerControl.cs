@@ -5,14 +5,8 @@ using System.Windows.Media;
 using SellaNex.Assets.Controls;
 using System.Windows.Interop;
 using SellaNex.Assets.Visuals;
-using SellaNex.View;
 using SellaNex.Assets;
 using SellaNex.Helpers;
-using SellaNex.UserInput.Service;
-using SellaNex.Presentation.View.Controls;
-using SellaNex.Presentation.Common.ViewModel;
-using SellaNex.Windows.ViewModel;
-using EvsaRa.Interfaces;
 using SellaNex.Input;
 using SellaNex.Events;
 using SellaNex.Presentation.View;
@@ -24,7 +18,6 @@ using SellaNex.Composer.Contracts.Services;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.Composer.Services;
 using SellaNex.Composer.ViewModel;
-using SellaNex.Presentation.Common.View;
 
 namespace Scene.Plugin.Composer.Controls
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Media;
-using SellaNex.Composer.Views;
 using Scene.Plugin.Composer.View;
 
 namespace Scene.Plugin.Composer.Controls

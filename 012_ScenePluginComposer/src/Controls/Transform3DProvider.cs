@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows.Controls;
-using SellaNex.Composer.Views;
 using SellaNex.Helpers;
 using Scene.Plugin.Composer.View;
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
-using SellaNex.Composer.Views;
 using SellaNex.Helpers;
 
 namespace Scene.Plugin.Composer.Controls

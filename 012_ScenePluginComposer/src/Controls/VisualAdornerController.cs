@@ -7,25 +7,16 @@ using System.Windows.Controls.Primitives;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Composer.Common;
 using SellaNex.SystemCore;
-using SellaNex.SupportLayer;
 using SellaNex.Events;
 
 using SellaNex.Presentation.Common;
-using SellaNex.Configuration;
-using SellaNex.Control;
-using SellaNex.Resources;
-using SellaNex.Utilities;
-using SellaNex.Generator;
 
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Assets;
 
 using Scene.Plugin.Composer.View;
-using SellaNex.Assets.Component;
 using SellaNex.Assets.Visuals;
 using SellaNex.Composer.Common.Services;
-using Scene.Plugin.Composer.Resources;
-using Scene.Plugin.Composer.SubViews.IFWScene;
 
 namespace Scene.Plugin.Composer.Controls {
   /// <summary>

@@ -5,10 +5,6 @@ using SellaNex.MVVM.ViewModel;
 using SellaNex.Composer.Extensibility.Services;
 using SellaNex.Presentation.Common;
 
-using Scene.Plugin.Composer.Utilities;
-using Scene.Plugin.Composer.TypeConverter;
-using Scene.Plugin.Composer.DataModel.IFWSceneModel;
-using Scene.Plugin.Composer.Resources;
 using Scene.Plugin.Composer.View;
 
 namespace Scene.Plugin.Composer.Controls

@@ -1,7 +1,6 @@
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.Extensions;
 
 using System.Windows;
 

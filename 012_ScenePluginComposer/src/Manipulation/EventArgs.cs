@@ -9,7 +9,7 @@ namespace Scene.Plugin.Composer.Manipulation
     /// Common read-only view of selection and edit state, shared by the selection and edition
     /// notices so either can carry any manipulator kind.
     /// </summary>
-    public interface ISelectableManipulator
+    public partial interface ISelectableManipulator
     {
         #region Properties
 
@@ -44,7 +44,7 @@ namespace Scene.Plugin.Composer.Manipulation
         /// Routed directly, so only the target handler receives it; the name string identifies the
         /// event and should stay unique among these notices.
         /// </summary>
-        public static IFWTreeEvent ManipulatorAddedEvent = new IFWTreeEvent("ManipulatorAdded", IFWRoutingMode.DIRECT);
+        public static IFWTreeEvent ManipulatorAddedEvent = new IFWTreeEvent("ManipulatorAdded", IFWRoutingMode.Direct);
         public Manipulator Manipulator { get; protected set; }
         /// <summary>
         /// Tells listeners whether this addition was the one a requester was waiting for, as
@@ -71,7 +71,7 @@ namespace Scene.Plugin.Composer.Manipulation
         /// <summary>
         /// Shared static event descriptor; every removal notice refers to this same instance.
         /// </summary>
-        public static IFWTreeEvent ManipulatorRemovedEvent = new IFWTreeEvent("ManipulatorRemoved", IFWRoutingMode.DIRECT);
+        public static IFWTreeEvent ManipulatorRemovedEvent = new IFWTreeEvent("ManipulatorRemoved", IFWRoutingMode.Direct);
         public Manipulator Manipulator { get; protected set; }
 
 
@@ -92,7 +92,7 @@ namespace Scene.Plugin.Composer.Manipulation
         /// Raised whenever IsSelected changes, in both directions, so listeners must read the flag
         /// instead of assuming selection.
         /// </summary>
-        public static IFWTreeEvent ManipulatorIsSelectedChangedEvent = new IFWTreeEvent("ManipulatorIsSelectedChanged", IFWRoutingMode.DIRECT);
+        public static IFWTreeEvent ManipulatorIsSelectedChangedEvent = new IFWTreeEvent("ManipulatorIsSelectedChanged", IFWRoutingMode.Direct);
         /// <summary>
         /// Typed as the selection interface rather than a concrete manipulator, so only IsSelected
         /// and IsEdited are reachable without a cast.
@@ -117,7 +117,7 @@ namespace Scene.Plugin.Composer.Manipulation
         /// Despite the manager in its name, this notice carries the selectable manipulator whose
         /// IsEdited changed, in either direction.
         /// </summary>
-        public static IFWTreeEvent ManipulationManagerIsEditedChangedEvent = new IFWTreeEvent("ManipulationManagerIsEditedChanged", IFWRoutingMode.DIRECT);
+        public static IFWTreeEvent ManipulationManagerIsEditedChangedEvent = new IFWTreeEvent("ManipulationManagerIsEditedChanged", IFWRoutingMode.Direct);
         public ISelectableManipulator VisualManipulator { get; protected set; }
 
 
@@ -138,7 +138,7 @@ namespace Scene.Plugin.Composer.Manipulation
         /// A request to enter editing, not a state change; the edit flag changes only if a listener
         /// acts on it.
         /// </summary>
-        public static IFWTreeEvent ManipulationManagerEditionRequestedEvent = new IFWTreeEvent("ManipulationManagerEditionRequested", IFWRoutingMode.DIRECT);
+        public static IFWTreeEvent ManipulationManagerEditionRequestedEvent = new IFWTreeEvent("ManipulationManagerEditionRequested", IFWRoutingMode.Direct);
         public ManipulationManager ManipulationManager { get; protected set; }
 
 

@@ -4,13 +4,10 @@ using System.Windows.Input;
 
 namespace Scene.Plugin.Composer.Manipulation
 {
-    public interface ISelectableManipulator
+    public partial interface ISelectableManipulator
     {
-        /// <summary>
-        /// IsSelected is read-only. Selection changes are requested through SelectionRequested.
-        /// </summary>
-        bool IsSelected { get; }
-        
+        // IsSelected (read-only; selection changes are requested through SelectionRequested) is
+        // declared with IsEdited in EventArgs.cs.
         event ManipulatorSelectionRequestedEventHandler SelectionRequested;
         void RaiseSelectionRequested();
     }

@@ -30,7 +30,7 @@ namespace Scene.Plugin.Composer.Manipulation
         /// <summary>
         /// Shared by all instances. Bubble routing lets ancestors of the source observe the start.
         /// </summary>
-        public static IFWTreeEvent ManipulationStartedEvent = new IFWTreeEvent("ManipulationStarted", IFWRoutingMode.Bubble);
+        public static IFWTreeEvent ManipulationStartedEvent = new IFWTreeEvent("ManipulationStarted", IFWRoutingMode.Bubbling);
         #endregion
     }
 
@@ -58,7 +58,7 @@ namespace Scene.Plugin.Composer.Manipulation
         /// Bubbles like the started event, so the same ancestors can pair the start and completion
         /// notifications.
         /// </summary>
-        public static IFWTreeEvent ManipulationCompletedEvent = new IFWTreeEvent("ManipulationCompleted", IFWRoutingMode.Bubble);
+        public static IFWTreeEvent ManipulationCompletedEvent = new IFWTreeEvent("ManipulationCompleted", IFWRoutingMode.Bubbling);
         #endregion
     }   
 }

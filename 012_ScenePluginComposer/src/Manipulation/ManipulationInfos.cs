@@ -1,7 +1,6 @@
 using System;
 
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.Extensions;
 
 namespace Scene.Plugin.Composer.Manipulation
 {

@@ -1,5 +1,4 @@
 using System.Windows;
-using CALTATIX.TouchExtensions.Manipulation;
 
 namespace Scene.Plugin.Composer.Manipulation
 {

@@ -3,7 +3,6 @@ using SellaNex.Composer.Extensibility.Services;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Presentation.XmlModel.Interfaces;
-using SellaNex.Presentation.XmlModel.XmlObjects;
 using SellaNex.ServicesLocator.Interfaces;
 using Scene.Plugin.Composer.Manipulation.Managers;
 using System;
@@ -14,8 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using SellaNex.Composer.Extensibility.Models;
-using SellaNex.Composer.Controls.AdvancedSettings;
 using SellaNex.Presentation.ViewModel.Controls;
 using SellaNex.Helpers;
 

@@ -6,12 +6,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Scene.Plugin.Composer.Manipulation.Managers;
-using Scene.Plugin.Composer.Manipulation.Intents;
-using Scene.Plugin.Composer.Manipulation.Infos;
-using Scene.Plugin.Composer.Manipulation.Commands;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Extensibility.Services;
-using Scene.Plugin.All.Infos.Common;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace Scene.Plugin.Composer.Manipulation
@@ -170,7 +166,7 @@ namespace Scene.Plugin.Composer.Manipulation
                 // Directions that drag the left side keep Right fixed. Directions that move
                 // neither horizontal side leave the full initial span, and no horizontal snap is
                 // attempted for them.
-                if (eDirection == ResizeDirections.eLeft || eDirection == ResizeDirections.eCenter || eDirection == ResizeDirections.eBottomLeft)
+                if (eDirection == ResizeDirections.eLeft || eDirection == ResizeDirections.eTopLeft || eDirection == ResizeDirections.eBottomLeft)
                 {
                     dStartX = InitialBoundingBox.Right - refCandidateSize.Width;
                     dEndX = InitialBoundingBox.Right;
@@ -186,7 +182,7 @@ namespace Scene.Plugin.Composer.Manipulation
                     dEndX = InitialBoundingBox.Right;
                 }
 
-                if (eDirection == ResizeDirections.eTop || eDirection == ResizeDirections.eCenter || eDirection == ResizeDirections.eTopRight)
+                if (eDirection == ResizeDirections.eTop || eDirection == ResizeDirections.eTopLeft || eDirection == ResizeDirections.eTopRight)
                 {
                     dStartY = InitialBoundingBox.Bottom - refCandidateSize.Height;
                     dEndY = InitialBoundingBox.Bottom;
@@ -205,7 +201,7 @@ namespace Scene.Plugin.Composer.Manipulation
                 foreach (double dPosition in HorizontalMagnetismPositions)
                 {
                     double dPositionX = dPosition;
-                    if (eDirection == ResizeDirections.eLeft || eDirection == ResizeDirections.eCenter || eDirection == ResizeDirections.eBottomLeft)
+                    if (eDirection == ResizeDirections.eLeft || eDirection == ResizeDirections.eTopLeft || eDirection == ResizeDirections.eBottomLeft)
                     {
                         if (Math.Abs(dPositionX - dStartX) < m_dMagnetismThreshold)
                         {
@@ -230,7 +226,7 @@ namespace Scene.Plugin.Composer.Manipulation
                 foreach (double dPosition in VerticalMagnetismPositions)
                 {
                     double dPositionY = dPosition;
-                    if (eDirection == ResizeDirections.eTop || eDirection == ResizeDirections.eCenter || eDirection == ResizeDirections.eTopRight)
+                    if (eDirection == ResizeDirections.eTop || eDirection == ResizeDirections.eTopLeft || eDirection == ResizeDirections.eTopRight)
                     {
                         if (Math.Abs(dPositionY - dStartY) < m_dMagnetismThreshold)
                         {
@@ -320,7 +316,7 @@ namespace Scene.Plugin.Composer.Manipulation
                     if (widthProperty is IContentImpactingSizeProperty)
                     {
                         (widthProperty as IContentImpactingSizeProperty).DontImpactContentSize = refResizeManipulationIntent.KeepContentUnchanged;
-                        (widthProperty as IContentImpactingSizeProperty).IsResizingPerLowerBound = refResizeManipulationIntent.Direction == ResizeDirections.eCenter || refResizeManipulationIntent.Direction == ResizeDirections.eLeft || refResizeManipulationIntent.Direction == ResizeDirections.eBottomLeft;
+                        (widthProperty as IContentImpactingSizeProperty).IsResizingPerLowerBound = refResizeManipulationIntent.Direction == ResizeDirections.eTopLeft || refResizeManipulationIntent.Direction == ResizeDirections.eLeft || refResizeManipulationIntent.Direction == ResizeDirections.eBottomLeft;
                     }
                 }
 
@@ -331,7 +327,7 @@ namespace Scene.Plugin.Composer.Manipulation
                     if (heightProperty is IContentImpactingSizeProperty)
                     {
                         (heightProperty as IContentImpactingSizeProperty).DontImpactContentSize = refResizeManipulationIntent.KeepContentUnchanged;
-                        (heightProperty as IContentImpactingSizeProperty).IsResizingPerLowerBound = refResizeManipulationIntent.Direction == ResizeDirections.eCenter || refResizeManipulationIntent.Direction == ResizeDirections.eTop || refResizeManipulationIntent.Direction == ResizeDirections.eTopRight;
+                        (heightProperty as IContentImpactingSizeProperty).IsResizingPerLowerBound = refResizeManipulationIntent.Direction == ResizeDirections.eTopLeft || refResizeManipulationIntent.Direction == ResizeDirections.eTop || refResizeManipulationIntent.Direction == ResizeDirections.eTopRight;
                     }
                 }
             }
@@ -430,7 +426,7 @@ namespace Scene.Plugin.Composer.Manipulation
 
                 // The ratio locks only for corner and centre handles with Shift alone. Edge
                 // handles never lock here.
-                bool bLockRatio = (refResizeManipulationIntent.Direction == ResizeDirections.eCenter || refResizeManipulationIntent.Direction == ResizeDirections.eTopRight || refResizeManipulationIntent.Direction == ResizeDirections.eBottomLeft || refResizeManipulationIntent.Direction == ResizeDirections.eBottomRight) && Keyboard.PrimaryDevice.Modifiers == ModifierKeys.Shift;
+                bool bLockRatio = (refResizeManipulationIntent.Direction == ResizeDirections.eTopLeft || refResizeManipulationIntent.Direction == ResizeDirections.eTopRight || refResizeManipulationIntent.Direction == ResizeDirections.eBottomLeft || refResizeManipulationIntent.Direction == ResizeDirections.eBottomRight) && Keyboard.PrimaryDevice.Modifiers == ModifierKeys.Shift;
 
                 Point ptFactor = ComputeWidthAndHeightOffsetFactorFromResizeDirection(refResizeManipulationIntent.Direction);
 
@@ -556,7 +552,7 @@ namespace Scene.Plugin.Composer.Manipulation
                 Point ptCumulatedOffset = refResizeManipulationIntent.CumulatedOffset;
 
                 IPositionManipulationInfos manipulationInfos = ManipulatedManipulationInfos.OfType<IPositionManipulationInfos>().FirstOrDefault();
-                bool bLockRatio = refResizeManipulationIntent.KeepRatio || ((refResizeManipulationIntent.Direction == ResizeDirections.eCenter || refResizeManipulationIntent.Direction == ResizeDirections.eTopRight || refResizeManipulationIntent.Direction == ResizeDirections.eBottomLeft || refResizeManipulationIntent.Direction == ResizeDirections.eBottomRight) && Keyboard.PrimaryDevice.Modifiers == ModifierKeys.Shift);
+                bool bLockRatio = refResizeManipulationIntent.KeepRatio || ((refResizeManipulationIntent.Direction == ResizeDirections.eTopLeft || refResizeManipulationIntent.Direction == ResizeDirections.eTopRight || refResizeManipulationIntent.Direction == ResizeDirections.eBottomLeft || refResizeManipulationIntent.Direction == ResizeDirections.eBottomRight) && Keyboard.PrimaryDevice.Modifiers == ModifierKeys.Shift);
 
                 double dRotationAngle = manipulationInfos.Orientation * Math.PI / 180;
 
@@ -795,7 +791,7 @@ namespace Scene.Plugin.Composer.Manipulation
         {
             if (!bInhibateCenterMove)
             {
-                if (eResizeDirections == ResizeDirections.eCenter)
+                if (eResizeDirections == ResizeDirections.eTopLeft)
                 {
                     return new Point(-dOffsetX / 2, -dOffsetY / 2);
                 }

@@ -3,7 +3,6 @@ using System.Linq;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Assets.Visuals;
-using SellaNex.Assets.Common.Interfaces;
 using SellaNex.Assets.Collections;
 using SellaNex.SystemCore;
 using SellaNex.MVVM.ViewModel;
@@ -231,6 +230,11 @@ namespace Scene.Plugin.Composer.Manipulation
                 }
             }
         }
+
+        /// <summary>
+        /// A visual manipulator is in edit mode while its content is being edited.
+        /// </summary>
+        bool ISelectableManipulator.IsEdited { get { return IsEditingContent; } }
 
         protected bool m_refIsEditingContent = false;
 

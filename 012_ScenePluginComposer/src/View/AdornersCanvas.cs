@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Linq;
 using SellaNex.Events;
 using SellaNex.Assets.Controls;
-using Scene.Plugin.Composer.Controls.GenericComponents;
 using System.Windows.Input;
 using System.Windows.Controls;
 

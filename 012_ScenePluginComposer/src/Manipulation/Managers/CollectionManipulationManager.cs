@@ -373,6 +373,40 @@ namespace Scene.Plugin.Composer.Manipulation.Managers
             }
         }
 
+        protected virtual void HandleCollectionChanged(CollectionVM refOldValue, CollectionVM refNewValue)
+        {
+            if (refOldValue != null)
+            {
+                refOldValue.RealizedItems.ItemAdded -= OnRealizedItemsItemAdded;
+                refOldValue.RealizedItems.ItemRemoved -= OnRealizedItemsItemRemoved;
+
+                // Every realized item registered for the old collection is released with its visual
+                foreach (IFWCollectionRealizedItemVM item in m_mapRegisteredRealizedItems.Keys.ToList())
+                {
+                    UnregisterRealizedItem(item);
+                }
+
+                // Each collection held here gets one AddReference and one RemoveReference
+                Model = null;
+                refOldValue.RemoveReference(null);
+            }
+
+            if (refNewValue != null)
+            {
+                refNewValue.AddReference(null);
+                Model = (refNewValue as IModelConsumer).GetModel() as CollectionModel;
+
+                refNewValue.RealizedItems.ItemAdded += OnRealizedItemsItemAdded;
+                refNewValue.RealizedItems.ItemRemoved += OnRealizedItemsItemRemoved;
+
+                // Items are registered only while active (see RegisterRealizedItem)
+                foreach (IFWCollectionRealizedItemVM item in refNewValue.RealizedItems)
+                {
+                    RegisterRealizedItem(item);
+                }
+            }
+        }
+
         protected virtual void HandleCollectionManipulatorChanged(VisualManipulator refOldValue, VisualManipulator refNewValue)
         {
         }
@@ -531,6 +565,32 @@ namespace Scene.Plugin.Composer.Manipulation.Managers
                     currentNode = currentNode.FindAncestor<CollectionModel>(false);
                 }
             }
+        }
+
+        /// <summary>
+        /// The runtime instance edited by default for a model is the one its design definition
+        /// currently points to.
+        /// </summary>
+        protected object GetDefaultEditableRuntimeInstanceIDForModel(ContainableVisualModel refModel)
+        {
+            object refRuntimeInstanceID = null;
+
+            DesignLocalCompositeDefinitionVM refDefinition = m_refServicesLocator.Resolve<IDesignCompositeManager>().GetDesignCompositeDefinition(refModel, "CMM_GDERI");
+            if (refDefinition != null)
+            {
+                refRuntimeInstanceID = refDefinition.RuntimeInstanceId;
+                refDefinition.RemoveReference("CMM_GDERI");
+            }
+
+            return refRuntimeInstanceID;
+        }
+
+        /// <summary>
+        /// Null when the instance is not realized in this collection.
+        /// </summary>
+        protected IFWCollectionRealizedItemVM GetRealizedItemForRuntimeInstanceID(object refRuntimeInstanceID)
+        {
+            return Collection.RealizedItems.Where(item => item.Visual == refRuntimeInstanceID).FirstOrDefault();
         }
 
         protected virtual int GetPreferedDefaultItemIndex()

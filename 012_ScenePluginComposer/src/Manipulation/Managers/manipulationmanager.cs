@@ -632,6 +632,81 @@ namespace Scene.Plugin.Composer.Manipulation.Managers
         }
 
         /// <summary>
+        /// Register a visual: follow its design definition, give it a manipulator and, for a
+        /// collection, a child manipulation manager
+        /// </summary>
+        /// <param name="refVisual">visual</param>
+        protected void RegisterVisual(IFWContainableVisualVM refVisual)
+        {
+            if (refVisual is IModelConsumer)
+            {
+                // The "MM_RV" reference is held while the visual is registered and released in
+                // UnregisterVisual.
+                DesignLocalContainableVisualDefinitionVM refDefinition = m_refServicesLocator.Resolve<IDesignCompositeManager>().GetDesignCompositeDefinition((refVisual as IModelConsumer).GetModel() as CompositeModel, "MM_RV") as DesignLocalContainableVisualDefinitionVM;
+                if (refDefinition != null)
+                {
+                    m_mapChildVisualToDefinition[refVisual] = refDefinition;
+
+                    // The definition's events are listened to once, whatever the number of its visuals
+                    if (!m_mapChildDefinitionToVisuals.ContainsKey(refDefinition))
+                    {
+                        m_mapChildDefinitionToVisuals[refDefinition] = new List<IFWContainableVisualVM>();
+                        refDefinition.RuntimeInstanceIdChanged += OnVisualDefinitionRuntimeInstanceIdChanged;
+                        refDefinition.ConsolidationPerformed += OnVisualDefinitionConsolidationPerformed;
+                    }
+                    m_mapChildDefinitionToVisuals[refDefinition].Add(refVisual);
+                }
+            }
+
+            // Create the manipulator
+            VisualManipulator refVisualManipulator = RegisterVisualManipulator(refVisual);
+
+            // A collection also gets its own manager, which knows the manipulator of the collection
+            if (refVisual is CollectionVM)
+            {
+                CollectionManipulationManager refCollectionManipulationManager = RegisterCollectionManipulationManager(refVisual as CollectionVM);
+                if (refCollectionManipulationManager != null)
+                {
+                    refCollectionManipulationManager.CollectionManipulator = refVisualManipulator;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Unregister a visual registered by RegisterVisual
+        /// </summary>
+        /// <param name="refVisual">visual</param>
+        protected void UnregisterVisual(IFWContainableVisualVM refVisual)
+        {
+            // The collection manager goes first: it still refers to the manipulator of the collection
+            if (refVisual is CollectionVM)
+            {
+                UnregisterCollectionManipulationManager(refVisual as CollectionVM);
+            }
+
+            UnregisterVisualManipulator(refVisual);
+
+            if (m_mapChildVisualToDefinition.ContainsKey(refVisual))
+            {
+                DesignLocalContainableVisualDefinitionVM refDefinition = m_mapChildVisualToDefinition[refVisual];
+                m_mapChildVisualToDefinition.Remove(refVisual);
+
+                List<IFWContainableVisualVM> lstVisuals = m_mapChildDefinitionToVisuals[refDefinition];
+                lstVisuals.Remove(refVisual);
+
+                // Stop listening once the definition has no registered visual left
+                if (lstVisuals.Count == 0)
+                {
+                    refDefinition.RuntimeInstanceIdChanged -= OnVisualDefinitionRuntimeInstanceIdChanged;
+                    refDefinition.ConsolidationPerformed -= OnVisualDefinitionConsolidationPerformed;
+                    m_mapChildDefinitionToVisuals.Remove(refDefinition);
+                }
+
+                refDefinition.RemoveReference("MM_RV");
+            }
+        }
+
+        /// <summary>
         /// Register a visual for manipulation
         /// </summary>
         /// <param name="refVisual">visual</param>

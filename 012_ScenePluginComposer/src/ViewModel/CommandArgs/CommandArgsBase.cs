@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using SellaNex.Composer.ExternalAssets.InstancesList;
 
 namespace Scene.Plugin.Composer.ViewModel.CommandArgs
 {

@@ -1,4 +1,3 @@
-using ExperienceManager.ViewModel.Explorer;
 using SellaNex.Presentation.XmlModel.Interfaces;
 using System.Collections.Generic;
 using System.IO;
