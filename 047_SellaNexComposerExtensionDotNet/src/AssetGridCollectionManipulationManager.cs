@@ -3,12 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Media;
 using SellaNex.Assets.Collections.CollectionViews;
 using SellaNex.Assets.Containers;
-using SellaNex.Composer.Container;
-using SellaNex.Composer.DotNet.Utilities;
-using SellaNex.Utilities.Exceptions;
 using Scene.Plugin.Composer.DesignAttributes;
-using Scene.Plugin.Composer.DesignAttributes.Definitions;
-using Scene.Plugin.Composer.Scene;
 using InteractivityPanel.Plugin.Composer.DesignInfos.Infos;
 
 namespace SellaNex.Composer.Extension.DotNet

@@ -107,7 +107,7 @@ namespace SellaNex.Composer.Extension.DotNet
             {
                 // On any failure the item is logged and still forced to "Fill", so an add never
                 // ends with no container setting.
-                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Fail to init item in CircularPanel.", ex, IFWLogPriority.Error);
+                IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Fail to init item in CircularPanel.", ex, IFWLogPriority.High);
                 propertiesSet.Container = "Fill";
                 propertiesSet.ContainerStyle = "";
             }

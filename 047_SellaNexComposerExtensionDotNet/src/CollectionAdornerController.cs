@@ -1,6 +1,5 @@
 namespace SellaNex.Composer.Extension.DotNet
 {
-    using SellaNex.Composer.Manipulation;
     using System.Windows;
     using Scene.Plugin.Composer.Manipulation;
     using Scene.Plugin.Composer.Manipulation.Managers;

@@ -310,42 +310,42 @@ namespace SellaNex.Composer.Extension.DotNet
             // Selection-adorner controls (override rotation transform)
 
             m_refSelectionTopLeftThumbDescription = new ResizeThumbDescription(CreateSelectionResizeThumbControl(
-                ResizeDirections.TopLeft),
+                ResizeDirections.eTopLeft),
                 m_refSelectionTopLeftAnchorPositionDescription,
                 Cursors.SizeNWSE,
                 true);
             m_refSelectionTopRightThumbDescription = new ResizeThumbDescription(CreateSelectionResizeThumbControl(
-                ResizeDirections.TopRight),
+                ResizeDirections.eTopRight),
                 m_refSelectionTopRightAnchorPositionDescription,
                 Cursors.SizeNESW,
                 true);
             m_refSelectionBottomRightThumbDescription = new ResizeThumbDescription(CreateSelectionResizeThumbControl(
-                ResizeDirections.BottomRight),
+                ResizeDirections.eBottomRight),
                 m_refSelectionBottomRightAnchorPositionDescription,
                 Cursors.SizeNWSE,
                 true);
             m_refSelectionBottomLeftThumbDescription = new ResizeThumbDescription(CreateSelectionResizeThumbControl(
-                ResizeDirections.BottomLeft),
+                ResizeDirections.eBottomLeft),
                 m_refSelectionBottomLeftAnchorPositionDescription,
                 Cursors.SizeNESW,
                 true);
             m_refSelectionTopCenterThumbDescription = new ResizeThumbDescription(CreateSelectionResizeThumbControl(
-                ResizeDirections.TopMiddle),
+                ResizeDirections.eTop),
                 m_refSelectionTopCenterAnchorPositionDescription,
                 Cursors.SizeNS,
                 true);
             m_refSelectionBottomCenterThumbDescription = new ResizeThumbDescription(CreateSelectionResizeThumbControl(
-                ResizeDirections.BottomMiddle),
+                ResizeDirections.eBottom),
                 m_refSelectionBottomCenterAnchorPositionDescription,
                 Cursors.SizeNS,
                 true);
             m_refSelectionLeftCenterThumbDescription = new ResizeThumbDescription(CreateSelectionResizeThumbControl(
-                ResizeDirections.LeftMiddle),
+                ResizeDirections.eLeft),
                 m_refSelectionLeftCenterAnchorPositionDescription,
                 Cursors.SizeWE,
                 true);
             m_refSelectionRightCenterThumbDescription = new ResizeThumbDescription(CreateSelectionResizeThumbControl(
-                ResizeDirections.RightMiddle),
+                ResizeDirections.eRight),
                 m_refSelectionRightCenterAnchorPositionDescription,
                 Cursors.SizeWE,
                 true);
@@ -523,7 +523,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 // if the adorner controller is associated with the top-most layer ("in ile" case)
                 bool bManipulatingCollection =
                     ManipulationManager.ManipulationProcessor != null &&
-                    ManipulationManager.ProcessorManipulatedCount() != 1 && 
+                    ManipulationManager.ManipulationProcessor.ManipulatedManipulationInfos.Count != 1 && 
                     ManipulationManager.ManipulationProcessor.SupportsMultiselectionAdorner &&
                     ManipulationManager.ManipulationProcessor.CurrentTransform != null;
 
@@ -710,35 +710,35 @@ namespace SellaNex.Composer.Extension.DotNet
 
             if (eHorizontal == HorizontalAlignment.Left && eVertical == VerticalAlignment.Top)
             {
-                refThumb.ResizeDirection = ResizeDirections.TopLeft;
+                refThumb.ResizeDirection = ResizeDirections.eTopLeft;
             }
             else if (eHorizontal == HorizontalAlignment.Center && eVertical == VerticalAlignment.Top)
             {
-                refThumb.ResizeDirection = ResizeDirections.TopMiddle;
+                refThumb.ResizeDirection = ResizeDirections.eTop;
             }
             else if (eHorizontal == HorizontalAlignment.Right && eVertical == VerticalAlignment.Top)
             {
-                refThumb.ResizeDirection = ResizeDirections.TopRight;
+                refThumb.ResizeDirection = ResizeDirections.eTopRight;
             }
             else if (eHorizontal == HorizontalAlignment.Left && eVertical == VerticalAlignment.Center)
             {
-                refThumb.ResizeDirection = ResizeDirections.LeftMiddle;
+                refThumb.ResizeDirection = ResizeDirections.eLeft;
             }
             else if (eHorizontal == HorizontalAlignment.Right && eVertical == VerticalAlignment.Center)
             {
-                refThumb.ResizeDirection = ResizeDirections.RightMiddle;
+                refThumb.ResizeDirection = ResizeDirections.eRight;
             }
             else if (eHorizontal == HorizontalAlignment.Left && eVertical == VerticalAlignment.Bottom)
             {
-                refThumb.ResizeDirection = ResizeDirections.BottomLeft;
+                refThumb.ResizeDirection = ResizeDirections.eBottomLeft;
             }
             else if (eHorizontal == HorizontalAlignment.Center && eVertical == VerticalAlignment.Bottom)
             {
-                refThumb.ResizeDirection = ResizeDirections.BottomMiddle;
+                refThumb.ResizeDirection = ResizeDirections.eBottom;
             }
             else if (eHorizontal == HorizontalAlignment.Right && eVertical == VerticalAlignment.Bottom)
             {
-                refThumb.ResizeDirection = ResizeDirections.BottomRight;
+                refThumb.ResizeDirection = ResizeDirections.eBottomRight;
             }
 
             refThumb.Style = ContainerAdornerController.s_refResizeThumbStyle;

@@ -1,4 +1,3 @@
-using SellaNex.Composer.Container;
 
 namespace SellaNex.Composer.Extension.DotNet
 {

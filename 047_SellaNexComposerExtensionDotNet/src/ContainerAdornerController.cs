@@ -6,13 +6,11 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Collections.Generic;
 using SellaNex.Composer.Controls;
-using Scene.Plugin.Composer.Contracts.ComponentModel;
 using Scene.Plugin.Composer.Controls;
 using Scene.Plugin.Composer.Manipulation;
 using SellaNex.Composer.Utilities;
 using WPFShape = System.Windows.Shapes.Path;
 using WPFColor = System.Windows.Media.Color;
-using WPFPath = SellaNex.Composer.Utilities.Path;
 using SellaNex.Composer.Contracts.Services;
 
 namespace SellaNex.Composer.Extension.DotNet
@@ -303,39 +301,39 @@ namespace SellaNex.Composer.Extension.DotNet
 			// Affectation du ResizeDirection en fonction des alignements
 			if (eHorizontal == HorizontalAlignment.Left && eVertical == VerticalAlignment.Top)
 			{
-				refControl.ResizeDirection = ResizeDirections.TopLeft;
+				refControl.ResizeDirection = ResizeDirections.eTopLeft;
 			}
 			else if (eHorizontal == HorizontalAlignment.Center && eVertical == VerticalAlignment.Top)
 			{
-				refControl.ResizeDirection = ResizeDirections.Top;
+				refControl.ResizeDirection = ResizeDirections.eTop;
 			}
 			else if (eHorizontal == HorizontalAlignment.Right && eVertical == VerticalAlignment.Top)
 			{
-				refControl.ResizeDirection = ResizeDirections.TopRight;
+				refControl.ResizeDirection = ResizeDirections.eTopRight;
 			}
 
 				// Center Left
 			else if (eHorizontal == HorizontalAlignment.Left && eVertical == VerticalAlignment.Center)
 			{
-				refControl.ResizeDirection = ResizeDirections.Left;
+				refControl.ResizeDirection = ResizeDirections.eLeft;
 			}
 			else if (eHorizontal == HorizontalAlignment.Right && eVertical == VerticalAlignment.Center)
 			{
-				refControl.ResizeDirection = ResizeDirections.Right;
+				refControl.ResizeDirection = ResizeDirections.eRight;
 			}
 
 				// Bottom
 			else if (eHorizontal == HorizontalAlignment.Left && eVertical == VerticalAlignment.Bottom)
 			{
-				refControl.ResizeDirection = ResizeDirections.BottomLeft;
+				refControl.ResizeDirection = ResizeDirections.eBottomLeft;
 			}
 			else if (eHorizontal == HorizontalAlignment.Center && eVertical == VerticalAlignment.Bottom)
 			{
-				refControl.ResizeDirection = ResizeDirections.Bottom;
+				refControl.ResizeDirection = ResizeDirections.eBottom;
 			}
 			else if (eHorizontal == HorizontalAlignment.Right && eVertical == VerticalAlignment.Bottom)
 			{
-				refControl.ResizeDirection = ResizeDirections.BottomRight;
+				refControl.ResizeDirection = ResizeDirections.eBottomRight;
 			}
 
 			// Affectation du style

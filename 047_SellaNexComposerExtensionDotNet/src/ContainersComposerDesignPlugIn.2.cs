@@ -1,5 +1,6 @@
 using System.Windows;
 using System.ComponentModel.Composition;
+using SellaNex.Assets.Containers;
 using SellaNex.Assets.Infos;
 using SellaNex.Assets.Collections.CollectionViews;
 using SellaNex.Assets.Collections.DomainComponents;
@@ -17,13 +18,11 @@ using SellaNex.Assets.DeepZoom.DomainComponents;
 using SellaNex.Assets.Shapes.AssetViews;
 using SellaNex.Assets.Web.DomainComponents;
 using SellaNex.Assets.Web.AssetViews;
-using SellaNex.Presentation.Extensions.GeometryPath.CombinedGeometry;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore.Reflection;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.Extensibility.PlugIns;
-using SellaNex.Composer.Container;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Infos;
 using SellaNex.Composer.Utilities;
@@ -32,7 +31,6 @@ using SellaNex.Composer.Extension.DotNet.Sections;
 using SellaNex.Composer.Extension.DotNet.QuickAccess.Collections;
 using SellaNex.Composer.Extension.DotNet.QuickAccess.Assets;
 using Scene.Plugin.Composer.DesignAttributes;
-using Scene.Plugin.Composer.DesignAttributes.Definitions;
 using InteractivityPanel.Plugin.Composer.DesignInfos.Infos;
 
 namespace SellaNex.Composer.Extension.DotNet

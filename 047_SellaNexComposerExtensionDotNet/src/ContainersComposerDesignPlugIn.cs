@@ -1,5 +1,4 @@
 using System.ComponentModel.Composition;
-using SellaNex.Composer.DotNet;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.Extensibility.PlugIns;
 
@@ -11,7 +10,7 @@ namespace SellaNex.Composer.Extension.DotNet
     /// </summary>
     [AssociatedPerspective(Perspective = ".NET")]
     [Export(typeof(IComposerDesignPlugIn))]
-    public class ContainersComposerDesignPlugIn : ComposerDesignPlugIn
+    public partial class ContainersComposerDesignPlugIn : ComposerDesignPlugIn
     {
         #region IComposerPlugIn properties
 

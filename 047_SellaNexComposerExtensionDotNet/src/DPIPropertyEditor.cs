@@ -5,10 +5,7 @@ using System.Collections.ObjectModel;
 using SellaNex.Composer.Common;
 using System.Windows;
 using System.Windows.Controls;
-using IFW.Presentation;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Composer.Common.Validation.Interfaces;
-using IFW.Localization;
 
 
 namespace SellaNex.Composer.Extension.DotNet

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SellaNex.Assets;
 using SellaNex.Assets.Collections;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Impactors;
@@ -165,7 +164,7 @@ namespace SellaNex.Composer.Extension.DotNet
             {
                 new DesignEventTriggerDefinitionVM( ServicesLocator, // ServiceLocator
                                                     "ReachedIndex", // Rename
-                                                    PartEnumType.Design, // DesignRuntime
+                                                    PartEnumType.Visual, // DesignRuntime
                                                     "Index is changed", // DisplayName
                                                     "Raised when the index has changed.", //DisplayDescription
                                                     "Asset Flow", //Layout
@@ -173,9 +172,9 @@ namespace SellaNex.Composer.Extension.DotNet
 
                 new DesignConditionalEventTriggerDefinitionVM( ServicesLocator, // ServiceLocator
                                                                 "ReachedIndex", // Rename
-                                                                PartEnumType.Design, // DesignRuntime
+                                                                PartEnumType.Visual, // DesignRuntime
                                                                 "Index", //PropertyName
-                                                                ComparisonConditionOperator.Is,
+                                                                ComparisonConditionOperator.Equal,
                                                                 "Reaches index", // DisplayName
                                                                 "Raised when the specified index is reached.", //DisplayDescription
                                                                 "Index", //RightOperand name

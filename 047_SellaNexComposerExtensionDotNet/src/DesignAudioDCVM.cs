@@ -2,13 +2,11 @@
 
 using System.Collections.Generic;
 using System.ComponentModel;
-using IFWExtensions.Uris;
 using SellaNex.Assets.Medias.DomainComponents;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.Extension.DotNet.Impactors;
-using SellaNex.Presentation.Extensions.Uris.Exceptions;
 using SellaNex.Presentation.Model.Uris;
 using SellaNex.ServicesLocator.Interfaces;
 

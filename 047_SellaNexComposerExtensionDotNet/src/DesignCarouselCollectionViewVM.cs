@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Presentation.Model.Controls;
 using SellaNex.Composer.Common;
 using SellaNex.Presentation.Model.Conditions.Comparison;
-using SellaNex.Presentation.Model.Controls.Collections;
 using System.Windows;
 using SellaNex.Composer.PropertiesManagement;
 using SellaNex.Composer.Common.Rational;
@@ -101,7 +99,7 @@ namespace SellaNex.Composer.Extension.DotNet
             {
                 new DesignEventTriggerDefinitionVM(ServicesLocator,
                     "ReachedIndex",
-                    PartEnumType.Design,
+                    PartEnumType.Visual,
                     "Index is changed",
                     "Raised when the index has changed.",
                     "Carousel",
@@ -109,9 +107,9 @@ namespace SellaNex.Composer.Extension.DotNet
 
                 new DesignConditionalEventTriggerDefinitionVM(ServicesLocator,
                     "ReachedIndex",
-                    PartEnumType.Design,
+                    PartEnumType.Visual,
                     "Index",
-                    ComparisonConditionOperator.Comparer,
+                    ComparisonConditionOperator.Equal,
                     "Reaches index",
                     "Raised when the specified index is reached.",
                     "Index",

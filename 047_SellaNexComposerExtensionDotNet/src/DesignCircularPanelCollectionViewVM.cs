@@ -101,16 +101,16 @@ namespace SellaNex.Composer.Extension.DotNet
             // Wrapper info is looked up by name, so the string must match the underlying property
             // name exactly.
             lstCustomProperties.Add(new CircularPanelFirstAnglePropertyDefinitionVM(ServicesLocator,
-                                                 PartEnumType.Design,
-                                                 refCompositeDefinition.GetWrapperPropertyInfos(PartEnumType.Design, "FirstAngle")));
+                                                 PartEnumType.Visual,
+                                                 refCompositeDefinition.GetWrapperPropertyInfos(PartEnumType.Visual, "FirstAngle")));
 
             lstCustomProperties.Add(new CircularPanelAnglePropertyDefinitionVM(ServicesLocator,
-                                                 PartEnumType.Design,
-                                                 refCompositeDefinition.GetWrapperPropertyInfos(PartEnumType.Design, "CircularPanelAngle")));
+                                                 PartEnumType.Visual,
+                                                 refCompositeDefinition.GetWrapperPropertyInfos(PartEnumType.Visual, "CircularPanelAngle")));
 
             lstCustomProperties.Add(new CircularPanelCenterAnglePropertyDefinitionVM(ServicesLocator,
-                                                 PartEnumType.Design,
-                                                 refCompositeDefinition.GetWrapperPropertyInfos(PartEnumType.Design, "CenterAngle")));
+                                                 PartEnumType.Visual,
+                                                 refCompositeDefinition.GetWrapperPropertyInfos(PartEnumType.Visual, "CenterAngle")));
 
             return lstCustomProperties;
         }

@@ -130,8 +130,8 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             var properties = base.DeclareCustomProperties(refComposite);
 
-            properties.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.CONTROLS));
-            properties.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.TITLE));
+            properties.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.Control));
+            properties.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.Display));
             return properties;
         }
 

@@ -1,10 +1,8 @@
 #region Using directives
 using System.Collections.Generic;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.Constants;
 using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Common.Rational;
-using SellaNex.Composer.Common.Resources;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.PropertiesManagement;
@@ -13,13 +11,9 @@ using SellaNex.SystemCore.Reflection;
 using SellaNex.Presentation.Model;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Services;
-using SellaNex.Composer.Extension.Base.Common;
 using SellaNex.Composer.Extension.DotNet.Impactors;
 using SellaNex.Composer.Common.Impactors;
-using SellaNex.Composer.Common.Triggers;
 using SellaNex.Composer.Services;
-using SellaNex.Composer.Common.TriggerProperties;
-using SellaNex.Composer.Common.Actions.Parameters;
 using SellaNex.Composer.Extension.DotNet.Triggers;
 #endregion
 
@@ -134,7 +128,7 @@ namespace SellaNex.Composer.Extension.DotNet
             // The base result is used without a null check, unlike in the image view.
             List<DesignPropertyDefinitionVM> result = base.DeclareCustomProperties(refComposite);
 
-            result.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.Flash));
+            result.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.Display));
 
             return result;
         }

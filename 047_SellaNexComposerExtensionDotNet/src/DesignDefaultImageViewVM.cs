@@ -2,33 +2,22 @@
 using System;
 using System.Collections.Generic;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.Constants;
 using SellaNex.Composer.Common.Rational;
-using SellaNex.Composer.Common.Resources;
 using SellaNex.Composer.Extensibility.Attributes;
-using SellaNex.Composer.Extensibility.Framework.Wizard;
 using SellaNex.Composer.PropertiesManagement;
 using SellaNex.SystemCore.Reflection;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.Presentation.Model;
 using SellaNex.Composer.Extensibility;
-using SellaNex.Composer.Extensibility.Framework;
 using System.Windows;
 using SellaNex.Composer.Common.Impactors;
-using SellaNex.Composer.Common.Actions.Parameters;
-using SellaNex.Composer.Extension.Base.Common;
 using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Extension.DotNet.Impactors;
 using SellaNex.Composer.Extension.DotNet.Actions;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Services;
-using SellaNex.Composer.Common.Actions;
-using SellaNex.Presentation.Model.Extensions.Stylization;
-using SellaNex.Assets.Core.View.WPF.MVVM.Browsers;
 using SellaNex.Composer.Extension.DotNet.Triggers;
-using SellaNex.Composer.Common.Triggers;
-using SellaNex.Composer.Common.TriggerProperties;
 #endregion
 
 namespace SellaNex.Composer.Extension.DotNet
@@ -129,7 +118,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             return new List<DesignActionDefinitionVM>()
             {
-                new DesignDotNetChangeStrokeActionDefinition( base.ServicesLocator,refCompositeDefinition.GetWrapperMethodInfos(Part, "ChangeStroke"), PartEnumType.DrawingBoard),
+                new DesignDotNetChangeStrokeActionDefinition( base.ServicesLocator,refCompositeDefinition.GetWrapperMethodInfos(Part, "ChangeStroke"), PartEnumType.Container),
             };
         }
 
@@ -187,7 +176,7 @@ namespace SellaNex.Composer.Extension.DotNet
             }
             // This toggle uses the Image stylable type, so the image view exposes only the image
             // experience style.
-            result.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.Image));
+            result.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.Display));
 
             return result;
         }

@@ -2,9 +2,7 @@
 using System;
 using System.Collections.Generic;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.Constants;
 using SellaNex.Composer.Common.Rational;
-using SellaNex.Composer.Common.Resources;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.PropertiesManagement;
@@ -15,13 +13,8 @@ using SellaNex.Presentation.Model.Services;
 using SellaNex.Composer.Extension.DotNet.Impactors;
 using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Extension.DotNet.Triggers;
-using SellaNex.Composer.Common.Triggers;
-using SellaNex.Composer.Common.TriggerProperties;
-using SellaNex.Composer.Extension.Base.Common;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Assets.Core.View.WPF.MVVM.Browsers;
 using SellaNex.Composer.Services;
-using SellaNex.Composer.Extensibility.Framework;
 #endregion
 
 namespace SellaNex.Composer.Extension.DotNet

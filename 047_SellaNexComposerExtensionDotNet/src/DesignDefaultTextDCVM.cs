@@ -5,7 +5,6 @@ using SellaNex.Composer.Common;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.PropertiesManagement;
-using SellaNex.Presentation.Extensions.Uris;
 using SellaNex.ServicesLocator.Interfaces;
 
 #endregion

@@ -3,7 +3,6 @@ using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Presentation.Model.Services;
-using SellaNex.Presentation.View.WPF.Services.Interfaces;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.PropertiesManagement;
 using SellaNex.Composer.Extensibility.Attributes;
@@ -126,9 +125,9 @@ namespace SellaNex.Composer.Extension.DotNet
             List<DesignPropertyDefinitionVM> refPropertyList = base.DeclareCustomProperties(refComposite);
 
             refPropertyList.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator,
-                StylablePropertyType.BACKGROUND));
+                StylablePropertyType.Display));
             refPropertyList.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator,
-                StylablePropertyType.LABEL));
+                StylablePropertyType.Display));
             return refPropertyList;
         }
 

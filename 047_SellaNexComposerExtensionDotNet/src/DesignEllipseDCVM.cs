@@ -4,7 +4,6 @@ using SellaNex.Composer.Common;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.Extension.DotNet.Impactors;
-using SellaNex.Presentation.Extensions.Uris.Exceptions;
 using SellaNex.Presentation.Model.Uris;
 using SellaNex.ServicesLocator.Interfaces;
 

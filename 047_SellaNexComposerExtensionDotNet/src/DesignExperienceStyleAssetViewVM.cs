@@ -4,7 +4,6 @@ using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Presentation.Model.Services;
-using SellaNex.Presentation.View.WPF.Services.Interfaces;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.Extension.DotNet

@@ -2,8 +2,6 @@ using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Infos;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
-using SellaNex.MVVM.Model;
-using SellaNex.Presentation.Extensions;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.ServicesLocator.Interfaces;
 using System.Windows;

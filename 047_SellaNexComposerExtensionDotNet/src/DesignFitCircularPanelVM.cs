@@ -1,8 +1,6 @@
 using SellaNex.Composer.Common.Infos;
 using SellaNex.Composer.Common.Rational;
-using SellaNex.Composer.Common.UI;
 using SellaNex.Composer.Extensibility.Attributes;
-using SellaNex.Presentation.ViewModel;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.Extension.DotNet

@@ -2,7 +2,6 @@
 
 using System.Collections.Generic;
 using System.ComponentModel;
-using IFWExtensions.Uris;
 using SellaNex.Assets.Web.DomainComponents;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Extensibility;

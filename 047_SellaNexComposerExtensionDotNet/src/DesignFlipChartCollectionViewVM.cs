@@ -1,20 +1,12 @@
 using System;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Rational;
-using SellaNex.Composer.Common.Rational.EventRational;
-using SellaNex.Composer.Constants;
-using SellaNex.Composer.DotNet.Common;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
-using SellaNex.Composer.Extensibility.PartDefinitions;
-using SellaNex.Composer.Extension.DotNet.FlipChart;
 using SellaNex.Composer.PropertiesManagement;
-using SellaNex.Presentation.Extensions.Converters;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Conditions.Comparison;
 using SellaNex.Presentation.Model.Services;
-using SellaNex.Presentation.View.WPF.Controls;
-using SellaNex.Presentation.View.WPF.Services;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.Extension.DotNet
@@ -125,12 +117,12 @@ namespace SellaNex.Composer.Extension.DotNet
             return new System.Collections.Generic.List<DesignTriggerDefinitionVM>
                 {
                     new DesignEventTriggerDefinitionVM(ServicesLocator, "ReachedIndex",
-                                                       PartEnumType.Collection,
+                                                       PartEnumType.Container,
                                                        "Index is changed",
                                                        "Raised when the index has changed.", "Flip Chart"),
 
                     new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "ReachedIndex",
-                                                                  PartEnumType.Collection,
+                                                                  PartEnumType.Container,
                                                                   "Index", ComparisonConditionOperator.Equal,
                                                                   "Reaches index",
                                                                   "Raised when the specified index is reached.",
@@ -159,7 +151,7 @@ namespace SellaNex.Composer.Extension.DotNet
             // experience-style property is appended after them.
             var refFinalList = base.DeclareCustomProperties(refComposite);
 
-            refFinalList.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.Movable));
+            refFinalList.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.Display));
 
             return refFinalList;
         }

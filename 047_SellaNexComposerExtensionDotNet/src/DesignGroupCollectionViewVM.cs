@@ -1,17 +1,12 @@
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Common.Rational;
-using SellaNex.Composer.Constants;
-using SellaNex.Composer.DotNet.Common;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
-using SellaNex.Composer.Extensibility.PartDefinitions;
 using SellaNex.Composer.Extension.DotNet.Impactors;
 using SellaNex.Composer.PropertiesManagement;
 using SellaNex.Presentation.Model.Conditions.Comparison;
 using SellaNex.Presentation.Model.Services;
-using SellaNex.Presentation.View.WPF.Controls;
-using SellaNex.Presentation.View.WPF.Rational;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.Extension.DotNet

@@ -2,19 +2,13 @@ using System;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Common.Rational;
-using SellaNex.Composer.Constants;
-using SellaNex.Composer.DotNet.Common;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
-using SellaNex.Composer.Extensibility.PartDefinitions;
 using SellaNex.Composer.Extension.DotNet.Impactors;
 using SellaNex.Composer.PropertiesManagement;
-using SellaNex.Presentation.Extensions.Converters;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Conditions.Comparison;
 using SellaNex.Presentation.Model.Services;
-using SellaNex.Presentation.View.WPF.Controls;
-using SellaNex.Presentation.View.WPF.Services;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.Extension.DotNet
@@ -117,12 +111,12 @@ namespace SellaNex.Composer.Extension.DotNet
             return new System.Collections.Generic.List<DesignTriggerDefinitionVM>
                 {
                     new DesignEventTriggerDefinitionVM(ServicesLocator, "ReachedIndex",
-                                                       PartEnumType.Collection,
+                                                       PartEnumType.Container,
                                                        "Index is changed",
                                                        "Raised when the index has changed.", "Helix"),
 
                     new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "ReachedIndex",
-                                                                  PartEnumType.Collection,
+                                                                  PartEnumType.Container,
                                                                   "Index", ComparisonConditionOperator.Equal,
                                                                   "Reaches index",
                                                                   "Raised when the specified index is reached.",

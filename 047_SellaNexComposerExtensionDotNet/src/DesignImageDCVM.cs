@@ -1,7 +1,6 @@
 #region
 
 using System.Collections.Generic;
-using IFWExtensions.Uris;
 using SellaNex.Assets.Medias.DomainComponents;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Extensibility;

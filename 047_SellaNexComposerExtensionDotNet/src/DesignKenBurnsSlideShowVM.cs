@@ -1,7 +1,8 @@
+using SellaNex.Composer.Common;
+using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Common.Infos;
 using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Common.Rational;
-using SellaNex.Composer.Common.UI;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.PropertiesManagement;
 using SellaNex.ServicesLocator.Interfaces;

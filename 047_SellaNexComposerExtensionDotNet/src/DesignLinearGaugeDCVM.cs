@@ -1,13 +1,11 @@
 #region
 
 using System.Collections.Generic;
-using IFWExtensions.Uris;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.Extension.DotNet.Impactors;
 using SellaNex.Composer.PropertiesManagement;
-using SellaNex.Presentation.Extensions.Uris.Exceptions;
 using SellaNex.Presentation.Model.Uris;
 using SellaNex.ServicesLocator.Interfaces;
 

@@ -5,7 +5,6 @@ namespace SellaNex.Composer.Extension.DotNet
 	using SellaNex.Composer.Extensibility;
 	using SellaNex.Composer.Extensibility.Attributes;
 	using SellaNex.Composer.PropertiesManagement;
-	using SellaNex.Presentation.Extensions;
 	using SellaNex.SystemCore.Reflection;
 
     /// <summary>

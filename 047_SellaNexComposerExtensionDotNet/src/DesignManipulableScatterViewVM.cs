@@ -1,3 +1,4 @@
+using SellaNex.Composer.Common.ViewModel;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Infos;
 using SellaNex.Composer.Common.Interfaces;
@@ -62,7 +63,7 @@ namespace SellaNex.Composer.Extension.DotNet
                             ),
 
                             new SubCategoryStructureDefinition(11, PropertyPanelRational.TITLE_DISPLAY_BUTTONS_STYLE,
-                                new PropertyStructureDefinition(0, "UseExperienceStyle" + StylablePropertyType.Enabled),
+                                new PropertyStructureDefinition(0, "UseExperienceStyle" + StylablePropertyType.Display),
                                 new PropertyStructureDefinition(1, "DisplayButtonsFillColor"),
                                 new PropertyStructureDefinition(2, "DisplayButtonsOutlineColor"),
                                 new PropertyStructureDefinition(3, "DisplayButtonsPressedColor"),
@@ -135,7 +136,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 new DesignModelPropertyDefinitionVM( base.ServicesLocator, this.Part, refCompositeDefinition.GetWrapperPropertyInfos(Part, "Height")){
                     ExplicitDesignPropertyType = typeof(DesignItemHeightInScatterViewPropertyVM)
                 },
-                new DesignUseExperienceStylePropertyDefinitionVM(base.ServicesLocator, StylablePropertyType.Enabled)
+                new DesignUseExperienceStylePropertyDefinitionVM(base.ServicesLocator, StylablePropertyType.Display)
             };
         }
 
@@ -212,7 +213,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 PropertyModel refValueDefinition = new PropertyModel()
                 {
                     Name = pair.Key,
-                    Type = PartEnumType.Style
+                    Type = PartEnumType.Visual
                 };
                 // Added as Style properties, with Value set after the property has joined the
                 // model.

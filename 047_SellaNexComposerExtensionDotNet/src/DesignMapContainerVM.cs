@@ -1,3 +1,4 @@
+using SellaNex.Composer.Common.ViewModel;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Infos;
 using SellaNex.Composer.Extensibility;

@@ -5,30 +5,20 @@ using System.Windows.Controls;
 
 using SellaNex;
 using SellaNex.Assets.Visuals;
-using SellaNex.Assets.Procedures;
-using SellaNex.Assets.Requests;
 
 using SellaNex.Composer.Common;
 using SellaNex.SystemCore;
-using SellaNex.Security;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model;
 
-using SellaNex.Localization;
 
-using SellaNex.Presentation.Extensions;
 using SellaNex.Presentation.View;
 
 using SellaNex.Helpers;
-using SellaNex.Presentation.Model.Services.Events;
 
-using SellaNex.Composer.Common.Enums;
-using SellaNex.MVVM.Model.Collections;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Presentation.Model.Services;
-using SellaNex.Assets.Transitions;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.Model.Animations;
 using System.Globalization;
 using SellaNex.Presentation.Model.Properties;
 

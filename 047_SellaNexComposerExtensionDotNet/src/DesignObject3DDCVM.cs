@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using IFWExtensions.Uris;
 using SellaNex.Assets.Medias.DomainComponents;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
-using SellaNex.Presentation.Extensions.Uris.Exceptions;
 using SellaNex.Presentation.Model.Uris;
 using SellaNex.ServicesLocator.Interfaces;
 

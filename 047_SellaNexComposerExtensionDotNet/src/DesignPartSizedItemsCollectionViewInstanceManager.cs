@@ -3,15 +3,11 @@ using System.Globalization;
 using System.Linq;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Interfaces.Services;
-using SellaNex.Composer.Common.Interfaces.SerializationAdapters;
-using SellaNex.Macros.Common.Rational.Parameters.Collection;
 using SellaNex.Maths;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.SystemCore.Infrastructure;
-using SellaNex.SystemCore.Infrastructure.Surfaces;
 
 namespace SellaNex.Composer.Extension.DotNet
 {

@@ -1,11 +1,10 @@
+using SellaNex.Composer.Common.ViewModel;
 using System.Collections.Generic;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Infos;
 using SellaNex.Composer.Common.Rational;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
-using SellaNex.Composer.Extension.DotNet.ViewModels.Base;
-using SellaNex.Macros.Common.Rational.Parameters.Containers.Helix;
 using SellaNex.SystemCore.Reflection;
 using PropertyPanelRational = SellaNex.Composer.Common.Rational.PropertyPanelRational;
 using SellaNex.ServicesLocator.Interfaces;

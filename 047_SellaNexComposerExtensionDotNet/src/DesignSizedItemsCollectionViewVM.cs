@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SellaNex.Assets;
 using SellaNex.Assets.Common;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Extensibility;
@@ -45,7 +44,7 @@ namespace SellaNex.Composer.Extension.DotNet
             // Appended after the base properties, so it follows them in declaration order.
             l_lstResult.Add(
                 new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator,
-                                                                 StylablePropertyType.Custom));
+                                                                 StylablePropertyType.Display));
 
             return l_lstResult;
         }

@@ -1,11 +1,9 @@
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.Attributes;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.PropertiesManagement;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Model;
-using SellaNex.Presentation.Extensions;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Conditions.Comparison;
 using System.ComponentModel.Composition;

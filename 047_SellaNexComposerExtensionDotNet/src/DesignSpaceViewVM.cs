@@ -71,7 +71,7 @@ namespace SellaNex.Composer.Extension.DotNet
             // and not a second generated one for each.
             List<DesignActionDefinitionVM> refDecoration = new List<DesignActionDefinitionVM> 
                 {
-                    new DesignDotNetChangeStrokeActionDefinition(this.ServicesLocator, refCompositeDefinition.GetWrapperMethodInfos(this.Part, "ChangeStroke"), PartEnumType.CompositeView),
+                    new DesignDotNetChangeStrokeActionDefinition(this.ServicesLocator, refCompositeDefinition.GetWrapperMethodInfos(this.Part, "ChangeStroke"), PartEnumType.Visual),
                     new SpaceAnimatedMoveToActionDefinition(this.ServicesLocator, refCompositeDefinition.GetWrapperMethodInfos(this.Part, "AnimatedMoveTo")),
                     new SpaceAnimatedMoveByActionDefinition(this.ServicesLocator, refCompositeDefinition.GetWrapperMethodInfos(this.Part, "AnimatedMoveBy")),
                 };
@@ -189,7 +189,7 @@ namespace SellaNex.Composer.Extension.DotNet
             // Extends the base property list rather than replacing it, so inherited custom
             // properties are kept.
             var list = base.DeclareCustomProperties(refComposite);
-            list.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, Presentation.Model.Services.StylablePropertyType.SpaceView));
+            list.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, Presentation.Model.Services.StylablePropertyType.Display));
             return list;
         }
 

@@ -1,12 +1,10 @@
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.Attributes;
 using SellaNex.Composer.Common.Impactors;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.PropertiesManagement;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Model;
-using SellaNex.Presentation.Extensions;
 using System;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Conditions.Comparison;
@@ -130,13 +128,13 @@ namespace SellaNex.Composer.Extension.DotNet
             var lstRetour = new List<DesignTriggerDefinitionVM>();
 
             lstRetour.Add(new DesignEventTriggerDefinitionVM(ServicesLocator, "ReachedDate",
-           PartEnumType.Timeline, "Date changes",
+           PartEnumType.Domain, "Date changes",
            "Raised when the date has changed.",
            "Timeline"));
             // The default comparison value is today's date, taken when this method runs, formatted
             // by the current culture, so it differs between runs and machines.
             lstRetour.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "ReachedDate",
-                PartEnumType.Timeline, "Date",
+                PartEnumType.Domain, "Date",
                 ComparisonConditionOperator.Equal,
                 "Reaches date",
                 "Raised when the specified date is reached.",

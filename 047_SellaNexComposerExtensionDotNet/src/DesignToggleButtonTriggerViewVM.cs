@@ -1,14 +1,8 @@
 using System.Collections.Generic;
-using SellaNex.Assets.AssetViews.DotNet.ViewModels;
-using SellaNex.Assets.AssetViews.Toggles;
-using SellaNex.Assets.Behaviors;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Rational;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
-using SellaNex.Macros.Common.Rational.Parameters.ToggleTrigger;
-using SellaNex.Macros.Common.Rational.Parameters.ToggleTrigger.ToggleButtonTrigger;
-using SellaNex.Macros.Common.Rational.Triggers;
 using SellaNex.Composer.PropertiesManagement;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Common;

@@ -1,9 +1,5 @@
-using SellaNex.Assets.AssetViews.DotNet.ViewModels;
-using SellaNex.Assets.AssetViews.Documents;
 using SellaNex.Composer.Common.Rational;
 using SellaNex.Composer.Extensibility.Attributes;
-using SellaNex.Macros.Common.Rational.Parameters.Documents.AbstractDocument;
-using SellaNex.Macros.Common.Rational.Parameters.Documents.VerticalDocument;
 using SellaNex.Composer.PropertiesManagement;
 using SellaNex.ServicesLocator.Interfaces;
 

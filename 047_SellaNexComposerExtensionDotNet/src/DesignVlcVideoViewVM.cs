@@ -1,12 +1,6 @@
-using SellaNex.Assets.AssetViews.DotNet.ViewModels;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Rational;
 using SellaNex.Composer.Extensibility.Attributes;
-using SellaNex.Macros.Common.Rational.Actions.VideoAction;
-using SellaNex.Macros.Common.Rational.Parameters.Videos.DefaultVideo;
-using SellaNex.Macros.Common.Rational.Parameters.Videos.VlcVideo;
-using SellaNex.Macros.Common.Rational.Triggers;
-using SellaNex.Macros.Common.Rational.Triggers.VideoEvents;
 using SellaNex.SystemCore.Reflection;
 using SellaNex.Composer.PropertiesManagement;
 using SellaNex.ServicesLocator.Interfaces;

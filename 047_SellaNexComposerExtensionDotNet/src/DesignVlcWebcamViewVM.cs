@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SellaNex.Assets.AssetViews.DotNet.ViewModels;
 using SellaNex.Assets.AssetViews.Medias;
 using SellaNex.Assets.Visuals;
 using SellaNex.Common;
@@ -10,15 +9,7 @@ using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.PropertiesManagement;
-using SellaNex.Macros.Common.Rational.Conditions;
-using SellaNex.Macros.Common.Rational.Triggers;
-using SellaNex.Macros.Common.Rational.Parameters.Videos.VlcWebcam;
-using SellaNex.Macros.Common.Rational.Triggers.Types;
-using SellaNex.Macros.Common.Rational.Triggers.Comparators;
-using SellaNex.Macros.Common.Rational.Triggers.SurfaceTouchPoint;
-using SellaNex.Macros.Common.Rational.Triggers.TouchGesture;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Placeholders.Common;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Visuals;
@@ -169,7 +160,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 m_lstRegisteredComposites.Remove(refCompositeDefinition);
 
                 var objVlcWebcam = (refCompositeDefinition.RuntimeInstanceId as IFWVisualVM).View as IFWVlcWebcamViewVM;
-                if (objVlcWebcam != null && objVlcWebcam.CurrentState == IFWMediaState.Play)
+                if (objVlcWebcam != null && objVlcWebcam.CurrentState == IFWMediaState.Playing)
                 {
                     StopWebcam(objVlcWebcam);
                 }
@@ -199,14 +190,14 @@ namespace SellaNex.Composer.Extension.DotNet
 
                                 // The state checks avoid restarting a running stream or stopping
                                 // one that is already stopped.
-                                if (objVlcWebcam.CurrentState != IFWMediaState.Play)
+                                if (objVlcWebcam.CurrentState != IFWMediaState.Playing)
                                 {
                                     StartWebcam(objVlcWebcam);
                                 }
                             }
                             else
                             {
-                                if (objVlcWebcam.CurrentState == IFWMediaState.Play)
+                                if (objVlcWebcam.CurrentState == IFWMediaState.Playing)
                                 {
                                     StopWebcam(objVlcWebcam);
                                 }

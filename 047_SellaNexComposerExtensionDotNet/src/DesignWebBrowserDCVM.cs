@@ -44,7 +44,7 @@ namespace SellaNex.Composer.Extension.DotNet
             // Replaces the generated ChangeContent action, which is removed in
             // DeclareIgnoredGeneratedActions, with one that loads web page content.
             return new List<DesignActionDefinitionVM> { 
-                DesignDotNetChangeContentActionDefinition.ConfigureForType(ServicesLocator, typeof(Assets.Web.DomainComponents.IFWWebPageDCVM), "Web page", null, "Web Browser", "Content", "home page") };
+                DesignDotNetChangeContentActionDefinition.ConfigureForType(ServicesLocator, typeof(SellaNex.Assets.Web.DomainComponents.IFWWebPageDCVM), "Web page", null, "Web Browser", "Content", "home page") };
         }
 
         public override List<string> DeclareIgnoredGeneratedProperties(DesignCompositeDefinitionVM refCompositeDefinition)

@@ -1,11 +1,9 @@
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.Attributes;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.PropertiesManagement;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Model;
-using SellaNex.Presentation.Extensions;
 using System;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Conditions.Comparison;
@@ -121,11 +119,11 @@ namespace SellaNex.Composer.Extension.DotNet
             // second only when the index equals the chosen int, which defaults to "1".
             return new System.Collections.Generic.List<DesignTriggerDefinitionVM>() {
                 new DesignEventTriggerDefinitionVM(ServicesLocator, "ReachedIndex",
-                    PartEnumType.ItemPickerCollection, "Index is changed",
+                    PartEnumType.Container, "Index is changed",
                     "Raised when the index has changed.",
                     "Item Picker"),
                 new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "ReachedIndex",
-                    PartEnumType.ItemPickerCollection, "Index",
+                    PartEnumType.Container, "Index",
                     ComparisonConditionOperator.Equal,
                     "Reaches index",
                     "Raised when the specified index is reached.",

@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
 using SellaNex.Assets.Collections.CollectionViews;
-using Scene.Plugin.Composer.DesignAttributes.Definitions;
-using Scene.Plugin.Composer.Scene;
 using Scene.Plugin.Composer.DesignAttributes;
 using InteractivityPanel.Plugin.Composer.DesignInfos.Infos;
 using SellaNex.Assets.Containers;
-using SellaNex.Composer.Container;
 using System.Windows.Media;
-using SellaNex.Composer.DotNet.Utilities;
-using SellaNex.Utilities.Exceptions;
 
 namespace SellaNex.Composer.Extension.DotNet
 {

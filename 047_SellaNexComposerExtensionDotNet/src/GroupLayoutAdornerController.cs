@@ -1,6 +1,5 @@
 namespace SellaNex.Composer.Extension.DotNet
 {
-    using SellaNex.Composer.Manipulation;
     using SellaNex.MVVM.ViewModel;
     using Scene.Plugin.Composer.Manipulation;
 

@@ -11,46 +11,33 @@ using Scene.Plugin.Composer.Manipulation.Managers;
 using SellaNex.Presentation.ViewModel.Visuals.Collection;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.Model.Collections;
 using SellaNex.Assets.Collections;
 using SellaNex.Assets.Collections.CollectionViews;
 using SellaNex.Assets.Collections.CollectionViewControls;
 using SellaNex.Assets.Containers;
 using SellaNex.Assets.Containers.ContainerFamilies;
 using SellaNex.Assets.Visuals;
-using SellaNex.Presentation.Model.Properties.Builder;
 using SellaNex.Composer.Common;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Composer.Common.Infos;
-using SellaNex.Presentation.Model.Visuals.Builder;
 using SellaNex.Layouts;
 using System.Windows.Media;
 using Scene.Plugin.Composer.View;
 using SellaNex.Composer.Common.Interfaces.Services;
-using SellaNex.Composer.Common.Design;
 using SellaNex.Composer.Common.Perspective;
 using SellaNex.Composer.Services;
 using SellaNex.Assets.Infos;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Common;
-using SellaNex.Presentation.ViewModel.Visuals;
-using SellaNex.Composer.Controls.Thumbnails;
-using SellaNex.Composer.Contracts.Visuals;
-using SellaNex.Composer.Contracts.Composite;
 using SellaNex.Composer.Extension.DotNet.Alignment;
-using SellaNex.Layouts.Containers;
 using SellaNex.Composer.Extension.DotNet.Controls;
 using SellaNex.Composer.Extensibility.Services;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Presentation.View;
 using SellaNex.Helpers;
-using SellaNex.Temp;
 
-using UserControl = SellaNex.Presentation.View.UserControl;
-using CollectionItemsOrientation = SellaNex.Assets.Collections.CollectionItemsOrientation;
-using CircularLayoutType = SellaNex.Assets.Collections.CircularLayoutType;
 
 namespace SellaNex.Composer.Extension.DotNet
 {
@@ -62,6 +49,9 @@ namespace SellaNex.Composer.Extension.DotNet
     #region Fields and Properties
 
     #region Selection
+
+    // The group layout manager has no content edit mode.
+    bool ISelectableManipulator.IsEdited { get { return false; } }
 
     protected bool m_refIsSelected = false;
     public bool IsSelected
@@ -1127,11 +1117,11 @@ namespace SellaNex.Composer.Extension.DotNet
       if ( !double.IsNaN( dWidth ) && !double.IsNaN( dHeight ) )
       {
         PropertyModel refWidthProperty = refItemBeingAdded.Properties
-                                  .Where( element => element.Name == "Width" && element.Type == PartEnumType.Property )
+                                  .Where( element => element.Name == "Width" && element.Type == PartEnumType.Visual )
                                   .FirstOrDefault();
 
         PropertyModel refHeightProperty = refItemBeingAdded.Properties
-                                  .Where( element => element.Name == "Height" && element.Type == PartEnumType.Property )
+                                  .Where( element => element.Name == "Height" && element.Type == PartEnumType.Visual )
                                   .FirstOrDefault();
         // Size is set only when the item defines neither Width nor Height, so existing sizes are
         // never overwritten.
@@ -1144,11 +1134,11 @@ namespace SellaNex.Composer.Extension.DotNet
       else
       {
         PropertyModel refWidthProperty = refItemBeingAdded.Properties
-                                  .Where( element => element.Name == "Width" && element.Type == PartEnumType.Property )
+                                  .Where( element => element.Name == "Width" && element.Type == PartEnumType.Visual )
                                   .FirstOrDefault();
 
         PropertyModel refHeightProperty = refItemBeingAdded.Properties
-                                  .Where( element => element.Name == "Height" && element.Type == PartEnumType.Property )
+                                  .Where( element => element.Name == "Height" && element.Type == PartEnumType.Visual )
                                   .FirstOrDefault();
 
         if ( refWidthProperty == null && refHeightProperty == null )

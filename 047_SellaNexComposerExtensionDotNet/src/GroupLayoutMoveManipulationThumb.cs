@@ -13,9 +13,7 @@ using SellaNex.Composer.Controls;
 using SellaNex.Layouts;
 
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Server;
 using SellaNex.Helpers;
-using SellaNex.Maps.View.WPF;
 using SellaNex.Maths;
 using System.Globalization;
 

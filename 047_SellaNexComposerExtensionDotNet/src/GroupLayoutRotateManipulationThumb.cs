@@ -4,10 +4,8 @@ using System.Windows.Input;
 using SellaNex.Helpers;
 using SellaNex.Layouts;
 using SellaNex.Composer.Contracts.Services;
-using Scene.Plugin.Composer.Messages;
 using Scene.Plugin.Composer.Manipulation;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Controls.Enumerations;
 using System.Globalization;
 
 namespace SellaNex.Composer.Extension.DotNet

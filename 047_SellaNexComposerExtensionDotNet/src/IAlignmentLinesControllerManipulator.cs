@@ -1,5 +1,4 @@
 using SellaNex.MVVM.ViewModel;
-using Scene.Manipulation.Alignment;
 
 namespace SellaNex.Composer.Extension.DotNet
 {

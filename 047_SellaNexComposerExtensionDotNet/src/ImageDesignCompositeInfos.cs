@@ -11,7 +11,6 @@ using SellaNex.Composer.Extensibility.Helpers;
 using SellaNex.Composer.Extension.DotNet.Sections;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.Model.DataBinding;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.ViewModel.Visuals.Asset;
 using SellaNex.ServicesLocator.Interfaces;

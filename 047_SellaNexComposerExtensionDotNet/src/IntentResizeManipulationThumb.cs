@@ -22,7 +22,7 @@ namespace SellaNex.Composer.Extension.DotNet
             DependencyProperty.Register("ResizeDirection", 
             typeof(ResizeDirections), 
             typeof(IntentResizeManipulationThumb), 
-            new FrameworkPropertyMetadata(ResizeDirections.BottomRight));
+            new FrameworkPropertyMetadata(ResizeDirections.eBottomRight));
 
 
         public ResizeDirections ResizeDirection

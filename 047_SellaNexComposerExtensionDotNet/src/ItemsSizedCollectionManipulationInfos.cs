@@ -1,7 +1,5 @@
 using Scene.Plugin.Composer.Manipulation;
-using Scene.Plugin.Composer.Manipulation.Infos;
 
-using SellaNex.Graphics.SceneModel.Graph;
 
 namespace SellaNex.Composer.Extension.DotNet
 {
@@ -26,7 +24,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             // An empty rectangle is used because the collection's size comes from its items rather
             // than from a stored box.
-            InitialBoundingBox = new IFWRect();
+            InitialBoundingBox = new System.Windows.Rect();
             UpdateManipulatorForbiddenManipulations();
         }
 

@@ -94,13 +94,13 @@ namespace SellaNex.Composer.Extension.DotNet
 
             bool bDoNotUpdateProperty = refResizeManipulationIntent.KeepContentUnchanged;
 
-            bool bModifyItemsWidthPropertyValue = refResizeManipulationIntent.Direction == ResizeDirections.Left
-                                               || refResizeManipulationIntent.Direction == ResizeDirections.BottomLeft
-                                               || refResizeManipulationIntent.Direction == ResizeDirections.TopLeft;
+            bool bModifyItemsWidthPropertyValue = refResizeManipulationIntent.Direction == ResizeDirections.eLeft
+                                               || refResizeManipulationIntent.Direction == ResizeDirections.eBottomLeft
+                                               || refResizeManipulationIntent.Direction == ResizeDirections.eTopLeft;
 
-            bool bModifyItemsHeightPropertyValue = refResizeManipulationIntent.Direction == ResizeDirections.TopLeft
-                                                || refResizeManipulationIntent.Direction == ResizeDirections.Top
-                                                || refResizeManipulationIntent.Direction == ResizeDirections.TopRight;
+            bool bModifyItemsHeightPropertyValue = refResizeManipulationIntent.Direction == ResizeDirections.eTopLeft
+                                                || refResizeManipulationIntent.Direction == ResizeDirections.eTop
+                                                || refResizeManipulationIntent.Direction == ResizeDirections.eTopRight;
 
 
             (((DesignLocalCompositeVM)refDesignLocalCollectionVM).GetProperty("Item width") as DesignItemsWidthPropertyVM).InitializeContinueousPropertyChange(bDoNotUpdateProperty, bModifyItemsWidthPropertyValue);

@@ -14,18 +14,15 @@ using SellaNex.ServicesLocator.Interfaces;
 
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.Model.Commands;
 using SellaNex.Presentation.Model.Properties;
 
-using SellaNex.Presentation.ViewModel.Visuals;
 using SellaNex.Presentation.ViewModel.Visuals.Collection;
 
-using SellaNex.Presentation.View.WPF.Visuals;
-using SellaNex.Presentation.View.WPF.Visuals.Collection;
 
 using Scene.Plugin.Composer;
 using Scene.Plugin.Composer.Manipulation;
 using Scene.Plugin.Composer.Manipulation.Managers;
+using Scene.Plugin.Composer.Controls;
 
 using SellaNex.Assets.Visuals;
 using SellaNex.Assets.Containers;
@@ -35,7 +32,6 @@ using SellaNex.Assets.Collections.CollectionViews;
 using SellaNex.Assets.Collections.CollectionViewControls;
 
 using SellaNex.Maps.Controls.GreatMaps;
-using SellaNex.Assets.Containers.Layers;
 
 using GMap.NET.WindowsPresentation;
 using GMap.NET;
@@ -43,23 +39,19 @@ using GMap.NET;
 using SellaNex.SystemCore;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
-using SellaNex.Maps.Controls.GreatMaps.ItemsControl;
 using SellaNex.Composer.Contracts.Services;
 
 using SellaNex.Helpers;
-using SellaNex.Conversion;
 
-using DefaultValueAttribute = SellaNex.SystemCore.MetaData.DefaultValueAttribute;
 
 using SellaNex.Composer.Extension.DotNet.Alignment;
-using SellaNex.Composer.Extension.DotNet.Alignment.Events;
 
 namespace SellaNex.Composer.Extension.DotNet
 {
     /// <summary>
     /// Map extension of CollectionManipulationManager.
     /// </summary>
-    public class MapCollectionManipulationManager : CollectionManipulationManager, Alignment.IAlignmentManipulationManager
+    public class MapCollectionManipulationManager : CollectionManipulationManager, IAlignmentManipulationManager
     {
         #region Properties
 
@@ -565,6 +557,12 @@ namespace SellaNex.Composer.Extension.DotNet
             return refDesignProperties;
         }
 
+        public override DesignPropertiesSet ConfigureItemWithOffset(ContainableVisualModel refItem, Point ptOffset)
+        {
+            // Map items are placed by latitude/longitude: an offset changes no design property.
+            return new DesignPropertiesSet();
+        }
+
         public override DesignPropertiesSet ConfigureItemAddedAtDefaultPosition(CollectionVM refPreviousCollectionParent,
                                                                                 ContainableVisualModel refItemBeingAdded)
         {
@@ -710,7 +708,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 }
                 catch (Exception e)
                 {
-                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to get Latitude/Longitude form local point '(" + ptAddingPosition + ")'.", e, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.ksHigh);
+                    IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to get Latitude/Longitude form local point '(" + ptAddingPosition + ")'.", e, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                 }
             }
 

@@ -1,12 +1,10 @@
 using SellaNex.Presentation.Model;
 
-using SellaNex.MVVM.Command;
 
 using SellaNex.Composer.Common;
 
 
 using SellaNex.MVVM.ViewModel;
-using SellaNex.MVVM.ViewModel.Base;
 
 
 namespace SellaNex.Composer.Extension.DotNet

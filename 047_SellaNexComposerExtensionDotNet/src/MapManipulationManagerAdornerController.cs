@@ -1,6 +1,5 @@
 using SellaNex.Composer.Extension.DotNet.Controls;
 using Scene.Plugin.Composer.Controls;
-using Scene.Plugin.Composer.UI;
 
 namespace SellaNex.Composer.Extension.DotNet
 {

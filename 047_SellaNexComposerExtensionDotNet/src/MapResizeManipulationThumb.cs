@@ -4,7 +4,6 @@ using SellaNex.Assets.Controls;
 using SellaNex.Composer.Common;
 using SellaNex.Helpers;
 using SellaNex.Maps.Controls.GreatMaps;
-using SellaNex.Presentation.Commands;
 using System;
 using System.Globalization;
 using System.Windows;

@@ -1,5 +1,3 @@
-using SellaNex.Presentation.Model.Animation;
-using SellaNex.Presentation.Model.Behaviors;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Style;

@@ -28,7 +28,7 @@ namespace SellaNex.Composer.Extension.DotNet
                     // The hook runs after the field is set but before any notification, so
                     // subclasses can react to the new editor before bindings and listeners see it.
                     HandleXEditorChanged(refOldValue, m_refXEditor);
-                    NotifyPropertyChanged(() => XEditor);
+                    NotifyPropertyChanged("XEditor");
                     RaiseXEditorChanged(refOldValue, m_refXEditor);
                 }
             }
@@ -66,7 +66,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 {
                     m_refYEditor = value;
                     HandleYEditorChanged(refOldValue, m_refYEditor);
-                    NotifyPropertyChanged(() => YEditor);
+                    NotifyPropertyChanged("YEditor");
                     RaiseYEditorChanged(refOldValue, m_refYEditor);
                 }
             }
@@ -99,7 +99,7 @@ namespace SellaNex.Composer.Extension.DotNet
                     m_refOrientationEditor = value;
                     // As with X, the hook precedes the property notification and the typed event.
                     HandleOrientationEditorChanged(refOldValue, m_refOrientationEditor);
-                    NotifyPropertyChanged(() => OrientationEditor);
+                    NotifyPropertyChanged("OrientationEditor");
                     RaiseOrientationEditorChanged(refOldValue, m_refOrientationEditor);
                 }
             }
@@ -131,7 +131,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 {
                     m_refWidthEditor = value;
                     HandleWidthEditorChanged(refOldValue, m_refWidthEditor);
-                    NotifyPropertyChanged(() => WidthEditor);
+                    NotifyPropertyChanged("WidthEditor");
                     RaiseWidthEditorChanged(refOldValue, m_refWidthEditor);
                 }
             }
@@ -163,7 +163,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 {
                     m_refHeightEditor = value;
                     HandleHeightEditorChanged(refOldValue, m_refHeightEditor);
-                    NotifyPropertyChanged(() => HeightEditor);
+                    NotifyPropertyChanged("HeightEditor");
                     RaiseHeightEditorChanged(refOldValue, m_refHeightEditor);
                 }
             }

@@ -1,9 +1,7 @@
 using InteractivityPanel.Plugin.Composer.DesignInfos.Infos;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.TreeViews;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility;
-using SellaNex.Composer.Extension.DotNet.DisplayAreaConstraints;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.XmlModel.Interfaces;
 using SellaNex.ServicesLocator.Interfaces;
@@ -41,13 +39,13 @@ namespace SellaNex.Composer.Extension.DotNet
             // Part All blacklists Width on every part of the composite, not only on the root.
             refBlacklistedItems.Add(new BlacklistedItemDefinition()
             {
-                Part = SellaNex.Presentation.Model.Common.PartEnumType.All,
+                Part = SellaNex.Presentation.Model.Common.PartEnumType.Visual,
                 Name = "Width"
             });
 
             refBlacklistedItems.Add(new BlacklistedItemDefinition()
             {
-                Part = SellaNex.Presentation.Model.Common.PartEnumType.All,
+                Part = SellaNex.Presentation.Model.Common.PartEnumType.Visual,
                 Name = "Height"
             });
 

@@ -1,7 +1,5 @@
 namespace SellaNex.Composer.Extension.DotNet
 {
-    using SellaNex.Composer.Manipulation;
-    using SellaNex.Composer.Types;
     using SellaNex.Helpers;
     using SellaNex.MVVM.ViewModel;
     using System.Windows;

@@ -712,7 +712,7 @@ namespace SellaNex.Composer.Extension.DotNet
             if (m_refTextProperty != null)
             {
                 // Any binding state other than NotBound counts as bound.
-                IsBound = m_refTextProperty.Editor.BindingState == ValueEditorBindingStates.NotBound ? false : true;
+                IsBound = m_refTextProperty.Editor.BindingState == ValueEditorBindingStates.eNone ? false : true;
                 m_refTextProperty.Editor.BindingStateChanged += OnEditor_BindingStateChanged;
                 Editor = m_refTextProperty.Editor as PropertyEditor;
                 
@@ -793,7 +793,7 @@ namespace SellaNex.Composer.Extension.DotNet
         
 		private void OnEditor_BindingStateChanged(object sender, IFWPropertyChangedEventArgs<ValueEditorBindingStates> args)
 		{
-			IsBound = args.NewValue == ValueEditorBindingStates.NotBound ? false : true;
+			IsBound = args.NewValue == ValueEditorBindingStates.eNone ? false : true;
 		}
 		
 		private void OnSelectionStateChanged(object sender, IFWPropertyChangedEventArgs<AssetViews.SelectionState> args)

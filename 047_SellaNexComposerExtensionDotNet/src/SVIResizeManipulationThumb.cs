@@ -6,7 +6,6 @@ using System.Windows;
 using SellaNex.Controls.ItemsCollections;
 using System.Windows.Input;
 using System.Windows.Controls;
-using SellaNex.Composer.DotNet.Extension;
 using SellaNex.Composer.Common;
 using SellaNex.Helpers;
 using SellaNex.MVVM.ViewModel;

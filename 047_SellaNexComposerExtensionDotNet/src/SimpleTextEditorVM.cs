@@ -689,7 +689,7 @@ namespace SellaNex.Composer.Extension.DotNet
 			{
 				// The text counts as bound whenever its editor's binding state is anything other
 				// than Invalid.
-				IsBound = m_refTextProperty.Editor.BindingState != ValueEditorBindingStates.Invalid;
+				IsBound = m_refTextProperty.Editor.BindingState != ValueEditorBindingStates.eNone;
 				m_refTextProperty.Editor.BindingStateChanged += new IFWPropertyChangedEventHandler<ValueEditorBindingStates>(OnEditor_BindingStateChanged);
 			}
 
@@ -783,7 +783,7 @@ namespace SellaNex.Composer.Extension.DotNet
 		{
 			// Follows later binding changes of the text editor with the same rule as the
 			// constructor uses.
-			IsBound = args.NewValue != ValueEditorBindingStates.Invalid;
+			IsBound = args.NewValue != ValueEditorBindingStates.eNone;
 		}
 
 		/// <summary>

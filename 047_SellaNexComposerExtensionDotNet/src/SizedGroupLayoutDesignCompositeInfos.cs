@@ -1,10 +1,8 @@
-using ComponentInformations = SellaNex.Composer.Extensibility.ComponentMetadataHelper;
 using System.Collections.Generic;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Common;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Assets.Layouts.DynamicGroupLayout;
 using SellaNex.Composer.Common.Infos;
 using InteractivityPanel.Plugin.Composer.DesignInfos.Infos;
 
@@ -32,8 +30,8 @@ namespace SellaNex.Composer.Extension.DotNet
             {
                 bl = new List<BlacklistedItemDefinition>();
             }
-            bl.Add(new BlacklistedItemDefinition() { Part = PartEnumType.Content, Name = "Width" });
-            bl.Add(new BlacklistedItemDefinition() { Part = PartEnumType.Content, Name = "Height" });
+            bl.Add(new BlacklistedItemDefinition() { Part = PartEnumType.Visual, Name = "Width" });
+            bl.Add(new BlacklistedItemDefinition() { Part = PartEnumType.Visual, Name = "Height" });
 
             return bl;
         }

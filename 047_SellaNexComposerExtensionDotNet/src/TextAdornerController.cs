@@ -2,7 +2,6 @@ namespace SellaNex.Composer.Extension.DotNet
 {
     using SellaNex.Composer.Common;
     using SellaNex.Composer.Contracts.Services;
-    using SellaNex.Composer.Manipulation;
     using SellaNex.Helpers;
     using SellaNex.MVVM.ViewModel;
     using System.Windows;

@@ -1,19 +1,14 @@
 using SellaNex.Assets.Collections.CollectionViews;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Extension.Common.ViewModel.Visuals;
 using SellaNex.Presentation.Model;
-using SellaNex.Presentation.Model.Animation;
-using SellaNex.Presentation.Model.Behaviors;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Style;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.ViewModel.Visuals;
 using SellaNex.Presentation.ViewModel.Visuals.Collection;
 using SellaNex.ServicesLocator.Interfaces;
 using Scene.Plugin.Composer;
 using Scene.Plugin.Composer.Manipulation;
-using Scene.Plugin.Composer.Manipulation.Commands;
 using Scene.Plugin.Composer.Manipulation.Managers;
 using System;
 using System.Linq;
@@ -98,7 +93,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 double dViewWidth = (ViewControl as FrameworkElement).ActualWidth;
                 double dViewHeight = (ViewControl as FrameworkElement).ActualHeight;
 
-                PropertyModel propStartDate = refItemBeingAdded.Properties.Where(element => element.Name == "ItemStartDate" && element.Type == PartEnumType._DATA_).FirstOrDefault();
+                PropertyModel propStartDate = refItemBeingAdded.Properties.Where(element => element.Name == "ItemStartDate" && element.Type == PartEnumType.Domain).FirstOrDefault();
 
                 // Only items without their own ItemStartDate data property get a computed start
                 // date and default size; items that carry one keep it and receive an empty set.
@@ -106,7 +101,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 {
                     if (Model != null)
                     {
-                        PropertyModel modelProp = Model.Properties.Where(element => element.Name == "Viewport" && element.Type == PartEnumType._DIMENSIONS_).FirstOrDefault();
+                        PropertyModel modelProp = Model.Properties.Where(element => element.Name == "Viewport" && element.Type == PartEnumType.Visual).FirstOrDefault();
 
                         if (modelProp != null)
                         {
@@ -195,8 +190,8 @@ namespace SellaNex.Composer.Extension.DotNet
 
             if (!double.IsNaN(dResourceWidth) && !double.IsNaN(dResourceHeight))
             {
-                PropertyModel propPosWidth = refItemBeingAdded.Properties.Where(element => element.Name == "Width" && element.Type == PartEnumType._DATA_).FirstOrDefault(); ;
-                PropertyModel propPosHeight = refItemBeingAdded.Properties.Where(element => element.Name == "Height" && element.Type == PartEnumType._DATA_).FirstOrDefault();
+                PropertyModel propPosWidth = refItemBeingAdded.Properties.Where(element => element.Name == "Width" && element.Type == PartEnumType.Domain).FirstOrDefault(); ;
+                PropertyModel propPosHeight = refItemBeingAdded.Properties.Where(element => element.Name == "Height" && element.Type == PartEnumType.Domain).FirstOrDefault();
 
                 // The size is applied only when the item has neither a Width nor a Height data
                 // property, so no explicit size is overwritten.

@@ -1,3 +1,4 @@
+using Scene.Plugin.Composer.Manipulation;
 using System.Collections.Generic;
 
 using Scene.Plugin.Composer.Manipulation.Managers;

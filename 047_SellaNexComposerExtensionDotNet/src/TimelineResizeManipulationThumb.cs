@@ -1,4 +1,3 @@
-using Scene.Plugin.Composer.Adorners;
 using System;
 using System.Globalization;
 using System.Windows;

@@ -20,17 +20,17 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             if (!bInhibateCenterMove)
             {
-                if (eResizeDirections == ResizeDirections.TopLeft) { return new Point(-dOffsetX, -dOffsetY); }
-                if (eResizeDirections == ResizeDirections.Top) { return new Point(0, -dOffsetY); }
-                if (eResizeDirections == ResizeDirections.TopRight) { return new Point(0, -dOffsetY); }
+                if (eResizeDirections == ResizeDirections.eTopLeft) { return new Point(-dOffsetX, -dOffsetY); }
+                if (eResizeDirections == ResizeDirections.eTop) { return new Point(0, -dOffsetY); }
+                if (eResizeDirections == ResizeDirections.eTopRight) { return new Point(0, -dOffsetY); }
 
 
-                if (eResizeDirections == ResizeDirections.Right) { return new Point(0, 0); }
-                if (eResizeDirections == ResizeDirections.BottomRight) { return new Point(0, 0); }
-                if (eResizeDirections == ResizeDirections.Bottom) { return new Point(0, 0); }
+                if (eResizeDirections == ResizeDirections.eRight) { return new Point(0, 0); }
+                if (eResizeDirections == ResizeDirections.eBottomRight) { return new Point(0, 0); }
+                if (eResizeDirections == ResizeDirections.eBottom) { return new Point(0, 0); }
 
-                if (eResizeDirections == ResizeDirections.BottomLeft) { return new Point(-dOffsetX, 0); }
-                if (eResizeDirections == ResizeDirections.Left) { return new Point(-dOffsetX, 0); }
+                if (eResizeDirections == ResizeDirections.eBottomLeft) { return new Point(-dOffsetX, 0); }
+                if (eResizeDirections == ResizeDirections.eLeft) { return new Point(-dOffsetX, 0); }
 
                 throw new Exception();
             }

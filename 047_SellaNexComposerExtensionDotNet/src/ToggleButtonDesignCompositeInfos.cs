@@ -1,19 +1,15 @@
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Extension.DotNet.Sections;
-using SellaNex.Composer.Extension.DotNet.Helper;
 using InteractivityPanel.Plugin.Composer.DesignInfos.Infos;
 
 using SellaNex.Presentation.XmlModel.Interfaces;
-using SellaNex.Composer.Common.TreeViews;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Composer.Extension.DotNet.QuickAccess.Assets;
 using SellaNex.Composer.Extensibility.Helpers;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.ViewModel.Infos;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.Presentation.Model.Common.AssetsFramework;
 
 namespace SellaNex.Composer.Extension.DotNet
 {

@@ -1,22 +1,16 @@
 using SellaNex.Assets.Collections.CollectionViews;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Extension.Common.ViewModel.Visuals;
 using SellaNex.Presentation.Model;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Style;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.ViewModel.Visuals;
 using SellaNex.Presentation.ViewModel.Visuals.Collection;
 using SellaNex.ServicesLocator.Interfaces;
 using Scene.Plugin.Composer;
 using Scene.Plugin.Composer.Manipulation;
-using Scene.Plugin.Composer.Manipulation.Commands;
 using Scene.Plugin.Composer.Manipulation.Managers;
-using Scene.Plugin.Composer.Manipulation.Services;
-using Scene.Plugin.Composer.QuickLook;
 using System.Windows;
-using Resources = SellaNex.Composer.Common.Properties.Resources;
 using Point = System.Windows.Point;
 
 namespace SellaNex.Composer.Extension.DotNet

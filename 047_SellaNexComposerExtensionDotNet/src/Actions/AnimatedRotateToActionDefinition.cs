@@ -70,7 +70,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
     public class AnimatedRotateToActionDefinition : DesignMethodActionDefinitionVM<AnimatedRotateToEditorVM>
     {
         public AnimatedRotateToActionDefinition(IIFWServicesLocator refServicesLocator, IFWMethodInfo refMethodInfos)
-            : base(refServicesLocator, PartEnumType.View, refMethodInfos, true)
+            : base(refServicesLocator, PartEnumType.Visual, refMethodInfos, true)
         {
         }
 

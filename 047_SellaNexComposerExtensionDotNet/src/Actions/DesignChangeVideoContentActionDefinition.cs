@@ -17,7 +17,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
     {
         public DesignChangeVideoContentActionDefinition(IIFWServicesLocator refServicesLocator)
             : base(refServicesLocator, ((IFWClassInfos)IFWDomainComponentInfos.GetInfosForType(typeof(IFWVideoDCVM)))
-              .GetTypeMethodByName("ChangeContentWithMediaControl", false), PartEnumType.DomainComponent,
+              .GetTypeMethodByName("ChangeContentWithMediaControl", false), PartEnumType.Domain,
               "Video", "Replace current content with new content located at a specified URI.", "Video", "Content", "Video")
         {
             // Drops the arguments the base built from the method signature, so only the two below

@@ -1,9 +1,7 @@
 using System;
 using System.Windows;
-using SellaNex.Assets.ContentPresentation;
 using SellaNex.Assets.Infos;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.ValidationRule;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extension.DotNet.Editors;
 using SellaNex.Dynamic;
@@ -14,7 +12,6 @@ using SellaNex.Presentation.Model.Contracts;
 using SellaNex.Presentation.Model.Model.Targets;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Remoting;
-using SellaNex.Presentation.ViewModel.Targets;
 using SellaNex.Presentation.Visuals.Screen;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore.Reflection;
@@ -46,7 +43,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
         /// Send method, construction fails here.
         /// </summary>
         public DesignSendEnterpriseAnalyticsActionDefinition(IIFWServicesLocator refServicesLocator)
-            : base(refServicesLocator, IFWDomainComponentInfos.GetInfosForType(typeof(IFWEnterpriseAnalyticsActivityDCVM)).GetTypeMethodByName("Send", false), PartEnumType.Service, false)
+            : base(refServicesLocator, IFWDomainComponentInfos.GetInfosForType(typeof(IFWEnterpriseAnalyticsActivityDCVM)).GetTypeMethodByName("Send", false), PartEnumType.Domain, false)
         {
             Icon = AnalyticsIcon;
 
@@ -76,7 +73,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
 
             InvokeServiceModel operation = new InvokeServiceModel();
             operation.Name = "Send";
-            operation.Type = PartEnumType.Service;
+            operation.Type = PartEnumType.Domain;
             
             // The target is resolved through the "EnterpriseAnalytics" contract of the current
             // presentation. If that contract is absent, the method throws instead of building an

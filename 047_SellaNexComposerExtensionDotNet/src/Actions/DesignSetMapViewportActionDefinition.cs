@@ -2,7 +2,6 @@ using SellaNex.Assets.Infos;
 using SellaNex.Assets.Services;
 using SellaNex.Assets.Collections.CollectionViews;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Composition.ViewModel;
 using SellaNex.Composer.Extensibility.Interfaces;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model;
@@ -10,7 +9,6 @@ using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Parameters;
 using SellaNex.Presentation.Model.Properties;
-using SellaNex.Presentation.ViewModel.Interfaces.Composition;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.Extension.DotNet.Actions
@@ -21,7 +19,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
     public class DesignSetMapViewportActionDefinition : DesignMethodActionDefinitionVM
     {
         public DesignSetMapViewportActionDefinition(IIFWServicesLocator refServicesLocator)
-            : base(refServicesLocator, ((IFWClassInfos)refServicesLocator.Resolve<IIFWCollectionViewsLibrary>().GetInfos(typeof(IFWMapCollectionViewVM))).GetTypeMethodByName("SetMapViewport", false), PartEnumType.Invalid, true)
+            : base(refServicesLocator, ((IFWClassInfos)refServicesLocator.Resolve<IIFWCollectionViewsLibrary>().GetInfos(typeof(IFWMapCollectionViewVM))).GetTypeMethodByName("SetMapViewport", false), PartEnumType.Visual, true)
         {
             // The same display name is used by the timeline action, so Category is what tells the
             // two apart.

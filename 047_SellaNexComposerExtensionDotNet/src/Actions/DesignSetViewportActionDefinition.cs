@@ -2,7 +2,6 @@ using SellaNex.Assets.Infos;
 using SellaNex.Assets.Services;
 using SellaNex.Assets.Collections.CollectionViews;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Composition.ViewModel;
 using SellaNex.Composer.Extensibility.Interfaces;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Presentation.Model;
@@ -10,7 +9,6 @@ using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Parameters;
 using SellaNex.Presentation.Model.Properties;
-using SellaNex.Presentation.ViewModel.Interfaces.Composition;
 using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.Extension.DotNet.Actions
@@ -21,7 +19,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
     public class DesignSetViewportActionDefinition : DesignMethodActionDefinitionVM
     {
         public DesignSetViewportActionDefinition(IIFWServicesLocator refServicesLocator)
-            : base(refServicesLocator, ((IFWClassInfos)refServicesLocator.Resolve<IIFWCollectionViewsLibrary>().GetInfos(typeof(IFWTimelineCollectionViewVM))).GetTypeMethodByName("SetViewport", false), PartEnumType.Invalid, false)
+            : base(refServicesLocator, ((IFWClassInfos)refServicesLocator.Resolve<IIFWCollectionViewsLibrary>().GetInfos(typeof(IFWTimelineCollectionViewVM))).GetTypeMethodByName("SetViewport", false), PartEnumType.Visual, false)
         {
             Name = "Set viewport";
             Description = "Set current timeline viewport.";

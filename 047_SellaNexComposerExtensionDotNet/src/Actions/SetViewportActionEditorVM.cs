@@ -19,7 +19,6 @@ using SellaNex.Presentation.XmlModel.Interfaces;
 using SellaNex.Composer.Utilities.Model;
 using SellaNex.Assets.Collections.CollectionViews;
 using SellaNex.Assets.Collections;
-using SellaNex.Assets.Data.CLR;
 
 namespace SellaNex.Composer.Extension.DotNet.Actions
 {

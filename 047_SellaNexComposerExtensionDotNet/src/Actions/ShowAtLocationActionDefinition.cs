@@ -1,7 +1,6 @@
 using SellaNex.Assets.Containers;
 using SellaNex.Assets.Visuals;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Contracts.DesignExplorer;
 using SellaNex.Composer.Extension.DotNet.Editors;
 using SellaNex.Presentation.ViewModel.Visuals.Asset;
 using SellaNex.ServicesLocator.Interfaces;
@@ -72,7 +71,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
     public class ShowAtLocationActionDefinition : DesignMethodActionDefinitionVM<ShowAtLocationEditorVM>
     {
         public ShowAtLocationActionDefinition(IIFWServicesLocator refServicesLocator, IFWMethodInfo refMethodInfos)
-            : base(refServicesLocator, PartEnumType.View, refMethodInfos, true)
+            : base(refServicesLocator, PartEnumType.Visual, refMethodInfos, true)
         {
         }
 

@@ -7,7 +7,6 @@ using SellaNex.MVVM.ViewModel;
 using System.Windows;
 using Scene.Plugin.Composer.Manipulation;
 using Scene.Plugin.Composer.Manipulation.Managers;
-using Scene.Plugin.Composer.Manipulation.Infos;
 using SellaNex.Composer.Extension.DotNet.Alignment;
 using SellaNex.Composer.Extensibility.Services;
 

@@ -4,22 +4,16 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using SellaNex.Assets.Collections.CollectionViewControls;
-using SellaNex.Presentation.Model.Common.Collection;
-using SellaNex.Presentation.Model.Common.Property;
-using SellaNex.Presentation.Model.Common.ScreenEditor;
 using SellaNex.Composer.Common.Interfaces;
-using SellaNex.Presentation.Model.Commonx;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Presentation.Common.Interfaces;
 using SellaNex.Composer.Utilities;
 using SellaNex.Assets.Collections;
 using SellaNex.Presentation.Model.Common;
-using SellaNex.Presentation.ViewModel.Common;
 using System.ComponentModel.Composition;
 using System.Globalization;
 using System.Reflection;
-using SellaNex.Composer.Controls.ScreenEditor;
 
 namespace SellaNex.Composer.Extension.DotNet.Controls
 {

@@ -1,6 +1,4 @@
-using SellaNex.Assets;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Extension.DotNet.EditionOverlaysAdornerContent;
 using SellaNex.ServicesLocator.Interfaces;
 using System;
 using System.Linq;
@@ -9,8 +7,6 @@ using System.Windows.Controls;
 using SellaNex.Assets.Composites;
 using SellaNex.Assets.Containers;
 using SellaNex.Assets.Visuals;
-using SellaNex.Composer.NetModels;
-using SellaNex.Presentation.ViewModel;
 
 namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
 {

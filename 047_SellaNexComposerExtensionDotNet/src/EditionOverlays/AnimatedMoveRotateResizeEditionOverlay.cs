@@ -57,7 +57,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
         /// Records X, Y, orientation, width and height of the edited item's container. The
         /// container must implement position, orientation and size together, or nothing is stored.
         /// </summary>
-        protected override void StoreEditedItemOriginalProperties(Assets.Composites.IFWCompositeVM refComposite)
+        protected override void StoreEditedItemOriginalProperties(SellaNex.Assets.Composites.IFWCompositeVM refComposite)
         {
             // The same three-interface guard appears in all three overrides, so store, apply and
             // recall act on exactly the same kind of container.
@@ -83,7 +83,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
         /// Moves, rotates and resizes the container to the action's explicit target values, so the
         /// item shows its end state while the animation is edited.
         /// </summary>
-        protected override void SetPropertiesToInitialAnimationTarget(Assets.Composites.IFWCompositeVM refComposite)
+        protected override void SetPropertiesToInitialAnimationTarget(SellaNex.Assets.Composites.IFWCompositeVM refComposite)
         {
             if (refComposite != null &&
                 refComposite is IFWContainableVisualVM &&
@@ -140,7 +140,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
         /// Writes back the values captured by StoreEditedItemOriginalProperties. It has to run
         /// after a store for the same item, or it restores another item's or the default values.
         /// </summary>
-        protected override void RecallEditedItemOriginalProperties(Assets.Composites.IFWCompositeVM refComposite)
+        protected override void RecallEditedItemOriginalProperties(SellaNex.Assets.Composites.IFWCompositeVM refComposite)
         {
             if (refComposite != null &&
                 refComposite is IFWContainableVisualVM &&

@@ -2,7 +2,6 @@ using SellaNex.Composer.Common;
 using SellaNex.MVVM.ViewModel;
 using System.Linq;
 using System.Windows;
-using SellaNex.Composer.NetModels;
 
 namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
 {

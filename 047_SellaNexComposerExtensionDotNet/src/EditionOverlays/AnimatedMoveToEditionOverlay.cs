@@ -44,7 +44,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
         /// Captures the container's position before the animation target is applied. The guard
         /// needs only IIFWContainerWithPosition, so any positioned container qualifies.
         /// </summary>
-        protected override void StoreEditedItemOriginalProperties(Assets.Composites.IFWCompositeVM refComposite)
+        protected override void StoreEditedItemOriginalProperties(SellaNex.Assets.Composites.IFWCompositeVM refComposite)
         {
             if (refComposite != null &&
                 refComposite is IFWContainableVisualVM &&
@@ -57,7 +57,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
             }
         }
 
-        protected override void SetPropertiesToInitialAnimationTarget(Assets.Composites.IFWCompositeVM refComposite)
+        protected override void SetPropertiesToInitialAnimationTarget(SellaNex.Assets.Composites.IFWCompositeVM refComposite)
         {
             if (refComposite != null &&
                 refComposite is IFWContainableVisualVM &&
@@ -93,7 +93,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
         /// Restores the position stored earlier. It depends on StoreEditedItemOriginalProperties
         /// having run for the same item first.
         /// </summary>
-        protected override void RecallEditedItemOriginalProperties(Assets.Composites.IFWCompositeVM refComposite)
+        protected override void RecallEditedItemOriginalProperties(SellaNex.Assets.Composites.IFWCompositeVM refComposite)
         {
             if (refComposite != null &&
                 refComposite is IFWContainableVisualVM &&

@@ -30,7 +30,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
         /// Saves the current orientation so RecallEditedItemOriginalProperties can put it back.
         /// Items whose container has no orientation are skipped and leave the field unchanged.
         /// </summary>
-        protected override void StoreEditedItemOriginalProperties(Assets.Composites.IFWCompositeVM refComposite)
+        protected override void StoreEditedItemOriginalProperties(SellaNex.Assets.Composites.IFWCompositeVM refComposite)
         {
             if (refComposite != null && refComposite is IFWContainableVisualVM
             && (refComposite as IFWContainableVisualVM).ContainerInterface != null
@@ -45,7 +45,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
         /// Shows the target angle on the item. Nothing changes if the item has no orientation
         /// container, or if "Angle" is missing, not an explicit value, or null.
         /// </summary>
-        protected override void SetPropertiesToInitialAnimationTarget(Assets.Composites.IFWCompositeVM refComposite)
+        protected override void SetPropertiesToInitialAnimationTarget(SellaNex.Assets.Composites.IFWCompositeVM refComposite)
         {
             if (refComposite != null && refComposite is IFWContainableVisualVM
             && (refComposite as IFWContainableVisualVM).ContainerInterface != null
@@ -69,7 +69,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
         /// Puts back the angle captured before editing. This relies on
         /// StoreEditedItemOriginalProperties having run first on the same item.
         /// </summary>
-        protected override void RecallEditedItemOriginalProperties(Assets.Composites.IFWCompositeVM refComposite)
+        protected override void RecallEditedItemOriginalProperties(SellaNex.Assets.Composites.IFWCompositeVM refComposite)
         {
             if (refComposite != null && refComposite is IFWContainableVisualVM
             && (refComposite as IFWContainableVisualVM).ContainerInterface != null

@@ -15,7 +15,6 @@ using SellaNex.Assets.Composites;
 using SellaNex.Assets.Collections;
 using SellaNex.Assets.Controls;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.Composer.DotNet.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.SystemCore;
 

@@ -5,12 +5,9 @@ using System.ComponentModel;
 
 using SellaNex.ServicesLocator.Interfaces;
 
-using SellaNex.Presentation.Extensions;
 
-using SellaNex.Composer.Extensibility.EditionOverlays;
 using SellaNex.Composer.Extensibility.Helpers;
 using SellaNex.Composer.Extensibility.Services;
-using SellaNex.Composer.Extensibility.Composites;
 
 using IFW
     = SellaNex.MVVM.ViewModel;
@@ -20,15 +17,12 @@ using SellaNex.Assets.Composites;
 using SellaNex.Composer.Common;
 using SellaNex.Presentation.Services;
 
-using SellaNex.Composer.Controls.AdvancedGrid;
 
 using System.Windows.Media.Effects;
 
-using SellaNex.Presentation.Commands;
 using SellaNex.Presentation.XmlModel.Interfaces;
 using SellaNex.SystemCore;
 using System.ComponentModel.Composition;
-using SellaNex.Assets.Presentation.Interfaces.Structure;
 
 namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
 {
@@ -537,7 +531,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
                 // another type.
                 if (!string.IsNullOrEmpty(strViewmodelPropertyName) && (Target.Definition != null) && (Target.Definition is SellaNex.Composer.Common.DesignLocalCompositeDefinitionVM))
                 {
-                    (((SellaNex.Composer.Common.DesignLocalCompositeDefinitionVM)Target.Definition).RuntimeInstanceId as SellaNex.Assets.Composites.IFWCompositeVM).SetPartPropertyValue(SellaNex.Assets.Composites.IFWCompositePartTypes.Model, strViewmodelPropertyName, objValue);
+                    (((SellaNex.Composer.Common.DesignLocalCompositeDefinitionVM)Target.Definition).RuntimeInstanceId as SellaNex.Assets.Composites.IFWCompositeVM).SetPartPropertyValue(SellaNex.Assets.Composites.IFWCompositePartTypes.Domain, strViewmodelPropertyName, objValue);
                 }
             }
         }

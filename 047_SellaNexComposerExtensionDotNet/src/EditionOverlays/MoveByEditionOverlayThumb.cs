@@ -55,8 +55,8 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
                     // The container base is the current position minus the stored offset, so base
                     // plus a new offset gives the absolute X. Example: X 150 with offset 50 gives
                     // base 100.
-                    m_dInitialContainerX = ((((Target.Definition as Composer.Common.DesignLocalCompositeDefinitionVM).RuntimeInstanceId as Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithPosition).X - dOffsetX;
-                    m_dInitialContainerY = ((((Target.Definition as Composer.Common.DesignLocalCompositeDefinitionVM).RuntimeInstanceId as Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithPosition).Y - dOffsetY;
+                    m_dInitialContainerX = ((((Target.Definition as Composer.Common.DesignLocalCompositeDefinitionVM).RuntimeInstanceId as SellaNex.Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithPosition).X - dOffsetX;
+                    m_dInitialContainerY = ((((Target.Definition as Composer.Common.DesignLocalCompositeDefinitionVM).RuntimeInstanceId as SellaNex.Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithPosition).Y - dOffsetY;
                 }
             }
         }

@@ -62,7 +62,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
         {
             if (EditedControl is IIFWVisualControl)
             {
-                IIFWContainerWithPosition cont = (((EditedControl as IIFWVisualControl).ViewModel as Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithPosition;
+                IIFWContainerWithPosition cont = (((EditedControl as IIFWVisualControl).ViewModel as SellaNex.Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithPosition;
                 m_ptOriginalPosition = new Point(cont.X, cont.Y);
             }
         }

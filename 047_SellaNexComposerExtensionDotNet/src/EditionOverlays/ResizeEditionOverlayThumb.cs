@@ -35,8 +35,8 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
         {
             if (EditedControl is IIFWVisualControl)
             {
-                IIFWContainerWithPosition contPosition = (((EditedControl as IIFWVisualControl).ViewModel as Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithPosition;
-                IIFWContainerWithSize contSize = (((EditedControl as IIFWVisualControl).ViewModel as Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithSize;
+                IIFWContainerWithPosition contPosition = (((EditedControl as IIFWVisualControl).ViewModel as SellaNex.Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithPosition;
+                IIFWContainerWithSize contSize = (((EditedControl as IIFWVisualControl).ViewModel as SellaNex.Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithSize;
                 // The ratio is width over height; a height of zero gives infinity or NaN.
                 m_dRatio = contSize.Width / contSize.Height;
                 m_ptOriginalPosition = new Point(contPosition.X, contPosition.Y);

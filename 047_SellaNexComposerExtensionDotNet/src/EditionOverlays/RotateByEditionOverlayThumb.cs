@@ -41,7 +41,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
                 {
                     // The base orientation is the current orientation minus the stored offset, so
                     // Orientation = base + offset.
-                    m_dInitialContainerAngle = ((((newTarget.Definition as DesignLocalCompositeDefinitionVM).RuntimeInstanceId as Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as Assets.Containers.IIFWContainerWithOrientation).Orientation - dOffsetAlpha;
+                    m_dInitialContainerAngle = ((((newTarget.Definition as DesignLocalCompositeDefinitionVM).RuntimeInstanceId as SellaNex.Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as SellaNex.Assets.Containers.IIFWContainerWithOrientation).Orientation - dOffsetAlpha;
                 }
             }
         }
@@ -49,7 +49,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
         {
             if (EditedControl is IIFWVisualControl)
             {
-                Assets.Containers.IIFWContainerWithPosition rect = (((EditedControl as IIFWVisualControl).ViewModel as Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as Assets.Containers.IIFWContainerWithPosition;
+                SellaNex.Assets.Containers.IIFWContainerWithPosition rect = (((EditedControl as IIFWVisualControl).ViewModel as SellaNex.Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as SellaNex.Assets.Containers.IIFWContainerWithPosition;
                 // The container position is used as the rotation pivot.
                 m_ptCenterPoint = new Point(rect.X, rect.Y);
 

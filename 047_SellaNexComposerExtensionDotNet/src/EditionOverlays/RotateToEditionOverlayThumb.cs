@@ -36,8 +36,8 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
         {
             if (EditedControl is IIFWVisualControl)
             {
-                IIFWContainerWithPosition rect = (((EditedControl as IIFWVisualControl).ViewModel as Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithPosition;
-                IIFWContainerWithOrientation containerWithOrientation = (((EditedControl as IIFWVisualControl).ViewModel as Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithOrientation;
+                IIFWContainerWithPosition rect = (((EditedControl as IIFWVisualControl).ViewModel as SellaNex.Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithPosition;
+                IIFWContainerWithOrientation containerWithOrientation = (((EditedControl as IIFWVisualControl).ViewModel as SellaNex.Assets.Visuals.IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithOrientation;
                 m_dOrigineAngle = containerWithOrientation.Orientation;
                 m_ptCenterPoint = new Point(rect.X, rect.Y);
 

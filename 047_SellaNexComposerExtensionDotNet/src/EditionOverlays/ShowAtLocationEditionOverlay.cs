@@ -7,15 +7,11 @@ using System.Windows.Media.Animation;
 
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Common;
-using IFWScene;
-using SellaNex.Assets.Presentation;
 using SellaNex.Assets.Visuals;
 using SellaNex.Assets.Composites;
 using SellaNex.Presentation.Model.Interfaces;
-using SellaNex.Composer.Extensibility.EditionOverlays;
 
 using SellaNex.Assets.Containers;
-using SellaNex.Composer.Extension.DotNet.DotNetBehaviors;
 using SellaNex.Assets.Enums;
 
 namespace SellaNex.Composer.Extension.DotNet.EditionOverlays

@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 
-using SellaNex.Presentation.Extensions;
 
-using SellaNex.Composer.Extensibility.EditionOverlays;
 using SellaNex.Composer.Extensibility.Helpers;
-using SellaNex.Composer.Extension.DotNet.DotNetBehaviors;
-using SellaNex.Composer.Extension.DotNet.ms_winsdk_WPFEx;
 
 using SellaNex.Assets.Visuals;
 using SellaNex.Assets.Composites;
@@ -17,7 +13,6 @@ using SellaNex.Presentation.Services;
 
 using System.Windows.Media.Effects;
 
-using SellaNex.Presentation.Commands;
 using SellaNex.MVVM.ViewModel;
 using System.ComponentModel.Composition;
 using SellaNex.ServicesLocator.Interfaces;

@@ -2,7 +2,6 @@ using System.Linq;
 
 
 using SellaNex.Composer.Common;
-using SellaNex.Composer.DotNet;
 
 namespace SellaNex.Composer.Extension.DotNet.Editors
 {

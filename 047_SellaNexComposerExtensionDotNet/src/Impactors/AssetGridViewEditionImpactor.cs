@@ -5,11 +5,9 @@ using SellaNex.MVVM.ViewModel.TreeViewModel;
 
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Impactors;
-using SellaNex.Composer.Utilities.Helpers;
 using SellaNex.Composer.Utilities.Converters;
 using SellaNex.Composer.Controls;
 
-using SellaNex.Presentation.Extensions.Design;
 
 using SellaNex.Common;
 using SellaNex.Composer.Extensibility.Helpers;
@@ -162,7 +160,7 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
                                     // editor gives a null reference on the next line.
                                     EnumPropertyEditor refEditor = refScrollDirectionEditor.Editor as EnumPropertyEditor;
 
-                                    refEditor.UpdateAllowedValues(new List<Enum> { IFWScrollDirection.FromBottomToTop, IFWScrollDirection.FromTopToBottom });
+                                    refEditor.UpdateAllowedValues(new List<Enum> { IFWScrollDirection.BottomToTop, IFWScrollDirection.TopToBottom });
 
                                     if (ScrollDirectionProperty != null)
                                     {
@@ -172,7 +170,7 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
                                             // A direction that is still valid for this axis is
                                             // kept. Anything else, including a non-enum value, is
                                             // reset to the first allowed direction.
-                                            if ((IFWScrollDirection)ScrollDirectionProperty.CurrentValue == IFWScrollDirection.FromBottomToTop || (IFWScrollDirection)ScrollDirectionProperty.CurrentValue == IFWScrollDirection.FromTopToBottom)
+                                            if ((IFWScrollDirection)ScrollDirectionProperty.CurrentValue == IFWScrollDirection.BottomToTop || (IFWScrollDirection)ScrollDirectionProperty.CurrentValue == IFWScrollDirection.TopToBottom)
                                             {
                                                 bChangeValue = false;
                                             }
@@ -180,7 +178,7 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
 
                                         if (bChangeValue)
                                         {
-                                            ScrollDirectionProperty.SetValue(new DesignExplicityValueVM(IFWScrollDirection.FromBottomToTop));
+                                            ScrollDirectionProperty.SetValue(new DesignExplicityValueVM(IFWScrollDirection.BottomToTop));
                                         }
                                     }                                    
                                 }
@@ -189,14 +187,14 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
                                 {
                                     EnumPropertyEditor refEditor = refFillDirectionEditor.Editor as EnumPropertyEditor;
 
-                                    refEditor.UpdateAllowedValues(new List<Enum> { IFWScrollDirection.FromLeftToRight, IFWScrollDirection.FromRightToLeft });
+                                    refEditor.UpdateAllowedValues(new List<Enum> { IFWScrollDirection.LeftToRight, IFWScrollDirection.RightToLeft });
 
                                     if (FillDirectionProperty != null)
                                     {
                                         bool bChangeValue = true;
                                         if (FillDirectionProperty.CurrentValue is IFWScrollDirection)
                                         {
-                                            if ((IFWScrollDirection)FillDirectionProperty.CurrentValue == IFWScrollDirection.FromLeftToRight || (IFWScrollDirection)FillDirectionProperty.CurrentValue == IFWScrollDirection.FromRightToLeft)
+                                            if ((IFWScrollDirection)FillDirectionProperty.CurrentValue == IFWScrollDirection.LeftToRight || (IFWScrollDirection)FillDirectionProperty.CurrentValue == IFWScrollDirection.RightToLeft)
                                             {
                                                 bChangeValue = false;
                                             }
@@ -204,7 +202,7 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
 
                                         if (bChangeValue)
                                         {
-                                            FillDirectionProperty.SetValue(new DesignExplicityValueVM(IFWScrollDirection.FromLeftToRight));
+                                            FillDirectionProperty.SetValue(new DesignExplicityValueVM(IFWScrollDirection.LeftToRight));
                                         }
                                     }  
                                 }
@@ -235,14 +233,14 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
 
                                     // For a non-vertical layout, scrolling is limited to
                                     // horizontal directions and filling, below, to vertical ones.
-                                    refEditor.UpdateAllowedValues(new List<Enum> { IFWScrollDirection.FromLeftToRight, IFWScrollDirection.FromRightToLeft });
+                                    refEditor.UpdateAllowedValues(new List<Enum> { IFWScrollDirection.LeftToRight, IFWScrollDirection.RightToLeft });
 
                                     if (ScrollDirectionProperty != null)
                                     {
                                         bool bChangeValue = true;
                                         if (ScrollDirectionProperty.CurrentValue is IFWScrollDirection)
                                         {
-                                            if ((IFWScrollDirection)ScrollDirectionProperty.CurrentValue == IFWScrollDirection.FromLeftToRight || (IFWScrollDirection)ScrollDirectionProperty.CurrentValue == IFWScrollDirection.FromRightToLeft)
+                                            if ((IFWScrollDirection)ScrollDirectionProperty.CurrentValue == IFWScrollDirection.LeftToRight || (IFWScrollDirection)ScrollDirectionProperty.CurrentValue == IFWScrollDirection.RightToLeft)
                                             {
                                                 bChangeValue = false;
                                             }
@@ -250,7 +248,7 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
 
                                         if (bChangeValue)
                                         {
-                                            ScrollDirectionProperty.SetValue(new DesignExplicityValueVM(IFWScrollDirection.FromLeftToRight));
+                                            ScrollDirectionProperty.SetValue(new DesignExplicityValueVM(IFWScrollDirection.LeftToRight));
                                         }                 
                                     }
                                 }
@@ -259,14 +257,14 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
                                 {
                                     EnumPropertyEditor refEditor = refFillDirectionEditor.Editor as EnumPropertyEditor;
 
-                                    refEditor.UpdateAllowedValues(new List<Enum> { IFWScrollDirection.FromBottomToTop, IFWScrollDirection.FromTopToBottom });
+                                    refEditor.UpdateAllowedValues(new List<Enum> { IFWScrollDirection.BottomToTop, IFWScrollDirection.TopToBottom });
 
                                     if (FillDirectionProperty != null)
                                     {
                                         bool bChangeValue = true;
                                         if (FillDirectionProperty.CurrentValue is IFWScrollDirection)
                                         {
-                                            if ((IFWScrollDirection)FillDirectionProperty.CurrentValue == IFWScrollDirection.FromBottomToTop || (IFWScrollDirection)FillDirectionProperty.CurrentValue == IFWScrollDirection.FromTopToBottom)
+                                            if ((IFWScrollDirection)FillDirectionProperty.CurrentValue == IFWScrollDirection.BottomToTop || (IFWScrollDirection)FillDirectionProperty.CurrentValue == IFWScrollDirection.TopToBottom)
                                             {
                                                 bChangeValue = false;
                                             }
@@ -274,7 +272,7 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
 
                                         if (bChangeValue)
                                         {
-                                            FillDirectionProperty.SetValue(new DesignExplicityValueVM(IFWScrollDirection.FromBottomToTop));
+                                            FillDirectionProperty.SetValue(new DesignExplicityValueVM(IFWScrollDirection.BottomToTop));
                                         }  
                                     }
                                 }

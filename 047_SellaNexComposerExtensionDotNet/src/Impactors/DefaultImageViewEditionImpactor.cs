@@ -84,7 +84,7 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
                     ? true
                     : (bool)this.ShowToolSharingButtonProperty.CurrentValue;
 
-                NamedValueViewVM useExperienceStyleForToolsView = this.PropertiesView.GetPropertyEditor("UseExperienceStyle" + StylablePropertyType.Tools);
+                NamedValueViewVM useExperienceStyleForToolsView = this.PropertiesView.GetPropertyEditor("UseExperienceStyle" + StylablePropertyType.Tool);
                 if (useExperienceStyleForToolsView != null && useExperienceStyleForToolsView.Editor != null)
                 {
                     useExperienceStyleForToolsView.IsVisible = visible;

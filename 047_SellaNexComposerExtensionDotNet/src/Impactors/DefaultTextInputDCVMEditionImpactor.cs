@@ -175,16 +175,16 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
                     {
                         // Forcing a keyboard while the type is None switches it to Alpha; any
                         // other type is kept as it is.
-                        if ((IFWKeyboardType)keyboardView.Editor.EditionValue == IFWKeyboardType.None)
+                        if ((IFWKeyboardType)keyboardView.Editor.EditionValue == IFWKeyboardType.UNDEFINED)
                         {
-                            keyboardView.Editor.DesignNamedValue.SetValue(new DesignExplicityValueVM(IFWKeyboardType.Alpha));
+                            keyboardView.Editor.DesignNamedValue.SetValue(new DesignExplicityValueVM(IFWKeyboardType.ALPHANUMERIC));
                         }
                     }
                     else
                     {
                         // Not forcing always sets the keyboard back to None, so a chosen type is
                         // lost when the switch is turned off.
-                        keyboardView.Editor.DesignNamedValue.SetValue(new DesignExplicityValueVM(IFWKeyboardType.None));
+                        keyboardView.Editor.DesignNamedValue.SetValue(new DesignExplicityValueVM(IFWKeyboardType.UNDEFINED));
                     }
 
                     keyboardView.IsVisible = visible;

@@ -185,10 +185,10 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
             NamedValueViewVM startupPosition = PropertiesView.GetPropertyEditor("StartupVideoPosition", null);
 
             if (initialView != null)
-                initialView.IsVisible = idleImageType == IFWVideoIdleImageType.LastFrame;
+                initialView.IsVisible = idleImageType == IFWVideoIdleImageType.VideoFrame;
 
             if (startupPosition != null)
-                startupPosition.IsVisible = idleImageType == IFWVideoIdleImageType.AtPosition;
+                startupPosition.IsVisible = idleImageType == IFWVideoIdleImageType.VideoFrame;
         }
 
         #endregion Methods

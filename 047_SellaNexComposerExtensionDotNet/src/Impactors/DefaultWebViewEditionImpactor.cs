@@ -45,7 +45,7 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
                     // type.
                     var uriKeyboardValues = new List<Enum>
                     {
-                        IFWKeyboardType.Alpha
+                        IFWKeyboardType.ALPHANUMERIC
                     };
 
                     keyboardEditor.UpdateAllowedValues(uriKeyboardValues);
@@ -80,7 +80,7 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
             {
                 bool visible = (bool)this.ShowNavigationBarProperty.CurrentValue;
                 NamedValueViewVM useExperienceStyleView = null;
-                useExperienceStyleView = this.PropertiesView.GetPropertyEditor("UseExperienceStyle" + StylablePropertyType.Controls);
+                useExperienceStyleView = this.PropertiesView.GetPropertyEditor("UseExperienceStyle" + StylablePropertyType.Control);
                 if (useExperienceStyleView != null && useExperienceStyleView.Editor != null)
                 {
                     useExperienceStyleView.IsVisible = visible;

@@ -128,7 +128,7 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
 
 								if(collecView != null && collecView.Infos != null && collecView.Infos is SellaNex.Assets.Infos.IFWCollectionViewInfos)
 								{
-									SellaNex.Assets.Infos.IFWRendererInfos renderingInfos = (collecView.Infos as SellaNex.Assets.Infos.IFWCollectionViewInfos).Renderer;
+									string[] renderingInfos = (collecView.Infos as SellaNex.Assets.Infos.IFWCollectionViewInfos).Renderer;
 
 									// Only a group collection view can report 3D; any other view
 									// type yields false even when the renderer infos exist.

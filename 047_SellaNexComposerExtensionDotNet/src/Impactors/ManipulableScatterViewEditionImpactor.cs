@@ -1,7 +1,6 @@
 using SellaNex.Assets.Containers;
 using SellaNex.Composer.Common;
 using SellaNex.Helpers;
-using SellaNex.MVVM.Model.Collections;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
 using SellaNex.Presentation.Model.Services;
@@ -90,7 +89,7 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
             this.PropertiesView = refPropertiesView;
 
             //Get UseExperienceStyle property
-            this.UseExperienceStyleProperty = this.Composite.GetPropertyForBindingPath("UseExperienceStyle" + StylablePropertyType.ApplicationStyle.ToString(), "MSVEI_I");
+            this.UseExperienceStyleProperty = this.Composite.GetPropertyForBindingPath("UseExperienceStyle" + StylablePropertyType.Display.ToString(), "MSVEI_I");
 
             if(this.UseExperienceStyleProperty != null)
             {
@@ -304,7 +303,7 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
                 bool bShowCloseButton = (bool)this.ShowCloseButtonProperty.CurrentValue;
                 bool isVisible = bVisible || bShowMaximizeButton || bShowMinimizeButton || bShowCloseButton;
 
-                NamedValueViewVM useExpStyleEditor = this.PropertiesView.GetPropertyEditor("UseExperienceStyle" + StylablePropertyType.ApplicationStyle.ToString(), null);
+                NamedValueViewVM useExpStyleEditor = this.PropertiesView.GetPropertyEditor("UseExperienceStyle" + StylablePropertyType.Display.ToString(), null);
 
                 if(useExpStyleEditor != null)
                 {
@@ -532,19 +531,19 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
 
 				    switch(translateDirection)
 				    {
-				        case TranslateDirection.Free:
+				        case TranslateDirection.Both:
 				        {
 					        isAllowRotate = true;
 
 					        break;
 				        }
-				        case TranslateDirection.Lineair:
+				        case TranslateDirection.Horizontal:
 				        {
 					        isAllowRotate = false;
 
 					        break;
 				        }
-				        case TranslateDirection.Horizontal_Vertical:
+				        case TranslateDirection.Vertical:
 				        {
 					        isAllowRotate = false;
 

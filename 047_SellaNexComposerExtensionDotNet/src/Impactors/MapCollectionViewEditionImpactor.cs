@@ -76,12 +76,12 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
 
                 switch (mapProvider)
                 {
-                    case IFWMapProvider.BingMaps:
+                    case IFWMapProvider.Bing:
                         ChangeBingMapsPropertiesVisibility(true);
                         break;
                     // Any provider other than BingMaps, including values added later, falls
                     // through to hiding the Bing-specific editors.
-                    case IFWMapProvider.OpenLayers:
+                    case IFWMapProvider.MapQuest:
                     default:
                         ChangeBingMapsPropertiesVisibility(false);
                         break;

@@ -1,9 +1,6 @@
-using SellaNex.Assets.Entity;
 using SellaNex.Commands;
 using SellaNex.Composer.Common;
-using SellaNex.MVVM.Commands;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Common.ViewConfiguration;
 using SellaNex.SystemCore;
 
 namespace SellaNex.Composer.Extension.DotNet.Sections

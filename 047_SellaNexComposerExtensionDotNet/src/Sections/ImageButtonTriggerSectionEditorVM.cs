@@ -1,5 +1,4 @@
 using SellaNex.Composer.Common;
-using SellaNex.Graphics;
 using SellaNex.MVVM.ViewModel;
 
 namespace SellaNex.Composer.Extension.DotNet.Sections

@@ -1,19 +1,8 @@
-using SellaNex.Assets;
 using SellaNex.Assets.Composites;
-using SellaNex.Assets.Database;
 using SellaNex.Composer.Common;
-using SellaNex.Core.Visibility;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Common;
-using SellaNex.Presentation.Common.ViewConfiguration;
-using SellaNex.Presentation.Effects;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.ViewModel.Commands;
-using SellaNex.Presentation.ViewModel.Commands.Context;
-using SellaNex.Presentation.ViewModel.Visuals.Assets.VisualAssetEditors;
-using SellaNex.Service.Public.Entity;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.Utilities.Constants;
 
 namespace SellaNex.Composer.Extension.DotNet.Sections
 {
@@ -26,7 +15,7 @@ namespace SellaNex.Composer.Extension.DotNet.Sections
         /// <summary>
         /// RichText editor view model hosted by this editor view model
         /// </summary>
-        public SellaNex.Composer.Extension.DotNet.Sections.RichTextEditorVM RichTextEditor
+        public SellaNex.Composer.Extension.DotNet.RichTextEditorVM RichTextEditor
         {
             get
             {
@@ -36,7 +25,7 @@ namespace SellaNex.Composer.Extension.DotNet.Sections
             {
                 // The previous editor is captured before the field is overwritten so that it can
                 // still be disposed and reported as the old value.
-                SellaNex.Composer.Extension.DotNet.Sections.RichTextEditorVM refOldValue = m_refRichTextEditor;
+                SellaNex.Composer.Extension.DotNet.RichTextEditorVM refOldValue = m_refRichTextEditor;
                 if (ValidateRichTextEditorChange(refOldValue, value))
                 {
                     m_refRichTextEditor = value;
@@ -51,29 +40,29 @@ namespace SellaNex.Composer.Extension.DotNet.Sections
         }
 
         // Backing field declaration
-        protected SellaNex.Composer.Extension.DotNet.Sections.RichTextEditorVM m_refRichTextEditor;
+        protected SellaNex.Composer.Extension.DotNet.RichTextEditorVM m_refRichTextEditor;
 
         /// <summary>
         /// Event raised when the <see cref="RichTextSectionEditorVM.RichTextEditor"/> property is changed
         /// </summary>
-        public event SellaNex.MVVM.ViewModel.IFWPropertyChangedEventHandler<SellaNex.Composer.Extension.DotNet.Sections.RichTextEditorVM> RichTextEditorChanged;
+        public event SellaNex.MVVM.ViewModel.IFWPropertyChangedEventHandler<SellaNex.Composer.Extension.DotNet.RichTextEditorVM> RichTextEditorChanged;
 
         /// <summary>
         /// Raise the <see cref="RichTextSectionEditorVM.RichTextEditorChanged"/> event
         /// </summary>
-        protected void RaiseRichTextEditorChanged(SellaNex.Composer.Extension.DotNet.Sections.RichTextEditorVM refOldValue, SellaNex.Composer.Extension.DotNet.Sections.RichTextEditorVM refNewValue)
+        protected void RaiseRichTextEditorChanged(SellaNex.Composer.Extension.DotNet.RichTextEditorVM refOldValue, SellaNex.Composer.Extension.DotNet.RichTextEditorVM refNewValue)
         {
             var evt = RichTextEditorChanged;
             if (null != evt)
             {
-                evt(this, new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<SellaNex.Composer.Extension.DotNet.Sections.RichTextEditorVM>(refOldValue, refNewValue));
+                evt(this, new SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<SellaNex.Composer.Extension.DotNet.RichTextEditorVM>(refOldValue, refNewValue));
             }
         }
 
         /// <summary>
         /// Verify if the new <see cref="RichTextSectionEditorVM.RichTextEditor"/> is different and should be set
         /// </summary>
-        protected virtual bool ValidateRichTextEditorChange(SellaNex.Composer.Extension.DotNet.Sections.RichTextEditorVM refOldValue, SellaNex.Composer.Extension.DotNet.Sections.RichTextEditorVM refRequestedValue)
+        protected virtual bool ValidateRichTextEditorChange(SellaNex.Composer.Extension.DotNet.RichTextEditorVM refOldValue, SellaNex.Composer.Extension.DotNet.RichTextEditorVM refRequestedValue)
         {
             // Reference comparison only; assigning the same instance again does nothing, so an
             // editor is never disposed while it is still the current one.
@@ -90,7 +79,7 @@ namespace SellaNex.Composer.Extension.DotNet.Sections
         /// <summary>
         /// Response to the RichTextEditorVM change event
         /// </summary>
-        protected virtual void HandleRichTextEditorVMChanged(SellaNex.Composer.Extension.DotNet.Sections.RichTextEditorVM refOldValue, SellaNex.Composer.Extension.DotNet.Sections.RichTextEditorVM refNewValue)
+        protected virtual void HandleRichTextEditorVMChanged(SellaNex.Composer.Extension.DotNet.RichTextEditorVM refOldValue, SellaNex.Composer.Extension.DotNet.RichTextEditorVM refNewValue)
         {
             // Assigning null on the first change or after a reset is allowed; there is nothing to
             // release in that case.

@@ -1,19 +1,8 @@
-using SellaNex.Assets;
 using SellaNex.Assets.Composites;
-using SellaNex.Assets.Database;
 using SellaNex.Composer.Common;
-using SellaNex.Core.Visibility;
 using SellaNex.MVVM.ViewModel;
-using SellaNex.Presentation.Common;
-using SellaNex.Presentation.Common.ViewConfiguration;
-using SellaNex.Presentation.Effects;
 using SellaNex.Presentation.Model.Visuals;
-using SellaNex.Presentation.ViewModel.Commands;
-using SellaNex.Presentation.ViewModel.Commands.Context;
-using SellaNex.Presentation.ViewModel.Visuals.Assets.VisualAssetEditors;
-using SellaNex.Service.Public.Entity;
 using SellaNex.SystemCore;
-using SellaNex.SystemCore.Utilities.Constants;
 
 namespace SellaNex.Composer.Extension.DotNet.Sections
 {

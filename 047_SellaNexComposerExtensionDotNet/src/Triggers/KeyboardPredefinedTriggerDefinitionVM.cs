@@ -25,7 +25,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         private string _shortcut;
 
         public KeyboardPredefinedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfos, string name, string description, string shortcut) 
-            : base(refServicesLocator, refEventInfos, PartEnumType.APPLICATION, false)
+            : base(refServicesLocator, refEventInfos, PartEnumType.Container, false)
         {
             Name = name;
             Description = description;
@@ -42,14 +42,14 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         {
             EventTriggerModel eventTrigger = new EventTriggerModel();
             eventTrigger.EventName = "KeyPressed";
-            eventTrigger.EventType = PartEnumType.APPLICATION;
+            eventTrigger.EventType = PartEnumType.Container;
 
             // auto-condition
             ComparisonConditionModel condition = new ComparisonConditionModel();
             // The marker lets IsMatchingTrigger tell this generated condition apart from
             // conditions the user adds later.
             condition.SetExtensionValue("AutoTriggerCondition", "true");
-            condition.Operator = ComparisonConditionOperator.EQUAL;
+            condition.Operator = ComparisonConditionOperator.Equal;
             condition.LeftOperand = new ArgumentParameterModel() { ArgumentName = "Keys" };
             condition.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = _shortcut } };
 
@@ -57,7 +57,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             // An empty nested list is added after the auto-condition, so the auto-condition always
             // stays at index 0, where IsMatchingTrigger looks for it.
             eventTrigger.ConditionsList.Conditions.Add(new ConditionsListModel());
-            eventTrigger.ConditionsList.Operator = ConditionsListOperator.AND;
+            eventTrigger.ConditionsList.Operator = ConditionsListOperator.And;
 
             return eventTrigger;
         }
@@ -71,7 +71,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             if (refTriggerModel is EventTriggerModel)
             {
                 EventTriggerModel t = refTriggerModel as EventTriggerModel;
-                if (t.EventName == "KeyPressed" && t.EventType == PartEnumType.APPLICATION)
+                if (t.EventName == "KeyPressed" && t.EventType == PartEnumType.Container)
                 {
                     if (t.ConditionsList.Conditions.Count() >= 1)
                     {
@@ -84,7 +84,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
                             // The shortcut is compared with right.Value.Data, not ExplicitValue;
                             // the comparison is case and format sensitive as plain string
                             // equality.
-                            if (c.Operator == ComparisonConditionOperator.EQUAL && left != null && right != null
+                            if (c.Operator == ComparisonConditionOperator.Equal && left != null && right != null
                                 && left.ArgumentName == "Keys" && _shortcut.Equals(right.Value.Data))
                                 return true;
                         }

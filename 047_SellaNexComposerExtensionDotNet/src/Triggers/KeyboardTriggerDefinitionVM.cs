@@ -19,13 +19,13 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
     public class KeyboardTriggerDefinitionVM : DesignEventTriggerDefinitionVM
     {
         public KeyboardTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfos)
-            : base(refServicesLocator, refEventInfos, PartEnumType.APPLICATION, false)
+            : base(refServicesLocator, refEventInfos, PartEnumType.Container, false)
         {
             Icon = "SmallActionTextInputKeyboardIcon";
 
             // The parameter name "Keys" must equal the ArgumentName used in CreateTrigger and
             // IsMatchingTrigger so the argument binds to the auto-condition.
-            DesignTriggerArgumentDefinitionVM argument = new DesignKeyboardTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(string)), "Key or keyboard shortcut", "Keys", ComparisonConditionOperator.EQUAL);
+            DesignTriggerArgumentDefinitionVM argument = new DesignKeyboardTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(string)), "Key or keyboard shortcut", "Keys", ComparisonConditionOperator.Equal);
 
             Arguments.Add(argument);
         }
@@ -34,12 +34,12 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         {
             EventTriggerModel eventTrigger = new EventTriggerModel();
             eventTrigger.EventName = "KeyPressed";
-            eventTrigger.EventType = PartEnumType.APPLICATION;
+            eventTrigger.EventType = PartEnumType.Container;
 
             // auto-condition
             ComparisonConditionModel condition = new ComparisonConditionModel();
             condition.SetExtensionValue("AutoTriggerCondition", "true");
-            condition.Operator = ComparisonConditionOperator.EQUAL;
+            condition.Operator = ComparisonConditionOperator.Equal;
             condition.LeftOperand = new ArgumentParameterModel() { ArgumentName = "Keys" };
             // Starts with an empty shortcut; the user fills it in through the keyboard argument
             // editor.
@@ -49,7 +49,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             // nested list that follows holds further conditions.
             eventTrigger.ConditionsList.Conditions.Add(condition);
             eventTrigger.ConditionsList.Conditions.Add(new ConditionsListModel());
-            eventTrigger.ConditionsList.Operator = ConditionsListOperator.AND;
+            eventTrigger.ConditionsList.Operator = ConditionsListOperator.And;
 
             return eventTrigger;
         }
@@ -64,7 +64,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             if (refTriggerModel is EventTriggerModel)
             {
                 EventTriggerModel t = refTriggerModel as EventTriggerModel;
-                if (t.EventName == "KeyPressed" && t.EventType == PartEnumType.APPLICATION)
+                if (t.EventName == "KeyPressed" && t.EventType == PartEnumType.Container)
                 {
                     if (t.ConditionsList.Conditions.Count() >= 1)
                     {
@@ -74,7 +74,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
                             var left = c.LeftOperand as ArgumentParameterModel;
                             var right = c.RightOperand as ValueParameterModel;
 
-                            if (c.Operator == ComparisonConditionOperator.EQUAL && left != null && right != null
+                            if (c.Operator == ComparisonConditionOperator.Equal && left != null && right != null
                                 && left.ArgumentName == "Keys")
                                 return true;
                         }

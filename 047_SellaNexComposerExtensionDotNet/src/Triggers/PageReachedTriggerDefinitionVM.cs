@@ -24,7 +24,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         public const string c_strSubCategory = "";
 
         public PageReachedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfos)
-            : base(refServicesLocator, refEventInfos, PartEnumType.APPLICATION, false)
+            : base(refServicesLocator, refEventInfos, PartEnumType.Container, false)
         {
             Name = c_strName;
             Description = c_strDescription;
@@ -33,7 +33,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
 
             // "PageNumber" must match the ArgumentName in the auto-condition; the argument is
             // typed int, while the stored value is the text of the number.
-            DesignTriggerArgumentDefinitionVM argument = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(int)), "Page number", "PageNumber", ComparisonConditionOperator.EQUAL);
+            DesignTriggerArgumentDefinitionVM argument = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(int)), "Page number", "PageNumber", ComparisonConditionOperator.Equal);
 
             Arguments.Add(argument);
         }
@@ -42,19 +42,19 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         {
             EventTriggerModel eventTrigger = new EventTriggerModel();
             eventTrigger.EventName = "PageChanged";
-            eventTrigger.EventType = PartEnumType.APPLICATION;
+            eventTrigger.EventType = PartEnumType.Container;
 
             // auto-condition
             ComparisonConditionModel condition = new ComparisonConditionModel();
             condition.SetExtensionValue("AutoTriggerCondition", "true");
-            condition.Operator = ComparisonConditionOperator.EQUAL;
+            condition.Operator = ComparisonConditionOperator.Equal;
             condition.LeftOperand = new ArgumentParameterModel() { ArgumentName = "PageNumber" };
             // Defaults to page 1 until the user changes the page number.
             condition.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "1" } };
 
             eventTrigger.ConditionsList.Conditions.Add(condition);
             eventTrigger.ConditionsList.Conditions.Add(new ConditionsListModel());
-            eventTrigger.ConditionsList.Operator = ConditionsListOperator.AND;
+            eventTrigger.ConditionsList.Operator = ConditionsListOperator.And;
 
             return eventTrigger;
         }
@@ -68,14 +68,14 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             if (refTriggerModel is EventTriggerModel)
             {
                 EventTriggerModel t = refTriggerModel as EventTriggerModel;
-                if (t.EventName == "PageChanged" && t.EventType == PartEnumType.APPLICATION)
+                if (t.EventName == "PageChanged" && t.EventType == PartEnumType.Container)
                 {
                     if (t.ConditionsList.Conditions.Count() >= 1)
                     {
                         ComparisonConditionModel c = t.ConditionsList.Conditions[0] as ComparisonConditionModel;
                         // The type checks come before the cast below, so left cannot be null when
                         // its name is read.
-                        if (c != null && c.GetExtensionValue("AutoTriggerCondition") != null && c.Operator == ComparisonConditionOperator.EQUAL
+                        if (c != null && c.GetExtensionValue("AutoTriggerCondition") != null && c.Operator == ComparisonConditionOperator.Equal
                             && c.LeftOperand is ArgumentParameterModel && c.RightOperand is ValueParameterModel)
                         {
                             var left = c.LeftOperand as ArgumentParameterModel;

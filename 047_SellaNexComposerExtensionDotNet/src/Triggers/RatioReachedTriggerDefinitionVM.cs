@@ -25,11 +25,11 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         public const string c_strSubCategory = "";
 
         public RatioReachedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator)
-            : base(refServicesLocator, "ScratchedRatioChanged", PartEnumType.VIEW, c_strName, c_strDescription, c_strCategory, c_strSubCategory)
+            : base(refServicesLocator, "ScratchedRatioChanged", PartEnumType.Visual, c_strName, c_strDescription, c_strCategory, c_strSubCategory)
         {
             // GREATER_OR_EQUAL rather than EQUAL, since ratio change events need not land exactly
             // on the threshold; for example a threshold of 90 still fires at 93.
-            DesignTriggerArgumentDefinitionVM argument = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(int)), "Scratched percentage", "ScratchedPercentage", ComparisonConditionOperator.GREATER_OR_EQUAL);
+            DesignTriggerArgumentDefinitionVM argument = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(int)), "Scratched percentage", "ScratchedPercentage", ComparisonConditionOperator.GreaterThanOrEqual);
 
             Arguments.Add(argument);
         }
@@ -38,12 +38,12 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         {
             EventTriggerModel eventTrigger = new EventTriggerModel();
             eventTrigger.EventName = "ScratchedRatioChanged";
-            eventTrigger.EventType = PartEnumType.VIEW;
+            eventTrigger.EventType = PartEnumType.Visual;
 
             // auto-condition
             ComparisonConditionModel condition = new ComparisonConditionModel();
             condition.SetExtensionValue("AutoTriggerCondition", "true");
-            condition.Operator = ComparisonConditionOperator.GREATER_OR_EQUAL;
+            condition.Operator = ComparisonConditionOperator.GreaterThanOrEqual;
             condition.LeftOperand = new ArgumentParameterModel() { ArgumentName = "ScratchedPercentage" };
             // Default threshold of 90 percent until the user changes it.
             condition.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "90" } };
@@ -51,7 +51,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             // The comparison must stay at index 0; IsMatchingTrigger reads only that entry.
             eventTrigger.ConditionsList.Conditions.Add(condition);
             eventTrigger.ConditionsList.Conditions.Add(new ConditionsListModel());
-            eventTrigger.ConditionsList.Operator = ConditionsListOperator.AND;
+            eventTrigger.ConditionsList.Operator = ConditionsListOperator.And;
 
             return eventTrigger;
         }
@@ -61,14 +61,14 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             if (refTriggerModel is EventTriggerModel)
             {
                 EventTriggerModel t = refTriggerModel as EventTriggerModel;
-                if (t.EventName == "ScratchedRatioChanged" && t.EventType == PartEnumType.VIEW)
+                if (t.EventName == "ScratchedRatioChanged" && t.EventType == PartEnumType.Visual)
                 {
                     if (t.ConditionsList.Conditions.Count() >= 1)
                     {
                         ComparisonConditionModel c = t.ConditionsList.Conditions[0] as ComparisonConditionModel;
                         // Operator, marker and operand types must all match what CreateTrigger
                         // builds, and the type checks precede the cast below.
-                        if (c != null && c.GetExtensionValue("AutoTriggerCondition") != null && c.Operator == ComparisonConditionOperator.GREATER_OR_EQUAL
+                        if (c != null && c.GetExtensionValue("AutoTriggerCondition") != null && c.Operator == ComparisonConditionOperator.GreaterThanOrEqual
                             && c.LeftOperand is ArgumentParameterModel && c.RightOperand is ValueParameterModel)
                         {
                             var left = c.LeftOperand as ArgumentParameterModel;

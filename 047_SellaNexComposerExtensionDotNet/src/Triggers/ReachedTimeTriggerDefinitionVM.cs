@@ -1,15 +1,12 @@
 namespace SellaNex.Composer.Extension.DotNet.Triggers
 {
-    using SellaNex.Assets.Extensions.Conditions.ViewModel;
     using SellaNex.Composer.Common;
-    using SellaNex.Composer.Extension.DotNet.Components.DateTime.Assets.Timer;
     using SellaNex.Composer.Extensibility.Interfaces;
     using SellaNex.Presentation.Model.Conditions.Comparison;
     using SellaNex.Presentation.Model.Conditions.List;
     using SellaNex.Presentation.Model.Parameters;
     using SellaNex.Presentation.Model.Properties;
     using SellaNex.Presentation.Model.Triggers;
-    using SellaNex.Presentation.ViewModel.Conditions.Comparison;
     using SellaNex.ServicesLocator.Interfaces;
     using SellaNex.SystemCore.Reflection;
     using System;
@@ -22,7 +19,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         public const string c_strSubCategory = "";
 
         public ReachedTimeTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfo, string strCategory)
-            : base(refServicesLocator, refEventInfo, Presentation.Model.Common.PartEnumType.Asset, false)
+            : base(refServicesLocator, refEventInfo, Presentation.Model.Common.PartEnumType.Visual, false)
         {
             Name = c_strName;
             Description = c_strDescription;
@@ -49,7 +46,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             // "Time changes" uses this same event name; the two definitions are told apart only by
             // the AutoTriggerCondition marker on the first condition.
             l_refEventTrigger.EventName = "ReachedTime";
-            l_refEventTrigger.EventType = Presentation.Model.Common.PartEnumType.Asset;
+            l_refEventTrigger.EventType = Presentation.Model.Common.PartEnumType.Visual;
 
             ComparisonConditionModel l_refComparisonCondition = new ComparisonConditionModel();
             // This marker is what IsMatchingTrigger here looks for, and what
@@ -91,7 +88,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             {
                 EventTriggerModel l_refEventTriggerModel = refTriggerModel as EventTriggerModel;
 
-                if (l_refEventTriggerModel.EventName == "ReachedTime" && l_refEventTriggerModel.EventType == Presentation.Model.Common.PartEnumType.Asset &&
+                if (l_refEventTriggerModel.EventName == "ReachedTime" && l_refEventTriggerModel.EventType == Presentation.Model.Common.PartEnumType.Visual &&
                     l_refEventTriggerModel.ConditionsList.Conditions.Count() >= 1)
                 {
                     ComparisonConditionModel l_refComparisonCondition =

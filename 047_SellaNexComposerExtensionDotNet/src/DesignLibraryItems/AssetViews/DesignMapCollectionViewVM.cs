@@ -3,20 +3,16 @@ using System.ComponentModel;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Interfaces;
 using SellaNex.Composer.Common.Rational;
-using SellaNex.Composer.DotNet.Common;
 using SellaNex.Composer.Extensibility;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.Extensibility.Interfaces;
-using SellaNex.Composer.Extensibility.PartDefinitions;
 using SellaNex.Composer.Extension.DotNet.Actions;
 using SellaNex.Composer.Extension.DotNet.Impactors;
 using SellaNex.Composer.Extension.DotNet.Triggers;
 using SellaNex.Composer.PropertiesManagement;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Services;
-using SellaNex.Presentation.ViewModel.Collections.Maps;
 using SellaNex.ServicesLocator.Interfaces;
-using SellaNex.ViewsManagement.Model.Definitions;
 
 namespace SellaNex.Composer.Extension.DotNet.DesignLibraryItems.AssetViews
 {
@@ -155,13 +151,13 @@ namespace SellaNex.Composer.Extension.DotNet.DesignLibraryItems.AssetViews
             var refFinalList = base.DeclareCustomEventTrigger(refCompositeDefinition);
 
             refFinalList.Add(new DesignTappedEventTriggerDefinition(ServicesLocator,
-                                                                    refCompositeDefinition.GetWrapperEventInfos(PartEnumType.Collection, "Tapped"),
-                                                                    PartEnumType.Collection,
+                                                                    refCompositeDefinition.GetWrapperEventInfos(PartEnumType.Container, "Tapped"),
+                                                                    PartEnumType.Container,
                                                                     new List<string> { "X", "Y", "Latitude", "Longitude" }));
 
             refFinalList.Add(new DesignTappedEventTriggerDefinition(ServicesLocator,
-                                                                    refCompositeDefinition.GetWrapperEventInfos(PartEnumType.Collection, "DoubleTapped"),
-                                                                    PartEnumType.Collection,
+                                                                    refCompositeDefinition.GetWrapperEventInfos(PartEnumType.Container, "DoubleTapped"),
+                                                                    PartEnumType.Container,
                                                                     new List<string> { "X", "Y", "Latitude", "Longitude" }));
 
             return refFinalList;

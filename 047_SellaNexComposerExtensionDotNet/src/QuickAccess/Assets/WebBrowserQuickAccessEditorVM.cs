@@ -1,6 +1,5 @@
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Extension.DotNet.Sections;
-using SellaNex.MVVM;
 using SellaNex.MVVM.ViewModel;
 
 namespace SellaNex.Composer.Extension.DotNet.QuickAccess.Assets

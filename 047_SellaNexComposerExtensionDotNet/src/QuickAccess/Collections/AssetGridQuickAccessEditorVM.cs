@@ -1,5 +1,3 @@
-using IL.Composer.Engine.Collections;
-using IL.Composer.Engine.Common;
 using SellaNex.Composer.Common;
 using SellaNex.MVVM.ViewModel;
 

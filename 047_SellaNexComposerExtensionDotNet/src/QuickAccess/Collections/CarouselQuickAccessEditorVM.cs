@@ -1,6 +1,5 @@
 using SellaNex.MVVM.ViewModel;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.DotNet.QuickAccess.Collections;
 
 namespace SellaNex.Composer.Extension.DotNet.QuickAccess.Collections
 {

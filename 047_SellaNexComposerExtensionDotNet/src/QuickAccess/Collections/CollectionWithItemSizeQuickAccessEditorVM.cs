@@ -1,5 +1,4 @@
 using SellaNex.Composer.Common;
-using SellaNex.MVVM;
 using SellaNex.MVVM.ViewModel;
 
 

@@ -1,6 +1,4 @@
 using SellaNex.MVVM.ViewModel;
-using SellaNex.ViewModels;
-using Microsoft.Surface.Presentation.Controls.PickerControls;
 using SellaNex.Composer.Common;
 
 namespace SellaNex.Composer.Extension.DotNet.QuickAccess.Collections {

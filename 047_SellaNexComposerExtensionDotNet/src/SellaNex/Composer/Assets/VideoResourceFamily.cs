@@ -114,7 +114,7 @@ namespace SellaNex.Composer.Assets
             // thumbnail is left unchanged.
             IFWAsyncVideoBitmapRenderCallback renderCallback = (result) =>
             {
-                if (result.Succeed && !resource.HasBeenDisposed && resource.Status == ResourceDefinitionStatus.Ready)
+                if (result.Succeed && !resource.HasBeenDisposed && resource.Status == ResourceDefinitionStatus.Available)
                 {
                     resource.Thumbnail = result.RenderedImage;                   
                 }

@@ -7,36 +7,25 @@ using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.Attributes;
-using SellaNex.VSFWPresentation.Visual;
-using SellaNex.VSFWPresentation.Compil;
 using System.Windows.Input;
 using System.Collections.ObjectModel;
 using SellaNex.Composer.Common.Workspace.Settings;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Extensibility.Helpers;
 using SellaNex.Presentation.Model;
-using SellaNex.Presentation.View.WPF;
 using System.Threading.Tasks;
 using System.Threading;
 using System.IO;
 using System.Xml.Linq;
-using SellaNex.Composer.DotNet;
-using SellaNex.Composer.SVG.ViewModel;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Common.Interfaces;
 using SellaNex.Presentation.Model.Style;
-using SellaNex.Composer.Contracts.Models.UndoRedo;
-using SellaNex.MVVM.Model;
 using SellaNex.Presentation.Model.Properties;
-using SellaNex.Composer.DotNet.Helpers;
 using SellaNex.Composer.Common.Dialogs;
 using System.Windows;
 using System.Windows.Threading;
-using SellaNex.MVVM.View;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Composer.Common.Workspace.Panels;
-using SellaNex.Presentation.ViewModel.Models.Visuals;
-using SellaNex.Composer.Common.Dialogs.Design;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.Presentation.Model.Resources;
@@ -71,7 +60,7 @@ namespace SellaNex.Composer.ViewModel
 		protected int m_refPresentationHeight = 0;
 		
 		private IFWPropertyChangedEventHandler<Platform> PresentationPlatformChangedEvent = null;
-		protected Platform m_refPresentationPlatform = Platform.SMALL;
+		protected Platform m_refPresentationPlatform = Platform.all;
 
 		public override string Name { get { return "Project settings"; } }
 
@@ -84,7 +73,7 @@ namespace SellaNex.Composer.ViewModel
 		protected List<DesignLoadingIndicatorDefinition> m_refLoadingIndicatorStyles;		
 		
 		private IFWPropertyChangedEventHandler<IFWKeyboardLanguage> KeyboardLanguageChangedEvent = null;
-		protected IFWKeyboardLanguage m_refKeyboardLanguage = IFWKeyboardLanguage.EN_US;
+		protected IFWKeyboardLanguage m_refKeyboardLanguage = IFWKeyboardLanguage.USInternational;
 
 		private IFWPropertyChangedEventHandler<IFWObservableCollection<IFWKeyboardLanguage>> AvailableKeyboardLanguagesChangedEvent = null;
 		protected IFWObservableCollection<IFWKeyboardLanguage> m_refAvailableKeyboardLanguages;
@@ -604,7 +593,7 @@ namespace SellaNex.Composer.ViewModel
 					if (designResourceDefinition != null)
 					{
 						designResources.Add(designResourceDefinition);
-						if (designResourceDefinition.Status != ResourceDefinitionStatus.READY)
+						if (designResourceDefinition.Status != ResourceDefinitionStatus.Available)
 							mustWait = true;
 					}
 				}
@@ -619,7 +608,7 @@ namespace SellaNex.Composer.ViewModel
 						// polling and the style is never applied.
 						while(mustWaitNextStatus)
 						{
-							if (designResources.Any(definition => definition.Status != ResourceDefinitionStatus.READY))
+							if (designResources.Any(definition => definition.Status != ResourceDefinitionStatus.Available))
 							{
 								Thread.Sleep(100);
 							}
@@ -913,7 +902,7 @@ namespace SellaNex.Composer.ViewModel
 		/// </summary>
 		public PresentationSettingsVM()
 		{
-			Settings = new PanelSettings { Zone = PanelZone.Left, IsVisible = false };
+			Settings = new PanelSettings { Zone = PanelZone.FirstColumn, IsVisible = false };
 			this.IsVisible = false;
 
 			ShowProjectSettings = new IFWDelegateCommand(ExecuteShowProjectSettings, CanExecuteShowProjectSettings);
@@ -980,9 +969,9 @@ namespace SellaNex.Composer.ViewModel
 			if (AvailableKeyboardLanguages == null)
 			{
 				var availableKeyboardLanguages = Enum.GetValues(typeof(IFWKeyboardLanguage)).Cast<IFWKeyboardLanguage>().ToList();
-				availableKeyboardLanguages.Remove(IFWKeyboardLanguage.UNDEFINED);
-				availableKeyboardLanguages.Remove(IFWKeyboardLanguage.EN_US);
-				availableKeyboardLanguages.Insert(0, IFWKeyboardLanguage.EN_US);
+				availableKeyboardLanguages.Remove(IFWKeyboardLanguage.Undefined);
+				availableKeyboardLanguages.Remove(IFWKeyboardLanguage.USInternational);
+				availableKeyboardLanguages.Insert(0, IFWKeyboardLanguage.USInternational);
 				AvailableKeyboardLanguages = new IFWObservableCollection<IFWKeyboardLanguage>(availableKeyboardLanguages);
 			}			
 
@@ -1001,7 +990,7 @@ namespace SellaNex.Composer.ViewModel
 			AvailableStyles.Clear();
 			PopulateAvailableStyles();
 			
-			AvailableStyles.Add(new ExperienceStyleModel(null, CUSTOM_STYLE_TEXT, null));
+			AvailableStyles.Add(new ExperienceStyleModel(null, CUSTOM_STYLE_TEXT, (SellaNex.Presentation.Model.Templates.TemplatesCollectionModel)null));
 			SetCurrentSelectedStyle();
 		}
 
@@ -1144,7 +1133,7 @@ namespace SellaNex.Composer.ViewModel
 
 			MainMenuItemInfos Item = new MainMenuItemInfos();
 			Item.Header = "Project settings";
-			Item.MenuCategory = MainMenuItemInfos.MenuCategories.Project;
+			Item.MenuCategory = MainMenuItemInfos.MenuCategories.PresentationMenu;
 			Item.Commands.Add(ShowProjectSettings);
 			// Ctrl+Comma opens this panel through the menu command, and the shortcut is registered
 			// automatically.
@@ -1159,7 +1148,7 @@ namespace SellaNex.Composer.ViewModel
 
 		public override void SetDefaultSettingsValues()
 		{
-			Settings.Zone = PanelZone.Left;
+			Settings.Zone = PanelZone.FirstColumn;
 		}
 
 		public override void UpgradeSettings(PanelSettings panelSettings, int fromVersion, int toVersion)

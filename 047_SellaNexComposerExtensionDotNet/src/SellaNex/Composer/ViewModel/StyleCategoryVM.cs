@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 using SellaNex.Composer.Controls;
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Controller;
-using SellaNex.Presentation.Interactivity.Behaviors;
 using System.Windows;
-using M = SellaNex.Mapping;
 using SellaNex.Composer.ViewModel;
-using IMap = SellaNex.Composer.Extensibility.Maps;
 
 namespace SellaNex.Composer.ViewModel
 {

@@ -1,14 +1,11 @@
 using SellaNex.Composer.Common;
-using SellaNex.Composer.Common.Contracts;
 using SellaNex.Composer.Common.Interfaces.Services;
 using SellaNex.Composer.Common.Rational;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility.Contracts;
 using SellaNex.Composer.Extensibility.Helpers;
-using SellaNex.Composer.Extensibility.Rational;
 using SellaNex.Composer.Services;
 using SellaNex.Presentation.Common.Interfaces.Dialogs;
-using SellaNex.Presentation.Extensions.Rational;
 using SellaNex.Presentation.Model.ComposerExtensions;
 using SellaNex.Presentation.Model.Model.Templates.Asset.Actions;
 using SellaNex.Presentation.Model.CollectionItemProviders;
@@ -372,7 +369,7 @@ namespace SellaNex.Composer.ViewModel
         protected List<NamedValueViewForEditionVM> m_lstNamedValueViews = new List<NamedValueViewForEditionVM>(); // to diposed
 
         public StyleWindowVM(IIFWServicesLocator refServiceLocator, PresentationSettingsVM refPresentationSettingsVM, string strStyleName = "")
-            : base(WindowType.FlatWindow)
+            : base(WindowType.Normal)
         {
             Title = "CREATE MY STYLE";
 
@@ -459,7 +456,7 @@ namespace SellaNex.Composer.ViewModel
             m_mapPropertiesToCategory = new Dictionary<string, List<StylableProperty>>();
             if (m_refExperienceStylesService != null)
             {
-                List<StylableProperty> lstCntProperties = m_refExperienceStylesService.GetStylablePropertiesForType(StylablePropertyType.DisplayButtonProperty);
+                List<StylableProperty> lstCntProperties = m_refExperienceStylesService.GetStylablePropertiesForType(StylablePropertyType.Display);
                 // A category is added only when its list has items. Categories that are missing
                 // never get editors or a tab, and their preview asset gets no stylable properties.
                 if (lstCntProperties != null && lstCntProperties.Any())
@@ -467,7 +464,7 @@ namespace SellaNex.Composer.ViewModel
                     m_mapPropertiesToCategory[PropertyPanelRational.TITLE_DISPLAY_BUTTON] = lstCntProperties;
                 }
 
-                List<StylableProperty> lstControlButtonsProperties = m_refExperienceStylesService.GetStylablePropertiesForType(StylablePropertyType.ControlButtonsProperty);
+                List<StylableProperty> lstControlButtonsProperties = m_refExperienceStylesService.GetStylablePropertiesForType(StylablePropertyType.Control);
                 if (lstControlButtonsProperties != null && lstControlButtonsProperties.Any())
                 {
                     m_mapPropertiesToCategory[PropertyPanelRational.TITLE_CONTROL_BUTTONS] = lstControlButtonsProperties;
@@ -475,7 +472,7 @@ namespace SellaNex.Composer.ViewModel
 
                 // The tool-button category merges two property types, the app menu and the slider
                 // bars, into one list.
-                List<StylableProperty> lstToolButtonsProperties = m_refExperienceStylesService.GetStylablePropertiesForTypes(new List<StylablePropertyType>() { StylablePropertyType.AppMenuProperty, StylablePropertyType.SlidersBarsProperty });
+                List<StylableProperty> lstToolButtonsProperties = m_refExperienceStylesService.GetStylablePropertiesForTypes(new List<StylablePropertyType>() { StylablePropertyType.Display, StylablePropertyType.Control });
                 if (lstToolButtonsProperties != null && lstToolButtonsProperties.Any())
                 {
                     m_mapPropertiesToCategory[PropertyPanelRational.TITLE_TOOL_BUTTONS] = lstToolButtonsProperties;
@@ -565,19 +562,19 @@ namespace SellaNex.Composer.ViewModel
                 Visual = "ExperienceStyleAsset",
             };
 
-            refAsset.Properties.Add(new PropertyModel() { Name = "Width", Type = PartEnumType.Screen, Value = new ValuePropertyValueModel() { ExplicitValue = strWidth } });
-            refAsset.Properties.Add(new PropertyModel() { Name = "Height", Type = PartEnumType.Screen, Value = new ValuePropertyValueModel() { ExplicitValue = strHeight } });
+            refAsset.Properties.Add(new PropertyModel() { Name = "Width", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel() { ExplicitValue = strWidth } });
+            refAsset.Properties.Add(new PropertyModel() { Name = "Height", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel() { ExplicitValue = strHeight } });
 
             // avoid save operation
             refAsset.ComposerExtensions.Add(new ComposerExtensionModel() { Name = "IsTemporary", Value = bool.TrueString });
 
-            refAsset.Properties.Add(new PropertyModel() { Name = "ShowContainerButtons", Type = PartEnumType.Boolean, Value = new ValuePropertyValueModel() { ExplicitValue = bShowContainerButtons.ToString() } });
-            refAsset.Properties.Add(new PropertyModel() { Name = "ShowToolButtons", Type = PartEnumType.Boolean, Value = new ValuePropertyValueModel() { ExplicitValue = bShowToolButtons.ToString() } });
-            refAsset.Properties.Add(new PropertyModel() { Name = "ShowControlsButtons", Type = PartEnumType.Boolean, Value = new ValuePropertyValueModel() { ExplicitValue = bShowControlButtons.ToString() } });
+            refAsset.Properties.Add(new PropertyModel() { Name = "ShowContainerButtons", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel() { ExplicitValue = bShowContainerButtons.ToString() } });
+            refAsset.Properties.Add(new PropertyModel() { Name = "ShowToolButtons", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel() { ExplicitValue = bShowToolButtons.ToString() } });
+            refAsset.Properties.Add(new PropertyModel() { Name = "ShowControlsButtons", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel() { ExplicitValue = bShowControlButtons.ToString() } });
 
             // Only the display-button asset starts checked, which matches the first category that
             // is selected when the editors are built.
-            PropertyModel AreButtonsCheckedProp = new PropertyModel() { Name = "AreButtonsChecked", Type = PartEnumType.Boolean, Value = new ValuePropertyValueModel() { ExplicitValue = propertiesCategory == PropertyPanelRational.TITLE_DISPLAY_BUTTON ? "True" : "False" } };
+            PropertyModel AreButtonsCheckedProp = new PropertyModel() { Name = "AreButtonsChecked", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel() { ExplicitValue = propertiesCategory == PropertyPanelRational.TITLE_DISPLAY_BUTTON ? "True" : "False" } };
             refAsset.Properties.Add(AreButtonsCheckedProp);
 
             // add properties
@@ -683,7 +680,7 @@ namespace SellaNex.Composer.ViewModel
                         (curRefDesignProp.Definition as DesignModelPropertyDefinitionVM) != null)
                     {
                         NamedValueViewForEditionVM cur = new NamedValueViewForEditionVM(ServicesLocator, 
-                            (curRefDesignProp.Definition as DesignModelPropertyDefinitionVM).CreatePropertyEditor(curRefDesignProp));
+                            (curRefDesignProp.Definition as DesignModelPropertyDefinitionVM).CreatePropertyEditor(curRefDesignProp), null);
 
                         if (cur != null)
                         {
@@ -728,7 +725,7 @@ namespace SellaNex.Composer.ViewModel
                     (refSimulatedBackgroundDesignProp.Definition as DesignModelPropertyDefinitionVM) is DesignStyleSimulatedBackgroundPropertyDefinitionVM)
                 {
                     NamedValueViewForEditionVM refSimulatedBackgroundEditor = new NamedValueViewForEditionVM(ServicesLocator, 
-                        (refSimulatedBackgroundDesignProp.Definition as DesignModelPropertyDefinitionVM as DesignStyleSimulatedBackgroundPropertyDefinitionVM).CreatePropertyEditor(refSimulatedBackgroundDesignProp));
+                        (refSimulatedBackgroundDesignProp.Definition as DesignStyleSimulatedBackgroundPropertyDefinitionVM).CreatePropertyEditor(refSimulatedBackgroundDesignProp), null);
 
                     if (refSimulatedBackgroundEditor != null)
                     {
@@ -1041,7 +1038,7 @@ namespace SellaNex.Composer.ViewModel
                         m_refPresentationSettingsVM.AvailableStyles.Add(refNewStyle);
                         if (!m_refPresentationSettingsVM.AvailableStyles.Any(item => item.Name.Equals(m_refPresentationSettingsVM.CUSTOM_STYLE_TEXT)))
                         {
-                            m_refPresentationSettingsVM.AvailableStyles.Add(new ExperienceStyleModel(null, m_refPresentationSettingsVM.CUSTOM_STYLE_TEXT, null));
+                            m_refPresentationSettingsVM.AvailableStyles.Add(new ExperienceStyleModel(null, m_refPresentationSettingsVM.CUSTOM_STYLE_TEXT, (SellaNex.Presentation.Model.Templates.TemplatesCollectionModel)null));
                         }
                     }
 

@@ -1,5 +1,4 @@
 using SellaNex.Composer.Common;
-using SellaNex.Composer.DotNet.Common;
 using SellaNex.Composer.Extensibility.PlugIns;
 using System.ComponentModel.Composition;
 

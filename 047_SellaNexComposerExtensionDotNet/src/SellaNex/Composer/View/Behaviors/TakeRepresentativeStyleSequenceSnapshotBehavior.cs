@@ -85,7 +85,7 @@ namespace SellaNex.Composer.View.Behaviors
                     }
                     catch (Exception ex)
                     {
-                        IFWLoggerHelper.WriteErrorEntry(null, "Could not remove previous snapshot. " + ex.Message, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Error);
+                        IFWLoggerHelper.WriteErrorEntry(null, "Could not remove previous snapshot. " + ex.Message, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                     }
                 }
 
