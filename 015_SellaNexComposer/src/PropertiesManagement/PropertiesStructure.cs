@@ -285,7 +285,7 @@ namespace SellaNex.Composer.PropertiesManagement
         /// Categories are keyed by name; duplicates in the array keep the last one, and a null
         /// array gives an empty structure.
         /// </summary>
-        public PropertiesStructureDefinition(CategoryStructureDefinition[] arrCategories)
+        public PropertiesStructureDefinition(params CategoryStructureDefinition[] arrCategories)
         {
             this.Categories = new Dictionary<string, CategoryStructureDefinition>();
             if (arrCategories != null)
@@ -325,7 +325,7 @@ namespace SellaNex.Composer.PropertiesManagement
         /// <summary>
         /// Sub-categories with duplicate names in the array keep the last one.
         /// </summary>
-        public CategoryStructureDefinition(int? nPosition, string strCategoryName, string strCategoryIcon, SubCategoryStructureDefinition[] arrSubCategories)
+        public CategoryStructureDefinition(int? nPosition, string strCategoryName, string strCategoryIcon, params SubCategoryStructureDefinition[] arrSubCategories)
         {
             this.Position = nPosition;
             this.CategoryName = strCategoryName;
@@ -367,7 +367,7 @@ namespace SellaNex.Composer.PropertiesManagement
         /// Properties with duplicate names keep the last one; a null array leaves the dictionary
         /// empty.
         /// </summary>
-        public SubCategoryStructureDefinition(int? nPosition, string strSubCategoryName, PropertyStructureDefinition[] arrProperties)
+        public SubCategoryStructureDefinition(int? nPosition, string strSubCategoryName, params PropertyStructureDefinition[] arrProperties)
         {
             this.Position = nPosition;
             this.SubCategoryName = strSubCategoryName;
