@@ -23,15 +23,6 @@ namespace SellaNex.Styles.Strato.Controls
             set { SetValue(ShowFeedbackProperty, value); }
         }
 
-        public static readonly DependencyProperty DurationProperty =
-            DependencyProperty.Register("Duration", typeof(Duration), typeof(IFWStratoFeedback), new FrameworkPropertyMetadata(new Duration(TimeSpan.FromSeconds(1))));
-
-        public Duration Duration
-        {
-            get { return (Duration)GetValue(DurationProperty); }
-            set { SetValue(DurationProperty, value); }
-        }
-
         public IFWStratoFeedback()
         {
             Opacity = 0;
@@ -45,7 +36,7 @@ namespace SellaNex.Styles.Strato.Controls
                 return;
             }
 
-            BeginAnimation(OpacityProperty, new DoubleAnimation(1, 0, Duration) { FillBehavior = FillBehavior.HoldEnd });
+            BeginAnimation(OpacityProperty, new DoubleAnimation(1, 0, new Duration(TimeSpan.FromSeconds(1))) { FillBehavior = FillBehavior.HoldEnd });
         }
     }
 }
