@@ -23,17 +23,7 @@ namespace SellaNex.Composer.Extension.DotNet
         public DesignSimpleHelix3DVM(IIFWServicesLocator refServicesLocator)
             : base(refServicesLocator)
         {
-            IconsSet = new IconsSetDefinition
-            {
-                Name = FWIconsSet.HELIX,
-                SmallIcon = PropertyPanelRational.ICON_SMALL_HELIX,
-                SmallIconOver = PropertyPanelRational.ICON_SMALL_HELIX_OVER,
-                BigIcon = PropertyPanelRational.ICON_BIG_HELIX,
-                BigIconOver = PropertyPanelRational.ICON_BIG_HELIX_OVER,
-                Icon = PropertyPanelRational.ICON_HELIX,
-                IconOver = PropertyPanelRational.ICON_HELIX_OVER,
-
-            };
+            IconsSet = new HelixIconDefinition();
         }
 
         #endregion
@@ -84,10 +74,10 @@ namespace SellaNex.Composer.Extension.DotNet
         public override List<string> DeclareIgnoredGeneratedTriggers(DesignCompositeDefinitionVM refComposite)
         {
             List<string> result = base.DeclareIgnoredGeneratedTriggers(refComposite);
-            result.Add(ContainerDesignView.DROPPED_OVER);
-            result.Add(ContainerDesignView.DRAG_ENTER);
-            result.Add(ContainerDesignView.DRAG_LEAVE);
-            result.Add(ContainerDesignView.DRAG_STARTED);
+            result.Add(DesignDroppedOverTriggerDefinitionVM.c_strEventName);
+            result.Add(DesignDragEnterTriggerDefinitionVM.c_strEventName);
+            result.Add(DesignDragLeaveTriggerDefinitionVM.c_strEventName);
+            result.Add(DesignDragStartedTriggerDefinitionVM.c_strEventName);
             return result;
         }
 

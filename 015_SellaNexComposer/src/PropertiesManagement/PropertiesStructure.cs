@@ -296,6 +296,11 @@ namespace SellaNex.Composer.PropertiesManagement
                 }
             }
         }
+
+        public PropertiesStructureDefinition(List<CategoryStructureDefinition> lstCategories)
+            : this(lstCategories?.ToArray())
+        {
+        }
     }
 
     public class CategoryStructureDefinition
@@ -325,20 +330,25 @@ namespace SellaNex.Composer.PropertiesManagement
         /// <summary>
         /// Sub-categories with duplicate names in the array keep the last one.
         /// </summary>
-        public CategoryStructureDefinition(int? nPosition, string strCategoryName, string strCategoryIcon, params SubCategoryStructureDefinition[] arrSubCategories)
+        public CategoryStructureDefinition(int? lPos = null, string category = "", string iconUri = null, params SubCategoryStructureDefinition[] lstSubCategories)
         {
-            this.Position = nPosition;
-            this.CategoryName = strCategoryName;
-            this.CategoryIcon = strCategoryIcon;
+            this.Position = lPos;
+            this.CategoryName = category;
+            this.CategoryIcon = iconUri;
             this.SubCategories = new Dictionary<string, SubCategoryStructureDefinition>();
 
-            if (arrSubCategories != null)
+            if (lstSubCategories != null)
             {
-                foreach (SubCategoryStructureDefinition oSubCategory in arrSubCategories)
+                foreach (SubCategoryStructureDefinition oSubCategory in lstSubCategories)
                 {
                     this.SubCategories[oSubCategory.SubCategoryName] = oSubCategory;
                 }
             }
+        }
+
+        public CategoryStructureDefinition(int? lPos, string category, string iconUri, List<SubCategoryStructureDefinition> lstSubCategories)
+            : this(lPos, category, iconUri, lstSubCategories?.ToArray())
+        {
         }
     }
 
@@ -380,6 +390,11 @@ namespace SellaNex.Composer.PropertiesManagement
                     this.Properties[oProperty.PropertyName] = oProperty;
                 }
             }
+        }
+
+        public SubCategoryStructureDefinition(int? nPosition, string strSubCategoryName, List<PropertyStructureDefinition> lstProperties)
+            : this(nPosition, strSubCategoryName, lstProperties?.ToArray())
+        {
         }
     }
 
