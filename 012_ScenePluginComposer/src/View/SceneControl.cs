@@ -7,5 +7,16 @@ namespace Scene.Plugin.Composer.View
     /// </summary>
     public class SceneControl : UserControl
     {
+        /// <summary>
+        /// Gets the manipulation manager of the scene panel shown by this view.
+        /// </summary>
+        public SceneManipulationManagerVM SceneManipulationManager
+        {
+            get
+            {
+                ScenePanelVM refScenePanel = DataContext as ScenePanelVM;
+                return refScenePanel != null ? refScenePanel.SceneManipulationManager : null;
+            }
+        }
     }
 }

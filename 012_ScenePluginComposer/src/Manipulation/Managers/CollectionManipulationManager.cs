@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
@@ -21,6 +22,8 @@ using SellaNex.SystemCore.Reflection;
 using SellaNex.Assets.Collections.CollectionViews;
 using SellaNex.Assets.Visuals;
 using SellaNex.Presentation.ViewModel.Services;
+using SellaNex.Maths;
+using SellaNex.Presentation.Model.Properties;
 namespace Scene.Plugin.Composer.Manipulation.Managers
 {
     public abstract partial class CollectionManipulationManager : ManipulationManager, IManipulationIntentClient
@@ -740,5 +743,28 @@ namespace Scene.Plugin.Composer.Manipulation.Managers
         }
         #endregion
 
+        /// <summary>
+        /// Returns the double value of a property, looked up by name inside a visual value;
+        /// 0 when the property is missing, cannot be parsed, or has a value type that is not handled.
+        /// </summary>
+        protected double GetDoubleValueForProperty(PropertyModel refPropertyModel, string refPropertyName)
+        {
+            if (refPropertyModel == null)
+                return 0;
+
+            if (refPropertyModel.Value is ValuePropertyValueModel)
+            {
+                double d = 0;
+                if (IFWMathHelper.TryConvertToDouble((refPropertyModel.Value as ValuePropertyValueModel).ExplicitValue, out d, CultureInfo.InvariantCulture, NumberStyles.Any))
+                    return d;
+            }
+            else if (refPropertyModel.Value is VisualPropertyValueModel)
+            {
+                var data = (refPropertyModel.Value as VisualPropertyValueModel).Data;
+                if (data is CompositeModel)
+                    return GetDoubleValueForProperty((data as CompositeModel).Properties.FirstOrDefault(x => x.Name == refPropertyName), refPropertyName);
+            }
+            return 0;
+        }
     }
 }
