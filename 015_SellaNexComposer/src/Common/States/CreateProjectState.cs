@@ -125,7 +125,7 @@ namespace SellaNex.Composer.Common.States
 			var projArgs = this.Arguments as CreateProjectArguments;
 			// When importing from PowerPoint, a cancel goes to the panel state rather than back to
 			// the previous screen.
-			if (projArgs != null && projArgs.ImportPowerpointMode)
+			if (projArgs != null && (projArgs.ImportPowerpointMode || projArgs.FolderSourcePath != null))
 			{
 				this.RequestSwitchState(typeof(XPPanelState), false);
 			}
@@ -146,6 +146,7 @@ namespace SellaNex.Composer.Common.States
 					IsNewExperience = true,
 					ImportPowerpointMode = projArgs != null ? projArgs.ImportPowerpointMode : false,
 					PowerPointSourcePath = projArgs != null ? projArgs.PowerPointSourcePath : null,
+					FolderSourcePath = projArgs != null ? projArgs.FolderSourcePath : null,
 					IsReadOnly = false,
 					ProjectPath = this.NewExperienceDialog.PresentationPath,
 					ExperienceWidth = this.NewExperienceDialog.SelectedPresentationType.PresentationWidth,

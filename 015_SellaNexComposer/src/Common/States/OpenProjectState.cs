@@ -38,6 +38,20 @@ namespace SellaNex.Composer.Common.States
             // A missing or different argument type falls back to the normal project open dialog.
             OpenProjectArguments loOpenProjectArguments = Arguments as OpenProjectArguments;
             OpenFileDialogSettings loOpenFileDialogSettings = null;
+            if( null != loOpenProjectArguments && loOpenProjectArguments.ImportFolderMode )
+            {
+                // In folder import mode a folder is chosen, and the result goes to project creation.
+                IFolderBrowserResult loFolder = ServicesLocator.Resolve<IDialogService>().ShowFolderBrowserDialog( "Select the folder to import as a new project", null, false );
+                if( loFolder != null && DialogResult.OK == loFolder.Result )
+                {
+                    RequestSwitchState( typeof( CreateProjectState ), false, new CreateProjectArguments { FolderSourcePath = loFolder.SelectedPath } );
+                }
+                else
+                {
+                    RequestGoToPrevious( false );
+                }
+                return;
+            }
             if( null != loOpenProjectArguments && loOpenProjectArguments.ImportPowerpointMode )
             {
                 // In PowerPoint import mode only .ppt and .pptx files are offered and the result

@@ -940,6 +940,36 @@ namespace SellaNex.Composer.Common.States
                     }
                 }
             }
+            else if (workspaceArguments.FolderSourcePath != null)
+            {
+                // As for PowerPoint: the first folder importer found builds the project, out of the undo history.
+                if (ServicesLocator.Resolve<IFolderImportersLibrary>().ListAvailableFolderImporters().Count > 0)
+                {
+                    IFolderImporter folderImporter = ServicesLocator.Resolve<IFolderImportersLibrary>().ListAvailableFolderImporters()[0];
+                    UndoHelper.DisableUndoManager(ServicesLocator);
+                    try
+                    {
+                        folderImporter.BuildPresentationFromFolder(workspaceArguments.FolderSourcePath, m_refPresentationService.FileName, m_refPresentationService.PresentationModel);
+                        PlayerRuntimeStatusHelper.SetCurrentSpaceNameInDesignMode(ServicesLocator, m_refPresentationService.PresentationModel.Spaces[0].Name);
+                        UndoHelper.EnableUndoManager(ServicesLocator);
+                    }
+                    catch (Exception exception)
+                    {
+                        ServicesLocator.Resolve<IDialogService>().ShowMessageBox("Folder import error",
+                                                                                 "An error has happened during the import of the folder \nError : " + exception.Message,
+                                                                                 ErrorRessourcesHelper.errorImageUri,
+                                                                                 null,
+                                                                                 MessageBoxAction.OK);
+                        if (ServicesLocator.HasService<IWaitingDialogService>())
+                        {
+                            ServicesLocator.Resolve<IWaitingDialogService>().Close();
+                        }
+                        UndoHelper.EnableUndoManager(ServicesLocator);
+                        RequestSwitchState(typeof(XPPanelState));
+                        return;
+                    }
+                }
+            }
 
             if (waitingService != null)
             {

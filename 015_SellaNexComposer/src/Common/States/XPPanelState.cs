@@ -114,6 +114,7 @@ namespace SellaNex.Composer.Common.States
             if (refOldValue != null)
             {
                 refOldValue.ImportFromPowerpointEvent -= OnImportFromPowerpointRequired;
+                refOldValue.FolderImportEvent -= OnFolderImportRequired;
                 refOldValue.FileOpenEvent -= OnOpenFileRequired;
                 refOldValue.FileNewEvent -= OnCreateNewProjectRequired;
                 refOldValue.LogoutRequired -= OnLogoutRequired;
@@ -129,6 +130,7 @@ namespace SellaNex.Composer.Common.States
             if (refNewValue != null)
             {
                 refNewValue.ImportFromPowerpointEvent += OnImportFromPowerpointRequired;
+                refNewValue.FolderImportEvent += OnFolderImportRequired;
                 refNewValue.FileOpenEvent += OnOpenFileRequired;
                 refNewValue.FileNewEvent += OnCreateNewProjectRequired;
                 refNewValue.LogoutRequired += OnLogoutRequired;
@@ -689,6 +691,17 @@ namespace SellaNex.Composer.Common.States
             RequestSwitchState(typeof(OpenProjectState), true, new OpenProjectArguments()
             {
                 ImportPowerpointMode = true
+            });
+        }
+
+        /// <summary>
+        /// Callback of <see cref="StartupPanelVM.FolderImportEvent" />
+        /// </summary>
+        private void OnFolderImportRequired(object sender, IFWGenericEventArgs<object> e)
+        {
+            RequestSwitchState(typeof(OpenProjectState), true, new OpenProjectArguments()
+            {
+                ImportFolderMode = true
             });
         }
 

@@ -10,6 +10,7 @@ namespace SellaNex.Composer.Common.States.Arguments
         /// </summary>
         public bool ImportPowerpointMode { get; set; }
         public string PowerPointSourcePath { get; set; }
+        public string FolderSourcePath { get; set; }
     }
 
     /// <summary>
@@ -18,6 +19,7 @@ namespace SellaNex.Composer.Common.States.Arguments
     public class OpenProjectArguments : ComposerStateArguments
     {
         public bool ImportPowerpointMode { get; set; }
+        public bool ImportFolderMode { get; set; }
     }
 
     /// <summary>
@@ -44,6 +46,7 @@ namespace SellaNex.Composer.Common.States.Arguments
 
         public bool ImportPowerpointMode { get; set; }
         public string PowerPointSourcePath { get; set; }
+        public string FolderSourcePath { get; set; }
 
         /// <summary>
         /// Plain backing field with no validation; behaves like an auto-property.
