@@ -39,7 +39,7 @@ namespace SellaNex.Assets.ViewControls
         /// Provides the default loading image used by default when no ItemLoadingImage property is specified in the current 
         /// IFWCollectionViewVM associated with this collection view control.
         /// </summary>
-        public static Uri DEFAULT_ITEM_LOADING_IMAGE = new Uri("pack://application:,,,/EvsaRa.Core.View.WPF;Component/Resources/Bitmaps/black.png");
+        public static Uri DEFAULT_ITEM_LOADING_IMAGE = new Uri("pack://application:,,,/SellaNexAssets031;Component/Resources/Bitmaps/black.png");
 
         /// <summary>
         /// Provides the default loading opacity used by default when no ItemLoadingImage property is specified in the current 
@@ -484,7 +484,7 @@ namespace SellaNex.Assets.ViewControls
             m_refDefaultItemLoadingBitmapImage = new BitmapImage();
             m_refDefaultItemLoadingBitmapImage.BeginInit();
             m_refDefaultItemLoadingBitmapImage.CacheOption = BitmapCacheOption.OnLoad;
-            m_refDefaultItemLoadingBitmapImage.UriSource = new Uri("pack://application:,,,/EvsaRa.Core.View.WPF;Component/Resources/Bitmaps/black.png", UriKind.RelativeOrAbsolute);
+            m_refDefaultItemLoadingBitmapImage.UriSource = new Uri("pack://application:,,,/SellaNexAssets031;Component/Resources/Bitmaps/black.png", UriKind.RelativeOrAbsolute);
             m_refDefaultItemLoadingBitmapImage.EndInit();
             m_refDefaultItemLoadingBitmapImage.Freeze();
         }

@@ -30,7 +30,7 @@ namespace SellaNex.Assets.Effects.Shaders
         public BrightnessEffect()
         {
             PixelShader pixelShader = new PixelShader();
-            pixelShader.UriSource = new Uri(@"/EvsaRa.Core.View.WPF;component/Effects/Shaders/BrightnessEffect/BrightnessEffect.ps", UriKind.Relative);
+            pixelShader.UriSource = new Uri(@"/SellaNexAssets031;component/Effects/Shaders/BrightnessEffect/BrightnessEffect.ps", UriKind.Relative);
             this.PixelShader = pixelShader;
 
             // Pushes the initial values to the shader, since defaults alone do not trigger the

@@ -12,7 +12,7 @@ namespace SellaNex.Assets.Effects.Shaders
             PixelShader pixelShader = new PixelShader();
             // Pack-relative URI; the compiled shader must be embedded as a Resource in that
             // assembly or loading the effect fails.
-            pixelShader.UriSource = new Uri("/EvsaRa.Core.View.WPF;component/Effects/Shaders/ColorToneEffect/ColorToneEffect.ps", UriKind.Relative);
+            pixelShader.UriSource = new Uri("/SellaNexAssets031;component/Effects/Shaders/ColorToneEffect/ColorToneEffect.ps", UriKind.Relative);
             this.PixelShader = pixelShader;
 
             // Pushes every property's current value to the GPU once, so the shader starts with the

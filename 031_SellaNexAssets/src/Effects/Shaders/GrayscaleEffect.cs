@@ -10,7 +10,7 @@ namespace SellaNex.Assets.Effects.Shaders
         public GrayscaleEffect()
         {
             PixelShader pixelShader = new PixelShader();
-            pixelShader.UriSource = new Uri("/EvsaRa.Core.View.WPF;component/Effects/Shaders/GrayscaleEffect/GrayscaleEffect.ps", UriKind.Relative);
+            pixelShader.UriSource = new Uri("/SellaNexAssets031;component/Effects/Shaders/GrayscaleEffect/GrayscaleEffect.ps", UriKind.Relative);
             this.PixelShader = pixelShader;
 
             // Initial push of sampler and constant values so the defaults reach the shader before

@@ -10,7 +10,7 @@ namespace SellaNex.Assets.Effects.Shaders
         public HueRotateEffect()
         {
             PixelShader pixelShader = new PixelShader();
-            pixelShader.UriSource = new Uri("/EvsaRa.Core.View.WPF;component/Effects/Shaders/HueRotateEffect/HueRotateEffect.ps", UriKind.Relative);
+            pixelShader.UriSource = new Uri("/SellaNexAssets031;component/Effects/Shaders/HueRotateEffect/HueRotateEffect.ps", UriKind.Relative);
             this.PixelShader = pixelShader;
 
             // Initial push so the shader sees the default angle of 0 before any property change.

@@ -10,7 +10,7 @@ namespace SellaNex.Assets.Effects.Shaders
         public SepiaEffect()
         {
             PixelShader pixelShader = new PixelShader();
-            pixelShader.UriSource = new Uri("/EvsaRa.Core.View.WPF;component/Effects/Shaders/SepiaEffect/SepiaEffect.ps", UriKind.Relative);
+            pixelShader.UriSource = new Uri("/SellaNexAssets031;component/Effects/Shaders/SepiaEffect/SepiaEffect.ps", UriKind.Relative);
             this.PixelShader = pixelShader;
 
             // Initial push of sampler and constant so the shader starts with the default Amount.
