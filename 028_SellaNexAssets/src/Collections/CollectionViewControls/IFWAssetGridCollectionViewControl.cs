@@ -452,7 +452,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                     (m_refPARTManipulationFeedback as IFWStratoFeedback).Content =
                         new Image
                         {
-                            Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/EvsaRa.Extensions.View.WPF;Component/Resources/Feedbacks/feedbackNavigationH.png"))
+                            Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SellaNexAssets028;Component/Resources/Feedbacks/feedbackNavigationH.png"))
                         };
             }
             else
@@ -469,7 +469,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                     (m_refPARTManipulationFeedback as IFWStratoFeedback).Content =
                         new Image
                         {
-                            Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/EvsaRa.Extensions.View.WPF;Component/Resources/Feedbacks/feedbackNavigationV.png"))
+                            Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SellaNexAssets028;Component/Resources/Feedbacks/feedbackNavigationV.png"))
                         };
             }
             // Rotated images can change the desired size, so the control is measured again.

@@ -64,9 +64,9 @@ namespace SellaNex.Assets.Medias.Controls
         /// Pack URIs into this assembly's resources; the pictures must be built as Resource items
         /// at these paths or the Image shows nothing.
         /// </summary>
-        private const string PlayFeedbackImage = "pack://application:,,,/EvsaRa.Extensions.View.WPF;Component/Resources/Feedbacks/feedbackPlay.png";
-        private const string PauseFeedbackImage = "pack://application:,,,/EvsaRa.Extensions.View.WPF;Component/Resources/Feedbacks/feedbackPause.png";
-        private const string RewindFeedbackImage = "pack://application:,,,/EvsaRa.Extensions.View.WPF;Component/Resources/Feedbacks/feedbackRewind.png";
+        private const string PlayFeedbackImage = "pack://application:,,,/SellaNexAssets028;Component/Resources/Feedbacks/feedbackPlay.png";
+        private const string PauseFeedbackImage = "pack://application:,,,/SellaNexAssets028;Component/Resources/Feedbacks/feedbackPause.png";
+        private const string RewindFeedbackImage = "pack://application:,,,/SellaNexAssets028;Component/Resources/Feedbacks/feedbackRewind.png";
 
         public IFWMediaPlayerFeedback()
         {

@@ -29,7 +29,7 @@ namespace Shazzam.Shaders
 		{
 			PixelShader pixelShader = new PixelShader();
             
-			pixelShader.UriSource = new Uri("/EvsaRa.Extensions.View.WPF;component/CollectionViewControls/EffectsStack/Shaders/AlphaBlur/AlphaBlurEffect.ps", UriKind.Relative);
+			pixelShader.UriSource = new Uri("/SellaNexAssets028;component/CollectionViewControls/EffectsStack/Shaders/AlphaBlur/AlphaBlurEffect.ps", UriKind.Relative);
 			this.PixelShader = pixelShader;
 
 			// Each value is pushed once here so the shader starts with the defaults, 5.0 and
