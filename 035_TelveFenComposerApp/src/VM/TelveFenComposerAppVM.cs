@@ -423,7 +423,7 @@ namespace TelveFenComposerApp.VM
             {
                 // A crash that happens while the presentation is in design mode is classified as
                 // GENERALE, overriding the base type.
-                refInfos.CrashType = IFWCrashType.Undefined;
+                refInfos.CrashType = IFWCrashType.GENERALE;
             }
             if (ServicesLocator.HasService<IUndoManagerService>()
                 && ServicesLocator.HasService<IPresentationService>())
@@ -482,8 +482,8 @@ namespace TelveFenComposerApp.VM
                             // version and is not one of the library crash types.
                             if (refCrashInfos != null
                                 && refCrashInfos.ProductVersion == IFWApplicationDetails.ProductVersion
-                                && refCrashInfos.CrashType != IFWCrashType.Undefined
-                                && refCrashInfos.CrashType != IFWCrashType.Snooped)
+                                && refCrashInfos.CrashType != IFWCrashType.LIBRARY
+                                && refCrashInfos.CrashType != IFWCrashType.LIBRARY_DOTNET)
                             {
                                 ShowCrashWindow(refCrashInfos);
                             }
@@ -715,7 +715,7 @@ namespace TelveFenComposerApp.VM
                             string strCustomerEmail = IFWLicenseService.Instance != null ? IFWLicenseService.Instance.CustomerEmail : string.Empty;
                             // Any failure while reporting is swallowed, so the kill below always
                             // happens.
-                            ServicesLocator.Resolve<IIFSClientService>().SendCrashReport(Guid.NewGuid(), IFWCrashType.Snooped, true, Environment.TickCount, Environment.OSVersion.ToString(), Environment.Is64BitOperatingSystem ? "64 bits" : "32 bits", string.Empty, strCustomerEmail, "***** SNOOPED *****", string.Empty, IFWApplicationDetails.ProductVersion, null);
+                            ServicesLocator.Resolve<IIFSClientService>().SendCrashReport(Guid.NewGuid(), IFWCrashType.LIBRARY_DOTNET, true, Environment.TickCount, Environment.OSVersion.ToString(), Environment.Is64BitOperatingSystem ? "64 bits" : "32 bits", string.Empty, strCustomerEmail, "***** SNOOPED *****", string.Empty, IFWApplicationDetails.ProductVersion, null);
                         }
                     }
                     catch (Exception)
@@ -739,7 +739,7 @@ namespace TelveFenComposerApp.VM
                         if (ServicesLocator != null && ServicesLocator.HasService<IIFSClientService>())
                         {
                             string strCustomerEmail = IFWLicenseService.Instance != null ? IFWLicenseService.Instance.CustomerEmail : string.Empty;
-                            ServicesLocator.Resolve<IIFSClientService>().SendCrashReport(Guid.NewGuid(), IFWCrashType.Snooped, true, Environment.TickCount, Environment.OSVersion.ToString(), Environment.Is64BitOperatingSystem ? "64 bits" : "32 bits", string.Empty, strCustomerEmail, "***** SNOOPED *****", string.Empty, IFWApplicationDetails.ProductVersion, null);
+                            ServicesLocator.Resolve<IIFSClientService>().SendCrashReport(Guid.NewGuid(), IFWCrashType.LIBRARY_DOTNET, true, Environment.TickCount, Environment.OSVersion.ToString(), Environment.Is64BitOperatingSystem ? "64 bits" : "32 bits", string.Empty, strCustomerEmail, "***** SNOOPED *****", string.Empty, IFWApplicationDetails.ProductVersion, null);
                         }
                     }
                     catch (Exception)

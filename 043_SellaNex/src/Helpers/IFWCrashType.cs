@@ -9,6 +9,9 @@ namespace SellaNex.Helpers
         Fatal = 1,
         InPreview = 2,
         OnExit = 3,
-        Snooped = 4
+        Snooped = 4,
+        GENERALE = 5,
+        LIBRARY = 6,
+        LIBRARY_DOTNET = 7
     }
 }
