@@ -345,7 +345,7 @@ namespace SellaNex.Presentation.View
                     // The 0.5 s hide animation matches the 500 ms timer below. With animation the
                     // temporary position is not restored; only the timer is torn down when it
                     // fires.
-                    m_refPART_InputHostContainer.ContainerInterface.Hide(IFWVisibilityAnimationType.Fade, TypedInterface.InputShowHideWithAnimation ? .5 : 0D, Animations.Tweening.IFWTweeningTypes.eEaseInOut, 1, Animations.IFWAnimationRepeatBehaviors.eAutoReverse, 0, false);
+                    m_refPART_InputHostContainer.ContainerInterface.Hide(IFWVisibilityAnimationType.BottomLeft, TypedInterface.InputShowHideWithAnimation ? .5 : 0D, Animations.Tweening.IFWTweeningTypes.eEaseInOut, 1, Animations.IFWAnimationRepeatBehaviors.eAutoReverse, 0, false);
                                     
                     if (TypedInterface.InputShowHideWithAnimation)
                     {
@@ -461,7 +461,7 @@ namespace SellaNex.Presentation.View
                 {
                     // No animation in design mode or when animation is turned off. Duration 0
                     // shows it immediately.
-                    refHostContainer.Show(IFWVisibilityAnimationType.Fade, m_isInDesignMode || !TypedInterface.InputShowHideWithAnimation ? 0 : .5, Animations.Tweening.IFWTweeningTypes.eEaseInOut, 1, Animations.IFWAnimationRepeatBehaviors.eAutoReverse, 0, false);
+                    refHostContainer.Show(IFWVisibilityAnimationType.BottomLeft, m_isInDesignMode || !TypedInterface.InputShowHideWithAnimation ? 0 : .5, Animations.Tweening.IFWTweeningTypes.eEaseInOut, 1, Animations.IFWAnimationRepeatBehaviors.eAutoReverse, 0, false);
                     // Re-layout is queued at Background priority so it runs after the show has
                     // been processed by the dispatcher, making the host pick up the new content
                     // size.

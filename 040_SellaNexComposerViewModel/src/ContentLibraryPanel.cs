@@ -1361,7 +1361,7 @@ namespace SellaNex.Composer.ViewModel
                         {
                             // A failure to launch the browser is logged rather than allowed to
                             // abort the import.
-                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, e.Message, IFWLogPriority.Medium);
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, e.Message, IFWLogPriority.Low);
                         }
                     }
                 }

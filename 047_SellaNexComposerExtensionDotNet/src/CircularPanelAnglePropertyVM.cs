@@ -67,7 +67,7 @@ namespace SellaNex.Composer.Extension.DotNet
 
                 // Matching uses both name and CompositeView type, and only the first match is
                 // used.
-                PropertyModel circularPanelAnglePropertyModel = OwnerModel.Properties.Where(item => item.Name == "CircularPanelAngle" && item.Type == PartEnumType.Visual).FirstOrDefault();
+                PropertyModel circularPanelAnglePropertyModel = OwnerModel.Properties.Where(item => item.Name == "CircularPanelAngle" && item.Type == PartEnumType.CompositeView).FirstOrDefault();
                 if (circularPanelAnglePropertyModel == null)
                 {
                     // A missing entry is seeded with the current value before the new one is
@@ -76,21 +76,21 @@ namespace SellaNex.Composer.Extension.DotNet
                     circularPanelAnglePropertyModel = new PropertyModel()
                     {
                         Name = "CircularPanelAngle",
-                        Type = PartEnumType.Visual
+                        Type = PartEnumType.CompositeView
                     };
                     OwnerModel.Properties.Add(circularPanelAnglePropertyModel);
                     circularPanelAnglePropertyModel.Value = value;
                 }
 
                 // The midpoint entry is seeded from the panel's current runtime midpoint.
-                PropertyModel centerAnglePropertyModel = OwnerModel.Properties.Where(item => item.Name == "CenterAngle" && item.Type == PartEnumType.Visual).FirstOrDefault();
+                PropertyModel centerAnglePropertyModel = OwnerModel.Properties.Where(item => item.Name == "CenterAngle" && item.Type == PartEnumType.CompositeView).FirstOrDefault();
                 if (centerAnglePropertyModel == null)
                 {
                     var value = ConvertValueToPropertyValueModel(m_CircularPanelVM.CenterAngle);
                     centerAnglePropertyModel = new PropertyModel()
                     {
                         Name = "CenterAngle",
-                        Type = PartEnumType.Visual
+                        Type = PartEnumType.CompositeView
                     };
                     OwnerModel.Properties.Add(centerAnglePropertyModel);
                     centerAnglePropertyModel.Value = value;
@@ -123,7 +123,7 @@ namespace SellaNex.Composer.Extension.DotNet
                         var newModel = new PropertyModel()
                         {
                             Name = "CenterAngle",
-                            Type = PartEnumType.Visual,
+                            Type = PartEnumType.CompositeView,
                             Value = value
                         };
                         OwnerModel.Properties.Add(newModel);

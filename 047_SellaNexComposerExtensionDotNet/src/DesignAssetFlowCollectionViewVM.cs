@@ -164,7 +164,7 @@ namespace SellaNex.Composer.Extension.DotNet
             {
                 new DesignEventTriggerDefinitionVM( ServicesLocator, // ServiceLocator
                                                     "ReachedIndex", // Rename
-                                                    PartEnumType.Visual, // DesignRuntime
+                                                    PartEnumType.Design, // DesignRuntime
                                                     "Index is changed", // DisplayName
                                                     "Raised when the index has changed.", //DisplayDescription
                                                     "Asset Flow", //Layout
@@ -172,7 +172,7 @@ namespace SellaNex.Composer.Extension.DotNet
 
                 new DesignConditionalEventTriggerDefinitionVM( ServicesLocator, // ServiceLocator
                                                                 "ReachedIndex", // Rename
-                                                                PartEnumType.Visual, // DesignRuntime
+                                                                PartEnumType.Design, // DesignRuntime
                                                                 "Index", //PropertyName
                                                                 ComparisonConditionOperator.Equal,
                                                                 "Reaches index", // DisplayName

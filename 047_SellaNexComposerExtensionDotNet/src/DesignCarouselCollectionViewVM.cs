@@ -99,7 +99,7 @@ namespace SellaNex.Composer.Extension.DotNet
             {
                 new DesignEventTriggerDefinitionVM(ServicesLocator,
                     "ReachedIndex",
-                    PartEnumType.Visual,
+                    PartEnumType.Design,
                     "Index is changed",
                     "Raised when the index has changed.",
                     "Carousel",
@@ -107,7 +107,7 @@ namespace SellaNex.Composer.Extension.DotNet
 
                 new DesignConditionalEventTriggerDefinitionVM(ServicesLocator,
                     "ReachedIndex",
-                    PartEnumType.Visual,
+                    PartEnumType.Design,
                     "Index",
                     ComparisonConditionOperator.Equal,
                     "Reaches index",

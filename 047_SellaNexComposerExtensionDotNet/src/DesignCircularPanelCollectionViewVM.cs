@@ -101,16 +101,16 @@ namespace SellaNex.Composer.Extension.DotNet
             // Wrapper info is looked up by name, so the string must match the underlying property
             // name exactly.
             lstCustomProperties.Add(new CircularPanelFirstAnglePropertyDefinitionVM(ServicesLocator,
-                                                 PartEnumType.Visual,
-                                                 refCompositeDefinition.GetWrapperPropertyInfos(PartEnumType.Visual, "FirstAngle")));
+                                                 PartEnumType.Design,
+                                                 refCompositeDefinition.GetWrapperPropertyInfos(PartEnumType.Design, "FirstAngle")));
 
             lstCustomProperties.Add(new CircularPanelAnglePropertyDefinitionVM(ServicesLocator,
-                                                 PartEnumType.Visual,
-                                                 refCompositeDefinition.GetWrapperPropertyInfos(PartEnumType.Visual, "CircularPanelAngle")));
+                                                 PartEnumType.Design,
+                                                 refCompositeDefinition.GetWrapperPropertyInfos(PartEnumType.Design, "CircularPanelAngle")));
 
             lstCustomProperties.Add(new CircularPanelCenterAnglePropertyDefinitionVM(ServicesLocator,
-                                                 PartEnumType.Visual,
-                                                 refCompositeDefinition.GetWrapperPropertyInfos(PartEnumType.Visual, "CenterAngle")));
+                                                 PartEnumType.Design,
+                                                 refCompositeDefinition.GetWrapperPropertyInfos(PartEnumType.Design, "CenterAngle")));
 
             return lstCustomProperties;
         }

@@ -118,7 +118,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             return new List<DesignActionDefinitionVM>()
             {
-                new DesignDotNetChangeStrokeActionDefinition( base.ServicesLocator,refCompositeDefinition.GetWrapperMethodInfos(Part, "ChangeStroke"), PartEnumType.Container),
+                new DesignDotNetChangeStrokeActionDefinition( base.ServicesLocator,refCompositeDefinition.GetWrapperMethodInfos(Part, "ChangeStroke"), PartEnumType.DrawingBoard),
             };
         }
 

@@ -167,7 +167,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 PropertyModel refValueDefinition = new PropertyModel()
                 {
                     Name = pair.Key,
-                    Type = PartEnumType.Visual
+                    Type = PartEnumType.Style
                 };
                 refCompositeDefinition.Model.Properties.Add(refValueDefinition);
                 refValueDefinition.Value = pair.Value;

@@ -111,12 +111,12 @@ namespace SellaNex.Composer.Extension.DotNet
             return new System.Collections.Generic.List<DesignTriggerDefinitionVM>
                 {
                     new DesignEventTriggerDefinitionVM(ServicesLocator, "ReachedIndex",
-                                                       PartEnumType.Container,
+                                                       PartEnumType.Collection,
                                                        "Index is changed",
                                                        "Raised when the index has changed.", "Helix"),
 
                     new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "ReachedIndex",
-                                                                  PartEnumType.Container,
+                                                                  PartEnumType.Collection,
                                                                   "Index", ComparisonConditionOperator.Equal,
                                                                   "Reaches index",
                                                                   "Raised when the specified index is reached.",

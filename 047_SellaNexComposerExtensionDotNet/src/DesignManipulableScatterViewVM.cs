@@ -213,7 +213,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 PropertyModel refValueDefinition = new PropertyModel()
                 {
                     Name = pair.Key,
-                    Type = PartEnumType.Visual
+                    Type = PartEnumType.Style
                 };
                 // Added as Style properties, with Value set after the property has joined the
                 // model.

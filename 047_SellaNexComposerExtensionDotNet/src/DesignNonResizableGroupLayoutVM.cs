@@ -73,8 +73,8 @@ namespace SellaNex.Composer.Extension.DotNet
             ltCustomsActions.Add(new AnimatedMoveRotateResizeActionDefinition(ServicesLocator, refCompositeDefinition.GetWrapperMethodInfos(Part, "MoveRotateResize")));
             // The "By" actions reuse the generic method action with an editor type instead of a
             // dedicated class, and pass the GroupLayout part type.
-            ltCustomsActions.Add(new DesignMethodActionDefinitionVM<AnimatedMoveByEditorVM>(ServicesLocator, PartEnumType.Container, refCompositeDefinition.GetWrapperMethodInfos(Part, "AnimatedMoveBy"), true));
-            ltCustomsActions.Add(new DesignMethodActionDefinitionVM<AnimatedRotateByEditorVM>(ServicesLocator, PartEnumType.Container, refCompositeDefinition.GetWrapperMethodInfos(Part, "RotateBy"), true));
+            ltCustomsActions.Add(new DesignMethodActionDefinitionVM<AnimatedMoveByEditorVM>(ServicesLocator, PartEnumType.GroupLayout, refCompositeDefinition.GetWrapperMethodInfos(Part, "AnimatedMoveBy"), true));
+            ltCustomsActions.Add(new DesignMethodActionDefinitionVM<AnimatedRotateByEditorVM>(ServicesLocator, PartEnumType.GroupLayout, refCompositeDefinition.GetWrapperMethodInfos(Part, "RotateBy"), true));
             ltCustomsActions.Add(new ShowAtLocationActionDefinition(ServicesLocator, refCompositeDefinition.GetWrapperMethodInfos(Part, "ShowAtLocation")));
             
             return ltCustomsActions;

@@ -71,7 +71,7 @@ namespace SellaNex.Composer.Extension.DotNet
             // and not a second generated one for each.
             List<DesignActionDefinitionVM> refDecoration = new List<DesignActionDefinitionVM> 
                 {
-                    new DesignDotNetChangeStrokeActionDefinition(this.ServicesLocator, refCompositeDefinition.GetWrapperMethodInfos(this.Part, "ChangeStroke"), PartEnumType.Visual),
+                    new DesignDotNetChangeStrokeActionDefinition(this.ServicesLocator, refCompositeDefinition.GetWrapperMethodInfos(this.Part, "ChangeStroke"), PartEnumType.CompositeView),
                     new SpaceAnimatedMoveToActionDefinition(this.ServicesLocator, refCompositeDefinition.GetWrapperMethodInfos(this.Part, "AnimatedMoveTo")),
                     new SpaceAnimatedMoveByActionDefinition(this.ServicesLocator, refCompositeDefinition.GetWrapperMethodInfos(this.Part, "AnimatedMoveBy")),
                 };

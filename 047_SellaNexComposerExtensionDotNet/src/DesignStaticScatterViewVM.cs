@@ -93,9 +93,9 @@ namespace SellaNex.Composer.Extension.DotNet
 
 			l_lstList.Add(new AnimatedMoveRotateResizeActionDefinition(this.ServicesLocator, refCompositeDefinition.GetWrapperMethodInfos(this.Part, "MoveRotateResize")));
 
-			l_lstList.Add(new DesignMethodActionDefinitionVM<AnimatedMoveByEditorVM>(this.ServicesLocator, PartEnumType.Container, refCompositeDefinition.GetWrapperMethodInfos(this.Part, "AnimatedMoveBy"), true));
+			l_lstList.Add(new DesignMethodActionDefinitionVM<AnimatedMoveByEditorVM>(this.ServicesLocator, PartEnumType.Pinboard, refCompositeDefinition.GetWrapperMethodInfos(this.Part, "AnimatedMoveBy"), true));
 
-			l_lstList.Add(new DesignMethodActionDefinitionVM<AnimatedRotateByEditorVM>(this.ServicesLocator, PartEnumType.Container, refCompositeDefinition.GetWrapperMethodInfos(this.Part, "RotateBy"), true));
+			l_lstList.Add(new DesignMethodActionDefinitionVM<AnimatedRotateByEditorVM>(this.ServicesLocator, PartEnumType.Pinboard, refCompositeDefinition.GetWrapperMethodInfos(this.Part, "RotateBy"), true));
 
 			l_lstList.Add(new ShowAtLocationActionDefinition(this.ServicesLocator, refCompositeDefinition.GetWrapperMethodInfos(this.Part, "ShowAtLocation")));
 
@@ -161,7 +161,7 @@ namespace SellaNex.Composer.Extension.DotNet
 			// Add missing properties
 			foreach (KeyValuePair<string, PropertyValueModel> item in lstDefaultValues)
 			{
-				pProperty = new PropertyModel() { Name = item.Key, Type = PartEnumType.Container };
+				pProperty = new PropertyModel() { Name = item.Key, Type = PartEnumType.Pinboard };
 				refCompositeDefinition.Model.Properties.Add(pProperty);
 				pProperty.Value = item.Value;
 			}

@@ -128,13 +128,13 @@ namespace SellaNex.Composer.Extension.DotNet
             var lstRetour = new List<DesignTriggerDefinitionVM>();
 
             lstRetour.Add(new DesignEventTriggerDefinitionVM(ServicesLocator, "ReachedDate",
-           PartEnumType.Domain, "Date changes",
+           PartEnumType.Timeline, "Date changes",
            "Raised when the date has changed.",
            "Timeline"));
             // The default comparison value is today's date, taken when this method runs, formatted
             // by the current culture, so it differs between runs and machines.
             lstRetour.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "ReachedDate",
-                PartEnumType.Domain, "Date",
+                PartEnumType.Timeline, "Date",
                 ComparisonConditionOperator.Equal,
                 "Reaches date",
                 "Raised when the specified date is reached.",

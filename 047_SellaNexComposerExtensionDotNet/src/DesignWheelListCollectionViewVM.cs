@@ -119,11 +119,11 @@ namespace SellaNex.Composer.Extension.DotNet
             // second only when the index equals the chosen int, which defaults to "1".
             return new System.Collections.Generic.List<DesignTriggerDefinitionVM>() {
                 new DesignEventTriggerDefinitionVM(ServicesLocator, "ReachedIndex",
-                    PartEnumType.Container, "Index is changed",
+                    PartEnumType.ItemPickerCollection, "Index is changed",
                     "Raised when the index has changed.",
                     "Item Picker"),
                 new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "ReachedIndex",
-                    PartEnumType.Container, "Index",
+                    PartEnumType.ItemPickerCollection, "Index",
                     ComparisonConditionOperator.Equal,
                     "Reaches index",
                     "Raised when the specified index is reached.",

@@ -1117,11 +1117,11 @@ namespace SellaNex.Composer.Extension.DotNet
       if ( !double.IsNaN( dWidth ) && !double.IsNaN( dHeight ) )
       {
         PropertyModel refWidthProperty = refItemBeingAdded.Properties
-                                  .Where( element => element.Name == "Width" && element.Type == PartEnumType.Visual )
+                                  .Where( element => element.Name == "Width" && element.Type == PartEnumType.Property )
                                   .FirstOrDefault();
 
         PropertyModel refHeightProperty = refItemBeingAdded.Properties
-                                  .Where( element => element.Name == "Height" && element.Type == PartEnumType.Visual )
+                                  .Where( element => element.Name == "Height" && element.Type == PartEnumType.Property )
                                   .FirstOrDefault();
         // Size is set only when the item defines neither Width nor Height, so existing sizes are
         // never overwritten.
@@ -1134,11 +1134,11 @@ namespace SellaNex.Composer.Extension.DotNet
       else
       {
         PropertyModel refWidthProperty = refItemBeingAdded.Properties
-                                  .Where( element => element.Name == "Width" && element.Type == PartEnumType.Visual )
+                                  .Where( element => element.Name == "Width" && element.Type == PartEnumType.Property )
                                   .FirstOrDefault();
 
         PropertyModel refHeightProperty = refItemBeingAdded.Properties
-                                  .Where( element => element.Name == "Height" && element.Type == PartEnumType.Visual )
+                                  .Where( element => element.Name == "Height" && element.Type == PartEnumType.Property )
                                   .FirstOrDefault();
 
         if ( refWidthProperty == null && refHeightProperty == null )

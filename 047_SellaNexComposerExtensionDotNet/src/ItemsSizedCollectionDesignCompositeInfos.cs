@@ -43,8 +43,8 @@ namespace SellaNex.Composer.Extension.DotNet
             }
             // Hides the item size properties of the asset, so the collection's fixed item sizes
             // are not edited in the designer.
-            result.Add(new BlacklistedItemDefinition() { Part = PartEnumType.Visual, Name = "ItemWidth" });
-            result.Add(new BlacklistedItemDefinition() { Part = PartEnumType.Visual, Name = "ItemHeight" });
+            result.Add(new BlacklistedItemDefinition() { Part = PartEnumType.Asset, Name = "ItemWidth" });
+            result.Add(new BlacklistedItemDefinition() { Part = PartEnumType.Asset, Name = "ItemHeight" });
             return result;
         }
 

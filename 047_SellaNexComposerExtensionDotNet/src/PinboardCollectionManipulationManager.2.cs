@@ -1016,8 +1016,8 @@ namespace SellaNex.Composer.Extension.DotNet
 
             if (dWidth != null && dHeight != null)
             {
-                PropertyModel refWidthPropertyModel = (refItemBeingAdded as CompositeModel).Properties.Where((PropertyModel element) => element.Name == "Width" && element.Type == PartEnumType.Visual).FirstOrDefault();
-                PropertyModel refHeigthPropertyModel = (refItemBeingAdded as CompositeModel).Properties.Where((PropertyModel element) => element.Name == "Height" && element.Type == PartEnumType.Visual).FirstOrDefault();
+                PropertyModel refWidthPropertyModel = (refItemBeingAdded as CompositeModel).Properties.Where((PropertyModel element) => element.Name == "Width" && element.Type == PartEnumType.Design).FirstOrDefault();
+                PropertyModel refHeigthPropertyModel = (refItemBeingAdded as CompositeModel).Properties.Where((PropertyModel element) => element.Name == "Height" && element.Type == PartEnumType.Design).FirstOrDefault();
                 // The size is applied only when the item has neither a design Width nor a design
                 // Height already.
                 if (refWidthPropertyModel == null && refHeigthPropertyModel == null)
@@ -1028,8 +1028,8 @@ namespace SellaNex.Composer.Extension.DotNet
             }
             else
             {
-                PropertyModel refWidthPropertyModel = (refItemBeingAdded as CompositeModel).Properties.Where((PropertyModel element) => element.Name == "Width" && element.Type == PartEnumType.Visual).FirstOrDefault();
-                PropertyModel refHeigthPropertyModel = (refItemBeingAdded as CompositeModel).Properties.Where((PropertyModel element) => element.Name == "Height" && element.Type == PartEnumType.Visual).FirstOrDefault();
+                PropertyModel refWidthPropertyModel = (refItemBeingAdded as CompositeModel).Properties.Where((PropertyModel element) => element.Name == "Width" && element.Type == PartEnumType.Design).FirstOrDefault();
+                PropertyModel refHeigthPropertyModel = (refItemBeingAdded as CompositeModel).Properties.Where((PropertyModel element) => element.Name == "Height" && element.Type == PartEnumType.Design).FirstOrDefault();
                 if (refWidthPropertyModel == null && refHeigthPropertyModel == null)
                 {
                     // When no resource size is found, new items get this fixed default size.

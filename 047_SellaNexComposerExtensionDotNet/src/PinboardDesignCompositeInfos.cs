@@ -39,13 +39,13 @@ namespace SellaNex.Composer.Extension.DotNet
             // Part All blacklists Width on every part of the composite, not only on the root.
             refBlacklistedItems.Add(new BlacklistedItemDefinition()
             {
-                Part = SellaNex.Presentation.Model.Common.PartEnumType.Visual,
+                Part = SellaNex.Presentation.Model.Common.PartEnumType.All,
                 Name = "Width"
             });
 
             refBlacklistedItems.Add(new BlacklistedItemDefinition()
             {
-                Part = SellaNex.Presentation.Model.Common.PartEnumType.Visual,
+                Part = SellaNex.Presentation.Model.Common.PartEnumType.All,
                 Name = "Height"
             });
 

@@ -30,8 +30,8 @@ namespace SellaNex.Composer.Extension.DotNet
             {
                 bl = new List<BlacklistedItemDefinition>();
             }
-            bl.Add(new BlacklistedItemDefinition() { Part = PartEnumType.Visual, Name = "Width" });
-            bl.Add(new BlacklistedItemDefinition() { Part = PartEnumType.Visual, Name = "Height" });
+            bl.Add(new BlacklistedItemDefinition() { Part = PartEnumType.Content, Name = "Width" });
+            bl.Add(new BlacklistedItemDefinition() { Part = PartEnumType.Content, Name = "Height" });
 
             return bl;
         }

@@ -93,7 +93,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 double dViewWidth = (ViewControl as FrameworkElement).ActualWidth;
                 double dViewHeight = (ViewControl as FrameworkElement).ActualHeight;
 
-                PropertyModel propStartDate = refItemBeingAdded.Properties.Where(element => element.Name == "ItemStartDate" && element.Type == PartEnumType.Domain).FirstOrDefault();
+                PropertyModel propStartDate = refItemBeingAdded.Properties.Where(element => element.Name == "ItemStartDate" && element.Type == PartEnumType._DATA_).FirstOrDefault();
 
                 // Only items without their own ItemStartDate data property get a computed start
                 // date and default size; items that carry one keep it and receive an empty set.
@@ -101,7 +101,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 {
                     if (Model != null)
                     {
-                        PropertyModel modelProp = Model.Properties.Where(element => element.Name == "Viewport" && element.Type == PartEnumType.Visual).FirstOrDefault();
+                        PropertyModel modelProp = Model.Properties.Where(element => element.Name == "Viewport" && element.Type == PartEnumType._DIMENSIONS_).FirstOrDefault();
 
                         if (modelProp != null)
                         {
@@ -190,8 +190,8 @@ namespace SellaNex.Composer.Extension.DotNet
 
             if (!double.IsNaN(dResourceWidth) && !double.IsNaN(dResourceHeight))
             {
-                PropertyModel propPosWidth = refItemBeingAdded.Properties.Where(element => element.Name == "Width" && element.Type == PartEnumType.Domain).FirstOrDefault(); ;
-                PropertyModel propPosHeight = refItemBeingAdded.Properties.Where(element => element.Name == "Height" && element.Type == PartEnumType.Domain).FirstOrDefault();
+                PropertyModel propPosWidth = refItemBeingAdded.Properties.Where(element => element.Name == "Width" && element.Type == PartEnumType._DATA_).FirstOrDefault(); ;
+                PropertyModel propPosHeight = refItemBeingAdded.Properties.Where(element => element.Name == "Height" && element.Type == PartEnumType._DATA_).FirstOrDefault();
 
                 // The size is applied only when the item has neither a Width nor a Height data
                 // property, so no explicit size is overwritten.

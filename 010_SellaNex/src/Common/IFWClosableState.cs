@@ -23,6 +23,26 @@ namespace SellaNex.Common
         /// <summary>
         /// In progress.
         /// </summary>
-        Closing
+        Closing,
+
+        /// <summary>
+        /// Follows the inherited state.
+        /// </summary>
+        Inherit,
+
+        /// <summary>
+        /// Closed, not dispatched.
+        /// </summary>
+        Not_Dispatched,
+
+        /// <summary>
+        /// Forced open.
+        /// </summary>
+        ForceOpen,
+
+        /// <summary>
+        /// Forced closed.
+        /// </summary>
+        ForceClose
     }
 }

@@ -450,10 +450,10 @@ namespace SellaNex.Composer.Common
 
                 // Autoplay is always on and controls always hidden; only loop and volume come from
                 // the editor.
-                SetProperty(model.BackgroundAsset, "Autoplay", PartEnumType.Visual, "true");
-                SetProperty(model.BackgroundAsset, "PlayLoop",PartEnumType.Visual, loop.ToString());
-                SetProperty(model.BackgroundAsset, "Volume", PartEnumType.Visual, volume.ToString(CultureInfo.InvariantCulture));
-                SetProperty(model.BackgroundAsset, "ShowControls", PartEnumType.Visual, "false");
+                SetProperty(model.BackgroundAsset, "Autoplay", PartEnumType.Static, "true");
+                SetProperty(model.BackgroundAsset, "PlayLoop",PartEnumType.Static, loop.ToString());
+                SetProperty(model.BackgroundAsset, "Volume", PartEnumType.Static, volume.ToString(CultureInfo.InvariantCulture));
+                SetProperty(model.BackgroundAsset, "ShowControls", PartEnumType.Static, "false");
 
                 ResourcePropertyValueModel resource = new ResourcePropertyValueModel();
                 resource.Resource = refResourceModel;

@@ -301,17 +301,17 @@ namespace SellaNex.Composer.Common
 				this.m_refPlayerPerspective.PlayerWrapper.UnbindFromCompositePropertyEventMethodDefinitionsRemovedEvent(refOldValue, this.OnCompositePropertyEventMethodDefinitionsRemoved);
 
 				// Reset all PropertiesByParts
-				this.m_mapPartToWrapperProperties[PartEnumType.Domain] = new List<IFWPropertyInfo>();
+				this.m_mapPartToWrapperProperties[PartEnumType.ACTIVITY] = new List<IFWPropertyInfo>();
 				this.m_mapPartToWrapperProperties[PartEnumType.Container] = new List<IFWPropertyInfo>();
 				this.m_mapPartToWrapperProperties[PartEnumType.Visual] = new List<IFWPropertyInfo>();
 
 				// Reset all EventsByParts
-				this.m_mapPartToWrapperEvents[PartEnumType.Domain] = new List<IFWEventInfo>();
+				this.m_mapPartToWrapperEvents[PartEnumType.ACTIVITY] = new List<IFWEventInfo>();
 				this.m_mapPartToWrapperEvents[PartEnumType.Container] = new List<IFWEventInfo>();
 				this.m_mapPartToWrapperEvents[PartEnumType.Visual] = new List<IFWEventInfo>();
 
 				// Reset all MethodsByParts
-				this.m_mapPartToWrapperMethods[PartEnumType.Domain] = new List<IFWMethodInfo>();
+				this.m_mapPartToWrapperMethods[PartEnumType.ACTIVITY] = new List<IFWMethodInfo>();
 				this.m_mapPartToWrapperMethods[PartEnumType.Container] = new List<IFWMethodInfo>();
 				this.m_mapPartToWrapperMethods[PartEnumType.Visual] = new List<IFWMethodInfo>();
 
@@ -1052,19 +1052,19 @@ namespace SellaNex.Composer.Common
 
 			// Initializing all PropertiesByParts => RAZ
 			this.m_mapPartToWrapperProperties = new Dictionary<PartEnumType, List<IFWPropertyInfo>>();
-			this.m_mapPartToWrapperProperties[PartEnumType.Domain] = new List<IFWPropertyInfo>();
+			this.m_mapPartToWrapperProperties[PartEnumType.ACTIVITY] = new List<IFWPropertyInfo>();
 			this.m_mapPartToWrapperProperties[PartEnumType.Container] = new List<IFWPropertyInfo>();
 			this.m_mapPartToWrapperProperties[PartEnumType.Visual] = new List<IFWPropertyInfo>();
 
 			// Initializing all EventsByParts => RAZ
 			this.m_mapPartToWrapperEvents = new Dictionary<PartEnumType, List<IFWEventInfo>>();
-			this.m_mapPartToWrapperEvents[PartEnumType.Domain] = new List<IFWEventInfo>();
+			this.m_mapPartToWrapperEvents[PartEnumType.ACTIVITY] = new List<IFWEventInfo>();
 			this.m_mapPartToWrapperEvents[PartEnumType.Container] = new List<IFWEventInfo>();
 			this.m_mapPartToWrapperEvents[PartEnumType.Visual] = new List<IFWEventInfo>();
 
 			// Initializing all MethodsByParts => RAZ
 			this.m_mapPartToWrapperMethods = new Dictionary<PartEnumType, List<IFWMethodInfo>>();
-			this.m_mapPartToWrapperMethods[PartEnumType.Domain] = new List<IFWMethodInfo>();
+			this.m_mapPartToWrapperMethods[PartEnumType.ACTIVITY] = new List<IFWMethodInfo>();
 			this.m_mapPartToWrapperMethods[PartEnumType.Container] = new List<IFWMethodInfo>();
 			this.m_mapPartToWrapperMethods[PartEnumType.Visual] = new List<IFWMethodInfo>();
 

@@ -51,7 +51,7 @@ namespace SellaNex.Composer.Common
             }
         }
         
-        protected PartEnumType m_refEventType = PartEnumType.Domain;
+        protected PartEnumType m_refEventType = PartEnumType.Framework;
         public PartEnumType EventType
         {
             get

@@ -40,7 +40,7 @@ namespace SellaNex.Composer.Common
         {
             var newAction = new NavigateModel();
             newAction.Type = NavigationType.Previous;
-            newAction.Transition = new SlideTransitionModel { Direction = DirectionEnumType.DownToUp, Duration = TimeSpan.FromMilliseconds(300) };
+            newAction.Transition = new SlideTransitionModel { Direction = DirectionEnumType.UpToDown, Duration = TimeSpan.FromMilliseconds(300) };
 
             // A RemotePresentationModel target wraps the navigation in a RemoteActionModel.
             // Otherwise the bare action is returned.

@@ -273,7 +273,7 @@ namespace SellaNex.Composer.Common
                 object value = null;
                 if (refRC.GetCompositeProperty(
                     id,
-                    PartEnumType.Visual,
+                    PartEnumType.PropertyDefinition,
                     "Height",
                     out value))
                 {
@@ -316,7 +316,7 @@ namespace SellaNex.Composer.Common
 
             // The stored starting-height record belongs to this property, so it is dropped when
             // the property is removed.
-            var refInitialHeightPropertyModel = OwnerModel.Properties.Where(item => item.Name == "InitialHeight" && item.Type == PartEnumType.Visual).FirstOrDefault();
+            var refInitialHeightPropertyModel = OwnerModel.Properties.Where(item => item.Name == "InitialHeight" && item.Type == PartEnumType.ModelControllerDefinition).FirstOrDefault();
             if (refInitialHeightPropertyModel != null)
             {
                 refInitialHeightPropertyModel.Value = null;
@@ -334,7 +334,7 @@ namespace SellaNex.Composer.Common
                 // coefficient would be 1.
                 double dOldHeight = GetCurrentHeight();
 
-                PropertyModel refInitialHeightPropertyModel = OwnerModel.Properties.Where(item => item.Name == "InitialHeight" && item.Type == PartEnumType.Visual).FirstOrDefault();
+                PropertyModel refInitialHeightPropertyModel = OwnerModel.Properties.Where(item => item.Name == "InitialHeight" && item.Type == PartEnumType.ModelControllerDefinition).FirstOrDefault();
                 // On first use, a record of the current value is created so that every branch
                 // below finds one to replace.
                 if (refInitialHeightPropertyModel == null)
@@ -344,7 +344,7 @@ namespace SellaNex.Composer.Common
 
                     refInitialHeightPropertyModel = new PropertyModel();
                     refInitialHeightPropertyModel.Name = "InitialHeight";
-                    refInitialHeightPropertyModel.Type = PartEnumType.Visual;
+                    refInitialHeightPropertyModel.Type = PartEnumType.ModelControllerDefinition;
                     OwnerModel.Properties.Add(refInitialHeightPropertyModel);
                     refInitialHeightPropertyModel.Value = refInitialHeightPropertyValueModel;
                 }
@@ -375,7 +375,7 @@ namespace SellaNex.Composer.Common
 
                         refInitialHeightPropertyModel = new PropertyModel();
                         refInitialHeightPropertyModel.Name = "InitialHeight";
-                        refInitialHeightPropertyModel.Type = PartEnumType.Visual;
+                        refInitialHeightPropertyModel.Type = PartEnumType.ModelControllerDefinition;
                         OwnerModel.Properties.Add(refInitialHeightPropertyModel);
                         refInitialHeightPropertyModel.Value = refInitialHeightPropertyValueModel;
                         // Children are resized only for a fixed numeric value. Bindings and
@@ -395,7 +395,7 @@ namespace SellaNex.Composer.Common
                     VisualPropertyValueModel propertyValueModel = new VisualPropertyValueModel();
                     PropertyModel refInitialWidthPropertyModel = new PropertyModel();
                     refInitialWidthPropertyModel.Name = "InitialHeight";
-                    refInitialWidthPropertyModel.Type = PartEnumType.Visual;
+                    refInitialWidthPropertyModel.Type = PartEnumType.ModelControllerDefinition;
                     OwnerModel.Properties.Add(refInitialWidthPropertyModel);
                     refInitialWidthPropertyModel.Value = propertyValueModel;
 
@@ -418,7 +418,7 @@ namespace SellaNex.Composer.Common
                             VisualPropertyValueModel refInitialWidthPropertyValueModel = new VisualPropertyValueModel();
                             PropertyModel refInitialWidthPropertyModel = new PropertyModel();
                             refInitialWidthPropertyModel.Name = "InitialHeight";
-                            refInitialWidthPropertyModel.Type = PartEnumType.Visual;
+                            refInitialWidthPropertyModel.Type = PartEnumType.ModelControllerDefinition;
                             OwnerModel.Properties.Add(refInitialWidthPropertyModel);
                             refInitialWidthPropertyModel.Value = refInitialWidthPropertyValueModel;
 
@@ -434,7 +434,7 @@ namespace SellaNex.Composer.Common
                             ExternalAssetPropertyValueModel refInitialWidthPropertyValueModel = new ExternalAssetPropertyValueModel();
                             PropertyModel refInitialWidthPropertyModel = new PropertyModel();
                             refInitialWidthPropertyModel.Name = "InitialHeight";
-                            refInitialWidthPropertyModel.Type = PartEnumType.Visual;
+                            refInitialWidthPropertyModel.Type = PartEnumType.ModelControllerDefinition;
                             OwnerModel.Properties.Add(refInitialWidthPropertyModel);
                             refInitialWidthPropertyModel.Value = refInitialWidthPropertyValueModel;
 
@@ -466,7 +466,7 @@ namespace SellaNex.Composer.Common
 
                     PropertyModel refInitialWidthPropertyModel = new PropertyModel();
                     refInitialWidthPropertyModel.Name = "InitialHeight";
-                    refInitialWidthPropertyModel.Type = PartEnumType.Visual;
+                    refInitialWidthPropertyModel.Type = PartEnumType.ModelControllerDefinition;
                     refInitialWidthPropertyModel.Value = refInitialWidthPropertyValueModel;
                     OwnerModel.Properties.Add(refInitialWidthPropertyModel);
                 }

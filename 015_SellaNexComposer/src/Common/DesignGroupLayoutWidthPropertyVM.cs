@@ -250,7 +250,7 @@ namespace SellaNex.Composer.Common
                 object objValue = null;
                 string strPropertyName = "Width";
 
-                if (refController.GetCompositeProperty(objOwnerCompositeId, PartEnumType.Visual, strPropertyName, out objValue))
+                if (refController.GetCompositeProperty(objOwnerCompositeId, PartEnumType.Property, strPropertyName, out objValue))
                 {
                     return (double)objValue;
                 }
@@ -305,7 +305,7 @@ namespace SellaNex.Composer.Common
             // The stored InitialWidth entry belongs to this property and is dropped together with
             // it.
             PropertyModel refPropertyModel = (from refItem in OwnerModel.Properties
-                                             where refItem.Name == "InitialWidth" && refItem.Type == PartEnumType.Visual
+                                             where refItem.Name == "InitialWidth" && refItem.Type == PartEnumType.Value
                                              select refItem).FirstOrDefault();
 
             if (refPropertyModel != null)
@@ -331,7 +331,7 @@ namespace SellaNex.Composer.Common
                 // may already report the new width.
                 double dOldValue = GetCurrentWidth();
                 PropertyModel refPropertyModel = (from refItem in OwnerModel.Properties
-                                                 where refItem.Name == "InitialWidth" && refItem.Type == PartEnumType.Visual
+                                                 where refItem.Name == "InitialWidth" && refItem.Type == PartEnumType.Value
                                                  select refItem).FirstOrDefault();
 
                 if (refPropertyModel == null)
@@ -342,7 +342,7 @@ namespace SellaNex.Composer.Common
 
                     refPropertyModel = new PropertyModel();
                     refPropertyModel.Name = "InitialWidth";
-                    refPropertyModel.Type = PartEnumType.Visual;
+                    refPropertyModel.Type = PartEnumType.Value;
 
                     OwnerModel.Properties.Add(refPropertyModel);
 
@@ -373,7 +373,7 @@ namespace SellaNex.Composer.Common
 
                         refPropertyModel = new PropertyModel();
                         refPropertyModel.Name = "InitialWidth";
-                        refPropertyModel.Type = PartEnumType.Visual;
+                        refPropertyModel.Type = PartEnumType.Value;
 
                         OwnerModel.Properties.Add(refPropertyModel);
 
@@ -395,7 +395,7 @@ namespace SellaNex.Composer.Common
                         refPropertyModel = new PropertyModel();
 
                         refPropertyModel.Name = "InitialWidth";
-                        refPropertyModel.Type = PartEnumType.Visual;
+                        refPropertyModel.Type = PartEnumType.Value;
 
                         OwnerModel.Properties.Add(refPropertyModel);
 
@@ -420,7 +420,7 @@ namespace SellaNex.Composer.Common
                                     refPropertyModel = new PropertyModel();
 
                                     refPropertyModel.Name = "InitialWidth";
-                                    refPropertyModel.Type = PartEnumType.Visual;
+                                    refPropertyModel.Type = PartEnumType.Value;
 
                                     OwnerModel.Properties.Add(refPropertyModel);
 
@@ -442,7 +442,7 @@ namespace SellaNex.Composer.Common
                                         refPropertyModel = new PropertyModel();
 
                                         refPropertyModel.Name = "InitialWidth";
-                                        refPropertyModel.Type = PartEnumType.Visual;
+                                        refPropertyModel.Type = PartEnumType.Value;
 
                                         OwnerModel.Properties.Add(refPropertyModel);
 
@@ -478,7 +478,7 @@ namespace SellaNex.Composer.Common
 
                                 PropertyModel refCurrentPropertyModel = new PropertyModel();
                                 refCurrentPropertyModel.Name = "InitialWidth";
-                                refCurrentPropertyModel.Type = PartEnumType.Visual;
+                                refCurrentPropertyModel.Type = PartEnumType.Value;
                                 refCurrentPropertyModel.Value = refPropertyValueModel;
 
                                 OwnerModel.Properties.Add(refCurrentPropertyModel);

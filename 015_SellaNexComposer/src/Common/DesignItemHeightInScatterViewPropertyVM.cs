@@ -26,10 +26,10 @@ namespace SellaNex.Composer.Common
             base.PerformPropertyRemoving();
 
             var refMinPropertys = from item in OwnerModel.Properties
-                                  where item.Name == "MinHeight" && item.Type == Presentation.Model.Common.PartEnumType.Visual
+                                  where item.Name == "MinHeight" && item.Type == Presentation.Model.Common.PartEnumType.Cue
                                   select item;
             var refMaxPropertys = from item in OwnerModel.Properties
-                                  where item.Name == "MaxHeight" && item.Type == Presentation.Model.Common.PartEnumType.Visual
+                                  where item.Name == "MaxHeight" && item.Type == Presentation.Model.Common.PartEnumType.Cue
                                   select item;
 
             var refCurMinProperty = refMinPropertys.FirstOrDefault();
@@ -58,10 +58,10 @@ namespace SellaNex.Composer.Common
                 double defaultMaxValue = 4000.0;
 
                 var refMinPropertys = from item in OwnerModel.Properties
-                                      where item.Name == "MinHeight" && item.Type == Presentation.Model.Common.PartEnumType.Visual
+                                      where item.Name == "MinHeight" && item.Type == Presentation.Model.Common.PartEnumType.Cue
                                       select item;
                 var refMaxPropertys = from item in OwnerModel.Properties
-                                      where item.Name == "MaxHeight" && item.Type == Presentation.Model.Common.PartEnumType.Visual
+                                      where item.Name == "MaxHeight" && item.Type == Presentation.Model.Common.PartEnumType.Cue
                                       select item;
 
                 var refCurMinProperty = refMinPropertys.FirstOrDefault();
@@ -95,13 +95,13 @@ namespace SellaNex.Composer.Common
                         }
                         // Both bounds are always rewritten, even when unchanged, so that they
                         // exist as explicit values after any valid explicit height.
-                        SetExplicitValueForProperty(refCurMinProperty, defaultMinValue, Presentation.Model.Common.PartEnumType.Visual, "MinHeight");
+                        SetExplicitValueForProperty(refCurMinProperty, defaultMinValue, Presentation.Model.Common.PartEnumType.Cue, "MinHeight");
                         
                         if (explicitValue > defaultMaxValue)
                         {
                             defaultMaxValue = explicitValue;
                         }
-                        SetExplicitValueForProperty(refCurMaxProperty, defaultMaxValue, Presentation.Model.Common.PartEnumType.Visual, "MaxHeight");
+                        SetExplicitValueForProperty(refCurMaxProperty, defaultMaxValue, Presentation.Model.Common.PartEnumType.Cue, "MaxHeight");
                     }
                 }
                 else if (refPropertyValue is DesignCompositeBindingValueVM)
@@ -145,11 +145,11 @@ namespace SellaNex.Composer.Common
         {
             if (refExistingMinHeightProperty != null)
             {
-                SetExplicitValueForProperty(refExistingMinHeightProperty, 0, Presentation.Model.Common.PartEnumType.Visual, "MinHeight");
+                SetExplicitValueForProperty(refExistingMinHeightProperty, 0, Presentation.Model.Common.PartEnumType.Cue, "MinHeight");
             }
             if (refExistingMaxHeightProperty != null)
             {
-                SetExplicitValueForProperty(refExistingMaxHeightProperty, 10000, Presentation.Model.Common.PartEnumType.Visual, "MaxHeight");
+                SetExplicitValueForProperty(refExistingMaxHeightProperty, 10000, Presentation.Model.Common.PartEnumType.Cue, "MaxHeight");
             }
         }
     }

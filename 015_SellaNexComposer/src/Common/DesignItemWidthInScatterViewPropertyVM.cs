@@ -40,8 +40,8 @@ namespace SellaNex.Composer.Common
             base.PerformPropertyRemoving();
 
             // We remove both properties
-            PropertyModel refExistingMinWidthProperty = OwnerModel.Properties.Where(item => item.Name == "MinWidth" && item.Type == PartEnumType.Visual).FirstOrDefault();
-            PropertyModel refExistingMaxWidthProperty = OwnerModel.Properties.Where(item => item.Name == "MaxWidth" && item.Type == PartEnumType.Visual).FirstOrDefault();
+            PropertyModel refExistingMinWidthProperty = OwnerModel.Properties.Where(item => item.Name == "MinWidth" && item.Type == PartEnumType.Runtime).FirstOrDefault();
+            PropertyModel refExistingMaxWidthProperty = OwnerModel.Properties.Where(item => item.Name == "MaxWidth" && item.Type == PartEnumType.Runtime).FirstOrDefault();
 
             if (refExistingMinWidthProperty != null)
             {
@@ -80,7 +80,7 @@ namespace SellaNex.Composer.Common
 
                 // Get Min and Max specifed explicit value
                 PropertyModel refExistingMinWidthProperty =
-                        OwnerModel.Properties.Where(item => item.Name == "MinWidth" && item.Type == PartEnumType.Visual).FirstOrDefault();
+                        OwnerModel.Properties.Where(item => item.Name == "MinWidth" && item.Type == PartEnumType.Runtime).FirstOrDefault();
 
                 // Shared by both parses; only read when the matching TryConvertToDouble succeeded.
                 double dParsedDouble = 0.0;
@@ -92,7 +92,7 @@ namespace SellaNex.Composer.Common
                 }
 
                 PropertyModel refExistingMaxWidthProperty =
-                        OwnerModel.Properties.Where(item => item.Name == "MaxWidth" && item.Type == PartEnumType.Visual).FirstOrDefault();
+                        OwnerModel.Properties.Where(item => item.Name == "MaxWidth" && item.Type == PartEnumType.Runtime).FirstOrDefault();
 
                 if (refExistingMaxWidthProperty != null &&
                     refExistingMaxWidthProperty.Value != null &&
@@ -117,10 +117,10 @@ namespace SellaNex.Composer.Common
                         // 30 gives MinWidth 30 and MaxWidth 4000; a width of 5000 gives 50 and
                         // 5000.
                         if (dSetValue < dMinWidthValue) dMinWidthValue = dSetValue;
-                        SetExplicitValueForProperty(refExistingMinWidthProperty, dMinWidthValue, PartEnumType.Visual, "MinWidth");
+                        SetExplicitValueForProperty(refExistingMinWidthProperty, dMinWidthValue, PartEnumType.Runtime, "MinWidth");
 
                         if (dSetValue > dMaxWidthValue) dMaxWidthValue = dSetValue;
-                        SetExplicitValueForProperty(refExistingMaxWidthProperty, dMaxWidthValue, PartEnumType.Visual, "MaxWidth");
+                        SetExplicitValueForProperty(refExistingMaxWidthProperty, dMaxWidthValue, PartEnumType.Runtime, "MaxWidth");
                     }
                 }
                 else if (refPropertyValue is DesignCompositeBindingValueVM)
@@ -173,12 +173,12 @@ namespace SellaNex.Composer.Common
         {
             if (refExistingMinWidthProperty != null)
             {
-                SetExplicitValueForProperty(refExistingMinWidthProperty, 0.0d, PartEnumType.Visual, "MinWidth");
+                SetExplicitValueForProperty(refExistingMinWidthProperty, 0.0d, PartEnumType.Runtime, "MinWidth");
             }
 
             if (refExistingMaxWidthProperty != null)
             {
-                SetExplicitValueForProperty(refExistingMaxWidthProperty, 10000.0d, PartEnumType.Visual, "MaxWidth");
+                SetExplicitValueForProperty(refExistingMaxWidthProperty, 10000.0d, PartEnumType.Runtime, "MaxWidth");
             }
         }
 

@@ -38,9 +38,9 @@ namespace SellaNex.Composer.Common
             {
                 // The collection's capabilities come from its PartCollection sub-definition. If
                 // that part is missing or of another type, the answer is false.
-                if (this.m_mapPartsDefinitions.ContainsKey(PartEnumType.Container))
+                if (this.m_mapPartsDefinitions.ContainsKey(PartEnumType.PartCollection))
                 {
-                    var refSubDefinition = m_mapPartsDefinitions[PartEnumType.Container];
+                    var refSubDefinition = m_mapPartsDefinitions[PartEnumType.PartCollection];
                     if (refSubDefinition is DesignPartCollectionViewDefinitionVM)
                     {
                         return ((DesignPartCollectionViewDefinitionVM)refSubDefinition).CanBeUnGrouped;
@@ -58,9 +58,9 @@ namespace SellaNex.Composer.Common
         {
             get
             {
-                if (this.m_mapPartsDefinitions.ContainsKey(PartEnumType.Container))
+                if (this.m_mapPartsDefinitions.ContainsKey(PartEnumType.PartCollection))
                 {
-                    var refSubDefinition = m_mapPartsDefinitions[PartEnumType.Container];
+                    var refSubDefinition = m_mapPartsDefinitions[PartEnumType.PartCollection];
                     if (refSubDefinition is DesignPartCollectionViewDefinitionVM)
                     {
                         return ((DesignPartCollectionViewDefinitionVM)refSubDefinition).CanApplySpreadingOrAlignment;

@@ -324,24 +324,24 @@ namespace SellaNex.Composer.Common
             refContainerModel.Container = "Static";
 
             // Create axis
-            PropertyModel refPropertyAxis = new PropertyModel() { Name = "Axis", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator };
+            PropertyModel refPropertyAxis = new PropertyModel() { Name = "Axis", Type = PartEnumType.String, ServicesLocator = ServicesLocator };
             refPropertyAxis.Value = new ValuePropertyValueModel() { ExplicitValue = "Vertical", ServicesLocator = ServicesLocator };
 
             // Size and item size
 
-            PropertyModel refPropertyWidth = new PropertyModel() { Name = "Width", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator };
+            PropertyModel refPropertyWidth = new PropertyModel() { Name = "Width", Type = PartEnumType.Int, ServicesLocator = ServicesLocator };
             refPropertyWidth.Value = new ValuePropertyValueModel() { ExplicitValue = "800", ServicesLocator = ServicesLocator };
 
-            PropertyModel refPropertyHeight = new PropertyModel() { Name = "Height", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator };
+            PropertyModel refPropertyHeight = new PropertyModel() { Name = "Height", Type = PartEnumType.Int, ServicesLocator = ServicesLocator };
             refPropertyHeight.Value = new ValuePropertyValueModel() { ExplicitValue = "600", ServicesLocator = ServicesLocator };
 
-            PropertyModel refPropertyItemWidth = new PropertyModel() { Name = "ItemWidth", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator };
+            PropertyModel refPropertyItemWidth = new PropertyModel() { Name = "ItemWidth", Type = PartEnumType.String, ServicesLocator = ServicesLocator };
             refPropertyItemWidth.Value = new ValuePropertyValueModel() { ExplicitValue = "800", ServicesLocator = ServicesLocator };
-            PropertyModel refPropertyItemHeight = new PropertyModel() { Name = "ItemHeight", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator };
+            PropertyModel refPropertyItemHeight = new PropertyModel() { Name = "ItemHeight", Type = PartEnumType.String, ServicesLocator = ServicesLocator };
             refPropertyItemHeight.Value = new ValuePropertyValueModel() { ExplicitValue = "50", ServicesLocator = ServicesLocator };
 
             // Background
-            PropertyModel refPropertyBackgroundFlat = new PropertyModel() { Name = "BackgroundFlat", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator };
+            PropertyModel refPropertyBackgroundFlat = new PropertyModel() { Name = "BackgroundFlat", Type = PartEnumType.String, ServicesLocator = ServicesLocator };
             refPropertyBackgroundFlat.Value = new ValuePropertyValueModel() { ExplicitValue = "True", ServicesLocator = ServicesLocator };
 
             // Init parameters
@@ -554,7 +554,7 @@ namespace SellaNex.Composer.Common
             refChildModel.Visual = "DefaultText";
             refChildModel.Properties = new IFWObservableCollectionEx<PropertyModel>();
 
-            PropertyModel refTextProperty = new PropertyModel() { Name = "Text", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator };
+            PropertyModel refTextProperty = new PropertyModel() { Name = "Text", Type = PartEnumType.Url, ServicesLocator = ServicesLocator };
             if (refExternalAsset != null)
             {
                 // With an external asset, the value reads the asset's property at this full path.
@@ -568,12 +568,12 @@ namespace SellaNex.Composer.Common
             }
 
             refChildModel.Properties.Add(refTextProperty);
-            refChildModel.Properties.Add(new PropertyModel() { Name = "Font", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = SellaNex.Helpers.IFWFontHelper.DefaultTypeface.Serialize().ToString(), ServicesLocator = ServicesLocator } });
-            refChildModel.Properties.Add(new PropertyModel() { Name = "FontSize", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = "20", ServicesLocator = ServicesLocator } });
-            refChildModel.Properties.Add(new PropertyModel() { Name = "FontColor", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = "#FF262626", ServicesLocator = ServicesLocator } });
-            refChildModel.Properties.Add(new PropertyModel() { Name = "VerticalAlignment", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = "Center", ServicesLocator = ServicesLocator } });
-            refChildModel.Properties.Add(new PropertyModel() { Name = "Width", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nWidth.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
-            refChildModel.Properties.Add(new PropertyModel() { Name = "Height", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nHeight.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+            refChildModel.Properties.Add(new PropertyModel() { Name = "Font", Type = PartEnumType.String, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = SellaNex.Helpers.IFWFontHelper.DefaultTypeface.Serialize().ToString(), ServicesLocator = ServicesLocator } });
+            refChildModel.Properties.Add(new PropertyModel() { Name = "FontSize", Type = PartEnumType.String, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = "20", ServicesLocator = ServicesLocator } });
+            refChildModel.Properties.Add(new PropertyModel() { Name = "FontColor", Type = PartEnumType.String, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = "#FF262626", ServicesLocator = ServicesLocator } });
+            refChildModel.Properties.Add(new PropertyModel() { Name = "VerticalAlignment", Type = PartEnumType.String, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = "Center", ServicesLocator = ServicesLocator } });
+            refChildModel.Properties.Add(new PropertyModel() { Name = "Width", Type = PartEnumType.Int, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nWidth.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+            refChildModel.Properties.Add(new PropertyModel() { Name = "Height", Type = PartEnumType.Int, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nHeight.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
 
             return refChildModel;
         }
@@ -596,7 +596,7 @@ namespace SellaNex.Composer.Common
             refChildModel.Visual = "DefaultImage";
             refChildModel.Properties = new IFWObservableCollectionEx<PropertyModel>();
 
-            PropertyModel refSourceProperty = new PropertyModel() { Name = "Source", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator };
+            PropertyModel refSourceProperty = new PropertyModel() { Name = "Source", Type = PartEnumType.Url, ServicesLocator = ServicesLocator };
             if (refExternalAsset != null)
             {
                 refSourceProperty.Value = new ExternalAssetPropertyValueModel() { Composite = refExternalAsset, PropertyPath = strPropertyPath, ServicesLocator = ServicesLocator };
@@ -607,8 +607,8 @@ namespace SellaNex.Composer.Common
             }
 
             refChildModel.Properties.Add(refSourceProperty);
-            refChildModel.Properties.Add(new PropertyModel() { Name = "Width", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nWidth.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
-            refChildModel.Properties.Add(new PropertyModel() { Name = "Height", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nHeight.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+            refChildModel.Properties.Add(new PropertyModel() { Name = "Width", Type = PartEnumType.Int, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nWidth.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+            refChildModel.Properties.Add(new PropertyModel() { Name = "Height", Type = PartEnumType.Int, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nHeight.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
 
             return refChildModel;
         }
@@ -631,7 +631,7 @@ namespace SellaNex.Composer.Common
             refChildModel.Visual = bWmvVideo ? "DefaultVideo" : "VlcVideo";
             refChildModel.Properties = new IFWObservableCollectionEx<PropertyModel>();
 
-            PropertyModel refSourceProperty = new PropertyModel() { Name = "Source", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator };
+            PropertyModel refSourceProperty = new PropertyModel() { Name = "Source", Type = PartEnumType.Url, ServicesLocator = ServicesLocator };
             if (refExternalAsset != null)
             {
                 refSourceProperty.Value = new ExternalAssetPropertyValueModel() { Composite = refExternalAsset, PropertyPath = strPropertyPath, ServicesLocator = ServicesLocator };
@@ -642,8 +642,8 @@ namespace SellaNex.Composer.Common
             }
 
             refChildModel.Properties.Add(refSourceProperty);
-            refChildModel.Properties.Add(new PropertyModel() { Name = "Width", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nWidth.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
-            refChildModel.Properties.Add(new PropertyModel() { Name = "Height", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nHeight.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+            refChildModel.Properties.Add(new PropertyModel() { Name = "Width", Type = PartEnumType.Int, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nWidth.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+            refChildModel.Properties.Add(new PropertyModel() { Name = "Height", Type = PartEnumType.Int, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nHeight.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
 
             return refChildModel;
         }
@@ -666,7 +666,7 @@ namespace SellaNex.Composer.Common
             refChildModel.Visual = "Horizontal Document";
             refChildModel.Properties = new IFWObservableCollectionEx<PropertyModel>();
 
-            PropertyModel refSourceProperty = new PropertyModel() { Name = "Source", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator };
+            PropertyModel refSourceProperty = new PropertyModel() { Name = "Source", Type = PartEnumType.Url, ServicesLocator = ServicesLocator };
             if (refExternalAsset != null)
             {
                 refSourceProperty.Value = new ExternalAssetPropertyValueModel() { Composite = refExternalAsset, PropertyPath = strPropertyPath, ServicesLocator = ServicesLocator };
@@ -677,8 +677,8 @@ namespace SellaNex.Composer.Common
             }
 
             refChildModel.Properties.Add(refSourceProperty);
-            refChildModel.Properties.Add(new PropertyModel() { Name = "Width", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nWidth.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
-            refChildModel.Properties.Add(new PropertyModel() { Name = "Height", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nHeight.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+            refChildModel.Properties.Add(new PropertyModel() { Name = "Width", Type = PartEnumType.Int, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nWidth.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+            refChildModel.Properties.Add(new PropertyModel() { Name = "Height", Type = PartEnumType.Int, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nHeight.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
 
             return refChildModel;
         }
@@ -721,11 +721,11 @@ namespace SellaNex.Composer.Common
             refContainerModel.Visual = "Group";
 
             refContainerModel.Properties = new IFWObservableCollectionEx<PropertyModel>();
-            refContainerModel.Properties.Add(new PropertyModel() { Name = "Width", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nWidth.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
-            refContainerModel.Properties.Add(new PropertyModel() { Name = "Height", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nHeight.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+            refContainerModel.Properties.Add(new PropertyModel() { Name = "Width", Type = PartEnumType.Int, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nWidth.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+            refContainerModel.Properties.Add(new PropertyModel() { Name = "Height", Type = PartEnumType.Int, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nHeight.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
             // InitialWidth and InitialHeight keep the creation size next to Width and Height.
-            refContainerModel.Properties.Add(new PropertyModel() { Name = "InitialWidth", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nWidth.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
-            refContainerModel.Properties.Add(new PropertyModel() { Name = "InitialHeight", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nHeight.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+            refContainerModel.Properties.Add(new PropertyModel() { Name = "InitialWidth", Type = PartEnumType.String, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nWidth.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+            refContainerModel.Properties.Add(new PropertyModel() { Name = "InitialHeight", Type = PartEnumType.String, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nHeight.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
 
             List<DesignPropertyDefinitionVM> lstProperties = new List<DesignPropertyDefinitionVM>();
 
@@ -822,8 +822,8 @@ namespace SellaNex.Composer.Common
                     int nY = nHeight / 2;
 
                     refProvider.Visual.Container = "Resize";
-                    refProvider.Visual.Properties.Add(new PropertyModel() { Name = "X", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nX.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
-                    refProvider.Visual.Properties.Add(new PropertyModel() { Name = "Y", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nY.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+                    refProvider.Visual.Properties.Add(new PropertyModel() { Name = "X", Type = PartEnumType.Int, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nX.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+                    refProvider.Visual.Properties.Add(new PropertyModel() { Name = "Y", Type = PartEnumType.Int, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nY.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
 
                     refContainerModel.Providers.Add(refProvider);
 
@@ -855,16 +855,16 @@ namespace SellaNex.Composer.Common
 
             // Properties is added to without being created first, so this relies on
             // CollectionModel already holding a collection. The other builders assign a new one.
-            refCollectionModel.Properties.Add(new PropertyModel() { Name = "Width", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nWidth.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
-            refCollectionModel.Properties.Add(new PropertyModel() { Name = "Height", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nHeight.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
-            refCollectionModel.Properties.Add(new PropertyModel() { Name = "ItemWidth", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = iCollectionItemWidth.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
-            refCollectionModel.Properties.Add(new PropertyModel() { Name = "ItemHeight", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = "50", ServicesLocator = ServicesLocator } });
-            refCollectionModel.Properties.Add(new PropertyModel() { Name = "Axis", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = "Vertical", ServicesLocator = ServicesLocator } });
+            refCollectionModel.Properties.Add(new PropertyModel() { Name = "Width", Type = PartEnumType.Int, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nWidth.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+            refCollectionModel.Properties.Add(new PropertyModel() { Name = "Height", Type = PartEnumType.Int, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = nHeight.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+            refCollectionModel.Properties.Add(new PropertyModel() { Name = "ItemWidth", Type = PartEnumType.String, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = iCollectionItemWidth.ToString(CultureInfo.InvariantCulture), ServicesLocator = ServicesLocator } });
+            refCollectionModel.Properties.Add(new PropertyModel() { Name = "ItemHeight", Type = PartEnumType.String, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = "50", ServicesLocator = ServicesLocator } });
+            refCollectionModel.Properties.Add(new PropertyModel() { Name = "Axis", Type = PartEnumType.String, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = "Vertical", ServicesLocator = ServicesLocator } });
 
-            refCollectionModel.Properties.Add(new PropertyModel() { Name = "InitialScrollEffect", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = "False", ServicesLocator = ServicesLocator } });
+            refCollectionModel.Properties.Add(new PropertyModel() { Name = "InitialScrollEffect", Type = PartEnumType.String, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = "False", ServicesLocator = ServicesLocator } });
 
-            refCollectionModel.Properties.Add(new PropertyModel() { Name = "BackgroundFlat", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = "True", ServicesLocator = ServicesLocator } });
-            refCollectionModel.Properties.Add(new PropertyModel() { Name = "ShowControls", Type = PartEnumType.Visual, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = "False", ServicesLocator = ServicesLocator } });
+            refCollectionModel.Properties.Add(new PropertyModel() { Name = "BackgroundFlat", Type = PartEnumType.String, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = "True", ServicesLocator = ServicesLocator } });
+            refCollectionModel.Properties.Add(new PropertyModel() { Name = "ShowControls", Type = PartEnumType.String, ServicesLocator = ServicesLocator, Value = new ValuePropertyValueModel() { ExplicitValue = "False", ServicesLocator = ServicesLocator } });
 
             DataSourceCollectionItemProviderModel refProvider = new DataSourceCollectionItemProviderModel();
 

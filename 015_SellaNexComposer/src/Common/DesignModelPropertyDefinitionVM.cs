@@ -153,7 +153,7 @@ namespace SellaNex.Composer.Common
                 strBinding = "DomainComponent/";
             else if (OwnerPartType == PartEnumType.Visual)
                 strBinding = "View/";
-            else if (OwnerPartType == PartEnumType.Visual)
+            else if (OwnerPartType == PartEnumType.Presenter)
                 strBinding = "ContainerInterface/";
 
             m_strBindingName = strBinding + refPropertyInfos.Name;

@@ -67,7 +67,7 @@ namespace SellaNex.Composer.Common
                             PropertyModel newPropertyModel = new PropertyModel
                             {
                                 Name = "SimulatedBackgroundColor",
-                                Type = PartEnumType.Visual,
+                                Type = PartEnumType.Styles,
                                 ServicesLocator = ServicesLocator
                             } as PropertyModel;
 

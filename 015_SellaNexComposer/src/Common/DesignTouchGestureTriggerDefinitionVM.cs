@@ -70,7 +70,7 @@ namespace SellaNex.Composer.Common
         /// least one gesture to choose from.
         /// </summary>
         public DesignTouchGestureTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo eventInfos, List<DesignGestureDefinition> availableGestures)
-            : base(refServicesLocator, eventInfos, PartEnumType.Visual, false)
+            : base(refServicesLocator, eventInfos, PartEnumType.Element, false)
         {
             Icon = @"GestureTriggerActionIcon";
 
@@ -90,7 +90,7 @@ namespace SellaNex.Composer.Common
         {
             EventTriggerModel triggerModel = new EventTriggerModel();
             triggerModel.EventName = @"GestureDetected";
-            triggerModel.EventType = PartEnumType.Visual;
+            triggerModel.EventType = PartEnumType.Element;
 
             // "Swipe Left" is the preferred default gesture when it is available.
             var gestureDef = AvailableGestures.FirstOrDefault((definition) => definition.ModelName == "DirectionW");
@@ -137,7 +137,7 @@ namespace SellaNex.Composer.Common
                 // The event name is compared against EventName from the base class, not the
                 // literal used in CreateTrigger, so the two must agree for created triggers to
                 // match.
-                if (eventTrigger.EventName == EventName && eventTrigger.EventType == PartEnumType.Visual && eventTrigger.ConditionsList.Conditions.Count() >= 1)
+                if (eventTrigger.EventName == EventName && eventTrigger.EventType == PartEnumType.Element && eventTrigger.ConditionsList.Conditions.Count() >= 1)
                 {
                     // Only the first condition is checked; a gesture condition placed later is not
                     // recognised here, although GetGestureCondition would still find it.

@@ -428,12 +428,12 @@ namespace SellaNex.Composer.Common
                 var heightModel = refCollectionModel.Properties.FirstOrDefault(x => x.Name == "Height");
                 if (widthModel == null)
                 {
-                    widthModel = new PropertyModel { Name = "Width", Type = PartEnumType.Visual };
+                    widthModel = new PropertyModel { Name = "Width", Type = PartEnumType.CV_EXPLICIT };
                     refCollectionModel.Properties.Add(widthModel);
                 }
                 if (heightModel == null)
                 {
-                    heightModel = new PropertyModel { Name = "Height", Type = PartEnumType.Visual };
+                    heightModel = new PropertyModel { Name = "Height", Type = PartEnumType.CV_EXPLICIT };
                     refCollectionModel.Properties.Add(heightModel);
                 }
                 // Invariant culture stores 1.5 as "1.5" on every locale, which matches how
@@ -450,7 +450,7 @@ namespace SellaNex.Composer.Common
                 {
                     // This uses the current culture, unlike the Width and Height written above.
                     var initialWidthValueModel = new ValuePropertyValueModel { ExplicitValue = dParentGroupWidth.ToString() };
-                    var initialWidthPropModel = new PropertyModel { Name = "InitialWidth", Type = PartEnumType.Domain, Value = initialWidthValueModel };
+                    var initialWidthPropModel = new PropertyModel { Name = "InitialWidth", Type = PartEnumType.SYSTEM, Value = initialWidthValueModel };
                     refCollectionModel.Properties.Add(initialWidthPropModel);
                 }
             }
@@ -460,7 +460,7 @@ namespace SellaNex.Composer.Common
                 if (initHeightModel == null)
                 {
                     var initialHeightValueModel = new ValuePropertyValueModel { ExplicitValue = dParentGroupHeight.ToString() };
-                    var initialHeightPropModel = new PropertyModel { Name = "InitialHeight", Type = PartEnumType.Domain, Value = initialHeightValueModel };
+                    var initialHeightPropModel = new PropertyModel { Name = "InitialHeight", Type = PartEnumType.SYSTEM, Value = initialHeightValueModel };
                     refCollectionModel.Properties.Add(initialHeightPropModel);
                 }
             }

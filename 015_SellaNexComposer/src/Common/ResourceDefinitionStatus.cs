@@ -28,7 +28,9 @@ namespace SellaNex.Composer.Common {
 		/// <summary>
 		/// Resource is available.
 		/// </summary>
-		Available
+		Available,
+
+		Disposed
 	}
 	#endregion
 }

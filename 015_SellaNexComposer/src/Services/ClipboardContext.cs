@@ -308,11 +308,11 @@ namespace SellaNex.Composer.Services
 
             // Only a plain value is read as a position; a property bound to another value leaves
             // the coordinate null.
-            oXPropertyModel = this.m_refPastedAsset.Properties.Where(p => p.Type == Presentation.Model.Common.PartEnumType.Visual && p.Name == "X").FirstOrDefault();
+            oXPropertyModel = this.m_refPastedAsset.Properties.Where(p => p.Type == Presentation.Model.Common.PartEnumType.Parameter && p.Name == "X").FirstOrDefault();
             if (oXPropertyModel != null && oXPropertyModel.Value is ValuePropertyValueModel)
                 iX = double.Parse((oXPropertyModel.RuntimeData).ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
-            oYPropertyModel = this.m_refPastedAsset.Properties.Where(p => p.Type == Presentation.Model.Common.PartEnumType.Visual && p.Name == "Y").FirstOrDefault();
+            oYPropertyModel = this.m_refPastedAsset.Properties.Where(p => p.Type == Presentation.Model.Common.PartEnumType.Parameter && p.Name == "Y").FirstOrDefault();
             if (oYPropertyModel != null && oYPropertyModel.Value is ValuePropertyValueModel)
                 iY = double.Parse((oYPropertyModel.RuntimeData).ToString(), System.Globalization.CultureInfo.InvariantCulture);
 

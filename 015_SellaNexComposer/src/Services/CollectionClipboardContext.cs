@@ -88,7 +88,7 @@ namespace SellaNex.Composer.Services
             // The position defaults to (0, 0) when the attached X or Y property is missing or does
             // not hold a plain value.
             var m = new Point();
-            var xProp = m_refPastedGroup.Properties.Where(p => p.Type == PartEnumType.Visual && p.Name == "X").FirstOrDefault();
+            var xProp = m_refPastedGroup.Properties.Where(p => p.Type == PartEnumType.AttachedProperty && p.Name == "X").FirstOrDefault();
             if (xProp != null && xProp.Value is ValuePropertyValueModel)
             {
                 // The value is parsed with the invariant culture, so a stored "12.5" reads as 12.5
@@ -96,7 +96,7 @@ namespace SellaNex.Composer.Services
                 m.X = double.Parse(xProp.RuntimeData.ToString(), CultureInfo.InvariantCulture);
             }
 
-            var yProp = m_refPastedGroup.Properties.Where(p => p.Type == PartEnumType.Visual && p.Name == "Y").FirstOrDefault();
+            var yProp = m_refPastedGroup.Properties.Where(p => p.Type == PartEnumType.AttachedProperty && p.Name == "Y").FirstOrDefault();
             if (yProp != null && yProp.Value is ValuePropertyValueModel)
             {
                 m.Y = double.Parse(yProp.RuntimeData.ToString(), CultureInfo.InvariantCulture);

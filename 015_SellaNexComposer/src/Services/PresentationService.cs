@@ -1490,7 +1490,7 @@ namespace SellaNex.Composer.Services
             bottomLayer.Properties.Add(new PropertyModel()
             {
                 Name = "ItemShadow",
-                Type = PartEnumType.Visual,
+                Type = PartEnumType.Method,
                 Value = new ValuePropertyValueModel { ExplicitValue = "NoShadow" }
             });
 
@@ -1500,7 +1500,7 @@ namespace SellaNex.Composer.Services
             refMiddleLayer.Properties.Add(new PropertyModel()
             {
                 Name = "ItemShadow",
-                Type = PartEnumType.Visual,
+                Type = PartEnumType.Method,
                 Value = new ValuePropertyValueModel { ExplicitValue = "NoShadow" }
             });
 
@@ -1510,7 +1510,7 @@ namespace SellaNex.Composer.Services
             refTopLayer.Properties.Add(new PropertyModel()
             {
                 Name = "ItemShadow",
-                Type = PartEnumType.Visual,
+                Type = PartEnumType.Method,
                 Value = new ValuePropertyValueModel { ExplicitValue = "NoShadow" }
             });
 
@@ -1892,7 +1892,7 @@ namespace SellaNex.Composer.Services
                 UndoHelper.TryStartActionRecording(ServicesLocator, "Change '" + strPropertyName + "' property.");
             }
 
-            PropertyModel refProp = InternalSetProperty(refModel, strPropertyName, PartEnumType.Visual, strPropertyValue);
+            PropertyModel refProp = InternalSetProperty(refModel, strPropertyName, PartEnumType.Attached, strPropertyValue);
 
             if (bUndoable)
             {
@@ -2110,7 +2110,7 @@ namespace SellaNex.Composer.Services
                 UndoHelper.TryStartActionRecording(ServicesLocator, "Change '" + strPropertyName + "' property.");
             }
 
-            PropertyModel refProp = InternalSetProperty(refModel, strPropertyName, PartEnumType.Visual, strPropertyValue);
+            PropertyModel refProp = InternalSetProperty(refModel, strPropertyName, PartEnumType.Method, strPropertyValue);
 
             if (bUndoable)
             {
@@ -2159,21 +2159,21 @@ namespace SellaNex.Composer.Services
                     collection.Properties.Add(new PropertyModel
                     {
                         Name = "X",
-                        Type = PartEnumType.Visual,
+                        Type = PartEnumType.Attached,
                         Value = new ValuePropertyValueModel { ExplicitValue = ((int)position.Value.X).ToString() }
                     });
 
                     collection.Properties.Add(new PropertyModel
                     {
                         Name = "Y",
-                        Type = PartEnumType.Visual,
+                        Type = PartEnumType.Attached,
                         Value = new ValuePropertyValueModel { ExplicitValue = ((int)position.Value.Y).ToString() }
                     });
                 }
-                collection.Properties.Add(new PropertyModel { Name = "Width", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel { ExplicitValue = "1200" } });
-                collection.Properties.Add(new PropertyModel { Name = "Height", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel { ExplicitValue = "600" } });
-                collection.Properties.Add(new PropertyModel { Name = "ItemWidth", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel { ExplicitValue = "300" } });
-                collection.Properties.Add(new PropertyModel { Name = "ItemHeight", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel { ExplicitValue = "300" } });
+                collection.Properties.Add(new PropertyModel { Name = "Width", Type = PartEnumType.Attached, Value = new ValuePropertyValueModel { ExplicitValue = "1200" } });
+                collection.Properties.Add(new PropertyModel { Name = "Height", Type = PartEnumType.Attached, Value = new ValuePropertyValueModel { ExplicitValue = "600" } });
+                collection.Properties.Add(new PropertyModel { Name = "ItemWidth", Type = PartEnumType.Method, Value = new ValuePropertyValueModel { ExplicitValue = "300" } });
+                collection.Properties.Add(new PropertyModel { Name = "ItemHeight", Type = PartEnumType.Method, Value = new ValuePropertyValueModel { ExplicitValue = "300" } });
 
                 if (refContainer is SpaceModel)
                 {
@@ -2557,7 +2557,7 @@ namespace SellaNex.Composer.Services
                     {
                         var refCreateTrigger = new EventTriggerModel
                         {
-                            EventType = PartEnumType.Visual,
+                            EventType = PartEnumType.Attached,
                             EventName = "ItemDropped",
                             Actions =
                             {
@@ -2612,7 +2612,7 @@ namespace SellaNex.Composer.Services
                     {
                         new EventTriggerModel
                         {
-                            EventType = PartEnumType.Visual,
+                            EventType = PartEnumType.Attached,
                             EventName = "ItemDropped",
                             Actions =
                             {
@@ -2621,7 +2621,7 @@ namespace SellaNex.Composer.Services
                         },
                         new EventTriggerModel
                         {
-                            EventType = PartEnumType.Visual,
+                            EventType = PartEnumType.Method,
                             EventName = "CollectionItemDropped",
                             Actions =
                             {
@@ -2645,17 +2645,17 @@ namespace SellaNex.Composer.Services
                 AssetModel refAssetModel = refModel as AssetModel;
                 CollectionModel refConcernedCollection = refParentINamedModel as CollectionModel;
                 var refPropItemStartDate = (from element in refAssetModel.Properties
-                                            where element.Name == "ItemStartDate" && element.Type == PartEnumType.Visual
+                                            where element.Name == "ItemStartDate" && element.Type == PartEnumType.Attached
                                             select element).FirstOrDefault();
                 // An asset that already has an ItemStartDate is left untouched; only newly dropped
                 // assets get a date.
                 if (refPropItemStartDate == null)
                 {
                     var refTimeFrameStartProperty = (from element in refConcernedCollection.Properties
-                                                     where element.Name == "TimeFrameStart" && element.Type == PartEnumType.Visual
+                                                     where element.Name == "TimeFrameStart" && element.Type == PartEnumType.Method
                                                      select element).FirstOrDefault();
                     var refDurationProperty = (from element in refConcernedCollection.Properties
-                                               where element.Name == "TimeFrameDuration" && element.Type == PartEnumType.Visual
+                                               where element.Name == "TimeFrameDuration" && element.Type == PartEnumType.Method
                                                select element).FirstOrDefault();
 
                     if (refTimeFrameStartProperty != null && refDurationProperty != null)
@@ -2674,12 +2674,12 @@ namespace SellaNex.Composer.Services
 
                         this.InternalSetProperty(refAssetModel,
                                                  "ItemStartDate",
-                                                 PartEnumType.Visual,
+                                                 PartEnumType.Attached,
                                                  DtMediane.ToString(CultureInfo.InvariantCulture));
 
                         // Force width to 150pix
-                        this.InternalSetProperty(refAssetModel, "Width", PartEnumType.Visual, "150");
-                        this.InternalSetProperty(refAssetModel, "Y", PartEnumType.Visual, ((int)ptOffset.Y).ToString(CultureInfo.InvariantCulture));
+                        this.InternalSetProperty(refAssetModel, "Width", PartEnumType.Attached, "150");
+                        this.InternalSetProperty(refAssetModel, "Y", PartEnumType.Attached, ((int)ptOffset.Y).ToString(CultureInfo.InvariantCulture));
                     }
                 }
             }

@@ -1086,7 +1086,7 @@ namespace SellaNex.Assets.Containers
             [IFWComposer(DisplayedName = "Y")]
             [IFWViewModelInterfaceMethodArgument(Description = "Y position", DefaultValue = 0.0)]
             double dY,
-            [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.None)]
             [IFWComposer(DisplayedName = "Animation type")]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
             IFWVisibilityAnimationType animationType,
@@ -1344,7 +1344,7 @@ namespace SellaNex.Assets.Containers
         [IFWComposer(Category = "Visibility & Effects", SubCategory = "Visibility", Family = " ", DisplayedName = "Show", Description = "Show this asset with or without animation.", IsBrowsable = true)]
         [IFWViewModelInterfaceMethod(Description = "Show this asset with or without animation.")]
         public override void Show(
-            [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.None)]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
             [IFWComposer(DisplayedName = "Animation type")]
             IFWVisibilityAnimationType animationType,
@@ -1395,7 +1395,7 @@ namespace SellaNex.Assets.Containers
         [IFWComposer(Category = "Visibility & Effects", SubCategory = "Visibility", Family = " ", DisplayedName = "Toggle Visibility", Description = "Show this asset if hidden, hide it if shown.", IsBrowsable = true)]
         [IFWComposerAnimatedAction(ImpactedProperties = new[] { "IsVisible" })]
         public override void ToggleVisibility(
-            [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.None)]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
             [IFWComposer(DisplayedName = "Animation type")]
             IFWVisibilityAnimationType animationType,
@@ -1445,7 +1445,7 @@ namespace SellaNex.Assets.Containers
         [IFWComposer(Category = "Visibility & Effects", SubCategory = "Visibility", Family = " ", DisplayedName = "Hide", Description = "Hide this asset with or without animation.", IsBrowsable = true)]
         [IFWComposerAnimatedAction(ImpactedProperties = new[] { "IsVisible" })]
         public override void Hide(
-            [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.None)]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
             [IFWComposer(DisplayedName = "Animation type")]
             IFWVisibilityAnimationType animationType,

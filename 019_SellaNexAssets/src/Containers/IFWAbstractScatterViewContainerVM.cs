@@ -712,7 +712,7 @@ namespace SellaNex.Assets.Containers
                             double dY,
                         [IFWComposer(DisplayedName = "Animation type")]
                         [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
-                        [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
+                        [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.None)]
                             IFWVisibilityAnimationType animationType,
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
                         [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
@@ -875,7 +875,7 @@ namespace SellaNex.Assets.Containers
         public override void Show(
                         [IFWComposer(DisplayedName = "Animation type")]
                         [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
-                        [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
+                        [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.None)]
                             IFWVisibilityAnimationType animationType,
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
                         [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
@@ -911,7 +911,7 @@ namespace SellaNex.Assets.Containers
         public override void ToggleVisibility(
                         [IFWComposer(DisplayedName = "Animation type")]
                         [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
-                        [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
+                        [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.None)]
                             IFWVisibilityAnimationType animationType,
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
                         [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]
@@ -947,7 +947,7 @@ namespace SellaNex.Assets.Containers
         public override void Hide(
                         [IFWComposer(DisplayedName = "Animation type")]
                         [IFWComposerParameter(Role = IFWComposerParameterRoles.eAnimationArgument)]
-                        [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.Fade)]
+                        [IFWViewModelInterfaceMethodArgument(Description = "Animation type", DefaultValue = IFWVisibilityAnimationType.None)]
                             IFWVisibilityAnimationType animationType,
                         [IFWComposer(DisplayedName = "Duration (in seconds)")]
                         [IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)]

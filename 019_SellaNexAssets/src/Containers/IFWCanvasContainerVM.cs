@@ -135,7 +135,7 @@ namespace SellaNex.Assets.Containers
         {
             // Canvas items use Composition from the start, unlike focused containers, which start
             // in Aggregation.
-            ContainerContentRelation = ContainerContentRelations.Balanced;
+            ContainerContentRelation = ContainerContentRelations.Composition;
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace SellaNex.Assets.Containers
         public IFWNonResizableGroupContainerVM()
         {
             // Content placed in this container is added to it rather than related in another way.
-            ContainerContentRelation = ContainerContentRelations.Balanced;
+            ContainerContentRelation = ContainerContentRelations.Add;
         }
     }
 }

@@ -35,7 +35,7 @@ namespace SellaNex.Assets.Containers
         {
             // Compatible lets this container be swapped with other compatible containers without
             // losing its content; the static container sets Incompatible instead.
-            ContainerContentRelation = ContainerContentRelations.Balanced;
+            ContainerContentRelation = ContainerContentRelations.Compatible;
         }
 
         #endregion Constructors

@@ -19,7 +19,7 @@ namespace SellaNex.Assets.Containers
         {
             // Content dropped into this container is added to it, as in the other group
             // containers.
-            ContainerContentRelation = ContainerContentRelations.Balanced;
+            ContainerContentRelation = ContainerContentRelations.Add;
         }
     }
 }

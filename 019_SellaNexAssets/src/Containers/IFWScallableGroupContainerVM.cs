@@ -18,7 +18,7 @@ namespace SellaNex.Assets.Containers
         {
             // Content is added to the container, same relation as the resize and no-resize
             // variants.
-            ContainerContentRelation = ContainerContentRelations.Balanced;
+            ContainerContentRelation = ContainerContentRelations.Add;
         }
     }
 }

@@ -197,11 +197,11 @@ namespace SellaNex.Assets.Containers
             // relation.
             if (this.IsFocused)
             {
-                this.ContainerContentRelation = ContainerContentRelations.Balanced;
+                this.ContainerContentRelation = ContainerContentRelations.LooselyCoupled;
             }
             else
             {
-                this.ContainerContentRelation = ContainerContentRelations.ContainerExclusive;
+                this.ContainerContentRelation = ContainerContentRelations.None;
             }
         }
     }

@@ -73,7 +73,7 @@ namespace SellaNex.Assets.Containers
         /// </summary>
         public IFWSimple3DContainerVM()
         {
-            this.ContainerContentRelation = ContainerContentRelations.Balanced;
+            this.ContainerContentRelation = ContainerContentRelations.IndirectSynchro;
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace SellaNex.Assets.Containers
         {
             // Compatible, like the pinnable container, so content can move between these two
             // variations.
-            ContainerContentRelation = ContainerContentRelations.Balanced;
+            ContainerContentRelation = ContainerContentRelations.Compatible;
         }
     }
 }

@@ -19,7 +19,7 @@ namespace SellaNex.Assets.Containers
         {
             // Set in the constructor so that every instance lays out its contents with the
             // grow-and-stack relation from the start.
-            ContainerContentRelation = ContainerContentRelations.ContainerFocused;
+            ContainerContentRelation = ContainerContentRelations.GrowAndStack;
         }
     
         protected override void HandleResultingOpeningStateChanged(IFWClosableState refOldValue, IFWClosableState refNewValue) 

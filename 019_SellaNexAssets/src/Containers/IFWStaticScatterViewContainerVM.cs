@@ -30,7 +30,7 @@ namespace SellaNex.Assets.Containers
         {
             // Incompatible marks this container as not interchangeable with the compatible scatter
             // view variations.
-            ContainerContentRelation = ContainerContentRelations.ContentExclusive;
+            ContainerContentRelation = ContainerContentRelations.Incompatible;
             // Static containers sit at the back of the relative z order, so free assets are drawn
             // above them.
             RelativeZIndex = IFWRelativeZIndex.Static;

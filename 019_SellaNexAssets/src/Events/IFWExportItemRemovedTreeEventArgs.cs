@@ -11,7 +11,7 @@ namespace SellaNex.Assets.Events
     /// </summary>
     public class IFWExportItemRemovedTreeEventArgs : IFWTreeEventArgs
     {
-        public static IFWTreeEvent ITEM_REMOVED = new IFWTreeEvent("ItemRemoved", IFWRoutingMode.Bubbling);
+        public static IFWTreeEvent ITEM_REMOVED = new IFWTreeEvent("ItemRemoved", IFWRoutingMode.Unspecified);
 
         [IFWViewModelInterfaceProperty]
         [IFWComposer(DisplayedName = "Item", Category = " ", Description = "Indicates the item", IsBrowsable = true)]

@@ -6,7 +6,7 @@ namespace SellaNex.Assets.Events
 {
     public class IFWGaugeRatioValueChangedTreeEventArgs : IFWTreeEventArgs
     {
-        public static IFWTreeEvent RATIO_VALUE_CHANGED = new IFWTreeEvent("RatioValueChanged", IFWRoutingMode.Bubbling);
+        public static IFWTreeEvent RATIO_VALUE_CHANGED = new IFWTreeEvent("RatioValueChanged", IFWRoutingMode.Unspecified);
 
         /// <summary>
         /// The composer range of 0 to 10000 applies only to editing. The constructor stores

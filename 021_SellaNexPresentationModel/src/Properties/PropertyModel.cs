@@ -272,7 +272,7 @@ public partial  class PropertyModel : AbstractModel
 	/// <summary>
 	/// Description of the RuntimeDataChanged event.
 	/// </summary>
-	public static IFWTreeEvent RuntimeDataChangedTreeEvent = new IFWTreeEvent("RuntimeDataChanged", IFWRoutingMode.Bubbling);
+	public static IFWTreeEvent RuntimeDataChangedTreeEvent = new IFWTreeEvent("RuntimeDataChanged", IFWRoutingMode.None);
 
 	#endregion
 }

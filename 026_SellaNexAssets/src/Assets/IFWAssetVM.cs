@@ -912,16 +912,16 @@ namespace SellaNex.Assets.Assets
                 return;
             }
 
-            if ((refRequestedOpeningState == IFWClosableState.Closed) || (refRequestedOpeningState == IFWClosableState.Closed))
+            if ((refRequestedOpeningState == IFWClosableState.Closed) || (refRequestedOpeningState == IFWClosableState.ForceClose))
             {
                 // Update container state without raising events
-                ContainerInterface.InheritedOpeningState = (bIsNewContainer) ? IFWClosableState.Closed : IFWClosableState.Closed;
+                ContainerInterface.InheritedOpeningState = (bIsNewContainer) ? IFWClosableState.Closed : IFWClosableState.ForceClose;
             }
 
-            if ((refRequestedOpeningState == IFWClosableState.Opened) || (refRequestedOpeningState == IFWClosableState.Opened))
+            if ((refRequestedOpeningState == IFWClosableState.Opened) || (refRequestedOpeningState == IFWClosableState.ForceOpen))
             {
                 // Update container state without raising events
-                ContainerInterface.InheritedOpeningState = (bIsNewContainer) ? IFWClosableState.Opened : IFWClosableState.Opened;
+                ContainerInterface.InheritedOpeningState = (bIsNewContainer) ? IFWClosableState.Opened : IFWClosableState.ForceOpen;
             }
         }
 

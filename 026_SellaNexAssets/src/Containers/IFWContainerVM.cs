@@ -1846,11 +1846,11 @@ namespace SellaNex.Assets.Containers
             // Not_Dispatched; with Inherit or Opened, an inherited Inherit, Closed or
             // Not_Dispatched wins, so a closed parent keeps this container closed even when it
             // asks to be Opened.
-            if (OpeningState == IFWClosableState.Opening || OpeningState == IFWClosableState.Opened)
+            if (OpeningState == IFWClosableState.Inherit || OpeningState == IFWClosableState.Opened)
             {
-                if (InheritedOpeningState == IFWClosableState.Opening ||
+                if (InheritedOpeningState == IFWClosableState.Inherit ||
                     InheritedOpeningState == IFWClosableState.Closed ||
-                    InheritedOpeningState == IFWClosableState.Closing)
+                    InheritedOpeningState == IFWClosableState.Not_Dispatched)
                 {
                     refNewOpening = InheritedOpeningState;
                 }
@@ -1860,7 +1860,7 @@ namespace SellaNex.Assets.Containers
             // the result is already Opened, a new Inherit is not written, and when it is already
             // Closed, a new Not_Dispatched is not written, so moving within a group raises no
             // change and does not toggle IsVisible.
-            if (refNewOpening == IFWClosableState.Opened || refNewOpening == IFWClosableState.Opening)
+            if (refNewOpening == IFWClosableState.Opened || refNewOpening == IFWClosableState.Inherit)
             {
                 if (ResultingOpeningState != IFWClosableState.Opened)
                 {
@@ -1869,7 +1869,7 @@ namespace SellaNex.Assets.Containers
             }
             // This test runs after the previous block on purpose. At most one of the two blocks
             // matches, because the four states are split between them.
-            if (refNewOpening == IFWClosableState.Closed || refNewOpening == IFWClosableState.Closing)
+            if (refNewOpening == IFWClosableState.Closed || refNewOpening == IFWClosableState.Not_Dispatched)
             {
                 if (ResultingOpeningState != IFWClosableState.Closed)
                 {

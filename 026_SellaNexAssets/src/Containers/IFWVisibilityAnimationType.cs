@@ -10,6 +10,14 @@ namespace SellaNex.Assets.Containers
     {
         Fade,
         Zoom,
-        FadeAndZoom
+        FadeAndZoom,        None,
+        ChangeOpacity,
+        ChangeScale,
+        ShowItem,
+        Both,
+        Resize,
+        Collapse,
+        BottomLeft,
+        Manual
     }
 }

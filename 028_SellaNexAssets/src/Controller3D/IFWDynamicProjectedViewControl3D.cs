@@ -428,8 +428,8 @@ namespace SellaNex.Assets.Controller3D
             {
                 // Only these two relations let the hosted visual receive input. In every other
                 // relation the host is not hit-testable.
-                if (ContainerInterface.ContainerContentRelation == ContainerContentRelations.ContentFocused ||
-                    ContainerInterface.ContainerContentRelation == ContainerContentRelations.Balanced)
+                if (ContainerInterface.ContainerContentRelation == ContainerContentRelations.VisualContent ||
+                    ContainerInterface.ContainerContentRelation == ContainerContentRelations.ProximityContent)
                 {
                     m_refVisualHost.IsHitTestVisible = true;
                     // A null background is not hit-testable, so input reaches only the hosted

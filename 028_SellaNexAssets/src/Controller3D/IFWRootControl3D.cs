@@ -1331,8 +1331,8 @@ namespace SellaNex.Assets.Controller3D
                 // Only dynamic-peer relations let the lower and upper masks show, and then only
                 // while a control is focused. In any other relation the container mask covers
                 // everything instead.
-                if (refContainableVM.ContainerContentRelation == ContainerContentRelations.Balanced ||
-                    refContainableVM.ContainerContentRelation == ContainerContentRelations.ContainerFocused)
+                if (refContainableVM.ContainerContentRelation == ContainerContentRelations.ChildDynamicPeerAttached ||
+                    refContainableVM.ContainerContentRelation == ContainerContentRelations.ChildDynamicPeerContained)
                 {
                     if (m_PARTLowerInteractionMask != null)
                     {
@@ -1374,9 +1374,9 @@ namespace SellaNex.Assets.Controller3D
                 // control must support at least one gesture.
                 if (FocusedView != null && FocusedView is IIFWControlsBarAssetView &&
                     Root != null && Root is IFWAbstractContainableViewVM &&
-                    ((Root as IFWAbstractContainableViewVM).ContainerContentRelation == ContainerContentRelations.Balanced ||
-                        (Root as IFWAbstractContainableViewVM).ContainerContentRelation == ContainerContentRelations.ContainerFocused ||
-                        (Root as IFWAbstractContainableViewVM).ContainerContentRelation == ContainerContentRelations.ContainerExclusive))
+                    ((Root as IFWAbstractContainableViewVM).ContainerContentRelation == ContainerContentRelations.ChildDynamicPeerAttached ||
+                        (Root as IFWAbstractContainableViewVM).ContainerContentRelation == ContainerContentRelations.ChildDynamicPeerContained ||
+                        (Root as IFWAbstractContainableViewVM).ContainerContentRelation == ContainerContentRelations.Root))
                 {
                     if (FocusedControl != null && FocusedControl.SupportedGestures != null && FocusedControl.SupportedGestures.Count != 0)
                     {

@@ -42,7 +42,7 @@ namespace SellaNex.Assets.Inputs
             {
                 // A shift key that is MajS or MajL with no touch captured was tapped and released,
                 // so the click ends shift now.
-                if ((m_refMajKey.ButtonType == IFWKeyboardSystemKey.Maj || m_refMajKey.ButtonType == IFWKeyboardSystemKey.Maj) && !m_refMajKey.AreAnyTouchesCaptured)
+                if ((m_refMajKey.ButtonType == IFWKeyboardSystemKey.MajS || m_refMajKey.ButtonType == IFWKeyboardSystemKey.MajL) && !m_refMajKey.AreAnyTouchesCaptured)
                 {
                     if (m_refKeyboardVM != null)
                         m_refKeyboardVM.IsMajPressed = false;

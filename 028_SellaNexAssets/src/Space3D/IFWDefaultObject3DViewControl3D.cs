@@ -69,7 +69,7 @@ namespace SellaNex.Assets.Space3D
         {
             if (TypedInterface.AllowInteraction || TypedInterface.IsTapBehaviorActive)
             {
-                if (TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.ContainerFocused || TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.ContainerExclusive)
+                if (TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.SubContent || TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.Parent)
                 {
                     // Only the first touch device is captured and tracked. Later fingers are
                     // ignored until it lifts, but their events are still marked handled.
@@ -89,7 +89,7 @@ namespace SellaNex.Assets.Space3D
 
         protected void OnTouchMove(object sender, TouchEventArgs refArgs)
         {
-            if (TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.ContainerFocused || TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.ContainerExclusive)
+            if (TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.SubContent || TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.Parent)
             {
                 // Moves from any touch other than the captured one are swallowed without rotating
                 // the mesh.
@@ -105,7 +105,7 @@ namespace SellaNex.Assets.Space3D
 
         protected void OnTouchUp(object sender, TouchEventArgs refArgs)
         {
-            if (TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.ContainerFocused || TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.ContainerExclusive)
+            if (TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.SubContent || TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.Parent)
             {
                 if (m_refTouchDevice == refArgs.Device)
                 {
@@ -131,7 +131,7 @@ namespace SellaNex.Assets.Space3D
         {
             if (TypedInterface.AllowInteraction || TypedInterface.IsTapBehaviorActive)
             {
-                if (TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.ContainerFocused || TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.ContainerExclusive)
+                if (TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.SubContent || TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.Parent)
                 {
                     (sender as IInputElement).CaptureMouse();
 
@@ -145,7 +145,7 @@ namespace SellaNex.Assets.Space3D
 
         protected void OnMouseMove(object sender, MouseEventArgs refArgs)
         {
-            if (TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.ContainerFocused || TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.ContainerExclusive)
+            if (TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.SubContent || TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.Parent)
             {
                 // Mouse moves arrive even without a button pressed. HandlePointerMove ignores them
                 // unless a down event set contact first.
@@ -158,7 +158,7 @@ namespace SellaNex.Assets.Space3D
 
         protected void OnMouseUp(object sender, MouseButtonEventArgs refArgs)
         {
-            if (TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.ContainerFocused || TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.ContainerExclusive)
+            if (TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.SubContent || TypedInterface.ContainerContentRelation == Containers.ContainerContentRelations.Parent)
             {
                 (sender as IInputElement).ReleaseMouseCapture();
 

@@ -462,7 +462,7 @@ namespace SellaNex.Assets.Controls
 
                 Containers.IFWContainerVM pTmpContainerVM = ServicesLocator.Resolve<Services.IIFWContainersLibrary>().CreateContainerInterface(pContainerInterfaceInfos);
 
-                pTmpContainerVM.ContainerContentRelation = Containers.ContainerContentRelations.Undefined;
+                pTmpContainerVM.ContainerContentRelation = Containers.ContainerContentRelations.OneContent;
 
                 return pTmpContainerVM;
             }

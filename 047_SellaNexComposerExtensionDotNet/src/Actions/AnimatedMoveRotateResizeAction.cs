@@ -88,7 +88,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
     public class AnimatedMoveRotateResizeActionDefinition : DesignMethodActionDefinitionVM<AnimatedMoveRotateResizeEditorVM>
     {
         public AnimatedMoveRotateResizeActionDefinition(IIFWServicesLocator refServicesLocator, IFWMethodInfo refMethodInfos)
-            : base(refServicesLocator, PartEnumType.Visual, refMethodInfos, true)
+            : base(refServicesLocator, PartEnumType.Local, refMethodInfos, true)
         {
             
         }

@@ -65,7 +65,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
     public class AnimatedMoveToActionDefinition : DesignMethodActionDefinitionVM<AnimatedMoveToEditorVM>
     {
         public AnimatedMoveToActionDefinition(IIFWServicesLocator refServicesLocator, IFWMethodInfo refMethodInfos)
-            : base(refServicesLocator, PartEnumType.Visual, refMethodInfos, true)
+            : base(refServicesLocator, PartEnumType.Local, refMethodInfos, true)
         {
             
         }

@@ -65,7 +65,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
     public class AnimatedResizeToActionDefinition : DesignMethodActionDefinitionVM<AnimatedResizeToEditorVM>
     {
         public AnimatedResizeToActionDefinition(IIFWServicesLocator refServicesLocator, IFWMethodInfo refMethodInfo)
-            : base(refServicesLocator, PartEnumType.Visual, refMethodInfo, true)
+            : base(refServicesLocator, PartEnumType.Local, refMethodInfo, true)
         {
            
         }

@@ -85,7 +85,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
     public class DesignObject3DSetViewportActionDefinition : DesignMethodActionDefinitionVM
     {
         public DesignObject3DSetViewportActionDefinition(IIFWServicesLocator refServicesLocator, IFWMethodInfo refMethodInfos)
-            : base(refServicesLocator, refMethodInfos, PartEnumType.Visual, true)
+            : base(refServicesLocator, refMethodInfos, PartEnumType.Asset, true)
         {
         }
 

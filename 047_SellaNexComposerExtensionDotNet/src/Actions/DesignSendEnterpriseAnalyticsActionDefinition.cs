@@ -43,7 +43,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
         /// Send method, construction fails here.
         /// </summary>
         public DesignSendEnterpriseAnalyticsActionDefinition(IIFWServicesLocator refServicesLocator)
-            : base(refServicesLocator, IFWDomainComponentInfos.GetInfosForType(typeof(IFWEnterpriseAnalyticsActivityDCVM)).GetTypeMethodByName("Send", false), PartEnumType.Domain, false)
+            : base(refServicesLocator, IFWDomainComponentInfos.GetInfosForType(typeof(IFWEnterpriseAnalyticsActivityDCVM)).GetTypeMethodByName("Send", false), PartEnumType.Service, false)
         {
             Icon = AnalyticsIcon;
 
@@ -73,7 +73,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
 
             InvokeServiceModel operation = new InvokeServiceModel();
             operation.Name = "Send";
-            operation.Type = PartEnumType.Domain;
+            operation.Type = PartEnumType.Service;
             
             // The target is resolved through the "EnterpriseAnalytics" contract of the current
             // presentation. If that contract is absent, the method throws instead of building an

@@ -25,7 +25,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         private string _shortcut;
 
         public KeyboardPredefinedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfos, string name, string description, string shortcut) 
-            : base(refServicesLocator, refEventInfos, PartEnumType.Container, false)
+            : base(refServicesLocator, refEventInfos, PartEnumType.APPLICATION, false)
         {
             Name = name;
             Description = description;
@@ -42,7 +42,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         {
             EventTriggerModel eventTrigger = new EventTriggerModel();
             eventTrigger.EventName = "KeyPressed";
-            eventTrigger.EventType = PartEnumType.Container;
+            eventTrigger.EventType = PartEnumType.APPLICATION;
 
             // auto-condition
             ComparisonConditionModel condition = new ComparisonConditionModel();
@@ -71,7 +71,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             if (refTriggerModel is EventTriggerModel)
             {
                 EventTriggerModel t = refTriggerModel as EventTriggerModel;
-                if (t.EventName == "KeyPressed" && t.EventType == PartEnumType.Container)
+                if (t.EventName == "KeyPressed" && t.EventType == PartEnumType.APPLICATION)
                 {
                     if (t.ConditionsList.Conditions.Count() >= 1)
                     {

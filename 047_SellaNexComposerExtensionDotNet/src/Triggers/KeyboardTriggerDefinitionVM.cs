@@ -19,7 +19,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
     public class KeyboardTriggerDefinitionVM : DesignEventTriggerDefinitionVM
     {
         public KeyboardTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfos)
-            : base(refServicesLocator, refEventInfos, PartEnumType.Container, false)
+            : base(refServicesLocator, refEventInfos, PartEnumType.APPLICATION, false)
         {
             Icon = "SmallActionTextInputKeyboardIcon";
 
@@ -34,7 +34,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         {
             EventTriggerModel eventTrigger = new EventTriggerModel();
             eventTrigger.EventName = "KeyPressed";
-            eventTrigger.EventType = PartEnumType.Container;
+            eventTrigger.EventType = PartEnumType.APPLICATION;
 
             // auto-condition
             ComparisonConditionModel condition = new ComparisonConditionModel();
@@ -64,7 +64,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             if (refTriggerModel is EventTriggerModel)
             {
                 EventTriggerModel t = refTriggerModel as EventTriggerModel;
-                if (t.EventName == "KeyPressed" && t.EventType == PartEnumType.Container)
+                if (t.EventName == "KeyPressed" && t.EventType == PartEnumType.APPLICATION)
                 {
                     if (t.ConditionsList.Conditions.Count() >= 1)
                     {

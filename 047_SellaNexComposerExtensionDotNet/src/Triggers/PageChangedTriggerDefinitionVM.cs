@@ -20,7 +20,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         public const string c_strSubCategory = "";
 
         public PageChangedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfos)
-            : base(refServicesLocator, refEventInfos, PartEnumType.Container, false)
+            : base(refServicesLocator, refEventInfos, PartEnumType.APPLICATION, false)
         {
             Name = c_strName;
             Description = c_strDescription;
@@ -36,7 +36,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             return new EventTriggerModel()
             {
                 EventName = "PageChanged",
-                EventType = PartEnumType.Container
+                EventType = PartEnumType.APPLICATION
             };
         }
 
@@ -45,7 +45,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             if (refTriggerModel is EventTriggerModel)
             {
                 EventTriggerModel t = refTriggerModel as EventTriggerModel;
-                if (t.EventName == "PageChanged" && t.EventType == PartEnumType.Container)
+                if (t.EventName == "PageChanged" && t.EventType == PartEnumType.APPLICATION)
                 {
                     // Trigger don't have a paginator page number range (auto-condition)
                     if (t.ConditionsList.Conditions.Where(item => item.GetExtensionValue("AutoTriggerCondition") != null).Count() == 0)

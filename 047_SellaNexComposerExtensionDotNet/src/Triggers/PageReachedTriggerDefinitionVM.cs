@@ -24,7 +24,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         public const string c_strSubCategory = "";
 
         public PageReachedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfos)
-            : base(refServicesLocator, refEventInfos, PartEnumType.Container, false)
+            : base(refServicesLocator, refEventInfos, PartEnumType.APPLICATION, false)
         {
             Name = c_strName;
             Description = c_strDescription;
@@ -42,7 +42,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         {
             EventTriggerModel eventTrigger = new EventTriggerModel();
             eventTrigger.EventName = "PageChanged";
-            eventTrigger.EventType = PartEnumType.Container;
+            eventTrigger.EventType = PartEnumType.APPLICATION;
 
             // auto-condition
             ComparisonConditionModel condition = new ComparisonConditionModel();
@@ -68,7 +68,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             if (refTriggerModel is EventTriggerModel)
             {
                 EventTriggerModel t = refTriggerModel as EventTriggerModel;
-                if (t.EventName == "PageChanged" && t.EventType == PartEnumType.Container)
+                if (t.EventName == "PageChanged" && t.EventType == PartEnumType.APPLICATION)
                 {
                     if (t.ConditionsList.Conditions.Count() >= 1)
                     {

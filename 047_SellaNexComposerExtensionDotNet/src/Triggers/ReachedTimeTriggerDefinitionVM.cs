@@ -19,7 +19,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         public const string c_strSubCategory = "";
 
         public ReachedTimeTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfo, string strCategory)
-            : base(refServicesLocator, refEventInfo, Presentation.Model.Common.PartEnumType.Visual, false)
+            : base(refServicesLocator, refEventInfo, Presentation.Model.Common.PartEnumType.Asset, false)
         {
             Name = c_strName;
             Description = c_strDescription;
@@ -46,7 +46,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             // "Time changes" uses this same event name; the two definitions are told apart only by
             // the AutoTriggerCondition marker on the first condition.
             l_refEventTrigger.EventName = "ReachedTime";
-            l_refEventTrigger.EventType = Presentation.Model.Common.PartEnumType.Visual;
+            l_refEventTrigger.EventType = Presentation.Model.Common.PartEnumType.Asset;
 
             ComparisonConditionModel l_refComparisonCondition = new ComparisonConditionModel();
             // This marker is what IsMatchingTrigger here looks for, and what
@@ -88,7 +88,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             {
                 EventTriggerModel l_refEventTriggerModel = refTriggerModel as EventTriggerModel;
 
-                if (l_refEventTriggerModel.EventName == "ReachedTime" && l_refEventTriggerModel.EventType == Presentation.Model.Common.PartEnumType.Visual &&
+                if (l_refEventTriggerModel.EventName == "ReachedTime" && l_refEventTriggerModel.EventType == Presentation.Model.Common.PartEnumType.Asset &&
                     l_refEventTriggerModel.ConditionsList.Conditions.Count() >= 1)
                 {
                     ComparisonConditionModel l_refComparisonCondition =

@@ -19,7 +19,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         public const string c_strSubCategory = "";
 
         public TimeChangedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfo, string strCategory)
-            : base(refServicesLocator, refEventInfo, Presentation.Model.Common.PartEnumType.Visual, false)
+            : base(refServicesLocator, refEventInfo, Presentation.Model.Common.PartEnumType.Asset, false)
         {
             Name = c_strName;
             Description = c_strDescription;
@@ -34,7 +34,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             return new EventTriggerModel()
             {
                 EventName = "ReachedTime",
-                EventType = Presentation.Model.Common.PartEnumType.Visual
+                EventType = Presentation.Model.Common.PartEnumType.Asset
             };
         }
 
@@ -44,7 +44,7 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
             {
                 EventTriggerModel l_refEventTriggerModel = refTriggerModel as EventTriggerModel;
 
-                if (l_refEventTriggerModel.EventName == "ReachedTime" && l_refEventTriggerModel.EventType == Presentation.Model.Common.PartEnumType.Visual)
+                if (l_refEventTriggerModel.EventName == "ReachedTime" && l_refEventTriggerModel.EventType == Presentation.Model.Common.PartEnumType.Asset)
                 {
                     // A trigger matches only when no condition carries the AutoTriggerCondition
                     // marker. User-added conditions are allowed, but a marked one means the

@@ -39,34 +39,34 @@ namespace SellaNex.Composer.Extension.Common.Logic
             if (refCompositeDefinition.GetWrapperEventInfos(Part, "outputChanged") != null)
             {
                 oTriggers.Add(
-                    new DesignEventTriggerDefinitionVM(ServicesLocator, "outputChanged", Presentation.Model.Common.PartEnumType.Domain, "Output value changed", "New output value.", "Linear Converter", ""));
+                    new DesignEventTriggerDefinitionVM(ServicesLocator, "outputChanged", Presentation.Model.Common.PartEnumType.AtomicBehaviour, "Output value changed", "New output value.", "Linear Converter", ""));
 
                 // Each conditional trigger compares the "output" event argument with a user value
                 // typed as string, so the comparison operator must cope with numeric text.
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.Equal,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.Equal,
                     "Output value equals", "Raised when the output equals the specified value.", "Value", "", typeof(string), "1", "Comparators"));
                 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.NotEqual,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.NotEqual,
                     "Output value does not equal", "Raised when the output is not equal to the specified value.", "Value", "", typeof(string) , "1", "Comparators"));
                 
                 // Ordering comparators are offered here because the linear converter produces
                 // numbers; keep the same six operators as the number generator.
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.GreaterThan,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.GreaterThan,
                     "Output value is greater than", "Raised when the output is greater than the specified value.", "Value", "", typeof(string) , "1", "Comparators"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.GreaterThanOrEqual,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.GreaterThanOrEqual,
                     "Output value is greater than or equal to", "Raised when the output is greater than or equal to the specified value.", "Value", "", typeof(string) , "1", "Comparators"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.LessThan,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.LessThan,
                     "Output value is less than", "Raised when the output is less than the specified value.", "Value", "", typeof(string) , "1", "Comparators"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.LessThanOrEqual,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.LessThanOrEqual,
                     "Output value is less than or equal to", "Raised when the output is less than or equal to the specified value.", "Value", "", typeof(string) , "1", "Comparators"));
             }
 

@@ -38,16 +38,16 @@ namespace SellaNex.Composer.Extension.Common.Logic
             if (refCompositeDefinition.GetWrapperEventInfos(Part, "outputChanged") != null)
             {
                 oTriggers.Add(
-                    new DesignEventTriggerDefinitionVM(ServicesLocator, "outputChanged", Presentation.Model.Common.PartEnumType.Domain, "Output value changed", "The new output result.", "Random from list", ""));
+                    new DesignEventTriggerDefinitionVM(ServicesLocator, "outputChanged", Presentation.Model.Common.PartEnumType.AtomicBehaviour, "Output value changed", "The new output result.", "Random from list", ""));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.Equal,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.Equal,
                     "Value equals", "Raised when the selected value equals the specified value.", "Value", "", typeof(string), "1", "Comparators"));
                 
                 // Only Equal and NotEqual are offered, since list items are not assumed to be
                 // ordered values.
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.NotEqual,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.NotEqual,
                     "Value does not equal", "Raised when the selected value is not equal to the specified value.", "Value", "", typeof(string) , "1", "Comparators"));
             }
 

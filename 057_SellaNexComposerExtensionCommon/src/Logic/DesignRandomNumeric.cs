@@ -38,34 +38,34 @@ namespace SellaNex.Composer.Extension.Common.Logic
             if (refCompositeDefinition.GetWrapperEventInfos(Part, "outputChanged") != null)
             {
                 oTriggers.Add(
-                    new DesignEventTriggerDefinitionVM(ServicesLocator, "outputChanged", Presentation.Model.Common.PartEnumType.Domain, "Number changed", "The new output result.", "Number Generator", ""));
+                    new DesignEventTriggerDefinitionVM(ServicesLocator, "outputChanged", Presentation.Model.Common.PartEnumType.AtomicBehaviour, "Number changed", "The new output result.", "Number Generator", ""));
 
                 // All conditions read the "output" argument and take their comparison value as a
                 // string defaulting to "1".
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.Equal,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.Equal,
                     "Number equals", "Raised when the generated number equals the specified value.", "Value", "", typeof(string), "1", "Comparators"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.NotEqual,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.NotEqual,
                     "Number does not equal", "Raised when the generated number is not equal to the specified value.", "Value", "", typeof(string) , "1", "Comparators"));
 
                 // Ordering comparators follow; the value stays typed as string, so numeric
                 // interpretation is left to the comparison operator.
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.GreaterThan,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.GreaterThan,
                     "Number is greater than", "Raised when the generated number is greater than the specified value.", "Value", "", typeof(string) , "1", "Comparators"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.GreaterThanOrEqual,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.GreaterThanOrEqual,
                     "Number is greater than or equal to", "Raised when the generated number is greater than or equal to the specified value.", "Value", "", typeof(string) , "1", "Comparators"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.LessThan,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.LessThan,
                     "Number is less than", "Raised when the generated number is less than the specified value.", "Value", "", typeof(string) , "1", "Comparators"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.LessThanOrEqual,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.LessThanOrEqual,
                     "Number is less than or equal to", "Raised when the generated number is less than or equal to the specified value.", "Value", "", typeof(string) , "1", "Comparators"));
             }
 

@@ -38,70 +38,70 @@ namespace SellaNex.Composer.Extension.Common.Logic
             // list is empty.
             if (refCompositeDefinition.GetWrapperEventInfos(Part, "outputChanged") != null)
             {
-                oTriggers.Add(new DesignEventTriggerDefinitionVM(ServicesLocator, "outputChanged", Presentation.Model.Common.PartEnumType.Domain, "Output value changed", "The new output result.", "Text manipulation", ""));
+                oTriggers.Add(new DesignEventTriggerDefinitionVM(ServicesLocator, "outputChanged", Presentation.Model.Common.PartEnumType.AtomicBehaviour, "Output value changed", "The new output result.", "Text manipulation", ""));
 
                 // Equal and NotEqual carry no extra category and stay at the top level of
                 // "Comparators".
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.Equal,
+                Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.Equal,
                 "Output value equals", "Raised when the output value equals the specified value.", "Value", "", typeof(string) , "1", "Comparators"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.NotEqual,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.NotEqual,
                     "Output value does not equal", "Raised when the output value is not equal to the specified value.", "Value", "", typeof(string) , "1", "Comparators"));
 
                 // Ordering triggers carry an extra "Numbers" argument, grouping them apart from
                 // the text conditions, since they only make sense when the output text is numeric.
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.GreaterThan,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.GreaterThan,
                     "Output value is greater than", "Raised when the output value is greater than the specified value.", "Value", "", typeof(string) , "1", "Comparators", "Numbers"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.GreaterThanOrEqual,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.GreaterThanOrEqual,
                     "Output value is greater than or equal to", "Raised when the output value is greater than or equal to the specified value.", "Value", "", typeof(string) , "1", "Comparators", "Numbers"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.LessThan,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.LessThan,
                     "Output value is less than", "Raised when the output value is less than the specified value.", "Value", "", typeof(string) , "1", "Comparators", "Numbers"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.LessThanOrEqual,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.LessThanOrEqual,
                     "Output value is less than or equal to", "Raised when the output value is less than or equal to the specified value.", "Value", "", typeof(string) , "1", "Comparators", "Numbers"));
 
                 // Substring, prefix and suffix conditions carry the extra "Text" argument to group
                 // them under text comparisons; each is paired with its negation.
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.Contains,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.Contains,
                     "Output value contains", "Raised when the output value contains the specified value.", "Value", "", typeof(string) , "1", "Comparators", "Text"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.DoesNotContain,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.DoesNotContain,
                     "Output value does not contain", "Raised when the output value does not contain the specified value.", "Value", "", typeof(string) , "1", "Comparators", "Text"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.StartsWith,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.StartsWith,
                     "Output value starts with", "Raised when the output value starts with the specified value.", "Value", "", typeof(string) , "1", "Comparators", "Text"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.DoesNotStartWith,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.DoesNotStartWith,
                     "Output value does not start with", "Raised when the output value does not start with the specified value.", "Value", "", typeof(string) , "1", "Comparators", "Text"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.EndsWith,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.EndsWith,
                     "Output value ends with", "Raised when the output value ends with the specified value.", "Value", "", typeof(string) , "1", "Comparators", "Text"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.DoesNotEndWith,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.DoesNotEndWith,
                     "Output value does not end with", "Raised when the output value does not end with the specified value.", "Value", "", typeof(string) , "1", "Comparators", "Text"));
 
                 // Matches and DoesNotMatch treat the user value as a regular expression rather
                 // than literal text, so characters like "." or "*" have pattern meaning.
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.Matches,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.Matches,
                     "Output value matches", "Raised when the output value matches the specified regular expression.", "Value", "", typeof(string) , "1", "Comparators", "Text"));
 
                 oTriggers.Add(new DesignConditionalEventTriggerDefinitionVM(ServicesLocator, "outputChanged",
-                    Presentation.Model.Common.PartEnumType.Domain, "output", ComparisonConditionOperator.DoesNotMatch,
+                    Presentation.Model.Common.PartEnumType.AtomicBehaviour, "output", ComparisonConditionOperator.DoesNotMatch,
                     "Output value does not match", "Raised when the output value does not match the specified regular expression.", "Value", "", typeof(string) , "1", "Comparators", "Text"));
             }
 

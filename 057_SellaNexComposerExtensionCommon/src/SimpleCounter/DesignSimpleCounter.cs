@@ -36,26 +36,26 @@ namespace SellaNex.Composer.Extension.Common.SimpleCounter
             // DeclareIgnoredGeneratedTriggers, or the generated trigger is not hidden.
             if (refCompositeDefinition.GetWrapperEventInfos(this.Part, "CountChanged") != null)
             {
-                refList.Add(new DesignEventTriggerDefinitionVM(this.ServicesLocator, "CountChanged", PartEnumType.Domain, "Count changed", "Raised when the Count has changed.", "Counter"));
+                refList.Add(new DesignEventTriggerDefinitionVM(this.ServicesLocator, "CountChanged", PartEnumType.Original, "Count changed", "Raised when the Count has changed.", "Counter"));
 
                 DesignConditionalEventTriggerDefinitionVM refConditionalEventTrigger = null;
 
                 // Each comparison reads the "Count" argument of the event. The value is typed as
                 // String with a default of "1", so a fresh "Count equals..." trigger fires when
                 // the count reaches 1.
-                refConditionalEventTrigger = new DesignConditionalEventTriggerDefinitionVM(this.ServicesLocator, "CountChanged", PartEnumType.Domain, "Count", ComparisonConditionOperator.Equal, "Count equals...", "Raised when the specified count is reached.", "Count", "", typeof(String), "1", "Comparators");
+                refConditionalEventTrigger = new DesignConditionalEventTriggerDefinitionVM(this.ServicesLocator, "CountChanged", PartEnumType.Original, "Count", ComparisonConditionOperator.Equal, "Count equals...", "Raised when the specified count is reached.", "Count", "", typeof(String), "1", "Comparators");
                 refList.Add(refConditionalEventTrigger);
-                refConditionalEventTrigger = new DesignConditionalEventTriggerDefinitionVM(this.ServicesLocator, "CountChanged", PartEnumType.Domain, "Count", ComparisonConditionOperator.NotEqual, "Count not equals...", "Raised when the count is not equal to the specified value.", "Count", "", typeof(String), "1", "Comparators");
+                refConditionalEventTrigger = new DesignConditionalEventTriggerDefinitionVM(this.ServicesLocator, "CountChanged", PartEnumType.Original, "Count", ComparisonConditionOperator.NotEqual, "Count not equals...", "Raised when the count is not equal to the specified value.", "Count", "", typeof(String), "1", "Comparators");
                 refList.Add(refConditionalEventTrigger);
                 // Unlike the Variable part, these ordering comparisons carry no "Numbers" group;
                 // all six are grouped only under "Comparators".
-                refConditionalEventTrigger = new DesignConditionalEventTriggerDefinitionVM(this.ServicesLocator, "CountChanged", PartEnumType.Domain, "Count", ComparisonConditionOperator.GreaterThan, "Count greater than...", "Raised when the count is greater than the specified value.", "Count", "", typeof(String), "1", "Comparators");
+                refConditionalEventTrigger = new DesignConditionalEventTriggerDefinitionVM(this.ServicesLocator, "CountChanged", PartEnumType.Original, "Count", ComparisonConditionOperator.GreaterThan, "Count greater than...", "Raised when the count is greater than the specified value.", "Count", "", typeof(String), "1", "Comparators");
                 refList.Add(refConditionalEventTrigger);
-                refConditionalEventTrigger = new DesignConditionalEventTriggerDefinitionVM(this.ServicesLocator, "CountChanged", PartEnumType.Domain, "Count", ComparisonConditionOperator.GreaterThanOrEqual, "Count greater than or equal...", "Raised when the count is greater than or equal the specified value.", "Count", "", typeof(String), "1", "Comparators");
+                refConditionalEventTrigger = new DesignConditionalEventTriggerDefinitionVM(this.ServicesLocator, "CountChanged", PartEnumType.Original, "Count", ComparisonConditionOperator.GreaterThanOrEqual, "Count greater than or equal...", "Raised when the count is greater than or equal the specified value.", "Count", "", typeof(String), "1", "Comparators");
                 refList.Add(refConditionalEventTrigger);
-                refConditionalEventTrigger = new DesignConditionalEventTriggerDefinitionVM(this.ServicesLocator, "CountChanged", PartEnumType.Domain, "Count", ComparisonConditionOperator.LessThan, "Count less than...", "Raised when the count is less than the specified value.", "Count", "", typeof(String), "1", "Comparators");
+                refConditionalEventTrigger = new DesignConditionalEventTriggerDefinitionVM(this.ServicesLocator, "CountChanged", PartEnumType.Original, "Count", ComparisonConditionOperator.LessThan, "Count less than...", "Raised when the count is less than the specified value.", "Count", "", typeof(String), "1", "Comparators");
                 refList.Add(refConditionalEventTrigger);
-                refConditionalEventTrigger = new DesignConditionalEventTriggerDefinitionVM(this.ServicesLocator, "CountChanged", PartEnumType.Domain, "Count", ComparisonConditionOperator.LessThanOrEqual, "Count less than or equal...", "Raised when the count is less than or equal the specified value.", "Count", "", typeof(String), "1", "Comparators");
+                refConditionalEventTrigger = new DesignConditionalEventTriggerDefinitionVM(this.ServicesLocator, "CountChanged", PartEnumType.Original, "Count", ComparisonConditionOperator.LessThanOrEqual, "Count less than or equal...", "Raised when the count is less than or equal the specified value.", "Count", "", typeof(String), "1", "Comparators");
                 refList.Add(refConditionalEventTrigger);
                 
             }

@@ -30,7 +30,7 @@ namespace SellaNex.Composer.Extension.Common.Time
         #endregion
         #region Constructor
         public SecondsReachedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfo, IFWExternalAssetDescriptor refDescriptor)
-            : base(refServicesLocator, refEventInfo, PartEnumType.Domain)
+            : base(refServicesLocator, refEventInfo, PartEnumType.Original)
         {
             Name = c_strName;
             Description = c_strDescription;
@@ -53,7 +53,7 @@ namespace SellaNex.Composer.Extension.Common.Time
             // Here the event name is "TimeChanged" with a capital T, which differs from the simple
             // time trigger; IsMatchingTrigger checks the same casing.
             refTrigger.EventName = "TimeChanged";
-            refTrigger.EventType = PartEnumType.Domain;
+            refTrigger.EventType = PartEnumType.Original;
             ComparisonConditionModel refComparison = new ComparisonConditionModel();
             // The "AutoTriggerCondition" marker is what IsMatchingTrigger looks for, so a trigger
             // built here is recognised again as this definition.
@@ -77,7 +77,7 @@ namespace SellaNex.Composer.Extension.Common.Time
                 EventTriggerModel refTrigger = refTriggerModel as EventTriggerModel;
 
                 // At least one condition is required, because the comparison is read at index 0.
-                if (refTrigger.EventName == "TimeChanged" && refTrigger.EventType == PartEnumType.Domain && refTrigger.ConditionsList.Conditions.Count() >= 1)
+                if (refTrigger.EventName == "TimeChanged" && refTrigger.EventType == PartEnumType.Original && refTrigger.ConditionsList.Conditions.Count() >= 1)
                 {
                     ComparisonConditionModel refComparison = refTrigger.ConditionsList.Conditions[0] as ComparisonConditionModel;
 

@@ -28,7 +28,7 @@ namespace SellaNex.Composer.Extension.Common.Time
         /// Trigger definition for a plain "timeChanged" event with no condition attached.
         /// </summary>
         public SimpleTimeChangedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfo, IFWExternalAssetDescriptor refDescriptor)
-            : base(refServicesLocator, refEventInfo, PartEnumType.Domain)
+            : base(refServicesLocator, refEventInfo, PartEnumType.Original)
         {
             Name = c_strName;
             Description = c_strDescription;
@@ -45,7 +45,7 @@ namespace SellaNex.Composer.Extension.Common.Time
             // Lowercase "timeChanged" keeps this trigger apart from the Seconds trigger, which
             // uses "TimeChanged".
             refTrigger.EventName = "timeChanged";
-            refTrigger.EventType = PartEnumType.Domain;
+            refTrigger.EventType = PartEnumType.Original;
             return refTrigger;
         }
 
@@ -57,7 +57,7 @@ namespace SellaNex.Composer.Extension.Common.Time
 
                 // The trigger matches only when there are no conditions at all, so a conditioned
                 // trigger on the same event is not taken for this one.
-                if (refTrigger.EventName == "timeChanged" && refTrigger.EventType == PartEnumType.Domain && refTrigger.ConditionsList.Conditions.Count() == 0)
+                if (refTrigger.EventName == "timeChanged" && refTrigger.EventType == PartEnumType.Original && refTrigger.ConditionsList.Conditions.Count() == 0)
                 {
                     return true;
                 }

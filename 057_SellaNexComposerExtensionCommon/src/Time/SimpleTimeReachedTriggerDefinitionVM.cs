@@ -42,7 +42,7 @@ namespace SellaNex.Composer.Extension.Common.Time
         /// <param name="refEventInfo">Trigger associated event info</param>
         /// <param name="refDescriptor">Asset descriptor</param>
         public SimpleTimeReachedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfo, IFWExternalAssetDescriptor refDescriptor)
-            : base(refServicesLocator, refEventInfo, PartEnumType.Domain, false)
+            : base(refServicesLocator, refEventInfo, PartEnumType.Context, false)
         {
             // The name, description and category match those of TimeReachedTriggerDefinitionVM, so
             // both definitions appear under the same label. Only the event name and argument
@@ -82,7 +82,7 @@ namespace SellaNex.Composer.Extension.Common.Time
             // exact string is needed for the trigger to be recognised again. It also differs from
             // the "TimeChanged" name that the other time definitions test.
             refEventTrigger.EventName = "timeChanged";
-            refEventTrigger.EventType = PartEnumType.Domain;
+            refEventTrigger.EventType = PartEnumType.Context;
 
             var cond1 = new ComparisonConditionModel();
             // The auto-trigger tag marks the condition as part of the trigger definition.
@@ -136,7 +136,7 @@ namespace SellaNex.Composer.Extension.Common.Time
             {
                 EventTriggerModel objEvetTrigger = refTriggerModel as EventTriggerModel;
                 if (objEvetTrigger.EventName == "timeChanged" &&
-                    objEvetTrigger.EventType == PartEnumType.Domain &&
+                    objEvetTrigger.EventType == PartEnumType.Context &&
                     objEvetTrigger.ConditionsList.Conditions.Count() >= 3)
                 {
                     var cond = objEvetTrigger.ConditionsList.Conditions[0] as ComparisonConditionModel;

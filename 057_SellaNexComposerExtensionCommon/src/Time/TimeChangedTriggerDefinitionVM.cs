@@ -42,7 +42,7 @@ namespace SellaNex.Composer.Extension.Common.Time
         /// <param name="refEventInfo">Trigger associated event info</param>
         /// <param name="refDescriptor">Asset descriptor</param>
         public TimeChangedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfo, IFWExternalAssetDescriptor refDescriptor)
-            : base(refServicesLocator, refEventInfo, PartEnumType.Domain, false)
+            : base(refServicesLocator, refEventInfo, PartEnumType.Context, false)
         {
             // The description is shared with no argument list, since this trigger carries no
             // conditions of its own.
@@ -67,7 +67,7 @@ namespace SellaNex.Composer.Extension.Common.Time
             // clock change.
             EventTriggerModel refEventTrigger = new EventTriggerModel();
             refEventTrigger.EventName = "TimeChanged";
-            refEventTrigger.EventType = PartEnumType.Domain;
+            refEventTrigger.EventType = PartEnumType.Context;
 
             return refEventTrigger;
         }
@@ -88,7 +88,7 @@ namespace SellaNex.Composer.Extension.Common.Time
                 // has three tagged conditions, so it is excluded here. That keeps each stored
                 // trigger claimed by only one definition.
                 if (objEvetTrigger.EventName == "TimeChanged" &&
-                    objEvetTrigger.EventType == PartEnumType.Domain &&
+                    objEvetTrigger.EventType == PartEnumType.Context &&
                     objEvetTrigger.ConditionsList.Conditions.Count(item=> item.GetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken) != null) == 0)
                 {
                     return true;

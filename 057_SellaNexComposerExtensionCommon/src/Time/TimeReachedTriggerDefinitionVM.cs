@@ -42,7 +42,7 @@ namespace SellaNex.Composer.Extension.Common.Time
         /// <param name="refEventInfo">Trigger associated event info</param>
         /// <param name="refDescriptor">Asset descriptor</param>
         public TimeReachedTriggerDefinitionVM(IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfo, IFWExternalAssetDescriptor refDescriptor)
-            : base(refServicesLocator, refEventInfo, PartEnumType.Domain, false)
+            : base(refServicesLocator, refEventInfo, PartEnumType.Context, false)
         {
             // The label matches SimpleTimeReachedTriggerDefinitionVM, but this class uses
             // "TimeChanged" and capitalised argument names. Because matching is case-sensitive,
@@ -79,7 +79,7 @@ namespace SellaNex.Composer.Extension.Common.Time
             // author sets them.
             EventTriggerModel refEventTrigger = new EventTriggerModel();
             refEventTrigger.EventName = "TimeChanged";
-            refEventTrigger.EventType = PartEnumType.Domain;
+            refEventTrigger.EventType = PartEnumType.Context;
 
             var cond1 = new ComparisonConditionModel();
             // The auto-trigger tag marks this condition as part of the definition. Removing it
@@ -133,7 +133,7 @@ namespace SellaNex.Composer.Extension.Common.Time
             {
                 EventTriggerModel objEvetTrigger = refTriggerModel as EventTriggerModel;
                 if (objEvetTrigger.EventName == "TimeChanged" &&
-                    objEvetTrigger.EventType == PartEnumType.Domain &&
+                    objEvetTrigger.EventType == PartEnumType.Context &&
                     objEvetTrigger.ConditionsList.Conditions.Count() >= 3)
                 {
                     var cond = objEvetTrigger.ConditionsList.Conditions[0] as ComparisonConditionModel;

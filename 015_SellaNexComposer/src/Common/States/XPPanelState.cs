@@ -1113,7 +1113,7 @@ namespace SellaNex.Composer.Common.States
                 if (assetModel.Properties != null)
                 {
                     // Add the text widget properties that would contain missing fonts
-                    var fontProperty = assetModel.Properties.FirstOrDefault(property => property.Name == "Font" && property.Type == PartEnumType.Visual);
+                    var fontProperty = assetModel.Properties.FirstOrDefault(property => property.Name == "Font" && property.Type == PartEnumType.Value);
                     if (fontProperty != null && fontProperty.Value is ValuePropertyValueModel && (fontProperty.Value as ValuePropertyValueModel).Data != null)
                     {
                         var fontValue = (fontProperty.Value as ValuePropertyValueModel).Data.ToString();
@@ -1128,7 +1128,7 @@ namespace SellaNex.Composer.Common.States
                     }
                     else if(assetModel.Visual == "DefaultRichText") // font fallback case, widget with DefaultRichText visual
                     {
-                        var fontFamiliesList = assetModel.Properties.FirstOrDefault(property => property.Name == "FontFamiliesList" && property.Type == PartEnumType.Container);
+                        var fontFamiliesList = assetModel.Properties.FirstOrDefault(property => property.Name == "FontFamiliesList" && property.Type == PartEnumType.LIST);
                         if (fontFamiliesList != null && fontFamiliesList.Value is ValuePropertyValueModel && (fontFamiliesList.Value as ValuePropertyValueModel).Data != null)
                         {
                             var fontValue = (fontFamiliesList.Value as ValuePropertyValueModel).Data.ToString();

@@ -37,7 +37,7 @@ namespace SellaNex.Composer.Common.ViewModel
             EventTriggerModel triggerModel = new EventTriggerModel() 
             {
                 EventName = c_strEventName,
-                EventType = PartEnumType.Visual
+                EventType = PartEnumType.StartingGesture
             };
             return triggerModel;
         }

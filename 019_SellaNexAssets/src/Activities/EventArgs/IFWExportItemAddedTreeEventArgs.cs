@@ -12,7 +12,7 @@ namespace SellaNex.Assets.Activities.EventArgs
     /// </summary>
     public class IFWExportItemAddedTreeEventArgs : IFWTreeEventArgs
     {
-        public static IFWTreeEvent ITEM_ADDED = new IFWTreeEvent("ItemAdded", IFWRoutingMode.Bubbling);
+        public static IFWTreeEvent ITEM_ADDED = new IFWTreeEvent("ItemAdded", IFWRoutingMode.Unspecified);
 
         
         [IFWViewModelInterfaceProperty]

@@ -24,7 +24,7 @@ namespace SellaNex.Assets.CollectionViews.EffectsStack
             base.OnCollectionChildVisualAdded(sender, args);
 
             // Always set the container content relation to Children
-            args.Param.ContainerInterface.ContainerContentRelation = ContainerContentRelations.ContainerFocused;
+            args.Param.ContainerInterface.ContainerContentRelation = ContainerContentRelations.Children;
         }
 
         protected override void OnCollectionChildVisualRemoved(object sender, IFWGenericEventArgs<IFWContainableVisualVM> args)

@@ -639,7 +639,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
                         {
 
                             contVisualVM.ContainerInterface.Hide(
-                                    IFWVisibilityAnimationType.Fade,   // Animation type
+                                    IFWVisibilityAnimationType.Manual,   // Animation type
                                     0.5,                                       // Duration
                                     Animations.Tweening.IFWTweeningTypes.eEaseOut,
                                     1, Animations.IFWAnimationRepeatBehaviors.eAutoReverse, 0, false

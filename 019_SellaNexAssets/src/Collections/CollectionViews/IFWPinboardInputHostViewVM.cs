@@ -829,7 +829,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
                 m_refStopEditionGarde = true;
                 // A 0.5 animation duration is used when animation is enabled, and 0 otherwise, so
                 // the hide is immediate.
-                m_refInputHostContainer.Hide(IFWVisibilityAnimationType.Fade, InputShowHideWithAnimation ? 0.5 : 0, IFWTweeningTypes.eLinear, 1, IFWAnimationRepeatBehaviors.eAutoReverse, 0, false);
+                m_refInputHostContainer.Hide(IFWVisibilityAnimationType.Collapse, InputShowHideWithAnimation ? 0.5 : 0, IFWTweeningTypes.eLinear, 1, IFWAnimationRepeatBehaviors.eAutoReverse, 0, false);
             }
         }
 
@@ -871,7 +871,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
                 // deferred until OnInputViewDesiredSizeChanged delivers a real size.
                 if (yDesiredSize != null)
                 {
-                    yInputHostContainerVM.Show(IFWVisibilityAnimationType.Fade, (InputShowHideWithAnimation ? 0.5 : 0), IFWTweeningTypes.eLinear, 1, IFWAnimationRepeatBehaviors.eAutoReverse, 0, false);
+                    yInputHostContainerVM.Show(IFWVisibilityAnimationType.Collapse, (InputShowHideWithAnimation ? 0.5 : 0), IFWTweeningTypes.eLinear, 1, IFWAnimationRepeatBehaviors.eAutoReverse, 0, false);
                 }
                 else
                 {

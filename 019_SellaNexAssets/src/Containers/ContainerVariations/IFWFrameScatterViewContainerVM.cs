@@ -322,7 +322,7 @@ public class IFWFrameScatterViewContainerVM : IFWAbstractManipulableScatterViewC
         : base()
     {
         // Set after the base constructor so these values override whatever the base assigned.
-        ContainerContentRelation = ContainerContentRelations.ContainerFocused;
+        ContainerContentRelation = ContainerContentRelations.ManyObjectIntoOneContainer;
         DisplayButtonsFlat = true;
     }
 

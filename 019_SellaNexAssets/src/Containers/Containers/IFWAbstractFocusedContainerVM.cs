@@ -241,7 +241,7 @@ namespace SellaNex.Assets.Containers.Containers
         /// </summary>
         protected IFWAbstractFocusedContainerVM()
         {
-            ContainerContentRelation = ContainerContentRelations.ContainerExclusive;
+            ContainerContentRelation = ContainerContentRelations.Aggregation;
         }
 
         #region IFWAbstractIndexedContainerVM
@@ -286,7 +286,7 @@ namespace SellaNex.Assets.Containers.Containers
         {
             // Both conditions are required: a focused item with interaction disabled, or an
             // unfocused item, stays in Aggregation.
-            return IsInteractionEnabled && IsFocused ? ContainerContentRelations.ContentFocused : ContainerContentRelations.ContainerExclusive;
+            return IsInteractionEnabled && IsFocused ? ContainerContentRelations.Connected : ContainerContentRelations.Aggregation;
         }            
         #endregion // IFWContainerVM
     }

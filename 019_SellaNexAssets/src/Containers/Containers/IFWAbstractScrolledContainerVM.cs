@@ -522,7 +522,7 @@ namespace SellaNex.Assets.Containers.Containers
         {
             // The initial relation matches IsInteractionEnabled's default of true. If that default
             // changes, this line and ComputeContainerContentRelation need to stay consistent.
-            ContainerContentRelation = ContainerContentRelations.Balanced;
+            ContainerContentRelation = ContainerContentRelations.Common;
         }
 
         #endregion
@@ -680,10 +680,10 @@ namespace SellaNex.Assets.Containers.Containers
             // other cases.
             if (!IsInteractionEnabled)
             {
-                return ContainerContentRelations.ContainerExclusive;
+                return ContainerContentRelations.Independent;
             }
 
-            return ContainerContentRelations.Balanced;
+            return ContainerContentRelations.Common;
         }
 
 

@@ -39,14 +39,14 @@ namespace SellaNex.Assets.Web.DomainComponents
         /// Each command is a routed tree event identified by its name. Handlers are kept per event
         /// object, so these shared instances must stay the same for the lifetime of the process.
         /// </summary>
-        public static IFWTreeEvent RefreshTreeEvent = new IFWTreeEvent("Refresh", IFWRoutingMode.Bubbling);
-        public static IFWTreeEvent StopLoadingTreeEvent = new IFWTreeEvent("StopLoading", IFWRoutingMode.Bubbling);
-        public static IFWTreeEvent BackwardTreeEvent = new IFWTreeEvent("Backward", IFWRoutingMode.Bubbling);
-        public static IFWTreeEvent ForwardTreeEvent = new IFWTreeEvent("Forward", IFWRoutingMode.Bubbling);
-        public static IFWTreeEvent GoHomeTreeEvent = new IFWTreeEvent("GoHome", IFWRoutingMode.Bubbling);
-        public static IFWTreeEvent NavigateTreeEvent = new IFWTreeEvent("Navigate", IFWRoutingMode.Bubbling);
-        public static IFWTreeEvent ClearCacheTreeEvent = new IFWTreeEvent("ClearCache", IFWRoutingMode.Bubbling);
-        public static IFWTreeEvent MuteAllTreeEvent = new IFWTreeEvent("MuteAll", IFWRoutingMode.Bubbling);
+        public static IFWTreeEvent RefreshTreeEvent = new IFWTreeEvent("Refresh", IFWRoutingMode.Unspecified);
+        public static IFWTreeEvent StopLoadingTreeEvent = new IFWTreeEvent("StopLoading", IFWRoutingMode.Unspecified);
+        public static IFWTreeEvent BackwardTreeEvent = new IFWTreeEvent("Backward", IFWRoutingMode.Unspecified);
+        public static IFWTreeEvent ForwardTreeEvent = new IFWTreeEvent("Forward", IFWRoutingMode.Unspecified);
+        public static IFWTreeEvent GoHomeTreeEvent = new IFWTreeEvent("GoHome", IFWRoutingMode.Unspecified);
+        public static IFWTreeEvent NavigateTreeEvent = new IFWTreeEvent("Navigate", IFWRoutingMode.Unspecified);
+        public static IFWTreeEvent ClearCacheTreeEvent = new IFWTreeEvent("ClearCache", IFWRoutingMode.Unspecified);
+        public static IFWTreeEvent MuteAllTreeEvent = new IFWTreeEvent("MuteAll", IFWRoutingMode.Unspecified);
         
         public IFWWebPageDCVM()
         { }

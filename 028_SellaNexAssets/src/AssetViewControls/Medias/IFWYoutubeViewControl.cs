@@ -184,8 +184,8 @@ namespace SellaNex.Assets.AssetViewControls.Medias
 
 				switch (state)
 				{
-					case ContainerContentRelations.ContainerExclusive:
-					case ContainerContentRelations.ContainerFocused:
+					case ContainerContentRelations.ContainedByOwner:
+					case ContainerContentRelations.ContainedByInstantiator:
 						// Only the owned and instantiated relations give feedback and make the
 						// player clickable; every other relation turns hit testing off.
 						m_refPARTManipulationFeedback.DoFeedback(ServicesLocator);

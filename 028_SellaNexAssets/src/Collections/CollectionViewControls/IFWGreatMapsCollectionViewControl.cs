@@ -497,13 +497,13 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                 // content takes them. Other values leave the current setting as it is.
                 switch (state)
                 {
-                    case ContainerContentRelations.Undefined:
-                    case ContainerContentRelations.Balanced:
-                    case ContainerContentRelations.ContainerFocused:
+                    case ContainerContentRelations.Backgroung:
+                    case ContainerContentRelations.SimpleContent:
+                    case ContainerContentRelations.Floating:
                         m_refPARTMap.IsHitTestVisible = false;
                         break;
-                    case ContainerContentRelations.ContentFocused:
-                    case ContainerContentRelations.ContentExclusive:
+                    case ContainerContentRelations.DirectAndIndirectContent:
+                    case ContainerContentRelations.DirectContent:
                         m_refPARTMap.IsHitTestVisible = true;
                         break;
                 }

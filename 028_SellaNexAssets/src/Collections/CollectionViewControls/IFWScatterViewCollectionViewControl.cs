@@ -485,7 +485,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             {
                 // Interaction is enabled only for the ContainerItems and ContainerItemsAndIternal
                 // relations. A null model leaves the current value unchanged.
-                if (refCollectionViewVM.ContainerContentRelation == ContainerContentRelations.ContainerFocused || refCollectionViewVM.ContainerContentRelation == ContainerContentRelations.ContainerFocused)
+                if (refCollectionViewVM.ContainerContentRelation == ContainerContentRelations.ContainerItemsAndIternal || refCollectionViewVM.ContainerContentRelation == ContainerContentRelations.ContainerItems)
                 {
                     SetIsInteractionEnabled(true);
                 }

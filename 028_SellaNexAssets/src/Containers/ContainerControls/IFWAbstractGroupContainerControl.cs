@@ -997,25 +997,25 @@ namespace SellaNex.Assets.Containers.ContainerControls
 			{
 				case IFWClosableState.Opened:
 					if ( !m_bIsUserActionEnabled )
-						Open ( IFWVisibilityAnimationType.Fade,
+						Open ( IFWVisibilityAnimationType.ShowItem,
 							0L, IFWTweeningTypes.eLinear, 1L, 0L, false, IFWAnimationRepeatBehaviors.eSetStartValue, null );
 					break;
 
 				case IFWClosableState.Opening:
 					if ( !m_bIsUserActionEnabled )
-						Open ( IFWVisibilityAnimationType.Fade,
+						Open ( IFWVisibilityAnimationType.ShowItem,
 							500L, IFWTweeningTypes.eLinear, 1L, 0L, false, IFWAnimationRepeatBehaviors.eSetStartValue, null );
 					break;
 
 				case IFWClosableState.Closing:
 					if ( !m_bIsUserActionEnabled )
-						Close ( IFWVisibilityAnimationType.Fade,
+						Close ( IFWVisibilityAnimationType.ShowItem,
 							500L, IFWTweeningTypes.eLinear, 1L, 0L, false, IFWAnimationRepeatBehaviors.eSetStartValue, null );
 					break;
 
 				case IFWClosableState.Closed:
 					if ( !m_bIsUserActionEnabled )
-						Close ( IFWVisibilityAnimationType.Fade,
+						Close ( IFWVisibilityAnimationType.ShowItem,
 							0L, IFWTweeningTypes.eLinear, 1L, 0L, false, IFWAnimationRepeatBehaviors.eSetStartValue, null );
 					break;
 
@@ -1074,8 +1074,8 @@ namespace SellaNex.Assets.Containers.ContainerControls
 				{
 					// ShowItem turns on both opacity and scale. ChangeOpacity and ChangeScale each
 					// turn on one.
-					bool isOpacityCmd = ( animationType == IFWVisibilityAnimationType.Fade || animationType == IFWVisibilityAnimationType.Fade );
-					bool isScaleCmd = ( animationType == IFWVisibilityAnimationType.Zoom || animationType == IFWVisibilityAnimationType.Fade );
+					bool isOpacityCmd = ( animationType == IFWVisibilityAnimationType.ChangeOpacity || animationType == IFWVisibilityAnimationType.ShowItem );
+					bool isScaleCmd = ( animationType == IFWVisibilityAnimationType.ChangeScale || animationType == IFWVisibilityAnimationType.ShowItem );
 
 					Storyboard storyboardOpen = IFWAnimationsHelper.CreateShowItemStoryboard (
 						TimeSpan.FromTicks ( nDuration ),
@@ -1126,8 +1126,8 @@ namespace SellaNex.Assets.Containers.ContainerControls
 				// set to "Closed".
 				if ( visual != null && ServicesLocator != null && ServicesLocator.HasService<IIFWTasksSchedulerService> ( ) )
 				{
-					bool isOpacityCmd = ( animationType == IFWVisibilityAnimationType.Fade || animationType == IFWVisibilityAnimationType.Fade );
-					bool isScaleCmd = ( animationType == IFWVisibilityAnimationType.Zoom || animationType == IFWVisibilityAnimationType.Fade );
+					bool isOpacityCmd = ( animationType == IFWVisibilityAnimationType.ChangeOpacity || animationType == IFWVisibilityAnimationType.ShowItem );
+					bool isScaleCmd = ( animationType == IFWVisibilityAnimationType.ChangeScale || animationType == IFWVisibilityAnimationType.ShowItem );
 
 					Storyboard storyboardClose = IFWAnimationsHelper.CreateHideItemStoryboard (
 						 TimeSpan.FromTicks ( nDuration ),

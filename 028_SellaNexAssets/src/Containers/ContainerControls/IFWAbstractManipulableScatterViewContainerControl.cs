@@ -181,21 +181,21 @@ namespace SellaNex.Assets.Containers.ContainerControls
 
                 if (IsMaximized == true)
                 {
-                    abstractManipulableContainerVM.ContainerContentRelation = ContainerContentRelations.ContainerExclusive;
+                    abstractManipulableContainerVM.ContainerContentRelation = ContainerContentRelations.ContainerMaximized;
                 }
                 else if (IsMinimized == true)
                 {
-                    abstractManipulableContainerVM.ContainerContentRelation = ContainerContentRelations.ContainerExclusive;
+                    abstractManipulableContainerVM.ContainerContentRelation = ContainerContentRelations.Containershowtransform;
                 }
                 else
                 {
                     if (AnnotationMenuOpened == false && NeedsToolbarTemporary == false && IsActive == false)
                     {
-                        abstractManipulableContainerVM.ContainerContentRelation = ContainerContentRelations.ContentFocused;
+                        abstractManipulableContainerVM.ContainerContentRelation = ContainerContentRelations.ContentToFront;
                     }
                     else
                     {
-                        abstractManipulableContainerVM.ContainerContentRelation = ContainerContentRelations.ContainerFocused;
+                        abstractManipulableContainerVM.ContainerContentRelation = ContainerContentRelations.ContainerToFront;
                     }
                 }
             }

@@ -1060,8 +1060,8 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 {
                     // Both reflects both flags: Both sets resize and fade, Resize sets resize
                     // only, and Fade sets fade only.
-                    bool bVisibilityAnimationTypeIsResize = ((args.VisibilityAnimationType == IFWVisibilityAnimationType.Zoom) || (args.VisibilityAnimationType == IFWVisibilityAnimationType.FadeAndZoom));
-                    bool bVisibilityAnimationTypeIsFade = ((args.VisibilityAnimationType == IFWVisibilityAnimationType.Fade) || (args.VisibilityAnimationType == IFWVisibilityAnimationType.FadeAndZoom));
+                    bool bVisibilityAnimationTypeIsResize = ((args.VisibilityAnimationType == IFWVisibilityAnimationType.Resize) || (args.VisibilityAnimationType == IFWVisibilityAnimationType.Both));
+                    bool bVisibilityAnimationTypeIsFade = ((args.VisibilityAnimationType == IFWVisibilityAnimationType.Fade) || (args.VisibilityAnimationType == IFWVisibilityAnimationType.Both));
 
                     // args.Duration is read as ticks, 100 ns each. For example, 5,000,000 ticks
                     // gives a 500 ms animation.
@@ -1088,8 +1088,8 @@ namespace SellaNex.Assets.Containers.ContainerControls
             {
                 if (ServicesLocator != null && ServicesLocator.HasService<IIFWTasksSchedulerService>())
                 {
-                    bool bVisibilityAnimationTypeIsResize = ((args.VisibilityAnimationType == IFWVisibilityAnimationType.Zoom) || (args.VisibilityAnimationType == IFWVisibilityAnimationType.FadeAndZoom));
-                    bool bVisibilityAnimationTypeIsFade = ((args.VisibilityAnimationType == IFWVisibilityAnimationType.Fade) || (args.VisibilityAnimationType == IFWVisibilityAnimationType.FadeAndZoom));
+                    bool bVisibilityAnimationTypeIsResize = ((args.VisibilityAnimationType == IFWVisibilityAnimationType.Resize) || (args.VisibilityAnimationType == IFWVisibilityAnimationType.Both));
+                    bool bVisibilityAnimationTypeIsFade = ((args.VisibilityAnimationType == IFWVisibilityAnimationType.Fade) || (args.VisibilityAnimationType == IFWVisibilityAnimationType.Both));
 
                     // The duration is in ticks, as in OnShowAnimationRequested.
                     Storyboard refStoryboard = IFWAnimationsHelper.CreateHideItemStoryboard(TimeSpan.FromTicks(args.Duration), args.Easing, bVisibilityAnimationTypeIsResize, bVisibilityAnimationTypeIsFade);
@@ -1281,7 +1281,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 // Each relation value maps to one visual state in the
                 // ContainerContentRelationStates group. A null container leaves the current state
                 // unchanged.
-                if (ContainerInterface.ContainerContentRelation == ContainerContentRelations.ContainerExclusive)
+                if (ContainerInterface.ContainerContentRelation == ContainerContentRelations.None)
                 {
                     VisualStateManager.GoToState(this, "Undefined", bUseTransition);
                 }

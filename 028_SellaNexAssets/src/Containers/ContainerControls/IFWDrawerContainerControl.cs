@@ -505,11 +505,11 @@ namespace SellaNex.Assets.Containers.ContainerControls
                     case IFWDrawerSections.Content:
                         // Top and Bottom drawers share one relation; every other position,
                         // including ones added to the enum later, takes the default branch.
-                        this.ContainerInterface.ContainerContentRelation = ContainerContentRelations.ContainerExclusive;
+                        this.ContainerInterface.ContainerContentRelation = ContainerContentRelations.InvisibleContentFilling;
                         break;
                     default:
                         // ContentSizing is the fallback for Left, Right and any other section.
-                        this.ContainerInterface.ContainerContentRelation = ContainerContentRelations.ContentFocused;
+                        this.ContainerInterface.ContainerContentRelation = ContainerContentRelations.ContentSizing;
                         break;
                 }
             }

@@ -171,19 +171,19 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 // maximized is reported as Maximized.
                 if (IsMinimized)
                 {
-                    refScatterVM.ContainerContentRelation = ContainerContentRelations.Undefined;
+                    refScatterVM.ContainerContentRelation = ContainerContentRelations.Minimized;
                 }
                 else if (IsMaximized)
                 {
-                    refScatterVM.ContainerContentRelation = ContainerContentRelations.ContainerExclusive;
+                    refScatterVM.ContainerContentRelation = ContainerContentRelations.Maximized;
                 }
                 else if (IsActive)
                 {
-                    refScatterVM.ContainerContentRelation = ContainerContentRelations.ContentFocused;
+                    refScatterVM.ContainerContentRelation = ContainerContentRelations.Focused;
                 }
                 else
                 {
-                    refScatterVM.ContainerContentRelation = ContainerContentRelations.Balanced;
+                    refScatterVM.ContainerContentRelation = ContainerContentRelations.Normal;
                 }
             }
 
@@ -244,7 +244,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 {
                     // Handles only switch to Resize while the window is Focused or Active; any
                     // other relation leaves them Idle.
-                    IFWFrameScatterViewHandleManipulationMode refHandleState = (refFSVVM.ContainerContentRelation == ContainerContentRelations.ContentFocused || refFSVVM.ContainerContentRelation == ContainerContentRelations.ContentFocused)
+                    IFWFrameScatterViewHandleManipulationMode refHandleState = (refFSVVM.ContainerContentRelation == ContainerContentRelations.Focused || refFSVVM.ContainerContentRelation == ContainerContentRelations.Active)
                                                                              ? IFWFrameScatterViewHandleManipulationMode.Resize
                                                                              : IFWFrameScatterViewHandleManipulationMode.Idle;
 

@@ -167,7 +167,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
 				var refToggleContainerVM = ContainerInterface as IFWPinnableScatterViewContainerVM;
 				if (refToggleContainerVM.IsPinned && !IsMaximized)
 				{
-					refToggleContainerVM.ContainerContentRelation = ContainerContentRelations.Balanced;
+					refToggleContainerVM.ContainerContentRelation = ContainerContentRelations.Normal_Pinned_Position;
 					return;
 				}
 

@@ -20,7 +20,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
 
 			if (ContainerInterface != null && ContainerInterface is IFWStaticScatterViewContainerVM)
 			{
-				ContainerInterface.ContainerContentRelation = ContainerContentRelations.Balanced;
+				ContainerInterface.ContainerContentRelation = ContainerContentRelations.Normal_Pinned_Position;
 			}
 		}
 

@@ -656,8 +656,8 @@ namespace SellaNex.Assets.DeepZoom.AssetViewControls
             if (refAssetViewVM != null)
             {
                 // The asset can be manipulated if it is the target display element of the DisplayTarget
-                if (refAssetViewVM.ContainerContentRelation == Containers.ContainerContentRelations.ContentExclusive ||
-                    refAssetViewVM.ContainerContentRelation == Containers.ContainerContentRelations.ContentFocused)
+                if (refAssetViewVM.ContainerContentRelation == Containers.ContainerContentRelations.MANIPULATION_TARGET ||
+                    refAssetViewVM.ContainerContentRelation == Containers.ContainerContentRelations.MALLEABLE_TARGET)
                 {
                     bCanBeManipulated = true;
                 }

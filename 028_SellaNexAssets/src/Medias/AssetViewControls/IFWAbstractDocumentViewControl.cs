@@ -1083,8 +1083,8 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             {
                 // Scrolling is allowed only when the content is shown as a Window or on the
                 // Desktop; every other relation disables it.
-                if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined ||
-                    refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined)
+                if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Window ||
+                    refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Desktop)
                 {
                     SetIsScrollingEnabled(true);
                 }
@@ -1109,9 +1109,9 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                 // Desktop or Library relation or visible thumbs. The refAssetViewVM argument is
                 // not read; TypedInterface is used instead.
                 if (TypedInterface.ShowControls &&
-                   (TypedInterface.ContainerContentRelation == ContainerContentRelations.Undefined ||
-                    TypedInterface.ContainerContentRelation == ContainerContentRelations.Undefined ||
-                    TypedInterface.ContainerContentRelation == ContainerContentRelations.Undefined ||
+                   (TypedInterface.ContainerContentRelation == ContainerContentRelations.Window ||
+                    TypedInterface.ContainerContentRelation == ContainerContentRelations.Desktop ||
+                    TypedInterface.ContainerContentRelation == ContainerContentRelations.Library ||
                     AreThumbsVisible) &&
                     iPagesCount > 1)
                 {

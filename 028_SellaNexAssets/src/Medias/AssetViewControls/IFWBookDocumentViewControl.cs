@@ -956,7 +956,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             if (refAssetViewVM != null && this.m_refPARTBook != null)
             {
                 // A nested book cannot be turned or flicked. Every other relation enables it.
-                if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ContainerFocused)
+                if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Nested)
                 {
                     this.m_refPARTBook.IsEnabled = false;
                     this.SetIsFlickingEnabled(false);
@@ -977,9 +977,9 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                 {
                     // The bar is shown only when controls are enabled and the item is focused,
                     // selected or multi-selected, or when thumbs are shown.
-                    if ((refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ContentFocused) ||
-                        (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ContentFocused) ||
-                        (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ContentFocused) ||
+                    if ((refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Focused) ||
+                        (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Selected) ||
+                        (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.MultiSelected) ||
                         this.AreThumbsVisible)
                     {
                         this.SetIsNavigationBarVisible(true);

@@ -299,12 +299,12 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 		{
 			// Selecting the item starts the temporary bar period; entering an interactive mode
 			// stops the timer, leaving bar visibility to the other rules in UpdateVisualStates.
-			if (args.NewValue == ContainerContentRelations.ContentFocused)
+			if (args.NewValue == ContainerContentRelations.Selected)
 			{
 				RestartTemporaryToolbarTimer();
 			}
-			else if (args.NewValue == ContainerContentRelations.ContentExclusive ||
-			         args.NewValue == ContainerContentRelations.ContentFocused)
+			else if (args.NewValue == ContainerContentRelations.ModalManipulated ||
+			         args.NewValue == ContainerContentRelations.Interacted)
 			{
 				StopTemporaryToolbarTimer();
 			}
@@ -613,9 +613,9 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 			// only when the container lets the content be interacted with or selected.
 			if (TypedInterface.CurrentState == IFWMediaState.Playing)
 			{
-				if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentExclusive ||
-				    TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentFocused ||
-				    TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentFocused)
+				if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ModalManipulated ||
+				    TypedInterface.ContainerContentRelation == ContainerContentRelations.Interacted ||
+				    TypedInterface.ContainerContentRelation == ContainerContentRelations.Selected)
 				{
 					RestartTemporaryToolbarTimer();
 					VisualStateManager.GoToState(this, "NavigationBarVisible", true);
@@ -996,7 +996,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 					VisualStateManager.GoToState(this, "NavigationBarVisible", true);
 				}
 				else if (refAssetViewVM.CurrentState != IFWMediaState.Playing &&
-				         refAssetViewVM.ContainerContentRelation != ContainerContentRelations.ContentFocused)
+				         refAssetViewVM.ContainerContentRelation != ContainerContentRelations.Manipulated)
 				{
 					VisualStateManager.GoToState(this, "NavigationBarVisible", true);
 				}
@@ -1011,8 +1011,8 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 		{
 			if (refAssetViewVM != null)
 			{
-				if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ContentExclusive ||
-				    refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ContentFocused)
+				if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ModalManipulated ||
+				    refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Interacted)
 				{
 					SetIsInteractivityEnabled(true);
 				}

@@ -327,8 +327,8 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             {
                 // Only an image at the root of a publication or a container is interactive; an
                 // image nested inside another asset is not.
-                if (refAssetViewVM.ContainerContentRelation == SellaNex.Assets.Containers.ContainerContentRelations.ContainerExclusive ||
-                    refAssetViewVM.ContainerContentRelation == SellaNex.Assets.Containers.ContainerContentRelations.ContainerFocused)
+                if (refAssetViewVM.ContainerContentRelation == SellaNex.Assets.Containers.ContainerContentRelations.PublicationRoot ||
+                    refAssetViewVM.ContainerContentRelation == SellaNex.Assets.Containers.ContainerContentRelations.ContainerRoot)
                 {
                     SetIsInteractivityEnabled(true);
                 }

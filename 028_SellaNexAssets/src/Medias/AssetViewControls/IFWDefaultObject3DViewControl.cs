@@ -606,8 +606,8 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             if (!base.AreTemplatePartsResolved)
                 return;
 
-            if ((this.TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerFocused) ||
-                (this.TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerFocused))
+            if ((this.TypedInterface.ContainerContentRelation == ContainerContentRelations.CONTAINED) ||
+                (this.TypedInterface.ContainerContentRelation == ContainerContentRelations.DEFINED))
             {
                 this.SetIsInteractivityEnabled(this.TypedInterface.AllowInteraction);
             }
@@ -625,7 +625,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             if (!base.AreTemplatePartsResolved)
                 return;
 
-            if (this.TypedInterface.ContainerContentRelation == ContainerContentRelations.Undefined)
+            if (this.TypedInterface.ContainerContentRelation == ContainerContentRelations.STANDALONE)
             {
                 if (this.TypedInterface.AllowInteraction && !this.IsInInitialState() && this.TypedInterface.ShowControls)
                 {
@@ -636,8 +636,8 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                     this.SetIsNavigationBarVisible(false);
                 }
             }
-            else if ((this.TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerFocused) ||
-                     (this.TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerFocused))
+            else if ((this.TypedInterface.ContainerContentRelation == ContainerContentRelations.CONTAINED) ||
+                     (this.TypedInterface.ContainerContentRelation == ContainerContentRelations.DEFINED))
             {
                 if (this.TypedInterface.AllowInteraction && this.TypedInterface.ShowControls)
                 {

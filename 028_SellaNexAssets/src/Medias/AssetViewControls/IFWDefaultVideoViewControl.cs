@@ -884,10 +884,10 @@ namespace SellaNex.Assets.Medias.AssetViewControls
         {
             // Over a desktop the bar is shown for 5 s. On a map or desktop the timer is stopped
             // and the bar follows the media state. The volume popup always closes.
-            if (args.NewValue == ContainerContentRelations.Undefined)
+            if (args.NewValue == ContainerContentRelations.OverDesktop)
                 RestartTemporaryToolbarTimer();
-            else if (args.NewValue == ContainerContentRelations.Undefined ||
-                args.NewValue == ContainerContentRelations.Undefined)
+            else if (args.NewValue == ContainerContentRelations.OnMap ||
+                args.NewValue == ContainerContentRelations.OnDesktop)
                 StopTemporaryToolbarTimer();
 
             UpdateManipulation(this.TypedInterface);
@@ -1441,8 +1441,8 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                 return false;
 
             // If the control is inside a map or a desktop, nothing can be done
-            if (this.TypedInterface.ContainerContentRelation == ContainerContentRelations.Undefined ||
-                this.TypedInterface.ContainerContentRelation == ContainerContentRelations.Undefined)
+            if (this.TypedInterface.ContainerContentRelation == ContainerContentRelations.InMap ||
+                this.TypedInterface.ContainerContentRelation == ContainerContentRelations.InDesktop)
                 return false;
 
             // sliders are dragging
@@ -1451,7 +1451,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
             // If the video is not played or the control is over a desktop
             if(this.TypedInterface.CurrentState != IFWMediaState.Playing
-                && this.TypedInterface.ContainerContentRelation != ContainerContentRelations.Undefined)
+                && this.TypedInterface.ContainerContentRelation != ContainerContentRelations.OverDesktop)
                 return false;
 
             // Returning true tells the caller that the tap was used to show the controls.
@@ -1866,8 +1866,8 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                 // map or desktop. In every other case it is hidden.
                 if (refAssetViewVM.CurrentState != IFWMediaState.Playing)
                 {
-                    if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined ||
-                        refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined)
+                    if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.OnMap ||
+                        refAssetViewVM.ContainerContentRelation == ContainerContentRelations.OnDesktop)
                     {
                         VisualStateManager.GoToState(this, "NavigationBarVisible", true);
                         return;
@@ -1888,8 +1888,8 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             {
                 // Interactivity is enabled only on a map or desktop. Every other relation disables
                 // it.
-                if(refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined
-                    || refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined)
+                if(refAssetViewVM.ContainerContentRelation == ContainerContentRelations.OnMap
+                    || refAssetViewVM.ContainerContentRelation == ContainerContentRelations.OnDesktop)
                     SetIsInteractivityEnabled(true);
                 else
                     SetIsInteractivityEnabled(false);

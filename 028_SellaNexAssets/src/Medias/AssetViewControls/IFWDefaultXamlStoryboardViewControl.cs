@@ -579,11 +579,11 @@ namespace SellaNex.Assets.Medias.AssetViewControls
         {
             // Becoming Current restarts the toolbar countdown, and moving to Neighbour or Away
             // stops it. A Hidden relation leaves the timer as it is.
-            if (args.NewValue == ContainerContentRelations.ContentFocused)
+            if (args.NewValue == ContainerContentRelations.Current)
             {
                 RestartTemporaryToolbarTimer();
             }
-            else if (args.NewValue == ContainerContentRelations.Undefined || args.NewValue == ContainerContentRelations.Undefined)
+            else if (args.NewValue == ContainerContentRelations.Neighbour || args.NewValue == ContainerContentRelations.Away)
             {
                 StopTemporaryToolbarTimer();
             }
@@ -870,8 +870,8 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             // The press shows the bar immediately and gives it another 5000 ms.
             if (TypedInterface.CurrentState == IFWXamlStoryboardPlayerState.Playing)
             {
-                if ((TypedInterface.ContainerContentRelation == ContainerContentRelations.Undefined) || (TypedInterface.ContainerContentRelation == ContainerContentRelations.Undefined)
-                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentFocused)
+                if ((TypedInterface.ContainerContentRelation == ContainerContentRelations.Away) || (TypedInterface.ContainerContentRelation == ContainerContentRelations.Neighbour)
+                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.Current)
                 {
                     RestartTemporaryToolbarTimer();
 
@@ -1214,7 +1214,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                     // With no timer running and no drag under way, the bar stays visible whenever
                     // the storyboard is not playing and the asset is not hidden. While playing, it
                     // hides.
-                    if (refAssetViewVM.CurrentState != IFWXamlStoryboardPlayerState.Playing && refAssetViewVM.ContainerContentRelation != ContainerContentRelations.Undefined)
+                    if (refAssetViewVM.CurrentState != IFWXamlStoryboardPlayerState.Playing && refAssetViewVM.ContainerContentRelation != ContainerContentRelations.Hidden)
                     {
                         VisualStateManager.GoToState(this, "NavigationBarVisible", true);
                     }
@@ -1232,7 +1232,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             {
                 // Interactivity is on only when the asset is a Neighbour or Away in its container.
                 // When it is Current or Hidden, interactivity is turned off.
-                if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined || refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined)
+                if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Neighbour || refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Away)
                 {
                     SetIsInteractivityEnabled(true);
                 }

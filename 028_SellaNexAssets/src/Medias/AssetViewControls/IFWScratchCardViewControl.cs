@@ -264,7 +264,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             if (refAssetViewVM != null)
             {
                 // Update container-contained mode
-                if ((refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ContentFocused) || (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.ContentExclusive))
+                if ((refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Dragged) || (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Scratched))
                     bCanBeManipulated = true;
 
                 // With a null view model the dependency property keeps its previous value, while

@@ -706,11 +706,11 @@ namespace SellaNex.Assets.Medias.AssetViewControls
         {
             // Becoming Current starts the hide countdown, leaving to Last or Next stops it, and
             // other relations leave the timer as it is.
-            if (args.NewValue == ContainerContentRelations.ContentFocused)
+            if (args.NewValue == ContainerContentRelations.Current)
             {
                 RestartTemporaryToolbarTimer();
             }
-            else if (args.NewValue == ContainerContentRelations.Undefined || args.NewValue == ContainerContentRelations.Undefined)
+            else if (args.NewValue == ContainerContentRelations.Last || args.NewValue == ContainerContentRelations.Next)
             {
                 StopTemporaryToolbarTimer();
             }
@@ -1207,7 +1207,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             }
 
             // If we are in not responsive state, no need to go further
-            if (TypedInterface.ContainerContentRelation == ContainerContentRelations.Undefined || TypedInterface.ContainerContentRelation == ContainerContentRelations.Undefined)
+            if (TypedInterface.ContainerContentRelation == ContainerContentRelations.Before || TypedInterface.ContainerContentRelation == ContainerContentRelations.After)
             {
                 return false;
             }
@@ -1219,7 +1219,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             }
 
             // Don't follow up if not playing and still in current relation
-            if (TypedInterface.CurrentState != IFWMediaState.Playing && TypedInterface.ContainerContentRelation != ContainerContentRelations.ContentFocused)
+            if (TypedInterface.CurrentState != IFWMediaState.Playing && TypedInterface.ContainerContentRelation != ContainerContentRelations.Current)
             {
                 return false;
             }
@@ -1629,7 +1629,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                         // Control bar is used depending on media state.
                         if (refAssetViewVM.CurrentState != IFWMediaState.Playing)
                         {
-                            if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined || refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined)
+                            if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Next || refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Last)
                             {
                                 VisualStateManager.GoToState(this, "NavigationBarVisible", true);
                             }
@@ -1654,7 +1654,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             {
                 // Interactivity is true only for Next and Last. Current, Before and After disable
                 // it.
-                if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined || refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Undefined)
+                if (refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Next || refAssetViewVM.ContainerContentRelation == ContainerContentRelations.Last)
                 {
                     SetIsInteractivityEnabled(true);
                 }

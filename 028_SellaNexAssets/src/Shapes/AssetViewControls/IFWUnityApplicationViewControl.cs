@@ -169,7 +169,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
             {
                 // Input is forwarded only under the two crush relations, and only while the
                 // application runs.
-                if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerExclusive || TypedInterface.ContainerContentRelation == ContainerContentRelations.Balanced)
+                if (TypedInterface.ContainerContentRelation == ContainerContentRelations.OneWayCrush || TypedInterface.ContainerContentRelation == ContainerContentRelations.MutualCrush)
                 {
                     if (DomainComponent.IsRunning)
                     {
@@ -218,7 +218,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
         {
             if (TypedInterface != null)
             {
-                if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerExclusive || TypedInterface.ContainerContentRelation == ContainerContentRelations.Balanced)
+                if (TypedInterface.ContainerContentRelation == ContainerContentRelations.OneWayCrush || TypedInterface.ContainerContentRelation == ContainerContentRelations.MutualCrush)
                 {
                     if (DomainComponent.IsRunning)
                     {

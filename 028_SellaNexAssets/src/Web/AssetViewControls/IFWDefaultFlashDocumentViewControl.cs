@@ -720,8 +720,8 @@ namespace SellaNex.Assets.Web.AssetViewControls
         // Flash content.
         protected override void ManageTapRecognition(IInputElement refCapturedElement, Point localPosition, Point screenPosition)
         {
-            if (TypedInterface.ContainerContentRelation == ContainerContentRelations.Balanced ||
-                TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentFocused)
+            if (TypedInterface.ContainerContentRelation == ContainerContentRelations.PartiallyPreviewing ||
+                TypedInterface.ContainerContentRelation == ContainerContentRelations.Previewing)
             {
                 base.ManageTapRecognition(refCapturedElement, localPosition, screenPosition);
             }
@@ -886,8 +886,8 @@ namespace SellaNex.Assets.Web.AssetViewControls
 
                 switch (state)
                 {
-                    case ContainerContentRelations.ContentFocused:
-                    case ContainerContentRelations.Balanced:
+                    case ContainerContentRelations.Displaying:
+                    case ContainerContentRelations.PartiallyDisplaying:
                         if (m_refPARTManipulationFeedback != null)
                         {
                             // The manipulation feedback plays on each switch into a displaying
@@ -920,8 +920,8 @@ namespace SellaNex.Assets.Web.AssetViewControls
 
             // Container content relation is either being display (previewing) or mediaplayer is a group member,
             // the control bar must be hidden (prevent it from being shown by duplication and will never be shown)
-            if (TypedInterface.ContainerContentRelation == ContainerContentRelations.Balanced ||
-                TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentFocused)
+            if (TypedInterface.ContainerContentRelation == ContainerContentRelations.PartiallyPreviewing ||
+                TypedInterface.ContainerContentRelation == ContainerContentRelations.Previewing)
             {
                 bShowControls = false;
             }

@@ -1149,8 +1149,8 @@ namespace SellaNex.Assets.Web.AssetViewControls
                 else
                     m_refPARTKeyboardButton.Visibility = Visibility.Collapsed;
 
-                if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentExclusive
-                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentFocused)
+                if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerCapturingFocusOrTapsInside
+                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.Content)
                     m_refPARTKeyboardButton.IsEnabled = true;
                 else
                     m_refPARTKeyboardButton.IsEnabled = false;
@@ -1216,9 +1216,9 @@ namespace SellaNex.Assets.Web.AssetViewControls
             // Despite its name, isDisabled is true for the relations that let the URL box be
             // edited.
             var isDisabled = 
-                TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerExclusive
-                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentExclusive
-                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentFocused;
+                TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerCapturingContent
+                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerCapturingFocusOrTapsInside
+                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.Content;
 
             if (m_refPARTTextCurrentURL != null)
             {
@@ -1453,8 +1453,8 @@ namespace SellaNex.Assets.Web.AssetViewControls
         {
             // Tap recognition is passed to the base only when the container owns taps; otherwise
             // the page handles its own input.
-            if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerFocused
-                || TypedInterface.ContainerContentRelation == ContainerContentRelations.Balanced)
+            if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerTapsInside
+                || TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerTapsOutside)
             {
                 base.ManageTapRecognition(refCapturedElement, localPosition, screenPosition);
             }
@@ -1475,8 +1475,8 @@ namespace SellaNex.Assets.Web.AssetViewControls
 
             if (m_refPARTWebBrowser != null && TypedInterface != null)
             {
-                if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentExclusive
-                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.ContentFocused)
+                if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerCapturingFocusOrTapsInside
+                    || TypedInterface.ContainerContentRelation == ContainerContentRelations.Content)
                 {
                     TypedInterface.RaiseKeyboardShown();
                     TypedInterface.StartEdition();
@@ -1719,9 +1719,9 @@ namespace SellaNex.Assets.Web.AssetViewControls
             {
                 switch (TypedInterface.ContainerContentRelation)
                 {
-                    case ContainerContentRelations.ContainerFocused:
-                    case ContainerContentRelations.Balanced:
-                    case ContainerContentRelations.ContainerExclusive:
+                    case ContainerContentRelations.ContainerTapsInside:
+                    case ContainerContentRelations.ContainerTapsOutside:
+                    case ContainerContentRelations.ContainerCapturingContent:
 
                         // When the container takes input, the open keyboard is closed but
                         // remembered, so it can be reopened once the content gets input back.
@@ -1738,7 +1738,7 @@ namespace SellaNex.Assets.Web.AssetViewControls
 
                         // Only ContainerCapturingContent keeps the navigation buttons enabled
                         // while the page itself stops taking hits.
-                        var isControlsContainerTemplatePart = TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerExclusive;
+                        var isControlsContainerTemplatePart = TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerCapturingContent;
                         
                         if (m_refPARTControlsContainer != null)
                             m_refPARTControlsContainer.IsEnabled = isControlsContainerTemplatePart;
@@ -1747,8 +1747,8 @@ namespace SellaNex.Assets.Web.AssetViewControls
                             m_refPARTAddressBar.Opacity = 0;
 
                         break;
-                    case ContainerContentRelations.ContentFocused:
-                    case ContainerContentRelations.ContentExclusive:
+                    case ContainerContentRelations.Content:
+                    case ContainerContentRelations.ContainerCapturingFocusOrTapsInside:
                         // Restores edition that was closed when the container took over; the flag
                         // is then reset so it is restored only once.
                         if (m_refPARTWebBrowser != null && TypedInterface != null && m_bKeyboardWasOpened)

@@ -70,14 +70,14 @@ namespace SellaNex.Presentation.ViewModel.Bridge
 
         private void UpdateMapCollection(CollectionModel collection)
         {
-            PropertyModel providerProperty = collection.Properties.FirstOrDefault(prop => (prop.Type == PartEnumType.Container) && prop.Name == "MapProvider");
+            PropertyModel providerProperty = collection.Properties.FirstOrDefault(prop => (prop.Type == PartEnumType.CollectionPart) && prop.Name == "MapProvider");
 
             // A missing provider, a null provider value or "MapQuest" all get DisplayMode "Map".
             // Any other provider is left without the property, and nothing stops a second one from
             // being added.
             if (providerProperty == null || providerProperty.RuntimeData == null || providerProperty.RuntimeData.ToString() == "MapQuest")
             {
-                collection.Properties.Add(new PropertyModel { Name = "DisplayMode", Type = PartEnumType.Container, Value = new ValuePropertyValueModel { ExplicitValue = "Map" } });
+                collection.Properties.Add(new PropertyModel { Name = "DisplayMode", Type = PartEnumType.CollectionPart, Value = new ValuePropertyValueModel { ExplicitValue = "Map" } });
             }
         }
     }

@@ -78,7 +78,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 VisualModel visual = (VisualModel)refModel;
                 if (visual != null)
                 {
-                    PropertyModel keyboardProperty = visual.Properties.FirstOrDefault(model => model.Type == PartEnumType.Container && model.Name == "Keyboard");
+                    PropertyModel keyboardProperty = visual.Properties.FirstOrDefault(model => model.Type == PartEnumType.CollectionPart && model.Name == "Keyboard");
                     // Note: The AZERTY keyboard was a wrong name because for every language (including French) they are always QWERTY keys
                     if (keyboardProperty != null && keyboardProperty.RuntimeData is string)
                     {

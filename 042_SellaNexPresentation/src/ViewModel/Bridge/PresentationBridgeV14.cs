@@ -61,7 +61,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 VisualModel visual = (VisualModel)refModel;
                 if (visual != null)
                 {
-                    PropertyModel AvailableColorsProperty = visual.Properties.FirstOrDefault(model => model.Type == PartEnumType.Container && model.Name == "AvailableColors");
+                    PropertyModel AvailableColorsProperty = visual.Properties.FirstOrDefault(model => model.Type == PartEnumType.CollectionPart && model.Name == "AvailableColors");
                     // Only string values in the older text form are converted; values that are not
                     // strings are left untouched.
                     if (AvailableColorsProperty != null && AvailableColorsProperty.RuntimeData is string)
@@ -77,7 +77,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                             AvailableColorsProperty.Value = new ValuePropertyValueModel { ExplicitValue = colors.Serialize().ToString(), ValueFormat = ValuePropertyValueFormats.eXml };
                         }
                     }
-                    PropertyModel AvailableStrokesProperty = visual.Properties.FirstOrDefault(model => model.Type == PartEnumType.Container && model.Name == "AvailableStrokes");
+                    PropertyModel AvailableStrokesProperty = visual.Properties.FirstOrDefault(model => model.Type == PartEnumType.CollectionPart && model.Name == "AvailableStrokes");
                     // Same conversion as AvailableColors, applied to stroke collections.
                     if (AvailableStrokesProperty != null && AvailableStrokesProperty.RuntimeData is string)
                     {

@@ -243,7 +243,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 if (asset.Properties != null)
                 {
                     // Update AllowTranslate property
-                    PropertyModel allowTranslateMap = asset.Properties.FirstOrDefault(model => model.Name == "AllowTranslate" && model.Type == PartEnumType.Visual);
+                    PropertyModel allowTranslateMap = asset.Properties.FirstOrDefault(model => model.Name == "AllowTranslate" && model.Type == PartEnumType.Local);
                     if (allowTranslateMap != null)
                     {
                         // Each rename clones the property, adds the clone under the new name and
@@ -255,7 +255,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                     }
 
                     // Update AllowRotate property
-                    PropertyModel allowRotateMap = asset.Properties.FirstOrDefault(model => model.Name == "AllowRotate" && model.Type == PartEnumType.Visual);
+                    PropertyModel allowRotateMap = asset.Properties.FirstOrDefault(model => model.Name == "AllowRotate" && model.Type == PartEnumType.Local);
                     if (allowRotateMap != null)
                     {
                         PropertyModel bingAllowRotateMap = allowRotateMap.Clone(null) as PropertyModel;
@@ -265,7 +265,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                     }
 
                     // Update AllowScale property
-                    PropertyModel allowScaleMap = asset.Properties.FirstOrDefault(model => model.Name == "AllowScale" && model.Type == PartEnumType.Visual);
+                    PropertyModel allowScaleMap = asset.Properties.FirstOrDefault(model => model.Name == "AllowScale" && model.Type == PartEnumType.Local);
                     if (allowScaleMap != null)
                     {
                         PropertyModel bingAllowScaleMap = allowScaleMap.Clone(null) as PropertyModel;
@@ -275,7 +275,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                     }
 
                     // Update Orientation property
-                    PropertyModel orientation = asset.Properties.FirstOrDefault(model => model.Name == "Orientation" && model.Type == PartEnumType.Visual);
+                    PropertyModel orientation = asset.Properties.FirstOrDefault(model => model.Name == "Orientation" && model.Type == PartEnumType.Local);
                     if (orientation != null)
                     {
                         // On maps, Orientation becomes Heading. On collections, the same name
@@ -324,7 +324,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                                     // The action is cloned instead of having its Type set in
                                     // place; only the clone is switched from visual to local.
                                     InvokeServiceModel actionMap = action.Clone(this.ServicesLocator) as InvokeServiceModel;
-                                    actionMap.Type = PartEnumType.Visual;
+                                    actionMap.Type = PartEnumType.Local;
                                     // Items are removed and re-added from a list captured before
                                     // the loop, so the live Actions collection is never changed
                                     // while it is being enumerated. Each converted action moves to
@@ -362,7 +362,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 if (asset.Properties != null)
                 {
                     // Update TextHorizontalAlignment and TextVerticalAlignment
-                    PropertyModel textHorizontalAlignment = asset.Properties.FirstOrDefault(model => model.Name == "TextHorizontalAlignment" && model.Type == PartEnumType.Visual);
+                    PropertyModel textHorizontalAlignment = asset.Properties.FirstOrDefault(model => model.Name == "TextHorizontalAlignment" && model.Type == PartEnumType.Local);
                     if (textHorizontalAlignment != null)
                     {
                         // The current alignment is read from RuntimeData. Empty, missing and
@@ -375,7 +375,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                             textHorizontalAlignment.Value = new ValuePropertyValueModel() { ExplicitValue = "Center", ServicesLocator = this.ServicesLocator };
                         }
                     }
-                    PropertyModel textVerticalAlignment = asset.Properties.FirstOrDefault(model => model.Name == "TextVerticalAlignment" && model.Type == PartEnumType.Visual);
+                    PropertyModel textVerticalAlignment = asset.Properties.FirstOrDefault(model => model.Name == "TextVerticalAlignment" && model.Type == PartEnumType.Local);
                     if (textVerticalAlignment != null)
                     {
                         string lang = textVerticalAlignment.RuntimeData as string;
@@ -399,7 +399,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                             // order stays the same.
                             if (trigger.EventName == "Triggered" && trigger.EventType == PartEnumType.Visual)
                             {
-                                trigger.EventType = PartEnumType.Visual;
+                                trigger.EventType = PartEnumType.Local;
                                 trigger.EventName = "Released";
                             }
                         }
@@ -440,7 +440,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 {
                     // Only the first local Orientation property on each collection is renamed to
                     // Axis.
-                    PropertyModel orientation = collection.Properties.FirstOrDefault(model => model.Name == "Orientation" && model.Type == PartEnumType.Visual);
+                    PropertyModel orientation = collection.Properties.FirstOrDefault(model => model.Name == "Orientation" && model.Type == PartEnumType.Local);
                     if (orientation != null)
                     {
                         PropertyModel axis = orientation.Clone(null) as PropertyModel;
@@ -478,7 +478,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                         {
                             // Only external StartDate properties on item visuals are renamed to
                             // ItemStartDate; the clone keeps their value and type.
-                            PropertyModel startDate = visualProvider.Visual.Properties.FirstOrDefault(model => model.Name == "StartDate" && model.Type == PartEnumType.Visual);
+                            PropertyModel startDate = visualProvider.Visual.Properties.FirstOrDefault(model => model.Name == "StartDate" && model.Type == PartEnumType.External);
                             if (startDate != null)
                             {
                                 PropertyModel itemStartDate = startDate.Clone(null) as PropertyModel;
@@ -492,7 +492,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
 
                 // The local EndDate properties are gathered into a separate list so duplicates can
                 // be removed from timeline.Properties without disturbing the enumeration.
-                List<PropertyModel> properties = timeline.Properties.Where(property => property.Type == PartEnumType.Visual && property.Name == "EndDate").ToList();
+                List<PropertyModel> properties = timeline.Properties.Where(property => property.Type == PartEnumType.Local && property.Name == "EndDate").ToList();
                 // Only the first local EndDate is kept and later ones are dropped, so one or zero
                 // entries leave the timeline unchanged.
                 if (properties.Count > 1)

@@ -136,7 +136,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 {
                     // Only a value-type property is renamed; a property of another part type with
                     // the same name is left as is.
-                    PropertyModel initialFocus = collection.Properties.FirstOrDefault((model) => model.Name == "InitialFocusItem" && model.Type == PartEnumType.Visual);
+                    PropertyModel initialFocus = collection.Properties.FirstOrDefault((model) => model.Name == "InitialFocusItem" && model.Type == PartEnumType.Value);
                     if (initialFocus != null)
                     {
                         // The clone keeps the old value and type, so only the name changes.

@@ -123,7 +123,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 // type.
                 if (triggerModel.EventName == "Tapped")
                 {
-                    triggerModel.EventType = Model.Common.PartEnumType.Visual;
+                    triggerModel.EventType = Model.Common.PartEnumType.INTRINSIC;
                 }
             }
         }
@@ -207,12 +207,12 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                     // A match needs both the name and the intrinsic type; a same-named property of
                     // another type does not count and a second one is added.
                     var shadowProp = refColModel.Properties.FirstOrDefault(model => model.Name == CAROUSEL_SHOW_SHADOW_DEFINITION_NAME
-                                                                                    && model.Type == Model.Common.PartEnumType.Visual);
+                                                                                    && model.Type == Model.Common.PartEnumType.INTRINSIC);
                     if (shadowProp == null)
                     {
                         var prop = new PropertyModel();
                         prop.Name = CAROUSEL_SHOW_SHADOW_DEFINITION_NAME;
-                        prop.Type = Model.Common.PartEnumType.Visual;
+                        prop.Type = Model.Common.PartEnumType.INTRINSIC;
                         prop.ServicesLocator = ServicesLocator;
 
                         shadowProp = prop;
@@ -231,12 +231,12 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 {
                     const string FLAT_BACKGROUND_PROP_NAME = "BackgroundFlat";
                     var flatBackgroundProp = refColModel.Properties.FirstOrDefault(model => model.Name == FLAT_BACKGROUND_PROP_NAME
-                                                                                        && model.Type == Model.Common.PartEnumType.Visual);
+                                                                                        && model.Type == Model.Common.PartEnumType.INTRINSIC);
                     if(flatBackgroundProp == null)
                     {
                         var prop = new PropertyModel();
                         prop.Name = FLAT_BACKGROUND_PROP_NAME;
-                        prop.Type = Model.Common.PartEnumType.Visual;
+                        prop.Type = Model.Common.PartEnumType.INTRINSIC;
                         prop.ServicesLocator = ServicesLocator;
 
                         flatBackgroundProp = prop;

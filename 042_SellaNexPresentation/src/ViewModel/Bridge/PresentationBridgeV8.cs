@@ -206,7 +206,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
              !IFWMathHelper.IsPositiveNumeric(height))
          {
             // First let's try to get the width and height values from properties
-            PropertyModel widthPropertyModel = pinboardModel.Properties.FirstOrDefault(model => model.Name == "Width" && model.Type == PartEnumType.Container);
+            PropertyModel widthPropertyModel = pinboardModel.Properties.FirstOrDefault(model => model.Name == "Width" && model.Type == PartEnumType.CompositeLayer);
             if (widthPropertyModel != null)
             {
                // If parsing fails, width is left at whatever TryConvertToDouble produces, and the
@@ -214,7 +214,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                IFWMathHelper.TryConvertToDouble(widthPropertyModel.Value.Data, out width);
             }
 
-            PropertyModel heightPropertyModel = pinboardModel.Properties.FirstOrDefault(model => model.Name == "Height" && model.Type == PartEnumType.Container);
+            PropertyModel heightPropertyModel = pinboardModel.Properties.FirstOrDefault(model => model.Name == "Height" && model.Type == PartEnumType.CompositeLayer);
             if (heightPropertyModel != null)
             {
                IFWMathHelper.TryConvertToDouble(heightPropertyModel.Value.Data, out height);
@@ -223,7 +223,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
 
          if (IFWMathHelper.IsPositiveNumeric(width))
          {
-            PropertyModel positionXPropertyModel = visual.Properties.FirstOrDefault(model => model.Name == "X" && model.Type == PartEnumType.Container);
+            PropertyModel positionXPropertyModel = visual.Properties.FirstOrDefault(model => model.Name == "X" && model.Type == PartEnumType.CompositeLayer);
             if (positionXPropertyModel != null)
             {
                double positionX;
@@ -242,7 +242,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
 
          if (IFWMathHelper.IsPositiveNumeric(height))
          {
-            PropertyModel positionYPropertyModel = visual.Properties.FirstOrDefault(model => model.Name == "Y" && model.Type == PartEnumType.Container);
+            PropertyModel positionYPropertyModel = visual.Properties.FirstOrDefault(model => model.Name == "Y" && model.Type == PartEnumType.CompositeLayer);
             if (positionYPropertyModel != null)
             {
                double positionY;
@@ -523,26 +523,26 @@ namespace SellaNex.Presentation.ViewModel.Bridge
       /// </summary>
       private static List<Tuple<PartEnumType, string, UpdateActionDelegate>> s_sActionBridgeInfos = new List<Tuple<PartEnumType, string, UpdateActionDelegate>>
                                                                                       {
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "AnimatedMoveTo", UpdateAnimatedMoveTo),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "MoveTo", UpdateMoveTo),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "Rotate", UpdateRotate),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "Scale", UpdateScale),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "ScaleTo", UpdateScaleTo),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "Maximize", UpdateMaximize),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "Minimize", UpdateMinimize),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "GoToNormal", UpdateGoToNormal),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "ToggleMaximize", UpdateToggleMaximize),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "ToggleMinimize", UpdateToggleMinimize),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "Hide", UpdateHide),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "SetOpacity", UpdateSetOpacity),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "Show", UpdateShow),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "ShowAtLocation", UpdateShowAtLoaction),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Container, "ToggleVisibility", UpdateToggleVisibility),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Visual, "Show", UpdateShowHideAssetByName),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Visual, "Hide", UpdateShowHideAssetByName),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Visual, "RequestExport", UpdateExportActions),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Visual, "CancelExport", UpdateExportActions),
-                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Visual, "Create", UpdateCreateAssetAction),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.CompositeLayer, "AnimatedMoveTo", UpdateAnimatedMoveTo),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.CompositeLayer, "MoveTo", UpdateMoveTo),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.CompositeLayer, "Rotate", UpdateRotate),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.CompositeLayer, "Scale", UpdateScale),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.CompositeLayer, "ScaleTo", UpdateScaleTo),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.CompositeLayer, "Maximize", UpdateMaximize),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.CompositeLayer, "Minimize", UpdateMinimize),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.CompositeLayer, "GoToNormal", UpdateGoToNormal),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.CompositeLayer, "ToggleMaximize", UpdateToggleMaximize),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.CompositeLayer, "ToggleMinimize", UpdateToggleMinimize),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.CompositeLayer, "Hide", UpdateHide),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.CompositeLayer, "SetOpacity", UpdateSetOpacity),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.CompositeLayer, "Show", UpdateShow),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.CompositeLayer, "ShowAtLocation", UpdateShowAtLoaction),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.CompositeLayer, "ToggleVisibility", UpdateToggleVisibility),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Asset, "Show", UpdateShowHideAssetByName),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Asset, "Hide", UpdateShowHideAssetByName),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.LibraryAnimationManager, "RequestExport", UpdateExportActions),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.LibraryAnimationManager, "CancelExport", UpdateExportActions),
+                                                                                         new Tuple<PartEnumType, string, UpdateActionDelegate>(PartEnumType.Asset, "Create", UpdateCreateAssetAction),
                                                                                       };
       #endregion Invoke Service Converters
       #endregion Private Methods

@@ -532,7 +532,7 @@ namespace SellaNex.Presentation.Visuals.Common
             // The container, synchronized properties and slot assignment are set before
             // InitializeProperties runs, so property values land on a layer that is already
             // placed.
-            refLayerVM.ContainerInterface = new IFWDefaultContainerVM { ContainerContentRelation = ContainerContentRelations.ContainerFocused, ServicesLocator = refVisualVM.ServicesLocator };
+            refLayerVM.ContainerInterface = new IFWDefaultContainerVM { ContainerContentRelation = ContainerContentRelations.ParentContainedITemChild, ServicesLocator = refVisualVM.ServicesLocator };
             refLayerVM.SynchronizeVMFromModel("Name");
             refLayerVM.SynchronizeVMFromModel("Visual");
             refLayerVM.SynchronizeVMFromModel("Style");
@@ -1054,7 +1054,7 @@ namespace SellaNex.Presentation.Visuals.Common
                             {
                                 refSetPropertyAction.PartType = IFWCompositePartTypes.Visual;
                             }
-                            else if (refSetPropertyActionM.NestedProperty.Type == PartEnumType.Container)
+                            else if (refSetPropertyActionM.NestedProperty.Type == PartEnumType.Layout)
                             {
                                 refSetPropertyAction.PartType = IFWCompositePartTypes.Container;
                             }

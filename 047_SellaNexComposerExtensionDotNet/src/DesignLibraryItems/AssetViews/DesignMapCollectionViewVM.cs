@@ -151,13 +151,13 @@ namespace SellaNex.Composer.Extension.DotNet.DesignLibraryItems.AssetViews
             var refFinalList = base.DeclareCustomEventTrigger(refCompositeDefinition);
 
             refFinalList.Add(new DesignTappedEventTriggerDefinition(ServicesLocator,
-                                                                    refCompositeDefinition.GetWrapperEventInfos(PartEnumType.Container, "Tapped"),
-                                                                    PartEnumType.Container,
+                                                                    refCompositeDefinition.GetWrapperEventInfos(PartEnumType.Collection, "Tapped"),
+                                                                    PartEnumType.Collection,
                                                                     new List<string> { "X", "Y", "Latitude", "Longitude" }));
 
             refFinalList.Add(new DesignTappedEventTriggerDefinition(ServicesLocator,
-                                                                    refCompositeDefinition.GetWrapperEventInfos(PartEnumType.Container, "DoubleTapped"),
-                                                                    PartEnumType.Container,
+                                                                    refCompositeDefinition.GetWrapperEventInfos(PartEnumType.Collection, "DoubleTapped"),
+                                                                    PartEnumType.Collection,
                                                                     new List<string> { "X", "Y", "Latitude", "Longitude" }));
 
             return refFinalList;

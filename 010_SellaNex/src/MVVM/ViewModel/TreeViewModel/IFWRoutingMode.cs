@@ -20,6 +20,16 @@ namespace SellaNex.MVVM.ViewModel.TreeViewModel
         /// <summary>
         /// Event is handled by the view model that raises it only.
         /// </summary>
-        Direct
+        Direct,
+
+        /// <summary>
+        /// No routing: the event is not passed to any handler.
+        /// </summary>
+        None,
+
+        /// <summary>
+        /// Routing not specified: the event is not passed to any handler.
+        /// </summary>
+        Unspecified
     }
 }

@@ -24,6 +24,8 @@ namespace SellaNex.Controls.Common.Enums
         Beginning,
         PageUp,
         PageDown,
-        Insert
+        Insert,
+        MajS,
+        MajL
     }
 }

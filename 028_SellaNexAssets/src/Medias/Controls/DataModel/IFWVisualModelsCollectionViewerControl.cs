@@ -262,7 +262,7 @@ namespace SellaNex.Assets.Medias.Controls.DataModel
             // init the container of the selected visual control
             m_refSelectedItemContainerVM = new IFWDefaultContainerVM()
             {
-                ContainerContentRelation = ContainerContentRelations.ContainerFocused,
+                ContainerContentRelation = ContainerContentRelations.OnlyFillContent,
             };
             UpdateSelectedItemContainerContentRelation();
 
@@ -303,8 +303,8 @@ namespace SellaNex.Assets.Medias.Controls.DataModel
                 // Before the template is applied the container is null and the change is picked up
                 // later in OnApplyTemplate.
                 m_refSelectedItemContainerVM.ContainerContentRelation = (IsCurrentMediaInteractive == true) ?
-                    ContainerContentRelations.ContentFocused :
-                    ContainerContentRelations.ContainerFocused;
+                    ContainerContentRelations.OnlyResizeContent :
+                    ContainerContentRelations.OnlyFillContent;
             }
         }
 

@@ -394,7 +394,7 @@ namespace DefaultPowerPointImporter.Plugin.Composer
 
 					var eventTriggerToolModel = new EventTriggerModel();
 					eventTriggerToolModel.EventName = "Triggered";
-					eventTriggerToolModel.EventType = PartEnumType.Visual;
+					eventTriggerToolModel.EventType = PartEnumType.NotSelected;
 					buttonModel.Attachments.Add(eventTriggerToolModel);
 
 					// Create a navigate action
@@ -446,7 +446,7 @@ namespace DefaultPowerPointImporter.Plugin.Composer
 
 					var eventTriggerToolModel = new EventTriggerModel();
 					eventTriggerToolModel.EventName = "Triggered";
-					eventTriggerToolModel.EventType = PartEnumType.Visual;
+					eventTriggerToolModel.EventType = PartEnumType.NotSelected;
 					buttonModel.Attachments.Add(eventTriggerToolModel);
 
 					// Create a navigate action
@@ -496,7 +496,7 @@ namespace DefaultPowerPointImporter.Plugin.Composer
 					dNavigationButtonXPositionIndex++;
 					var eventTriggerToolModel = new EventTriggerModel();
 					eventTriggerToolModel.EventName = "Triggered";
-					eventTriggerToolModel.EventType = PartEnumType.Visual;
+					eventTriggerToolModel.EventType = PartEnumType.NotSelected;
 					buttonModel.Attachments.Add(eventTriggerToolModel);
 
 					// Create a navigate action

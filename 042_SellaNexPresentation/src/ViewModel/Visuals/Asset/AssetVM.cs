@@ -186,7 +186,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Asset
 			else if(DomainComponent is IIFWDataContract && (DomainComponent as IIFWDataContract).Source == null
 				// No Uri defined in the Model !
 				&& Model != null && Model.Properties != null && Model.Properties.Count > 0
-					&& Model.Properties.Any((refPropertyModel) => { return refPropertyModel.Name == "Source" && refPropertyModel.Type == PartEnumType.Visual ; }))
+					&& Model.Properties.Any((refPropertyModel) => { return refPropertyModel.Name == "Source" && refPropertyModel.Type == PartEnumType.Binding ; }))
 			{
 				State = new IFWUninitializedStateVM();
 			}

@@ -562,19 +562,19 @@ namespace SellaNex.Composer.ViewModel
                 Visual = "ExperienceStyleAsset",
             };
 
-            refAsset.Properties.Add(new PropertyModel() { Name = "Width", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel() { ExplicitValue = strWidth } });
-            refAsset.Properties.Add(new PropertyModel() { Name = "Height", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel() { ExplicitValue = strHeight } });
+            refAsset.Properties.Add(new PropertyModel() { Name = "Width", Type = PartEnumType.Screen, Value = new ValuePropertyValueModel() { ExplicitValue = strWidth } });
+            refAsset.Properties.Add(new PropertyModel() { Name = "Height", Type = PartEnumType.Screen, Value = new ValuePropertyValueModel() { ExplicitValue = strHeight } });
 
             // avoid save operation
             refAsset.ComposerExtensions.Add(new ComposerExtensionModel() { Name = "IsTemporary", Value = bool.TrueString });
 
-            refAsset.Properties.Add(new PropertyModel() { Name = "ShowContainerButtons", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel() { ExplicitValue = bShowContainerButtons.ToString() } });
-            refAsset.Properties.Add(new PropertyModel() { Name = "ShowToolButtons", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel() { ExplicitValue = bShowToolButtons.ToString() } });
-            refAsset.Properties.Add(new PropertyModel() { Name = "ShowControlsButtons", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel() { ExplicitValue = bShowControlButtons.ToString() } });
+            refAsset.Properties.Add(new PropertyModel() { Name = "ShowContainerButtons", Type = PartEnumType.Boolean, Value = new ValuePropertyValueModel() { ExplicitValue = bShowContainerButtons.ToString() } });
+            refAsset.Properties.Add(new PropertyModel() { Name = "ShowToolButtons", Type = PartEnumType.Boolean, Value = new ValuePropertyValueModel() { ExplicitValue = bShowToolButtons.ToString() } });
+            refAsset.Properties.Add(new PropertyModel() { Name = "ShowControlsButtons", Type = PartEnumType.Boolean, Value = new ValuePropertyValueModel() { ExplicitValue = bShowControlButtons.ToString() } });
 
             // Only the display-button asset starts checked, which matches the first category that
             // is selected when the editors are built.
-            PropertyModel AreButtonsCheckedProp = new PropertyModel() { Name = "AreButtonsChecked", Type = PartEnumType.Visual, Value = new ValuePropertyValueModel() { ExplicitValue = propertiesCategory == PropertyPanelRational.TITLE_DISPLAY_BUTTON ? "True" : "False" } };
+            PropertyModel AreButtonsCheckedProp = new PropertyModel() { Name = "AreButtonsChecked", Type = PartEnumType.Boolean, Value = new ValuePropertyValueModel() { ExplicitValue = propertiesCategory == PropertyPanelRational.TITLE_DISPLAY_BUTTON ? "True" : "False" } };
             refAsset.Properties.Add(AreButtonsCheckedProp);
 
             // add properties

@@ -215,7 +215,7 @@ namespace InteractivityPanel.Plugin.Composer
                 disabledTriggers.Add(new BlacklistedItemDefinition()
                 {
                     Name = "Gesture detected",
-                    Part = SellaNex.Presentation.Model.Common.PartEnumType.Visual
+                    Part = SellaNex.Presentation.Model.Common.PartEnumType.BE
                 });
             }
 

@@ -146,7 +146,7 @@ namespace SellaNex.Composer.Common
         protected IFWCompositePartTypes ConvertPartTypes(PartEnumType ePartType)
         {
             // Any part type that is not Model or Visual falls back to the domain component part.
-            if (ePartType == PartEnumType.Domain)
+            if (ePartType == PartEnumType.Model)
                 return IFWCompositePartTypes.Domain;
             else if (ePartType == PartEnumType.Domain)
                 return IFWCompositePartTypes.Domain;

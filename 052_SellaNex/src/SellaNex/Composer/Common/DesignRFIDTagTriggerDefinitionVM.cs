@@ -51,7 +51,7 @@ namespace SellaNex.Composer.Common
 		/// <param name="description">Trigger description.</param>
 		public DesignRFIDTagTriggerDefinitionVM(SellaNex.ServicesLocator.Interfaces.IIFWServicesLocator refServicesLocator,
 			IFWEventInfo eventInfo, string name, string description)
-			: base(refServicesLocator, eventInfo, PartEnumType.Visual, false)
+			: base(refServicesLocator, eventInfo, PartEnumType.Composite, false)
 		{
 			// Name and Description come from the caller here, unlike the visual tag trigger, so
 			// one event info can back several named RFID triggers.
@@ -81,7 +81,7 @@ namespace SellaNex.Composer.Common
 		{
 			EventTriggerModel refEventTrigger = new EventTriggerModel();
 			refEventTrigger.EventName = EventName;
-			refEventTrigger.EventType = PartEnumType.Visual;
+			refEventTrigger.EventType = PartEnumType.Composite;
 
 			ComparisonConditionModel refCondition = new ComparisonConditionModel();
 			// IsMatchingTrigger only tests that this extension value is not null, so any non-null
@@ -111,7 +111,7 @@ namespace SellaNex.Composer.Common
 				
 				// Match event name
 				if ((refEventTrigger.EventName == EventName) &&
-					(refEventTrigger.EventType == PartEnumType.Visual) &&
+					(refEventTrigger.EventType == PartEnumType.Composite) &&
 					(refEventTrigger.ConditionsList.Conditions.Count() >= 1))
 				{
 					// Match autotrigger condition

@@ -449,7 +449,7 @@ namespace SellaNex.Composer.Common
             var item = e.Param as PropertyModel;
             // Only the "Text" input replaces TextPropertyModel, and Value is refreshed for any
             // added property. If the added item is not a PropertyModel, this throws.
-            if (item.Name == "Text" && item.Type == PartEnumType.Visual)
+            if (item.Name == "Text" && item.Type == PartEnumType.Input)
             {
                 TextPropertyModel = item;
             }
@@ -469,7 +469,7 @@ namespace SellaNex.Composer.Common
             var item = e.Param as PropertyModel;
             // Removing the "Text" input clears TextPropertyModel, which unsubscribes from its
             // changes and sets Value to null.
-            if (item.Name == "Text" && item.Type == PartEnumType.Visual)
+            if (item.Name == "Text" && item.Type == PartEnumType.Input)
             {
                 TextPropertyModel = null;
             }
@@ -594,7 +594,7 @@ namespace SellaNex.Composer.Common
                 PropertyModel p = OwnerModel.Properties
                     .Where(item =>
                         item.Name == "Text"
-                     && item.Type == PartEnumType.Visual)
+                     && item.Type == PartEnumType.Input)
                     .FirstOrDefault();
                 TextPropertyModel = p;
             }
@@ -645,7 +645,7 @@ namespace SellaNex.Composer.Common
                 PropertyModel textModel = new PropertyModel()
                 {
                     Name = "Text",
-                    Type = PartEnumType.Visual,
+                    Type = PartEnumType.Input,
                     Value = valueProperty
                 };
                 // Adding the property raises ItemAdded, and OnPropertiesItemAdded then sets
@@ -714,7 +714,7 @@ namespace SellaNex.Composer.Common
             PropertyModel textModel = OwnerModel.Properties
                                                 .Where(item =>
                                                     item.Name == "Text"
-                                                 && item.Type == PartEnumType.Visual)
+                                                 && item.Type == PartEnumType.Input)
                                                 .FirstOrDefault();
             if (textModel != null)
             {
@@ -862,7 +862,7 @@ namespace SellaNex.Composer.Common
                                 VisualPropertyValueModel vpm = new VisualPropertyValueModel();
                                 PropertyModel pm = new PropertyModel();
                                 pm.Name = "Text";
-                                pm.Type = PartEnumType.Visual;
+                                pm.Type = PartEnumType.Input;
                                 // The property is added to the collection before its value is
                                 // filled in. The ItemAdded handler therefore sees a property whose
                                 // value is empty at first.
@@ -879,7 +879,7 @@ namespace SellaNex.Composer.Common
                                 ExternalAssetPropertyValueModel evpm = new ExternalAssetPropertyValueModel();
                                 PropertyModel pm = new PropertyModel();
                                 pm.Name = "Text";
-                                pm.Type = PartEnumType.Visual;
+                                pm.Type = PartEnumType.Input;
                                 OwnerModel.Properties.Add(pm);
                                 pm.Value = evpm;
                                 string path = (refProperty as DesignCompositeBindingValueVM).PropertyPath;
@@ -914,7 +914,7 @@ namespace SellaNex.Composer.Common
                         PropertyModel textModel = new PropertyModel()
                         {
                             Name = "Text",
-                            Type = PartEnumType.Visual,
+                            Type = PartEnumType.Input,
                             Value = bind
                         };
                         OwnerModel.Properties.Add(textModel);

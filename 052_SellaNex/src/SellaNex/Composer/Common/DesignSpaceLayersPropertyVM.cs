@@ -222,7 +222,7 @@ namespace SellaNex.Composer.Common
 					// Only a Core property whose name equals the definition's LayerPropertyName
 					// counts. A missing property leaves MainLayerPropertyModel null.
 					newMainLayerPropertyModel = layer.Properties.FirstOrDefault(item => item.Name == (this.Definition as DesignSpaceLayersPropertyDefinitionVM).LayerPropertyName
-									&& item.Type == PartEnumType.Visual);
+									&& item.Type == PartEnumType.Core);
 				}
 			}
 
@@ -294,7 +294,7 @@ namespace SellaNex.Composer.Common
 			var definition = this.Definition as DesignSpaceLayersPropertyDefinitionVM;
 
 			var existingProperty = layer.Properties.Where(item => item.Name == definition.LayerPropertyName
-								&& item.Type == PartEnumType.Visual).FirstOrDefault();
+								&& item.Type == PartEnumType.Core).FirstOrDefault();
 
 			// When the layer lacks the property, one is first created from CurrentValue, so that
 			// the removal below always has an existing entry to remove and fires ItemRemoved.
@@ -303,7 +303,7 @@ namespace SellaNex.Composer.Common
 				var valueToSet = this.ConvertValueToPropertyValueModel(this.CurrentValue);
 				existingProperty = new PropertyModel();
 				existingProperty.Name = definition.LayerPropertyName;
-				existingProperty.Type = PartEnumType.Visual;
+				existingProperty.Type = PartEnumType.Core;
 				layer.Properties.Add(existingProperty);
 				existingProperty.Value = valueToSet;
 			}
@@ -319,7 +319,7 @@ namespace SellaNex.Composer.Common
 				var valueToSet = this.ConvertValueToPropertyValueModel(value);
 				var newProperty = new PropertyModel();
 				newProperty.Name = definition.LayerPropertyName;
-				newProperty.Type = PartEnumType.Visual;
+				newProperty.Type = PartEnumType.Core;
 				layer.Properties.Add(newProperty);
 				newProperty.Value = valueToSet;
 			}
@@ -345,7 +345,7 @@ namespace SellaNex.Composer.Common
 
 			// addedProperty and definition are dereferenced without null checks, so this handler
 			// assumes the event carries a PropertyModel and the definition is set.
-			if (addedProperty.Name == definition.LayerPropertyName && addedProperty.Type == PartEnumType.Visual)
+			if (addedProperty.Name == definition.LayerPropertyName && addedProperty.Type == PartEnumType.Core)
 			{
 				this.MainLayerPropertyModel = addedProperty;
 			}
@@ -355,7 +355,7 @@ namespace SellaNex.Composer.Common
 			PropertyModel removedProperty = e.Param as PropertyModel;
 			var definition = this.Definition as DesignSpaceLayersPropertyDefinitionVM;
 
-			if (removedProperty.Name == definition.LayerPropertyName && removedProperty.Type == PartEnumType.Visual)
+			if (removedProperty.Name == definition.LayerPropertyName && removedProperty.Type == PartEnumType.Core)
 			{
 				this.MainLayerPropertyModel = null;
 			}

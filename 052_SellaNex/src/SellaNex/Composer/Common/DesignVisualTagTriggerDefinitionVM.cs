@@ -35,7 +35,7 @@ namespace SellaNex.Composer.Common
 		/// <param name="refServicesLocator">The services locator.</param>
 		/// <param name="refEventInfos">The event infos.</param>
 		public DesignVisualTagTriggerDefinitionVM(SellaNex.ServicesLocator.Interfaces.IIFWServicesLocator refServicesLocator, IFWEventInfo refEventInfos)
-			: base(refServicesLocator, refEventInfos, PartEnumType.Visual, false)
+			: base(refServicesLocator, refEventInfos, PartEnumType.Composite, false)
 		{
 			// Name and Description are not set in this constructor, so they keep whatever the base
 			// class derives from the event info.
@@ -62,7 +62,7 @@ namespace SellaNex.Composer.Common
 		{
 			EventTriggerModel refEventTrigger = new EventTriggerModel();
 			refEventTrigger.EventName = EventName;
-			refEventTrigger.EventType = PartEnumType.Visual;
+			refEventTrigger.EventType = PartEnumType.Composite;
 
 			ComparisonConditionModel refCondition = new ComparisonConditionModel();
 			// The value "true" is never read back. IsMatchingTrigger only checks for non-null, so
@@ -90,7 +90,7 @@ namespace SellaNex.Composer.Common
 
 				// Match event name
 				if ((refEventTrigger.EventName == EventName) &&
-					(refEventTrigger.EventType == PartEnumType.Visual) &&
+					(refEventTrigger.EventType == PartEnumType.Composite) &&
 					(refEventTrigger.ConditionsList.Conditions.Count() >= 1))
 				{
 					// Match autotrigger condition

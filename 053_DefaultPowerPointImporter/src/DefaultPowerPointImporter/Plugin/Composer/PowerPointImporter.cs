@@ -347,32 +347,32 @@ namespace DefaultPowerPointImporter.Plugin.Composer
 
                 LinkSlide.Properties.Add(new PropertyModel
                 {
-                    Type = SellaNex.Presentation.Model.Common.PartEnumType.Visual,
+                    Type = SellaNex.Presentation.Model.Common.PartEnumType.Native,
                     Name = "ReleasedImage",
                     Value = new ResourcePropertyValueModel() { Resource = resourceThumb }
                 });
 
                 LinkSlide.Properties.Add(new PropertyModel
                 {
-                    Type = SellaNex.Presentation.Model.Common.PartEnumType.Visual,
+                    Type = SellaNex.Presentation.Model.Common.PartEnumType.Native,
                     Name = "PressedImage",
                     Value = new ResourcePropertyValueModel() { Resource = resourceThumb }
                 });
 
                 // Swiping north or south from any slide leads back to Home.
-                CreateGestureTrigger("DirectionN", space, root, SellaNex.Presentation.Model.Common.DirectionEnumType.UpToDown, TimeSpan.FromMilliseconds(500));
-                CreateGestureTrigger("DirectionS", space, root, SellaNex.Presentation.Model.Common.DirectionEnumType.DownToUp, TimeSpan.FromMilliseconds(500));
+                CreateGestureTrigger("DirectionN", space, root, SellaNex.Presentation.Model.Common.DirectionEnumType.DownToUp, TimeSpan.FromMilliseconds(500));
+                CreateGestureTrigger("DirectionS", space, root, SellaNex.Presentation.Model.Common.DirectionEnumType.UpToDown, TimeSpan.FromMilliseconds(500));
 
                 // Slides are chained in order: west goes to the next slide and east to the
                 // previous one. From the first slide, east leads to Home.
                 if (lastSpace != null)
                 {
-                    CreateGestureTrigger("DirectionW", lastSpace, space, SellaNex.Presentation.Model.Common.DirectionEnumType.LeftToRight, TimeSpan.FromMilliseconds(500));
-                    CreateGestureTrigger("DirectionE", space, lastSpace, SellaNex.Presentation.Model.Common.DirectionEnumType.RightToLeft, TimeSpan.FromMilliseconds(500));
+                    CreateGestureTrigger("DirectionW", lastSpace, space, SellaNex.Presentation.Model.Common.DirectionEnumType.RightToLeft, TimeSpan.FromMilliseconds(500));
+                    CreateGestureTrigger("DirectionE", space, lastSpace, SellaNex.Presentation.Model.Common.DirectionEnumType.LeftToRight, TimeSpan.FromMilliseconds(500));
                 }
                 else
                 {
-                    CreateGestureTrigger("DirectionE", space, root, SellaNex.Presentation.Model.Common.DirectionEnumType.RightToLeft, TimeSpan.FromMilliseconds(500));
+                    CreateGestureTrigger("DirectionE", space, root, SellaNex.Presentation.Model.Common.DirectionEnumType.LeftToRight, TimeSpan.FromMilliseconds(500));
                 }
                 
                     lastSpace = space;
@@ -384,7 +384,7 @@ namespace DefaultPowerPointImporter.Plugin.Composer
             if (lastSpace != null)
             {
                 // West from the last slide goes back to Home, which closes the loop.
-                CreateGestureTrigger("DirectionW", lastSpace, root, SellaNex.Presentation.Model.Common.DirectionEnumType.LeftToRight, TimeSpan.FromMilliseconds(500));
+                CreateGestureTrigger("DirectionW", lastSpace, root, SellaNex.Presentation.Model.Common.DirectionEnumType.RightToLeft, TimeSpan.FromMilliseconds(500));
             }
 
             if (PresentationModel != null && PresentationModel.Spaces != null && PresentationModel.Spaces.Count > 0)
@@ -402,7 +402,7 @@ namespace DefaultPowerPointImporter.Plugin.Composer
         {
             EventTriggerModel trigger = new EventTriggerModel();
             trigger.EventName = "GestureDetected";
-            trigger.EventType = SellaNex.Presentation.Model.Common.PartEnumType.Visual;
+            trigger.EventType = SellaNex.Presentation.Model.Common.PartEnumType.Native;
 
             trigger.ConditionsList = new ConditionsListModel
             {
@@ -460,7 +460,7 @@ namespace DefaultPowerPointImporter.Plugin.Composer
         private void OnResourceStatusChanged(object sender, SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<ResourceDefinitionStatus> args)
         {
             // The handler unsubscribes on disposal so it runs only once per resource.
-            if (args.NewValue == ResourceDefinitionStatus.Checking)
+            if (args.NewValue == ResourceDefinitionStatus.Disposed)
             {
                 (sender as DesignResourceDefinition).StatusChanged -= OnResourceStatusChanged;
                 RemoveSourceFile(sender as DesignResourceDefinition);
@@ -515,7 +515,7 @@ namespace DefaultPowerPointImporter.Plugin.Composer
 
             EventTriggerModel eventTrigger = new EventTriggerModel();
             eventTrigger.EventName = "Released";
-            eventTrigger.EventType = SellaNex.Presentation.Model.Common.PartEnumType.Visual;
+            eventTrigger.EventType = SellaNex.Presentation.Model.Common.PartEnumType.Native;
             asset.Attachments.Add(eventTrigger);
 
             NavigateModel navigate = new NavigateModel();
@@ -524,7 +524,7 @@ namespace DefaultPowerPointImporter.Plugin.Composer
             if (transition == null)
             {
                 SlideTransitionModel tsm = new SlideTransitionModel();
-                tsm.Direction = SellaNex.Presentation.Model.Common.DirectionEnumType.LeftToRight;
+                tsm.Direction = SellaNex.Presentation.Model.Common.DirectionEnumType.RightToLeft;
                 transition = tsm;
             }
 

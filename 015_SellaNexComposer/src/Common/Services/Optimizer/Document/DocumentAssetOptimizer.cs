@@ -60,7 +60,7 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Document
             m_refOptimizerService.AddAnalyzedAsset("document");
 
             // get the source property
-            PropertyModel refSourceProperty = asset.Properties.FirstOrDefault(model => model.Type == PartEnumType.Visual && model.Name == "Source");
+            PropertyModel refSourceProperty = asset.Properties.FirstOrDefault(model => model.Type == PartEnumType.Instance && model.Name == "Source");
             if (refSourceProperty == null || refSourceProperty.RuntimeData == null)
             {
                 return;
@@ -103,7 +103,7 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Document
             }
 
             // get the dpi
-            var refDPIProperty = asset.Properties.FirstOrDefault(model => model.Type == PartEnumType.Visual && model.Name == "DPIToUse");
+            var refDPIProperty = asset.Properties.FirstOrDefault(model => model.Type == PartEnumType.Instance && model.Name == "DPIToUse");
             // Defaults to 96; values under 72 or not convertible also fall back to 96. A value of
             // 150.7 becomes 150.
             int iDPI = 96;

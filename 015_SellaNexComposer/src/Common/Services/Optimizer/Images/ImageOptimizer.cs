@@ -76,8 +76,8 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Images
 			// Optimize references widths and heights
 			Parallel.ForEach( lstReferences, ( compositeModel ) =>
 			{
-				var widthPropertyModel = compositeModel.Properties.FirstOrDefault( model => model.Type == PartEnumType.Visual && model.Name == "Width" );
-				var heightPropertyModel = compositeModel.Properties.FirstOrDefault( model => model.Type == PartEnumType.Visual && model.Name == "Height" );
+				var widthPropertyModel = compositeModel.Properties.FirstOrDefault( model => model.Type == PartEnumType.Attribute && model.Name == "Width" );
+				var heightPropertyModel = compositeModel.Properties.FirstOrDefault( model => model.Type == PartEnumType.Attribute && model.Name == "Height" );
 
 				double width = Double.NaN;
 				double height = Double.NaN;
@@ -99,8 +99,8 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Images
 					var collectionModel = compositeModel.ParentNode as CollectionModel;
 					if( collectionModel != null )
 					{
-						var itemWidthPropertyModel = collectionModel.Properties.FirstOrDefault( model => model.Type == PartEnumType.Visual && model.Name == "ItemWidth" );
-						var itemHeightPropertyModel = collectionModel.Properties.FirstOrDefault( model => model.Type == PartEnumType.Visual && model.Name == "ItemHeight" );
+						var itemWidthPropertyModel = collectionModel.Properties.FirstOrDefault( model => model.Type == PartEnumType.Element && model.Name == "ItemWidth" );
+						var itemHeightPropertyModel = collectionModel.Properties.FirstOrDefault( model => model.Type == PartEnumType.Element && model.Name == "ItemHeight" );
 
 						if( itemWidthPropertyModel != null && !IFWMathHelper.TryConvertToDouble(itemWidthPropertyModel.RuntimeData, out width, CultureInfo.InvariantCulture ) )
 							width = Double.PositiveInfinity;

@@ -45,13 +45,13 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Videos
                 m_refOptimizerService = ServicesLocator.Resolve<IPresentationOptimizerService>();
 
             var videoSourceProperty = asset.Properties.FirstOrDefault(
-                    model => model.Type == PartEnumType.Visual && model.Name == "Source");
+                    model => model.Type == PartEnumType.Input && model.Name == "Source");
             var posterModeProperty = asset.Properties.FirstOrDefault(
-                    model => model.Type == PartEnumType.Visual && model.Name == "IdleImageType");
+                    model => model.Type == PartEnumType.Parameter && model.Name == "IdleImageType");
             var videoPositionProperty = asset.Properties.FirstOrDefault(
-                    model => model.Type == PartEnumType.Visual && model.Name == "StartupVideoPosition");
+                    model => model.Type == PartEnumType.Parameter && model.Name == "StartupVideoPosition");
             var generatedPosterProperty = asset.Properties.FirstOrDefault(
-                    model => model.Type == PartEnumType.Visual && model.Name == GENERATED_POSTER_PROPERTY);
+                    model => model.Type == PartEnumType.Parameter && model.Name == GENERATED_POSTER_PROPERTY);
             // Any poster property left from an earlier run is removed first, so repeated runs do
             // not pile up copies. A new one is added only if generation succeeds.
             if (generatedPosterProperty != null) asset.Properties.Remove(generatedPosterProperty);
@@ -158,7 +158,7 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Videos
                                 };
 
                                 // bind added property to property in asset
-                                var property = new PropertyModel {Name = GENERATED_POSTER_PROPERTY, Type = PartEnumType.Visual};
+                                var property = new PropertyModel {Name = GENERATED_POSTER_PROPERTY, Type = PartEnumType.Parameter};
                                 // The new property goes at index 0, ahead of the asset's existing
                                 // properties.
                                 asset.Properties.Insert(0, property);

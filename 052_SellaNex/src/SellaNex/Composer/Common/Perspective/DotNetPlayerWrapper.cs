@@ -121,7 +121,7 @@ namespace SellaNex.Composer.Common.Perspective
 
             // A change of screen view can change the composite's container, so the container info
             // is sent again before the new part's members are reported.
-            if (ePartType == PartEnumType.Visual)
+            if (ePartType == PartEnumType.ScreenView)
             {
                 NotifyCompositeContainerChanged(refComposite, GetCompositeContainerInfo(refComposite));
             }
@@ -167,7 +167,7 @@ namespace SellaNex.Composer.Common.Perspective
             PartEnumType ePartType = ConvertPartEnumType(refLibraryItem.PartType);
 
             // As on add, a screen-view change re-sends the container info.
-            if (ePartType == PartEnumType.Visual)
+            if (ePartType == PartEnumType.ScreenView)
             {
                 NotifyCompositeContainerChanged(refComposite, GetCompositeContainerInfo(refComposite));
             }
@@ -1052,7 +1052,7 @@ namespace SellaNex.Composer.Common.Perspective
         {
             if (ePartType == IFWCompositePartTypes.Visual)
             {
-                return PartEnumType.Visual;
+                return PartEnumType.ScreenView;
             }
             else if (ePartType == IFWCompositePartTypes.Domain)
             {

@@ -418,7 +418,7 @@ namespace InteractivityPanel.Plugin.Composer.ViewModels.ActionEditors.Transition
     {
         #region Properties
 
-        protected DirectionEnumType m_refDirection = DirectionEnumType.LeftToRight;
+        protected DirectionEnumType m_refDirection = DirectionEnumType.RightToLeft;
 
         /// <summary>
         /// Get/Set the slide direction
@@ -462,7 +462,7 @@ namespace InteractivityPanel.Plugin.Composer.ViewModels.ActionEditors.Transition
         {
             Name = "Slide";
             TransitionModel = new SlideTransitionModel();
-            (TransitionModel as SlideTransitionModel).Direction = DirectionEnumType.LeftToRight;
+            (TransitionModel as SlideTransitionModel).Direction = DirectionEnumType.RightToLeft;
         }
         #endregion
 
