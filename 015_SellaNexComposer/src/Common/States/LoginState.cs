@@ -412,13 +412,13 @@ namespace SellaNex.Composer.Common.States
             // failures offer only Exit, and inactive license keys offer Exit and Retry.
             switch (currentLicenseCheckStatus.ReturnCode)
             {
-                case LicenseCheckCodes.Error_Other:
-                // case LicenseServerNoValidServiceClientId: same member (Error_Other) as a label above
-                // case LicenseServerNoValidServiceApplicationId: same member (Error_Other) as a label above
+                case LicenseCheckCodes.Error_305:
+                // case LicenseServerNoValidServiceClientId: same member (Error_Other) as a label below
+                // case LicenseServerNoValidServiceApplicationId: same member (Error_Other) as a label below
                 case LicenseCheckCodes.SERVER_ERROR:
                 case LicenseCheckCodes.Error_206:
-                // case LicenseServerInvalidHttpStatusCode: same member (Error_Other) as a label above
-                // case AllLicenseKeysNotApplicableIsActive: same member (Error_Other) as a label above
+                // case LicenseServerInvalidHttpStatusCode: same member (Error_Other) as a label below
+                // case AllLicenseKeysNotApplicableIsActive: same member (Error_Other) as a label below
                 case LicenseCheckCodes.LICENSE_IS_BANNED:
                     ServicesLocator.Resolve<IDialogService>()
                         .ShowMessageBox(
@@ -483,7 +483,7 @@ namespace SellaNex.Composer.Common.States
 
                 // This status carries its own title and message, so the resource helper used by
                 // the other cases is bypassed.
-                case LicenseCheckCodes.Error_305:
+                case LicenseCheckCodes.Error_Other:
 	                ServicesLocator.Resolve<IDialogService>()
 	                    .ShowMessageBox(
 	                        currentLicenseCheckStatus.ErrorTitle,
