@@ -31,7 +31,7 @@ protected void OnAnyDataChanged(IFWTreeViewModel refSource, IFWTreeEventArgs<obj
 {
 	RuntimeData = e.Param;
 	// Propagation stops at this property, so the value's data change does not travel further up
-	// the tree; ancestors are notified through RuntimeDataChanged instead.
+	// the tree; RuntimeDataChanged is not routed either.
 	e.IsPropagating = false;
 }
 

@@ -1662,13 +1662,13 @@ namespace SellaNex.Composer.Common.States
                             if (storedProject != null)
                             {
                                 //transform shared to own hosted if needed
-                                if (storedProject.ExperienceType == ExperienceType.LocalCloud)
+                                if (storedProject.ExperienceType == ExperienceType.shared)
                                 {
                                     // Once a shared experience is saved locally by someone who did
                                     // not share it, it is stored as hosted.
                                     if (!storedProject.IsSharedByUser)
                                     {
-                                        storedProject.ExperienceType = ExperienceType.Cloud;
+                                        storedProject.ExperienceType = ExperienceType.hosted;
                                     }
                                 }
 

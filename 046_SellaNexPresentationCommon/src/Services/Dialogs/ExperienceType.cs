@@ -33,6 +33,10 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
         /// <summary>
         /// the IFX is not available locally or on the cloud
         /// </summary>
-        Unavailable
+        Unavailable,
+
+        shared,
+
+        hosted
     };
 }
