@@ -445,6 +445,34 @@ namespace Scene.Plugin.Composer
 
 
         /// <summary>
+        /// Makes the panel's scene view its visual configuration service, and gives the panel the
+        /// manipulation manager the view works with.
+        /// </summary>
+        public void AttachSceneView(IVisualConfigurationService refSceneView)
+        {
+            if (SceneManipulationManager == null)
+            {
+                SceneManipulationManager = new SceneManipulationManagerVM(ServicesLocator, this);
+            }
+            if (!ServicesLocator.HasService<IVisualConfigurationService>())
+            {
+                ServicesLocator.Add<IVisualConfigurationService>(refSceneView);
+            }
+            CommandManager.InvalidateRequerySuggested();
+        }
+
+        /// <summary>
+        /// Unregisters the scene view when it stops showing this panel.
+        /// </summary>
+        public void DetachSceneView(IVisualConfigurationService refSceneView)
+        {
+            if (ServicesLocator.HasService<IVisualConfigurationService>() && ServicesLocator.Resolve<IVisualConfigurationService>() == refSceneView)
+            {
+                ServicesLocator.Remove<IVisualConfigurationService>();
+            }
+        }
+
+        /// <summary>
         /// Determines whether the specified command parameter can be executed.
         /// </summary>
         /// <param name="objArguments">Command arguments.</param>
