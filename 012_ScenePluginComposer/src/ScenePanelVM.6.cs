@@ -114,6 +114,8 @@ namespace Scene.Plugin.Composer
 				PreviewWindowServicesLocator.Remove<IIFWAssetViewsLibrary>();
 				PreviewWindowServicesLocator.Remove<IIFWViewControlsLibrary>();
 				PreviewWindowServicesLocator.Remove<IIFWContainersLibrary>();
+				PreviewWindowServicesLocator.Remove<IIFWCollectionViewsLibrary>();
+				StopPreviewRemoteControl();
 				PreviewWindowServicesLocator.Remove<IIFWStylesLibrary>();
 				PreviewWindowServicesLocator.Remove<IIFWTimerService>();
 				PreviewWindowServicesLocator.Remove<IIFWCompositeControllerService>();
@@ -222,6 +224,8 @@ namespace Scene.Plugin.Composer
 			PreviewWindowServicesLocator.Add<IIFWAssetViewsLibrary>(new IFWAssetViewsLibrary(PreviewWindowServicesLocator));
 			PreviewWindowServicesLocator.Add<IIFWViewControlsLibrary>(new IFWViewControlsLibrary(PreviewWindowServicesLocator));
 			PreviewWindowServicesLocator.Add<IIFWContainersLibrary>(new IFWContainersLibrary(PreviewWindowServicesLocator));
+			// Layers and collections resolve their views through it, as in the composer's player perspective.
+			PreviewWindowServicesLocator.Add<IIFWCollectionViewsLibrary>(new IFWCollectionViewsLibrary(PreviewWindowServicesLocator));
 			PreviewWindowServicesLocator.Add<IIFWTimerService>(new IFWDispatcherTimerService());
 			PreviewWindowServicesLocator.Add<IIFWInvokationService>(new IFWDispatcherInvokationService());
 			PreviewWindowServicesLocator.Add<IIFWTasksSchedulerService>(new IFWTasksSchedulerService(PreviewWindowServicesLocator));
@@ -278,6 +282,27 @@ namespace Scene.Plugin.Composer
 			// Registers the player JavaScript service type with the factory under its NAME on
 			// every call.
 			IFWJavaScriptFactory.register(IFWJavaScriptPlayerService.NAME, typeof(IFWJavaScriptPlayerService));
+
+			// The player's remote control sends remote actions and, when the RemoteControlPort setting
+			// gives a port (the default -1 gives none), listens on it while the preview runs.
+			PlayerRemoteControlService playerRemoteControlService = new PlayerRemoteControlService();
+			PreviewWindowServicesLocator.Add<IPlayerRemoteControlService>(playerRemoteControlService);
+			if (SellaNex.Presentation.ViewModel.Services.RemoteControl.RemoteControlHelper.GetWebservicesPort() > 0)
+			{
+				playerRemoteControlService.Start();
+			}
+		}
+
+		/// <summary>
+		/// Stops the preview's remote control web services and removes the service.
+		/// </summary>
+		private void StopPreviewRemoteControl()
+		{
+			if (PreviewWindowServicesLocator != null && PreviewWindowServicesLocator.HasService<IPlayerRemoteControlService>())
+			{
+				PreviewWindowServicesLocator.Resolve<IPlayerRemoteControlService>().Stop();
+				PreviewWindowServicesLocator.Remove<IPlayerRemoteControlService>();
+			}
 		}
 
 		#region Load

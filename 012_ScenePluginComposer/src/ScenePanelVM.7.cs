@@ -573,6 +573,7 @@ namespace Scene.Plugin.Composer
                 }
 
                 IFWJavaScriptContext.DisposeContext(PreviewWindowServicesLocator);
+                StopPreviewRemoteControl();
 
                 if (m_refPlayerNamingService != null)
                 {
@@ -657,6 +658,7 @@ namespace Scene.Plugin.Composer
                     PreviewWindowServicesLocator.Remove<IIFWTasksSchedulerService>();
                 }
                 IFWJavaScriptContext.DisposeContext(PreviewWindowServicesLocator);
+                StopPreviewRemoteControl();
 
                 if (m_refPlayerNamingService != null)
                 {
