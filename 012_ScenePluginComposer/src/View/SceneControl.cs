@@ -84,6 +84,10 @@ namespace Scene.Plugin.Composer.View
                     refOldPanel.SceneManipulationManager.ActiveManipulators.ItemAdded -= OnActiveItemAdded;
                     refOldPanel.SceneManipulationManager.ActiveManipulators.ItemRemoved -= OnActiveItemRemoved;
                 }
+                refOldPanel.ZoomIn -= OnScenePanelZoomIn;
+                refOldPanel.ZoomOut -= OnScenePanelZoomOut;
+                refOldPanel.ZoomToFill -= OnScenePanelZoomToFill;
+                refOldPanel.ZoomToOriginal -= OnScenePanelZoomToOriginal;
                 MaskAllItemsFeedback();
                 AdornerControllers.Clear();
                 refOldPanel.DetachSceneView(this);
@@ -92,6 +96,10 @@ namespace Scene.Plugin.Composer.View
             if (refNewPanel != null)
             {
                 refNewPanel.AttachSceneView(this);
+                refNewPanel.ZoomIn += OnScenePanelZoomIn;
+                refNewPanel.ZoomOut += OnScenePanelZoomOut;
+                refNewPanel.ZoomToFill += OnScenePanelZoomToFill;
+                refNewPanel.ZoomToOriginal += OnScenePanelZoomToOriginal;
                 SceneManipulationManagerVM refManager = refNewPanel.SceneManipulationManager;
                 refManager.ActiveManipulationManagers.ItemAdded += OnActiveItemAdded;
                 refManager.ActiveManipulationManagers.ItemRemoved += OnActiveItemRemoved;
@@ -101,6 +109,38 @@ namespace Scene.Plugin.Composer.View
                     OnActiveItemAdded(this, new IFWGenericEventArgs<object>(refItem));
             }
         }
+
+        #region Zoom commands of the panel, carried out by the zoom control of this view
+
+        private void OnScenePanelZoomIn(object sender, IFWGenericEventArgs<object> e)
+        {
+            ZoomControl refZoomControl = IFWVisualHelper.FindDescendants<ZoomControl>(this);
+            if (refZoomControl != null)
+                refZoomControl.ZoomIn();
+        }
+
+        private void OnScenePanelZoomOut(object sender, IFWGenericEventArgs<object> e)
+        {
+            ZoomControl refZoomControl = IFWVisualHelper.FindDescendants<ZoomControl>(this);
+            if (refZoomControl != null)
+                refZoomControl.ZoomOut();
+        }
+
+        private void OnScenePanelZoomToFill(object sender, IFWGenericEventArgs<object> e)
+        {
+            ZoomControl refZoomControl = IFWVisualHelper.FindDescendants<ZoomControl>(this);
+            if (refZoomControl != null)
+                refZoomControl.ZoomToFill();
+        }
+
+        private void OnScenePanelZoomToOriginal(object sender, IFWGenericEventArgs<object> e)
+        {
+            ZoomControl refZoomControl = IFWVisualHelper.FindDescendants<ZoomControl>(this);
+            if (refZoomControl != null)
+                refZoomControl.ZoomToOriginal();
+        }
+
+        #endregion
 
         private static VisualAdornerController GetAdornerController(object refItem)
         {
