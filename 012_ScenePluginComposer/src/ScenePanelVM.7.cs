@@ -454,10 +454,12 @@ namespace Scene.Plugin.Composer
             {
                 SceneManipulationManager = new SceneManipulationManagerVM(ServicesLocator, this);
             }
-            if (!ServicesLocator.HasService<IVisualConfigurationService>())
+            // The latest view shown for the panel is the scene's service.
+            if (ServicesLocator.HasService<IVisualConfigurationService>())
             {
-                ServicesLocator.Add<IVisualConfigurationService>(refSceneView);
+                ServicesLocator.Remove<IVisualConfigurationService>();
             }
+            ServicesLocator.Add<IVisualConfigurationService>(refSceneView);
             CommandManager.InvalidateRequerySuggested();
         }
 
