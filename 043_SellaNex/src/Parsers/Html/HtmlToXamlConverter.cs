@@ -268,7 +268,7 @@ namespace SellaNex.Parsers.Html
                     SetProperty(refXaml, astrTagProperties[i], astrTagProperties[i + 1]);
             }
             int iFontSize;
-            if (int.TryParse(refHtml.GetAttribute("size"), out iFontSize))
+            if (refHtml.LocalName == "font" && int.TryParse(refHtml.GetAttribute("size"), out iFontSize))
                 SetProperty(refXaml, "FontSize", s_astrFontSizes[Math.Max(1, Math.Min(7, iFontSize)) - 1]);
             SetProperty(refXaml, "FontFamily", refHtml.GetAttribute("face"));
             SetProperty(refXaml, "Foreground", ToXamlColor(refHtml.GetAttribute("color").Trim().ToLowerInvariant()));
@@ -316,16 +316,17 @@ namespace SellaNex.Parsers.Html
         }
 
         /// <summary>
-        /// Sets a property where the element has it: TextAlignment on blocks, BaselineAlignment on
-        /// inlines, TextDecorations on inlines and paragraphs. Empty values set nothing.
+        /// Sets a property where the element has it: TextAlignment on blocks and cells, BaselineAlignment
+        /// on inlines, TextDecorations on inlines and paragraphs. Empty values set nothing.
         /// </summary>
         private static void SetProperty(XmlElement refXaml, string strName, string strValue)
         {
             bool bInline = refXaml.LocalName == "Span" || refXaml.LocalName == "Hyperlink";
-            if (string.IsNullOrEmpty(strValue) || (strName == "TextAlignment" && bInline) || (strName == "BaselineAlignment" && !bInline)
+            if (string.IsNullOrEmpty(strValue) || (strName == "TextAlignment" && (bInline || refXaml.LocalName == "TableRow")) || (strName == "BaselineAlignment" && !bInline)
                 || (strName == "TextDecorations" && !bInline && refXaml.LocalName != "Paragraph"))
                 return;
-            refXaml.SetAttribute(strName, strValue);
+            // A leading '{' would read as a markup extension
+            refXaml.SetAttribute(strName, strValue.StartsWith("{", StringComparison.Ordinal) ? "{}" + strValue : strValue);
         }
 
         /// <summary>
