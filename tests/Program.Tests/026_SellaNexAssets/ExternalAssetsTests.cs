@@ -11,6 +11,7 @@ using SellaNex.Assets.ExternalAssets.Protocols.Excel;
 using SellaNex.Assets.ExternalAssets.Protocols.RestV1;
 using SellaNex.Licensing;
 using SellaNex.ServicesLocator;
+using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.FileWatcher;
 using SellaNex.ServicesLocator.Services;
 using Xunit;
@@ -102,6 +103,46 @@ namespace Program.Tests
             object name;
             ((SellaNex.Assets.DomainComponents.IFWAbstractDynamicDCVM)list.GetItemAt(list.StartIndex + 1)).GetDynamicPropertyValue("name", out name);
             Assert.Equal("Alan", Convert.ToString(name));
+        }
+
+        [Fact]
+        public void JavaScriptConnector_GivesThePropertyMethodAndEventOfTheScriptObject()
+        {
+            File.WriteAllText(Path.Combine(m_Folder, "counter.js"),
+                "function Counter() { this.count = 2; this.listeners = []; }" +
+                "Counter.prototype.on = function (name, listener) { if (name === 'reached') this.listeners.push(listener); };" +
+                "Counter.prototype.add = function (n) { this.count += n; for (var i = 0; i < this.listeners.length; i++) this.listeners[i](this.count); return this.count; };");
+            string path = Path.Combine(m_Folder, "counter.ifd");
+            File.WriteAllText(path, JsonConvert.SerializeObject(new Dictionary<string, object>
+            {
+                { "name", "counter" }, { "version", "1.0" }, { "protocol", "js" },
+                { "if.dependencies", new[] { "counter.js" } },
+                { "resources", new Dictionary<string, object> { { "Counter", new Dictionary<string, object>
+                    {
+                        { "isInterfaceAsset", true },
+                        { "methods", new { add = new { parameters = new { n = new { type = "integer" } }, response = new { type = "integer" } } } },
+                        { "events", new { reached = new { properties = new { value = new { type = "integer" } } } } }
+                    } } } },
+                { "schemas", new Dictionary<string, object> { { "Counter", new { id = "Counter", type = "object", properties = new { count = new { type = "integer" } } } } } }
+            }));
+            m_Locator.Add<IIFWExternalAssetDescriptorManager>(new IFWExternalAssetDescriptorManager { ServicesLocator = m_Locator });
+            m_Locator.Add<IIFWInvokationService>(new IFWDefaultInvokationService());
+
+            // As the player's external asset view model sets it up.
+            var asset = new SellaNex.Assets.ExternalAssets.DomainComponents.IFWExternalAssetDCVM { ServicesLocator = m_Locator };
+            asset.DescriptorPath = new Uri(path);
+            asset.ExternalAssetName = "Counter";
+            var reached = new List<object>();
+            asset.AddTreeEventHandler("reached", (SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeEventHandler)((sender, args) =>
+                reached.Add(((SellaNex.Dynamic.IFWDynamicTreeEventArgs)args).DynamicParameters["value"])));
+
+            object count;
+            Assert.True(asset.GetDynamicPropertyValue("count", out count));
+            Assert.Equal(2, Convert.ToInt32(count));
+            Assert.Equal(5, Convert.ToInt32(asset.InvokeDynamicMethod("add", new Dictionary<string, object> { { "n", 3 } })));
+            Assert.True(asset.GetDynamicPropertyValue("count", out count));
+            Assert.Equal(5, Convert.ToInt32(count));
+            Assert.Equal(new object[] { 5 }, reached.ToArray());
         }
 
         [Fact]

@@ -372,11 +372,14 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
                     parameters = new Dictionary<string, object>();
 
                     int argumentIndex = 0;
+                    // The event's arguments start with the properties of its handler's event args
+                    // (TreeEvent, Source...); the script sends only those the descriptor declares.
+                    IFWPropertyInfo[] declaredArguments = eventDesc.Arguments.OfType<IFWDynamicPropertyInfo>().ToArray();
                     foreach (object argument in args.Arguments)
                     {
                         // Trigger arguments are matched to the descriptor's arguments by position,
                         // not by name.
-                        IFWPropertyInfo argumentInfo = eventDesc.Arguments[argumentIndex++];
+                        IFWPropertyInfo argumentInfo = declaredArguments[argumentIndex++];
 
                         object value = argument;
                         // If conversion fails, the raw value is kept and the failure is logged at
