@@ -7,6 +7,7 @@ using SellaNex.Presentation.Model.Properties;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.SystemCore;
 using System;
+using System.Linq;
 using System.Windows;
 
 namespace SellaNex.Composer.Common
@@ -371,10 +372,19 @@ namespace SellaNex.Composer.Common
         public abstract IActionEditor CreateActionEditor(bool bIsRemote = false);
 
         /// <summary>
-        /// Short text shown with an action of this kind; none unless a definition gives one.
+        /// The summary text is the explicit value of the first argument. It is null when there are
+        /// no arguments or when that value is not an explicit one.
         /// </summary>
         public virtual string GetInfos(DesignActionVM refAssociatedActionVM)
         {
+            if (refAssociatedActionVM.Arguments != null && refAssociatedActionVM.Arguments.Count() > 0)
+            {
+                DesignActionArgumentVM firstArg = refAssociatedActionVM.Arguments.First();
+                if (firstArg != null && firstArg.Value is DesignExplicityValueVM && (firstArg.Value as DesignExplicityValueVM).ExplicitValue != null)
+                {
+                    return (firstArg.Value as DesignExplicityValueVM).ExplicitValue.ToString();
+                }
+            }
             return null;
         }
 

@@ -267,11 +267,23 @@ namespace SellaNex.Composer.Services
             return objMashup;
         }
         /// <summary>
-        /// Called by the injector for each root item once it is injected; nothing more to do for a
-        /// design accelerator here.
+        /// Called by the injector for each root item before it is injected: turns the design
+        /// accelerator's "da://target/..." values into references to the external asset the mashup
+        /// brings (the injector then maps it onto the target's one) and "da://name/..." values into
+        /// references to the mashup's visuals.
         /// </summary>
         protected virtual void FinalizePasteMashupItemModel(MashupItemModel refInjectedModel)
         {
+            ModelsMashupModel refMashup = MashupInjector.Context.ModelsMashup;
+            MashupExternalAssetModel refExternalAsset = refMashup.Roots.OfType<MashupExternalAssetModel>().FirstOrDefault();
+            StencilContext refContext = refExternalAsset == null ? null : new StencilContext { ReferenceExternalAsset = refExternalAsset.Composite as ExternalAssetModel };
+
+            Consolidate(refInjectedModel.Model, refContext, refMashup.Roots.Select(item => item.Model).OfType<VisualModel>().ToList());
+
+            if (refContext != null && refContext.PostProcessAction != null)
+            {
+                refContext.PostProcessAction();
+            }
         }
 
         /// <summary>
