@@ -33,10 +33,13 @@ namespace IxreLio
         /// <summary>
         /// The order of the tries decides the type. "true" becomes bool, "42" int, "3000000000"
         /// overflows int and becomes double 3000000000.0, "1.5" double. Only unparsed text stays a
-        /// string. Non-string values, null included, are returned unchanged.
+        /// string. Null becomes an empty string; other non-string values are returned unchanged.
         /// </summary>
         protected object ConvertRecordValue(object value)
         {
+            if (value == null)
+                return string.Empty;
+
             if (value is string == false)
                 return value;
 
@@ -127,8 +130,8 @@ namespace IxreLio
                 }
                 else
                 {
-                    // Null values and any type not listed above (decimal, byte, nested objects)
-                    // reach here, and the whole record fails to encode.
+                    // Any type not listed above (decimal, byte, nested objects) reaches here, and
+                    // the whole record fails to encode.
                     throw new Exception("Invalid parameter type");
                 }
 

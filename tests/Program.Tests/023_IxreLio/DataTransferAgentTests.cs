@@ -49,6 +49,17 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void Record_WithANullValue_IsEncodedWithAnEmptyText()
+        {
+            var record = new AnalyticsRecord(new Dictionary<string, object> { { "Event", "Open" }, { "CreatorId", null } });
+
+            var copy = new AnalyticsRecord();
+            copy.InitializeFromBuffer(record.CreateBuffer());
+
+            Assert.Equal("", copy["CreatorId"]);
+        }
+
+        [Fact]
         public void Record_WithAValueOfNoKnownType_CannotBeEncoded()
         {
             var record = new AnalyticsRecord { { "Price", 1.5m } };
