@@ -412,9 +412,9 @@ namespace LandeRa {
             IStorageProvider store = null;
             if (_storage != null && _storage.IsPrivate) {
                 store = StorageFactory.GetStorageProviderStatic(_storage.Id, _storage.StorageType, _storage.Configuration, new StorageProviderLogger(Logger));
-                store.OnConfigurationChange += new EventHandler<StorageEventArgs>(Store_OnConfigurationChange);
-                store.OnWriteProgress += new EventHandler<WriteNotificationEventArgs>(Store_OnWriteProgress);
                 try {
+                    store.OnConfigurationChange += new EventHandler<StorageEventArgs>(Store_OnConfigurationChange);
+                    store.OnWriteProgress += new EventHandler<WriteNotificationEventArgs>(Store_OnWriteProgress);
                     store.Initialize();
                 } catch (StorageProviderException spex) {
                     string messageToDisplay = spex.Message;
@@ -915,9 +915,9 @@ namespace LandeRa {
 
             if (_storage != null && _storage.IsPrivate) {
                 store = StorageFactory.GetStorageProviderStatic(_storage.Id, _storage.StorageType, _storage.Configuration, new StorageProviderLogger(Logger));
-                store.OnConfigurationChange += new EventHandler<StorageEventArgs>(Store_OnConfigurationChange);
-                store.OnReadProgress += new EventHandler<ReadNotificationEventArgs>(Store_OnReadProgress);
                 try {
+                    store.OnConfigurationChange += new EventHandler<StorageEventArgs>(Store_OnConfigurationChange);
+                    store.OnReadProgress += new EventHandler<ReadNotificationEventArgs>(Store_OnReadProgress);
                     store.Initialize();
                 } catch (StorageProviderException spex) {
                     string messageToDisplay = spex.Message;
@@ -1165,6 +1165,7 @@ namespace LandeRa {
                                                     Logger.Error("Upload Error 6413:" + ex.InnerException.ToString()+ex.InnerException.StackTrace);
                                                     throw Errors.Get(6413, ex.MessageToDisplay);
                                                 }
+                                                throw;
                                             }
                                             catch (Exception ex)
                                             {

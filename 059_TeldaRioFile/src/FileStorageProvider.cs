@@ -132,8 +132,8 @@ namespace TeldaRio.File
         {
             try
             {
-                // A missing file returns -1 instead of throwing; any other failure, including a
-                // path outside the base, is wrapped in StorageProviderException.
+                // A missing file, like any other failure (a path outside the base included), is
+                // reported as a StorageProviderException.
                 string path = BuildPath(experienceId, filename);                
                 if (System.IO.File.Exists(path))
                 {
@@ -149,7 +149,7 @@ namespace TeldaRio.File
                 }
                 else
                 {
-                    return -1;
+                    throw new System.IO.FileNotFoundException("File not found in the storage.", path);
                 }
             }
             catch (Exception ex)
@@ -221,17 +221,14 @@ namespace TeldaRio.File
                 string path = BuildPath(experienceId, filename);
                 if (System.IO.File.Exists(path))
                 {
-                    // After removing the file, an item folder left with no files is removed too,
-                    // so empty folders per item do not pile up.
+                    // After removing the file, a folder left empty (no files, no subfolders) is
+                    // removed too, so empty folders per item do not pile up.
                     System.IO.File.Delete(path);
 
                     string directoryName = System.IO.Path.GetDirectoryName(path);
-                    var files = System.IO.Directory.GetFiles(directoryName);
-                    if (files.Length == 0)
+                    if (System.IO.Directory.GetFileSystemEntries(directoryName).Length == 0)
                     {
-                        // The recursive delete also removes any subfolders, since only files were
-                        // counted.
-                        System.IO.Directory.Delete(directoryName, true);
+                        System.IO.Directory.Delete(directoryName);
                     }
                 }
                 // Returns true even when the file did not exist, so deleting twice is not an

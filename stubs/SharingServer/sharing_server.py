@@ -4,13 +4,15 @@ LandeRa.ExperienceClient talks to under <BaseUrl>/xp/v2) and for its CMS server 
 <CMSServerUrl>, here /cms on the same port). A small working replacement for runs and tests on this
 machine: it keeps what is uploaded on disk and serves it back. HTTP on 127.0.0.1 only.
 
-    python3 sharing_server.py --port 0 --data DIR [--file-storage DIR] [--security-key KEY]
+    python3 sharing_server.py --port 0 --data DIR [--file-storage DIR] [--private-storage TYPE CONFIG]
 
 --port 0 takes a free port; the first line on stdout is "LISTENING <port>".
 --file-storage DIR: experiences are kept in a private File storage with that base directory (the
 client writes there itself through StorageFactory); without it the server keeps them.
---security-key: the application key the signed calls are checked against (MD5 in Base64 of
-key+deviceid+userid+licenseid+application+version, as the client signs them).
+--private-storage TYPE CONFIG: the same with a private storage of any StorageFactory type and
+configuration text.
+Signed calls (key = MD5 in Base64 of key+deviceid+userid+licenseid+application+version, as the
+client signs them) are checked against the key the composer signs that call with (KEYS).
 
 Routes (those the client uses):
   POST /xp/v2/info/status?key=K                 configuration: the storages
@@ -36,6 +38,13 @@ from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from xml.sax.saxutils import escape
 
 ARGS = None
+# The key each signed call is signed with: the configuration with 046 TelveFenMCHelper.SECURITY_KEY,
+# open/manage (and the status/ping of that session) with the key of StartupPanelVM's Open, lock and
+# dismiss with the keys of StartupPanelVM's Lock and Dismiss.
+KEYS = {"configuration": "YOUR-MC-SECURITY-KEY", "open": "00000000-0000-0000-0000-000000000000",
+        "manage": "00000000-0000-0000-0000-000000000000", "status": "00000000-0000-0000-0000-000000000000",
+        "ping": "00000000-0000-0000-0000-000000000000", "lock": "YOUR-EXPERIENCE-SERVICE-APP-ID",
+        "dismiss": "YOUR-APPLICATION-ID"}
 PREFIX = "/xp/v2/"
 CMS_PREFIX = "/cms/"
 
@@ -56,12 +65,13 @@ def public_key(message):
 def storages():
     result = []
     if ARGS.file_storage:
-        config = ("<?xml version=\"1.0\" encoding=\"utf-16\"?><FileStorageConfiguration>"
-                  "<BaseDirectory>%s</BaseDirectory></FileStorageConfiguration>" % escape(ARGS.file_storage))
+        ARGS.private_storage = ["File", ("<?xml version=\"1.0\" encoding=\"utf-16\"?><FileStorageConfiguration>"
+                                "<BaseDirectory>%s</BaseDirectory></FileStorageConfiguration>" % escape(ARGS.file_storage))]
+    if ARGS.private_storage:
         result.append({"Id": 2, "Name": "Private files", "Order": 1, "IsDefault": True, "TotalSpace": 0,
                        "UsedSpace": 0, "Status": 1, "IsPrivate": True, "IsReadOnly": False,
-                       "StorageType": "File", "Configuration": config})
-    result.append({"Id": 1, "Name": "Sharing server", "Order": 2, "IsDefault": not ARGS.file_storage,
+                       "StorageType": ARGS.private_storage[0], "Configuration": ARGS.private_storage[1]})
+    result.append({"Id": 1, "Name": "Sharing server", "Order": 2, "IsDefault": not ARGS.private_storage,
                    "TotalSpace": 0, "UsedSpace": 0, "Status": 1, "IsPrivate": False, "IsReadOnly": False,
                    "StorageType": "TelveFenCloud", "Configuration": ""})
     return result
@@ -104,8 +114,8 @@ class Handler(BaseHTTPRequestHandler):
     def form(self, data):
         return {k: v[0] for k, v in urllib.parse.parse_qs(data.decode("utf-8"), keep_blank_values=True).items()}
 
-    def signed(self, query, form):
-        message = ARGS.security_key + "".join(form.get(f, "") for f in
+    def signed(self, call, query, form):
+        message = KEYS[call] + "".join(form.get(f, "") for f in
                                               ("deviceid", "userid", "licenseid", "application", "version"))
         if query.get("key", [""])[0] != public_key(message):
             self.error(403, "Access denied", "The key of the request is not valid.")
@@ -159,7 +169,7 @@ class Handler(BaseHTTPRequestHandler):
 
     # --- sharing server ---
     def configuration(self, query, form):
-        if self.signed(query, form):
+        if self.signed("configuration", query, form):
             self.json({"Date": "@DATE@", "Storages": storages()})
 
     def record_path(self, xp):
@@ -187,7 +197,7 @@ class Handler(BaseHTTPRequestHandler):
             return self.json({"result": True})
         if cmd not in ("open", "manage", "lock", "dismiss", "status", "ping"):
             return self.error(404, "Not found", "Unknown command.")
-        if not self.signed(query, form):
+        if not self.signed(cmd, query, form):
             return
         record = self.record(xp)
         if cmd in ("open", "manage"):
@@ -258,7 +268,7 @@ def main():
     parser.add_argument("--port", type=int, default=0)
     parser.add_argument("--data", required=True)
     parser.add_argument("--file-storage")
-    parser.add_argument("--security-key", default="00000000-0000-0000-0000-000000000000")
+    parser.add_argument("--private-storage", nargs=2)
     ARGS = parser.parse_args()
     server = ThreadingHTTPServer(("127.0.0.1", ARGS.port), Handler)
     print("LISTENING %d" % server.server_address[1], flush=True)

@@ -141,12 +141,57 @@ namespace Program.Tests
         {
             using (var server = new SharingServer(root, Path.Combine(root, "store")))
             {
-                var configuration = NewClient(server).GetConfiguration(SecurityKey, "device", "user", "licence", "Composer", "1.0");
+                var configuration = NewClient(server).GetConfiguration(SellaNex.Presentation.Common.Helpers.TelveFenMCHelper.SECURITY_KEY, "device", "user", "licence", "Composer", "1.0");
 
                 var storage = configuration.Storages.Single(s => s.IsPrivate);
                 Assert.Equal("File", storage.StorageType);
                 Assert.Contains(Path.Combine(root, "store"), storage.Configuration);
                 Assert.Equal(2, configuration.Storages.Count);
+            }
+        }
+
+        [Fact]
+        public void Download_OfAFileMissingFromThePrivateFileStorage_FailsWithItsName()
+        {
+            using (var server = new SharingServer(root, Path.Combine(root, "store")))
+            {
+                WriteIfx("snapshot.png", "img/a.png", "img/b.png");
+                Publish(server);
+                File.Delete(Directory.GetFiles(Path.Combine(root, "store"), "b.png", SearchOption.AllDirectories).Single());
+
+                var error = Assert.Throws<ExperienceException>(() => Download(server));
+
+                Assert.Equal("6405", error.ErrorCode);
+                Assert.Contains("b.png", error.ErrorMessage);
+            }
+        }
+
+        [Fact]
+        public void Upload_ToAPrivateStorageThatCannotBeMade_IsRefusedWith6308()
+        {
+            using (var server = new SharingServer(root, null, "AmazonS3", "<S3StorageConfiguration><AWSRegionName>Mars1</AWSRegionName></S3StorageConfiguration>"))
+            {
+                WriteIfx("snapshot.png", "img/a.png");
+
+                var error = Assert.Throws<ExperienceException>(() => Publish(server));
+
+                Assert.Equal("6308", error.ErrorCode);
+            }
+        }
+
+        [Fact]
+        public void LockAndDismiss_SignedWithTheirOwnKeys_AreAccepted()
+        {
+            using (var server = new SharingServer(root))
+            {
+                WriteIfx("snapshot.png", "img/a.png");
+                Publish(server);
+
+                // The keys 046 StartupPanelVM signs these calls with.
+                Assert.True(NewClient(server).Lock("YOUR-EXPERIENCE-SERVICE-APP-ID", "device", "user", "licence", "Composer", "1.0", id, true));
+                NewClient(server).Dismiss("YOUR-APPLICATION-ID", "device", "user", "licence", "Composer", "1.0", id);
+
+                Assert.False(Directory.Exists(Path.Combine(server.Data, "xp", id)));
             }
         }
 
@@ -241,7 +286,7 @@ namespace Program.Tests
             public readonly string Data;
             public readonly string Url;
 
-            public SharingServer(string root, string fileStorage = null)
+            public SharingServer(string root, string fileStorage = null, string privateStorageType = null, string privateStorageConfiguration = null)
             {
                 Data = Path.Combine(root, "server");
                 string dir = AppDomain.CurrentDomain.BaseDirectory;
@@ -253,6 +298,10 @@ namespace Program.Tests
                 if (fileStorage != null)
                 {
                     arguments += " --file-storage \"" + fileStorage + "\"";
+                }
+                if (privateStorageType != null)
+                {
+                    arguments += " --private-storage " + privateStorageType + " \"" + privateStorageConfiguration.Replace("\"", "\\\"") + "\"";
                 }
                 process = Process.Start(new ProcessStartInfo("python3", arguments)
                 {
