@@ -9,7 +9,8 @@ using Amazon.DynamoDBv2.DocumentModel;
 namespace MilaTix.DynamoDB
 {
     /// <summary>
-    /// Thin wrapper over a DynamoDB client fixed to the EU West 1 region.
+    /// Thin wrapper over a DynamoDB client in the EU West 1 region, or at the endpoint the SDK's
+    /// setting AWS_ENDPOINT_URL_DYNAMODB names.
     /// </summary>
     public class ClientDB
     {
@@ -47,7 +48,13 @@ namespace MilaTix.DynamoDB
         /// </summary>
         public ClientDB()
         {
-            _client = new AmazonDynamoDBClient(Amazon.RegionEndpoint.EUWest1);
+            var config = new AmazonDynamoDBConfig { RegionEndpoint = Amazon.RegionEndpoint.EUWest1 };
+            string endpoint = Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_DYNAMODB");
+            if (!String.IsNullOrEmpty(endpoint))
+            {
+                config.ServiceURL = endpoint;
+            }
+            _client = new AmazonDynamoDBClient(config);
         }
 
         /// <summary>
@@ -68,7 +75,10 @@ namespace MilaTix.DynamoDB
                         WriteCapacityUnits = 10
                     },
                     KeySchema = new List<KeySchemaElement>() { 
-                        new KeySchemaElement(){ AttributeName = "DeviceKey",KeyType = "S"}
+                        new KeySchemaElement(){ AttributeName = "DeviceKey",KeyType = "HASH"}
+                    },
+                    AttributeDefinitions = new List<AttributeDefinition>() {
+                        new AttributeDefinition(){ AttributeName = "DeviceKey", AttributeType = "S"}
                     }
                 });
             }
@@ -96,12 +106,13 @@ namespace MilaTix.DynamoDB
         }
 
         /// <summary>
-        /// Query by hash key value; results come from the SDK as an enumerable.
+        /// The items with this hash key value: on a hash-only table, the one item a Load finds.
         /// </summary>
         public IEnumerable<T> Query<T>(Object key)
         {
             DynamoDBContext context = new DynamoDBContext(_client);
-            return context.Query<T>(key);
+            T item = context.Load<T>(key);
+            return item == null ? Enumerable.Empty<T>() : new[] { item };
         }
 
         public void Delete<T>(T obj)
