@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Xml.Schema;
 using SellaNex.Maps.Model;
 using SellaNex.Maps.Model.Position;
 using SellaNex.Maps.ViewModel;
@@ -99,12 +98,16 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void FileNotMatchingTheEmbeddedSchema_IsRejected()
+        public void BadCoordinate_IsLeftOut_AndTheRestOfTheFileKept()
         {
-            var source = TempFile("<Map><Layers><Layer><Pushpin><Position><GeodesicPosition Latitude='north' /></Position></Pushpin></Layer></Layers></Map>");
+            var source = TempFile("<Map><Layers><Layer><Pushpin Label='Lost'><Position><GeodesicPosition Latitude='north' Longitude='2' /></Position></Pushpin>" +
+                                  "<Pushpin Label='Found'><Position><GeodesicPosition Latitude='1.5' Longitude='2' /></Position></Pushpin></Layer></Layers></Map>");
             try
             {
-                Assert.Throws<XmlSchemaValidationException>(() => new IFWMapDeserializer(null).LoadMapFromFile(source));
+                var found = new IFWMapDeserializer(null).LoadMapFromFile(source).Layers.Single().Items.Cast<IFWPushpinModel>().Last();
+
+                Assert.Equal("Found", found.Label);
+                Assert.Equal(1.5, ((IFWGeodesicPositionModel)found.Position).Latitude);
             }
             finally
             {
