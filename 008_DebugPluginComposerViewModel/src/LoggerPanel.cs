@@ -1,11 +1,16 @@
+using System.ComponentModel.Composition;
 using SellaNex.Composer.Common.Workspace.Panels;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Utilities;
 using SellaNex.Composer.Common.Workspace.Settings;
 using SellaNex.ServicesLocator.Interfaces;
+using SellaNex.Composer.Extensibility.Attributes;
 
 namespace Debug.Plugin.Composer.ViewModel
 {
+  [AssociatedPerspective(Perspective = ".NET")]
+  [AssociatedPerspective(Perspective = "HTML")]
+  [Export(typeof(IPanel))]
   public partial class LoggerPanel : AbstractPanel
   {
     // Size the panel opens with before the user resizes it.
