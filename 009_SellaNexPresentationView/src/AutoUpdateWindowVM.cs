@@ -677,7 +677,7 @@ namespace SellaNex.Presentation.View
                 this.Later(null);
             }
             // On error
-            else if (this.Status == IFWAutoUpdateStatus.Checking)
+            else if (this.Status == IFWAutoUpdateStatus.Error)
             {
                 this.Later(null);
             }
@@ -937,7 +937,7 @@ namespace SellaNex.Presentation.View
                 case IFWAutoUpdateStatus.Installing:
                     this.Title = "Installing new version...";
                     break;
-                case IFWAutoUpdateStatus.Checking:
+                case IFWAutoUpdateStatus.Error:
                     this.Title = "Check for updates";
                     break;
             }

@@ -22,7 +22,8 @@ namespace SellaNex.Network.Services
         UpToDate,
         Downloading,
         Downloaded,
-        Installing
+        Installing,
+        Error
     }
     public interface IIFWAutoUpdateService : IIFWService
     {
