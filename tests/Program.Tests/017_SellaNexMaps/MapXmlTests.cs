@@ -12,19 +12,26 @@ namespace Program.Tests
     public class MapXmlTests
     {
         const string TwoLayers =
-            "<Map GUID='map-1' Tag='city'>" +
+            "<Map GUID='map-1' Tag='city' Name='Paris'>" +
+            " <Configuration><Property Name='Zoom'>12</Property></Configuration>" +
             " <Layers>" +
-            "  <Layer GUID='layer-geo' Tag='monuments'>" +
+            "  <Layer GUID='layer-geo' Tag='monuments' Name='Monuments'>" +
             "   <Pushpin GUID='pin-1' Tag='a' Label='Tower' Description='Iron tower' ImageFile='tower.png'>" +
             "    <Position><GeodesicPosition Latitude='48.8584' Longitude='2.2945' Altitude='35' /></Position>" +
             "   </Pushpin>" +
             "   <Pushpin GUID='pin-2' Tag='b' Label='Bridge' Description='' ImageFile='bridge.png'>" +
             "    <Position><GeodesicPosition Latitude='-33.8523' Longitude='151.2108' Altitude='0' /></Position>" +
             "   </Pushpin>" +
+            "   <Pushpin GUID='pin-4' Tag='d' Label='Shop' Description='' ImageFile='shop.png'>" +
+            "    <Position><DynamicGeodesicPosition LatitudeAttribute='Lat' LongitudeAttribute='Lon' AltitudeAttribute='Alt' /></Position>" +
+            "   </Pushpin>" +
             "  </Layer>" +
             "  <Layer GUID='layer-plan' Tag='plan'>" +
             "   <Pushpin GUID='pin-3' Tag='c' Label='Entrance' Description='Main door' ImageFile='door.png'>" +
             "    <Position><CartesianPosition X='120.5' Y='-40.25' /></Position>" +
+            "   </Pushpin>" +
+            "   <Pushpin GUID='pin-5' Tag='e' Label='Desk' Description='' ImageFile='desk.png'>" +
+            "    <Position><DynamicCartesianPosition XAttribute='PosX' YAttribute='PosY' /></Position>" +
             "   </Pushpin>" +
             "  </Layer>" +
             " </Layers>" +
@@ -40,12 +47,18 @@ namespace Program.Tests
 
         static string Describe(IFWMapModel map)
         {
-            return map.GUID + "|" + map.Tag + "|" + string.Join(";", map.Layers.Select(l =>
-                l.GUID + "/" + l.Tag + ":" + string.Join(",", l.Items.Cast<IFWPushpinModel>().Select(p =>
+            return map.GUID + "|" + map.Tag + "|" + map.Name + "|" + string.Join(",", map.Properties.Select(c => c.Name + "=" + c.Value)) + "|" +
+                string.Join(";", map.Layers.Select(l => l.GUID + "/" + l.Tag + "/" + l.Name + ":" + string.Join(",", l.Items.Cast<IFWPushpinModel>().Select(p =>
                     p.GUID + "/" + p.Tag + "/" + p.Label + "/" + p.Description + "/" + p.ImageFile + "@" +
                     (p.Position is IFWGeodesicPositionModel
                         ? "geo " + ((IFWGeodesicPositionModel)p.Position).Latitude + " " + ((IFWGeodesicPositionModel)p.Position).Longitude + " " + ((IFWGeodesicPositionModel)p.Position).Altitude
-                        : "xy " + ((IFWCartesianPositionModel)p.Position).X + " " + ((IFWCartesianPositionModel)p.Position).Y)))));
+                        : p.Position is IFWCartesianPositionModel
+                        ? "xy " + ((IFWCartesianPositionModel)p.Position).X + " " + ((IFWCartesianPositionModel)p.Position).Y
+                        : p.Position is IFWGeodesicDynamicPositionModel
+                        ? "geo by " + ((IFWGeodesicDynamicPositionModel)p.Position).LatitudeAttribute + " " + ((IFWGeodesicDynamicPositionModel)p.Position).LongitudeAttribute + " " + ((IFWGeodesicDynamicPositionModel)p.Position).AltitudeAttribute
+                        : p.Position is IFWCartesianDynamicPositionModel
+                        ? "xy by " + ((IFWCartesianDynamicPositionModel)p.Position).XAttribute + " " + ((IFWCartesianDynamicPositionModel)p.Position).YAttribute
+                        : "none")))));
         }
 
         [Fact]
@@ -56,9 +69,9 @@ namespace Program.Tests
             try
             {
                 var map = new IFWMapDeserializer(null).LoadMapFromFile(source);
-                Assert.Equal("map-1|city|layer-geo/monuments:pin-1/a/Tower/Iron tower/tower.png@geo 48.8584 2.2945 35," +
-                             "pin-2/b/Bridge//bridge.png@geo -33.8523 151.2108 0;" +
-                             "layer-plan/plan:pin-3/c/Entrance/Main door/door.png@xy 120.5 -40.25", Describe(map));
+                Assert.Equal("map-1|city|Paris|Zoom=12|layer-geo/monuments/Monuments:pin-1/a/Tower/Iron tower/tower.png@geo 48.8584 2.2945 35," +
+                             "pin-2/b/Bridge//bridge.png@geo -33.8523 151.2108 0,pin-4/d/Shop//shop.png@geo by Lat Lon Alt;" +
+                             "layer-plan/plan/:pin-3/c/Entrance/Main door/door.png@xy 120.5 -40.25,pin-5/e/Desk//desk.png@xy by PosX PosY", Describe(map));
 
                 Assert.True(new IFWMapSerializer(map, null).WriteToFile(saved));
                 var reloaded = new IFWMapDeserializer(null).LoadMapFromFile(saved);
@@ -71,29 +84,6 @@ namespace Program.Tests
             {
                 File.Delete(source);
                 File.Delete(saved);
-            }
-        }
-
-        [Fact]
-        public void DataBoundPositions_AreReadAsAttributeNames()
-        {
-            var source = TempFile("<Map><Layers><Layer><Pushpin Label='Shop'><Position>" +
-                                  "<DynamicGeodesicPosition LatitudeAttribute='Lat' LongitudeAttribute='Lon' AltitudeAttribute='Alt' />" +
-                                  "</Position></Pushpin><Pushpin Label='Desk'><Position>" +
-                                  "<DynamicCartesianPosition XAttribute='PosX' YAttribute='PosY' />" +
-                                  "</Position></Pushpin></Layer></Layers></Map>");
-            try
-            {
-                var items = new IFWMapDeserializer(null).LoadMapFromFile(source).Layers.Single().Items.Cast<IFWPushpinModel>().ToList();
-
-                var geo = Assert.IsType<IFWGeodesicDynamicPositionModel>(items[0].Position);
-                Assert.Equal("Lat Lon Alt", geo.LatitudeAttribute + " " + geo.LongitudeAttribute + " " + geo.AltitudeAttribute);
-                var xy = Assert.IsType<IFWCartesianDynamicPositionModel>(items[1].Position);
-                Assert.Equal("PosX PosY", xy.XAttribute + " " + xy.YAttribute);
-            }
-            finally
-            {
-                File.Delete(source);
             }
         }
 
@@ -125,7 +115,7 @@ namespace Program.Tests
             var tower = Assert.IsType<IFWGeodesicPushpinVM>(vm.Layers[0].Items[0]);
             Assert.Equal("Tower", tower.Label);
             Assert.Equal(48.8584, tower.Position.Latitude);
-            Assert.IsType<IFWCartesianPushpinVM>(vm.Layers[1].Items.Single());
+            Assert.IsType<IFWCartesianPushpinVM>(vm.Layers[1].Items[0]);
 
             ((IFWGeodesicPositionModel)tower.Model.Position).Latitude = 10;
             Assert.Equal(10, tower.Position.Latitude);

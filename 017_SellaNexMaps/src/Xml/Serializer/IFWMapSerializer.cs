@@ -58,14 +58,21 @@ namespace SellaNex.Maps.Xml.Serializer
             return doc.ToString();
         }
 
-        /// <summary>
-        /// Map Name and the Configuration properties are not written, so a loaded map does not
-        /// round-trip those.
-        /// </summary>
         protected XElement SerializeMap(IFWMapModel refMapModel)
         {
             XElement eltMapElement = new XElement("Map");
             SerializeModel(refMapModel, eltMapElement);
+
+            // Handle Map Configuration
+            XElement eltConfigurationElement = new XElement("Configuration");
+            eltMapElement.Add(eltConfigurationElement);
+
+            foreach (IFWMapPropertyModel refMapPropertyModel in refMapModel.Properties)
+            {
+                XElement eltPropertyElement = new XElement("Property", refMapPropertyModel.Value);
+                eltPropertyElement.SetAttributeValue("Name", refMapPropertyModel.Name);
+                eltConfigurationElement.Add(eltPropertyElement);
+            }
 
             // Layers is always emitted, even when there are no layers.
             XElement eltLayersParentElement = new XElement("Layers");
@@ -81,8 +88,7 @@ namespace SellaNex.Maps.Xml.Serializer
         
 
         /// <summary>
-        /// Name is not written, unlike on load. A null GUID or Tag makes the XAttribute constructor
-        /// throw.
+        /// A null GUID or Tag makes the XAttribute constructor throw; a null Name is not written.
         /// </summary>
         protected void SerializeModel(IFWModel refModel, XElement eltModel)
         {
@@ -92,6 +98,8 @@ namespace SellaNex.Maps.Xml.Serializer
 
             XAttribute tagAttribute = new XAttribute("Tag", refModel.Tag);
             eltModel.Add(tagAttribute);
+
+            eltModel.SetAttributeValue("Name", refModel.Name);
         }
 
         protected XElement SerializeLayer(IFWLayerModel refLayerModel)
@@ -149,10 +157,6 @@ namespace SellaNex.Maps.Xml.Serializer
             return eltPushpingElement;
         }
         
-        /// <summary>
-        /// Dynamic positions are not dispatched here, so they are omitted from the output. The
-        /// dynamic serialize methods below are not called anywhere in this class.
-        /// </summary>
         protected XElement SerializePosition(IFWPositionModel refPositionModel)
         {
             if (refPositionModel is IFWGeodesicPositionModel)
@@ -163,6 +167,16 @@ namespace SellaNex.Maps.Xml.Serializer
             if (refPositionModel is IFWCartesianPositionModel)
             {
                 return SerializeCartesianPosition(refPositionModel as IFWCartesianPositionModel);
+            }
+
+            if (refPositionModel is IFWGeodesicDynamicPositionModel)
+            {
+                return SerializeDynamicGeodesicPosition(refPositionModel as IFWGeodesicDynamicPositionModel);
+            }
+
+            if (refPositionModel is IFWCartesianDynamicPositionModel)
+            {
+                return SerializeDynamicCartesianPosition(refPositionModel as IFWCartesianDynamicPositionModel);
             }
 
             return null;
