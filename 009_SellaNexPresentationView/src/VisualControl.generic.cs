@@ -295,7 +295,7 @@ namespace SellaNex.Presentation.View
         {
             if (IsNotifyVisualActivity && (ViewModel != null))
             {
-                ViewModel.RaiseActivityNotified(IFWCompositePartTypes.Visual);
+                ViewModel.RaiseActivityNotified(IFWCompositePartTypes.Background);
             }
         }
         /// <summary>

@@ -1080,7 +1080,7 @@ namespace SellaNex.Presentation.Services
                     action.ServicesLocator = this.ServicesLocator;
                     // CompositePartType All lets the service be looked up on any part of the
                     // composite, rather than one fixed part as in the listing helpers.
-                    action.CompositePartType = Assets.Composites.IFWCompositePartTypes.Undefined;
+                    action.CompositePartType = Assets.Composites.IFWCompositePartTypes.All;
                     action.ServiceName = strActionName;
 
                     // Every argument is passed as a string value; any conversion to the service's
@@ -1124,9 +1124,9 @@ namespace SellaNex.Presentation.Services
                     refResult = new Dictionary<string, string>();
 
                     List<Assets.Composites.IFWCompositePartTypes> lstTypes = new List<Assets.Composites.IFWCompositePartTypes>() { 
-                        Assets.Composites.IFWCompositePartTypes.Domain, 
+                        Assets.Composites.IFWCompositePartTypes.Main, 
                         Assets.Composites.IFWCompositePartTypes.Visual, 
-                        Assets.Composites.IFWCompositePartTypes.Domain 
+                        Assets.Composites.IFWCompositePartTypes.Services 
                     };
 
                     foreach(Assets.Composites.IFWCompositePartTypes type in lstTypes)
@@ -1198,9 +1198,9 @@ namespace SellaNex.Presentation.Services
                 try
                 {
                     List<Assets.Composites.IFWCompositePartTypes> lstTypes = new List<Assets.Composites.IFWCompositePartTypes>() { 
-                        Assets.Composites.IFWCompositePartTypes.Domain, 
+                        Assets.Composites.IFWCompositePartTypes.Main, 
                         Assets.Composites.IFWCompositePartTypes.Visual, 
-                        Assets.Composites.IFWCompositePartTypes.Domain 
+                        Assets.Composites.IFWCompositePartTypes.Services 
                     };
 
                     IFWMethodInfo refMethodInfo = null;
@@ -1247,9 +1247,9 @@ namespace SellaNex.Presentation.Services
             try
             {
                 List<Assets.Composites.IFWCompositePartTypes> lstTypes = new List<Assets.Composites.IFWCompositePartTypes>() { 
-                        Assets.Composites.IFWCompositePartTypes.Domain, 
+                        Assets.Composites.IFWCompositePartTypes.Main, 
                         Assets.Composites.IFWCompositePartTypes.Visual, 
-                        Assets.Composites.IFWCompositePartTypes.Domain 
+                        Assets.Composites.IFWCompositePartTypes.Services 
                     };
 
                 foreach(Assets.Composites.IFWCompositePartTypes eType in lstTypes)
@@ -1340,7 +1340,7 @@ namespace SellaNex.Presentation.Services
                 refOrigin.Target = refTargetReference;
                 refAction.Model = refOrigin;
                 refAction.ServicesLocator = this.ServicesLocator;
-                refAction.CompositePartType = Assets.Composites.IFWCompositePartTypes.Undefined;
+                refAction.CompositePartType = Assets.Composites.IFWCompositePartTypes.All;
                 refAction.ServiceName = strAction;
 
                 if (actionParameters != null && actionParameters.Count > 0)
@@ -1438,9 +1438,9 @@ namespace SellaNex.Presentation.Services
                     refResult = new List<IFWPropertyInfo>();
 
                     List<Assets.Composites.IFWCompositePartTypes> lstTypes = new List<Assets.Composites.IFWCompositePartTypes>() { 
-                        Assets.Composites.IFWCompositePartTypes.Domain, 
+                        Assets.Composites.IFWCompositePartTypes.Main, 
                         Assets.Composites.IFWCompositePartTypes.Visual, 
-                        Assets.Composites.IFWCompositePartTypes.Domain };
+                        Assets.Composites.IFWCompositePartTypes.Services };
 
                     foreach (Assets.Composites.IFWCompositePartTypes type in lstTypes)
                     {
@@ -1495,9 +1495,9 @@ namespace SellaNex.Presentation.Services
                 try
                 {
                     List<Assets.Composites.IFWCompositePartTypes> lstTypes = new List<Assets.Composites.IFWCompositePartTypes>() { 
-                        Assets.Composites.IFWCompositePartTypes.Domain, 
+                        Assets.Composites.IFWCompositePartTypes.Main, 
                         Assets.Composites.IFWCompositePartTypes.Visual, 
-                        Assets.Composites.IFWCompositePartTypes.Domain 
+                        Assets.Composites.IFWCompositePartTypes.Services 
                     };
 
                     Assets.Common.IFWAbstractLibraryItem refSource = null;

@@ -531,7 +531,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
                 // another type.
                 if (!string.IsNullOrEmpty(strViewmodelPropertyName) && (Target.Definition != null) && (Target.Definition is SellaNex.Composer.Common.DesignLocalCompositeDefinitionVM))
                 {
-                    (((SellaNex.Composer.Common.DesignLocalCompositeDefinitionVM)Target.Definition).RuntimeInstanceId as SellaNex.Assets.Composites.IFWCompositeVM).SetPartPropertyValue(SellaNex.Assets.Composites.IFWCompositePartTypes.Domain, strViewmodelPropertyName, objValue);
+                    (((SellaNex.Composer.Common.DesignLocalCompositeDefinitionVM)Target.Definition).RuntimeInstanceId as SellaNex.Assets.Composites.IFWCompositeVM).SetPartPropertyValue(SellaNex.Assets.Composites.IFWCompositePartTypes.Model, strViewmodelPropertyName, objValue);
                 }
             }
         }

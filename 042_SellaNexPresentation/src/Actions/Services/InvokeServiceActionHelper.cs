@@ -44,7 +44,7 @@ namespace SellaNex.Presentation.Actions.Services
             // Item2 rather than the tuple itself.
             Tuple<object, IFWMethodInfo> refResult = new Tuple<object, IFWMethodInfo>(null, null);
 
-            if (eRequestedPART == IFWCompositePartTypes.Undefined)
+            if (eRequestedPART == IFWCompositePartTypes.VisualANDContainerPart)
             {
                 // If SetProperty and SetProperty Visual without Domain side effect
                 if ("SetProperty".Equals(strMethodName, StringComparison.OrdinalIgnoreCase))
@@ -238,7 +238,7 @@ namespace SellaNex.Presentation.Actions.Services
 
             // The parts are tried one after another as in the service lookup, but this method
             // writes no log entries on any path.
-            if (eRequestedPART == IFWCompositePartTypes.Undefined)
+            if (eRequestedPART == IFWCompositePartTypes.VisualANDContainerPart)
             {
                 // for setproperties target thoses parts in this order:
                 // 1 - Visual Part

@@ -68,7 +68,7 @@ namespace SellaNex.Presentation.ViewModel.Master
             // locator.
             refAssetVM.AssetView = new MasterViewVM() { ServicesLocator = refAssetVM.ServicesLocator };
             // A null master is still assigned, clearing the RootVisual part input.
-            refAssetVM.SetPartPropertyValue(IFWCompositePartTypes.Domain, "RootVisual", refMasterModel);
+            refAssetVM.SetPartPropertyValue(IFWCompositePartTypes.ePart_ParameterInput, "RootVisual", refMasterModel);
         }
     }
 }

@@ -629,7 +629,7 @@ namespace SellaNex.Presentation.Visuals.Common
         /// Properties are applied in model order, optionally restricted to one part type and to an
         /// explicit name/part list.
         /// </summary>
-        public static void InitializeProperties(CompositeModel refCompositeM, IFWCompositeVM refComposite, IFWCompositePartTypes refCompositePart = IFWCompositePartTypes.Undefined, List<Tuple<string, IFWCompositePartTypes>> filteredProperties = null)
+        public static void InitializeProperties(CompositeModel refCompositeM, IFWCompositeVM refComposite, IFWCompositePartTypes refCompositePart = IFWCompositePartTypes.Any, List<Tuple<string, IFWCompositePartTypes>> filteredProperties = null)
         {
             if (refCompositeM == null || refCompositeM.Properties == null)
             {
@@ -661,7 +661,7 @@ namespace SellaNex.Presentation.Visuals.Common
                     continue;
                 }
 
-                if (refCompositePart != IFWCompositePartTypes.Undefined && refCompositePart != refPropertyCompositePart)
+                if (refCompositePart != IFWCompositePartTypes.Any && refCompositePart != refPropertyCompositePart)
                 {
                     continue;
                 }

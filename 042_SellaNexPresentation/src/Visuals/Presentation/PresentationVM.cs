@@ -478,7 +478,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
                 }
 
                 //initialise les propriétés
-                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Container, null);
+                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Children, null);
 
                 m_bSettingModel = false;
 
@@ -1476,7 +1476,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
                 {
                     if (refResult.AffectedProperties != null && refResult.AffectedProperties.Count > 0)
                     {
-                        PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Container, refResult.AffectedProperties);
+                        PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Children, refResult.AffectedProperties);
                     }
                 }
             }

@@ -149,7 +149,7 @@ namespace SellaNex.Presentation.Visuals.Screen
                 // resolving the view include the screen name.
                 SynchronizeVMFromModel("Visual");
 
-                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Container);
+                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.AllContainers);
 
                 m_bSettingModel = false;
             }
@@ -225,7 +225,7 @@ namespace SellaNex.Presentation.Visuals.Screen
                 // during model setup where HandleModelChanged initializes everything itself.
                 if (Model != null && !m_bSettingModel && refApplyTemplateResult.AffectedProperties != null && refApplyTemplateResult.AffectedProperties.Count > 0)
                 {
-                    PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Container, refApplyTemplateResult.AffectedProperties);
+                    PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.AllContainers, refApplyTemplateResult.AffectedProperties);
                 }
             }
             return refApplyTemplateResult;

@@ -447,7 +447,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Asset
 
 				// Initialize all properties from the Model's.  This method triggers the BusinessChanged event. For the moment, no modification on model is
 				// made by this method on the Asset type
-				PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Undefined);
+				PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.All);
 
 				// Subscribed only after initialization, so the model's Uri changes during setup
 				// don't reach OnModelUriValueChanged.
@@ -517,7 +517,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Asset
 
 					if (refResult.AffectedProperties != null && refResult.AffectedProperties.Count > 0)
 					{
-						PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Undefined, refResult.AffectedProperties);
+						PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.All, refResult.AffectedProperties);
 					}
 
 					// Updates flushable state now that visual is created (template may have changed Domain)

@@ -511,7 +511,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Collection
                         SynchronizeVMFromModel("ContainerStyle");
 
                     if (result.AffectedProperties != null && result.AffectedProperties.Count > 0)
-                        PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Domain, result.AffectedProperties);
+                        PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Templates, result.AffectedProperties);
                 }
             }
 
@@ -595,7 +595,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Collection
                 SynchronizeVMFromModel("Container");
                 SynchronizeVMFromModel("ContainerStyle");
 
-                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Domain);
+                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Templates);
 
                 m_bSettingModel = false;
             }

@@ -252,7 +252,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Contract
 
                 // Attachment and property parts are initialized only after the domain component
                 // has been resolved from the model.
-                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Domain | IFWCompositePartTypes.Domain, null);
+                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Attachment | IFWCompositePartTypes.Property, null);
 
                 refNewValue.UriValueChanged += OnModelUriValueChanged;
             }
@@ -263,12 +263,12 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Contract
             base.HandleDomainComponentChanged(refOldValue, refNewValue);
 
             // Once a model is set, picking up a new domain component re-runs property
-            // initialization with no part types. Clearing the component does not trigger it.
+            // initialization for the None part only. Clearing the component does not trigger it.
             if (refNewValue != null && Model != null)
             {
                 if (!m_bSettingModel)
                 {
-                    PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Undefined, null);
+                    PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.None, null);
                 }
             }
         }

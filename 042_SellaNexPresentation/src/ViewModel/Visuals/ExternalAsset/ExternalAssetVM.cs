@@ -291,7 +291,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.ExternalAsset
 
                 // Only attachments and widgets are initialised here; the other parts are set by
                 // the synchronisation above.
-                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Domain | IFWCompositePartTypes.Domain);
+                PresentationHelper.InitializeProperties(refNewValue, this, IFWCompositePartTypes.Attachments | IFWCompositePartTypes.WidgetsAndOthers);
             }
         }
 
@@ -321,7 +321,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.ExternalAsset
             // HandleModelChanged, for example through a binding.
             if ( null != refNewValue && null != Model && m_bSettingModel == false)
             {
-                PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.Undefined);
+                PresentationHelper.InitializeProperties(Model, this, IFWCompositePartTypes.All);
             }
         }
         

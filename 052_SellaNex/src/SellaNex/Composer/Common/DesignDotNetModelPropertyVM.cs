@@ -147,7 +147,7 @@ namespace SellaNex.Composer.Common
         {
             // Any part type that is not Model or Visual falls back to the domain component part.
             if (ePartType == PartEnumType.Model)
-                return IFWCompositePartTypes.Domain;
+                return IFWCompositePartTypes.ModelComposite;
             else if (ePartType == PartEnumType.Domain)
                 return IFWCompositePartTypes.Domain;
             else if (ePartType == PartEnumType.Visual)

@@ -1050,7 +1050,7 @@ namespace SellaNex.Composer.Common.Perspective
         /// </summary>
         protected PartEnumType ConvertPartEnumType(IFWCompositePartTypes ePartType)
         {
-            if (ePartType == IFWCompositePartTypes.Visual)
+            if (ePartType == IFWCompositePartTypes.ScreenView)
             {
                 return PartEnumType.ScreenView;
             }
