@@ -676,7 +676,7 @@ namespace SellaNex.Assets.Containers
             [IFWComposer(DisplayedName = "Running count")]
             long nRunningCount,
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)]
@@ -800,7 +800,7 @@ namespace SellaNex.Assets.Containers
             [IFWComposer(DisplayedName = "Running count")]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
@@ -883,7 +883,7 @@ namespace SellaNex.Assets.Containers
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWComposer(DisplayedName = "Running count")]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
@@ -965,7 +965,7 @@ namespace SellaNex.Assets.Containers
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWComposer(DisplayedName = "Running count")]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
@@ -1030,7 +1030,7 @@ namespace SellaNex.Assets.Containers
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWComposer(DisplayedName = "Running count")]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
@@ -1102,7 +1102,7 @@ namespace SellaNex.Assets.Containers
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWComposer(DisplayedName = "Running count")]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
@@ -1200,7 +1200,7 @@ namespace SellaNex.Assets.Containers
             [IFWComposer(DisplayedName = "Running count")]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
@@ -1253,7 +1253,7 @@ namespace SellaNex.Assets.Containers
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWComposer(DisplayedName = "Running count")]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
@@ -1309,7 +1309,7 @@ namespace SellaNex.Assets.Containers
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             [IFWComposer(DisplayedName = "Running count")]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
@@ -1360,7 +1360,7 @@ namespace SellaNex.Assets.Containers
             [IFWComposer(DisplayedName = "Running count")]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
@@ -1411,7 +1411,7 @@ namespace SellaNex.Assets.Containers
             [IFWComposer(DisplayedName = "Running count")]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,
@@ -1461,7 +1461,7 @@ namespace SellaNex.Assets.Containers
             [IFWComposer(DisplayedName = "Running count")]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]
             long nRunningCount,
-            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)]
+            [IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.None)]
             [IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
             [IFWComposer(DisplayedName = "Repeat behavior")]
             IFWAnimationRepeatBehaviors eRepeatBehavior,

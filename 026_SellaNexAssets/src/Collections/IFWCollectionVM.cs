@@ -2061,7 +2061,7 @@ namespace SellaNex.Assets.Collections
       {
         if (visual.ContainerInterface != null)
         {
-          visual.ContainerInterface.SetOpacity(0, 0.3, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eSetStartValue, 0.0, false);
+          visual.ContainerInterface.SetOpacity(0, 0.3, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.Default, 0.0, false);
         }
         Thread.Sleep(80);
       }

@@ -67,7 +67,7 @@ namespace SellaNex.Presentation.Views
 		[IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)]IFWTweeningTypes eTweeningTypes,
 		[IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)][IFWComposer(DisplayedName = "Running count")][IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)]long nRunningCount,
 		[IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)][IFWComposer(DisplayedName = "Repeat behavior")]
-		[IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)] IFWAnimationRepeatBehaviors eRepeatBehavior,
+		[IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.PlayOnce)] IFWAnimationRepeatBehaviors eRepeatBehavior,
 		[IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)][IFWComposer(DisplayedName = "Delay before repeat")]
 		[IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)] double dDelayBeforeRepeat,
 		[IFWComposer(DisplayedName = "Reset at end")]
@@ -97,7 +97,7 @@ namespace SellaNex.Presentation.Views
 		[IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)][IFWComposer(DisplayedName = "Running count")]
 		[IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)] long nRunningCount,
 		[IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)][IFWComposer(DisplayedName = "Repeat behavior")]
-		[IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)] IFWAnimationRepeatBehaviors eRepeatBehavior,
+		[IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.PlayOnce)] IFWAnimationRepeatBehaviors eRepeatBehavior,
 		[IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)][IFWComposer(DisplayedName = "Delay before repeat")]
 		[IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)] double dDelayBeforeRepeat,
 		[IFWComposer(DisplayedName = "Reset at end")]
@@ -123,7 +123,7 @@ namespace SellaNex.Presentation.Views
 		[IFWComposerRangeConstraint(Min = -360, Max = 360, Precision = 1)][IFWComposer(DisplayedName = "Angle offset")]double dAngle,
 			[IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5)][IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration)][IFWComposer(DisplayedName = "Duration (in seconds)")]double dDuration, [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear)][IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening)][IFWComposer(DisplayedName = "Tweening type")]IFWTweeningTypes eTweeningTypes,
 			[IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount)][IFWComposer(DisplayedName = "Running count")]	[IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1)]long nRunningCount,
-		[IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.eSetStartValue)][IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)][IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
+		[IFWViewModelInterfaceMethodArgument(Description = "Repeat behavior", DefaultValue = IFWAnimationRepeatBehaviors.PlayOnce)][IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)][IFWComposer(DisplayedName = "Repeat behavior")] IFWAnimationRepeatBehaviors eRepeatBehavior,
 		[IFWComposerParameter(Role = IFWComposerParameterRoles.eDelayBeforeRepeat)][IFWViewModelInterfaceMethodArgument(Description = "Delay before repeat", DefaultValue = 0)][IFWComposer(DisplayedName = "Delay before repeat")]double dDelayBeforeRepeat,
 		[IFWComposer(DisplayedName = "Reset at end")]
 		[IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)][IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)] bool bResetAtEnd)

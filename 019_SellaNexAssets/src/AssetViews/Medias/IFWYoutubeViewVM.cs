@@ -1255,7 +1255,7 @@ namespace SellaNex.Assets.AssetViews.Medias
 			[IFWComposer(DisplayedName = "Running count")]
 			long nRunningCount,
 
-			[IFWViewModelInterfaceMethodArgument(Description="Repeat behavior", DefaultValue=IFWAnimationRepeatBehaviors.eSetStartValue)]
+			[IFWViewModelInterfaceMethodArgument(Description="Repeat behavior", DefaultValue=IFWAnimationRepeatBehaviors.Count)]
 			[IFWComposerParameter(Role = IFWComposerParameterRoles.eRepeatBehavior)]
 			[IFWComposer(DisplayedName = "Repeat behavior")]
 			IFWAnimationRepeatBehaviors eRepeatBehavior,

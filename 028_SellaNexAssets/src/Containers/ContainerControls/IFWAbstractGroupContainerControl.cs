@@ -998,25 +998,25 @@ namespace SellaNex.Assets.Containers.ContainerControls
 				case IFWClosableState.Opened:
 					if ( !m_bIsUserActionEnabled )
 						Open ( IFWVisibilityAnimationType.ShowItem,
-							0L, IFWTweeningTypes.eLinear, 1L, 0L, false, IFWAnimationRepeatBehaviors.eSetStartValue, null );
+							0L, IFWTweeningTypes.eLinear, 1L, 0L, false, IFWAnimationRepeatBehaviors.FixedCount, null );
 					break;
 
 				case IFWClosableState.Opening:
 					if ( !m_bIsUserActionEnabled )
 						Open ( IFWVisibilityAnimationType.ShowItem,
-							500L, IFWTweeningTypes.eLinear, 1L, 0L, false, IFWAnimationRepeatBehaviors.eSetStartValue, null );
+							500L, IFWTweeningTypes.eLinear, 1L, 0L, false, IFWAnimationRepeatBehaviors.FixedCount, null );
 					break;
 
 				case IFWClosableState.Closing:
 					if ( !m_bIsUserActionEnabled )
 						Close ( IFWVisibilityAnimationType.ShowItem,
-							500L, IFWTweeningTypes.eLinear, 1L, 0L, false, IFWAnimationRepeatBehaviors.eSetStartValue, null );
+							500L, IFWTweeningTypes.eLinear, 1L, 0L, false, IFWAnimationRepeatBehaviors.FixedCount, null );
 					break;
 
 				case IFWClosableState.Closed:
 					if ( !m_bIsUserActionEnabled )
 						Close ( IFWVisibilityAnimationType.ShowItem,
-							0L, IFWTweeningTypes.eLinear, 1L, 0L, false, IFWAnimationRepeatBehaviors.eSetStartValue, null );
+							0L, IFWTweeningTypes.eLinear, 1L, 0L, false, IFWAnimationRepeatBehaviors.FixedCount, null );
 					break;
 
 				default:

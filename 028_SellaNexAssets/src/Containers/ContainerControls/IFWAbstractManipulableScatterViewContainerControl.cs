@@ -1728,7 +1728,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                         // leave events are raised for such a round trip.
                         if (resetAtEnd)
                         {
-                            SwitchToMinimized(0, 1, 0, IFWTweeningTypes.eEaseInOut, false, IFWAnimationRepeatBehaviors.eSetStartValue, () =>
+                            SwitchToMinimized(0, 1, 0, IFWTweeningTypes.eEaseInOut, false, IFWAnimationRepeatBehaviors.Default, () =>
                             {
                                 IFWAbstractManipulableScatterViewContainerVM refContainer = ContainerInterface as IFWAbstractManipulableScatterViewContainerVM;
                                 if (refContainer != null)
@@ -1748,7 +1748,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
 
                         if (resetAtEnd)
                         {
-                            SwitchToMaximized(0, 1, 0, IFWTweeningTypes.eEaseInOut, false, IFWAnimationRepeatBehaviors.eSetStartValue, () =>
+                            SwitchToMaximized(0, 1, 0, IFWTweeningTypes.eEaseInOut, false, IFWAnimationRepeatBehaviors.Default, () =>
                             {
                                 IFWAbstractManipulableScatterViewContainerVM refContainer = ContainerInterface as IFWAbstractManipulableScatterViewContainerVM;
                                 if (refContainer != null)
@@ -1768,7 +1768,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
 
                         if (resetAtEnd)
                         {
-                            SwitchToNormal(0, 1, 0, IFWTweeningTypes.eEaseInOut, false, IFWAnimationRepeatBehaviors.eSetStartValue, () =>
+                            SwitchToNormal(0, 1, 0, IFWTweeningTypes.eEaseInOut, false, IFWAnimationRepeatBehaviors.Default, () =>
                             {
                                 IFWAbstractManipulableScatterViewContainerVM refContainer = ContainerInterface as IFWAbstractManipulableScatterViewContainerVM;
                                 if (refContainer != null)
@@ -2173,7 +2173,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                                 new Action(() =>
                                 {
                                     SwitchToMaximized(duration, 1, 0,
-                                        IFWTweeningTypes.eLinear, false, IFWAnimationRepeatBehaviors.eSetStartValue, null,
+                                        IFWTweeningTypes.eLinear, false, IFWAnimationRepeatBehaviors.Default, null,
                                         bIsInit);
                                 }), DispatcherPriority.Normal);
 
@@ -2189,7 +2189,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                                 new Action(() =>
                                 {
                                     SwitchToMinimized(duration, 1, 0,
-                                        IFWTweeningTypes.eLinear, false, IFWAnimationRepeatBehaviors.eSetStartValue, null,
+                                        IFWTweeningTypes.eLinear, false, IFWAnimationRepeatBehaviors.Default, null,
                                         bIsInit);
                                 }), DispatcherPriority.Normal);
 
@@ -2205,7 +2205,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                                 new Action(() =>
                                 {
                                     SwitchToNormal(duration, 1, 0,
-                                        IFWTweeningTypes.eLinear, false, IFWAnimationRepeatBehaviors.eSetStartValue, null,
+                                        IFWTweeningTypes.eLinear, false, IFWAnimationRepeatBehaviors.Default, null,
                                         bIsInit);
                                 }), DispatcherPriority.Normal);
 

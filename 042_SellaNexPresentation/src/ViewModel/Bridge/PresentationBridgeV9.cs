@@ -248,7 +248,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 {
                     Value = new ValuePropertyValueModel()
                     {
-                        ExplicitValue = IFWAnimationRepeatBehaviors.eSetStartValue.ToString()
+                        ExplicitValue = IFWAnimationRepeatBehaviors.NONE.ToString()
                     }
                 }
             });
