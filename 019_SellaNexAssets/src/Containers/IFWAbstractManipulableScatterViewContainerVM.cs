@@ -28,22 +28,22 @@ namespace SellaNex.Assets.Containers
         /// <summary>
         ///     Tree event raised when the asset has been maximized
         /// </summary>
-        public static IFWTreeEvent MaximizedTreeEvent = new IFWDispatchableTreeEvent("Maximized", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent MaximizedTreeEvent = new IFWDispatchableTreeEvent("Maximized", IFWRoutingMode.Direct, IFWDispatchingModes.DispatchToChildren);
 
         /// <summary>
         ///     Tree event raised when the asset has been unmaximized
         /// </summary>
-        public static IFWTreeEvent UnmaximizedTreeEvent = new IFWDispatchableTreeEvent("Unmaximized", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent UnmaximizedTreeEvent = new IFWDispatchableTreeEvent("Unmaximized", IFWRoutingMode.Direct, IFWDispatchingModes.DispatchToChildren);
 
         /// <summary>
         ///     Tree event raised when the asset has been minimized
         /// </summary>
-        public static IFWTreeEvent MinimizedTreeEvent = new IFWDispatchableTreeEvent("Minimized", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent MinimizedTreeEvent = new IFWDispatchableTreeEvent("Minimized", IFWRoutingMode.Direct, IFWDispatchingModes.DispatchToChildren);
 
         /// <summary>
         ///     Tree event raised when the asset has been unminimized
         /// </summary>
-        public static IFWTreeEvent UnminimizedTreeEvent = new IFWDispatchableTreeEvent("Unminimized", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent UnminimizedTreeEvent = new IFWDispatchableTreeEvent("Unminimized", IFWRoutingMode.Direct, IFWDispatchingModes.DispatchToChildren);
 
         /// <summary>
         /// Resolved from the services locator. It can be null, and it is read only through a null

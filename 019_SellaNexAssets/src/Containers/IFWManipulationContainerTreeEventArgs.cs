@@ -19,13 +19,13 @@ namespace SellaNex.Assets.Containers
         /// Paremeter indicating a dispatchable tree event
         /// Dispatching : *Broadcasting
         /// </summary>
-        public static IFWTreeEvent MANIPULATED = new IFWDispatchableTreeEvent("Manipulated", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent MANIPULATED = new IFWDispatchableTreeEvent("Manipulated", IFWRoutingMode.Direct, IFWDispatchingModes.Broadcasting);
 
         /// <summary>
         /// Raised when a manipulation begins, next to MANIPULATED for its result. Both are routed
         /// directly and broadcast when dispatched.
         /// </summary>
-        public static IFWTreeEvent MANIPULATION_STARTED = new IFWDispatchableTreeEvent("ManipulationStarted", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent MANIPULATION_STARTED = new IFWDispatchableTreeEvent("ManipulationStarted", IFWRoutingMode.Direct, IFWDispatchingModes.Broadcasting);
 
         //============================================================
         // Properties

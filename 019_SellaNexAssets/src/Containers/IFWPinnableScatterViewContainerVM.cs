@@ -333,7 +333,7 @@ namespace SellaNex.Assets.Containers
         /// plain tree event; both bubble, and they are not interchangeable when handlers rely on
         /// dispatching.
         /// </summary>
-        public static TreeViewModel.IFWTreeEvent PinnedTreeEvent = new IFWDispatchableTreeEvent("Pinned", TreeViewModel.IFWRoutingMode.Bubbling, IFWDispatchingModes.eDispatched);
+        public static TreeViewModel.IFWTreeEvent PinnedTreeEvent = new IFWDispatchableTreeEvent("Pinned", TreeViewModel.IFWRoutingMode.Bubbling, IFWDispatchingModes.TUNNELINGUp);
         public static TreeViewModel.IFWTreeEvent UnpinnedTreeEvent = new TreeViewModel.IFWTreeEvent("Unpinned", TreeViewModel.IFWRoutingMode.Bubbling);
 
         #endregion IIFWPinContainerVariation

@@ -154,12 +154,12 @@ namespace SellaNex.Assets.Containers
         /// <summary>
         /// Represents the event when this item is moved into focus.
         /// </summary>
-        public static IFWTreeEvent MovedIntoFocusTreeEvent = new IFWDispatchableTreeEvent("MovedIntoFocus", IFWRoutingMode.Cascading, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent MovedIntoFocusTreeEvent = new IFWDispatchableTreeEvent("MovedIntoFocus", IFWRoutingMode.Cascading, IFWDispatchingModes.Centralized);
 
         /// <summary>
         /// Represents the event when this item is moved out of focus.
         /// </summary>
-        public static IFWTreeEvent MovedOutOfFocusTreeEvent = new IFWDispatchableTreeEvent("MovedOutOfFocus", IFWRoutingMode.Cascading, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent MovedOutOfFocusTreeEvent = new IFWDispatchableTreeEvent("MovedOutOfFocus", IFWRoutingMode.Cascading, IFWDispatchingModes.Centralized);
 
         /// <summary>
         /// Occurs when scrolling this item into focus is requested.

@@ -7,6 +7,22 @@ namespace SellaNex.Assets.Composites
     {
         eDispatched = 0,
         eDispatchedOnce,
-        eDispatchedUntilUsed
+        eDispatchedUntilUsed,
+        // Names the callers use for other ways of dispatching
+        None,
+        NonRemoteable,
+        Tunnelling,
+        TUNNELINGUp = Tunnelling,
+        BottomUp,
+        Broadcast,
+        Broadcasting = Broadcast,
+        Browser,
+        ByRoutedEventArgs,
+        Centralized,
+        DispatchToChildren,
+        DispatchToDisplayZones,
+        DispatchedByList,
+        UI_THREAD,
+        VISUAL
     }
 }

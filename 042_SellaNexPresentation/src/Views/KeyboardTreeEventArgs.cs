@@ -54,7 +54,7 @@ namespace SellaNex.Presentation.Views
         /// <summary>
         /// Shared event definition, created once for all instances.
         /// </summary>
-        public static IFWTreeEvent KeyPressedTreeEvent = new IFWDispatchableTreeEvent("KeyPressed", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent KeyPressedTreeEvent = new IFWDispatchableTreeEvent("KeyPressed", IFWRoutingMode.Direct, IFWDispatchingModes.Broadcast);
      
     }
 }

@@ -428,8 +428,8 @@ namespace SellaNex.Presentation.Views
         /// Dispatched bottom-up, so the most deeply nested view hears of a detected or lost RFID
         /// tag first.
         /// </summary>
-        public static IFWTreeEvent RFID_TAG_DETECTED = new IFWDispatchableTreeEvent("RFIDTagDetected", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
-        public static IFWTreeEvent RFID_TAG_LOST = new IFWDispatchableTreeEvent("RFIDTagLost", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent RFID_TAG_DETECTED = new IFWDispatchableTreeEvent("RFIDTagDetected", IFWRoutingMode.Direct, IFWDispatchingModes.BottomUp);
+        public static IFWTreeEvent RFID_TAG_LOST = new IFWDispatchableTreeEvent("RFIDTagLost", IFWRoutingMode.Direct, IFWDispatchingModes.BottomUp);
 
         [IFWComposer(Description = "Tag ID", DisplayedName = "Tag ID", Category = " ", IsBrowsable = true)]
         [IFWViewModelInterfaceProperty]

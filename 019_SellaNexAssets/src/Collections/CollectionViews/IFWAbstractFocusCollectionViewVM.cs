@@ -27,7 +27,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
 		/// Represents the <see cref="MovedToPrevious"/> tree event
 		/// </summary>
         public static IFWTreeEvent MovedToPreviousTreeEvent = new IFWDispatchableTreeEvent(
-            "MovedToPrevious", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+            "MovedToPrevious", IFWRoutingMode.Direct, IFWDispatchingModes.VISUAL);
 		#endregion
 
         #region MovedToNext member
@@ -35,7 +35,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// Represents the <see cref="MovedToNext"/> tree event
         /// </summary>
         public static IFWTreeEvent MovedToNextTreeEvent = new IFWDispatchableTreeEvent(
-            "MovedToNext", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+            "MovedToNext", IFWRoutingMode.Direct, IFWDispatchingModes.VISUAL);
         #endregion
 
         #region Members

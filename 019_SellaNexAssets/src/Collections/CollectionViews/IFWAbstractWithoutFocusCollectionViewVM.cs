@@ -19,8 +19,8 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// Static, so every instance shares one event identity. Handlers from all instances are
         /// keyed on this object.
         /// </summary>
-        public static IFWTreeEvent MovedBackwardTreeEvent = new IFWDispatchableTreeEvent("MovedBackward", IFWRoutingMode.Bubbling, IFWDispatchingModes.eDispatched);
-        public static IFWTreeEvent MovedForwardTreeEvent = new IFWDispatchableTreeEvent("MovedForward", IFWRoutingMode.Bubbling, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent MovedBackwardTreeEvent = new IFWDispatchableTreeEvent("MovedBackward", IFWRoutingMode.Bubbling, IFWDispatchingModes.DispatchedByList);
+        public static IFWTreeEvent MovedForwardTreeEvent = new IFWDispatchableTreeEvent("MovedForward", IFWRoutingMode.Bubbling, IFWDispatchingModes.DispatchedByList);
         #endregion
 
         #region Event MovedBackward

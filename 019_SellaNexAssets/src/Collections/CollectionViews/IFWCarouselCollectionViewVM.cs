@@ -547,7 +547,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// <summary>
         /// Raised when the scroll of carousel has been started.
         /// </summary>
-        public static IFWTreeEvent StartedScrollingTreeEvent = new IFWDispatchableTreeEvent("StartedScrolling", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatchedOnce);
+        public static IFWTreeEvent StartedScrollingTreeEvent = new IFWDispatchableTreeEvent("StartedScrolling", IFWRoutingMode.Direct, IFWDispatchingModes.NonRemoteable);
 
         /// <summary>
         /// Raised when the scroll of carousel has been started.

@@ -18,7 +18,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// with unspecified routing like the other map events.
         /// </summary>
         public static IFWTreeEvent DISPLAY_MODE_CHANGED = new IFWDispatchableTreeEvent
-            ("DisplayModeChanged", IFWRoutingMode.Unspecified, IFWDispatchingModes.eDispatched);
+            ("DisplayModeChanged", IFWRoutingMode.Unspecified, IFWDispatchingModes.ByRoutedEventArgs);
 
         #endregion
 

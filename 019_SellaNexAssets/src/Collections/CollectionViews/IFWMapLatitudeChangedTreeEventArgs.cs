@@ -18,7 +18,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// reassigning it changes which event all later instances are tagged with.
         /// </summary>
         public static IFWTreeEvent LATITUDE_CHANGED = new IFWDispatchableTreeEvent
-            ("LatitudeChanged", IFWRoutingMode.Unspecified, IFWDispatchingModes.eDispatched);
+            ("LatitudeChanged", IFWRoutingMode.Unspecified, IFWDispatchingModes.ByRoutedEventArgs);
 
         #endregion
 

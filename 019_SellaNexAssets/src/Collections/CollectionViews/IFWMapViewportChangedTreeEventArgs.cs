@@ -18,7 +18,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// "Map" prefix; handlers keyed by name must use this exact string.
         /// </summary>
         public static IFWTreeEvent VIEWPORT_CHANGED = new IFWDispatchableTreeEvent
-            ("MapViewportChanged", IFWRoutingMode.Unspecified, IFWDispatchingModes.eDispatched);
+            ("MapViewportChanged", IFWRoutingMode.Unspecified, IFWDispatchingModes.ByRoutedEventArgs);
 
         #endregion
 

@@ -18,7 +18,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// event for dispatch by routed event arguments.
         /// </summary>
         public static IFWTreeEvent ZOOM_CHANGED = new IFWDispatchableTreeEvent
-            ("ZoomChanged", IFWRoutingMode.Unspecified, IFWDispatchingModes.eDispatched);
+            ("ZoomChanged", IFWRoutingMode.Unspecified, IFWDispatchingModes.ByRoutedEventArgs);
 
         #endregion
 

@@ -12,7 +12,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// browser; every instance passes it to the base.
         /// </summary>
         public static IFWTreeEvent REACHED_DATE = new Composites.IFWDispatchableTreeEvent("ReachedDate",
-                IFWRoutingMode.Cascading, Composites.IFWDispatchingModes.eDispatched);
+                IFWRoutingMode.Cascading, Composites.IFWDispatchingModes.Browser);
         [IFWViewModelInterfaceProperty]
         [IFWComposer(Description = "Indicates the date time.", DisplayedName = "Date", Category = " ",
             IsBrowsable = true)]

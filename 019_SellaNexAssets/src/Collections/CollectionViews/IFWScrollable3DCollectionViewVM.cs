@@ -338,7 +338,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// this type.
         /// </summary>
         public static IFWTreeEvent ScrolledTreeEvent = new IFWDispatchableTreeEvent(
-            "Scrolled", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+            "Scrolled", IFWRoutingMode.Direct, IFWDispatchingModes.UI_THREAD);
         /// <summary>
         /// Scrolled event provides a way for the application to be notified when the collection is scrolled.
         /// </summary>
@@ -360,7 +360,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         }
 
         public static IFWTreeEvent MovedToPreviousTreeEvent = new IFWDispatchableTreeEvent(
-            "MovedToPrevious", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+            "MovedToPrevious", IFWRoutingMode.Direct, IFWDispatchingModes.UI_THREAD);
         /// <summary>
         /// MovedToPrevious event provides a way for the application to be notified when the collection is scrolled to the previous item.
         /// </summary>
@@ -382,7 +382,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         }
 
         public static IFWTreeEvent MovedToNextTreeEvent = new IFWDispatchableTreeEvent(
-            "MovedToNext", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatched);
+            "MovedToNext", IFWRoutingMode.Direct, IFWDispatchingModes.UI_THREAD);
         /// <summary>
         /// MovedToNext event provides a way for the application to be notified when the collection is scrolled to the next item.
         /// </summary>

@@ -183,7 +183,7 @@ namespace SellaNex.Assets.Containers.Containers
         /// <summary>
         /// "Routed event" for an item moved into focus, invokable from the Composer.
         /// </summary>
-        public static IFWTreeEvent MovedIntoFocusTreeEvent = new IFWDispatchableTreeEvent("MovedIntoFocus", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatchedOnce);
+        public static IFWTreeEvent MovedIntoFocusTreeEvent = new IFWDispatchableTreeEvent("MovedIntoFocus", IFWRoutingMode.Direct, IFWDispatchingModes.None);
         
         /// <summary>
         /// Occurs if the current item moved into focus.
@@ -212,7 +212,7 @@ namespace SellaNex.Assets.Containers.Containers
         /// Route the given <see cref="IFWAbstractFocusedContainerVM.MovedOutOfFocus"/> 
         /// to methods and invoke each handler implemented on the route.
         /// </summary>
-        public static IFWTreeEvent MovedOutOfFocusTreeEvent = new IFWDispatchableTreeEvent("MovedOutOfFocus", IFWRoutingMode.Direct, IFWDispatchingModes.eDispatchedOnce);
+        public static IFWTreeEvent MovedOutOfFocusTreeEvent = new IFWDispatchableTreeEvent("MovedOutOfFocus", IFWRoutingMode.Direct, IFWDispatchingModes.None);
 
         /// <summary>
         /// Occurs if the current contained asset is moved out of focus.

@@ -25,12 +25,12 @@ namespace SellaNex.Assets.Containers.Containers
         /// <summary>
         /// Rooting event for MovedOnScreen event
         /// </summary>
-        public static IFWTreeEvent MovedOnScreenTreeEvent = new IFWDispatchableTreeEvent("MovedOnScreen", IFWRoutingMode.Cascading, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent MovedOnScreenTreeEvent = new IFWDispatchableTreeEvent("MovedOnScreen", IFWRoutingMode.Cascading, IFWDispatchingModes.DispatchToDisplayZones);
 
         /// <summary>
         /// Rooting event for MovedOffScreen event
         /// </summary>
-        public static IFWTreeEvent MovedOffScreenTreeEvent = new IFWDispatchableTreeEvent("MovedOffScreen", IFWRoutingMode.Cascading, IFWDispatchingModes.eDispatched);
+        public static IFWTreeEvent MovedOffScreenTreeEvent = new IFWDispatchableTreeEvent("MovedOffScreen", IFWRoutingMode.Cascading, IFWDispatchingModes.DispatchToDisplayZones);
 
         #endregion
 

@@ -481,7 +481,7 @@ namespace SellaNex.Presentation.Triggers.EventTriggers
                 // does not handle the same gesture twice.
                 if (bConditionIsTrue && (EventName == IFWEventTriggers.Tapped.Name 
                                          || EventName == IFWEventTriggers.DoubleTapped.Name
-                                         || refDispatchedEventArgs.DispatchingMode == IFWDispatchingModes.eDispatched))
+                                         || refDispatchedEventArgs.DispatchingMode == IFWDispatchingModes.Tunnelling))
                 {
                     // Global event => stop propagation
                     ((IFWTreeEventArgs)refDispatchedEventArgs).IsPropagating = false;
