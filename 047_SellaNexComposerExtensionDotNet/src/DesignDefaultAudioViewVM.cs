@@ -131,7 +131,7 @@ namespace SellaNex.Composer.Extension.DotNet
             var properties = base.DeclareCustomProperties(refComposite);
 
             properties.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.Control));
-            properties.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.Display));
+            properties.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.TITLE));
             return properties;
         }
 

@@ -128,7 +128,7 @@ namespace SellaNex.Composer.Extension.DotNet
             // The base result is used without a null check, unlike in the image view.
             List<DesignPropertyDefinitionVM> result = base.DeclareCustomProperties(refComposite);
 
-            result.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.Display));
+            result.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.Flash));
 
             return result;
         }

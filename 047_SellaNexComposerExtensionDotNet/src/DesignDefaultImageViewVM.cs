@@ -176,7 +176,7 @@ namespace SellaNex.Composer.Extension.DotNet
             }
             // This toggle uses the Image stylable type, so the image view exposes only the image
             // experience style.
-            result.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.Display));
+            result.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.Image));
 
             return result;
         }

@@ -116,7 +116,7 @@ namespace SellaNex.Composer.Extension.DotNet
             List<DesignPropertyDefinitionVM> result = base.DeclareCustomProperties(refComposite);
 
             // The stylable type passed here decides which experience style the toggle binds to.
-            result.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator,StylablePropertyType.Display));
+            result.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator,StylablePropertyType.Flash));
 
             return result;
         }

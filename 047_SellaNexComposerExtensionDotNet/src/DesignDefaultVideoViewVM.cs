@@ -125,9 +125,9 @@ namespace SellaNex.Composer.Extension.DotNet
             List<DesignPropertyDefinitionVM> refPropertyList = base.DeclareCustomProperties(refComposite);
 
             refPropertyList.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator,
-                StylablePropertyType.Display));
+                StylablePropertyType.BACKGROUND));
             refPropertyList.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator,
-                StylablePropertyType.Display));
+                StylablePropertyType.LABEL));
             return refPropertyList;
         }
 

@@ -100,7 +100,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             List<DesignPropertyDefinitionVM> refPropertyList = base.DeclareCustomProperties(refComposite);
             refPropertyList.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator,
-                StylablePropertyType.Display));
+                StylablePropertyType.LABEL));
             return refPropertyList;
         }
 

@@ -151,7 +151,7 @@ namespace SellaNex.Composer.Extension.DotNet
             // experience-style property is appended after them.
             var refFinalList = base.DeclareCustomProperties(refComposite);
 
-            refFinalList.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.Display));
+            refFinalList.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, StylablePropertyType.Movable));
 
             return refFinalList;
         }

@@ -44,7 +44,7 @@ namespace SellaNex.Composer.Extension.DotNet
             // Appended after the base properties, so it follows them in declaration order.
             l_lstResult.Add(
                 new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator,
-                                                                 StylablePropertyType.Display));
+                                                                 StylablePropertyType.Custom));
 
             return l_lstResult;
         }

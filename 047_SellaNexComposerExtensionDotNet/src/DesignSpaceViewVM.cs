@@ -189,7 +189,7 @@ namespace SellaNex.Composer.Extension.DotNet
             // Extends the base property list rather than replacing it, so inherited custom
             // properties are kept.
             var list = base.DeclareCustomProperties(refComposite);
-            list.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, Presentation.Model.Services.StylablePropertyType.Display));
+            list.Add(new DesignUseExperienceStylePropertyDefinitionVM(refComposite.ServicesLocator, Presentation.Model.Services.StylablePropertyType.SpaceView));
             return list;
         }
 

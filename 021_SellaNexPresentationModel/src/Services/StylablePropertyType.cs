@@ -11,6 +11,17 @@ namespace SellaNex.Presentation.Model.Services
         Display,
         Control,
         Tool,
-        DrawingTool
+        DrawingTool,
+        // Names the callers give their own style toggles and the style window's tool-button tab
+        BACKGROUND,
+        LABEL,
+        TITLE,
+        Image,
+        Flash,
+        Movable,
+        Custom,
+        SpaceView,
+        AppMenuProperty,
+        SlidersBarsProperty
     }
 }

@@ -472,7 +472,7 @@ namespace SellaNex.Composer.ViewModel
 
                 // The tool-button category merges two property types, the app menu and the slider
                 // bars, into one list.
-                List<StylableProperty> lstToolButtonsProperties = m_refExperienceStylesService.GetStylablePropertiesForTypes(new List<StylablePropertyType>() { StylablePropertyType.Display, StylablePropertyType.Control });
+                List<StylableProperty> lstToolButtonsProperties = m_refExperienceStylesService.GetStylablePropertiesForTypes(new List<StylablePropertyType>() { StylablePropertyType.AppMenuProperty, StylablePropertyType.SlidersBarsProperty });
                 if (lstToolButtonsProperties != null && lstToolButtonsProperties.Any())
                 {
                     m_mapPropertiesToCategory[PropertyPanelRational.TITLE_TOOL_BUTTONS] = lstToolButtonsProperties;
