@@ -419,7 +419,7 @@ namespace Scene.Plugin.Composer
                 {
                     // With no stored choice, WINDOWS and TABLET platforms map to the Windows
                     // player and every other platform maps to the tablet player.
-                    UsePlayerWindows = platform == Platform.windows || platform == Platform.android;
+                    UsePlayerWindows = platform == Platform.windows || platform == Platform.TABLET;
                 }
 
                 IMainMenuService refMainMenuService = ServicesLocator.Resolve<IMainMenuService>();

@@ -23,5 +23,10 @@ namespace SellaNex.Presentation.Common.Helpers
         /// SSSP Platform
         /// </summary>
         sssp,
+        /// <summary>
+        /// Tablet played by the Windows player (the scene panel's player choice); no presentation
+        /// sets it, so it is never written to a file
+        /// </summary>
+        TABLET,
     };
 }
