@@ -11,6 +11,7 @@ namespace SellaNex.Assets.Contracts
         /// <summary>
         /// The requested start index or count lies beyond the data the source holds.
         /// </summary>
-        eOutOfRange
+        eOutOfRange,
+        Failure
     }
 }

@@ -589,7 +589,7 @@ namespace SellaNex.Assets.Collections.DomainComponents
             }
             else 
             {
-                dlgCallback(nQueryId, GetDataResults.eConnexionError, nStartIndex, null);
+                dlgCallback(nQueryId, GetDataResults.Failure, nStartIndex, null);
             }
         }
         public List<IIFWContract> GetData(long nStartIndex, long nItemsCount)
