@@ -86,7 +86,7 @@ namespace SellaNex.Composer.Common
 
                     if (refParameterComposerInfos != null && refParameterComposerInfos.Constraint is IFWComposerRangeConstraintInfo)
                         Arguments.Add(new DesignMethodActionRangeNumericArgumentDefinitionVM(m_refServicesLocator, refParameterInfos));
-                    else if (refParameterComposerInfos != null && refParameterComposerInfos.Role == IFWComposerResourceRole.None)
+                    else if (refParameterComposerInfos != null && refParameterComposerInfos.Role == IFWComposerResourceRole.Editable)
                         Arguments.Add(new DesignMethodActionExportInterfaceArgumentDefinitionVM(m_refServicesLocator, refParameterInfos));
                     else if (refParameterInfos.Type == IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(IFWLatitude)))
                         Arguments.Add(new DesignMethodActionLatitudeArgumentDefinitionVM(m_refServicesLocator, refParameterInfos));

@@ -47,5 +47,17 @@ namespace SellaNex.SystemCore.Reflection
         /// Resource is related to Icon.
         /// </summary>
         Icon,
+        /// <summary>
+        /// Parameter whose value the composer edits through the export interface editor.
+        /// </summary>
+        Editable,
+        /// <summary>
+        /// Parameter or property declared by an external asset descriptor.
+        /// </summary>
+        Input,
+        /// <summary>
+        /// Property holding a name.
+        /// </summary>
+        Name,
     }
 }

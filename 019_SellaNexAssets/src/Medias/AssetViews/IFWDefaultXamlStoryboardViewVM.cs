@@ -777,7 +777,7 @@ namespace SellaNex.Assets.Medias.AssetViews
 
         #region InitialView (System.Uri)
         [IFWViewModelInterfaceProperty]
-        [IFWComposer(DisplayedName = "Initial view", Category = "Collection behavior", Role = IFWComposerResourceRole.None, IsBrowsable = false)]
+        [IFWComposer(DisplayedName = "Initial view", Category = "Collection behavior", Role = IFWComposerResourceRole.Name, IsBrowsable = false)]
         public System.Uri InitialView
         {
             get

@@ -834,7 +834,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                                     // Parameters of a method that is itself an external asset are
                                     // grouped under the method title. All others are grouped under
                                     // the resource title.
-                                    var composerConstInfo = new IFWComposerInfo(animationEditable.Name, animationEditable.Description, animationEditable.Title, externalAssetMethod.IsExternalAsset ? externalAssetMethod.Title : resource.Title, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.None, true, false, constraint);
+                                    var composerConstInfo = new IFWComposerInfo(animationEditable.Name, animationEditable.Description, animationEditable.Title, externalAssetMethod.IsExternalAsset ? externalAssetMethod.Title : resource.Title, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.Input, true, false, constraint);
                                     paramItem.RegisterMetadata("Composer", composerConstInfo);
                                 }
                                 parameters.Add(paramItem);
@@ -898,7 +898,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                                     }
                                     constraint = new IFWComposerRangeConstraintInfo(min, max, 1);
                                 }
-                                var composerConstInfo = new IFWComposerInfo(animationEditable.Name, animationEditable.Description, animationEditable.Title, externalAssetMethod.IsExternalAsset ? externalAssetMethod.Title : resource.Title, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.None, true, false, constraint);
+                                var composerConstInfo = new IFWComposerInfo(animationEditable.Name, animationEditable.Description, animationEditable.Title, externalAssetMethod.IsExternalAsset ? externalAssetMethod.Title : resource.Title, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.Input, true, false, constraint);
                                 paramItem.RegisterMetadata("Composer", composerConstInfo);
                             }
 
@@ -962,7 +962,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                             categoryName = string.IsNullOrEmpty(resource.Title) ? resource.Name : resource.Title;
                         }
 
-                        var composerConstInfo = new IFWComposerInfo(externalAssetMethod.Name, externalAssetMethod.Description, externalAssetMethod.Title, categoryName, externalAssetMethod.SubCategory, string.Empty, string.Empty, IFWComposerResourceRole.None, true, false, null);
+                        var composerConstInfo = new IFWComposerInfo(externalAssetMethod.Name, externalAssetMethod.Description, externalAssetMethod.Title, categoryName, externalAssetMethod.SubCategory, string.Empty, string.Empty, IFWComposerResourceRole.Input, true, false, null);
                         methodDescriptor.RegisterMetadata("Composer", composerConstInfo);
                     }
                 }
@@ -990,7 +990,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                     var eventInfo = new IFWExternalEventInfo(resourceEvent.Name, resourceEvent.Description);
                     type.Events.Add(eventInfo);
 
-                    var constInfo = new IFWComposerInfo(resourceEvent.Name, resourceEvent.Description, resourceEvent.Title, resourceEvent.Category, resourceEvent.SubCategory, string.Empty, string.Empty, IFWComposerResourceRole.None, true, false, null);
+                    var constInfo = new IFWComposerInfo(resourceEvent.Name, resourceEvent.Description, resourceEvent.Title, resourceEvent.Category, resourceEvent.SubCategory, string.Empty, string.Empty, IFWComposerResourceRole.Input, true, false, null);
                     eventInfo.RegisterMetadata("Composer", constInfo);
 
                     if (resourceEvent.Properties != null)
@@ -1034,7 +1034,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                                 double max = propertyPair.Value.Maximum != null ? (double)propertyPair.Value.Maximum : double.MaxValue;
                                 constraint = new IFWComposerRangeConstraintInfo(min, max, 1);
                             }
-                            var constInfo2 = new IFWComposerInfo(propertyName, propertyPair.Value.Description, propertyPair.Value.Title, propertyPair.Value.Title, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.None, true, readOnly, constraint);
+                            var constInfo2 = new IFWComposerInfo(propertyName, propertyPair.Value.Description, propertyPair.Value.Title, propertyPair.Value.Title, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.Input, true, readOnly, constraint);
                             pDescriptor.RegisterMetadata("Composer", constInfo2);
 
                             eventInfo.AddArgument(pDescriptor);
@@ -1242,7 +1242,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                                 double max = pre.Value.Maximum ?? double.MaxValue;
                                 constraint = new IFWComposerRangeConstraintInfo(min, max, 1);
                             }
-                            var constInfo = new IFWComposerInfo(propName, pre.Value.Description, pre.Value.Title, titleA, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.None, true, readOnly, constraint);
+                            var constInfo = new IFWComposerInfo(propName, pre.Value.Description, pre.Value.Title, titleA, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.Input, true, readOnly, constraint);
                             pDescriptor.RegisterMetadata("Composer", constInfo);
 
                             subType.AddProperty(pDescriptor);
