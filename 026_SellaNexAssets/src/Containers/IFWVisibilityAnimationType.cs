@@ -10,7 +10,8 @@ namespace SellaNex.Assets.Containers
     {
         Fade,
         Zoom,
-        FadeAndZoom,        None,
+        FadeAndZoom,
+        None,
         ChangeOpacity,
         ChangeScale,
         ShowItem,

@@ -446,7 +446,7 @@ namespace SellaNex.Assets.Space3D
                 {
                     refBitmapImage = new BitmapImage(TypedInterface.BackgroundImage);
                 }else{
-                    refBitmapImage = new BitmapImage(new Uri("pack://application:,,,/EvsaRa.Extensions.View.WPF;Component/Resources/Brushes/Fog_Texture.png"));
+                    refBitmapImage = new BitmapImage(new Uri("pack://application:,,,/SellaNexAssets028;Component/Resources/Brushes/Fog_Texture.png"));
                 }
 
                 double dWidth = refBitmapImage.PixelWidth;
