@@ -5,8 +5,8 @@ namespace SellaNex.MVVM.ViewModel.TreeViewModel
     internal static class IFWTreeEventManager
     {
         /// <summary>
-        /// Bubbling events climb the parents, cascading events walk the subtree, direct events reach
-        /// the source's own handlers only.
+        /// Bubbling events climb the parents, cascading events walk the subtree, direct events and
+        /// events whose routing is not specified reach the source's own handlers only.
         /// </summary>
         internal static void TriggerTreeEvent(IFWTreeEventArgs refEventArgs)
         {
@@ -19,6 +19,7 @@ namespace SellaNex.MVVM.ViewModel.TreeViewModel
                     TriggerCascadingTreeEvent(refEventArgs, refEventArgs.OriginalSource);
                     break;
                 case IFWRoutingMode.Direct:
+                case IFWRoutingMode.Unspecified:
                     refEventArgs.IsPropagating = false;
                     TriggerBubblingTreeEvent(refEventArgs, refEventArgs.OriginalSource);
                     break;

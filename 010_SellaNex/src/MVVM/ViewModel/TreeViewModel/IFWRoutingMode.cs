@@ -28,7 +28,8 @@ namespace SellaNex.MVVM.ViewModel.TreeViewModel
         None,
 
         /// <summary>
-        /// Routing not specified: the event is not passed to any handler.
+        /// Routing not specified: the event reaches the handlers of the view model that raises it only
+        /// (as the events that view models raise on themselves, e.g. the web page's commands, expect).
         /// </summary>
         Unspecified
     }
