@@ -1,4 +1,5 @@
 using System;
+using System.Windows;
 using System.Windows.Data;
 
 namespace Scene.Plugin.Composer.Controls
@@ -57,6 +58,29 @@ namespace Scene.Plugin.Composer.Controls
             // Always writes the parameter back, even when the target turns false, so bindings
             // using this typically go one way or only on check.
             return parameter;
+        }
+    }
+
+    /// <summary>
+    /// Places a guide line's move thumb at the guide's Value (the top margin of a horizontal guide, the
+    /// left margin of a vertical one, the orientation given as parameter) and gives the Value back when
+    /// a drag moves that margin. The 3 added back is the 3 the thumb takes off on each drag step, so the
+    /// guide follows the pointer.
+    /// </summary>
+    public class GuideLineValueToMarginConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter,
+            System.Globalization.CultureInfo culture)
+        {
+            double d = (double)value;
+            return (GuideLineOrientation)parameter == GuideLineOrientation.Horizontal ? new Thickness(0, d, 0, 0) : new Thickness(d, 0, 0, 0);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter,
+            System.Globalization.CultureInfo culture)
+        {
+            Thickness refMargin = (Thickness)value;
+            return ((GuideLineOrientation)parameter == GuideLineOrientation.Horizontal ? refMargin.Top : refMargin.Left) + 3;
         }
     }
 }
