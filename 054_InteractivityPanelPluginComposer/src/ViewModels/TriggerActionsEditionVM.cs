@@ -46,6 +46,8 @@ namespace SellaNex.Composer.Common.ViewModel
                 if (this.m_bIsTimelineVisible != value)
                 {
                     this.m_bIsTimelineVisible = value;
+                    // The timeline of the edited trigger exists while it is shown; hiding it disposes it.
+                    this.ActionsTimelineEdition = value ? new ActionsTimelineEditionVM(this.ServicesLocator, this) { DesignComposite = this.DesignComposite, Trigger = this.Trigger } : null;
                     this.NotifyPropertyChanged("IsTimelineVisible");
                     if (this.IsTimelineVisibleChanged != null)
                     {
@@ -60,6 +62,30 @@ namespace SellaNex.Composer.Common.ViewModel
         /// </summary>
         public event IFWPropertyChangedEventHandler<bool> IsTimelineVisibleChanged;
         #endregion IsTimelineVisible
+        #region ActionsTimelineEdition
+
+        protected ActionsTimelineEditionVM m_refActionsTimelineEdition;
+
+        /// <summary>
+        /// Timeline of the edited trigger's actions, while the timeline is visible; the one it replaces is disposed.
+        /// </summary>
+        public ActionsTimelineEditionVM ActionsTimelineEdition
+        {
+            get { return this.m_refActionsTimelineEdition; }
+            protected set
+            {
+                if (this.m_refActionsTimelineEdition != value)
+                {
+                    if (this.m_refActionsTimelineEdition != null)
+                    {
+                        this.m_refActionsTimelineEdition.Dispose();
+                    }
+                    this.m_refActionsTimelineEdition = value;
+                    this.NotifyPropertyChanged("ActionsTimelineEdition");
+                }
+            }
+        }
+        #endregion ActionsTimelineEdition
         #region Commands
 
         /// <summary>
@@ -88,6 +114,39 @@ namespace SellaNex.Composer.Common.ViewModel
             this.ShowTimeline = new IFWDelegateCommand(o => this.IsTimelineVisible = true);
             this.HideTimeline = new IFWDelegateCommand(o => this.IsTimelineVisible = false);
             this.ToggleTimeline = new IFWDelegateCommand(o => this.IsTimelineVisible = !this.IsTimelineVisible);
+        }
+
+        /// <summary>
+        /// The timeline follows the edited composite.
+        /// </summary>
+        protected override void HandleDesignCompositeChanged(DesignLocalCompositeVM refOldValue, DesignLocalCompositeVM refNewValue)
+        {
+            base.HandleDesignCompositeChanged(refOldValue, refNewValue);
+            if (this.ActionsTimelineEdition != null)
+            {
+                this.ActionsTimelineEdition.DesignComposite = refNewValue;
+            }
+        }
+
+        /// <summary>
+        /// The timeline follows the edited trigger.
+        /// </summary>
+        protected override void HandleTriggerChanged(DesignTriggerVM refOldValue, DesignTriggerVM refNewValue)
+        {
+            base.HandleTriggerChanged(refOldValue, refNewValue);
+            if (this.ActionsTimelineEdition != null)
+            {
+                this.ActionsTimelineEdition.Trigger = refNewValue;
+            }
+        }
+
+        /// <summary>
+        /// Disposes the timeline, then the edition.
+        /// </summary>
+        public override void Dispose()
+        {
+            this.ActionsTimelineEdition = null;
+            base.Dispose();
         }
     }
 }

@@ -500,7 +500,7 @@ namespace SellaNex.Composer.Common.ViewModel
 			ActionsEditor = refActionsEditor;
 
 			// At this point the timeline is still empty, so this call sets nothing. Rows built
-			// later get their offset only when the editor's offset next changes.
+			// later take the editor's offset when they are built.
 			UpdateActionTimelineVerticalOffset();
 
             //Commands
@@ -560,8 +560,7 @@ namespace SellaNex.Composer.Common.ViewModel
                 });
 			});
 
-            // The handler is attached to the selection service here, and Dispose never detaches
-            // it.
+            // The handler is attached to the selection service here, and Dispose detaches it.
             ServicesLocator.Resolve<ISelectionService>().ItemSelected += ActionsTimelineEditionVM_ItemSelected;
         }
 		#endregion Constructors
@@ -893,6 +892,8 @@ namespace SellaNex.Composer.Common.ViewModel
                     // composite and a trigger are set.
                     m_refCursorTimelineVM = new CursorTimelineVM(ServicesLocator, DesignComposite);
                     ActionsTimeline.Add(m_refCursorTimelineVM);
+
+                    UpdateActionTimelineVerticalOffset();
                 }
             }
             catch (Exception)
@@ -952,6 +953,8 @@ namespace SellaNex.Composer.Common.ViewModel
 			// and unhooks events before the timeline items are disposed.
 			DesignComposite = null;
 			Trigger = null;
+
+			ServicesLocator.Resolve<ISelectionService>().ItemSelected -= ActionsTimelineEditionVM_ItemSelected;
 
 			ActionsTimeline.ClearDisposingItems();
 			ActionsTimeline = null;
