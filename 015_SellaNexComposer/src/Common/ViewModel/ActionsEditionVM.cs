@@ -613,6 +613,17 @@ namespace SellaNex.Composer.Common.ViewModel
         /// <param name="e"></param>
         protected void OnSelectionChanged(object sender, EventArgs e)
         {
+            // The edition follows the one selected composite (selecting a trigger or an action selects
+            // its composite too) and its one selected trigger, or else the trigger of its selected
+            // actions; with none selected it keeps its trigger while that belongs to the composite.
+            this.DesignComposite = this.m_lstSelectedComposites.Count() == 1 ? this.m_lstSelectedComposites.First() : null;
+            DesignTriggerVM refSelectedTrigger = this.m_lstSelectedTriggers.Count() == 1 ? this.m_lstSelectedTriggers.First()
+                : this.m_lstSelectedActions.Count() != 0 ? this.m_lstSelectedActions.First().Trigger : null;
+            if (refSelectedTrigger != null || this.DesignComposite == null || this.Trigger == null || this.Trigger.OwnerModel != this.DesignComposite.Model)
+            {
+                this.Trigger = refSelectedTrigger;
+            }
+
             // Any trigger or action being selected ends new-action mode;
             // HandleIsEditingNewActionChanged then drops an empty edited synthesis.
             if (this.m_lstSelectedTriggers.Count() != 0 || this.m_lstSelectedActions.Count() != 0)
