@@ -13,6 +13,7 @@ namespace SellaNex.Assets.Inputs
     /// <summary>
     /// Marks that no particular data type is requested.
     /// </summary>
-    None
+    None,
+    Char
   }
 }

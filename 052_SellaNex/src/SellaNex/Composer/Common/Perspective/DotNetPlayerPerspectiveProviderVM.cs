@@ -141,7 +141,7 @@ namespace SellaNex.Composer.Common.Perspective
             var lInputManagerSvc = new Assets.Inputs.Services.IFWInputManagerService();
             base.ServicesLocator.Add<Assets.Inputs.Services.IIFWInputManagerService>(lInputManagerSvc);
             lInputManagerSvc.SetInputVisualConfigurationForDataType(Assets.Inputs.IFWInputDataType.String, "Keyboard", "Alphanumeric");
-            lInputManagerSvc.SetInputVisualConfigurationForDataType(Assets.Inputs.IFWInputDataType.String, "Keyboard", "Alphanumeric");
+            lInputManagerSvc.SetInputVisualConfigurationForDataType(Assets.Inputs.IFWInputDataType.Char, "Keyboard", "Alphanumeric");
             lInputManagerSvc.SetInputVisualConfigurationForDataType(Assets.Inputs.IFWInputDataType.Number, "Keyboard", "Numeric");
 
             base.ServicesLocator.Add<Presentation.ViewModel.Bridge.IPresentationBridgeService>(new Presentation.ViewModel.Bridge.PresentationBridgeService(this.ServicesLocator));
