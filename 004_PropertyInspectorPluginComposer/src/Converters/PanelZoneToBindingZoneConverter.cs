@@ -29,14 +29,14 @@ namespace PropertyInspector.Plugin.Composer.Converters
             {
                 case PanelZone.FirstColumn:
                 case PanelZone.FourthColumn:
-                    // Corner and bottom zones all map to the configured DockingZone.
+                    // The outer columns map to the configured DockingZone.
                     return DockingZone;
                 case PanelZone.SecondColumn:
                     return PanelZone.SecondColumn;
                 case PanelZone.ThirdColumn:
                     return PanelZone.ThirdColumn;
                 default:
-                    // Any other zone, including Undefined, is treated as CenterLeft.
+                    // Any other zone, including Undefined, is treated as SecondColumn.
                     return PanelZone.SecondColumn;
             }
         }

@@ -1238,10 +1238,10 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
         /// <summary>
         /// Request the properties panel switch to binding mode
         /// </summary>
-        /// <param name="zone">Panel zone where to display the panel (bottom by default)</param>
+        /// <param name="zone">Panel zone where to display the panel (first column by default)</param>
         public void SwitchToBindingMode(PanelZone zone = PanelZone.Undefined)
         {
-            // Auto always resolves to the bottom zone.
+            // Undefined always resolves to the first column.
             if(zone == PanelZone.Undefined)
             {
                 zone = PanelZone.FirstColumn;

@@ -215,7 +215,7 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
                 {
                     switch (PropertiesPanelContent.CurrentPickerState.PanelZone)
                     {
-                        // None means the state has no preference, so the zone already in the
+                        // Undefined means the state has no preference, so the zone already in the
                         // settings is left as it is.
                         case PanelZone.Undefined:
                             // no zone, keep current one.
@@ -258,7 +258,7 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
                                 break;
                             }
 
-                        // A hidden zone disables docking and falls back to floating so the panel
+                        // A temporary zone disables docking and falls back to floating so the panel
                         // still has a zone it can be shown in.
                         case PanelZone.Temporary:
                             IsDockingEnabled = false;
@@ -291,7 +291,7 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
                 if (this.IsVisible &&
                     PropertiesPanelContent.CurrentPickerState is ClosedBindingPanelState)
                 {
-                    // None leaves the choice of zone to the binding mode.
+                    // Undefined leaves the choice of zone to the binding mode.
                     PropertiesPanelContent.SwitchToBindingMode(PanelZone.Undefined);
                 }
                 else if (!this.IsVisible &&

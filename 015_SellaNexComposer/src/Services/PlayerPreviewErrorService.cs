@@ -31,7 +31,7 @@ namespace SellaNex.Composer.Services
             if (ex is SellaNex.Assets.ExternalAssets.Protocols.Excel.ClosedXMLException)
             {
                 IDialogService serv = ServicesLocator.Resolve<IDialogService>();
-                // The DashboardPreview application key selects the preview's variant of the Excel
+                // The Player application key selects the preview's variant of the Excel
                 // column error title and message.
                 string title = ErrorRessourcesHelper.GetTitle(TelveFenErrorCode.Code_10005,
                     SellaNex.Presentation.Common.Helpers.ErrorRessourcesHelper.ApplicationEnum.Player);
