@@ -317,34 +317,12 @@ namespace SellaNex.Composer.Controls
         }
 
         /// <summary>
-        /// Depth-first search for the first element whose DataContext is a local tree item showing the
-        /// given model; returns null when none is found.
+        /// First descendant (depth-first) whose DataContext is a local tree item showing the given
+        /// model; returns null when none is found.
         /// </summary>
         protected FrameworkElement GetLocalItemForModel(FrameworkElement refRoot, CompositeModel refModel)
         {
-            if (refRoot == null)
-            {
-                return null;
-            }
-
-            var refItem = refRoot.DataContext as LocalTreeItemVM;
-            if (refItem != null && refItem.Model == refModel)
-            {
-                return refRoot;
-            }
-
-            int iVisualChildrenCount = VisualTreeHelper.GetChildrenCount(refRoot);
-            for (int i = 0; i != iVisualChildrenCount; ++i)
-            {
-                FrameworkElement refChild = VisualTreeHelper.GetChild(refRoot, i) as FrameworkElement;
-                FrameworkElement refReturn = GetLocalItemForModel(refChild, refModel);
-                if (refReturn != null)
-                {
-                    return refReturn;
-                }
-            }
-
-            return null;
+            return FindVisualChildren<FrameworkElement>(refRoot).FirstOrDefault(refElement => refElement.DataContext is LocalTreeItemVM && ((LocalTreeItemVM)refElement.DataContext).Model == refModel);
         }
 
         /// <summary>
