@@ -60,8 +60,6 @@ namespace Farseers.Toolkit.Networking.Tcp.Server
         public event EventHandler<ClientConnectedEventArgs> ClientConnected;
         public event EventHandler<ClientDisconnectedEventArgs> ClientDisconnected;
 
-        public bool IsStarted { get { return m_refListener != null; } }
-
         /// <summary>
         /// Listens on the host's address and the port. With bAcceptsOneClientPerID, a client that
         /// says hello under an id already connected replaces the older connection.

@@ -1,6 +1,5 @@
 // Stands in for AvalonEdit's highlighting (ICSharpCode.AvalonEdit.Highlighting and .Xshd): reads
-// the name of a .xshd syntax definition and registers it by that name.
-using System.Collections.Generic;
+// the name of a .xshd syntax definition.
 using System.Xml;
 
 namespace ICSharpCode.AvalonEdit.Highlighting
@@ -13,23 +12,10 @@ namespace ICSharpCode.AvalonEdit.Highlighting
     public class HighlightingManager
     {
         private static readonly HighlightingManager s_refInstance = new HighlightingManager();
-        private readonly Dictionary<string, IHighlightingDefinition> m_dicDefinitions = new Dictionary<string, IHighlightingDefinition>();
 
         public static HighlightingManager Instance
         {
             get { return s_refInstance; }
-        }
-
-        public IHighlightingDefinition GetDefinition(string name)
-        {
-            IHighlightingDefinition definition;
-            return m_dicDefinitions.TryGetValue(name, out definition) ? definition : null;
-        }
-
-        internal void Register(IHighlightingDefinition definition)
-        {
-            if (!string.IsNullOrEmpty(definition.Name))
-                m_dicDefinitions[definition.Name] = definition;
         }
     }
 }
@@ -47,10 +33,7 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
         public static IHighlightingDefinition Load(XmlReader reader, HighlightingManager resolver)
         {
             reader.MoveToContent();
-            var definition = new XshdDefinition { Name = reader.GetAttribute("name") };
-            if (resolver != null)
-                resolver.Register(definition);
-            return definition;
+            return new XshdDefinition { Name = reader.GetAttribute("name") };
         }
     }
 }

@@ -6,12 +6,7 @@ namespace pdftron.SDF
     {
         public enum SaveOptions
         {
-            e_incremental = 1,
-            e_remove_unused = 2,
-            e_hex_strings = 4,
-            e_omit_xref = 8,
-            e_linearized = 16,
-            e_compatibility = 32
+            e_linearized = 16
         }
     }
 }
