@@ -15,7 +15,7 @@ namespace SellaNex.Composer.ExternalAssets.InstancesList
     /// change, and subclasses hook into the virtual Validate/Handle methods to mirror edits onto
     /// the underlying model.
     /// </summary>
-    public class AbstractInterfaceAssetItemVM: IFWViewModel, ISelectablePanelItemVM
+    public class AbstractInterfaceAssetItemVM: IFWViewModel, ISelectablePanelItemVM, IMouseListenerPanelItemVM
     {
         #region SERVICES
         /// <summary>

@@ -17,7 +17,7 @@ namespace SellaNex.Composer.ExternalAssets.RepositoryView
     /// <summary>
     /// Abstract class representing a panel on the external catalog repository.
     /// </summary>
-    public abstract class AbstractRepositoryInterfaceAssetPanelItem : IFWViewModel, ISelectablePanelItemVM
+    public abstract class AbstractRepositoryInterfaceAssetPanelItem : IFWViewModel, ISelectablePanelItemVM, IMouseListenerPanelItemVM
     {
         #region Fields
 
