@@ -268,15 +268,17 @@ namespace SellaNex.Composer.Services
         }
         /// <summary>
         /// Called by the injector for each root item before it is injected: turns the design
-        /// accelerator's "da://target/..." values into references to the external asset the mashup
-        /// brings (the injector then maps it onto the target's one) and "da://name/..." values into
-        /// references to the mashup's visuals.
+        /// accelerator's "da://target/..." values into references to the external asset the injector
+        /// maps the mashup's one to (the target's asset it is aliased to or substituted by, else the
+        /// mashup's own) and "da://name/..." values into references to the mashup's visuals.
         /// </summary>
         protected virtual void FinalizePasteMashupItemModel(MashupItemModel refInjectedModel)
         {
             ModelsMashupModel refMashup = MashupInjector.Context.ModelsMashup;
             MashupExternalAssetModel refExternalAsset = refMashup.Roots.OfType<MashupExternalAssetModel>().FirstOrDefault();
-            StencilContext refContext = refExternalAsset == null ? null : new StencilContext { ReferenceExternalAsset = refExternalAsset.Composite as ExternalAssetModel };
+            // The injector has already mapped the item's values, so the asset goes through its lookup here.
+            ExternalAssetPropertyValueModel refTargetAsset = refExternalAsset == null ? null : MashupInjector.Context.ProcessPropertyValue(new ExternalAssetPropertyValueModel { Composite = refExternalAsset.Composite as ExternalAssetModel }) as ExternalAssetPropertyValueModel;
+            StencilContext refContext = refTargetAsset == null ? null : new StencilContext { ReferenceExternalAsset = refTargetAsset.Composite };
 
             Consolidate(refInjectedModel.Model, refContext, refMashup.Roots.Select(item => item.Model).OfType<VisualModel>().ToList());
 
