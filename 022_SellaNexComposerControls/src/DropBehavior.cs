@@ -13,7 +13,7 @@ namespace SellaNex.Composer.Controls
     {
         public static readonly DependencyProperty ServicesLocatorProperty =
             DependencyProperty.Register("ServicesLocator", typeof(IIFWServicesLocator), typeof(DropBehavior),
-                new FrameworkPropertyMetadata(null));
+                new FrameworkPropertyMetadata(null, OnServicesLocatorChanged));
 
         private IDragAndDropManager m_refDragAndDropManager;
 
@@ -23,12 +23,23 @@ namespace SellaNex.Composer.Controls
             set { SetValue(ServicesLocatorProperty, value); }
         }
 
+        /// <summary>
+        /// A view binds the locator, which may arrive after the behavior is attached, so the
+        /// manager is resolved again when it changes.
+        /// </summary>
+        private static void OnServicesLocatorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var refBehavior = (DropBehavior)d;
+            if (refBehavior.ServicesLocator != null && refBehavior.ServicesLocator.HasService<IDragAndDropManager>())
+            {
+                refBehavior.m_refDragAndDropManager = refBehavior.ServicesLocator.Resolve<IDragAndDropManager>();
+            }
+        }
+
         protected override void OnAttached()
         {
             base.OnAttached();
 
-            // The manager is resolved only once, at attach time, so ServicesLocator must already
-            // be set then; a later change is not picked up.
             if(ServicesLocator != null && ServicesLocator.HasService<IDragAndDropManager>())
             {
                 m_refDragAndDropManager = ServicesLocator.Resolve<IDragAndDropManager>();
