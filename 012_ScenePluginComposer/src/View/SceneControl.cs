@@ -11,6 +11,7 @@ using Scene.Plugin.Composer.Manipulation.Managers;
 using SellaNex.Assets.Visuals;
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Common.Interfaces.Services;
+using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extensibility.Services;
 using SellaNex.Events;
 using SellaNex.Helpers;
@@ -420,6 +421,33 @@ namespace Scene.Plugin.Composer.View
             if (refManager != null && IsEligibleForDragAndDrop(refManager.Model))
                 return new Tuple<CollectionModel, FrameworkElement>(refManager.Model, refManager.GetManipulationReference());
             return new Tuple<CollectionModel, FrameworkElement>(null, null);
+        }
+
+        #endregion
+
+        #region Drop target
+
+        /// <summary>
+        /// Gives the drag-and-drop manager the drop target before the scene's drop behavior runs the drop:
+        /// the edited collection when it accepts drops, else the shown space, at the drop point in its control.
+        /// </summary>
+        protected override void OnPreviewDrop(DragEventArgs e)
+        {
+            base.OnPreviewDrop(e);
+            ScenePanelVM refScenePanel = DataContext as ScenePanelVM;
+            if (refScenePanel == null || ServicesLocator == null || !ServicesLocator.HasService<IDragAndDropManager>())
+                return;
+            Tuple<CollectionModel, FrameworkElement> refTarget = GetFocusedCollectionTarget();
+            object refTargetModel = refTarget.Item1;
+            IInputElement refTargetControl = refTarget.Item2;
+            if (refTargetModel == null && refScenePanel.SpaceComposite != null && refScenePanel.SpaceComposite.Definition != null)
+            {
+                ScreenVM refScreen = refScenePanel.SpaceComposite.Definition.RuntimeInstanceId as ScreenVM;
+                refTargetModel = refScenePanel.Model;
+                refTargetControl = refScreen != null ? refScreen.VisualControl as IInputElement : null;
+            }
+            if (refTargetModel != null)
+                ServicesLocator.Resolve<IDragAndDropManager>().SetDropTarget(refTargetModel, refTargetControl != null ? e.GetPosition(refTargetControl) : (Point?)null);
         }
 
         #endregion
