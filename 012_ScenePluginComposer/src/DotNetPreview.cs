@@ -1,4 +1,6 @@
 using SellaNex.Presentation.Visuals.Presentation;
+using SellaNex.Presentation.Common.Services;
+using SellaNex.ServicesLocator.Interfaces;
 
 namespace Scene.Plugin.Composer
 {
@@ -29,6 +31,19 @@ namespace Scene.Plugin.Composer
             refPresentation.AddReference();
             m_PreviewServiceProvider.Presentation = refPresentation;
             m_refPlayerPreviewWindow.Presentation = refPresentation;
+            // The preview opens on the space selected in the composer: the presentation follows
+            // the runtime service's design-mode space.
+            if (!string.IsNullOrEmpty(m_PreviewServiceProvider.StartSpaceName))
+                ((IPlayerRuntimeStatusService)m_PreviewServiceProvider.ServicesLocator.Resolve<IIFWRuntimeService>()).CurrentSpaceNameInDesignMode = m_PreviewServiceProvider.StartSpaceName;
+        }
+
+        /// <summary>
+        /// Releases the window, which disposes the provider and lets the presentation go.
+        /// </summary>
+        public override void Dispose()
+        {
+            m_refPlayerPreviewWindow.Dispose();
+            base.Dispose();
         }
     }
 }

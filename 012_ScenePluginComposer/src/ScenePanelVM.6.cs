@@ -14,6 +14,7 @@ using System.Windows.Threading;
 using SellaNex.Animations;
 using SellaNex.Assets.Bindings.Services;
 using SellaNex.Assets.Converters;
+using SellaNex.Assets.ExternalAssets.Export;
 using SellaNex.Assets.ExternalAssets.Descriptor;
 using SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded;
 using SellaNex.Assets.Inputs;
@@ -115,6 +116,8 @@ namespace Scene.Plugin.Composer
 				PreviewWindowServicesLocator.Remove<IIFWViewControlsLibrary>();
 				PreviewWindowServicesLocator.Remove<IIFWContainersLibrary>();
 				PreviewWindowServicesLocator.Remove<IIFWCollectionViewsLibrary>();
+				PreviewWindowServicesLocator.Remove<IPlayerNavigationService>();
+				PreviewWindowServicesLocator.Remove<IIFWExportInterfaceService>();
 				StopPreviewRemoteControl();
 				PreviewWindowServicesLocator.Remove<IIFWStylesLibrary>();
 				PreviewWindowServicesLocator.Remove<IIFWTimerService>();
@@ -226,6 +229,11 @@ namespace Scene.Plugin.Composer
 			PreviewWindowServicesLocator.Add<IIFWContainersLibrary>(new IFWContainersLibrary(PreviewWindowServicesLocator));
 			// Layers and collections resolve their views through it, as in the composer's player perspective.
 			PreviewWindowServicesLocator.Add<IIFWCollectionViewsLibrary>(new IFWCollectionViewsLibrary(PreviewWindowServicesLocator));
+			// The player resolves these without a guard: navigation for its keys, its Exit action and the
+			// remote control (the PresentationVM gives itself to it when created), and the export service
+			// for the scatter containers' export button.
+			PreviewWindowServicesLocator.Add<IPlayerNavigationService>(new PlayerNavigationService(PreviewWindowServicesLocator));
+			PreviewWindowServicesLocator.Add<IIFWExportInterfaceService>(new IFWExportInterfaceService());
 			PreviewWindowServicesLocator.Add<IIFWTimerService>(new IFWDispatcherTimerService());
 			PreviewWindowServicesLocator.Add<IIFWInvokationService>(new IFWDispatcherInvokationService());
 			PreviewWindowServicesLocator.Add<IIFWTasksSchedulerService>(new IFWTasksSchedulerService(PreviewWindowServicesLocator));
