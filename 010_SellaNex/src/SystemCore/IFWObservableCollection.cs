@@ -9,7 +9,8 @@ using SellaNex.SystemCore.Interfaces;
 namespace SellaNex.SystemCore
 {
     /// <summary>
-    /// Observable collection that forwards every change through CollectionItemsChanged and also
+    /// Observable collection that forwards every change through CollectionItemsChanged (a clear as
+    /// one Remove per item) and also
     /// raises one ItemAdded or ItemRemoved event per item. All of them are raised from
     /// OnCollectionChanged, in that order, after the standard notification, so a derived class that does not
     /// call the base OnCollectionChanged silences them. Clear raises ItemRemoved for every item
@@ -90,7 +91,8 @@ namespace SellaNex.SystemCore
         {
             base.OnCollectionChanged(e);
 
-            if (CollectionItemsChanged != null)
+            // A clear is reported on CollectionItemsChanged by ClearItems, one Remove per item.
+            if (CollectionItemsChanged != null && e.Action != NotifyCollectionChangedAction.Reset)
                 CollectionItemsChanged(this, e);
 
             // Removals come before additions, so a Replace reads as a remove then an add. A Move
@@ -109,14 +111,18 @@ namespace SellaNex.SystemCore
         }
 
         /// <summary>
-        /// The items are snapshotted before the clear, and ItemRemoved is raised for each of them
-        /// in their order, after the Reset notification.
+        /// The items are snapshotted before the clear. After the Reset notification, CollectionItemsChanged
+        /// reports one Remove per item, from last to first as if removed one at a time, then ItemRemoved
+        /// is raised for each of them in their order.
         /// </summary>
         protected override void ClearItems()
         {
             List<T> lstItems = this.Items.ToList();
 
             base.ClearItems();
+
+            for (int i = lstItems.Count - 1; i >= 0 && CollectionItemsChanged != null; i--)
+                CollectionItemsChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, lstItems[i], i));
 
             foreach (T refItem in lstItems)
                 RaiseItemRemoved(refItem);

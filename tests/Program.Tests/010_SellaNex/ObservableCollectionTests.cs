@@ -16,24 +16,27 @@ namespace Program.Tests
             collection.ItemRemoved += (s, e) => log.Add("removed " + e.Param);
             collection.ItemAddedWithExtendedInfos += (s, e) => log.Add("added " + e.Item + "@" + e.Position);
             collection.ItemRemovedWithExtendedInfos += (s, e) => log.Add("removed " + e.Item + "@" + e.Position);
-            collection.CollectionItemsChanged += (s, e) => log.Add(e.Action.ToString());
+            collection.CollectionItemsChanged += (s, e) => log.Add(e.Action + (e.Action == NotifyCollectionChangedAction.Remove ? " " + e.OldItems[0] + "@" + e.OldStartingIndex : ""));
 
             collection.Insert(1, "c");
             Assert.Equal(new[] { "Add", "added c", "added c@1" }, log);
 
             log.Clear();
             collection.Remove("a");
-            Assert.Equal(new[] { "Remove", "removed a", "removed a@0" }, log);
+            Assert.Equal(new[] { "Remove a@0", "removed a", "removed a@0" }, log);
 
             log.Clear();
             collection.Move(0, 1);
             Assert.Equal(new[] { "Move" }, log);
             Assert.Equal(new[] { "b", "c" }, collection);
 
-            // A reset reports every item, last to first in the extended infos.
+            // A clear reports every item as a Remove, last to first, and no Reset; an empty clear reports nothing.
             log.Clear();
             collection.Clear();
-            Assert.Equal(new[] { "Reset", "removed b", "removed c", "removed c@1", "removed b@0" }, log);
+            Assert.Equal(new[] { "Remove c@1", "Remove b@0", "removed b", "removed c", "removed c@1", "removed b@0" }, log);
+            log.Clear();
+            collection.Clear();
+            Assert.Empty(log);
         }
     }
 }
