@@ -11,12 +11,12 @@ using FrameworkEvents = SellaNex.Events.IFWCommonEvents;
 namespace Scene.Plugin.Composer
 {
     /// <summary>
-    /// Tree event args that carry a thumb and its selection state; the event tunnels, so ancestors
-    /// see it before the source.
+    /// Tree event args that carry a thumb and its selection state; the event bubbles, so ancestors
+    /// see it after the source.
     /// </summary>
     public class ThumbIsSelectedEventArgs : IFWTreeEventArgs
     {
-        public static IFWTreeEvent Event = new IFWTreeEvent("ThumbIsSelectedEventArgs", IFWRoutingMode.Cascading);
+        public static IFWTreeEvent Event = new IFWTreeEvent("ThumbIsSelectedEventArgs", IFWRoutingMode.Bubbling);
 
         public TriggerThumb Thumb { get; protected set; }
 

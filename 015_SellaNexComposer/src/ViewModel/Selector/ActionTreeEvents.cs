@@ -5,8 +5,8 @@ using SellaNex.Presentation.Model.Common;
 namespace SellaNex.Composer.ViewModel.Selector
 {
     /// <summary>
-    /// Carries the chosen action definition from a leaf node. The event tunnels, so it travels from
-    /// the root towards the source rather than bubbling up.
+    /// Carries the chosen action definition from a leaf node. The event bubbles, so it travels from
+    /// the source up to the ancestors that handle it.
     /// </summary>
     public class GenericActionSelectedEventArgs : IFWTreeEventArgs
     {
@@ -22,7 +22,7 @@ namespace SellaNex.Composer.ViewModel.Selector
         /// A single shared descriptor identifies this event type; handlers match on it, so it must
         /// not be reassigned.
         /// </summary>
-        public static IFWTreeEvent Event = new IFWTreeEvent("GenericActionSelected", IFWRoutingMode.Cascading);
+        public static IFWTreeEvent Event = new IFWTreeEvent("GenericActionSelected", IFWRoutingMode.Bubbling);
     }
 
     /// <summary>
@@ -40,7 +40,7 @@ namespace SellaNex.Composer.ViewModel.Selector
             Target = refTarget;
         }
 
-        public static IFWTreeEvent Event = new IFWTreeEvent("InvokeServiceActionSelected", IFWRoutingMode.Cascading);
+        public static IFWTreeEvent Event = new IFWTreeEvent("InvokeServiceActionSelected", IFWRoutingMode.Bubbling);
     }
 
     /// <summary>
@@ -58,7 +58,7 @@ namespace SellaNex.Composer.ViewModel.Selector
             Target = refTarget;
         }
 
-        public static IFWTreeEvent Event = new IFWTreeEvent("LocalInvokeServiceActionSelected", IFWRoutingMode.Cascading);
+        public static IFWTreeEvent Event = new IFWTreeEvent("LocalInvokeServiceActionSelected", IFWRoutingMode.Bubbling);
     }
 
     /// <summary>
@@ -76,7 +76,7 @@ namespace SellaNex.Composer.ViewModel.Selector
             Target = refTarget;
         }
 
-        public static IFWTreeEvent Event = new IFWTreeEvent("RemoteInvokeServiceActionSelected", IFWRoutingMode.Cascading);
+        public static IFWTreeEvent Event = new IFWTreeEvent("RemoteInvokeServiceActionSelected", IFWRoutingMode.Bubbling);
     }
 
     /// <summary>
@@ -91,6 +91,6 @@ namespace SellaNex.Composer.ViewModel.Selector
 
         }
 
-        public static IFWTreeEvent Event = new IFWTreeEvent("SelectionReset", IFWRoutingMode.Cascading);
+        public static IFWTreeEvent Event = new IFWTreeEvent("SelectionReset", IFWRoutingMode.Bubbling);
     }
 }

@@ -91,7 +91,7 @@ namespace SellaNex.Assets.DeepZoom.AssetViews
             }
         }
         /// <summary>
-        /// Direct routing means the event goes to handlers registered on this object only. It is
+        /// Direct routing means the event goes to handlers registered on this object, then its parents. It is
         /// static and shared by every instance as the key for the add and remove accessors.
         /// </summary>
         public static IFWTreeEvent AllowZoomChangedTreeEvent = new IFWTreeEvent("AllowZoomChanged", IFWRoutingMode.Direct);

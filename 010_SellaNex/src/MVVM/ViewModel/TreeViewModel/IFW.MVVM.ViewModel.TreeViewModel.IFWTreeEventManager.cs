@@ -5,20 +5,20 @@ namespace SellaNex.MVVM.ViewModel.TreeViewModel
     internal static class IFWTreeEventManager
     {
         /// <summary>
-        /// Bubbling events climb the parents, cascading events walk the subtree, direct events and
-        /// events whose routing is not specified reach the source's own handlers only.
+        /// Bubbling and direct events climb the parents, cascading events walk the subtree, events
+        /// whose routing is not specified reach the source's own handlers only.
         /// </summary>
         internal static void TriggerTreeEvent(IFWTreeEventArgs refEventArgs)
         {
             switch (refEventArgs.TreeEvent.RoutingMode)
             {
                 case IFWRoutingMode.Bubbling:
+                case IFWRoutingMode.Direct:
                     TriggerBubblingTreeEvent(refEventArgs, refEventArgs.OriginalSource);
                     break;
                 case IFWRoutingMode.Cascading:
                     TriggerCascadingTreeEvent(refEventArgs, refEventArgs.OriginalSource);
                     break;
-                case IFWRoutingMode.Direct:
                 case IFWRoutingMode.Unspecified:
                     refEventArgs.IsPropagating = false;
                     TriggerBubblingTreeEvent(refEventArgs, refEventArgs.OriginalSource);

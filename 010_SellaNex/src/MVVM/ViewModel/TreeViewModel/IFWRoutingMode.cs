@@ -18,7 +18,8 @@ namespace SellaNex.MVVM.ViewModel.TreeViewModel
         Cascading,
 
         /// <summary>
-        /// Event is handled by the view model that raises it only.
+        /// Event is raised on the view model that raises it, then passed to its parents, as a bubbling
+        /// event: the first handler that marks the event as handled stops the routing.
         /// </summary>
         Direct,
 
