@@ -8,6 +8,7 @@ using SellaNex.Assets.Attachments;
 using SellaNex.ServicesLocator;
 
 using SellaNex.Presentation.Model.Actions;
+using SellaNex.Presentation.Model.Transitions;
 using SellaNex.Presentation.Triggers.ActionArgumentsInterfaces;
 using SellaNex.Presentation.Transitions.ScreenTransitions;
 using SellaNex.Presentation.Transitions.ScreenTransitions.Interfaces;
@@ -45,6 +46,55 @@ namespace SellaNex.Presentation.Actions.Navigation
         }
 
         #endregion C# Events
+
+        /// <summary>
+        /// Copies the target space's name, the remote target, the navigation type and the screen
+        /// transition from the <see cref="NavigateModel"/>. A null model value leaves the current one,
+        /// but no transition in the model means none on the action.
+        /// </summary>
+        public override void SynchronizeVMFromModel(string strModelPropertyNameToSynchronize)
+        {
+            base.SynchronizeVMFromModel(strModelPropertyNameToSynchronize);
+            NavigateModel navigateModel = Model as NavigateModel;
+            if (navigateModel == null)
+                return;
+
+            switch (strModelPropertyNameToSynchronize)
+            {
+                case "Target":
+                    // A target that is not a space gives its value, as a space name.
+                    if (navigateModel.GetTargetSpace() != null)
+                        TargetScreenName = navigateModel.GetTargetSpace().Name;
+                    else if (navigateModel.Target != null && navigateModel.Target.Data != null)
+                        TargetScreenName = navigateModel.Target.Data.ToString();
+                    break;
+                case "RemoteTarget":
+                    if (navigateModel.RemoteTarget != null)
+                        RemoteTargetScreenName = navigateModel.RemoteTarget;
+                    break;
+                case "Type":
+                    Type = navigateModel.Type;
+                    break;
+                case "Transition":
+                    ScreenTransition = CreateScreenTransition(navigateModel.Transition);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The screen transition that consumes the given transition model, or null for none.
+        /// </summary>
+        static AbstractScreenTransition CreateScreenTransition(TransitionModel refModel)
+        {
+            if (refModel is BlackFadeTransitionModel) return new BlackFadeScreenTransition(refModel);
+            if (refModel is CircularTransitionModel) return new CircularScreenTransition((CircularTransitionModel)refModel);
+            if (refModel is CrossFadeTransitionModel) return new CrossFadeScreenTransition(refModel);
+            if (refModel is SlideTransitionModel) return new SlideScreenTransition((SlideTransitionModel)refModel);
+            if (refModel is WipeTransitionModel) return new WipeScreenTransition((WipeTransitionModel)refModel);
+            if (refModel is ZoomInTransitionModel) return new ZoomInScreeenTransition((ZoomInTransitionModel)refModel);
+            if (refModel is ZoomOutTransitionModel) return new ZoomOutScreeenTransition((ZoomOutTransitionModel)refModel);
+            return null;
+        }
 
         #region INavigateActionVM Members
 
