@@ -76,7 +76,7 @@ namespace SellaNex.Presentation.Actions.Navigation
                     Type = navigateModel.Type;
                     break;
                 case "Transition":
-                    ScreenTransition = CreateScreenTransition(navigateModel.Transition);
+                    ScreenTransition = navigateModel.Transition == null ? null : CreateScreenTransition(navigateModel.Transition);
                     break;
             }
         }
