@@ -339,7 +339,7 @@ namespace SellaNex.Presentation.Model.Common
         protected void RaiseModelPropertyModified(string strPropertyName, object refOldValue, object refNewValue)
         {
             // The routing mode is Direct, so the event is raised for handlers attached to this
-            // model.
+            // model, then to its parents.
             RaiseEvent(new ModelPropertyModifiedEventArgs(this, strPropertyName, refOldValue, refNewValue));
         }
 
