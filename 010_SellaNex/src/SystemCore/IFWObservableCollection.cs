@@ -12,7 +12,7 @@ namespace SellaNex.SystemCore
     /// Observable collection that forwards every change through CollectionItemsChanged (a clear as
     /// one Remove per item) and also
     /// raises one ItemAdded or ItemRemoved event per item. All of them are raised from
-    /// OnCollectionChanged, in that order, after the standard notification, so a derived class that does not
+    /// OnCollectionChanged (a clear's from ClearItems), in that order, after the standard notification, so a derived class that does not
     /// call the base OnCollectionChanged silences them. Clear raises ItemRemoved for every item
     /// that was in the collection.
     /// </summary>
