@@ -47,6 +47,8 @@ namespace SellaNex.Presentation.Actions.Navigation
 
         #endregion C# Events
 
+        #region public override void SynchronizeVMFromModel(string strModelPropertyNameToSynchronize)
+
         /// <summary>
         /// Copies the target space's name, the remote target, the navigation type and the screen
         /// transition from the <see cref="NavigateModel"/>. A null model value leaves the current one,
@@ -95,6 +97,7 @@ namespace SellaNex.Presentation.Actions.Navigation
             if (refModel is ZoomOutTransitionModel) return new ZoomOutScreeenTransition((ZoomOutTransitionModel)refModel);
             return null;
         }
+        #endregion public override void SynchronizeVMFromModel(string strModelPropertyNameToSynchronize)
 
         #region INavigateActionVM Members
 
