@@ -54,6 +54,15 @@ namespace SellaNex.Composer.Utilities.Behaviors
             AssociatedObject.IsKeyboardFocusWithinChanged += this.AssociatedObject_IsKeyboardFocusWithinChanged;
         }
 
+        /// <summary>
+        /// Called when the behavior is being detached from its <see cref="P:System.Windows.Interactivity.Behavior`1.AssociatedObject"/>.
+        /// </summary>
+        protected override void OnDetaching()
+        {
+            AssociatedObject.IsKeyboardFocusWithinChanged -= this.AssociatedObject_IsKeyboardFocusWithinChanged;
+            base.OnDetaching();
+        }
+
         #endregion
 
         #region Private Methods
