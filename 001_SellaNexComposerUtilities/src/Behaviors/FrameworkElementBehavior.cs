@@ -84,8 +84,9 @@ namespace SellaNex.Composer.Utilities.Behaviors
             // sees the press. Any mouse button triggers it.
             if (e.NewValue != null)
             {
-                // Each change to a non-null command adds another subscription. Only a change to
-                // null removes one.
+                // Any earlier subscription is removed first, so the element keeps at most one.
+                // A change to null removes it.
+                element.PreviewMouseDown -= new MouseButtonEventHandler(item_MouseDown);
                 element.PreviewMouseDown += new MouseButtonEventHandler(item_MouseDown);
             }
             else if (e.NewValue == null)
@@ -158,6 +159,7 @@ namespace SellaNex.Composer.Utilities.Behaviors
             {
                 // This handler is separate from the single-click one, so both commands can be set
                 // on the same element.
+                element.PreviewMouseDown -= new MouseButtonEventHandler(item_MouseLeftButtonDown);
                 element.PreviewMouseDown += new MouseButtonEventHandler(item_MouseLeftButtonDown);
             }
             else if (e.NewValue == null)
