@@ -35,8 +35,9 @@ namespace SellaNex.Composer.Utilities.Behaviors
             ScrollViewer scrollviewer = this.AssociatedObject;
             // Delta is positive when the wheel turns away from the user, so subtracting it scrolls
             // up. For example, at offset 300 one notch (Delta 120) asks for offset 180. The
-            // ScrollViewer clamps the offset to its range. The event is not marked handled.
+            // ScrollViewer clamps the offset to its range. The event is marked handled.
             scrollviewer.ScrollToVerticalOffset(this.AssociatedObject.VerticalOffset - e.Delta);
+            e.Handled = true;
         }
 
         /// <summary>
