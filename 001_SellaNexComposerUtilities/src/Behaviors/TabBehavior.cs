@@ -129,10 +129,12 @@ namespace SellaNex.Composer.Utilities.Behaviors
                 if (m_refEmailTextBox.IsFocused)
                 {
                     FocusManager.SetFocusedElement(this.AssociatedObject, m_refPasswordBox);
+                    e.Handled = true;
                 }
                 else if (m_refPasswordBox.IsFocused)
                 {
                     FocusManager.SetFocusedElement(this.AssociatedObject, m_refEmailTextBox);
+                    e.Handled = true;
                 }
             }
         }
