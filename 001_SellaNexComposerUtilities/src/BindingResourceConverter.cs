@@ -71,7 +71,7 @@ namespace SellaNex.Composer.Utilities
                                 if (File.Exists(sourceUri.LocalPath))
                                 {
                                     // Utiliser le stream si le fichier existe ==> plus rapide et fiable
-                                    source.StreamSource = new FileStream(sourceUri.LocalPath, FileMode.Open, FileAccess.Read);
+                                    source.StreamSource = new MemoryStream(File.ReadAllBytes(sourceUri.LocalPath));
                                 }
                                 else
                                 {
@@ -90,7 +90,7 @@ namespace SellaNex.Composer.Utilities
                                     if (File.Exists(sourceUri.LocalPath))
                                     {
                                         // Utiliser le stream si le fichier existe ==> plus rapide et fiable
-                                        source.StreamSource = new FileStream(sourceUri.LocalPath, FileMode.Open, FileAccess.Read);
+                                        source.StreamSource = new MemoryStream(File.ReadAllBytes(sourceUri.LocalPath));
                                     }
                                     else
                                     {
