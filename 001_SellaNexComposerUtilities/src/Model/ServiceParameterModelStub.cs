@@ -545,7 +545,7 @@ namespace SellaNex.Composer.Utilities.Model
 
                 refOldValue.ValueChanged -= OnValueParameterModelValueChanged;
             }
-            else if (refNewValue != null)
+            if (refNewValue != null)
             {
                 refNewValue.ValueChanged += OnValueParameterModelValueChanged;
 
@@ -562,16 +562,18 @@ namespace SellaNex.Composer.Utilities.Model
             ValuePropertyValueModel refOldValue,
             ValuePropertyValueModel refNewValue)
         {
-            // Value is reset to null before the handler is removed. Because HandleValueChanged
-            // runs inside that assignment and ValueModel already points to the new model, the null
-            // is written to the new model's ExplicitValue when one is present.
+            // Value is reset to null before the handler is removed, but only when no new model
+            // follows; otherwise the new model's ExplicitValue is read into Value below.
             if (refOldValue != null)
             {
-                Value = null;
+                if (refNewValue == null)
+                {
+                    Value = null;
+                }
 
                 refOldValue.ExplicitValueChanged -= OnValueModelExplicitValueChanged;
             }
-            else if (refNewValue != null)
+            if (refNewValue != null)
             {
                 refNewValue.ExplicitValueChanged += OnValueModelExplicitValueChanged;
 
