@@ -440,14 +440,14 @@ namespace SellaNex.Composer.Utilities.Model
         /// <summary>
         /// Writes the current UriType and Value into ValueParameterModel.Value as a new value
         /// model. m_bIgnoreModelChanges stops the resulting ValueModel change from being mapped
-        /// straight back onto UriType and Value. ValueParameterModel must be non-null whenever
-        /// InvokeServiceModel is set, since it is dereferenced without a check.
+        /// straight back onto UriType and Value. Nothing is written while InvokeServiceModel or
+        /// ValueParameterModel is null.
         /// </summary>
         private void UpdateModelValue()
         {
             // Skipped while HandleValueModelChanged is copying the model into the fields, which
             // breaks the update loop in that direction.
-            if (this.InvokeServiceModel != null && !this.m_bIgnorePropertiesChanges)
+            if (this.InvokeServiceModel != null && this.ValueParameterModel != null && !this.m_bIgnorePropertiesChanges)
             {
                 this.m_bIgnoreModelChanges = true;
                 bool success = false;
@@ -491,9 +491,8 @@ namespace SellaNex.Composer.Utilities.Model
                         IPresentationModelService service = locator.Resolve<IPresentationModelService>();
                         if (service.PresentationModel != null)
                         {
-                            // The lookup key is the literal "Value", not this.Value, so the typed
-                            // text does not select the resource.
-                            ResourceModel resource = service.PresentationModel.GetResourceByKey("Value");
+                            // The typed text is used as the resource key.
+                            ResourceModel resource = service.PresentationModel.GetResourceByKey(this.Value);
                             if (resource != null)
                             {
                                 ResourcePropertyValueModel refResourceValueModel = new ResourcePropertyValueModel() { ServicesLocator = locator, Resource = resource };
