@@ -307,6 +307,11 @@ namespace XpsToBitmap
                     // parent exit stops the loop between pages, not during one.
                     for (int i = 1; i <= pdfdoc.GetPageCount() && !m_bShutdownRequired; ++i)
                     {
+                        // Only the listed 0-based pages are drawn; a bare -pages (empty list) keeps them all.
+                        if (m_refListPages != null && m_refListPages.Count > 0 && !m_refListPages.Contains(i - 1))
+                        {
+                            continue;
+                        }
                         try
                         {
                             // The name includes the 1-based page number and the dpi, so thumbnails
