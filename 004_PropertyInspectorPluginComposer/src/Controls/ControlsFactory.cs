@@ -61,6 +61,8 @@ namespace PropertyInspector.Plugin.Composer.Controls
                 return;
             }
 
+            m_currentControl = null;
+
             // A pooled control is preferred. A new one is built from the template only when the
             // pool is missing or empty.
             if (m_TemplateToControlPool.ContainsKey(m_currentTemplate))
@@ -92,6 +94,15 @@ namespace PropertyInspector.Plugin.Composer.Controls
         public ControlsFactory()
         {
             this.Unloaded += ControlsFactory_Unloaded;
+            this.Loaded += ControlsFactory_Loaded;
+        }
+
+        private void ControlsFactory_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (m_currentControl == null && Content != null)
+            {
+                OnContentChanged(Content);
+            }
         }
 
         /// <summary>
