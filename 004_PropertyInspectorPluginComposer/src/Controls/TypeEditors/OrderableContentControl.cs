@@ -581,7 +581,7 @@ namespace PropertyInspector.Plugin.Composer.Controls.TypeEditors
             {
                 VisualStateManager.GoToState(this, "IsDraggedState", bUseTransition);
             }
-            else if (m_refPARTDragHandle.IsMouseOver)
+            else if (m_refPARTDragHandle != null && m_refPARTDragHandle.IsMouseOver)
             {
                 VisualStateManager.GoToState(this, "IsReadyForDraggingState", bUseTransition);
             }
