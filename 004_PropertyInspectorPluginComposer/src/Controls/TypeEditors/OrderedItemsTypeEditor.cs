@@ -158,9 +158,12 @@ namespace PropertyInspector.Plugin.Composer.Controls.TypeEditors
             // A fresh collection is built so the assignment counts as a property change; its
             // callback then rebuilds the item editors, including the new one.
             T sourceCollection = new T();
-            foreach (U item in SourceCollection)
+            if (SourceCollection != null)
             {
-                sourceCollection.Add(item);
+                foreach (U item in SourceCollection)
+                {
+                    sourceCollection.Add(item);
+                }
             }
             sourceCollection.Add(CreateNewSourceCollectionItem());
             SourceCollection = sourceCollection;
