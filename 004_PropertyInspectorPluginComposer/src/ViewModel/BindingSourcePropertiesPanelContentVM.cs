@@ -479,10 +479,10 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
 
         protected void OnSelectionBindingContextContextChanged(object sender, EventArgs e)
         {
-            // Clearing the selection context disposes the old context and recomputes the current
-            // one before the selector is rebuilt from it. The selection is re-evaluated only on
-            // the next selection change.
-            SelectionBindingContext = null;
+            // Re-evaluating the selection with a pending change replaces and disposes the old
+            // context and recomputes the current one before the selector is rebuilt from it.
+            m_bBindingContextChangePending = true;
+            UpdateSelectionBindingContext();
             UpdateSourceProviderSelector();
         }
 
@@ -1393,6 +1393,8 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
         {
             ServicesLocator.Resolve<IPresentationService>().PresentationChanged -= OnPresentationChanged;
             ServicesLocator.Resolve<IPresentationService>().PresentationRuntimeInstanceClearedEvent -= OnPresentationRuntimeInstanceClearedEvent;
+            ServicesLocator.Resolve<ISelectionService>().SelectionChanged -= OnSelectionServiceSelectionChanged;
+            ServicesLocator.Resolve<ISelectionService>().SelectedSequenceOrSpaceChanged -= OnSelectionServiceSelectedSequenceOrSpaceChanged;
 
             // Clearing the selector goes through HandleSourceProviderSelectorChanged, which
             // unhooks and disposes it.
