@@ -113,8 +113,10 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
 
         public void OnShowPropertyMessage(ShowBindingTargetMessage refMessage)
         {
-            // Assumes a manager exists, which needs a non-null PropertiesProvider;
+            // Nothing to navigate without a manager, which needs a non-null PropertiesProvider;
             // CreatePropertiesManager returns null without one.
+            if (PropertiesManager == null)
+                return;
             PropertiesManager.NavigateToProperty(refMessage.Property);
 
             // Only the first editor whose NamedValue is the requested property is fetched; if none
