@@ -70,9 +70,10 @@ namespace SellaNex.Presentation.View
             if (refReferential != null && PresentationSource.FromVisual(refReferential) != null)
             {
                 //get the referential's top-left corner
-                Point topLeft = refReferential.PointToScreen(new Point(0, 0));
+                var fromDevice = PresentationSource.FromVisual(refReferential).CompositionTarget.TransformFromDevice;
+                Point topLeft = fromDevice.Transform(refReferential.PointToScreen(new Point(0, 0)));
                 //get the referential's bottom-right corner
-                Point bottomRight = refReferential.PointToScreen(new Point(refReferential.ActualWidth, refReferential.ActualHeight));
+                Point bottomRight = fromDevice.Transform(refReferential.PointToScreen(new Point(refReferential.ActualWidth, refReferential.ActualHeight)));
 
                 // Min and Abs keep the rectangle valid when screen coordinates are mirrored, for
                 // example under a right-to-left or rotated transform, where bottom-right can lie
