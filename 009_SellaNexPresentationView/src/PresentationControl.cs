@@ -120,7 +120,7 @@ namespace SellaNex.Presentation.View
         {
             if (newValue == true && m_refPART_PreviewGuidance != null)
                 m_refPART_PreviewGuidance.Visibility = Visibility.Visible;
-            else
+            else if (m_refPART_PreviewGuidance != null)
                 m_refPART_PreviewGuidance.Visibility = Visibility.Hidden;
         }
 
@@ -224,7 +224,7 @@ namespace SellaNex.Presentation.View
                     m_refPART_PreviewGuidance.Visibility = Visibility.Hidden;
                 }
             }
-            else
+            else if (m_refPART_FreeOverlay != null)
             {
                 m_refPART_FreeOverlay.Visibility = Visibility.Hidden;                
 
@@ -310,7 +310,7 @@ namespace SellaNex.Presentation.View
                 m_refPART_FreeCountdown.Visibility = Visibility.Visible;
                 m_refStoryboardShowWatermarkAnimation.Begin(m_refPART_FreeCountdown);
             }
-            else
+            else if (m_refPART_FreeCountdown != null)
             {
                 m_refPART_FreeCountdown.Visibility = Visibility.Hidden;
             }
@@ -1241,11 +1241,24 @@ namespace SellaNex.Presentation.View
             // disposed and the pending post action runs, so no step is lost or run twice.
             if (m_refCurrentTransition != null)
             {
+                CompositionTarget.Rendering -= OnTransitionStartDeferredRendering;
                 IFWDeferredActionsPool.RestartAllPools();
 
                 NotifyTransitionEnded();
 
                 CleanUpTransition();
+                CleanUpPreviousScreen();
+
+                if (m_actPostTransitionAction != null)
+                {
+                    m_actPostTransitionAction();
+                    m_actPostTransitionAction = null;
+                }
+            }
+            else if (m_refPreviousScreenControl != null || m_actPostTransitionAction != null)
+            {
+                NotifyTransitionEnded();
+
                 CleanUpPreviousScreen();
 
                 if (m_actPostTransitionAction != null)
@@ -1492,9 +1505,12 @@ namespace SellaNex.Presentation.View
             if (System.Windows.Application.Current != null && System.Windows.Application.Current.Dispatcher != null)
             {
                 System.Windows.Threading.DispatcherHooks hooks = System.Windows.Application.Current.Dispatcher.Hooks;
-                // Each start adds both handlers. HandleDispatcherInactive removes itself after
-                // logging, but HandleOperationCompleted is removed only when a ContextIdle
-                // operation completes, so repeated starts can stack its subscriptions.
+                // Each start adds both handlers once, dropping any left from an earlier start.
+                // HandleDispatcherInactive removes both after logging, and
+                // HandleOperationCompleted also removes itself when a ContextIdle operation
+                // completes.
+                hooks.DispatcherInactive -= HandleDispatcherInactive;
+                hooks.OperationCompleted -= HandleOperationCompleted;
                 hooks.DispatcherInactive += HandleDispatcherInactive;
                 hooks.OperationCompleted += HandleOperationCompleted;
                 m_refMeasureStartDate = DateTime.Now;
@@ -1520,6 +1536,7 @@ namespace SellaNex.Presentation.View
                 {
                     System.Windows.Threading.DispatcherHooks hooks = System.Windows.Application.Current.Dispatcher.Hooks;
                     hooks.DispatcherInactive -= HandleDispatcherInactive;
+                    hooks.OperationCompleted -= HandleOperationCompleted;
                 }
 
                 // Clearing the start time also ends the ContextIdle measure, because that handler
