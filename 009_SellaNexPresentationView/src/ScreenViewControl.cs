@@ -235,6 +235,7 @@ namespace SellaNex.Presentation.View
 
         protected void UpdateAnnotationToolbarContainerPosition()
         {
+            if (TypedInterface == null) return;
             if (m_refPART_AnnotationToolBarContainer != null)
             {
                 var element = m_refPART_AnnotationToolBarContainer as FrameworkElement;
