@@ -58,7 +58,10 @@ namespace SellaNex.Presentation.View.Transitions
             this.TransitionHost = refTransitionHost;
             // The element was hidden at 0 when it became the target. Its base opacity is set back
             // to 1 so that it stays visible once FillBehavior.Stop releases the animation.
-            this.TargetElement.Opacity = 1d;
+            if (this.TargetElement != null)
+            {
+                this.TargetElement.Opacity = 1d;
+            }
 
             _refStoryboard = new Storyboard();
             _refStoryboard.Duration = this.Duration;
