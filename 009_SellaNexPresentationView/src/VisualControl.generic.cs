@@ -300,7 +300,7 @@ namespace SellaNex.Presentation.View
         }
         /// <summary>
         /// Needs both the host part and a locator. The old view is disposed even when the view
-        /// model or its View is null, yet the host keeps that disposed object as its content.
+        /// model or its View is null, and the host's content is cleared.
         /// </summary>
         protected virtual void UpdateViewControl()
         {
@@ -327,6 +327,7 @@ namespace SellaNex.Presentation.View
                 {
                     previousViewControl.Dispose();
                 }
+                m_refPART_ViewControlHost.Content = null;
             }
         }
         
