@@ -30,6 +30,9 @@ namespace SellaNex.Presentation.View.WPF.Behaviors
         {
 		    this.AssociatedObject.GotFocus -= new RoutedEventHandler(AssociatedObject_GotFocus);
             this.AssociatedObject.Loaded -= new RoutedEventHandler(AssociatedObject_Loaded);
+            this.AssociatedObject.Unloaded -= new RoutedEventHandler(AssociatedObject_Unloaded);
+            this.AssociatedObject.PreviewMouseDown -= new MouseButtonEventHandler(AssociatedObject_PreviewMouseDown);
+            this.AssociatedObject.PreviewTouchDown -= new EventHandler<TouchEventArgs>(AssociatedObject_PreviewTouchDown);
 
             base.OnDetaching();  
         }
