@@ -45,8 +45,8 @@ namespace SellaNex.Presentation.View.WPF.Behaviors
         }
         #region EventHandlers
         /// <summary>
-        /// Touch and mouse are handled separately, so one physical contact may run the command
-        /// twice if the platform also raises a promoted mouse event.
+        /// Touch is marked handled after running the command, so the platform does not promote it
+        /// to a mouse event that would run the command a second time.
         /// </summary>
         private void OnAssociatedObjecTouchDown(object sender, TouchEventArgs e)
         {
@@ -54,6 +54,7 @@ namespace SellaNex.Presentation.View.WPF.Behaviors
             if (Command!=null)
             {
                 Command.Execute(null);
+                e.Handled = true;
             }
         }
 
