@@ -50,9 +50,9 @@ namespace SellaNex.Presentation.View.WPF.Behaviors
                 // Capture keeps move events coming while the pointer is outside the element, and
                 // marks that a drag is in progress.
                 Mouse.Capture(this.AssociatedObject);
-                // Positions are measured against the main window, so the offsets still add up
-                // correctly while the window being dragged moves under the pointer.
-                m_ptLastPosition = e.GetPosition(Application.Current.MainWindow);
+                // Positions are measured in screen units (window position plus the offset inside it),
+                // so the offsets still add up correctly while the window being dragged moves under the pointer.
+                m_ptLastPosition = e.GetPosition(m_refWindow) + new Vector(m_refWindow.Left, m_refWindow.Top);
             }
         }
 
@@ -60,7 +60,7 @@ namespace SellaNex.Presentation.View.WPF.Behaviors
         {
             if (Mouse.Captured == this.AssociatedObject && m_refWindow != null)
             {
-                Point currentPos = e.GetPosition(Application.Current.MainWindow);
+                Point currentPos = e.GetPosition(m_refWindow) + new Vector(m_refWindow.Left, m_refWindow.Top);
 
                 // Example: a last point of (100, 50) and a current point of (104, 47) move the
                 // window 4 right and 3 up.
