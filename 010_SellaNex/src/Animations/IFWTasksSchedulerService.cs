@@ -89,7 +89,8 @@ namespace SellaNex.Animations
                             {
                                 this.m_timTasksExecutionReferenceTime = refEndTask.EndTime.Value;
                                 long nRefExecutionTime = GetSchedulerTime();
-                                refEndTask.Execute(this, refEndTask.EndTime.Value, nRefExecutionTime, true);
+                                try { refEndTask.Execute(this, refEndTask.EndTime.Value, nRefExecutionTime, true); }
+                                catch (Exception) { }
                                 UnregisterTask(refEndTask);
                                 refEndTask.Dispose();
                             }
@@ -103,13 +104,15 @@ namespace SellaNex.Animations
                             foreach (var refPendingTask in refPendingTasks)
                             {
                                 long nRefExecutionTime = GetSchedulerTime();
-                                refPendingTask.Execute(this, nSchedulerCurrentTime, nRefExecutionTime, false);
+                                try { refPendingTask.Execute(this, nSchedulerCurrentTime, nRefExecutionTime, false); }
+                                catch (Exception) { }
                             }
                         }
 
                         this.m_timTasksExecutionReferenceTime = null;
                     }
                     catch (Exception) { }
+                    finally { this.m_timTasksExecutionReferenceTime = null; }
                 }
                 else if(m_refPendingTasks.Count() == 0 && m_refRunningTasks.Count() == 0)
                 {
@@ -206,11 +209,13 @@ namespace SellaNex.Animations
         
         public void CancelAllAnimationTasks(object refTarget)
         {
-            // This only flags the jobs as cancelled. They stay in the lists until they would end;
-            // a job with no EndTime is never removed by the rendering loop.
+            // The jobs are flagged as cancelled and removed from the lists right away.
             var lstTasksToCancel = m_mapIDToTasks.Where(item => item.Value is IIFWAnimationTask && (item.Value as IIFWAnimationTask).Target == refTarget).Select(item => item.Value).ToList();
             foreach (var refTask in lstTasksToCancel)
+            {
                 refTask.Cancel();
+                this.CancelTask(refTask.ID);
+            }
         }
 
         /// <summary>
