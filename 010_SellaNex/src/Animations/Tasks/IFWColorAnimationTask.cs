@@ -24,13 +24,13 @@ namespace SellaNex.Animations.Tasks
             else
             {
                 // Each channel is truncated to a byte. A tween factor outside 0..1 can go past
-                // 0..255 and wrap around when cast.
+                // 0..255, so each channel is clamped to that range before the cast.
                 return new IFWColor()
                 {
-                    R = (byte)(refStartValue.R + (refEndValue.R - refStartValue.R) * dFactor),
-                    G = (byte)(refStartValue.G + (refEndValue.G - refStartValue.G) * dFactor),
-                    B = (byte)(refStartValue.B + (refEndValue.B - refStartValue.B) * dFactor),
-                    A = (byte)(refStartValue.A + (refEndValue.A - refStartValue.A) * dFactor)
+                    R = (byte)System.Math.Max(0.0, System.Math.Min(255.0, refStartValue.R + (refEndValue.R - refStartValue.R) * dFactor)),
+                    G = (byte)System.Math.Max(0.0, System.Math.Min(255.0, refStartValue.G + (refEndValue.G - refStartValue.G) * dFactor)),
+                    B = (byte)System.Math.Max(0.0, System.Math.Min(255.0, refStartValue.B + (refEndValue.B - refStartValue.B) * dFactor)),
+                    A = (byte)System.Math.Max(0.0, System.Math.Min(255.0, refStartValue.A + (refEndValue.A - refStartValue.A) * dFactor))
                 };
             }
         }
