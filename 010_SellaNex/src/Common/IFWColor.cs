@@ -213,9 +213,8 @@ namespace SellaNex.Common
 
         public override int GetHashCode()
         {
-            // The hash is based on reference identity while Equals compares channels, so two equal
-            // colors may land in different hash buckets.
-            return base.GetHashCode();
+            // The hash is built from the same channels that Equals compares.
+            return (A << 24) | (R << 16) | (G << 8) | B;
         }
 
         /// <summary>
