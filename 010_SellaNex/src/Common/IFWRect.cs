@@ -36,10 +36,9 @@ namespace SellaNex.Common
             get { return m_refX; }
             set
             {
-                // A value the helper treats as equal within a tolerance of 1 is discarded
-                // entirely. The field is not updated and nothing is raised, so repeated small
-                // steps never add up.
-                if (!IFWMathHelper.Equal(m_refX, value, 1d))
+                // A value equal to the current one is discarded. Any other value updates the
+                // field and raises a change.
+                if (!m_refX.Equals(value))
                 {
                     m_refX = value;
                     NotifyPropertyChanged("X");
@@ -55,7 +54,7 @@ namespace SellaNex.Common
             get { return m_refY; }
             set
             {
-                if (!IFWMathHelper.Equal(m_refY, value, 1d))
+                if (!m_refY.Equals(value))
                 {
                     m_refY = value;
                     NotifyPropertyChanged("Y");
@@ -71,7 +70,7 @@ namespace SellaNex.Common
             get { return m_refWidth; }
             set
             {
-                if (!IFWMathHelper.Equal(m_refWidth, value, 1d))
+                if (!m_refWidth.Equals(value))
                 {
                     m_refWidth = value;
                     NotifyPropertyChanged("Width");
@@ -87,7 +86,7 @@ namespace SellaNex.Common
             get { return m_refHeight; }
             set
             {
-                if (!IFWMathHelper.Equal(m_refHeight, value, 1d))
+                if (!m_refHeight.Equals(value))
                 {
                     m_refHeight = value;
                     NotifyPropertyChanged("Height");
@@ -112,8 +111,7 @@ namespace SellaNex.Common
         /// <param name="height">The height.</param>
         public IFWRect(double x, double y, double width, double height)
         {
-            // The setters apply the same tolerance against the initial zero fields. For example,
-            // IFWRect(0.5, 0, 0.9, 0) leaves X and Width at 0.
+            // The setters compare against the initial zero fields and store any differing value.
             X = x;
             Y = y;
             Width = width;
