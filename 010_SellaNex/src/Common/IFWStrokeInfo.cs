@@ -195,7 +195,7 @@ namespace SellaNex.Common
             set
             {
                 Uri oldValue = m_refStrokeIcon;
-                Uri newValue = value == null ? null : new Uri(value);
+                Uri newValue = value == null ? null : new Uri(value, UriKind.RelativeOrAbsolute);
                 if (ValidateStrokeIconChange(oldValue, newValue))
                 {
                     m_refStrokeIcon = newValue;
@@ -245,7 +245,7 @@ namespace SellaNex.Common
             set
             {
                 Uri oldValue = m_refSelectedStrokeIcon;
-                Uri newValue = value == null ? null : new Uri(value);
+                Uri newValue = value == null ? null : new Uri(value, UriKind.RelativeOrAbsolute);
                 if (ValidateSelectedStrokeIconChange(oldValue, newValue))
                 {
                     m_refSelectedStrokeIcon = newValue;
