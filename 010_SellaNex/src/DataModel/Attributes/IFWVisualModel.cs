@@ -188,7 +188,10 @@ namespace SellaNex.DataModel.Attributes
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int iSourceHash = (Source != null) ? Source.GetHashCode() : 0;
+            object refGuid = (Role != null) ? (object)Role.GUID : null;
+            int iRoleHash = (refGuid != null) ? refGuid.GetHashCode() : 0;
+            return unchecked((iSourceHash * 397) ^ iRoleHash);
         }
 
         #endregion
