@@ -138,7 +138,7 @@ namespace SellaNex.Extensibility.PlugIns
                 // otherwise one catalog is added per pattern.
                 if (filters == null || filters.Length == 0)
                 {
-                    directoryCatalog = new DirectoryCatalog(strDirectoryPath);
+                    directoryCatalog = new DirectoryCatalog(pluginUri.LocalPath);
                     try
                     {
                         // Adding to the aggregate catalog is where type-load failures surface.
@@ -167,7 +167,7 @@ namespace SellaNex.Extensibility.PlugIns
                     // stay in place. ExitsDirectoryCatalog then reports the folder as loaded.
                     foreach (var strFilter in filters)
                     {
-                        directoryCatalog = new DirectoryCatalog(strDirectoryPath, strFilter);
+                        directoryCatalog = new DirectoryCatalog(pluginUri.LocalPath, strFilter);
                         try
                         {
                             m_refCatalog.Catalogs.Add(directoryCatalog);
