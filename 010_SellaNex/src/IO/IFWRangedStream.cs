@@ -93,7 +93,9 @@ namespace SellaNex.IO
 
         public override long Seek(long offset, SeekOrigin origin)
         {
-            Position = offset;
+            Position = origin == SeekOrigin.Current ? Position + offset
+                : origin == SeekOrigin.End ? Length + offset
+                : offset;
             return Position;
         }
 
