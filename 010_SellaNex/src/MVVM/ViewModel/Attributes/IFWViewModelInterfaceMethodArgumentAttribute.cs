@@ -72,6 +72,10 @@ namespace SellaNex.MVVM.ViewModel.Attributes
                 if (refInfo != null)
                 {
                     object objResourceValue = refInfo.GetValue(null);
+                    if (objResourceValue == null)
+                    {
+                        return null;
+                    }
                     System.Type typDefaultValueResourceType = objResourceValue.GetType();
 
                     // Accepted when the value's type equals the parameter type or, as
