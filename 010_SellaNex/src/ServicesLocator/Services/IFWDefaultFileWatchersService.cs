@@ -39,8 +39,8 @@ namespace SellaNex.ServicesLocator.Services
             foreach (IFWFileWatcher refWatcher in m_refFileWatchers.ToList())
             {
                 // A path under an existing watcher that includes subdirectories reuses that
-                // watcher. This is a plain prefix test, so "C:\a" also matches "C:\ab".
-                if (path == refWatcher.InternalFileWatcher.Path || path.StartsWith(refWatcher.InternalFileWatcher.Path) && refWatcher.InternalFileWatcher.IncludeSubdirectories)
+                // watcher. The prefix must end at a directory separator, so "C:\a" does not match "C:\ab".
+                if (path == refWatcher.InternalFileWatcher.Path || path.StartsWith(refWatcher.InternalFileWatcher.Path.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar) && refWatcher.InternalFileWatcher.IncludeSubdirectories)
                     return refWatcher;
             }
 
