@@ -469,9 +469,8 @@ namespace SellaNex.SystemCore
 
                 Reflection.IFWTypeParameterInfo refParameterInfo = new Reflection.IFWTypeParameterInfo(strParameterName, strParameterDescription, objParameterDefaultValue, typParameterType, refParameter);
 
-                // Metadata attributes are read from the method itself, so each parameter receives
-                // the same metadata entries as its method.
-                var arrParameterMetaData = refInfo.GetCustomAttributes(typeof(IFWViewModelInterfaceMetaDataAttribute), true);
+                // Metadata attributes are read from the parameter itself.
+                var arrParameterMetaData = refParameter.GetCustomAttributes(typeof(IFWViewModelInterfaceMetaDataAttribute), true);
                 foreach (var attr in arrParameterMetaData)
                 {
                     var refMetaDataAttribute = attr as IFWViewModelInterfaceMetaDataAttribute;
@@ -530,6 +529,8 @@ namespace SellaNex.SystemCore
 
                     refPropertyType = refDescriptor.PropertyType;
                     PropertyInfo refPropertyInfo = type.GetProperty(strName);
+                    if (refPropertyInfo == null)
+                        continue;
 
                     // Readable and writable are judged from public accessors only, so a property
                     // with a private setter is listed as not writable.
