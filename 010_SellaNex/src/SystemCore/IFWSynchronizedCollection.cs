@@ -527,7 +527,13 @@ namespace SellaNex.SystemCore
                 // actually present are put back.
                 List<U> refItemsList = new List<U>(this.ToList());
 
+                if(m_dlgItemRemovingFinalizer != null)
+                    ItemRemoved -= OnItemRemoved;
+
                 Clear();
+
+                if(m_dlgItemRemovingFinalizer != null)
+                    ItemRemoved += OnItemRemoved;
 
                 foreach(T refItem in SourceCollection)
                 {
@@ -556,7 +562,7 @@ namespace SellaNex.SystemCore
             {
                 foreach(T refItem in SourceCollection)
                 {
-                    bool bFound = m_mapSourceToTargetItems.ContainsKey(refItem);
+                    bool bFound = m_bRecycleSourceItems ? Contains((U)(object)refItem) : m_mapSourceToTargetItems.ContainsKey(refItem);
 
                     // The filter is called again in the else branch, so it may run twice for each
                     // item.
@@ -716,7 +722,8 @@ namespace SellaNex.SystemCore
                     {
                         Action todo = () =>
                         {
-                            RemoveItemForSourceItem(item);
+                            if(m_mapSourceToTargetItems.ContainsKey(item) && EqualityComparer<U>.Default.Equals(m_mapSourceToTargetItems[item], targetItem))
+                                RemoveItemForSourceItem(item);
                         };
 
                         m_lstDeferredRemovedItems.Add(targetItem);
