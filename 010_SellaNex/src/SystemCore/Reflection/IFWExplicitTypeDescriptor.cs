@@ -1,6 +1,7 @@
 using SellaNex.Common;
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace SellaNex.SystemCore.Reflection
@@ -78,12 +79,18 @@ namespace SellaNex.SystemCore.Reflection
 
         public override IFWTypeDescriptor GetCollectionItemsType()
         {
-            // Item type is taken from the single generic argument. List<int> gives int. A
-            // non-generic collection such as int[] has none and yields null. A type with two or
-            // more generic arguments makes SingleOrDefault throw.
+            // Item type is taken from the element type of an array, else from the single generic
+            // argument. List<int> gives int and int[] gives int. A type with two or more generic
+            // arguments uses its IEnumerable<T> item type, so a dictionary gives KeyValuePair.
             if (IFWTypeHelper.CheckIsCollection(Type))
             {
-                Type refItemsType = Type.GetGenericArguments().SingleOrDefault();
+                Type[] arrGenericArgs = Type.GetGenericArguments();
+                Type refItemsType = Type.IsArray ? Type.GetElementType()
+                    : arrGenericArgs.Length <= 1 ? arrGenericArgs.SingleOrDefault()
+                    : Type.GetInterfaces()
+                        .Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+                        .Select(i => i.GetGenericArguments()[0])
+                        .FirstOrDefault();
                 if (refItemsType != null)
                 {
                     return GetTypeDescriptor(refItemsType);
