@@ -266,9 +266,10 @@ namespace XpsToBitmap
 
                             DocumentPage page = seq.DocumentPaginator.GetPage(nPage);
                             // The bitmap size in pixels is the page size in device-independent
-                            // units truncated to int, and is not scaled by m_nDPI; e.g. a 816 x
-                            // 1056 page at 192 DPI still gives an 816 x 1056 pixel bitmap.
-                            RenderTargetBitmap renderTarget = new RenderTargetBitmap((int)page.Size.Width, (int)page.Size.Height,
+                            // units scaled by m_nDPI / 96 and truncated to int; e.g. a 816 x
+                            // 1056 page at 192 DPI gives a 1632 x 2112 pixel bitmap.
+                            double dScale = m_nDPI > 0 ? m_nDPI / 96.0 : 1.0;
+                            RenderTargetBitmap renderTarget = new RenderTargetBitmap((int)(page.Size.Width * dScale), (int)(page.Size.Height * dScale),
                                                                                     m_nDPI, m_nDPI, PixelFormats.Default);
                             renderTarget.Render(page.Visual);
                             PngBitmapEncoder encoder = new PngBitmapEncoder();
