@@ -64,8 +64,7 @@ namespace Scene.Plugin.Composer.Controls
     /// <summary>
     /// Places a guide line's move thumb at the guide's Value (the top margin of a horizontal guide, the
     /// left margin of a vertical one, the orientation given as parameter) and gives the Value back when
-    /// a drag moves that margin. The 3 added back is the 3 the thumb takes off on each drag step, so the
-    /// guide follows the pointer.
+    /// a drag moves that margin.
     /// </summary>
     public class GuideLineValueToMarginConverter : IValueConverter
     {
@@ -80,7 +79,7 @@ namespace Scene.Plugin.Composer.Controls
             System.Globalization.CultureInfo culture)
         {
             Thickness refMargin = (Thickness)value;
-            return ((GuideLineOrientation)parameter == GuideLineOrientation.Horizontal ? refMargin.Top : refMargin.Left) + 3;
+            return ((GuideLineOrientation)parameter == GuideLineOrientation.Horizontal ? refMargin.Top : refMargin.Left);
         }
     }
 }

@@ -46,13 +46,13 @@ namespace Scene.Plugin.Composer.Controls
         {
             if (Orientation == GuideLineOrientation.Horizontal)
             {
-                // Only the axis across the line moves. The 3 is subtracted on every delta, so it
-                // adds up across a drag: a 10px move shifts the margin by 7.
-                this.Margin = new Thickness(this.Margin.Left, this.Margin.Top + e.VerticalChange - 3, this.Margin.Right, this.Margin.Bottom);
+                // Only the axis across the line moves. Each delta is applied as is, so a 10px
+                // move shifts the margin by 10.
+                this.Margin = new Thickness(this.Margin.Left, this.Margin.Top + e.VerticalChange, this.Margin.Right, this.Margin.Bottom);
             }
             else
             {
-                this.Margin = new Thickness(this.Margin.Left + e.HorizontalChange - 3, this.Margin.Top, this.Margin.Right, this.Margin.Bottom);
+                this.Margin = new Thickness(this.Margin.Left + e.HorizontalChange, this.Margin.Top, this.Margin.Right, this.Margin.Bottom);
             }
         
         }
