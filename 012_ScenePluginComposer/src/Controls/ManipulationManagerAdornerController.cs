@@ -50,10 +50,8 @@ namespace Scene.Plugin.Composer.Controls
 					// listeners already see the new manager.
 					HandleManipulationManagerChanged(refOldValue, m_refManipulationManager);
 
-					// The name passed here is "Manipulator", not "ManipulationManager", so
-					// bindings on ManipulationManager receive no change notification from this
-					// setter.
-					NotifyPropertyChanged("Manipulator");
+					// Bindings on ManipulationManager are notified of the new value.
+					NotifyPropertyChanged("ManipulationManager");
 					RaiseManipulationManagerChanged(refOldValue, m_refManipulationManager);
 				}
 			}

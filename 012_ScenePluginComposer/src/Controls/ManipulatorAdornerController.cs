@@ -50,8 +50,7 @@ namespace Scene.Plugin.Composer.Controls
 
 					HandleManipulatorChanged(refOldValue, m_refManipulator);
 
-					// The property name matches the property here, unlike in the collection
-					// controller.
+					// The property name matches the property here.
 					NotifyPropertyChanged("Manipulator");
 					RaiseManipulatorChanged(refOldValue, m_refManipulator);
 				}
