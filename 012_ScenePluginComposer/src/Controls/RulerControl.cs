@@ -582,7 +582,7 @@ namespace Scene.Plugin.Composer.Controls
             if (dZoom <= 0.1)
             {
                 m_refStep = Step * 8;
-                m_refSmallStep = SmallStep * 10;
+                m_refSmallStep = SmallStep * 8;
             }
             else if (dZoom <= 0.3)
             {
