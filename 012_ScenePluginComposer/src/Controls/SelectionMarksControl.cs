@@ -209,11 +209,11 @@ namespace Scene.Plugin.Composer.Controls
                         // middle to its far edge.
                         if (Orientation == RulerOrientation.Horizontal)
                         {
-                            drawingContext.DrawLine(SelectionMarksPen, new Point(dist, Height / 2), new Point(dist, Height));
+                            drawingContext.DrawLine(SelectionMarksPen, new Point(dist, ActualHeight / 2), new Point(dist, ActualHeight));
                         }
                         else
                         {
-                            drawingContext.DrawLine(SelectionMarksPen, new Point(Width / 2, dist), new Point(Width, dist));
+                            drawingContext.DrawLine(SelectionMarksPen, new Point(ActualWidth / 2, dist), new Point(ActualWidth, dist));
                         }
                     }
                 }
