@@ -109,7 +109,8 @@ namespace Scene.Plugin.Composer.Controls
                 m_refPresentationService.PresentationRuntimeInstanceClearedEvent += m_refPresentationService_ClearedEvent;
                 // Shows a presentation that may already have been loaded before this control
                 // subscribed, since DeserializedEvent would not fire again for it.
-                m_refPART_VisualHost.Visual = (m_refPresentationService as DotNetPresentationService).ViewModel;
+                if (m_refPART_VisualHost != null)
+                    m_refPART_VisualHost.Visual = (m_refPresentationService as DotNetPresentationService).ViewModel;
             }
         }
         #endregion
