@@ -91,6 +91,7 @@ namespace Scene.Plugin.Composer.Controls
 		public override void InitializeForElement(FrameworkElement refFrameworkElement)
 		{
 			base.InitializeForElement(refFrameworkElement);
+			m_bHasBeenInitialized = false;
 			try
 			{
 				// find the ViewPort2DVisual3D which contains the reference element
