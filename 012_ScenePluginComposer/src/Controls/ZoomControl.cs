@@ -64,6 +64,7 @@ namespace Scene.Plugin.Composer.Controls
         Size refInitialViewportSize;
         bool bIsViewportStored = false;
         bool bIgnoreZoomProperty = false;
+        bool bIsPanDragActive = false;
 
         #region scroll values
 
@@ -797,6 +798,8 @@ namespace Scene.Plugin.Composer.Controls
             BeginAnimation(ZoomProperty, null);
             BeginAnimation(TranslateYProperty, null);
             BeginAnimation(TranslateXProperty, null);
+            // Removed animations never complete, so their pending count is dropped.
+            _zoomAnimCount = 0;
 
             if (!ZoomAnimated)
             {
@@ -1025,7 +1028,7 @@ namespace Scene.Plugin.Composer.Controls
                     // The pixel offset is converted back to content units. For example, TranslateX
                     // -500 at zoom 2 starts at -1000, and a 100 px drag gives -900 / 2 = -450,
                     // which moves the content by 100 px on screen.
-                    var diff = _startTranslate + (e.GetPosition(this) - _mouseDownPos);
+                    var diff = _startTranslate + (e.GetPosition(m_refSceneControl) - _mouseDownPos);
                     TranslateX = diff.X / Zoom;
                     TranslateY = diff.Y / Zoom;
                     break;
@@ -1086,6 +1089,7 @@ namespace Scene.Plugin.Composer.Controls
             // the scene control.
             Mouse.Capture(m_refSceneControl);
             m_refSceneControl.PreviewMouseMove += OnSceneControlPreviewMouseMoveWhenDragging;
+            bIsPanDragActive = true;
         }
 
 
@@ -1099,13 +1103,20 @@ namespace Scene.Plugin.Composer.Controls
             switch (ModifierMode)
             {
                 case ZoomViewModifierMode.None:
+                    if (bIsPanDragActive)
+                    {
+                        bIsPanDragActive = false;
+                        m_refSceneControl.PreviewMouseMove -= OnSceneControlPreviewMouseMoveWhenDragging;
+                        m_refSceneControl.ReleaseMouseCapture();
+                    }
                     break;
                 case ZoomViewModifierMode.Pan:
                 case ZoomViewModifierMode.ZoomIn:
                 case ZoomViewModifierMode.ZoomOut:
                     ModifierMode = ZoomViewModifierMode.None;
-                    // The drag handler is detached and capture released only when a mode is still
-                    // active on release.
+                    // The drag handler is detached and capture released when a drag is active on
+                    // release.
+                    bIsPanDragActive = false;
                     m_refSceneControl.PreviewMouseMove -= OnSceneControlPreviewMouseMoveWhenDragging;
                     m_refSceneControl.ReleaseMouseCapture();
                     break;
