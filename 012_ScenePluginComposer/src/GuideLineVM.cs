@@ -325,6 +325,12 @@ namespace Scene.Plugin.Composer
 
 			if (m_refAssociatedRulerControl != null)
 				DistanceToEnd = Convert.ToInt32(m_refAssociatedRulerControl.ContentSize - dNewValueOnRuler);
+
+			// The ruler position is authoritative here, so the screen value follows it even
+			// outside the visible area.
+			bIgnoreViewportLimits = true;
+			ComputeValue();
+			bIgnoreViewportLimits = false;
 		}
 
 
