@@ -113,8 +113,9 @@ namespace Scene.Plugin.Composer.Manipulation
                 {
                     m_refHostManager = value;
                     HandleManagerChanged(refOldValue, m_refHostManager);
-                    // The notified name is "Manager", not the property name HostManager, so
-                    // bindings must use "Manager".
+                    // Both the property name HostManager and the name "Manager" are notified,
+                    // so bindings may use either.
+                    NotifyPropertyChanged("HostManager");
                     NotifyPropertyChanged("Manager");
                     RaiseManagerChanged(refOldValue, m_refHostManager);
                 }
