@@ -1600,6 +1600,7 @@ namespace Scene.Plugin.Composer
 
       RemoveTreeEventHandler( ManipulatorSelectionRequestedEventArgs.ManipulatorSelectionRequestedEvent, new ManipulatorSelectionRequestedEventHandler( OnManipulatorSelectionRequested ) );
       RemoveTreeEventHandler( ManipulationManagerEditionRequestedEventArgs.ManipulationManagerEditionRequestedEvent, new ManipulationManagerEditionRequestedEventHandler( OnManipulationManagerEditionRequest ) );
+      RemoveTreeEventHandler( ManipulatorAddedEventArgs.ManipulatorAddedEvent, new ManipulatorAddedEventHandler( OnManipulatorAdded ) );
 
       // clear properties
       ActiveManipulationManagers.Clear();
