@@ -165,9 +165,12 @@ namespace Scene.Plugin.Composer
 
             if (refNewValue is WorkspaceNormalState)
             {
-                // Assigning here replaces any timer that has not ticked yet without stopping it.
-                // That earlier timer can still tick once, and it then finds refWorkspaceTimer
-                // already pointing at the newer timer.
+                // Any timer that has not ticked yet is stopped and unhooked before it is replaced.
+                if (refWorkspaceTimer != null)
+                {
+                    refWorkspaceTimer.Stop();
+                    refWorkspaceTimer.Tick -= OnWorkspaceTimerTick;
+                }
                 refWorkspaceTimer = new System.Windows.Threading.DispatcherTimer();
                 refWorkspaceTimer.Interval = TimeSpan.FromMilliseconds(250); // 0.25 sec
                 refWorkspaceTimer.Tick += OnWorkspaceTimerTick;
