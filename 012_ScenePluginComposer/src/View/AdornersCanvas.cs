@@ -22,8 +22,8 @@ namespace Scene.Plugin.Composer.View
     public class AdornersCanvas : Canvas
     {
         /// <summary>
-        /// Every instance is added here by the constructor and never removed, so ForceRefresh
-        /// reaches each canvas ever built.
+        /// Each instance is added here while loaded and removed when unloaded, so ForceRefresh
+        /// reaches each canvas currently in use.
         /// </summary>
         protected static List<AdornersCanvas> s_lstRegisteredAdornersCanvas = new List<AdornersCanvas>();
 
@@ -87,11 +87,27 @@ namespace Scene.Plugin.Composer.View
             m_refTransform2DProvider = new Transform2DProvider(this);
             m_refTransform3DProvider = new Transform3DProvider(this);
             MouseWheel += OnMouseWheel;
-            // Rendering is a static event that holds a reference to this canvas, so it keeps
-            // ticking for as long as the process lives.
-            CompositionTarget.Rendering += OnCompositionTargetRendering;
+            // Rendering is a static event that holds a reference to this canvas, so it is only
+            // hooked while the canvas is loaded.
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+        }
 
-            s_lstRegisteredAdornersCanvas.Add(this);
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            CompositionTarget.Rendering -= OnCompositionTargetRendering;
+            CompositionTarget.Rendering += OnCompositionTargetRendering;
+            if (!s_lstRegisteredAdornersCanvas.Contains(this))
+            {
+                s_lstRegisteredAdornersCanvas.Add(this);
+            }
+            m_bUpdatePending = true;
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            CompositionTarget.Rendering -= OnCompositionTargetRendering;
+            s_lstRegisteredAdornersCanvas.Remove(this);
         }
 
         private void OnMouseWheel(object sender, MouseWheelEventArgs e)
