@@ -38,12 +38,12 @@ namespace TeldaRio
                 if (!LoadedTypes.ContainsKey(type))
                 {
                     logger?.Debug("GetStorageProvider: LoadFile :" + filePath);
+                    var prevDir = System.IO.Directory.GetCurrentDirectory();
                     try
                     {
-                        var prevDir = System.IO.Directory.GetCurrentDirectory();
                         // While the plug-in assembly loads and its provider is built, relative
                         // paths resolve against the provider's own folder. The previous folder is
-                        // put back only after construction succeeds.
+                        // put back after construction, or when loading or construction fails.
                         System.IO.Directory.SetCurrentDirectory(path);
                         var _LoadedAssembly = Assembly.LoadFile(filePath);
                         
@@ -65,6 +65,7 @@ namespace TeldaRio
                     }
                     catch (Exception ex)
                     {
+                        System.IO.Directory.SetCurrentDirectory(prevDir);
                         logger?.Error("GetStorageProvider: LoadFile Error" + filePath, ex);
                     }
                 }
@@ -97,10 +98,10 @@ namespace TeldaRio
                 if (!LoadedTypes.ContainsKey(type))
                 {
                     logger?.Debug("GetStorageProvider: LoadFile :" + filePath);
+                    var prevDir = System.IO.Directory.GetCurrentDirectory();
 
                     try
                     {
-                        var prevDir = System.IO.Directory.GetCurrentDirectory();
                         // Unlike the method above, the current folder here is the assembly folder,
                         // and it is restored before the provider is constructed.
                         System.IO.Directory.SetCurrentDirectory(directory);
@@ -114,6 +115,7 @@ namespace TeldaRio
                     }
                     catch(Exception ex)
                     {
+                        System.IO.Directory.SetCurrentDirectory(prevDir);
                         logger?.Error("GetStorageProvider: LoadFile Error" + filePath, ex);
                     }
                 }
