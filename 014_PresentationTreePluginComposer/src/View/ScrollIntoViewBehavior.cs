@@ -151,6 +151,7 @@ namespace PresentationTree.Plugin.Composer.View
             if (vm != null)
             {
                 vm.IsSelectedChanged -= vm_IsSelectedChanged;
+                ((SellaNex.SystemCore.IFWDisposableObject)vm).Disposed -= vm_Disposed;
                 AssociatedObject.DragOver -= scroll_DragOver;
                 AssociatedObject.Loaded -= AssociatedObject_Loaded;
             }
