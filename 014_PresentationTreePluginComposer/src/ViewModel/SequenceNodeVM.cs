@@ -192,8 +192,8 @@ namespace PresentationTree.Plugin.Composer.ViewModel
         {
             if (e.Action == NotifyCollectionChangedAction.Add)
             {
-                // Only the first new item is handled; a multi-item Add or a Reset, Replace or Move
-                // action is not mirrored into SequenceItems.
+                // Only the first new item is handled; a multi-item Add is not mirrored into
+                // SequenceItems.
                 var item = e.NewItems[0] as SequenceItemModel;
                 if (item is SpaceSequenceItemModel)
                 {
@@ -237,9 +237,8 @@ namespace PresentationTree.Plugin.Composer.ViewModel
                     PresentationTreeVM refPreVM = Parent as PresentationTreeVM;
                     SequenceNodeVM refList = this;
                     // Walks up the parent chain until a PresentationTreeVM is found; if the chain
-                    // ends without one, refList becomes null and the loop never exits, so every
-                    // removed child must sit under a tree root.
-                    while (refPreVM == null)
+                    // ends without one, the selection is left as it is.
+                    while (refPreVM == null && refList != null)
                     {
                         if (refList != null)
                         {
@@ -250,12 +249,32 @@ namespace PresentationTree.Plugin.Composer.ViewModel
                     refList = null;
                     // Selection moves up before the child is removed, so the tree still contains
                     // the deleted node when MoveSelection runs.
-                    refPreVM.MoveSelection(Key.Up, false);
+                    if (refPreVM != null)
+                        refPreVM.MoveSelection(Key.Up, false);
                 }
 
                 this.SequenceItems.RemoveAt(e.OldStartingIndex);
                 refVM.Dispose();
                 refVM = null;
+
+                this.HasChildren = SequenceItems.Count > 0;
+            }
+            else
+            {
+                // Reset, Replace and Move rebuild the children from the model's Items.
+                this.SequenceItems.ClearDisposingItems();
+                foreach (SequenceItemModel item in ((SequenceModel)this.VisualObject).Items)
+                {
+                    if (item is SpaceSequenceItemModel)
+                    {
+                        SpaceNodeVM spaceNodeVM = new SpaceNodeVM(item, (item as SpaceSequenceItemModel).GetSpace(), this.VisualObject as SequenceModel, Level + 1, this.ServicesLocator)
+                        { ThumbnailWidth = ThumbnailWidth, ThumbnailHeight = ThumbnailHeight, ItemSize = this.ItemSize };
+                        this.SequenceItems.Add(spaceNodeVM);
+                        this.RaiseSpaceAdded(spaceNodeVM);
+                    }
+                    else if (item is SequenceModel)
+                        this.SequenceItems.Add(new SequenceNodeVM(item, item as SequenceModel, this.VisualObject as SequenceModel, Level + 1, this.ServicesLocator) { ThumbnailWidth = ThumbnailWidth, ThumbnailHeight = ThumbnailHeight, ItemSize = this.ItemSize });
+                }
 
                 this.HasChildren = SequenceItems.Count > 0;
             }
@@ -438,6 +457,8 @@ namespace PresentationTree.Plugin.Composer.ViewModel
             // then null, so no member that walks it can be used after Dispose.
             this.SequenceItems.ClearDisposingItems();
             this.SequenceItems = null;
+            if (this.ServicesLocator != null && this.ServicesLocator.HasService<ISelectionService>())
+                this.ServicesLocator.Resolve<ISelectionService>().SelectedSequenceOrSpaceChanged -= new EventHandler<SelectionEventArgs>(OnSelectedSequenceOrSpaceChanged);
             base.Dispose();
         }
         public String PanelSettingsName
