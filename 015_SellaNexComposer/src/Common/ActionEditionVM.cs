@@ -561,9 +561,8 @@ namespace SellaNex.Composer.Common
         }
         protected void UnbindFromRemotingService()
         {
-            // Handlers are detached only when the remoting manager service exists, even though
-            // binding depends on the presentation service.
-            if (ServicesLocator.HasService<IRemotingManagerService>())
+            // Handlers are detached whenever a remote-presentation list was bound.
+            if (m_lstRemotePresentations != null)
             {
                 if (m_lstRemotePresentations != null)
                 {
