@@ -508,6 +508,16 @@ namespace SellaNex.Composer.Common
         /// </summary>
         public override void Dispose()
         {
+            if (this.m_refEditors != null)
+            {
+                this.m_refEditors.Dispose();
+                this.m_refEditors = null;
+            }
+            if (this.m_refPropertiesProvider != null)
+            {
+                this.m_refPropertiesProvider.RemoveReference("CVVFBS_HDCC");
+                this.m_refPropertiesProvider = null;
+            }
             base.Dispose();
         }
 
