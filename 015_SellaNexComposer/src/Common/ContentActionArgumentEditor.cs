@@ -138,8 +138,8 @@ namespace SellaNex.Composer.Common
         public ContentActionArgumentEditor(IIFWServicesLocator refServicesLocator, DesignActionArgumentVM refDesignActionArgument)
             : base(refServicesLocator, refDesignActionArgument)
         {
-            // The library service is optional here; without it UpdateResourceList dereferences a
-            // null field.
+            // The library service is optional here; without it UpdateResourceList leaves
+            // ResourceList null.
             if (ServicesLocator.HasService<IResourcesLibraryService>())
             {
                 m_refResourcesLibraryService = ServicesLocator.Resolve<IResourcesLibraryService>();
@@ -380,10 +380,10 @@ namespace SellaNex.Composer.Common
                         m_bIgnoreDesignNamedValueChanges = false;
                     }
                 }
-                else
+                else if (String.IsNullOrWhiteSpace(refNewValue) && DesignNamedValue != null)
                 {
-                    // Reached for blank text, no named value, or text equal to the selection;
-                    // DesignNamedValue is used unchecked here, so it must be non-null.
+                    // Reached only for blank text with a named value; text equal to the selection
+                    // leaves the stored value as it is.
                     m_bIgnoreDesignNamedValueChanges = true;
                     DesignNamedValue.SetValue(new DesignDefaultValueVM());
                     m_bIgnoreDesignNamedValueChanges = false;
@@ -515,7 +515,7 @@ namespace SellaNex.Composer.Common
             // files|*.png;*.jpg" for the open dialog.
             m_strFileFilters = refResourceFamily.Name + " files|" + refResourceFamily.ExtensionsFilter;
             
-            ResourceList = new IFWObservableCollection<DesignResourceDefinition>(m_refResourcesLibraryService.GetResourcesByFamilyName(ResourceFamilyName));
+            ResourceList = m_refResourcesLibraryService != null ? new IFWObservableCollection<DesignResourceDefinition>(m_refResourcesLibraryService.GetResourcesByFamilyName(ResourceFamilyName)) : null;
 
             if (ResourceList != null)
             {
