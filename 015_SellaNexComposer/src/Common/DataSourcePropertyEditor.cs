@@ -441,7 +441,7 @@ namespace SellaNex.Composer.Common
         public override void Dispose()
         {
             this.m_bIgnoreSelectedDataSourceChanged = true;
-            AvailableDataSources.Clear();
+            AvailableDataSources?.Clear();
             this.m_bIgnoreSelectedDataSourceChanged = false;
             base.Dispose();
         }
