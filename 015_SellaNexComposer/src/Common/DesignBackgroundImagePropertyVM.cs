@@ -176,8 +176,8 @@ namespace SellaNex.Composer.Common
         {
             this.m_bIgnoreModelChanges = true;
 
-            // A null Value writes nothing, so choosing the default leaves the existing background
-            // asset in the model.
+            // A null Value writes nothing here; choosing the default clears the background asset
+            // in SetValue.
             if (this.Value != null)
             {
                 if (this.Value is DesignResourceValueVM)
@@ -273,9 +273,15 @@ namespace SellaNex.Composer.Common
                 }
                 else if (refProperty is DesignDefaultValueVM)
                 {
-                    // The default value clears Value; UpdateModelFromValue then leaves the model
-                    // as it is.
-                    this.Value = null;
+                    // The default value clears Value and removes the background image it showed
+                    // from the model; a background of another kind is left as it is.
+                    if (this.Value != null)
+                    {
+                        this.Value = null;
+                        this.m_bIgnoreModelChanges = true;
+                        RemoveReferenceOnBackgroundAsset(this.OwnerModel as SpaceModel);
+                        this.m_bIgnoreModelChanges = false;
+                    }
                 }
                 UpdateModelFromValue();
             }
