@@ -348,8 +348,8 @@ namespace SellaNex.Composer.Common
             // SetBackgroundVideoAsset leaves model changes ignored from then on.
             m_bIgnoreModelChanges = true;
 
-            // A null or unrecognised Value writes nothing, so picking the default value does not
-            // remove the video from the model.
+            // A null or unrecognised Value writes nothing; picking the default value removes the
+            // video in SetValue.
             if (Value != null)
             {
                 if (Value is DesignResourceValueVM)
@@ -488,9 +488,15 @@ namespace SellaNex.Composer.Common
                 }
                 else if (refProperty is DesignDefaultValueVM)
                 {
-                    // Choosing the default clears Value, and UpdateModelFromValue then writes
-                    // nothing.
-                    Value = null;
+                    // Choosing the default clears Value and removes the video it showed from the
+                    // model; a background of another kind is left as it is.
+                    if (Value != null)
+                    {
+                        Value = null;
+                        m_bIgnoreModelChanges = true;
+                        RemoveReferenceOnBackgroundAsset(OwnerModel as SpaceModel);
+                        m_bIgnoreModelChanges = false;
+                    }
                 }
 
                 UpdateModelFromValue();
