@@ -632,7 +632,7 @@ namespace SellaNex.Composer.Common
 
             refProperty.Definition.Name = strName;
 
-            if (model.DefaultValue is ResourcePropertyValueModel)
+            if (model.DefaultValue is ResourcePropertyValueModel && (model.DefaultValue as ResourcePropertyValueModel).Resource != null)
                 (model.DefaultValue as ResourcePropertyValueModel).Resource.Name = strName;
 
             if (refProperty.PropertyStructure.Category.CategoryName != strCategory ||
