@@ -593,6 +593,8 @@ namespace SellaNex.Composer.Common
             // still react to that.
             OwnerModel = null;
             Model = null;
+            DataSourceProperty = null;
+            DataSourcePropertyDefinition = null;
 
             // Base disposal runs last, so the setters above still run on a live object.
             base.Dispose();
