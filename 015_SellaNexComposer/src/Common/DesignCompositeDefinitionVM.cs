@@ -1329,6 +1329,7 @@ namespace SellaNex.Composer.Common
 		{
 			this.m_mapPartsDefinitions.Remove(refPartDefinition.Part);
 			this.ReleasePartDefinitionInfos(refPartDefinition);
+			this.ConsolidateComposite();
 		}
 
 		/// <summary>
@@ -2151,7 +2152,7 @@ namespace SellaNex.Composer.Common
 		{
 			string strDefaultNewTriggerName = "Is tapped";
 
-			IDesignCompositeDefinitionInfos designInfo = m_refPlayerPerspective.DesignLibrary.GetCompositeDesignInfoProperties<IDesignCompositeDefinitionInfos>(this);
+			IDesignCompositeDefinitionInfos designInfo = m_refPlayerPerspective.DesignLibrary != null ? m_refPlayerPerspective.DesignLibrary.GetCompositeDesignInfoProperties<IDesignCompositeDefinitionInfos>(this) : null;
 			if (designInfo != null)
 			{
 				strDefaultNewTriggerName = designInfo.GetDefaultNewTriggerName();
