@@ -225,7 +225,8 @@ namespace SellaNex.Composer.Common
         protected void UpdateConditionModel()
         {
             bool bFound = false;
-            if (this.Owner != null && this.Definition != null && this.Definition is DesignConditionTriggerArgumentDefinitionVM)
+            if (this.Owner != null && this.Definition != null && this.Definition is DesignConditionTriggerArgumentDefinitionVM &&
+              this.Owner.Model != null && this.Owner.Model.ConditionsList != null && this.Owner.Model.ConditionsList.Conditions != null)
             {
                 DesignConditionTriggerArgumentDefinitionVM refCondition = this.Definition as DesignConditionTriggerArgumentDefinitionVM;
 
