@@ -311,7 +311,9 @@ namespace SellaNex.Composer.Common
             // Takes the first input of argument type; others are ignored.
             var l_refInputs = from item in Inputs where (item.Definition as DesignConverterInputDefinitionVM).ConverterInputType == ConverterInputTypes.eArgument select item;
 
-            return l_refInputs.FirstOrDefault().Value as DesignBindingValueVM;
+            var l_refFirst = l_refInputs.FirstOrDefault();
+
+            return l_refFirst != null ? l_refFirst.Value as DesignBindingValueVM : null;
         }
 
         public virtual DesignConverterBindingValueVM Clone()
