@@ -305,8 +305,8 @@ namespace SellaNex.Composer.Common
                             var HeightProp = gluContainer.GetProperty("Height");
 
                             // Bound child properties are kept, matching how the updates skip them.
-                            if (!(YProp.Value is DesignBindingValueVM)) YProp.PerformPropertyRemoving();
-                            if (!(HeightProp.Value is DesignBindingValueVM)) HeightProp.PerformPropertyRemoving();
+                            if (YProp != null && !(YProp.Value is DesignBindingValueVM)) YProp.PerformPropertyRemoving();
+                            if (HeightProp != null && !(HeightProp.Value is DesignBindingValueVM)) HeightProp.PerformPropertyRemoving();
 
                             gluContainer.RemoveReference("SGLHP_PerformPropertyRemoving");
                         }
