@@ -176,8 +176,8 @@ namespace SellaNex.Composer.Common
         /// </summary>
         protected void OnModelDomainChanged(object sender, IFWPropertyChangedEventArgs<PropertyValueModel> args)
         {
-            // A null new domain value clears both the cached name and the part definition. Any
-            // other value re-resolves them from the current DomainComponentName.
+            // Both the cached name and the part definition are re-resolved from the current
+            // DomainComponentName, which falls back to the visual's default domain when the value is null.
             if (args.NewValue != null)
             {
                 m_strLastUpdatedDomainName = DomainComponentName;
@@ -185,8 +185,8 @@ namespace SellaNex.Composer.Common
             }
             else
             {
-                m_strLastUpdatedDomainName = null;
-                PartDomainDefinition = null;
+                m_strLastUpdatedDomainName = DomainComponentName;
+                PartDomainDefinition = m_refPlayerPerspective.DesignPartsLibrary.GetDomainInfos(m_strLastUpdatedDomainName);
             }
         }
 
