@@ -385,7 +385,7 @@ namespace SellaNex.Composer.Common
                             refPropertyAsExternalAssetPropertyValueModel.PropertyPath.Contains('['))
                         {
                             //Check if this path contains indexers
-                            string strPropertyPathWithoutIndexers = refPropertyAsExternalAssetPropertyValueModel.PropertyPath.Substring(0, refPropertyAsExternalAssetPropertyValueModel.PropertyPath.IndexOf('[') - 1);
+                            string strPropertyPathWithoutIndexers = refPropertyAsExternalAssetPropertyValueModel.PropertyPath.Substring(0, refPropertyAsExternalAssetPropertyValueModel.PropertyPath.IndexOf('[')).TrimEnd('/');
 
                             ExternalAssetPropertyValueModel refRootBindingCandidate = new ExternalAssetPropertyValueModel()
                             {
@@ -545,7 +545,7 @@ namespace SellaNex.Composer.Common
 
                 // Configuration changes are gathered only when the item comes from another
                 // collection. They are applied last, after the move and the context rewrite.
-                if (Model != refOldCollectionModel)
+                if (refOldCollectionModel != null && Model != refOldCollectionModel)
                 {
                     var refOldCollection = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refOldCollectionModel, "DLC_MV_IP") as DesignLocalCollectionVM;
                     if (ServicesLocator.HasService<IVisualConfigurationService>())
