@@ -219,7 +219,10 @@ namespace SellaNex.Composer.Common
         #region popup menu
         public List<PopUpMenuItemInfos> GetPopUpMenu( )
         {
-            // DesignLibrary is not null-checked here, unlike in the section editor getters.
+            // Without a design library there are no menu items, as in the section editor getters.
+            if (m_refPlayerPerspective.DesignLibrary == null)
+                return null;
+
             var refInterface = m_refPlayerPerspective.DesignLibrary.GetCompositeDesignInfoProperties<IDesignCompositeDefinitionInfos>(this);
 
             if (refInterface != null)
