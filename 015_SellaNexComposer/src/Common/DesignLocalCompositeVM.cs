@@ -188,6 +188,7 @@ namespace SellaNex.Composer.Common
         protected virtual void HandleIsSelectedChanged(bool refOldValue, bool refNewValue)
         {
             // Extended infos are kept up to date only on the selected component's properties.
+            if (Properties != null)
             foreach(DesignPropertyVM property in Properties)
             {
                 property.UpdateExtendedInfos = IsSelected;
@@ -591,6 +592,9 @@ namespace SellaNex.Composer.Common
             if (Model.Attachments.Contains(refTrigger.Model))
             {
                 TriggerModel refTriggerModelToChange = refTrigger.Model;
+                TriggerModel refNewTriggerModel = refNewTriggerDefinition.CreateTrigger();
+                if (refNewTriggerModel == null)
+                    return null;
                 // The actions are copied and then cleared from the old trigger before it leaves
                 // the attachments. The same action instances can then be added to the replacement
                 // trigger.
@@ -600,7 +604,6 @@ namespace SellaNex.Composer.Common
                 // trigger was. For example, a trigger at index 2 is replaced at index 2.
                 int nIndex = Model.Attachments.IndexOf(refTriggerModelToChange);
                 Model.Attachments.Remove(refTriggerModelToChange);
-                TriggerModel refNewTriggerModel = refNewTriggerDefinition.CreateTrigger();
                 if (refNewTriggerModel != null)
                 {
                     Model.Attachments.Insert(nIndex, refNewTriggerModel);
