@@ -495,14 +495,13 @@ namespace SellaNex.Composer.Common
 
                     if ((sampleData as IIFWDynamicType).GetDynamicPropertyValue(strPropertyName, out objectValue) && objectValue != null)
                     {
-                        // Dynamic values are lowercased so extension matching ignores case. Plain
-                        // sample values are not lowercased, so ".JPG" from ToString() stays text.
+                        // Values are lowercased so extension matching ignores case.
                         strValue = objectValue.ToString().ToLower();
                     }
                 }
                 else
                 {
-                    strValue = sampleData.ToString();
+                    strValue = sampleData.ToString().ToLower();
                 }
 
                 // Only the part after the last dot counts. Example: "photo.v2.PNG" from a dynamic
@@ -780,22 +779,20 @@ namespace SellaNex.Composer.Common
             else
             {
                 object valueSample = null;
-                // If the descriptor has no properties, nNb is zero and the division below throws
-                // DivideByZeroException.
-                int nNb = refDescriptor.Properties.Count();
+                // With no bindable properties, nNb is zero and the group gets no columns.
+                int nNb = lstProperties.Count;
 
 
-                // Each column gets nWidth divided by the count of all properties, bindable or not,
-                // so non-bindable ones still take a share. Example: 800 wide with 4 properties
+                // Each column gets nWidth divided by the count of bindable properties.
+                // Example: 800 wide with 4 properties
                 // gives 200 per column, and each child is built 196 wide.
-                int nSizes = nWidth / nNb;
+                int nSizes = (nNb > 0) ? nWidth / nNb : nWidth;
 
 
 
                 int n = 0;
-                // This loop walks every property of the descriptor, not the bindable-only list
-                // built above. So non-bindable properties also get a provider here.
-                foreach (DesignPropertyDefinitionVM refDescriptorProp in refDescriptor.Properties)
+                // This loop walks the bindable-only list built above.
+                foreach (DesignPropertyDefinitionVM refDescriptorProp in lstProperties)
                 {
                     if (refDynamic != null)
                     {
