@@ -1102,9 +1102,12 @@ namespace SellaNex.Composer.Common
                     refcatalog = (Definition as DesignLocalPresentationDefinitionVM).AvailableCatalogs.RegisterAvailableCatalog(strDeployedPath);
                 }
 
-                DesignCatalogExternalAssetVM refExternalAssetType = refcatalog.GetExternalAsset(refDesignExternalAssetConverterDefinition.ExternalAssetName);
+                if (refcatalog != null)
+                {
+                    DesignCatalogExternalAssetVM refExternalAssetType = refcatalog.GetExternalAsset(refDesignExternalAssetConverterDefinition.ExternalAssetName);
 
-                CreateConvertersProvider(refExternalAssetType);
+                    CreateConvertersProvider(refExternalAssetType);
+                }
 
                 return true;
             }
