@@ -963,10 +963,12 @@ namespace SellaNex.Composer.Common
         {
             // Everything is reset to defaults before reading the model, so a scene with no
             // "GuideLines" entry, or no model, shows visible lines in the default colour and no
-            // positions. These resets run while the ignore flag is still false, so with a model
-            // present and no "GuideLines" entry the visibility or colour handlers may create one.
+            // positions. These resets run with the ignore flag set, so they write nothing to the
+            // model.
+            m_bIgnoreGuideLinePropertiesChanges = true;
             AreGuideLinesVisible = true;
             GuideLinesColor = Color.FromArgb(refGuideLinesColor.A, refGuideLinesColor.R, refGuideLinesColor.G, refGuideLinesColor.B);
+            m_bIgnoreGuideLinePropertiesChanges = false;
             // Assigning new collections goes through the setters, which move the add and remove
             // handlers off the old collections and onto the new ones.
             HorizontalLinePositions = new IFWObservableCollection<double>();
