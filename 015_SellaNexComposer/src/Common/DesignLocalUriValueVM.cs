@@ -79,10 +79,14 @@ namespace SellaNex.Composer.Common
         {
             var ldVal = obj as DesignLocalUriValueVM;
             // A null or unrelated object falls through to base equality; a null LocalUri on either
-            // side throws here.
+            // side compares by reference.
             if (obj != null
                 && ldVal != null)
             {
+                if (LocalUri == null || ldVal.LocalUri == null)
+                {
+                    return ReferenceEquals(this, ldVal);
+                }
                 // Two view models holding different model instances still count as equal when
                 // their local relative paths match.
                 return LocalUri.LocalRelativePath == ldVal.LocalUri.LocalRelativePath;
