@@ -49,7 +49,7 @@ namespace SellaNex.Composer.Common
                     }
                 }
 
-                if (!bHasBeenRenamed)
+                if (!bHasBeenRenamed && OwnerModel != null)
                 {
                     // Only explicit values drive the name; bindings and other value kinds leave it
                     // unchanged.
