@@ -775,11 +775,11 @@ namespace SellaNex.Composer.Common
                String strOldSource = strValuePath.Substring(0, refIndex);
                String strOldPath = strValuePath.Substring(refIndex + 3);
 
-               // strTargetContextPath is sliced at the separator index found in the value path,
-               // not its own. The split is only meaningful when both source names have the same
-               // length, and the index can run past the end of a shorter target path and throw.
-               String strNewSource = strNewSourcePath.Substring(0, refIndex);
-               String strNewPath = strNewSourcePath.Substring(refIndex + 3);
+               // strTargetContextPath is split at its own separator index. A target path without
+               // a source prefix matches no source.
+               int refNewIndex = strNewSourcePath.IndexOf("://", StringComparison.Ordinal);
+               String strNewSource = refNewIndex == -1 ? null : strNewSourcePath.Substring(0, refNewIndex);
+               String strNewPath = refNewIndex == -1 ? "" : strNewSourcePath.Substring(refNewIndex + 3);
                Boolean bResult = true;
 
                if (strOldSource == strNewSource)
