@@ -42,9 +42,10 @@ namespace SellaNex.Composer.Common
             {
                 ServiceParameterModel paramModel = new ServiceParameterModel();
                 paramModel.ParamName = designInputDefinition.ParameterInfo.Name;
+                Type inputType = (designInputDefinition.ParameterInfo.Type as IFWExplicitTypeDescriptor).Type;
                 ValuePropertyValueModel inputValue = new ValuePropertyValueModel()
                 {
-                    ExplicitValue = Convert.ToString(Activator.CreateInstance((designInputDefinition.ParameterInfo.Type as IFWExplicitTypeDescriptor).Type), CultureInfo.InvariantCulture)
+                    ExplicitValue = inputType.IsValueType ? Convert.ToString(Activator.CreateInstance(inputType), CultureInfo.InvariantCulture) : null
                 };
                 paramModel.Parameter = new ValueParameterModel() { Value = inputValue };
                 convertedPropertyValueModel.Parameters.Add(paramModel);
