@@ -1525,10 +1525,17 @@ using Microsoft.Windows.Controls;
             string strRelativePath = "";
 
             // Paths outside the family folder produce an empty relative path; the cut starts at
-            // the first match, e.g. "C:\p\Images\a\b.png" gives "Images/a/b.png".
+            // the family folder inside the resources folder, e.g. "C:\p\Images\a\b.png" gives "Images/a/b.png".
             if (refPath.Contains(Family.LocalDirectoryName))
             {
-                strRelativePath = refPath.Substring(refPath.IndexOf(Family.LocalDirectoryName));
+                int nIndex = refPath.IndexOf(Family.LocalDirectoryName);
+                String strDataPath = ServicesLocator.Resolve<IPresentationService>().PresentationFolders.GetAbsoluteResourcesFolder();
+                if (!string.IsNullOrEmpty(strDataPath) && strDataPath.Length <= refPath.Length && IFWFileHelper.IsPathIncluded(strDataPath, refPath)
+                    && refPath.IndexOf(Family.LocalDirectoryName, strDataPath.Length) >= 0)
+                {
+                    nIndex = refPath.IndexOf(Family.LocalDirectoryName, strDataPath.Length);
+                }
+                strRelativePath = refPath.Substring(nIndex);
             }
 
             return new DataUriValueModel { DataRelativePath = strRelativePath.Replace("\\", "/") };
