@@ -57,9 +57,8 @@ namespace SellaNex.Composer.Common
 
 		#region Methods
 		/// <summary>
-		/// Resolves only within a trigger context; otherwise returns null. A first matching
-		/// property definition is assumed, since it is used without a null check, and it records
-		/// strReferenceTag as a reference.
+		/// Resolves only within a trigger context; otherwise returns null. The first matching
+		/// property definition, when one is found, records strReferenceTag as a reference.
 		/// </summary>
 		public override DesignNamedValueDefinitionVM GetBindingSource(CompositeModel refOwner, string strReferenceTag, DesignBindingContext refContext = null)
 		{
@@ -71,7 +70,10 @@ namespace SellaNex.Composer.Common
 				// Find property definition
                 var refDesignTriggerPropertyDefinition = refContext.TriggerContext.Definition.Properties.Where(item => item.BindingName == PropertyPath).FirstOrDefault();
 				refBindingSource = refDesignTriggerPropertyDefinition;
-				refDesignTriggerPropertyDefinition.AddReference(strReferenceTag);
+				if (refDesignTriggerPropertyDefinition != null)
+				{
+					refDesignTriggerPropertyDefinition.AddReference(strReferenceTag);
+				}
 			}
 
 			return refBindingSource;
