@@ -365,7 +365,7 @@ namespace SellaNex.Composer.Common
                     }
                 }
             }
-            designLocalCollectionModel.RemoveReference("DVSP_UIC_1");
+            designLocalCollectionModel?.RemoveReference("DVSP_UIC_1");
         }
         #region Special collection visual treatments
 
@@ -407,7 +407,7 @@ namespace SellaNex.Composer.Common
                         designHeightProp.RemoveReference("DVSP_RIGS");
                     }
                 }
-                designParent.RemoveReference("DVSP_RIGS");
+                designParent?.RemoveReference("DVSP_RIGS");
             }
 
             // Both parent dimensions must be non-zero. Otherwise both come from the collection's
