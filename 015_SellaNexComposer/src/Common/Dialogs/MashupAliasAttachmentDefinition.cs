@@ -64,7 +64,7 @@ namespace SellaNex.Composer.Common.Dialogs
             Description = "";
 
             // Every trigger branch reads the action count from the attachment cast as
-            // EventTriggerModel.
+            // its own trigger model type.
             if (refAttachment is EventTriggerModel)
             {
                 // For example, an event "Click" with 3 actions gives "'Click' event / 3 actions."
@@ -72,15 +72,15 @@ namespace SellaNex.Composer.Common.Dialogs
             }
             else if (refAttachment is TimerTriggerModel)
             {
-                Description = "Timer with " + (refAttachment as EventTriggerModel).Actions.Count() + " actions.";
+                Description = "Timer with " + (refAttachment as TimerTriggerModel).Actions.Count() + " actions.";
             }
             else if (refAttachment is InactivityTriggerModel)
             {
-                Description = "Inactivity timer with " + (refAttachment as EventTriggerModel).Actions.Count() + " actions.";
+                Description = "Inactivity timer with " + (refAttachment as InactivityTriggerModel).Actions.Count() + " actions.";
             }
             else if (refAttachment is UserActivityTriggerModel)
             {
-                Description = "User Activity timer with " + (refAttachment as EventTriggerModel).Actions.Count() + " actions.";
+                Description = "User Activity timer with " + (refAttachment as UserActivityTriggerModel).Actions.Count() + " actions.";
             }
 
             // Attachment is assigned last, after the description has been built.
