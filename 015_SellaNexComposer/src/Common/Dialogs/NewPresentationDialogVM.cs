@@ -52,12 +52,14 @@ namespace SellaNex.Composer.Common.Dialogs
     #endregion
 
     /// <summary>
-    /// This overload skips the base constructor used above, so Title and SelectLocationCommand are
-    /// not set here.
+    /// This overload places the project folder under the given directory path.
     /// </summary>
     public NewPresentationDialogVM(IIFWServicesLocator refServicesLocator, string directoryPath)
+      : base(WindowType.Normal)
     {
       this.ServicesLocator = refServicesLocator;
+      m_cmdSelectLocationCommand = new IFWDelegateCommand(ExecuteSelectLocationCommand, CanExecuteSelectLocationCommand);
+      this.Title = "Create a new project";
       this.DirectoryPath = directoryPath;
       this.LocationPath = GetPresentationFolder(this.DirectoryPath);
       this.PresentationName = GetUniquePresentationName(this.LocationPath);
