@@ -462,8 +462,7 @@ namespace SellaNex.Composer.Common.Editors.TriggerConditionEditors
 			RightOperandEdition = new NamedValueViewForEditionVM(ServicesLocator, (NamedValueEditor)DesignTriggerCondition.RightOperand.CreateTriggerArgumentEditor(), BindingServiceClient);
             RightOperandEdition.ShowCaption = false;
 
-            // Builds the operator list before selecting from it. Setting DesignTriggerCondition
-            // above has already synced once against the still empty list.
+            // Builds the operator list before selecting from it.
             UpdateAvailableOperators();
             UpdateSelectedOperator();
             
@@ -560,11 +559,12 @@ namespace SellaNex.Composer.Common.Editors.TriggerConditionEditors
             {
                 refNewValue.AddReference("TCEd_DTC");
 
-                // The model is set before the left operand. Setting the model subscribes to
-                // OperatorChanged and re-syncs the selection against the current list, and the
-                // left operand's value change refreshes that list afterwards.
-                ConditionModel = refNewValue.Model;
+                // The left operand is set and the operator list rebuilt before the model. Setting
+                // the model subscribes to OperatorChanged and re-syncs the selection against the
+                // list that matches the new left operand.
                 LeftConditionArgument = refNewValue.LeftOperand;
+                UpdateAvailableOperators();
+                ConditionModel = refNewValue.Model;
             }
         }
 
