@@ -294,7 +294,7 @@ namespace SellaNex.Composer.Common.ExternalAssets
             }
 
             //dependencies
-            if (this.Descriptor.PropertyValuesDictionnary.ContainsKey(c_strCOMPOSERINFOS))
+            if (this.Descriptor.PropertyValuesDictionnary != null && this.Descriptor.PropertyValuesDictionnary.ContainsKey(c_strCOMPOSERINFOS))
             {
                 var composerInfos = this.Descriptor.PropertyValuesDictionnary[c_strCOMPOSERINFOS] as Dictionary<string, object>;
                 if (composerInfos != null && composerInfos.ContainsKey(c_strDEPENDENCIES))
