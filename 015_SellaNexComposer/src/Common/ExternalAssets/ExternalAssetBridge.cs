@@ -137,7 +137,7 @@ namespace SellaNex.Composer.Common.ExternalAssets
 
                     //moves the current deployement to a temp location so that if the upgrade process fails the original central repository remains intact
 
-                    var descriptorFolder = HttpUtility.UrlDecode(uriToDescriptorPath.AbsolutePath);
+                    var descriptorFolder = uriToDescriptorPath.LocalPath;
                     var currentDescriptorPath = Path.GetDirectoryName(descriptorFolder);
                     // Only the folder's last name is kept under the session temp directory; a
                     // leftover folder there from an earlier upgrade is deleted first.
