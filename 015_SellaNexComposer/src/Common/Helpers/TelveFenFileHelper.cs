@@ -59,11 +59,14 @@ namespace SellaNex.Composer.Common.Helpers
             // leaves the project where it is.
             if (!refNewFile.Exists)
             {
+                bool projectMoved = false;
+                bool signMoved = false;
                 try
                 {
                     // The project moves first; the signature follows only when it exists and its
                     // target name is free.
                     File.Move(currentFilePath, newFilePath);
+                    projectMoved = true;
 
                     // Change the associated signature
                     string oldSignFilePath = signedProject.FilePath + ".json";
@@ -75,24 +78,45 @@ namespace SellaNex.Composer.Common.Helpers
                         FileInfo newSignFilePathFileInfo = new FileInfo(newSignFilePath);
 
                         if (!newSignFilePathFileInfo.Exists)
+                        {
                             File.Move(oldSignFilePath, newSignFilePath);
+                            signMoved = true;
+                        }
                     }
 
                     // Reload file path only if there is no problem with the signature change.
                     signedProject.ReloadFile(newFilePath);
 
-                    // Any failure in the move or reload lands in the catch and keeps the old path,
-                    // though a move that already happened is not undone.
+                    // Any failure in the move or reload lands in the catch, which moves the files
+                    // back and keeps the old path when it can.
                     return newFilePath;
                 }
                 catch
                 {
+                    // Put the project and its signature back at their previous names
+                    try
+                    {
+                        if (signMoved)
+                        {
+                            File.Move(newFilePath + ".json", currentFilePath + ".json");
+                            signMoved = false;
+                        }
+                        if (projectMoved && !signMoved)
+                        {
+                            File.Move(newFilePath, currentFilePath);
+                            projectMoved = false;
+                        }
+                    }
+                    catch
+                    {
+                    }
+
                     // In case the file cannot be moved : show a message box error  
                     IDialogService dlgSvc = servicesLocator.Resolve<IDialogService>();
                     dlgSvc.ShowMessageBox("Unable to save this project", "This project could not be saved because it is being used by another process.", "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/error.png", null, MessageBoxAction.OK);
 
-                    // Keep the current file path
-                    return currentFilePath;
+                    // Keep the current file path, or the new one when the project could not be moved back
+                    return projectMoved ? newFilePath : currentFilePath;
                 }
             }
 
