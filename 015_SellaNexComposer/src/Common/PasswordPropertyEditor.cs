@@ -412,6 +412,8 @@ namespace SellaNex.Composer.Common
             }
 
             IsInternalChangeTextToDisplay = true;
+            try
+            {
 
             // Each edit restarts the masking delay, so characters stay visible until 2000 ms after
             // the last keystroke.
@@ -467,8 +469,11 @@ namespace SellaNex.Composer.Common
 
             // Define value to display
             TextToDisplay = strText;
-
-            IsInternalChangeTextToDisplay = false;
+            }
+            finally
+            {
+                IsInternalChangeTextToDisplay = false;
+            }
         }
 
         /// <summary>
