@@ -146,11 +146,11 @@ namespace SellaNex.Composer.Common.Perspective
                 CompositeRuntimeInstanceAdded(this, new IFWGenericEventArgs<CompositeModel, Object>(refCompositeModel, objRuntimeInstanceId));
             }
 
-            // A listener that binds or unbinds for this same model during the callback changes the
-            // list while it is being enumerated, which throws.
+            // Listeners are called from a copy of the list, so a listener may bind or unbind for
+            // this same model during the callback.
             if (m_mapCompositeToRuntimeInstanceIdChangedListeners.ContainsKey(refCompositeModel))
             {
-                foreach (var listener in m_mapCompositeToRuntimeInstanceIdChangedListeners[refCompositeModel])
+                foreach (var listener in m_mapCompositeToRuntimeInstanceIdChangedListeners[refCompositeModel].ToList())
                 {
                     listener(refCompositeModel, objRuntimeInstanceId);
                 }
@@ -172,7 +172,7 @@ namespace SellaNex.Composer.Common.Perspective
 
             if (m_mapCompositeToRuntimeInstanceIdChangedListeners.ContainsKey(refCompositeModel))
             {
-                foreach (var listener in m_mapCompositeToRuntimeInstanceIdChangedListeners[refCompositeModel])
+                foreach (var listener in m_mapCompositeToRuntimeInstanceIdChangedListeners[refCompositeModel].ToList())
                 {
                     listener(refCompositeModel, null);
                 }
