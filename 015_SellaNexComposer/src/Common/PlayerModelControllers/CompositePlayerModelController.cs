@@ -72,11 +72,12 @@ namespace SellaNex.Composer.Common.PlayerModelControllers
         }
 
         /// <summary>
-        /// Any change of visual reruns synchronization, which only adds a player item when none
-        /// exists or removes it when the visual becomes null.
+        /// Any change of visual deletes the current player item, then reruns synchronization, which
+        /// adds one for the new visual when it is not null.
         /// </summary>
         public void NotifyVisualChanged( Presentation.Model.Visuals.ContainableVisualModel refOldValue, Presentation.Model.Visuals.ContainableVisualModel refNewValue )
         {
+            DeletePlayerModel( );
             SynchronizePlayerModel( );
         }
 
@@ -423,8 +424,10 @@ namespace SellaNex.Composer.Common.PlayerModelControllers
         public void NotifyProviderRemoved( Presentation.Model.CollectionItemProviders.CollectionItemProviderModel refProviderModel )
         {
             // Any provider that is not a visual provider has no such controller, so the cast gives
-            // null and the delete fails.
+            // null and there is nothing to delete.
             VisualCollectionItemProviderPlayerModelController refController = refProviderModel.ModelListener as VisualCollectionItemProviderPlayerModelController;
+            if ( refController == null )
+                return;
             refController.DeletePlayerModel( );
             refController.Dispose( );
         }
@@ -465,10 +468,11 @@ namespace SellaNex.Composer.Common.PlayerModelControllers
 
                 foreach ( Presentation.Model.CollectionItemProviders.CollectionItemProviderModel refProviderModel in refContainableVisualModel.Providers )
                 {
-                    // A provider that never got a controller has a null listener here, and the
-                    // Dispose call then fails.
+                    // A provider that never got a controller has a null listener here, and is
+                    // skipped.
                     CollectionItemProviderPlayerModelController refController = refProviderModel.ModelListener as CollectionItemProviderPlayerModelController;
-                    refController.Dispose( );
+                    if ( refController != null )
+                        refController.Dispose( );
                 }
 
                 base.DeletePlayerModel( );
