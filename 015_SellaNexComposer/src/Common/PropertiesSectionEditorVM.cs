@@ -174,13 +174,12 @@ namespace SellaNex.Composer.Common
         # region Event handlers
 
         /// <summary>
-        /// Added items that are not NamedValueViewVM arrive here as null; HasViewToBeRegistered
-        /// calls into its argument, so a null would throw.
+        /// Added items that are not NamedValueViewVM arrive here as null and are skipped.
         /// </summary>
         protected void OnPropertiesViewItemAdded(object sender, Events.IFWGenericEventArgs<object> e)
         {
             NamedValueViewVM oAddedNamedValueView = e.Param as NamedValueViewVM;
-            if (HasViewToBeRegistered(oAddedNamedValueView))
+            if (oAddedNamedValueView != null && HasViewToBeRegistered(oAddedNamedValueView))
             {
                 RegisterView(oAddedNamedValueView);
             }
