@@ -230,8 +230,8 @@ namespace SellaNex.Composer.Common
             {
                 if (m_refSelectedCategory != value)
                 {
-                    // A null value is ignored, so once a category is selected the selection can
-                    // only move to another category, never back to nothing.
+                    // A null value is ignored here; the selection goes back to nothing only when
+                    // its category is disposed.
                     if (value != null)
                     {
                         PropertiesCategoryVM refOldSelectedCategory = m_refSelectedCategory;
@@ -423,7 +423,13 @@ namespace SellaNex.Composer.Common
         /// </summary>
         public void InitializePropertiesCategories()
         {
-            SelectedCategory = null;
+            PropertiesCategoryVM refOldSelectedCategory = m_refSelectedCategory;
+            m_refSelectedCategory = null;
+            if (refOldSelectedCategory != null)
+            {
+                NotifyPropertyChanged("SelectedCategory");
+                RaiseSelectedCategoryChanged(refOldSelectedCategory, null);
+            }
 
             // Existing categories are disposed, not only removed, since every one is recreated
             // from the editors below.
@@ -591,11 +597,16 @@ namespace SellaNex.Composer.Common
                     refPropertiesCategory.Dispose();
 
                     // Checked after removal, so the first remaining category is chosen; with none
-                    // left, the null is ignored and the selection keeps pointing at the removed
-                    // category.
+                    // left, the selection is cleared.
                     if (refPropertiesCategory == SelectedCategory)
                     {
                         SelectedCategory = Categories.FirstOrDefault();
+                        if (m_refSelectedCategory == refPropertiesCategory)
+                        {
+                            m_refSelectedCategory = null;
+                            NotifyPropertyChanged("SelectedCategory");
+                            RaiseSelectedCategoryChanged(refPropertiesCategory, null);
+                        }
                     }
                 }
             }
@@ -618,7 +629,7 @@ namespace SellaNex.Composer.Common
                 string strRawName = "";
                 string strName = "";
                 if (namedValueView.Definition == null)
-                    return null;
+                    continue;
                 if (namedValueView.Definition is IPropertyStructureInfos)
                     (namedValueView.Definition as IPropertyStructureInfos).GetRawPropertyName(out strRawName);
                 strName = namedValueView.Definition.Name;
