@@ -48,7 +48,7 @@ namespace SellaNex.Composer.Common.Referencing.CrossReferences
                 {
                     this.m_refSourceComposite = value;
                     // Runs before the notifications, so listeners see the change already handled.
-                    this.HandleCompositeChanged(refOldValue, this.m_refSourceComposite);
+                    this.HandleSourceCompositeChanged(refOldValue, this.m_refSourceComposite);
 
                     this.NotifyPropertyChanged("SourceComposite");
                     this.RaiseCompositeChanged(refOldValue, this.m_refSourceComposite);
