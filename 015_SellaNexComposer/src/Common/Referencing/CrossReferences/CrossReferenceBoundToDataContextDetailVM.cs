@@ -46,7 +46,7 @@ namespace SellaNex.Composer.Common.Referencing.CrossReferences
                 {
                     this.m_refSourceExternalAsset = value;
                     // Runs before the notifications, so listeners see the change already handled.
-                    this.HandleCompositeChanged(refOldValue, this.m_refSourceExternalAsset);
+                    this.HandleSourceExternalAssetChanged(refOldValue, this.m_refSourceExternalAsset);
 
                     this.NotifyPropertyChanged("SourceExternalAsset");
                     this.RaiseCompositeChanged(refOldValue, this.m_refSourceExternalAsset);
