@@ -183,12 +183,14 @@ namespace SellaNex.Composer.Common.Referencing.ReferenceNodes
             // carries at most one hold from this node.
             if (refOldValue != null)
             {
+                refOldValue.IsInitializedChanged -= OnDesignCompositeIsInitializedChanged;
                 refOldValue.RemoveReference("DCPRN_HDCC");
             }
 
             if (refNewValue != null)
             {
                 refNewValue.AddReference("DCPRN_HDCC");
+                refNewValue.IsInitializedChanged += OnDesignCompositeIsInitializedChanged;
             }
         }
 
