@@ -325,7 +325,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
             DesignTrigger = refTrigger;
 
             // The subscription to the selection service is made for the lifetime of this object.
-            // Dispose does not remove it.
+            // Dispose removes it.
             m_refSelectionService.SelectionChanged += OnSelectionChanged;
 
             ShowTriggerDetails = new IFWDelegateCommand(ExecuteShowTriggerDetails, CanExecuteShowTriggerDetails);
@@ -549,6 +549,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
             // This must happen before base.Dispose so the collections are released while this
             // object is still usable.
             DesignTrigger = null;
+            m_refSelectionService.SelectionChanged -= OnSelectionChanged;
             base.Dispose();
         }
 
