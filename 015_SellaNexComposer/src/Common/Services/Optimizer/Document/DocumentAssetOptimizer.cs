@@ -26,6 +26,7 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Document
         protected DateTime? m_refStartOptimizationTime = null;
         protected Dictionary<Uri, ResourceModel> m_refResourcesByUri = new Dictionary<Uri, ResourceModel>();
         protected Dictionary<ResourceModel, List<int>> m_refRequestedDPIByResources = new Dictionary<ResourceModel, List<int>>();
+        private Dictionary<Uri, int> m_refPendingCountByUri = new Dictionary<Uri, int>();
 
         #endregion
 
@@ -120,7 +121,13 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Document
 
                 // Marks the document as pending; the callback removes it and FinalizeOptimization
                 // waits until none remain.
-                m_refResourcesByUri[refUriSource] = refResource;
+                lock (m_refPendingCountByUri)
+                {
+                    int iPendingCount;
+                    m_refPendingCountByUri.TryGetValue(refUriSource, out iPendingCount);
+                    m_refPendingCountByUri[refUriSource] = iPendingCount + 1;
+                    m_refResourcesByUri[refUriSource] = refResource;
+                }
                 string strImagesPath = Path.Combine(ServicesLocator.Resolve<IPresentationService>().PresentationFolders.GetAbsoluteResourcesFolder(), "Documents", "Images");
 
                 Action<IFWRasterizeDocumentResult> callback = (result) =>
@@ -157,7 +164,7 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Document
                     // add the document
                     m_refOptimizerService.AddOptimizedMedia(result.DocumentUri.LocalPath, "document");
 
-                    m_refResourcesByUri.Remove(result.DocumentUri);
+                    ReleasePending(result.DocumentUri);
                 };
 
                 // A known domain decides the rasterizer; the file extension is used only when no
@@ -188,6 +195,26 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Document
                         IFWMediaHelper.RasterizeXpsAsync(refUriSource, iDPI, strImagesPath, callback);
                         return;
                     }
+                }
+
+                // No rasterizer was started for this request, so it is no longer pending.
+                ReleasePending(refUriSource);
+            }
+        }
+
+        private void ReleasePending(Uri refUri)
+        {
+            lock (m_refPendingCountByUri)
+            {
+                int iPendingCount;
+                if (m_refPendingCountByUri.TryGetValue(refUri, out iPendingCount) && iPendingCount > 1)
+                {
+                    m_refPendingCountByUri[refUri] = iPendingCount - 1;
+                }
+                else
+                {
+                    m_refPendingCountByUri.Remove(refUri);
+                    m_refResourcesByUri.Remove(refUri);
                 }
             }
         }
