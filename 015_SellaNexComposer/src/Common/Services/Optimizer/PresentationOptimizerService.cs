@@ -168,7 +168,7 @@ namespace SellaNex.Composer.Common.Services.Optimizer
                 var lstAssets = presentationModel.GetAssets(presentationModel);
                 // All assets are analysed before any FinalizeOptimization call. Video analysis
                 // only starts asynchronous work, and finalization waits for that work to finish.
-                foreach (var assetOptimizer in m_lstAssetOptimizers)
+                foreach (var assetOptimizer in m_lstAssetOptimizers ?? Enumerable.Empty<IAssetOptimizer>())
                 {
                     watch.Restart();
                     foreach (var asset in lstAssets)
@@ -177,7 +177,7 @@ namespace SellaNex.Composer.Common.Services.Optimizer
                     IFWLoggerHelper.WriteGeneralEntry(null, "Analyzing asset time took " + watch.ElapsedMilliseconds + " ms for " + assetOptimizer.ToString());
                 }
 
-                foreach (var assetOptimizer in m_lstAssetOptimizers)
+                foreach (var assetOptimizer in m_lstAssetOptimizers ?? Enumerable.Empty<IAssetOptimizer>())
                 {
                     watch.Restart();
                     // Set before FinalizeOptimization so that progress updates made during the
