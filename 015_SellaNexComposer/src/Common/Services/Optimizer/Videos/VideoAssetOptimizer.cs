@@ -111,15 +111,15 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Videos
                                 bool bAdd = false;
                                 lock(m_lstCopiedFiles)
                                 {
-                                    // Each rendered source path is copied only once, even across
-                                    // presentations, because m_lstCopiedFiles is never cleared.
+                                    // Each rendered source path is copied into the current
+                                    // generated folder every time, and recorded once in m_lstCopiedFiles.
+                                    // No copy is made when the rendered image is already in
+                                    // the generated folder, which avoids copying a file onto
+                                    // itself.
+                                    if (result.RenderedImage.LocalPath != newPath)
+                                        File.Copy(result.RenderedImage.LocalPath, newPath, true);
                                     if(!m_lstCopiedFiles.Contains(result.RenderedImage.LocalPath))
                                     {
-                                        // No copy is made when the rendered image is already in
-                                        // the generated folder, which avoids copying a file onto
-                                        // itself.
-                                        if (result.RenderedImage.LocalPath != newPath)
-                                            File.Copy(result.RenderedImage.LocalPath, newPath, true);
                                         m_lstCopiedFiles.Add(result.RenderedImage.LocalPath);
                                     }
                                 }
@@ -130,6 +130,8 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Videos
                                 var strPosterPath = presentationService.PresentationFolders.GetRelativePathToData(newPath);
                                 // A generated resource with the same relative path is reused, so
                                 // two videos sharing a poster file share one resource.
+                                lock(m_lstCopiedFiles)
+                                {
                                 posterResource = presentationModel.Resources.FirstOrDefault(model => model.Type == "generated" &&
                                          (model.DefaultValue is DataUriValueModel) &&
                                          ((DataUriValueModel) model.DefaultValue).DataRelativePath == strPosterPath);
@@ -143,6 +145,7 @@ namespace SellaNex.Composer.Common.Services.Optimizer.Videos
                                     posterResource.ServicesLocator = ServicesLocator;
                                     posterResource.DefaultValue = new DataUriValueModel {DataRelativePath = strPosterPath};
                                     presentationModel.Resources.Add(posterResource);
+                                }
                                 }
 
                                 //Update resource values
