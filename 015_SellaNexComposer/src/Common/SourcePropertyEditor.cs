@@ -83,6 +83,7 @@ namespace SellaNex.Composer.Common
             m_refResourcesLibraryService = ServicesLocator.Resolve<IResourcesLibraryService>();
             m_refResourcesLibraryService.ResourcesChanged += OnResourcesLibraryChanged;
             ResourceFamily = strResourceFamily;
+            m_refDesigPropertyDefinitionVM = Definition as DesignPropertyDefinitionVM;
 
             DesignResourceFamily lFamily = ServicesLocator.Resolve<IResourceFamilyLibrary>().GetResourceFamilyByName(ResourceFamily);
             if (lFamily != null && !(lFamily is UnknownDesignResourceFamily))
