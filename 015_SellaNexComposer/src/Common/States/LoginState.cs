@@ -759,8 +759,8 @@ namespace SellaNex.Composer.Common.States
                         null, MessageBoxAction.OK,
                         MessageBoxAction.Cancel);
 
-            // Any answer other than Cancel, including closing the box, continues with the logout.
-            if (value == MessageBoxAction.Cancel.Name)
+            // Only OK continues with the logout; Cancel or closing the box keeps the user signed in.
+            if (value != MessageBoxAction.OK.Name)
             {
                 return;
             }
