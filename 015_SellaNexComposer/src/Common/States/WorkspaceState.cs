@@ -1829,7 +1829,10 @@ namespace SellaNex.Composer.Common.States
                 // the original experience might have to be possed to the hosting service
                 m_refPresentationService.StoreOriginalPresentationId();
                 m_refPresentationService.ChangePresentationId();
-                m_refPresentationService.Serialize(presentationXmlPath);
+                if (!m_refPresentationService.Serialize(presentationXmlPath))
+                {
+                    throw new Exception("Unable to save project");
+                }
 
                 m_bHasNeverBeenSaved = false;
             }
