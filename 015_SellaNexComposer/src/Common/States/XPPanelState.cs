@@ -314,11 +314,15 @@ namespace SellaNex.Composer.Common.States
                     }
                     else if (strCmdLineArg.StartsWith("/url-protocol", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        // Everything after "/url-protocol=" must be an absolute URI, or the Uri
-                        // constructor throws. The last path segment holds the '&'-separated
+                        // Everything after "/url-protocol=" must be an absolute URI, or the
+                        // argument is skipped. The last path segment holds the '&'-separated
                         // parameters. For example, ".../open/id=42&credentialKey=k" gives "id=42"
                         // and "credentialKey=k".
-                        Uri url = new Uri(strCmdLineArg.Replace("/url-protocol=", ""));
+                        Uri url;
+                        if (!Uri.TryCreate(strCmdLineArg.Replace("/url-protocol=", ""), UriKind.Absolute, out url))
+                        {
+                            continue;
+                        }
                         var option = url.Segments.Last(); // param is always the last part
                         var tab = option.Split('&');
                         foreach(var parameter in tab)
