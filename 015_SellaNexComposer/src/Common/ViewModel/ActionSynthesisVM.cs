@@ -586,6 +586,7 @@ namespace SellaNex.Composer.Common.ViewModel
         /// </summary>
         public override void Dispose()
         {
+            this.Action = null;
             this.DesignComposite = null;
             this.ActionsEdition = null;
             this.ServicesLocator = null;
