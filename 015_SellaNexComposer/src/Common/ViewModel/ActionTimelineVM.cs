@@ -306,9 +306,9 @@ namespace SellaNex.Composer.Common.ViewModel
 
                 this.m_reDelayArgument.SetValue(new DesignExplicityValueVM(newDelay));
 
-                // Whatever recording is open at this point is then stopped, including one that was
-                // already running when the handler began.
-                if (UndoHelper.IsRecordingAction(ServicesLocator))
+                // The recording is stopped only if this handler opened it; one that was already
+                // running is left to its owner.
+                if (!bHasStartMove && UndoHelper.IsRecordingAction(ServicesLocator))
                 {
                     UndoHelper.TryStopActionRecording(ServicesLocator);
                 }
@@ -331,7 +331,7 @@ namespace SellaNex.Composer.Common.ViewModel
 
                 this.m_refDurationArgument.SetValue(new DesignExplicityValueVM(newDuration));
 
-                if (UndoHelper.IsRecordingAction(ServicesLocator))
+                if (!bHasStartMove && UndoHelper.IsRecordingAction(ServicesLocator))
                 {
                     UndoHelper.TryStopActionRecording(ServicesLocator);
                 }
@@ -354,9 +354,9 @@ namespace SellaNex.Composer.Common.ViewModel
         {
             UpdateDesignInfos();
 
-            // Handlers are unhooked only when the action is cleared to null. Switching straight to
-            // another action leaves the old argument handlers attached.
-            if (refNewValue == null && refOldValue != null)
+            // Handlers of the old action are unhooked whenever the action changes, including a
+            // switch straight to another action.
+            if (refOldValue != null)
             {
                 // unregister arguments
                 if (this.m_refResetAtEndArgument != null)
