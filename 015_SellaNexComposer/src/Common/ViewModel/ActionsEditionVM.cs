@@ -43,7 +43,7 @@ namespace SellaNex.Composer.Common.ViewModel
                 {
                     this.m_refDesignComposite = value;
                     this.HandleDesignCompositeChanged(refOldValue, this.m_refDesignComposite);
-                    this.NotifyPropertyChanged("Model");
+                    this.NotifyPropertyChanged("DesignComposite");
                     this.RaiseDesignCompositeChanged(refOldValue, this.m_refDesignComposite);
                 }
             }
