@@ -205,6 +205,13 @@ namespace SellaNex.Composer.Common.ViewModel
         /// </summary>
         protected virtual void HandleOutputValueChanged(DesignNamedValueVM refOldValue, DesignNamedValueVM refNewValue)
         {
+            // The selector is detached while the converter is switched so syncing it does not
+            // change the output values.
+            ConverterSelectorVM refSelector = ConverterSelector;
+            if (refSelector != null)
+            {
+                refSelector.SelectedConverterChanged -= OnSelectorSelectedConverterChanged;
+            }
             if (refOldValue != null)
             {
                 DesignConverter = null;
@@ -220,6 +227,10 @@ namespace SellaNex.Composer.Common.ViewModel
                 // If the output does not hold a converter, the cast gives null and no editor is
                 // shown.
                 DesignConverter = refNewValue.Value as DesignConverterBindingValueVM;
+            }
+            if (refSelector != null)
+            {
+                refSelector.SelectedConverterChanged += OnSelectorSelectedConverterChanged;
             }
         }
 
