@@ -309,6 +309,8 @@ namespace SellaNex.Composer.Common.ViewModel
      
         public override void Dispose()
         {
+            InactivityTriggerModel = null;
+            DurationEditor = null;
             base.Dispose();
         }
         #endregion
