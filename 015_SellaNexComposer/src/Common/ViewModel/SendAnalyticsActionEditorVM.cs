@@ -473,6 +473,12 @@ namespace SellaNex.Composer.Common.ViewModel
             {
                 AllEditors = new IFWObservableCollection<EnterpriseAnalyticsArgumentEditor>();
                 CustomParameterEditors = new IFWSynchronizedCollection<DesignActionArgumentVM, EnterpriseAnalyticsArgumentEditor>(refNewValue, "Arguments", EvaluateCustomParameterEditorCreation, CreateCustomParameterEditor, FinalizeCustomParameterEditor);
+                foreach (EnterpriseAnalyticsArgumentEditor editor in CustomParameterEditors)
+                {
+                    editor.ParameterRemoved += OnParameterRemoved;
+                    editor.ParameterNameChanged += OnParameterNameChanged;
+                    AllEditors.Add(editor);
+                }
 
                 // Editors created while the synchronized collection was being built are given the
                 // current binding client and view type.
@@ -698,7 +704,7 @@ namespace SellaNex.Composer.Common.ViewModel
             {
                 // Matching is case-insensitive, so "Score" and "score" count as the same parameter
                 // and a second one is rejected as a duplicate.
-                ServiceParameterModel refParamModel = ActionModel.Parameters.Where(item => strNewName.Equals(item.ParamName, StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
+                ServiceParameterModel refParamModel = ActionModel.Parameters.Where(item => item != refExistingParameter && strNewName.Equals(item.ParamName, StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
                 // The reserved list is all lower case, so the candidate is lowered before the
                 // lookup. "EventName" and "EVENTNAME" are both rejected.
                 bool bInExclusionList = EXCLUDED_PARAMETERS_LIST.Contains(strNewName.ToLowerInvariant());
