@@ -495,10 +495,10 @@ namespace SellaNex.Composer.Common.ViewModels.TriggerEditors
             {
                 refOldValue.OperatorChanged -= new IFWPropertyChangedEventHandler<ConditionsListOperator>(OnConditionsModelOperatorChanged);
                 // Resetting to the default keeps the view from showing the detached model's
-                // operator while no model is attached. That reset goes through
-                // HandleConditionsOperatorChanged, but ConditionsModel already points at the new
-                // value by then, so it cannot write into the old model.
-                ConditionsOperator = default(ConditionsListOperator);
+                // operator while no model is attached. The reset is made only when no new model
+                // follows, so ConditionsModel is already null and nothing is written to a model.
+                if (refNewValue == null)
+                    ConditionsOperator = default(ConditionsListOperator);
             }
 
             if (refNewValue != null)
@@ -676,13 +676,14 @@ namespace SellaNex.Composer.Common.ViewModels.TriggerEditors
         #region IFWDisposableObject
 
         /// <summary>
-        /// Setting both to null runs the change handlers. They release references, unhook events
-        /// and dispose the condition editors before the base class is disposed.
+        /// Setting these to null runs the change handlers. They release references, unhook events
+        /// and dispose the condition editors and the binding client before the base class is disposed.
         /// </summary>
         public override void Dispose()
         {
             DesignComposite = null;
             DesignTrigger = null;
+            BindingServiceClient = null;
 
             base.Dispose();
         }
