@@ -505,7 +505,7 @@ namespace SellaNex.Composer.Common.Workspace.Panels
 
         public bool IsTemporaryModeEnabled
         {
-            get { return false; }
+            get { return m_refIsTemporaryModeEnabled; }
             protected set
             {
                 bool refTmp = m_refIsTemporaryModeEnabled;
