@@ -398,8 +398,8 @@ namespace SellaNex.Composer.Common.Workspace.Panels
                 if (refItem != null)
                 {
                     // Either endpoint may come first in view order, so the first one met opens the
-                    // range and the second closes it. If from and to are the same item, it opens
-                    // and the range then runs to the end of the category.
+                    // range and the second closes it. If from and to are the same item, it both
+                    // opens and closes the range.
                     if (refItem == from || refItem == to)
                     {
                         if (refStarted)
@@ -409,6 +409,7 @@ namespace SellaNex.Composer.Common.Workspace.Panels
                         else
                         {
                             refStarted = true;
+                            stop = from == to;
                         }
                     }
 
