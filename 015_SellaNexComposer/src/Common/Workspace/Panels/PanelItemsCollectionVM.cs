@@ -1304,7 +1304,8 @@ namespace SellaNex.Composer.Common.Workspace.Panels
             {
                 // Leaving the minimized state restores what the user had before. The collapsed
                 // categories recorded in settings are collapsed again, and the item size goes back
-                // to its last value. The early return skips the size-state update here.
+                // to its last value. When the size changes, the early return skips the
+                // size-state update here.
                 // ExecuteGoToLastItemSize changes ItemsSize, and through
                 // OnSettingsItemsSizeChanged that re-enters this method.
                 if(oldVisualState == PanelItemVisualState.Minimized && m_refCurrentItemsVisualState != PanelItemVisualState.Minimized)
@@ -1320,8 +1321,10 @@ namespace SellaNex.Composer.Common.Workspace.Panels
                     }
                     m_bIgnoreCategoriesExpandedChanged = false;
 
+                    var previousItemsSize = Settings.ItemsSettings.ItemsSize;
                     ExecuteGoToLastItemSize(null);
-                    return;
+                    if (Settings.ItemsSettings.ItemsSize != previousItemsSize)
+                        return;
                 }
                 else if(oldVisualState != PanelItemVisualState.Minimized && m_refCurrentItemsVisualState == PanelItemVisualState.Minimized)
                 {
@@ -1628,14 +1631,16 @@ namespace SellaNex.Composer.Common.Workspace.Panels
                     {
                         // The first endpoint met opens the range and the second closes it. Both
                         // are added, because the add check runs after the flags are updated. If
-                        // from and to are the same item, the range stays open and only that item
-                        // and the ones after it are added.
+                        // from and to are the same item, the range closes on it and only that
+                        // item is added.
                         if (item == from || item == to)
                         {
                             if (break2)
                                 break1 = true;
                             else
                                 break2 = true;
+                            if (from == to)
+                                break1 = true;
                         }
 
                         if (break2)
@@ -1809,20 +1814,17 @@ namespace SellaNex.Composer.Common.Workspace.Panels
                     m_bIgnoreSortModeChanges = true;
                     mode.IsActive = true;
 
-                    // Only the flat items view is re-sorted here, even when categories are in use.
-                    // In the activation branch, category sorting goes through each category
-                    // instead.
-                    m_refItemsCollectionView.SortDescriptions.Clear();
                     if (!string.IsNullOrWhiteSpace(mode.PropertyPath))
                     {
                         // Re-enabling the mode the user just switched off reverses its direction.
-                        // For example, an ascending mode clicked again becomes descending, so the
-                        // view gets the flipped direction and Ascending is inverted to match.
-                        m_refItemsCollectionView.SortDescriptions.Add(new SortDescription(mode.PropertyPath, !mode.Ascending ? ListSortDirection.Ascending : ListSortDirection.Descending));
+                        // For example, an ascending mode clicked again becomes descending.
                         mode.Ascending = !mode.Ascending;
                     }
 
                     m_bIgnoreSortModeChanges = false;
+
+                    // The views and categories are re-sorted as for an activation.
+                    OnSortModeIsActiveChanged(mode, new IFWPropertyChangedEventArgs<bool>(false, true));
                 }
 
             }
@@ -1883,6 +1885,11 @@ namespace SellaNex.Composer.Common.Workspace.Panels
                     m_bIgnoreFilterModeChanges = true;
                     mode.IsActive = true;
                     m_bIgnoreFilterModeChanges = false;
+                }
+                else if (Categories != null)
+                {
+                    foreach (IPanelItemsCategoryVM category in Categories)
+                        category.RemoveFilterMode(mode);
                 }
             }
         }
