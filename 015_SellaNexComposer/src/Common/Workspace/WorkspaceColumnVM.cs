@@ -187,12 +187,21 @@ namespace SellaNex.Composer.Common.Workspace
             {
                 refOldValue.ItemAdded -= OnPanelAdded;
                 refOldValue.ItemRemoved -= OnPanelRemoved;
+                foreach (IPanel panel in refOldValue)
+                {
+                    UnbindFromPanel(panel);
+                }
             }
 
             if (refNewValue != null)
             {
                 refNewValue.ItemAdded += OnPanelAdded;
                 refNewValue.ItemRemoved += OnPanelRemoved;
+                foreach (IPanel panel in refNewValue)
+                {
+                    BindToPanel(panel);
+                }
+                UpdateVisibilityAndMode();
             }
         }
 
