@@ -292,7 +292,7 @@ namespace SellaNex.Composer.Extensibility
             // here.
             if( this.m_mapDefinitionToInstanceManagers.ContainsKey( refCompositeDefinition ) == true )
             {
-                IDesignPartCollectionViewInstanceManager refDefinitionInstanceManager = this.m_mapDefinitionToInstanceManagers[ refCompositeDefinition as Common.DesignLocalCollectionDefinitionVM ];
+                IDesignPartCollectionViewInstanceManager refDefinitionInstanceManager = this.m_mapDefinitionToInstanceManagers[ refCompositeDefinition ];
                 // The manager is released before its entry is removed, so release still runs for
                 // the definition being detached.
                 refDefinitionInstanceManager.Release( refCompositeDefinition as Common.DesignLocalCollectionDefinitionVM );
