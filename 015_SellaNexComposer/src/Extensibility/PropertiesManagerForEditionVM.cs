@@ -240,9 +240,8 @@ namespace SellaNex.Composer.Extensibility
         /// <param name="e"></param>
         protected override void OnEditorItemAdded(object sender, IFWGenericEventArgs<object> e)
         {
-            // The base handler called here is the removal one, not the addition one; every added
-            // item is cast to NamedValueViewForEditionVM.
-            base.OnEditorItemRemoved(sender, e);
+            // Every added item is cast to NamedValueViewForEditionVM.
+            base.OnEditorItemAdded(sender, e);
             (e.Param as NamedValueViewForEditionVM).ViewType = ViewType;
         }
 
