@@ -80,8 +80,7 @@ namespace SellaNex.Composer.Extensibility
 				{
 					m_refProperties = value;
 					// Handlers are moved before notifying, so listeners see a collection that
-					// already tracks visibility; items already in the new collection get no
-					// IsVisibleChanged subscription.
+					// already tracks visibility, including items already in the new collection.
 					HandlePropertiesChanged(refOldValue, m_refProperties);
 					NotifyPropertyChanged("Properties");
 					RaisePropertiesChanged(refOldValue, m_refProperties);
@@ -108,11 +107,18 @@ namespace SellaNex.Composer.Extensibility
 			{
 				refOldValue.ItemAdded -= OnPropertiesItemAdded;
 				refOldValue.ItemRemoved -= OnPropertiesItemRemoved;
+				foreach(NamedValueViewVM refOldProperty in refOldValue)
+					refOldProperty.IsVisibleChanged -= OnPropertyViewIsVisibleChanged;
 			}
 			if(refNewValue != null)
 			{
 				refNewValue.ItemAdded += OnPropertiesItemAdded;
 				refNewValue.ItemRemoved += OnPropertiesItemRemoved;
+				foreach(NamedValueViewVM refNewProperty in refNewValue)
+				{
+					refNewProperty.IsVisibleChanged += OnPropertyViewIsVisibleChanged;
+					UpdateVisibility(refNewProperty.IsVisible);
+				}
 			}
 		}
 		/// <summary>
