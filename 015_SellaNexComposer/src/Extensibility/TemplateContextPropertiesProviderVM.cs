@@ -234,6 +234,7 @@ namespace SellaNex.Composer.Extensibility
 
             ContextItemProperty.RemoveReference("TCPP_Ctor");
             refCompositePropertyDefinition.RemoveReference("TCPP_Ctor");
+            DesignComposite.RemoveReference("TCPP_Ctor");
         }
 
         /// <summary>
