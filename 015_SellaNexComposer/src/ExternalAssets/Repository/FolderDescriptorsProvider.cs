@@ -107,7 +107,7 @@ namespace SellaNex.Composer.ExternalAssets.Repository
             if (ServicesLocator != null && ServicesLocator.HasService<ServicesLocator.Interfaces.IIFWInvokationService>())
             {
                 FileInfo finfo = new FileInfo(e.FullPath);
-                if (IsValidDescriptor(finfo.Name))
+                if (IsValidDescriptor(e.FullPath))
                 {
                     ServicesLocator.Resolve<ServicesLocator.Interfaces.IIFWInvokationService>().InvokeOnMainThread(
                     delegate
@@ -144,6 +144,8 @@ namespace SellaNex.Composer.ExternalAssets.Repository
         /// </summary>
         protected void OnFileChanged(object sender, System.IO.FileSystemEventArgs e)
         {
+            if (ServicesLocator == null || !ServicesLocator.HasService<ServicesLocator.Interfaces.IIFWInvokationService>())
+                return;
             FileInfo finfo = new FileInfo(e.FullPath);
 
             ServicesLocator.Resolve<ServicesLocator.Interfaces.IIFWInvokationService>().InvokeOnMainThread(
@@ -158,6 +160,51 @@ namespace SellaNex.Composer.ExternalAssets.Repository
         }
 
 
+        /// <summary>
+        /// A rename drops every file registered under the old path, then registers the descriptors
+        /// found under the new path.
+        /// </summary>
+        protected void OnFileRenamed(object sender, System.IO.RenamedEventArgs e)
+        {
+            if (ServicesLocator != null && ServicesLocator.HasService<ServicesLocator.Interfaces.IIFWInvokationService>())
+            {
+                ServicesLocator.Resolve<ServicesLocator.Interfaces.IIFWInvokationService>().InvokeOnMainThread(
+                    delegate
+                    {
+                        string strOldPrefix = e.OldFullPath + Path.DirectorySeparatorChar;
+                        foreach (string strFileName in m_mapFileNameToDescriptors.Keys.ToList())
+                        {
+                            if (strFileName == e.OldFullPath || strFileName.StartsWith(strOldPrefix, StringComparison.Ordinal))
+                            {
+                                UnregisterFile(strFileName);
+                            }
+                        }
+
+                        try
+                        {
+                            if (Directory.Exists(e.FullPath))
+                            {
+                                foreach (string strFileName in Directory.GetFiles(e.FullPath, "*.*", System.IO.SearchOption.AllDirectories))
+                                {
+                                    if (IsValidDescriptor(strFileName))
+                                    {
+                                        RegisterFile(strFileName);
+                                    }
+                                }
+                            }
+                            else if (IsValidDescriptor(e.FullPath))
+                            {
+                                RegisterFile(e.FullPath);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Cannot read folder " + e.FullPath, ex, IFWLogPriority.Medium);
+                        }
+                    });
+            }
+        }
+
         protected virtual void HandleFolderNameChanged(string refOldValue, string refNewValue)
         {
             if (refOldValue != null)
@@ -169,6 +216,7 @@ namespace SellaNex.Composer.ExternalAssets.Repository
                     m_refFolderWatcher.Created -= OnFileCreated;
                     m_refFolderWatcher.Deleted -= OnFileDeleted;
                     m_refFolderWatcher.Changed -= OnFileChanged;
+                    m_refFolderWatcher.Renamed -= OnFileRenamed;
                     m_refFolderWatcher.Dispose();
                     m_refFolderWatcher = null;
                 }
@@ -218,6 +266,7 @@ namespace SellaNex.Composer.ExternalAssets.Repository
                     m_refFolderWatcher.Created += OnFileCreated;
                     m_refFolderWatcher.Deleted += OnFileDeleted;
                     m_refFolderWatcher.Changed += OnFileChanged;
+                    m_refFolderWatcher.Renamed += OnFileRenamed;
 
                     m_refFolderWatcher.EnableRaisingEvents = true;
                 }
