@@ -171,6 +171,12 @@ namespace SellaNex.Composer.Helpers
                 // COMPOSITE PROCESSING
                 ProcessComposite(refPresentationModel);
 
+                // LAYERS PROCESSING
+                foreach (LayerModel refLayerModel in refPresentationModel.Layers)
+                {
+                    ProcessCollection(refLayerModel);
+                }
+
                 // SPACES PROCESSING
                 foreach (SpaceModel refSpace in refPresentationModel.Spaces)
                 {
@@ -413,11 +419,11 @@ namespace SellaNex.Composer.Helpers
                 }
             }
 
-            // The master is cast without a type check. A non-visual master gives a null visual,
-            // which then matches neither branch. After an asset is processed the method returns
+            // The master is processed only when it is a visual property value; any other master
+            // is skipped. After an asset is processed the method returns
             // early; after a collection it falls through to the end anyway.
             if ((refProvider is DataSourceCollectionItemProviderModel) &&
-                ((refProvider as DataSourceCollectionItemProviderModel).Master != null))
+                ((refProvider as DataSourceCollectionItemProviderModel).Master is VisualPropertyValueModel))
             {
                 VisualModel refVisual = ((refProvider as DataSourceCollectionItemProviderModel).Master as VisualPropertyValueModel).Composite;
                 if (refVisual is AssetModel)
@@ -778,10 +784,10 @@ namespace SellaNex.Composer.Helpers
                     string strBindingPath = (refPropertyValueModel as BindingPropertyValueModel).PropertyPath;
                     // Outside a template context a binding value is always invalid. Inside one,
                     // only paths starting with "DomainComponent" are resolved against an external
-                    // asset, and other paths pass. The path is used without a null check.
+                    // asset, and other paths, including a missing one, pass.
                     if (refVisualContext is TemplateContext)
                     {
-                        if (strBindingPath.StartsWith("DomainComponent"))
+                        if ((strBindingPath != null) && strBindingPath.StartsWith("DomainComponent"))
                         {
                             ExternalAssetModel refExternalAssetUsed = null;
 
