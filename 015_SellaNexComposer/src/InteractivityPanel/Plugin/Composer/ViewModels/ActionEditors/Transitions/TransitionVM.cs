@@ -83,8 +83,8 @@ namespace InteractivityPanel.Plugin.Composer.ViewModels.ActionEditors.Transition
 
         protected string m_refName="";
         /// <summary>
-        /// Hides the base Name with its own field, so a VisualTransitionVM reached through a
-        /// TransitionVM reference reads the base field, which these constructors never set.
+        /// Hides the base Name with its own field and keeps the base field in step, so a
+        /// VisualTransitionVM reached through a TransitionVM reference reads the same name.
         /// </summary>
         public string Name
         {
@@ -97,6 +97,7 @@ namespace InteractivityPanel.Plugin.Composer.ViewModels.ActionEditors.Transition
                 if (m_refName != value)
                 {
                     m_refName = value;
+                    base.m_refName = value;
                     NotifyPropertyChanged("Name");
                 }
             }
