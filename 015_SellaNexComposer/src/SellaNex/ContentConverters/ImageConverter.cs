@@ -39,7 +39,7 @@ namespace SellaNex.ContentConverters
                 {
                     // The file name is combined with the destination folder, so the image is
                     // expected to be already copied there.
-                    String convertedFile = Path.Combine(destinationFolder, strFilename);
+                    String convertedFile = Path.Combine(destinationFolder, name + ext);
 
                     // Source and target are the same path, so the file is overwritten in place.
                     BitmapHelper.ResizeImage(convertedFile, convertedFile, MAX_DEFAULT_WIDTH, MAX_DEFAULT_HEIGHT, true);
