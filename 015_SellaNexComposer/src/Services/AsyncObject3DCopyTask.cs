@@ -164,7 +164,7 @@ namespace SellaNex.Composer.Services
 
                                                 int lastSlash = dependencyPath.LastIndexOf("/");
 
-                                                dependencyPath = "." + dependencyPath.Substring(lastSlash, dependencyPath.Length - lastSlash);
+                                                dependencyPath = "./" + dependencyPath.Substring(lastSlash + 1);
                                             }
 
                                             if (File.Exists(pathToCheck))
@@ -188,7 +188,7 @@ namespace SellaNex.Composer.Services
                                             // reduction as missing textures.
                                             if (extLower == ".tga" || extLower == ".psd" || extLower == ".gif")
                                             {
-                                                bUnsupportedTga = false;
+                                                bUnsupportedTga = true;
                                                 int lastSlash = dependencyPath.LastIndexOf("/");
 
                                                 if (lastSlash != -1)
@@ -241,7 +241,7 @@ namespace SellaNex.Composer.Services
 
                                                     int lastSlash = pathToCheck.LastIndexOf("/");
 
-                                                    pathToCheck = "." + pathToCheck.Substring(lastSlash, pathToCheck.Length - lastSlash);
+                                                    pathToCheck = "./" + pathToCheck.Substring(lastSlash + 1);
                                                 }
                                                 if (File.Exists(dependencyPath))
                                                     CopyDependency(dependencyPath, strDestinationPath, pathToCheck);
