@@ -165,8 +165,8 @@ namespace SellaNex.Composer.Services
                     break;
                 }
             }
-            // Every .ifu and every .exe is given the new base name. Copies do not overwrite, so a
-            // second file of either kind throws IOException.
+            // Every .ifu and the first .exe are given the new base name; other executables keep
+            // their own names. Copies do not overwrite, so a second .ifu throws IOException.
             foreach (FileInfo file in files)
             {
                 // Check if it's a unity file, rename it and move it
@@ -179,7 +179,7 @@ namespace SellaNex.Composer.Services
                 // Check if the exe is present and copy it
                 else if (file.Extension == ".exe")
                 {
-                    string exepath = System.IO.Path.Combine(strDestinationFolder, strNewUnityApplicationnameWithoutExt + ".exe");
+                    string exepath = System.IO.Path.Combine(strDestinationFolder, file.Name == exeName ? strNewUnityApplicationnameWithoutExt + ".exe" : file.Name);
                     file.CopyTo(exepath, false);
                 }
             }
