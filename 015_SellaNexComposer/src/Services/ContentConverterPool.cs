@@ -28,7 +28,6 @@ namespace SellaNex.Composer.Services
             public PooledConvertTask(IContentConverter task, string origin, string target)
             {
                 Task = task;
-                Task.AsyncTaskCompleted += new EventHandler<AsyncTaskCompletedEventArgs>(Task_AsyncTaskCompleted);
                 Origin = origin;
                 Target = target;
             }
@@ -43,6 +42,7 @@ namespace SellaNex.Composer.Services
 
             public void Start()
             {
+                Task.AsyncTaskCompleted += new EventHandler<AsyncTaskCompletedEventArgs>(Task_AsyncTaskCompleted);
                 Task.Convert(Origin, Target);
             }
         }
@@ -107,7 +107,16 @@ namespace SellaNex.Composer.Services
             {
                 m_refCurrentTask = m_stkPool.Pop();
                 m_refCurrentTask.Completed += new EventHandler(OnCurrentTask_Completed);
-                m_refCurrentTask.Start();
+                try
+                {
+                    m_refCurrentTask.Start();
+                }
+                catch
+                {
+                    m_refCurrentTask.Completed -= new EventHandler(OnCurrentTask_Completed);
+                    m_refCurrentTask = null;
+                    throw;
+                }
             }
         }
 
