@@ -497,7 +497,7 @@ namespace SellaNex.Composer.Services
                             if (refTargetProperty != null)
                             {
                                 // Simply override the current private value
-                                refTargetProperty.Value = refProperty.Value.Clone() as PropertyValueModel;
+                                refTargetProperty.Value = (refProperty.Value != null ? refProperty.Value.Clone() as PropertyValueModel : null);
                             }
                             else
                             {
