@@ -432,8 +432,14 @@ namespace SellaNex.Composer.Services
                         // The local paste is recorded as a single undo step.
                         UndoHelper.TryStartActionRecording(m_refServicesLocator, "past item", null, false);
 
-                        LocalPaste(refCurrentSelectionModel);
-                        UndoHelper.TryStopActionRecording(m_refServicesLocator);
+                        try
+                        {
+                            LocalPaste(refCurrentSelectionModel);
+                        }
+                        finally
+                        {
+                            UndoHelper.TryStopActionRecording(m_refServicesLocator);
+                        }
                     }
                 }
                 catch (Exception refError)
@@ -1471,6 +1477,11 @@ namespace SellaNex.Composer.Services
                 {
                     return;
                 }
+            }
+
+            foreach (var item in lstMovedItems)
+            {
+                item.AddReference("CPS_VTBM");
             }
 
             this.m_refSelectionService.UnselectAll(false);
