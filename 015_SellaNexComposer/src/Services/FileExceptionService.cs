@@ -77,7 +77,7 @@ namespace SellaNex.Composer.Services
             return m_refListExceptions;
         }
 
-        public Boolean HasNewFileExceptions { get { return this.m_refListExceptions.Count == 0; } }
+        public Boolean HasNewFileExceptions { get { return this.m_refListExceptions.Count != 0; } }
 
         #endregion
     }
