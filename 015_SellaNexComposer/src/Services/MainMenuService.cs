@@ -120,13 +120,14 @@ namespace SellaNex.Composer.Services
 
         public void ChangeMenuItemCheck(string strToken, bool isChecked)
         {
-            // The item must have been added while a listener was attached; otherwise Find returns
-            // null and the next line throws.
+            // The item is recorded only if it was added while a listener was attached; otherwise Find
+            // returns null and only the listeners are told.
             MainMenuItemInfos itemInfos = refMainMenuItems.Find(delegate(MainMenuItemInfos menuItem)
                                { return menuItem.Token == strToken; });
             // The stored item is updated before listeners are told, so they read the new check
             // state from it.
-            itemInfos.IsChecked = isChecked;
+            if (itemInfos != null)
+                itemInfos.IsChecked = isChecked;
             RaiseMenuItemCheckChanged(strToken,isChecked);
         }
 
