@@ -719,6 +719,7 @@ namespace SellaNex.Composer.Services
                     catch (Exception e)
                     {
                         Logger.Error(" Error while parsing project :" + e.Message, IFWLogPriority.High);
+                        this.PresentationModel = null;
                     }
 
                     if (this.PresentationModel == null)
@@ -889,7 +890,7 @@ namespace SellaNex.Composer.Services
 
             // Copy DEFAULT Theme
             string defaultThemeDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, THEMES_DIR);
-            string defaultThemeResourceDefaultAssetsDir = Path.Combine(this.ResourceFolder, DEFAULT_ASSETS_DIR);
+            string defaultThemeResourceDefaultAssetsDir = Path.Combine(this.ResourceFolder, THEMES_DIR);
             // Copy default assets
             if (Directory.Exists(defaultThemeDir) && !Directory.Exists(defaultThemeResourceDefaultAssetsDir))
             {
@@ -1025,9 +1026,15 @@ namespace SellaNex.Composer.Services
             // PreSerializeEvent is suppressed for the inner save; the flag is reset whatever the
             // result.
             m_bAvoidPreSerializeEvent = true;
-            bool bRes = Serialize(updateCreator: true);
-
-            m_bAvoidPreSerializeEvent = false;
+            bool bRes;
+            try
+            {
+                bRes = Serialize(updateCreator: true);
+            }
+            finally
+            {
+                m_bAvoidPreSerializeEvent = false;
+            }
             return bRes;
         }
 
