@@ -799,11 +799,13 @@ namespace SellaNex.Composer.Services
             {
                 if (CurrentTargetType is RemoteAssetTargetTypeDefinitionVM)
                 {
-                    // A null RemoteTarget means the dialog was opened to create a target. Only
-                    // then is a new model made and added to the presentation. When editing, the
-                    // existing model is changed in place.
-                    if (RemoteTarget == null)
+                    // A null RemoteTarget means the dialog was opened to create a target, so a new
+                    // model is made and added to the presentation. When editing, the existing model
+                    // is changed in place, unless it is of another kind, in which case it is replaced.
+                    if (!(RemoteTarget is RemoteAssetModel))
                     {
+                        if (RemoteTarget != null)
+                            RemotePresentation.RemoteReferences.Remove(RemoteTarget);
                         RemoteTarget = new RemoteAssetModel();
                         RemotePresentation.RemoteReferences.Add(RemoteTarget);
                     }
@@ -818,8 +820,10 @@ namespace SellaNex.Composer.Services
                 }
                 else if (CurrentTargetType is RemoteCollectionTargetTypeDefinitionVM)
                 {
-                    if (RemoteTarget == null)
+                    if (!(RemoteTarget is RemoteCollectionModel))
                     {
+                        if (RemoteTarget != null)
+                            RemotePresentation.RemoteReferences.Remove(RemoteTarget);
                         RemoteTarget = new RemoteCollectionModel();
                         RemotePresentation.RemoteReferences.Add(RemoteTarget);
                     }
@@ -833,8 +837,10 @@ namespace SellaNex.Composer.Services
                 }
                 else if (CurrentTargetType is RemoteSpaceTargetTypeDefinitionVM)
                 {
-                    if (RemoteTarget == null)
+                    if (!(RemoteTarget is RemoteSpaceModel))
                     {
+                        if (RemoteTarget != null)
+                            RemotePresentation.RemoteReferences.Remove(RemoteTarget);
                         RemoteTarget = new RemoteSpaceModel();
                         RemotePresentation.RemoteReferences.Add(RemoteTarget);
                     }
