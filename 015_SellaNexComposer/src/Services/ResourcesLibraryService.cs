@@ -646,6 +646,7 @@ namespace SellaNex.Composer.Services
             // Any text on standard error is treated as failure, whatever the exit code. An empty
             // stream hands the exit code to ManagePhotoshopImporterErrors.
             var errors = pProcess.StandardError.ReadToEnd();
+            pProcess.WaitForExit();
             if (string.IsNullOrEmpty(errors))
             {
                 // ManagePhotoshopImporterErrors either returns the generated files or throws a
@@ -1481,6 +1482,7 @@ namespace SellaNex.Composer.Services
                     }
 
                     List<string> alreadyExistingNameList = new List<string>();
+                    fileNameToTest = Path.GetFileNameWithoutExtension(fileName);
 
                     i = 1;
                     //Rename the resource if resource name already used.
