@@ -422,6 +422,7 @@ namespace SellaNex.Composer.Services
                 {
                     m_stkUndoActions.Clear();
                     m_stkRedoActions.Clear();
+                    m_bIsPerformingUndoRedo = false;
                 }
             }
             return false;
@@ -492,6 +493,7 @@ namespace SellaNex.Composer.Services
                 {
                     m_stkUndoActions.Clear();
                     m_stkRedoActions.Clear();
+                    m_bIsPerformingUndoRedo = false;
                 }
             }
             return false;
