@@ -351,6 +351,7 @@ namespace SellaNex.Composer.ViewModel
                 {
                     ServicesLocator.Resolve<IIFSClientService>().SendReport("DA_ERROR", 0, e.Error.Message);
                 }
+                DisposeWebClient();
             }
             else
             {
@@ -399,6 +400,7 @@ namespace SellaNex.Composer.ViewModel
                         ERROR_IMAGE,
                         null,
                         MessageBoxAction.OK);
+                        LoadingDesignAccelerator = null;
                         return;
                     }
 
@@ -416,12 +418,14 @@ namespace SellaNex.Composer.ViewModel
             // while downloading there is not enough space on disk
             catch (System.IO.IOException)
             {
+                LoadingDesignAccelerator = null;
                 ServicesLocator.Resolve<IDialogService>().ShowMessageBox("TelveFen Composer", "There is not enough space on the disk, Please free up space on your hard drive and try again", ERROR_IMAGE,
                 null,
                 MessageBoxAction.OK);
             }
             catch (System.Exception)
             {
+                LoadingDesignAccelerator = null;
                 ServicesLocator.Resolve<IDialogService>().ShowMessageBox("Error occured while downloading. Please try again", "There is not enough space on the disk, Please free up space on your hard drive and try again", ERROR_IMAGE,
                 null,
                 MessageBoxAction.OK);
@@ -449,7 +453,7 @@ namespace SellaNex.Composer.ViewModel
             int i = 1;
             while (true)
             {
-                if (!File.Exists(path))
+                if (!File.Exists(path) && !Directory.Exists(path))
                 {
                     break;
                 }
