@@ -173,10 +173,13 @@ namespace SellaNex.Composer.ViewModel
             RegisterShortcutForItem(itemInfos);
 
             // Builds child view models depth first. A child that is not a MainMenuItemInfos
-            // arrives here as null.
+            // is skipped.
             foreach (MenuItemInfos refChildInfos in itemInfos.Items)
             {
-                MainMenuItemVM refChildVM = CreateVMForInfos(refChildInfos as MainMenuItemInfos);
+                MainMenuItemInfos refChildMainInfos = refChildInfos as MainMenuItemInfos;
+                if (refChildMainInfos == null)
+                    continue;
+                MainMenuItemVM refChildVM = CreateVMForInfos(refChildMainInfos);
                 refVM.Items.Add(refChildVM);
             }
             return refVM;
