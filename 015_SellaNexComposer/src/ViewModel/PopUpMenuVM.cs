@@ -195,7 +195,7 @@ namespace SellaNex.Composer.ViewModel
 
         /// <summary>
         /// Builds the view model for one item and, recursively, for its sub-items. A sub-item that
-        /// is not a PopUpMenuItemInfos reaches the recursive call as null.
+        /// is not a PopUpMenuItemInfos is skipped.
         /// </summary>
         protected PopUpMenuItemVM CreateVMForInfos(PopUpMenuItemInfos infos)
         {
@@ -216,7 +216,10 @@ namespace SellaNex.Composer.ViewModel
 
             foreach (MenuItemInfos subItemInfos in infos.Items)
             {
-                PopUpMenuItemVM subMenuItem = CreateVMForInfos(subItemInfos as PopUpMenuItemInfos);
+                PopUpMenuItemInfos popUpSubItemInfos = subItemInfos as PopUpMenuItemInfos;
+                if (popUpSubItemInfos == null)
+                    continue;
+                PopUpMenuItemVM subMenuItem = CreateVMForInfos(popUpSubItemInfos);
                 menuItem.Items.Add(subMenuItem);
             }
 
