@@ -85,7 +85,7 @@ namespace SellaNex.Composer.ViewModel.Selector.LocalVisualTarget
             if (m_refIsSpaceCanBeSelectable != value)
             {
                 m_refIsSpaceCanBeSelectable = value;
-                this.NotifyPropertyChanged("IsSpaceCanBeSelectable");
+                this.NotifyPropertyChanged("IsSpaceSelectable");
             }
         }
     }
