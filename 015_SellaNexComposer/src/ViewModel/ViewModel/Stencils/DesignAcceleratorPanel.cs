@@ -656,15 +656,14 @@ namespace SellaNex.Composer.ViewModel.ViewModel.Stencils
                 {
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        // Matches by prefix, so deleting a whole template folder also matches the
-                        // file inside it; only the first match is removed, and any other templates
-                        // under the same deleted folder stay listed.
-                        var deletedDa = Items
+                        // Matches the deleted path itself or anything below it, so deleting a whole
+                        // template folder removes every template listed under that folder.
+                        var deletedDas = Items
                             .OfType<DaxFileVM>()
-                            .Where(da => da.StencilFilePath.StartsWith(e.FullPath))
-                            .FirstOrDefault();
+                            .Where(da => da.StencilFilePath == e.FullPath || da.StencilFilePath.StartsWith(e.FullPath + Path.DirectorySeparatorChar))
+                            .ToList();
 
-                        if (deletedDa != null)
+                        foreach (var deletedDa in deletedDas)
                             Items.Remove(deletedDa);
                     }));
                 }
@@ -875,8 +874,10 @@ namespace SellaNex.Composer.ViewModel.ViewModel.Stencils
                 return;
 
             // Recording wraps the whole injection so it can be undone in a single step; recording
-            // is stopped on every path after this point, except when an exception is thrown.
+            // is stopped on every path after this point, including when an exception is thrown.
             UndoHelper.TryStartActionRecording(ServicesLocator, "Adding design accelerator.");
+            try
+            {
 
             // The selected space is the fallback target when the copy/paste service returns no
             // root for the current selection.
@@ -906,7 +907,11 @@ namespace SellaNex.Composer.ViewModel.ViewModel.Stencils
                 }
             }
             
-            UndoHelper.TryStopActionRecording(ServicesLocator);
+            }
+            finally
+            {
+                UndoHelper.TryStopActionRecording(ServicesLocator);
+            }
         }
 
         private void ExecuteGetMoreDaxCommand(object o)
