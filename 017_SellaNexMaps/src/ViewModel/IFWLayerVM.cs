@@ -164,8 +164,8 @@ namespace SellaNex.Maps.ViewModel
 
         #region Private and/or Virtual Methods
         /// <summary>
-        /// Only the layer's collection is unsubscribed here. Pins already added keep their
-        /// PositionChanged subscription.
+        /// The layer's collection is unsubscribed here, and so is the PositionChanged
+        /// subscription of each of its pins.
         /// </summary>
         protected virtual void HandleModelChanged(IFWLayerModel refOldValue, IFWLayerModel refNewValue)
         {
@@ -177,6 +177,13 @@ namespace SellaNex.Maps.ViewModel
                 {
                     refOldValue.Items.ItemAdded -= OnModelItemAdded;
                     refOldValue.Items.ItemRemoved -= OnModelItemRemoved;
+
+                    foreach (IFWLayerItemModel ItemModel in refOldValue.Items)
+                    {
+                        IFWPushpinModel refPushpinModel = ItemModel as IFWPushpinModel;
+                        if (refPushpinModel != null)
+                            refPushpinModel.PositionChanged -= OnPushpinModelPositionChanged;
+                    }
                 }
             }
 
