@@ -228,7 +228,7 @@ namespace SellaNex.Behaviors
                     {
                         foreach (VisualState refState in refVSMGroup.States)
                         {
-                            Storyboard refStoryboard = refState.Storyboard;
+                            Storyboard refStoryboard = refState.Storyboard ?? new Storyboard();
                             // A state without a width or height keyframe on the reference
                             // rectangle falls back to the canvas's current actual size.
                             double dRefSizePointX = GetReferenceWidth(refStoryboard.Children);
@@ -263,6 +263,11 @@ namespace SellaNex.Behaviors
                                     {
                                         objValue = ((ColorAnimationUsingKeyFrames)item).KeyFrames[0].Value;
                                         eValueType = ValueTypes.Color;
+                                    }
+
+                                    if (objValue == null)
+                                    {
+                                        continue;
                                     }
 
                                     // Test if the definition exist.
