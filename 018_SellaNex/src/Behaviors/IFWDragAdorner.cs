@@ -40,8 +40,7 @@ namespace SellaNex.Behaviors
             // The brush paints a live copy of the adorned element, so the dragged image follows
             // its current look.
             m_brsDraggedElement = new VisualBrush(eltAdornedElement);
-            // Setting the same transform as RenderTransform and pushing it in OnRender applies the
-            // translation twice to the drawn rectangle.
+            // The translation is applied once, as the RenderTransform of this adorner.
             RenderTransform = m_trsTranslateTransform;
         }
         #endregion
@@ -70,7 +69,7 @@ namespace SellaNex.Behaviors
         {
             base.OnRender(drawingContext);
 
-            drawingContext.PushTransform(m_trsTranslateTransform);
+            drawingContext.PushTransform(Transform.Identity);
 
             // Size comes from ActualWidth and ActualHeight, which the drag behavior seeds from the
             // adorned element's size.
