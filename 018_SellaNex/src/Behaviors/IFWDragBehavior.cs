@@ -332,7 +332,7 @@ namespace SellaNex.Behaviors
                         }   
                     }
 
-                    if (continueFollowMovement) {
+                    if (!continueFollowMovement || positiveMovement.HasValue) {
                         m_dicOriginPoints.Remove(e.Device);
                     }
 
@@ -490,9 +490,9 @@ namespace SellaNex.Behaviors
                     return; 
                 }
                 
-                // Width and Height are not set explicitly on this SizeToContent window. If they
-                // read as NaN, the computed position becomes NaN.
-                var mousePosition = new Point(w32Mouse.X - (m_refDragDropWindow.Width) / 2, w32Mouse.Y - (m_refDragDropWindow.Height) / 2);
+                // Width and Height are not set explicitly on this SizeToContent window, so the
+                // rendered ActualWidth and ActualHeight are used instead.
+                var mousePosition = new Point(w32Mouse.X - (m_refDragDropWindow.ActualWidth) / 2, w32Mouse.Y - (m_refDragDropWindow.ActualHeight) / 2);
                 // GetCursorPos returns device pixels. The result is converted here before it is
                 // used as Left and Top.
                 var dpiSafeLocation = mousePosition.GetDpiSafeLocation();
