@@ -190,7 +190,7 @@ namespace SellaNex.Behaviors
                 if ((currentElement == Source) || (currentElement.TemplatedParent == Source))
                 {
                     m_refDropTargetedElement = null;
-                    return HitTestResultBehavior.Stop;
+                    return HitTestResultBehavior.Continue;
                 }
 
                 //if type is in TypeFilter, we don't need to test template parent
