@@ -274,9 +274,12 @@ namespace SellaNex.Behaviors
 
                 // Feedback is raised on every query, but each cursor visual is subscribed to
                 // Unloaded only once.
-                if (isAllowed && this.GiveTargetFeedbackCommand != null)
+                if (isAllowed)
                 {
-                    Commands.IFWCommandHelper.RaiseCommand(GiveTargetFeedbackCommand, args, this.AssociatedObject, this.TargetObject as IInputElement);
+                    if (this.GiveTargetFeedbackCommand != null)
+                    {
+                        Commands.IFWCommandHelper.RaiseCommand(GiveTargetFeedbackCommand, args, this.AssociatedObject, this.TargetObject as IInputElement);
+                    }
                     if (!this.m_lstCurrentDraggedElement.Contains(args.Cursor.Visual))
                     {
                         this.m_lstCurrentDraggedElement.Add(args.Cursor.Visual);
