@@ -33,8 +33,8 @@ namespace SellaNex.Behaviors
         }
 
         /// <summary>
-        /// The handler is added on each non-null assignment, so replacing one command with another
-        /// subscribes again and the command then runs more than once per check. It is removed only
+        /// The handler is kept to a single subscription on each non-null assignment, so replacing
+        /// one command with another still runs the command once per check. It is removed only
         /// when the value is set to null.
         /// </summary>
         private static void OnCheckCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -47,6 +47,7 @@ namespace SellaNex.Behaviors
                 ToggleButton button = (ToggleButton)d;
                 if (newValue != null)
                 {
+                    button.Checked -= OnToggleButtonChecked;
                     button.Checked += OnToggleButtonChecked;
                 }
                 else
@@ -91,6 +92,7 @@ namespace SellaNex.Behaviors
                 ToggleButton button = (ToggleButton)d;
                 if (newValue != null)
                 {
+                    button.Unchecked -= OnToggleButtonUnchecked;
                     button.Unchecked += OnToggleButtonUnchecked;
                 }
                 else
