@@ -96,7 +96,7 @@ namespace SellaNex.Controls.Advanced
         ///   Allow to disactivate pop-up text modification.
         /// </summary>
         public static readonly DependencyProperty DisablePopupComputingProperty =
-            DependencyProperty.Register("DisablePopupComputing", typeof(bool), typeof(IFWAutocompletionTextBox), new FrameworkPropertyMetadata(true));
+            DependencyProperty.Register("DisablePopupComputing", typeof(bool), typeof(IFWAutocompletionTextBox), new FrameworkPropertyMetadata(false));
         #endregion
 
         #region Public Properties
