@@ -863,11 +863,11 @@ namespace SellaNex.Controls.Advanced
             }
 
             // The flag is forced false so the Position write is always handled as a seek, even
-            // while playing. It is set true afterwards, so ticks keep updating Position, though
-            // the clock is then paused by that seek.
+            // while playing. Afterwards it is true only if the player is still playing, so later
+            // external Position writes while paused are handled as seeks.
             m_bPositionUpdatedByStoryboard = false;
             Position = refNewCurrentPosition;
-            m_bPositionUpdatedByStoryboard = true;
+            m_bPositionUpdatedByStoryboard = CurrentState == IFWXamlStoryboardPlayerState.Playing;
         }
 
         #endregion
@@ -913,6 +913,12 @@ namespace SellaNex.Controls.Advanced
 
         protected virtual void OnLoaded(object sender, RoutedEventArgs e)
         {
+            if (m_refPART_ContentPresenter != null && m_refPART_ContentPresenter.Dispatcher != null)
+            {
+                m_refPART_ContentPresenter.Dispatcher.ShutdownStarted -= OnContentPresenterShutdownStarted;
+                m_refPART_ContentPresenter.Dispatcher.ShutdownStarted += OnContentPresenterShutdownStarted;
+            }
+
             // Autoplay or reset happens on the first Loaded after construction or after each
             // Unloaded, so re-adding the control to the tree replays the PlayAtLoad choice.
             if (m_bFirstTimeLoaded)
@@ -934,6 +940,11 @@ namespace SellaNex.Controls.Advanced
 
         protected virtual void OnUnloaded(object sender, RoutedEventArgs e)
         {
+            if (m_refPART_ContentPresenter != null && m_refPART_ContentPresenter.Dispatcher != null)
+            {
+                m_refPART_ContentPresenter.Dispatcher.ShutdownStarted -= OnContentPresenterShutdownStarted;
+            }
+
             m_bFirstTimeLoaded = true;
         }
 
@@ -1100,6 +1111,9 @@ namespace SellaNex.Controls.Advanced
                                 // it.
                                 m_refCurrentStoryboard.Begin(m_refCurrentXamlRootObject, true);
                                 m_refCurrentStoryboard.Pause(m_refCurrentXamlRootObject);
+                                m_bPositionUpdatedByStoryboard = false;
+                                Position = TimeSpan.Zero;
+                                CurrentState = IFWXamlStoryboardPlayerState.Paused;
 
                                 // The speed is applied after Begin because SetSpeedRatio acts on
                                 // the clock that Begin creates. A SpeedRatio set before any
