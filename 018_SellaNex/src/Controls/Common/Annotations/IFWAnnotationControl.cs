@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Ink;
 using SellaNex.MVVM.ViewModel;
 using SellaNex.MVVM.ViewModel.TreeViewModel;
@@ -282,6 +283,8 @@ namespace SellaNex.Controls.Common.Annotations
         /// </summary>
         protected virtual void OnAnnotationConfigurationIsToolActivatedChanged( object sender, IFWPropertyChangedEventArgs<bool> args )
         {
+            SetCurrentValue( IsToolActivatedProperty, args.NewValue );
+
             if ( args.NewValue )
             {
                 if ( EditionModeFeedback != null )
@@ -347,7 +350,10 @@ namespace SellaNex.Controls.Common.Annotations
 
         protected virtual void OnUnloaded( object sender, RoutedEventArgs routedEventArgs )
         {
-            AnnotationConfiguration = null;
+            if ( !BindingOperations.IsDataBound( this, AnnotationConfigurationProperty ) )
+            {
+                AnnotationConfiguration = null;
+            }
         }
 
         /// <summary>
@@ -527,13 +533,14 @@ namespace SellaNex.Controls.Common.Annotations
 
         /// <summary>
         /// Strokes are scaled by the ratio of sizes, e.g. 200 to 300 wide gives 1.5. On first
-        /// layout the previous size is 0, which makes the ratio infinite.
+        /// layout the previous size is 0, so no scale is applied.
         /// </summary>
         protected override void OnRenderSizeChanged( SizeChangedInfo sizeInfo )
         {
             base.OnRenderSizeChanged( sizeInfo );
 
-            if ( AnnotationConfiguration != null )
+            if ( AnnotationConfiguration != null &&
+                    sizeInfo.PreviousSize.Width > 0 && sizeInfo.PreviousSize.Height > 0 )
             {
                 double dScaleX = sizeInfo.NewSize.Width / sizeInfo.PreviousSize.Width;
                 double dScaleY = sizeInfo.NewSize.Height / sizeInfo.PreviousSize.Height;
