@@ -170,10 +170,10 @@ namespace SellaNex.Controls.Common.Annotations
 
         protected void OnPARTInkCanvasStrokeCollected(object sender, InkCanvasStrokeCollectedEventArgs e)
         {
-            if (e.Stroke != null)
+            if (e.Stroke != null && AnnotationConfiguration != null)
             {
-                // Throws if AnnotationConfiguration is null when a stroke is collected; the
-                // configuration must be set before the user can draw.
+                // A stroke collected while AnnotationConfiguration is null is left untagged and
+                // keeps its pen size when scaled.
                 e.Stroke.AddPropertyData(IFWAnnotationEditor.SCALE_STROKE_WHEN_RESIZE_GUID, AnnotationConfiguration.ScaleStrokeWhenResize);
             }
         }
