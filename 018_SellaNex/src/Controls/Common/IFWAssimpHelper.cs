@@ -254,8 +254,8 @@ namespace SellaNex.Controls.Common
                                         assimpLight.Position.Y,
                                         assimpLight.Position.Z),
                                     FromAssimpVector(assimpLight.Direction),
-                                    assimpLight.AngleOuterCone,
-                                    assimpLight.AngleInnerCone);
+                                    assimpLight.AngleOuterCone * 180 / System.Math.PI,
+                                    assimpLight.AngleInnerCone * 180 / System.Math.PI);
 
                                 break;
 
@@ -572,8 +572,8 @@ namespace SellaNex.Controls.Common
         /// <summary>
         /// Searches the nodes below the given node depth first for one named like the camera. The
         /// camera position is taken from the translation of that node's local transform alone,
-        /// without parent transforms. FieldOfview is in radians and is turned into the degrees WPF
-        /// expects, so 0.785 becomes about 45.
+        /// without parent transforms. FieldOfview is half the horizontal angle in radians and is
+        /// turned into the full angle in degrees WPF expects, so 0.785 becomes about 90.
         /// </summary>
         public static Camera GetCamera(Assimp.Node assimpNode, Assimp.Camera assimpCamera)
         {
@@ -586,7 +586,7 @@ namespace SellaNex.Controls.Common
                         var camera = new PerspectiveCamera(new Point3D(childNode.Transform.A4, childNode.Transform.B4, childNode.Transform.C4),
                                                         FromAssimpVector(assimpCamera.Direction),
                                                         FromAssimpVector(assimpCamera.Up),
-                                                        assimpCamera.FieldOfview * 180 / System.Math.PI);
+                                                        assimpCamera.FieldOfview * 2 * 180 / System.Math.PI);
                         return camera;
                     }
                     else
@@ -612,6 +612,8 @@ namespace SellaNex.Controls.Common
             {
                 foreach (var assimpMaterial in assimpScene.Materials)
                 {
+                    if (assimpMaterial.GetTextureCount(TextureType.Diffuse) == 0)
+                        continue;
                     var assimpDiffuseTexture = assimpMaterial.GetTexture(TextureType.Diffuse, 0);
                     if (assimpDiffuseTexture.BlendFactor < 1f)
                         return true;
