@@ -233,6 +233,7 @@ namespace SellaNex.Controls.Common
                 // The handler is detached before the reference is released, so a bitmap disposed
                 // later can no longer update this control.
                 refOldValue.BitmapChanged -= OnBitmapChanged;
+                SetIsImageLoading(false);
 
                 ((IFWDisposableObject)refOldValue).RemoveReference();
             }
@@ -241,6 +242,9 @@ namespace SellaNex.Controls.Common
             {
                 // Add new bitmap reference
                 ((IFWDisposableObject)refNewValue).AddReference();
+
+                // Listen for future changes
+                refNewValue.BitmapChanged += OnBitmapChanged;
 
                 // Set new source/value
                 if (refNewValue.Bitmap != null)
@@ -259,9 +263,6 @@ namespace SellaNex.Controls.Common
                     // --> New source is not available : WaitChangedSource
                     StartCheckIsLoadingTimer();
                 }
-
-                // Listen for future changes
-                refNewValue.BitmapChanged += OnBitmapChanged;
             }
         }
 
