@@ -573,9 +573,9 @@ namespace SellaNex.Controls.Common
             {
                 RaiseKeyUpEvent(this);
 
-                // The timer is only stopped when long press is still activated. If the property is
-                // switched off while the key is held, the timer keeps running.
-                if (IsLongPressActivated)
+                // The timer is stopped on every release, even if long press was switched off
+                // while the key was held.
+                if (m_refTimer != null)
                     m_refTimer.Stop();
             }
         }
@@ -585,7 +585,10 @@ namespace SellaNex.Controls.Common
         {
             // The timer is stopped on every tick and restarted by RepeatEventKeyPress on the UI
             // thread, so ticks cannot pile up if the dispatcher falls behind.
-            m_refTimer.Stop();
+            Timer timer = m_refTimer;
+            if (timer == null)
+                return;
+            timer.Stop();
 
             // Because this is happening in another thread
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
@@ -600,6 +603,9 @@ namespace SellaNex.Controls.Common
         /// </summary>
         private void RepeatEventKeyPress()
         {
+            if (m_refTimer == null || !IsPressed)
+                return;
+
             string valueOfKey = GetCurrentKeyValue();
             // If both intervals are equal, every tick takes this branch. The outcome is the same
             // because the interval is reset to the same value.
@@ -619,8 +625,8 @@ namespace SellaNex.Controls.Common
                     Microsoft.Test.Keyboard.Type(valueOfKey);
                 RaiseSendKeyEvent(valueOfKey);
 
-                // Restarts without checking IsPressed, so repeat only stops through the Stop in
-                // OnIsPressedChanged or through Dispose.
+                // Restarts only while the key is still pressed; a repeat queued after release
+                // or Dispose returns early above.
                 m_refTimer.Start();
             }
         }
