@@ -30,8 +30,10 @@ namespace SellaNex.Presentation.View.Transitions
             TransitionHost = refTransitionHost;
             // Opacity is reset to 1 because the storyboard with FillBehavior.Stop leaves the base
             // value in place once it ends; the key frames keep it at 0 during the first half.
-            // Throws if no target is set.
-            TargetElement.Opacity = 1.0;
+            if (TargetElement != null)
+            {
+                TargetElement.Opacity = 1.0;
+            }
 
 
             _refStoryboard = new Storyboard();
