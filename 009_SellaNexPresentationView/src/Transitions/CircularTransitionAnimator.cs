@@ -39,7 +39,10 @@ namespace SellaNex.Presentation.View.Transitions
             TransitionHost = refTransitionHost;
 
             // Re-show the target element.
-            TargetElement.Opacity = 1.0;
+            if (TargetElement != null)
+            {
+                TargetElement.Opacity = 1.0;
+            }
 
             // A new storyboard is built on each Start and is held in the field so Dispose can stop
             // and remove it later.
