@@ -36,7 +36,10 @@ namespace SellaNex.Presentation.View.Transitions
             TransitionHost = refTransitionHost;
 
             // Re-show the target element.
-            TargetElement.Opacity = 1.0;
+            if (TargetElement != null)
+            {
+                TargetElement.Opacity = 1.0;
+            }
 
             _refStoryboard = new Storyboard();
             _refStoryboard.Duration = Duration;
