@@ -35,7 +35,10 @@ namespace SellaNex.Presentation.View.Transitions
             TransitionHost = refTransitionHost;
 
             // Re-show the target element.
-            TargetElement.Opacity = 1.0;
+            if (TargetElement != null)
+            {
+                TargetElement.Opacity = 1.0;
+            }
 
             _refStoryboard = new Storyboard();
             _refStoryboard.Duration = Duration;
@@ -44,7 +47,10 @@ namespace SellaNex.Presentation.View.Transitions
             // untranslated positions.
             _refStoryboard.FillBehavior = FillBehavior.Stop;
 
-            TargetElement.Opacity = 1.0;
+            if (TargetElement != null)
+            {
+                TargetElement.Opacity = 1.0;
+            }
             
             // The X axis with zero offsets is the default. A direction not listed below gives a
             // slide of zero distance.
