@@ -29,8 +29,11 @@ namespace SellaNex.Presentation.View.Transitions
         public override bool Start(FrameworkElement refTransitionHost)
         {
             TransitionHost = refTransitionHost;
-            // Throws if no target is set; the mask, not Opacity, hides the target during the wipe.
-            TargetElement.Opacity = 1.0;
+            // The mask, not Opacity, hides the target during the wipe.
+            if (TargetElement != null)
+            {
+                TargetElement.Opacity = 1.0;
+            }
 
             _refStoryboard = new Storyboard();
             _refStoryboard.Duration = Duration;
