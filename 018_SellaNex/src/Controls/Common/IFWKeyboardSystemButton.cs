@@ -518,7 +518,9 @@ namespace SellaNex.Controls.Common
         /// </summary>
         protected void OnTimer_Elapsed(object o, ElapsedEventArgs args)
         {
-            m_refTimer.Stop();
+            Timer refTimer = m_refTimer;
+            if (refTimer == null) { return; }
+            refTimer.Stop();
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, 
                 new RepeatEventKeyPressDelegate(RepeatEventKeyPress));
         }
@@ -536,6 +538,8 @@ namespace SellaNex.Controls.Common
         /// </summary>
         private void RepeatEventKeyPress()
         {
+            if (m_refTimer == null) { return; }
+
             if (IFWMathHelper.Equal(m_refTimer.Interval, FirstIntervalBeforeLongPress))
             {
                 if (UseSystemInput) { Microsoft.Test.Keyboard.Press(m_KeyValue); }
