@@ -19,9 +19,9 @@ namespace SellaNex.Common
             get { return m_refWidth; }
             set
             {
-                // Changes within 1.0 of the current value are ignored, so setting 100.4 over 100
-                // keeps 100 and raises no notification.
-                if (!IFWMathHelper.Equal(m_refWidth, value, 1.0))
+                // A value equal to the current one is discarded. Any other value updates the
+                // field and raises a change.
+                if (!m_refWidth.Equals(value))
                 {
                     m_refWidth = value;
                     NotifyPropertyChanged("Width");
@@ -37,7 +37,7 @@ namespace SellaNex.Common
             get { return m_refHeight; }
             set
             {
-                if (!IFWMathHelper.Equal(m_refHeight, value, 1.0))
+                if (!m_refHeight.Equals(value))
                 {
                     m_refHeight = value;
                     NotifyPropertyChanged("Height");
@@ -52,8 +52,7 @@ namespace SellaNex.Common
         /// <param name="height">Height of IFWTypeSize</param>
         public IFWSize(double width, double height)
         {
-            // Because of the tolerance, a starting width or height with absolute value of 1.0 or
-            // less may stay 0.
+            // The setters compare against the initial zero fields and store any differing value.
             Width = width;
             Height = height;
         }
