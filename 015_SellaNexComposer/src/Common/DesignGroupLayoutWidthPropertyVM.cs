@@ -286,12 +286,12 @@ namespace SellaNex.Composer.Common
                             DesignPropertyVM refXProperty = refDesignChild.GetProperty("X");
                             DesignPropertyVM refWidthProperty = refDesignChild.GetProperty("Width");
 
-                            if (!(refXProperty.Value is DesignBindingValueVM))
+                            if (refXProperty != null && !(refXProperty.Value is DesignBindingValueVM))
                             {
                                 refXProperty.PerformPropertyRemoving();
                             }
 
-                            if (!(refWidthProperty.Value is DesignBindingValueVM))
+                            if (refWidthProperty != null && !(refWidthProperty.Value is DesignBindingValueVM))
                             {
                                 refWidthProperty.PerformPropertyRemoving();
                             }
