@@ -80,10 +80,14 @@ namespace SellaNex.Composer.Common
         {
             var ddVal = obj as DesignDataUriValueVM;
             // A null or unrelated object falls through to base equality; a null DataUri on either
-            // side throws here.
+            // side compares by reference.
             if (obj != null 
                 && ddVal != null)
             {
+                if (DataUri == null || ddVal.DataUri == null)
+                {
+                    return ReferenceEquals(this, ddVal);
+                }
                 // Two view models holding different model instances still count as equal when
                 // their data relative paths match.
                 return DataUri.DataRelativePath == ddVal.DataUri.DataRelativePath;
