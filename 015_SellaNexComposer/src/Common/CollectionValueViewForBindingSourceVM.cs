@@ -315,6 +315,11 @@ namespace SellaNex.Composer.Common
 
         public override void Dispose()
         {
+            if (this.m_refPropertiesProvider != null)
+            {
+                this.m_refPropertiesProvider.RemoveReference("CVVFBS_HDCC");
+                this.m_refPropertiesProvider = null;
+            }
             base.Dispose();
         }
     }
