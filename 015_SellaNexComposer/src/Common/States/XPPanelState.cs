@@ -1026,13 +1026,13 @@ namespace SellaNex.Composer.Common.States
                                               null,
                 MessageBoxAction.OK, MessageBoxAction.Cancel);
 
-            if (logout == MessageBoxAction.Cancel.Name)
+            if (logout != MessageBoxAction.OK.Name)
             {
                 return;
             }
 
-            // Log out is done only after the user confirms it. Any answer other than Cancel,
-            // including closing the dialog, goes ahead.
+            // Log out is done only after the user confirms it with OK; Cancel or closing the
+            // dialog keeps the user signed in.
             this.RequestSwitchState(typeof(LoginState), false, new LoginStateArguments()
                     {
                         IsLogoutRequired = true
