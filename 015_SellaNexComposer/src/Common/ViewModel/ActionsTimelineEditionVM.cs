@@ -75,7 +75,7 @@ namespace SellaNex.Composer.Common.ViewModel
 
 					HandleDesignCompositeChanged(refOldValue, m_refDesignComposite);
 
-					NotifyPropertyChanged("Model");
+					NotifyPropertyChanged("DesignComposite");
 
                     RaiseDesignCompositeChanged(refOldValue, m_refDesignComposite);
 				}
