@@ -129,7 +129,7 @@ namespace SellaNex.Composer.Helpers
             }
 
             if (refProvider is DataSourceCollectionItemProviderModel &&
-                (refProvider as DataSourceCollectionItemProviderModel).Master != null)
+                (refProvider as DataSourceCollectionItemProviderModel).Master is VisualPropertyValueModel)
             {
                 // The master is read as a visual property value, and its composite is the visual
                 // that gets processed.
@@ -225,6 +225,7 @@ namespace SellaNex.Composer.Helpers
                 // starts with "view/rootvisual" in any letter case. Every other value is returned
                 // unchanged at the end, so calling this on non-template content has no effect.
                 if (refValue is BindingPropertyValueModel &&
+                    (refValue as BindingPropertyValueModel).PropertyPath != null &&
                     (refValue as BindingPropertyValueModel).PropertyPath.ToLower(CultureInfo.InvariantCulture).StartsWith("view/rootvisual"))
                 {
                     var refCurrentModel = refTemplateContext.RootVisual;
