@@ -1344,10 +1344,10 @@ namespace SellaNex.Presentation.Model.Visuals
 
             if (refProvider is DataSourceCollectionItemProviderModel)
             {
-              if ((refProvider as DataSourceCollectionItemProviderModel).Master != null)
+              if ((refProvider as DataSourceCollectionItemProviderModel).Master is VisualPropertyValueModel)
               {
-                // The master of a data source is expected to be a VisualPropertyValueModel whose
-                // composite is a visual. The lookup then descends into it like a normal child.
+                // Only a master that is a VisualPropertyValueModel is looked into; its composite is
+                // a visual, and the lookup descends into it like a normal child.
                 VisualModel refMaster = ((refProvider as DataSourceCollectionItemProviderModel).Master as VisualPropertyValueModel).Composite as VisualModel;
                 if (refMaster.Name == strName)
                 {
