@@ -52,6 +52,8 @@ namespace SellaNex.Composer.Utilities.Behaviors
         /// </summary>
         protected override void OnDetaching()
         {
+            this.AssociatedObject.Loaded -= new RoutedEventHandler(OnAssociatedObjectLoaded);
+            this.AssociatedObject.KeyDown -= new KeyEventHandler(this.OnKeyDown);
             base.OnDetaching();
         }
 
