@@ -61,6 +61,7 @@ namespace SellaNex.Composer.Utilities.Behaviors
         /// </summary>
         protected override void OnDetaching()
         {
+            this.AssociatedObject.Loaded -= new RoutedEventHandler(OnAssociatedObjectLoaded);
             base.OnDetaching();
         }
 
