@@ -887,6 +887,26 @@ namespace PresentationTree.Plugin.Composer.ViewModel
                 node.Dispose();
                 node = null;
             }
+            else
+            {
+                // Reset, Replace and Move rebuild the top-level nodes from the model's Items.
+                PresentationItems.ClearDisposingItems();
+                foreach (var item in m_refPresentationService.PresentationModel.Sequence.Items)
+                {
+                    if (item is SpaceSequenceItemModel)
+                    {
+                        SpaceNodeVM space = new SpaceNodeVM(item, (item as SpaceSequenceItemModel).GetSpace(),
+                            m_refPresentationService.PresentationModel.Sequence, 0, this.ServicesLocator)
+                            { ThumbnailWidth = ThumbnailWidth, ThumbnailHeight = ThumbnailHeight, ItemSize = ItemSize };
+                        PresentationItems.Add(space);
+                        RaiseEvent(new IFWTreeEventArgs<SpaceNodeVM>(AbstractBaseNodeVM.SpaceAddedTreeEvent, this, space));
+                    }
+                    else if (item is SequenceModel)
+                        PresentationItems.Add(new SequenceNodeVM(item, item as SequenceModel,
+                            m_refPresentationService.PresentationModel.Sequence, 0, this.ServicesLocator)
+                            { ThumbnailWidth = ThumbnailWidth, ThumbnailHeight = ThumbnailHeight, ItemSize = ItemSize });
+                }
+            }
         }
 
         /// <summary>
