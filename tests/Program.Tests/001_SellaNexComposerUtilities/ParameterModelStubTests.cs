@@ -38,6 +38,29 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ValueStub_KeepsTheExplicitValueOfANewValueModel()
+        {
+            var parameter = AddParameter("refViewport", new ValuePropertyValueModel { ExplicitValue = "0;10" });
+            var stub = new ServiceParameterModelStub(action, "refViewport");
+
+            var newModel = new ValuePropertyValueModel { ExplicitValue = "1;2" };
+            parameter.Value = newModel;
+
+            Assert.Equal("1;2", newModel.ExplicitValue);
+            Assert.Equal("1;2", stub.Value);
+        }
+
+        [Fact]
+        public void UriStub_WithoutTheNamedParameter_KeepsTheTypedValue()
+        {
+            var stub = new ServiceUriParameterModelStub(action, "uri");
+
+            stub.Value = "media/a.png";
+
+            Assert.Equal("media/a.png", stub.Value);
+        }
+
+        [Fact]
         public void UriStub_ReadsTheKindOfUri_AndWritesANewModelOfTheChosenKind()
         {
             var parameter = AddParameter("uri", new LocalUriValueModel { LocalRelativePath = "media/a.png" });
