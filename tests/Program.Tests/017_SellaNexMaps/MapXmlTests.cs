@@ -128,5 +128,19 @@ namespace Program.Tests
             Assert.Equal(new[] { "layer-geo", "layer-plan" }, vm.Layers.Select(l => l.GUID));
             Assert.True(addedVM.HasBeenDisposed);
         }
+
+        [Fact]
+        public void DisposedLayerViewModel_LetsItsPinsMoveAfterwards()
+        {
+            var pin = new IFWPushpinModel { Position = new IFWGeodesicPositionModel() };
+            var layer = new IFWLayerModel();
+            layer.Items.Add(pin);
+            var vm = new IFWLayerVM(layer);
+            vm.Dispose();
+
+            pin.Position = new IFWCartesianPositionModel();
+
+            Assert.Null(vm.Items);
+        }
     }
 }
