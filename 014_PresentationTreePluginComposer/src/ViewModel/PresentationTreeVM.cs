@@ -724,53 +724,11 @@ namespace PresentationTree.Plugin.Composer.ViewModel
             m_refPresentationService.PresentationModel.WidthChanged += OnPresentationModelWidthChanged;
             m_refPresentationService.PresentationModel.HeightChanged += OnPresentationModelHeightChanged;
 
-            // Thumbnail sizes are computed before any node is created, so the loop below can copy
+            // Thumbnail sizes are computed before any node is created, so AddPresentationItemNodes can copy
             // the current values into each node.
             UpdateThumbnailSize();
 
-            foreach (var item in m_refPresentationService.PresentationModel.Sequence.Items)
-            {
-                if (item is SpaceSequenceItemModel)
-                {
-                    SpaceNodeVM spaceNodeVm = new SpaceNodeVM(
-                        item,
-                        (item as SpaceSequenceItemModel).GetSpace(),
-                        m_refPresentationService.PresentationModel.Sequence,
-                        0, this.ServicesLocator);
-
-                    PresentationItems.Add(spaceNodeVm);
-                    // SpaceAdded is raised for every space so that OnSpaceNodeAdded can push its
-                    // notification, including for spaces that are already in the file.
-                    RaiseEvent(new IFWTreeEventArgs<SpaceNodeVM>(AbstractBaseNodeVM.SpaceAddedTreeEvent, this, spaceNodeVm));
-
-                    spaceNodeVm.ThumbnailWidth = ThumbnailWidth;
-                    spaceNodeVm.ThumbnailHeight = ThumbnailHeight;
-                    spaceNodeVm.ItemSize = ItemSize;
-                }
-                else if (item is SequenceModel)
-                {
-                    SequenceNodeVM sequenceNodeVm = new SequenceNodeVM(
-                        item,
-                        item as SequenceModel,
-                        m_refPresentationService.PresentationModel.Sequence,
-                        0,
-                        this.ServicesLocator);
-
-                    PresentationItems.Add(sequenceNodeVm);
-
-                    // Spaces nested inside a sequence also get a SpaceAdded event each. Without
-                    // it, their notifications would only come from spaces at the top level.
-                    var children = sequenceNodeVm.GetAllChildrenSpace();
-                    foreach (var child in children)
-                    {
-                        RaiseEvent(new IFWTreeEventArgs<SpaceNodeVM>(AbstractBaseNodeVM.SpaceAddedTreeEvent, this, child));
-                    }
-
-                    PresentationItems.Last().ThumbnailWidth = ThumbnailWidth;
-                    PresentationItems.Last().ThumbnailHeight = ThumbnailHeight;
-                    PresentationItems.Last().ItemSize = ItemSize;
-                }
-            }
+            AddPresentationItemNodes();
         }
 
         protected void OnPresentationModelWidthChanged(object sender, IFWPropertyChangedEventArgs<int> args)
@@ -891,20 +849,57 @@ namespace PresentationTree.Plugin.Composer.ViewModel
             {
                 // Reset, Replace and Move rebuild the top-level nodes from the model's Items.
                 PresentationItems.ClearDisposingItems();
-                foreach (var item in m_refPresentationService.PresentationModel.Sequence.Items)
+                AddPresentationItemNodes();
+            }
+        }
+
+        /// <summary>
+        /// Adds a top-level node for each space and sequence item of the presentation's sequence,
+        /// raising SpaceAdded for each space, nested ones included.
+        /// </summary>
+        private void AddPresentationItemNodes()
+        {
+            foreach (var item in m_refPresentationService.PresentationModel.Sequence.Items)
+            {
+                if (item is SpaceSequenceItemModel)
                 {
-                    if (item is SpaceSequenceItemModel)
+                    SpaceNodeVM spaceNodeVm = new SpaceNodeVM(
+                        item,
+                        (item as SpaceSequenceItemModel).GetSpace(),
+                        m_refPresentationService.PresentationModel.Sequence,
+                        0, this.ServicesLocator);
+
+                    PresentationItems.Add(spaceNodeVm);
+                    // SpaceAdded is raised for every space so that OnSpaceNodeAdded can push its
+                    // notification, including for spaces that are already in the file.
+                    RaiseEvent(new IFWTreeEventArgs<SpaceNodeVM>(AbstractBaseNodeVM.SpaceAddedTreeEvent, this, spaceNodeVm));
+
+                    spaceNodeVm.ThumbnailWidth = ThumbnailWidth;
+                    spaceNodeVm.ThumbnailHeight = ThumbnailHeight;
+                    spaceNodeVm.ItemSize = ItemSize;
+                }
+                else if (item is SequenceModel)
+                {
+                    SequenceNodeVM sequenceNodeVm = new SequenceNodeVM(
+                        item,
+                        item as SequenceModel,
+                        m_refPresentationService.PresentationModel.Sequence,
+                        0,
+                        this.ServicesLocator);
+
+                    PresentationItems.Add(sequenceNodeVm);
+
+                    // Spaces nested inside a sequence also get a SpaceAdded event each. Without
+                    // it, their notifications would only come from spaces at the top level.
+                    var children = sequenceNodeVm.GetAllChildrenSpace();
+                    foreach (var child in children)
                     {
-                        SpaceNodeVM space = new SpaceNodeVM(item, (item as SpaceSequenceItemModel).GetSpace(),
-                            m_refPresentationService.PresentationModel.Sequence, 0, this.ServicesLocator)
-                            { ThumbnailWidth = ThumbnailWidth, ThumbnailHeight = ThumbnailHeight, ItemSize = ItemSize };
-                        PresentationItems.Add(space);
-                        RaiseEvent(new IFWTreeEventArgs<SpaceNodeVM>(AbstractBaseNodeVM.SpaceAddedTreeEvent, this, space));
+                        RaiseEvent(new IFWTreeEventArgs<SpaceNodeVM>(AbstractBaseNodeVM.SpaceAddedTreeEvent, this, child));
                     }
-                    else if (item is SequenceModel)
-                        PresentationItems.Add(new SequenceNodeVM(item, item as SequenceModel,
-                            m_refPresentationService.PresentationModel.Sequence, 0, this.ServicesLocator)
-                            { ThumbnailWidth = ThumbnailWidth, ThumbnailHeight = ThumbnailHeight, ItemSize = ItemSize });
+
+                    PresentationItems.Last().ThumbnailWidth = ThumbnailWidth;
+                    PresentationItems.Last().ThumbnailHeight = ThumbnailHeight;
+                    PresentationItems.Last().ItemSize = ItemSize;
                 }
             }
         }

@@ -124,18 +124,7 @@ namespace PresentationTree.Plugin.Composer.ViewModel
                 // Dispose must run to release the model's reference to this node.
                 refModel.Items.CollectionChanged += new NotifyCollectionChangedEventHandler(Items_CollectionChanged);
 
-                foreach (SequenceItemModel item in refModel.Items)
-                {
-                    if (item is SpaceSequenceItemModel)
-                    {
-                        SpaceNodeVM spaceNodeVM = new SpaceNodeVM(item, (item as SpaceSequenceItemModel).GetSpace(), this.VisualObject as SequenceModel, Level + 1, this.ServicesLocator)
-                        { ThumbnailWidth = ThumbnailWidth, ThumbnailHeight = ThumbnailHeight, ItemSize = this.ItemSize };
-                        this.SequenceItems.Add(spaceNodeVM);
-                        this.RaiseSpaceAdded(spaceNodeVM);
-                    }
-                    else if (item is SequenceModel)
-                        this.SequenceItems.Add(new SequenceNodeVM(item, item as SequenceModel, this.VisualObject as SequenceModel, Level + 1, this.ServicesLocator) { ThumbnailWidth = ThumbnailWidth, ThumbnailHeight = ThumbnailHeight, ItemSize = this.ItemSize });
-                }
+                AddSequenceItemNodes(refModel);
 
             }
             // Children are only SpaceNodeVM or SequenceNodeVM; other item types are skipped and do
@@ -263,20 +252,29 @@ namespace PresentationTree.Plugin.Composer.ViewModel
             {
                 // Reset, Replace and Move rebuild the children from the model's Items.
                 this.SequenceItems.ClearDisposingItems();
-                foreach (SequenceItemModel item in ((SequenceModel)this.VisualObject).Items)
-                {
-                    if (item is SpaceSequenceItemModel)
-                    {
-                        SpaceNodeVM spaceNodeVM = new SpaceNodeVM(item, (item as SpaceSequenceItemModel).GetSpace(), this.VisualObject as SequenceModel, Level + 1, this.ServicesLocator)
-                        { ThumbnailWidth = ThumbnailWidth, ThumbnailHeight = ThumbnailHeight, ItemSize = this.ItemSize };
-                        this.SequenceItems.Add(spaceNodeVM);
-                        this.RaiseSpaceAdded(spaceNodeVM);
-                    }
-                    else if (item is SequenceModel)
-                        this.SequenceItems.Add(new SequenceNodeVM(item, item as SequenceModel, this.VisualObject as SequenceModel, Level + 1, this.ServicesLocator) { ThumbnailWidth = ThumbnailWidth, ThumbnailHeight = ThumbnailHeight, ItemSize = this.ItemSize });
-                }
+                AddSequenceItemNodes((SequenceModel)this.VisualObject);
 
                 this.HasChildren = SequenceItems.Count > 0;
+            }
+        }
+
+        /// <summary>
+        /// Adds a child node for each space and sequence item of refModel, raising SpaceAdded for
+        /// each space.
+        /// </summary>
+        private void AddSequenceItemNodes(SequenceModel refModel)
+        {
+            foreach (SequenceItemModel item in refModel.Items)
+            {
+                if (item is SpaceSequenceItemModel)
+                {
+                    SpaceNodeVM spaceNodeVM = new SpaceNodeVM(item, (item as SpaceSequenceItemModel).GetSpace(), this.VisualObject as SequenceModel, Level + 1, this.ServicesLocator)
+                    { ThumbnailWidth = ThumbnailWidth, ThumbnailHeight = ThumbnailHeight, ItemSize = this.ItemSize };
+                    this.SequenceItems.Add(spaceNodeVM);
+                    this.RaiseSpaceAdded(spaceNodeVM);
+                }
+                else if (item is SequenceModel)
+                    this.SequenceItems.Add(new SequenceNodeVM(item, item as SequenceModel, this.VisualObject as SequenceModel, Level + 1, this.ServicesLocator) { ThumbnailWidth = ThumbnailWidth, ThumbnailHeight = ThumbnailHeight, ItemSize = this.ItemSize });
             }
         }
 
