@@ -8,7 +8,7 @@ using Xunit;
 namespace Program.Tests
 {
     [Collection("PresentationModel")]
-    public class ComposerMendsTests
+    public class AliasAndBindingConversionTests
     {
         [Fact]
         public void AnAliasAttachmentOfATimerTrigger_IsDescribed()
