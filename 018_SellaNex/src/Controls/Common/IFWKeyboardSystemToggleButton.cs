@@ -16,10 +16,10 @@ namespace SellaNex.Controls.Common
         #region Fields
 
         /// <summary>
-        /// Holds the system key derived from ButtonType, or Key.None while no mapping has run; it
-        /// is only written by OnSystemButtonTypeChanged.
+        /// Holds the system key derived from ButtonType, starting as the key of the default Return
+        /// type; it is otherwise only written by OnSystemButtonTypeChanged.
         /// </summary>
-        private Key m_KeyValue;
+        private Key m_KeyValue = Key.Return;
         #endregion
 
         #region Routed Events
@@ -293,9 +293,9 @@ namespace SellaNex.Controls.Common
                     break;
 
                 case IFWKeyboardSystemKey.Suppr:
-                    // Suppr maps to Key.EraseEof, not Key.Delete, so the simulated key is
-                    // EraseEof.
-                    m_KeyValue = Key.EraseEof;
+                    // Suppr maps to Key.Delete, so the simulated key is
+                    // Delete.
+                    m_KeyValue = Key.Delete;
                     break;
 
                 case IFWKeyboardSystemKey.PageDown:
