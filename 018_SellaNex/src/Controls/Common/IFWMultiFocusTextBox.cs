@@ -97,7 +97,7 @@ namespace SellaNex.Controls.Common
         {
             base.OnLostKeyboardFocus(e);
             // The selection collapses to its end when keyboard focus is lost.
-            SelectionStart = SelectionStart + SelectionLength;
+            Select(SelectionStart + SelectionLength, 0);
         }
 
         private bool m_isFocusedInContext = false;
