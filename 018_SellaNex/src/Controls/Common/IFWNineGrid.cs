@@ -304,10 +304,10 @@ namespace SellaNex.Controls.Common
 
                 if (imgTile != null)
                 {
-                    // The slice name comes from the absolute path of the URI, so a file and a
-                    // resource with the same name share cached slices.
+                    // The slice key comes from the absolute path of the URI and, for a file, its
+                    // last write time, so different or modified images get their own cached slices.
                     String strImageAbsolutePath = IFWFileHelper.GetAbsolutePath(ImageURI);
-                    String strImageNameWithoutExtension = Path.GetFileNameWithoutExtension(strImageAbsolutePath);
+                    String strImageNameWithoutExtension = strImageAbsolutePath + "|" + (IFWFileHelper.IsFile(ImageURI) ? File.GetLastWriteTimeUtc(strImageAbsolutePath).Ticks : 0) + "|";
 
                     int iLeftBorderWidth = 0;
                     int iRightBorderWidth = 0;
@@ -349,7 +349,7 @@ namespace SellaNex.Controls.Common
                     // CornerTopLeft
                     strTileAbsolutePath = GetSliceFilePath(m_strSliceCreationPath, strImageNameWithoutExtension, iTopBorderHeight + "x" + iLeftBorderWidth, "_CornerTopLeft.png");
                     // An existing file at this path is reused without checking it against the
-                    // source image. Only a new name or a new size produces a fresh crop. Corners
+                    // source image. Only a new path, write time or size produces a fresh crop. Corners
                     // key their size as "height x width" (top 20, left 30 gives "20x30"), while
                     // sides and center use "width x height".
                     if (!File.Exists(strTileAbsolutePath))
@@ -561,11 +561,10 @@ namespace SellaNex.Controls.Common
             if (!Directory.Exists(strStoreAbsolutePath))
                 Directory.CreateDirectory(strStoreAbsolutePath);
 
-            // The cache key is built from the current directory, the image file name without
-            // extension and the size string. It does not include the folder the image came from or
-            // its content. Two images with the same name and the same border sizes therefore
-            // resolve to the same slice files, and the suffix is the only thing that separates the
-            // nine pieces.
+            // The cache key is built from the current directory, the image key and the size
+            // string. DoImageSlicing passes the absolute image path and, for a file, its last write
+            // time as the key, so different or modified images resolve to different slice files,
+            // and the suffix separates the nine pieces.
             String strHash = IFWHashHelper.GetHash(Environment.CurrentDirectory + strNameWithoutExtension + strSize);
 
             return strStoreAbsolutePath + strHash + strSuffix;
