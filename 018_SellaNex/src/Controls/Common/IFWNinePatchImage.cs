@@ -130,7 +130,7 @@ namespace SellaNex.Controls.Common
                         {
                             // Cuts off the 1 pixel marker border, so a 50x30 source gives a 48x28
                             // bitmap. All patch indices refer to this cropped bitmap.
-                            m_refOriginalBitmap = new CroppedBitmap(Source, new Int32Rect(1, 1, Source.PixelWidth - 2, Source.PixelHeight - 2));
+                            m_refOriginalBitmap = new CroppedBitmap(new FormatConvertedBitmap(Source, PixelFormats.Bgra32, null, 0), new Int32Rect(1, 1, Source.PixelWidth - 2, Source.PixelHeight - 2));
                             // Frozen so WPF can share it without change tracking while renders
                             // reuse it.
                             m_refOriginalBitmap.Freeze();
@@ -350,13 +350,14 @@ namespace SellaNex.Controls.Common
 
             int nOGWidth         = Source.PixelWidth;
             int nOGHeight        = Source.PixelHeight;
-            // Indexing below assumes 4 bytes per pixel, as in Bgra32 or Pbgra32 formats. The
+            // The source is read as Bgra32, so indexing below uses 4 bytes per pixel. The
             // stride is the exact row width in bytes, with no padding.
-            int nBytesPerPixel   = Source.Format.BitsPerPixel / 8;
+            BitmapSource refBgraSource = new FormatConvertedBitmap(Source, PixelFormats.Bgra32, null, 0);
+            int nBytesPerPixel   = BYTES_PER_PIXEL;
             int nStride          = nOGWidth * nBytesPerPixel;
             byte[] pixels        = new byte[nStride * nOGHeight];
 
-            Source.CopyPixels(pixels, nStride, 0);
+            refBgraSource.CopyPixels(pixels, nStride, 0);
 
             // 2.1. Left stretched region
             int offset;
