@@ -137,7 +137,7 @@ namespace SellaNex.Controls.Common
                                     if ((refKeyTime != null) && (refKeyTime.PropertyType == typeof(KeyTime)))
                                     {
                                         KeyTime refTmp = ( KeyTime )refKeyTime.GetValue( refKeyFrame, null );
-                                        if (refTmp.TimeSpan > mTimeSpan)
+                                        if ((refTmp.Type == KeyTimeType.TimeSpan) && (refTmp.TimeSpan > mTimeSpan))
                                         {
                                             mTimeSpan = refTmp.TimeSpan;
                                         }
