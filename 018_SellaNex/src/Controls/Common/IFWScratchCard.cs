@@ -394,9 +394,11 @@ namespace SellaNex.Controls.Common
                 Int32Rect int32Rect = new Int32Rect(nX, nY, nBrushSize, nHeight);
 
                 m_refWriteableBitmap.Lock();
+                try
+                {
 
-                // Casting the back buffer to int assumes it fits in 32 bits.
-                var pStart = (int)m_refWriteableBitmap.BackBuffer;
+                // The back buffer is walked through a byte pointer, so any pointer size works.
+                byte* pStart = (byte*)m_refWriteableBitmap.BackBuffer;
 
                 pStart += nY * m_refWriteableBitmap.BackBufferStride;
                 pStart += nX * 4;
@@ -436,7 +438,11 @@ namespace SellaNex.Controls.Common
                 }
                 
                 m_refWriteableBitmap.AddDirtyRect(int32Rect);
-                m_refWriteableBitmap.Unlock();
+                }
+                finally
+                {
+                    m_refWriteableBitmap.Unlock();
+                }
 
                 // If the image had no visible pixels the maximum is zero, and the ratio becomes
                 // NaN or infinity.
@@ -501,6 +507,7 @@ namespace SellaNex.Controls.Common
                 // Only pixels with some alpha count toward the total, so transparent regions never
                 // hold back reaching 100.
                 m_nMaxErasedPixels = 0;
+                m_nErasedPixels = 0;
 
                 for (int y = 0; y < format.PixelHeight; y++)
                 {
