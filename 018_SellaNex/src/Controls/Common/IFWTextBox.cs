@@ -725,8 +725,8 @@ namespace SellaNex.Controls.Common
                 // a selection the selected range is removed instead of the preceding character.
                 if ((nCaretIndex > 0) || (SelectionLength > 0))
                 {
-                    // The caret moves back one place and is clamped at 0, so a backspace over a
-                    // selection starting at index 0 leaves the caret at 0.
+                    // The caret moves back one place and is clamped at 0; with a selection it is
+                    // placed at the start of the removed range instead.
                     --nCaretIndex;
                     if (nCaretIndex < 0)
                     {
@@ -746,7 +746,7 @@ namespace SellaNex.Controls.Common
 
                     Text = strNewText;
 
-                    CaretIndex = nCaretIndex;
+                    CaretIndex = nRemoveStart;
 
                     RaiseInjectedTextChangedEvent(nRemoveStart, 0, nRemoveLength);
                 }
