@@ -189,8 +189,10 @@ namespace SellaNex.Controls.Common
                 // Screen.AllScreens.
                 Rectangle screenSize = Screen.AllScreens[this.ScreenOwner].Bounds;
                 // Screen bounds are in device pixels from Windows Forms, while Left, Top, Width
-                // and Height are WPF units. They are copied over without any conversion.
-                displayArea = new Rect(screenSize.X, screenSize.Y, screenSize.Width, screenSize.Height);
+                // and Height are WPF units. They are scaled by the system DPI ratio.
+                double scaleX = SystemParameters.PrimaryScreenWidth / Screen.PrimaryScreen.Bounds.Width;
+                double scaleY = SystemParameters.PrimaryScreenHeight / Screen.PrimaryScreen.Bounds.Height;
+                displayArea = new Rect(screenSize.X * scaleX, screenSize.Y * scaleY, screenSize.Width * scaleX, screenSize.Height * scaleY);
 
                 this.Left = displayArea.Left;
                 this.Top = displayArea.Top;
