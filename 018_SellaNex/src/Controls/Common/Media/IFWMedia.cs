@@ -943,6 +943,7 @@ namespace SellaNex.Controls.Common.Media
             // Events
             Loaded += OnLoaded;
             Unloaded += OnUnloaded;
+            IsVisibleChanged += OnIsVisibleChanged;
 
             // Default behavior
             IsMuted = true;
