@@ -65,6 +65,7 @@ namespace SellaNex.Controls.Common.Media
         /// </summary>
         private static readonly AutoResetEvent WebcamWaiter = new AutoResetEvent(true);
         protected bool m_bIsStarting = false;
+        private volatile bool m_bHoldsWebcam = false;
 
         protected Image m_refDesignTimeFeedback = null;
 
@@ -523,6 +524,7 @@ namespace SellaNex.Controls.Common.Media
                 {
                     if (WebcamWaiter.WaitOne(WebcamWaiterTimeout))
                     {
+                        m_bHoldsWebcam = true;
                         this.InvokeOnUIThread(() => base.Play(), System.Windows.Threading.DispatcherPriority.Normal);
                         break;
                     }
@@ -585,8 +587,12 @@ namespace SellaNex.Controls.Common.Media
                 DisposeMedia(m_refCurrentMedia);
             }
             // Released after the media is disposed so the next waiting player opens the device
-            // only once this one has let it go; this runs even when no media was open.
-            WebcamWaiter.Set();
+            // only once this one has let it go; this runs only when this player took the handle.
+            if (m_bHoldsWebcam)
+            {
+                m_bHoldsWebcam = false;
+                WebcamWaiter.Set();
+            }
             m_refCurrentMedia = null;
         }
 
