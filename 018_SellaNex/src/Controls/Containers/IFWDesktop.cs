@@ -627,7 +627,7 @@ namespace SellaNex.Controls.Containers
                 {
                     // MaxWidth defaults to PositiveInfinity, so this ratio is normally infinite
                     // and leaves scaling unbounded.
-                    dMaxScaleFactor = Math.Max(this.m_refPARTContentPresenter.MaxWidth / dWidth, this.m_refPARTContentPresenter.MaxHeight / dHeight);
+                    dMaxScaleFactor = Math.Min(this.m_refPARTContentPresenter.MaxWidth / dWidth, this.m_refPARTContentPresenter.MaxHeight / dHeight);
                 }
 
                 // The transform manipulation should cancel any external animations
@@ -679,10 +679,9 @@ namespace SellaNex.Controls.Containers
                 ScaleTransform refMultiTouchScaleTransform = new ScaleTransform();
                 refMultiTouchScaleTransform.CenterX = (double)multitouchGestureEvent.AffineTransformation2D.fScaleCenterX;
                 refMultiTouchScaleTransform.CenterY = (double)multitouchGestureEvent.AffineTransformation2D.fScaleCenterY;
-                // The matrix uses the raw gesture scales, not the clamped factor. The size below
-                // uses the clamped factor instead.
-                refMultiTouchScaleTransform.ScaleX = (double)multitouchGestureEvent.AffineTransformation2D.fScaleX;
-                refMultiTouchScaleTransform.ScaleY = (double)multitouchGestureEvent.AffineTransformation2D.fScaleY;
+                // The matrix uses the clamped factor, the same one the size below uses.
+                refMultiTouchScaleTransform.ScaleX = dTempScaleFactor;
+                refMultiTouchScaleTransform.ScaleY = dTempScaleFactor;
                 refTransformGroup.Children.Add(refMultiTouchScaleTransform);
 
                 // Set the content size and position using the TransformGroup created above
@@ -733,6 +732,7 @@ namespace SellaNex.Controls.Containers
             {
                 m_stbStoryboard.Stop(this);
                 m_stbStoryboard = null;
+                m_bForceDisableClamp = false;
 
                 RaiseCenteringAnimationOverEvent();
             }
@@ -748,15 +748,14 @@ namespace SellaNex.Controls.Containers
             {
                 // Force no clamp computation during the transition
                 sizTarget = ClampToContentSize(sizTarget);
-                // Clamping is off for the whole translate animation. Otherwise every animated
-                // frame would be pulled to the borders and the path would bend.
-                // OnStoryboardCompleted switches it back on.
-                m_bForceDisableClamp = true;
-
                 // Caching references to children element whose properties will be changed by the animations
                 FrameworkElement refFrameworkElement = m_refPARTContentPresenter;
 
                 StopAnimation();
+                // Clamping is off for the whole translate animation. Otherwise every animated
+                // frame would be pulled to the borders and the path would bend.
+                // OnStoryboardCompleted or StopAnimation switches it back on.
+                m_bForceDisableClamp = true;
                 m_stbStoryboard = new Storyboard();
                 m_stbStoryboard.Completed += this.OnStoryboardCompleted;
 
