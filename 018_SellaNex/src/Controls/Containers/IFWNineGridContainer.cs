@@ -552,7 +552,7 @@ namespace SellaNex.Controls.Containers
             if (bitmapOriginal != null)
             {
                 var filePath = IFWFileHelper.GetAbsolutePath(ImageURI);
-                var imgNmeNoExtension = Path.GetFileNameWithoutExtension(filePath);
+                var imgNmeNoExtension = Path.ChangeExtension(filePath, null);
                 var iBdrWdth = 0;
                 var iBdrHght = 0;
                 int iCornerTopLeftWdth, iCornerTopRightWdth, iCornerBottomLeftHght, iCornerBottomRightHght;
@@ -776,8 +776,8 @@ namespace SellaNex.Controls.Containers
                 Directory.CreateDirectory(strStoreAbsolutePath);
             }
 
-            // The cache name hashes the working directory, the file name without extension and the
-            // piece size. Two pictures with the same name and sizes map to the same slice file,
+            // The cache name hashes the working directory, the image path without extension and the
+            // piece size. Two pictures with the same path and sizes map to the same slice file,
             // and an existing file is reused without cropping again.
             var hash = IFWHashHelper.GetHash(Environment.CurrentDirectory + strNameWithoutExtension + strSize);
 
