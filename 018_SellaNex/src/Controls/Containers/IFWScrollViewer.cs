@@ -531,7 +531,7 @@ namespace SellaNex.Controls.Containers
             {
                 if (HorizontalOffset.IsValidNumeric())
                 {
-                    SetValue(HorizontalScrollOffsetProperty, HorizontalOffset);
+                    SetCurrentValue(HorizontalScrollOffsetProperty, HorizontalOffset);
                 }
             }
 
@@ -539,7 +539,7 @@ namespace SellaNex.Controls.Containers
             {
                 if (VerticalOffset.IsValidNumeric())
                 {
-                    SetValue(VerticalScrollOffsetProperty, VerticalOffset);
+                    SetCurrentValue(VerticalScrollOffsetProperty, VerticalOffset);
                 }
             }
         }
