@@ -150,10 +150,13 @@ namespace SellaNex.Controls.Helpers.Animations
             {
                 if (bCanAnimate)
                 {
-                    // The final frame is applied before stopping so the delegate sees the end
-                    // state.
+                    // The final frame is applied and held so the delegate sees the end
+                    // state; a task that resets at end stops instead, giving the values back.
                     Storyboard.SkipToFill(Target);
-                    Storyboard.Stop(Target);
+                    if (ResetAtEnd)
+                        Storyboard.Stop(Target);
+                    else
+                        Storyboard.Pause(Target);
                 }
 
                 if (EndAnimtationDelegate != null)
