@@ -490,9 +490,10 @@ namespace SellaNex.Controls.Helpers
                 // Clearing an animation with null makes the property fall back to its base value.
                 // The value is read first and written back after the clear so the offset does not
                 // jump away from where the animation left it.
-                var currentOffsetX = CurrentOffsetX;
-                (ScrollViewerToAnimate as IFWScrollViewer).BeginAnimation(IFWScrollViewer.HorizontalScrollOffsetProperty, null);
-                CurrentOffsetX = currentOffsetX;
+                var viewerX = ScrollViewerToAnimate as IFWScrollViewer;
+                var currentOffsetX = (double)viewerX.GetValue(IFWScrollViewer.HorizontalScrollOffsetProperty);
+                viewerX.BeginAnimation(IFWScrollViewer.HorizontalScrollOffsetProperty, null);
+                viewerX.SetCurrentValue(IFWScrollViewer.HorizontalScrollOffsetProperty, currentOffsetX);
             }
             else
             {
@@ -502,6 +503,7 @@ namespace SellaNex.Controls.Helpers
             }
 
             m_animationX = null;
+            m_xAnimationCompleted = true;
 
 
             // Completion is reported only when the other axis has also finished. The axis that
@@ -525,9 +527,10 @@ namespace SellaNex.Controls.Helpers
 
             if (ScrollViewerToAnimate is IFWScrollViewer)
             {
-                var currentOffsetY = CurrentOffsetY;
-                (ScrollViewerToAnimate as IFWScrollViewer).BeginAnimation(IFWScrollViewer.VerticalScrollOffsetProperty, null);
-                CurrentOffsetY = currentOffsetY;
+                var viewerY = ScrollViewerToAnimate as IFWScrollViewer;
+                var currentOffsetY = (double)viewerY.GetValue(IFWScrollViewer.VerticalScrollOffsetProperty);
+                viewerY.BeginAnimation(IFWScrollViewer.VerticalScrollOffsetProperty, null);
+                viewerY.SetCurrentValue(IFWScrollViewer.VerticalScrollOffsetProperty, currentOffsetY);
             }
             else
             {
@@ -537,6 +540,7 @@ namespace SellaNex.Controls.Helpers
             }
 
             m_animationY = null;
+            m_yAnimationCompleted = true;
 
             if (m_xAnimationCompleted)
             {
@@ -569,8 +573,12 @@ namespace SellaNex.Controls.Helpers
             }
             // These animations on the helper are cleared in both cases, because a plain
             // ScrollViewer is animated through them.
+            var animatedOffsetX = CurrentOffsetX;
+            var animatedOffsetY = CurrentOffsetY;
             this.BeginAnimation(CurrentOffsetXProperty, null);
             this.BeginAnimation(CurrentOffsetYProperty, null);
+            CurrentOffsetX = animatedOffsetX;
+            CurrentOffsetY = animatedOffsetY;
 
             if (null != m_animationX)
                 m_animationX.Completed -= OnAnimationXCompleted;
