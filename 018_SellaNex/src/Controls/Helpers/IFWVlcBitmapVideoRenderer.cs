@@ -171,6 +171,9 @@ namespace SellaNex.Controls.Helpers
             finally
             {
                 // The player is released whatever the outcome, including cancellation.
+                Dispatcher mainDispatcher = Dispatcher.FromThread(_mainThread);
+                if (_mainThread.IsAlive && mainDispatcher != null)
+                    mainDispatcher.BeginInvokeShutdown(DispatcherPriority.Send);
                 Dispose();
             }
             // Null if the dispatcher stopped without a snapshot or an exception.
