@@ -234,8 +234,9 @@ namespace SellaNex.Controls.Helpers.Image
                 m_refResolutionCounter[(IFWImageResolution)value] = 0;
             }
 
-            // Remote sources get their size only after the download lands in the cache.
-            if (imageUri.IsFile)
+            // Remote sources without a cached copy get their size only after the download lands
+            // in the cache.
+            if (Uri.IsFile)
             {
                 UpdateOriginalSizeAndResolution();
             }
