@@ -172,6 +172,8 @@ namespace SellaNex.Controls.Helpers.Image
                                                                           // the same way as above.
                                                                           if (currentResolution == IFWImageResolution.Custom)
                                                                           {
+                                                                              if (decodePixelWidth == 0)
+                                                                                  decodePixelWidth = (int)source.OriginalWidth;
                                                                               decodePixelWidth = (decodePixelWidth*2) / 3;
                                                                           }
                                                                           else
