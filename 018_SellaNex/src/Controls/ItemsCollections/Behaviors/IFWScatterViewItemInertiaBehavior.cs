@@ -138,6 +138,7 @@ namespace SellaNex.Controls.ItemsCollections.Behaviors
 
         protected override void OnDetaching()
         {
+            StopInertia();
             base.OnDetaching();
 
             if (m_refAttachedElement != null)
@@ -211,9 +212,9 @@ namespace SellaNex.Controls.ItemsCollections.Behaviors
                     attachedElementCenterInPercentage += m_vctCurrentVelocity * elapsedTime.TotalMilliseconds;
                     attachedElement.Center = new Point(attachedElementCenterInPercentage.X * parentScatteredView.ActualWidth, attachedElementCenterInPercentage.Y * parentScatteredView.ActualHeight);
                     attachedElement.Orientation += m_dCurrentAngularVelocity * elapsedTime.TotalMilliseconds;
-                    // Angular velocity is compared without Abs, so any counter-clockwise spin
-                    // counts as stopped at once.
-                    if (m_vctCurrentVelocity.Length < 0.00001 && m_dCurrentAngularVelocity < 0.001)
+                    // Angular velocity is compared by magnitude, so a spin in either direction
+                    // slows down before it counts as stopped.
+                    if (m_vctCurrentVelocity.Length < 0.00001 && Math.Abs(m_dCurrentAngularVelocity) < 0.001)
                     {
                         IsInertiaActive = false;
                     }
