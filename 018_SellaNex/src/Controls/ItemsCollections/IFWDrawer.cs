@@ -572,23 +572,36 @@ namespace SellaNex.Controls.ItemsCollections
 		}
 
 		/// <summary>
-		/// Only Reset, Remove and Replace are handled; Add actions reach no branch here, so newly
-		/// added items are not moved into a section.
+		/// Reset, Add, Remove and Replace move items into or out of their sections once the
+		/// template has provided the section controls.
 		/// </summary>
 		protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
 		{
 			base.OnItemsChanged(e);
 
-			if (e.Action == NotifyCollectionChangedAction.Reset ||
+			if (m_refContentItemsControl != null && (e.Action == NotifyCollectionChangedAction.Reset ||
+				e.Action == NotifyCollectionChangedAction.Add ||
 				e.Action == NotifyCollectionChangedAction.Remove ||
-				e.Action == NotifyCollectionChangedAction.Replace)
+				e.Action == NotifyCollectionChangedAction.Replace))
 			{
+				if (e.Action == NotifyCollectionChangedAction.Reset)
+				{
+					m_refHeaderItemsControl.Items.Clear();
+					m_refSubHeaderItemsControl.Items.Clear();
+					m_refContentItemsControl.Items.Clear();
+					m_refHeaderBorder.Visibility = Visibility.Collapsed;
+					m_refSubHeaderBorder.Visibility = Visibility.Collapsed;
+					foreach (var item in Items)
+					{
+						AddIFWDrawerItem(item as IFWDrawerItem ?? new IFWDrawerItem { Content = item });
+					}
+				}
 				if (e.OldItems != null)
 				{
-					// The cast in foreach throws if an old item is not an IFWDrawerItem.
-					foreach (IFWDrawerItem refIFWDrawerItem in e.OldItems)
+					// Plain objects are looked up through the IFWDrawerItem that wraps them.
+					foreach (var oldItem in e.OldItems)
 					{
-						RemoveIFWDrawerItem(refIFWDrawerItem);
+						RemoveIFWDrawerItem(oldItem as IFWDrawerItem ?? FindIFWDrawerItemWrapper(oldItem));
 					}
 				}
 				if (e.NewItems != null)
@@ -992,6 +1005,14 @@ namespace SellaNex.Controls.ItemsCollections
 					m_refContentItemsControl.Items.Add(refIFWDrawerItem);
 				}
 			}
+		}
+
+		private IFWDrawerItem FindIFWDrawerItemWrapper(object item)
+		{
+			return m_refHeaderItemsControl.Items.OfType<IFWDrawerItem>()
+				.Concat(m_refSubHeaderItemsControl.Items.OfType<IFWDrawerItem>())
+				.Concat(m_refContentItemsControl.Items.OfType<IFWDrawerItem>())
+				.FirstOrDefault(x => object.Equals(x.Content, item));
 		}
 
 		/// <summary>
