@@ -363,8 +363,9 @@ namespace SellaNex.Controls.ItemsCollections
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             // Add manipulation events
-            foreach (IFWScatterViewItem refCurrentSVI in InternalChildren)
+            foreach (UIElement refCurrentElement in InternalChildren)
             {
+                IFWScatterViewItem refCurrentSVI = refCurrentElement as IFWScatterViewItem;
                 if (refCurrentSVI != null)
                 {
                     refCurrentSVI.PreviewTouchDown += OnIFWScatterViewItemPrewiewTouchDown;
