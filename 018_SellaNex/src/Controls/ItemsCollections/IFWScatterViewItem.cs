@@ -372,9 +372,10 @@ namespace SellaNex.Controls.ItemsCollections
       if (refIFWSV == null)
         return newValue;
 
-      // While the item is not closable, or a forced close is running, every requested value
-      // becomes Opened. A Closed state can therefore never be stored on a non-closable item.
-      if (!refIFWSV.IsClosable || refIFWSV.m_bIsForcingClose)
+      // While the item is not closable, and no forced close is running, every requested value
+      // becomes Opened. A Closed state can therefore be stored on a non-closable item only
+      // through a forced close.
+      if (!refIFWSV.IsClosable && !refIFWSV.m_bIsForcingClose)
         return IFWClosableState.Opened;
       else if ((newValue == IFWClosableState.Opening
              && refIFWSV.CloseState == IFWClosableState.Opened
@@ -2340,9 +2341,9 @@ namespace SellaNex.Controls.ItemsCollections
     }
 
     /// <summary>
-    /// While the flag is set, CoerceCloseStateValue yields Opened for any requested value. The
-    /// visual Closed state is entered with animation regardless of IsClosable. The flag is never
-    /// cleared in the code shown.
+    /// While the flag is set, CoerceCloseStateValue lets the requested value through even on a
+    /// non-closable item. The visual Closed state is entered with animation regardless of
+    /// IsClosable. The flag is never cleared in the code shown.
     /// </summary>
     protected virtual void CommandForceCloseHandler(object sender, ExecutedRoutedEventArgs eventArgs)
     {
@@ -2542,6 +2543,7 @@ namespace SellaNex.Controls.ItemsCollections
     {
       if (dDurationInMilliseconds < 10)
       {
+        StopMoveToAnimation();
         Center = new Point(dTargetX, dTargetY);
         return;
       }
