@@ -272,9 +272,11 @@ namespace SellaNex.Controls.ItemsCollections
 						}
 					}
 					// Stops at the first item overlapping the region between WingSpan and the
-					// viewer size minus twice WingSpan on both axes; if none does, the offset is
-					// the total size of all items.
-					if (startPoint.X < actualWidth - 2.0 * WingSpan && endPoint.X > WingSpan && startPoint.Y < actualHeight - 2.0 * WingSpan && endPoint.Y > WingSpan)
+					// viewer size minus twice WingSpan along the Orientation, and the whole viewer
+					// across it; if none does, the offset is the total size of all items.
+					double wingX = (Orientation == Orientation.Horizontal) ? WingSpan : 0.0;
+					double wingY = (Orientation == Orientation.Vertical) ? WingSpan : 0.0;
+					if (startPoint.X < actualWidth - 2.0 * wingX && endPoint.X > wingX && startPoint.Y < actualHeight - 2.0 * wingY && endPoint.Y > wingY)
 					{
 						break;
 					}
