@@ -117,7 +117,7 @@ namespace SellaNex.Controls.ItemsCollections.Timeline
                 // set the property directly raise no TimeFrameStartChanged.
                 var refOldValue = TimeFrameStart;
                 SetValue(TimeFrameStartProperty, value);
-                NotifyTimeFrameStartChanged(refOldValue, value);
+                if (TimeFrameStart != refOldValue) NotifyTimeFrameStartChanged(refOldValue, TimeFrameStart);
             }
         }
 
@@ -605,7 +605,19 @@ namespace SellaNex.Controls.ItemsCollections.Timeline
             // Get child panel and store it in field
             m_refTimelinePanel = this.FindItemsPanel<IFWTimelinePanel>(this);
 
+            ((INotifyCollectionChanged)Items).CollectionChanged -= OnItemCollectionChanged;
             ((INotifyCollectionChanged)Items).CollectionChanged += OnItemCollectionChanged;
+
+            foreach (var refItem in Items)
+            {
+                var refTimelineItem = refItem as IFWTimelineItem;
+                if (refTimelineItem != null)
+                {
+                    refTimelineItem.Opened -= this.OnItemOpened;
+                    refTimelineItem.Opened += this.OnItemOpened;
+                    refTimelineItem.StartDate = refTimelineItem.StartDate.Date;
+                }
+            }
 
             // OnUnloaded sets the timer to null, so it is rebuilt here when the control re-enters
             // the visual tree.
