@@ -284,7 +284,7 @@ namespace SellaNex.Layouts
                     // This is the derivative of (radiusX·cos θ, radiusY·sin θ) with respect to θ.
                     // It is not normalised, so its length grows with the radii; on a circle of
                     // radius 100 at θ = 0 it is (0, 100).
-                    SetTangentVector(child, new Vector(-radiusY * Math.Sin(currentAngle), radiusX * Math.Cos(currentAngle)));
+                    SetTangentVector(child, new Vector(-radiusX * Math.Sin(currentAngle), radiusY * Math.Cos(currentAngle)));
 
                     // The computed point is the child's centre on the ellipse, so half the child's
                     // size is subtracted to get its top-left corner.
