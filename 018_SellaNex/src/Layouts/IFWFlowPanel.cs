@@ -947,7 +947,7 @@ namespace SellaNex.Layouts
                         StopOffsetAnimation();
                         // Jumping the offset onto the selected item's new target keeps it centred
                         // after the indices after the insertion point shift by one.
-                        AnimatableOffset = GetTargetFlowPosition(m_refSelectedItem) * SwipeSensitivityThreshold + 1.0;
+                        AnimatableOffset = (m_refSelectedItem != null ? GetTargetFlowPosition(m_refSelectedItem) : m_parentSelector.SelectedIndex) * SwipeSensitivityThreshold + 1.0;
                     }
                     else
                     {
@@ -957,15 +957,20 @@ namespace SellaNex.Layouts
                 }
             }
 
-            // This runs at Background priority, after layout and pending animations have been
-            // queued, so the selection is re-synced to whatever item the flow finally centres.
-            Dispatcher.BeginInvoke(new Action(delegate()
+            // After an add, this runs at Background priority, after layout and pending animations
+            // have been queued, so the selection is re-synced to whatever item the flow finally
+            // centres. A removal is handled above: it recentres on the surviving selection or
+            // re-syncs there, so the pivot is not read here while the recentring has not moved.
+            if (visualRemoved == null)
             {
-                if (m_parentSelector != null)
+                Dispatcher.BeginInvoke(new Action(delegate()
                 {
-                    m_parentSelector.SelectedIndex = GetPivotIndex();
-                }
-            }), System.Windows.Threading.DispatcherPriority.Background);
+                    if (m_parentSelector != null)
+                    {
+                        m_parentSelector.SelectedIndex = GetPivotIndex();
+                    }
+                }), System.Windows.Threading.DispatcherPriority.Background);
+            }
         }
 
         /// <summary>
@@ -1434,7 +1439,9 @@ namespace SellaNex.Layouts
         /// <param name="e">Event data.</param>
         protected void OnInitialScrollEffectAnimationCompleted(object sender, EventArgs e)
         {
+            double dTempAnimatableOffset = m_virtualOffset;
             StopInitialScrollEffect();
+            AnimatableOffset = dTempAnimatableOffset;
             // The index set aside at the start is applied only if nothing got selected in the
             // meantime.
             if (m_parentSelector != null && m_parentSelector.SelectedIndex == -1)
