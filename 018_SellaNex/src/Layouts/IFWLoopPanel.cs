@@ -106,6 +106,11 @@ namespace SellaNex.Layouts
         /// the old - and new - value of the dependency property.</param>
         protected virtual void OnScreenOffsetChanged(DependencyPropertyChangedEventArgs e)
         {
+            // Wrapping only applies while the panel can scroll over an extent longer than one unit.
+            double dExtentLen = Orientation == Orientation.Horizontal ? m_extent.Width : m_extent.Height;
+            if (!m_canScroll || dExtentLen <= 1)
+                return;
+
             if (Orientation == Orientation.Horizontal)
             {
                 if (ScreenOffset > m_extent.Width)
@@ -437,8 +442,8 @@ namespace SellaNex.Layouts
                 // full length and the loop length comes out exact.
                 availableSize.Width = Double.PositiveInfinity;
 
-                // VisualChildrenCount includes the ghost once the panel is loaded, so the ghost's
-                // size is added to the totals here as well.
+                // VisualChildrenCount includes the ghost once the panel is loaded; the ghost is
+                // measured, but its size stays out of the totals.
                 for (int counter = 0; counter < VisualChildrenCount; counter++)
                 {
                     UIElement child = GetVisualChild(counter) as UIElement;
@@ -446,6 +451,9 @@ namespace SellaNex.Layouts
                     if (child != null)
                     {
                         child.Measure(availableSize);
+
+                        if (child == m_refGhost)
+                            continue;
 
                         desiredSize.Width += child.DesiredSize.Width;
                         desiredSize.Height = Math.Max(desiredSize.Height, child.DesiredSize.Height);
@@ -466,6 +474,9 @@ namespace SellaNex.Layouts
                     if (child != null)
                     {
                         child.Measure(availableSize);
+
+                        if (child == m_refGhost)
+                            continue;
 
                         desiredSize.Width = Math.Max(desiredSize.Width, child.DesiredSize.Width);
                         desiredSize.Height += child.DesiredSize.Height;
