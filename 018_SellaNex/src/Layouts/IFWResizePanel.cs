@@ -396,9 +396,9 @@ namespace SellaNex.Layouts
             GeneralTransform gt = System.Windows.Application.Current.MainWindow.TransformToDescendant(this);
             Point ptPos = gt.Transform(ptScreenPosition);
 
-            // The point is rescaled per axis by ActualWidth and ActualHeight, not by the uniform
-            // scale, so it matches the layout only when both axes scale equally.
-            return new Point(ContentWidth * ptPos.X / ActualWidth, ContentHeight * ptPos.Y / ActualHeight);
+            // The point is rescaled by the same uniform scale that the layout uses on both axes.
+            double dMinScale = Math.Min(ActualWidth / ContentWidth, ActualHeight / ContentHeight);
+            return new Point(ptPos.X / dMinScale, ptPos.Y / dMinScale);
         }
 
         /// <summary>Calculate the relative position and size of the element as seen on the panel.</summary>
