@@ -419,7 +419,7 @@ namespace SellaNex.Layouts
                     // Fires only on a crossing (old value inside, new value at or beyond the end),
                     // not while the offset already rests at an end. Example: old 1.5 and new -0.3
                     // crosses the lower stop.
-                    if ((oldValue > 1 && newValue <= 0)
+                    if ((oldValue > 0 && newValue <= 0)
                         || (oldValue < dStopOffset && newValue >= dStopOffset))
                     {
                         StopFlick();
