@@ -132,6 +132,8 @@ namespace SellaNex.Layouts
                 // stay arranged but are hidden.
                 if (nItemIndex < firstVisibleItemIndex || nItemIndex > lastVisibleItemIndex)
                     child.Visibility = Visibility.Collapsed;
+                else
+                    child.Visibility = Visibility.Visible;
 
                 child.Arrange(new Rect(arrangedPosition.X, arrangedPosition.Y, child.DesiredSize.Width, child.DesiredSize.Height));
 
@@ -603,7 +605,7 @@ namespace SellaNex.Layouts
             else if (m_virtualOffset <= 1)
                 return 0;
             else
-                return (int)Math.Round((m_virtualOffset - 1) / SwipeSensitivityThreshold);
+                return Math.Min(itemsCount - 1, (int)Math.Round((m_virtualOffset - 1) / SwipeSensitivityThreshold));
         }
 
         /// <summary>
