@@ -643,6 +643,9 @@ namespace SellaNex.Layouts
                 m_virtualOffset = 0;
             }
 
+            if (VisualChildrenCount == 0)
+                return 0;
+
             int result = (int)System.Math.Floor((((m_virtualOffset - 1.0 + VisualChildrenCount * AverageItemSize) % (VisualChildrenCount * AverageItemSize)) + AverageItemSize / 2.0) / AverageItemSize) % VisualChildrenCount;
 
             if (result < 0)
