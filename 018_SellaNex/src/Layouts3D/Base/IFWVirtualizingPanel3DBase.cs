@@ -276,16 +276,16 @@ namespace SellaNex.Layouts3D.Base
                         lastVisibleItemIndex = ItemsControl.GetItemsOwner(this).Items.Count - 1;
                     }
 
-                    GeneratorPosition startPosition = generator.GeneratorPositionFromIndex(m_firstVisibleItemIndex);
+                    GeneratorPosition startPosition = generator.GeneratorPositionFromIndex(firstVisibleItemIndex);
                     // A negative index is clamped to 0 so it can be used as an insertion position
                     // in InternalChildren.
-                    var itemIndex = (startPosition.Index < 0) ? 0 : startPosition.Index;
+                    var itemIndex = (startPosition.Index < 0) ? 0 : ((startPosition.Offset == 0) ? startPosition.Index : startPosition.Index + 1);
 
                     // Starting with allowStartAtRealizedItem true returns already realized items
                     // with newlyRealized false, so they are not added or prepared twice.
                     using (generator.StartAt(startPosition, GeneratorDirection.Forward, true))
                     {
-                        for (var itemOffset = 0; itemOffset <= lastVisibleItemIndex; itemOffset++, itemIndex++)
+                        for (var itemOffset = 0; itemOffset <= lastVisibleItemIndex - firstVisibleItemIndex; itemOffset++, itemIndex++)
                         {
                             bool newlyRealized;
 
