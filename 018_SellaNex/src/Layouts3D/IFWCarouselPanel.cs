@@ -1091,7 +1091,7 @@ namespace SellaNex.Layouts3D
             realWidth = camPos.Z / Viewport.ActualWidth / m_focalLength;
             // Diameter is taken in viewport pixels and converted to a radius in 3D units at the
             // camera distance.
-            m_world3DRadius = Diameter * Viewport.ActualWidth * realWidth / 2;
+            m_world3DRadius = Diameter * realWidth / 2;
 
             // This coefficient is evaluated at the depth of the front of the ring (camera Z minus
             // the radius) rather than at the centre.
