@@ -34,10 +34,15 @@ namespace SellaNex.Styles
             var element = d as UIElement;
             if (element != null)
             {
-                // Old bindings lose their parameter and target before they are dropped, so they
-                // keep no reference to this element's values.
+                // Old bindings that are not shared through the old or new collection lose their
+                // parameter and target before they are dropped, so they keep no reference to this
+                // element's values.
+                var oldBindings = e.OldValue as InputBindingCollection;
+                var newBindings = e.NewValue as InputBindingCollection;
                 foreach (InputBinding binding in element.InputBindings)
                 {
+                    if ((oldBindings != null && oldBindings.Contains(binding)) || (newBindings != null && newBindings.Contains(binding)))
+                        continue;
                     binding.CommandParameter = null;
                     binding.CommandTarget = null;
                 }
