@@ -57,6 +57,12 @@ namespace SellaNex.Styles.Strato.Controls
             var ctrl = (IFWInkCanvasToolBar)d;
             var oldAnnotationConfiguration = (IFWAnnotationConfiguration)e.OldValue;
             var newAnnotationConfiguration = ctrl.AnnotationConfiguration;
+            if (ctrl.m_bIsDetachedOnUnload)
+            {
+                // The old configuration was already detached when the toolbar was unloaded.
+                oldAnnotationConfiguration = null;
+                ctrl.m_bIsDetachedOnUnload = false;
+            }
             ctrl.OnAnnotationConfigurationChanged(oldAnnotationConfiguration, newAnnotationConfiguration);
         }
 
@@ -342,6 +348,21 @@ namespace SellaNex.Styles.Strato.Controls
         protected virtual void OnLoaded(object sender,
                                         RoutedEventArgs e)
         {
+            // A configuration detached on unload is attached again. One whose last reference was
+            // released there has been disposed, so a new one takes its place as at a first load.
+            if (m_bIsDetachedOnUnload)
+            {
+                if (AnnotationConfiguration.HasBeenDisposed)
+                {
+                    AnnotationConfiguration = new IFWAnnotationConfiguration();
+                }
+                else
+                {
+                    m_bIsDetachedOnUnload = false;
+                    this.OnAnnotationConfigurationChanged(null, AnnotationConfiguration);
+                }
+            }
+
             // When no configuration was supplied, the toolbar creates its own, so the commands and
             // lists have a target once loaded.
             if (AnnotationConfiguration == null)
@@ -353,15 +374,20 @@ namespace SellaNex.Styles.Strato.Controls
         protected virtual void OnUnloaded(object sender,
                                           RoutedEventArgs routedEventArgs)
         {
-            // Setting null runs the change callback. That unsubscribes from the configuration and
-            // releases the reference taken when it was assigned.
-            AnnotationConfiguration = null;
+            // Detaching runs the change logic without clearing the property. That unsubscribes from
+            // the configuration and releases the reference taken when it was assigned.
+            if (AnnotationConfiguration != null && !m_bIsDetachedOnUnload)
+            {
+                this.OnAnnotationConfigurationChanged(AnnotationConfiguration, null);
+                m_bIsDetachedOnUnload = true;
+            }
         }
 
         protected virtual void OnIsVisibleChanged(object sender,
                                                   DependencyPropertyChangedEventArgs e)
         {
             this.SelectPenAndColorByDefault();
+            this.UpdateVisualStates();
         }
 
         /// <summary>
@@ -423,6 +449,7 @@ namespace SellaNex.Styles.Strato.Controls
         #region State
 
         protected bool m_bIsDisposing;
+        private bool m_bIsDetachedOnUnload;
 
         #endregion
 
