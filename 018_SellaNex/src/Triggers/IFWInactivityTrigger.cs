@@ -300,13 +300,14 @@ namespace SellaNex.Triggers
 		/// </summary>
 		protected override void OnDetaching()
 		{
-			// A null timer means attach was skipped or detach already ran, so a second call, such
-			// as from Unloaded followed by the framework's own detach, unsubscribes nothing twice.
+			// A null timer means attach was skipped or detach already ran, so a second call
+			// unsubscribes nothing twice.
 			if (!DesignerProperties.GetIsInDesignMode(this) && m_inactivityTimer != null)
 			{
 				m_inactivityTimer.Stop();
 				m_inactivityTimer.Elapsed -= this.OnInactivityTimerElapsed;
 				m_inactivityTimer = null;
+				m_dIsAttached = false;
 
 				// Removal follows the current flags, matching what the change callbacks keep
 				// subscribed.
@@ -368,8 +369,7 @@ namespace SellaNex.Triggers
 		}
 
 		/// <summary>
-		/// Handles the Unloaded event of the associated object, to stop the inactivity timer and
-		/// handle the detaching.
+		/// Handles the Unloaded event of the associated object, to stop the inactivity timer.
 		/// </summary>
 		protected void OnAssociatedObjectUnloaded(object sender, RoutedEventArgs e)
 		{
@@ -377,9 +377,7 @@ namespace SellaNex.Triggers
 			{
 				m_inactivityTimer.Stop();
 			}
-			// Unloading tears down the trigger, so a later Loaded does not restart the timer on
-			// its own.
-			OnDetaching();
+			// Handlers stay subscribed, so a later Loaded restarts the timer.
 		}
 
 		/// <summary>
