@@ -37,10 +37,9 @@ namespace SellaNex.Assets.Activities.DomainComponents
         /// </summary>
         public override void Dispose()
         {
-            // Unlike initialization, there is no null check on ServicesLocator here, so disposing
-            // without a locator will throw. Any registered simple service has its session stopped,
-            // even one this component did not add.
-            if (ServicesLocator.HasService<IIFWSimpleAnalyticsServices>()) // stop analytic session
+            // As in initialization, nothing is done when ServicesLocator is null. Any registered
+            // simple service has its session stopped, even one this component did not add.
+            if (ServicesLocator != null && ServicesLocator.HasService<IIFWSimpleAnalyticsServices>()) // stop analytic session
                 ServicesLocator.Resolve<IIFWSimpleAnalyticsServices>().StopSession();
         }
         #endregion
