@@ -157,6 +157,11 @@ namespace SellaNex.Assets.Activities.DomainComponents
         protected IFWFileSize m_refSelectionSize = 0L;
 
         /// <summary>
+        /// Exported URIs whose sources are currently held in the cart
+        /// </summary>
+        private readonly List<IFWExportedUri> m_refCartUris = new List<IFWExportedUri>();
+
+        /// <summary>
         /// Event raised when the export has been completed
         /// </summary>
         public static IFWTreeEvent ExportCompletedTreeEvent = new IFWTreeEvent("ExportCompleted", IFWRoutingMode.Bubbling);
@@ -1786,7 +1791,21 @@ namespace SellaNex.Assets.Activities.DomainComponents
                 // therefore recomputes ExceedSize and IsOverloaded against an empty selection.
                 SelectionSize = 0;
 
+                var releasedItems = Cart.ToList();
+                var releasedUris = m_refCartUris.ToList();
+                m_refCartUris.Clear();
+
                 Cart.Clear();
+
+                foreach (var releasedItem in releasedItems)
+                {
+                    releasedItem.RemoveReference();
+                }
+
+                foreach (var releasedUri in releasedUris)
+                {
+                    releasedUri.RemoveReference();
+                }
 
                 UpdateFreeSpace();
                 UpdateNotEmptyAndNoKey();
@@ -1820,9 +1839,10 @@ namespace SellaNex.Assets.Activities.DomainComponents
                 IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Add " + refItem.Data + " to usb cart", IFWLogPriority.Medium);
 
                 // Both the URI and its source gain a reference while they sit in the cart.
-                // PerformRemoveItem releases both.
+                // PerformRemoveItem or PerformClear releases both.
                 refItem.AddReference();
                 objItem.AddReference();
+                m_refCartUris.Add(refItem);
 
                 Cart.Add(objItem);
 
@@ -1869,6 +1889,7 @@ namespace SellaNex.Assets.Activities.DomainComponents
 
                 objItem.RemoveReference();
                 refItem.RemoveReference();
+                m_refCartUris.Remove(refItem);
 
                 UpdateFreeSpace();
                 UpdateNotEmptyAndNoKey();
