@@ -702,12 +702,15 @@ namespace SellaNex.Assets.Applications.DomainComponents
                                     m_lstPendingNotificationsActions.Clear();
 
                                     // The pending flag is reset only after every queued action has
-                                    // run. An exception before this line skips the reset and the
-                                    // list clear.
+                                    // run. On an exception the catch below does the reset and the
+                                    // list clear instead.
                                     m_bIsDispatchPending = false;
                                 }
                                 catch (Exception e)
                                 {
+                                    m_actPendingCaptureAction = null;
+                                    m_lstPendingNotificationsActions.Clear();
+                                    m_bIsDispatchPending = false;
                                 }
                             }
                         };
