@@ -93,11 +93,11 @@ namespace SellaNex.Assets.Collections.CollectionViews
       // Fix the current Rows and Columns property values
       if (refNewValue == IFWAxis.Horizontal)
       {
-        // Runs after m_refAxis already holds the new value, so both getters here answer for the
-        // new axis.
-        if (Columns != Rows)
+        // Runs after m_refAxis already holds the new value, so both getters would answer for the
+        // new axis; the stored fields are compared instead.
+        if (m_refColumns != m_refRows)
         {
-          Rows = Columns;
+          Rows = m_refColumns;
         }
 
         // The validator would already reject an Up or Down scroll under a horizontal axis, so here
@@ -125,9 +125,9 @@ namespace SellaNex.Assets.Collections.CollectionViews
       // leaves every dependent property untouched.
       if (refNewValue == IFWAxis.Vertical)
       {
-        if (Columns != Rows)
+        if (m_refColumns != m_refRows)
         {
-          Columns = Rows;
+          Columns = m_refRows;
         }
 
         // This mirrors the horizontal case. A leftover Left or Right scroll becomes Up, so the
