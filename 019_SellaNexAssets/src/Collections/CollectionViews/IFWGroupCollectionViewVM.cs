@@ -74,6 +74,8 @@ namespace SellaNex.Assets.Collections.CollectionViews
 
                 ((IFWVisualVM)refNewValue).CurrentRendererContextChanged += OnCollectionCurrentRendererContextChanged;
             }
+
+            UpdateSelectedRenderer();
         }
 
         #region IsIn3DMode
