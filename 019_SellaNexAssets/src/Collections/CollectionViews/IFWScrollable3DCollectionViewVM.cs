@@ -1077,12 +1077,12 @@ namespace SellaNex.Assets.Collections.CollectionViews
                         // realized.
                         int nIndexOffset = ((Index - 1) / nItemsCount) * nItemsCount;
 
-                        // Integer division truncates toward zero, so for a negative Index the lap
-                        // offset is one lap too high; subtracting one count moves it to the lap
-                        // below. With 5 items and Index -3: (-4 / 5) * 5 = 0, then 0 - 5 = -5, so
-                        // position 1 is focused because -5 + 1 == -4. For Index 0 the offset stays
-                        // 0 and no position in 0..4 equals -1, so no item is focused.
-                        if (Index < 0)
+                        // Integer division truncates toward zero, so when Index - 1 is negative and
+                        // not an exact multiple of the count the lap offset is one lap too high;
+                        // subtracting one count moves it to the lap below. With 5 items and Index -3:
+                        // (-4 / 5) * 5 = 0, then 0 - 5 = -5, so position 1 is focused because
+                        // -5 + 1 == -4. For Index 0 the offset becomes -5, so position 4 is focused.
+                        if ((Index - 1) < 0 && ((Index - 1) % nItemsCount) != 0)
                         {
                             nIndexOffset -= nItemsCount;
                         }
