@@ -866,7 +866,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         {
             get
             {
-                return m_refControlsRadius;
+                return base.ControlsRadius;
             }
             set
             {
