@@ -447,7 +447,7 @@ namespace SellaNex.Assets.Collections.DomainComponents
         {
             // Without a source, an existing directory or a file watcher service, no watcher is
             // attached. The list is then built once and does not follow later changes on disk.
-            if (Source == null || System.IO.Directory.Exists(Source.OriginalString) == false)
+            if (Source == null || System.IO.Directory.Exists(Source.IsAbsoluteUri ? Source.LocalPath : Source.OriginalString) == false)
             {
                 System.Console.WriteLine("IFWDirectoryRenderer::AddFileWatcher : the source is empty");
             }
@@ -458,7 +458,7 @@ namespace SellaNex.Assets.Collections.DomainComponents
                     IIFWFileWatchersService refFileWatchersService = this.ServicesLocator.Resolve<IIFWFileWatchersService>();
                     // The watcher comes from a shared service and is reference counted.
                     // AddReference here pairs with RemoveReference in DisposeFileWatcher.
-                    m_refFileWatcher = refFileWatchersService.GetFileWatcher(Source.OriginalString);
+                    m_refFileWatcher = refFileWatchersService.GetFileWatcher(Source.IsAbsoluteUri ? Source.LocalPath : Source.OriginalString);
                     m_refFileWatcher.AddReference();
                     m_refFileWatcher.Created += OnFileWatcherCreated;
                     m_refFileWatcher.Deleted += OnFileWatcherDeleted;
