@@ -182,8 +182,9 @@ namespace SellaNex.Assets.Collections.DomainComponents
             {
                 IIFWContract resourceContract = refResourceRawData as IIFWContract;
 
-                // A contract supplied directly gets no AddReference here, yet
-                // FinalizeRemoveContract still calls RemoveReference on it.
+                // A contract supplied directly also takes a reference, which the
+                // RemoveReference in FinalizeRemoveContract balances.
+                resourceContract.AddReference(null);
                 return resourceContract;
             }
             else if (refResourceRawData is Uri)
@@ -241,7 +242,7 @@ namespace SellaNex.Assets.Collections.DomainComponents
 
         protected virtual void FinalizeRemoveContract(IIFWContract refContract)
         {
-            // Balances the AddReference taken when a URI was resolved.
+            // Balances the AddReference taken in CreateContractForResource.
             refContract.RemoveReference(null);
         }
     }
