@@ -1970,6 +1970,7 @@ namespace SellaNex.Assets.Inputs.InputViews
         {
             // Turning masking on hides the whole text at once, and turning it off shows the domain
             // text in clear. Both rebuild from the domain text.
+            this.StopPasswordReplacementTimer();
             this.UpdateTextToDisplay();
         }
         #endregion
