@@ -65,6 +65,13 @@ namespace SellaNex.Assets.Medias.DomainComponents
 
         protected void HandleSourceChanged(string refOldValue, string refNewValue)
         {
+            if (m_refTimer != null)
+            {
+                m_refTimer.Elapsed -= OnTimerElapsed;
+                m_refTimer.Stop();
+                m_refTimer.Dispose();
+                m_refTimer = null;
+            }
             // Only the first non-empty path is remembered as OriginalSource; later source changes
             // leave it alone.
             if (string.IsNullOrEmpty(refOldValue))
@@ -86,8 +93,8 @@ namespace SellaNex.Assets.Medias.DomainComponents
                 catch
                 {
                     // Retry every 200 ms until the file can be read. AutoReset keeps it repeating,
-                    // and OnTimerElapsed stops it. Each call creates a new timer and overwrites
-                    // the field, so Dispose stops only the latest one.
+                    // and OnTimerElapsed stops it. A timer from an earlier source is stopped and
+                    // disposed before a new one is created.
                     m_refTimer = new System.Timers.Timer(200); //milliseconds
                     m_refTimer.Elapsed += new ElapsedEventHandler(OnTimerElapsed);
                     m_refTimer.AutoReset = true; //false==> OneShot
