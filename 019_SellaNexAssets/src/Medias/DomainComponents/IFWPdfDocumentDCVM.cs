@@ -753,6 +753,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
             catch (Exception e)
             {
                 GoToErrorState("Error when loading (5) '" + strDocumentAbsolutePath + "'\n" + e.Message + "\n" + e.StackTrace);
+                this.bIsThreadWorkEnded = true;
             }
         }
 
@@ -773,13 +774,20 @@ namespace SellaNex.Assets.Medias.DomainComponents
         }
 
         /// <summary>
-        /// Completion callback: an aborted run sets the error state. A completed run with any exit
-        /// code other than 0 or -1 sets an error that points to the PdfToBitmap log.
+        /// Completion callback of the current run: an aborted run sets the error state. A completed
+        /// run with any exit code other than 0 or -1 sets an error that points to the PdfToBitmap log.
         /// </summary>
         protected virtual IFWProcessCancellationToken RasterizeDocument(Uri sourceUri, int dpi, string bitmapOutputFolder)
         {
-            return IFWMediaHelper.RasterizePdfAsync(sourceUri, dpi, bitmapOutputFolder, result =>
+            IFWProcessCancellationToken refToken = null;
+            refToken = IFWMediaHelper.RasterizePdfAsync(sourceUri, dpi, bitmapOutputFolder, result =>
             {
+                // A run that is no longer the current one leaves the token and the state alone.
+                if (refToken != null && !object.ReferenceEquals(refToken, m_refRasterizeCancellationToken))
+                {
+                    return;
+                }
+
                 // Clearing the token is what lets WaitForPagesGeneration return and GetPagesStatus
                 // leave Loading.
                 m_refRasterizeCancellationToken = null;
@@ -798,6 +806,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
                     }
                 }
             }, true);
+            return refToken;
         }
 
 
@@ -860,12 +869,17 @@ namespace SellaNex.Assets.Medias.DomainComponents
                     strBitmapStoreAbsolutePath != null)
                 {
                     // Page count and size are read on this thread before the pages are built. If
-                    // the read fails, the error state is entered and m_nPageTotalNumber keeps its
-                    // previous value.
+                    // the read fails, the error state is entered and no page is built.
+                    this.IsErrorWhileLoading = false;
+                    this.ErrorMessage = string.Empty;
                     this.UpdateDocumentInfos();
 
                     // switch based on document vectorial nature
-                    if (!this.IsVectorial)
+                    if (this.IsErrorWhileLoading)
+                    {
+                        this.bIsThreadWorkEnded = true;
+                    }
+                    else if (!this.IsVectorial)
                     {
                         this.LoadRasterizedDocument(strDocumentAbsolutePath, strBitmapStoreAbsolutePath);
                     }
@@ -874,6 +888,19 @@ namespace SellaNex.Assets.Medias.DomainComponents
                         this.LoadVectorial(strDocumentAbsolutePath);
                     }
                 }
+            }
+
+            if (this.m_bMustDisposeAfterLoading)
+            {
+                lock (this.m_refPagesLocker)
+                {
+                    if (this.Pages != null)
+                    {
+                        this.Pages.ClearDisposingItems();
+                    }
+                    this.Pages = null;
+                }
+                this.KillRasterizeProcess();
             }
         }
 
@@ -1127,7 +1154,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
 
         /// <summary>
         /// If the worker has not finished, only m_bMustDisposeAfterLoading is recorded and the
-        /// pages and rasterizer are left as they are. Otherwise the worker is stopped, the pages
+        /// worker releases the pages and rasterizer when it ends. Otherwise the worker is stopped, the pages
         /// are disposed under the lock and Pages is set to null before rasterization is cancelled.
         /// </summary>
         public override void Dispose()
@@ -1465,12 +1492,14 @@ namespace SellaNex.Assets.Medias.DomainComponents
                     if (m_nCreateThumbTriesCount < s_nTRIES_MAX_COUNT && !m_bIsTimerRunning)
                     {
                         Console.WriteLine("IFWDirectoryItemDocument::CreateThumb error start the timer");
+                        var refFrame = new DispatcherFrame();
+                        m_refDispatcherTimer.Tick += (s, args) => refFrame.Continue = false;
                         m_refDispatcherTimer.Start();
                         m_bIsTimerRunning = true;
                         // A DispatcherTimer ticks only on the dispatcher of the thread that
-                        // created it. Running the dispatcher loop here lets the retry timer fire
-                        // on this callback thread.
-                        Dispatcher.Run();
+                        // created it. Running a dispatcher frame here until the next tick lets the
+                        // retry timer fire on this callback thread.
+                        Dispatcher.PushFrame(refFrame);
                     }
                 }
             }, true);
@@ -1478,11 +1507,12 @@ namespace SellaNex.Assets.Medias.DomainComponents
 
         /// <summary>
         /// The timer is stopped first, so each failure leads to exactly one retry, and the running
-        /// flag is cleared so the next failure can restart it.
+        /// flag and timer are cleared so the next failure can start a new timer on its own thread.
         /// </summary>
         protected void OnDispatcherTimerTick(object sender, EventArgs e)
         {
             m_refDispatcherTimer.Stop();
+            m_refDispatcherTimer = null;
             m_bIsTimerRunning = false;
             CreateThumb();
         }
