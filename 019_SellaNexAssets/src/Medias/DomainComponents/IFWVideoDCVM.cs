@@ -1092,6 +1092,16 @@ namespace SellaNex.Assets.Medias.DomainComponents
             });
           });
        }
+      else
+      {
+        IsThumbnailCreating = false;
+        RaiseThumbnailFailed(new IFWThumbnailGenerationInfos()
+        {
+          ThumbnailSource = this.Source,
+          ThumbnailHeight = this.ThumbnailHeight,
+          ThumbnailWidth = this.ThumbnailWidth
+        });
+      }
     }
     #endregion
   }
