@@ -86,7 +86,7 @@ namespace SellaNex.Assets.PlugIns
                     string path = GetPathWithoutParameters(refResolutionInfo.Uri ,out parameters);
                     
 
-                    (refResult.DomainComponent as IFWExternalAssetDCVM).DescriptorPath = new Uri(path);
+                    (refResult.DomainComponent as IFWExternalAssetDCVM).DescriptorPath = refResolutionInfo.Uri.IsAbsoluteUri ? new Uri(refResolutionInfo.Uri.GetLeftPart(UriPartial.Path)) : new Uri(path);
                     (refResult.DomainComponent as IFWExternalAssetDCVM).ExternalAssetName = IFWExternalAssetDCVM.GetExternalAssetName(parameters);
 
                     bRet = true;
@@ -152,7 +152,7 @@ namespace SellaNex.Assets.PlugIns
         {
 
             // Relative URIs have no LocalPath, so their original text is used.
-            string path = refUri.IsAbsoluteUri ? refUri.LocalPath : refUri.OriginalString;
+            string path = refUri.IsAbsoluteUri ? refUri.LocalPath + refUri.Query : refUri.OriginalString;
             string pathWoutParameters = path;
 
             int nIndex = pathWoutParameters.IndexOf('?');
