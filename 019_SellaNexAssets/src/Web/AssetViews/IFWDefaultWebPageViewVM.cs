@@ -3071,9 +3071,9 @@ namespace SellaNex.Assets.Web.AssetViews
             if (refCommand is IFWKeyboardInputCommand)
             {
                 string key = ((IFWKeyboardInputCommand)refCommand).Key;
-                // Keyboard commands are forwarded through InjectKey. Execution then falls through
-                // to the final return below.
+                // Keyboard commands are forwarded through InjectKey and reported as handled.
                 InjectKey(key);
+                return true;
             }
 
             // Any other command type is left for other handlers.
