@@ -230,7 +230,7 @@ namespace SellaNex.Assets.Web.DomainComponents
             // again; an exception from the Title setter would leave it false.
             m_bTitleUpdatedByUser = true;
             
-            if (refNewValue != null)
+            if (refNewValue != null && refNewValue.IsAbsoluteUri)
             {
 
                 // AbsolutePath is percent-escaped, so "my%20clip.swf" has to become "my clip.swf"
