@@ -76,7 +76,7 @@ namespace SellaNex.Assets.Web.DomainComponents
 
             if (refCandidateValue != null && (!refCandidateValue.Scheme.Equals("http") && !refCandidateValue.Scheme.Equals("https")))
             {
-                refReferenceUri = new System.Uri(""); ;
+                refReferenceUri = new System.Uri("", System.UriKind.Relative); ;
             }
 
             return refReferenceUri;
