@@ -471,7 +471,8 @@ namespace SellaNex.Presentation.Model.Actions
                 {
                     Target = null;
                 }
-                // PropertyPath is not copied here and keeps its current value.
+                // PropertyPath is copied from the source.
+                PropertyPath = refInvokeServiceAction.PropertyPath;
                 Type = refInvokeServiceAction.Type;
             }
         }
