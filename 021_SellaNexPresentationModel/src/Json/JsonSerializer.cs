@@ -250,7 +250,7 @@ namespace SellaNex.Presentation.Model.Json
                 jsonActionsGroupItem.Add(jsonAction);
             }
 
-            jsonActionsGroupObject.Add(JsonHelper.ToLowerFirstChar("ActionsGroup"), jsonActionsGroupItem);
+            jsonActionGroupContent.Add(JsonHelper.ToLowerFirstChar("ActionsGroup"), jsonActionsGroupItem);
             SerializeActionDelayToJSON(jsonActionGroupContent, refActionsGroupModel);
             return jsonActionsGroupObject;
         }
@@ -337,7 +337,7 @@ namespace SellaNex.Presentation.Model.Json
             Dictionary<string, object> jsonElementContent = new Dictionary<string, object>();
             jsonElementRoot.Add(JsonHelper.ToLowerFirstChar("CircularTransition"), jsonElementContent);
             FullfillTransitionInfosToJSON(refCircularTransitionModel, jsonElementContent);
-            jsonElementContent.Add("Direction", refCircularTransitionModel.Direction.ToString());
+            jsonElementContent.Add(JsonHelper.ToLowerFirstChar("Direction"), refCircularTransitionModel.Direction.ToString());
             return jsonElementRoot;
         }
         protected Dictionary<string, object> SerializeCollectionToJSON(CollectionModel refCollectionModel, Dictionary<string, object> jsonCollection)
@@ -1081,7 +1081,7 @@ namespace SellaNex.Presentation.Model.Json
             {
                 // A text child contributes its own value. An element child contributes the value
                 // of its first child, keyed by the element's name.
-                jsonElement.Add(JsonHelper.ToLowerFirstChar(xmlChild.Name), xmlChild.Value != null ? xmlChild.Value : xmlChild.FirstChild.Value);
+                jsonElement.Add(JsonHelper.ToLowerFirstChar(xmlChild.Name), xmlChild.Value != null ? xmlChild.Value : (xmlChild.FirstChild != null ? xmlChild.FirstChild.Value : string.Empty));
             }
             return jsonElement;
         }
