@@ -163,7 +163,7 @@ namespace SellaNex.Presentation.Model.MashUp
                 // A mix of spaces, or some items without a space, makes the count differ from one,
                 // and then no reference is added.
                 List<SpaceModel> references = lstRootModels.OfType<VisualModel>().Select(item => item.FindAncestor<SpaceModel>(true)).Distinct().ToList();
-                if (references.Count() == 1)
+                if (references.Count() == 1 && references.First() != null)
                 {
                     SpaceModel currentSpace = references.First();
                     // When the space itself is one of the roots, it is mashed up as a normal root,
