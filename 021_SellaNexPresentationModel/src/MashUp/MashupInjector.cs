@@ -187,12 +187,13 @@ namespace SellaNex.Presentation.Model.MashUp
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any failure discards the list of injected roots, but it does not undo roots
-                // already added to the target, so the model may be left partly changed while the
-                // caller gets an empty list. Context is not reset here either.
+                // Any failure discards the list of injected roots and is logged, but it does not
+                // undo roots already added to the target, so the model may be left partly changed
+                // while the caller gets an empty list. Context is not reset here either.
                 listRootsInjected.Clear();
+                SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(m_refServicesLocator, "[MashupInjector.Inject] Error while injecting the mashup.", ex);
             }
             return listRootsInjected;
         }
