@@ -161,21 +161,24 @@ namespace SellaNex.Presentation.Model.Parameters
                         //If found add a reference context
                         if (refTriggerModel != null)
                         {
-                            // A trigger property context is created only when none exists or the
-                            // existing one is of another type. It is keyed by the current
-                            // ArgumentName.
+                            // A trigger property context is created for the enclosing trigger.
+                            // It is keyed by the current ArgumentName.
                             LocalReferenceContext = new TriggerPropertyReferenceContext(refTriggerModel, ArgumentName);
                             bAPresent = true;
                         }
                     }
 
-                    //Update the property path
+                    //Rebuild the context for the current trigger
                     else
                     {
-                        (LocalReferenceContext as TriggerPropertyReferenceContext).PropertyPath = ArgumentName;
-                        // An existing trigger property context is reused, and only its path is
-                        // updated to the new name.
-                        bAPresent = true;
+                        TriggerModel refTriggerModel = FindAncestor<TriggerModel>(true);
+                        if (refTriggerModel != null)
+                        {
+                            // The existing trigger property context is replaced by one bound to
+                            // the current trigger and keyed by the current name.
+                            LocalReferenceContext = new TriggerPropertyReferenceContext(refTriggerModel, ArgumentName);
+                            bAPresent = true;
+                        }
                     }
                 }
             }
