@@ -309,9 +309,9 @@ namespace SellaNex.Presentation.Model.Properties
 				// setter, so the copy raises the usual change events; the as-cast yields null if
 				// the clone is not a CompositeReferenceModel.
 				Composite = refResource.Composite.Clone(refServicesLocator) as CompositeReferenceModel;
-				// The path is not copied; the cloned binding starts with a null path.
-				// FallbackValue is not set here either.
-				PropertyPath = null;
+				// The path and the fallback value are copied from the source binding.
+				PropertyPath = refResource.PropertyPath;
+				FallbackValue = refResource.FallbackValue == null ? null : refResource.FallbackValue.Clone(refServicesLocator) as ValuePropertyValueModel;
 			}
 		}
 
