@@ -100,8 +100,7 @@ namespace SellaNex.Presentation.Model.Properties
 
         /// <summary>
         /// The name is locked while a resource is attached. That is why HandleResourceChanged
-        /// clears the name only after detaching and sets it only after attaching, when
-        /// m_refResource is already assigned.
+        /// sets the new key while m_refResource is briefly cleared.
         /// </summary>
         protected virtual bool ValidateResourceNameChange(string refOldValue, string refRequestedValue)
         {
@@ -180,7 +179,10 @@ namespace SellaNex.Presentation.Model.Properties
             {
                 refNewValue.AddReferencer(this);
                 refNewValue.RuntimeDataChanged += OnResourceRuntimeValueChanged;
+                ResourceModel refAttached = m_refResource;
+                m_refResource = null;
                 ResourceName = refNewValue.Key;
+                m_refResource = refAttached;
 
                 m_refData = refNewValue.RuntimeData;
                 RaiseDataChanged();
