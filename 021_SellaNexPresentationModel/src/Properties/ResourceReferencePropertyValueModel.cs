@@ -103,7 +103,7 @@ namespace SellaNex.Presentation.Model.Properties
 
         /// <summary>
         /// The source's resource reference is cloned with the same services locator, so the copy
-        /// owns a separate reference; a source with a null Resource throws here.
+        /// owns a separate reference; a source with a null Resource gives a copy with a null Resource.
         /// </summary>
         protected override void FillPropertiesFrom(object refObj, IIFWServicesLocator refServicesLocator = null)
         {
@@ -111,7 +111,9 @@ namespace SellaNex.Presentation.Model.Properties
             if (refObj is ResourceReferencePropertyValueModel)
             {
                 var refResourceReferencePropertyValueModelToCopy = refObj as ResourceReferencePropertyValueModel;
-                Resource = refResourceReferencePropertyValueModelToCopy.Resource.Clone(refServicesLocator) as ResourceReferenceModel;
+                Resource = refResourceReferencePropertyValueModelToCopy.Resource != null
+                    ? refResourceReferencePropertyValueModelToCopy.Resource.Clone(refServicesLocator) as ResourceReferenceModel
+                    : null;
             }
         }
 
