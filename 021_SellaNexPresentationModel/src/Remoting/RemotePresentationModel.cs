@@ -166,9 +166,8 @@ namespace SellaNex.Presentation.Model.Remoting
                 RemotePresentationModel refM = refObj as RemotePresentationModel;
 
                 RemotePresentation = this;
-                // Unlike RemoteReferences, this has no null check, so a source without targeting
-                // throws here.
-                RemotePresentationTargeting = refM.RemotePresentationTargeting.Clone(refServicesLocator) as RemotePresentationTargetingModel;
+                // A source without targeting leaves the copy without targeting.
+                RemotePresentationTargeting = refM.RemotePresentationTargeting != null ? refM.RemotePresentationTargeting.Clone(refServicesLocator) as RemotePresentationTargetingModel : null;
 
                 // A new list is set first so its item handlers are live before the clones are
                 // added.
