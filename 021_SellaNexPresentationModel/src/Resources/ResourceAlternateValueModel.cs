@@ -447,9 +447,10 @@ namespace SellaNex.Presentation.Model.Resources
 				Width = refModel.Width;
 				Height = refModel.Height;
 				LastModificationDate = refModel.LastModificationDate;
+				Archive = refModel.Archive;
 				// Value is cloned through the services locator; the other fields are plain value
-				// or string copies. Archive is not copied here.
-				Value = refModel.Value.Clone(refServicesLocator) as PropertyValueModel;
+				// or string copies.
+				Value = refModel.Value != null ? refModel.Value.Clone(refServicesLocator) as PropertyValueModel : null;
 			}
 		}
 
