@@ -173,6 +173,7 @@ namespace SellaNex.Presentation.Model.Resources
 				this.Length = refResourceDependencyObj.Length;
 				this.LastModificationDate = refResourceDependencyObj.LastModificationDate;
 				this.Infos = refResourceDependencyObj.Infos;
+				this.Archive = refResourceDependencyObj.Archive;
 			}
 		}
 
