@@ -987,7 +987,7 @@ namespace SellaNex.Presentation.Model.Resources
         {
             // This runs when the active language value gets a new PropertyValueModel, and exposes
             // that model's data.
-            RuntimeData = args.NewValue.Data;
+            RuntimeData = args.NewValue != null ? args.NewValue.Data : null;
         }
 
         /// <summary>
