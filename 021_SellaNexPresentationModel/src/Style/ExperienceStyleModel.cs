@@ -329,6 +329,10 @@ namespace SellaNex.Presentation.Model.Style
             // Mashup is read below. The name is written to the field directly, so no change
             // notification or NameChanged event is raised during construction.
             m_strMashupSourceFile = styleFilePath;
+            if (Mashup == null)
+            {
+                return;
+            }
             // Create the style from mashup file (local)
             var mashup = Mashup.Roots.OfType<MashupResourceModel>().FirstOrDefault(model => model.Resource != null && model.Resource.Type == "style");
             if (mashup != null)
