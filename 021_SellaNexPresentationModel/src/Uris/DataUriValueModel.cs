@@ -170,11 +170,13 @@ namespace SellaNex.Presentation.Model.Uris
             UpdateData();
         }
         /// <summary>
-        /// Data is reset first; if any input is missing it stays null and no DataChanged is raised.
+        /// Data is reset first; if any input is missing it stays null and DataChanged is raised only
+        /// when Data held a value before.
         /// </summary>
         protected void UpdateData()
         {
             // Reset the data URI.
+            object refOldData = m_refData;
             m_refData = null;
 
             if (PlayerRuntimeStatusService != null &&
@@ -210,6 +212,10 @@ namespace SellaNex.Presentation.Model.Uris
                     m_refData = null;
                 }
 
+                RaiseDataChanged();
+            }
+            else if (refOldData != null)
+            {
                 RaiseDataChanged();
             }
         }
