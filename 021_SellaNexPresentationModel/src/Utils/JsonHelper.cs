@@ -183,11 +183,11 @@ namespace SellaNex.Presentation.Model.Utils
 
             // clean up extra comma!
 
-            sbJSON.Remove(sbJSON.Length - 2, 2);
+            if (childNodeNames.Count > 0)
+                sbJSON.Remove(sbJSON.Length - 2, 2);
 
-            // The removal above trims the trailing ", " of the last property. If a node has no
-            // attributes and no children, it removes "{" plus the preceding character, so the
-            // output is no longer valid JSON.
+            // The removal above trims the trailing ", " of the last property. It is skipped when
+            // nothing was stored, so the opening "{" is kept.
             sbJSON.Append(" }");
         }
 
