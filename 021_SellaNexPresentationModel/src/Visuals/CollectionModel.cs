@@ -299,6 +299,8 @@ namespace SellaNex.Presentation.Model.Visuals
                 // unregister events
                 refOldValue.ItemRemovedWithExtendedInfos -= OnProvidersItemRemoved;
                 refOldValue.ItemAddedWithExtendedInfos -= OnProvidersItemAdded;
+                if (refOldValue.Count > 0)
+                    RemoveTreeEventHandler(ProvidedItemsChangedEventArgs.ProvidedItemsChangedEvent, new IFWTreeEventHandler(OnProvidedItemsChanged));
                 
                 // remove referencer before clearing collection (event add item)
                 foreach (CollectionItemProviderModel provider in refOldValue)
@@ -323,6 +325,8 @@ namespace SellaNex.Presentation.Model.Visuals
                 // register to events 
                 refNewValue.ItemRemovedWithExtendedInfos += OnProvidersItemRemoved;
                 refNewValue.ItemAddedWithExtendedInfos += OnProvidersItemAdded;
+                if (refNewValue.Count > 0)
+                    AddTreeEventHandler(ProvidedItemsChangedEventArgs.ProvidedItemsChangedEvent, new IFWTreeEventHandler(OnProvidedItemsChanged));
 
                 m_lstNestedVisualModelCollection = from item in refNewValue
                                                    where item is VisualCollectionItemProviderModel && (item as VisualCollectionItemProviderModel).Visual != null
