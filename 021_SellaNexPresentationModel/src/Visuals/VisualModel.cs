@@ -248,11 +248,12 @@ namespace SellaNex.Presentation.Model.Visuals
                     if (!(refNode is PresentationModel))
                     {
                         strRoot = "current://View/RootVisual";
-                        // Replace removes every occurrence of the root's name, not only the
-                        // leading segment. A descendant whose name contains the root's name is
-                        // therefore also shortened. Replace throws if the root's Name is null or
-                        // empty.
-                        strFullPath = strFullPath.Replace(refNode.Name, string.Empty);
+                        // Only the first occurrence of the root's name is removed, so a descendant
+                        // whose name contains the root's name keeps its segment intact. Nothing is
+                        // removed when the root's Name is null or empty.
+                        int iRootIndex = string.IsNullOrEmpty(refNode.Name) ? -1 : strFullPath.IndexOf(refNode.Name, System.StringComparison.Ordinal);
+                        if (iRootIndex >= 0)
+                            strFullPath = strFullPath.Remove(iRootIndex, refNode.Name.Length);
                     }
                 }
             }
