@@ -87,6 +87,7 @@ namespace SellaNex.Presentation.Model.Xml
                 }
                 else if (bCreateNewConfig)
                 {
+                    Directory.CreateDirectory(Path.GetDirectoryName(cmsPath));
                     // Create empty file !
                     var file = File.Create(cmsPath);
 
@@ -171,10 +172,10 @@ namespace SellaNex.Presentation.Model.Xml
                 if (Uri.TryCreate(strCreatedPath, UriKind.Absolute, out createdFile)
                     && IFWFileHelper.IsPathIncluded(strDataBasePath, createdFile.LocalPath))
                 {
-                    Uri dataBase = new Uri(strDataBasePath);
+                    Uri dataBase = new Uri(strDataBasePath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar);
                     // Gives a path relative to the data folder. For example, base ".../Data" and
-                    // file ".../Data/CMS/dico.xml" give "Data/CMS/dico.xml", because the base has
-                    // no trailing slash.
+                    // file ".../Data/CMS/dico.xml" give "CMS/dico.xml", because a trailing
+                    // separator is added to the base.
                     Uri fileUri = dataBase.MakeRelativeUri(createdFile);
                     DataUriValueModel dataUriValue = new DataUriValueModel();
                     dataUriValue.DataRelativePath = fileUri.OriginalString;
