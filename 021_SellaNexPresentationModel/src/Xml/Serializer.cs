@@ -673,9 +673,9 @@ namespace SellaNex.Presentation.Model.Xml
             }
             else if(url is ExplicitUriValueModel)
             {
-                // Uri.AbsolutePath is the escaped path, so characters such as spaces stay
-                // percent-encoded in the file name passed to FileInfo.
-                strFilePath = ((url as ExplicitUriValueModel).ExplicitUri as Uri).AbsolutePath;
+                // Uri.LocalPath is the unescaped path, so characters such as spaces are
+                // restored in the file name passed to FileInfo.
+                strFilePath = ((url as ExplicitUriValueModel).ExplicitUri as Uri).LocalPath;
             }
             return new FileInfo(strFilePath);
         }
@@ -1472,6 +1472,10 @@ namespace SellaNex.Presentation.Model.Xml
                 // is null, SerializeProperty writes Text values inline and
                 // FinalizeResourceLanguageValue does nothing.
                 m_refLanguageResources = new Dictionary<string, IDictionary<string, PropertyValueModel>>();
+            }
+            else
+            {
+                m_refLanguageResources = null;
             }
             if (jsonFormat)
             {
@@ -2737,7 +2741,7 @@ namespace SellaNex.Presentation.Model.Xml
 
             if (refVisualModel.Templates is ResourcePropertyValueModel)
             {
-                refElement.SetAttributeValue("Templates", "player://resources/" + Uri.EscapeDataString(((ResourcePropertyValueModel)refVisualModel.Templates).Resource.Key));
+                refElement.SetAttributeValue("Templates", SerializeUri(refVisualModel.Templates));
             }
             else if (refVisualModel.Templates != null && refVisualModel.Templates.Data is TemplatesCollectionModel)
             {
