@@ -153,7 +153,7 @@ namespace SellaNex.Composer.Controls
             if (newValue != null)
                 newValue.PropertyChanged += OnColorPropertyChanged;
 
-            if (m_refPART_ImageBorder != null)
+            if (m_refPART_ImageBorder != null && newValue != null)
             {
                 Color hColor = this.HColor;
 
@@ -179,6 +179,11 @@ namespace SellaNex.Composer.Controls
                 new FrameworkPropertyMetadata(typeof(ColorMap)));
         }
 
+        public ColorMap()
+        {
+            SetCurrentValue(SelectedColorProperty, new NotifiedColor(255, 255, 255, 255));
+        }
+
         #endregion
 
         #region methods
@@ -193,6 +198,8 @@ namespace SellaNex.Composer.Controls
             m_refPART_ImageBorder = GetTemplateChild("PART_ImageBorder") as Border;
             if (m_refPART_ImageBorder == null)
                 throw new System.NullReferenceException("Could not find templated part: PART_ImageBorder");
+
+            m_refPART_ImageBorder.SizeChanged += (s, args) => UpdateColorMap();
 
 
             // These handlers are added on the control itself, not on the border, and again on each
@@ -304,6 +311,8 @@ namespace SellaNex.Composer.Controls
 
         private void UpdateColorFromPosition(Point position)
         {
+            if (m_refPART_ImageBorder == null)
+                return;
             Color c = colorMapHelper.GetColor(HColor, position, (int)m_refPART_ImageBorder.ActualWidth, (int)m_refPART_ImageBorder.ActualHeight);
             // Alpha is copied from the current selection, so picking a point changes only the RGB
             // values and keeps the transparency.
