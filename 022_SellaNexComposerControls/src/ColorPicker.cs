@@ -92,8 +92,8 @@ namespace SellaNex.Composer.Controls
         }
 
         /// <summary>
-        /// The default NotifiedColor is created once in the metadata, so every picker that never
-        /// sets SelectedColor shares that same instance and its PropertyChanged subscribers.
+        /// The default NotifiedColor is created once in the metadata, so the constructor gives
+        /// each picker its own instance instead of sharing that one.
         /// </summary>
         public static readonly DependencyProperty SelectedColorProperty = DependencyProperty.Register(
             "SelectedColor", typeof(NotifiedColor), typeof(ColorPicker), new UIPropertyMetadata(new NotifiedColor()));
@@ -202,6 +202,7 @@ namespace SellaNex.Composer.Controls
         /// </summary>
         public ColorPicker()
         {
+            SelectedColor = new NotifiedColor();
             if (DesignerProperties.GetIsInDesignMode(this))
                 return;
             Loaded += this.OnLoaded;
