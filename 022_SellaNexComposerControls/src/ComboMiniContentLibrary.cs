@@ -97,6 +97,33 @@ namespace SellaNex.Composer.Controls
                 CanExecuteClose));
 
             Unloaded += OnUnloaded;
+            Loaded += OnLoaded;
+        }
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            Unloaded -= OnUnloaded;
+            Unloaded += OnUnloaded;
+
+            if (m_refPARTPopUp != null || m_refPARTToggleButton != null)
+            {
+                return;
+            }
+
+            m_refPARTPopUp = this.GetTemplateChild("Popup") as Popup;
+            m_refPARTToggleButton = this.GetTemplateChild("ToggleButton") as ToggleButton;
+
+            if (m_refPARTToggleButton != null)
+            {
+                m_refPARTToggleButton.Checked += OnToggleButtonCheckingStateChanged;
+                m_refPARTToggleButton.Unchecked += OnToggleButtonCheckingStateChanged;
+            }
+
+            if (m_refPARTPopUp != null)
+            {
+                m_refPARTPopUp.Opened += OnPopUpOpeningStateChanged;
+                m_refPARTPopUp.Closed += OnPopUpOpeningStateChanged;
+            }
         }
 
         #endregion
@@ -104,8 +131,8 @@ namespace SellaNex.Composer.Controls
         #region Public and private and protected methods
 
         /// <summary>
-        /// Detaches from the template parts and from Unloaded itself, so a control that is reloaded
-        /// without a new template no longer syncs popup and toggle.
+        /// Detaches from the template parts and from Unloaded itself; Loaded hooks them again when
+        /// the control is reloaded without a new template.
         /// </summary>
         protected void OnUnloaded(object sender, RoutedEventArgs e)
         {
