@@ -110,6 +110,7 @@ namespace SellaNex.Composer.Controls
             ComputeStep(newMinValue, MaxValue, Accuracy);
 
             UpdateAffineFunction();
+            CoerceValue(ValueProperty);
             UpdateMinMaxToolTip();
         }
 
@@ -155,6 +156,7 @@ namespace SellaNex.Composer.Controls
             ComputeStep(MinValue, newMaxValue, Accuracy);
 
             UpdateAffineFunction();
+            CoerceValue(ValueProperty);
             UpdateMinMaxToolTip();
         }
 
@@ -628,8 +630,8 @@ namespace SellaNex.Composer.Controls
             if (Mouse.Captured == m_refPART_Mask)
             {
                 UndoHelper.DisableOneRecordMode(ServicesLocator, null);
-                Mouse.Capture(null);
                 m_bIsModifyingWithScroll = false;
+                Mouse.Capture(null);
             }
 
             e.Handled = true;
@@ -641,10 +643,9 @@ namespace SellaNex.Composer.Controls
         /// </summary>
         protected virtual void OnMaskLostMouseCapture(object sender, MouseEventArgs e)
         {
-            if (Mouse.Captured == m_refPART_Mask)
+            if (m_bIsModifyingWithScroll)
             {
                 UndoHelper.DisableOneRecordMode(ServicesLocator, null);
-                Mouse.Capture(null);
                 m_bIsModifyingWithScroll = false;
             }
 
