@@ -56,8 +56,9 @@ namespace SellaNex.Composer.Controls
         public PasswordEditorControl()
             : base()
         {
-            // Unloading detaches the editor (see OnUnloaded).
+            // Unloading detaches from the editor and loading attaches again (see OnUnloaded and OnLoaded).
             Unloaded += OnUnloaded;
+            Loaded += OnLoaded;
         }
 
         protected override void OnIsKeyboardFocusWithinChanged(DependencyPropertyChangedEventArgs e)
@@ -92,12 +93,23 @@ namespace SellaNex.Composer.Controls
 
         private void OnUnloaded(object sender, RoutedEventArgs routedEventArgs)
         {
-            // The propertyEditor will be set to null and removed
+            // The editor is kept so that a binding on Editor survives; only its event is detached.
             if (Editor != null)
+            {
                 Editor.IsFocused = false;
-            // Setting Editor to null runs OnEditorChanged, which unsubscribes from
-            // TextToDisplayChanged. As a local value it also replaces any binding on Editor.
-            Editor = null;
+                Editor.TextToDisplayChanged -= OnEditorTextToDisplayChanged;
+            }
+        }
+
+        private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
+        {
+            if (Editor == null)
+                return;
+            Editor.TextToDisplayChanged -= OnEditorTextToDisplayChanged;
+            m_bIgnoreTextChanges = true;
+            Text = Editor.TextToDisplay;
+            m_bIgnoreTextChanges = false;
+            Editor.TextToDisplayChanged += OnEditorTextToDisplayChanged;
         }
 
         /// <summary>
@@ -131,15 +143,15 @@ namespace SellaNex.Composer.Controls
             {
                 // Text replacing
                 if (nAddedLength > nRemovedLength)
-                    m_nLastTextChangeOffset = nRemovedLength + 1;
+                    m_nLastTextChangeOffset = nOffset + nAddedLength;
                 else
-                    m_nLastTextChangeOffset = nRemovedLength;
+                    m_nLastTextChangeOffset = nOffset + nAddedLength;
             }
             else if (nAddedLength == 0 || nRemovedLength == 0)
             {
                 // Deleting or insertion
                 if (nAddedLength != 0)
-                    m_nLastTextChangeOffset = nOffset + 1;
+                    m_nLastTextChangeOffset = nOffset + nAddedLength;
                 else
                     m_nLastTextChangeOffset = nOffset;
             }
