@@ -72,21 +72,22 @@ namespace SellaNex.Composer.Controls
 
             // Modifier, dead and system keys alone are ignored; they only count through Modifiers
             // once a real key comes, such as Ctrl then S.
-            if ((args.Key == Key.LeftCtrl)
-                || (args.Key == Key.RightCtrl)
-                || (args.Key == Key.LeftShift)
-                || (args.Key == Key.RightShift)
-                || (args.Key == Key.LeftAlt)
-                || (args.Key == Key.RightAlt)
-                || (args.Key == Key.LWin)
-                || (args.Key == Key.RWin)
-                || (args.Key == Key.DeadCharProcessed)
-                || (args.Key == Key.System))
+            var key = (args.Key == Key.System) ? args.SystemKey : args.Key;
+            if ((key == Key.LeftCtrl)
+                || (key == Key.RightCtrl)
+                || (key == Key.LeftShift)
+                || (key == Key.RightShift)
+                || (key == Key.LeftAlt)
+                || (key == Key.RightAlt)
+                || (key == Key.LWin)
+                || (key == Key.RWin)
+                || (key == Key.DeadCharProcessed)
+                || (key == Key.System))
             {
                 return;
             }
 
-            this.Shortcut = KeyboardTreeEventArgs.GetKeyboardShortcut(args.Key, args.KeyboardDevice.Modifiers);
+            this.Shortcut = KeyboardTreeEventArgs.GetKeyboardShortcut(key, args.KeyboardDevice.Modifiers);
         }
 
         /// <summary>
