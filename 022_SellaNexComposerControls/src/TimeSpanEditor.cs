@@ -95,10 +95,9 @@ namespace SellaNex.Composer.Controls
             if (TimeSpanValue > newMaxTimeSpanValue)
                 TimeSpanValue = TimeSpan.FromSeconds(Math.Floor(newMaxTimeSpanValue.TotalSeconds));
 
-            // These checks read single components, so a maximum of exactly 1 h has Minutes 0 and
-            // disables minute editing.
-            SetCanEditMinutes(newMaxTimeSpanValue.Minutes > 0);
-            SetCanEditHours(newMaxTimeSpanValue.Hours > 0);
+            // These checks read totals, so a maximum of exactly 1 h still allows minute editing.
+            SetCanEditMinutes(newMaxTimeSpanValue.TotalMinutes >= 1);
+            SetCanEditHours(newMaxTimeSpanValue.TotalHours >= 1);
             SetCanEditDays(newMaxTimeSpanValue.Days > 0);
 
             if (m_refPART_Arc != null)
