@@ -617,6 +617,7 @@ namespace SellaNex.Composer.Controls
 						_window.Title = templateTitle;
 
 					_window.WindowStartupLocation = WindowStartupLocation;
+					_window.ResizeMode = ResizeMode;
 
 					try
 					{
