@@ -16,6 +16,7 @@ namespace IxreLio
         /// bytes makes Array.Copy throw.
         /// </summary>
         public static byte[] s_arrBuffer = new byte[1000000];
+        private static readonly object s_bufferLock = new object();
 
         public AnalyticsRecord() { }
         /// <summary>
@@ -71,6 +72,8 @@ namespace IxreLio
         /// </summary>
         public byte[] CreateBuffer()
         {
+            lock (s_bufferLock)
+            {
             int nOffset = 0;
           
             byte[] arrCountBufer = BitConverter.GetBytes(this.Count);
@@ -162,6 +165,7 @@ namespace IxreLio
             Array.Copy(s_arrBuffer, arrFinalBuffer, nOffset);
 
             return arrFinalBuffer;
+            }
         }
 
         /// <summary>
