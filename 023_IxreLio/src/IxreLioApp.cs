@@ -171,13 +171,13 @@ namespace IxreLio
 
 					while ( true )
 					{
-						if ( m_refSendingThread.IsAlive )
+						if ( m_refSendingThread.IsAlive && ( DateTime.Now - refAgentAppAbortDateTime ).TotalSeconds <= 5 )
 						{
 							Thread.Sleep( 100 );
 						}
 						else
 						{
-							if ( !m_refServerThread.IsAlive )
+							if ( !m_refServerThread.IsAlive && !m_refSendingThread.IsAlive )
 							{
 								break; // exit loop
 							}
