@@ -70,7 +70,17 @@ namespace IxreLio
                         {
                             RecordsStore refRecordsStore = new RecordsStore();
                             var arrBuffer = System.IO.File.ReadAllBytes(strNextFile);
-                            refRecordsStore.InitializeFromBuffer(arrBuffer, true);
+                            try
+                            {
+                                refRecordsStore.InitializeFromBuffer(arrBuffer, true);
+                            }
+                            catch (Exception)
+                            {
+                                // A file that cannot be decoded will never upload; remove it so
+                                // later files are not held back.
+                                System.IO.File.Delete(strNextFile);
+                                continue;
+                            }
 
                             string strContentAsJson = JsonConvert.SerializeObject(refRecordsStore);
 
@@ -82,7 +92,7 @@ namespace IxreLio
                                 client.UploadGZipString(m_strServerUrl, "POST", strContentAsJson);
                             }
 
-                            // The file is deleted only after the upload returns without an
+                            // A decodable file is deleted only after the upload returns without an
                             // exception. Otherwise it stays and, being oldest, is tried again
                             // first.
                             System.IO.File.Delete(strNextFile);
