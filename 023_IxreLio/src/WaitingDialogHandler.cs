@@ -121,10 +121,12 @@ namespace IxreLio
 		/// </summary>
 		void Current_Activated( object sender, EventArgs e )
 		{
-			if ( currentWindow != null )
-				waitingDispatcher.BeginInvoke( new Action( () =>
+			var window = currentWindow;
+			var dispatcher = waitingDispatcher;
+			if ( window != null && dispatcher != null )
+				dispatcher.BeginInvoke( new Action( () =>
 				{
-					currentWindow.Activate();
+					window.Activate();
 				} ) );
 		}
 
