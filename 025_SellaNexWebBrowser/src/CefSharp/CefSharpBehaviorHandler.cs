@@ -72,7 +72,7 @@ namespace SellaNex.WebBrowser.CefSharp
             if (!String.IsNullOrWhiteSpace(targetType) && InputTypes.Contains(targetType.ToLowerInvariant()))
             {
                 // form validation causes a focus out focus in to all input elements
-                if (targetType == "input" && inputType == "checkbox")
+                if (String.Equals(targetType, "input", StringComparison.OrdinalIgnoreCase) && String.Equals(inputType, "checkbox", StringComparison.OrdinalIgnoreCase))
                 {
                     // Do not process checkbox inputs
                     return;
