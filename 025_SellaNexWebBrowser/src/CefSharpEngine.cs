@@ -107,7 +107,9 @@ namespace SellaNex.WebBrowser
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(CefSharpEngine), new FrameworkPropertyMetadata(typeof(CefSharpEngine)));
             CefSettings refCefSettings = new CefSettings();
+#if DEBUG
             refCefSettings.RemoteDebuggingPort = 8088;
+#endif
             // Folder after app exercution, recommanded for SSD and data storage
             refCefSettings.CachePath = IFWFileHelper.GetPermanentTempDirectory(@"CEF/cache");
             refCefSettings.CefCommandLineArgs["enable-system-flash"] = @"1";
@@ -166,7 +168,7 @@ namespace SellaNex.WebBrowser
         {
             n_nZoomFactor = newValue;
             if(m_refBrowser == null) return;
-            m_refBrowser.SetZoomLevel(newValue / 100d);
+            m_refBrowser.SetZoomLevel(Math.Log(newValue / 100d, 1.2));
         }
 
         /// <summary>
@@ -859,7 +861,7 @@ namespace SellaNex.WebBrowser
         {
             if(args.Frame.IsMain)
             {
-                m_refBrowser.SetZoomLevel(n_nZoomFactor / 100d);
+                m_refBrowser.SetZoomLevel(Math.Log(n_nZoomFactor / 100d, 1.2));
                 m_refRequestHandler.IgnoreAllowedNavigationProperties = false;
                 string taskName = $"InjectCefBehaviors_{args.Url}";
                 int timeOut = 100;
