@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
 using System.Text;
 using System.Windows;
 using SellaNex.Helpers;
@@ -47,6 +48,15 @@ namespace SellaNex.WebBrowser
 
         private static readonly object HTMLWriterLock = new object();
 
+        private static string GetPathKey(string fullName)
+        {
+            using (var sha = SHA256.Create())
+            {
+                byte[] hash = sha.ComputeHash(Encoding.UTF8.GetBytes(fullName));
+                return BitConverter.ToString(hash, 0, 8).Replace("-", "");
+            }
+        }
+
         /// <summary>
         /// Sets IsInFlashMode first, so the mode is on even if writing or loading the page fails.
         /// If the temp file name cannot be built, the page is loaded inline as an HTML string
@@ -82,12 +92,12 @@ namespace SellaNex.WebBrowser
             string temphtml = null;
             try
             {
-                // The temp name only depends on the file name and the loop and autoplay options.
-                // Two files with the same name in different folders therefore share one page
-                // within a session.
+                // The temp name depends on the file name, a key of its full path and the loop and
+                // autoplay options, so files with the same name in different folders get
+                // separate pages.
                 if (!String.IsNullOrEmpty(fileInfo.Name))
                 {
-                    // the temporary filename is VIDEOFILENAME_loop_autoplay.html
+                    // the temporary filename is VIDEOFILENAME_PATHKEY_loop_autoplay.html
                     var optionsStr = "";
 
                     if (IsLoop)
@@ -99,7 +109,7 @@ namespace SellaNex.WebBrowser
                         optionsStr += "_autoplay";
                     }
 
-                    temphtml = Path.Combine(IFWFileHelper.GetSessionTempDirectory("Flash"), fileInfo.Name + optionsStr + ".html");
+                    temphtml = Path.Combine(IFWFileHelper.GetSessionTempDirectory("Flash"), fileInfo.Name + "_" + GetPathKey(fileInfo.FullName) + optionsStr + ".html");
                 }
             }
             catch (Exception ex)
