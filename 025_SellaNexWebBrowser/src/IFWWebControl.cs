@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Markup;
 using System.IO;
+using System.Globalization;
 using System.Windows.Controls;
 using System.Threading;
 using SellaNex.Controls.Common;
@@ -1305,7 +1306,7 @@ namespace SellaNex.WebBrowser
         protected override void OnMouseWheel(MouseWheelEventArgs e)
         {
             ClosePopup();
-            if (AllowScroll)
+            if (AllowScroll && m_refIFWWebView != null)
             {
                 m_refIFWWebView.InjectMouseWheel(e.GetPosition(m_refIFWWebView), 0, e.Delta, m_refIFWWebView, false);
                 base.OnMouseWheel(e);
@@ -1533,7 +1534,7 @@ namespace SellaNex.WebBrowser
                 // The body is scaled first and then translated by the accumulated offsets. Because
                 // CSS applies the translate inside the scaled space, the on-screen shift is the
                 // offset times the scale.
-                m_refIFWWebView.InjectJavascript("document.body.style.webkitTransform = 'scale(" + m_refCurrentScale + "," + m_refCurrentScale + ")'+'translate(" + (int)m_refCurrentX + "px," + (int)m_refCurrentY + "px)'");
+                m_refIFWWebView.InjectJavascript("document.body.style.webkitTransform = 'scale(" + m_refCurrentScale.ToString(CultureInfo.InvariantCulture) + "," + m_refCurrentScale.ToString(CultureInfo.InvariantCulture) + ")'+'translate(" + ((int)m_refCurrentX).ToString(CultureInfo.InvariantCulture) + "px," + ((int)m_refCurrentY).ToString(CultureInfo.InvariantCulture) + "px)'");
                 i = 0;
                 renderChanged = false;
             }
@@ -2034,7 +2035,7 @@ namespace SellaNex.WebBrowser
             }
             else
             {
-                IsKeyboardOpen = newValue;
+                IsKeyboardOpen = false;
                 RaiseKeyboardStateChangedEvent();
                 VisualStateManager.GoToState(this, "KeyboardClosed", true);
             }
