@@ -448,9 +448,9 @@ namespace SellaNex.WebBrowser
                 if (YoutubeURLOrID == null)
                     YoutubeURLOrID = "https://www.youtube.com/watch?v=woL_u1uMgcU";
 
-                // The page only autoplays when the control is visible and not set to pause when
-                // hidden. Otherwise, starting is left to the visibility logic.
-                bool realAutoplay = this.IsPlayAtLoad && this.IsUIVisible && !this.PauseWhenHidden;
+                // The page only autoplays when the control is visible. Otherwise, starting is left
+                // to the visibility logic.
+                bool realAutoplay = this.IsPlayAtLoad && this.IsUIVisible;
                 var ytpVarStr = "{ autoplay: " + JsonConvert.SerializeObject(realAutoplay)
                                  + ", playLoop: " + JsonConvert.SerializeObject(IsLoop)
                                  + ", volume: " + JsonConvert.SerializeObject(Volume)
