@@ -406,8 +406,10 @@ namespace SellaNex.Assets.AssetViews
         {
             if (this.AssetView != null)
             {
-                this.DrawingToolsIcon = this.AssetView.DrawingToolsIcon;
-                this.DrawingToolsIconActivated = this.AssetView.DrawingToolsIconActivated;
+                var refIcon = this.AssetView.DrawingToolsIcon;
+                var refIconActivated = this.AssetView.DrawingToolsIconActivated;
+                this.DrawingToolsIcon = refIcon;
+                this.DrawingToolsIconActivated = refIconActivated;
             }
         }
 
