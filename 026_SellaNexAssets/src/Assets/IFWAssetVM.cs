@@ -122,8 +122,8 @@ namespace SellaNex.Assets.Assets
                 {
                     m_refRequestState = value;
 
-                    // Only a switch to eError triggers UpdateState here; other request states
-                    // leave State as it is until another change recomputes it.
+                    // Only a switch to or from eError triggers UpdateState here; other request
+                    // states leave State as it is until another change recomputes it.
                     HandleRequestStateChanged(refOldValue, m_refRequestState);
                     NotifyPropertyChanged("RequestState");
                     RaiseRequestStateChanged(refOldValue, m_refRequestState);
@@ -493,7 +493,7 @@ namespace SellaNex.Assets.Assets
         /// <param name="refNewValue"></param>
         protected virtual void HandleRequestStateChanged(IFWRequestorStates refOldValue, IFWRequestorStates refNewValue)
         {
-            if (refNewValue == IFWRequestorStates.eError)
+            if ((refNewValue == IFWRequestorStates.eError) || (refOldValue == IFWRequestorStates.eError))
             {
                 UpdateState();
             }
