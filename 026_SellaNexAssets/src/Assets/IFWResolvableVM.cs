@@ -306,7 +306,7 @@ namespace SellaNex.Assets.Assets
                     }
 
                     // The type check is skipped when no Contract is set.
-                    if (Contract != null && !refResolutionResult.DomainComponent.GetType().IsInheritingType(Contract))
+                    if (Contract != null && refResolutionResult.DomainComponent != null && !refResolutionResult.DomainComponent.GetType().IsInheritingType(Contract))
                     {
                         RequestState = IFWRequestorStates.eError;
                         IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "ResolvableComponent : Inconsistancy detected between its contract and its domain component !", IFWLogPriority.High);
