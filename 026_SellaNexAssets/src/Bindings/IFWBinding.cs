@@ -62,7 +62,7 @@ namespace SellaNex.Assets.Bindings
         protected void SetPropertyOfTargetObject()
         {
             // Retrieve target object from target cell if target's property name is an indirect path
-            if (BindingInfos.TargetObject != null)
+            if (BindingInfos.TargetObject != null || m_refTargetCell != null)
             {
                 if (m_refTargetCell == null)
                 {
