@@ -1207,8 +1207,8 @@ namespace SellaNex.Assets.Collections
           long nItemIndex = refOldValue + RealizedItems.Count + i;
 
           // For a wrapping window, the appended index is reduced modulo ItemsCount before the
-          // bound check. This modulo gives a DivideByZeroException when ItemsCount is 0.
-          if (FirstRealizedItemIndex < 0)
+          // bound check. The reduction is skipped when ItemsCount is 0.
+          if (FirstRealizedItemIndex < 0 && ItemsCount != 0)
           {
             nItemIndex = nItemIndex % ItemsCount + FirstRealizedItemIndex;
           }
