@@ -127,12 +127,20 @@ namespace SellaNex.Assets.Collections
                     // Construct the list of data
                     var providedData = new List<IFWContainableVisualVM>();
 
-                    // Every element of the source is wrapped regardless of nStartIndex and
-                    // nItemsCount, and new wrappers are made on each call; for a source of 5 and a
-                    // request of 2 items from index 3, all 5 are returned, reported as starting at
-                    // 3.
+                    // Only the elements from nStartIndex onwards are wrapped, at most nItemsCount
+                    // of them, and new wrappers are made on each call; for a source of 5 and a
+                    // request of 2 items from index 3, the elements at 3 and 4 are returned.
+                    Int64 nIndex = 0;
                     foreach (object refDataItem in DataSource)
                     {
+                        if (nIndex++ < nStartIndex)
+                        {
+                            continue;
+                        }
+                        if (providedData.Count >= nItemsCount)
+                        {
+                            break;
+                        }
                         // Elements that are not domain components get a null DomainComponent
                         // rather than being skipped, so list positions still match the source.
                         var refAssetVM = new IFWAssetVM
