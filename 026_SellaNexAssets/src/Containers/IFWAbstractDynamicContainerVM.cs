@@ -243,11 +243,12 @@ namespace SellaNex.Assets.Containers {
 
                 // The old value is read with "as", so a non-referencable old value yields null and
                 // is simply overwritten without any release.
-                IIFWReferencable objOldValue = m_mapDynamicPropertyNameToValue[strPropertyName] as IIFWReferencable;
+                object objOldStored = m_mapDynamicPropertyNameToValue[strPropertyName];
+                IIFWReferencable objOldValue = objOldStored as IIFWReferencable;
 
                 // This compares references. Setting the same referencable instance again changes
                 // nothing, so its count is not bumped twice and no change notification is raised.
-                if (objOldValue != refValue) {
+                if (objOldStored != refValue) {
                     // The map is updated before the old value is released. RemoveReference
                     // therefore runs only after this container has stopped pointing at the old
                     // value.
