@@ -498,6 +498,7 @@ namespace SellaNex.Assets.Containers
       [IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)]
       [IFWComposer(DisplayedName = "Reset at end")] bool bResetAtEnd)
     {
+      ServicesLocator.Resolve<IIFWTasksSchedulerService>().StartBatchTasksRegistrations();
       // The combiner multiplies the value at animation start by the factor, so repeated calls
       // compound. A width of 200 scaled by 1.5 goes to 300, and a second call goes to 450. Seconds
       // become ticks of 100 ns, so 0.5 s is 5,000,000 ticks.
