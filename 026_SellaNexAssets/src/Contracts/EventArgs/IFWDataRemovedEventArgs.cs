@@ -12,9 +12,9 @@ namespace SellaNex.Assets.Contracts.EventArgs
 
         #region Event Constants
         /// <summary>
-        /// This event type string is the same as the one used for data added.
+        /// This event type string identifies data removed.
         /// </summary>
-        public const string EventType = "DataAdded";
+        public const string EventType = "DataRemoved";
         #endregion
 
         #region Event args properties
