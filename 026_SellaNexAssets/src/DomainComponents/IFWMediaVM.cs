@@ -726,7 +726,7 @@ namespace SellaNex.Assets.DomainComponents
                 }
 
                 //return file size
-                long lReturn = IFWFileHelper.GetFileSize(refUri);
+                long lReturn = IFWFileHelper.GetFileSize(refEffectiveUri);
                 if (refMediaVM != null)
                     refMediaVM.IsRemoteFile = refEffectiveUri.IsAbsoluteUri && !refEffectiveUri.IsFile;
                 if (refMediaVM != null)
