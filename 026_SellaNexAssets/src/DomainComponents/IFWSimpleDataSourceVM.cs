@@ -255,9 +255,9 @@ namespace SellaNex.Assets.DomainComponents
             // Update to relative range.
             nStartIndex -= StartIndex;
 
-            // The range is only checked above. A request below StartIndex gives a negative
-            // relative index, which passes this test.
-            if (nStartIndex < Items.Count)
+            // The range is checked on both sides. A request below StartIndex gives a negative
+            // relative index, which fails this test.
+            if (nStartIndex >= 0 && nStartIndex < Items.Count)
             {
                 List<IIFWContract> refResult = new List<IIFWContract>();
                 // The end is clamped to the item count, so a request that runs past the end
