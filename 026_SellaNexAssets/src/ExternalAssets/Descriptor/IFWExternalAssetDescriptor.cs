@@ -936,7 +936,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                     {
                         // Methods become droppable assets only for protocols starting with "rest",
                         // in any letter case.
-                        if (Protocol.ToLower().StartsWith("rest"))
+                        if (!string.IsNullOrEmpty(Protocol) && Protocol.ToLower().StartsWith("rest"))
                         {
                             var summary = new IFWExternalAssetSummary();
                             summary.Name = externalAssetMethod.Name;
@@ -1015,7 +1015,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                                 // Same rule as for parameter defaults: enum and non-primitive
                                 // types get the text converted to the type, and primitives keep
                                 // the text.
-                                if(propertyType.CheckIsEnum() || !propertyType.CheckIsPrimitive())
+                                if(propertyType != null && (propertyType.CheckIsEnum() || !propertyType.CheckIsPrimitive()))
                                 {
                                     defaultValue = IFWReflection.ConvertToType(propertyType, defaultValue);
                                 }
@@ -1223,7 +1223,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                             if (pre.Value.Default != null)
                             {
                                 defaultValue = pre.Value.Default.ToString();
-                                if (propType.CheckIsEnum() || !propType.CheckIsPrimitive())
+                                if (propType != null && (propType.CheckIsEnum() || !propType.CheckIsPrimitive()))
                                 {
                                     defaultValue = IFWReflection.ConvertToType(propType, defaultValue);
                                 }
@@ -1444,6 +1444,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                     var dic = p as JsonDictionary;
                     Uri refPath = new Uri((dic["path"] as string), UriKind.RelativeOrAbsolute);
                     string resultMessage = dic["errorMessage"] as string;
+                    string localPath = refPath.IsAbsoluteUri ? refPath.LocalPath : refPath.OriginalString;
                     Version v = null;
                     object versionObj;
                     if (dic.TryGetValue("version", out versionObj))
@@ -1457,7 +1458,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                         Version = v,
                         ErrorMessage = resultMessage
                     });
-                    if (!File.Exists(refPath.LocalPath))
+                    if (!File.Exists(localPath))
                     {
                         IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Unresolved System Dependency " + refPath + " of the descriptor '" + Name + "'.");
                         // A missing file makes the descriptor unavailable with MissingDependency
@@ -1468,7 +1469,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                     {
                         if(v != null)
                         {
-                            var depVersion = IFWReflection.GetAssemblyVersion(refPath.LocalPath);
+                            var depVersion = IFWReflection.GetAssemblyVersion(localPath);
                             var correct = false;
                             if (depVersion == null)
                             {
