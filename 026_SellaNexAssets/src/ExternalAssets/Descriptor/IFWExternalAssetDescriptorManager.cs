@@ -155,8 +155,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                 }
 
                 // This flag suppresses obsolete-descriptor reloads while the file is being deleted
-                // and replaced. If an exception is thrown before the reset line, the flag stays
-                // set.
+                // and replaced. The flag is reset even if an exception is thrown.
                 m_bIsDescriptorRegenerating = true;
                 IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "ExcelUpdateDebug: Attempt to delete old ifd file from: " + filePath + " ...", IFWLogPriority.Medium);
                 if (File.Exists(filePath))
@@ -169,6 +168,10 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
             catch (Exception ex)
             {
                 IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to write descriptor file: '" + filePath + "'.", ex);
+            }
+            finally
+            {
+                m_bIsDescriptorRegenerating = false;
             }
         }
 
