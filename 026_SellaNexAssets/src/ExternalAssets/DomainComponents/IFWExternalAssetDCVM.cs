@@ -260,6 +260,12 @@ namespace SellaNex.Assets.ExternalAssets.DomainComponents
 
             if (refNewValue != null)
             {
+                foreach (string strPropertyName in m_lstTopDynamicsFromProtocol)
+                {
+                    UnregisterDynamicProperty(strPropertyName);
+                }
+                m_lstTopDynamicsFromProtocol.Clear();
+
                 InitializeExternalAsset();
             }
 
@@ -781,14 +787,14 @@ namespace SellaNex.Assets.ExternalAssets.DomainComponents
         /// <summary>
         /// Parses a query string and returns the value of the first key equal to "name" ignoring
         /// case, e.g. "name=Cam&amp;x=1" gives "Cam"; empty string when absent. A value-less token
-        /// gives a null key, which ToLowerInvariant would not accept.
+        /// gives a null key, which is skipped.
         /// </summary>
         public static String GetExternalAssetName(String strDynamicFileParameters)
         {
             NameValueCollection refQueryCollection = HttpUtility.ParseQueryString(strDynamicFileParameters);
             foreach (String refKeyString in refQueryCollection.AllKeys)
             {
-                if (refKeyString.ToLowerInvariant() == "name")
+                if (refKeyString != null && refKeyString.ToLowerInvariant() == "name")
                 {
                     return refQueryCollection.Get(refKeyString);
                 }
@@ -826,6 +832,7 @@ namespace SellaNex.Assets.ExternalAssets.DomainComponents
 
             try
             {
+                m_strErrorMessage = null;
                 if(!string.IsNullOrEmpty(strNewDescriptorPath))
                 {
                     // Assigns the field directly, so DescriptorPath raises no change notification
@@ -845,8 +852,7 @@ namespace SellaNex.Assets.ExternalAssets.DomainComponents
             catch (IFWExternalAssetException refEx)
             {
                 IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to create protocol from descriptor: '" + DescriptorPath.LocalPath + "'.", refEx);
-                // The error message is set on failure but never cleared on a later success, so the
-                // error state persists once recorded.
+                // The error message is set on failure and cleared at the start of each load.
                 m_strErrorMessage = refEx.Message;
             }
             catch (Exception refEx)
@@ -953,8 +959,49 @@ namespace SellaNex.Assets.ExternalAssets.DomainComponents
             FillDynamicDescriptor();
         }   
 
+        private void ReleaseExportInterface()
+        {
+            if (m_refExportSelectionList != null)
+            {
+                if (ServicesLocator != null && ServicesLocator.HasServiceForInterface<IIFWExportInterfaceService>())
+                {
+                    ServicesLocator.Resolve<IIFWExportInterfaceService>().UnregisterSelectionList(m_refExportSelectionList);
+                }
+                UnregisterDynamicProperty(GENERATED_EXPORT_SELECTION_LIST_PROPERTY);
+                m_refExportSelectionList = null;
+            }
+
+            if (m_refExportDecorator != null)
+            {
+                m_refExportDecorator.PropertyChanged -= OnExportDecoratorPropertyChanged;
+                foreach (IFWEventInfo eventInfo in m_refExportDecorator.Infos.ListEvents(m_refExportDecorator))
+                {
+                    eventInfo.UnregisterEventHandler(m_refExportDecorator, this, "OnExportDecoratorEventHandler");
+                }
+                UnregisterDynamicEvent(IFWExternalAssetExportDecorator.ExportSelectionItemAddedTreeEvent);
+                UnregisterDynamicEvent(IFWExternalAssetExportDecorator.ExportSelectionItemRemovedTreeEvent);
+                UnregisterDynamicEvent(IFWExternalAssetExportDecorator.ExportSelectionClearedTreeEvent);
+                m_refExportDecorator.Dispose();
+                m_refExportDecorator = null;
+            }
+
+            foreach (string strPropertyName in m_lstGeneratedExportInterfaceProperties)
+            {
+                UnregisterDynamicProperty(strPropertyName);
+            }
+            m_lstGeneratedExportInterfaceProperties.Clear();
+
+            foreach (string strMethodName in m_lstGeneratedExportInterfaceMethods)
+            {
+                UnregisterDynamicMethod(strMethodName);
+            }
+            m_lstGeneratedExportInterfaceMethods.Clear();
+        }
+
         protected void InitializeExportInterface()
         {
+            ReleaseExportInterface();
+
             // The export members reuse the category of the first dynamic property that has
             // composer info, else "Sharing queue".
             string exportCategory = null;
