@@ -310,7 +310,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
             }
         }
 
-        private static readonly Queue<IFWCommonEventInfo> _eventQueue = new Queue<IFWCommonEventInfo>();
+        private readonly Queue<IFWCommonEventInfo> _eventQueue = new Queue<IFWCommonEventInfo>();
 
         private void EventConsumerTask()
         {
@@ -411,7 +411,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
             Type retType = CodeUtil.CreateType(CodeUtil.GenerateEventHandlerCode(info), info);
             lock (s_objTypeCacheLocker)
             {
-                s_dicTypeCache.Add(info.EventHandlerType, retType);
+                s_dicTypeCache[info.EventHandlerType] = retType;
             }
             return retType;
         }
