@@ -170,8 +170,8 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
                     RaiseDataAdded(args.NewStartingIndex, args.NewItems.Count);
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                // A replace is reported only as a removal of the old items; their cached wrappers
-                // are released so new items get fresh wrappers.
+                // A replace is reported as a removal of the old items followed by an addition of the
+                // new ones; their cached wrappers are released so new items get fresh wrappers.
                 case NotifyCollectionChangedAction.Replace:
                     foreach (var itemToRemove in args.OldItems)
                     {
@@ -181,11 +181,14 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
                     }
 
                     RaiseDataRemoved(args.OldStartingIndex, args.OldItems.Count);
+                    if (args.Action == NotifyCollectionChangedAction.Replace)
+                        RaiseDataAdded(args.NewStartingIndex, args.NewItems.Count);
                     break;
                 case NotifyCollectionChangedAction.Move:
-                    // A move is reported as a removal from the old position, with no matching
-                    // addition.
+                    // A move is reported as a removal from the old position, followed by an
+                    // addition at the new position.
                     RaiseDataRemoved(args.OldStartingIndex, args.OldItems.Count);
+                    RaiseDataAdded(args.NewStartingIndex, args.NewItems.Count);
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     // Values are copied and the dictionary cleared before references are released,
@@ -196,6 +199,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
                         ((SystemCore.IFWDisposableObject)item).RemoveReference();
 
                     RaiseDataRemoved(0, oldCount);
+                    RaiseDataAdded(0, Count);
                     break;
             }
         }
