@@ -337,9 +337,10 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
 		/// </summary>
 		protected string GetBackupFileName()
 		{
-			// Example: C:\data\prices.xlsx gives C:\data\prices_backup.xlsx. The match is
-			// case-sensitive.
-			return m_sFilePath.Replace(".xlsx", "_backup.xlsx");
+			// Example: C:\data\prices.xlsx gives C:\data\prices_backup.xlsx. The file's own
+			// extension is kept, whatever its case.
+			string strExtension = Path.GetExtension(m_sFilePath);
+			return m_sFilePath.Substring(0, m_sFilePath.Length - strExtension.Length) + "_backup" + strExtension;
 		}
 
 		#endregion
