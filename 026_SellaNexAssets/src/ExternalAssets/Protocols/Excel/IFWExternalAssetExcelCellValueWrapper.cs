@@ -381,13 +381,13 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
 				if (conversionType==typeof(IFWLatitude))
 				{
 					IFWLatitudeTypeConverter typeConverter = new IFWLatitudeTypeConverter();
-					typeConverter.ConvertFrom(null, CultureInfo.InvariantCulture, m_refCell.Value);
+					return typeConverter.ConvertFrom(null, CultureInfo.InvariantCulture, m_refCell.Value);
 				}
 
 				if (conversionType==typeof(IFWLongitude))
 				{
 					IFWLongitudeTypeConverter typeConverter = new IFWLongitudeTypeConverter();
-					typeConverter.ConvertFrom(null,CultureInfo.InvariantCulture, m_refCell.Value);
+					return typeConverter.ConvertFrom(null,CultureInfo.InvariantCulture, m_refCell.Value);
 				}
 
 				return IFWReflection.ConvertToType(conversionType, m_refCell.Value);
@@ -654,8 +654,9 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
 			}
 			else
 			{
-				// Excel writes months as "m" in date formats, while .NET needs "M".
-				format = format.Replace("m", "M");
+				// Excel writes months as "m" in date formats, while .NET needs "M". An "m" right
+				// after hours or right before seconds stays minutes.
+				format = Regex.Replace(format, @"(?<![hH][^a-zA-Z]*)(?<![mM])[mM]+(?![mM])(?![^a-zA-Z]*[sS])", match => match.Value.ToUpperInvariant());
 			}
 
 			correctFormat = format;
