@@ -964,7 +964,19 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
             {
                 if (notifyChanges)
                 {
-                    ApplyFilters();
+                    if (m_refFilterExpressions.Count == 0)
+                    {
+                        lock (m_refFilteredRowsLock)
+                        {
+                            m_refFilteredRows = null;
+                            Count = ComputeRowCount();
+                        }
+                        NotifyDataChanged(previousCount);
+                    }
+                    else
+                    {
+                        ApplyFilters();
+                    }
                 }
             }
             else
