@@ -302,7 +302,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format
         }
 
         /// <summary>
-        /// Uses the component-model converter for T with its default culture handling; bad text
+        /// Uses the component-model converter for T with the invariant culture; bad text
         /// throws from ConvertFromString instead of returning default, so the IConvertible methods
         /// propagate format errors.
         /// </summary>
@@ -312,7 +312,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format
 
             if (refConvert != null)
             {
-                return (T) refConvert.ConvertFromString(m_sValue);
+                return (T) refConvert.ConvertFromString(null, System.Globalization.CultureInfo.InvariantCulture, m_sValue);
             }
             return default(T);
         }
