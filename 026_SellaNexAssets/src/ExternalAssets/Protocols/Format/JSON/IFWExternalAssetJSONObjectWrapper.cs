@@ -38,7 +38,16 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format.JSON
             if (bResult)
             {
                 // Force new wrapping, new value have to be taken from json object
-                m_mapDynamicPropertyNameToValue[strPropertyName] = GetPropertyValueFromInternalInstance(strPropertyName);
+                var refNewValue = GetPropertyValueFromInternalInstance(strPropertyName);
+                if (refNewValue is string)
+                {
+                    refNewValue = new IFWExternalAssetDataValueWrapper(refNewValue as string, GetRootPath());
+                }
+                if (refNewValue is IIFWReferencable)
+                {
+                    ((IIFWReferencable)refNewValue).AddReference();
+                }
+                m_mapDynamicPropertyNameToValue[strPropertyName] = refNewValue;
             }
             else
             {
