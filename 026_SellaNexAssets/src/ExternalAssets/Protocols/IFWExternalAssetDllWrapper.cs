@@ -71,7 +71,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols
         public override void Dispose()
         {
             // common asset must be disposed after all others assets disposal
-            if (IFWEventBroker.CommonEventBroker != null)
+            if (IFWEventBroker.CommonEventBroker != null && m_refType != null)
             {
                 IFWEventBroker.CommonEventBroker.CommonEvent -= HandleEvent;
                 // Detach this asset as listener for common event before it is being disposed
@@ -106,7 +106,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols
             // Call Dispose if exists on object
             {
                 // try to wrap dispose
-                var methodInfo = m_refType.GetMethod("Dispose");
+                var methodInfo = m_refType != null ? m_refType.GetMethod("Dispose") : null;
                 if (methodInfo != null)
                 {
                     IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Calling Dispose on " + m_refType);
