@@ -252,8 +252,11 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded
         internal bool IsJavascriptObjectEventEmitter(string wrapperId)
         {
             bool isEventEmitter;
-            // The cache lookup happens outside the lock.
-            if (!_eventEmitterInfos.TryGetValue(wrapperId, out isEventEmitter))
+            // The cache is read and written under its own lock.
+            bool cached;
+            lock (_eventEmitterInfos)
+                cached = _eventEmitterInfos.TryGetValue(wrapperId, out isEventEmitter);
+            if (!cached)
             {
                 lock (Context)
                 {
@@ -263,7 +266,8 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded
                         if (result is bool)
                         {
                             isEventEmitter = (bool)result;
-                            _eventEmitterInfos[wrapperId] = isEventEmitter;
+                            lock (_eventEmitterInfos)
+                                _eventEmitterInfos[wrapperId] = isEventEmitter;
                         }
                     }
                     catch (Exception ex)
