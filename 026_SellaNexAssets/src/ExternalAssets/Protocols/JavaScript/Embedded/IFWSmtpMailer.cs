@@ -19,6 +19,8 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded
 
         private SmtpClient m_MailClient;
 
+        private readonly object m_SendLock = new object();
+
         private IFWJavaScriptContext m_refContext;
 
         /// <summary>
@@ -129,7 +131,9 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded
                 }
 
                 // Sending the mail to the given email
-                m_MailClient.Send(msg);
+                lock (m_SendLock) {
+                    m_MailClient.Send(msg);
+                }
                 // Not reached when Send throws, so the message is only disposed on success.
                 msg.Dispose();
 
