@@ -192,9 +192,9 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
                             },
                             (j, wrapper) =>
                            {
-                               // WrappedObject is dereferenced here, so a cached wrapper whose
-                               // wrapped object is null throws.
-                               if (!wrapper.WrappedObject.Equals(refItem))
+                               // Compared with object.Equals, so a cached wrapper whose
+                               // wrapped object is null is compared without throwing.
+                               if (!object.Equals(wrapper.WrappedObject, refItem))
                                {
                                    wrapper.RemoveReference();
                                    wrapper = Protocol.CreateObjectWrapper(itemType, refItem);
@@ -281,14 +281,14 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
                 // gaps that were never cached.
                 var array = Context.WrapperInterface.GetJavascriptSubArray(WrappedArrayId, nFirstKey, nLastKey + 1);
 
-                for (int i = 0; i < array.Length; ++i)
+                for (int i = 0; array != null && i < array.Length; ++i)
                 {
                     var nRealIndex = nFirstKey + i;
                     
                     IFWAbstractExternalObjectWrapper refExistingValue;
                     if (m_refWrappedItems.TryGetValue(nRealIndex, out refExistingValue))
                     {
-                        if (!refExistingValue.WrappedObject.Equals(array[i]))
+                        if (!object.Equals(refExistingValue.WrappedObject, array[i]))
                         {
                             refExistingValue.RemoveReference();
                             refExistingValue = Protocol.CreateObjectWrapper(itemType, array[i]);
