@@ -377,6 +377,8 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
                     IFWPropertyInfo[] declaredArguments = eventDesc.Arguments.OfType<IFWDynamicPropertyInfo>().ToArray();
                     foreach (object argument in args.Arguments)
                     {
+                        if (argumentIndex >= declaredArguments.Length)
+                            break;
                         // Trigger arguments are matched to the descriptor's arguments by position,
                         // not by name.
                         IFWPropertyInfo argumentInfo = declaredArguments[argumentIndex++];
