@@ -32,6 +32,11 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
                 obj = (obj as IFWExternalPrimitiveObjectWrapper).Value;
             }
 
+            if (obj is char)
+            {
+                obj = obj.ToString();
+            }
+
             if (obj is string)
             {
                 var s = obj as string;
