@@ -167,7 +167,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
 
         public object GetItemAt(long nIndex)
         {
-            return GetData(nIndex, 1).FirstOrDefault();
+            return GetData(nIndex, 1)?.FirstOrDefault();
         }
 
         public void GetData(long nQueryId, long nStartIndex, long nItemsCount, DataRetrievedDelegate dlgCallback)
