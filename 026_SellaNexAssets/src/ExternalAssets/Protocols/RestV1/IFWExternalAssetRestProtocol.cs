@@ -146,7 +146,10 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
             {
                 refAsyncCollection.Add(requestContext);
             }
-            s_refAsyncRequestThread.AddOrUpdate(nDescriptorIdentifier, (id) => CreateAsyncRequestThreadDelegate(id), (id, thread) => UpdateAsyncRequestThreadDelegate(id, thread));
+            lock (s_refAsyncRequestThread)
+            {
+                s_refAsyncRequestThread.AddOrUpdate(nDescriptorIdentifier, (id) => CreateAsyncRequestThreadDelegate(id), (id, thread) => UpdateAsyncRequestThreadDelegate(id, thread));
+            }
 
         }
 
