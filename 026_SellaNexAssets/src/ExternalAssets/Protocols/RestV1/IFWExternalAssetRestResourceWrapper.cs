@@ -203,6 +203,10 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
 			// incomplete request.
 			if(topProperties != null)
 			{
+				if(dicParameters == null)
+				{
+					dicParameters = new Dictionary<string, object>();
+				}
 				foreach(Google.Apis.Discovery.IParameter refParameter in topProperties)
 				{
 					if(!dicParameters.ContainsKey(refParameter.Name))
@@ -356,16 +360,24 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
 					IFWAbstractExternalObjectWrapper refResult = null;
 
 					// A reply starting with '[' is parsed as a JSON array; anything else must
-					// parse as a JSON object, or the parse throws inside the callback.
-					if(strResponse.StartsWith("["))
+					// parse as a JSON object, or the reply is logged and dropped.
+					try
 					{
-						JArray refJson = JArray.Parse(strResponse);
-						refResult = this.Protocol.CreateObjectWrapper(refRequestContext.ResultType, refJson.AsDynamic());
+						if(strResponse.StartsWith("["))
+						{
+							JArray refJson = JArray.Parse(strResponse);
+							refResult = this.Protocol.CreateObjectWrapper(refRequestContext.ResultType, refJson.AsDynamic());
+						}
+						else
+						{
+							JObject refJson = JObject.Parse(strResponse);
+							refResult = this.Protocol.CreateObjectWrapper(refRequestContext.ResultType, refJson.AsDynamic());
+						}
 					}
-					else
+					catch(Exception e)
 					{
-						JObject refJson = JObject.Parse(strResponse);
-						refResult = this.Protocol.CreateObjectWrapper(refRequestContext.ResultType, refJson.AsDynamic());
+						IFWLoggerHelper.WriteErrorEntry(this.ServicesLocator, "Error reading web service response", e, IFWLogPriority.High);
+						return;
 					}
 
 					// The new result gains a reference before the previous one loses its
