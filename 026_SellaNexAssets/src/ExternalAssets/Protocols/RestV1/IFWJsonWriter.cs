@@ -690,7 +690,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
                 methodDictionary.Add("parameters", ConvertParameters(method.Parameters.Values));
 
             if (method.ParameterOrder != null && method.ParameterOrder.Any())
-                methodDictionary.Add("parametersOrder", method.ParameterOrder);
+                methodDictionary.Add("parameterOrder", method.ParameterOrder);
 
             return methodDictionary;
         }
