@@ -514,25 +514,26 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV2
 						}
 
 						//register as dynamic property
-						IFWTypeDescriptor typType = Protocol.Descriptor.GetDescriptorTypeByName( refParam.ValueType, null );
-						IFWDynamicPropertyInfo property = RegisterDynamicProperty( refParam.Name, typType, refParam.DefaultValue, true, canWrite, refParam.DefaultValue );
+						IFWTypeDescriptor typType = Protocol.Descriptor.GetDescriptorTypeByName( parameter.ValueType, null );
+						IFWDynamicPropertyInfo property = RegisterDynamicProperty( parameter.Name, typType, parameter.DefaultValue, true, canWrite, parameter.DefaultValue );
 
 						IFWComposerRangeConstraintInfo constraint = null;
-						// When only one bound is given, or a bound does not parse, the missing
-						// value stays at 0; for example Minimum "5" with no Maximum gives the
-						// range 5 to 0.
-						if ( refParam.Minimum != null || refParam.Maximum != null )
+						// A missing or unparsable minimum stays at 0, as in the descriptor, and a
+						// missing or unparsable maximum is left open; for example Minimum "5" with
+						// no Maximum gives the range 5 upwards.
+						if ( refParam != null && ( refParam.Minimum != null || refParam.Maximum != null ) )
 						{
 							double min;
 							double max;
 
 							double.TryParse(refParam.Minimum, out min);
-							double.TryParse(refParam.Maximum, out max);
+							if ( !double.TryParse(refParam.Maximum, out max) )
+								max = double.MaxValue;
 
 							constraint = new IFWComposerRangeConstraintInfo( min, max, 1.0 );
 						}
 
-						IFWComposerInfo composerInfo = new IFWComposerInfo( refParam.Name, refParam.Description, refParam.Title, string.Empty, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.None, true, false, constraint );
+						IFWComposerInfo composerInfo = new IFWComposerInfo( parameter.Name, refParam != null ? refParam.Description : string.Empty, refParam != null ? refParam.Title : parameter.Name, string.Empty, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.None, true, false, constraint );
 						property.RegisterMetadata( "Composer", composerInfo );
 					}
 				}
