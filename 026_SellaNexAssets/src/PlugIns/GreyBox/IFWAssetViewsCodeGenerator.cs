@@ -367,7 +367,8 @@ namespace SellaNex.Assets.PlugIns.GreyBox
 
             // GetMethod throws if more than one public Dispose overload matches, and returns null
             // when none exists; the check below assumes exactly one.
-            MethodInfo refDisposeMethodInfo = m_typGreyBoxType.GetMethod("Dispose");
+            MethodInfo refDisposeMethodInfo = m_typGreyBoxType.GetMethod("Dispose")
+                ?? m_typGreyBoxType.GetInterfaces().Select(typBase => typBase.GetMethod("Dispose")).FirstOrDefault(refMethod => refMethod != null);
             string strDISPOSEPOLICY = "";
             // An abstract or overridable Dispose is overridden in the generated class; a sealed or
             // non-virtual one is hidden with "new".
@@ -405,11 +406,22 @@ namespace SellaNex.Assets.PlugIns.GreyBox
             string strPropertyCode =  s_strAssetViewVMPropertyCode;
 
             strPropertyCode = strPropertyCode.Replace("%PROPERTY_NAME%", refPropertyInfo.Name);
-            // Only the short type name is used; generic property types yield names such as
-            // "List`1", which do not compile as C#.
-            strPropertyCode = strPropertyCode.Replace("%PROPERTY_TYPE%", refPropertyInfo.PropertyType.Name);
+            // The short type name is used; generic property types are written in C# syntax with
+            // fully qualified type arguments.
+            strPropertyCode = strPropertyCode.Replace("%PROPERTY_TYPE%", GetSourceTypeName(refPropertyInfo.PropertyType));
 
             return (strPropertyCode);
+        }
+
+        private static string GetSourceTypeName(Type typType)
+        {
+            int iTick = typType.Name.IndexOf('`');
+            if (!typType.IsGenericType || iTick < 0)
+            {
+                return typType.Name;
+            }
+            return typType.Name.Substring(0, iTick) + "<" + string.Join(", ", typType.GetGenericArguments().Select(
+                typArg => (typArg.Namespace != null ? "global::" + typArg.Namespace + "." : "") + GetSourceTypeName(typArg))) + ">";
         }
 
         /// <summary>
