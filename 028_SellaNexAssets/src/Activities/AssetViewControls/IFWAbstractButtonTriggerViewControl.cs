@@ -30,6 +30,7 @@ namespace SellaNex.Assets.Activities.AssetViewControls
         /// component fires Triggered.
         /// </summary>
         protected bool                                      m_refUserClick                      = false;
+        private bool                                        m_bPressAwaitingClick               = false;
         protected IFWColorToSolidColorBrush                 m_refColorToSolidColorBrushConverter = new IFWColorToSolidColorBrush();
 
         //Template parts
@@ -100,6 +101,7 @@ namespace SellaNex.Assets.Activities.AssetViewControls
         /// </summary>
         protected void OnTriggerButtonClick(object sender, RoutedEventArgs e)
         {
+            m_bPressAwaitingClick = false;
             if (DomainComponent == null || TypedInterface == null)
             {
                 return;
@@ -163,9 +165,8 @@ namespace SellaNex.Assets.Activities.AssetViewControls
             {
                 return;
             }
-            // After a user click the flag is cleared here, in whichever branch runs. If Triggered
-            // never fires after a press, the flag stays set and the next trigger from elsewhere is
-            // swallowed.
+            // After a user click the flag is cleared here, in whichever branch runs. A press that
+            // ends without a click clears it in OnButtonPressChanged.
             if (TypedInterface != null && m_refUserClick == false)
             {
                 T maVM = TypedInterface as T;
@@ -186,7 +187,7 @@ namespace SellaNex.Assets.Activities.AssetViewControls
         /// <summary>
         /// Runs when the button's pressed state changes. It marks the interaction as a user click
         /// before Trigger() fires, and it raises pressed only on the way down. The release is
-        /// raised by the click handler.
+        /// raised by the click handler, or here when the press ends without a click.
         /// </summary>
         protected void OnButtonPressChanged(object sender, RoutedEventArgs e)
         {
@@ -205,7 +206,25 @@ namespace SellaNex.Assets.Activities.AssetViewControls
             var refButton = sender as Button;
             if (refButton != null && refButton.IsPressed)
             {
+                m_bPressAwaitingClick = true;
                 TypedInterface.RaisePressed();
+            }
+            else if (refButton != null)
+            {
+                // Click runs synchronously right after the release, so a press still waiting here
+                // ended without a click (pointer moved off) and the release is reported now.
+                this.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    if (m_bPressAwaitingClick && refButton.IsPressed == false)
+                    {
+                        m_bPressAwaitingClick = false;
+                        m_refUserClick = false;
+                        if (TypedInterface != null)
+                        {
+                            TypedInterface.RaiseReleased();
+                        }
+                    }
+                }), DispatcherPriority.Normal);
             }
         }
 
