@@ -367,13 +367,17 @@ namespace SellaNex.Assets.AssetViewControls.Medias
 				refOldValue.AutoplayChanged -= OnAutoplayChanged;
 				refOldValue.PlayLoopChanged -= OnPlayLoopChanged;
 				refOldValue.PauseWhenHiddenChanged -= OnPauseWhenHiddenChanged;
+				refOldValue.AutoplayOnRewindChanged -= OnAutoplayOnRewindChanged;
 				refOldValue.SpeedChanged -= OnSpeedChanged;
 				refOldValue.PlayRequested -= OnPlayRequested;
 				refOldValue.PauseRequested -= OnPauseRequested;
 				refOldValue.StopRequested -= OnStopRequested;
 				refOldValue.RewindRequested -= OnRewindRequested;
 				refOldValue.TimeChanged -= OnAssetViewVMPositionChanged;
-				((IFWYoutubeDCVM)refOldValue.DomainComponent).YoutubeURLOrIDChanged -= OnYoutubeURLOrIDChanged;
+				if (refOldValue.DomainComponent != null)
+				{
+					((IFWYoutubeDCVM)refOldValue.DomainComponent).YoutubeURLOrIDChanged -= OnYoutubeURLOrIDChanged;
+				}
 				refOldValue.ContainerContentRelationChanged -= OnAssetViewVMContainerContentRelationChanged;
 			}
 
@@ -384,13 +388,17 @@ namespace SellaNex.Assets.AssetViewControls.Medias
 				refNewValue.AutoplayChanged += OnAutoplayChanged;
 				refNewValue.PlayLoopChanged += OnPlayLoopChanged;
 				refNewValue.PauseWhenHiddenChanged += OnPauseWhenHiddenChanged;
+				refNewValue.AutoplayOnRewindChanged += OnAutoplayOnRewindChanged;
 				refNewValue.SpeedChanged += OnSpeedChanged;
 				refNewValue.PlayRequested += OnPlayRequested;
 				refNewValue.PauseRequested += OnPauseRequested;
 				refNewValue.StopRequested += OnStopRequested;
 				refNewValue.RewindRequested += OnRewindRequested;
 				refNewValue.TimeChanged += OnAssetViewVMPositionChanged;
-				((IFWYoutubeDCVM)refNewValue.DomainComponent).YoutubeURLOrIDChanged += OnYoutubeURLOrIDChanged;
+				if (refNewValue.DomainComponent != null)
+				{
+					((IFWYoutubeDCVM)refNewValue.DomainComponent).YoutubeURLOrIDChanged += OnYoutubeURLOrIDChanged;
+				}
 				refNewValue.ContainerContentRelationChanged += OnAssetViewVMContainerContentRelationChanged;
 				// Pushes current settings at once, since change events only report later edits.
 				InitializeTemplatePartsFromAssetViewVM(refNewValue);
@@ -411,11 +419,12 @@ namespace SellaNex.Assets.AssetViewControls.Medias
 		/// </summary>
 		protected override void InitializeTemplatePartsFromAssetViewVM(IFWYoutubeViewVM refAssetViewVM)
 		{
-			// These four setters skip a missing player, so they may run before template parts are
+			// These setters skip a missing player, so they may run before template parts are
 			// resolved.
 			UpdateAutoplay(refAssetViewVM);
 			UpdatePlayLoop(refAssetViewVM);
 			UpdatePauseWhenHidden(refAssetViewVM);
+			UpdateAutoplayOnRewind(refAssetViewVM);
 			UpdateSpeed(refAssetViewVM);
 
 			// when template parts are resolved (from template loading)
@@ -517,6 +526,14 @@ namespace SellaNex.Assets.AssetViewControls.Medias
 		protected void OnPauseWhenHiddenChanged(object sender, IFWPropertyChangedEventArgs<bool> e)
 		{
 			UpdatePauseWhenHidden(TypedInterface);
+		}
+
+		/// <summary>
+		/// <para>Handles PropertyChange event of above displayed object.</para>
+		/// </summary>
+		protected void OnAutoplayOnRewindChanged(object sender, IFWPropertyChangedEventArgs<bool> e)
+		{
+			UpdateAutoplayOnRewind(TypedInterface);
 		}
 
 		/// <summary>
