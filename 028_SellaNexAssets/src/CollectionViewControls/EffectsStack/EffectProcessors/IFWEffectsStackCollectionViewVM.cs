@@ -143,9 +143,10 @@ namespace SellaNex.Assets.CollectionViewControls.EffectsStack.EffectProcessors
             // ticks arriving early.
             if ((DateTime.Now - timNow).TotalMilliseconds > 20)
             {
-                // Skips snapshots until the layout is larger than 10 pixels per side, which avoids
-                // zero-sized bitmaps before the first layout pass.
-                if (refItemAndTrace != null && refItemAndTrace.ActualWidth > 10 && refItemAndTrace.ActualHeight > 10)
+                // Skips snapshots until the layout is larger than 10 pixels per side and the
+                // miniature is at least one pixel per side, which avoids zero-sized bitmaps.
+                if (refItemAndTrace != null && refItemAndTrace.ActualWidth > 10 && refItemAndTrace.ActualHeight > 10
+                    && rctMiniature != null && (int)rctMiniature.ActualWidth > 0 && (int)rctMiniature.ActualHeight > 0)
                 {
                     // The snapshot is taken from the tenth-scale miniature, not the full item; a
                     // 800x600 item gives an 80x60 bitmap that Stretch.Fill scales back up, which
