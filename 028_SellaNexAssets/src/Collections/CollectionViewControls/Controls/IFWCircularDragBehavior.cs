@@ -57,6 +57,8 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
                 draggedData = AssociatedObject;
             }
 
+            Object cursorContent = draggedData;
+
             //try to capture the dragged element
             if (draggedData is FrameworkElement)
             {
@@ -68,14 +70,14 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
                 {
                     VisualBrush vb = new VisualBrush(elem);
                     vb.Stretch = Stretch.Uniform;
-                    draggedData = new Rectangle() { Fill = vb };
+                    cursorContent = new Rectangle() { Fill = vb };
                 }
             }
 
             //generate the Ghost Drag Cursor
             var dragCursor = new ContentControl()
             {
-                Content = draggedData,
+                Content = cursorContent,
                 Style = DragCursorStyle,
             };
 
