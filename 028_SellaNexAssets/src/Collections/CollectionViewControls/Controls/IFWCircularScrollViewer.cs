@@ -725,7 +725,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
             }
             else if (opacity < 0)
             {
-                return 0;
+                return 0.0;
             }
             else
             {
@@ -1131,8 +1131,9 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
             // Any running offset animation, elasticity and inertia state are stopped first, so
             // that only one source writes Offset at a time.
             StopOffsetAnimation();
+            m_inertiaProcessor.StopInertia();
+            SetIsFlicking(false);
             StopElasticity();
-            StopInertia();
 
             m_stbOffsetAnimation = new Storyboard();
             DoubleAnimation animation = new DoubleAnimation();
@@ -1258,7 +1259,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
                 double sign = Math.Sign(m_prevManipulationAngle);
                 // For example, with a previous angle of 170 and a new angle of -170, sign is +1
                 // and diff = 360 - 170 - 170 = 20.
-                diff = 360 + sign * dAngle - sign * m_prevManipulationAngle;
+                diff = sign * 360 + dAngle - m_prevManipulationAngle;
             }
             else
             {
@@ -1291,6 +1292,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
             // UpdateManipulation.
             if (!m_needToScrool)
             {
+                SetIsScrolling(false);
                 return;
             }
 
