@@ -70,8 +70,8 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
 
 		/// <summary>
 		/// With IsLoop, the move wraps. Example: with 5 items, index 1 and ScrollBy 3 give 1 - 3 =
-		/// -2, which becomes 5 - 2 = 3. Without IsLoop, the index stops at 0. The loop branch
-		/// divides by Items.Count, so an empty list throws there.
+		/// -2, which becomes 5 - 2 = 3. Without IsLoop, or with an empty list, the index stops at
+		/// 0.
 		/// </summary>
 		public virtual void Previous()
         {
@@ -79,7 +79,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             {
                 int nNewIndex;
 
-                if (IsLoop)
+                if (IsLoop && m_refPARTList.Items.Count > 0)
                 {
                     // % binds tighter than -, so only ScrollBy is reduced modulo Count. Because
                     // ScrollBy % Count is less than Count, one addition of Count brings a negative
@@ -108,7 +108,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             {
                 int nNewIndex;
 
-                if (IsLoop)
+                if (IsLoop && m_refPARTList.Items.Count > 0)
                 {
                     nNewIndex = (m_refPARTList.SelectedIndex + TypedInterface.ScrollBy) % m_refPARTList.Items.Count;
                 }
