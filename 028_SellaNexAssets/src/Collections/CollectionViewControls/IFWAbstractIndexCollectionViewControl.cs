@@ -311,7 +311,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         /// <summary>
         /// Previous is enabled only when an item after the first is selected. Next is enabled only
         /// when a selection exists and is not the last item. With no selection (-1) or an empty
-        /// list, both are disabled. Both buttons are still driven this way when IsLoop is true.
+        /// list, both are disabled. When IsLoop is true, both are instead enabled whenever a selection exists.
         /// </summary>
         protected virtual void UpdateNavigationButtonStates()
         {
@@ -324,7 +324,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             if (m_refPARTPreviousBtn != null)
             {
                 // Hide previous button if it's the first slide
-                m_refPARTPreviousBtn.IsEnabled = m_refPARTList.SelectedIndex > 0;
+                m_refPARTPreviousBtn.IsEnabled = m_refPARTList.SelectedIndex > 0 || (IsLoop && m_refPARTList.SelectedIndex >= 0);
             }
 
             if (m_refPARTNextBtn != null)
@@ -332,7 +332,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                 bool bEnabled = false;
 
                 // Hide next button if it's the last slide
-                if (m_refPARTList.SelectedIndex >= 0 && m_refPARTList.SelectedIndex < (m_refPARTList.Items.Count - 1))
+                if (m_refPARTList.SelectedIndex >= 0 && (IsLoop || m_refPARTList.SelectedIndex < (m_refPARTList.Items.Count - 1)))
                 {
                     bEnabled = true;
                 }
