@@ -1608,7 +1608,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                 // first item when the scroll viewer is wider than the border. The 1e-6 tolerance
                 // treats near-zero doubles as the left edge.
                 return m_refScrollOwner.HorizontalOffset
-                    + (m_refScrollOwner.HorizontalOffset < 1e-6 ? m_refScrollOwner.ViewportWidth - m_elasticBorder.ActualWidth : 0);
+                    + (m_refScrollOwner.HorizontalOffset < 1e-6 && m_elasticBorder != null ? m_refScrollOwner.ViewportWidth - m_elasticBorder.ActualWidth : 0);
             }
 
             return 0.0;
