@@ -31,6 +31,9 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         /// <remarks>Dirty flag used to know when the scroll info is valid.</remarks>
         protected bool m_bIsExtendMeasureValid;
 
+        /// <remarks>The unclamped grid size stored while the extent cache is valid.</remarks>
+        private Size m_calculatedExtent;
+
         //
         // Public properties
         //
@@ -626,11 +629,11 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         }
         protected Size CalculateExtent()
         {
-            // While the cache is valid, the stored m_extent is returned as is, so this may be the
-            // clamped value that MeasureOverride wrote, not the raw grid size.
+            // While the cache is valid, the stored raw grid size is returned, not the clamped
+            // value that MeasureOverride wrote to m_extent.
             if (m_bIsExtendMeasureValid == true)
             {
-                return m_extent;
+                return m_calculatedExtent;
             }
 
             Size extent = new Size();
@@ -653,6 +656,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
 
                 // The cache is marked valid only when both collection and view model exist, so an
                 // empty zero extent is never cached.
+                m_calculatedExtent = extent;
                 m_bIsExtendMeasureValid = true;
             }
 
@@ -708,10 +712,10 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                     iUpperBoundIndex = iLowerBoundIndex + ((long)Math.Ceiling(m_viewport.Height / (CollectionViewVM.ItemHeight + CollectionViewVM.ItemSpacing)) + 1 + CollectionViewVM.AdditionalLoadedItems) * CollectionViewVM.Columns;
                 }
 
-                // Min and Max make the realized window only ever grow. Scrolling forward keeps
-                // earlier items loaded, and the count never shrinks.
-                Collection.FirstRealizedItemIndex = Math.Min(Collection.FirstRealizedItemIndex, iLowerBoundIndex);
-                Collection.MaxRealizedItemsCount = Math.Max(Collection.MaxRealizedItemsCount, iUpperBoundIndex - Collection.FirstRealizedItemIndex);
+                // The realized window follows the computed bounds, so items that scroll out of
+                // range are no longer kept loaded.
+                Collection.FirstRealizedItemIndex = iLowerBoundIndex;
+                Collection.MaxRealizedItemsCount = iUpperBoundIndex - iLowerBoundIndex;
 
                 // This marks that the view has set the realized range at least once.
                 Collection.HasBeenInitializedByView = true;
