@@ -343,7 +343,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                  // item and the first two, and the middle one is the last item.
                  if (nNewRealizedIndex > Collection.ItemsCount - 3)
                  {
-                     nNewRealizedIndex = -2;
+                     nNewRealizedIndex -= Collection.ItemsCount;
                  }
 
                  if (Collection.ItemsCount > 4)
