@@ -152,6 +152,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
 	        // synchronization.
 	        Action refAction = delegate
 	        {
+		        m_mapLoadingMarkerToPendingAction.Remove(refNewMarker);
 		        OnSourceRealizedItemVisualChanged(refSource, new IFWPropertyChangedEventArgs<IFWContainableVisualVM>(refSource.Visual, refSource.Visual));
 	        };
 
