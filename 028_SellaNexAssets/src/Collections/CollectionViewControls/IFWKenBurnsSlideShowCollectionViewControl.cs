@@ -382,7 +382,10 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
 
             // Runs as soon as the presenter is known, so the first slide already has transition
             // values before any tick.
-            SetKenBurnsTransition();
+            if (m_refPARTTransitionKenBurnsPresenter != null && this.TypedInterface != null)
+            {
+                SetKenBurnsTransition();
+            }
 
             m_refPARTScrollIndicatorContainer = GetTemplateChild("PART_ScrollIndicatorContainer") as Panel;
             m_refPARTBackground = GetTemplateChild("PART_Background") as IFWStratoFrame;
@@ -558,6 +561,8 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                     m_bUserActionEnabled = false;
                 }
             }
+
+            m_refOldSelectedIndex = m_refPARTTransitionKenBurnsPresenter.SelectedIndex;
 
             if (this.IsSynchronized && m_refPARTTransitionKenBurnsPresenter != null && m_refPARTTransitionKenBurnsPresenter.SelectedIndex != -1)
             {
