@@ -249,6 +249,12 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                     _manipulableScatterViewContainerFamily.ResultingOpeningStateChanged -= OnScatterViewContainerResultingOpeningStateChanged;
                     _manipulableScatterViewContainerFamily.InitialViewStateChanged -= OnScatterViewContainerInitialViewStateChanged;
                 }
+
+                if (m_refMaximizedScatterViewContainerInterface != null && _containerControl.ContainerInterface == m_refMaximizedScatterViewContainerInterface)
+                {
+                    SetIsItemMaximized(false);
+                    m_refMaximizedScatterViewContainerInterface = null;
+                }
             }
 
             var _refInertiaBehavior = TryToGetInertiaBehavior(_containerControl as System.Windows.Controls.Control);
