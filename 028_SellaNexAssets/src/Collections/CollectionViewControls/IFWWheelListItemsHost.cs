@@ -123,7 +123,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         /// </summary>
         public static readonly DependencyProperty RecenterTimeProperty =
             DependencyProperty.Register("RecenterTime", typeof(double), typeof(IFWWheelListItemsHost),
-            new FrameworkPropertyMetadata((double)0.8));
+            new FrameworkPropertyMetadata((double)800));
 
         /// <summary>
         /// Animation time when the user finish to change the focused item
