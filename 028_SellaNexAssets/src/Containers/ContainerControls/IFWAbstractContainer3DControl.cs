@@ -433,9 +433,13 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 // later.
                 if (this.Model != null)
                 {
-                    // Added directly here, not wrapped in the visibility model, so
-                    // UpdateModelVisibility does not affect a control attached this way.
-                    this.Model.Children.Add(viewControl);
+                    // Wrapped in its own visibility model, as in InitializeModelVisual3D, so
+                    // UpdateModelVisibility applies to a control attached this way.
+                    ModelVisual3D visibilityModel = new ModelVisual3D();
+                    visibilityModel.Children.Add(viewControl);
+                    this.Model.Children.Add(visibilityModel);
+                    this.m_refVisibilityModel = visibilityModel;
+                    this.UpdateModelVisibility();
                 }
             }
         }
