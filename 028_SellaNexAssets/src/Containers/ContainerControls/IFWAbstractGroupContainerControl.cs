@@ -1053,22 +1053,19 @@ namespace SellaNex.Assets.Containers.ContainerControls
 			IFWTweeningTypes eTweeningTypes, long nRunningCount, long timeBeforeRepeat,
 			bool resetAtEnd, IFWAnimationRepeatBehaviors eRepeatBehavior, Action endAnimationDelegate)
 		{
-			// The batch is always started, but it is closed only at the end of the method. The
-			// early returns below exit while the batch is still open.
+			// Without a services locator the state goes to "Opened" at once. Otherwise the batch is
+			// started here and closed at the end of the method.
+			if ( ServicesLocator == null )
+			{
+				VisualStateManager.GoToState ( this, "Opened", false );
+				return;
+			}
 			ServicesLocator.Resolve<IIFWTasksSchedulerService> ( ).StartBatchTasksRegistrations ( );
 
-			// A zero duration skips the animation and only queues the change to the "Opened"
-			// state.
-			if ( nDuration > 0L )
+			// A zero duration, an unloaded control or a missing visual child skips the animation
+			// and only queues the change to the "Opened" state.
+			if ( nDuration > 0L && IsLoaded && VisualChildrenCount > 0 )
 			{
-				// The storyboard targets the first visual child, so an unloaded or untemplated
-				// control gets no animation.
-				if ( !IsLoaded )
-					return;
-
-				if ( VisualChildrenCount == 0 )
-					return;
-
                 var visual = GetVisualChild(0) as FrameworkElement;
 				if ( visual != null && ServicesLocator != null && ServicesLocator.HasService<IIFWTasksSchedulerService> ( ) )
 				{
@@ -1095,8 +1092,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
             {
                 VisualStateManager.GoToState(this, "Opened", false);
             });
-            // ServicesLocator is resolved without a null check here, unlike the guarded animation
-            // branch.
+            // ServicesLocator was checked for null at the start of the method.
             ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(stateTask);
 
             ServicesLocator.Resolve<IIFWTasksSchedulerService> ( ).StopBatchTasksRegistrations ( );
@@ -1172,6 +1168,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
             // negative durations also take this path.
             if (dDurationInMilliseconds < 10)
             {
+                StopMoveToAnimation();
                 Center = new Point(dTargetX, dTargetY);
                 return;
             }
