@@ -91,6 +91,14 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 refNewValue.VerticalViewAngleChanged += OnPositionPropertyChanged;
                 refNewValue.HorizontalViewAngleChanged += OnPositionPropertyChanged;
             }
+            if (refNewValue != null && ParentCollection != null && ParentCollection.TypedInterface != null)
+            {
+                UpdatePosition();
+            }
+            else
+            {
+                Position = null;
+            }
             // Runs even when both values are null, so the transform falls back to the collapsed
             // state.
             UpdateSizeAndTransform();
