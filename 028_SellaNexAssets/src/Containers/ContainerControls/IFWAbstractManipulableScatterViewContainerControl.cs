@@ -437,17 +437,17 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 }
                 else if (containerInterface.AllowTranslate)
                 {
-                    // A Vertical direction keeps the current Y, and a Horizontal direction keeps
-                    // the current X, so only the other coordinate follows the finger.
+                    // A Vertical direction keeps the current X, and a Horizontal direction keeps
+                    // the current Y, so only the other coordinate follows the finger.
                     if (containerInterface.TranslateDirection == TranslateDirection.Vertical)
                     {
                         Point currentValue = Center;
-                        candidateValue.Y = currentValue.Y;
+                        candidateValue.X = currentValue.X;
                     }
 
                     if (containerInterface.TranslateDirection == TranslateDirection.Horizontal)
                     {
-                        candidateValue.X = Center.X;
+                        candidateValue.Y = Center.Y;
                     }
                 }
             }
