@@ -104,6 +104,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
         {
             base.BindToTemplateParts();
             UpdateBorderThickness();
+            UpdateShowHandles();
             UpdateInteractionBlocker();
         }
 
@@ -333,9 +334,9 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 // Calculate the displacement vector in Global space
                 var globalVector = new Vector(RenderTransform.Value.M21, RenderTransform.Value.M22);
                 globalVector.Normalize();
-                // The centre moves by the full difference while the height changes by the same
-                // amount, so the south edge is meant to stay in place.
-                globalVector *= parameter.Value;
+                // The centre moves by the actual height change, so the south edge is meant to
+                // stay in place.
+                globalVector *= oldValue - Height;
 
                 var transforms = new TransformGroup();
                 transforms.Children.Add(RenderTransform);
@@ -428,7 +429,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 // Calculate the displacement vector in Global space
                 var globalVector = new Vector(RenderTransform.Value.M11, RenderTransform.Value.M12);
                 globalVector.Normalize();
-                globalVector *= parameter.Value;
+                globalVector *= oldValue - Width;
 
                 var refTransforms = new TransformGroup();
                 refTransforms.Children.Add(RenderTransform);
