@@ -31,6 +31,10 @@ namespace SellaNex.Assets.Containers.ContainerControls
         /// total drag so far; east and south reset it every move and send only the step.
         /// </summary>
         private Point m_ptFirstContactPosition;
+        /// <summary>
+        /// The finger that drives the resize; other fingers on the handle do not move the frame.
+        /// </summary>
+        private TouchDevice m_refActiveTouchDevice;
 
         /// <summary>
         /// Identifies the <see cref="ManipulationState"/> dependency property.
@@ -199,8 +203,12 @@ namespace SellaNex.Assets.Containers.ContainerControls
         public void OnResizeTouchDown(object sender, TouchEventArgs e)
         {
             // Touch is captured so that moves beyond the thin handle still reach it.
+            if (m_refActiveTouchDevice == null || m_refActiveTouchDevice.Captured != m_refResizeElement)
+            {
+                m_refActiveTouchDevice = e.TouchDevice;
+                m_ptFirstContactPosition = e.GetTouchPoint(m_refParentFrameScatterView).Position;
+            }
             m_refResizeElement.CaptureTouch(e.TouchDevice);
-            m_ptFirstContactPosition = e.GetTouchPoint(m_refParentFrameScatterView).Position;
             IsPressed = true;
             // Marked handled so the scatter item does not also start a drag or rotate on this
             // touch.
@@ -209,6 +217,10 @@ namespace SellaNex.Assets.Containers.ContainerControls
 
         public void OnResizeTouchMove(object sender, TouchEventArgs e)
         {
+            if (e.TouchDevice != m_refActiveTouchDevice)
+            {
+                return;
+            }
             var refNewContactPosition = e.GetTouchPoint(m_refParentFrameScatterView).Position;
 
             double refLinearDifference;
@@ -244,6 +256,10 @@ namespace SellaNex.Assets.Containers.ContainerControls
         public void OnResizeTouchUp(object sender, TouchEventArgs e)
         {
             e.TouchDevice.Capture(null);
+            if (e.TouchDevice == m_refActiveTouchDevice)
+            {
+                m_refActiveTouchDevice = null;
+            }
             // IsPressed stays true while any other finger still holds the handle.
             if (!m_refResizeElement.AreAnyTouchesCaptured)
             {
