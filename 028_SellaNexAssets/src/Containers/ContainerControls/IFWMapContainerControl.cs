@@ -598,9 +598,12 @@ namespace SellaNex.Assets.Containers.ContainerControls
                     m_refPARTIcon.Visibility = Visibility.Visible;
                     // The icon's current size and alignment are saved so UpdateIcon can restore
                     // them when it goes back to a small icon.
-                    m_refIconSize = new Size(m_refPARTIcon.Width, m_refPARTIcon.Height);
-                    m_refIconHorizontalAlignment = m_refPARTIcon.HorizontalAlignment;
-                    m_refIconVerticalAlignment = m_refPARTIcon.VerticalAlignment;
+                    if (!m_refPARTIcon.IsLargeIcon)
+                    {
+                        m_refIconSize = new Size(m_refPARTIcon.Width, m_refPARTIcon.Height);
+                        m_refIconHorizontalAlignment = m_refPARTIcon.HorizontalAlignment;
+                        m_refIconVerticalAlignment = m_refPARTIcon.VerticalAlignment;
+                    }
                     // NaN size with stretch alignment lets the large icon fill the space the
                     // thumbnail would use.
                     m_refPARTIcon.Width = Double.NaN;
