@@ -74,7 +74,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
             {
                 double tb = -intVM.Height / 2;
                 double lr = -intVM.Width / 2;
-                CustomMargin = new System.Windows.Thickness(tb, lr, tb, lr);
+                CustomMargin = new System.Windows.Thickness(lr, tb, lr, tb);
             }
         }
         /// <summary>
