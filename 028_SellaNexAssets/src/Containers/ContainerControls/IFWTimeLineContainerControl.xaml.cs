@@ -923,9 +923,12 @@ namespace SellaNex.Assets.Containers.ContainerControls
 
                     // The saved values are what UpdateIcon restores when a large icon is no longer
                     // needed.
-                    m_refIconSize = new System.Windows.Size(m_refPARTIcon.Width, m_refPARTIcon.Height);
-                    m_refIconHorizontalAlignment = m_refPARTIcon.HorizontalAlignment;
-                    m_refIconVerticalAlignment = m_refPARTIcon.VerticalAlignment;
+                    if (!m_refPARTIcon.IsLargeIcon)
+                    {
+                        m_refIconSize = new System.Windows.Size(m_refPARTIcon.Width, m_refPARTIcon.Height);
+                        m_refIconHorizontalAlignment = m_refPARTIcon.HorizontalAlignment;
+                        m_refIconVerticalAlignment = m_refPARTIcon.VerticalAlignment;
+                    }
 
                     // NaN means automatic size, so together with the Stretch alignments the icon
                     // fills the space that the thumbnail would have used.
