@@ -130,14 +130,14 @@ namespace SellaNex.Controls.Common
         #region KeyValue
 
         /// <summary>
-        /// This is derived from ButtonType and is Key.None until a non-default type is set.
+        /// This is derived from ButtonType, starting as the key of the default Shift type.
         /// </summary>
         public Key KeyValue
         {
             get { return m_KeyValue; }
         }
 
-        private Key m_KeyValue;
+        private Key m_KeyValue = Key.LeftShift;
 
         #endregion
 
@@ -337,8 +337,7 @@ namespace SellaNex.Controls.Common
 
         /// <summary>
         /// This runs only from the ButtonType change callback. A button left at the default Shift
-        /// never gets here, so its KeyValue stays Key.None and it does nothing beyond raising the
-        /// key-down and key-up events.
+        /// never gets here, so its KeyValue keeps its starting Shift key.
         /// </summary>
         private void OnSystemButtonTypeChanged()
         {
@@ -399,7 +398,7 @@ namespace SellaNex.Controls.Common
                     m_KeyValue = Key.Insert;
                     break;
                 // End and Beginning leave KeyValue at whatever the previous type had set, or at
-                // Key.None.
+                // the default Shift key.
                 case IFWKeyboardSystemKey.End:
                 case IFWKeyboardSystemKey.Beginning:
                     break;
