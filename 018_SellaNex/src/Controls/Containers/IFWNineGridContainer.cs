@@ -552,7 +552,7 @@ namespace SellaNex.Controls.Containers
             if (bitmapOriginal != null)
             {
                 var filePath = IFWFileHelper.GetAbsolutePath(ImageURI);
-                var imgNmeNoExtension = Path.ChangeExtension(filePath, null);
+                var imgNmeNoExtension = Path.ChangeExtension(filePath, null) + "|" + (IFWFileHelper.IsFile(ImageURI) ? File.GetLastWriteTimeUtc(filePath).Ticks : 0);
                 var iBdrWdth = 0;
                 var iBdrHght = 0;
                 int iCornerTopLeftWdth, iCornerTopRightWdth, iCornerBottomLeftHght, iCornerBottomRightHght;
@@ -776,9 +776,10 @@ namespace SellaNex.Controls.Containers
                 Directory.CreateDirectory(strStoreAbsolutePath);
             }
 
-            // The cache name hashes the working directory, the image path without extension and the
-            // piece size. Two pictures with the same path and sizes map to the same slice file,
-            // and an existing file is reused without cropping again.
+            // The cache name hashes the working directory, the image path without extension (with
+            // a file's last write time) and the piece size. Two pictures with the same path, write
+            // time and sizes map to the same slice file, and an existing file is reused without
+            // cropping again.
             var hash = IFWHashHelper.GetHash(Environment.CurrentDirectory + strNameWithoutExtension + strSize);
 
             return strStoreAbsolutePath + hash + strSuffix;
