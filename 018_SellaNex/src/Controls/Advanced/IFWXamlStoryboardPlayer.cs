@@ -1346,9 +1346,9 @@ namespace SellaNex.Controls.Advanced
                                 if (refKeyFramesObject != null && refKeyFramesObject.Count > 0)
                                 {
                                     // Only the last key frame in the list is inspected, on the
-                                    // assumption that frames are listed in time order. A Paced or
-                                    // Uniform KeyTime yields TimeSpan.Zero from its TimeSpan
-                                    // property, so it adds nothing.
+                                    // assumption that frames are listed in time order. Only a
+                                    // TimeSpan KeyTime has a time span; a Percent, Paced or
+                                    // Uniform one adds nothing.
                                     object refLastKeyFrame = refKeyFramesObject[refKeyFramesObject.Count - 1];
                                     PropertyInfo refLastKeyTimeProperty = refLastKeyFrame.GetType().GetProperty("KeyTime");
 
@@ -1359,7 +1359,7 @@ namespace SellaNex.Controls.Advanced
                                         // Repeat and auto-reverse are not counted. For example, a
                                         // 2 s child with RepeatBehavior 3x still gives a
                                         // NaturalDuration of 2 s.
-                                        if (refLastKeyTime.TimeSpan > refTimeSpan)
+                                        if ((refLastKeyTime.Type == KeyTimeType.TimeSpan) && (refLastKeyTime.TimeSpan > refTimeSpan))
                                         {
                                             refTimeSpan = refLastKeyTime.TimeSpan;
                                         }
