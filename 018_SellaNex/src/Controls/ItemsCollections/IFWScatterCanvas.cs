@@ -317,11 +317,12 @@ namespace SellaNex.Controls.ItemsCollections
             if (m_nManipulatedScatterViewItemNumber == Int32.MaxValue)
             {
                 // Set back all items to default zindex value
-                foreach (IFWScatterViewItem refCurrentScatterItem in InternalChildren)
+                foreach (UIElement refCurrentElement in InternalChildren)
                 {
+                    IFWScatterViewItem refCurrentScatterItem = refCurrentElement as IFWScatterViewItem;
                     // Only Front items drop to 0. VeryFront items keep Int32.MaxValue and Back
                     // items keep their own value.
-                    if (refCurrentScatterItem.RelativeZIndex == IFWRelativeZIndex.AboveInactiveItems)
+                    if (refCurrentScatterItem != null && refCurrentScatterItem.RelativeZIndex == IFWRelativeZIndex.AboveInactiveItems)
                         Panel.SetZIndex(refCurrentScatterItem, 0);
                 }
 
