@@ -1343,7 +1343,7 @@ namespace SellaNex.Layouts
             // This inverts the centring convention. With a threshold of 200, an offset of 301
             // gives Math.Round(1.5) = 2, and an offset of 501 gives Math.Round(2.5) = 2, because
             // Math.Round sends midpoints to the even integer.
-            return (int)Math.Round((m_virtualOffset - 1.0) / SwipeSensitivityThreshold);
+            return Math.Min(c - 1, (int)Math.Round((m_virtualOffset - 1.0) / SwipeSensitivityThreshold));
         }
 
         /// <summary>
