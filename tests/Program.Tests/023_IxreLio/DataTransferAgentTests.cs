@@ -186,6 +186,34 @@ namespace Program.Tests
             Directory.Delete(dir, true);
         }
 
+        // A file cut short, as by a crash while it was written, does not hold back the files after it.
+        [Fact]
+        public void Sender_GoesPastAnOlderFileThatCannotBeDecoded()
+        {
+            var dir = NewFolder();
+            var store = new RecordsStore();
+            store.Records.Add(SampleRecord());
+            var whole = store.CreateBuffer();
+            File.WriteAllBytes(Path.Combine(dir, DateTime.Now.AddMinutes(-1).ToFileTime() + ".bin"), whole.Take(whole.Length - 3).ToArray());
+            var file = WriteRecordFile(dir, ".bin", new AnalyticsRecord { { "Event", "Close" } });
+            var bodies = new List<string>();
+            string url;
+            using (StartServer(HttpStatusCode.OK, bodies, out url))
+            {
+                var sender = new RecordsSendingThreadHandler(new RecordsManager(dir, new PipeServerThreadHandler("unused")), url);
+                var thread = new Thread(sender.Run) { IsBackground = true };
+                thread.Start();
+                for (int i = 0; i < 100 && File.Exists(file); i++)
+                    Thread.Sleep(100);
+                sender.Stop();
+                thread.Join();
+            }
+
+            Assert.False(File.Exists(file));
+            Assert.Equal("Close", (string)JObject.Parse(bodies.Single())["Records"].Single()["Event"]);
+            Directory.Delete(dir, true);
+        }
+
         // The manual tool exports record files to IFL (JSON) files, which it later sends as they are.
         [Fact]
         public void IflExport_KeepsEveryRecordAndValue()
