@@ -802,23 +802,24 @@ namespace SellaNex.Presentation.View
                 if (focusedElementInputRequestor.IsInEdition) return;
             }
 
-            // Check keys which should not be taken into account
-            if ((args.Key == System.Windows.Input.Key.LeftCtrl)
-                || (args.Key == System.Windows.Input.Key.RightCtrl)
-                || (args.Key == System.Windows.Input.Key.LeftShift)
-                || (args.Key == System.Windows.Input.Key.RightShift)
-                || (args.Key == System.Windows.Input.Key.LeftAlt)
-                || (args.Key == System.Windows.Input.Key.RightAlt)
-                || (args.Key == System.Windows.Input.Key.LWin)
-                || (args.Key == System.Windows.Input.Key.RWin)
-                || (args.Key == System.Windows.Input.Key.DeadCharProcessed)
-                || (args.Key == System.Windows.Input.Key.System)
+            // Check keys which should not be taken into account; with Alt held the real key is the system key
+            var key = (args.Key == System.Windows.Input.Key.System) ? args.SystemKey : args.Key;
+            if ((key == System.Windows.Input.Key.LeftCtrl)
+                || (key == System.Windows.Input.Key.RightCtrl)
+                || (key == System.Windows.Input.Key.LeftShift)
+                || (key == System.Windows.Input.Key.RightShift)
+                || (key == System.Windows.Input.Key.LeftAlt)
+                || (key == System.Windows.Input.Key.RightAlt)
+                || (key == System.Windows.Input.Key.LWin)
+                || (key == System.Windows.Input.Key.RWin)
+                || (key == System.Windows.Input.Key.DeadCharProcessed)
+                || (key == System.Windows.Input.Key.System)
                 )
             {
                 return;
             }
 
-            TypedInterface.RaiseKeyPressed(args.Key, args.KeyboardDevice.Modifiers);
+            TypedInterface.RaiseKeyPressed(key, args.KeyboardDevice.Modifiers);
         }
         private void OnScreenViewVMBackgroundAssetChanged(object sender, IFWPropertyChangedEventArgs<AssetVM> args)
         {
