@@ -1273,6 +1273,7 @@ namespace SellaNex.Presentation.Model.Resources
 
                 // The Infos dictionary is shared by reference with the source, not copied.
                 Infos = refSource.Infos;
+                Archive = refSource.Archive;
 
                 // A new collection is assigned before filling, so the copy starts with only the
                 // cloned language values. Each one passes through OnLanguageAdded as it is added.
