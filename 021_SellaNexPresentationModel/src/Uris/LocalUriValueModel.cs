@@ -160,11 +160,12 @@ namespace SellaNex.Presentation.Model.Uris
 
         /// <summary>
         /// Data is reset first; if the service, local folder or relative path is missing it stays
-        /// null with no DataChanged.
+        /// null and DataChanged is raised only when Data held a value before.
         /// </summary>
         protected void UpdateData()
         {
             // Reset the data URI.
+            object refOldData = m_refData;
             m_refData = null;
 
             if (PlayerRuntimeStatusService != null &&
@@ -193,6 +194,10 @@ namespace SellaNex.Presentation.Model.Uris
                     m_refData = null;
                 }
 
+                RaiseDataChanged();
+            }
+            else if (refOldData != null)
+            {
                 RaiseDataChanged();
             }
         }
