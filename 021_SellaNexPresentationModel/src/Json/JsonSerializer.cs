@@ -671,7 +671,7 @@ namespace SellaNex.Presentation.Model.Json
             }
             else if (url is ExplicitUriValueModel)
             {
-                filePath = (url as ExplicitUriValueModel).ExplicitUri.AbsolutePath;
+                filePath = (url as ExplicitUriValueModel).ExplicitUri.LocalPath;
             }
             return new FileInfo(filePath);
         }
@@ -2095,8 +2095,7 @@ namespace SellaNex.Presentation.Model.Json
             FullfillCompositeInfosToJSON(refVisualModel, jsonElement);
             if (refVisualModel.Templates is ResourcePropertyValueModel)
             {
-                jsonElement.Add(JsonHelper.ToLowerFirstChar("Templates"), "player://resources/" +
-                    Uri.EscapeDataString(((ResourcePropertyValueModel)refVisualModel.Templates).Resource.Key));
+                jsonElement.Add(JsonHelper.ToLowerFirstChar("Templates"), SerializeUri(refVisualModel.Templates));
             }
             else if(refVisualModel.Templates != null)
             {
