@@ -3,19 +3,23 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using SellaNex.Presentation.Common.Helpers;
+using SellaNex.Presentation.Common.Services;
 using SellaNex.Presentation.Model;
 using SellaNex.Presentation.Model.Actions;
 using SellaNex.Presentation.Model.CollectionItemProviders;
 using SellaNex.Presentation.Model.Common;
+using SellaNex.Presentation.Model.Json;
 using SellaNex.Presentation.Model.MashUp;
 using SellaNex.Presentation.Model.Model.ReferenceContext;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.Presentation.Model.Triggers;
+using SellaNex.Presentation.Model.Uris;
 using SellaNex.Presentation.Model.Visuals;
 using SellaNex.Presentation.Model.Xml;
 using SellaNex.ServicesLocator;
+using SellaNex.ServicesLocator.Interfaces;
 using Xunit;
 
 namespace Program.Tests
@@ -162,6 +166,72 @@ namespace Program.Tests
             Func<string, VisualModel> target = name => ((VisualPropertyValueModel)copies[0].Properties.Single(p => p.Name == name).Value).Composite;
             Assert.Same(copies[1], target("Inside"));
             Assert.Same(a3, target("Outside"));
+        }
+
+        [Fact]
+        public void JsonAsset_WritesItsActionsGroup()
+        {
+            var asset = AddAsset("A1");
+            var trigger = new EventTriggerModel { Name = "T1", EventName = "Click" };
+            asset.Attachments.Add(trigger);
+            var group = new ActionsGroupModel { Name = "G1" };
+            trigger.Actions.Add(group);
+            group.Actions.Add(new NavigateModel { Target = new VisualPropertyValueModel { Composite = s2 } });
+
+            string json = Newtonsoft.Json.JsonConvert.SerializeObject(new JsonSerializer { ServicesLocator = locator }.SerializeAssetToJSON(asset, null));
+
+            Assert.Contains("{\"actionsGroup\":{\"actionsGroup\":[{", json);
+        }
+
+        [Fact]
+        public void Save_WritesTemplatesWhoseResourceIsGone_AsEmpty()
+        {
+            var asset = AddAsset("A1");
+            asset.Templates = new ResourcePropertyValueModel();
+            var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ConfigurationParser.FILE_MAIN_EXTENSTION);
+
+            new Serializer { ServicesLocator = locator }.SerializeFile(presentation, file);
+            string json = Newtonsoft.Json.JsonConvert.SerializeObject(new JsonSerializer { ServicesLocator = locator }.SerializeAssetToJSON(asset, null));
+
+            var saved = XDocument.Load(file).Root.Element("Spaces").Elements("Space").First().Element("Layer").Element("Asset");
+            File.Delete(file);
+            Assert.Equal("", (string)saved.Attribute("Templates"));
+            Assert.Contains("\"templates\":\"\"", json);
+        }
+
+        [Fact]
+        public void DataUri_ReportsItsAddressGone_WhenItsPathIsCleared()
+        {
+            locator.Add<IIFWRuntimeService>(new PlayerRuntimeStatusService { RuntimeLocalPath = Path.GetTempPath(), RuntimeDataPath = "Data/" });
+            var uri = new DataUriValueModel { ServicesLocator = locator, DataRelativePath = "a.png" };
+            Assert.NotNull(uri.Data);
+            int nChanges = 0;
+            uri.DataChanged += (s, a) => nChanges++;
+
+            uri.DataRelativePath = null;
+
+            Assert.Null(uri.Data);
+            Assert.Equal(1, nChanges);
+        }
+
+        [Fact]
+        public void Clone_OfAnInvokeServiceAction_KeepsItsPropertyPath()
+        {
+            var action = new InvokeServiceModel { Name = "Play", PropertyPath = "DomainComponent/Play" };
+
+            var copy = (InvokeServiceModel)action.Clone(locator);
+
+            Assert.Equal("DomainComponent/Play", copy.PropertyPath);
+        }
+
+        [Fact]
+        public void FullPath_OutsideAPresentation_KeepsASegmentThatRepeatsTheRootsName()
+        {
+            var menu = new SpaceModel { Name = "Menu" };
+            var layer = new LayerModel { Name = "MenuLayer" };
+            menu.Layers.Add(layer);
+
+            Assert.Equal("current://View/RootVisual/MenuLayer", layer.GetFullPath());
         }
     }
 }
