@@ -61,9 +61,13 @@ namespace SellaNex.Assets.Medias.DomainComponents
         protected override IFWProcessCancellationToken RasterizeDocument(Uri sourceUri, int dpi, string bitmapOutputFolder)
         {
             // The final argument is passed as true in both the rasterize and the thumbnail calls.
-            return IFWMediaHelper.RasterizeXpsAsync(sourceUri, dpi, bitmapOutputFolder,
+            IFWProcessCancellationToken refToken = null;
+            refToken = IFWMediaHelper.RasterizeXpsAsync(sourceUri, dpi, bitmapOutputFolder,
             result =>
             {
+                // A run that is no longer the current one leaves the token and the state alone.
+                if (refToken != null && !object.ReferenceEquals(refToken, m_refRasterizeCancellationToken))
+                    return;
                 // The token is cleared first, so that once the callback has run, no cancellation
                 // is attempted on a finished process.
                 m_refRasterizeCancellationToken = null;
@@ -79,6 +83,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
                     GoToErrorState("Error when loading (6) '" + result.DocumentUri +"'\n"+ "XpsToBitmap process failed. Check " + strXpsToBitmapLogFile + " for more information.");
                 }
             }, true);
+            return refToken;
         }
 
         /// <summary>
@@ -110,8 +115,8 @@ namespace SellaNex.Assets.Medias.DomainComponents
                 {
                     ++m_nCreateThumbTriesCount;
                   
-                    // The timer is created only once and reused, so repeated failures don't attach
-                    // extra Tick handlers.
+                    // The timer is created when none is left; the tick clears it, so a later
+                    // failure creates one on its own thread.
                     if (m_refDispatcherTimer == null)
                     {
                         m_refDispatcherTimer = new DispatcherTimer();
@@ -125,12 +130,14 @@ namespace SellaNex.Assets.Medias.DomainComponents
                     if (m_nCreateThumbTriesCount < s_nTRIES_MAX_COUNT && !m_bIsTimerRunning)
                     {
                         System.Console.WriteLine("IFWDirectoryItemDocument::CreateThumb error start the timer");
+                        var refFrame = new DispatcherFrame();
+                        m_refDispatcherTimer.Tick += (s, args) => refFrame.Continue = false;
                         m_refDispatcherTimer.Start();
                         m_bIsTimerRunning = true;
 
-                        // Dispatcher.Run pumps messages on this thread so the timer's Tick can
-                        // fire. The call does not return until that dispatcher loop exits.
-                        Dispatcher.Run();
+                        // A dispatcher frame pumps messages on this thread so the timer's Tick can
+                        // fire. The call returns at the next tick.
+                        Dispatcher.PushFrame(refFrame);
                     }                       
                 }
                     
