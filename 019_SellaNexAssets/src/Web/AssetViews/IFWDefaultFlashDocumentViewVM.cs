@@ -2353,9 +2353,10 @@ namespace SellaNex.Assets.Web.AssetViews
             {
                 String value = ((IFWKeyboardInputCommand)refCommand).Key;
                 this.InjectKey(value);
+                return true;
             }
 
-            // Unknown command types are ignored and also return false.
+            // Unknown command types are ignored and return false.
             return false;
         }
 
