@@ -10,6 +10,7 @@ using SellaNex.Assets.Collections.DomainComponents;
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.DomainComponents;
 using SellaNex.Assets.ExternalAsset.DomainComponents;
+using SellaNex.Assets.ExternalAssets.DomainComponents;
 using SellaNex.Assets.Librairies;
 using SellaNex.Assets.Librairies.PlugIns;
 using SellaNex.Assets.Medias.Contracts;
@@ -20,6 +21,7 @@ using SellaNex.Assets.Services;
 using SellaNex.Assets.Services.UriResolving;
 using SellaNex.Common;
 using SellaNex.Extensibility.PlugIns;
+using SellaNex.Presentation.Model.Resources;
 using SellaNex.ServicesLocator;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.ServicesLocator.Interfaces.PlugIns;
@@ -56,6 +58,15 @@ namespace Program.Tests
         public override bool FinalizeUriResolution(IFWUriResolutionInfos refResolutionInfo, IFWUriResolutionResult refResult)
         {
             return refResult.DomainComponent is TestNoteDCVM;
+        }
+    }
+
+    /// <summary>A resource whose runtime data is given as is.</summary>
+    public class TestDataResource : ResourceModel
+    {
+        public TestDataResource(object objData)
+        {
+            RuntimeData = objData;
         }
     }
 
@@ -145,6 +156,40 @@ namespace Program.Tests
 
             grid.ScrollDirection = IFWScrollDirection.BottomToTop;
             Assert.True(grid.InvertRowsOrder);
+        }
+
+        [Fact]
+        public void AssetGrid_KeepsTheItemCountAcrossWhenTheAxisChanges()
+        {
+            var grid = new IFWAssetGridCollectionViewVM { Axis = IFWAxis.Vertical, Columns = 3 };
+
+            grid.Axis = IFWAxis.Horizontal;
+
+            Assert.Equal(3, grid.Rows);
+        }
+
+        [Fact]
+        public void ResourcesCollection_RemovingAContractResourceLeavesTheContractAlive()
+        {
+            var note = new TestNoteDCVM();
+            note.AddReference();
+            var resources = new IFWObservableCollection<SellaNex.Interfaces.IIFWResourceModel> { new TestDataResource(note) };
+            var collection = new IFWResourcesCollectionDCVM { ResourcesList = resources };
+            Assert.Equal(new object[] { note }, collection.Items.Cast<object>());
+
+            resources.Clear();
+
+            Assert.False(note.HasBeenDisposed);
+        }
+
+        [Fact]
+        public void DynamicDataUri_TakesTheAssetNameFromAnAbsoluteUri()
+        {
+            string strParameters;
+            string strPath = IFWDynamicDataUriResolverPlugIn.GetPathWithoutParameters(new Uri("http://host/feeds/feed.json?name=Cam"), out strParameters);
+
+            Assert.Equal("/feeds/feed.json", strPath);
+            Assert.Equal("Cam", IFWExternalAssetDCVM.GetExternalAssetName(strParameters));
         }
 
         [Fact]
