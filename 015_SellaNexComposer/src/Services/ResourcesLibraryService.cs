@@ -2015,7 +2015,7 @@ namespace SellaNex.Composer.Services
                         string strLocalUrl;
                         if (dependencyModel.URI is ExplicitUriValueModel)
                         {
-                            strExplicitUrl = (dependencyModel.URI as ExplicitUriValueModel).ExplicitUri.AbsolutePath;
+                            strExplicitUrl = (dependencyModel.URI as ExplicitUriValueModel).ExplicitUri.LocalPath;
                             strFileName = Path.GetFileName(strExplicitUrl);
                         }
                         else if (dependencyModel.URI is DataUriValueModel)
