@@ -404,11 +404,11 @@ namespace SellaNex.Assets.DomainComponents
             {
                 IIFWReferencable reference = objOldValue as IIFWReferencable;
 
-                // Compares the old value as IIFWReferencable, so an old value that is not
-                // IIFWReferencable always counts as different, even when it equals the new one.
-                // Only a referencable value that is reassigned to itself leaves the counts alone
-                // and raises no change.
-                if (reference != refValue)
+                // Compares the stored references, so an old value that is not IIFWReferencable
+                // counts as different unless it is the very same instance, and null replaces it.
+                // A referencable value that is reassigned to itself leaves the counts alone and
+                // raises no change.
+                if (objOldValue != refValue)
                 {
                     // The new value goes into the map before the old reference is released, so
                     // handlers triggered by RemoveReference already see the new value.
