@@ -371,7 +371,7 @@ namespace SellaNex.Assets.ExternalAssets.Export
             // yields indices 0 and 1; the upper bound is clipped to Items.Count, so an oversized
             // count returns only what exists.
             nStartIndex -= StartIndex;
-            if (nStartIndex < Items.Count)
+            if (nStartIndex >= 0 && nStartIndex < Items.Count)
             {
                 List<IIFWContract> refSubItems = new List<IIFWContract>();
                 for (long iIndex = nStartIndex; iIndex < Math.Min(nStartIndex + nItemsCount, Items.Count); ++iIndex)
@@ -382,14 +382,15 @@ namespace SellaNex.Assets.ExternalAssets.Export
                 return refSubItems;
             }
 
-            // A start past the end returns null rather than an empty list, so callers must check
-            // for null. GetItemAt calls FirstOrDefault on this result directly.
+            // A start before StartIndex or past the end returns null rather than an empty list,
+            // so callers must check for null.
             return null;
         }
 
         public object GetItemAt(long nIndex)
         {
-            return GetData(nIndex, 1).FirstOrDefault<IIFWContract>();
+            List<IIFWContract> refData = GetData(nIndex, 1);
+            return refData != null ? refData.FirstOrDefault<IIFWContract>() : null;
         }
 
         public void CancelRequest(long nQueryId)
