@@ -471,17 +471,17 @@ namespace SellaNex.Assets.PlugIns.GreyBox
             strPropertiesBindToInterface =  s_strAssetViewControlBindToInterfacePropertyCode;
             strPropertiesBindToInterface = strPropertiesBindToInterface.Replace("%ASSETVIEWVM%", AssetViewClassName);
             strPropertiesBindToInterface = strPropertiesBindToInterface.Replace("%PROPERTY_NAME%", refPropertyInfos.Name);
-            strPropertiesBindToInterface = strPropertiesBindToInterface.Replace("%PROPERTY_TYPE%", refPropertyInfos.PropertyType.Name);
+            strPropertiesBindToInterface = strPropertiesBindToInterface.Replace("%PROPERTY_TYPE%", GetSourceTypeName(refPropertyInfos.PropertyType));
 
             strPropertiesUnbindFromInterface = s_strAssetViewControlUnbindFromInterfacePropertyCode;
             strPropertiesUnbindFromInterface = strPropertiesUnbindFromInterface.Replace("%ASSETVIEWVM%", AssetViewClassName);
             strPropertiesUnbindFromInterface = strPropertiesUnbindFromInterface.Replace("%PROPERTY_NAME%", refPropertyInfos.Name);
-            strPropertiesUnbindFromInterface = strPropertiesUnbindFromInterface.Replace("%PROPERTY_TYPE%", refPropertyInfos.PropertyType.Name);
+            strPropertiesUnbindFromInterface = strPropertiesUnbindFromInterface.Replace("%PROPERTY_TYPE%", GetSourceTypeName(refPropertyInfos.PropertyType));
 
             strPropertiesHandleInterfacePropertyChanged = s_strAssetViewControlInterfacePropertyChangeHandlerCode;
             strPropertiesHandleInterfacePropertyChanged = strPropertiesHandleInterfacePropertyChanged.Replace("%ASSETVIEWVM%", AssetViewClassName);
             strPropertiesHandleInterfacePropertyChanged = strPropertiesHandleInterfacePropertyChanged.Replace("%PROPERTY_NAME%", refPropertyInfos.Name);
-            strPropertiesHandleInterfacePropertyChanged = strPropertiesHandleInterfacePropertyChanged.Replace("%PROPERTY_TYPE%", refPropertyInfos.PropertyType.Name);
+            strPropertiesHandleInterfacePropertyChanged = strPropertiesHandleInterfacePropertyChanged.Replace("%PROPERTY_TYPE%", GetSourceTypeName(refPropertyInfos.PropertyType));
         }
 
 
