@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using SellaNex.Assets.Assets;
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.Converters;
@@ -11,6 +12,7 @@ using SellaNex.Assets.PlugIns;
 using SellaNex.Assets.Resolvers;
 using SellaNex.Assets.Services;
 using SellaNex.Assets.Services.UriResolving;
+using SellaNex.Assets.States;
 using SellaNex.Extensibility.PlugIns;
 using SellaNex.ServicesLocator;
 using SellaNex.ServicesLocator.Interfaces.PlugIns;
@@ -73,6 +75,21 @@ namespace Program.Tests
             Assert.Equal(typeof(TestDrawingDCVM), resolution.DomainComponentInfos.Type);
             Assert.IsType<TestDrawingDCVM>(resolver.Resolve(resolution).DomainComponent);
             Assert.Empty(resolver.GetCompliantResolutions(new Uri("file:///tmp/plan.txt"), null, configuration));
+        }
+
+        [Fact]
+        public void Asset_LeavesTheErrorStateWhenItsUriIsCleared()
+        {
+            var locator = new IFWServicesLocator();
+            locator.Add<IIFWPlugInsService>(new IFWPlugInsService(locator));
+            locator.Add<IIFWDomainComponentsLibrary>(new IFWDomainComponentsLibrary(locator));
+            locator.Add<IIFWUriResolver>(new IFWUriResolver(locator));
+            var asset = new IFWAssetVM { ServicesLocator = locator };
+
+            asset.Uri = new Uri("file:///tmp/plan.txt");
+            Assert.IsType<IFWErrorStateVM>(asset.State);
+            asset.Uri = null;
+            Assert.IsType<IFWUninitializedStateVM>(asset.State);
         }
 
         [Fact]
