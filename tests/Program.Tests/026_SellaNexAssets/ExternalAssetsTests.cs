@@ -146,6 +146,65 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ExportInterface_IsBuiltAgainWhenTheAssetNameChanges()
+        {
+            File.WriteAllText(Path.Combine(m_Folder, "queues.js"),
+                "function Inbox() { this.size = 1; } function Outbox() { this.size = 2; }");
+            string path = Path.Combine(m_Folder, "queues.ifd");
+            var shared = new Dictionary<string, object> { { "isInterfaceAsset", true }, { "if.shareInterface", true } };
+            File.WriteAllText(path, JsonConvert.SerializeObject(new Dictionary<string, object>
+            {
+                { "name", "queues" }, { "version", "1.0" }, { "protocol", "js" },
+                { "if.dependencies", new[] { "queues.js" } },
+                { "resources", new Dictionary<string, object> { { "Inbox", shared }, { "Outbox", shared } } },
+                { "schemas", new Dictionary<string, object>
+                    {
+                        { "Inbox", new { id = "Inbox", type = "object", properties = new { size = new { type = "integer" } } } },
+                        { "Outbox", new { id = "Outbox", type = "object", properties = new { size = new { type = "integer" } } } }
+                    } }
+            }));
+            m_Locator.Add<IIFWExternalAssetDescriptorManager>(new IFWExternalAssetDescriptorManager { ServicesLocator = m_Locator });
+            m_Locator.Add<IIFWInvokationService>(new IFWDefaultInvokationService());
+
+            var asset = new SellaNex.Assets.ExternalAssets.DomainComponents.IFWExternalAssetDCVM { ServicesLocator = m_Locator };
+            asset.DescriptorPath = new Uri(path);
+            asset.ExternalAssetName = "Inbox";
+            int exportProperties = asset.DynamicProperties.Count(p => p.Name.StartsWith("Export"));
+            int exportEvents = asset.DynamicEvents.Count(e => e.Name.StartsWith("ExportSelection"));
+            asset.ExternalAssetName = "Outbox";
+
+            Assert.NotEqual(0, exportProperties);
+            Assert.Equal(exportProperties, asset.DynamicProperties.Count(p => p.Name.StartsWith("Export")));
+            Assert.Equal(exportEvents, asset.DynamicEvents.Count(e => e.Name.StartsWith("ExportSelection")));
+            object size;
+            Assert.True(asset.GetDynamicPropertyValue("size", out size));
+            Assert.Equal(2, Convert.ToInt32(size));
+        }
+
+        [Fact]
+        public void RelativeSystemDependency_ThatIsMissing_MakesTheDescriptorUnavailable()
+        {
+            File.WriteAllText(Path.Combine(m_Folder, "data.json"), "{ }");
+
+            var descriptor = ReadDescriptor("data.ifd", new Dictionary<string, object>
+            {
+                { "name", "data" }, { "version", "1.0" }, { "protocol", "file_json" },
+                { "if.dependencies", new[] { "data.json" } },
+                { "if.systemDependencies", new[] { new Dictionary<string, object> { { "path", "missing-runtime.dll" }, { "errorMessage", "Install the runtime" } } } }
+            });
+
+            Assert.False(descriptor.AvailabilityInfo.IsAvailable);
+            Assert.True(descriptor.AvailabilityInfo.Error.HasFlag(IFWAvailabilityErrorCode.Error_XX_systemDependencyNotFound));
+            Assert.Equal("Install the runtime", descriptor.AvailabilityInfo.ErrorMessage);
+        }
+
+        [Fact]
+        public void ExternalAssetName_IsFoundBesideATokenWithoutValue()
+        {
+            Assert.Equal("Cam", SellaNex.Assets.ExternalAssets.DomainComponents.IFWExternalAssetDCVM.GetExternalAssetName("preview&name=Cam"));
+        }
+
+        [Fact]
         public void UnsignedDescriptor_IsRefusedBelowTheEnterpriseEdition()
         {
             // No licence is installed: the edition level is below ENTERPRISE and the signature of
