@@ -747,7 +747,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                                 // Enum types are always converted, even when the default is null.
                                 // Other non-primitive types are converted only when a default
                                 // exists. Primitive defaults are kept as they are.
-                                if ((defaultValue != null && !pType.CheckIsPrimitive()) || pType.CheckIsEnum())
+                                if (pType != null && ((defaultValue != null && !pType.CheckIsPrimitive()) || pType.CheckIsEnum()))
                                 {
                                     defaultValue = IFWReflection.ConvertToType(pType, defaultValue);
                                 }
