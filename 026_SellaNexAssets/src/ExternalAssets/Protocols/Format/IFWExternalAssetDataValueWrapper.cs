@@ -266,18 +266,16 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format
                     return uriResult;
                 }
 
-                // The converter result is discarded, so coordinate values still fall through to
-                // the standard conversion below.
                 if (conversionType == typeof(IFWLatitude))
                 {
                     var refTypeConverter = new IFWLatitudeTypeConverter();
-                    refTypeConverter.ConvertFrom(null, System.Globalization.CultureInfo.InvariantCulture, m_sValue);
+                    return refTypeConverter.ConvertFrom(null, System.Globalization.CultureInfo.InvariantCulture, m_sValue);
                 }
 
                 if (conversionType == typeof(IFWLongitude))
                 {
                     var refTypeConverter = new IFWLongitudeTypeConverter();
-                    refTypeConverter.ConvertFrom(null, System.Globalization.CultureInfo.InvariantCulture, m_sValue);
+                    return refTypeConverter.ConvertFrom(null, System.Globalization.CultureInfo.InvariantCulture, m_sValue);
                 }
 
                 // convert standard types
