@@ -220,9 +220,8 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
 
         public object GetItemAt(long nIndex)
         {
-            // GetData returns null out of range, so this throws rather than returning null for a
-            // bad index.
-            return GetData(nIndex, 1).FirstOrDefault();
+            // GetData returns null out of range, so a bad index gives null.
+            return GetData(nIndex, 1)?.FirstOrDefault();
         }
 
         public void GetData(long nQueryId, long nStartIndex, long nItemsCount, DataRetrievedDelegate dlgCallback)
