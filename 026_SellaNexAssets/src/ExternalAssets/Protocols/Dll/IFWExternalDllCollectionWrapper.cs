@@ -221,7 +221,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
         public object GetItemAt(long nIndex)
         {
             // Takes a 1-based index like the other GetData overloads.
-            return this.GetData(nIndex, 1).FirstOrDefault();
+            return this.GetData(nIndex, 1)?.FirstOrDefault();
         }
 
         public void GetData(long nQueryId, long nStartIndex, long nItemsCount, DataRetrievedDelegate dlgCallback)
@@ -247,7 +247,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
             // position 2.
             nStartIndex -= StartIndex;
 
-            if (nStartIndex < Count)
+            if (nStartIndex >= 0 && nStartIndex < Count)
             {
                 // The array is sized for the full request; slots past the end of the source stay
                 // null and are removed before returning.
