@@ -522,21 +522,25 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
 							// the parameter carries no external asset info.
 							blIsRegisteredPropertyReadOnly = refExternalParameter.ReadOnly == false;
 						}
-						var refType = this.Protocol.Descriptor.GetDescriptorTypeByName(refExternalParameter.ValueType);
-						IFWDynamicPropertyInfo refDynamicProperty = this.RegisterDynamicProperty(refExternalParameter.Name, refType, refExternalParameter.DefaultValue, true, blIsRegisteredPropertyReadOnly, refExternalParameter.DefaultValue);
+						var refType = this.Protocol.Descriptor.GetDescriptorTypeByName(refParameter.ValueType);
+						IFWDynamicPropertyInfo refDynamicProperty = this.RegisterDynamicProperty(refParameter.Name, refType, refParameter.DefaultValue, true, blIsRegisteredPropertyReadOnly, refParameter.DefaultValue);
 
 						// Hack : register metadata
 						IFWComposerRangeConstraintInfo refRangeConstraint = null;
-						if(refExternalParameter.Minimum != null || refExternalParameter.Maximum != null)
+						if(refExternalParameter != null && (refExternalParameter.Minimum != null || refExternalParameter.Maximum != null))
 						{
-							// TryParse leaves 0 for a missing or unparsable bound. For example,
-							// Minimum "5" with no Maximum gives a range of 5 to 0 with step 1.
+							// TryParse leaves 0 for a missing or unparsable minimum, and a missing or
+							// unparsable maximum is left open. For example, Minimum "5" with no
+							// Maximum gives a range of 5 upwards with step 1.
 							double dMin, dMax;
 							double.TryParse(refExternalParameter.Minimum, out dMin);
-							double.TryParse(refExternalParameter.Maximum, out dMax);
+							if(!double.TryParse(refExternalParameter.Maximum, out dMax))
+							{
+								dMax = double.MaxValue;
+							}
 							refRangeConstraint = new IFWComposerRangeConstraintInfo(dMin, dMax, 1);
 						}
-						IFWComposerInfo refInfo = new IFWComposerInfo(refExternalParameter.Name, refExternalParameter.Description, refExternalParameter.Title, "", "", "", "", IFWComposerResourceRole.None, true, false, refRangeConstraint);
+						IFWComposerInfo refInfo = new IFWComposerInfo(refParameter.Name, refExternalParameter != null ? refExternalParameter.Description : "", refExternalParameter != null ? refExternalParameter.Title : refParameter.Name, "", "", "", "", IFWComposerResourceRole.None, true, false, refRangeConstraint);
 						refDynamicProperty.RegisterMetadata("Composer", refInfo);
 					}
 				}
