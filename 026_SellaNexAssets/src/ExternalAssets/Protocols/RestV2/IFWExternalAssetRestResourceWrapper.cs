@@ -203,6 +203,8 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV2
 			IList<IParameter> lstProps = Protocol.GetTopProperties( false );
 			if ( lstProps != null )
 			{
+				if ( dicParameters == null )
+					dicParameters = new Dictionary<string, object>();
 				foreach ( IParameter parameter in lstProps )
 				{
 					// Values already given by the caller win; top resource properties only fill
