@@ -147,7 +147,10 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV2
 
             // Starts a worker the first time a key is seen. Afterwards the existing thread is kept
             // while alive, or replaced by a new one if it has ended.
-            s_refAsyncRequestThread.AddOrUpdate(key, CreateAsyncRequestThreadDelegate, UpdateAsyncRequestThreadDelegate);
+            lock (s_refAsyncRequestThread)
+            {
+                s_refAsyncRequestThread.AddOrUpdate(key, CreateAsyncRequestThreadDelegate, UpdateAsyncRequestThreadDelegate);
+            }
         }
 
         public static void CancelAsyncRestRequest(IFWAsyncRestRequestContext request)
