@@ -205,6 +205,102 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void JavaScriptConnector_RaisesAnEventSentWithMoreArgumentsThanDeclared()
+        {
+            File.WriteAllText(Path.Combine(m_Folder, "bell.js"),
+                "function Bell() { this.listeners = []; }" +
+                "Bell.prototype.on = function (name, listener) { if (name === 'rung') this.listeners.push(listener); };" +
+                "Bell.prototype.ring = function () { for (var i = 0; i < this.listeners.length; i++) this.listeners[i](3, 'loud'); return 3; };");
+            string path = Path.Combine(m_Folder, "bell.ifd");
+            File.WriteAllText(path, JsonConvert.SerializeObject(new Dictionary<string, object>
+            {
+                { "name", "bell" }, { "version", "1.0" }, { "protocol", "js" },
+                { "if.dependencies", new[] { "bell.js" } },
+                { "resources", new Dictionary<string, object> { { "Bell", new Dictionary<string, object>
+                    {
+                        { "isInterfaceAsset", true },
+                        { "methods", new { ring = new { response = new { type = "integer" } } } },
+                        { "events", new { rung = new { properties = new { times = new { type = "integer" } } } } }
+                    } } } },
+                { "schemas", new Dictionary<string, object> { { "Bell", new { id = "Bell", type = "object" } } } }
+            }));
+            m_Locator.Add<IIFWExternalAssetDescriptorManager>(new IFWExternalAssetDescriptorManager { ServicesLocator = m_Locator });
+            m_Locator.Add<IIFWInvokationService>(new IFWDefaultInvokationService());
+            var asset = new SellaNex.Assets.ExternalAssets.DomainComponents.IFWExternalAssetDCVM { ServicesLocator = m_Locator };
+            asset.DescriptorPath = new Uri(path);
+            asset.ExternalAssetName = "Bell";
+            var rung = new List<object>();
+            asset.AddTreeEventHandler("rung", (SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeEventHandler)((sender, args) =>
+                rung.Add(((SellaNex.Dynamic.IFWDynamicTreeEventArgs)args).DynamicParameters["times"])));
+
+            asset.InvokeDynamicMethod("ring", new Dictionary<string, object>());
+
+            Assert.Equal(new object[] { 3 }, rung.ToArray());
+        }
+
+        [Fact]
+        public void ExcelConnector_ShowsTheMinutesOfADateAndTimeCell()
+        {
+            string workbookPath = Path.Combine(m_Folder, "meetings.xlsx");
+            using (var workbook = new XLWorkbook())
+            {
+                var sheet = workbook.AddWorksheet("Meetings");
+                sheet.Cell(1, 1).Value = "When";
+                sheet.Cell(2, 1).Value = new DateTime(2020, 3, 4, 10, 25, 0);
+                sheet.Cell(2, 1).Style.NumberFormat.Format = "dd/mm/yyyy hh:mm";
+                workbook.SaveAs(workbookPath);
+            }
+            var generated = new IFWExternalAssetExcelProtocol(m_Locator, null).GenerateDescriptor(workbookPath);
+            var descriptor = ReadDescriptor("meetings.ifd", IFWJsonWriter.Convert(generated));
+            var protocol = IFWExternalAssetFactory.CreateProtocolFromDescriptor(m_Locator, descriptor);
+            var meetings = (IFWExternalAssetExcelSheetWrapper)protocol.GetExternalAssetInstance(descriptor.GetExternalAssetByName("Meetings"));
+
+            object when;
+            ((SellaNex.Assets.DomainComponents.IFWAbstractDynamicDCVM)meetings.GetItemAt(meetings.StartIndex)).GetDynamicPropertyValue("When", out when);
+
+            Assert.Equal("04/03/2020 10:25", Convert.ToString(when));
+        }
+
+        [Fact]
+        public void ExcelFile_KeepsAWorkbookWhoseExtensionIsUpperCase()
+        {
+            string workbookPath = Path.Combine(m_Folder, "STOCK.XLSX");
+            using (var workbook = new XLWorkbook())
+            {
+                workbook.AddWorksheet("Products").Cell(1, 1).Value = "Name";
+                workbook.SaveAs(workbookPath);
+            }
+
+            // The folder is watched already, as the descriptor manager watches it.
+            m_Locator.Resolve<IIFWFileWatchersService>().GetFileWatcher(m_Folder);
+
+            new ExcelFile(m_Locator, workbookPath).Dispose();
+
+            Assert.True(File.Exists(workbookPath));
+        }
+
+        [Fact]
+        public void DataValue_ReadsADecimalNumberUnderACultureWithADecimalComma()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+            try
+            {
+                Assert.Equal(1.5, Convert.ToDouble(new SellaNex.Assets.ExternalAssets.Protocols.Format.IFWExternalAssetDataValueWrapper("1.5", null)));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void DllWrapperOfANullItem_IsDisposedWithoutError()
+        {
+            new IFWExternalAssetDllWrapper(null, null, null, m_Locator).Dispose();
+        }
+
+        [Fact]
         public void UnsignedDescriptor_IsRefusedBelowTheEnterpriseEdition()
         {
             // No licence is installed: the edition level is below ENTERPRISE and the signature of
