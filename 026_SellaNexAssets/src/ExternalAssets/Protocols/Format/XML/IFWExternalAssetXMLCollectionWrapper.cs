@@ -187,14 +187,13 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format.XML
 
         /// <summary>
         /// Returns null when the start is past the end. The end is clamped to Count, so GetData(3,
-        /// 10) on 4 items returns items 3 and 4. A start below StartIndex gives a negative index
-        /// and throws.
+        /// 10) on 4 items returns items 3 and 4. A start below StartIndex returns null too.
         /// </summary>
         public List<IIFWContract> GetData(long nStartIndex, long nItemsCount)
         {
             nStartIndex -= StartIndex;
 
-            if(nStartIndex  < Count)
+            if(nStartIndex >= 0 && nStartIndex  < Count)
             {
                 var lstResults = new List<IIFWContract>();
                 for (long nCurrentIndex = nStartIndex; nCurrentIndex < System.Math.Min(nStartIndex + nItemsCount, Count); nCurrentIndex++)
