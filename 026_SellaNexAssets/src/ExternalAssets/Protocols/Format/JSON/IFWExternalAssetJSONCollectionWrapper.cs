@@ -155,13 +155,12 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format.JSON
 
         /// <summary>
         /// Returns items in range; for example with Count 5, start 4 and count 10 gives items 4 and
-        /// 5. A start past the end returns null; a start below 1 gives a negative index that
-        /// throws.
+        /// 5. A start past the end or below StartIndex returns null.
         /// </summary>
         public List<IIFWContract> GetData(long nStartIndex, long nItemsCount)
         {
             nStartIndex -= StartIndex;
-            if (nStartIndex < Count)
+            if (nStartIndex >= 0 && nStartIndex < Count)
             {
                 var refWrapped = new List<IIFWContract>();
                 for (var nIndex = nStartIndex; nIndex < Math.Min(nStartIndex + nItemsCount, Count); ++nIndex)
