@@ -105,24 +105,9 @@ namespace SellaNex.Composer.Controls
             Unloaded -= OnUnloaded;
             Unloaded += OnUnloaded;
 
-            if (m_refPARTPopUp != null || m_refPARTToggleButton != null)
+            if (m_refPARTPopUp == null && m_refPARTToggleButton == null)
             {
-                return;
-            }
-
-            m_refPARTPopUp = this.GetTemplateChild("Popup") as Popup;
-            m_refPARTToggleButton = this.GetTemplateChild("ToggleButton") as ToggleButton;
-
-            if (m_refPARTToggleButton != null)
-            {
-                m_refPARTToggleButton.Checked += OnToggleButtonCheckingStateChanged;
-                m_refPARTToggleButton.Unchecked += OnToggleButtonCheckingStateChanged;
-            }
-
-            if (m_refPARTPopUp != null)
-            {
-                m_refPARTPopUp.Opened += OnPopUpOpeningStateChanged;
-                m_refPARTPopUp.Closed += OnPopUpOpeningStateChanged;
+                AttachTemplateParts();
             }
         }
 
@@ -201,8 +186,15 @@ namespace SellaNex.Composer.Controls
                 m_refPARTPopUp = null;
             }
 
-            // Parts are looked up by the names "Popup" and "ToggleButton"; a template using other
-            // names leaves both null and disables the syncing.
+            AttachTemplateParts();
+        }
+
+        /// <summary>
+        /// Parts are looked up by the names "Popup" and "ToggleButton"; a template using other
+        /// names leaves both null and disables the syncing.
+        /// </summary>
+        private void AttachTemplateParts()
+        {
             m_refPARTPopUp = this.GetTemplateChild("Popup") as Popup;
             m_refPARTToggleButton = this.GetTemplateChild("ToggleButton") as ToggleButton;
 
