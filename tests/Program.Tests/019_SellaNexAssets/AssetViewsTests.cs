@@ -113,7 +113,8 @@ namespace Program.Tests
             string strFile = Path.Combine(m_strFolder, "data.xml");
             File.WriteAllText(strFile, "<data><item id=\"1\" name=\"one\"/><item id=\"2\" name=\"two\"/></data>");
             var locator = new IFWServicesLocator();
-            locator.Add<IIFWInvokationService>(new IFWDefaultInvokationService());
+            var mainThread = new QueuedInvokationService();
+            locator.Add<IIFWInvokationService>(mainThread);
             var source = new IFWXmlFileDataSourceDCVM { ServicesLocator = locator, XmlNodeForEntity = "item", EntityAttributeKey = "id" };
             source.Source = new Uri(strFile);
 
@@ -124,6 +125,7 @@ namespace Program.Tests
             for (int i = 0; i < 100 && !Ids(source).SequenceEqual(new[] { "1", "3" }); i++)
             {
                 Thread.Sleep(100);
+                mainThread.RunQueued();
             }
 
             Assert.Equal(new[] { "1", "3" }, Ids(source));
@@ -132,6 +134,18 @@ namespace Program.Tests
             Assert.True(refFirst.GetDynamicPropertyValue("name", out objName));
             Assert.Equal("uno", objName);
             source.Source = null;
+        }
+
+        /// <summary>The file watcher's reloads wait, as on the program's main thread, until the test runs them.</summary>
+        private class QueuedInvokationService : IIFWInvokationService
+        {
+            private readonly System.Collections.Concurrent.ConcurrentQueue<Action> m_Queue = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+            public void RunQueued() { Action action; while (m_Queue.TryDequeue(out action)) action(); }
+            public void InvokeOnMainThread(Action actAction) { m_Queue.Enqueue(actAction); }
+            public void InvokeOnMainThread(Action actAction, IFWInvokationPriorities ePriority) { m_Queue.Enqueue(actAction); }
+            public void RegisterRenderingTimeAction(Predicate<object> actAction) { }
+            public void UnregisterRenderingTimeAction(Predicate<object> actAction) { }
+            public void Dispose() { }
         }
 
         private static IEnumerable<string> Ids(IFWXmlFileDataSourceDCVM refSource)
