@@ -145,7 +145,7 @@ namespace SellaNex.Assets.Controller3D
                 
             // Each end is weighted by how close the mid point is to it. For example, a mid point
             // one quarter of the way from the first point gives weights 0.75 and 0.25.
-            double dRatioMidToP1 = 1 - vecMidToP1Direction.Length / vecSideDirection.Length;
+            double dRatioMidToP1 = vecSideDirection.Length == 0 ? 1 : 1 - vecMidToP1Direction.Length / vecSideDirection.Length;
             double dRatioMidToP2 = 1 - dRatioMidToP1;
 
             // Only position and roll, pitch and yaw are blended, each one independently and
