@@ -226,11 +226,15 @@ namespace SellaNex.Assets.Controller3D
         }
 
         /// <summary>
-        /// This applies the new scale to every container. Unlike the viewport handler, it does not
-        /// check CollectionContainers for null first.
+        /// This applies the new scale to every container. Like the viewport handler, it skips
+        /// the loop when CollectionContainers is null.
         /// </summary>
         protected override void HandlePixelsPer3dUnitChanged(double refOldValue, double refNewValue)
         {
+            if (CollectionContainers == null)
+            {
+                return;
+            }
             foreach (IIFWContainerControl container in CollectionContainers)
             {
                 (container as IFWControl3D).PixelsPer3dUnit = refNewValue;
@@ -293,9 +297,9 @@ namespace SellaNex.Assets.Controller3D
             IFWControl3D refContainer3D = refContainer as IFWControl3D;
             IFWCollectionRealizedItemVM refItemForVisual = Collection.GetRealizedItemFromVisual(refContainer.ContainerInterface.Visual);
             // Children are inserted at the realized item's Position, so the 3D child order follows
-            // the collection order. This assumes every lower position is already present in the
-            // host. A position beyond the current child count throws.
-            m_refContainersHost.Children.Insert((int)refItemForVisual.Position, refContainer3D);
+            // the collection order. A position beyond the current child count appends the child
+            // at the end of the host.
+            m_refContainersHost.Children.Insert(Math.Min((int)refItemForVisual.Position, m_refContainersHost.Children.Count), refContainer3D);
             RegisterContainerModel(refContainer, refContainer3D, bUpdateDisplayedVisuals);
         }
 
@@ -308,6 +312,7 @@ namespace SellaNex.Assets.Controller3D
             {
                 IFWContainableVisualVM refContainableVisual = m_mapContainersControlsToVisual[refContainer];
                 refContainableVisual.ContainerInterfaceChanged -= OnContainerContainerInterfaceChanged;
+                m_mapContainersControlsToVisual.Remove(refContainer);
             }
             IFWControl3D refContainer3D = refContainer as IFWControl3D;
             UnregisterContainerModel(refContainer, refContainer3D, bUpdateDisplayedVisuals);
