@@ -914,6 +914,7 @@ namespace SellaNex.Assets.Controller3D
         {
             UpdateCameraProperties();
             UpdateAmbiantLightProperties();
+            UpdateDirectionalLightProperties();
             // The controller's camera focus is reset and then the animation is disabled, so the
             // first frame after a template change jumps straight to position.
             Controller.ResetCameraFocus();
