@@ -329,10 +329,10 @@ namespace SellaNex.Assets.Controller3D
                                                                                             new Point(1, 1),
                                                                                             new Point(1, 0),
                                                                                             new Point(0, 0),
-                                                                                            new Point(1, 1),
                                                                                             new Point(0, 1),
-                                                                                            new Point(0, 0),
-                                                                                            new Point(1, 0)
+                                                                                            new Point(1, 1),
+                                                                                            new Point(1, 0),
+                                                                                            new Point(0, 0)
                                                                                         });
 
                     // The back triangles wind in the opposite direction to the front ones, so each
@@ -352,9 +352,9 @@ namespace SellaNex.Assets.Controller3D
         {
             // Before InitializeModelVisual3D creates GeometryModel3D this does nothing. Texture
             // changes made earlier are applied when initialisation calls it.
-            if (DomainComponent != null && GeometryModel3D != null)
+            if (GeometryModel3D != null)
             {
-                if (DomainComponent.Source != null && Image != null && Image.ImageData != null)
+                if (DomainComponent != null && DomainComponent.Source != null && Image != null && Image.ImageData != null)
                 {
                     ImageBrush _refImageBrush = new ImageBrush(Image.ImageData);
                     _refImageBrush.ViewportUnits = BrushMappingMode.Absolute;
