@@ -459,7 +459,7 @@ namespace SellaNex.Assets.Controller3D
                         Point ptScreen = default(Point);
                         try
                         {
-                            ptScreen = m_ptLastDetectedTapPosition;
+                            ptScreen = this.ViewportDescription.Viewport.PointToScreen(m_ptLastDetectedTapPosition);
                         }
                         catch (Exception)
                         {
