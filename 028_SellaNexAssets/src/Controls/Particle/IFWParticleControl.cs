@@ -875,12 +875,21 @@ namespace SellaNex.Assets.Controls.Particle
             // skipped.
             mainWindow = Helpers.IFWVisualHelper.FindAncestor<Window>(this);
             BindToWindowEvents();
+            if (frameTimer != null && pm != null)
+            {
+                lastTick = Environment.TickCount;
+                frameTimer.Start();
+            }
 
         }
 
         protected void OnUnloaded(object sender, RoutedEventArgs e)
         {
             UnbindFromWindowEvents();
+            if (frameTimer != null)
+            {
+                frameTimer.Stop();
+            }
         }
 
         protected void OnSizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
@@ -1098,9 +1107,9 @@ namespace SellaNex.Assets.Controls.Particle
                 frameRate = frameCount;
                 frameCount = 0;
 
-                // pm is dereferenced here and in pm.Update below. The timer only starts in
-                // OnApplyTemplate, just before pm is created, and both run on the dispatcher
-                // thread, so pm is set by the first tick.
+                // pm is dereferenced here and in pm.Update below. The timer starts in
+                // OnApplyTemplate, just before pm is created, or in OnLoaded once pm exists, and
+                // both run on the dispatcher thread, so pm is set by the first tick.
                 if (refFrameRateLabel != null)
                     refFrameRateLabel.Content = "FPS: " + frameRate.ToString() + "  Particles: " + pm.ActiveParticleCount.ToString();
             }
