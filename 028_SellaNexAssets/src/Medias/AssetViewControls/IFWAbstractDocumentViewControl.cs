@@ -1058,7 +1058,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                     }
                 }
 
-                if (refDomainComponent != null && refDomainComponent.Pages != null)
+                if (m_lstDeferredPages == null && refDomainComponent != null && refDomainComponent.Pages != null)
                 {
                     // Pages are exposed to the list box through a deferred collection marshalled
                     // to this control's dispatcher at Input priority and guarded by the domain's
