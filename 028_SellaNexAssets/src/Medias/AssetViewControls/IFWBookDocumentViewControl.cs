@@ -588,7 +588,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
         {
             // Read before UpdateSlider overwrites the slider value, because the old slider value
             // is the previous sheet index used below to tell forward from backward turns.
-            int iOldPageIndex = (int)this.m_refPARTSlider.Value;
+            int iOldPageIndex = this.m_refPARTSlider != null ? (int)this.m_refPARTSlider.Value : this.m_refPARTBook.CurrentSheetIndex;
 
             this.UpdateSlider();
 
