@@ -611,7 +611,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 		{
 			// Touch or click during playback shows the bar and restarts the hide countdown, but
 			// only when the container lets the content be interacted with or selected.
-			if (TypedInterface.CurrentState == IFWMediaState.Playing)
+			if (TypedInterface != null && TypedInterface.CurrentState == IFWMediaState.Playing)
 			{
 				if (TypedInterface.ContainerContentRelation == ContainerContentRelations.ModalManipulated ||
 				    TypedInterface.ContainerContentRelation == ContainerContentRelations.Interacted ||
@@ -1094,7 +1094,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
 				// When stopped, the slider and caption show zero whatever position the view model
 				// holds.
-				if (m_refPARTVideo.CurrentState != IFWMediaState.Stopped)
+				if (m_refPARTVideo == null || m_refPARTVideo.CurrentState != IFWMediaState.Stopped)
 				{
 					m_refPARTVideoPositionSlider.Value = refAssetViewVM.Position.Ticks;
 				}
@@ -1111,7 +1111,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 			{
 				if (m_refPARTCurrentTime != null)
 				{
-					if (m_refPARTVideo.CurrentState != IFWMediaState.Stopped)
+					if (m_refPARTVideo == null || m_refPARTVideo.CurrentState != IFWMediaState.Stopped)
 					{
 						m_refPARTCurrentTime.Text =
 							m_refTicksToDurationConverter.Convert((double) refAssetViewVM.Position.Ticks, null, null, null) as string;
