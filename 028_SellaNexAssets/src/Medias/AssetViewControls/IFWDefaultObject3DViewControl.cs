@@ -302,7 +302,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
         protected void OnAssetViewVMResetCameraAsked(IFWTreeViewModel refSource, IFWTreeEventArgs refArgs)
         {
-            if (this.TypedInterface != null)
+            if (m_refPARTObject3DControl != null)
                 m_refPARTObject3DControl.ResetCamera(true);
 
             if (m_refPARTResetFeedback != null)
@@ -311,7 +311,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
         protected void OnAssetViewVMViewportChangeRequested(IFWTreeViewModel refSource, IFW3DViewportChangeRequestedTreeEventArgs refArgs)
         {
-            if (this.TypedInterface != null)
+            if (m_refPARTObject3DControl != null)
                 m_refPARTObject3DControl.SetCameraViewport(refArgs.X, refArgs.Y, refArgs.Z, refArgs.Zoom, true);
         }
 
@@ -754,6 +754,8 @@ namespace SellaNex.Assets.Medias.AssetViewControls
         protected void ManageAllowInteraction(bool bAllowInteraction)
         {
             this.UpdateManipulation();
+            this.UpdateNavigationBarVisibility();
+            this.UpdateVisualStates(true);
         }
 
         protected void ManageEnableLights(bool bEnableLights)
