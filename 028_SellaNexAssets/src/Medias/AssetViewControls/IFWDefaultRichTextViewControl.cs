@@ -230,7 +230,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             {
                 var props = m_refPARTRichText.Selection.GetPropertyValue(TextElement.FontStyleProperty);
                 m_refPARTRichText.Selection.ApplyPropertyValue(TextElement.FontStyleProperty,
-                                                               (((FontStyle)props == FontStyles.Italic) ? FontStyles.Normal : FontStyles.Italic));
+                                                               ((props is FontStyle && (FontStyle)props == FontStyles.Italic) ? FontStyles.Normal : FontStyles.Italic));
             }
             RefreshTextSelection();
         }
@@ -268,14 +268,14 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             if (m_refPARTRichText.Selection.IsEmpty)
             {
                 m_refPARTRichText.SelectAll();
-                var props = (BaselineAlignment)m_refPARTRichText.Selection.GetPropertyValue(Inline.BaselineAlignmentProperty);
+                var props = m_refPARTRichText.Selection.GetPropertyValue(Inline.BaselineAlignmentProperty) as BaselineAlignment?;
                 m_refPARTRichText.Selection.ApplyPropertyValue(Inline.BaselineAlignmentProperty, (props == BaselineAlignment.Superscript) ? BaselineAlignment.Center : BaselineAlignment.Superscript);
 
                 Unselect();
             }
             else
             {
-                var props = (BaselineAlignment)m_refPARTRichText.Selection.GetPropertyValue(Inline.BaselineAlignmentProperty);
+                var props = m_refPARTRichText.Selection.GetPropertyValue(Inline.BaselineAlignmentProperty) as BaselineAlignment?;
                 m_refPARTRichText.Selection.ApplyPropertyValue(Inline.BaselineAlignmentProperty, (props == BaselineAlignment.Superscript) ? BaselineAlignment.Center : BaselineAlignment.Superscript);
             }
             RefreshTextSelection();
@@ -287,13 +287,13 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             {
                 m_refPARTRichText.SelectAll();
                 m_refPARTRichText.SelectAll();
-                var props = (BaselineAlignment)m_refPARTRichText.Selection.GetPropertyValue(Inline.BaselineAlignmentProperty);
+                var props = m_refPARTRichText.Selection.GetPropertyValue(Inline.BaselineAlignmentProperty) as BaselineAlignment?;
                 m_refPARTRichText.Selection.ApplyPropertyValue(Inline.BaselineAlignmentProperty, (props == BaselineAlignment.Subscript) ? BaselineAlignment.Center : BaselineAlignment.Subscript);
                 Unselect();
             }
             else
             {
-                var props = (BaselineAlignment)m_refPARTRichText.Selection.GetPropertyValue(Inline.BaselineAlignmentProperty);
+                var props = m_refPARTRichText.Selection.GetPropertyValue(Inline.BaselineAlignmentProperty) as BaselineAlignment?;
                 m_refPARTRichText.Selection.ApplyPropertyValue(Inline.BaselineAlignmentProperty, (props == BaselineAlignment.Subscript) ? BaselineAlignment.Center : BaselineAlignment.Subscript);
             }
             RefreshTextSelection();
@@ -331,7 +331,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             }
             else
             {
-                var props = (TextAlignment)m_refPARTRichText.Selection.GetPropertyValue(FlowDocument.TextAlignmentProperty);
+                var props = m_refPARTRichText.Selection.GetPropertyValue(FlowDocument.TextAlignmentProperty) as TextAlignment?;
 
                 m_refPARTRichText.Selection.ApplyPropertyValue(FlowDocument.TextAlignmentProperty, ((props == TextAlignment.Right) ? TextAlignment.Left : TextAlignment.Right));
             }
@@ -352,7 +352,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             }
             else
             {
-                var props = (TextAlignment)m_refPARTRichText.Selection.GetPropertyValue(Block.TextAlignmentProperty);
+                var props = m_refPARTRichText.Selection.GetPropertyValue(Block.TextAlignmentProperty) as TextAlignment?;
                 m_refPARTRichText.Selection.ApplyPropertyValue(FlowDocument.TextAlignmentProperty, ((props == TextAlignment.Center) ? TextAlignment.Left : TextAlignment.Center));
             }
 
@@ -372,7 +372,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             }
             else
             {
-                var props = (TextAlignment)m_refPARTRichText.Selection.GetPropertyValue(FlowDocument.TextAlignmentProperty);
+                var props = m_refPARTRichText.Selection.GetPropertyValue(FlowDocument.TextAlignmentProperty) as TextAlignment?;
                 m_refPARTRichText.Selection.ApplyPropertyValue(FlowDocument.TextAlignmentProperty, ((props == TextAlignment.Justify) ? TextAlignment.Left : TextAlignment.Justify));
             }
 
@@ -520,7 +520,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
         public void SetFontWeight(FontWeight weight)
         {
-            var toggle = (FontWeight)m_refPARTRichText.Selection.GetPropertyValue(TextElement.FontWeightProperty);
+            var toggle = m_refPARTRichText.Selection.GetPropertyValue(TextElement.FontWeightProperty) as FontWeight?;
             if (m_refPARTRichText.Selection.IsEmpty)
             {
                 m_refPARTRichText.SelectAll();
@@ -537,7 +537,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
         public void SetFontStyle(FontStyle style)
         {
-            var toggle = (FontStyle)m_refPARTRichText.Selection.GetPropertyValue(TextElement.FontStyleProperty);
+            var toggle = m_refPARTRichText.Selection.GetPropertyValue(TextElement.FontStyleProperty) as FontStyle?;
 
             if (m_refPARTRichText.Selection.IsEmpty)
             {
@@ -559,7 +559,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
         public void Underline(bool value)
         {
-            var toggle = (TextDecorationCollection)m_refPARTRichText.Selection.GetPropertyValue(Inline.TextDecorationsProperty);
+            var toggle = m_refPARTRichText.Selection.GetPropertyValue(Inline.TextDecorationsProperty) as TextDecorationCollection;
 
             if (m_refPARTRichText.Selection.IsEmpty)
             {
@@ -917,6 +917,11 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             {
                 var newParagraph = GetFirstParagraph();
 
+                if (newParagraph == null)
+                {
+                    return;
+                }
+
                 if (paragraph.Inlines.FirstInline.FontFamily != null)
                 {
                     newParagraph.Inlines.FirstInline.FontFamily = paragraph.Inlines.FirstInline.FontFamily;
@@ -1181,6 +1186,12 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                     m_refPARTRichText.Document.Foreground = new SolidColorBrush(TypedInterface.FontColor.ToColor());
                     m_refPARTRichText.Document.FontSize = TypedInterface.FontSize > 0 ? TypedInterface.FontSize : 38;
                 }
+                m_refPARTRichText.TextChanged += OnPARTRichText_TextChanged;
+            }
+            else if (m_refPARTRichText != null)
+            {
+                m_refPARTRichText.TextChanged -= OnPARTRichText_TextChanged;
+                m_refPARTRichText.Document.Blocks.Clear();
                 m_refPARTRichText.TextChanged += OnPARTRichText_TextChanged;
             }
         }
