@@ -746,9 +746,9 @@ namespace SellaNex.Assets.Medias.AssetViewControls
         protected void OnAssetViewVMPositionChanged(object sender,
             IFWPropertyChangedEventArgs<TimeSpan> args)
         {
-            // While stopped, position changes are ignored entirely. The slider and captions keep
-            // showing 0 (see UpdateVideoPositionSlider).
-            if (this.TypedInterface.CurrentState == IFWMediaState.Stopped)
+            // While stopped, position changes that come from the video are ignored. The slider and
+            // captions keep showing 0 (see UpdateVideoPositionSlider).
+            if (this.TypedInterface.CurrentState == IFWMediaState.Stopped && m_bSettingTypedInterfacePositionFromVideoPosition)
                 return;
 
             // While the thumb is being dragged, the slider is not driven from the view model. This
