@@ -868,7 +868,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
         {
             // A press only matters while playing, since that is the only time the bar auto-hides.
             // The press shows the bar immediately and gives it another 5000 ms.
-            if (TypedInterface.CurrentState == IFWXamlStoryboardPlayerState.Playing)
+            if (TypedInterface != null && TypedInterface.CurrentState == IFWXamlStoryboardPlayerState.Playing)
             {
                 if ((TypedInterface.ContainerContentRelation == ContainerContentRelations.Away) || (TypedInterface.ContainerContentRelation == ContainerContentRelations.Neighbour)
                     || TypedInterface.ContainerContentRelation == ContainerContentRelations.Current)
@@ -1346,7 +1346,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             {
                 if (m_refPARTCurrentTime != null)
                 {
-                    if (m_refPARTXamlStoryboard.CurrentState != IFWXamlStoryboardPlayerState.Stopped)
+                    if (m_refPARTXamlStoryboard == null || m_refPARTXamlStoryboard.CurrentState != IFWXamlStoryboardPlayerState.Stopped)
                     {
                         if (refAssetViewVM != null)
                         {
