@@ -1328,7 +1328,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             m_refPARTPlayButton = GetTemplateChild("PART_btnPlay") as IFWButton;
             m_refPARTRewindButton = GetTemplateChild("PART_btnRewind") as IFWButton;
             m_refPARTRewindContainer = GetTemplateChild("PART_RewindContainer") as Panel;
-            m_refPARTVideoPlayer = GetTemplateChild("PART_VideoPlayer") as IFWVlcVideoPlayer;
+            m_refPARTVideoPlayer = (GetTemplateChild("PART_VideoRenderer") as IFWVlcVideoPlayer) ?? (GetTemplateChild("PART_VideoPlayer") as IFWVlcVideoPlayer);
             m_refPARTDefaultImage = GetTemplateChild("PART_DefaultImage") as IFWImageControl;
             m_refPARTMediaFeedback = GetTemplateChild("PART_MediaFeedback") as IFWMediaPlayerFeedback;
             m_refPARTControlsBar = GetTemplateChild("PART_ControlsBar") as IFWStratoButtonsBar;
@@ -1880,7 +1880,10 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                 // and the view model state is reapplied.
                 if (IsManipulatingPositionThumb)
                 {
-                    m_refPARTVideoPlayer.Pause();
+                    if (m_refPARTVideoPlayer != null)
+                    {
+                        m_refPARTVideoPlayer.Pause();
+                    }
                 }
                 else
                 {
