@@ -121,9 +121,9 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             {
                 IIFWRuntimeService refRuntimeService = null;
 
-                // Unlike InitializeTemplatePartsFromAssetViewVM, ServicesLocator is not checked
+                // Like InitializeTemplatePartsFromAssetViewVM, ServicesLocator is checked
                 // for null here.
-                if (ServicesLocator.HasServiceForInterface<IIFWRuntimeService>())
+                if ((ServicesLocator != null) && ServicesLocator.HasServiceForInterface<IIFWRuntimeService>())
                     refRuntimeService = ServicesLocator.Resolve<IIFWRuntimeService>();
 
                 // In design mode the feed never starts on load, whatever Autoplay says, so the
