@@ -180,6 +180,7 @@ namespace SellaNex.Assets.Medias.Controls.DataModel
 			if (m_bVisualSetByVisualsCollectionAndRole && !m_bInternalVisualChange)
 				throw new System.InvalidOperationException("Visual property can't be set explicitly if VisualsCollectionSource and Role have been set before.");
 			PrepareDomainForVisual();
+			PrepareRoleIcon();
 			m_bInternalVisualChange = false;
 		}
 
@@ -219,6 +220,7 @@ namespace SellaNex.Assets.Medias.Controls.DataModel
 
 		protected virtual void OnServicesLocatorChanged(IIFWServicesLocator oldServicesLocator, IIFWServicesLocator newServicesLocator)
 		{
+			PrepareDomainForVisual();
 			PrepareThumbnail();
 			PrepareMediaIcon();
 			PrepareRoleIcon();
