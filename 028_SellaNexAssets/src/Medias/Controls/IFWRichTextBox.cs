@@ -33,7 +33,10 @@ namespace SellaNex.Assets.Medias.Controls
             // The per-frame caret update is attached only for editable boxes; OnIsReadOnlyChanged
             // adds or removes it afterwards.
             if (!IsReadOnly)
+            {
+                CompositionTarget.Rendering -= OnRendering;
                 CompositionTarget.Rendering += OnRendering;
+            }
         }
 
         protected void OnIsReadOnlyChanged(object sender, IFWValueChangedEventArgs e)
@@ -101,6 +104,8 @@ namespace SellaNex.Assets.Medias.Controls
                 TextPointerContext eContext = ptSelectStart.GetPointerContext(LogicalDirection.Backward);
                 if (eContext == TextPointerContext.None)
                     break;
+                if (eContext == TextPointerContext.ElementStart && ptSelectStart.GetAdjacentElement(LogicalDirection.Backward) is Block)
+                    break;
                 if (eContext != TextPointerContext.Text)
                 {
                     ptSelectStart = ptSelectStart.GetNextContextPosition(LogicalDirection.Backward);
@@ -125,6 +130,8 @@ namespace SellaNex.Assets.Medias.Controls
             {
                 TextPointerContext eContext = ptSelectEnd.GetPointerContext(LogicalDirection.Forward);
                 if (eContext == TextPointerContext.None)
+                    break;
+                if (eContext == TextPointerContext.ElementEnd && ptSelectEnd.GetAdjacentElement(LogicalDirection.Forward) is Block)
                     break;
                 if (eContext != TextPointerContext.Text)
                 {
