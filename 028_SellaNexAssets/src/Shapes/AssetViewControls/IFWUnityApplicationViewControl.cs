@@ -82,8 +82,8 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
         protected void OnDomainComponentCaptureReceived(object sender, CaptureReceivedEventArgs e)
         {
             // Widths and heights are rounded down to a multiple of 4, so a 1023x601 capture is
-            // drawn as 1020x600. The copy below reads exactly nWidth*nHeight*3 bytes from e.Data,
-            // so the buffer must hold at least that many.
+            // drawn as 1020x600. The copy below reads the first nWidth*3 bytes of each
+            // e.Width*3 byte source row for nHeight rows of e.Data.
             int nWidth = (e.Width / 4) * 4;
             int nHeight = (e.Height / 4) * 4;
 
@@ -121,7 +121,10 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
             writeableBitmap.Lock();
             // This assumes three bytes per pixel with no row padding, which fits Rgb24 at a width
             // that is a multiple of 4.
-            Marshal.Copy(e.Data, 0, writeableBitmap.BackBuffer, nWidth * nHeight * 3);
+            for (int nRow = 0; nRow < nHeight; nRow++)
+            {
+                Marshal.Copy(e.Data, nRow * e.Width * 3, writeableBitmap.BackBuffer + nRow * writeableBitmap.BackBufferStride, nWidth * 3);
+            }
             writeableBitmap.AddDirtyRect(new Int32Rect(0, 0, nWidth, nHeight));
             writeableBitmap.Unlock();
         }
@@ -290,6 +293,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
                         e.Handled = true;
                     }
                 }
+                m_refCapturedDevice = null;
             }
         }
 
@@ -506,7 +510,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
 
         protected void UpdateStateRoot()
         {
-            if (m_refPARTIdleRoot != null && m_refPARTLoadingRoot != null && m_refPARTRunningRoot != null)
+            if (DomainComponent != null && m_refPARTIdleRoot != null && m_refPARTLoadingRoot != null && m_refPARTRunningRoot != null)
             {
                 // Loading takes precedence over running, and idle is shown only when neither is
                 // set.
@@ -533,7 +537,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
 
         protected void UpdateDebugRoot()
         {
-            if (m_refPARTDebugRoot != null)
+            if (DomainComponent != null && m_refPARTDebugRoot != null)
             {
                 if (DomainComponent.IsInDebugMode)
                 {
