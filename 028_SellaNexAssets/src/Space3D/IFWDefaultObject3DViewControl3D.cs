@@ -345,10 +345,10 @@ namespace SellaNex.Assets.Space3D
                 // adjust the URI so that we can load it directly
                 try
                 {
-                    // If the path is too long, the load stops and leaves the mesh empty.
+                    // If the path cannot be resolved, the load stops and leaves the mesh empty.
                     strLongURI = Path.GetFullPath(strLongURI);
                 }
-                catch (PathTooLongException)
+                catch (Exception)
                 {
                     return;
                 }
@@ -374,11 +374,19 @@ namespace SellaNex.Assets.Space3D
 
                         // The mesh is triangulated and smooth normals are generated, because the
                         // Model3D conversion works on triangle meshes.
-                        Assimp.Scene refScene = refAssimpContext.ImportFile(strLongURI, Assimp.PostProcessSteps.JoinIdenticalVertices
+                        Assimp.Scene refScene;
+                        try
+                        {
+                            refScene = refAssimpContext.ImportFile(strLongURI, Assimp.PostProcessSteps.JoinIdenticalVertices
                                                                                  | Assimp.PostProcessSteps.Triangulate
                                                                                  | Assimp.PostProcessSteps.GenerateSmoothNormals
                                                                                  | Assimp.PostProcessSteps.SplitLargeMeshes
                                                                                  | Assimp.PostProcessSteps.SortByPrimitiveType);
+                        }
+                        catch (Exception)
+                        {
+                            return;
+                        }
 
                         Model3DGroup refModel3DGroup = new Model3DGroup();
                         
