@@ -149,10 +149,10 @@ namespace SellaNex.Assets.Space3D
         protected void UpdateContainerPosition()
         {
             // Every container is cast to IIFWGroupContainer3D. A container of another type makes
-            // the cast null and throws here.
+            // the cast null and is skipped here.
             foreach (IIFWContainerControl caControl in CollectionContainers)
             {
-                (caControl as IIFWGroupContainer3D).UpdatePosition();
+                (caControl as IIFWGroupContainer3D)?.UpdatePosition();
             }
         }
 
