@@ -312,11 +312,11 @@ namespace SellaNex.Assets.Space3D
                     // The panel shrinks along one axis and never grows. With SizeX = SizeY = 2 and
                     // a 200x100 image, dRatio = 2, dX = 1 and dY = 0.5. A 100x200 image gives dX =
                     // 0.5 and dY = 1.
-                    if (dRatio > 1)
+                    if (dRatio * dY > dX)
                     {
                         dY = dX / dRatio;
                     }
-                    else if (dRatio < 1)
+                    else if (dRatio * dY < dX)
                     {
                         // This also handles sizes that are not square. With SizeX = 4, SizeY = 2
                         // and a 100x200 image, dX = 1 × 0.5 = 0.5.
