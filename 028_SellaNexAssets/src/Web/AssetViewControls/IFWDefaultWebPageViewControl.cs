@@ -224,16 +224,7 @@ namespace SellaNex.Assets.Web.AssetViewControls
             if (oldInterface != null)
             {
                 if (oldInterface.DomainComponent != null)
-                {
-                    var webPage = oldInterface.DomainComponent;
-                    webPage.Backward -= OnWebPageBackward;
-                    webPage.Forward -= OnWebPageForward;
-                    webPage.Refresh -= OnWebPageRefresh;
-                    webPage.GoHome -= OnWebPageGoHome;
-                    webPage.StopLoading -= OnWebPageStopLoading;
-                    webPage.Navigate -= OnWebPageNavigate;
-                    webPage.PropertyChanged -= OnWebPagePropertyChanged;
-                }
+                    DetachWebPage(oldInterface.DomainComponent);
                 oldInterface.BackwardCommand -= OnBackwardExecuted;
                 oldInterface.ForwardCommand -= OnForwardExecuted;
                 oldInterface.ReloadCommand -= OnRefreshExecuted;
@@ -293,18 +284,12 @@ namespace SellaNex.Assets.Web.AssetViewControls
                 StopTemporaryKeyboardTimer(oldInterface);
             }
 
-            // When DomainComponent is null, none of the view-model handlers are attached either,
-            // not only the web-page ones.
-            if (newInterface != null && newInterface.DomainComponent != null)
+            // When DomainComponent is null, only the web-page handlers are skipped; they are
+            // attached once a domain component is assigned.
+            if (newInterface != null)
             {
-                var webPage = newInterface.DomainComponent;
-                webPage.Backward += OnWebPageBackward;
-                webPage.Forward += OnWebPageForward;
-                webPage.Refresh += OnWebPageRefresh;
-                webPage.GoHome += OnWebPageGoHome;
-                webPage.StopLoading += OnWebPageStopLoading;
-                webPage.Navigate += OnWebPageNavigate;
-                webPage.PropertyChanged += OnWebPagePropertyChanged;
+                if (newInterface.DomainComponent != null)
+                    AttachWebPage(newInterface.DomainComponent);
                 newInterface.BackwardCommand += OnBackwardExecuted;
                 newInterface.ForwardCommand += OnForwardExecuted;
                 newInterface.ReloadCommand += OnRefreshExecuted;
@@ -431,6 +416,29 @@ namespace SellaNex.Assets.Web.AssetViewControls
             }
         }
 
+        private void DetachWebPage(IIFWWebPageContract webPage)
+        {
+            webPage.Backward -= OnWebPageBackward;
+            webPage.Forward -= OnWebPageForward;
+            webPage.Refresh -= OnWebPageRefresh;
+            webPage.GoHome -= OnWebPageGoHome;
+            webPage.StopLoading -= OnWebPageStopLoading;
+            webPage.Navigate -= OnWebPageNavigate;
+            webPage.PropertyChanged -= OnWebPagePropertyChanged;
+        }
+
+        private void AttachWebPage(IIFWWebPageContract webPage)
+        {
+            DetachWebPage(webPage);
+            webPage.Backward += OnWebPageBackward;
+            webPage.Forward += OnWebPageForward;
+            webPage.Refresh += OnWebPageRefresh;
+            webPage.GoHome += OnWebPageGoHome;
+            webPage.StopLoading += OnWebPageStopLoading;
+            webPage.Navigate += OnWebPageNavigate;
+            webPage.PropertyChanged += OnWebPagePropertyChanged;
+        }
+
         protected override void OnDomainComponentChanged(IIFWWebPageContract refOldValue, IIFWWebPageContract refNewValue)
         {
             base.OnDomainComponentChanged(refOldValue, refNewValue);
@@ -438,10 +446,13 @@ namespace SellaNex.Assets.Web.AssetViewControls
             if (refOldValue != null)
             {
                 refOldValue.SourceChanged -= OnDomainComponentSourceChanged;
+                DetachWebPage(refOldValue);
             }
             if (refNewValue != null)
             {
                 refNewValue.SourceChanged += OnDomainComponentSourceChanged;
+                if (TypedInterface != null)
+                    AttachWebPage(refNewValue);
 
                 // A new domain component navigates to its Source right away and resets Home.
                 UpdateSource();
