@@ -632,7 +632,8 @@ namespace SellaNex.Composer.ExternalAssets.RepositoryView
 
 		protected void OnDataStoreInstanceToAddToPresentation(object sender, IFWGenericEventArgs<AbstractRepositoryInterfaceAssetPanelItem> args)
 		{
-			AddDataStoreInstance(args.Param);
+			var refPresentationModel = this.ServicesLocator.Resolve<IPresentationService>().PresentationModel;
+			AddDataStoreInstance(args.Param, refPresentationModel != null ? refPresentationModel.CMSItems.Any() : false);
 			ClosePanel();
 		}
 
