@@ -370,12 +370,16 @@ namespace SellaNex.Assets.Controls
         }
 
         /// <summary>
-        /// Null is coerced to the default container, so setting null (as Dispose does) yields a
-        /// fresh default whenever the containers library is available, and null otherwise.
+        /// Null is coerced to the default container, so setting null yields a fresh default
+        /// whenever the containers library is available, and null otherwise; Dispose keeps null.
         /// </summary>
         private static object CoerceContainerInterface(DependencyObject d, object value)
         {
             IFWAssetPresenter pTypedSender = (IFWAssetPresenter)d;
+            if (pTypedSender.m_bIsDisposing)
+            {
+                return value;
+            }
             Containers.IFWContainerVM v = (Containers.IFWContainerVM)value ?? (pTypedSender.GetDefaultContainerInterface());
             return v;
         }
@@ -477,6 +481,7 @@ namespace SellaNex.Assets.Controls
         #region Controls
 
         protected IFWAssetControl m_refPARTAssetControl;
+        private bool m_bIsDisposing;
         #endregion
         #region Methods
 
@@ -552,8 +557,8 @@ namespace SellaNex.Assets.Controls
 
         /// <summary>
         /// The order matters: the child is disposed first, then template, container and view model
-        /// are cleared so their reference-count callbacks run. Clearing the container goes through
-        /// coercion and can create a new default.
+        /// are cleared so their reference-count callbacks run. Clearing the container leaves it
+        /// null rather than coercing it to a new default.
         /// </summary>
         public virtual void Dispose()
         {
@@ -562,7 +567,9 @@ namespace SellaNex.Assets.Controls
             CleanUpAssetControl();
 
             AssetTemplate = null;
+            m_bIsDisposing = true;
             ContainerInterface = null;
+            m_bIsDisposing = false;
             ViewModel = null;
         }
         #endregion
