@@ -66,7 +66,7 @@ namespace SellaNex.Assets.Controls
         protected static object CoerceViewModel(DependencyObject d, object value)
         {
             IFWVisualControl<T> refOwner = (IFWVisualControl<T>)d;
-            T refNewViewModel = (T)value;
+            T refNewViewModel = value is T ? (T)value : default(T);
 
             if (value == null || value is T)
             {
@@ -871,6 +871,7 @@ namespace SellaNex.Assets.Controls
                     FrameworkElement refElement = ViewControl as FrameworkElement;
                     if (refElement != null)
                     {
+                        refElement.BeginAnimation(OpacityProperty, null);
                         refElement.Opacity = 0D;
                         refElement.IsHitTestVisible = false;
                     }
