@@ -570,6 +570,10 @@ namespace SellaNex.Assets.Controls
 								{
 									// The top container is not hit-testable so touches reach the
 									// near-transparent visual control underneath.
+									if (m_refTopEffectControl != null)
+									{
+										Children.Remove(m_refTopEffectControl);
+									}
 									m_refTopEffectControl = refEffectContainer;
 									// Disable hit test
 									m_refTopEffectControl.IsHitTestVisible = false;
@@ -585,7 +589,9 @@ namespace SellaNex.Assets.Controls
 						}
 
 						// Then add current visual as a brush to the last control container
-						if (lastEffectControl.Content == null || !(lastEffectControl.Content is Rectangle))
+						if (lastEffectControl.Content == null || !(lastEffectControl.Content is Rectangle)
+							|| !((lastEffectControl.Content as Rectangle).Fill is BitmapCacheBrush
+								&& ((lastEffectControl.Content as Rectangle).Fill as BitmapCacheBrush).Target == m_refVisualControl.ViewControl as Visual))
 						{
 							// Cleanup prepared rectangle if needed
 							if (m_refEffectRectangle != null)
