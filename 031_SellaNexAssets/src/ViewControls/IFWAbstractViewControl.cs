@@ -319,6 +319,13 @@ namespace SellaNex.Assets.ViewControls
 
                 foreach (var gesture in args.OldValue)
                 {
+                    Tuple<MultitouchGestureBinding, CommandBinding> refOldBinding;
+                    if (m_mapGestureToBindings != null && m_mapGestureToBindings.TryGetValue(gesture, out refOldBinding))
+                    {
+                        InputBindings.Remove(refOldBinding.Item1);
+                        CommandBindings.Remove(refOldBinding.Item2);
+                        m_mapGestureToBindings.Remove(gesture);
+                    }
                     RemoveGestureDetection(TypedInterface, gesture);
                 }
             }
@@ -528,7 +535,7 @@ namespace SellaNex.Assets.ViewControls
         protected virtual void RemoveGestureDetection(T refInterface, string gestureName)
         {
             // Remove bindings
-            if (!refInterface.ListenedGestures.Any(s => s.Equals(gestureName, StringComparison.InvariantCultureIgnoreCase)))
+            if (refInterface.ListenedGestures == null || !refInterface.ListenedGestures.Any(s => s.Equals(gestureName, StringComparison.InvariantCultureIgnoreCase)))
             {
                 Tuple<MultitouchGestureBinding, CommandBinding> refCurrentBinding;
                 // This throws if no gesture was ever added, because the dictionary is created
@@ -542,7 +549,7 @@ namespace SellaNex.Assets.ViewControls
             }
 
             // Remove the multitouch gestures
-            if (refInterface.ListenedGestures.Count == 0)
+            if (refInterface.ListenedGestures == null || refInterface.ListenedGestures.Count == 0)
             {
                 MultitouchGestureManager.SetAreGesturesManaged(this, false);
             }
