@@ -30,6 +30,8 @@ namespace SellaNex.Assets.ViewControls
 		/// pool and lower the count. An entry is removed as soon as its action starts running.
 		/// </summary>
 		protected Dictionary<Control, IFWDeferredActionDelegate> m_mapLoadingControlToPendingAction = new Dictionary<Control, IFWDeferredActionDelegate>();
+		// Placeholders whose item is still loading and awaits VisualChanged, with the count still raised.
+		private Dictionary<Control, IFWCollectionRealizedItemVM> m_mapLoadingControlToAwaitedItem = new Dictionary<Control, IFWCollectionRealizedItemVM>();
 		protected IFWSynchronizedCollection<IFWCollectionRealizedItemVM, Control> m_refInternalControls = null;
 
 		/// <summary>
@@ -136,6 +138,10 @@ namespace SellaNex.Assets.ViewControls
 
 			// Unsubscribes first, so one subscription yields at most one rebuild.
 			refSourceRealizedItemVM.VisualChanged -= OnSourceRealizedItemVisualChanged;
+			foreach (var refAwaitingControl in m_mapLoadingControlToAwaitedItem.Where(p => p.Value == refSourceRealizedItemVM).Select(p => p.Key).ToList())
+			{
+				m_mapLoadingControlToAwaitedItem.Remove(refAwaitingControl);
+			}
 
 			if (args.NewValue != null)
 			{
@@ -273,6 +279,7 @@ namespace SellaNex.Assets.ViewControls
 						else
 						{
 							// No: This item is asynchrounous, so we delay the control instanciation until the item is fully loaded
+							m_mapLoadingControlToAwaitedItem[refNewControl] = refSource;
 							refSource.VisualChanged += OnSourceRealizedItemVisualChanged;
 						}
 					};
@@ -308,6 +315,14 @@ namespace SellaNex.Assets.ViewControls
 				m_mapLoadingControlToPendingAction.Remove(refElement);
 			}
 
+			if (m_mapLoadingControlToAwaitedItem.ContainsKey(refElement))
+			{
+				m_mapLoadingControlToAwaitedItem[refElement].VisualChanged -= OnSourceRealizedItemVisualChanged;
+				m_mapLoadingControlToAwaitedItem.Remove(refElement);
+
+				RemoveDeferredAction();
+			}
+
 			CleanupCollectionControl(refElement);
 		}
 
@@ -333,6 +348,13 @@ namespace SellaNex.Assets.ViewControls
 				m_refInternalControls.Dispose();
 				m_refInternalControls = null;
 			}
+
+			foreach (var refAwaitedItem in m_mapLoadingControlToAwaitedItem.Values)
+			{
+				refAwaitedItem.VisualChanged -= OnSourceRealizedItemVisualChanged;
+				RemoveDeferredAction();
+			}
+			m_mapLoadingControlToAwaitedItem.Clear();
 
 			if (m_mapLoadingControlToPendingAction.Count() != 0)
 			{
