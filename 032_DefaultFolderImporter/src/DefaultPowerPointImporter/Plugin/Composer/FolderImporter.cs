@@ -513,8 +513,8 @@ namespace DefaultPowerPointImporter.Plugin.Composer
 		#endregion
 
 		/// <summary>
-		/// Opening and closing the file tests read access; only UnauthorizedAccessException is
-		/// caught, so other I/O errors reach the caller.
+		/// Opening and closing the file tests read access; UnauthorizedAccessException and
+		/// IOException, such as a locked file, make the file not importable.
 		/// </summary>
 		private bool IsFileImportable(string filename)
 		{
@@ -526,6 +526,11 @@ namespace DefaultPowerPointImporter.Plugin.Composer
 				return true;
 			}
 			catch (UnauthorizedAccessException e)
+			{
+				Logger.Error(e.Message);
+				return false;
+			}
+			catch (IOException e)
 			{
 				Logger.Error(e.Message);
 				return false;
