@@ -50,6 +50,11 @@ namespace SellaNex.Composer.View.Behaviors
             set { SetValue(ResourceKeysProperty, value); }
         }
 
+        public ResourceFetcherBehavior()
+        {
+            SetValue(ResourceKeysProperty, new List<string>());
+        }
+
 
         protected override void OnAttached()
         {
