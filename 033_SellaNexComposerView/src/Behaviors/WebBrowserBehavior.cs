@@ -45,7 +45,7 @@ namespace SellaNex.Composer.View.Behaviors
     }
 
     /// <summary>
-    /// Only relative or absolute strings that parse are applied; null, empty or unparsable values
+    /// Only absolute strings that parse are applied; null, empty, relative or unparsable values
     /// leave the current page as it is. The change is ignored before the behavior is attached.
     /// </summary>
     protected virtual void OnUrlChanged(string oldUrl, string newUrl)
@@ -53,7 +53,7 @@ namespace SellaNex.Composer.View.Behaviors
       if (AssociatedObject != null && Url != null && !String.IsNullOrEmpty(Url))
       {
         Uri uri;
-        bool result = Uri.TryCreate(Url, UriKind.RelativeOrAbsolute, out uri);
+        bool result = Uri.TryCreate(Url, UriKind.Absolute, out uri);
         if (result)
         {
           AssociatedObject.Source = uri;
