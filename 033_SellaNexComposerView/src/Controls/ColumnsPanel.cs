@@ -73,7 +73,7 @@ namespace SellaNex.Composer.View.Controls
                 foreach (UIElement child in InternalChildren)
                 {
                     child.Measure(new Size(columnCellDesiredSize, availableSize.Height));
-                    panelDesiredSize.Width += columnCellDesiredSize;
+                    panelDesiredSize.Width += double.IsInfinity(availableSize.Width) ? child.DesiredSize.Width : columnCellDesiredSize;
                     panelDesiredSize.Height = System.Math.Max(panelDesiredSize.Height, child.DesiredSize.Height);
                 }
             }
@@ -87,7 +87,7 @@ namespace SellaNex.Composer.View.Controls
                 {
                     UIElement child = InternalChildren[index];
                     child.Measure(new Size(columnCellDesiredSize, availableSize.Height));
-                    panelDesiredSize.Width += columnCellDesiredSize;
+                    panelDesiredSize.Width += double.IsInfinity(availableSize.Width) ? child.DesiredSize.Width : columnCellDesiredSize;
                     panelDesiredSize.Height = System.Math.Max(panelDesiredSize.Height, child.DesiredSize.Height);
                 }
                 // Indexed access returns the last child even when it is also the first, so a
@@ -100,7 +100,7 @@ namespace SellaNex.Composer.View.Controls
                     // 300.
                     double desiredSize = ((DesiredColumnsCount - InternalChildren.Count + 1) * availableSize.Width) / DesiredColumnsCount;
                     lastChild.Measure(new Size(desiredSize, availableSize.Height));
-                    panelDesiredSize.Width += desiredSize;
+                    panelDesiredSize.Width += double.IsInfinity(availableSize.Width) ? lastChild.DesiredSize.Width : desiredSize;
                     panelDesiredSize.Height = System.Math.Max(panelDesiredSize.Height, lastChild.DesiredSize.Height);
                 }
             }
