@@ -39,6 +39,11 @@ namespace SellaNex.Composer.View.Controls
 		{
 			var namedValueView = (NamedValueViewControl)d;
 
+			if (namedValueView.m_bIsUnloaded)
+			{
+				return;
+			}
+
 			var oldViewModel = (NamedValueViewVM)e.OldValue;
 			var newViewModel = namedValueView.ViewModel;
 
@@ -66,6 +71,11 @@ namespace SellaNex.Composer.View.Controls
 		private static void OnServicesLocatorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var namedValueView = (NamedValueViewControl)d;
+
+			if (namedValueView.m_bIsUnloaded)
+			{
+				return;
+			}
 
 			var oldServicesLocator = (IIFWServicesLocator)e.OldValue;
 			var newServicesLocator = namedValueView.ServicesLocator;
@@ -126,20 +136,38 @@ namespace SellaNex.Composer.View.Controls
 			}
 		}
 
+		private bool m_bIsUnloaded;
+
 		public NamedValueViewControl()
 		{
 			Unloaded += OnUnloaded;
+			Loaded += OnReloaded;
 		}
 
 		/// <summary>
-		/// Drops the view model and locator so their change handlers unhook events from long-lived
-		/// view models and the shared drag manager.
+		/// Detaches from the view model and locator so their change handlers unhook events from long-lived
+		/// view models and the shared drag manager; they are attached again when the control is reloaded.
 		/// </summary>
 		protected virtual void OnUnloaded(object sender, RoutedEventArgs e)
 		{
-			Unloaded -= OnUnloaded;
-			ViewModel = null;
-			ServicesLocator = null;
+			if (m_bIsUnloaded)
+			{
+				return;
+			}
+			OnViewModelChanged(ViewModel, null);
+			OnServicesLocatorChanged(ServicesLocator, null);
+			m_bIsUnloaded = true;
+		}
+
+		private void OnReloaded(object sender, RoutedEventArgs e)
+		{
+			if (!m_bIsUnloaded)
+			{
+				return;
+			}
+			m_bIsUnloaded = false;
+			OnViewModelChanged(null, ViewModel);
+			OnServicesLocatorChanged(null, ServicesLocator);
 		}
 
 		protected virtual void OnViewModelChanged(NamedValueViewVM oldViewModel, NamedValueViewVM newViewModel)
