@@ -285,12 +285,17 @@ namespace SellaNex.Composer.View.Controls
 		/// </summary>
 		private void InitializeMainGrid()
 		{	
-			// Runs from both the toolbar change and template application; it only adds, so
-			// children already present are not removed first.
+			// Runs from both the toolbar change and template application; controls still held
+			// by an earlier grid are detached from it before being added.
 			if (m_partMainGrid != null && m_refToolbarItemControls != null)
 			{
 				foreach (ToolbarItemControl item in m_refToolbarItemControls)
 				{
+					Panel parent = item.Parent as Panel;
+					if (parent != null)
+					{
+						parent.Children.Remove(item);
+					}
 					CheckColumn(item.ViewModel.Index);
 					m_partMainGrid.Children.Add(item);
 				}
