@@ -516,6 +516,7 @@ namespace SellaNex.Composer.View.Controls
                 if (m_refHideStoryboard != null)
                 {
                     m_refHideStoryboard.Stop(this);
+                    m_refHideStoryboard = null;
                     isHideAnimationStopped = true;
 
                     foreach (WorkspaceColumnItem control in m_refPanelControls)
@@ -527,6 +528,7 @@ namespace SellaNex.Composer.View.Controls
                 if (m_refColumnWidthStoryboard != null)
                 {
                     m_refColumnWidthStoryboard.Stop(this);
+                    m_refColumnWidthStoryboard = null;
                 }
 
                 // The inner grid is pinned to the target width while the outer width animates, so
@@ -637,6 +639,7 @@ namespace SellaNex.Composer.View.Controls
                     if (m_refColumnWidthStoryboard != null)
                     {
                         m_refColumnWidthStoryboard.Stop(this);
+                        m_refColumnWidthStoryboard = null;
                     }
 
                     m_partMainGrid.Width = Column.Width;
