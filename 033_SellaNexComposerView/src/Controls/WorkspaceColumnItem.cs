@@ -545,6 +545,7 @@ namespace SellaNex.Composer.View.Controls
                 if (m_refHideStoryboard != null)
                 {
                     m_refHideStoryboard.Stop(this);
+                    m_refHideStoryboard = null;
                 }
 
                 // Set visibility to make it appear
