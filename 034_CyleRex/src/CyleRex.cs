@@ -2210,6 +2210,9 @@ namespace CyleRex {
         public bool IsAvailable {
             get {
                 
+                if (this.Version.Files == null)
+                    return true;
+                
                 foreach (NetDataSetFile file in this.Version.Files) {
                     
                     if (file.Status != FileStatus.Downloaded)
