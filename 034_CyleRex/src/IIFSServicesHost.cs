@@ -121,7 +121,7 @@ namespace CyleRex
 		/// serialised inside a wrapper element.
 		/// </summary>
 		[OperationContract(Action = "GetAttachmentContent", ReplyAction = "GetAttachmentContentResult")]
-		[WebInvoke(Method = "POST", UriTemplate = "/GetAttachmentContent?key={key}", BodyStyle = WebMessageBodyStyle.Wrapped)]
+		[WebInvoke(Method = "POST", UriTemplate = "/GetAttachmentContent?key={key}", BodyStyle = WebMessageBodyStyle.WrappedRequest)]
 		Stream GetAttachmentContent(string key,string messageAttachmentId);
 
 		[OperationContract(Action = "GetInformations", ReplyAction = "GetInformationsReply")]
