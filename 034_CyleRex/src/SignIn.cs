@@ -136,7 +136,7 @@ namespace CyleRex
                 string decrypted = SignIn.Decrypt(key, token);
                 parameters = HttpUtility.ParseQueryString(decrypted);
 
-                url = HttpUtility.UrlDecode(parameters["url"]);
+                url = parameters["url"];
 
                 Guid uid = new Guid(parameters["uid"]);
                 return uid;
