@@ -555,6 +555,13 @@ namespace TelveFenComposerApp.VM
                     Shell.StateManager.Context.IsFirstRun = hasFirstRunChanged;
                     Shell.StateManager.GoToState(typeof(InitializingState));
                 }
+
+                // Show the update window that was requested before the main window was rendered.
+                if (m_bMustShowUpdateWindow_WhenMainWindowWillBeRendered)
+                {
+                    m_bMustShowUpdateWindow_WhenMainWindowWillBeRendered = false;
+                    OnShowUpdateWindowRequested(this, EventArgs.Empty);
+                }
             }
         }
 
