@@ -57,6 +57,8 @@ namespace TelveFen.Flickr.InterFaceAsset
         private int _pages;
         private string _apiKey;
         private string _sharedSecret;
+        private readonly object _photosLock = new object();
+        private int _searchGeneration;
 
         public string Text
         {
@@ -168,9 +170,15 @@ namespace TelveFen.Flickr.InterFaceAsset
             if (Criteria == null)
                 return;
 
-            if (reinitResult)
+            int generation;
+            lock (_photosLock)
             {
-                ReinitResult();
+                if (reinitResult)
+                {
+                    _searchGeneration++;
+                    ReinitResult();
+                }
+                generation = _searchGeneration;
             }
 
             IsLoading = true;
@@ -251,10 +259,16 @@ namespace TelveFen.Flickr.InterFaceAsset
 
                     // A new list is assigned instead of adding in place so the Photos setter
                     // raises a change notification.
-                    var result = new List<Photo>();
-                    result.AddRange(Photos);
-                    result.AddRange(searchTask.Result);
-                    Photos = result;
+                    lock (_photosLock)
+                    {
+                        // Replies belonging to an earlier search are dropped.
+                        if (generation != _searchGeneration)
+                            return;
+                        var result = new List<Photo>();
+                        result.AddRange(Photos);
+                        result.AddRange(searchTask.Result);
+                        Photos = result;
+                    }
 
                     IsLoading = false;
 
