@@ -188,7 +188,7 @@ namespace SellaNex.Maps.Controls.GreatMaps.Annotations
                 if (m_refEditor != null)
                     m_refPARTRoot.Children.Add(m_refEditor);
 
-                if (m_refRenderer != null)
+                else if (m_refRenderer != null)
                     m_refPARTRoot.Children.Add(m_refRenderer);
             }
         }
