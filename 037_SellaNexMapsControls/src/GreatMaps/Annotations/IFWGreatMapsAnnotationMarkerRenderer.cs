@@ -40,12 +40,12 @@ namespace SellaNex.Maps.Controls.GreatMaps.Annotations
 			IsHitTestVisible = false;
         }
         /// <summary>
-        /// When enabled, Strokes must be non-null here, since the loop does not check for null.
+        /// Strokes are drawn only when enabled and a collection has been assigned.
         /// </summary>
         protected override void OnRender(System.Windows.Media.DrawingContext drawingContext)
         {
             base.OnRender(drawingContext);
-            if(IsStrokeRenderingEnabled)
+            if(IsStrokeRenderingEnabled && Strokes != null)
             {
                 foreach (var pStroke in Strokes)
                     pStroke.Draw(drawingContext, pStroke.DrawingAttributes);
