@@ -217,6 +217,9 @@ namespace SellaNex.Maps.Controls.GreatMaps.Extended
 			refLayerVM.Markers.ItemAdded -= OnLayerMarkerAdded;
 			refLayerVM.Markers.ItemRemoved -= OnLayerMarkerRemoved;
 
+			foreach (var refMarker in refLayerVM.Markers)
+			{ RemoveMarker(refMarker); }
+
 			refLayerVM.Dispose();
 		}
 
