@@ -863,10 +863,12 @@ namespace SellaNex.Maps.Controls.GreatMaps
             {
                 // Outside an animation the accumulated pan delta, in screen pixels, is divided by
                 // the current render scale before the offset. With a scale of 2 and a delta of
-                // 30,-10 the map moves by 15,-5. The cast to int drops fractions, so each frame
-                // loses up to one pixel per axis because the delta is reset afterwards.
-                Offset((int)(m_ptCumulativeDelta.X / zoomFactor), (int)(m_ptCumulativeDelta.Y / zoomFactor));
-                bUsedManipulationCumulativeDeltaVector = true;
+                // 30,-10 the map moves by 15,-5. The fraction dropped by the cast to int is kept
+                // in the delta and carried over to the next frame.
+                int nOffsetX = (int)(m_ptCumulativeDelta.X / zoomFactor);
+                int nOffsetY = (int)(m_ptCumulativeDelta.Y / zoomFactor);
+                Offset(nOffsetX, nOffsetY);
+                m_ptCumulativeDelta = new Point(m_ptCumulativeDelta.X - nOffsetX * zoomFactor, m_ptCumulativeDelta.Y - nOffsetY * zoomFactor);
             }
             else if (Math.Abs((double)m_ptCumulativeDelta.X - 0.0) > 0.001 && Math.Abs((double)m_ptCumulativeDelta.Y - 0.0) > 0.001)
             {
@@ -1350,6 +1352,10 @@ namespace SellaNex.Maps.Controls.GreatMaps
                 m_refViewportAnimation.Completed -= OnViewportAnimationCompleted;
                 m_refViewportAnimation.Stop(this);
                 m_refViewportAnimation = null;
+
+                m_ptCumulativeDelta = new Point(0, 0);
+                m_dRelativeScaleFactor = 1.0;
+                m_ptLastScaleCenter = null;
             }
 
             // Clearing the flag always runs, even with no storyboard, and its callback detaches
