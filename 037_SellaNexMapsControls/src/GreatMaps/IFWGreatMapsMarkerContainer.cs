@@ -76,6 +76,7 @@ namespace SellaNex.Maps.Controls.GreatMaps
         {
             DataContextChanged += OnDataContextChanged;
             Unloaded += OnUnloaded;
+            Loaded += OnLoaded;
 
             m_refTranslateTransform = new TranslateTransform();
             RenderTransform = m_refTranslateTransform;
@@ -87,12 +88,20 @@ namespace SellaNex.Maps.Controls.GreatMaps
 
         /// <summary>
         /// Detaching on unload drops the marker's event subscription to this element, so a removed
-        /// element isn't kept alive by the marker. A later DataContext change attaches a marker
-        /// again.
+        /// element isn't kept alive by the marker. A later load or DataContext change attaches a
+        /// marker again.
         /// </summary>
         private void OnUnloaded(object sender, RoutedEventArgs routedEventArgs)
         {
             Marker = null;
+        }
+
+        /// <summary>
+        /// Reattaches the marker from the current DataContext when the element is loaded again.
+        /// </summary>
+        private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
+        {
+            Marker = DataContext as IFWGreatMapsMarker;
         }
 
         /// <summary>
