@@ -159,6 +159,7 @@ namespace SellaNex.Maps.Controls.GreatMaps.TileProxy
 
             // The shared PNG stream is locked while GDI+ reads it.
             lock (stream) {
+                stream.Seek(0, SeekOrigin.Begin);
                 refBitmap = new Bitmap(stream);
             }
 
