@@ -62,6 +62,12 @@ namespace SellaNex.Maps.Extended
                 refOldViewModel.PositionChanged -= OnViewModelPositionChanged;
                 refOldViewModel.ImageFileChanged -= OnViewModelImageFileChanged;
                 refOldViewModel.LabelChanged -= OnViewModelLabelChanged;
+                if (refOldViewModel.Position != null)
+                {
+                    refOldViewModel.Position.LatitudeChanged -= OnViewModelPositionPropertyChanged;
+                    refOldViewModel.Position.LongitudeChanged -= OnViewModelPositionPropertyChanged;
+                    refOldViewModel.Position.AltitudeChanged -= OnViewModelPositionPropertyChanged;
+                }
                 refOldViewModel.RemoveReference();
             }
 
@@ -75,6 +81,12 @@ namespace SellaNex.Maps.Extended
                 refNewViewModel.PositionChanged += OnViewModelPositionChanged;
                 refNewViewModel.ImageFileChanged += OnViewModelImageFileChanged;
                 refNewViewModel.LabelChanged += OnViewModelLabelChanged;
+                if (refNewViewModel.Position != null)
+                {
+                    refNewViewModel.Position.LatitudeChanged += OnViewModelPositionPropertyChanged;
+                    refNewViewModel.Position.LongitudeChanged += OnViewModelPositionPropertyChanged;
+                    refNewViewModel.Position.AltitudeChanged += OnViewModelPositionPropertyChanged;
+                }
                 // This pushes the label state, image and text from the new view model straight
                 // away, instead of waiting for its change events.
                 InitializeTemplatePartsFromViewModel(refNewViewModel);
