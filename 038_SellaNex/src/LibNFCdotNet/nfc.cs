@@ -34,15 +34,14 @@ namespace LibNFCdotNet
         public uint szLen;
         public byte btResCode;
         /// <summary>
-        /// These fields are a single byte with an array marshal size, so they do not hold all 8
-        /// bytes.
+        /// These fields are inline byte arrays sized to match the native struct.
         /// </summary>
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
-        public byte abtId;
+        public byte[] abtId;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
-        public byte abtPad;
+        public byte[] abtPad;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
-        public byte abtSysCode;
+        public byte[] abtSysCode;
     }
     
     [StructLayout(LayoutKind.Sequential,Pack=1)]
@@ -83,9 +82,9 @@ namespace LibNFCdotNet
     public struct nfc_jewel_info_t
     {
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
-        public byte btSensRes;
+        public byte[] btSensRes;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
-        public byte btId;
+        public byte[] btId;
     }
 
     [StructLayout(LayoutKind.Sequential,Pack=1)]
