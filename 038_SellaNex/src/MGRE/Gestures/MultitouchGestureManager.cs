@@ -753,7 +753,7 @@ namespace SellaNex.MGRE.Gestures
             {
                 // An existing file is used as it is. It is never overwritten, even if it differs
                 // from the embedded resource.
-                bWasSuccessfull = true;
+                bWasSuccessfull = (IntPtr.Zero != LoadLibrary(strDLLPath));
             }
 
             // If extracting dll in running directory failed try to extract it in temporary folder
