@@ -81,7 +81,7 @@ namespace SellaNex.MGRE.Gestures
 
         #region Internal Methode
         // Process pointer event at low level
-        private RawMultitouchGestureEventStruct[] RawProcessPointerEvent(int eEventType, int nID, double dX, double dY)
+        private RawMultitouchGestureEventStruct[] RawProcessPointerEvent(int eEventType, int nID, double dX, double dY, out IntPtr refRawEventArrayStart)
         {
             // Initialize number of events out 
             int nNumberOfGestureEvents = 0;
@@ -89,6 +89,7 @@ namespace SellaNex.MGRE.Gestures
             IntPtr refRawEventArray = IntPtr.Zero;
             // Coordinates are narrowed to float for the native call.
             refRawEventArray = GestureSessionProcessPointerEvent(m_cppGestureSession, eEventType, nID, (float)dX, (float)dY, out nNumberOfGestureEvents);
+            refRawEventArrayStart = refRawEventArray;
             // Initialize resulting array 
             RawMultitouchGestureEventStruct[] arrGestureEvents;
             // A zero count or a null pointer both yield an empty array.
@@ -162,7 +163,8 @@ namespace SellaNex.MGRE.Gestures
                     nID = ((TouchDevice)refInputDevice).Id;
                 }
                 // Call low level processing
-                RawMultitouchGestureEventStruct[] arrGestureEvents = RawProcessPointerEvent(eEventType, nID, ptPosition.X, ptPosition.Y);
+                IntPtr refRawEventArray;
+                RawMultitouchGestureEventStruct[] arrGestureEvents = RawProcessPointerEvent(eEventType, nID, ptPosition.X, ptPosition.Y, out refRawEventArray);
 
                 // Turn gesture events into .NET routed events and dispatch them
                 if (bDispatchEvents)
@@ -186,6 +188,12 @@ namespace SellaNex.MGRE.Gestures
                         // Add 
                         refArgsCollection.Add(refEventArgs);
                     }
+                }
+                // The native array is freed only once the event args have copied the blocks its
+                // events point to.
+                if (arrGestureEvents.Length != 0)
+                {
+                    DeleteGestureEventsArray(refRawEventArray, arrGestureEvents.Length);
                 }
                 // Clean up gesture session if needed   
                 if (GetNumberOfActivePointers() == 0)
