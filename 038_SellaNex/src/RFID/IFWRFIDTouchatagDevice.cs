@@ -45,8 +45,8 @@ namespace SellaNex.RFID
         private Thread m_refPollingThread;
         
         /// <summary>
-        /// Only the polling thread reads this flag; clearing it is the sole way the loops end, so
-        /// the thread exits at its next check, up to one discovery delay later.
+        /// Only the polling thread reads this flag; clearing it, or starting a newer polling thread,
+        /// ends the loops, so the thread exits at its next check, up to one discovery delay later.
         /// </summary>
         private bool m_bIsPollingThreadRunning;
 
@@ -251,9 +251,9 @@ namespace SellaNex.RFID
 
             string strDllPath = strTempDirectoryPath + @"\" + strDllName;
 
-            // An existing file of the same name is reused; its content is not compared with the
+            // An existing file of the same name is reused only if its content matches the
             // resource.
-            if (!System.IO.File.Exists(strDllPath))
+            if (!IFWRFIDTouchatagDevice.IsFileSameAsResource(strDllPath, strResourceName))
             {
                 System.IO.Stream myStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(strResourceName);
 
@@ -292,7 +292,14 @@ namespace SellaNex.RFID
             {
                 // The handle is ignored; preloading the module lets later calls that name plain
                 // "nfc.dll" resolve to this copy.
-                IFWRFIDTouchatagDevice.LoadLibrary(strDllPath);
+                if (IFWRFIDTouchatagDevice.IsFileSameAsResource(strDllPath, strResourceName))
+                {
+                    IFWRFIDTouchatagDevice.LoadLibrary(strDllPath);
+                }
+                else
+                {
+                    SellaNex.Helpers.IFWLoggerHelper.WriteErrorEntry(null, "IFWRFIDTouchatagDevice: " + strDllPath + " does not match " + strResourceName, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.Medium);
+                }
             }
             catch (Exception exc)
             {
@@ -300,6 +307,42 @@ namespace SellaNex.RFID
             }
         }
 
+
+        //check that a file exists and has the same content as the embedded resource
+        private static bool IsFileSameAsResource(string strFilePath, string strResourceName)
+        {
+            if (!File.Exists(strFilePath))
+            {
+                return false;
+            }
+
+            using (Stream refStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(strResourceName))
+            {
+                if (refStream == null)
+                {
+                    return false;
+                }
+
+                byte[] abtExpected = new byte[refStream.Length];
+                refStream.Read(abtExpected, 0, abtExpected.Length);
+                byte[] abtActual = File.ReadAllBytes(strFilePath);
+
+                if (abtActual.Length != abtExpected.Length)
+                {
+                    return false;
+                }
+
+                for (int i = 0; i < abtExpected.Length; i++)
+                {
+                    if (abtActual[i] != abtExpected[i])
+                    {
+                        return false;
+                    }
+                }
+
+                return true;
+            }
+        }
 
         //try to get access to the directory specified in the input parameter
         private static bool CheckIfApplicationCanWriteInDirectory(string strDirectoryPath)
@@ -356,10 +399,16 @@ namespace SellaNex.RFID
             if (this.m_refPollingThread != null)
             {
                 this.m_bIsPollingThreadRunning = false;
-                // The reference is dropped without Join, so a thread that is still sleeping can
-                // overlap with one started by a later Connect.
+                // The reference is dropped without Join; a thread that is still sleeping exits at
+                // its next check since it is no longer the current polling thread.
                 this.m_refPollingThread = null;
             }
+        }
+
+        //true while polling is enabled and the calling thread is the current polling thread
+        private bool IsPollingThreadRunning()
+        {
+            return this.m_bIsPollingThreadRunning && this.m_refPollingThread == Thread.CurrentThread;
         }
 
         //main polling method
@@ -386,7 +435,7 @@ namespace SellaNex.RFID
                 // instance.
                 refDevice = new LibNFC();
 
-                while (this.m_bIsPollingThreadRunning)
+                while (this.IsPollingThreadRunning())
                 {
                     //try to detect the device while the thread is running
                     //using the method list_devices from LibNFC library
@@ -394,7 +443,7 @@ namespace SellaNex.RFID
                     bool bTryToConnect = false;
                     uint uiDeviceCount = 0;
 
-                    while (this.m_bIsPollingThreadRunning && !bTryToConnect)
+                    while (this.IsPollingThreadRunning() && !bTryToConnect)
                     {
                         uiDeviceCount = 0;
 
@@ -427,7 +476,7 @@ namespace SellaNex.RFID
                         }
                     }//while (this.m_bIsPollingThreadRunning && !bTryToConnect)
 
-                    if (this.m_bIsPollingThreadRunning)
+                    if (this.IsPollingThreadRunning())
                     {
                         //connection is ok, let's continue with the initiator and some configurations
                         refDevice.initiator_init();
@@ -441,7 +490,7 @@ namespace SellaNex.RFID
 
                         // uiDeviceCount is refreshed at the end of each scan; when the reader is
                         // removed it drops to 0 and control returns to discovery.
-                        while (this.m_bIsPollingThreadRunning && uiDeviceCount != 0)
+                        while (this.IsPollingThreadRunning() && uiDeviceCount != 0)
                         {
                             uint uiTagsCount = 0;
                             nfc_target_t fieldTag;
