@@ -12,7 +12,7 @@ namespace LandeRa
     {
         private int _progressNotificationTimeout;
         private ProgressDownloadEventArgs _progressDownloadEventArgs;
-        private static Timer _timer;
+        private Timer _timer;
 
         public event EventHandler<ProgressDownloadEventArgs> OnProgress;
         private volatile bool _canceled = false;
@@ -208,10 +208,9 @@ namespace LandeRa
             {
                 try
                 {
-                    // The timer is stopped and disposed after every call, so each Downloader can
-                    // run only one download that reports progress.
+                    // The timer is stopped after every call and disposed only in Dispose, so a
+                    // Downloader can run several downloads that report progress.
                     _timer.Change(-1, -1);
-                    _timer.Dispose();
                 }
                 catch
                 {}
