@@ -954,7 +954,7 @@ namespace LandeRa
           Path = path,
           Length = fi.Length,
           LastModificationDate = fi.LastWriteTime,
-          Type = extension.Substring(1)
+          Type = string.IsNullOrEmpty(extension) ? "" : extension.Substring(1)
         };
         manifest.Files.Add(item);
       }
