@@ -15,7 +15,7 @@ namespace LandeRa.JalvaRix
         {
             XElement e = new XElement("Resource");
             e.SetAttributeValue(XName.Get("Id"), Id);
-            e.SetAttributeValue(XName.Get("Uri"), Uri.OriginalString);
+            e.SetAttributeValue(XName.Get("Uri"), Uri?.OriginalString);
             e.SetAttributeValue(XName.Get("LastModificationDate"), LastModificationDate);
             e.SetAttributeValue(XName.Get("Length"), Length);
 
