@@ -34,7 +34,8 @@ namespace LandeRa
             experience.Width = GetAttributeValue<int>(presentationNode, "Width");
             try
             {
-                experience.LastModificationDate = GetAttributeValue<DateTime>(presentationNode, "LastModificationDate").ToUniversalTime();
+                DateTime lastModificationDate = GetAttributeValue<DateTime>(presentationNode, "LastModificationDate");
+                experience.LastModificationDate = lastModificationDate == DateTime.MinValue ? DateTime.MinValue : lastModificationDate.ToUniversalTime();
                 if (experience.LastModificationDate == DateTime.MinValue)
                 {
                     experience.LastModificationDate = DateTime.UtcNow;
