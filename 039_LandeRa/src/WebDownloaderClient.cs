@@ -235,9 +235,11 @@ namespace LandeRa
         {
             _callBack = callBack;
             _error = null;
+            _canceled = false;
 
             using (WebClient wc = new WebClient())
             {
+                doneUpload.Reset();
                 _byteSent = 0;
 
                 wc.UploadFileCompleted += UploadFileCompleted;
@@ -253,8 +255,9 @@ namespace LandeRa
                     wc.Headers.Add(key, _headers[key]);
                 }
 
-                wc.UploadFile(new Uri(url), source);
+                wc.UploadFileAsync(new Uri(url), source);
             }
+            doneUpload.WaitOne();
 
             if (_error != null) throw _error;
             if (_canceled) return false;
