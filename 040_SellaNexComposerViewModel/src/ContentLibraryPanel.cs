@@ -1706,10 +1706,11 @@ namespace SellaNex.Composer.ViewModel
                      new MessageBoxAction { Name = "Yes" },
                      new MessageBoxAction { Name = "No", IsDefaultAction = true });
 
-                // This return happens after recording has started and never reaches
-                // TryStopActionRecording.
+                // This return happens after recording has started, so recording is stopped
+                // before leaving.
                 if (result == "No")
                 {
+                    UndoHelper.TryStopActionRecording(ServicesLocator, null);
                     return;
                 }
             }
@@ -1720,6 +1721,7 @@ namespace SellaNex.Composer.ViewModel
                      new MessageBoxAction { Name = "No", IsDefaultAction = true });
                 if (result == "No")
                 {
+                    UndoHelper.TryStopActionRecording(ServicesLocator, null);
                     return;
                 }
             }
