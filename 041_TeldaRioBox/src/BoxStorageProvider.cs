@@ -387,17 +387,26 @@ namespace TeldaRio.Box
       try
       {
         BoxItem refBoxItem = null;
+        string deletedPath = null;
         if (string.IsNullOrEmpty(folder))
         {
           refBoxItem = GetBoxItem(TELVEFEN_ROOT_FOLDER, experienceId);
+          deletedPath = TELVEFEN_ROOT_FOLDER + "/" + experienceId;
         }
         else
         {
-          var fullPath = Path.Combine(experienceId, folder).Replace("\\", "/");
-          refBoxItem = GetBoxItem(TELVEFEN_ROOT_FOLDER, fullPath);
+          var fullPath = Path.Combine(TELVEFEN_ROOT_FOLDER, experienceId, folder).Replace("\\", "/");
+          refBoxItem = GetBoxItem(Path.GetDirectoryName(fullPath).Replace("\\", "/"), Path.GetFileName(fullPath));
+          deletedPath = fullPath;
         }
         var response = m_refBoxClient.FoldersManager.DeleteAsync(refBoxItem.Id, true);
         response.Wait();
+
+        foreach (var key in new List<string>(m_refWorkingFolders.Keys))
+        {
+          if (key == deletedPath || key.StartsWith(deletedPath + "/"))
+            m_refWorkingFolders.Remove(key);
+        }
 
         return response.Result;
       }
