@@ -205,44 +205,46 @@ namespace SellaNex.Presentation.Actions
                     // to change the presentation transition
                     NavigateActionVM navigationAction = Action as NavigateActionVM;
                     Dictionary<String, String> dicoPresentationTransitionInformations = GetTransitionProperties(navigationAction.ScreenTransition);
+                    String strTransitionName = navigationAction.ScreenTransition != null ? navigationAction.ScreenTransition.GetType().Name : "";
+                    String strTransitionDuration = navigationAction.ScreenTransition != null ? navigationAction.ScreenTransition.Duration.ToString() : "";
 
                     switch (navigationAction.Type)
                     {
                         case NavigationType.Normal:
-                            // ScreenTransition is read here without a null check; a null
-                            // transition throws and lands in the catch below, which logs it.
+                            // A null ScreenTransition is sent as an empty transition name and
+                            // duration.
                             remoteControlService.GotoSpace(GetTargetNameForService(),
                                                            navigationAction.RemoteTargetScreenName,
-                                                           navigationAction.ScreenTransition.GetType().Name,
-                                                           navigationAction.ScreenTransition.Duration.ToString(),
+                                                           strTransitionName,
+                                                           strTransitionDuration,
                                                            dicoPresentationTransitionInformations);
                             break;
 
                         case NavigationType.Backward:
                             remoteControlService.GoBackward(GetTargetNameForService(),
-                                                            navigationAction.ScreenTransition.GetType().Name,
-                                                            navigationAction.ScreenTransition.Duration.ToString(),
+                                                            strTransitionName,
+                                                            strTransitionDuration,
                                                             dicoPresentationTransitionInformations);
                             break;
 
                         case NavigationType.Forward:
                             remoteControlService.GoForward(GetTargetNameForService(),
-                                                           navigationAction.ScreenTransition.GetType().Name,
-                                                           navigationAction.ScreenTransition.Duration.ToString(),
+                                                           strTransitionName,
+                                                           strTransitionDuration,
                                                            dicoPresentationTransitionInformations);
                             break;
 
                         case NavigationType.Next:
                             remoteControlService.GoToNext(GetTargetNameForService(),
-                                                          navigationAction.ScreenTransition.GetType().Name,
-                                                          navigationAction.ScreenTransition.Duration.ToString(),
+                                                          strTransitionName,
+                                                          strTransitionDuration,
                                                           dicoPresentationTransitionInformations);
                             break;
 
                         case NavigationType.Previous:
                             remoteControlService.GoToPrevious(GetTargetNameForService(),
-                                                              navigationAction.ScreenTransition.GetType().Name,
-                                                              navigationAction.ScreenTransition.Duration.ToString(),
+                                                              strTransitionName,
+                                                              strTransitionDuration,
                                                               dicoPresentationTransitionInformations);
                             break;
                     }
