@@ -52,20 +52,28 @@ namespace SellaNex.Presentation.Actions.Services
                     // Only the first parameter named exactly "strPropertyName" is used; the match
                     // is case sensitive, unlike the method name check above.
                     ServiceParameterModel refVisualParamProperty = refInvokeServiceModel.Parameters.Where(item => item.ParamName == "strPropertyName").FirstOrDefault();
+                    string strPropertyName = null;
                     if (refVisualParamProperty != null)
                     {
                         AbstractParameterVM refParameterVM = ParameterHelper.CreateParameterVM(refVisualParamProperty.Parameter);
                         if (refParameterVM != null)
                         {
-                            // The argument value is evaluated for its effect only and then
-                            // discarded, so a SetProperty with this part type always returns the
-                            // empty pair, whether or not the parameter is found.
-                            refParameterVM.GetRuntimeArgumentValue(null, refCompositeContext, null);
+                            // The argument value gives the property name used to pick the part.
+                            strPropertyName = refParameterVM.GetRuntimeArgumentValue(null, refCompositeContext, null) as string;
                         }
                     }
-                    // Returning here skips the part fallback below, so SetProperty is never
-                    // resolved on the Visual, Container or Domain part through this branch.
-                    return refResult;
+                    // The first part holding a settable property of that name is used; otherwise
+                    // the part fallback below applies.
+                    if (!String.IsNullOrEmpty(strPropertyName))
+                    {
+                        foreach (IFWCompositePartTypes ePart in new[] { IFWCompositePartTypes.Visual, IFWCompositePartTypes.Container, IFWCompositePartTypes.Domain })
+                        {
+                            if (InvokeServiceActionHelper.HasSettableProperty(refInvokeServiceModel, refCompositeContext, ePart, strPropertyName, refServicesLocator))
+                            {
+                                return InvokeServiceActionHelper.GetLibraryItemAndMethodToCall(strMethodName, refInvokeServiceModel, refCompositeContext, ePart, refServicesLocator, bLogEnabled);
+                            }
+                        }
+                    }
                 }
 
                 // You can SetProperty visual or container if action is set as VisualANDContainerPart, we look for it in this order:
