@@ -461,11 +461,11 @@ namespace SellaNex.Presentation.Actions.Services
                                         try
                                         {
                                             // This loop runs after the async substitution over the
-                                            // original values, so every wrapper is replaced again
-                                            // by its own ToString() text.
+                                            // original values, so wrappers are skipped to keep
+                                            // their resolved results.
                                             foreach (KeyValuePair<string, object> pArg in dicArguments)
                                             {
-                                                if (pArg.Value!=null)
+                                                if (pArg.Value!=null && !(pArg.Value is IFWAbstractExternalAsyncResultWrapper))
                                                 {
                                                     dicStrArguments[pArg.Key] = pArg.Value.ToString();
                                                 }
