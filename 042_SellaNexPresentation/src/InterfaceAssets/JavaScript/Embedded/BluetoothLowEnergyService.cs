@@ -359,8 +359,8 @@ namespace SellaNex.Presentation.InterfaceAssets.JavaScript.Embedded
         }
 
         /// <summary>
-        /// The stored callbacks are disposed but the references are kept. A stop with no prior
-        /// successful cast to JavascriptFunction hits a null here.
+        /// The stored callbacks are disposed but the references are kept. A callback that is
+        /// null, because its cast to JavascriptFunction failed, is skipped.
         /// </summary>
         public void beaconStopScan()
         {
@@ -370,8 +370,8 @@ namespace SellaNex.Presentation.InterfaceAssets.JavaScript.Embedded
                 m_beaconWatcher.Received -= OnBeaconAdvertisementReceived;
                 m_beaconWatcher.Stopped -= OnBeaconAdvertisementWatcherStopped;
 
-                m_refSuccessCallbackFunction.Dispose();
-                m_refFailureCallbackFunction.Dispose();
+                if (m_refSuccessCallbackFunction != null) m_refSuccessCallbackFunction.Dispose();
+                if (m_refFailureCallbackFunction != null) m_refFailureCallbackFunction.Dispose();
             }
         }
 
