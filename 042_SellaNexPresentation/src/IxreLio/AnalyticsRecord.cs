@@ -16,6 +16,7 @@ namespace IxreLio
         /// bytes, and concurrent calls share it.
         /// </summary>
         public static byte[] s_arrBuffer = new byte[1000000];
+        private static readonly object s_objBufferLock = new object();
 
 
         public AnalyticsRecord()
@@ -51,7 +52,7 @@ namespace IxreLio
             {
                 if (!(value is string))
                 {
-                    value = value.ToString();
+                    value = value is decimal ? ((decimal)value).ToString(CultureInfo.InvariantCulture) : value.ToString();
                 }
             }
             else
@@ -96,6 +97,8 @@ namespace IxreLio
         /// </summary>
         public byte[] CreateBuffer()
         {
+            lock (s_objBufferLock)
+            {
             int iOffset = 0;
             var arrOffset = BitConverter.GetBytes(Count);
             Array.Copy(arrOffset, 0, s_arrBuffer, iOffset, arrOffset.Length);
@@ -179,6 +182,7 @@ namespace IxreLio
             Array.Copy(s_arrBuffer, arrResult, iOffset);
 
             return arrResult;
+            }
         }
 
         public void InitializeFromBuffer(byte[] arrBuffer)
