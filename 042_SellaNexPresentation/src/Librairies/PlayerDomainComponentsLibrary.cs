@@ -223,6 +223,14 @@ namespace SellaNex.Presentation.Librairies
                 //The only references it has is on the Resolvables
                 foreach (IFWResolvableVM resolvable in m_dicDomainComponentsByKey.Values)
                 {
+                    if (resolvable is ExternalAssetVM)
+                    {
+                        (resolvable as ExternalAssetVM).NameChanged -= OnResolvableNameChanged;
+                    }
+                    else if (resolvable is ResolvableVM)
+                    {
+                        (resolvable as ResolvableVM).NameChanged -= OnResolvableNameChanged;
+                    }
                     // Releases the one reference each component took in AddDomainComponent.
                     resolvable.RemoveReference();
                 }
