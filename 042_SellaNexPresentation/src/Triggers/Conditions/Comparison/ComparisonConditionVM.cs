@@ -101,6 +101,7 @@ namespace SellaNex.Presentation.Triggers.Conditions.Comparison
         /// <param name="refNewValue">Value after update</param>
         protected virtual void HandleOperatorChanged(ComparisonConditionOperator refOldValue, ComparisonConditionOperator refNewValue)
         {
+            this.m_refLambdaExpression = null;
         }
 
         /// <summary>
@@ -653,10 +654,9 @@ namespace SellaNex.Presentation.Triggers.Conditions.Comparison
                     }
 
                     // The compiled delegate is cached after the first evaluation and reused
-                    // regardless of later operand types or operator changes; a change of operand
-                    // runtime type would make DynamicInvoke throw, which the catch turns into
-                    // false.
-                    if (this.m_refLambdaExpression != null)
+                    // while the operator and the runtime types of both values stay the same;
+                    // otherwise a new delegate is compiled below.
+                    if (this.m_refLambdaExpression != null && this.m_refLambdaExpression.GetType() == typeof(Func<,,>).MakeGenericType(refItemOne.GetType(), refItemTwo.GetType(), typeof(bool)))
                     {
                         return (bool)(this.m_refLambdaExpression.DynamicInvoke(refItemOne, refItemTwo));
                     }
