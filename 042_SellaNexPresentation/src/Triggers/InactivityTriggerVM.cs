@@ -226,7 +226,7 @@ namespace SellaNex.Presentation.Triggers
 			// just ran.
 			m_refScheduledTriggerTask = null;
 
-			if (RepeatTimer)
+			if (RepeatTimer && AttachedObject is IFWVisualVM && (AttachedObject as IFWVisualVM).IsVisible)
 			{
 				StartTimer();
 			}
