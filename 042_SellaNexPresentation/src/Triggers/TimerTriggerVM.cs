@@ -72,7 +72,7 @@ namespace SellaNex.Presentation.Triggers
 
 		protected virtual void HandleIntervalChanged(double refOldValue, double refNewValue)
 		{
-			if (AttachedObject is IFWVisualVM && (AttachedObject as IFWVisualVM).IsVisible)
+			if (m_refTasksScheduler != null && AttachedObject is IFWVisualVM && (AttachedObject as IFWVisualVM).IsVisible)
 			{
 				StartTimer();
 			}
