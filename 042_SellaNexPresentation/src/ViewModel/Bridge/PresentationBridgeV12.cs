@@ -197,12 +197,11 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 {
                     var propertyModel = visual.Properties.FirstOrDefault(model => model.Type == stylableProperty.Item2
                                                                              && model.Name == stylableProperty.Item1);
-                    // The RuntimeData comparison is reference equality on object. A property is
-                    // removed only when it holds a plain value that is the very same object as the
-                    // style's value.
+                    // The RuntimeData comparison is value equality on object. A property is
+                    // removed only when it holds a plain value that is equal to the style's value.
                     if (propertyModel != null
                         && propertyModel.Value is ValuePropertyValueModel
-                        && propertyModel.RuntimeData == stylableProperty.Item3)
+                        && object.Equals(propertyModel.RuntimeData, stylableProperty.Item3))
                     {
                         // property is an editable property that is currently the same as style's => REMOVE it
                         visual.Properties.Remove(propertyModel);
