@@ -93,6 +93,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
 
             // Design accelerators get font and action upgrades but no analytics contract, so
             // actions retargeted here point at a contract that is never added to them.
+            m_refEnterpriseAnalyticsModel = new ContractModel { Name = "Data Tracking", Domain = "EnterpriseAnalytics" };
             UpgradeModel(mashupModel);
             mashupModel.ApiNumber = ToApiNumber;
         }
