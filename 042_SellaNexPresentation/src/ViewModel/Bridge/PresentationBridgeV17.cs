@@ -92,7 +92,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                     {
                         // A dependency whose URI cannot be read is logged and kept, so one bad
                         // entry does not stop the rest of the asset from being cleaned.
-                        IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "Fail to get dependency info for "+ dependency.URI.Data + ". " + ex, IFWLogPriority.High);
+                        IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "Fail to get dependency info for "+ dependency.URI?.Data + ". " + ex, IFWLogPriority.High);
                     }
                 }
                 
