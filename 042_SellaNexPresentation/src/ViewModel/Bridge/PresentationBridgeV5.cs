@@ -157,7 +157,8 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 ValuePropertyValueModel availableStrokesValues = availableStrokesProperty.Value as ValuePropertyValueModel;
                 // Only the "IFWStyles.Strato" prefix is rewritten to "IFWControls"; any other text
                 // in the stroke list is kept as it is.
-                availableStrokesValues.ExplicitValue = availableStrokesValues.ExplicitValue.Replace("IFWStyles.Strato", "IFWControls");
+                if (availableStrokesValues != null && availableStrokesValues.ExplicitValue != null)
+                    availableStrokesValues.ExplicitValue = availableStrokesValues.ExplicitValue.Replace("IFWStyles.Strato", "IFWControls");
             }
         }
 
