@@ -170,9 +170,9 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                 strDataPath = new Uri(strDataPath).LocalPath;
                 foreach (var asset in model.ExternalAssets)
                 {
-                    // Runs when Dependencies is null or already has entries; an existing empty
-                    // list is left as it is.
-                    if (asset.Dependencies == null || asset.Dependencies.Any())
+                    // Runs when Dependencies is null or empty; an existing non-empty list is left
+                    // as it is.
+                    if (asset.Dependencies == null || !asset.Dependencies.Any())
                     {
                         //----------------------- Métadata asset Dependencies ----------------------------------------
                         try
@@ -196,7 +196,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
                                 {
                                     dependencies.Add(new ResourceDependencyModel()
                                     {
-                                        URI = GetURIFromPath(strDataPath, elmUri.OriginalString),
+                                        URI = GetURIFromPath(strDataPath, elmUri.IsAbsoluteUri ? elmUri.LocalPath : elmUri.OriginalString),
                                     });
                                 }
                             }
