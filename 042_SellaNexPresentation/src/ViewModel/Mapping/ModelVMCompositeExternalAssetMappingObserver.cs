@@ -95,7 +95,12 @@ namespace SellaNex.Presentation.ViewModel.Mapping
         public void Dispose()
         {
             // Must run before the model is cleared, since the locator is read from it; calling
-            // Dispose twice throws on the null model.
+            // Dispose twice does nothing the second time.
+            if (this.ExternalAssetPropertyValueModel == null)
+            {
+                return;
+            }
+
             ModelVMCompositeMappingServiceHelper.UnbindFromMappingAdded(this.ExternalAssetPropertyValueModel.ServicesLocator, this.OnModelVMCompositeMappingServiceMappingAdded);
 
             this.ExternalAssetPropertyValueModel = null;
