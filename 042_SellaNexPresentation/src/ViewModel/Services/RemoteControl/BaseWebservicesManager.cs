@@ -119,6 +119,7 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
             NotifyError("Web Service error : " + e, null);
 
             bool bWebserviceHostWasOpened = m_bWebserviceHostIsOpened;
+            m_bWebserviceHostIsOpened = false;
 
             if (m_refWebserviceHost != null)
             {
