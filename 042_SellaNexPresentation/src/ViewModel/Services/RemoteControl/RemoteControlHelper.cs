@@ -193,13 +193,13 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
                 {
                     foreach (var key in querystring.Keys)
                     {
-                        string strKey = System.Web.HttpUtility.UrlDecode(key as string);
+                        string strKey = key as string;
                         string strValue = querystring[key as string];
                         // Arguments with an empty value are dropped entirely, not stored with an
                         // empty or null value.
-                        string strDecodedValue = !String.IsNullOrEmpty(strValue) ? System.Web.HttpUtility.UrlDecode(strValue) : null; 
+                        string strDecodedValue = !String.IsNullOrEmpty(strValue) ? strValue : null; 
                         
-                        // Add throws if two raw keys decode to the same key.
+                        // Add throws if a key repeats.
                         if(!String.IsNullOrEmpty(strDecodedValue))
                             dic.Add(strKey, strDecodedValue);
                     }
