@@ -139,6 +139,7 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
                             new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, nQuality);
                     refEncoderParams.Param[0] = param;
                     refSnapshot.Save(refImageAsStream, s_refImageEncoder, refEncoderParams);
+                    refEncoderParams.Dispose();
                 }
                 else
                 {
@@ -150,6 +151,7 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
                 // Rewound so callers can read the stream from the start; the caller owns and must
                 // dispose it.
                 refImageAsStream.Position = 0;
+                refSnapshot.Dispose();
             }
 
             return refImageAsStream;
