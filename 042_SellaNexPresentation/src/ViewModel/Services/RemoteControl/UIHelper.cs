@@ -129,9 +129,9 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
                             }
                         }
 
-                        // GetParent is applied every step, so the walk follows only visual parents
-                        // and ends at the root.
-                        parent = VisualTreeHelper.GetParent(parent);
+                        // The walk follows visual parents, and logical parents for content
+                        // elements that are not visuals, and ends at the root.
+                        parent = (parent is Visual || parent is System.Windows.Media.Media3D.Visual3D) ? VisualTreeHelper.GetParent(parent) : LogicalTreeHelper.GetParent(parent);
                     }
                 }
             }
