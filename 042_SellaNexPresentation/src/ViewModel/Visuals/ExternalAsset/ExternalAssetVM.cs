@@ -213,7 +213,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.ExternalAsset
 
                 // The old domain component is read here as an IFWExternalAssetDCVM; it is cleared
                 // just below, so unregistering has to happen first.
-                if ( (DomainComponent as IFWExternalAssetDCVM).IsExportInterface )
+                if ( null != TypedDomainComponent && TypedDomainComponent.IsExportInterface )
                 {
                     if ( ServicesLocator.HasServiceForInterface<IPlayerExportInterfaceService>() )
                     {
