@@ -541,9 +541,11 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Properties
                 case "ConverterInstance":
 
                     // The converter instance is resolved only when it is an external-converter
-                    // value with a composite that maps to an ExternalAssetVM; otherwise the
-                    // previous ConverterInstance is left as it was.
+                    // value with a composite that maps to an ExternalAssetVM; otherwise
+                    // ConverterInstance is cleared.
                     ExternalConvertersPropertyValueModel extConv = Model.ConverterInstance as ExternalConvertersPropertyValueModel;
+
+                    ConverterInstance = null;
 
                     if (extConv != null && extConv.Composite != null)
                     {
