@@ -132,6 +132,13 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Properties
             {
                 refOldValue.ParameterChanged -= OnModelParameterChanged;
                 refOldValue.ParamNameChanged -= OnModelNameChanged;
+
+                ValueParameterModel refOldParameter = refOldValue.Parameter as ValueParameterModel;
+                if (refOldParameter != null)
+                {
+                    refOldParameter.ValueChanged -= OnModelParameterValueChanged;
+                    ((IFWTreeViewModel)refOldParameter).RemoveTreeEventHandler(PropertyValueModel.DataChangedTreeEvent, new IFWTreeEventHandler(OnDataChangedTreeEvent));
+                }
             }
 
             if (refNewValue != null)
@@ -145,6 +152,13 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Properties
                 // This runs inside the Model setter, so Value is already refreshed when
                 // PropertyChanged for Model fires.
                 SynchronizeValueFromModel(refNewValue.Parameter);
+
+                ValueParameterModel refNewParameter = refNewValue.Parameter as ValueParameterModel;
+                if (refNewParameter != null)
+                {
+                    refNewParameter.ValueChanged += OnModelParameterValueChanged;
+                    ((IFWTreeViewModel)refNewParameter).AddTreeEventHandler(PropertyValueModel.DataChangedTreeEvent, new IFWTreeEventHandler(OnDataChangedTreeEvent));
+                }
             }
         }
 
