@@ -91,7 +91,7 @@ namespace SellaNex.Base.Deferring
         /// </summary>
         public void ThrowIfCancellationRequested()
         {
-            if(this.Status == IFWBackgroundTaskStatus.Cancelled)
+            if(this.Status == IFWBackgroundTaskStatus.Cancelled || _token.IsCancellationRequested)
             {
                 _token.ThrowIfCancellationRequested();
             }
