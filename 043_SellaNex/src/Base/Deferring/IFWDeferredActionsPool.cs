@@ -275,6 +275,15 @@ namespace SellaNex.Base.Deferring
             if (nActionsCount > 0 && !m_bIsDeferringPaused)
             {
                 IFWAbstractDeferredAction act = GetTopPriorityAction();
+                // After a skip, removed actions are popped here in a loop rather than one frame each.
+                while (!dispatchExecute && act != null)
+                {
+                    lock (m_refAllActions)
+                    {
+                        if (m_refAllActions.Contains(act)) break;
+                    }
+                    act = GetTopPriorityAction();
+                }
                 if (act != null)
                 {
                     Action deferredAction = null;
