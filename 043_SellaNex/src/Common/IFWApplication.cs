@@ -1323,20 +1323,29 @@ namespace SellaNex.Common
         {
             LogOperationEvent("Aborted", e.Operation);
 
-            if (m_refCounters.ContainsKey(e.Operation))
+            lock (m_refCounters)
             {
-                m_refCounters.Remove(e.Operation);
+                if (m_refCounters.ContainsKey(e.Operation))
+                {
+                    m_refCounters.Remove(e.Operation);
+                }
             }
         }
 
         private void HandleOperationCompleted(object sender, DispatcherHookEventArgs e)
         {
-            if (m_refCounters.ContainsKey(e.Operation))
+            Stopwatch refCounter = null;
+            lock (m_refCounters)
             {
-                Stopwatch refCounter = m_refCounters[e.Operation];
+                if (m_refCounters.TryGetValue(e.Operation, out refCounter))
+                {
+                    m_refCounters.Remove(e.Operation);
+                }
+            }
+            if (refCounter != null)
+            {
                 refCounter.Stop();
                 LogOperationEvent("Completed " + refCounter.ElapsedMilliseconds + "ms", e.Operation);
-                m_refCounters.Remove(e.Operation);
             }
             else
             {
@@ -1349,7 +1358,10 @@ namespace SellaNex.Common
             var refCounter = new Stopwatch();
             // Counters are keyed by operation and removed on Completed or Aborted. An operation
             // that never raises either stays in the dictionary.
-            m_refCounters[e.Operation] = refCounter;
+            lock (m_refCounters)
+            {
+                m_refCounters[e.Operation] = refCounter;
+            }
             refCounter.Start();
             LogOperationEvent("Posted", e.Operation);
         }
