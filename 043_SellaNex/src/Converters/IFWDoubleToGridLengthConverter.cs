@@ -27,7 +27,7 @@ namespace SellaNex.Converters
             {
                 if (value == null)
                     return GridLength.Auto;
-                else if (value is double)
+                else if (value is double && !double.IsNaN((double)value))
                     return new GridLength((double)value);
                 // Any non-double value, an int for instance, falls back to Auto rather than being
                 // converted.
