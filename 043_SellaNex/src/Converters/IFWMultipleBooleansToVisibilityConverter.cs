@@ -93,12 +93,12 @@ namespace SellaNex.Converters
             if (m_refOperator == LogicOperator.And)
             {
                 // Done with no breakings => every input satisfied the AND condition
-                return m_bTrueMeansVisible ? Visibility.Visible : Visibility.Collapsed;
+                return Visibility.Visible;
             }
             else
             {
                 // Done with no breakings => no input satisfied the OR condition
-                return m_bTrueMeansVisible ? Visibility.Collapsed : Visibility.Visible;
+                return Visibility.Collapsed;
             }
         }
 
