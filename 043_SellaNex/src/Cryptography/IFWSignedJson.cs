@@ -68,7 +68,10 @@ namespace SellaNex.Cryptography
                 }
             }
             
-            Document.Add("signature", signature);
+            if (signature != null)
+            {
+                Document.Add("signature", signature);
+            }
 
             return computedHash == clearHash;
         }
