@@ -454,7 +454,7 @@ namespace SellaNex.Helpers
         if (refElement.Name == "Typeface")
         {
           string family = refElement.Element("Family").Value;
-          this.Font = IFWFontHelper.GetFontInfo(family);
+          this.Font = IFWFontHelper.GetFontInfo(family) ?? IFWFontHelper.DefaultFont;
           this.Stretch = (FontStretch)IFWReflection.ConvertToType(typeof(FontStretch), refElement.Element("Stretch").Value);
           int weight = int.Parse(refElement.Element("Weight").Value);
           this.Weight = FontWeight.FromOpenTypeWeight(weight);
@@ -482,12 +482,12 @@ namespace SellaNex.Helpers
       this.Name = "";
       if (this.Stretch != FontStretches.Normal)
       {
-        this.Name += this.Font.GetFontStretchName(this.Stretch);
+        this.Name += this.Font != null ? this.Font.GetFontStretchName(this.Stretch) : this.Stretch.ToString();
       }
       if (this.Weight != FontWeights.Normal)
       {
         if (!string.IsNullOrWhiteSpace(this.Name)) this.Name += " ";
-        this.Name += this.Font.GetFontWeightName(this.Weight);
+        this.Name += this.Font != null ? this.Font.GetFontWeightName(this.Weight) : this.Weight.ToString();
       }
       if (this.Style != FontStyles.Normal)
       {
