@@ -41,6 +41,11 @@ namespace SellaNex.Helpers
         {
           IFWLoggerHelper.WriteDebugEntry(null, "Image " + refUri + " is in cache :)");
           refBytes = refLoadedImage.GetImageCache();
+          if (refBytes == null)
+          {
+            s_mapLoadedImages.TryRemove(refUri, out refLoadedImage);
+            return false;
+          }
           return true;
         }
         catch (Exception ex)
