@@ -146,6 +146,7 @@ namespace SellaNex.Helpers
                     PagesCount = pagesCount,
                     Size = new Size(firstPage.Size.Width, firstPage.Size.Height)
                 };
+                doc.Close();
 
                 s_refDocumentsInfos[strDocId] = refDocInfos;
 
@@ -213,7 +214,7 @@ namespace SellaNex.Helpers
                             var fixedDocSequence = doc.GetFixedDocumentSequence();
                             if (fixedDocSequence != null)
                             {
-                                var page = fixedDocSequence.DocumentPaginator.GetPage(0);
+                                var page = fixedDocSequence.DocumentPaginator.GetPage(pageNumber - 1);
 
                                 // Because XpsDocument add whites pixels when rendering, we can't use renderTargetBitmap.ComputeUniformRatio because it will create a black border.
                                 int pixelWidth = (int)page.Size.Width;
@@ -326,9 +327,11 @@ namespace SellaNex.Helpers
         /// </summary>
         public static IFWProcessCancellationToken RasterizeXpsAsync(Uri documentUri, int dpi, string outputPath, Action<IFWRasterizeDocumentResult> callbackDelegate, bool invokeCallbackOnDispatcher = true)
         {
-            // This can return null when reading the document fails, and the PagesCount access
-            // below then throws.
+            // This can return null when reading the document fails, and then the failure is
+            // reported through the callback and nothing is started.
             IFWDocumentInfos documentInfos = GetXpsDocumentInfos(documentUri);
+            if (documentInfos == null)
+                return NotifyRasterizeFailed(documentUri, callbackDelegate, invokeCallbackOnDispatcher);
             var documentName = Path.GetFileNameWithoutExtension(documentUri.OriginalString);
 
             var needGeneration = false;
@@ -422,6 +425,28 @@ namespace SellaNex.Helpers
             // BelowNormal priority keeps the rasterization from competing with presentation
             // playback.
             return IFWProcessHelper.StartProcess(XpsToBitmapProcessPath, processArgument, DoneAction, null, null, ProcessPriorityClass.BelowNormal);
+        }
+
+        /// <summary>
+        /// Reports a document that could not be read as a Failed result, the way a failed process
+        /// is reported. There is nothing to cancel, so the token is null.
+        /// </summary>
+        private static IFWProcessCancellationToken NotifyRasterizeFailed(Uri documentUri, Action<IFWRasterizeDocumentResult> callbackDelegate, bool invokeCallbackOnDispatcher)
+        {
+            if (callbackDelegate != null)
+            {
+                var result = new IFWRasterizeDocumentResult(documentUri, null, 0, IFWProcessStatus.Failed, null, null);
+                if (invokeCallbackOnDispatcher)
+                {
+                    if (Application.Current != null && Application.Current.Dispatcher != null)
+                    {
+                        Application.Current.Dispatcher.BeginInvoke((Action)(() => callbackDelegate(result)), System.Windows.Threading.DispatcherPriority.Loaded, null);
+                    }
+                }
+                else
+                    callbackDelegate(result);
+            }
+            return null;
         }
         #endregion XPS HELPERS
 
@@ -660,7 +685,7 @@ namespace SellaNex.Helpers
                         }
 
                         // If neither a duration nor a size is found, nothing is cached and the
-                        // callback is never called. The same happens when stderr is empty.
+                        // callback is called with null. The same happens when stderr is empty.
                         if (informationsFound)
                         {
                             refVideoInfos = new IFWVideoInfos
@@ -671,17 +696,17 @@ namespace SellaNex.Helpers
                                     DAR = dar
                                 };
                             VideosInfos[path] = refVideoInfos;
-
-                            if (invokeOnUIThread && Application.Current != null && Application.Current.Dispatcher != null)
-                            {
-                                // Invoke callback on application dispatcher
-                                Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, (Delegate)asyncCallback, refVideoInfos);
-                            }
-                            else
-                            {
-                                asyncCallback(refVideoInfos);
-                            }
                         }
+                    }
+
+                    if (invokeOnUIThread && Application.Current != null && Application.Current.Dispatcher != null)
+                    {
+                        // Invoke callback on application dispatcher
+                        Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, (Delegate)asyncCallback, refVideoInfos);
+                    }
+                    else
+                    {
+                        asyncCallback(refVideoInfos);
                     }
                 },
                 null,
@@ -1007,9 +1032,8 @@ namespace SellaNex.Helpers
                         pdftron.PDF.PDFDoc doc = new pdftron.PDF.PDFDoc(documentUri.OriginalString);
                         doc.InitSecurityHandler();
 
-                        // Page 1 is always rendered here, so the pageNumber argument only affects
-                        // the name of the output file.
-                        pdftron.PDF.Page pg = doc.GetPage(1);
+                        // PDF pages are numbered from 1, as is the pageNumber argument.
+                        pdftron.PDF.Page pg = doc.GetPage(pageNumber);
                         pdftron.PDF.PDFDraw draw = new pdftron.PDF.PDFDraw();
 
                         // Use 96 DPI by default
@@ -1091,8 +1115,10 @@ namespace SellaNex.Helpers
         /// </summary>
         public static IFWProcessCancellationToken RasterizePdfAsync(Uri documentUri, int dpi, string outputPath, Action<IFWRasterizeDocumentResult> callbackDelegate, bool invokeCallbackOnDispatcher = true)
         {
-            // As with XPS, a failed read returns null and then the page loop throws.
+            // As with XPS, a failed read returns null and is reported through the callback.
             IFWDocumentInfos documentInfos = GetPdfDocumentInfos(documentUri);
+            if (documentInfos == null)
+                return NotifyRasterizeFailed(documentUri, callbackDelegate, invokeCallbackOnDispatcher);
             var documentName = Path.GetFileNameWithoutExtension(documentUri.OriginalString);
 
             var needGeneration = false;
