@@ -54,6 +54,7 @@ namespace SellaNex.Helpers
                 taskFactory = Task.Factory;
             taskFactory.StartNew(() =>
                 {
+                    var process = Process;
                     try
                     {
                         // The handlers are attached before Start so that no early line of output
@@ -81,16 +82,24 @@ namespace SellaNex.Helpers
 
                     try
                     {
-                        Process.PriorityClass = Priority;
+                        process.PriorityClass = Priority;
 
-                        Process.BeginOutputReadLine();
-                        Process.BeginErrorReadLine();
+                        lock (m_refErrorData)
+                        lock (m_refOuputData)
+                        {
+                            // A process that has already exited is read by the exit handler.
+                            if (process.HasExited)
+                                return;
 
-                        // Once asynchronous reading has started, the exit handler must not call
-                        // ReadToEnd on the same streams.
-                        m_bOutputAsyncRead = true;
+                            process.BeginOutputReadLine();
+                            process.BeginErrorReadLine();
 
-                        Process.WaitForExit();
+                            // Once asynchronous reading has started, the exit handler must not call
+                            // ReadToEnd on the same streams.
+                            m_bOutputAsyncRead = true;
+                        }
+
+                        process.WaitForExit();
                     }
                     catch (Exception e)
                     {
@@ -106,7 +115,7 @@ namespace SellaNex.Helpers
             lock (Tokens)
             {
                 var processTaskResult = new IFWProcessTaskResult(0, IFWProcessStatus.Failed, null, null);
-                foreach (var cancellationToken in Tokens)
+                foreach (var cancellationToken in Tokens.ToList())
                 {
                     if (cancellationToken.ProcessExitedHandler != null)
                         cancellationToken.ProcessExitedHandler(processTaskResult);
@@ -205,6 +214,13 @@ namespace SellaNex.Helpers
                 IFWProcessHelper.RemoveProcessInfos(ProcessId);
                 int exitCode = Process.ExitCode;
 
+                // Asynchronous output may still be pending when the exit is raised.
+                bool bOutputAsyncRead;
+                lock (m_refErrorData)
+                    bOutputAsyncRead = m_bOutputAsyncRead;
+                if (bOutputAsyncRead)
+                    Process.WaitForExit();
+
                 lock (Tokens)
                 {
                     String errorData = null;
@@ -244,7 +260,7 @@ namespace SellaNex.Helpers
                         outputData = m_refOuputData.ToString();
                     }
                     var processTaskResult = new IFWProcessTaskResult(exitCode, IFWProcessStatus.Exited, errorData, outputData);
-                    foreach (var cancellationToken in Tokens)
+                    foreach (var cancellationToken in Tokens.ToList())
                     {
                         if (cancellationToken.ProcessExitedHandler != null)
                             cancellationToken.ProcessExitedHandler(processTaskResult);
