@@ -269,8 +269,11 @@ namespace SellaNex.Helpers
                     encoder.Frames.Clear();
                     fs.Dispose();
 
-                    // File.Move throws if the target already exists; the exception is caught
-                    // below, leaving the ".temp" file behind.
+                    // An existing target file is deleted first so the move can replace it.
+                    if (File.Exists(strJPEGFilename))
+                    {
+                        File.Delete(strJPEGFilename);
+                    }
                     File.Move(strJPEGFilename + ".temp", strJPEGFilename);
                 }
                 catch (Exception ex)
@@ -299,8 +302,12 @@ namespace SellaNex.Helpers
                     encoder.Frames.Clear();
                     fs.Dispose();
 
-                    // Same temp-then-move order as the JPEG save; an existing target file makes
-                    // the move throw.
+                    // Same temp-then-move order as the JPEG save; an existing target file is
+                    // deleted first so the move can replace it.
+                    if (File.Exists(strPNGFilename))
+                    {
+                        File.Delete(strPNGFilename);
+                    }
                     File.Move(strPNGFilename + ".temp", strPNGFilename);
                 }
                 catch (Exception ex)
