@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Media.Media3D;
+using System.Text;
 using System.Xml;
 
 namespace SellaNex.Helpers
@@ -108,24 +109,28 @@ namespace SellaNex.Helpers
                 // include an existing folder.
                 if (!string.IsNullOrEmpty(strDir) && Directory.Exists(strDir))
                 {
-                    XmlWriter writer = XmlWriter.Create(strXAMLFile, settings);
+                    StringBuilder sbXaml = new StringBuilder();
+                    XmlWriter writer = XmlWriter.Create(sbXaml, settings);
                     XamlDesignerSerializationManager manager = new XamlDesignerSerializationManager(writer);
                     // Expression mode lets the writer hand BindingExpression values to the
                     // registered converter.
                     manager.XamlWriterMode = XamlWriterMode.Expression;
                     try
                     {
-                        // A serialization failure is logged and swallowed, so the file may be left
-                        // partly written.
+                        // A serialization failure is logged and rethrown; the target file is only
+                        // written once serialization has completed.
                         XamlWriter.Save(objToSave, manager);
                     }
                     catch (Exception ex)
                     {
                         Console.WriteLine("XamlHelper.Save: " + ex);
+                        writer.Close();
+                        throw;
                     }
                     // Closing flushes the writer; it is not in a finally block, so an exception
                     // outside the catch would skip it.
                     writer.Close();
+                    File.WriteAllText(strXAMLFile, sbXaml.ToString(), settings.Encoding);
                 }
                 else
                 {
