@@ -254,8 +254,6 @@ namespace SellaNex.Helpers.Video
 
             // keep a reference on render args for our future attempts..
             IFWAsyncVideoBitmapRenderArgs refRenderArgs = m_refRenderArgs;
-            // force our current task to return..
-            m_refRenderArgs = null;
 
             // Retries recurse inside the current dispatcher frame rather than starting a new
             // thread.
