@@ -17,10 +17,10 @@ namespace SellaNex.Helpers.Video
         private const string FFmpegBinary = "ffmpeg.exe";
         private const string FFmpegBinaryx64 = "ffmpeg_x64.exe";
         /// <summary>
-        /// The arguments are input, one frame, seek time, image2 output, and optional extra
-        /// arguments.
+        /// The arguments are overwrite, input, one frame, seek time, image2 output, and optional
+        /// extra arguments.
         /// </summary>
-        private const string ProcessArgumentsStringFromat = "-i \"{0}\" -vframes 1 -ss {1} -f image2 \"{2}\" {3}";
+        private const string ProcessArgumentsStringFromat = "-y -i \"{0}\" -vframes 1 -ss {1} -f image2 \"{2}\" {3}";
         private static string s_strFFmpegBinaryPath;
         /// <summary>
         /// Caches a failed lookup so the file system is not searched again for this process.
