@@ -29,8 +29,27 @@ namespace SellaNex.IO
             /// <param name="type">The type of object we will be deserializing</param>
             public BinaryBinder(Type type)
             {
+                type = ElementSource(type);
                 NameSpace = type.Namespace;
                 AssemblyName = type.Assembly.FullName;
+            }
+
+            /// <summary>
+            /// For core generic collections and arrays, returns the first element type that is
+            /// not from the core library; otherwise returns the type itself.
+            /// </summary>
+            private static Type ElementSource(Type type)
+            {
+                if (type.IsArray)
+                    return ElementSource(type.GetElementType());
+                if (type.IsGenericType && type.Assembly == typeof(object).Assembly)
+                {
+                    var own = type.GetGenericArguments().Select(ElementSource)
+                        .FirstOrDefault(a => a.Assembly != typeof(object).Assembly);
+                    if (own != null)
+                        return own;
+                }
+                return type;
             }
 
             /// <summary>
@@ -81,7 +100,7 @@ namespace SellaNex.IO
             private bool IsAllowedCoreType(Type type)
             {
                 // Types from the target assembly, such as generic arguments, are allowed.
-                if (type.Assembly.FullName == AssemblyName)
+                if (type.Assembly.FullName == AssemblyName && type.Assembly != typeof(object).Assembly)
                     return true;
                 if (type.IsArray)
                     return IsAllowedCoreType(type.GetElementType());
