@@ -27,7 +27,7 @@ namespace SellaNex.IO
     public static class IFWFileHelper
     {
         #region Structures
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto, Pack = 1)]
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         public struct SHFILEOPSTRUCT
         {
             public IntPtr hwnd;
@@ -147,6 +147,7 @@ namespace SellaNex.IO
                 // A null source image, only possible when the response has no stream, still
                 // returns true with nothing saved.
                 if (sourceImg != null)
+                using (sourceImg)
                 {
                     // Capture image metadata
                     double originalImgWidth = sourceImg.Width;
@@ -175,9 +176,9 @@ namespace SellaNex.IO
                     }
 
                     // Create a thumbnail to the new size
-                    System.Drawing.Image image = sourceImg.GetThumbnailImage((int)targettedThumbWidth,
+                    using (System.Drawing.Image image = sourceImg.GetThumbnailImage((int)targettedThumbWidth,
                                                                              (int)targettedThumbHeight,
-                                                                             null, IntPtr.Zero);
+                                                                             null, IntPtr.Zero))
                     // The output is always PNG, whatever extension the target path has.
                     image.Save(strTargettedThumbnailPath, System.Drawing.Imaging.ImageFormat.Png);
                 }
@@ -869,10 +870,10 @@ namespace SellaNex.IO
             Uri relativeUri = baseResourceUri.MakeRelativeUri(pathToTestUri);
 
             //add the folder name at the begining
-            string fileToTestAdress = Uri.EscapeUriString(Path.GetFileName(pathRootDirectory));
+            string fileToTestAdress = Uri.EscapeUriString(Path.GetFileName(refBasePath));
 
             //check if it is in the path and check if in the case if it is in the same directory
-            if (relativeUri.OriginalString.StartsWith(fileToTestAdress) || String.IsNullOrWhiteSpace(relativeUri.OriginalString))
+            if (relativeUri.OriginalString == fileToTestAdress || relativeUri.OriginalString.StartsWith(fileToTestAdress + "/") || String.IsNullOrWhiteSpace(relativeUri.OriginalString))
             {
                 return true;
             }
