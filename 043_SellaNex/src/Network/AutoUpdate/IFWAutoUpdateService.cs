@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Principal;
 using System.Web;
@@ -338,6 +339,10 @@ namespace SellaNex.Network.AutoUpdate
             AutoUpdateManifest.RefusedUpdates.Add(refUpdate);
             NetUpdates.Updates.Remove(refUpdate);
             NetUpdate = NetUpdates.Updates.Count > 0 ? NetUpdates.Updates[0] : null;
+            if (NetUpdate == null && Status == IFWAutoUpdateStatus.NewVersion)
+            {
+                Status = IFWAutoUpdateStatus.UpToDate;
+            }
             AutoUpdateManifest.Save();
         }
 
@@ -533,7 +538,7 @@ namespace SellaNex.Network.AutoUpdate
                 {
 
                     X509Certificate refcert = X509Certificate.CreateFromSignedFile(sFullImage);
-                    if (refcert.Issuer != null)
+                    if (refcert.Issuer != null && IsTrustedSignedFile(sFullImage))
                     {
                         return true;
                     }
@@ -712,9 +717,9 @@ namespace SellaNex.Network.AutoUpdate
                         {
                             var refResponse = e.Result;
                             var refOutputFilePath = refResponse.FilePath;
-                            // If the auto update package is signed and not modified then certificate is available otherwise it will raise a system exception
+                            // If the auto update package is signed then certificate is available otherwise it will raise a system exception; the signature must also be trusted
                             X509Certificate refcert = X509Certificate.CreateFromSignedFile(refOutputFilePath);
-                            if (refcert.Issuer != null)
+                            if (refcert.Issuer != null && IsTrustedSignedFile(refOutputFilePath))
                             {
                                 // Check if the status is always downloading to prevent a cancel ulterior to the download.
                                 if (Status == IFWAutoUpdateStatus.Downloading)
@@ -761,6 +766,68 @@ namespace SellaNex.Network.AutoUpdate
         }
 
         #endregion
+
+        [DllImport("wintrust.dll", ExactSpelling = true, SetLastError = false, CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, IntPtr pWVTData);
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WinTrustFileInfo
+        {
+            public int cbStruct;
+            public string pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public int cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public int dwUIChoice;
+            public int fdwRevocationChecks;
+            public int dwUnionChoice;
+            public IntPtr pFile;
+            public int dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public int dwProvFlags;
+            public int dwUIContext;
+            public IntPtr pSignatureSettings;
+        }
+
+        private static bool IsTrustedSignedFile(string sFilePath)
+        {
+            var refFileInfo = new WinTrustFileInfo { cbStruct = Marshal.SizeOf(typeof(WinTrustFileInfo)), pcwszFilePath = sFilePath };
+            IntPtr pFile = Marshal.AllocHGlobal(refFileInfo.cbStruct);
+            IntPtr pData = IntPtr.Zero;
+            Marshal.StructureToPtr(refFileInfo, pFile, false);
+            try
+            {
+                // WTD_UI_NONE, WTD_CHOICE_FILE, WTD_STATEACTION_VERIFY
+                var refData = new WinTrustData { cbStruct = Marshal.SizeOf(typeof(WinTrustData)), dwUIChoice = 2, dwUnionChoice = 1, pFile = pFile, dwStateAction = 1 };
+                pData = Marshal.AllocHGlobal(refData.cbStruct);
+                Marshal.StructureToPtr(refData, pData, false);
+                var actionId = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+                int iResult = WinVerifyTrust(IntPtr.Zero, actionId, pData);
+                // WTD_STATEACTION_CLOSE
+                refData = (WinTrustData)Marshal.PtrToStructure(pData, typeof(WinTrustData));
+                refData.dwStateAction = 2;
+                Marshal.StructureToPtr(refData, pData, false);
+                WinVerifyTrust(IntPtr.Zero, actionId, pData);
+                return iResult == 0;
+            }
+            finally
+            {
+                if (pData != IntPtr.Zero)
+                {
+                    Marshal.FreeHGlobal(pData);
+                }
+                Marshal.DestroyStructure(pFile, typeof(WinTrustFileInfo));
+                Marshal.FreeHGlobal(pFile);
+            }
+        }
 
         #region private static bool IsUserAdministrator()
 
