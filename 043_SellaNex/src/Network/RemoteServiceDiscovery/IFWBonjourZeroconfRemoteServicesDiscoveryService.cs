@@ -188,7 +188,14 @@ namespace SellaNex.Network.RemoteServiceDiscovery
                     IFWLoggerHelper.WriteErrorEntry(null, "IFWBonjourZeroconfRemoteServicesDiscoveryService can not stop browsing remote services. Maybe Bonjour is not installed.", ex, IFWLogPriority.High);
                 }
 
+                List<IFWRemoteService> lstLostServices = new List<IFWRemoteService>(m_lstAvailableRemoteServices);
+                m_dictBonjourServiceToIFWRemoteService.Clear();
+                m_lstAvailableRemoteServices.Clear();
+
                 m_bIsBrowsingRemoteServices = false;
+
+                foreach (IFWRemoteService remoteService in lstLostServices)
+                    RaiseRemoteServiceLostEvent(new IFWRemoteServiceDiscoveryEventArgs(remoteService));
             }
         }
 
