@@ -66,8 +66,8 @@ namespace SellaNex.Settings
         }
 
         /// <summary>
-        /// True only while the upgrade flag is in the item list. The setter only adds the flag; it
-        /// never removes it.
+        /// True only while the upgrade flag is in the item list. The setter adds or removes the
+        /// flag to match the assigned value.
         /// </summary>
         public bool UseAutoUpgrade
         {
@@ -77,10 +77,13 @@ namespace SellaNex.Settings
             }
             set
             {
-                if (UseAutoUpgrade)
+                if (value == UseAutoUpgrade)
                     return;
 
-                items.Add(upgradeSettings);
+                if (value)
+                    items.Add(upgradeSettings);
+                else
+                    items.Remove(upgradeSettings);
             }
         }
 
