@@ -119,12 +119,12 @@ namespace SellaNex.SystemCore
 
                                 // Project main and ortho direction
                                 fLengthMainDirection = Math.Cos(fAngleRad) * vMove.Length;
-                                fLengthOrthoDirection = Math.Sin(fAngleRad) * vMove.Length;
+                                fLengthOrthoDirection = Math.Abs(Math.Sin(fAngleRad)) * vMove.Length;
 
                                 // AngleBetween returns -180..180 degrees, so a movement more than
-                                // 90 degrees off the diagonal with forward length over the
+                                // 90 degrees off the diagonal with backward length over the
                                 // threshold is marked wrong.
-                                if ((fAngleRad < -Math.PI / 2 || fAngleRad > Math.PI / 2) && fLengthMainDirection > dWrongDirectionThreshold)
+                                if ((fAngleRad < -Math.PI / 2 || fAngleRad > Math.PI / 2) && -fLengthMainDirection > dWrongDirectionThreshold)
                                 {
                                     bRightMvt = true;
                                 }
