@@ -832,14 +832,14 @@ namespace SellaNex.Presentation.AssetViewControls.Controls
                     }
                 case IFWClosableState.Closing:
                     {
-                        SetIsClosed(false);
-                        SetIsOpened(false);
-                        SetIsClosing(true);
-                        SetIsOpening(false);
                         if (!m_bIsUserActionEnabled)
                         {
                             Close(true);
                         }
+                        SetIsClosed(false);
+                        SetIsOpened(false);
+                        SetIsClosing(true);
+                        SetIsOpening(false);
                         RaiseClosingEvent();
                         break;
                     }
@@ -851,7 +851,8 @@ namespace SellaNex.Presentation.AssetViewControls.Controls
                         SetIsOpening(false);
                         if (!m_bIsUserActionEnabled)
                         {
-                            Close(false);
+                            m_bUseTransitions = false;
+                            VisualStateManager.GoToState(this, "Closed", false);
                         }
                         RaiseClosedEvent();
                         IFWCommandHelper.RaiseCommand(ClosedCommand, this, this, ClosedCommandTarget);
