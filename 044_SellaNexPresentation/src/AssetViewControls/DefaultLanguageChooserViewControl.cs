@@ -152,12 +152,20 @@ namespace SellaNex.Presentation.AssetViewControls
             {
                 refOldValue.LanguagesChanged -= OnDomainComponentLanguagesChanged;
                 refOldValue.CurrentLanguageChanged -= refNewValue_CurrentLanguageChanged;
+                if (refOldValue.Languages != null)
+                {
+                    refOldValue.Languages.ItemAdded -= OnDomainComponentLanguagesItemAdded;
+                }
             }
 
             if (refNewValue != null)
             {
                 refNewValue.LanguagesChanged += OnDomainComponentLanguagesChanged;
                 refNewValue.CurrentLanguageChanged += refNewValue_CurrentLanguageChanged;
+                if (refNewValue.Languages != null)
+                {
+                    refNewValue.Languages.ItemAdded += OnDomainComponentLanguagesItemAdded;
+                }
 
                 this.InitializeTemplatePartsFromDomainComponent(refNewValue);
             }
@@ -764,8 +772,9 @@ namespace SellaNex.Presentation.AssetViewControls
 
         /// <summary>
         /// Returns the first RotateTransform in the element's TransformGroup and adds one if the
-        /// group has none. If there is no render transform at all, a new group holding a rotation
-        /// is installed. Any other kind of existing render transform leaves the result null.
+        /// group has none. If there is no render transform at all, or only the default identity
+        /// one, a new group holding a rotation is installed. Any other kind of existing render
+        /// transform leaves the result null.
         /// </summary>
         private RotateTransform GetRotateTransform(UIElement element)
         {
@@ -785,7 +794,7 @@ namespace SellaNex.Presentation.AssetViewControls
                     ((element.RenderTransform as TransformGroup)).Children.Add(result);
                 }
             }
-            else if (element.RenderTransform == null)
+            else if (element.RenderTransform == null || element.RenderTransform == Transform.Identity)
             {
                 TransformGroup newTransfoGroup = new TransformGroup();
                 result = new RotateTransform();
