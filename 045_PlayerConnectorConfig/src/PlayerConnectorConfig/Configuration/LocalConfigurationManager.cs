@@ -79,16 +79,28 @@ namespace PlayerConnectorConfig.Configuration
 			}
 
 			// check if configSections exist
-			if (xmlnode.SelectSingleNode("configSections") == null)
+			XmlNode xmlconfigSections = xmlnode.SelectSingleNode("configSections");
+			if (xmlconfigSections == null)
+			{
+				// configSections must be the first child of the root element.
+				xmlconfigSections = currentConfig.CreateElement("configSections");
+				xmlnode.PrependChild(xmlconfigSections);
+			}
+
+			if (xmlconfigSections.SelectSingleNode("sectionGroup[@name='SellaNex']/section[@name='" + PLAYER_CONFIG_TAG + "']") == null)
 			{
 				// The section registration must come before the section itself, because the
 				// configuration loader rejects sections that are not declared in configSections.
-				XmlElement xmlconfigSections = currentConfig.CreateElement("configSections");
-
-				XmlElement xmlsectionGroup = currentConfig.CreateElement("sectionGroup");
-				XmlAttribute xmlName = currentConfig.CreateAttribute("name");
-				xmlName.Value = "SellaNex";
-				xmlsectionGroup.Attributes.Append(xmlName);
+				XmlNode xmlsectionGroup = xmlconfigSections.SelectSingleNode("sectionGroup[@name='SellaNex']");
+				XmlAttribute xmlName;
+				if (xmlsectionGroup == null)
+				{
+					xmlsectionGroup = currentConfig.CreateElement("sectionGroup");
+					xmlName = currentConfig.CreateAttribute("name");
+					xmlName.Value = "SellaNex";
+					xmlsectionGroup.Attributes.Append(xmlName);
+					xmlconfigSections.AppendChild(xmlsectionGroup);
+				}
 
 				XmlElement xmlsection = currentConfig.CreateElement("section");
 				xmlName = currentConfig.CreateAttribute("name");
@@ -101,8 +113,6 @@ namespace PlayerConnectorConfig.Configuration
 				xmlsection.Attributes.Append(xmlAssembly);
 
 				xmlsectionGroup.AppendChild(xmlsection);
-				xmlconfigSections.AppendChild(xmlsectionGroup);
-				xmlnode.AppendChild(xmlconfigSections);
 			}
 
 			XmlNode xmlselected = xmlnode.SelectSingleNode("SellaNex");
