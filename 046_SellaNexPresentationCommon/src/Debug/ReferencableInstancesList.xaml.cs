@@ -186,13 +186,16 @@ namespace SellaNex.Presentation.Common.Debug
         {
             InitializeComponent();
             // Subscribing to the listener and starting the timer wait for Loaded so that they
-            // happen once the control is in the visual tree. They are never undone, so every
-            // Loaded adds another pair of handlers and another timer.
+            // happen once the control is in the visual tree. Unloaded undoes both, and the next
+            // Loaded sets them up again.
             Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
         }
 
         protected void OnLoaded(Object sender, RoutedEventArgs routedEventArgs)
         {
+            StackReferencableInstancesListener.Instances.ItemAdded    -= OnInstancesItemAdded;
+            StackReferencableInstancesListener.Instances.ItemRemoved  -= OnInstancesItemRemoved;
             StackReferencableInstancesListener.Instances.ItemAdded    += OnInstancesItemAdded;
             StackReferencableInstancesListener.Instances.ItemRemoved  += OnInstancesItemRemoved;
 
@@ -200,10 +203,24 @@ namespace SellaNex.Presentation.Common.Debug
             // grid is filled without waiting for a first tick.
             UpdateAllInstances();
 
+            if (m_refDispatcherTimer != null)
+            {
+                m_refDispatcherTimer.Stop();
+            }
             m_refDispatcherTimer           = new DispatcherTimer();
             m_refDispatcherTimer.Interval  = TimeSpan.FromMilliseconds(500);
             m_refDispatcherTimer.Tick     += OnDispatcherTimerOnTick;
             m_refDispatcherTimer.Start();
+        }
+
+        private void OnUnloaded(Object sender, RoutedEventArgs routedEventArgs)
+        {
+            StackReferencableInstancesListener.Instances.ItemAdded    -= OnInstancesItemAdded;
+            StackReferencableInstancesListener.Instances.ItemRemoved  -= OnInstancesItemRemoved;
+            if (m_refDispatcherTimer != null)
+            {
+                m_refDispatcherTimer.Stop();
+            }
         }
 
         /// <summary>
