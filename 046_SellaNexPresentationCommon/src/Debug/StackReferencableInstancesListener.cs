@@ -32,9 +32,9 @@ namespace SellaNex.Presentation.Common.Debug
         /// </summary>
         private static string[] s_arrIgnoredCallers = new string[] {"IFWDisposableObject.AddReference",
                                                                     "IFWDisposableObject.RemoveReference",
-                                                                    "ReferencableInstancesListener.OnDisposableObjectReferenceAdded",
-                                                                    "ReferencableInstancesListener.OnDisposableObjectReferenceRemoved",
-                                                                    "ReferencableInstancesListener.GetStackTrace",
+                                                                    "StackReferencableInstancesListener.OnDisposableObjectReferenceAdded",
+                                                                    "StackReferencableInstancesListener.OnDisposableObjectReferenceRemoved",
+                                                                    "StackReferencableInstancesListener.GetStackTrace",
                                                                     "DesignCompositeManager.GetDesignComposite"};
         #endregion
 
@@ -164,8 +164,8 @@ namespace SellaNex.Presentation.Common.Debug
                 StackFrame refCurStackFrame = refCurStackTrace.GetFrame (nCurIndex);
                 MethodBase refCurMethod     = refCurStackFrame.GetMethod();
                 string     strCurFrame      = "";
-                // ReflectedType is null for dynamic methods, so a frame from one would throw here.
-                string     strClassName     = refCurMethod.ReflectedType.Name;
+                // ReflectedType is null for dynamic methods, so such a frame gets an empty class name.
+                string     strClassName     = (refCurMethod.ReflectedType != null) ? refCurMethod.ReflectedType.Name : "";
                 int        nLineNumber      = refCurStackFrame.GetFileLineNumber();
                 var refFileName      = refCurStackFrame.GetFileName();
                 if (! string.IsNullOrEmpty(refFileName))
