@@ -139,6 +139,19 @@ namespace SellaNex.Presentation.Common.Debug
 
 			Snapshots = new IFWObservableCollectionEx<TagInstancesSnapshot>();
 			Loaded += OnLoaded;
+			Unloaded += OnUnloaded;
+		}
+
+		private void OnUnloaded(object sender, RoutedEventArgs routedEventArgs)
+		{
+			TagReferencableInstancesListener.Instances.ItemAdded -= OnInstancesItemAdded;
+			TagReferencableInstancesListener.Instances.ItemRemoved -= OnInstancesItemRemoved;
+
+			if (m_refDispatcherTimer != null)
+			{
+				m_refDispatcherTimer.Stop();
+				m_refDispatcherTimer.Tick -= OnDispatcherTimerOnTick;
+			}
 		}
 
 		/// <summary>
@@ -147,14 +160,21 @@ namespace SellaNex.Presentation.Common.Debug
 		/// </summary>
 		protected void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
 		{
-			// These handlers are never detached here, so the static collection keeps this window
-			// reachable after it closes.
+			// These handlers are detached on unload, so the static collection does not keep this
+			// window reachable after it closes.
+			TagReferencableInstancesListener.Instances.ItemAdded -= OnInstancesItemAdded;
+			TagReferencableInstancesListener.Instances.ItemRemoved -= OnInstancesItemRemoved;
 			TagReferencableInstancesListener.Instances.ItemAdded += OnInstancesItemAdded;
 			TagReferencableInstancesListener.Instances.ItemRemoved += OnInstancesItemRemoved;
 
 			UpdateAllInstances();
 
 			// Prepare the dispatcher timer.
+			if (m_refDispatcherTimer != null)
+			{
+				m_refDispatcherTimer.Stop();
+				m_refDispatcherTimer.Tick -= OnDispatcherTimerOnTick;
+			}
 			m_refDispatcherTimer = new DispatcherTimer();
 			m_refDispatcherTimer.Interval = TimeSpan.FromMilliseconds(500);
 			m_refDispatcherTimer.Tick += OnDispatcherTimerOnTick;
