@@ -89,6 +89,7 @@ namespace SellaNex.Presentation.Common.Helpers
                 catch (Exception ex)
                 {
                     IFWLoggerHelper.WriteErrorEntry(refServicesLocator, "The MC configuration could not be retrieved", ex);
+                    m_refConfiguration = null;
                     return null;
                 }
             }
