@@ -305,10 +305,10 @@ namespace SellaNex.Presentation.Common.Interfaces.Dialogs
 		}
 		
 		/// <summary>
-		/// Unlike the other size and position fields this one starts at 0, not NaN, so an unset
-		/// height reads as zero.
+		/// Like the other size and position fields this one starts at NaN, so an unset
+		/// height leaves the window to size itself.
 		/// </summary>
-		protected double m_refHeight;
+		protected double m_refHeight = Double.NaN;
 		public double Height
 		{
 			get { return m_refHeight; }
