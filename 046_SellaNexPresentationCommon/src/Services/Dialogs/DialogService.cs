@@ -929,6 +929,12 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                 m_refComposerStartupWindow.KeyDown -= m_refComposerStartupWindow_KeyDown;
                 m_refComposerStartupWindow.Closed -= m_refComposerStartupWindow_Closed;
 
+                if (m_refDispatcherTimer != null)
+                {
+                    m_refDispatcherTimer.Stop();
+                    m_refDispatcherTimer = null;
+                }
+
                 m_refComposerStartupWindow = null;
             }
         }
