@@ -1477,7 +1477,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                 IsSharedWithUser = true;
 
                 // If user has write rights, thumbnail cliquable
-                var user1 = refExperience.SharedWith.Where(user => user != null && user.ShareRights[2]).FirstOrDefault();
+                var user1 = refExperience.SharedWith.Where(user => user != null && user.ShareRights != null && user.ShareRights[2]).FirstOrDefault();
                 if (user1 != null)
                 {
                     this.SharedWithRights = SharedWithRights.SharedToEdit;
@@ -1485,7 +1485,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                 else
                 {
                     // If user has read-only rights, alert-thumbnail cliquable
-                    var user2 = refExperience.SharedWith.Where(user => user != null && user.ShareRights[1]).FirstOrDefault();
+                    var user2 = refExperience.SharedWith.Where(user => user != null && user.ShareRights != null && user.ShareRights[1]).FirstOrDefault();
                     if (user2 != null)
                     {
                         this.SharedWithRights = SharedWithRights.SharedToRead;
@@ -1493,7 +1493,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                     else
                     {
                         // If user has play-only rights, no thumbnail cliquable
-                        var user3 = refExperience.SharedWith.Where(user => user != null && user.ShareRights[16]).FirstOrDefault();
+                        var user3 = refExperience.SharedWith.Where(user => user != null && user.ShareRights != null && user.ShareRights[16]).FirstOrDefault();
                         if (user3 != null)
                         {
                             this.SharedWithRights = SharedWithRights.SharedToPlay;
@@ -1576,7 +1576,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                 // An edit right found in any SharedWith entry marks the user as owner of a
                 // collaborative experience with writing rights. This can set HasWritingRights even
                 // when the SharedBy block did not.
-                var xp = refExperience.SharedWith.Where(user => user.ShareRights != null && user.ShareRights[2]).FirstOrDefault();
+                var xp = refExperience.SharedWith.Where(user => user != null && user.ShareRights != null && user.ShareRights[2]).FirstOrDefault();
                 if (xp != null)
                 {
                     IsOwnerOfCollaborativeXP = true;
