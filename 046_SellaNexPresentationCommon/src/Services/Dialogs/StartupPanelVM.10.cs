@@ -495,7 +495,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
         int date;
         foreach (var item in LastOpenedItems)
         {
-          date = (int)(item.LastModified - lastModificationDate).TotalSeconds;
+          date = Math.Sign((item.LastModified - lastModificationDate).Ticks);
           // date > 0 requires a strictly later LastModified. When two items have the same time,
           // the one found first is kept.
           if (item.ExperienceType != ExperienceType.Local && item.ExperienceType != ExperienceType.LocalCloud && (date > 0))
@@ -558,7 +558,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
         if (Properties.Settings.Default.ExperienceInfosByUser.TryGetValue(UserId, out userExperiences))
         {
           var experience = userExperiences.Where(info => info.ExperienceID == refExperience.ExperienceID).FirstOrDefault();
-          experience.HasToken = bHasToken;
+          if (experience != null) experience.HasToken = bHasToken;
           SaveSettings();
         }
       }
