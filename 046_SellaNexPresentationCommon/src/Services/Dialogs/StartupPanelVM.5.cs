@@ -409,13 +409,13 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
             
             // Dates only move forward. The stored value is replaced only when the item's date is
             // at least one whole second later, so an older cloud date never rewinds the history.
-            int secondsBetweenLastOpen = (int)(refProject.LastModified - refInfos.LastModificationDate).TotalSeconds;
+            double secondsBetweenLastOpen = Math.Truncate((refProject.LastModified - refInfos.LastModificationDate).TotalSeconds);
             if (secondsBetweenLastOpen > 0)
             {
                 refInfos.LastModificationDate = refProject.LastModified;
             }
 
-            secondsBetweenLastOpen = (int)(refProject.LastOpened - refInfos.LastOpened).TotalSeconds;
+            secondsBetweenLastOpen = Math.Truncate((refProject.LastOpened - refInfos.LastOpened).TotalSeconds);
             if (secondsBetweenLastOpen > 0)
             {
                 refInfos.LastOpened = refProject.LastOpened;
