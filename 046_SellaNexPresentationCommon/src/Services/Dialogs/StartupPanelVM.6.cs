@@ -313,6 +313,10 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                 {
                     ServicesLocator.Resolve<IIFSClientService>().SendReport("TMPLT_ERROR", 0, e.Error.Message);
                 }
+                if (IsDownloading)
+                {
+                    DisposeWebClient();
+                }
             }
             else
             {
@@ -371,20 +375,24 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                     m_refClient.DownloadFileCompleted += OnDownloadDataCompleted;
                     m_refClient.DownloadFileAsync(new Uri(url), this.m_strTemplateProject);
                     // The downloading flag is set only after DownloadFileAsync returns. If the
-                    // start throws, the flag stays false, but the panel remains disabled.
+                    // start throws, the flag stays false and the catch blocks re-enable the panel.
                     IsDownloading = true;
                     watch.Reset();
                     watch.Start();
                 }
             }
-            catch (IOException)
+            catch (IOException exp)
             {
+                this.IsEnabled = true;
+                NotifyDownloadFinished(url, exp);
                 ServicesLocator.Resolve<IDialogService>().ShowMessageBox(this.m_strApllicationName,
                                                                          "There is not enough space on the disk, Please free up space on your hard drive and try again",
                                                                          "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/error.png");
             }
-            catch (Exception)
+            catch (Exception exp)
             {
+                this.IsEnabled = true;
+                NotifyDownloadFinished(url, exp);
                 ServicesLocator.Resolve<IDialogService>().ShowMessageBox(this.m_strApllicationName,
                                                                          "Error occured while downloading. Please try again",
                                                                          "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/error.png");
