@@ -417,6 +417,12 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 
 		private void StartExperienceDownload(RecentProjectItem refExperience)
 		{
+			if (refExperience != null && m_refDownloadBackgroundWorker != null && m_refDownloadBackgroundWorker.IsBusy)
+			{
+				ServicesLocator.Resolve<IDialogService>().ShowMessageBox("Experience Download Error", "A download is already in progress. Please try again later.", "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/error.png", null, MessageBoxAction.OK);
+				IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Can't run the worker twice! Error while downloading " + refExperience.Filename + " from " + refExperience.StorageName + ". ", IFWLogPriority.High);
+				return;
+			}
 			m_refExperienceToBeDownloaded = refExperience;
 			if (m_refExperienceToBeDownloaded != null)
 			{
@@ -616,8 +622,8 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 
 		private void StartDownloadAsyncWorker()
 		{
-			// These flags are set before the busy check, so they are already set even if the
-			// second download is rejected below.
+			// StartExperienceDownload refuses a second download before it gets here, so these
+			// flags and the items below are only set for the download that starts.
 			IsExperienceDownloading = true;
 			IsEnabled = false;
 			if (m_refExperienceToBeDownloaded != null && LastOpenedItems != null)
