@@ -231,7 +231,7 @@ namespace SellaNex.Presentation.Common.Services
                     m_strRuntimeLocalPath = value;
                     // Because of this suffix, assigning "C:\Player" a second time still differs
                     // from the stored "C:\Player/", so the event is raised again.
-                    if (m_strRuntimeLocalPath.EndsWith(@"/") == false && m_strRuntimeLocalPath.EndsWith(@"\") == false)
+                    if (m_strRuntimeLocalPath != null && m_strRuntimeLocalPath.EndsWith(@"/") == false && m_strRuntimeLocalPath.EndsWith(@"\") == false)
                     {
                         m_strRuntimeLocalPath = m_strRuntimeLocalPath + @"/";
                     }
