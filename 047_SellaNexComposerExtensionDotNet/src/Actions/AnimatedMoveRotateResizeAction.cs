@@ -51,9 +51,11 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
                         // Each cast uses "as", so a runtime instance that is not a containable
                         // visual gives null here instead of throwing. The whole prefill is then
                         // skipped.
-                        IIFWContainerWithPosition containerPosition = ((((silverlightObject.Definition as DesignLocalCompositeDefinitionVM).RuntimeInstanceId as IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithPosition);
-                        IIFWContainerWithOrientation containerOrientation = ((((silverlightObject.Definition as DesignLocalCompositeDefinitionVM).RuntimeInstanceId as IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithOrientation);
-                        IIFWContainerWithSize containerSize = ((((silverlightObject.Definition as DesignLocalCompositeDefinitionVM).RuntimeInstanceId as IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithSize);
+                        IFWContainableVisualVM containableVisual = (silverlightObject.Definition as DesignLocalCompositeDefinitionVM).RuntimeInstanceId as IFWContainableVisualVM;
+                        object containerInterface = containableVisual != null ? (object)containableVisual.ContainerInterface : null;
+                        IIFWContainerWithPosition containerPosition = (containerInterface as IIFWContainerWithPosition);
+                        IIFWContainerWithOrientation containerOrientation = (containerInterface as IIFWContainerWithOrientation);
+                        IIFWContainerWithSize containerSize = (containerInterface as IIFWContainerWithSize);
  
                         // All three container capabilities are required. A container with a
                         // position but no size prefills none of the five arguments.
