@@ -43,7 +43,8 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
                     {
                         // A runtime instance that is not a containable visual, or a container
                         // without a position, yields null and skips the prefill.
-                        IIFWContainerWithPosition container = ((((silverlightObject.Definition as DesignLocalCompositeDefinitionVM).RuntimeInstanceId as IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithPosition);
+                        IFWContainableVisualVM containableVisual = (silverlightObject.Definition as DesignLocalCompositeDefinitionVM).RuntimeInstanceId as IFWContainableVisualVM;
+                        IIFWContainerWithPosition container = containableVisual != null ? (containableVisual.ContainerInterface as IIFWContainerWithPosition) : null;
 
                         if (container != null)
                         {
