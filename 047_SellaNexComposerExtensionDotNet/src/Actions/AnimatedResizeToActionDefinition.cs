@@ -43,7 +43,8 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
                     {
                         // A runtime instance that is not a containable visual, or a container
                         // without a size, yields null and skips the prefill.
-                        IIFWContainerWithSize container = ((((silverlightObject.Definition as DesignLocalCompositeDefinitionVM).RuntimeInstanceId as IFWContainableVisualVM).ContainerInterface) as IIFWContainerWithSize);
+                        IFWContainableVisualVM visual = (silverlightObject.Definition as DesignLocalCompositeDefinitionVM).RuntimeInstanceId as IFWContainableVisualVM;
+                        IIFWContainerWithSize container = visual == null ? null : (visual.ContainerInterface as IIFWContainerWithSize);
 
                         if (container != null)
                         {
