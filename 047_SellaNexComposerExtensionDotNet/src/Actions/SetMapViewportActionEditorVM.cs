@@ -203,7 +203,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
             {
                 // Empty editor values are skipped, so clearing a field leaves the matching
                 // viewport value unchanged.
-                if (refEditor.Editor.EditionValue != null)
+                if (refEditor.Editor != null && refEditor.Editor.EditionValue != null)
                 {
                     switch (refEditor.Editor.Definition.Name)
                     {
@@ -247,7 +247,9 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
             foreach (NamedValueViewForEditionVM refEditor in this.Editors)
             {
                 // Editors whose definition name is not Latitude, Longitude or Zoom are left
-                // untouched; the names must match exactly, including case.
+                // untouched; the names must match exactly, including case. An item without an
+                // editor is skipped.
+                if (refEditor.Editor == null) continue;
                 switch (refEditor.Editor.Definition.Name)
                 {
                     case "Latitude":
