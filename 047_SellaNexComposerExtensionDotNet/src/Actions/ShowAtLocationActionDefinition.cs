@@ -43,12 +43,12 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
                     //Sur une composition définie
                     if (refTarget.Definition is DesignLocalCompositeDefinitionVM)
                     {
-                        // No null check is made here: the runtime instance is assumed to be an
-                        // IFWContainableVisualVM.
+                        // The runtime instance may be null or not an IFWContainableVisualVM; then
+                        // X and Y are left as built.
                         var refContainableLinkedComposite = (refTarget.Definition as DesignLocalCompositeDefinitionVM).RuntimeInstanceId as IFWContainableVisualVM;
                         // Only containers that expose a position are read; any other leaves X and
                         // Y as built.
-                        var refTargetContainer = refContainableLinkedComposite.ContainerInterface as IIFWContainerWithPosition;
+                        var refTargetContainer = refContainableLinkedComposite?.ContainerInterface as IIFWContainerWithPosition;
                         if (refTargetContainer != null)
                         {
                             // A NaN coordinate becomes 0, so each argument always gets a number.
