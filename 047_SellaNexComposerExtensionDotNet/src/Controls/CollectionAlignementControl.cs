@@ -88,15 +88,18 @@ namespace SellaNex.Composer.Extension.DotNet.Controls
 
         protected void OnLoaded(object sender, RoutedEventArgs e)
         {
+            if ((ViewModel != null) && (m_refViewport == null))
+                OnViewModelChanged(null, ViewModel);
         }
 
         /// <summary>
-        /// Clearing the properties in Dispose runs the change handlers, so every event handler is
-        /// unsubscribed when the control leaves the tree.
+        /// Every event handler is unsubscribed when the control leaves the tree, while the
+        /// properties and their bindings are kept so OnLoaded can subscribe again.
         /// </summary>
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
-            Dispose();
+            if ((ViewModel != null) && (m_refViewport != null))
+                OnViewModelChanged(ViewModel, null);
         }
 
         protected override void OnPreviewMouseDown(System.Windows.Input.MouseButtonEventArgs e)
@@ -125,8 +128,11 @@ namespace SellaNex.Composer.Extension.DotNet.Controls
 
                 if ((oldViewModel is CollectionManipulationManager) && (oldViewModel is IAlignmentManipulationManager))
                 {
-                    m_refViewport.ZoomChanged -= OnViewportZoomChanged;
-                    m_refViewport = null;
+                    if (m_refViewport != null)
+                    {
+                        m_refViewport.ZoomChanged -= OnViewportZoomChanged;
+                        m_refViewport = null;
+                    }
 
                     (oldViewModel as IAlignmentManipulationManager).AlignmentRefreshNeeded -= OnViewModelAlignmentRefreshNeeded;
                 }
