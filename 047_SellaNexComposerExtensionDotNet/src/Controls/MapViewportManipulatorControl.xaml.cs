@@ -102,6 +102,8 @@ namespace SellaNex.Composer.Extension.DotNet.Controls
                     map.RemoveHandler(MouseUpEvent, new MouseButtonEventHandler(MapOnMouseUp));
                     map.RemoveHandler(MouseMoveEvent, new MouseEventHandler(MapOnMouseMove));
                     }
+                // The capture taken on press is released so other controls receive mouse input again.
+                Mouse.Capture(null);
                 // Runs even when the sender is not the map, so a release always writes the final
                 // view back to the model.
                 UpdateViewportModelFromCurrentValue();
