@@ -122,6 +122,8 @@ namespace SellaNex.Composer.Extension.DotNet
                     DPIValues.Insert(index, new DPIValue(nCurrentValue, false));
                 }
 
+                AllDPIValues = DPIValues.ToList();
+
                 // First() cannot throw here because the block above makes sure nCurrentValue is in
                 // the list.
                 SelectedDPIValue = (from item in DPIValues
