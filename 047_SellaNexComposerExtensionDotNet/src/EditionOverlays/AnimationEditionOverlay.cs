@@ -336,7 +336,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
         {
             // Needs an adorner layer above this overlay. If there is none, nothing is built and
             // key presses go to no content.
-            if (Target != null)
+            if (Target != null && TargetViewModel != null)
             {
                 m_refAdornerLayer = AdornerLayer.GetAdornerLayer(this);
                 if (m_refAdornerLayer != null)
