@@ -490,10 +490,10 @@ namespace SellaNex.Composer.Extension.DotNet
               m_dHeightRatio = this.refResizePanel.ActualHeight / this.refResizePanel.ContentHeight;
             }
 
-            // The rotation is centred on the unscaled X and Y, but the corners are scaled by the
-            // resize-panel ratios. The two match only when those ratios are 1.
+            // The rotation is centred on the X and Y scaled by the resize-panel ratios, like the
+            // corners.
             Matrix refResult = Matrix.Identity;
-            refResult.RotateAt( refGroupContainer.Orientation, refGroupContainer.X, refGroupContainer.Y );
+            refResult.RotateAt( refGroupContainer.Orientation, refGroupContainer.X * m_dWidthRatio, refGroupContainer.Y * m_dHeightRatio );
 
             double dContainerX = refGroupContainer.X;
             double dContainerY = refGroupContainer.Y;
