@@ -403,26 +403,34 @@ namespace SellaNex.Composer.Extension.DotNet
             double dPosX = m_ptOriginalPosition.X + newPosOffset.X + newPosOffset2.X;
             double dPosY = m_ptOriginalPosition.Y + newPosOffset.Y + newPosOffset2.Y;
 
-            // When clamped, the rotated offsets are replaced by an unrotated half-size-difference
-            // shift; for rotated elements this ignores the angle.
+            // When clamped, the rotated offsets are replaced by a half-size-difference shift
+            // along the element's rotated axes.
             if (minMaxWidthCrossed || minMaxHeightCrossed)
             {
+                double halfDW = (m_sizOriginalSize.Width - newWidth) / 2;
+                double halfDH = (m_sizOriginalSize.Height - newHeight) / 2;
+                dPosX = m_ptOriginalPosition.X;
+                dPosY = m_ptOriginalPosition.Y;
                 if (HorizontalAlignment == HorizontalAlignment.Right)
                 {
-                    dPosX = m_ptOriginalPosition.X - (m_sizOriginalSize.Width - newWidth) / 2;
+                    dPosX -= Math.Cos(m_dOrigineAngle) * halfDW;
+                    dPosY -= Math.Sin(m_dOrigineAngle) * halfDW;
                 }
                 else if (HorizontalAlignment == HorizontalAlignment.Left)
                 {
-                    dPosX = m_ptOriginalPosition.X + (m_sizOriginalSize.Width - newWidth) / 2;
+                    dPosX += Math.Cos(m_dOrigineAngle) * halfDW;
+                    dPosY += Math.Sin(m_dOrigineAngle) * halfDW;
                 }
 
                 if (VerticalAlignment == VerticalAlignment.Bottom)
                 {
-                    dPosY = m_ptOriginalPosition.Y - (m_sizOriginalSize.Height - newHeight) / 2;
+                    dPosX += Math.Sin(m_dOrigineAngle) * halfDH;
+                    dPosY -= Math.Cos(m_dOrigineAngle) * halfDH;
                 }
                 else if (VerticalAlignment == VerticalAlignment.Top)
                 {
-                    dPosY = m_ptOriginalPosition.Y + (m_sizOriginalSize.Height - newHeight) / 2;
+                    dPosX -= Math.Sin(m_dOrigineAngle) * halfDH;
+                    dPosY += Math.Cos(m_dOrigineAngle) * halfDH;
                 }
             }
 
