@@ -53,6 +53,8 @@ namespace SellaNex.Composer.Extension.DotNet
             {
                 changeY = (isHeightPropertyBound == false);
                 changeX = (isWidthPropertyBound == false);
+                changeHeight = (isHeightPropertyBound == false);
+                changeWidth = (isWidthPropertyBound == false);
             }
 
             // Holding Alt alone resizes in place without moving the element.
