@@ -223,7 +223,10 @@ namespace SellaNex.Composer.Extension.DotNet
 
         protected void OnMouseDoubleClick( object sender, MouseButtonEventArgs e )
         {
-            ManipulationClient.HandleDoubleClickInteraction();
+            if ( ManipulationClient != null )
+            {
+                ManipulationClient.HandleDoubleClickInteraction();
+            }
         }
 
         #endregion
