@@ -88,6 +88,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 {
                     // Retrieves current starting mouse position
                     m_ptInitialMousePosition = e.GetPosition(refManipulationElement);
+                    m_ptLastMousePosition = m_ptInitialMousePosition;
 
                     m_refIntent = new MoveManipulationIntent();
 
@@ -110,8 +111,8 @@ namespace SellaNex.Composer.Extension.DotNet
 
                     // Performs cumulated and last mouse offsets
                     m_refIntent.CumulatedOffset = new Point(ptMousePosition.X - m_ptInitialMousePosition.X, ptMousePosition.Y - m_ptInitialMousePosition.Y);
-                    // As in the resize thumb, the last mouse position carries over from the
-                    // previous drag, so the first LastOffset can be measured from a stale point.
+                    // The last mouse position starts at the drag start point, so the first
+                    // LastOffset is measured from where the drag began.
                     m_refIntent.LastOffset = new Point(ptMousePosition.X - m_ptLastMousePosition.X, ptMousePosition.Y - m_ptLastMousePosition.Y);
                     m_ptLastMousePosition = ptMousePosition;
 
