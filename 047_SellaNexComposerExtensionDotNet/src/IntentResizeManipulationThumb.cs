@@ -93,6 +93,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 {
                     // Retrieves current starting mouse position
                     m_ptInitialMousePosition = e.GetPosition(refManipulationElement);
+                    m_ptLastMousePosition = m_ptInitialMousePosition;
 
                     // The offsets are not set on a fresh intent, so the first Intended call
                     // carries the intent's default offsets.
@@ -120,9 +121,8 @@ namespace SellaNex.Composer.Extension.DotNet
 
                     // Performs cumulated and last mouse offsets
                     m_refIntent.CumulatedOffset = new Point(ptMousePosition.X - m_ptInitialMousePosition.X, ptMousePosition.Y - m_ptInitialMousePosition.Y);
-                    // The last mouse position is never reset when a drag starts. The first
-                    // LastOffset is therefore measured from the previous drag's final point, or
-                    // from (0,0).
+                    // The last mouse position is reset when a drag starts. The first
+                    // LastOffset is therefore measured from the drag's starting point.
                     m_refIntent.LastOffset = new Point(ptMousePosition.X - m_ptLastMousePosition.X, ptMousePosition.Y - m_ptLastMousePosition.Y);
                     // CumulatedOffset is measured from the drag's start, while LastOffset is the
                     // step since the previous move. For example, moving from 10 to 15 to 22 gives
