@@ -971,6 +971,8 @@ namespace SellaNex.Composer.Extension.DotNet
 			m_refPropertyCache.Clear();
             m_refPropertyCache = null;
             DesignComposite = null;
+            RuntimeInstanceID = null;
+            ServicesLocator = null;
 
             AssociatedVisualControl = null;
             AdornedItem = null;
