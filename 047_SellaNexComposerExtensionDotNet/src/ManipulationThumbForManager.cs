@@ -291,6 +291,12 @@ namespace SellaNex.Composer.Extension.DotNet
             // Hiding or showing the thumb ends any pressed state, so a drag never resumes on a
             // thumb that was hidden mid-press.
             IsPressed = false;
+
+            if (m_bIsMoving)
+                {
+                UndoHelper.TryStopActionRecording(ServicesLocator);
+                m_bIsMoving = false;
+                }
             }
 
         /// <summary>
