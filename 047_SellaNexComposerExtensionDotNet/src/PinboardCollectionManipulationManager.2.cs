@@ -1074,9 +1074,12 @@ namespace SellaNex.Composer.Extension.DotNet
                     }
                 }
 
-                // The reference is released whenever the collection control exists, even when the
-                // composite lookup above found nothing.
-                refDesignLocalComposite.RemoveReference("PbCoMM_CnItWiOf");
+                // The reference is released whenever the collection control exists and the
+                // composite lookup above found one.
+                if (refDesignLocalComposite != null)
+                {
+                    refDesignLocalComposite.RemoveReference("PbCoMM_CnItWiOf");
+                }
             }
 
             return refResult;
