@@ -200,7 +200,7 @@ namespace SellaNex.Composer.Extension.DotNet.QuickAccess.Collections
                 ItemAngleEditor   = base.PropertiesView.GetPropertyEditor("AngularPace", null);
                 DiameterEditor    = base.PropertiesView.GetPropertyEditor("Diameter", null);
                 ItemOffsetEditor  = base.PropertiesView.GetPropertyEditor("VerticalOffset", null);
-                DepthEditor       = base.PropertiesView.GetPropertyEditor(" Depth", null);
+                DepthEditor       = base.PropertiesView.GetPropertyEditor("Depth", null);
             }
         }
     }
