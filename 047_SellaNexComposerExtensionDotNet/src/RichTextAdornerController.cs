@@ -111,10 +111,9 @@ namespace SellaNex.Composer.Extension.DotNet
 
             if (m_bMouseDown)
             {
-                // Only a move up or to the left of the press point counts as movement; a drag down
-                // or right leaves the gesture treated as a click.
-                if (ref_MouseDownPosition.X > mousePos.X
-                    || ref_MouseDownPosition.Y > mousePos.Y)
+                // A move away from the press point in any direction counts as movement.
+                if (ref_MouseDownPosition.X != mousePos.X
+                    || ref_MouseDownPosition.Y != mousePos.Y)
                 {
                     /* bMouseMoved est le booléen qui stocke si la souris a bougé depuis le mouseDown*/
                     m_bMouseMoved = true;
