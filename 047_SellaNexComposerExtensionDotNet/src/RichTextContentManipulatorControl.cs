@@ -201,8 +201,12 @@ namespace SellaNex.Composer.Extension.DotNet
                     {
                         var value = (BaselineAlignment)currentValue;
                         m_refRichTextBox.Selection.ApplyPropertyValue(Inline.BaselineAlignmentProperty, (value == BaselineAlignment.Superscript) ? BaselineAlignment.Center : BaselineAlignment.Superscript);
-                        Unselect();
                     }
+                    else
+                    {
+                        m_refRichTextBox.Selection.ApplyPropertyValue(Inline.BaselineAlignmentProperty, BaselineAlignment.Superscript);
+                    }
+                    Unselect();
                 }
                 else
                 {
@@ -230,8 +234,12 @@ namespace SellaNex.Composer.Extension.DotNet
                     {
                         var value = (BaselineAlignment)currentValue;
                         m_refRichTextBox.Selection.ApplyPropertyValue(Inline.BaselineAlignmentProperty, (value == BaselineAlignment.Subscript) ? BaselineAlignment.Center : BaselineAlignment.Subscript);
-                        Unselect();
                     }
+                    else
+                    {
+                        m_refRichTextBox.Selection.ApplyPropertyValue(Inline.BaselineAlignmentProperty, BaselineAlignment.Subscript);
+                    }
+                    Unselect();
                 }
                 else
                 {
@@ -342,7 +350,7 @@ namespace SellaNex.Composer.Extension.DotNet
                     }
                     else
                     {
-                        m_refRichTextBox.Selection.ApplyPropertyValue(FlowDocument.TextAlignmentProperty, TextAlignment.Left);
+                        m_refRichTextBox.Selection.ApplyPropertyValue(FlowDocument.TextAlignmentProperty, TextAlignment.Justify);
                     }
                 }
 
@@ -519,7 +527,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             if (m_refRichTextBox != null && m_refRichTextBox.Selection != null)
             {
-                var fontWeight = (FontWeight)m_refRichTextBox.Selection.GetPropertyValue(TextElement.FontWeightProperty);
+                var fontWeight = (m_refRichTextBox.Selection.GetPropertyValue(TextElement.FontWeightProperty) as FontWeight?) ?? (value ? FontWeights.Normal : FontWeights.Bold);
                 if (m_refRichTextBox.Selection.IsEmpty) // SelectAll TextRange
                 {
                     m_refRichTextBox.SelectAll();
@@ -553,7 +561,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             if (m_refRichTextBox != null && m_refRichTextBox.Selection != null)
             {
-                var fontStyle = (FontStyle)m_refRichTextBox.Selection.GetPropertyValue(TextElement.FontStyleProperty);
+                var fontStyle = (m_refRichTextBox.Selection.GetPropertyValue(TextElement.FontStyleProperty) as FontStyle?) ?? (value ? FontStyles.Normal : FontStyles.Italic);
                 if (m_refRichTextBox.Selection.IsEmpty) // SelectAll TextRange
                 {
                     m_refRichTextBox.SelectAll();
@@ -594,7 +602,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             if (m_refRichTextBox != null && m_refRichTextBox.Selection != null)
             {
-                var textDecoration = (TextDecorationCollection)m_refRichTextBox.Selection.GetPropertyValue(Inline.TextDecorationsProperty);
+                var textDecoration = (m_refRichTextBox.Selection.GetPropertyValue(Inline.TextDecorationsProperty) as TextDecorationCollection) ?? (value ? null : TextDecorations.Underline);
                 if (m_refRichTextBox.Selection.IsEmpty) // SelectAll TextRange
                 {
                     m_refRichTextBox.SelectAll();
@@ -690,6 +698,20 @@ namespace SellaNex.Composer.Extension.DotNet
 
             IsVisibleChanged -= OnIsVisibleChanged;
             Unloaded -= OnUnloaded;
+            Loaded += OnLoaded;
+        }
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            Loaded -= OnLoaded;
+            m_refRichTextBox.TextChanged += OnPARTRichText_TextChanged;
+            m_refRichTextBox.SelectionChanged += OnSelectionChanged;
+            m_refRichTextBox.Selection.Changed += OnSelection_Changed;
+
+            IsVisibleChanged += OnIsVisibleChanged;
+            Unloaded += OnUnloaded;
+
+            UpdateSelectionState();
         }
 
         /// <summary>
@@ -1233,7 +1255,7 @@ namespace SellaNex.Composer.Extension.DotNet
 
                 // Lazy match: it takes only the text between the first <body> and the next
                 // </body>, without leading or trailing whitespace.
-                var regEx = new Regex("<body>\\s*(.+?)\\s*</body>", RegexOptions.Multiline);
+                var regEx = new Regex("<body>\\s*(.+?)\\s*</body>", RegexOptions.Singleline);
                 if (htmlString != null)
                 {
                     var match = regEx.Match(htmlString);
