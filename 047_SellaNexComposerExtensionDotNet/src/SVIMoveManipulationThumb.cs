@@ -211,7 +211,7 @@ namespace SellaNex.Composer.Extension.DotNet
             // Key.Left through Key.Down is the contiguous arrow range Left, Up, Right, Down. Only
             // Control alone is excluded, so other combinations such as Ctrl+Shift still move the
             // item.
-            if (IsMainMoveManipulationThumb && refKey >= Key.Left && refKey <= Key.Down && refModifierKeys != ModifierKeys.Control && DesignComposite != null)
+            if (IsMainMoveManipulationThumb && !IsAdornedItemMaximized && refKey >= Key.Left && refKey <= Key.Down && refModifierKeys != ModifierKeys.Control && DesignComposite != null)
             {
                 double dPositionX = (double)(DesignComposite.GetModelProperty("X")).CurrentValue;
                 double dPositionY = (double)(DesignComposite.GetModelProperty("Y")).CurrentValue;
