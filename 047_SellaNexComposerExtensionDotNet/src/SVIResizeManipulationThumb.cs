@@ -563,11 +563,13 @@ namespace SellaNex.Composer.Extension.DotNet
             }
             else
             {
-                // In free mode, a bound size still allows the other axis to change. The position
-                // is frozen on the bound axis, though, so the item does not drift while its size
+                // In free mode, a bound size still allows the other axis to change. Size and
+                // position are frozen on the bound axis, so the item does not drift while its size
                 // is fixed.
                 allowXChange = !bIsWidthPropertyBound;
                 allowYChange = !bIsHeightPropertyBound;
+                allowWidthChange = !bIsWidthPropertyBound;
+                allowHeightChange = !bIsHeightPropertyBound;
             }
 
             //if Alt key is pressed, don't change position
@@ -737,12 +739,12 @@ namespace SellaNex.Composer.Extension.DotNet
             else
             {
                 //Resize is not possible only when width or height is bound and one of the reference edges is used
-                if ((IsWidthPropertyBound) && (
+                if ((bIsWidthPropertyBound) && (
                     (HorizontalAlignment == HorizontalAlignment.Left) || (HorizontalAlignment == HorizontalAlignment.Right)))
                 {
                     bIsEnabled = false;
                 }
-                else if ((IsHeightPropertyBound) && (
+                else if ((bIsHeightPropertyBound) && (
                     (VerticalAlignment == VerticalAlignment.Top) || (VerticalAlignment == VerticalAlignment.Bottom)))
                 {
                     bIsEnabled = false;
