@@ -190,7 +190,7 @@ namespace SellaNex.Composer.Extension.DotNet
                     if (DesignComposite != null)
                     {
                         // snap to 15°
-                        var designProp = DesignComposite.GetModelProperty("Orientation");
+                        var designProp = DesignComposite.GetModelProperty(IsAdornedItemMinimized ? "MinimizedOrientation" : "Orientation");
                         if (designProp != null)
                         {
                             // Integer division truncates toward zero, e.g. 37 becomes 30 and -37
@@ -277,7 +277,7 @@ namespace SellaNex.Composer.Extension.DotNet
             {
                 var designPropX = DesignComposite.GetModelProperty("X");
                 var designPropY = DesignComposite.GetModelProperty("Y");
-                var designPropOrientation = DesignComposite.GetModelProperty("Orientation");
+                var designPropOrientation = DesignComposite.GetModelProperty(IsAdornedItemMinimized ? "MinimizedOrientation" : "Orientation");
 
                 if (designPropX != null && designPropY != null && designPropOrientation != null)
                 {
