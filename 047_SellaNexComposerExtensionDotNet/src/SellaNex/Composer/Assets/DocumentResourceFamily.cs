@@ -252,9 +252,8 @@ namespace SellaNex.Composer.Assets {
             string infoExt = Path.GetExtension(refResource.FilePath);
             string basefile = Path.GetDirectoryName(GetType().Assembly.Location);
             string pathResourceFolder = Path.Combine(basefile, "Resources", "DotNet", "Resources");
-            // The switch is case-sensitive, so ".XPS" falls through to the PDF template even
-            // though GetDomain treats it as XPS.
-            switch (infoExt) {
+            // The switch ignores case, so ".XPS" gets the XPS template, as GetDomain treats it.
+            switch ((infoExt ?? string.Empty).ToLowerInvariant()) {
                 // XPS
                 case ".xps":
                     mashupPath = Path.Combine(pathResourceFolder, XpsDocumentDomain, "Xps Document.dax");
