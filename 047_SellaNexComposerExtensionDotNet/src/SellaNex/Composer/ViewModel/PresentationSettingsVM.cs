@@ -943,6 +943,7 @@ namespace SellaNex.Composer.ViewModel
 
 			PresentationHeight = PresentationService.PresentationModel.Height;
 			PresentationWidth = PresentationService.PresentationModel.Width;
+			PresentationPlatform = PresentationService.PresentationModel.Platform;
 			AllowRemoteControl = PresentationService.PresentationModel.AllowRemoteControl;
 
 			PresentationName = PresentationService.PresentationModel.Name;
