@@ -1024,7 +1024,7 @@ namespace SellaNex.Composer.ViewModel
                         refNewStyle.Apply(m_refPresentationService.PresentationModel);
                     }
                     // update the available styles
-                    if (!m_refPresentationSettingsVM.AvailableStyles.Any(item => item.Name.Equals(refNewStyle.Name)))
+                    if (refNewStyle != null && !m_refPresentationSettingsVM.AvailableStyles.Any(item => item.Name.Equals(refNewStyle.Name)))
                     {
                         // The custom-style placeholder is removed before the new style is added
                         // and then added back, so it stays the last entry in the list.
@@ -1047,14 +1047,14 @@ namespace SellaNex.Composer.ViewModel
             }
 
             // The design composite references are released under the same keys used to create
-            // them. These calls assume all three composites were found in CreateTemporaryAsset.
-            DesignControlButtonsAsset.RemoveReference(SC_CONTROL_BUTTONS);
+            // them. A composite that was not found in CreateTemporaryAsset is skipped.
+            if (DesignControlButtonsAsset != null) DesignControlButtonsAsset.RemoveReference(SC_CONTROL_BUTTONS);
             DesignControlButtonsAsset = null;
 
-            DesignContainerButtonsAsset.RemoveReference(SC_CONTAINER_BUTTONS);
+            if (DesignContainerButtonsAsset != null) DesignContainerButtonsAsset.RemoveReference(SC_CONTAINER_BUTTONS);
             DesignContainerButtonsAsset = null;
 
-            DesignToolButtonsAsset.RemoveReference(SC_TOOL_BUTTONS);
+            if (DesignToolButtonsAsset != null) DesignToolButtonsAsset.RemoveReference(SC_TOOL_BUTTONS);
             DesignToolButtonsAsset = null;
 
             // Handlers are detached before the temporaries are unregistered, so the runtime views
@@ -1076,13 +1076,13 @@ namespace SellaNex.Composer.ViewModel
         {
             UndoHelper.DisableUndoManager(ServicesLocator);
 
-            DesignControlButtonsAsset.RemoveReference(SC_CONTROL_BUTTONS);
+            if (DesignControlButtonsAsset != null) DesignControlButtonsAsset.RemoveReference(SC_CONTROL_BUTTONS);
             DesignControlButtonsAsset = null;
 
-            DesignContainerButtonsAsset.RemoveReference(SC_CONTAINER_BUTTONS);
+            if (DesignContainerButtonsAsset != null) DesignContainerButtonsAsset.RemoveReference(SC_CONTAINER_BUTTONS);
             DesignContainerButtonsAsset = null;
 
-            DesignToolButtonsAsset.RemoveReference(SC_TOOL_BUTTONS);
+            if (DesignToolButtonsAsset != null) DesignToolButtonsAsset.RemoveReference(SC_TOOL_BUTTONS);
             DesignToolButtonsAsset = null;
 
             UnbindFromButtonsChangedEvent();
