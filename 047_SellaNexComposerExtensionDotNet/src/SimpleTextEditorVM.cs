@@ -185,10 +185,9 @@ namespace SellaNex.Composer.Extension.DotNet
 			}
 			set
 			{
-				// The first assignment after construction only stores the font and notifies,
-				// without writing to the Font design property or recording an undo step. The
-				// binding's initial push therefore cannot overwrite the model; every later change
-				// goes through OnSelectedFontChanged.
+				// An assignment made before construction completes only stores the font and
+				// notifies, without writing to the Font design property or recording an undo step.
+				// Every change after construction goes through OnSelectedFontChanged.
 				if (fontList_Initialized)
 				{
 					var refOldSelectedFont = m_refSelectedFont;
@@ -777,6 +776,7 @@ namespace SellaNex.Composer.Extension.DotNet
 			// The sync runs last so that all design property references, editors and the font list
 			// exist when the toolbar first reads the model.
 			UpdateTextProperties();
+			fontList_Initialized = true;
 		}
 
 		void OnEditor_BindingStateChanged(object sender, IFWPropertyChangedEventArgs<ValueEditorBindingStates> args)
@@ -800,7 +800,7 @@ namespace SellaNex.Composer.Extension.DotNet
 			{
 				m_bChanging = true;
 
-				if (m_refFontDesignPropertyVM != null && m_refFontDesignPropertyVM.CurrentValue != null)
+				if (m_refFontDesignPropertyVM != null && m_refFontDesignPropertyVM.CurrentValue != null && AvailableFonts != null)
 				{
 					// A font name that is not in AvailableFonts gives null.
 					// HandleSelectedFontFamilyChanged ignores null, so SelectedFont keeps its
