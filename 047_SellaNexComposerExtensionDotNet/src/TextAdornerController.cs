@@ -118,10 +118,9 @@ namespace SellaNex.Composer.Extension.DotNet
 
             if (m_bMouseDown)
             {
-                // Only a move up or to the left of the press point counts as movement; a drag down
-                // or right leaves the gesture treated as a click.
-                if (m_refMouseDownPosition.X > mousePos.X
-                    || m_refMouseDownPosition.Y > mousePos.Y)
+                // A move in any direction away from the press point counts as movement.
+                if (m_refMouseDownPosition.X != mousePos.X
+                    || m_refMouseDownPosition.Y != mousePos.Y)
                 {
                     /* bMouseMoved est le booléen qui stocke si la souris a bougé depuis le mouseDown*/
                     m_bMouseMoved = true;
