@@ -1401,7 +1401,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             base.OnPreviewInputDown(e);
 
             // If tap behavior is installed and active, it has priority over content interactions.
-            if (!this.TypedInterface.IsTapBehaviorActive)
+            if (this.TypedInterface != null && !this.TypedInterface.IsTapBehaviorActive)
             {
                 ManageRestartTimerOnTap();
             }
@@ -2095,7 +2095,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                     m_refPARTVideoPositionSlider.Maximum = refAssetViewVM.DomainComponent.Duration.Ticks;
 
                 // A stopped video shows the slider at 0, whatever position the view model holds.
-                if (m_refPARTVideo.CurrentState != IFWMediaState.Stopped)
+                if (m_refPARTVideo == null || m_refPARTVideo.CurrentState != IFWMediaState.Stopped)
                     m_refPARTVideoPositionSlider.Value = refAssetViewVM.Position.Ticks;
                 else
                     m_refPARTVideoPositionSlider.Value = 0;
@@ -2114,7 +2114,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                 {
                     // The current-time caption shows zero when stopped, consistent with the
                     // slider.
-                    if (m_refPARTVideo.CurrentState != IFWMediaState.Stopped)
+                    if (m_refPARTVideo == null || m_refPARTVideo.CurrentState != IFWMediaState.Stopped)
                         m_refPARTCurrentTime.Text = m_refTicksToDurationConverter.Convert((double)refAssetViewVM.Position.Ticks, null, null, null) as String;
                     else
                         m_refPARTCurrentTime.Text = m_refTicksToDurationConverter.Convert(0d, null, null, null) as String;
