@@ -1160,7 +1160,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
             // Volume popup should be hidden when resume the application
             // And when user tap outside of it
-            if (!TypedInterface.IsTapBehaviorActive)
+            if (TypedInterface != null && !TypedInterface.IsTapBehaviorActive)
             {
                 ManageRestartTimerOnTap();
             }
