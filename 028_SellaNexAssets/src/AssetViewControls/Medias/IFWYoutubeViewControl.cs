@@ -262,7 +262,7 @@ namespace SellaNex.Assets.AssetViewControls.Medias
 			{
 				IIFWRuntimeService refRuntimeService = null;
 				// Checked first so a host without a runtime service counts as not in design mode.
-				if (ServicesLocator.HasServiceForInterface<IIFWRuntimeService>())
+				if ((ServicesLocator != null) && ServicesLocator.HasServiceForInterface<IIFWRuntimeService>())
 				{
 					refRuntimeService = ServicesLocator.Resolve<IIFWRuntimeService>();
 				}
