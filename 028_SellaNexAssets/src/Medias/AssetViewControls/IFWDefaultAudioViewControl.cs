@@ -1192,7 +1192,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 				IIFWRuntimeService refRuntimeService = null;
 
 				// In design mode autoplay is always turned off, whatever the view model requests.
-				if (ServicesLocator.HasServiceForInterface<IIFWRuntimeService>())
+				if ((ServicesLocator != null) && ServicesLocator.HasServiceForInterface<IIFWRuntimeService>())
 				{
 					refRuntimeService = ServicesLocator.Resolve<IIFWRuntimeService>();
 				}
