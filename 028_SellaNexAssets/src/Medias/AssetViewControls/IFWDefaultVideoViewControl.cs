@@ -2248,7 +2248,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             if (refAssetViewVM != null)
             {
                 IIFWRuntimeService refRuntime = null;
-                if (this.ServicesLocator.HasServiceForInterface<IIFWRuntimeService>())
+                if ((this.ServicesLocator != null) && this.ServicesLocator.HasServiceForInterface<IIFWRuntimeService>())
                     refRuntime = this.ServicesLocator.Resolve<IIFWRuntimeService>();
 
                 // In design mode autoplay is always off.
