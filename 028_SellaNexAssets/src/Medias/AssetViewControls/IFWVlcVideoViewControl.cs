@@ -1952,7 +1952,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                 IIFWRuntimeService refService = null;
                 // Design-mode detection relies on an optional runtime service. When it is absent,
                 // the view model's autoplay setting is applied.
-                if (ServicesLocator.HasServiceForInterface<IIFWRuntimeService>())
+                if ((ServicesLocator != null) && ServicesLocator.HasServiceForInterface<IIFWRuntimeService>())
                 {
                     refService = ServicesLocator.Resolve<IIFWRuntimeService>();
                 }
