@@ -294,6 +294,11 @@ namespace SellaNex.Composer.View.Controls
                 {
                     if (refMinimizedPanelControl.Panel != null && refMinimizedPanelControl.Panel.Controller != null)
                     {
+                        Panel refParent = refMinimizedPanelControl.Parent as Panel;
+                        if (refParent != null)
+                        {
+                            refParent.Children.Remove(refMinimizedPanelControl);
+                        }
                         CheckRow(refMinimizedPanelControl.Panel.Controller.Index);
                         m_partMainGrid.Children.Add(refMinimizedPanelControl);
                     }
