@@ -429,6 +429,11 @@ namespace SellaNex.Composer.View.Controls
             {
                 foreach (WorkspaceColumnItem control in m_refPanelControls)
                 {
+                    Panel parent = control.Parent as Panel;
+                    if (parent != null)
+                    {
+                        parent.Children.Remove(control);
+                    }
                     CheckRowAndSplitter(control.Panel.Settings.PanelIndex);
                     m_partMainGrid.Children.Add(control);
                 }
