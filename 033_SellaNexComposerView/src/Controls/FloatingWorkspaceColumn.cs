@@ -128,6 +128,10 @@ namespace SellaNex.Composer.View.Controls
                 // check keeps repeated initialisation from adding the thumb twice.
                 if (AnimationSide == IFWOrientation.Left && !m_partMainGrid.Children.Contains(m_refRightAnchor))
                 {
+                    if (m_refRightAnchor.Parent is Panel)
+                    {
+                        (m_refRightAnchor.Parent as Panel).Children.Remove(m_refRightAnchor);
+                    }
                     m_partMainGrid.Children.Add(m_refRightAnchor);
                     // Z-index 1 puts the thumb above the panel content, which would otherwise take
                     // the mouse.
@@ -135,6 +139,10 @@ namespace SellaNex.Composer.View.Controls
                 }
                 else if (AnimationSide == IFWOrientation.Right && !m_partMainGrid.Children.Contains(m_refLeftAnchor))
                 {
+                    if (m_refLeftAnchor.Parent is Panel)
+                    {
+                        (m_refLeftAnchor.Parent as Panel).Children.Remove(m_refLeftAnchor);
+                    }
                     m_partMainGrid.Children.Add(m_refLeftAnchor);
                     Panel.SetZIndex(m_refLeftAnchor, 1);
                 }
