@@ -194,8 +194,8 @@ namespace SellaNex.Presentation.Triggers
 			m_nTriggeringTimes++;
 
 			// Example: with NumberOfTicks 3, firings one and two reschedule and the third ends the
-			// run; with short.MaxValue it never ends.
-			if (m_nTriggeringTimes < NumberOfTicks || NumberOfTicks == short.MaxValue)
+			// run; with short.MaxValue it never ends. A hidden visual ends the run.
+			if ((m_nTriggeringTimes < NumberOfTicks || NumberOfTicks == short.MaxValue) && AttachedObject is IFWVisualVM && (AttachedObject as IFWVisualVM).IsVisible)
 			{
 				StartTimer();
 				return;
