@@ -94,17 +94,9 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
                         {
                             strSpaceName = null;
                         }
-                        else
-                        {
-                            strSpaceName = HttpUtility.UrlDecode(strSpaceName);
-                        }
                         if (string.IsNullOrEmpty(strScreenTransitionName))
                         {
                             strScreenTransitionName = null;
-                        }
-                        else
-                        {
-                            strScreenTransitionName = HttpUtility.UrlDecode(strScreenTransitionName);
                         }
                         if (string.IsNullOrEmpty(strDuration))
                         {
@@ -157,10 +149,6 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
                         {
                             strTransitionName = null;
                         }
-                        else
-                        {
-                            strTransitionName = HttpUtility.UrlDecode(strTransitionName);
-                        }
                         if (string.IsNullOrEmpty(strDuration))
                         {
                             strDuration = null;
@@ -208,10 +196,6 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
                         if (string.IsNullOrEmpty(strTransitionName))
                         {
                             strTransitionName = null;
-                        }
-                        else
-                        {
-                            strTransitionName = HttpUtility.UrlDecode(strTransitionName);
                         }
                         if (string.IsNullOrEmpty(strDuration))
                         {
@@ -261,10 +245,6 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
                         {
                             strTransitionName = null;
                         }
-                        else
-                        {
-                            strTransitionName = HttpUtility.UrlDecode(strTransitionName);
-                        }
                         if (string.IsNullOrEmpty(strDuration))
                         {
                             strDuration = null;
@@ -312,10 +292,6 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
                         if (string.IsNullOrEmpty(strTransitionName))
                         {
                             strTransitionName = null;
-                        }
-                        else
-                        {
-                            strTransitionName = HttpUtility.UrlDecode(strTransitionName);
                         }
                         if (string.IsNullOrEmpty(strDuration))
                         {
@@ -462,17 +438,9 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
                         {
                             strApplication = null;
                         }
-                        else
-                        {
-                            strApplication = HttpUtility.UrlDecode(strApplication);
-                        }
                         if (string.IsNullOrEmpty(strParameters))
                         {
                             strParameters = null;
-                        }
-                        else
-                        {
-                            strParameters = HttpUtility.UrlDecode(strParameters);
                         }
 
                         try
