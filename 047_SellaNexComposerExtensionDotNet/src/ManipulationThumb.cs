@@ -412,11 +412,18 @@ namespace SellaNex.Composer.Extension.DotNet
 
         /// <summary>
         /// When the thumb is hidden mid-press, clearing IsPressed makes later mouse moves return
-        /// early. The matching mouse up, though, no longer stops undo recording or calls DragEnded.
+        /// early, and an undo recording started by the move is stopped here. The matching mouse
+        /// up no longer calls DragEnded.
         /// </summary>
         protected virtual void OnThumbIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             IsPressed = false;
+
+            if (m_bIsMoving == true)
+            {
+                UndoHelper.TryStopActionRecording(ServicesLocator);
+                m_bIsMoving = false;
+            }
         }
         protected void OnAdornedItemCompositeIsLockedChanged(object sender, IFWPropertyChangedEventArgs<bool> args)
         {
