@@ -414,12 +414,12 @@ namespace SellaNex.Composer.Extension.DotNet
             // handle on the other axis stays usable.
             if (AllowNonProportionalResize)
             {
-                if (IsWidthPropertyBound &&
+                if (bWidthPropertyBound &&
                     (HorizontalAlignment == HorizontalAlignment.Left || HorizontalAlignment == HorizontalAlignment.Right))
                 {
                     bSetEnabled = false;
                 }
-                else if (IsHeightPropertyBound &&
+                else if (bHeightPropertyBound &&
                          (VerticalAlignment == VerticalAlignment.Top || VerticalAlignment == VerticalAlignment.Bottom))
                 {
                     bSetEnabled = false;
