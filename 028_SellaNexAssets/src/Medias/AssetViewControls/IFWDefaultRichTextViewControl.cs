@@ -603,7 +603,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
             e.Handled = true;
 
-            var regex = new Regex("<body>\\s*(.+?)\\s*</body>", RegexOptions.Multiline);
+            var regex = new Regex("<body>\\s*(.+?)\\s*</body>", RegexOptions.Singleline);
 
             if (dataStr != null)
             {
