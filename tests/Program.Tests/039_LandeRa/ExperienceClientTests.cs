@@ -195,6 +195,46 @@ namespace Program.Tests
             }
         }
 
+        [Fact]
+        public void Downloader_RunsASecondDownloadWithProgress()
+        {
+            using (var server = new SharingServer(root))
+            using (var downloader = new Downloader(100))
+            {
+                WriteIfx("snapshot.png", "img/a.png", "img/b.png");
+                Publish(server);
+                string uri = server.Url + "/xp/v2/" + id + "/Demo.ifx";
+
+                Assert.NotNull(downloader.Download(uri, Path.Combine(root, "first")));
+                Assert.NotNull(downloader.Download(uri, Path.Combine(root, "second")));
+                Assert.Equal("only b", File.ReadAllText(Path.Combine(root, "second", IfxHelper.GetShortId(id), "img/b.png")));
+            }
+        }
+
+        [Fact]
+        public void UploadFile_WithProgress_TellsTheProgressAndSends()
+        {
+            using (var server = new SharingServer(root))
+            {
+                long sent = 0;
+                bool done = new WebDownloaderClient().UploadFile(Path.Combine(folder, "img/b.png"), server.Url + "/xp/v2/" + id + "/img/b.png", (total, bytes, last) => sent += last);
+
+                Assert.True(done);
+                Assert.True(sent > 0);
+                Assert.Equal("only b", File.ReadAllText(server.Stored(id, "img/b.png")));
+            }
+        }
+
+        [Fact]
+        public void LoadFromPartialDownload_TakesAFileWithoutExtension()
+        {
+            WriteFile("LICENSE", "text");
+
+            var files = ExperienceHelper.LoadFromPartialDownload(folder).Files;
+
+            Assert.Equal("", files.Single(f => f.FileName == "LICENSE").Type);
+        }
+
         void WriteFile(string name, string content)
         {
             string path = Path.Combine(folder, name);
