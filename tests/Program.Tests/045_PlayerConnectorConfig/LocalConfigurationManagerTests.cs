@@ -33,6 +33,20 @@ namespace Program.Tests
             File.Delete(file);
         }
 
+        [Theory]
+        [InlineData("<configuration><appSettings><add key=\"a\" value=\"b\" /></appSettings></configuration>")]
+        [InlineData("<configuration><configSections><section name=\"other\" type=\"System.Configuration.AppSettingsSection, System.Configuration, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a\" /></configSections><other /></configuration>")]
+        public void SetPort_InAnExistingConfig_IsReadByThePlayer(string existing)
+        {
+            var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".config");
+            File.WriteAllText(file, existing);
+
+            new LocalConfigurationManager(file).SetRemoteActionsPort(8080);
+
+            Assert.Equal(8080, PortThePlayerReads(file));
+            File.Delete(file);
+        }
+
         [Fact]
         public void RemovePort_TurnsTheConnectorOff()
         {
