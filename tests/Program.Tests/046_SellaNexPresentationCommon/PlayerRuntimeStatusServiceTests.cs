@@ -27,6 +27,16 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void LocalPath_CanBeClearedWithNull()
+        {
+            var service = new PlayerRuntimeStatusService { RuntimeLocalPath = Path.GetTempPath() };
+
+            service.RuntimeLocalPath = null;
+
+            Assert.Null(service.RuntimeLocalPath);
+        }
+
+        [Fact]
         public void AbsoluteDataPath_IsAnsweredAsGiven()
         {
             string data = Path.Combine(Path.GetTempPath(), "Shared", "Data") + "/";
