@@ -783,8 +783,8 @@ namespace SellaNex.MGRE.Gestures
                 // Create folder
                 System.IO.Directory.CreateDirectory(strDLLDirectoryPath);
             }
-            // Check if file exits
-            if (false == System.IO.File.Exists(strDLLAbsolutePath))
+            // Check if file exits with the content of the embedded resource
+            if (false == IsFileSameAsResource(strDLLAbsolutePath, strResourceName))
             {
                 // Get manifest resource stream
                 System.IO.Stream refStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(strResourceName);
@@ -822,13 +822,35 @@ namespace SellaNex.MGRE.Gestures
             try
             {
                 // LoadLibrary is called even if extraction failed, since an earlier run may have
-                // left the file in place.
-                LoadLibrary(strDLLAbsolutePath);
+                // left the same file in place.
+                if (IsFileSameAsResource(strDLLAbsolutePath, strResourceName))
+                {
+                    LoadLibrary(strDLLAbsolutePath);
+                }
             }
             catch (Exception ex)
             {
                 Console.WriteLine((String)"MultitouchGestureManager: load library error, " + ex);
             }                        
+        }
+
+        // Check if file exists and has the same content as the embedded resource
+        private static bool IsFileSameAsResource(String strFilePath, String strResourceName)
+        {
+            if (false == System.IO.File.Exists(strFilePath))
+            {
+                return false;
+            }
+            using (System.IO.Stream refStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(strResourceName))
+            {
+                if (refStream == null)
+                {
+                    return false;
+                }
+                byte[] arrData = new byte[refStream.Length];
+                refStream.Read(arrData, 0, (int)refStream.Length);
+                return System.Linq.Enumerable.SequenceEqual(arrData, System.IO.File.ReadAllBytes(strFilePath));
+            }
         }
 
         // Check if application can have write access to directory
