@@ -43,10 +43,10 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
                     //Sur une composition définie
                     if (refTarget.Definition is DesignLocalCompositeDefinitionVM)
                     {
-                        // No null check is made here: the prefill assumes the runtime instance of
-                        // a local composite is an IFWContainableVisualVM.
+                        // The runtime instance may be null or not an IFWContainableVisualVM; then
+                        // the angle is left as built.
                         var refContainableLinkedComposite = (refTarget.Definition as DesignLocalCompositeDefinitionVM).RuntimeInstanceId as IFWContainableVisualVM;
-                        var refTargetContainer = refContainableLinkedComposite.ContainerInterface as IIFWContainerWithOrientation;
+                        var refTargetContainer = refContainableLinkedComposite?.ContainerInterface as IIFWContainerWithOrientation;
                         if (refTargetContainer != null)
                         {
                             // A NaN orientation becomes 0, so the argument always holds a number.
