@@ -82,7 +82,8 @@ namespace SellaNex.Composer.Extension.DotNet.Editors
 				var refSelectedComposite = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refAction.Target as CompositeModel, "AMvToAcD_X");
 				if (refSelectedComposite != null)
 				{
-					ScreenVM refScreenDefinition = (refSelectedComposite.Definition as DesignLocalCompositeDefinitionVM).RuntimeInstanceId as ScreenVM;
+					DesignLocalCompositeDefinitionVM refLocalDefinition = refSelectedComposite.Definition as DesignLocalCompositeDefinitionVM;
+					ScreenVM refScreenDefinition = (refLocalDefinition != null) ? (refLocalDefinition.RuntimeInstanceId as ScreenVM) : null;
 					if (refScreenDefinition != null)
 					{
 						m_refScreenView = refScreenDefinition.ScreenView;
