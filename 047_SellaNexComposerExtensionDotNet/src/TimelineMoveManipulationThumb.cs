@@ -135,7 +135,7 @@ namespace SellaNex.Composer.Extension.DotNet
             IFWTimelineItem item = AdornedItem as IFWTimelineItem;
             if (m_refParentAdornedElement != null && item != null)
             {
-                DateTime datMove = DateTime.MinValue;
+                DateTime datMove = m_datOriginalStartDate;
 
                 // Hour mode example: a 1200 px wide panel showing 4 days (96 h) gives 12.5 px per
                 // hour, so a 40 px drag moves the date 3 hours.
@@ -143,9 +143,9 @@ namespace SellaNex.Composer.Extension.DotNet
                 {
                     double dHourWidth = (m_refParentAdornedElement as IFWTimelinePanel).ActualWidth / (m_refParentAdornedElement as IFWTimelinePanel).Duration.TotalHours;
                     int nOffset = (int)(dCumulatedOffsetX / dHourWidth);
-                    // Only positive offsets move the date, so dragging left leaves the start date
-                    // unchanged.
-                    if (nOffset > 0)
+                    // Positive and negative offsets both move the date; a zero offset keeps the
+                    // original start date.
+                    if (nOffset != 0)
                     {
                         datMove = m_datOriginalStartDate.AddHours(nOffset);
                     }
@@ -154,7 +154,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 {
                     double dDayWidth = (m_refParentAdornedElement as IFWTimelinePanel).ActualWidth / (m_refParentAdornedElement as IFWTimelinePanel).Duration.TotalDays;
                     int nOffset = (int)(dCumulatedOffsetX / dDayWidth);
-                    if (nOffset > 0)
+                    if (nOffset != 0)
                     {
                         datMove = m_datOriginalStartDate.AddDays(nOffset);
                     }
@@ -165,14 +165,14 @@ namespace SellaNex.Composer.Extension.DotNet
                     // gives 12 months at 100 px each.
                     double dMonthWidth = (m_refParentAdornedElement as IFWTimelinePanel).ActualWidth / ((m_refParentAdornedElement as IFWTimelinePanel).Duration.TotalDays / 30.0);
                     int nOffset = (int)(dCumulatedOffsetX / dMonthWidth);
-                    if (nOffset > 0)
+                    if (nOffset != 0)
                     {
                         datMove = m_datOriginalStartDate.AddMonths(nOffset);
                     }
                 }
 
-                // A MinValue result means no whole step was reached, so the date property is not
-                // written.
+                // The date property is written only when the result is later than
+                // DateTime.MinValue.
                 if(datMove > DateTime.MinValue) 
                 {
                     UpdateProperty("ItemStartDate", datMove.ToString(CultureInfo.InvariantCulture), false, true);
