@@ -235,27 +235,27 @@ namespace SellaNex.Composer.Extension.DotNet
                                 // Casting to int truncates toward zero, so the date and width only
                                 // change in whole units. With 12.5 px per hour, a -30 px drag
                                 // gives -2 hours and a width 25 px larger.
-                                int nOffset = (int)(localDeltaPoint.X / dHourWidth);
+                                int nOffset = ClampOffset((int)(localDeltaPoint.X / dHourWidth), dHourWidth, parent);
                                 datResize = m_datOriginalStartDate.AddHours(nOffset);
                                 newWidth = m_sizOriginalSize.Width - (nOffset * dHourWidth);
                             }
                             else if ((m_refParentAdornedElement as IFWTimelinePanel).Duration <= TimeSpan.FromDays(m_nDayThreshold)) // mode day
                             {
                                 double dDayWidth = (m_refParentAdornedElement as IFWTimelinePanel).ActualWidth / (m_refParentAdornedElement as IFWTimelinePanel).Duration.TotalDays;
-                                int nOffset = (int)(localDeltaPoint.X / dDayWidth);
+                                int nOffset = ClampOffset((int)(localDeltaPoint.X / dDayWidth), dDayWidth, parent);
                                 datResize = m_datOriginalStartDate.AddDays(nOffset);
                                 newWidth = m_sizOriginalSize.Width - (nOffset * dDayWidth);
                             }
                             else // mode month
                             {
                                 double dMonthWidth = (m_refParentAdornedElement as IFWTimelinePanel).ActualWidth / ((m_refParentAdornedElement as IFWTimelinePanel).Duration.TotalDays / 30.0);
-                                int nOffset = (int)(localDeltaPoint.X / dMonthWidth);
+                                int nOffset = ClampOffset((int)(localDeltaPoint.X / dMonthWidth), dMonthWidth, parent);
                                 datResize = m_datOriginalStartDate.AddMonths(nOffset);
                                 newWidth = m_sizOriginalSize.Width - (nOffset * dMonthWidth);
                             }
 
-                            // Unlike the other branches, the left edge ignores MinWidth and
-                            // MaxWidth and can give a zero or negative width.
+                            // The offset is limited in whole units so the width stays within
+                            // MinWidth and MaxWidth.
                             UpdateProperty("ItemStartDate", datResize.ToString(CultureInfo.InvariantCulture), false, false);
                         }
                     }
@@ -321,6 +321,23 @@ namespace SellaNex.Composer.Extension.DotNet
 
             // X is not used here. The horizontal position comes from ItemStartDate.
             UpdatePositionAndSizeProperties(0, newY, newWidth, newHeight, false);
+        }
+
+        private int ClampOffset(int nOffset, double dUnitWidth, FrameworkElement parent)
+        {
+            double dMax = Math.Floor((m_sizOriginalSize.Width - parent.MinWidth) / dUnitWidth);
+            double dMin = Math.Ceiling((m_sizOriginalSize.Width - parent.MaxWidth) / dUnitWidth);
+            if (nOffset > dMax)
+            {
+                minMaxWidthCrossed = true;
+                return (int)dMax;
+            }
+            if (nOffset < dMin)
+            {
+                minMaxWidthCrossed = true;
+                return (int)dMin;
+            }
+            return nOffset;
         }
 
         /// <summary>
