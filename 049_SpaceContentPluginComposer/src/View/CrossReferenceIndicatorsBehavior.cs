@@ -154,6 +154,16 @@ namespace SpaceContent.Plugin.Composer.View
                 this.Popup.MouseEnter -= OnMouseEnter;
                 this.Popup.MouseLeave -= OnMouseLeave;
             }
+            if (this.m_refPositionTimer != null)
+            {
+                this.m_refPositionTimer.Tick -= this.OnCheckMousePositionTimer;
+                this.m_refPositionTimer.Stop();
+                this.m_refPositionTimer = null;
+                if (this.Popup != null)
+                {
+                    this.Popup.IsOpen = false;
+                }
+            }
         }
 
         private void OnMouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
@@ -168,9 +178,9 @@ namespace SpaceContent.Plugin.Composer.View
             }
 
             // At most one show or hide cycle runs at a time. While the popup is open, or a display
-            // or hide timer is pending, hovering only changes the images. Popup is dereferenced
-            // here without a null check.
-            if (!this.Popup.IsOpen && this.m_refDisplayTimer == null && this.m_refHideTimer == null)
+            // or hide timer is pending, hovering only changes the images. Without a Popup no
+            // display is scheduled.
+            if (this.Popup != null && !this.Popup.IsOpen && this.m_refDisplayTimer == null && this.m_refHideTimer == null)
             {
                 this.m_refDisplayTimer = new System.Windows.Threading.DispatcherTimer();
 
