@@ -369,6 +369,7 @@ namespace SpaceContent.Plugin.Composer.ViewModel
         /// </summary>
         private void UpdateDataSourceName()
         {
+            DetachExternalAssetNameSource();
             if (DataSourceModel != null)
             {
                 // If one of the known Uri types has a null PropertyPath or non-Uri Data, no branch
@@ -446,8 +447,9 @@ namespace SpaceContent.Plugin.Composer.ViewModel
                         {
                             // When the asset has a name, the label becomes "<prop> of" and the
                             // asset name is shown through InterfaceAssetName and kept current by
-                            // this handler. Because this runs on every name refresh, the handler
-                            // is added again each time and never removed.
+                            // this handler. Only the most recent asset stays subscribed.
+                            DetachExternalAssetNameSource();
+                            m_refExternalAssetNameSource = designExternalAsset;
                             designExternalAsset.NameChanged += OnExternalAssetNameChanged;
                             strFinalDataSourceName = strPropertyName + " of";
                             InterfaceAssetName = designExternalAsset.Name;
@@ -462,6 +464,17 @@ namespace SpaceContent.Plugin.Composer.ViewModel
                 }
             }
             DataSourceName = strFinalDataSourceName;
+        }
+
+        private DesignLocalExternalAssetVM m_refExternalAssetNameSource = null;
+
+        private void DetachExternalAssetNameSource()
+        {
+            if (m_refExternalAssetNameSource != null)
+            {
+                m_refExternalAssetNameSource.NameChanged -= OnExternalAssetNameChanged;
+                m_refExternalAssetNameSource = null;
+            }
         }
 
         private void OnExternalAssetNameChanged(object sender, IFWPropertyChangedEventArgs<string> args)
@@ -552,8 +565,10 @@ namespace SpaceContent.Plugin.Composer.ViewModel
             // following assignments cover anything left set, and a value that is already null
             // raises nothing.
             Model = null;
+            DataSource = null;
             DataSourceModel = null;
             MasterProperty = null;
+            DetachExternalAssetNameSource();
             MasterRootModel = null;
             MasterRootNode = null;
 
