@@ -553,6 +553,8 @@ namespace SpaceContent.Plugin.Composer.ViewModel
 
                     Composite = null;
                 }
+
+                VisibilityProperty = null;
             }
             
             if ( refNewValue != null )
