@@ -887,7 +887,7 @@ namespace SpaceContent.Plugin.Composer.ViewModel
                             // item's state.
                             if (!refSelectedDesignComposite.IsSelected)
                             {
-                                this.refSelectionService.Select(refSelectedDesignComposite, true);
+                                this.refSelectionService.Select(refSelectedDesignComposite, false);
                             }
                         }
                     }
@@ -1003,8 +1003,8 @@ namespace SpaceContent.Plugin.Composer.ViewModel
                 // Add all layers
                 foreach (LayerNodeVM refLayerNode in (refNode as SpaceNodeVM).Layers)
                 {
-                    // Recursive calls use the default value of bOnlyVisibleNodes.
-                    FlattenTreeForNavigation(refLayerNode, lstBaseNode);
+                    // Recursive calls pass bOnlyVisibleNodes on.
+                    FlattenTreeForNavigation(refLayerNode, lstBaseNode, bOnlyVisibleNodes);
                 }
             }
             // Layer
@@ -1017,7 +1017,7 @@ namespace SpaceContent.Plugin.Composer.ViewModel
                     // Add all layer items
                     foreach (IContainableNode refChild in (refNode as LayerNodeVM).Items)
                     {
-                        this.FlattenTreeForNavigation(refChild as BaseNodeVM, lstBaseNode);
+                        this.FlattenTreeForNavigation(refChild as BaseNodeVM, lstBaseNode, bOnlyVisibleNodes);
                     }
                 }
             }
@@ -1035,7 +1035,7 @@ namespace SpaceContent.Plugin.Composer.ViewModel
                     // Add all collection items
                     foreach (IContainableNode refChild in (refNode as CollectionNodeVM).Items)
                     {
-                        this.FlattenTreeForNavigation(refChild as BaseNodeVM, lstBaseNode);
+                        this.FlattenTreeForNavigation(refChild as BaseNodeVM, lstBaseNode, bOnlyVisibleNodes);
                     }
                 }
             }
@@ -1048,7 +1048,7 @@ namespace SpaceContent.Plugin.Composer.ViewModel
                     // A data source without a MasterRootNode adds only itself.
                     if ((refNode as CollectionDataProviderNodeVM).MasterRootNode != null)
                     {
-                        this.FlattenTreeForNavigation((refNode as CollectionDataProviderNodeVM).MasterRootNode, lstBaseNode);
+                        this.FlattenTreeForNavigation((refNode as CollectionDataProviderNodeVM).MasterRootNode, lstBaseNode, bOnlyVisibleNodes);
                     }
                 }
             }
