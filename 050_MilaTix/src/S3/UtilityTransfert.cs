@@ -87,8 +87,7 @@ namespace MilaTix.S3
         }
 
         /// <summary>
-        /// Sums object sizes from a single list call, so only the first page of results is counted;
-        /// larger buckets are undercounted.
+        /// Sums object sizes across every listing page of the bucket.
         /// </summary>
         public Int64 UsedSpace(string bucket)
         {
@@ -97,12 +96,18 @@ namespace MilaTix.S3
             ListObjectsRequest request = new ListObjectsRequest();
             request.BucketName = bucket;
 
-            ListObjectsResponse response = _TransferUtility.S3Client.ListObjects(request);
-
-            foreach (S3Object obj in response.S3Objects)
+            ListObjectsResponse response;
+            do
             {
-                ret += obj.Size;
-            }
+                response = _TransferUtility.S3Client.ListObjects(request);
+
+                foreach (S3Object obj in response.S3Objects)
+                {
+                    ret += obj.Size;
+                }
+                if (response.IsTruncated)
+                    request.Marker = response.S3Objects[response.S3Objects.Count - 1].Key;
+            } while (response.IsTruncated);
 
             return ret;
         }
@@ -182,8 +187,8 @@ namespace MilaTix.S3
         }
 
         /// <summary>
-        /// Prefix match, not a folder boundary: "a/b" also lists "a/bc/x". Only the first page of
-        /// results is returned.
+        /// Prefix match, not a folder boundary: "a/b" also lists "a/bc/x". All result pages are
+        /// returned.
         /// </summary>
         public List<String> GetFiles(String bucket, String directory)
         {
@@ -191,11 +196,17 @@ namespace MilaTix.S3
             ListObjectsRequest request = new ListObjectsRequest();
             request.BucketName = bucket;
             request.Prefix = NormalizePath(directory);
-            ListObjectsResponse response = _TransferUtility.S3Client.ListObjects(request);
-            foreach (S3Object obj in response.S3Objects)
+            ListObjectsResponse response;
+            do
             {
-                ret.Add(obj.Key);
-            }
+                response = _TransferUtility.S3Client.ListObjects(request);
+                foreach (S3Object obj in response.S3Objects)
+                {
+                    ret.Add(obj.Key);
+                }
+                if (response.IsTruncated)
+                    request.Marker = response.S3Objects[response.S3Objects.Count - 1].Key;
+            } while (response.IsTruncated);
             return ret;
         }
 
@@ -205,15 +216,21 @@ namespace MilaTix.S3
             ListObjectsRequest request = new ListObjectsRequest();
             request.BucketName = bucket;
             request.Prefix = NormalizePath(directory);
-            ListObjectsResponse response = _TransferUtility.S3Client.ListObjects(request);
-            foreach (S3Object obj in response.S3Objects)
+            ListObjectsResponse response;
+            do
             {
-                AWSFileInfo fileInfo = new AWSFileInfo();
-                fileInfo.Name = obj.Key;
-                fileInfo.LastModified = obj.LastModified;
-                fileInfo.Size = obj.Size;
-                ret.Add(fileInfo);
-            }
+                response = _TransferUtility.S3Client.ListObjects(request);
+                foreach (S3Object obj in response.S3Objects)
+                {
+                    AWSFileInfo fileInfo = new AWSFileInfo();
+                    fileInfo.Name = obj.Key;
+                    fileInfo.LastModified = obj.LastModified;
+                    fileInfo.Size = obj.Size;
+                    ret.Add(fileInfo);
+                }
+                if (response.IsTruncated)
+                    request.Marker = response.S3Objects[response.S3Objects.Count - 1].Key;
+            } while (response.IsTruncated);
             return ret;
         }
 
