@@ -734,7 +734,7 @@ namespace InteractivityPanel.Plugin.Composer.DesignInfos.Infos
 
                 // This runs whether or not the property or editor was found, so the reference
                 // taken above is dropped on every path through this branch.
-                refComposite.RemoveReference("DDSpInf_SEIBCmd");                
+                if (refComposite != null) refComposite.RemoveReference("DDSpInf_SEIBCmd");                
             }
 		}
 
@@ -798,7 +798,7 @@ namespace InteractivityPanel.Plugin.Composer.DesignInfos.Infos
 
                 // This releases the reference taken by GetDesignComposite, using the same tag, on
                 // every path through this branch.
-                refComposite.RemoveReference("DDSpInf_SEVBCmd");
+                if (refComposite != null) refComposite.RemoveReference("DDSpInf_SEVBCmd");
             }
 		}
     }
