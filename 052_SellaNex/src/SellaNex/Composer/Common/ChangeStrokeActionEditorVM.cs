@@ -213,9 +213,12 @@ namespace SellaNex.Composer.Common
                 // The unboxing cast throws if ExplicitValue is not a boxed int.
                 StrokeIndex = (int)((DesignExplicityValueVM)args.NewValue).ExplicitValue;
             }
-            else
+            else if (m_refStrokeIndex != 0)
             {
-                StrokeIndex = 0;
+                int iOldStrokeIndex = m_refStrokeIndex;
+                m_refStrokeIndex = 0;
+                NotifyPropertyChanged("StrokeIndex");
+                RaiseStrokeIndexChanged(iOldStrokeIndex, m_refStrokeIndex);
             }
         }
         protected void OnColorIndexArgumentValueChanged(object sender, IFWPropertyChangedEventArgs<DesignValueVM> args)
@@ -224,9 +227,12 @@ namespace SellaNex.Composer.Common
             {
                 ColorIndex = (int)((DesignExplicityValueVM)args.NewValue).ExplicitValue;
             }
-            else
+            else if (m_refColorIndex != 0)
             {
-                ColorIndex = 0;
+                int iOldColorIndex = m_refColorIndex;
+                m_refColorIndex = 0;
+                NotifyPropertyChanged("ColorIndex");
+                RaiseColorIndexChanged(iOldColorIndex, m_refColorIndex);
             }
         }
 
@@ -392,6 +398,12 @@ namespace SellaNex.Composer.Common
 
         public override void Initialize(AbstractDesignCompositeVM refDesignComposite, DesignActionVM refAction)
         {
+            // Another action's arguments are detached first, so the index resets caused by a new
+            // view are not written into them.
+            if (StrokeIndexArgument != null && !refAction.Arguments.Contains(StrokeIndexArgument))
+                StrokeIndexArgument = null;
+            if (ColorIndexArgument != null && !refAction.Arguments.Contains(ColorIndexArgument))
+                ColorIndexArgument = null;
             // The view is only resolved for service-invocation actions; for other models the
             // previous view stays attached.
             if (refAction.Model is InvokeServiceModel)
