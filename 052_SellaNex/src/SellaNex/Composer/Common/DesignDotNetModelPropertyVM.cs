@@ -103,7 +103,9 @@ namespace SellaNex.Composer.Common
         /// <param name="refDefinition">The property definition.</param>
         public DesignDotNetModelPropertyVM(IIFWServicesLocator refServicesLocator, IFWCompositeVM refOwner, CompositeModel refOwnerModel, DesignDotNetModelPropertyDefinitionVM refDefinition)
             : base(refServicesLocator, refOwnerModel, refDefinition)
-        {}
+        {
+            Owner = refOwner;
+        }
         #endregion Constructors
 
         #region Methods
@@ -158,6 +160,7 @@ namespace SellaNex.Composer.Common
 
         public override void Dispose()
         {
+            LibraryItem = null;
             base.Dispose();
         }
         #endregion //Methods
