@@ -842,9 +842,18 @@ namespace SellaNex.Composer.Common
                     {
                         object value = (refProperty as DesignExplicityValueVM).ExplicitValue;
                         // SetTextValue also removes the property and adds it again. It is skipped
-                        // when the composite is not selected, and Value is still set below either
-                        // way.
+                        // when the composite is not selected, so the text input is added back here
+                        // in that case.
                         SetTextValue(value);
+                        if (value != null && !DesignComposite.IsSelected)
+                        {
+                            OwnerModel.Properties.Add(new PropertyModel()
+                            {
+                                Name = "Text",
+                                Type = PartEnumType.Input,
+                                Value = ConvertValueToPropertyValueModel(value)
+                            });
+                        }
                         Value = refProperty;
                     }
                     else if (refProperty is DesignResourceValueVM)
