@@ -118,6 +118,7 @@ namespace SellaNex.Composer.Common
 			// Order matters: the property model lookup needs the new definition's
 			// LayerPropertyName, and the value is then read from the model just found.
 			this.UpdateLibraryItem();
+			this.UpdateCurrentValue();
 			this.UpdateModelProperty();
 			this.UpdateValueFromModel();
 		}
