@@ -178,6 +178,8 @@ namespace SellaNex.Composer.Common.Perspective
         /// </summary>
         public override void SwitchToPerspective()
         {
+            if (!base.ServicesLocator.HasService<Presentation.Services.IPlayerContextService>())
+                base.ServicesLocator.Add<Presentation.Services.IPlayerContextService>(new Composer.Services.PlayerContextService(this.ServicesLocator));
             // Add services that require existing services instances in services locator
             base.ServicesLocator.Add<Assets.Services.IIFWUriResolver>(new Assets.Resolvers.IFWUriResolver(this.ServicesLocator));
             // These services resolve others from the locator, which is why they are added on
@@ -199,7 +201,7 @@ namespace SellaNex.Composer.Common.Perspective
             // Remove and dispose services instancie in SwitchTo method
             base.ServicesLocator.Remove<Presentation.Services.IPlayerContextService>();
             // The player context service is removed here even though it was added in the
-            // constructor, so a later switch runs without it unless it is registered again.
+            // constructor; a later switch registers it again.
             base.ServicesLocator.Remove<Assets.Bindings.Services.IIFWBindingService>();
             // Only the converters service is disposed before removal; the cast assumes the
             // registered instance implements IDisposable.
