@@ -283,7 +283,7 @@ namespace SellaNex.Composer.Common
                         // caught below; a null result leaves the previous MaxValue as it is.
                         IFWMediaHelper.GetVideoInfos(videoUri, delegate(IFWVideoInfos infos)
                         {
-                            if (infos != null)
+                            if (infos != null && ReferenceEquals(this.m_refVideo, video) && object.Equals(video.Source, videoUri))
                             {
                                 this.MaxValue = infos.Duration;
                             }
