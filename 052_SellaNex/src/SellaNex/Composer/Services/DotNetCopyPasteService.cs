@@ -276,6 +276,10 @@ namespace SellaNex.Composer.Services
                 refNewGroupCollection.RemoveReference("CPS_ExGrCd_Col");
                 refParentCollection.RemoveReference("CPS_ExGrCd");
             }
+            else
+            {
+                UndoHelper.TryStopActionRecording(m_refServicesLocator, null);
+            }
         }
 
         /// <summary>
