@@ -224,12 +224,16 @@ namespace DefaultPowerPointImporter.Plugin.Composer
             }
 
             // Thumb generation
+            List<string> keys = slidesPathToThumb.Keys.ToList();
             Parallel.For(0, slideCount, i =>
             {
-                string key = slidesPathToThumb.Keys.ElementAt(i);
+                string key = keys.ElementAt(i);
                 string outFile = Path.GetDirectoryName(key) + "\\" + Path.GetFileNameWithoutExtension(key) + "_thumb.png";
                 BitmapHelper.ResizeImage(key, outFile, (int)cellWidth, (int)(cellHeight / ratio), true);
-                slidesPathToThumb[key] = outFile;
+                lock (slidesPathToThumb)
+                {
+                    slidesPathToThumb[key] = outFile;
+                }
             });
 
         }
