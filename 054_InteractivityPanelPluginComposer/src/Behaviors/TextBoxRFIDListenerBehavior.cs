@@ -91,10 +91,9 @@ namespace InteractivityPanel.Plugin.Composer.Behaviors
             UpdateRFIDListener();
         }
 
-        private void OnAssociatedObjectUnloaded(object sender, RoutedEventArgs routedEventArgs)
+        protected override void OnDetaching()
         {
-            // Unloading tears everything down, so a box that is later loaded again no longer
-            // reacts to tags.
+            // Detaching tears everything down.
             AssociatedObject.Loaded -= OnAssociatedObjectLoaded;
             AssociatedObject.Unloaded -= OnAssociatedObjectUnloaded;
             AssociatedObject.IsVisibleChanged -= OnAssociatedObjectIsVisibleChanged;
@@ -107,8 +106,12 @@ namespace InteractivityPanel.Plugin.Composer.Behaviors
                 m_refCommandBinding = null;
             }
 
-            // Runs after the teardown and unregisters the box, since IsLoaded is false by this
-            // point.
+            base.OnDetaching();
+        }
+
+        private void OnAssociatedObjectUnloaded(object sender, RoutedEventArgs routedEventArgs)
+        {
+            // Unregisters the box, since IsLoaded is false by this point.
             UpdateRFIDListener();
         }
 
