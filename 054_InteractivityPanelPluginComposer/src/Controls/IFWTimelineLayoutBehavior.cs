@@ -63,10 +63,11 @@ namespace InteractivityPanel.Plugin.Composer.Controls
         protected void BindToAssociatedObject()
         {
             m_bIsCleared = false;
-            // Expects to sit inside a timeline horizontal panel; the next line subscribes to the
-            // result directly.
+            // Expects to sit inside a timeline horizontal panel; the next lines subscribe only when
+            // one is found.
             m_refTimelinePanel = IFWVisualHelper.FindAncestor<IFWTimelineHorizontalPanel>(AssociatedObject);
-            m_refTimelinePanel.LayoutUpdated += OnTimelinePanelLayoutUpdated;
+            if (m_refTimelinePanel != null)
+                m_refTimelinePanel.LayoutUpdated += OnTimelinePanelLayoutUpdated;
             AssociatedObject.Unloaded += OnAssociatedObjectUnloaded;
         }
 
