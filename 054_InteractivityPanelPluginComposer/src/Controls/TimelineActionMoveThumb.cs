@@ -81,7 +81,7 @@ namespace InteractivityPanel.Plugin.Composer.Controls
                     }
                     else
                     {
-                        if (m_refTimelinePanel.Duration <= TimeSpan.FromMilliseconds(m_nMilisecondThreshold))
+                        if (m_refTimelinePanel.Duration <= TimeSpan.FromSeconds(m_nSecondThreshold))
                         {
                             datToTrans = datToTrans.AddMinutes(1);
                         }
@@ -93,7 +93,7 @@ namespace InteractivityPanel.Plugin.Composer.Controls
                 }
                 else if (refKey == Key.Left)
                 {
-                    if (m_refTimelinePanel.Duration <= TimeSpan.FromSeconds(m_nSecondThreshold))
+                    if (m_refTimelinePanel.Duration <= TimeSpan.FromMilliseconds(m_nMilisecondThreshold))
                     {
                         datToTrans = datToTrans.AddSeconds(-1);
                     }
@@ -117,6 +117,8 @@ namespace InteractivityPanel.Plugin.Composer.Controls
                 {
                     nVTrans -= dStep;
                 }
+                AdornedItem.StartDate = datToTrans;
+                IFWTimelineHorizontalPanel.SetVerticalOffset(AdornedItem, nVTrans);
             }
         }
 
