@@ -179,9 +179,9 @@ namespace InteractivityPanel.Plugin.Composer.Controls
                 {
                   TimeSpan timeSpanIncrement = datTimeIncrement.Subtract(refTimelineItem.StartDate);
 
-                  // This guard checks the duration before the subtraction, so one large step can
-                  // still drive it to zero or below.
-                  if (ViewModel.Duration >= TimeSpan.FromMilliseconds(100))
+                  // This guard checks the duration after the subtraction, so a step that would
+                  // leave less than one column is ignored.
+                  if (ViewModel.Duration.Subtract(timeSpanIncrement) >= TimeSpan.FromMilliseconds(100))
                   {
                     ViewModel.Duration = ViewModel.Duration.Subtract(timeSpanIncrement);
                     refTimelineItem.StartDate = datTimeIncrement;
