@@ -71,6 +71,21 @@ namespace InteractivityPanel.Plugin.Composer.Controls
             Unloaded += Thumb_Unloaded;
             IsVisibleChanged += OnThumbIsVisibleChanged;
             DataContextChanged += OnDataContextChanged;
+            Loaded += Thumb_Loaded;
+        }
+
+        private void Thumb_Loaded(object sender, RoutedEventArgs e)
+        {
+            MouseLeftButtonDown -= OnMouseDownEvent;
+            MouseLeftButtonDown += OnMouseDownEvent;
+            MouseMove -= OnMouseMoveEvent;
+            MouseMove += OnMouseMoveEvent;
+            MouseLeftButtonUp -= OnMouseUpEvent;
+            MouseLeftButtonUp += OnMouseUpEvent;
+            Unloaded -= Thumb_Unloaded;
+            Unloaded += Thumb_Unloaded;
+            IsVisibleChanged -= OnThumbIsVisibleChanged;
+            IsVisibleChanged += OnThumbIsVisibleChanged;
         }
 
         protected void OnThumbIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -82,9 +97,9 @@ namespace InteractivityPanel.Plugin.Composer.Controls
 
         protected virtual void Thumb_Unloaded(object sender, RoutedEventArgs e)
         {
-            MouseDown -= OnMouseDownEvent;
+            MouseLeftButtonDown -= OnMouseDownEvent;
             MouseMove -= OnMouseMoveEvent;
-            MouseUp -= OnMouseUpEvent;
+            MouseLeftButtonUp -= OnMouseUpEvent;
             Unloaded -= Thumb_Unloaded;
             IsVisibleChanged -= OnThumbIsVisibleChanged;
         }
