@@ -89,7 +89,7 @@ namespace InteractivityPanel.Plugin.Composer.ViewModels
 				this.TriggerIsSelected = this.DesignTrigger.IsSelected;
 
 				var selectedActionItems = from item
-										  in this.DesignTrigger.Actions
+										  in this.DesignTrigger.Actions ?? Enumerable.Empty<DesignActionVM>()
 										  where item.IsSelected == true
 										  select item;
 
@@ -283,6 +283,7 @@ namespace InteractivityPanel.Plugin.Composer.ViewModels
             this.AdditionalActionsCount = 0;
 
             if (this.DesignTrigger != null &&
+				this.DesignTrigger.Actions != null &&
 				this.DesignTrigger.Actions.Count > 1 )
             {
                 this.DisplayAdditionalActionsCount = true;
