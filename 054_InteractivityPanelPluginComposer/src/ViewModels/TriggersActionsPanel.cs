@@ -906,6 +906,15 @@ namespace InteractivityPanel.Plugin.Composer.ViewModels
     /// <see cref="AbstractComposerViewModel.Dispose"/>
     public override void Dispose()
     {
+      if (m_refSelectionService != null)
+        m_refSelectionService.SelectionChanged -= OnSelectionChanged;
+
+      if (m_refPresentationService != null)
+      {
+        m_refPresentationService.RunPreviewEvent -= OnRunPreviewEvent;
+        m_refPresentationService.ExitPreviewEvent -= OnExitPreviewEvent;
+      }
+
       // Dispose the selected composites
       if (m_lstSelectedComposites != null)
       {
