@@ -137,6 +137,7 @@ namespace DranoVo
         {
             Background = Brushes.White;
             Unloaded += IFWWebBrowser_Unloaded;
+            Loaded += IFWWebBrowser_Loaded;
             AwesomiumStateManager.StoreWebView(this);
         }
 
@@ -185,10 +186,12 @@ namespace DranoVo
             }
             else
             {
-                // Otherwise the render size follows the layout constraint, and the view is resized
-                // on every measure pass.
-                RenderHeight = constraint.Height;
-                RenderWidth = constraint.Width;
+                // Otherwise the render size follows the layout constraint where it is finite, and
+                // the view is resized on every measure pass.
+                if (!double.IsInfinity(constraint.Height))
+                    RenderHeight = constraint.Height;
+                if (!double.IsInfinity(constraint.Width))
+                    RenderWidth = constraint.Width;
 
                 //Resize the WebView object accordingly with the contraint.
                 m_refWebView.Resize((int)RenderWidth, (int)RenderHeight);
@@ -229,6 +232,26 @@ namespace DranoVo
             // run again.
             if (m_refWebView != null && m_refWebView.IsLive)
                 m_refWebView.Dispose();
+        }
+
+        /// <summary>
+        /// Occurs when loaded again after an unload; recreates the engine view.
+        /// </summary>
+        /// <param name="sender">The parameter is not used.</param>
+        /// <param name="e">The parameter is not used.</param>
+        private void IFWWebBrowser_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (m_bIsDisposed || m_refWebView == null || !m_refWebView.IsDisposed)
+                return;
+
+            // The surface is still bound to the disposed view, and the shared session may have
+            // been disposed meanwhile with the last other view: the new view gets both afresh.
+            ((IDisposable)m_refSurface).Dispose();
+            if (m_refCurrentSession != null && m_refCurrentSession.IsDisposed)
+                m_refCurrentSession = null;
+
+            m_refJSObject = null;
+            InitializeWebView();
         }
 
         /// <summary>

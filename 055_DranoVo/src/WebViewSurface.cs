@@ -217,10 +217,12 @@ namespace DranoVo
 
         public void Dispose()
         {
-            // Frozen rather than released, matching how Initialize discards an old bitmap.
+            // Frozen rather than released, matching how Initialize discards an old bitmap. The
+            // view is let go too, so a view created again can bind the surface.
             if (m_refBitmap != null)
                 m_refBitmap.Freeze();
             m_refBitmap = null;
+            m_refWebView = null;
         }
     }
 }
