@@ -29,6 +29,7 @@ namespace DranoVo
         {
             Background = Brushes.White;
             Unloaded += IFWWebBrowser_Unloaded;
+            Loaded += IFWWebBrowser_Loaded;
             m_delayedAddLinkHandler = DelayAddLinkHandlers;
         }
 
@@ -80,6 +81,22 @@ namespace DranoVo
             if (webView != null && webView.IsLive)
             {
                 webView.IsRendering = (bool)e.NewValue;
+            }
+        }
+
+        private void IFWWebBrowser_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!m_bIsDisposed && webView != null && webView.IsDisposed)
+            {
+                // The surface is still bound to the disposed view, and the shared session may
+                // have been disposed meanwhile with the last other view: the new view gets both
+                // afresh.
+                ((IDisposable)m_refSurface).Dispose();
+                if (m_refCurrentSession != null && m_refCurrentSession.IsDisposed)
+                {
+                    m_refCurrentSession = null;
+                }
+                InitializeWebView();
             }
         }
 
