@@ -60,11 +60,16 @@ namespace DranoVo
         /// </summary>
         private void IFWWebBrowser_Unloaded(object sender, RoutedEventArgs e)
         {
-            if (webView != null && webView.IsLive)
+            if (m_refAweDispatcher == null)
+                return;
+            m_refAweDispatcher.Invoke(new Action(() =>
             {
-                webView.Stop();
-                webView.Dispose();
-            }
+                if (webView != null && webView.IsLive)
+                {
+                    webView.Stop();
+                    webView.Dispose();
+                }
+            }));
         }
 
         public override void OnApplyTemplate()
@@ -80,10 +85,16 @@ namespace DranoVo
         /// </summary>
         private void IFWAweWebView_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (webView != null && webView.IsLive)
+            bool isVisible = (bool)e.NewValue;
+            if (m_refAweDispatcher == null)
+                return;
+            m_refAweDispatcher.BeginInvoke(new Action(() =>
             {
-                webView.IsRendering = (bool)e.NewValue;
-            }
+                if (webView != null && webView.IsLive)
+                {
+                    webView.IsRendering = isVisible;
+                }
+            }));
         }
 
         private void InitializeWebView()
@@ -105,6 +116,10 @@ namespace DranoVo
                         m_refSyncDispEvent.Set();
                         Dispatcher.Run();
                     }
+                    else
+                    {
+                        m_refSyncDispEvent.Set();
+                    }
                 });
                 // The engine thread runs its own WPF Dispatcher loop, so it is marked STA like a
                 // UI thread.
@@ -112,9 +127,14 @@ namespace DranoVo
                 m_refAweThread.Start();
                 // Blocks the calling thread until the engine thread has published its dispatcher,
                 // so the BeginInvoke below never sees a null m_refAweDispatcher. If
-                // InitializeWebCore returns false, the event is never set and this wait does not
-                // return.
+                // InitializeWebCore returns false, the event is set without a dispatcher and this
+                // instance gets no view.
                 m_refSyncDispEvent.WaitOne();
+                if (m_refAweDispatcher == null)
+                {
+                    m_refAweThread = null;
+                    return;
+                }
             }
             // The size and address are read here on the UI thread, before the hop. The lambda
             // below runs on the engine thread, and it must not read the control's dependency
@@ -180,11 +200,10 @@ namespace DranoVo
                 webView.ResponsiveChanged += webView_ResponsiveChanged;
                 webView.ShowPopupMenu += webView_ShowPopupMenu;
                 webView.PropertyChanged += webView_PropertyChanged;
-
-                // Passes the address captured before the hop. LoadUrl posts another item to the
-                // engine dispatcher, which runs after this one, once webView is assigned.
-                LoadUrl(m_refLoadedUri);
             }));
+            // Passes the address captured before the hop. LoadUrl posts another item to the
+            // engine dispatcher, which runs after this one, once webView is assigned.
+            LoadUrl(m_refLoadedUri);
         }
 
         void webView_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -467,8 +486,17 @@ namespace DranoVo
 
         public override void InjectJavascript(string js)
         {
-            // sans m_refAweDispatcher
-            webView.ExecuteJavascriptWithResult(js, "");
+            // via m_refAweDispatcher
+            if (m_refAweDispatcher != null)
+            {
+                m_refAweDispatcher.Invoke(() =>
+                {
+                    if (webView != null && webView.IsLive)
+                    {
+                        webView.ExecuteJavascriptWithResult(js, "");
+                    }
+                });
+            }
         }
 
         public override void InjectObject(string instanceName, object instance)
@@ -478,21 +506,31 @@ namespace DranoVo
 
         public override void InjectKeyDown(System.Windows.Input.Key key, System.Windows.Input.ModifierKeys modifiers)
         {
-            if (webView != null && webView.IsLive)
+            if (m_refAweDispatcher == null)
+                return;
+            m_refAweDispatcher.Invoke(() =>
             {
-                Console.WriteLine("Key down injection");
-                WebKeyboardEvent keyboardEvent = GetKeyboardEvent(key, modifiers, WebKeyboardEventType.KeyDown);
-                webView.InjectKeyboardEvent(keyboardEvent);
-            }
+                if (webView != null && webView.IsLive)
+                {
+                    Console.WriteLine("Key down injection");
+                    WebKeyboardEvent keyboardEvent = GetKeyboardEvent(key, modifiers, WebKeyboardEventType.KeyDown);
+                    webView.InjectKeyboardEvent(keyboardEvent);
+                }
+            });
         }
 
         public override void InjectKeyUp(System.Windows.Input.Key key, System.Windows.Input.ModifierKeys modifiers)
         {
-            if (webView != null && webView.IsLive)
+            if (m_refAweDispatcher == null)
+                return;
+            m_refAweDispatcher.Invoke(() =>
             {
-                Console.WriteLine("Key Up injection");
-                webView.InjectKeyboardEvent(GetKeyboardEvent(key, modifiers, WebKeyboardEventType.KeyUp));
-            }
+                if (webView != null && webView.IsLive)
+                {
+                    Console.WriteLine("Key Up injection");
+                    webView.InjectKeyboardEvent(GetKeyboardEvent(key, modifiers, WebKeyboardEventType.KeyUp));
+                }
+            });
         }
 
         public override void InjectText(char c)
@@ -504,7 +542,15 @@ namespace DranoVo
             // code.
             weKe.NativeKeyCode = (int)c;
 
-            webView.InjectKeyboardEvent(weKe);
+            if (m_refAweDispatcher == null)
+                return;
+            m_refAweDispatcher.Invoke(() =>
+            {
+                if (webView != null && webView.IsLive)
+                {
+                    webView.InjectKeyboardEvent(weKe);
+                }
+            });
         }
 
         public override void FocusWebView()
@@ -602,16 +648,16 @@ namespace DranoVo
 
         public override bool CanGoBack()
         {
-            if (webView == null || !webView.IsLive)
+            if (m_refAweDispatcher == null)
                 return false;
-            return webView.CanGoBack();
+            return m_refAweDispatcher.Invoke<bool>(() => webView != null && webView.IsLive && webView.CanGoBack());
         }
 
         public override bool CanGoForward()
         {
-            if (webView == null || !webView.IsLive)
+            if (m_refAweDispatcher == null)
                 return false;
-            return webView.CanGoForward();
+            return m_refAweDispatcher.Invoke<bool>(() => webView != null && webView.IsLive && webView.CanGoForward());
         }
 
         public override void SetInjectedJSOnDocumentReady(string js)
