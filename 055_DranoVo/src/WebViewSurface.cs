@@ -67,6 +67,7 @@ namespace DranoVo
 
             catch
             {
+                m_refBitmap = null;
             }
 
             // And try to collect it at the old bitmap's generation to reduce the prolonged garbage
@@ -99,6 +100,8 @@ namespace DranoVo
             {
 
                 m_refBitmap.Lock();
+                try
+                {
 
                 // The bitmap is Bgra32, so each pixel is one UInt32 and pointer steps below count
                 // pixels, not bytes.
@@ -130,7 +133,11 @@ namespace DranoVo
                 // the full image.
                 m_refBitmap.AddDirtyRect(new Int32Rect(0, 0, m_refBitmap.PixelWidth, m_refBitmap.PixelHeight));
 
-                m_refBitmap.Unlock();
+                }
+                finally
+                {
+                    m_refBitmap.Unlock();
+                }
             }
 
             catch { }
@@ -168,6 +175,8 @@ namespace DranoVo
             try
             {
                 m_refBitmap.Lock();
+                try
+                {
 
                 Byte* backBuffer = (Byte*)m_refBitmap.BackBuffer;
                 UInt64 length = (UInt64)(damaged.Width * 4);
@@ -199,7 +208,11 @@ namespace DranoVo
 
                 m_refBitmap.AddDirtyRect(new Int32Rect(0, 0, m_refWebView.Width, m_refWebView.Height));
 
-                m_refBitmap.Unlock();
+                }
+                finally
+                {
+                    m_refBitmap.Unlock();
+                }
             }
 
             catch { }
