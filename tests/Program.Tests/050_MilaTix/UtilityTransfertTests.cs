@@ -150,6 +150,24 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void Listings_AndUsedSpace_GoPastTheFirstPageOfAThousandKeys()
+        {
+            const string pages = "milatix-pages";
+            var config = new AmazonS3Config { ServiceURL = _moto.Endpoint, ForcePathStyle = true };
+            using (var client = new AmazonS3Client("test", "test", config))
+            {
+                client.PutBucket(new PutBucketRequest { BucketName = pages });
+                for (int i = 0; i < 1001; i++)
+                    client.PutObject(new PutObjectRequest { BucketName = pages, Key = "p/" + i.ToString("D4"), ContentBody = "x" });
+            }
+            var s3 = _moto.NewTransfert();
+
+            Assert.Equal(1001, s3.UsedSpace(pages));
+            Assert.Equal(1001, s3.GetFiles(pages, "p/").Count);
+            Assert.Equal(1001, s3.GetFilesInfo(pages, "p/").Count);
+        }
+
+        [Fact]
         public void Delete_RemovesOneObject_DeleteFolder_RemovesAllUnderThePrefix()
         {
             var s3 = _moto.NewTransfert();
