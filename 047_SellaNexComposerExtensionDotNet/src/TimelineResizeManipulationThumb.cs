@@ -212,7 +212,7 @@ namespace SellaNex.Composer.Extension.DotNet
             switch (HorizontalAlignment)
             {
                 // The left handle moves the start date rather than the position. The width changes
-                // in whole snapped steps and is not clamped to MinWidth or MaxWidth here.
+                // in whole snapped steps, limited so it stays within MinWidth and MaxWidth.
                 case HorizontalAlignment.Left:
                     IFWTimelineItem timelineItem = AdornedItem.FindAncestor<IFWTimelineItem>();
                     if (timelineItem != null && m_refParentAdornedElement != null)
@@ -229,7 +229,7 @@ namespace SellaNex.Composer.Extension.DotNet
                             linearInterval = (m_refParentAdornedElement as IFWTimelinePanel).ActualWidth / (m_refParentAdornedElement as IFWTimelinePanel).Duration.TotalHours;
                             // Casting to int truncates toward zero, so partial steps are dropped
                             // in both drag directions.
-                            multiplier = (int)(localDeltaPoint.X / linearInterval);
+                            multiplier = ClampOffset((int)(localDeltaPoint.X / linearInterval), linearInterval, elt);
                             deltaDateTime = m_datOriginalStartDate.AddHours(multiplier);
                             newWidth = m_sizOriginalSize.Width - multiplier * linearInterval;
                         }
@@ -237,7 +237,7 @@ namespace SellaNex.Composer.Extension.DotNet
                         {
                             // Day granularity
                             linearInterval = (m_refParentAdornedElement as IFWTimelinePanel).ActualWidth / (m_refParentAdornedElement as IFWTimelinePanel).Duration.TotalDays;
-                            multiplier = (int)(localDeltaPoint.X / linearInterval);
+                            multiplier = ClampOffset((int)(localDeltaPoint.X / linearInterval), linearInterval, elt);
                             deltaDateTime = m_datOriginalStartDate.AddDays(multiplier);
                             newWidth = m_sizOriginalSize.Width - multiplier * linearInterval;
                         }
@@ -245,7 +245,7 @@ namespace SellaNex.Composer.Extension.DotNet
                         {
                             // Month granularity
                             linearInterval = (m_refParentAdornedElement as IFWTimelinePanel).ActualWidth / ((m_refParentAdornedElement as IFWTimelinePanel).Duration.TotalDays / 30);
-                            multiplier = (int)(localDeltaPoint.X / linearInterval);
+                            multiplier = ClampOffset((int)(localDeltaPoint.X / linearInterval), linearInterval, elt);
                             deltaDateTime = m_datOriginalStartDate.AddMonths(multiplier);
                             newWidth = m_sizOriginalSize.Width - multiplier * linearInterval;
                         }
@@ -315,6 +315,23 @@ namespace SellaNex.Composer.Extension.DotNet
 
             // Update the underlying XAML
             UpdatePositionAndSizeProperties(0, currentY, newWidth, newHeight, false);
+        }
+
+        private int ClampOffset(int nOffset, double dUnitWidth, FrameworkElement elt)
+        {
+            double dMax = Math.Floor((m_sizOriginalSize.Width - elt.MinWidth) / dUnitWidth);
+            double dMin = Math.Ceiling((m_sizOriginalSize.Width - elt.MaxWidth) / dUnitWidth);
+            if (nOffset > dMax)
+            {
+                minMaxWidthCrossed = true;
+                return (int)dMax;
+            }
+            if (nOffset < dMin)
+            {
+                minMaxWidthCrossed = true;
+                return (int)dMin;
+            }
+            return nOffset;
         }
 
         protected override void FinalizeResize(TimeSpan timDragTime, Point ptTotalDelta)
