@@ -68,8 +68,14 @@ namespace DranoVo
             }
             else
             {
-                RenderHeight = constraint.Height;
-                RenderWidth = constraint.Width;
+                if (!double.IsInfinity(constraint.Height))
+                {
+                    RenderHeight = constraint.Height;
+                }
+                if (!double.IsInfinity(constraint.Width))
+                {
+                    RenderWidth = constraint.Width;
+                }
                 webView.Resize((int)RenderWidth, (int)RenderHeight);
             }
 
