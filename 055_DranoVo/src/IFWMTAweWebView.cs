@@ -52,6 +52,7 @@ namespace DranoVo
         {
             this.Background = System.Windows.Media.Brushes.White;
             Unloaded += IFWWebBrowser_Unloaded;
+            Loaded += IFWWebBrowser_Loaded;
         }
 
         /// <summary>
@@ -70,6 +71,27 @@ namespace DranoVo
                     webView.Dispose();
                 }
             }));
+        }
+
+        /// <summary>
+        /// A view disposed by an unload is created again when the control is loaded again, on the
+        /// surface released from the disposed view and without a session disposed meanwhile.
+        /// </summary>
+        private void IFWWebBrowser_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (m_refAweDispatcher == null)
+                return;
+            bool bWasUnloaded = m_refAweDispatcher.Invoke<bool>(() =>
+            {
+                if (m_refCurrentSession != null && m_refCurrentSession.IsDisposed)
+                    m_refCurrentSession = null;
+                return webView != null && webView.IsDisposed;
+            });
+            if (bWasUnloaded)
+            {
+                ((IDisposable)m_refSurface).Dispose();
+                InitializeWebView();
+            }
         }
 
         public override void OnApplyTemplate()
@@ -914,6 +936,7 @@ namespace DranoVo
         public void Dispose()
         {
             m_refBitmap = null;
+            m_refWebView = null;
         }
     }
 }
