@@ -373,7 +373,7 @@ namespace SellaNex.Composer.Common
                     // Récupération des informations du média
                     Action<IFWVideoInfos> loadedCallback = (IFWVideoInfos infos) =>
                     {
-                        if (infos != null)
+                        if (infos != null && ReferenceEquals(this.m_refVideo, video) && object.Equals(video.Source, mediaUri))
                         {
                             // Mise à jour de la durée du média
                             this.MaxValue = infos.Duration;
