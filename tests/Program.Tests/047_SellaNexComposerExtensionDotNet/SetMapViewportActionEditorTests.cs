@@ -1,7 +1,6 @@
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Contracts.Services;
 using SellaNex.Composer.Extension.DotNet.Actions;
-using SellaNex.MVVM.ViewModel;
 using SellaNex.ServicesLocator;
 using SellaNex.SystemCore;
 using Xunit;
@@ -12,17 +11,6 @@ namespace Program.Tests
     // item may hold no editor (the class checks for that when it subscribes).
     public class SetMapViewportActionEditorTests
     {
-        private class TriggerActionWindowService : ITriggerActionWindowService
-        {
-            public DesignTriggerVM Trigger { get; set; }
-            public bool IsMinimized { get; set; }
-            public bool IsTimelineVisible { get; set; }
-            public event IFWPropertyChangedEventHandler<bool> IsTimelineVisibleChanged { add { } remove { } }
-            public IFWDelegateCommand ShowTimeline { get; set; }
-            public IFWDelegateCommand HideTimeline { get; set; }
-            public IFWDelegateCommand ToggleTimeline { get; set; }
-        }
-
         private class Argument : DesignActionArgumentVM
         {
             public Argument() : base(null, null, null) { }

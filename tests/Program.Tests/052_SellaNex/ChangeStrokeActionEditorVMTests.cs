@@ -1,8 +1,6 @@
 using SellaNex.Composer.Common;
 using SellaNex.Composer.Contracts.Services;
-using SellaNex.MVVM.ViewModel;
 using SellaNex.ServicesLocator;
-using SellaNex.SystemCore;
 using Xunit;
 
 namespace Program.Tests
@@ -11,17 +9,6 @@ namespace Program.Tests
     // resets it to zero without writing that zero back over the argument.
     public class ChangeStrokeActionEditorVMTests
     {
-        private class TriggerActionWindowService : ITriggerActionWindowService
-        {
-            public DesignTriggerVM Trigger { get; set; }
-            public bool IsMinimized { get; set; }
-            public bool IsTimelineVisible { get; set; }
-            public event IFWPropertyChangedEventHandler<bool> IsTimelineVisibleChanged { add { } remove { } }
-            public IFWDelegateCommand ShowTimeline { get; set; }
-            public IFWDelegateCommand HideTimeline { get; set; }
-            public IFWDelegateCommand ToggleTimeline { get; set; }
-        }
-
         private class Argument : DesignActionArgumentVM
         {
             public Argument() : base(null, null, null) { }
