@@ -107,14 +107,14 @@ namespace DranoVo
         /// </summary>
         private void IFWAweWebView_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            bool isVisible = (bool)e.NewValue;
+            bool bIsVisible = (bool)e.NewValue;
             if (m_refAweDispatcher == null)
                 return;
             m_refAweDispatcher.BeginInvoke(new Action(() =>
             {
                 if (webView != null && webView.IsLive)
                 {
-                    webView.IsRendering = isVisible;
+                    webView.IsRendering = bIsVisible;
                 }
             }));
         }
