@@ -186,7 +186,7 @@ namespace SellaNex.Composer.Utilities.Converters
                     // their own value as the text.
                     if (attributes != null && attributes.Length > 0)
                     {
-                        Tuple<object, object> pair = new Tuple<object, object>(field.GetValue(value), (attributes[0] as DisplayNameAttribute).DisplayName);
+                        Tuple<object, object> pair = new Tuple<object, object>(field.GetValue(value), attributes[0].DisplayName);
                         list.Add(pair);
                     }
                     else
