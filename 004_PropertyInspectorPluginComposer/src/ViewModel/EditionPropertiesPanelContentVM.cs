@@ -138,12 +138,12 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
             // The handler is detached before the base change and attached after it, so at most the
             // current aggregate's collection is watched.
             if (refOldValue != null && refOldValue is CompositesSelectionAgregateVM)
-                ((refOldValue as CompositesSelectionAgregateVM).Composites as ObservableCollection<DesignLocalCompositeVM>).CollectionChanged -= OnAgregateCompositesCollectionChanged;
+                (refOldValue as CompositesSelectionAgregateVM).Composites.CollectionChanged -= OnAgregateCompositesCollectionChanged;
 
             base.HandlePropertiesProviderChanged(refOldValue, refNewValue);
 
             if (refNewValue != null && refNewValue is CompositesSelectionAgregateVM)
-                ((refNewValue as CompositesSelectionAgregateVM).Composites as ObservableCollection<DesignLocalCompositeVM>).CollectionChanged += OnAgregateCompositesCollectionChanged;
+                (refNewValue as CompositesSelectionAgregateVM).Composites.CollectionChanged += OnAgregateCompositesCollectionChanged;
         }
 
         //Overrides of class PropertiesPanelContentVM

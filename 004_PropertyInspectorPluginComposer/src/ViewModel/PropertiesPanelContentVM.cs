@@ -201,13 +201,13 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
                 // Forget the current UIManager.
                 PropertiesManager = null;
                 // Remove our reference from the former properties provider.
-                ((IIFWReferencable)refOldValue).RemoveReference("IsS_PP");
+                refOldValue.RemoveReference("IsS_PP");
             }
 
             // Register to the new properties provider source if possible.
             if (refNewValue != null)
             {
-                ((IIFWReferencable)refNewValue).AddReference("IsS_PP");
+                refNewValue.AddReference("IsS_PP");
                 // Create the new UIManager.
                 PropertiesManager = CreatePropertiesManager();
             }
@@ -224,7 +224,7 @@ namespace PropertyInspector.Plugin.Composer.ViewModel
             // Unregister from the former UI Manager.
             if (refOldValue != null)
             {
-                ((IFWDisposableObject)refOldValue).Dispose();
+                refOldValue.Dispose();
             }
         }
 

@@ -98,7 +98,7 @@ namespace PropertyInspector.Plugin.Composer.Controls.TypeEditors
                 refColor.R = (byte)m_rndGenerator.Next(255);
                 refColor.G = (byte)m_rndGenerator.Next(255);
                 refColor.B = (byte)m_rndGenerator.Next(255);
-                refColor.A = (byte)(255);
+                refColor.A = 255;
             } while (SourceCollection.Contains(refColor));
 
             return new IFWColor(refColor.ToString());

@@ -115,7 +115,7 @@ namespace PropertyInspector.Plugin.Composer.Controls.TypeEditors
                 move_target = ItemContainerGenerator.ContainerFromItem(Items[nDroppedPosition]) as OrderableContentControl;
 
                 // The dragged item itself gets no drop-above marker.
-                if ((object)move_target != refArgs.OriginalSource)
+                if (move_target != refArgs.OriginalSource)
                 {
                     move_target.DropTargetType = DropTargetTypes.eDropAbove;
                 }

@@ -141,7 +141,7 @@ namespace PropertyInspector.Plugin.Composer.Controls.TypeEditors
             Control refOriginalSource = refArgs.OriginalSource as Control;
             // The event comes from the container, so the container is mapped back to its item
             // editor before removal.
-            Control refEditor = m_refPARTItemsControl.ItemContainerGenerator.ItemFromContainer(refOriginalSource as DependencyObject) as Control;
+            Control refEditor = m_refPARTItemsControl.ItemContainerGenerator.ItemFromContainer(refOriginalSource) as Control;
             // Removal is refused at the minimum count, guarding against a template that still
             // shows the remove command.
             if (ItemEditors.Count() > MinItemsCount)
