@@ -333,9 +333,9 @@ namespace SellaNex.Presentation.ScreenViews
                 
                 // Size tracking happens only when the screen model sits directly under a
                 // PresentationModel; otherwise width and height keep their previous values.
-                if (refNewValue.Model != null && (refNewValue.Model as IFWTreeViewModel).Parent is PresentationModel)
+                if (refNewValue.Model != null && refNewValue.Model.Parent is PresentationModel)
                 {
-                    m_refParentPresentation = (refNewValue.Model as IFWTreeViewModel).Parent as PresentationModel;
+                    m_refParentPresentation = refNewValue.Model.Parent as PresentationModel;
                     // Copy the current size before subscribing; later changes arrive through the
                     // WidthChanged and HeightChanged handlers.
                     ScreenWidth = m_refParentPresentation.Width;
@@ -418,16 +418,16 @@ namespace SellaNex.Presentation.ScreenViews
                                         [IFWComposer(DisplayedName = "Reset at end")][IFWComposerParameter(Role = IFWComposerParameterRoles.eResetAtEnd)][IFWViewModelInterfaceMethodArgument(Description = "Reset at end", DefaultValue = false)]bool bResetAtEnd)
         {
             // Demand a transaction so to properly manage the animation relative tasks
-            (ServicesLocator.Resolve<IIFWTasksSchedulerService>() as IIFWTasksSchedulerService).StartBatchTasksRegistrations();
+            ServicesLocator.Resolve<IIFWTasksSchedulerService>().StartBatchTasksRegistrations();
 
             // Durations become ticks: 0.5 s gives 5,000,000 ticks at 10,000,000 ticks per second.
             // The task animates the BackgroundEffects property towards refBackgroundEffects.
             IFWEffectsAnimationTask oChangeViewScrollAnimationValueTask = new IFWEffectsAnimationTask(0L, this, "BackgroundEffects", refBackgroundEffects, TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks,
                             bResetAtEnd);
-            (ServicesLocator.Resolve<IIFWTasksSchedulerService>() as IIFWTasksSchedulerService).AddTask(oChangeViewScrollAnimationValueTask);
+            ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(oChangeViewScrollAnimationValueTask);
             
             // Release transaction
-            (ServicesLocator.Resolve<IIFWTasksSchedulerService>() as IIFWTasksSchedulerService).StopBatchTasksRegistrations();
+            ServicesLocator.Resolve<IIFWTasksSchedulerService>().StopBatchTasksRegistrations();
         }
 
         #endregion Tasks methods
