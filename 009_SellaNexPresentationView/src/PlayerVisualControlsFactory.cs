@@ -50,7 +50,7 @@ namespace SellaNex.Presentation.View
             // Every created control gets the factory's locator, including the input control whose
             // constructor takes none.
             if (refControl != null)
-                ((IIFWServicesClient)refControl).ServicesLocator = this.ServicesLocator;
+                refControl.ServicesLocator = this.ServicesLocator;
 
             return refControl;
         }

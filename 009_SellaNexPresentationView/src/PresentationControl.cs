@@ -277,7 +277,7 @@ namespace SellaNex.Presentation.View
                 // The countdown slides in from one width to its left. That width is the 373 px
                 // design width scaled from a 1920x1080 base to the control's actual size, for
                 // example 373 × 0.5 ≈ 186.5 px on a 960x540 control.
-                Size refBaseCountdownSize = new System.Windows.Size((double)nInitialCountdownWidth, (double)nInitialCountdownHeight);
+                Size refBaseCountdownSize = new System.Windows.Size(nInitialCountdownWidth, nInitialCountdownHeight);
                 Size refBaseVisualSize = new System.Windows.Size(1920, 1080);
                 Size refScreenSize = new System.Windows.Size(ActualWidth, ActualHeight);
                 // The same scaling is used for the watermark and countdown in OnRenderSizeChanged.

@@ -280,8 +280,8 @@ namespace SellaNex.Presentation.View
         
         protected virtual void OnCurrentInputVisualChanged(object sender, IFWPropertyChangedEventArgs<IFWInputVisualVM> args)
         {
-            IFWInputVisualVM refOldInputVisualVM = args.OldValue as IFWInputVisualVM;
-            IFWInputVisualVM refNewInputVisualVM = args.NewValue as IFWInputVisualVM;
+            IFWInputVisualVM refOldInputVisualVM = args.OldValue;
+            IFWInputVisualVM refNewInputVisualVM = args.NewValue;
             
             if (refOldInputVisualVM != null)
             {
