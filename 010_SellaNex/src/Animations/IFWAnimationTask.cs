@@ -132,7 +132,7 @@ namespace SellaNex.Animations
                     // is the elapsed time. In auto-reverse, odd cycles play backwards.
                     long nAnimationDurationTimeAloneDelta = nDelta % AnimationDuration;
 
-                    dFactor = (double)nAnimationDurationTimeAloneDelta / (double)AnimationDuration;
+                    dFactor = nAnimationDurationTimeAloneDelta / (double)AnimationDuration;
 
                     if (this.RepeatBehavior == IFWAnimationRepeatBehaviors.eAutoReverse && nDelta / AnimationDuration % 2 != 0)
                     {
@@ -148,7 +148,7 @@ namespace SellaNex.Animations
                         // treated as 0 during the wait.
                         long nAnimationDurationAutoReverseTimeAloneDelta = nDelta % (2 * AnimationDuration + TimeBeforeRepeat);
 
-                        dFactor = (double)nAnimationDurationAutoReverseTimeAloneDelta / (double)AnimationDuration;
+                        dFactor = nAnimationDurationAutoReverseTimeAloneDelta / (double)AnimationDuration;
 
                         if (dFactor > 2.0)
                             dFactor = 0;
@@ -162,7 +162,7 @@ namespace SellaNex.Animations
                         // During the wait after each run the factor holds at 1.
                         long nAnimationDurationAutoReverseTimeAloneDelta = nDelta % (AnimationDuration + TimeBeforeRepeat);
 
-                        dFactor = (double)nAnimationDurationAutoReverseTimeAloneDelta / (double)AnimationDuration;
+                        dFactor = nAnimationDurationAutoReverseTimeAloneDelta / (double)AnimationDuration;
 
                         if (dFactor > 1.0)
                             dFactor = 1.0;

@@ -273,7 +273,7 @@ namespace SellaNex.Common
                                     // stops the parse with a failure rather than trying the other
                                     // forms.
                                     default:
-                                        IFWLoggerHelper.WriteErrorEntry((IIFWServicesLocator)null, "Invalide cardinal point for latitude parsing '" + strDirection + "'. Value='" + value + "'.", IFWLogPriority.Medium);
+                                        IFWLoggerHelper.WriteErrorEntry(null, "Invalide cardinal point for latitude parsing '" + strDirection + "'. Value='" + value + "'.", IFWLogPriority.Medium);
                                         latitude = new IFWLatitude(0.0);
                                         return false;
                                 }
@@ -341,7 +341,7 @@ namespace SellaNex.Common
             {
                 // Any exception is logged and treated as a failed parse, giving latitude 0 and
                 // false.
-                IFWLoggerHelper.WriteErrorEntry((IIFWServicesLocator)null, "Error while parsing longitude '" + value + "'.", parseEx, IFWLogPriority.Medium);
+                IFWLoggerHelper.WriteErrorEntry(null, "Error while parsing longitude '" + value + "'.", parseEx, IFWLogPriority.Medium);
             }
             // no conversion succeeded
             latitude = new IFWLatitude(0.0);

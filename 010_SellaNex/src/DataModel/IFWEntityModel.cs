@@ -23,7 +23,7 @@ namespace SellaNex.DataModel
             get { return m_refMetaModel; }
             set 
             {
-                if ((object)m_refMetaModel != (object)value)
+                if (m_refMetaModel != value)
                 {
                     m_refMetaModel = value;
                     NotifyPropertyChanged("MetaModel");

@@ -13,7 +13,7 @@ namespace SellaNex.Animations.Tasks
         protected override int Interpolate(int refStartValue, int refEndValue, double dFactor)
         {
             // The arithmetic is done in double, then truncated toward zero when cast back to int.
-            return (int)(refStartValue + ((double)refEndValue - (double)refStartValue) * dFactor);
+            return (int)(refStartValue + (refEndValue - (double)refStartValue) * dFactor);
         }
 
     }

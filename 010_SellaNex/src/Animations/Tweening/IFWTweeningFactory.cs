@@ -36,11 +36,11 @@ namespace SellaNex.Animations.Tweening
         /// </summary>
         protected IFWTweeningFactory()
         {
-            m_mapTweeningTypesToInstances[IFWTweeningTypes.eLinear] = (IFWTweening)new IFWLinearTweening();
-            m_mapTweeningTypesToInstances[IFWTweeningTypes.eEaseIn] = (IFWTweening)new IFWEaseInTweening();
-            m_mapTweeningTypesToInstances[IFWTweeningTypes.eEaseOut] = (IFWTweening)new IFWEaseOutTweening();
-            m_mapTweeningTypesToInstances[IFWTweeningTypes.eEaseInOut] = (IFWTweening)new IFWEaseInOutTweening();
-            m_mapTweeningTypesToInstances[IFWTweeningTypes.eBounce] = (IFWTweening)new IFWBounceTweening();
+            m_mapTweeningTypesToInstances[IFWTweeningTypes.eLinear] = new IFWLinearTweening();
+            m_mapTweeningTypesToInstances[IFWTweeningTypes.eEaseIn] = new IFWEaseInTweening();
+            m_mapTweeningTypesToInstances[IFWTweeningTypes.eEaseOut] = new IFWEaseOutTweening();
+            m_mapTweeningTypesToInstances[IFWTweeningTypes.eEaseInOut] = new IFWEaseInOutTweening();
+            m_mapTweeningTypesToInstances[IFWTweeningTypes.eBounce] = new IFWBounceTweening();
         }
 
         public IFWTweening GetTweening(IFWTweeningTypes eTweeningType)

@@ -109,7 +109,7 @@ namespace SellaNex.DataModel.Attributes
         {
             // The object casts force a reference comparison, so any overloaded operators on the
             // role type are bypassed.
-            return (object)refOldValue != (object)refRequestedValue;
+            return refOldValue != refRequestedValue;
         }
 
         protected virtual void HandleRoleChanged(IFWVisualRoleMetaModel refOldValue, IFWVisualRoleMetaModel refNewValue)
