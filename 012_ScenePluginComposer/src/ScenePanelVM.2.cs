@@ -903,7 +903,7 @@ namespace Scene.Plugin.Composer
                 IFWDelegateCommand addSpaceCommand = extensionCommandService.GetCommand("ADD_SPACE_COMMAND");
                 if (addSpaceCommand != null)
                 {
-                    ((IFWCommand)addSpaceCommand).Execute(null);
+                    addSpaceCommand.Execute(null);
                 }
             }
         }
@@ -935,7 +935,7 @@ namespace Scene.Plugin.Composer
                 IFWDelegateCommand addSequenceCommand = extensionCommandService.GetCommand("ADD_SEQUENCE_COMMAND");
                 if (addSequenceCommand != null)
                 {
-					((IFWCommand)addSequenceCommand).Execute(null);
+                    addSequenceCommand.Execute(null);
 				}
 			}
         }

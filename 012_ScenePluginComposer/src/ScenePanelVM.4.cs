@@ -37,7 +37,7 @@ namespace Scene.Plugin.Composer
                     this.refPopUpMenuService.ClearMenuItems();
                     // The cast to CompositeModel throws for a VisualModel that is not a composite,
                     // before the null check on the view model is reached.
-                    var compositeVM = ModelVMCompositeMappingServiceHelper.GetCompositeVM(ServicesLocator, (CompositeModel)refVisualModel) as IFWCompositeVM;
+                    var compositeVM = ModelVMCompositeMappingServiceHelper.GetCompositeVM(ServicesLocator, refVisualModel);
                     if (compositeVM != null)
                     {
                         // Selection is enumerated with Count() on each test here and below, so
@@ -48,7 +48,7 @@ namespace Scene.Plugin.Composer
                             // The definition is fetched under the key "SP_ESPP" and released under
                             // the same key right after its menu is read, so the two strings must
                             // stay identical or the reference is never removed.
-                            var laDDvm = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignCompositeDefinition((CompositeModel)refVisualModel, "SP_ESPP");
+                            var laDDvm = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignCompositeDefinition(refVisualModel, "SP_ESPP");
                             if (laDDvm != null)
                             {
                                 var l_Items = laDDvm.GetPopUpMenu();

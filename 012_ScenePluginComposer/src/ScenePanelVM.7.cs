@@ -570,7 +570,7 @@ namespace Scene.Plugin.Composer
 
                 if (PreviewWindowServicesLocator.HasService<IIFWTasksSchedulerService>())
                 {
-                    (PreviewWindowServicesLocator.Resolve<IIFWTasksSchedulerService>() as IDisposable).Dispose();
+                    PreviewWindowServicesLocator.Resolve<IIFWTasksSchedulerService>().Dispose();
                     PreviewWindowServicesLocator.Remove<IIFWTasksSchedulerService>();
                 }
 
@@ -579,7 +579,7 @@ namespace Scene.Plugin.Composer
 
                 if (m_refPlayerNamingService != null)
                 {
-                    ServicesLocator.Add<IPlayerNamingService>(m_refPlayerNamingService as IPlayerNamingService);
+                    ServicesLocator.Add<IPlayerNamingService>(m_refPlayerNamingService);
                 }
 
                 // The final cleanup and the flag reset are queued at Background priority, so the
@@ -656,7 +656,7 @@ namespace Scene.Plugin.Composer
 
                 if (PreviewWindowServicesLocator.HasService<IIFWTasksSchedulerService>())
                 {
-                    (PreviewWindowServicesLocator.Resolve<IIFWTasksSchedulerService>() as IDisposable).Dispose();
+                    PreviewWindowServicesLocator.Resolve<IIFWTasksSchedulerService>().Dispose();
                     PreviewWindowServicesLocator.Remove<IIFWTasksSchedulerService>();
                 }
                 IFWJavaScriptContext.DisposeContext(PreviewWindowServicesLocator);
@@ -664,7 +664,7 @@ namespace Scene.Plugin.Composer
 
                 if (m_refPlayerNamingService != null)
                 {
-                    ServicesLocator.Add<IPlayerNamingService>(m_refPlayerNamingService as IPlayerNamingService);
+                    ServicesLocator.Add<IPlayerNamingService>(m_refPlayerNamingService);
                 }
 
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>

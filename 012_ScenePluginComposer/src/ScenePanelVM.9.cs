@@ -411,7 +411,7 @@ namespace Scene.Plugin.Composer
             {
                 // A stored "PreviewMode" on the document takes precedence over the platform. Any
                 // value other than "windows", including null, selects the tablet player.
-                ComposerExtensionModel refPreviewModeExtension = ((DesignLocalCompositeVM)refPresentationService.Presentation).Model.ComposerExtensions
+                ComposerExtensionModel refPreviewModeExtension = refPresentationService.Presentation.Model.ComposerExtensions
                                     .Where(delegate(ComposerExtensionModel item) { return item.Name == "PreviewMode"; }).FirstOrDefault();
                 if (refPreviewModeExtension != null)
                 {

@@ -21,7 +21,7 @@ namespace Scene.Plugin.Composer.Controls
         public static readonly DependencyProperty AssociatedVisualProperty =
             DependencyProperty.Register("AssociatedVisual", typeof(FrameworkElement),
             typeof(ContentManipulatorControl),
-            new FrameworkPropertyMetadata((FrameworkElement)null, OnAssociatedVisualChanged));
+            new FrameworkPropertyMetadata(null, OnAssociatedVisualChanged));
         [Category("ContentManipulatorControl Properties"), Description("Gets or sets the AssociatedVisual property. This dependency property indicates the control of the visual being manipulated.")]
         public FrameworkElement AssociatedVisual
         {
@@ -52,7 +52,7 @@ namespace Scene.Plugin.Composer.Controls
         public static readonly DependencyProperty ViewModelProperty =
            DependencyProperty.Register("ViewModel", typeof(Manipulation.ContentManipulator),
            typeof(ContentManipulatorControl),
-           new FrameworkPropertyMetadata((Manipulation.ContentManipulator)null,
+           new FrameworkPropertyMetadata(null,
                new PropertyChangedCallback(OnViewModelChanged)));
 
         [Category("ContentManipulatorControl Properties"), Description("Gets or sets the ViewModel property. This dependency property indicates the viewmodel being represented by this control.")]

@@ -26,7 +26,7 @@ namespace Scene.Plugin.Composer.Manipulation
                 Manipulator refOldValue = m_refManipulator;
                 // The comparison is cast to object so that only a different instance counts as a
                 // change, whatever equality operator Manipulator defines.
-                if ((object)m_refManipulator != (object)value)
+                if (m_refManipulator != value)
                 {
                     m_refManipulator = value;
                     // Order of notifications: the subclass hook runs first, then the

@@ -33,7 +33,7 @@ namespace Scene.Plugin.Composer.Manipulation
                 var refOldValue = m_refVisual;
                 // Compared by reference, so assigning an equal but distinct instance still
                 // triggers the full change cascade.
-                if ((object)m_refVisual != (object)value)
+                if (m_refVisual != value)
                 {
                     //*** Modify the Property ***//
                     m_refVisual = value;
@@ -73,7 +73,7 @@ namespace Scene.Plugin.Composer.Manipulation
                 // ReSharper disable ExpressionIsAlwaysNull
                 // ReSharper disable ConditionIsAlwaysTrueOrFalse
                 var refOldValue = m_refModel;
-                if ((object)m_refModel != (object)value)
+                if (m_refModel != value)
                 {
                     //*** Modify the Property ***//
                     m_refModel = value;
@@ -114,7 +114,7 @@ namespace Scene.Plugin.Composer.Manipulation
                 // ReSharper disable ExpressionIsAlwaysNull
                 // ReSharper disable ConditionIsAlwaysTrueOrFalse
                 var refOldValue = m_refDesignComposite;
-                if ((object)m_refDesignComposite != (object)value)
+                if (m_refDesignComposite != value)
                 {
                     //*** Modify the Property ***//
                     m_refDesignComposite = value;
@@ -472,7 +472,7 @@ namespace Scene.Plugin.Composer.Manipulation
 
                 if (refNewValue is SellaNex.Presentation.ViewModel.Visuals.Collection.CollectionVM)
                 {
-                    SellaNex.SystemCore.Reflection.IFWComposerInfo lInfoT = (((refNewValue as SellaNex.Presentation.ViewModel.Visuals.Collection.CollectionVM) as IFWCollectionVM).CollectionView.Infos.GetMetadata("Composer")) as SellaNex.SystemCore.Reflection.IFWComposerInfo;
+                    SellaNex.SystemCore.Reflection.IFWComposerInfo lInfoT = ((refNewValue as SellaNex.Presentation.ViewModel.Visuals.Collection.CollectionVM).CollectionView.Infos.GetMetadata("Composer")) as SellaNex.SystemCore.Reflection.IFWComposerInfo;
                     if (lInfoT != null)
                     {
                         CollectionType = lInfoT.DisplayedName;

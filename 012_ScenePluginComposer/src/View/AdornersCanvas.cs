@@ -29,7 +29,7 @@ namespace Scene.Plugin.Composer.View
 
         public static readonly DependencyProperty AdornerControllersProperty =
             DependencyProperty.Register("AdornerControllers", typeof(IFWObservableCollectionEx<VisualAdornerController>), typeof(AdornersCanvas),
-            new FrameworkPropertyMetadata((IFWObservableCollectionEx<VisualAdornerController>)null, OnAdornerControllersChanged));
+            new FrameworkPropertyMetadata(null, OnAdornerControllersChanged));
         public IFWObservableCollectionEx<VisualAdornerController> AdornerControllers
         {
             get { return (IFWObservableCollectionEx<VisualAdornerController>)GetValue(AdornerControllersProperty); }
@@ -45,7 +45,7 @@ namespace Scene.Plugin.Composer.View
 
         public static readonly DependencyProperty AdorneredItemsHostProperty =
             DependencyProperty.Register("AdorneredItemsHost", typeof(FrameworkElement), typeof(AdornersCanvas),
-            new FrameworkPropertyMetadata((FrameworkElement)null, OnAdorneredItemsHostChanged));
+            new FrameworkPropertyMetadata(null, OnAdorneredItemsHostChanged));
         public FrameworkElement AdorneredItemsHost
         {
             get { return (FrameworkElement)GetValue(AdorneredItemsHostProperty); }
@@ -61,7 +61,7 @@ namespace Scene.Plugin.Composer.View
 
         public static readonly DependencyProperty ZoomControlProperty =
             DependencyProperty.Register("ZoomControl", typeof(ZoomControl), typeof(AdornersCanvas),
-            new FrameworkPropertyMetadata((ZoomControl)null, OnZoomControlChanged));
+            new FrameworkPropertyMetadata(null, OnZoomControlChanged));
         public ZoomControl ZoomControl
         {
             get { return (ZoomControl)GetValue(ZoomControlProperty); }
@@ -237,7 +237,7 @@ namespace Scene.Plugin.Composer.View
                 {
                     IIFWContainerControl refCurContainer = IFWVisualHelper.FindAncestor<IIFWContainerControl>(refItemAdorned);
                     // The cast to AbstractDesignCompositeVM throws for any other Visual type.
-                    if (refCurContainer != null && refCurContainer.ContainerInterface != null && refCurContainer.ContainerInterface.Visual == ((AbstractDesignCompositeVM)refItem.Visual).Definition.RuntimeInstanceId)
+                    if (refCurContainer != null && refCurContainer.ContainerInterface != null && refCurContainer.ContainerInterface.Visual == refItem.Visual.Definition.RuntimeInstanceId)
                     {
                         refItemAdorned = refCurContainer as FrameworkElement;
                     }
