@@ -48,7 +48,7 @@ namespace PresentationTree.Plugin.Composer.View
         {
             PresentationTreeControl ctrl = (PresentationTreeControl)d;
             IIFWServicesLocator oldServicesLocator = (IIFWServicesLocator)e.OldValue;
-            IIFWServicesLocator newServicesLocator = (IIFWServicesLocator)ctrl.ServicesLocator;
+            IIFWServicesLocator newServicesLocator = ctrl.ServicesLocator;
 
             ctrl.OnServicesLocatorChanged(oldServicesLocator, newServicesLocator);
         }
@@ -283,7 +283,7 @@ namespace PresentationTree.Plugin.Composer.View
             //so normally, we need to handle the PresentationTreeControl.DragLeave and use scrollViewer.ScrollToVerticalOffset
             //but in this app, the inspectors interupt the handling.
             //we chose this implement: also use scrollViewer.ScrollToVerticalOffset but in the PresentationTreeControl.DragMovedOver
-            ScrollViewer scrollViewer = (ScrollViewer)SellaNex.Helpers.IFWVisualHelper.FindAncestor<ScrollViewer>(this);
+            ScrollViewer scrollViewer = this.FindAncestor<ScrollViewer>();
             if (scrollViewer != null)
             {
                 const double userThreshold = 30;

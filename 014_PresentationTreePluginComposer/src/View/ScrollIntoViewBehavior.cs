@@ -71,7 +71,7 @@ namespace PresentationTree.Plugin.Composer.View
                 vm.IsSelectedChanged += vm_IsSelectedChanged;
 
                 // Detect when the data context gets deleted and remove the event handler
-                ((SellaNex.SystemCore.IFWDisposableObject)vm).Disposed += vm_Disposed;
+                vm.Disposed += vm_Disposed;
 
                 // Check whether IsSelected is true right away (when loaded)
                 if (!AssociatedObject.IsLoaded)
@@ -151,7 +151,7 @@ namespace PresentationTree.Plugin.Composer.View
             if (vm != null)
             {
                 vm.IsSelectedChanged -= vm_IsSelectedChanged;
-                ((SellaNex.SystemCore.IFWDisposableObject)vm).Disposed -= vm_Disposed;
+                vm.Disposed -= vm_Disposed;
                 AssociatedObject.DragOver -= scroll_DragOver;
                 AssociatedObject.Loaded -= AssociatedObject_Loaded;
             }

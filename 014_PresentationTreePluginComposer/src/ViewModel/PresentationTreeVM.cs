@@ -1129,7 +1129,7 @@ namespace PresentationTree.Plugin.Composer.ViewModel
                             {
                                 itemsCollection = GetCollectionFromNode(lastChild);
                                 if (itemsCollection != null)
-                                    lastChild = itemsCollection.Last() as BaseNodeVM;
+                                    lastChild = itemsCollection.Last();
                                 else
                                     break;
                             }
@@ -1225,21 +1225,21 @@ namespace PresentationTree.Plugin.Composer.ViewModel
                     // the shorter side is scaled by the ratio and truncated to an int. Example:
                     // 1920x1080 gives a ratio of about 1.778. With ItemSize 90 this yields a width
                     // of 90 and a height of (int)(90 / 1.778) = 50.
-                    double ratio = (double)iWidth / (double)iHeight;
+                    double ratio = iWidth / (double)iHeight;
                     if (ratio > 1)
                     {
                         // Setting ThumbnailWidth and ThumbnailHeight runs their change handlers,
                         // which push the new values to every top-level node. Nested nodes are not
                         // touched here.
                         ThumbnailWidth = ItemSize;
-                        ThumbnailHeight = (int)((double)ItemSize / ratio);
+                        ThumbnailHeight = (int)(ItemSize / ratio);
                     }
                     else
                     {
                         // For a portrait or square presentation the ratio is 1 or less. Example:
                         // 1080x1920 gives 0.5625, so the width is (int)(90 * 0.5625) = 50 and the
                         // height is 90.
-                        ThumbnailWidth = (int)((double)ItemSize * ratio);
+                        ThumbnailWidth = (int)(ItemSize * ratio);
                         ThumbnailHeight = ItemSize;
                     }
 
