@@ -147,12 +147,12 @@ namespace SellaNex.Composer.Common
                 IsInitialized = false;
 
                 refOldValue.IsInitializedChanged -= OnDefinitionIsInitializedChanged;
-                ((IFWDisposableObject)refOldValue).RemoveReference("ADC_Def");
+                refOldValue.RemoveReference("ADC_Def");
             }
 
             if (refNewValue != null)
             {
-                ((IFWDisposableObject)refNewValue).AddReference("ADC_Def");
+                refNewValue.AddReference("ADC_Def");
 
                 refNewValue.IsInitializedChanged += OnDefinitionIsInitializedChanged;
                 // Copies the current state directly, since the subscription only reports later

@@ -308,7 +308,7 @@ namespace SellaNex.Composer.Common
                 RemotePresentationEntryVM latestAddedRemotePresentationEntry = GetEntryForRemotePresentationModel(remotingAddedPresentationArgs.RemotePresentation);
                 if (latestAddedRemotePresentationEntry != null)
                 {
-                    this.CurrentTargetPresentation = latestAddedRemotePresentationEntry as TargetPresentationEntryVM;
+                    this.CurrentTargetPresentation = latestAddedRemotePresentationEntry;
                 } 
             }
         }

@@ -509,12 +509,12 @@ namespace SellaNex.Composer.Common
             // removing it on replacement keeps the count balanced.
             if (refOldValue != null)
             {
-                ((IFWDisposableObject)refOldValue).RemoveReference("BSC_HCBTC");
+                refOldValue.RemoveReference("BSC_HCBTC");
             }
 
             if (refNewValue != null)
             {
-                ((IFWDisposableObject)refNewValue).AddReference("BSC_HCBTC");
+                refNewValue.AddReference("BSC_HCBTC");
             }
         }
 
@@ -529,12 +529,12 @@ namespace SellaNex.Composer.Common
             // released when it is replaced or cleared.
             if (refOldValue != null)
             {
-                ((IFWDisposableObject)refOldValue).RemoveReference("BSC_HCBTC");
+                refOldValue.RemoveReference("BSC_HCBTC");
             }
 
             if (refNewValue != null)
             {
-                ((IFWDisposableObject)refNewValue).AddReference("BSC_HCBTC");
+                refNewValue.AddReference("BSC_HCBTC");
             }
         }
 

@@ -167,8 +167,8 @@ namespace SellaNex.Composer.Common
                         foreach (var containerStyle in containerStyleDefinitions)
                         {
                             containerStyles.Add(containerStyle);
-                        }                        
-                        ((IFWDisposableObject)designComposite).RemoveReference("CSPE_RACS");
+                        }
+                        designComposite.RemoveReference("CSPE_RACS");
                     } 
                 }
             }

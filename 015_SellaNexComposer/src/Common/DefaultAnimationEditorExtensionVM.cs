@@ -1525,7 +1525,7 @@ namespace SellaNex.Composer.Common
             {
                 // The argument's editor is cast to NamedValueEditor. A null argument gives a null
                 // view, which the setters treat as "no editor".
-                return new NamedValueViewForEditionVM(ServicesLocator, (NamedValueEditor)refSource.CreateActionArgumentEditor(), null) { ShowCaption = false };
+                return new NamedValueViewForEditionVM(ServicesLocator, refSource.CreateActionArgumentEditor(), null) { ShowCaption = false };
             }
             return null;
         }

@@ -277,13 +277,13 @@ namespace SellaNex.Composer.Common
         /// </summary>
         protected void OnPropertiesItemAdded(object sender, IFWGenericEventArgs<object> e)
         {
-            ((IFWDisposableObject)(e.Param as DesignPropertyVM)).AddReference("DCDS_P");
+            (e.Param as DesignPropertyVM).AddReference("DCDS_P");
             m_refLastCreatedProperty = e.Param as DesignPropertyVM;
         }
 
         protected void OnPropertiesItemRemoved(object sender, IFWGenericEventArgs<object> e)
         {
-            ((IFWDisposableObject)(e.Param as DesignPropertyVM)).RemoveReference("DCDS_P");
+            (e.Param as DesignPropertyVM).RemoveReference("DCDS_P");
         }
 
         /// <summary>
@@ -362,7 +362,7 @@ namespace SellaNex.Composer.Common
             {
                 foreach (var item in refOldValue)
                 {
-                    ((IFWDisposableObject)item).RemoveReference("DCDS_P");
+                    item.RemoveReference("DCDS_P");
                 }
 
                 refOldValue.ItemAdded -= OnPropertiesItemAdded;
@@ -376,7 +376,7 @@ namespace SellaNex.Composer.Common
 
                 foreach (var item in refNewValue)
                 {
-                    ((IFWDisposableObject)item).AddReference("DCDS_P");
+                    item.AddReference("DCDS_P");
                 }               
             }
             UpdatePropertiesStructurePositions();

@@ -87,7 +87,7 @@ namespace SellaNex.Composer.Common
             {
                 // The casts force reference identity, so only the same resource instance counts as
                 // equal, even if the model type overloads ==.
-                return (object)Resource == (object)resVal.Resource;
+                return Resource == resVal.Resource;
             }
             else
             {

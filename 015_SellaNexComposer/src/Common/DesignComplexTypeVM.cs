@@ -105,7 +105,7 @@ namespace SellaNex.Composer.Common
 			SystemType = typeof(object);
 			// The cast selects the descriptor constructor, so dynamic descriptors build their
 			// properties from IFWDynamicObjectTypeDescriptor.Properties.
-			ComplexType = new DesignComplexTypeDefinitionVM(refServicesLocator, (IFWTypeDescriptor)refTypeDescriptor);
+			ComplexType = new DesignComplexTypeDefinitionVM(refServicesLocator, refTypeDescriptor);
 		}
 
 		public DesignComplexTypeVM(IIFWServicesLocator refServicesLocator, IIFWExternalPropertiesProvider refPropertiesProvider)

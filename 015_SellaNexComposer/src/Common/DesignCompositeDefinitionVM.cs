@@ -1091,12 +1091,12 @@ namespace SellaNex.Composer.Common
 		/// </summary>
 		protected void OnCollectionItemAdded(object sender, InnerEventArgs::IFWGenericEventArgs<object> e)
 		{
-			((e.Param as IFWViewModel) as IFWDisposableObject).AddReference("ADCD_CI");
+			(e.Param as IFWViewModel).AddReference("ADCD_CI");
 		}
 
 		protected void OnCollectionItemRemoved(object sender, InnerEventArgs::IFWGenericEventArgs<object> e)
 		{
-			((e.Param as IFWViewModel) as IFWDisposableObject).RemoveReference("ADCD_CI");
+			(e.Param as IFWViewModel).RemoveReference("ADCD_CI");
 		}
 
 		protected void OnRuntimeInstanceIdIsReadyChanged(object objEventSource,

@@ -176,7 +176,7 @@ namespace SellaNex.Composer.Common
             var l_refInputConstant = from item in Inputs where (item.Definition as DesignConverterInputDefinitionVM).ConverterInputType == ConverterInputTypes.eConstant select item;
             foreach (var l_refInput in l_refInputConstant)
             {
-                (l_refInput as DesignConverterInputVM).SetValue(new DesignExplicityValueVM((l_refInput.Definition as DesignConverterInputDefinitionVM).DefaultValue));
+                l_refInput.SetValue(new DesignExplicityValueVM((l_refInput.Definition as DesignConverterInputDefinitionVM).DefaultValue));
             }
 
             // Editability is evaluated once with inputs already in place.

@@ -287,7 +287,7 @@ namespace SellaNex.Composer.Common
             VisualPropertyValueModel refVisualMaster = CollectionDataSource.Master as VisualPropertyValueModel;
             if (refVisualMaster != null)
             {
-                refVisualMaster.Composite = (VisualModel)null;
+                refVisualMaster.Composite = null;
                 CollectionDataSource.Master = null;
             }
         }

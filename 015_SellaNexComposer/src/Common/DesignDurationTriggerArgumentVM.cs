@@ -184,7 +184,7 @@ namespace SellaNex.Composer.Common
 					}
 					else if (model is ConvertedPropertyValueModel)
 					{
-						ConvertedPropertyValueModel bindingModel = (ConvertedPropertyValueModel)(model as ConvertedPropertyValueModel);
+						ConvertedPropertyValueModel bindingModel = model as ConvertedPropertyValueModel;
 						DesignConverterDefinitionVM refDefinition = this.ServicesLocator.Resolve<IPresentationService>().PresentationDefinition.GetConverterDefinitionFromConvertedPropertyValueModel(bindingModel);
 						if (refDefinition != null)
 						{
@@ -279,7 +279,7 @@ namespace SellaNex.Composer.Common
 				else if (Value is DesignConverterBindingValueVM)
 				{
 					ConvertedPropertyValueModel newBindingModel = (Value as DesignConverterBindingValueVM).Model;
-					refModel = (PropertyValueModel)(newBindingModel);
+					refModel = newBindingModel;
 
 				}
 				else if (Value is DesignCompositeBindingValueVM)
@@ -325,7 +325,7 @@ namespace SellaNex.Composer.Common
 						PropertyPath = (Value as DesignContextPropertyFetchingValueVM).PropertyPath
 					};
 					bindingModel.BindingOriginalString = "current://" + bindingModel.PropertyPath;
-					refModel = (PropertyValueModel)(bindingModel);
+					refModel = bindingModel;
 				}
 
 				if (refModel != null)

@@ -207,7 +207,7 @@ namespace SellaNex.Composer.Common
 
                     if (itemProviderModel is VisualCollectionItemProviderModel)
                     {
-                        ContainableVisualModel containableVisualModel = (itemProviderModel as VisualCollectionItemProviderModel).Visual as ContainableVisualModel;
+                        ContainableVisualModel containableVisualModel = (itemProviderModel as VisualCollectionItemProviderModel).Visual;
                         refDesignComposite = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(containableVisualModel, "TOTO");
                     }
 

@@ -372,7 +372,7 @@ namespace SellaNex.Composer.Common
         /// </summary>
         protected ExternalAssetPropertyValueModel GetRootCollectionBindingForModelTree(ContainableVisualModel refContainableVisualModel)
         {
-            foreach (var refProperty in ((CompositeModel)refContainableVisualModel).Properties)
+            foreach (var refProperty in refContainableVisualModel.Properties)
             {
                 if (refProperty.Value != null)
                 {
@@ -681,7 +681,7 @@ namespace SellaNex.Composer.Common
                 Visual = "Group",
             };
 
-            (refNewDataSourceModel.Master as VisualPropertyValueModel).Composite = refDummyCollection as VisualModel;
+            (refNewDataSourceModel.Master as VisualPropertyValueModel).Composite = refDummyCollection;
         }
         public void RemoveDataSource(DesignCollectionDataSourceVM refDataSource)
         {

@@ -77,7 +77,7 @@ namespace SellaNex.Composer.Common
             if (!(this is DesignLocalPresentationDefinitionVM))
             {
                 m_refPresentationDefinition = ServicesLocator.Resolve<IPresentationService>().PresentationDefinition;
-                ((IFWDisposableObject)m_refPresentationDefinition).AddReference("DLCD_Constructor");
+                m_refPresentationDefinition.AddReference("DLCD_Constructor");
             }
             else
             {
@@ -239,7 +239,7 @@ namespace SellaNex.Composer.Common
             // Only a reference taken in the constructor is released; a presentation definition
             // holds none on itself.
             if (m_refPresentationDefinition != this)
-                ((IFWDisposableObject)m_refPresentationDefinition).RemoveReference("DLCD_Constructor");
+                m_refPresentationDefinition.RemoveReference("DLCD_Constructor");
 
             // Clearing the model runs HandleModelChanged, which releases or unbinds the runtime
             // instance before the base dispose.

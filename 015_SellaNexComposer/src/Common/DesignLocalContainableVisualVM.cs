@@ -84,7 +84,7 @@ namespace SellaNex.Composer.Common
         /// </summary>
         public string GetParentCollectionViewName()
         {
-            CollectionModel collection = ((IFWTreeViewModel)Model).FindAncestor<CollectionModel>(false);
+            CollectionModel collection = Model.FindAncestor<CollectionModel>(false);
             return collection != null ? collection.Visual : null;
         }
         

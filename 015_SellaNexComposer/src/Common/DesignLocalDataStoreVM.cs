@@ -76,7 +76,7 @@ namespace SellaNex.Composer.Common
                 IFWObservableCollection<DesignPropertyVM> oldValue = m_colProperties;
                 // Compared by reference only, so assigning a different collection with identical
                 // contents still counts as a change and raises both events.
-                if ((object)m_colProperties != (object)value)
+                if (m_colProperties != value)
                 {
                     m_colProperties = value;
                     HandlePropertiesChanged(oldValue, m_colProperties);

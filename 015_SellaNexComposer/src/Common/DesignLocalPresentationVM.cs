@@ -483,14 +483,14 @@ namespace SellaNex.Composer.Common
                     entry.RemoveReference("DLP_R");
                 }
 
-                ((IFWObservableCollection<DesignLocalExternalAssetVM>)(refOldValue)).ItemAdded -= this.OnReferencableCollectionItemAdded;
-                ((IFWObservableCollection<DesignLocalExternalAssetVM>)(refOldValue)).ItemRemoved -= this.OnReferencableCollectionItemRemoved;
+                refOldValue.ItemAdded -= this.OnReferencableCollectionItemAdded;
+                refOldValue.ItemRemoved -= this.OnReferencableCollectionItemRemoved;
             }
 
             if (refNewValue != null)
             {
-                ((IFWObservableCollection<DesignLocalExternalAssetVM>)(refNewValue)).ItemAdded += this.OnReferencableCollectionItemAdded;
-                ((IFWObservableCollection<DesignLocalExternalAssetVM>)(refNewValue)).ItemRemoved += this.OnReferencableCollectionItemRemoved;
+                refNewValue.ItemAdded += this.OnReferencableCollectionItemAdded;
+                refNewValue.ItemRemoved += this.OnReferencableCollectionItemRemoved;
 
                 foreach (DesignLocalExternalAssetVM entry in refNewValue)
                 {
@@ -508,14 +508,14 @@ namespace SellaNex.Composer.Common
                     entry.RemoveReference("DLP_R");
                 }
 
-                ((IFWObservableCollection<DesignCmsDataStoreVM>)(refOldValue)).ItemAdded -= this.OnReferencableCollectionItemAdded;
-                ((IFWObservableCollection<DesignCmsDataStoreVM>)(refOldValue)).ItemRemoved -= this.OnReferencableCollectionItemRemoved;
+                refOldValue.ItemAdded -= this.OnReferencableCollectionItemAdded;
+                refOldValue.ItemRemoved -= this.OnReferencableCollectionItemRemoved;
             }
 
             if (refNewValue != null)
             {
-                ((IFWObservableCollection<DesignCmsDataStoreVM>)(refNewValue)).ItemAdded += this.OnReferencableCollectionItemAdded;
-                ((IFWObservableCollection<DesignCmsDataStoreVM>)(refNewValue)).ItemRemoved += this.OnReferencableCollectionItemRemoved;
+                refNewValue.ItemAdded += this.OnReferencableCollectionItemAdded;
+                refNewValue.ItemRemoved += this.OnReferencableCollectionItemRemoved;
 
                 foreach (DesignCmsDataStoreVM entry in refNewValue)
                 {
@@ -533,14 +533,14 @@ namespace SellaNex.Composer.Common
                     entry.RemoveReference("DLP_R");
                 }
 
-                ((IFWObservableCollection<DesignLocalSharedContractVM>)(refOldValue)).ItemAdded -= this.OnReferencableCollectionItemAdded;
-                ((IFWObservableCollection<DesignLocalSharedContractVM>)(refOldValue)).ItemRemoved -= this.OnReferencableCollectionItemRemoved;
+                refOldValue.ItemAdded -= this.OnReferencableCollectionItemAdded;
+                refOldValue.ItemRemoved -= this.OnReferencableCollectionItemRemoved;
             }
 
             if (refNewValue != null)
             {
-                ((IFWObservableCollection<DesignLocalSharedContractVM>)(refNewValue)).ItemAdded += this.OnReferencableCollectionItemAdded;
-                ((IFWObservableCollection<DesignLocalSharedContractVM>)(refNewValue)).ItemRemoved += this.OnReferencableCollectionItemRemoved;
+                refNewValue.ItemAdded += this.OnReferencableCollectionItemAdded;
+                refNewValue.ItemRemoved += this.OnReferencableCollectionItemRemoved;
 
                 foreach (DesignLocalSharedContractVM entry in refNewValue)
                 {
@@ -557,14 +557,14 @@ namespace SellaNex.Composer.Common
         {
             if (refOldValue != null)
             {
-                ((IFWObservableCollection<DesignLocalExternalAssetVM>)(refOldValue)).ItemAdded -= this.OnConverterProvidersItemAdded;
-                ((IFWObservableCollection<DesignLocalExternalAssetVM>)(refOldValue)).ItemRemoved -= this.OnConverterProviderItemRemoved;
+                refOldValue.ItemAdded -= this.OnConverterProvidersItemAdded;
+                refOldValue.ItemRemoved -= this.OnConverterProviderItemRemoved;
             }
 
             if (refNewValue != null)
             {
-                ((IFWObservableCollection<DesignLocalExternalAssetVM>)(refNewValue)).ItemAdded += this.OnConverterProvidersItemAdded;
-                ((IFWObservableCollection<DesignLocalExternalAssetVM>)(refNewValue)).ItemRemoved += this.OnConverterProviderItemRemoved;
+                refNewValue.ItemAdded += this.OnConverterProvidersItemAdded;
+                refNewValue.ItemRemoved += this.OnConverterProviderItemRemoved;
             }
             this.UpdatePresentationConverters();
         }
@@ -594,25 +594,25 @@ namespace SellaNex.Composer.Common
 
                 if (this.ExternalAssets != null)
                 {
-                    (this.ExternalAssets as IFWObservableCollection<DesignLocalExternalAssetVM>).Dispose();
+                    ExternalAssets.Dispose();
                     this.ExternalAssets = null;
                 }
 
                 if (this.CmsDataStores != null)
                 {
-                    (this.CmsDataStores as IFWObservableCollection<DesignCmsDataStoreVM>).Dispose();
+                    CmsDataStores.Dispose();
                     this.CmsDataStores = null;
                 }
 
                 if (this.SharedContracts != null)
                 {
-                    (this.SharedContracts as IFWObservableCollection<DesignLocalSharedContractVM>).Dispose();
+                    SharedContracts.Dispose();
                     this.SharedContracts = null;
                 }
 
                 if (this.ConvertersProviders != null)
                 {
-                    (this.ConvertersProviders as IFWObservableCollection<DesignLocalExternalAssetVM>).Dispose();
+                    ConvertersProviders.Dispose();
                     this.ConvertersProviders = null;
                 }
             }
@@ -627,26 +627,26 @@ namespace SellaNex.Composer.Common
                 newPresentationModel.SequenceChanged += this.OnSequenceChanged;
 
                 this.ExternalAssets = new IFWSynchronizedCollection<ExternalAssetModel, DesignLocalExternalAssetVM>(
-                    refNewValue as INotifyPropertyChanged,
+                    refNewValue,
                     "ExternalAssets",
                     EvaluateDesignExternalAssetCreation,
                     CreateDesignExternalAsset,
                     FinalizeDesignExternalAsset);
                 this.CmsDataStores = new IFWSynchronizedCollection<CMSModel, DesignCmsDataStoreVM>(
-                    refNewValue as INotifyPropertyChanged,
+                    refNewValue,
                     "CMSItems",
                     EvaluateDesignCmsDataStoreCreation,
                     CreateDesignCmsDataStore,
                     FinalizeDesignCmsDataStore);
                 this.SharedContracts = new IFWSynchronizedCollection<ContractModel, DesignLocalSharedContractVM>(
-                    refNewValue as INotifyPropertyChanged,
+                    refNewValue,
                     "Contracts",
                     EvaluateDesignSharedContractCreation,
                     CreateDesignSharedContract,
                     FinalizeDesignSharedContract);
 
                 this.ConvertersProviders = new IFWSynchronizedCollection<ExternalConvertersModel, DesignLocalExternalAssetVM>(
-                    refNewValue as INotifyPropertyChanged,
+                    refNewValue,
                     "Converters",
                     EvaluateDesignConvertersProviderCreation,
                     CreateDesignConvertersProvider,
@@ -715,7 +715,7 @@ namespace SellaNex.Composer.Common
         /// </summary>
         protected DesignLocalExternalAssetVM CreateDesignExternalAsset(ExternalAssetModel refExternalAssetModel)
         {
-            DesignLocalExternalAssetVM result = this.ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refExternalAssetModel as CompositeModel, "DLPr_CrDEA") as DesignLocalExternalAssetVM;
+            DesignLocalExternalAssetVM result = this.ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refExternalAssetModel, "DLPr_CrDEA") as DesignLocalExternalAssetVM;
             m_refLastDesignExternalAsset = result;
             return result;
         }
@@ -791,7 +791,7 @@ namespace SellaNex.Composer.Common
         /// </summary>
         protected DesignLocalSharedContractVM CreateDesignSharedContract(ContractModel refContractModel)
         {
-            DesignLocalSharedContractVM result = this.ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refContractModel as CompositeModel, "DLPr_CrDSC") as DesignLocalSharedContractVM;
+            DesignLocalSharedContractVM result = this.ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refContractModel, "DLPr_CrDSC") as DesignLocalSharedContractVM;
             m_refLastDesignSharedContract = result;
             return m_refLastDesignSharedContract;
         }
@@ -815,7 +815,7 @@ namespace SellaNex.Composer.Common
         /// </summary>
         protected DesignLocalExternalAssetVM CreateDesignConvertersProvider(ExternalConvertersModel refConverterModel)
         {
-            DesignLocalExternalAssetVM result = this.ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refConverterModel as CompositeModel, "DLPr_CrDC") as DesignLocalExternalAssetVM;
+            DesignLocalExternalAssetVM result = this.ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refConverterModel, "DLPr_CrDC") as DesignLocalExternalAssetVM;
             return result;
         }
 
@@ -1341,7 +1341,7 @@ namespace SellaNex.Composer.Common
             var refExternalAssetTypes = refCatalog.ExternalAssets;
             // The catalog path is compared as a string against each model's descriptor data, so
             // two references to the same file written differently count as different catalogs.
-            string strCatalogPath = (refCatalog.GetCatalogFileReference() as PropertyValueModel).Data.ToString();
+            string strCatalogPath = refCatalog.GetCatalogFileReference().Data.ToString();
 
             Dictionary<string, List<ExternalAssetModel>> oldEAsByNamesList = new Dictionary<string, List<ExternalAssetModel>>();
 
@@ -1391,7 +1391,7 @@ namespace SellaNex.Composer.Common
                             externalAsset.Name = FindNewExternalAssetInstanceName(extAssetType);
                         }
 
-                        externalAsset.DescriptorPath = refCatalog.GetCatalogFileReference() as PropertyValueModel;
+                        externalAsset.DescriptorPath = refCatalog.GetCatalogFileReference();
                         externalAsset.ExternalAssetName = extAssetType.Summary.Name;
             
                         IFWObservableCollectionEx<ResourceDependencyModel> refNewDependencies = new IFWObservableCollectionEx<ResourceDependencyModel>();

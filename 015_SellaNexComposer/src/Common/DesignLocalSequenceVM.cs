@@ -439,7 +439,7 @@ namespace SellaNex.Composer.Common
                         }
                 };
 
-                ServicesLocator.Resolve<IDialogService>().ShowMessageBox("Confirmation", "Are you sure you want to remove this sequence?", "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/question.png", (MessageBoxDetails)null, actions);
+                ServicesLocator.Resolve<IDialogService>().ShowMessageBox("Confirmation", "Are you sure you want to remove this sequence?", "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/question.png", null, actions);
 
                 if (bIsConfirmationDenied)
                 {

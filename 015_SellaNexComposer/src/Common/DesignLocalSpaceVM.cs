@@ -1238,7 +1238,7 @@ namespace SellaNex.Composer.Common
                     SpaceSequenceItemModel refSpaceSequenceItemModelToRemove = refPresentationService.PresentationModel.GetSpaceSequenceItemFromSpaceModel(Model as SpaceModel);
                     if (refSpaceSequenceItemModelToRemove != null)
                     {
-                        SequenceModel parentSequence = ((IFWTreeViewModel)refSpaceSequenceItemModelToRemove).Parent as SequenceModel;
+                        SequenceModel parentSequence = refSpaceSequenceItemModelToRemove.Parent as SequenceModel;
                         if (parentSequence != null && parentSequence.Items != null)
                         {
                             int nIndexOfItemInSequence = parentSequence.Items.IndexOf(refSpaceSequenceItemModelToRemove);

@@ -200,7 +200,7 @@ namespace SellaNex.Composer.Common
                 {
                     // A template root has no ParentNode, so the owning collection is found by
                     // walking up the tree instead.
-                    var collectionParent = (visualToDelete as IFWTreeViewModel).FindAncestor<CollectionModel>();
+                    var collectionParent = visualToDelete.FindAncestor<CollectionModel>();
                     if (collectionParent != null)
                     {
                         var designCollectionParent = this.ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(collectionParent, "DLVi_Del_2") as DesignLocalCollectionVM;

@@ -54,7 +54,7 @@ namespace SellaNex.Composer.Common
         /// </summary>
         protected void OnModelParametersItemAdded(object sender, IFWGenericEventArgs<object> e)
         {
-            string strParamName = ((Definition as DesignMethodActionArgumentDefinitionVM<T>).ParameterInfo as Ifw.IFWItemInfo).Name;
+            string strParamName = (Definition as DesignMethodActionArgumentDefinitionVM<T>).ParameterInfo.Name;
             if ((e.Param as ServiceParameterModel).ParamName == strParamName)
             {
                 // Skipped while UpdateModelFromValue is removing and re-adding this same
@@ -75,7 +75,7 @@ namespace SellaNex.Composer.Common
         /// </summary>
         protected void OnModelParametersItemRemoved(object sender, IFWGenericEventArgs<object> e)
         {
-            string strParamName = ((Definition as DesignMethodActionArgumentDefinitionVM<T>).ParameterInfo as Ifw.IFWItemInfo).Name;
+            string strParamName = (Definition as DesignMethodActionArgumentDefinitionVM<T>).ParameterInfo.Name;
             if ((e.Param as ServiceParameterModel).ParamName == strParamName)
             {
                 if (!m_bIgnoreModelValueChanged)
@@ -144,7 +144,7 @@ namespace SellaNex.Composer.Common
 
                 InvokeServiceModel ism = ActionModel as InvokeServiceModel;
 
-                string strParamName = ((Definition as DesignMethodActionArgumentDefinitionVM<T>).ParameterInfo as Ifw.IFWItemInfo).Name;
+                string strParamName = (Definition as DesignMethodActionArgumentDefinitionVM<T>).ParameterInfo.Name;
                 
                 // When several parameters share the name, only the first one is used.
                 ServiceParameterModel service_param_model = ism.Parameters.Where(refArgument => (refArgument.ParamName == strParamName)).FirstOrDefault();
@@ -244,7 +244,7 @@ namespace SellaNex.Composer.Common
 
                 InvokeServiceModel ism = ActionModel as InvokeServiceModel;
 
-                string strParamName = ((Definition as DesignMethodActionArgumentDefinitionVM<T>).ParameterInfo as Ifw.IFWItemInfo).Name;
+                string strParamName = (Definition as DesignMethodActionArgumentDefinitionVM<T>).ParameterInfo.Name;
 
                 ServiceParameterModel service_param_model = ism.Parameters.Where(refArgument => (refArgument.ParamName == strParamName)).FirstOrDefault();
 
@@ -484,7 +484,7 @@ namespace SellaNex.Composer.Common
         {
             if ((Owner != null) && (ActionModel != null))
             {
-                string strParamName = ((Definition as DesignMethodActionArgumentDefinitionVM<T>).ParameterInfo as Ifw.IFWItemInfo).Name;
+                string strParamName = (Definition as DesignMethodActionArgumentDefinitionVM<T>).ParameterInfo.Name;
                 ServiceParameterModel spm = (ActionModel as InvokeServiceModel).Parameters.Where(refArgument => (refArgument.ParamName == strParamName)).FirstOrDefault();
                 if (spm != null)
                 {

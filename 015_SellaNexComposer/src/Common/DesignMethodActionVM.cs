@@ -47,7 +47,7 @@ namespace SellaNex.Composer.Common
                 && (this.Definition as DesignMethodActionDefinitionVM).MethodInfo != null)
             {
                 var refDefinition = this.Definition as DesignMethodActionDefinitionVM;
-                var refMethodInfo = refDefinition.MethodInfo as IFWMethodInfo;
+                var refMethodInfo = refDefinition.MethodInfo;
                 return refMethodInfo.GetMetadata("Composer_Animated_Action") as IFWComposerAnimatedActionInfo;
             }
                 

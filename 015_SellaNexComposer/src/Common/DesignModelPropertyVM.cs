@@ -411,14 +411,14 @@ namespace SellaNex.Composer.Common
                         }
                         else if (mdlProperty.Value is VisualPropertyValueModel)
                         {
-                            var source = (mdlProperty.Value as VisualPropertyValueModel).Composite as VisualModel;
+                            var source = (mdlProperty.Value as VisualPropertyValueModel).Composite;
                             var prop = (mdlProperty.Value as VisualPropertyValueModel).PropertyPath;
 
                             Value = new DesignCompositeBindingValueVM(source, prop);
                         }
                         else if (mdlProperty.Value is ExternalAssetPropertyValueModel)
                         {
-                            var source = (mdlProperty.Value as ExternalAssetPropertyValueModel).Composite as ExternalAssetModel;
+                            var source = (mdlProperty.Value as ExternalAssetPropertyValueModel).Composite;
                             var prop = (mdlProperty.Value as ExternalAssetPropertyValueModel).PropertyPath;
 
                             // External asset paths are shown with the "DomainComponent/" prefix.

@@ -43,8 +43,8 @@ namespace SellaNex.Composer.Common
 
         protected void RaiseModelChanged(RemoteCompositeModel refOldValue, RemoteCompositeModel refNewValue)
         {
-            RemoteCompositeModel refTempOldValue = refOldValue as RemoteCompositeModel;
-            RemoteCompositeModel refTempNewValue = refNewValue as RemoteCompositeModel;
+            RemoteCompositeModel refTempOldValue = refOldValue;
+            RemoteCompositeModel refTempNewValue = refNewValue;
 
             if (ModelChanged != null)
             {

@@ -1344,7 +1344,7 @@ using Microsoft.Windows.Controls;
         {
             DataUriValueModel dataUri = new DataUriValueModel() { ServicesLocator = this.ServicesLocator };                      
 
-            string presentationName = ((CompositeModel)this.ServicesLocator.Resolve<IPresentationService>().PresentationModel).Name;                      
+            string presentationName = ServicesLocator.Resolve<IPresentationService>().PresentationModel.Name;                      
 
             string fileName = System.IO.Path.GetFileName(path);
             // Without a subdirectory the data path is the family or icon folder plus the file

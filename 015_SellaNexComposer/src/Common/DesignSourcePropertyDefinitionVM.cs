@@ -143,7 +143,7 @@ namespace SellaNex.Composer.Common
                 return;
             }
 
-            var refComposerInfo = ((IFWItemInfo)PropertyInfos).GetMetadata("Composer") as IFWComposerInfo;
+            var refComposerInfo = PropertyInfos.GetMetadata("Composer") as IFWComposerInfo;
             if (refComposerInfo != null && refComposerInfo.Role != IFWComposerResourceRole.None)
             {
                 switch (refComposerInfo.Role)

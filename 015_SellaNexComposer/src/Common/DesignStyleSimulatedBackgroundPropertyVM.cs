@@ -54,7 +54,7 @@ namespace SellaNex.Composer.Common
                         {
 
                             // update the property value model of the style composite model
-                            ValuePropertyValueModel newPropValueMode = new ValuePropertyValueModel { ExplicitValue = simColor.ToString() } as ValuePropertyValueModel;
+                            ValuePropertyValueModel newPropValueMode = new ValuePropertyValueModel { ExplicitValue = simColor.ToString() };
 
                             // not null at all security
                             if (newPropValueMode != null)
@@ -69,9 +69,9 @@ namespace SellaNex.Composer.Common
                                 Name = "SimulatedBackgroundColor",
                                 Type = PartEnumType.Styles,
                                 ServicesLocator = ServicesLocator
-                            } as PropertyModel;
+                            };
 
-                            ValuePropertyValueModel newPropValueMode = new ValuePropertyValueModel { ExplicitValue = simColor.ToString() } as ValuePropertyValueModel;
+                            ValuePropertyValueModel newPropValueMode = new ValuePropertyValueModel { ExplicitValue = simColor.ToString() };
                             if (newPropValueMode != null)
                             {
                                 // not null at all security

@@ -160,7 +160,7 @@ namespace SellaNex.Composer.Common
 
         public override ITriggerEditor CreateTriggerEditor()
         {
-            return new ViewModel.GestureTriggerEditorVM((IIFWServicesLocator)this.ServicesLocator);
+            return new ViewModel.GestureTriggerEditorVM(ServicesLocator);
         }
 
         public override string GetInfos(DesignTriggerVM refAssociatedTriggerVM)

@@ -1313,7 +1313,7 @@ namespace SellaNex.Composer.Common
         /// <returns></returns>
         public AbstractModel GetModel()
         {
-            return (AbstractModel)Model;
+            return Model;
         }
 
         /// <summary>
@@ -1410,7 +1410,7 @@ namespace SellaNex.Composer.Common
             if (Model != null && Model.Actions.Count() == 0)
             {
                 //Look for a IsDefault extension
-                ComposerExtensionModel isDefaultExtension = ((AttachmentModel)Model).ComposerExtensions.Where(item => item.Name == "IsDefault" && item.Value == Boolean.TrueString).FirstOrDefault();
+                ComposerExtensionModel isDefaultExtension = Model.ComposerExtensions.Where(item => item.Name == "IsDefault" && item.Value == Boolean.TrueString).FirstOrDefault();
 
                 //Trigger can be removed if it as no action and it not marked as "IsDefault = True"
                 if (isDefaultExtension == null)

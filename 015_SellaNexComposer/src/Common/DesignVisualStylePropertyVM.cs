@@ -131,7 +131,7 @@ namespace SellaNex.Composer.Common
                 var refModel = OwnerModel as VisualModel;
 
                 //get autoset visual style and autoset it
-                var designVM = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refModel, "DVSP_UV") as DesignLocalCompositeVM;
+                var designVM = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refModel, "DVSP_UV");
                 // GetDesignComposite is keyed with "DVSP_UV", and the same key must be passed to
                 // RemoveReference below so the reference is released.
                 if (designVM != null)
@@ -339,7 +339,7 @@ namespace SellaNex.Composer.Common
 
             // Each reference taken here ("DVSP_UIC_1" for the collection, "DVSP_UIC_2" for each
             // item) is released with the same key.
-            var designLocalCollectionModel = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refCollectionModel, "DVSP_UIC_1") as DesignLocalCompositeVM;
+            var designLocalCollectionModel = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refCollectionModel, "DVSP_UIC_1");
             if (designLocalCollectionModel != null)
             {
                 var itemProviders = refCollectionModel.Providers;
@@ -389,7 +389,7 @@ namespace SellaNex.Composer.Common
             var parentCollection = refCollectionModel.FindAncestor<CollectionModel>(false);
             if (parentCollection != null)
             {
-                var designParent = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(parentCollection, "DVSP_RIGS") as DesignLocalCompositeVM;
+                var designParent = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(parentCollection, "DVSP_RIGS");
                 if (designParent != null)
                 {
                     var designWidthProp = designParent.GetPropertyForBindingPath("View/ItemWidth", "DVSP_RIGS");

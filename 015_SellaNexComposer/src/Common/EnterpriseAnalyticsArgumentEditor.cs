@@ -260,7 +260,7 @@ namespace SellaNex.Composer.Common
       // The cast assumes CreateActionArgumentEditor returns a NamedValueEditor; any other type
       // throws InvalidCastException here. DesignActionArgument must be non-null by this point, or
       // this line throws NullReferenceException.
-      ParameterValueEdition = new NamedValueViewForEditionVM(ServicesLocator, (NamedValueEditor)DesignActionArgument.CreateActionArgumentEditor(), BindingServiceClient);
+      ParameterValueEdition = new NamedValueViewForEditionVM(ServicesLocator, DesignActionArgument.CreateActionArgumentEditor(), BindingServiceClient);
       // The caption is hidden in this editor.
       ParameterValueEdition.ShowCaption = false;
 

@@ -213,11 +213,11 @@ namespace SellaNex.Composer.Common
             Icon = (PropertiesProvider.IconsSet != null ? PropertiesProvider.IconsSet.BigIcon : null);
             // A missing editor, or one that is not a NamedValueViewVM, becomes null instead of
             // throwing.
-            NamePropertyEditor = PropertiesView.GetPropertyEditor("Name") as NamedValueViewVM;
-            VisibilityPropertyEditor = PropertiesView.GetPropertyEditor("IsVisible") as NamedValueViewVM;
-            ContainerPropertyEditor = PropertiesView.GetPropertyEditor("Container") as NamedValueViewVM;
-            VisualPropertyEditor = PropertiesView.GetPropertyEditor("Style") as NamedValueViewVM;
-            IsHitTestVisibleEditor = PropertiesView.GetPropertyEditor("IsHitTestVisible") as NamedValueViewVM;
+            NamePropertyEditor = PropertiesView.GetPropertyEditor("Name");
+            VisibilityPropertyEditor = PropertiesView.GetPropertyEditor("IsVisible");
+            ContainerPropertyEditor = PropertiesView.GetPropertyEditor("Container");
+            VisualPropertyEditor = PropertiesView.GetPropertyEditor("Style");
+            IsHitTestVisibleEditor = PropertiesView.GetPropertyEditor("IsHitTestVisible");
         }
         #endregion
 

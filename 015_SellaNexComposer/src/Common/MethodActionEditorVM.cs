@@ -137,7 +137,7 @@ namespace SellaNex.Composer.Common
                 // The collection follows the action's "Arguments" property. It keeps one editor
                 // for each argument that passes EvaluateEditorCreation and disposes an editor
                 // through FinalizeEditor when its argument leaves.
-                Editors = new IFWSynchronizedCollection<DesignActionArgumentVM, NamedValueViewForEditionVM>(refNewValue as INotifyPropertyChanged, "Arguments", EvaluateEditorCreation, CreateEditor, FinalizeEditor);
+                Editors = new IFWSynchronizedCollection<DesignActionArgumentVM, NamedValueViewForEditionVM>(refNewValue, "Arguments", EvaluateEditorCreation, CreateEditor, FinalizeEditor);
             }
         }
 
@@ -186,7 +186,7 @@ namespace SellaNex.Composer.Common
         {
             // The cast assumes CreateActionArgumentEditor returns a NamedValueEditor. The editor
             // gets the current BindingServiceClient when it is built.
-            return new NamedValueViewForEditionVM(ServicesLocator, (NamedValueEditor)refSource.CreateActionArgumentEditor()
+            return new NamedValueViewForEditionVM(ServicesLocator, refSource.CreateActionArgumentEditor()
                     , BindingServiceClient);
         }
 

@@ -345,7 +345,7 @@ namespace SellaNex.Composer.Extensibility
                 // disposed.
                 var refDisposeBindingServiceClient = BindingServiceClient;
                 BindingServiceClient = null;
-                ((IFWDisposableObject)refDisposeBindingServiceClient).Dispose();
+                refDisposeBindingServiceClient.Dispose();
             }
 
             // Base disposal runs last, after editors no longer reference the binding client.

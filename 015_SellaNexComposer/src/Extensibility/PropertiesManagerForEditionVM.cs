@@ -384,7 +384,7 @@ namespace SellaNex.Composer.Extensibility
             }
             else
             {
-                return new NamedValueViewForEditionVM(refEditor.ServicesLocator, (NamedValueEditor)refEditor, BindingServiceClient);
+                return new NamedValueViewForEditionVM(refEditor.ServicesLocator, refEditor, BindingServiceClient);
             }
         }
 

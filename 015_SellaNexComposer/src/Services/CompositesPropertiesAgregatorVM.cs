@@ -207,11 +207,11 @@ namespace SellaNex.Composer.Services
         /// </summary>
         protected void OnPropertiesItemAdded(object sender, IFWGenericEventArgs<object> e)
         {
-            ((IFWDisposableObject)(e.Param as DesignPropertyVM)).AddReference("CPA_PrI");
+            (e.Param as DesignPropertyVM).AddReference("CPA_PrI");
         }
         protected void OnPropertiesItemRemoved(object sender, IFWGenericEventArgs<object> e)
         {
-            ((IFWDisposableObject)(e.Param as DesignPropertyVM)).RemoveReference("CPA_PrI");
+            (e.Param as DesignPropertyVM).RemoveReference("CPA_PrI");
         }
 
         protected void OnCompositePropertiesStructureChanged(object sender, EventArgs args)

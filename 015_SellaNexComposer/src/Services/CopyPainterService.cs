@@ -404,7 +404,7 @@ namespace SellaNex.Composer.Services
                 var     refCompositeDefinition  = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignCompositeDefinition(refTargetModel, "CPtS_PFP");
                 // Style is looked up once per target; it supplies values for settings that were
                 // unset on the source.
-                var     refExperienceStyle      = ServicesLocator.Resolve<IExperienceStylesService>().GetCurrentStyle(PresentationModel as VisualModel);
+                var     refExperienceStyle      = ServicesLocator.Resolve<IExperienceStylesService>().GetCurrentStyle(PresentationModel);
 
                 if (refCompositeDefinition != null)
                 {

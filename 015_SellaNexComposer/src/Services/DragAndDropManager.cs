@@ -549,7 +549,7 @@ namespace SellaNex.Composer.Services
             if (container != null)
             {
                 lastParent = container.GetModel() as INamedModel;
-                ((IFWDisposableObject)container).RemoveReference("DnDM_ExCrCoCm");
+                container.RemoveReference("DnDM_ExCrCoCm");
             }
 
             if (this.DraggedData is List<DesignResourceDefinition>)
@@ -824,7 +824,7 @@ namespace SellaNex.Composer.Services
                 if (refTargetComposite != null && refCopyPasteService != null)
                 {
                     this.refCopyPasteService.MoveVisuals(lstDroppedVisuals, refTargetComposite, this.DropTarget.TargetIndex);
-                    ((IFWDisposableObject)refTargetComposite).RemoveReference("D&D_DropCmp");
+                    refTargetComposite.RemoveReference("D&D_DropCmp");
                 }
             }
             else if (this.DropTarget.TargetModel is DataSourceCollectionItemProviderModel)
@@ -851,7 +851,7 @@ namespace SellaNex.Composer.Services
                 if (refTargetComposite != null && refCopyPasteService != null)
                 {
                     this.refCopyPasteService.MoveDataSources(lstDroppedDataSources, refTargetComposite, this.DropTarget.TargetIndex);
-                    ((IFWDisposableObject)refTargetComposite).RemoveReference("D&D_DropDS");
+                    refTargetComposite.RemoveReference("D&D_DropDS");
                 }
             }
         }

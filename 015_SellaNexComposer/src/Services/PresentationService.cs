@@ -1752,7 +1752,7 @@ namespace SellaNex.Composer.Services
             }
             else if (refSequenceItemToMove is SpaceSequenceItemModel)
             {
-                strParentName = ((SpaceModel)(refSequenceItemToMove as SpaceSequenceItemModel).GetSpace()).Name;
+                strParentName = (refSequenceItemToMove as SpaceSequenceItemModel).GetSpace().Name;
             }
 
             // Suppression de l'item de la liste precedente
@@ -2032,7 +2032,7 @@ namespace SellaNex.Composer.Services
                 }
                 else
                 {
-                    refModel = (refModel as IFWTreeViewModel).Parent as AbstractModel;
+                    refModel = refModel.Parent as AbstractModel;
                 }
             }
 
@@ -2236,7 +2236,7 @@ namespace SellaNex.Composer.Services
 
         public void ConfigureContainableAtPosition(ContainableVisualModel refVisual, Point ptPosition)
         {
-            CollectionModel refOwner = (refVisual as IFWTreeViewModel).FindAncestor<CollectionModel>(false);
+            CollectionModel refOwner = refVisual.FindAncestor<CollectionModel>(false);
             if (refOwner != null)
             {
                 DesignPropertiesSet refPropertiesSetConfig = this.ConfigurationContainableBeforeAdd(refOwner, refVisual, ptPosition);
@@ -2503,7 +2503,7 @@ namespace SellaNex.Composer.Services
                 {
                     while (refContainer != null && !(refContainer is SpaceModel))
                     {
-                        refContainer = (refContainer as IFWTreeViewModel).Parent as AbstractModel;
+                        refContainer = refContainer.Parent as AbstractModel;
                     }
                     if (refContainer is SpaceModel)
                     {

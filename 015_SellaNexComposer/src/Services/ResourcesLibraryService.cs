@@ -655,7 +655,7 @@ namespace SellaNex.Composer.Services
                 var resultsImported = ManagePhotoshopImporterErrors(pProcess.ExitCode, m_strTemporaryPhotoshopDirectoryPath, strOriginalPSDPath);
                 if (resultsImported != null && resultsImported.Count > 0)
                 { 
-                    ServicesLocator.Resolve<IIFSClientService>().SendReport("PHOTOSHOP", (int)0, strOriginalPSDPath);
+                    ServicesLocator.Resolve<IIFSClientService>().SendReport("PHOTOSHOP", 0, strOriginalPSDPath);
                     importedFilesPath = resultsImported;
                 }
                 else

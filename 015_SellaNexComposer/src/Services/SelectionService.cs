@@ -1018,7 +1018,7 @@ namespace SellaNex.Composer.Services
                     if (visualCollectionoupProviderModel != null)
                     {
                         DesignCollectionDataSourceVM designDataSource = null;
-                        DesignLocalCollectionVM refLocalCollection = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(visualCollectionoupProviderModel as CompositeModel, "SelS_GSFM") as DesignLocalCollectionVM;
+                        DesignLocalCollectionVM refLocalCollection = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(visualCollectionoupProviderModel, "SelS_GSFM") as DesignLocalCollectionVM;
                         if (refLocalCollection != null)
                         {
                             designDataSource = refLocalCollection.GetDataSourceFromModel(refModel as DataSourceCollectionItemProviderModel);

@@ -109,7 +109,7 @@ namespace SellaNex.Composer.Services
             if (refModel is MashupCompositeModel && !string.IsNullOrWhiteSpace((refModel as MashupCompositeModel).ContextAlias))
                 return;
 
-            foreach (AbstractModel item in ((IFWTreeViewModel)refModel).Children.OfType<AbstractModel>())
+            foreach (AbstractModel item in refModel.Children.OfType<AbstractModel>())
             {
                 CopyLocalAndDataFilesToTarget(strOriginalLocalPath, strOriginalDataPath, strTargetLocalPath, strTargetDataPath, item);
             }
@@ -365,7 +365,7 @@ namespace SellaNex.Composer.Services
                     {
                         refEventTriggerModel.Source = null;
                         ((refEventTriggerModel.Parent as CompositeModel).Attachments).Remove(refEventTriggerModel);
-                        ((refContext.ReferenceExternalAsset as CompositeModel).Attachments).Add(refEventTriggerModel);
+                        (refContext.ReferenceExternalAsset.Attachments).Add(refEventTriggerModel);
                     };
                 }
             }

@@ -234,11 +234,11 @@ namespace SellaNex.Composer.ViewModel
             {
                 if (infos.InputModifierKeys == ModifierKeys.None)
                 {
-                    ServicesLocator.Resolve<IKeyShortCutService>().RegisterKey(infos.InputKey, GetCommandForItem(infos) as ICommand, null);
+                    ServicesLocator.Resolve<IKeyShortCutService>().RegisterKey(infos.InputKey, GetCommandForItem(infos), null);
                 }
                 else
                 {
-                    ServicesLocator.Resolve<IKeyShortCutService>().RegisterKey(infos.InputKey, infos.InputModifierKeys, GetCommandForItem(infos) as ICommand, null);
+                    ServicesLocator.Resolve<IKeyShortCutService>().RegisterKey(infos.InputKey, infos.InputModifierKeys, GetCommandForItem(infos), null);
                 }
             }
         }
@@ -260,7 +260,7 @@ namespace SellaNex.Composer.ViewModel
         void PopUpMenuVM_MenuItemAdded(object sender, PopUpMenuEventArgs e)
         {
             // The cast throws if the service sends any other MenuItemInfos type.
-            PopUpMenuItemInfos itemInfos = (PopUpMenuItemInfos)e.MenuItem;
+            PopUpMenuItemInfos itemInfos = e.MenuItem;
             PopUpMenuItemVM menuItem = CreateVMForInfos(itemInfos);
             PopUpMenuItemVM parentMenuItem = null;
 
@@ -325,7 +325,7 @@ namespace SellaNex.Composer.ViewModel
 
         void PopUpMenuVM_MenuItemRemoved(object sender, PopUpMenuEventArgs e)
         {
-            PopUpMenuItemInfos itemInfos = (PopUpMenuItemInfos)e.MenuItem;
+            PopUpMenuItemInfos itemInfos = e.MenuItem;
             PopUpMenuItemVM itemVMToRemove = null;
             PopUpMenuItemVM parentItemVM = null;
 

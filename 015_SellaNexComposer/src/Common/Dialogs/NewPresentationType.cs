@@ -203,7 +203,7 @@ namespace SellaNex.Composer.Common.Dialogs
         protected virtual void ComputeRectSize()
         {
             // Both operands are cast to double so the ratio is not truncated by integer division.
-            var sizeRatio = (double)PresentationWidth / (double)PresentationHeight;
+            var sizeRatio = PresentationWidth / (double)PresentationHeight;
 
             if (sizeRatio < 1)
             {

@@ -60,8 +60,8 @@ namespace SellaNex.Composer.Common.Impactors
 
 				// Update to default value
 				UpdateControlsStyleDependencies();
-				
-                ((IFWDisposableObject)UseExperienceStyleProperty).RemoveReference("CPEI_I");
+
+                UseExperienceStyleProperty.RemoveReference("CPEI_I");
 			}
 			#endregion Properties
 

@@ -44,7 +44,7 @@ namespace SellaNex.Composer.Common.Impactors
 				// Update to default value
 				UpdateControlsStyleDependencies();
 
-				((IFWDisposableObject)UseExperienceStyleForControlsProperty).RemoveReference("TATACPEI_I");
+                UseExperienceStyleForControlsProperty.RemoveReference("TATACPEI_I");
 			}
 			#endregion Controls_General
 		}

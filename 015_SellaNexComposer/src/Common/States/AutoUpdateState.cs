@@ -258,10 +258,10 @@ namespace SellaNex.Composer.Common.States
                 bWaitForAutoUpdateStatus = false;
                 if (System.Windows.Application.Current != null && System.Windows.Application.Current.Dispatcher != null)
                 {
-                    System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
                         RequestSwitchState(typeof(MessagingWindowState));
-                    }));
+                    });
                 }
             }
         }

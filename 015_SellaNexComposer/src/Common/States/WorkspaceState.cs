@@ -399,7 +399,7 @@ namespace SellaNex.Composer.Common.States
                 refNewValue.CancelEvent += this.OnSaveAsCancelled;
                 refNewValue.SubmitEvent += this.OnSaveAsSubmited;
 
-                IDialogService dialogger = (IDialogService)ServicesLocator.Resolve<IDialogService>();
+                IDialogService dialogger = ServicesLocator.Resolve<IDialogService>();
                 dialogger.ShowDialog(refNewValue, true, true);
             }
         }
@@ -2323,7 +2323,7 @@ namespace SellaNex.Composer.Common.States
 
             if (ServicesLocator != null && ServicesLocator.HasServiceForInterface<IIFWRuntimeService>())
             {
-                IIFWRuntimeService runtimeService = (IIFWRuntimeService)ServicesLocator.Resolve<IIFWRuntimeService>();
+                IIFWRuntimeService runtimeService = ServicesLocator.Resolve<IIFWRuntimeService>();
                 if (runtimeService.RuntimeLocalPath != null && runtimeService.RuntimeDataPath != null)
                 {
                     strSnapshotsDir = Path.Combine(Path.Combine(runtimeService.RuntimeLocalPath, runtimeService.RuntimeDataPath), "Snapshots\\Temp");

@@ -206,7 +206,7 @@ namespace SellaNex.Composer.Common.ViewModel
             // Mirrors changes made on the model, for example by undo or redo, into this
             // view-model; because the new value then equals the model's, the write-back inside
             // HandleRepeatTimerChanged does not change it.
-            RepeatTimer = (bool)args.NewValue;
+            RepeatTimer = args.NewValue;
         }
 
         protected override void HandleViewTypeChanged(NamedValueViewTypes refOldValue,

@@ -335,7 +335,7 @@ namespace SellaNex.Composer.Common.ViewModel
                 if (refNewValue.Arguments != null  && refNewValue.Arguments.Count > 0)
                 {
                     var argument = refNewValue.Arguments[0];
-                    DurationEditor = new NamedValueViewForEditionVM(ServicesLocator, (NamedValueEditor)argument.CreateTriggerArgumentEditor(), BindingServiceClient);
+                    DurationEditor = new NamedValueViewForEditionVM(ServicesLocator, argument.CreateTriggerArgumentEditor(), BindingServiceClient);
                 }
             }
         }

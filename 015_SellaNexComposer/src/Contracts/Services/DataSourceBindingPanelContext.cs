@@ -47,7 +47,7 @@ namespace SellaNex.Composer.Contracts.Services
         {
             // If the model is not a DataSourceCollectionItemProviderModel, Model stays null,
             // nothing is subscribed, and Composite stays null.
-            this.Model = refDataSource.Model as DataSourceCollectionItemProviderModel;
+            this.Model = refDataSource.Model;
             if (Model != null)
             {
                 Model.ParentChanged += OnParentChanged;

@@ -329,7 +329,7 @@ namespace SellaNex.Composer.Libraries.Extensibility
                 long lMatchingScore = refItem.MatchesComposite( refContainableVisualDefinition );
                 if( lMatchingScore != 0 )
                 {
-                    lstCandidatesDesignInfos.Add( new Tuple<long, CompositeDesignInfos>( lMatchingScore, ( CompositeDesignInfos ) refItem ) );
+                    lstCandidatesDesignInfos.Add( new Tuple<long, CompositeDesignInfos>( lMatchingScore, refItem) );
                 }
             }
             // Sorts the candidates list to evaluate them based on their scores
@@ -374,7 +374,7 @@ namespace SellaNex.Composer.Libraries.Extensibility
                 List<CompositeDesignInfos> lstPlugInCompositeDesignInfos = refPlugIn.ListAvailableCompositeDesignInfos( );
                 // Descriptors are appended in plug-in order; ties in score then depend on that
                 // order and on the sort, which does not preserve order.
-                m_lstCompositeDesignInfos = m_lstCompositeDesignInfos.Concat( ( IEnumerable<CompositeDesignInfos> )lstPlugInCompositeDesignInfos).ToList( );
+                m_lstCompositeDesignInfos = m_lstCompositeDesignInfos.Concat(lstPlugInCompositeDesignInfos).ToList( );
                 // The exact type comparison excludes subclasses of ContainableVisualDesignInfos
                 // from the restricted list, though they stay in the composite list.
                 IEnumerable<ContainableVisualDesignInfos> lstConatinableVisualDesignInfos =

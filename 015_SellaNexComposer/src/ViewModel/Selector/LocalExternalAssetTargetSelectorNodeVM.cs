@@ -199,7 +199,7 @@ namespace SellaNex.Composer.ViewModel.Selector
                     {
                         // The "as" cast adds null when the item is not a DesignLocalCompositeVM;
                         // ExternalAssets can therefore hold nulls.
-                        ExternalAssets.Add(designExternalAsset as DesignLocalCompositeVM);
+                        ExternalAssets.Add(designExternalAsset);
                         if (designExternalAsset.ExternalAssetType != null)
                         {
                             var strCategory = designExternalAsset.ExternalAssetType.Name;
@@ -277,7 +277,7 @@ namespace SellaNex.Composer.ViewModel.Selector
                 {
                     foreach (var designSharedContracts in refPresentationSharedContracts)
                     {
-                        ExternalAssets.Add(designSharedContracts as DesignLocalCompositeVM);
+                        ExternalAssets.Add(designSharedContracts);
 
                         // A shared contract groups under its model name unless its definition is
                         // an analytics definition, in which case the definition's Category wins.

@@ -129,7 +129,7 @@ namespace SellaNex.Composer.ViewModel.Selector
 					}
 					else
 					{
-						this.Category = ( (IResourceContainer)refExternalAssetType.Catalog.Descriptor ).Name;
+						this.Category = refExternalAssetType.Catalog.Descriptor.Name;
 					}
 				}
 				else

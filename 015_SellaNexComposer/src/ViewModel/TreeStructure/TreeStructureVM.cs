@@ -187,7 +187,7 @@ namespace SellaNex.Composer.ViewModel.TreeStructure
         protected virtual void OnColumnItemRemoved(object sender, IFWGenericEventArgs<object> e)
         {
             IFWTreeViewModel refTreeViewModel = e.Param as IFWTreeViewModel;
-            ((IFWDisposableObject)refTreeViewModel).RemoveReference("TrS_C");
+            refTreeViewModel.RemoveReference("TrS_C");
 
             UpdateColumnPositions();
         }
@@ -198,7 +198,7 @@ namespace SellaNex.Composer.ViewModel.TreeStructure
             // added here and released in OnColumnItemRemoved and HandleColumnsChanged, so each add
             // must be matched by exactly one remove.
             IFWTreeViewModel refTreeViewModel = e.Param as IFWTreeViewModel;
-            ((IFWDisposableObject)refTreeViewModel).AddReference("TrS_C");
+            refTreeViewModel.AddReference("TrS_C");
 
             UpdateColumnPositions();
         }
@@ -221,7 +221,7 @@ namespace SellaNex.Composer.ViewModel.TreeStructure
                 // Removes internal references to the Columns collection
                 foreach (TreeColumnVM refCurrentColumn in refOldValue)
                 {
-                    ((IFWDisposableObject)refCurrentColumn).RemoveReference("TrS_C");
+                    refCurrentColumn.RemoveReference("TrS_C");
                 }
             }
 
@@ -232,7 +232,7 @@ namespace SellaNex.Composer.ViewModel.TreeStructure
                 // Adds internal references to the Columns collection
                 foreach (TreeColumnVM refCurrentColumn in refNewValue)
                 {
-                    ((IFWDisposableObject)refCurrentColumn).AddReference("TrS_C");
+                    refCurrentColumn.AddReference("TrS_C");
                 }
             }
 

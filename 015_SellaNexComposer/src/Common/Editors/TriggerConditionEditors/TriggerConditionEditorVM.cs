@@ -457,9 +457,9 @@ namespace SellaNex.Composer.Common.Editors.TriggerConditionEditors
 			// start without a client. HandleBindingServiceClientChanged passes one on to them
 			// later when it is assigned. The cast requires that CreateTriggerArgumentEditor return
 			// a NamedValueEditor.
-			LeftOperandEdition = new NamedValueViewForEditionVM(ServicesLocator, (NamedValueEditor)DesignTriggerCondition.LeftOperand.CreateTriggerArgumentEditor(), BindingServiceClient);
+			LeftOperandEdition = new NamedValueViewForEditionVM(ServicesLocator, DesignTriggerCondition.LeftOperand.CreateTriggerArgumentEditor(), BindingServiceClient);
             LeftOperandEdition.ShowCaption = false;
-			RightOperandEdition = new NamedValueViewForEditionVM(ServicesLocator, (NamedValueEditor)DesignTriggerCondition.RightOperand.CreateTriggerArgumentEditor(), BindingServiceClient);
+			RightOperandEdition = new NamedValueViewForEditionVM(ServicesLocator, DesignTriggerCondition.RightOperand.CreateTriggerArgumentEditor(), BindingServiceClient);
             RightOperandEdition.ShowCaption = false;
 
             // Builds the operator list before selecting from it.

@@ -305,7 +305,7 @@ namespace SellaNex.Composer.Common.Referencing.CrossReferences
 
             if (this.SourceComposite != null)
             {
-                (this.SourceComposite as IFWDisposableObject).RemoveReference("CRBTCD_Ctor");
+                SourceComposite.RemoveReference("CRBTCD_Ctor");
 
                 // Name, icon and property stay unset when the source composite cannot be found.
                 this.SourceCompositeName = this.SourceComposite.Name;
@@ -339,7 +339,7 @@ namespace SellaNex.Composer.Common.Referencing.CrossReferences
                     this.ShowSourceDetails = new IFWDelegateCommand(this.ExecuteShowSourceDetails, this.CanExecuteShowSourceDetails);
                     this.ShowBindingDetails = new IFWDelegateCommand(this.ExecuteShowBindingDetails, this.CanExecuteShowBindingDetails);
 
-                    (aPropertyDefinition as IFWDisposableObject).RemoveReference("CRBTCD_Ctor");
+                    aPropertyDefinition.RemoveReference("CRBTCD_Ctor");
                 }
             }
         }
@@ -414,12 +414,12 @@ namespace SellaNex.Composer.Common.Referencing.CrossReferences
         {
             if (refOldValue != null)
             {
-                (refOldValue as IFWDisposableObject).RemoveReference("CRBCDt_SC");
+                refOldValue.RemoveReference("CRBCDt_SC");
             }
 
             if (refNewValue != null)
             {
-                (refNewValue as IFWDisposableObject).AddReference("CRBCDt_SC");
+                refNewValue.AddReference("CRBCDt_SC");
             }
         }
 

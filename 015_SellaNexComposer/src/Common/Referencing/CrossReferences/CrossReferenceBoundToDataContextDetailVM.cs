@@ -291,7 +291,7 @@ namespace SellaNex.Composer.Common.Referencing.CrossReferences
                         // the value is stored through the setter. If the lookup returns null, the
                         // next line throws.
                         this.SourceExternalAsset = this.ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refExternalAsset, "CRBTDCD_Ctor");
-                        (this.SourceExternalAsset as IFWDisposableObject).RemoveReference("CRBTDCD_Ctor");
+                        SourceExternalAsset.RemoveReference("CRBTDCD_Ctor");
 
                         this.SourceExternalAssetName = this.SourceExternalAsset.Name;
 
@@ -310,7 +310,7 @@ namespace SellaNex.Composer.Common.Referencing.CrossReferences
                         this.ShowSourceDetails = new IFWDelegateCommand(this.ExecuteShowSourceDetails, this.CanExecuteShowSourceDetails);
                         this.ShowBindingDetails = new IFWDelegateCommand(this.ExecuteShowBindingDetails, this.CanExecuteShowBindingDetails);
 
-                        (refPropertyDefinition as IFWDisposableObject).RemoveReference("CRBTDCD_Ctor");
+                        refPropertyDefinition.RemoveReference("CRBTDCD_Ctor");
                     }
                 }
             }
@@ -378,12 +378,12 @@ namespace SellaNex.Composer.Common.Referencing.CrossReferences
         {
             if (refOldValue != null)
             {
-                (refOldValue as IFWDisposableObject).RemoveReference("CRBDCDt_SEA");
+                refOldValue.RemoveReference("CRBDCDt_SEA");
             }
 
             if (refNewValue != null)
             {
-                (refNewValue as IFWDisposableObject).AddReference("CRBDCDt_SEA");
+                refNewValue.AddReference("CRBDCDt_SEA");
             }
         }
 

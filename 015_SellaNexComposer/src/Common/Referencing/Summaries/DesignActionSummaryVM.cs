@@ -258,7 +258,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
             // CanExecute is checked again because the method is public and may be called directly,
             // bypassing command binding.
             if (Action != null && CanExecuteShowTargetDetails(objParam))
-                m_refSelectionService.Select((AbstractModel)(Action.Target as CompositeModel), true);
+                m_refSelectionService.Select(Action.Target as CompositeModel, true);
         }
 
         public bool CanExecuteShowTargetDetails(object objParam)
@@ -271,7 +271,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
         public void ExecuteShowActionDetails(object objParam)
         {
             if (Action != null && CanExecuteShowActionDetails(objParam))
-                m_refSelectionService.Select((ISelectableObject)Action, true);
+                m_refSelectionService.Select(Action, true);
         }
 
         public bool CanExecuteShowActionDetails(object objParam)
@@ -292,7 +292,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
         {
             if (refOldValue != null)
             {
-                ((IFWObservableCollection<DesignActionArgumentReferenceSummaryVM>)ActionArgumentsSummaries).Dispose();
+                ActionArgumentsSummaries.Dispose();
                 ActionArgumentsSummaries = null;
 
                 refOldValue.ArgumentValueUpdated -= OnActionArgumentValueChanged;
@@ -375,7 +375,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
         /// </summary>
         protected virtual void FinalizeRemoveActionArgumentSummary(DesignActionArgumentReferenceSummaryVM refElement)
         {
-            ((IFWDisposableObject)refElement).Dispose();
+            refElement.Dispose();
         }
 
         #endregion

@@ -162,7 +162,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
                         Delegate.Combine(obj, value);
                     thisObj = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM>>>(ref _TriggerArgumentsSummariesChanged, obj2, obj);
                 }
-                while ((object)thisObj != (object)obj);
+                while (thisObj != (object)obj);
             }
 
             // This mirrors add: Delegate.Remove is retried through CompareExchange until it
@@ -178,7 +178,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
                         Delegate.Remove(obj, value);
                     thisObj = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM>>>(ref _TriggerArgumentsSummariesChanged, obj2, obj);
                 }
-                while ((object)thisObj != (object)obj);
+                while (thisObj != (object)obj);
             }
         }
 
@@ -226,7 +226,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
                         Delegate.Combine(obj, value);
                     thisObj = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignActionVM, DesignActionSummaryVM>>>(ref _ActionsChanged, obj2, obj);
                 }
-                while ((object)thisObj != (object)obj);
+                while (thisObj != (object)obj);
             }
 
             remove
@@ -240,7 +240,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
                         Delegate.Remove(obj, value);
                     thisObj = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignActionVM, DesignActionSummaryVM>>>(ref _ActionsChanged, obj2, obj);
                 }
-                while ((object)thisObj != (object)obj);
+                while (thisObj != (object)obj);
             }
         }
 
@@ -286,7 +286,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
                         Delegate.Combine(obj, value);
                     thisObj = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerConditionVM, DesignConditionSummaryVM>>>(ref _ConditionsChanged, obj2, obj);
                 }
-                while ((object)thisObj != (object)obj);
+                while (thisObj != (object)obj);
             }
 
             remove
@@ -300,7 +300,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
                         Delegate.Remove(obj, value);
                     thisObj = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerConditionVM, DesignConditionSummaryVM>>>(ref _ConditionsChanged, obj2, obj);
                 }
-                while ((object)thisObj != (object)obj);
+                while (thisObj != (object)obj);
             }
         }
 

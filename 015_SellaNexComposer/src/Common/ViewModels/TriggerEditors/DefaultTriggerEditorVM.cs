@@ -192,7 +192,7 @@ namespace SellaNex.Composer.Common.ViewModels.TriggerEditors
         protected NamedValueViewForEditionVM CreateEditor(DesignTriggerArgumentVM refSource)
         {
             // The cast fails at runtime if an argument's editor is not a NamedValueEditor.
-            return new NamedValueViewForEditionVM(ServicesLocator, (NamedValueEditor)refSource.CreateTriggerArgumentEditor(), BindingServiceClient);
+            return new NamedValueViewForEditionVM(ServicesLocator, refSource.CreateTriggerArgumentEditor(), BindingServiceClient);
         }
         /// <summary>
         /// Finalizes the editor.

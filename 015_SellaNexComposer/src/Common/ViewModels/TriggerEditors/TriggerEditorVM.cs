@@ -329,7 +329,7 @@ namespace SellaNex.Composer.Common.ViewModels.TriggerEditors
 
         protected void OnTriggerConditionsModelChanged(object sender, IFWPropertyChangedEventArgs<ConditionsListModel> args)
         {
-            this.ConditionsModel = args.NewValue as ConditionsListModel;
+            this.ConditionsModel = args.NewValue;
         }
 
         protected void OnConditionsModelOperatorChanged(object sender, IFWPropertyChangedEventArgs<ConditionsListOperator> args)
@@ -407,7 +407,7 @@ namespace SellaNex.Composer.Common.ViewModels.TriggerEditors
             // Switching AND/OR needs at least two conditions. With zero or one there is no
             // operator to show in the titles.
             return ((DesignTrigger != null) && 
-                (((IEnumerable<DesignTriggerConditionVM>)DesignTrigger.Conditions).Count() > 1));
+                (DesignTrigger.Conditions.Count() > 1));
         }
 
         #endregion

@@ -110,12 +110,12 @@ namespace SellaNex.Composer.Common.Workspace.Panels
                 refOldValue.Settings.LeftChanged -= OnPanelLeftChanged;
                 refOldValue.Settings.WidthChanged -= OnPanelWidthChanged;
                 refOldValue.Settings.HeightChanged -= OnPanelHeightChanged;
-                ((IIFWReferencable)refOldValue).RemoveReference();
+                refOldValue.RemoveReference();
             }
 
             if (refNewValue != null)
             {
-                ((IIFWReferencable)refNewValue).AddReference();
+                refNewValue.AddReference();
                 // The window copies the panel state before subscribing, so the initial copy does
                 // not echo back through the panel's change events.
                 IsVisible = refNewValue.IsVisible;

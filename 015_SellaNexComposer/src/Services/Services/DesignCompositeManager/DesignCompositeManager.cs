@@ -122,7 +122,7 @@ namespace SellaNex.Composer.Services.Services.DesignCompositeManager
         protected void OnCacheRootPropertyModified(IFWTreeViewModel refSource, ModelPropertyModifiedEventArgs refArgs)
         {
             if (refArgs.Model is VisualCollectionItemProviderModel || refArgs.Model is SpaceModel ||
-            (refArgs.Model is VisualPropertyValueModel && !((VisualPropertyValueModel)(refArgs.Model as VisualPropertyValueModel)).IsBinding))
+            (refArgs.Model is VisualPropertyValueModel && !(refArgs.Model as VisualPropertyValueModel).IsBinding))
             {
                 if (refArgs.OldValue != null && refArgs.OldValue is CompositeModel)
                 {
@@ -145,16 +145,16 @@ namespace SellaNex.Composer.Services.Services.DesignCompositeManager
             {
                 // When a provider's master changes, the cache follows the composite of the old and
                 // new master values.
-                if (refArgs.OldValue != null && refArgs.OldValue is VisualPropertyValueModel && ((VisualPropertyValueModel)(refArgs.OldValue as VisualPropertyValueModel)).Composite != null)
+                if (refArgs.OldValue != null && refArgs.OldValue is VisualPropertyValueModel && (refArgs.OldValue as VisualPropertyValueModel).Composite != null)
                 {
-                    UncacheModelsTree(((VisualPropertyValueModel)(refArgs.OldValue as VisualPropertyValueModel)).Composite);
+                    UncacheModelsTree((refArgs.OldValue as VisualPropertyValueModel).Composite);
                 }
 
-                if (refArgs.NewValue != null && refArgs.NewValue is VisualPropertyValueModel && ((VisualPropertyValueModel)(refArgs.NewValue as VisualPropertyValueModel)).Composite != null)
+                if (refArgs.NewValue != null && refArgs.NewValue is VisualPropertyValueModel && (refArgs.NewValue as VisualPropertyValueModel).Composite != null)
                 {
                     ForceDefinitionsCaching = true;
 
-                    CacheModelsTree(((VisualPropertyValueModel)(refArgs.NewValue as VisualPropertyValueModel)).Composite);
+                    CacheModelsTree((refArgs.NewValue as VisualPropertyValueModel).Composite);
 
                     ForceDefinitionsCaching = false;
                 }
@@ -294,7 +294,7 @@ namespace SellaNex.Composer.Services.Services.DesignCompositeManager
                 // Handle unregistration
                 foreach (var refCompositeDefinition in m_lstCachedCompositeDefinition)
                 {
-                    ((IFWDisposableObject)refCompositeDefinition).RemoveReference("DCM_FrcC");
+                    refCompositeDefinition.RemoveReference("DCM_FrcC");
                 }
 
                 m_lstCachedCompositeDefinition.Clear();
@@ -395,7 +395,7 @@ namespace SellaNex.Composer.Services.Services.DesignCompositeManager
                     {
                         // Null means the master binding does not start with "DomainComponent/", so
                         // no asset property can be resolved.
-                        string strFullVisualContextPath = GetSimpleBindingPath(((BindingPropertyValueModel)(refProvider.DataSource.Uri as BindingPropertyValueModel)).PropertyPath);
+                        string strFullVisualContextPath = GetSimpleBindingPath((refProvider.DataSource.Uri as BindingPropertyValueModel).PropertyPath);
 
                         // Case of master data source binding
                         if (strFullVisualContextPath != null)
@@ -429,7 +429,7 @@ namespace SellaNex.Composer.Services.Services.DesignCompositeManager
                 if (refUri.Composite != null)
                 {
                     // Compose final full path
-                    string strRes = ((CompositeModel)refUri.Composite).Name + "://DomainComponent/" + refUri.PropertyPath + "/[CURRENT]/" + strCurrentBindingPath;
+                    string strRes = refUri.Composite.Name + "://DomainComponent/" + refUri.PropertyPath + "/[CURRENT]/" + strCurrentBindingPath;
                     return strRes;
                 }
             }
@@ -437,7 +437,7 @@ namespace SellaNex.Composer.Services.Services.DesignCompositeManager
             {
                 if (refProvider.VisualContext is TemplateContext)
                 {
-                    string strFullVisualContextPath = GetSimpleBindingPath(((BindingPropertyValueModel)(refProvider.DataSource.Uri as BindingPropertyValueModel)).PropertyPath);
+                    string strFullVisualContextPath = GetSimpleBindingPath((refProvider.DataSource.Uri as BindingPropertyValueModel).PropertyPath);
 
                     // Case of master data source binding
                     if (strFullVisualContextPath != null)
