@@ -64,7 +64,7 @@ namespace SellaNex.Actions
             "WrapValue",
             typeof(bool),
             typeof(IFWListBoxSelectNextItem),
-            new FrameworkPropertyMetadata((bool)false));
+            new FrameworkPropertyMetadata(false));
 
         /// <summary>
         /// Gets or sets the WrapValue property.
@@ -108,7 +108,7 @@ namespace SellaNex.Actions
             "WrapValue",
             typeof(bool),
             typeof(IFWListBoxSelectPreviousItem),
-            new FrameworkPropertyMetadata((bool)false));
+            new FrameworkPropertyMetadata(false));
 
         /// <summary>
         /// Gets or sets the WrapValue property.

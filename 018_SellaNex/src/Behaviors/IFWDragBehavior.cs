@@ -35,7 +35,7 @@ namespace SellaNex.Behaviors
         }
 
         public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register(
-            "Orientation", typeof(IFWOrientation), typeof(IFWDragBehavior), new FrameworkPropertyMetadata(IFWOrientation.Right, (PropertyChangedCallback)null));
+            "Orientation", typeof(IFWOrientation), typeof(IFWDragBehavior), new FrameworkPropertyMetadata(IFWOrientation.Right, null));
 
         public IFWOrientation Orientation
         {
@@ -145,7 +145,7 @@ namespace SellaNex.Behaviors
         }
 
         public static readonly DependencyProperty DragGhostMarginProperty = DependencyProperty.Register(
-            "DragGhostMargin", typeof(Thickness), typeof(IFWDragBehavior), new FrameworkPropertyMetadata(new Thickness(0.0, 0.0, 0.0, 0.0), (PropertyChangedCallback)null));
+            "DragGhostMargin", typeof(Thickness), typeof(IFWDragBehavior), new FrameworkPropertyMetadata(new Thickness(0.0, 0.0, 0.0, 0.0), null));
 
         public Thickness DragGhostMargin
         {
@@ -154,7 +154,7 @@ namespace SellaNex.Behaviors
         }
 
         public static readonly DependencyProperty DragGhostOpacityProperty = DependencyProperty.Register(
-            "DragGhostOpacity", typeof(double), typeof(IFWDragBehavior), new FrameworkPropertyMetadata(1.0, (PropertyChangedCallback)null));
+            "DragGhostOpacity", typeof(double), typeof(IFWDragBehavior), new FrameworkPropertyMetadata(1.0, null));
 
         public double DragGhostOpacity
         {

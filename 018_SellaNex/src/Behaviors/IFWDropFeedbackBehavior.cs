@@ -26,7 +26,7 @@ namespace SellaNex.Behaviors
             "Source",
             typeof(FrameworkElement),
             typeof(IFWDropFeedbackBehavior),
-            new FrameworkPropertyMetadata((FrameworkElement)null, new PropertyChangedCallback(OnSourceChanged)));
+            new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnSourceChanged)));
 
         /// <summary>
         /// Gets or sets the Source property.
@@ -60,7 +60,7 @@ namespace SellaNex.Behaviors
             "TypeFilters",
             typeof(ObservableCollection<object>),
             typeof(IFWDropFeedbackBehavior),
-            new FrameworkPropertyMetadata((ObservableCollection<object>)null, new PropertyChangedCallback(OnTypeFiltersChanged)));
+            new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnTypeFiltersChanged)));
 
         /// <summary>
         /// Gets or sets the TypeFilters property.
@@ -202,7 +202,7 @@ namespace SellaNex.Behaviors
                     // Match is by exact runtime type; subclasses of a filtered type do not match.
                     if (TypeFilters.Contains(typFrameworkElement))
                     {
-                        m_refDropTargetedElement = (FrameworkElement)currentElement;
+                        m_refDropTargetedElement = currentElement;
                         //this is the type we don't need to check parents !
                         return HitTestResultBehavior.Stop;
                     }

@@ -44,7 +44,7 @@ namespace SellaNex.Behaviors
             "IsValid",
             typeof(bool),
             typeof(IFWFeedbackAdorner),
-            new FrameworkPropertyMetadata((bool)false, new PropertyChangedCallback (OnIsValidChanged)));
+            new FrameworkPropertyMetadata(false, new PropertyChangedCallback (OnIsValidChanged)));
 
         /// <summary>
         /// Gets or sets the IsValid property.  This dependency property is used by this adorner object to handle its visibility. This value is regarded by IFWFeedbackManagerBehavior object to decide which adorners should be rendered

@@ -30,7 +30,7 @@ namespace SellaNex.Behaviors
             "ClearOnLostContact",
             typeof(bool),
             typeof(IFWFeedbackManagerBehavior),
-            new FrameworkPropertyMetadata((bool)true));
+            new FrameworkPropertyMetadata(true));
 
         /// <summary>
         /// Gets or sets the ClearOnLostContact property.  This dependency property indicates whether the adorner of a contact is cleared when the contact is lost.
@@ -50,7 +50,7 @@ namespace SellaNex.Behaviors
             "MaxContactFeedback",
             typeof(int),
             typeof(IFWFeedbackManagerBehavior),
-            new FrameworkPropertyMetadata((int)1));
+            new FrameworkPropertyMetadata(1));
 
         /// <summary>
         /// Gets or sets the MaxContactFeedback property.  This dependency property indicates the maximum touch contacts to handle.

@@ -15,7 +15,7 @@ namespace SellaNex.Behaviors
     {
         public object Value
         {
-            get { return (object)GetValue(ValueProperty); }
+            get { return GetValue(ValueProperty); }
             set { SetValue(ValueProperty, value); }
         }
 

@@ -21,7 +21,7 @@ namespace SellaNex.Layouts
         public static readonly DependencyProperty IsCircleProperty =
             DependencyProperty.Register
             ("IsCircle", typeof(bool), typeof(IFWCircularPanel),
-                new FrameworkPropertyMetadata((bool)true, FrameworkPropertyMetadataOptions.AffectsArrange));
+                new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsArrange));
 
         /// <summary>
         /// Gets or sets the <see cref="IsCircle"/> property.  
@@ -42,7 +42,7 @@ namespace SellaNex.Layouts
 		public static readonly DependencyProperty IsClosingGeometryProperty =
             DependencyProperty.Register
             ("IsClosingGeometry", typeof(bool), typeof(IFWCircularPanel),
-                new FrameworkPropertyMetadata((bool)true, FrameworkPropertyMetadataOptions.AffectsArrange));
+                new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsArrange));
 
         /// <summary>
         /// Gets or sets the <see cref="IsClosingGeometry"/> property. 

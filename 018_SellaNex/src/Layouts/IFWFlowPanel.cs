@@ -423,7 +423,7 @@ namespace SellaNex.Layouts
         private static object CoerceMaxVisibleItems(DependencyObject d, object value)
         {
             // At least 3, so that there is always one item on each side of the pivot.
-            return (int)Math.Max(3, (int)value);
+            return Math.Max(3, (int)value);
         }
 
         /// <summary>
@@ -483,7 +483,7 @@ namespace SellaNex.Layouts
         private static object CoerceCurtainAperture(DependencyObject d, object value)
         {
             // Negative apertures are clamped to 0, which removes the linear centre zone.
-            return (double)Math.Max(0, (double)value);
+            return Math.Max(0, (double)value);
         }
 
         /// <summary>
@@ -518,7 +518,7 @@ namespace SellaNex.Layouts
         {
             // Kept within [0, 1], so the wing spacing never exceeds the free half-width left
             // beside the curtain.
-            return (double)Math.Min(1.0, Math.Max(0.0, (double)value));
+            return Math.Min(1.0, Math.Max(0.0, (double)value));
         }
 
         /// <summary>
@@ -553,7 +553,7 @@ namespace SellaNex.Layouts
         {
             // Negative values are rejected because they would make the scale divisor reach 0 or
             // below.
-            return (double)Math.Max(0.0, (double)value);
+            return Math.Max(0.0, (double)value);
         }
 
         /// <summary>
@@ -1102,7 +1102,7 @@ namespace SellaNex.Layouts
                 StopOffsetAnimation();
                 // This indexes Children by SelectedIndex, which assumes each item has exactly one
                 // child at the same index.
-                m_refSelectedItem = (UIElement)Children[m_parentSelector.SelectedIndex];
+                m_refSelectedItem = Children[m_parentSelector.SelectedIndex];
                 AnimateToItem(m_parentSelector.SelectedIndex);
             }
         }

@@ -79,7 +79,7 @@ namespace SellaNex.Layouts3D
         #region Diameter
 
         public static readonly DependencyProperty DiameterProperty = DependencyProperty.Register("Diameter", typeof(double), typeof(IFWCarouselPanel)
-            , new FrameworkPropertyMetadata((double)300.0, OnDiameterChanged));
+            , new FrameworkPropertyMetadata(300.0, OnDiameterChanged));
 
         /// <summary>
         /// Gets or sets the Diameter property.  This dependency property 
@@ -157,7 +157,7 @@ namespace SellaNex.Layouts3D
         #region ObservationAngle
 
         public static readonly DependencyProperty ObservationAngleProperty = DependencyProperty.Register("ObservationAngle", typeof(double), typeof(IFWCarouselPanel)
-            , new FrameworkPropertyMetadata((double)0.0, OnObservationAngleChanged));
+            , new FrameworkPropertyMetadata(0.0, OnObservationAngleChanged));
 
         /// <summary>
         /// Gets or sets the ObservationAngle property.  This dependency property 
@@ -234,7 +234,7 @@ namespace SellaNex.Layouts3D
         #region RotationAngle
 
         public static readonly DependencyProperty RotationAngleProperty = DependencyProperty.Register("RotationAngle", typeof(double), typeof(IFWCarouselPanel)
-            , new FrameworkPropertyMetadata((double)0.0, OnRotationAngleChanged));
+            , new FrameworkPropertyMetadata(0.0, OnRotationAngleChanged));
 
         /// <summary>
         /// Gets or sets the RotationAngle property.  This dependency property 
@@ -299,7 +299,7 @@ namespace SellaNex.Layouts3D
         #region IsForcingFrontItemSelection
 
         public static readonly DependencyProperty IsForcingFrontItemSelectionProperty = DependencyProperty.Register("IsForcingFrontItemSelection", typeof(bool), typeof(IFWCarouselPanel)
-            , new FrameworkPropertyMetadata((bool)false, OnIsForcingFrontItemSelectionChanged));
+            , new FrameworkPropertyMetadata(false, OnIsForcingFrontItemSelectionChanged));
 
         /// <summary>
         /// Gets or sets the IsForcingFrontItemSelection property.  This dependency property 
@@ -873,7 +873,7 @@ namespace SellaNex.Layouts3D
 
             // Focal length for a unit-wide image plane: 0.5 / tan(FOV/2). With a 45 degree FOV it
             // is about 1.207.
-            m_focalLength = 0.5 / Math.Tan((((PerspectiveCamera)camera).FieldOfView / 360.0) * Math.PI);
+            m_focalLength = 0.5 / Math.Tan((camera.FieldOfView / 360.0) * Math.PI);
 
             return camera;
         }
@@ -961,7 +961,7 @@ namespace SellaNex.Layouts3D
             if (IsForcingFrontItemSelection && m_parentSelector != null)
             {
                 if (m_parentSelector.SelectedIndex >= 0 &&
-                    m_parentSelector.ItemContainerGenerator.ContainerFromIndex(m_parentSelector.SelectedIndex) == (UIElement)visual)
+                    m_parentSelector.ItemContainerGenerator.ContainerFromIndex(m_parentSelector.SelectedIndex) == visual)
                 {
                     // The selected container has been just been removed,
                     // reposition the panel on this space

@@ -92,7 +92,7 @@ namespace SellaNex.Controls.Advanced
             DependencyProperty.Register("Command",
                                         typeof(ICommand),
                                         typeof(IFWConfirmButton),
-                                        new FrameworkPropertyMetadata((ICommand)null, OnCommandChanged));
+                                        new FrameworkPropertyMetadata(null, OnCommandChanged));
 
         public ICommand Command
         {
@@ -120,7 +120,7 @@ namespace SellaNex.Controls.Advanced
             DependencyProperty.Register("CommandTarget",
                                         typeof(IInputElement),
                                         typeof(IFWConfirmButton),
-                                        new FrameworkPropertyMetadata((IInputElement)null, OnCommandTargetChanged));
+                                        new FrameworkPropertyMetadata(null, OnCommandTargetChanged));
 
         public IInputElement CommandTarget
         {
@@ -146,7 +146,7 @@ namespace SellaNex.Controls.Advanced
             DependencyProperty.Register("CommandParameter",
                                         typeof(Object),
                                         typeof(IFWConfirmButton),
-                                        new FrameworkPropertyMetadata((Object)null, OnCommandParameterChanged));
+                                        new FrameworkPropertyMetadata(null, OnCommandParameterChanged));
 
         public Object CommandParameter
         {

@@ -159,7 +159,7 @@ namespace SellaNex.Controls.Advanced
         /// <summary>
         /// Bottom by default; any value other than Top gives Bottom placement.
         /// </summary>
-        public static readonly DependencyProperty ValuesPositionProperty = DependencyProperty.Register("ValuesPosition", typeof(ValuesPositions), typeof(IFWDropDownListBox), new FrameworkPropertyMetadata((ValuesPositions)ValuesPositions.Bottom, new PropertyChangedCallback(OnValuesPositionChanged)));
+        public static readonly DependencyProperty ValuesPositionProperty = DependencyProperty.Register("ValuesPosition", typeof(ValuesPositions), typeof(IFWDropDownListBox), new FrameworkPropertyMetadata(ValuesPositions.Bottom, new PropertyChangedCallback(OnValuesPositionChanged)));
         public static readonly DependencyProperty AllowsUndefinedValueProperty = DependencyProperty.Register("AllowsUndefinedValue", typeof(bool), typeof(IFWDropDownListBox), new FrameworkPropertyMetadata(false, new PropertyChangedCallback(OnAllowsUndefinedValueChanged)));
         /// <summary>
         /// Default text shown on the unselect button.

@@ -34,7 +34,7 @@ namespace SellaNex.Controls.Behaviors
 
         public static readonly DependencyProperty AdornerLayerElementProperty
          = DependencyProperty.Register("AdornerLayerElement", typeof(FrameworkElement),
-         typeof(IFWAddAdornerBehavior), new FrameworkPropertyMetadata((FrameworkElement)null, OnAdornerLayerElementChanged));
+         typeof(IFWAddAdornerBehavior), new FrameworkPropertyMetadata(null, OnAdornerLayerElementChanged));
 
         public FrameworkElement AdornerLayerElement
         {

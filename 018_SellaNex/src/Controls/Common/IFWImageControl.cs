@@ -235,13 +235,13 @@ namespace SellaNex.Controls.Common
                 refOldValue.BitmapChanged -= OnBitmapChanged;
                 SetIsImageLoading(false);
 
-                ((IFWDisposableObject)refOldValue).RemoveReference();
+                refOldValue.RemoveReference();
             }
 
             if (refNewValue != null)
             {
                 // Add new bitmap reference
-                ((IFWDisposableObject)refNewValue).AddReference();
+                refNewValue.AddReference();
 
                 // Listen for future changes
                 refNewValue.BitmapChanged += OnBitmapChanged;

@@ -448,7 +448,7 @@ namespace SellaNex.Controls.Common
         /// </summary>
         public object ObjectToEdit
         {
-            get { return (object)GetValue(ObjectToEditProperty); }
+            get { return GetValue(ObjectToEditProperty); }
             set { SetValue(ObjectToEditProperty, value); }
         }
         #endregion

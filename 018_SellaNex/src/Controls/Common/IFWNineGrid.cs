@@ -173,16 +173,16 @@ namespace SellaNex.Controls.Common
         public static readonly DependencyProperty
             CornerTopLeftProperty = DependencyProperty.Register("CornerTopLeft",
                 typeof(BitmapImage), typeof(IFWNineGrid),
-                new FrameworkPropertyMetadata((PropertyChangedCallback)null));
+                new FrameworkPropertyMetadata(null));
 
-        public static readonly DependencyProperty CornerTopRightProperty = DependencyProperty.Register("CornerTopRight", typeof(BitmapImage), typeof(IFWNineGrid), new FrameworkPropertyMetadata((PropertyChangedCallback)null));
-        public static readonly DependencyProperty CornerBottomLeftProperty = DependencyProperty.Register("CornerBottomLeft", typeof(BitmapImage), typeof(IFWNineGrid), new FrameworkPropertyMetadata((PropertyChangedCallback)null));
-        public static readonly DependencyProperty CornerBottomRightProperty = DependencyProperty.Register("CornerBottomRight", typeof(BitmapImage), typeof(IFWNineGrid), new FrameworkPropertyMetadata((PropertyChangedCallback)null));
-        public static readonly DependencyProperty SideTopProperty = DependencyProperty.Register("SideTop", typeof(BitmapImage), typeof(IFWNineGrid), new FrameworkPropertyMetadata((PropertyChangedCallback)null));
-        public static readonly DependencyProperty SideLeftProperty = DependencyProperty.Register("SideLeft", typeof(BitmapImage), typeof(IFWNineGrid), new FrameworkPropertyMetadata((PropertyChangedCallback)null));
-        public static readonly DependencyProperty SideRightProperty = DependencyProperty.Register("SideRight", typeof(BitmapImage), typeof(IFWNineGrid), new FrameworkPropertyMetadata((PropertyChangedCallback)null));
-        public static readonly DependencyProperty SideBottomProperty = DependencyProperty.Register("SideBottom", typeof(BitmapImage), typeof(IFWNineGrid), new FrameworkPropertyMetadata((PropertyChangedCallback)null));
-        public static readonly DependencyProperty CenterProperty = DependencyProperty.Register("Center", typeof(BitmapImage), typeof(IFWNineGrid), new FrameworkPropertyMetadata((PropertyChangedCallback)null));
+        public static readonly DependencyProperty CornerTopRightProperty = DependencyProperty.Register("CornerTopRight", typeof(BitmapImage), typeof(IFWNineGrid), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty CornerBottomLeftProperty = DependencyProperty.Register("CornerBottomLeft", typeof(BitmapImage), typeof(IFWNineGrid), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty CornerBottomRightProperty = DependencyProperty.Register("CornerBottomRight", typeof(BitmapImage), typeof(IFWNineGrid), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty SideTopProperty = DependencyProperty.Register("SideTop", typeof(BitmapImage), typeof(IFWNineGrid), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty SideLeftProperty = DependencyProperty.Register("SideLeft", typeof(BitmapImage), typeof(IFWNineGrid), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty SideRightProperty = DependencyProperty.Register("SideRight", typeof(BitmapImage), typeof(IFWNineGrid), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty SideBottomProperty = DependencyProperty.Register("SideBottom", typeof(BitmapImage), typeof(IFWNineGrid), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty CenterProperty = DependencyProperty.Register("Center", typeof(BitmapImage), typeof(IFWNineGrid), new FrameworkPropertyMetadata(null));
 
         public BitmapImage CornerTopLeft { get { return (BitmapImage)GetValue(CornerTopLeftProperty); } set { SetValue(CornerTopLeftProperty, value); } }
         public BitmapImage CornerTopRight { get { return (BitmapImage)GetValue(CornerTopRightProperty); } set { SetValue(CornerTopRightProperty, value); } }

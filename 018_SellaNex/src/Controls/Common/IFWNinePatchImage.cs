@@ -256,15 +256,15 @@ namespace SellaNex.Controls.Common
                 {
                     //top left
                     if (nNPLeft != 0)
-                        drawingContext.DrawImage(CreateCroppedBitmap(Source as BitmapSource, 0, 0, nNPLeft, nNPTop), new Rect(0, 0, fTargetNPLeft, fTargetNPTop));
+                        drawingContext.DrawImage(CreateCroppedBitmap(Source, 0, 0, nNPLeft, nNPTop), new Rect(0, 0, fTargetNPLeft, fTargetNPTop));
 
                     //top middle
                     if (nNPRight - nNPLeft != 0)
-                        drawingContext.DrawImage(CreateCroppedBitmap(Source as BitmapSource, nNPLeft, 0, nNPRight, nNPTop), new Rect(fTargetNPLeft, 0, fTargetNPRight - fTargetNPLeft, fTargetNPTop));
+                        drawingContext.DrawImage(CreateCroppedBitmap(Source, nNPLeft, 0, nNPRight, nNPTop), new Rect(fTargetNPLeft, 0, fTargetNPRight - fTargetNPLeft, fTargetNPTop));
 
                     //top right
                     if (Source.PixelWidth - nNPRight != 0)
-                        drawingContext.DrawImage(CreateCroppedBitmap(Source as BitmapSource, nNPRight, 0, Source.PixelWidth, nNPTop), new Rect(fTargetNPRight, 0, ActualWidth - fTargetNPRight, fTargetNPTop));
+                        drawingContext.DrawImage(CreateCroppedBitmap(Source, nNPRight, 0, Source.PixelWidth, nNPTop), new Rect(fTargetNPRight, 0, ActualWidth - fTargetNPRight, fTargetNPTop));
                 }
 
                 //Render the middle row
@@ -272,15 +272,15 @@ namespace SellaNex.Controls.Common
                 {
                     //middle left
                     if (nNPLeft != 0)
-                        drawingContext.DrawImage(CreateCroppedBitmap(Source as BitmapSource, 0, nNPTop, nNPLeft, nNPbottom), new Rect(0, fTargetNPTop, fTargetNPLeft, fTargetNPbottom - fTargetNPTop));
+                        drawingContext.DrawImage(CreateCroppedBitmap(Source, 0, nNPTop, nNPLeft, nNPbottom), new Rect(0, fTargetNPTop, fTargetNPLeft, fTargetNPbottom - fTargetNPTop));
 
                     //middle middle
                     if (nNPRight - nNPLeft != 0)
-                        drawingContext.DrawImage(CreateCroppedBitmap(Source as BitmapSource, nNPLeft, nNPTop, nNPRight, nNPbottom), new Rect(fTargetNPLeft, fTargetNPTop, fTargetNPRight - fTargetNPLeft, fTargetNPbottom - fTargetNPTop));
+                        drawingContext.DrawImage(CreateCroppedBitmap(Source, nNPLeft, nNPTop, nNPRight, nNPbottom), new Rect(fTargetNPLeft, fTargetNPTop, fTargetNPRight - fTargetNPLeft, fTargetNPbottom - fTargetNPTop));
 
                     //middle right
                     if (Source.PixelWidth - nNPRight != 0)
-                        drawingContext.DrawImage(CreateCroppedBitmap(Source as BitmapSource, nNPRight, nNPTop, Source.PixelWidth, nNPbottom), new Rect(fTargetNPRight, fTargetNPTop, ActualWidth - fTargetNPRight, fTargetNPbottom - fTargetNPTop));
+                        drawingContext.DrawImage(CreateCroppedBitmap(Source, nNPRight, nNPTop, Source.PixelWidth, nNPbottom), new Rect(fTargetNPRight, fTargetNPTop, ActualWidth - fTargetNPRight, fTargetNPbottom - fTargetNPTop));
                 }
 
                 //Render the bottom row
@@ -288,15 +288,15 @@ namespace SellaNex.Controls.Common
                 {
                     //bottom left
                     if (nNPLeft != 0)
-                        drawingContext.DrawImage(CreateCroppedBitmap(Source as BitmapSource, 0, nNPbottom, nNPLeft, Source.PixelHeight), new Rect(0, fTargetNPbottom, fTargetNPLeft, ActualHeight - fTargetNPbottom));
+                        drawingContext.DrawImage(CreateCroppedBitmap(Source, 0, nNPbottom, nNPLeft, Source.PixelHeight), new Rect(0, fTargetNPbottom, fTargetNPLeft, ActualHeight - fTargetNPbottom));
 
                     //bottom middle
                     if (nNPRight - nNPLeft != 0)
-                        drawingContext.DrawImage(CreateCroppedBitmap(Source as BitmapSource, nNPLeft, nNPbottom, nNPRight, Source.PixelHeight), new Rect(fTargetNPLeft, fTargetNPbottom, fTargetNPRight - fTargetNPLeft, ActualHeight - fTargetNPbottom));
+                        drawingContext.DrawImage(CreateCroppedBitmap(Source, nNPLeft, nNPbottom, nNPRight, Source.PixelHeight), new Rect(fTargetNPLeft, fTargetNPbottom, fTargetNPRight - fTargetNPLeft, ActualHeight - fTargetNPbottom));
 
                     //bottom right
                     if (Source.PixelWidth - nNPRight != 0)
-                        drawingContext.DrawImage(CreateCroppedBitmap(Source as BitmapSource, nNPRight, nNPbottom, Source.PixelWidth, Source.PixelHeight), new Rect(fTargetNPRight, fTargetNPbottom, ActualWidth - fTargetNPRight, ActualHeight - fTargetNPbottom));
+                        drawingContext.DrawImage(CreateCroppedBitmap(Source, nNPRight, nNPbottom, Source.PixelWidth, Source.PixelHeight), new Rect(fTargetNPRight, fTargetNPbottom, ActualWidth - fTargetNPRight, ActualHeight - fTargetNPbottom));
                 }
             }
         }

@@ -122,7 +122,7 @@ namespace SellaNex.Controls.Common
         /// </remarks>
         public static readonly DependencyProperty SourceProperty = DependencyProperty.Register("Source",
                 typeof(string), typeof(IFWObject3DControl),
-                new FrameworkPropertyMetadata((string)null,
+                new FrameworkPropertyMetadata(null,
                     OnSourceChanged));
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace SellaNex.Controls.Common
         /// </remarks>
         public static readonly DependencyProperty Model3DProperty = DependencyProperty.Register("Model3D",
                 typeof(Visual3D), typeof(IFWObject3DControl),
-                new FrameworkPropertyMetadata((Visual3D)null,
+                new FrameworkPropertyMetadata(null,
                     OnModel3DChanged));
 
         /// <summary>
@@ -2295,7 +2295,7 @@ namespace SellaNex.Controls.Common
             {
                 if (model.Content != null)
                 {
-                    EnableLights((Model3D)model.Content, enabled);
+                    EnableLights(model.Content, enabled);
                 }
                 foreach (var child in model.Children)
                 {
@@ -2433,7 +2433,7 @@ namespace SellaNex.Controls.Common
             {
                 if (model.Content != null)
                 {
-                    SaveDefaultLights((Model3D)model.Content);
+                    SaveDefaultLights(model.Content);
                 }
                 foreach (var child in model.Children)
                 {

@@ -342,7 +342,7 @@ namespace SellaNex.Controls.Common
 
                     if (!this.IsWithinElementBounds(ptPositionRelativeToParent))
                     {
-                        e.Device.Capture((IInputElement)null);
+                        e.Device.Capture(null);
                     }
                 }
                 catch (Exception) { }

@@ -407,7 +407,7 @@ namespace SellaNex.Controls.Common
                 {
                     for (int x = 0; x < nBrushSize; x++)
                     {
-                        byte* pCurrent = (byte*)pStart;
+                        byte* pCurrent = pStart;
 
                         // Pixels already fully transparent are skipped, so they are counted once
                         // only as erased.
@@ -446,7 +446,7 @@ namespace SellaNex.Controls.Common
 
                 // If the image had no visible pixels the maximum is zero, and the ratio becomes
                 // NaN or infinity.
-                double dRatio = (double) m_nErasedPixels/(double) m_nMaxErasedPixels;
+                double dRatio = m_nErasedPixels / (double) m_nMaxErasedPixels;
                 
                 SetScratchedRatio((int)(dRatio * 100d));
             }

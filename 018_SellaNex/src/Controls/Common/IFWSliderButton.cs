@@ -109,7 +109,7 @@ namespace SellaNex.Controls.Common
         {
             // A move counts as a drag step only while the thumb holds capture and the left button
             // is still down.
-            if ((Object)e.MouseDevice.Captured == m_PARTThumb
+            if (e.MouseDevice.Captured == m_PARTThumb
                 && e.LeftButton == MouseButtonState.Pressed
                 && IFWInputHelpers.MouseEventIsNotATouch(e))
             {
@@ -131,7 +131,7 @@ namespace SellaNex.Controls.Common
         /// <param name="e">The <see cref="System.Windows.Input.MouseButtonEventArgs"/> instance containing the event data.</param>
         private void OnPARTThumbMouseUp(object sender, MouseButtonEventArgs e)
         {
-            if ((Object)e.MouseDevice.Captured == m_PARTThumb && e.ChangedButton == MouseButton.Left && e.LeftButton == MouseButtonState.Released && IFWInputHelpers.MouseEventIsNotATouch(e))
+            if (e.MouseDevice.Captured == m_PARTThumb && e.ChangedButton == MouseButton.Left && e.LeftButton == MouseButtonState.Released && IFWInputHelpers.MouseEventIsNotATouch(e))
             {
                 try
                 {
@@ -199,7 +199,7 @@ namespace SellaNex.Controls.Common
         /// feedback turns on at 225 px.
         /// </summary>
         public static readonly DependencyProperty ValidationThresholdProperty =
-                DependencyProperty.Register("ValidationThreshold", typeof(double), typeof(IFWSliderButton), new FrameworkPropertyMetadata((Double)0.9));
+                DependencyProperty.Register("ValidationThreshold", typeof(double), typeof(IFWSliderButton), new FrameworkPropertyMetadata(0.9));
 
         public Double ValidationThreshold
         {
@@ -215,7 +215,7 @@ namespace SellaNex.Controls.Common
         /// returns in 180 ms.
         /// </summary>
         public static readonly DependencyProperty ReturnSpeedProperty =
-                DependencyProperty.Register("ReturnSpeed", typeof(double), typeof(IFWSliderButton), new FrameworkPropertyMetadata((Double)1000d));
+                DependencyProperty.Register("ReturnSpeed", typeof(double), typeof(IFWSliderButton), new FrameworkPropertyMetadata(1000d));
 
         public Double ReturnSpeed
         {

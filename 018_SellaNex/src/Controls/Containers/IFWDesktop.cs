@@ -657,8 +657,8 @@ namespace SellaNex.Controls.Containers
                 }
 
                 TranslateTransform refMultiTouchTranslateTransform = new TranslateTransform();
-                refMultiTouchTranslateTransform.X = (double)multitouchGestureEvent.AffineTransformation2D.fTx;
-                refMultiTouchTranslateTransform.Y = (double)multitouchGestureEvent.AffineTransformation2D.fTy;
+                refMultiTouchTranslateTransform.X = multitouchGestureEvent.AffineTransformation2D.fTx;
+                refMultiTouchTranslateTransform.Y = multitouchGestureEvent.AffineTransformation2D.fTy;
                 refTransformGroup.Children.Add(refMultiTouchTranslateTransform);
 
                 // Scaling
@@ -677,8 +677,8 @@ namespace SellaNex.Controls.Containers
                 }
 
                 ScaleTransform refMultiTouchScaleTransform = new ScaleTransform();
-                refMultiTouchScaleTransform.CenterX = (double)multitouchGestureEvent.AffineTransformation2D.fScaleCenterX;
-                refMultiTouchScaleTransform.CenterY = (double)multitouchGestureEvent.AffineTransformation2D.fScaleCenterY;
+                refMultiTouchScaleTransform.CenterX = multitouchGestureEvent.AffineTransformation2D.fScaleCenterX;
+                refMultiTouchScaleTransform.CenterY = multitouchGestureEvent.AffineTransformation2D.fScaleCenterY;
                 // The matrix uses the clamped factor, the same one the size below uses.
                 refMultiTouchScaleTransform.ScaleX = dTempScaleFactor;
                 refMultiTouchScaleTransform.ScaleY = dTempScaleFactor;

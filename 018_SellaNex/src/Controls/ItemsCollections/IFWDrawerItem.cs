@@ -18,16 +18,16 @@ namespace SellaNex.Controls.ItemsCollections
 			}
 			set
 			{
-				SetValue(PositionProperty, (object)value);
+				SetValue(PositionProperty, value);
 			}
 		}
 
 		static IFWDrawerItem()
 		{
-			PositionProperty = DependencyProperty.Register("Position", typeof(IFWDrawerSections), typeof(IFWDrawerItem), (PropertyMetadata)new FrameworkPropertyMetadata((object)IFWDrawerSections.Content));
+			PositionProperty = DependencyProperty.Register("Position", typeof(IFWDrawerSections), typeof(IFWDrawerItem), new FrameworkPropertyMetadata(IFWDrawerSections.Content));
 			// Makes the control take its look from a default style keyed by this type instead of
 			// the ContentControl style.
-			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(IFWDrawerItem), (PropertyMetadata)new FrameworkPropertyMetadata((object)typeof(IFWDrawerItem)));
+			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(IFWDrawerItem), new FrameworkPropertyMetadata(typeof(IFWDrawerItem)));
 		}
 	}
 }

@@ -347,7 +347,7 @@ namespace SellaNex.Controls.ItemsCollections
             Console.WriteLine("Dispose SV");
 
             // Dispose
-            FrameworkElement refFEParent = this as FrameworkElement;
+            FrameworkElement refFEParent = this;
             // Disposal of the element runs before Clear, which in turn disposes and removes each
             // item container.
             if (refFEParent != null) refFEParent.DisposeGeneric();

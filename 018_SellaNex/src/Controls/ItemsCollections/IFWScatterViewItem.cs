@@ -2649,7 +2649,7 @@ namespace SellaNex.Controls.ItemsCollections
     {
       var refIFWSV = (IFWScatterViewItem)d;
       bool oldValue = (bool)e.OldValue;
-      bool newValue = (bool)refIFWSV.IsPinned;
+      bool newValue = refIFWSV.IsPinned;
 
       refIFWSV.OnIsPinnedChanged(oldValue, newValue);
     }

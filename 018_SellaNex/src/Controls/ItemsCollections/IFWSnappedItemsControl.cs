@@ -14,7 +14,7 @@ namespace SellaNex.Controls.ItemsCollections
 	/// </summary>
 	public class IFWSnappedItemsControl : ItemsControl
 	{
-		public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(IFWSnappedItemsControl), (PropertyMetadata)new FrameworkPropertyMetadata((object)Orientation.Horizontal, OnOrientationChanged));
+		public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(IFWSnappedItemsControl), new FrameworkPropertyMetadata(Orientation.Horizontal, OnOrientationChanged));
 
 		protected IFWScrollViewer m_refPARTScrollViewer;
 
@@ -28,11 +28,11 @@ namespace SellaNex.Controls.ItemsCollections
 		/// Read-only to callers; only this class and subclasses set it through SetScrollOffset,
 		/// which keeps it in step with the scroll viewer.
 		/// </summary>
-		private static readonly DependencyPropertyKey ScrollOffsetPropertyKey = DependencyProperty.RegisterReadOnly("ScrollOffset", typeof(double), typeof(IFWSnappedItemsControl), (PropertyMetadata)new FrameworkPropertyMetadata((object)0.0, OnScrollOffsetChanged));
+		private static readonly DependencyPropertyKey ScrollOffsetPropertyKey = DependencyProperty.RegisterReadOnly("ScrollOffset", typeof(double), typeof(IFWSnappedItemsControl), new FrameworkPropertyMetadata(0.0, OnScrollOffsetChanged));
 
 		public static readonly DependencyProperty ScrollOffsetProperty = ScrollOffsetPropertyKey.DependencyProperty;
 
-		public static readonly DependencyProperty WingSpanProperty = DependencyProperty.Register("WingSpan", typeof(double), typeof(IFWSnappedItemsControl), (PropertyMetadata)new FrameworkPropertyMetadata((object)0.0, OnWingSpanChanged));
+		public static readonly DependencyProperty WingSpanProperty = DependencyProperty.Register("WingSpan", typeof(double), typeof(IFWSnappedItemsControl), new FrameworkPropertyMetadata(0.0, OnWingSpanChanged));
 
 		public static readonly RoutedEvent ScrollOffsetChangedEvent = EventManager.RegisterRoutedEvent("ScrollOffsetChanged", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(IFWSnappedItemsControl));
 
@@ -46,7 +46,7 @@ namespace SellaNex.Controls.ItemsCollections
 			}
 			set
 			{
-				SetValue(OrientationProperty, (object)value);
+				SetValue(OrientationProperty, value);
 			}
 		}
 
@@ -70,7 +70,7 @@ namespace SellaNex.Controls.ItemsCollections
 
 		protected void SetScrollOffset(double value)
 		{
-			SetValue(ScrollOffsetPropertyKey, (object)value);
+			SetValue(ScrollOffsetPropertyKey, value);
 		}
 
 		private static void OnScrollOffsetChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -91,7 +91,7 @@ namespace SellaNex.Controls.ItemsCollections
 			}
 			set
 			{
-				SetValue(WingSpanProperty, (object)value);
+				SetValue(WingSpanProperty, value);
 			}
 		}
 
@@ -117,7 +117,7 @@ namespace SellaNex.Controls.ItemsCollections
 
 		protected RoutedEventArgs RaiseScrollOffsetChangedEvent()
 		{
-			return RaiseScrollOffsetChangedEvent((DependencyObject)this);
+			return RaiseScrollOffsetChangedEvent(this);
 		}
 
 		protected static RoutedEventArgs RaiseScrollOffsetChangedEvent(DependencyObject target)
@@ -169,7 +169,7 @@ namespace SellaNex.Controls.ItemsCollections
 			if (m_refPARTScrollViewer != null)
 			{
 				m_refPARTScrollViewer.ScrollChanged += OnScrollViewerScrollChanged;
-				m_refIsScrollingChangedNotifier = new IFWPropertyChangeNotifier((DependencyObject)m_refPARTScrollViewer, "IsScrolling");
+				m_refIsScrollingChangedNotifier = new IFWPropertyChangeNotifier(m_refPARTScrollViewer, "IsScrolling");
 				m_refIsScrollingChangedNotifier.ValueChanged += OnScrollViewerIsScrollingValueChanged;
 				m_refScrollViewerAnimationHelper = new IFWScrollViewerAnimationHelper();
 				m_refScrollViewerAnimationHelper.ScrollViewerToAnimate = m_refPARTScrollViewer;
@@ -244,7 +244,7 @@ namespace SellaNex.Controls.ItemsCollections
 		{
 			if (m_refPARTItemsHost != null && m_refPARTScrollViewer != null)
 			{
-				int childrenCount = VisualTreeHelper.GetChildrenCount((DependencyObject)m_refPARTItemsHost);
+				int childrenCount = VisualTreeHelper.GetChildrenCount(m_refPARTItemsHost);
 				double actualWidth = m_refPARTScrollViewer.ActualWidth;
 				double actualHeight = m_refPARTScrollViewer.ActualHeight;
 				double offset = 0.0;
@@ -252,7 +252,7 @@ namespace SellaNex.Controls.ItemsCollections
 				{
 					// Children that are not FrameworkElement keep zero points, which fail the test
 					// below and add nothing to the offset.
-					FrameworkElement child = VisualTreeHelper.GetChild((DependencyObject)m_refPARTItemsHost, i) as FrameworkElement;
+					FrameworkElement child = VisualTreeHelper.GetChild(m_refPARTItemsHost, i) as FrameworkElement;
 					Point startPoint = default(Point);
 					Point endPoint = default(Point);
 					if (child != null)
@@ -262,13 +262,13 @@ namespace SellaNex.Controls.ItemsCollections
 							// Both points are taken half an item before the child's own start and
 							// end, so the test below treats an item as visible by its centre
 							// half-shifted, and endPoint minus startPoint is still one item size.
-							startPoint = child.TranslatePoint(new Point((0.0 - child.ActualWidth) / 2.0, 0.0), (UIElement)m_refPARTScrollViewer);
-							endPoint = child.TranslatePoint(new Point(child.ActualWidth / 2.0, child.ActualHeight), (UIElement)m_refPARTScrollViewer);
+							startPoint = child.TranslatePoint(new Point((0.0 - child.ActualWidth) / 2.0, 0.0), m_refPARTScrollViewer);
+							endPoint = child.TranslatePoint(new Point(child.ActualWidth / 2.0, child.ActualHeight), m_refPARTScrollViewer);
 						}
 						else if (Orientation == Orientation.Vertical)
 						{
-							startPoint = child.TranslatePoint(new Point(0.0, (0.0 - child.ActualHeight) / 2.0), (UIElement)m_refPARTScrollViewer);
-							endPoint = child.TranslatePoint(new Point(child.ActualWidth, child.ActualHeight / 2.0), (UIElement)m_refPARTScrollViewer);
+							startPoint = child.TranslatePoint(new Point(0.0, (0.0 - child.ActualHeight) / 2.0), m_refPARTScrollViewer);
+							endPoint = child.TranslatePoint(new Point(child.ActualWidth, child.ActualHeight / 2.0), m_refPARTScrollViewer);
 						}
 					}
 					// Stops at the first item overlapping the region between WingSpan and the

@@ -265,7 +265,7 @@ namespace SellaNex.Controls.ItemsCollections
 
                 try
                 {
-                    Point ptPositionRelativeToControl = e.Device.GetPosition((IInputElement)this);
+                    Point ptPositionRelativeToControl = e.Device.GetPosition(this);
 
                     bool isInsideBoundingBox = IsInsideBoundingBox(ptPositionRelativeToControl);
 

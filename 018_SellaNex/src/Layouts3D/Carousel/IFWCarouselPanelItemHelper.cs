@@ -589,7 +589,7 @@ namespace SellaNex.Layouts3D.Carousel
 
                     // Brushes
                     m_contentBrush = new VisualBrush();
-                    m_contentBrush.Visual = m_element as Visual;
+                    m_contentBrush.Visual = m_element;
 
                     RenderOptions.SetCachingHint(m_contentBrush, CachingHint.Cache);
 

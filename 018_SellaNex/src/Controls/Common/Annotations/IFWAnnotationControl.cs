@@ -148,12 +148,12 @@ namespace SellaNex.Controls.Common.Annotations
                 oldAnnotationConfiguration.EraseAllRequested -= OnAnnotationConfigurationEraseAllRequested;
                 oldAnnotationConfiguration.IsInSnapshotModeChanged -= OnAnnotationConfigurationIsInSnapshotModeChanged;
 
-                (oldAnnotationConfiguration as IFWDisposableObject).RemoveReference();
+                oldAnnotationConfiguration.RemoveReference();
             }
 
             if ( newAnnotationConfiguration != null )
             {
-                (newAnnotationConfiguration as IFWDisposableObject).AddReference();
+                newAnnotationConfiguration.AddReference();
 
                 newAnnotationConfiguration.IsToolActivatedChanged += OnAnnotationConfigurationIsToolActivatedChanged;
                 newAnnotationConfiguration.EraseAllRequested += OnAnnotationConfigurationEraseAllRequested;

@@ -133,11 +133,11 @@ namespace SellaNex.Controls.Helpers.Image
         {
             if (refOldValue != null)
             {
-                ((IFWDisposableObject) refOldValue).RemoveReference(null);
+                refOldValue.RemoveReference(null);
             }
             if (refNewValue != null)
             {
-                ((IFWDisposableObject) refNewValue).AddReference(null);
+                refNewValue.AddReference(null);
             }
         }
 

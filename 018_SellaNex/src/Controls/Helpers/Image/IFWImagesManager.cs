@@ -173,7 +173,7 @@ namespace SellaNex.Controls.Helpers.Image
                                                                           if (currentResolution == IFWImageResolution.Custom)
                                                                           {
                                                                               if (decodePixelWidth == 0)
-                                                                                  decodePixelWidth = (int)source.OriginalWidth;
+                                                                                  decodePixelWidth = source.OriginalWidth;
                                                                               decodePixelWidth = (decodePixelWidth*2) / 3;
                                                                           }
                                                                           else

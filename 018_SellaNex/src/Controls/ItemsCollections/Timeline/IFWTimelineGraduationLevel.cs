@@ -19,7 +19,7 @@ namespace SellaNex.Controls.ItemsCollections.Timeline
             "Style",
             typeof(Style),
             typeof(IFWTimelineGraduationLevel),
-            new FrameworkPropertyMetadata((Style)null, OnStyleChanged)
+            new FrameworkPropertyMetadata(null, OnStyleChanged)
             );
 
         public Style Style

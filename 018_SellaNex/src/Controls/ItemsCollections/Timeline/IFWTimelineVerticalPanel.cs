@@ -112,7 +112,7 @@ namespace SellaNex.Controls.ItemsCollections.Timeline
 
             // Example: StartDate 08:00, Duration 10 h, ActualHeight 500; 13:00 is half the
             // duration and maps to Y = 250.
-            return new Point(0, ((double)duration.Ticks / (double)Duration.Ticks) * ActualHeight);
+            return new Point(0, (duration.Ticks / (double)Duration.Ticks) * ActualHeight);
         }
 
         /// <summary>
