@@ -508,15 +508,15 @@ namespace SellaNex.Assets.Containers
 
             // Durations and repeat delays are given in seconds and turned into ticks. For example,
             // 0.5 s is 5,000,000 ticks. A null combiner means the target value is absolute.
-            IFWDoubleAnimationTask animatedMoveXTask = new IFWDoubleAnimationTask(0, this, "X", dX, (long)TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, (long)TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
-            IFWDoubleAnimationTask animatedMoveYTask = new IFWDoubleAnimationTask(0, this, "Y", dY, (long)TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, (long)TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
+            IFWDoubleAnimationTask animatedMoveXTask = new IFWDoubleAnimationTask(0, this, "X", dX, TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
+            IFWDoubleAnimationTask animatedMoveYTask = new IFWDoubleAnimationTask(0, this, "Y", dY, TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
             // The Width and Height tasks write through the overridden properties, so the base
             // class limits set in the constructor (50 to 4000) still apply to each animated step.
-            IFWDoubleAnimationTask animatedResizeWidthTask = new IFWDoubleAnimationTask(0, this, "Width", dWidth, (long)TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, (long)TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
-            IFWDoubleAnimationTask animatedResizeHeightTask = new IFWDoubleAnimationTask(0, this, "Height", dHeight, (long)TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, (long)TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
+            IFWDoubleAnimationTask animatedResizeWidthTask = new IFWDoubleAnimationTask(0, this, "Width", dWidth, TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
+            IFWDoubleAnimationTask animatedResizeHeightTask = new IFWDoubleAnimationTask(0, this, "Height", dHeight, TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
             // Orientation uses the same absolute animation. The angle is not normalized, so 720
             // makes two full turns from 0.
-            IFWDoubleAnimationTask animatedRotateTask = new IFWDoubleAnimationTask(0, this, "Orientation", dAngle, (long)TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, (long)TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
+            IFWDoubleAnimationTask animatedRotateTask = new IFWDoubleAnimationTask(0, this, "Orientation", dAngle, TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
 
             ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(animatedMoveXTask);
             ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(animatedMoveYTask);
@@ -566,8 +566,8 @@ namespace SellaNex.Assets.Containers
             // Inertia is stopped and both axes are batched, so X and Y tween in step.
             ServicesLocator.Resolve<IIFWTasksSchedulerService>().StartBatchTasksRegistrations();
 
-            IFWDoubleAnimationTask animatedMoveXTask = new IFWDoubleAnimationTask(0, this, "X", dX, (long)TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, (long)TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
-            IFWDoubleAnimationTask animatedMoveYTask = new IFWDoubleAnimationTask(0, this, "Y", dY, (long)TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, (long)TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
+            IFWDoubleAnimationTask animatedMoveXTask = new IFWDoubleAnimationTask(0, this, "X", dX, TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
+            IFWDoubleAnimationTask animatedMoveYTask = new IFWDoubleAnimationTask(0, this, "Y", dY, TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
 
             ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(animatedMoveXTask);
             ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(animatedMoveYTask);
@@ -615,8 +615,8 @@ namespace SellaNex.Assets.Containers
 
             // The combiner adds the offset to the value at the start of the animation. For
             // example, starting at X = 100 with dX = 30 ends at 130.
-            IFWDoubleAnimationTask animatedMoveXTask = new IFWDoubleAnimationTask(0, this, "X", dX, (long)TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, (double dStartValue, double dOffset) => dStartValue + dOffset, (long)TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
-            IFWDoubleAnimationTask animatedMoveYTask = new IFWDoubleAnimationTask(0, this, "Y", dY, (long)TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, (double dStartValue, double dOffset) => dStartValue + dOffset, (long)TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
+            IFWDoubleAnimationTask animatedMoveXTask = new IFWDoubleAnimationTask(0, this, "X", dX, TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, (double dStartValue, double dOffset) => dStartValue + dOffset, TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
+            IFWDoubleAnimationTask animatedMoveYTask = new IFWDoubleAnimationTask(0, this, "Y", dY, TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, (double dStartValue, double dOffset) => dStartValue + dOffset, TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
 
             ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(animatedMoveXTask);
             ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(animatedMoveYTask);
@@ -658,7 +658,7 @@ namespace SellaNex.Assets.Containers
                             bool bResetAtEnd)
         {
             // RotateTo neither stops inertia nor opens a batch, unlike the move actions.
-            IFWDoubleAnimationTask animatedRotateTask = new IFWDoubleAnimationTask(0, this, "Orientation", dAngle, (long)TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, (long)TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
+            IFWDoubleAnimationTask animatedRotateTask = new IFWDoubleAnimationTask(0, this, "Orientation", dAngle, TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, null, TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
             ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(animatedRotateTask);
         }
 
@@ -696,7 +696,7 @@ namespace SellaNex.Assets.Containers
                             bool bResetAtEnd)
         {
             // The offset is added to the starting orientation. For example, 45 plus 90 gives 135.
-            IFWDoubleAnimationTask animatedRotateTask = new IFWDoubleAnimationTask(0, this, "Orientation", dAngle, (long)TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, (double dStartValue, double dOffset) => dStartValue + dOffset, (long)TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
+            IFWDoubleAnimationTask animatedRotateTask = new IFWDoubleAnimationTask(0, this, "Orientation", dAngle, TimeSpan.FromSeconds(dDuration).Ticks, eTweeningTypes, nRunningCount, eRepeatBehavior, (double dStartValue, double dOffset) => dStartValue + dOffset, TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks, bResetAtEnd);
             ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(animatedRotateTask);
         }
 

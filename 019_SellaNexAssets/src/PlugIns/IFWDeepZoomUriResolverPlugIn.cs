@@ -63,7 +63,7 @@ namespace SellaNex.Assets.PlugIns
             // Source is set only when a domain component was requested and it is a Deep Zoom one.
             if (refResolutionInfo.UriResolutionConfiguration.ShallResolveDomainComponent && refResult.DomainComponent as IFWDeepZoomDCVM != null)
             {
-                ((refResult.DomainComponent as IFWDeepZoomDCVM) as IFWDataVM).Source = refResolutionInfo.Uri;
+                (refResult.DomainComponent as IFWDeepZoomDCVM).Source = refResolutionInfo.Uri;
                 bRet = true;
             }
 

@@ -73,7 +73,7 @@ namespace SellaNex.Assets.PlugIns
 
                 if (refResult.DomainComponent as IFWXmlFileDataSourceDCVM != null)
                 {
-                    ((refResult.DomainComponent as IFWXmlFileDataSourceDCVM) as IFWXmlFileDataSourceDCVM).Source = refResolutionInfo.Uri;
+                    (refResult.DomainComponent as IFWXmlFileDataSourceDCVM).Source = refResolutionInfo.Uri;
                     bRet = true;
                 }
                 if (refResult.DomainComponent as IFWExternalAssetDCVM != null)

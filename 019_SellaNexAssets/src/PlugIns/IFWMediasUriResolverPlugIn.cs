@@ -151,37 +151,37 @@ namespace SellaNex.Assets.PlugIns
             {
                 if (refResult.DomainComponent as IFWImageDCVM != null)
                 {
-                    ((refResult.DomainComponent as IFWImageDCVM) as IFWDataVM).Source = refResolutionInfo.Uri;
+                    (refResult.DomainComponent as IFWImageDCVM).Source = refResolutionInfo.Uri;
                     bRet = true;
                 }
                 else if (refResult.DomainComponent as IFWVideoDCVM != null)
                 {
-                    ((refResult.DomainComponent as IFWVideoDCVM) as IFWDataVM).Source = refResolutionInfo.Uri;
+                    (refResult.DomainComponent as IFWVideoDCVM).Source = refResolutionInfo.Uri;
                     bRet = true;
                 }
                 else if (refResult.DomainComponent as IFWAudioDCVM != null)
                 {
-                    ((refResult.DomainComponent as IFWAudioDCVM) as IFWDataVM).Source = refResolutionInfo.Uri;
+                    (refResult.DomainComponent as IFWAudioDCVM).Source = refResolutionInfo.Uri;
                     bRet = true;
                 }
                 else if (refResult.DomainComponent as IFWXpsDocumentDCVM != null)
                 {
-                    ((refResult.DomainComponent as IFWXpsDocumentDCVM) as IFWDataVM).Source = refResolutionInfo.Uri;
+                    (refResult.DomainComponent as IFWXpsDocumentDCVM).Source = refResolutionInfo.Uri;
                     bRet = true;
                 }
                 else if (refResult.DomainComponent as IFWPdfDocumentDCVM != null)
                 {
-                    ((refResult.DomainComponent as IFWPdfDocumentDCVM) as IFWDataVM).Source = refResolutionInfo.Uri;
+                    (refResult.DomainComponent as IFWPdfDocumentDCVM).Source = refResolutionInfo.Uri;
                     bRet = true;
                 }
                 else if (refResult.DomainComponent as IFWObject3DDCVM != null)//cf case 11995
                 {
-                    ((refResult.DomainComponent as IFWObject3DDCVM) as IFWDataVM).Source = refResolutionInfo.Uri;
+                    (refResult.DomainComponent as IFWObject3DDCVM).Source = refResolutionInfo.Uri;
                     bRet = true;
                 }
                 else if (refResult.DomainComponent as IFWXamlStoryboardDCVM != null)//animation 2D
                 {
-                    ((refResult.DomainComponent as IFWXamlStoryboardDCVM) as IFWDataVM).Source = refResolutionInfo.Uri;
+                    (refResult.DomainComponent as IFWXamlStoryboardDCVM).Source = refResolutionInfo.Uri;
                     bRet = true;
                 }
             }

@@ -493,7 +493,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             // The nested view is cast to IFWAbstractViewVM without a type check; any other nested
             // view type would throw an InvalidCastException here.
             if (tmpVisual.ContainerInterface.NestedView != null)
-                ((IFWAbstractViewVM)tmpVisual.ContainerInterface.NestedView).AddTapListener();
+                tmpVisual.ContainerInterface.NestedView.AddTapListener();
 
             // These four helpers only act on containers of the scrolled family; other containers
             // keep their own values for those settings.
@@ -518,7 +518,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             args.NewValue.IsTapEnabled = IsTapEnabled;
 
             if (args.NewValue.NestedView != null)
-                ((IFWAbstractViewVM)args.NewValue.NestedView).AddTapListener();
+                args.NewValue.NestedView.AddTapListener();
 
             UpdateShowIcon(args.NewValue);
             UpdateResizeRatioForOpenedItem(args.NewValue);

@@ -67,7 +67,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
                     IFWPropertyChangedEventHandler<bool> value2 = (IFWPropertyChangedEventHandler<bool>)System.Delegate.Combine(handler2, value);
                     handler = System.Threading.Interlocked.CompareExchange(ref this.IFWIsTapToFlipEnabledChangedEvent, value2, handler2);
                 }
-                while ((object)handler != (object)handler2);
+                while (handler != (object)handler2);
             }
             remove
             {
@@ -81,7 +81,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
                     IFWPropertyChangedEventHandler<bool> value2 = (IFWPropertyChangedEventHandler<bool>)System.Delegate.Remove(handler2, value);
                     handler = System.Threading.Interlocked.CompareExchange(ref this.IFWIsTapToFlipEnabledChangedEvent, value2, handler2);
                 }
-                while ((object)handler != (object)handler2);
+                while (handler != (object)handler2);
             }
         }
 

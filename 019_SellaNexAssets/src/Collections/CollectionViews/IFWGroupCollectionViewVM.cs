@@ -62,7 +62,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
 
             if (refOldValue != null)
             {
-                ((IFWVisualVM)refOldValue).CurrentRendererContextChanged -= OnCollectionCurrentRendererContextChanged;
+                refOldValue.CurrentRendererContextChanged -= OnCollectionCurrentRendererContextChanged;
             }
 
             if (refNewValue != null)
@@ -72,7 +72,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
                 refNewValue.HasBeenInitializedByView = true;
                 refNewValue.IgnoreVirtualization = true;
 
-                ((IFWVisualVM)refNewValue).CurrentRendererContextChanged += OnCollectionCurrentRendererContextChanged;
+                refNewValue.CurrentRendererContextChanged += OnCollectionCurrentRendererContextChanged;
             }
 
             UpdateSelectedRenderer();
@@ -227,8 +227,8 @@ namespace SellaNex.Assets.Collections.CollectionViews
         {
             if (RequestedRenderer == "WPF 3D" &&
                 this.Collection != null &&
-                ((IFWVisualVM)this.Collection).CurrentRendererContext != null &&
-                ((IFWVisualVM)this.Collection).CurrentRendererContext == "WPF 3D")
+                Collection.CurrentRendererContext != null &&
+                Collection.CurrentRendererContext == "WPF 3D")
             {
                 this.SelectedRenderer = "WPF 3D";
             }

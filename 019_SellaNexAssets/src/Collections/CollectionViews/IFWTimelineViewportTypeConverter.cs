@@ -42,7 +42,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             if (destinationType == typeof(string))
             {
                 // A null or non-viewport value becomes a null string.
-                return vp == null ? null : ((IFWTimelineViewport)vp).ToString();
+                return vp == null ? null : vp.ToString();
             }
             return base.ConvertTo(context, culture, value, destinationType);
         }

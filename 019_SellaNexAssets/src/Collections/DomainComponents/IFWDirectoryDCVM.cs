@@ -381,7 +381,7 @@ namespace SellaNex.Assets.Collections.DomainComponents
                             // Both maps and Items are updated together. Every item in Items must
                             // have an entry in both directions, because CleanUpAssets looks each
                             // item up by key.
-                            IIFWContract refDomainComponent = (IIFWContract)refResolutionResult.DomainComponent;
+                            IIFWContract refDomainComponent = refResolutionResult.DomainComponent;
                             m_mapFilePathToDomainComponent[strFilePath] = refDomainComponent;
                             m_mapDomainComponentToFileName[refDomainComponent] = strFilePath;
                             Items.Add(refDomainComponent);

@@ -212,7 +212,7 @@ namespace SellaNex.Assets.Collections.DomainComponents
                         {
                             // The as cast gives null if the component is not an IIFWContract, and
                             // the next line then throws.
-                            refContract = result.DomainComponent as IIFWContract;
+                            refContract = result.DomainComponent;
                             // Takes a reference so the component outlives the disposal of the
                             // result below.
                             refContract.AddReference(null);

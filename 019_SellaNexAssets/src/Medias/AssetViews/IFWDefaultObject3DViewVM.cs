@@ -2288,10 +2288,10 @@ namespace SellaNex.Assets.Medias.AssetViews
                 // The reset animates the Current* properties, not
                 // XRotation/YRotation/ZRotation/Zoom. Those four stay the configured targets, and
                 // the view tracks the Current* values.
-                IFWDoubleAnimationTask dXAnimation = new IFWDoubleAnimationTask(0, this, "CurrentXRotation", XRotation, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dYAnimation = new IFWDoubleAnimationTask(0, this, "CurrentYRotation", YRotation, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dZAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZRotation", ZRotation, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dZoomAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZoom", Zoom, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask dXAnimation = new IFWDoubleAnimationTask(0, this, "CurrentXRotation", XRotation, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask dYAnimation = new IFWDoubleAnimationTask(0, this, "CurrentYRotation", YRotation, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask dZAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZRotation", ZRotation, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask dZoomAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZoom", Zoom, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
                 // This fires ViewportResetted only after the 1000 delay, so listeners see it once
                 // the four one-second animations have had time to run. If the animation duration
                 // changes, this delay has to change with it.
@@ -2387,10 +2387,10 @@ namespace SellaNex.Assets.Medias.AssetViews
                 // SetViewport accepts dX, dY, dZ and dZoom without checking them. The range
                 // attributes only constrain the composer's input, so code callers can animate
                 // outside 0..360 or 0.5..10.
-                IFWDoubleAnimationTask dXAnimation = new IFWDoubleAnimationTask(0, this, "CurrentXRotation", dX, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dYAnimation = new IFWDoubleAnimationTask(0, this, "CurrentYRotation", dY, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dZAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZRotation", dZ, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dZoomAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZoom", dZoom, (long)TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, (long)TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask dXAnimation = new IFWDoubleAnimationTask(0, this, "CurrentXRotation", dX, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask dYAnimation = new IFWDoubleAnimationTask(0, this, "CurrentYRotation", dY, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask dZAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZRotation", dZ, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask dZoomAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZoom", dZoom, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
                 // ViewportChanged carries the requested values, not whatever the Current*
                 // properties reached. This matters if another animation or user interaction
                 // interrupts this one.

@@ -391,7 +391,7 @@ namespace SellaNex.Assets.Medias.AssetViews
                 // The comparison is by reference, because both sides are cast to object. A
                 // different IFWColor instance holding the same colour still counts as a change, so
                 // both notifications fire. Assigning the instance already held does nothing.
-                if ((object)m_refToolButtonsPressedColor != (object)value)
+                if (m_refToolButtonsPressedColor != value)
                 {
                     // The field is written before either notification, so handlers that read
                     // ToolButtonsPressedColor already see the new value.
@@ -3593,8 +3593,8 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// </summary>
         private void UpdateDrawingToolsIcons()
         {
-            (AnnotationConfiguration as IFWAnnotationConfiguration).DrawingToolsIcon = DrawingToolsIcon;
-            (AnnotationConfiguration as IFWAnnotationConfiguration).DrawingToolsIconActivated = DrawingToolsIconActivated;
+            AnnotationConfiguration.DrawingToolsIcon = DrawingToolsIcon;
+            AnnotationConfiguration.DrawingToolsIconActivated = DrawingToolsIconActivated;
 
             // Stroke icons are stored as strings, so each icon value is converted with ToString
             // here.
@@ -3606,10 +3606,10 @@ namespace SellaNex.Assets.Medias.AssetViews
             m_refBrushLightStroke.SelectedStrokeIcon = AnnotationBrushLightIconSelected.ToString();
             m_refBrushLargeStroke.StrokeIcon = AnnotationBrushLargeIcon.ToString();
             m_refBrushLargeStroke.SelectedStrokeIcon = AnnotationBrushLargeIconSelected.ToString();
-            (AnnotationConfiguration as IFWAnnotationConfiguration).EraserIcon = AnnotationEraserIcon;
-            (AnnotationConfiguration as IFWAnnotationConfiguration).EraserIconSelected = AnnotationEraserIconSelected;       
-            (AnnotationConfiguration as IFWAnnotationConfiguration).WipeIcon = AnnotationWipeIcon;
-            (AnnotationConfiguration as IFWAnnotationConfiguration).TakeSnapshotIcon = AnnotationTakeSnapshotIcon;
+            AnnotationConfiguration.EraserIcon = AnnotationEraserIcon;
+            AnnotationConfiguration.EraserIconSelected = AnnotationEraserIconSelected;       
+            AnnotationConfiguration.WipeIcon = AnnotationWipeIcon;
+            AnnotationConfiguration.TakeSnapshotIcon = AnnotationTakeSnapshotIcon;
         }
         #endregion
     }

@@ -1470,7 +1470,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
             // The event is routed in Bubble mode with this component as the source. Ancestors in
             // the tree can observe the change without subscribing to this instance directly.
             RaiseEvent(new IFWTreeEventArgs(SourceParticleImageChangedTreeEvent,
-                (IFWTreeViewModel)this));
+                this));
         }
 
         /// <summary>
@@ -1537,7 +1537,7 @@ namespace SellaNex.Assets.Medias.DomainComponents
         {
             // This bubbles from this component upward with the component as the source.
             RaiseEvent(new IFWTreeEventArgs(IsLoadingChangedTreeEvent,
-                (IFWTreeViewModel)this));
+                this));
         }
 
         /// <summary>

@@ -422,7 +422,7 @@ namespace SellaNex.Assets.Shapes.AssetViews
                 eTweeningTypes,
                 nRunningCount,
                 eRepeatBehavior,
-                (EndValueInitializer<double>)null,
+                null,
                 TimeSpan.FromSeconds(dDelayBeforeRepeat).Ticks,
                 bResetAtEnd);
 

@@ -123,11 +123,11 @@ namespace SellaNex.Assets.Tags.AssetViews
             // directly.
             add
             {
-                (this as IFWTreeViewModel).AddTreeEventHandler(VisualTagAddedTreeEvent, value);
+                this.AddTreeEventHandler(VisualTagAddedTreeEvent, value);
             }
             remove
             {
-                (this as IFWTreeViewModel).RemoveTreeEventHandler(VisualTagAddedTreeEvent, value);
+                this.RemoveTreeEventHandler(VisualTagAddedTreeEvent, value);
             }
         }
 
@@ -148,11 +148,11 @@ namespace SellaNex.Assets.Tags.AssetViews
         {
             add
             {
-                (this as IFWTreeViewModel).AddTreeEventHandler(VisualTagRemovedTreeEvent, value);
+                this.AddTreeEventHandler(VisualTagRemovedTreeEvent, value);
             }
             remove
             {
-                (this as IFWTreeViewModel).RemoveTreeEventHandler(VisualTagRemovedTreeEvent, value);
+                this.RemoveTreeEventHandler(VisualTagRemovedTreeEvent, value);
             }
         }
 

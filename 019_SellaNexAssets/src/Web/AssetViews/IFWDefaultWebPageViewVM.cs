@@ -2927,12 +2927,12 @@ namespace SellaNex.Assets.Web.AssetViews
             // Reference counting stays balanced: each visual held by this view model gets exactly
             // one AddReference and one RemoveReference, both with a null key.
             if (refOldValue != null)
-                refOldValue.RemoveReference((string)null);
+                refOldValue.RemoveReference(null);
 
             // The new visual is referenced only after the old one was released, so reassigning the
             // same visual is already stopped by the Validate check.
             if (refNewValue != null)
-                refNewValue.AddReference((string)null);
+                refNewValue.AddReference(null);
         }
 
         /// <summary>
