@@ -70,7 +70,7 @@ namespace SellaNex.Presentation.Model.CollectionItemProviders
         /// </summary>
         protected void NotifyProvidedItemsChanged()
         {
-            this.RaiseEvent((IFWTreeEventArgs)new ProvidedItemsChangedEventArgs(this));
+            this.RaiseEvent(new ProvidedItemsChangedEventArgs(this));
         }
 
         protected override void FillPropertiesFrom(object refObj, IIFWServicesLocator refServicesLocator)

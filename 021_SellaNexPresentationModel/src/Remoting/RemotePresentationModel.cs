@@ -134,8 +134,8 @@ namespace SellaNex.Presentation.Model.Remoting
             // presentation.
             if (refOldValue != null)
             {
-                ((IFWObservableCollection<RemoteCompositeModel>)refOldValue).ItemAdded -= OnCollectionModelItemAdded;
-                ((IFWObservableCollection<RemoteCompositeModel>)refOldValue).ItemRemoved -= OnCollectionModelItemRemoved;
+                refOldValue.ItemAdded -= OnCollectionModelItemAdded;
+                refOldValue.ItemRemoved -= OnCollectionModelItemRemoved;
                 refOldValue.ItemRemovedWithExtendedInfos -= OnRemoteReferencesItemRemoved;
                 refOldValue.ItemAddedWithExtendedInfos -= OnRemoteReferencesItemAdded;
 
@@ -143,8 +143,8 @@ namespace SellaNex.Presentation.Model.Remoting
 
             if (refNewValue != null)
             {
-                ((IFWObservableCollection<RemoteCompositeModel>)refNewValue).ItemAdded += OnCollectionModelItemAdded;
-                ((IFWObservableCollection<RemoteCompositeModel>)refNewValue).ItemRemoved += OnCollectionModelItemRemoved;
+                refNewValue.ItemAdded += OnCollectionModelItemAdded;
+                refNewValue.ItemRemoved += OnCollectionModelItemRemoved;
                 refNewValue.ItemRemovedWithExtendedInfos += OnRemoteReferencesItemRemoved;
                 refNewValue.ItemAddedWithExtendedInfos += OnRemoteReferencesItemAdded;
             }

@@ -274,7 +274,7 @@ namespace SellaNex.Presentation.Model.Utils
             {
                 if (Char.IsControl(ch) || ch == '\'')
                 {
-                    int ich = (int)ch;
+                    int ich = ch;
                     sbOut.Append(@"\u" + ich.ToString("x4"));
                     continue;
                 }

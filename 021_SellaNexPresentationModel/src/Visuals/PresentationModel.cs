@@ -1348,7 +1348,7 @@ namespace SellaNex.Presentation.Model.Visuals
               {
                 // Only a master that is a VisualPropertyValueModel is looked into; its composite is
                 // a visual, and the lookup descends into it like a normal child.
-                VisualModel refMaster = ((refProvider as DataSourceCollectionItemProviderModel).Master as VisualPropertyValueModel).Composite as VisualModel;
+                VisualModel refMaster = ((refProvider as DataSourceCollectionItemProviderModel).Master as VisualPropertyValueModel).Composite;
                 if (refMaster.Name == strName)
                 {
                   lstResult.Add(refMaster);

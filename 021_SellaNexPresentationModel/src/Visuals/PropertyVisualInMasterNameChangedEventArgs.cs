@@ -19,7 +19,7 @@ namespace SellaNex.Presentation.Model.Visuals
 		/// <param name="refRootVisualSender">Visual holding this property.</param>
         /// <param name="refVisualModel">Visual that have changed its name.</param>
         public PropertyVisualInMasterNameChangedEventArgs(AbstractModel refRootVisualSender, VisualModel refVisualModel)
-			: base(VisualInMasterNameChangedTreeEvent, refRootVisualSender as IFWTreeViewModel)
+			: base(VisualInMasterNameChangedTreeEvent, refRootVisualSender)
 		{
         
 			// The base call registers the sender as the event source; Visual carries the renamed

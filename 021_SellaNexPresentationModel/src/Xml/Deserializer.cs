@@ -3661,7 +3661,7 @@ namespace SellaNex.Presentation.Model.Xml
             if (File.Exists(strXmlFileName))
             {
                 // A null settings object makes XmlReader.Create use its defaults.
-                XmlReaderSettings refXmlReaderSettings = (XmlReaderSettings)null; // Have to set it to null for CAS 
+                XmlReaderSettings refXmlReaderSettings = null; // Have to set it to null for CAS 
 
                 // Load the presentation
                 XDocument refXDocument;

@@ -675,7 +675,7 @@ namespace SellaNex.Presentation.Model.Xml
             {
                 // Uri.LocalPath is the unescaped path, so characters such as spaces are
                 // restored in the file name passed to FileInfo.
-                strFilePath = ((url as ExplicitUriValueModel).ExplicitUri as Uri).LocalPath;
+                strFilePath = (url as ExplicitUriValueModel).ExplicitUri.LocalPath;
             }
             return new FileInfo(strFilePath);
         }

@@ -29,7 +29,7 @@ namespace SellaNex.Presentation.Model.Conditions.Comparison
                     this.HandleOperatorChanged(refOldValue, m_refOperator);
                     // Both values are passed as object to the non-generic notification overload,
                     // unlike the operand properties.
-                    this.NotifyPropertyChanged("Operator", (object)refOldValue, (object)value);
+                    this.NotifyPropertyChanged("Operator", refOldValue, value);
                     this.RaiseOperatorChanged(refOldValue, m_refOperator);
                 }
             }
