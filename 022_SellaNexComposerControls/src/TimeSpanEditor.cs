@@ -47,7 +47,7 @@ namespace SellaNex.Composer.Controls
             Hours = newTimeSpanValue.Hours;
             Minutes = newTimeSpanValue.Minutes;
             // Milliseconds fold into the fractional seconds, e.g. 12 s 345 ms gives 12.345.
-            Seconds = Math.Round(newTimeSpanValue.Seconds + ((double)newTimeSpanValue.Milliseconds) / 1000.0, 3);
+            Seconds = Math.Round(newTimeSpanValue.Seconds + newTimeSpanValue.Milliseconds / 1000.0, 3);
 
             // Setting Value here sends the base class through OnValueChanged, which returns early
             // because the lock is still held.
@@ -197,7 +197,7 @@ namespace SellaNex.Composer.Controls
         #region Minutes Property
         public static readonly DependencyProperty MinutesProperty =
             DependencyProperty.Register("Minutes", typeof(int), typeof(TimeSpanEditor),
-            new FrameworkPropertyMetadata((int)(0), OnMinutesChanged, CoerceMinutes));
+            new FrameworkPropertyMetadata(0, OnMinutesChanged, CoerceMinutes));
 
         public int Minutes
         {
@@ -216,7 +216,7 @@ namespace SellaNex.Composer.Controls
         protected virtual void OnMinutesChanged(int oldMinutes, int newMinutes)
         {
             // update hours
-            double dHours = ((double)newMinutes) / 60.0;
+            double dHours = newMinutes / 60.0;
             // Carries whole hours out of minutes, e.g. 125 minutes adds 2 hours and leaves 5.
             if (dHours >= 1.0)
             {
@@ -241,7 +241,7 @@ namespace SellaNex.Composer.Controls
         #region Hours Property
         public static readonly DependencyProperty HoursProperty =
             DependencyProperty.Register("Hours", typeof(int), typeof(TimeSpanEditor),
-            new FrameworkPropertyMetadata((int)(0), OnHoursChanged, CoerceHours));
+            new FrameworkPropertyMetadata(0, OnHoursChanged, CoerceHours));
 
         public int Hours
         {
@@ -260,7 +260,7 @@ namespace SellaNex.Composer.Controls
         protected virtual void OnHoursChanged(int oldHours, int newHours)
         {
             // update days
-            double dDays = ((double)newHours) / 24.0;
+            double dDays = newHours / 24.0;
             // Carries whole days out of hours, e.g. 50 hours adds 2 days and leaves 2.
             if (dDays >= 1.0)
             {
@@ -291,7 +291,7 @@ namespace SellaNex.Composer.Controls
         #region Days Property
         public static readonly DependencyProperty DaysProperty =
             DependencyProperty.Register("Days", typeof(int), typeof(TimeSpanEditor),
-            new FrameworkPropertyMetadata((int)(0), OnDaysChanged, CoerceDays));
+            new FrameworkPropertyMetadata(0, OnDaysChanged, CoerceDays));
 
         public int Days
         {

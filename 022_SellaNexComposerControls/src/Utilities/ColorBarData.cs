@@ -52,7 +52,7 @@ namespace SellaNex.Composer.Controls.Utilities
             {
                 // Stops are evenly spaced over 0..1: stop i sits at i/6, so yellow is at about
                 // 0.167.
-                GradientStop stop = new GradientStop(colors[i], (double)i / (double)(colors.Length - 1));
+                GradientStop stop = new GradientStop(colors[i], i / (double)(colors.Length - 1));
                 brush.GradientStops.Add(stop);
             }
 
@@ -69,7 +69,7 @@ namespace SellaNex.Composer.Controls.Utilities
 
             for (int i = 0; i < colors.Length; i++)
             {
-                GradientStop stop = new GradientStop(colors[i], (double)i / (double)(colors.Length - 1));
+                GradientStop stop = new GradientStop(colors[i], i / (double)(colors.Length - 1));
                 brush.GradientStops.Add(stop);
             }
 

@@ -50,7 +50,7 @@ namespace SellaNex.Composer.Controls.Utilities
                     i++;
                     j = -1;
 
-                    double heightPosition = (double)i / (double)height;
+                    double heightPosition = i / (double)height;
 
                     // The left edge fades from white on the top row to near black on the last; row
                     // i of 256 gives 255 - i.
@@ -68,7 +68,7 @@ namespace SellaNex.Composer.Controls.Utilities
                 // encodement du pixel courant
                 j++;
 
-                double widthPosition = (double)j / (double)width;
+                double widthPosition = j / (double)width;
 
                 // Linear blend between the two edges; the last column reaches (width-1)/width of
                 // the way, never the full hue.
@@ -95,7 +95,7 @@ namespace SellaNex.Composer.Controls.Utilities
             Color sideUpColor = Color.FromRgb(0, 0, 0);
             Color selectedColor = Color.FromRgb(0, 0, 0);
 
-            double heightPosition = (double)position.Y / (double)height;
+            double heightPosition = (double)position.Y / height;
 
             sideDownColor.R = (byte)(255 + heightPosition * -255);
             sideDownColor.G = (byte)(255 + heightPosition * -255);
@@ -105,7 +105,7 @@ namespace SellaNex.Composer.Controls.Utilities
             sideUpColor.G = (byte)(hColor.G + heightPosition * -hColor.G);
             sideUpColor.B = (byte)(hColor.B + heightPosition * -hColor.B);
 
-            double widthPosition = (double)position.X / (double)width;
+            double widthPosition = (double)position.X / width;
 
             selectedColor.R = (byte)(sideDownColor.R + widthPosition * (sideUpColor.R - sideDownColor.R));
             selectedColor.G = (byte)(sideDownColor.G + widthPosition * (sideUpColor.G - sideDownColor.G));
