@@ -123,7 +123,7 @@ namespace IxreLio
 					}
 
 					// Progress is the fraction done, e.g. file 2 of 4 gives 0.5.
-					waitingDlg.SetProgress( (double) nCurrentIndex / (double) nTotalCount);
+					waitingDlg.SetProgress(nCurrentIndex / (double) nTotalCount);
 					nCurrentIndex++;
 				} // eo for each file
 
