@@ -100,7 +100,7 @@ namespace SellaNex.WebBrowser {
         private static void OnIsNavigationAllowedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
             var browser = (AbstractIFWWebView) d;
             var oldIsNavigationAllowed = (bool) e.OldValue;
-            var newIsNavigationAllowed = (bool) browser.IsNavigationAllowed;
+            var newIsNavigationAllowed = browser.IsNavigationAllowed;
 
             browser.OnIsNavigationAllowedChanged(oldIsNavigationAllowed, newIsNavigationAllowed);
         }

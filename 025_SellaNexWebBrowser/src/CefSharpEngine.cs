@@ -477,7 +477,7 @@ namespace SellaNex.WebBrowser
             refHost.GetHost().SendKeyEvent(new KeyEvent
             {
                 Type = KeyEventType.Char,
-                WindowsKeyCode = (int)c
+                WindowsKeyCode = c
             });
             // Send CHAR events for symbols happens only if it isn't a phisycal input
             if(!m_bIsPhysicalInput && SimulatePhysicalInputsLetters)
