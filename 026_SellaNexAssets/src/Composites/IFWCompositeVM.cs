@@ -617,7 +617,7 @@ namespace SellaNex.Assets.Composites
         {
             // Events routing
             if (m_bHasBeenDisposed) { return; }
-            var refTreeEventArgs = e as IFWTreeEventArgs;
+            var refTreeEventArgs = e;
             if (refTreeEventArgs == null) { return; }
             // A sender not found in the map is treated as the Domain part, with a warning, rather
             // than dropping the event.

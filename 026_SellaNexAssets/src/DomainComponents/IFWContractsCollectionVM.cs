@@ -71,7 +71,7 @@ namespace SellaNex.Assets.DomainComponents
                     eventValueExpected = eventValueOld;
                     IFWPropertyChangedEventHandler<IFWObservableCollection<IIFWContract>> eventValueCombination = (IFWPropertyChangedEventHandler<IFWObservableCollection<IIFWContract>>)System.Delegate.Combine(eventValueExpected, value);
                     eventValueOld = System.Threading.Interlocked.CompareExchange(ref this.m_refItemsChanged, eventValueCombination, eventValueExpected);
-                } while ((object)eventValueOld != (object)eventValueExpected);
+                } while (eventValueOld != (object)eventValueExpected);
             }
             remove
             {
@@ -84,7 +84,7 @@ namespace SellaNex.Assets.DomainComponents
                     eventValueExpected = eventValueOld;
                     IFWPropertyChangedEventHandler<IFWObservableCollection<IIFWContract>> eventVakueCombination = (IFWPropertyChangedEventHandler<IFWObservableCollection<IIFWContract>>)System.Delegate.Remove(eventValueExpected, value);
                     eventValueOld = System.Threading.Interlocked.CompareExchange(ref this.m_refItemsChanged, eventVakueCombination, eventValueExpected);
-                } while ((object)eventValueOld != (object)eventValueExpected);
+                } while (eventValueOld != (object)eventValueExpected);
             }
         }
 
@@ -134,7 +134,7 @@ namespace SellaNex.Assets.DomainComponents
                 // this collection gave it; other items are skipped.
                 foreach (IIFWContract refContract in refOldValue)
                 {
-                    IIFWReferencable refReferencable = refContract as IIFWReferencable;
+                    IIFWReferencable refReferencable = refContract;
                     if (refReferencable != null)
                         refReferencable.RemoveReference();
                 }
@@ -145,7 +145,7 @@ namespace SellaNex.Assets.DomainComponents
                 // increments references of contracts
                 foreach (IIFWContract refContract in refNewValue)
                 {
-                    IIFWReferencable refReferencable = refContract as IIFWReferencable;
+                    IIFWReferencable refReferencable = refContract;
                     if (refReferencable != null)
                         refReferencable.AddReference();
                 }

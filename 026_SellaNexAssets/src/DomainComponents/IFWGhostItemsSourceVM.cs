@@ -51,7 +51,7 @@ namespace SellaNex.Assets.DomainComponents
         do
         {
           handler_assumed = handler_old;
-          IFWTreeEventHandler<IFWCountChangedEventArgs> handler_new = (IFWTreeEventHandler<IFWCountChangedEventArgs>)Delegate.Combine(handler_assumed, (Delegate)value);
+          IFWTreeEventHandler<IFWCountChangedEventArgs> handler_new = (IFWTreeEventHandler<IFWCountChangedEventArgs>)Delegate.Combine(handler_assumed, value);
           handler_old = System.Threading.Interlocked.CompareExchange(ref m_dlgCountChanged, handler_new, handler_assumed);
         }
         while (handler_old != handler_assumed);
@@ -63,7 +63,7 @@ namespace SellaNex.Assets.DomainComponents
         do
         {
           handler_assumed = handler_old;
-          IFWTreeEventHandler<IFWCountChangedEventArgs> handler_new = (IFWTreeEventHandler<IFWCountChangedEventArgs>)Delegate.Remove(handler_assumed, (Delegate)value);
+          IFWTreeEventHandler<IFWCountChangedEventArgs> handler_new = (IFWTreeEventHandler<IFWCountChangedEventArgs>)Delegate.Remove(handler_assumed, value);
           handler_old = System.Threading.Interlocked.CompareExchange(ref m_dlgCountChanged, handler_new, handler_assumed);
         }
         while (handler_old != handler_assumed);
@@ -111,9 +111,9 @@ namespace SellaNex.Assets.DomainComponents
 
             // Each ghost gets the "GHOST" reference added when it is created, and the removal
             // branch drops that same reference when it releases the ghost.
-            m_lstGhosts.Add((IIFWContract)__ghostItemVM);
+            m_lstGhosts.Add(__ghostItemVM);
 
-            ((IFWDisposableObject)__ghostItemVM).AddReference("GHOST");
+                        __ghostItemVM.AddReference("GHOST");
           }
         }
         else
@@ -125,7 +125,7 @@ namespace SellaNex.Assets.DomainComponents
               IIFWContract __ghostItemVM = m_lstGhosts.Last();
               m_lstGhosts.Remove(__ghostItemVM);
 
-              ((IIFWReferencable)__ghostItemVM).RemoveReference("GHOST");//Releasing the ghost 
+                        __ghostItemVM.RemoveReference("GHOST");//Releasing the ghost 
           }
         }
       }

@@ -181,8 +181,8 @@ namespace SellaNex.Assets.Bindings.BindingCells
 				{
 					IIFWDataSourceContract refSourceContract = m_refSourceObject as IIFWDataSourceContract;
 					
-					long lngCount = (refSourceContract as IIFWItemsCollection).Count;
-					long lngFirstItem = (refSourceContract as IIFWItemsCollection).StartIndex;
+					long lngCount = refSourceContract.Count;
+					long lngFirstItem = refSourceContract.StartIndex;
 					
 					if ( lngCount!= 0)
 					{

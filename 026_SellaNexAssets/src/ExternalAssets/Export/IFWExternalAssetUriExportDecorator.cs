@@ -301,15 +301,15 @@ namespace SellaNex.Assets.ExternalAssets.Export
                 // 1,610,612,736 bytes gives 161061273600 / 1073741824 = 150, so the result is 1.5.
                 // Values below 0.01 GB show as 0. Because bytes * 100 is computed in long, totals
                 // above about 92 petabytes overflow.
-                return ((long)(bytes * 100 / 1073741824)) / 100.0;
+                return bytes * 100 / 1073741824 / 100.0;
             }
             else if (m_refStorageUnit == StorageUnit.megabytes)
             {
-                return ((long)(bytes * 100 / 1048576)) / 100.0;
+                return bytes * 100 / 1048576 / 100.0;
             }
             else if (m_refStorageUnit == StorageUnit.kilobytes)
             {
-                return ((long)(bytes * 100 / 1024)) / 100.0;
+                return bytes * 100 / 1024 / 100.0;
             }
 
             // In bytes mode the value is returned whole, with no two-decimal truncation.

@@ -57,7 +57,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols
         {
             // The protocol is compared by reference, so an equal but distinct instance still
             // counts as a change.
-            return !((object)refOldValue == (object)refRequestedValue);
+            return !(refOldValue == refRequestedValue);
         }
 
         /// <summary>

@@ -534,7 +534,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols
             {                
                 foreach (var item in newListValue)
                 {
-                    dataSourceCollection.Add(Protocol.CreateObjectWrapper((IFWTypeDescriptor)item.GetType(), item) as IIFWContract);
+                    dataSourceCollection.Add(Protocol.CreateObjectWrapper((IFWTypeDescriptor)item.GetType(), item));
                 }
             }
         }

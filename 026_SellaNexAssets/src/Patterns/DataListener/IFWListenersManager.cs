@@ -242,7 +242,7 @@ namespace SellaNex.Assets.Patterns.DataListener
         {
             List<Tuple<IFWTreeViewModel, IIFWListener, Type>> assocRemoved = null;
             lock (m_refLock)
-                assocRemoved = m_lstTUpletDataListenerType.Where(item => (object)item.Item2 == refListener).ToList();
+                assocRemoved = m_lstTUpletDataListenerType.Where(item => item.Item2 == refListener).ToList();
             RemoveAssociations(assocRemoved);
         }
 

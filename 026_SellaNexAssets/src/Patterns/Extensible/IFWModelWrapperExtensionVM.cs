@@ -40,7 +40,7 @@ namespace SellaNex.Assets.Patterns.Extensible
         /// </summary>
         protected virtual bool ValidateModelChange(IFWAbstractModel refOldValue, IFWAbstractModel refRequestedValue)
         {
-            return ((object)refOldValue != (object)refRequestedValue);
+            return (refOldValue != refRequestedValue);
         }
 
         protected virtual void HandleModelChanged(IFWAbstractModel refOldValue, IFWAbstractModel refNewValue)

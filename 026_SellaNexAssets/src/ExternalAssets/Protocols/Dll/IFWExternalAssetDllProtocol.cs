@@ -95,7 +95,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
             }
 
             IFWTypeDescriptor typeDescriptor = Descriptor.GetDescriptorTypeByName(summary.Name) ?? IFWExplicitTypeDescriptor.GetTypeDescriptor(type);
-            return CreateObjectWrapper(typeDescriptor, instance) as IFWAbstractDynamicDCVM;
+            return CreateObjectWrapper(typeDescriptor, instance);
         }
 
         protected override IFWAbstractExternalObjectWrapper CreateObjectWrapperOverride(IFWTypeDescriptor wrappedObjectType, object wrappedObject)

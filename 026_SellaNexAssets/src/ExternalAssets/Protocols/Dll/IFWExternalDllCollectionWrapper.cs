@@ -177,7 +177,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
                     {
                         IFWAbstractExternalObjectWrapper tmpWrapper;
                         if (m_refWrappedItems.TryRemove(itemToRemove, out tmpWrapper))
-                            ((SystemCore.IFWDisposableObject)tmpWrapper).RemoveReference();
+                            tmpWrapper.RemoveReference();
                     }
 
                     RaiseDataRemoved(args.OldStartingIndex, args.OldItems.Count);
@@ -196,7 +196,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
                     var tmpToClear = m_refWrappedItems.Values.ToList();
                     m_refWrappedItems.Clear();
                     foreach (var item in tmpToClear)
-                        ((SystemCore.IFWDisposableObject)item).RemoveReference();
+                        item.RemoveReference();
 
                     RaiseDataRemoved(0, oldCount);
                     RaiseDataAdded(0, Count);
@@ -280,7 +280,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
                                 key => 
                                 {
                                     var object_wrapper =this.Protocol.CreateObjectWrapper(WrappedObjectType.GetCollectionItemsType(), key);
-                                    ((SystemCore.IFWDisposableObject)object_wrapper).AddReference();
+                                    object_wrapper.AddReference();
 
 
                                     return object_wrapper;
@@ -295,7 +295,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
                                 if (m_refNullObjectWrapper == null)
                                 {
                                     m_refNullObjectWrapper = new IFWExternalAssetDllWrapper(WrappedObjectType.GetCollectionItemsType(), null, Protocol, ServicesLocator);
-                                    ((SystemCore.IFWDisposableObject)m_refNullObjectWrapper).AddReference();
+                                    m_refNullObjectWrapper.AddReference();
                                 }
                             }
 
@@ -391,7 +391,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
             var tmpItemsToRemove = m_refWrappedItems.Values.ToList();
             m_refWrappedItems.Clear();
             foreach (var item in tmpItemsToRemove)
-                ((SystemCore.IFWDisposableObject)item).RemoveReference();
+                item.RemoveReference();
 
             // After this, a later collection change or retrieval on this instance would fail on
             // the null dictionary.
@@ -401,7 +401,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
             {
                 if (m_refNullObjectWrapper != null)
                 {
-                    ((SystemCore.IFWDisposableObject)m_refNullObjectWrapper).RemoveReference();
+                    m_refNullObjectWrapper.RemoveReference();
                     m_refNullObjectWrapper = null;
                 }
             }

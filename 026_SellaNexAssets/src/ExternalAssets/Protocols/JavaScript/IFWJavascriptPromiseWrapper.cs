@@ -57,7 +57,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteErrorEntry((IIFWServicesLocator)null, "Fail to wait Javascript Promise.", ex, IFWLogPriority.High);
+                IFWLoggerHelper.WriteErrorEntry(null, "Fail to wait Javascript Promise.", ex, IFWLogPriority.High);
                 result.Error = "Fail to wait Javascript Promise.";
                 result.Exception = ex;
             }

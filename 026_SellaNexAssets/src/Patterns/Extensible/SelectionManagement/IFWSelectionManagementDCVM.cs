@@ -58,7 +58,7 @@ namespace SellaNex.Assets.Patterns.Extensible.SelectionManagement
 
                 // Reference comparison; reassigning the same collection leaves event subscriptions
                 // untouched.
-                if ((object)m_refItems != (object)value)
+                if (m_refItems != value)
                 {
                     m_refItems = value;
                     NotifyPropertyChanged("Items");
@@ -334,7 +334,7 @@ namespace SellaNex.Assets.Patterns.Extensible.SelectionManagement
             // matching item is not a U.
             return
                 Items.Select(item => new { item, curItem = item as IIFWModelWrapper<T> })
-                .Where(e => e.curItem != null && (object)e.curItem.Model == (object)refModel)
+                .Where(e => e.curItem != null && e.curItem.Model == refModel)
                 .Select(e => e.item)
                 .FirstOrDefault() as U;
         }
