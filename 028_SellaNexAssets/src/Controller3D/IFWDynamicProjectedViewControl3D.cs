@@ -183,7 +183,7 @@ namespace SellaNex.Assets.Controller3D
             // container leaves the previous visual on the host.
             if (refNewValue != null && refNewValue.Visual != null && m_refVisualHost != null)
             {
-                m_refVisualHost.Visual = (IFWVisualVM)ContainerInterface.Visual;
+                m_refVisualHost.Visual = ContainerInterface.Visual;
             }
             UpdateInteractivityStatus();
         }
@@ -322,7 +322,7 @@ namespace SellaNex.Assets.Controller3D
                 m_refVisualHost.VerticalAlignment = VerticalAlignment.Stretch;
                 if (ContainerInterface != null && ContainerInterface.Visual != null)
                 {
-                    m_refVisualHost.Visual = (IFWVisualVM)ContainerInterface.Visual;
+                    m_refVisualHost.Visual = ContainerInterface.Visual;
                 }
                 m_refVisualHost.ServicesLocator = ServicesLocator;
                 // Create plane

@@ -189,7 +189,7 @@ namespace SellaNex.Assets.Controller3D
         /// Identifies the FocusedControl dependency property.
         /// </summary>
         public static readonly DependencyProperty FocusedControlProperty = DependencyProperty.Register(
-        "FocusedControl", typeof(IIFWFocusableViewControl3D), typeof(IFWRootControl3D), new FrameworkPropertyMetadata((IIFWFocusableViewControl3D)null, OnFocusedControlChanged));
+        "FocusedControl", typeof(IIFWFocusableViewControl3D), typeof(IFWRootControl3D), new FrameworkPropertyMetadata(null, OnFocusedControlChanged));
 
         /// <summary>
         /// Gets or sets the FocusedControl property. This dependency property 
@@ -215,7 +215,7 @@ namespace SellaNex.Assets.Controller3D
         /// Identifies the FocusedView dependency property.
         /// </summary>
         public static readonly DependencyProperty FocusedViewProperty = DependencyProperty.Register(
-        "FocusedView", typeof(IIFWFocusableViewVM), typeof(IFWRootControl3D), new FrameworkPropertyMetadata((IIFWFocusableViewVM)null, OnFocusedViewChanged));
+        "FocusedView", typeof(IIFWFocusableViewVM), typeof(IFWRootControl3D), new FrameworkPropertyMetadata(null, OnFocusedViewChanged));
 
         /// <summary>
         /// Gets or sets the FocusedView property. This dependency property 

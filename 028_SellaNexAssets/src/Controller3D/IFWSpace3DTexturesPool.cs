@@ -83,7 +83,7 @@ namespace SellaNex.Assets.Controller3D
 
             IFWSpace3DTexture refImage = new IFWSpace3DTexture(uriImageUri);
             // don't forget to remove image from list of managed images at Dispose
-            ((IFWDisposableObject)refImage).Disposed += OnTextureDisposed;
+            refImage.Disposed += OnTextureDisposed;
             // The key is the URI string, so two Uri objects with equal text share one entry.
             m_mapUriToImages[strId] = refImage;
 
@@ -99,7 +99,7 @@ namespace SellaNex.Assets.Controller3D
         {
             string strId = (sender as IFWSpace3DTexture).ImageUri.ToString();
 
-            ((IFWDisposableObject)(sender as IFWSpace3DTexture)).Disposed -= OnTextureDisposed;
+            (sender as IFWSpace3DTexture).Disposed -= OnTextureDisposed;
 
             if (m_mapUriToImages.ContainsKey(strId))
             {

@@ -65,7 +65,7 @@ namespace SellaNex.Assets.Controller3D
             // Only the new value's visual is forwarded; the host keeps its old visual when the new
             // container has none.
             if (refNewValue != null && refNewValue.Visual != null && m_refVisualHost != null)
-                this.m_refVisualHost.Visual = (IFWVisualVM)ContainerInterface.Visual;
+                this.m_refVisualHost.Visual = ContainerInterface.Visual;
         }
         #endregion
 
@@ -270,7 +270,7 @@ dY = dHeight / dRatioXY;
                     m_refVisualHost.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
                     m_refVisualHost.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
                     if (ContainerInterface != null && ContainerInterface.Visual != null)
-                        m_refVisualHost.Visual = (IFWVisualVM)ContainerInterface.Visual;
+                        m_refVisualHost.Visual = ContainerInterface.Visual;
                     m_refVisualHost.ServicesLocator = ServicesLocator;
                 }
 

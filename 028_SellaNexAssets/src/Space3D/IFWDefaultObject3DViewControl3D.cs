@@ -716,7 +716,7 @@ namespace SellaNex.Assets.Space3D
                 else
                 {
                     Color ambiantColor = (refMaterial as DiffuseMaterial).AmbientColor;
-                    ambiantColor.A = (byte)ambiantColor.A;
+                    ambiantColor.A = ambiantColor.A;
                     ambiantColor.R = (byte)(ambiantColor.R * brightnessCoef);
                     ambiantColor.G = (byte)(ambiantColor.G * brightnessCoef);
                     ambiantColor.B = (byte)(ambiantColor.B * brightnessCoef);

@@ -149,7 +149,7 @@ namespace SellaNex.Assets.Activities.AssetViewControls
                 // outside code and may have changed the view model.
                 if(TypedInterface != null)
                 {
-                    T maVM = TypedInterface as T;
+                    T maVM = TypedInterface;
                     maVM.RaiseTriggered(globalPosition.X, globalPosition.Y);
                     TypedInterface.RaiseReleased();
                 }
@@ -169,7 +169,7 @@ namespace SellaNex.Assets.Activities.AssetViewControls
             // ends without a click clears it in OnButtonPressChanged.
             if (TypedInterface != null && m_refUserClick == false)
             {
-                T maVM = TypedInterface as T;
+                T maVM = TypedInterface;
                 maVM.RaisePressed();
                 TypedInterface.RaiseReleased();
             }

@@ -391,7 +391,7 @@ namespace SellaNex.Assets.Activities.AssetViewControls
                 // IFWExportToUSBActivityDCVM, otherwise an InvalidCastException is thrown.
                 if (((IFWExportToUSBActivityDCVM)refOldValue).ExportSelectionList != null && ServicesLocator != null && ServicesLocator.HasServiceForInterface<IIFWExportInterfaceService>())
                 {
-                    ServicesLocator.Resolve<IIFWExportInterfaceService>().UnregisterSelectionList((IIFWExportSelectionList)((IFWExportToUSBActivityDCVM)refOldValue).ExportSelectionList);
+                    ServicesLocator.Resolve<IIFWExportInterfaceService>().UnregisterSelectionList(((IFWExportToUSBActivityDCVM)refOldValue).ExportSelectionList);
                 }
                 // Detaching before the base call means a stale component cannot drive visual
                 // states or the error message after it is replaced.
@@ -415,7 +415,7 @@ namespace SellaNex.Assets.Activities.AssetViewControls
                 // list registered here is unregistered when this component is later replaced.
                 if (((IFWExportToUSBActivityDCVM)refNewValue).ExportSelectionList != null && ServicesLocator != null && ServicesLocator.HasServiceForInterface<IIFWExportInterfaceService>())
                 {
-                    ServicesLocator.Resolve<IIFWExportInterfaceService>().RegisterSelectionList((IIFWExportSelectionList)((IFWExportToUSBActivityDCVM)refNewValue).ExportSelectionList);
+                    ServicesLocator.Resolve<IIFWExportInterfaceService>().RegisterSelectionList(((IFWExportToUSBActivityDCVM)refNewValue).ExportSelectionList);
                 }
             }
         }

@@ -216,7 +216,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region RecenterTime Property
         public static readonly DependencyProperty RecenterTimeProperty =
             DependencyProperty.Register("RecenterTime", typeof(double),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata((double)c_dRECENTER_TIME_IN_MILLISECONDS));
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(c_dRECENTER_TIME_IN_MILLISECONDS));
 
         public double RecenterTime
         {
@@ -228,7 +228,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region AddItemTime Property
         public static readonly DependencyProperty AddItemTimeProperty =
             DependencyProperty.Register("AddItemTime", typeof(double),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata((double)c_dADD_ITEM_TIME_IN_MILLISECONDS));
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(c_dADD_ITEM_TIME_IN_MILLISECONDS));
 
         public double AddItemTime
         {
@@ -240,7 +240,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region SwipeSensitivityThreshold Property
         public static readonly DependencyProperty SwipeSensitivityThresholdProperty =
             DependencyProperty.Register("SwipeSensitivityThreshold", typeof(double),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata((double)c_dSWIPE_SENSITIVITY_THRESHOLD, FrameworkPropertyMetadataOptions.AffectsMeasure));
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(c_dSWIPE_SENSITIVITY_THRESHOLD, FrameworkPropertyMetadataOptions.AffectsMeasure));
 
         public double SwipeSensitivityThreshold
         {
@@ -252,7 +252,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region InitialScrollEffect Property
         public static readonly DependencyProperty InitialScrollEffectProperty =
             DependencyProperty.Register("InitialScrollEffect", typeof(bool),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata((bool)c_bINITIAL_SCROLL_EFFECT,
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(c_bINITIAL_SCROLL_EFFECT,
             new PropertyChangedCallback(OnInitialScrollEffectChanged)));
 
         public bool InitialScrollEffect
@@ -279,7 +279,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region InitialRecenterTime Property
         public static readonly DependencyProperty InitialRecenterTimeProperty =
             DependencyProperty.Register("InitialRecenterTime", typeof(double),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata((double)c_dINITIAL_RECENTER_TIME_IN_MILLISECONDS,
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(c_dINITIAL_RECENTER_TIME_IN_MILLISECONDS,
             new PropertyChangedCallback(OnInitialRecenterTimeChanged)));
 
         public double InitialRecenterTime
@@ -306,7 +306,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region UpdateSelectedIndexWhenAddingItem Property
         public static readonly DependencyProperty UpdateSelectedIndexWhenAddingItemProperty =
             DependencyProperty.Register("UpdateSelectedIndexWhenAddingItem", typeof(bool),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata((bool)true));
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(true));
 
         public bool UpdateSelectedIndexWhenAddingItem
         {
@@ -318,7 +318,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region OrientItemsToPathDirection Property
         public static readonly DependencyProperty OrientItemsToPathDirectionProperty =
             DependencyProperty.Register("OrientItemsToPathDirection", typeof(bool),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata((bool)c_bORIENT_ITEMS_TO_PATH_DIRECTION,
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(c_bORIENT_ITEMS_TO_PATH_DIRECTION,
             FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsArrange,
             new PropertyChangedCallback(OnOrientItemsToPathDirectionChanged)));
 
@@ -346,7 +346,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region ItemHorizontalAlignment Property
         public static readonly DependencyProperty ItemHorizontalAlignmentProperty =
             DependencyProperty.Register("ItemHorizontalAlignment", typeof(HorizontalAlignment),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata((HorizontalAlignment)c_dITEM_HORIZONTAL_ALIGNMENT,
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(c_dITEM_HORIZONTAL_ALIGNMENT,
             FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsArrange,
             new PropertyChangedCallback(OnItemHorizontalAlignmentChanged)));
 
@@ -374,7 +374,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region ItemVerticalAlignment Property
         public static readonly DependencyProperty ItemVerticalAlignmentProperty =
             DependencyProperty.Register("ItemVerticalAlignment", typeof(VerticalAlignment),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata((VerticalAlignment)c_dITEM_VERTICAL_ALIGNMENT,
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(c_dITEM_VERTICAL_ALIGNMENT,
             FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsArrange,
             new PropertyChangedCallback(OnItemVerticalAlignmentChanged)));
 
@@ -402,7 +402,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region AnimateWhenSelectedItemChanged Property
         public static readonly DependencyProperty AnimateWhenSelectedItemChangedProperty =
             DependencyProperty.Register("AnimateWhenSelectedItemChanged", typeof(bool),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata((bool)c_bINITIAL_SCROLL_EFFECT,
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(c_bINITIAL_SCROLL_EFFECT,
             new PropertyChangedCallback(OnAnimateWhenSelectedItemChangedChanged)));
 
         public bool AnimateWhenSelectedItemChanged
@@ -429,7 +429,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region SoftMoveSpeed Property
         public static readonly DependencyProperty SoftMoveSpeedProperty =
             DependencyProperty.Register("SoftMoveSpeed", typeof(double),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata((double)c_dSOFT_MOVE_SPEED,
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(c_dSOFT_MOVE_SPEED,
             new PropertyChangedCallback(OnSoftMoveSpeedChanged),
             new CoerceValueCallback(CoerceSoftMoveSpeed)));
 
@@ -474,7 +474,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region NumberOfItemsInFocus Property
         public static readonly DependencyProperty NumberOfItemsInFocusProperty =
             DependencyProperty.Register("NumberOfItemsInFocus", typeof(int),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata((int)1,
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(1,
             new PropertyChangedCallback(OnNumberOfItemsInFocusChanged)));
 
         public int NumberOfItemsInFocus
@@ -528,7 +528,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region MaxVisibleItems Property
         public static readonly DependencyProperty MaxVisibleItemsProperty =
             DependencyProperty.Register("MaxVisibleItems", typeof(int),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata((int)c_nMAX_VISIBLE_ITEMS,
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(c_nMAX_VISIBLE_ITEMS,
             FrameworkPropertyMetadataOptions.AffectsMeasure,
             new PropertyChangedCallback(OnMaxVisibleItemsChanged),
             new CoerceValueCallback(CoerceMaxVisibleItems)));
@@ -563,7 +563,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region CurtainAperture Property
         public static readonly DependencyProperty CurtainApertureProperty =
             DependencyProperty.Register("CurtainAperture", typeof(double),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata((double)c_dCURTAIN_APERTURE,
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(c_dCURTAIN_APERTURE,
             FrameworkPropertyMetadataOptions.AffectsMeasure,
             new PropertyChangedCallback(OnCurtainApertureChanged),
             new CoerceValueCallback(CoerceCurtainAperture)));
@@ -598,7 +598,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region WingSpan Property
         public static readonly DependencyProperty WingSpanProperty =
             DependencyProperty.Register("WingSpan", typeof(double),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata((double)c_dWING_SPAN,
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(c_dWING_SPAN,
             FrameworkPropertyMetadataOptions.AffectsMeasure,
             new PropertyChangedCallback(OnWingSpanChanged),
             new CoerceValueCallback(CoerceWingSpan)));
@@ -633,7 +633,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         #region ExpansionFactor Property
         public static readonly DependencyProperty ExpansionFactorProperty =
             DependencyProperty.Register("ExpansionFactor", typeof(double),
-            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata((double)c_dEXPANSION_FACTOR,
+            typeof(IFWAssetFlowCollectionItemsHost), new FrameworkPropertyMetadata(c_dEXPANSION_FACTOR,
             FrameworkPropertyMetadataOptions.AffectsMeasure,
             new PropertyChangedCallback(OnExpansionFactorChanged),
             new CoerceValueCallback(CoerceExpansionFactor)));

@@ -484,7 +484,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             {
                 // Children hold only the realized slice, so the item index of each child starts at
                 // FirstRealizedItemIndex and goes up by one for every child in turn.
-                long iChildIdx = (long)Collection.FirstRealizedItemIndex;
+                long iChildIdx = Collection.FirstRealizedItemIndex;
                 double halfSpacing = CollectionViewVM.ItemSpacing / 2.0;
                 double itemWidth = CollectionViewVM.ItemWidth;
                 double itemHeight = CollectionViewVM.ItemHeight;
@@ -645,13 +645,13 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                     // The main-axis length is the number of whole columns needed times the item
                     // pitch. For example, 10 items in 3 rows need 4 columns, and with width 100
                     // and spacing 10 that is 440.
-                    extent.Width = Math.Ceiling((double)Collection.ItemsCount / (double)CollectionViewVM.Rows) * (CollectionViewVM.ItemWidth + CollectionViewVM.ItemSpacing);
+                    extent.Width = Math.Ceiling(Collection.ItemsCount / (double)CollectionViewVM.Rows) * (CollectionViewVM.ItemWidth + CollectionViewVM.ItemSpacing);
                     extent.Height = CollectionViewVM.Rows * (CollectionViewVM.ItemHeight + CollectionViewVM.ItemSpacing);
                 }
                 else
                 {
                     extent.Width = CollectionViewVM.Columns * (CollectionViewVM.ItemWidth + CollectionViewVM.ItemSpacing);
-                    extent.Height = Math.Ceiling((double)Collection.ItemsCount / (double)CollectionViewVM.Columns) * (CollectionViewVM.ItemHeight + CollectionViewVM.ItemSpacing);
+                    extent.Height = Math.Ceiling(Collection.ItemsCount / (double)CollectionViewVM.Columns) * (CollectionViewVM.ItemHeight + CollectionViewVM.ItemSpacing);
                 }
 
                 // The cache is marked valid only when both collection and view model exist, so an

@@ -204,7 +204,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                     break;
             }
             if (bScrollToEnd)
-                ((IFWAbstractIndexCollectionViewVM)TypedInterface).RaiseLastItemReached();
+                TypedInterface.RaiseLastItemReached();
         }
         /// <summary>
         /// Records the offset along the current axis when a scroll starts. NotifyLastItemReached
@@ -232,7 +232,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                 }
                 else
                 {
-                    ((IFWAbstractScrollCollectionViewVM)TypedInterface).RaiseScrolled();
+                    TypedInterface.RaiseScrolled();
                     NotifyLastItemReached();
                     if (TypedInterface.Axis == IFWAxis.Horizontal)
                     {
@@ -241,22 +241,22 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                         // No direction event is raised when the offset is unchanged.
                         if (m_refInternalScrollViewer.HorizontalOffset < m_dLastScrollOffset)
                         {
-                            ((IFWAbstractWithoutFocusCollectionViewVM)TypedInterface).RaiseMovedBackward();
+                            TypedInterface.RaiseMovedBackward();
                         }
                         else if (m_refInternalScrollViewer.HorizontalOffset > m_dLastScrollOffset)
                         {
-                            ((IFWAbstractWithoutFocusCollectionViewVM)TypedInterface).RaiseMovedForward();
+                            TypedInterface.RaiseMovedForward();
                         }
                     }
                     else
                     {
                         if (m_refInternalScrollViewer.VerticalOffset < m_dLastScrollOffset)
                         {
-                            ((IFWAbstractWithoutFocusCollectionViewVM)TypedInterface).RaiseMovedBackward();
+                            TypedInterface.RaiseMovedBackward();
                         }
                         else if (m_refInternalScrollViewer.VerticalOffset > m_dLastScrollOffset)
                         {
-                            ((IFWAbstractWithoutFocusCollectionViewVM)TypedInterface).RaiseMovedForward();
+                            TypedInterface.RaiseMovedForward();
                         }
                     }
                 }
@@ -648,8 +648,8 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             CleanUpBackwardAnimation();
             if (TypedInterface != null)
             {
-                ((IFWAbstractScrollCollectionViewVM)TypedInterface).RaiseScrolled();
-                ((IFWAbstractWithoutFocusCollectionViewVM)TypedInterface).RaiseMovedBackward();
+                TypedInterface.RaiseScrolled();
+                TypedInterface.RaiseMovedBackward();
                 NotifyLastItemReached();
             }
         }
@@ -658,8 +658,8 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             CleanUpForwardAnimation();
             if (TypedInterface != null)
             {
-                ((IFWAbstractScrollCollectionViewVM)TypedInterface).RaiseScrolled();
-                ((IFWAbstractWithoutFocusCollectionViewVM)TypedInterface).RaiseMovedForward();
+                TypedInterface.RaiseScrolled();
+                TypedInterface.RaiseMovedForward();
                 NotifyLastItemReached();
             }
         }
@@ -668,7 +668,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             CleanUpScrollToAnimation();
             if (TypedInterface != null)
             {
-                ((IFWAbstractScrollCollectionViewVM)TypedInterface).RaiseScrolled();
+                TypedInterface.RaiseScrolled();
                 NotifyLastItemReached();
             }
         }

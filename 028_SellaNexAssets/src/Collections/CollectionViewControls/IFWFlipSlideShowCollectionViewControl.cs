@@ -120,9 +120,9 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                 // Converts the 1-based selection to zero-based. The window then starts one item
                 // before it, matching ScrollTo.
                 int nSelectedRealizedIndex = TypedInterface.SelectedIndex - 1;
-                Collection.FirstRealizedItemIndex = (long)(nSelectedRealizedIndex - 1);
+                Collection.FirstRealizedItemIndex = nSelectedRealizedIndex - 1;
                 // Keeps only the previous, current and next items loaded.
-                Collection.MaxRealizedItemsCount = (long)3;
+                Collection.MaxRealizedItemsCount = 3;
                 Collection.HasBeenInitializedByView = true;
             }
         }

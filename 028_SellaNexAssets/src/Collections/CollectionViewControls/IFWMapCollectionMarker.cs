@@ -188,7 +188,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             // Visibility is applied before the control becomes the Shape, so the map receives it
             // already shown or collapsed.
             UpdateVisibility();
-            Shape = refNewValue as UIElement;
+            Shape = refNewValue;
             // Position is set last, after Shape, so the marker for a new control starts at its
             // item's coordinates; with no item the previous Position is kept.
             UpdatePosition();

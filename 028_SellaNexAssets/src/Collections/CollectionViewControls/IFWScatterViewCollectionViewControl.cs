@@ -69,7 +69,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                     foreach (var _item in CollectionControls)
                     {
                         // Object as a UI elem
-                        Control uiItem = _item as Control;
+                        Control uiItem = _item;
 
                         if (uiItem is IIFWContainerControl)
                             if ((uiItem as IIFWContainerControl).ContainerInterface != null)
@@ -118,7 +118,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                     foreach (var _item in CollectionControls)
                     {
                         // Object as a UI elem
-                        Control uiItem = _item as Control;
+                        Control uiItem = _item;
 
                         if (uiItem is IIFWContainerControl)
                             if ((uiItem as IIFWContainerControl).ContainerInterface != null)
@@ -355,7 +355,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             {
                 IFWAbstractManipulableScatterViewContainerControl manipulableSVItem = controlItem as IFWAbstractManipulableScatterViewContainerControl;
                 if (manipulableSVItem != null)
-                    manipulableSVItem.ItemShadow = (IFWItemsShadow)args.NewValue;
+                    manipulableSVItem.ItemShadow = args.NewValue;
             }            
         }
         protected virtual void OnAssetViewVMContainerContentRelationChanged(object sender, IFWPropertyChangedEventArgs<ContainerContentRelations> args)

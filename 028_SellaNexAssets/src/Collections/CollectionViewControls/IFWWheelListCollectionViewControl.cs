@@ -125,10 +125,10 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             base.OnTypedInterfaceChanged(refOldValue, refNewValue);
 
             if (refOldValue != null)
-                ((IFWAbstractLibraryItem)refOldValue).StateChanged -= OnInterfaceStateChanged;
+                refOldValue.StateChanged -= OnInterfaceStateChanged;
 
             if (refNewValue != null)
-                ((IFWAbstractLibraryItem)refNewValue).StateChanged += OnInterfaceStateChanged;
+                refNewValue.StateChanged += OnInterfaceStateChanged;
         }
 
         protected override void UnbindFromTemplateParts()

@@ -419,11 +419,11 @@ namespace SellaNex.Assets.Containers.ContainerControls
 
                 if (refNewValue is IFWDynamicProjectedViewControl3D)
                 {
-                    (refNewValue as IFWDynamicProjectedViewControl3D).ContainerInterface = (IFWContainerVM)this.TypedInterface;
+                    (refNewValue as IFWDynamicProjectedViewControl3D).ContainerInterface = TypedInterface;
                 }
                 else if (refNewValue is IFWStaticProjectedViewControl3D)
                 {
-                    (refNewValue as IFWStaticProjectedViewControl3D).ContainerInterface = (IFWContainerVM)this.TypedInterface;
+                    (refNewValue as IFWStaticProjectedViewControl3D).ContainerInterface = TypedInterface;
                 }
 
                 IFWControl3D viewControl = (refNewValue as IFWControl3D);
@@ -560,14 +560,14 @@ namespace SellaNex.Assets.Containers.ContainerControls
                         if(this.TypedInterface.NestedView is IFWDefaultImageViewVM)
                         {
                             nextViewControl = new IFWTextureViewControl3D<IFWDefaultImageViewVM>();
-                            (nextViewControl as IIFWServicesClient).ServicesLocator = this.ServicesLocator;
-                            nextViewControl.Interface = (IFWAbstractViewVM)view   ;
+                            nextViewControl.ServicesLocator = this.ServicesLocator;
+                            nextViewControl.Interface = view;
                         }
                         else
                         {
                             nextViewControl = new IFWDynamicProjectedViewControl3D();
-                            (nextViewControl as IIFWServicesClient).ServicesLocator = this.ServicesLocator;
-                            nextViewControl.Interface = (IFWAbstractViewVM)view;
+                            nextViewControl.ServicesLocator = this.ServicesLocator;
+                            nextViewControl.Interface = view;
                         }
 
                     }

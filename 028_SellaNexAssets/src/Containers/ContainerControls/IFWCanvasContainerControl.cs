@@ -145,7 +145,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                 oldContainerInterface.StyleChanged -= OnContainerInterfaceStyleChanged;
 
                 // delete from references
-                ((IFWDisposableObject)oldContainerInterface).RemoveReference((String)null);
+                oldContainerInterface.RemoveReference(null);
             }
 
             if (newContainerInterface != null)
@@ -155,7 +155,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
                     throw new Exception("A IFWCanvasContainerControl can only be associated with a container of family IIFWCanvasContainerFamily !");
 
                 // add as reference
-                ((IFWDisposableObject)newContainerInterface).AddReference((String)null);
+                newContainerInterface.AddReference(null);
 
                 // Updates the style
                 UpdateStyle();

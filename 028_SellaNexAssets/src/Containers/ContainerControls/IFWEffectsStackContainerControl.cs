@@ -27,7 +27,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
         /// </summary>
         public static readonly DependencyProperty ServicesLocatorProperty =
             DependencyProperty.Register("ServicesLocator", typeof(IIFWServicesLocator), typeof(IFWEffectsStackContainerControl),
-                new FrameworkPropertyMetadata((PropertyChangedCallback)null));
+                new FrameworkPropertyMetadata(null));
 
         /// <summary>
         /// Gets or sets the ServicesLocator property. This dependency property 
@@ -77,7 +77,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
         /// </summary>
         public static readonly DependencyProperty ContainerInterfaceProperty =
             DependencyProperty.Register("ContainerInterface", typeof(IFWContainerVM), typeof(IFWEffectsStackContainerControl),
-                new FrameworkPropertyMetadata((IFWContainerVM)null, new PropertyChangedCallback(OnContainerInterfaceChanged)));
+                new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnContainerInterfaceChanged)));
 
         /// <summary>
         /// Gets or sets the ContainerInterface property. This dependency property 
@@ -208,13 +208,13 @@ namespace SellaNex.Assets.Containers.ContainerControls
 
                 oldContainerInterface.StyleChanged -= OnContainerInterfaceStyleChanged;
 
-                ((IFWDisposableObject)oldContainerInterface).RemoveReference(null);
+                oldContainerInterface.RemoveReference(null);
             }
 
             // Some filling...
             if (newContainerInterface != null)
             {
-                ((IFWDisposableObject)newContainerInterface).AddReference(null);
+                newContainerInterface.AddReference(null);
 
                 // Style is applied before subscribing to changes so the first template is in place
                 // at once.

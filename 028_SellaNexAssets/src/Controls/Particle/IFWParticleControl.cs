@@ -487,7 +487,7 @@ namespace SellaNex.Assets.Controls.Particle
         #region Gravity
 
         public static readonly DependencyProperty GravityProperty = DependencyProperty.Register("Gravity", typeof(double), typeof(IFWParticleControl),
-            new FrameworkPropertyMetadata((Double)0.0, new PropertyChangedCallback(OnGravityChanged), new CoerceValueCallback(CoerceGravity)));
+            new FrameworkPropertyMetadata(0.0, new PropertyChangedCallback(OnGravityChanged), new CoerceValueCallback(CoerceGravity)));
 
         public double Gravity
         {
@@ -664,7 +664,7 @@ namespace SellaNex.Assets.Controls.Particle
         /// until it is turned off.
         /// </summary>
         public static readonly DependencyProperty IsDemoModeProperty = DependencyProperty.Register("IsDemoMode", typeof(bool), typeof(IFWParticleControl),
-            new FrameworkPropertyMetadata((Boolean)true, new PropertyChangedCallback(OnIsDemoModeChanged), new CoerceValueCallback(CoerceIsDemoMode)));
+            new FrameworkPropertyMetadata(true, new PropertyChangedCallback(OnIsDemoModeChanged), new CoerceValueCallback(CoerceIsDemoMode)));
 
         public bool IsDemoMode
         {
@@ -696,7 +696,7 @@ namespace SellaNex.Assets.Controls.Particle
         #region ActiveTouch
 
         public static readonly DependencyProperty ActiveTouchProperty = DependencyProperty.Register("ActiveTouch", typeof(bool), typeof(IFWParticleControl),
-            new FrameworkPropertyMetadata((Boolean)true, new PropertyChangedCallback(OnActiveTouchChanged), new CoerceValueCallback(CoerceActiveTouch)));
+            new FrameworkPropertyMetadata(true, new PropertyChangedCallback(OnActiveTouchChanged), new CoerceValueCallback(CoerceActiveTouch)));
 
         public bool ActiveTouch
         {
@@ -792,7 +792,7 @@ namespace SellaNex.Assets.Controls.Particle
         #region EnableParticuleOnInput
 
         public static readonly DependencyProperty EnableParticuleOnInputProperty = DependencyProperty.Register("EnableParticuleOnInput", typeof(bool), typeof(IFWParticleControl),
-            new FrameworkPropertyMetadata((Boolean)true, new PropertyChangedCallback(OnEnableParticuleOnInputChanged)));
+            new FrameworkPropertyMetadata(true, new PropertyChangedCallback(OnEnableParticuleOnInputChanged)));
 
         public bool EnableParticuleOnInput
         {

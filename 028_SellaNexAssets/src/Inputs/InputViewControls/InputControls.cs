@@ -40,7 +40,7 @@ namespace SellaNex.Assets.Inputs.InputViewControls
             "DiacriticBuffer",
             typeof(char?),
             typeof(IFWAbstractKeyboardControl<T>),
-            new FrameworkPropertyMetadata((char?)null, OnDiacriticBufferChanged));
+            new FrameworkPropertyMetadata(null, OnDiacriticBufferChanged));
 
         private static void OnDiacriticBufferChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

@@ -402,7 +402,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                 catch (Exception ex)
                 {
                     // On failure the previous Source stays in place; no image is cleared.
-                    IFWLoggerHelper.WriteErrorEntry((SellaNex.ServicesLocator.Interfaces.IIFWServicesLocator)null,
+                    IFWLoggerHelper.WriteErrorEntry(null,
                         "Error creating bitmap", ex, SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
                 }
             }

@@ -169,8 +169,8 @@ namespace SellaNex.Assets.Medias.Controls
             //Scale hack
             try
             {
-                Point p0 = (this as FrameworkElement).PointToScreen(new Point(0.0, 0.0));
-                Point p1 = (this as FrameworkElement).PointToScreen(new Point(100.0, 0.0));
+                Point p0 = this.PointToScreen(new Point(0.0, 0.0));
+                Point p1 = this.PointToScreen(new Point(100.0, 0.0));
                 double d1 = Math.Sqrt((p1.X - p0.X) * (p1.X - p0.X) + (p1.Y - p0.Y) * (p1.Y - p0.Y)) / 100.0d;
                 // Two screen pixels divided by the on-screen length of one unit, so the caret
                 // keeps a fixed screen width. Example: at 2x zoom, 100 units span 200 pixels, d1

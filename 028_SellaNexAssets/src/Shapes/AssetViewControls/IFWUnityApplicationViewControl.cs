@@ -303,7 +303,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
             // inverted to match the flipped rendering. For a 500x300 image and an 800x480 window,
             // point (250,75) gives x=400 and y=480-120=360.
             int nXPosition = (Int32)(m_nLastWindowWidth * (ptPosition.X / m_refPARTRendering.ActualWidth));
-            int nYPosition = (Int32)m_nLastWindowHeight - (Int32)(m_nLastWindowHeight * (ptPosition.Y / m_refPARTRendering.ActualHeight));
+            int nYPosition = m_nLastWindowHeight - (Int32)(m_nLastWindowHeight * (ptPosition.Y / m_refPARTRendering.ActualHeight));
             // A move is posted before the button down so the hosted window sees the pointer at the
             // click spot first.
             PostMessage(DomainComponent.UnityWindowHandle, WM_MOUSEMOVE, MK_LBUTTON, (nYPosition << 16) | (nXPosition & 0xFFFF));
@@ -313,14 +313,14 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
         protected void OnRenderingInputDeviceMove(Point ptPosition)
         {
             int nXPosition = (Int32)(m_nLastWindowWidth * (ptPosition.X / m_refPARTRendering.ActualWidth));
-            int nYPosition = (Int32)m_nLastWindowHeight - (Int32)(m_nLastWindowHeight * (ptPosition.Y / m_refPARTRendering.ActualHeight));
+            int nYPosition = m_nLastWindowHeight - (Int32)(m_nLastWindowHeight * (ptPosition.Y / m_refPARTRendering.ActualHeight));
             PostMessage(DomainComponent.UnityWindowHandle, WM_MOUSEMOVE, MK_LBUTTON, (nYPosition << 16) | (nXPosition & 0xFFFF));
         }
 
         protected void OnRenderingInputDeviceUp(Point ptPosition)
         {
             int nXPosition = (Int32)(m_nLastWindowWidth * (ptPosition.X / m_refPARTRendering.ActualWidth));
-            int nYPosition = (Int32)m_nLastWindowHeight - (Int32)(m_nLastWindowHeight * (ptPosition.Y / m_refPARTRendering.ActualHeight));
+            int nYPosition = m_nLastWindowHeight - (Int32)(m_nLastWindowHeight * (ptPosition.Y / m_refPARTRendering.ActualHeight));
             PostMessage(DomainComponent.UnityWindowHandle, WM_LBUTTONUP, MK_LBUTTON, (nYPosition << 16) | (nXPosition & 0xFFFF));
         }
 

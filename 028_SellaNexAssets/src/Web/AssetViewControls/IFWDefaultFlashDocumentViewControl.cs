@@ -144,14 +144,14 @@ namespace SellaNex.Assets.Web.AssetViewControls
             // longer drives navigation.
             if (refOldValue != null)
             {
-                ((IIFWDataContract) refOldValue).SourceChanged -= OnDomainComponentSourceChanged;
+                refOldValue.SourceChanged -= OnDomainComponentSourceChanged;
             }           
             
             base.OnDomainComponentChanged(refOldValue, refNewValue);            
 
             if (refNewValue != null)
             {
-                ((IIFWDataContract) refNewValue).SourceChanged += OnDomainComponentSourceChanged;               
+                refNewValue.SourceChanged += OnDomainComponentSourceChanged;               
                 // Pushes the new source straight away. Later source changes arrive through
                 // OnDomainComponentSourceChanged.
                 UpdateSource(TypedInterface);

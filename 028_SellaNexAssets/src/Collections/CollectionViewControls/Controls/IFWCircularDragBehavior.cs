@@ -30,7 +30,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
         /// </summary>
         public Object DraggedData
         {
-            get { return (Object)GetValue(DraggedDataProperty); }
+            get { return GetValue(DraggedDataProperty); }
             set { SetValue(DraggedDataProperty, value); }
         }
 

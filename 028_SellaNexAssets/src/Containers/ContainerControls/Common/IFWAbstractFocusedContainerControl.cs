@@ -45,7 +45,7 @@ namespace SellaNex.Assets.Containers.ContainerControls.Common
             if (oldContainerInterface != null)
             {
                 oldContainerInterface.IsFocusedChanged -= OnContainerInterfaceIsFocusedChanged;
-                ((IIFWSynchronizedContainer)oldContainerInterface).IsContainerControlSynchronizedChanged -= OnContainerInterfaceIsContainerControlSynchronizedChanged;
+                oldContainerInterface.IsContainerControlSynchronizedChanged -= OnContainerInterfaceIsContainerControlSynchronizedChanged;
             }
 
             // The base call comes between detach and attach, so the base switches view models with
@@ -55,7 +55,7 @@ namespace SellaNex.Assets.Containers.ContainerControls.Common
             if (newContainerInterface != null)
             {
                 newContainerInterface.IsFocusedChanged += OnContainerInterfaceIsFocusedChanged;
-                ((IIFWSynchronizedContainer)newContainerInterface).IsContainerControlSynchronizedChanged += OnContainerInterfaceIsContainerControlSynchronizedChanged;
+                newContainerInterface.IsContainerControlSynchronizedChanged += OnContainerInterfaceIsContainerControlSynchronizedChanged;
 
                 // This event is necessary as the output VM may be set later on
                 this.RaiseUpdateDragAndDropRequestedEvent();

@@ -287,7 +287,7 @@ namespace SellaNex.Assets.Containers.ContainerControls.Common
 
             refBehavior.DragStartedCommand = new IFWDelegateCommand(OnDragStarted);
             refBehavior.DragCompletedCommand = new IFWDelegateCommand((param) => OnDragCompleted(param));
-            refBehavior.DragCanceledCommand = (ICommand)IFWDragDropCommands.ItemDropped;
+            refBehavior.DragCanceledCommand = IFWDragDropCommands.ItemDropped;
 
             // The drag ghost is scaled to 120% around its centre and drawn at 70% opacity; the
             // origin of (0.5, 0.5) makes the 1.2 scale grow evenly from the middle rather than
@@ -773,7 +773,7 @@ namespace SellaNex.Assets.Containers.ContainerControls.Common
             }
 
             m_refPARTVisualHost.Visibility = Visibility.Visible;
-            m_refPARTVisualHost.Visual = (IFWVisualVM)ContainerInterface.Visual;
+            m_refPARTVisualHost.Visual = ContainerInterface.Visual;
         }
 
         #endregion BINDING /INIT
