@@ -68,7 +68,7 @@ namespace SellaNex.Composer.ExternalAssets.InstancesList
 
             if (refNewValue is ComposerVM.DesignCmsDataStoreVM)
             {
-                ((IFW.SystemCore.IFWDisposableObject)refNewValue).AddReference("CMSLI_CMS");
+                refNewValue.AddReference("CMSLI_CMS");
                 if (m_refPresentationService != null && m_refPresentationService.PresentationModel != null)
                 {
                     // A presentation named "Deck" gives the entry name "Deck - CMS"; without a

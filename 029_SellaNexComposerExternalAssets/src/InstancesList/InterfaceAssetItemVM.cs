@@ -351,7 +351,7 @@ namespace SellaNex.Composer.ExternalAssets.InstancesList
                 {
                     Tooltip = refNewValue.ExternalAssetType.Name;
                 }
-                ((IFW.SystemCore.IFWDisposableObject)refNewValue).AddReference("EALI_EA");
+                refNewValue.AddReference("EALI_EA");
                 // Setting Name here also runs HandleNameChanged, which writes the same name back
                 // to the model.
                 Name = refNewValue.Name;
