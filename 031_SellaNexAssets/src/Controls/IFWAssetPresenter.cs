@@ -28,7 +28,7 @@ namespace SellaNex.Assets.Controls
 
         public static readonly DependencyProperty UriProperty =
             DependencyProperty.Register("Uri", typeof(Uri), typeof(IFWAssetPresenter),
-            new FrameworkPropertyMetadata((Uri)null, new PropertyChangedCallback(OnUriChanged)));
+            new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnUriChanged)));
 
         #endregion
 
@@ -73,7 +73,7 @@ namespace SellaNex.Assets.Controls
 
         public static readonly DependencyProperty ViewModelProperty =
             DependencyProperty.Register("ViewModel", typeof(IFWAssetVM), typeof(IFWAssetPresenter),
-            new FrameworkPropertyMetadata((IFWAssetVM)null, new PropertyChangedCallback(OnViewModelChanged)));
+            new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnViewModelChanged)));
 
         #endregion
 
@@ -144,7 +144,7 @@ namespace SellaNex.Assets.Controls
 
         public static readonly DependencyProperty AssetTemplateProperty =
             DependencyProperty.Register("AssetTemplate", typeof(IFWAssetTemplate), typeof(IFWAssetPresenter),
-            new FrameworkPropertyMetadata((IFWAssetTemplate)null, new PropertyChangedCallback(OnAssetTemplateChanged)));
+            new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnAssetTemplateChanged)));
 
         #endregion
 
@@ -207,7 +207,7 @@ namespace SellaNex.Assets.Controls
 
         public static readonly DependencyProperty ContractTypeProperty =
             DependencyProperty.Register("ContractType", typeof(string), typeof(IFWAssetPresenter),
-            new FrameworkPropertyMetadata((string)null, new PropertyChangedCallback(OnContractTypeChanged)));
+            new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnContractTypeChanged)));
 
         #endregion
 
@@ -248,7 +248,7 @@ namespace SellaNex.Assets.Controls
         
         public static readonly DependencyProperty ServicesLocatorProperty =
             DependencyProperty.Register("ServicesLocator", typeof(IIFWServicesLocator), typeof(IFWAssetPresenter),
-            new FrameworkPropertyMetadata((IIFWServicesLocator)null, new PropertyChangedCallback(OnServicesLocatorChanged)));
+            new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnServicesLocatorChanged)));
     
         #endregion
 
@@ -325,7 +325,7 @@ namespace SellaNex.Assets.Controls
         #region Fields
         public static readonly DependencyProperty ContainerInterfaceProperty =
             DependencyProperty.Register("ContainerInterface", typeof(Containers.IFWContainerVM), typeof(IFWAssetPresenter),
-            new FrameworkPropertyMetadata((Containers.IFWContainerVM)null, new PropertyChangedCallback(OnContainerInterfaceChanged), new CoerceValueCallback(CoerceContainerInterface)));
+            new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnContainerInterfaceChanged), new CoerceValueCallback(CoerceContainerInterface)));
         #endregion
 
         #region Properties

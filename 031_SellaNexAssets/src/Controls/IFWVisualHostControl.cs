@@ -449,16 +449,16 @@ namespace SellaNex.Assets.Controls
 				}
 				// If the chosen renderer is not supported by the view infos, the first supported
 				// one is used; an empty list makes First throw.
-				if (Visual.View != null && !((Visual.View as IFWAbstractLibraryItem).Infos as IFWViewInfos).Renderer.Contains(visualForcedRenderer))
+				if (Visual.View != null && !(Visual.View.Infos as IFWViewInfos).Renderer.Contains(visualForcedRenderer))
 				{
-					visualForcedRenderer = ((Visual.View as IFWAbstractLibraryItem).Infos as IFWViewInfos).Renderer.First();
+					visualForcedRenderer = (Visual.View.Infos as IFWViewInfos).Renderer.First();
 				}
                 // The 3D path goes through the renderer adapter and sets no ViewModel here, unlike
                 // the 2D path.
                 if (Visual.View != null && visualForcedRenderer == "WPF 3D")
                 {
                     // Try to get extended factory service
-                    m_refVisualControl = ServicesLocator.Resolve<IIFWVisualControlsFactory>().RequestVisualControlRendererAdapter(((Visual.View as IFWAbstractLibraryItem).Infos as IFWViewInfos).Renderer.First(), Visual);
+                    m_refVisualControl = ServicesLocator.Resolve<IIFWVisualControlsFactory>().RequestVisualControlRendererAdapter((Visual.View.Infos as IFWViewInfos).Renderer.First(), Visual);
                 }
                 else
                 {

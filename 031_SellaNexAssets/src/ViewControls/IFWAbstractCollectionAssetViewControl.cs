@@ -227,7 +227,7 @@ namespace SellaNex.Assets.ViewControls
             // The same view model serves both as the generic interface and as the container
             // interface of the new control.
             refResult.ContainerInterface = refSource;
-            ((IIFWServicesClient) refResult).ServicesLocator = ServicesLocator;
+            refResult.ServicesLocator = ServicesLocator;
 
             // The hook runs after full setup, so overrides see a control that is already wired.
             HandleContainerCreated(refResult);
@@ -243,7 +243,7 @@ namespace SellaNex.Assets.ViewControls
         {
             // The hook runs before release, while the control is still usable.
             HandleContainerRemoved(refContainerControl);
-            ServicesLocator.Resolve<IIFWViewControlsLibrary>().ReleaseViewControl(((IIFWViewControl) refContainerControl));
+            ServicesLocator.Resolve<IIFWViewControlsLibrary>().ReleaseViewControl(refContainerControl);
         }
 
         protected virtual void HandleContainerCreated(IIFWContainerControl refNewContainer)

@@ -292,7 +292,7 @@ namespace SellaNex.Assets.ViewControls
 
                 refNewValue.ListenedGesturesChanged += OnListenedGesturesChanged;
 
-                ((IFWAbstractViewVM)refNewValue).StyleChanged += OnInterfaceStyleChanged;
+                refNewValue.StyleChanged += OnInterfaceStyleChanged;
 
                 refNewValue.SnapshotRequested += OnSnapshotRequested;
             }

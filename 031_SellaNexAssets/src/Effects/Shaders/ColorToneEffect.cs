@@ -48,7 +48,7 @@ namespace SellaNex.Assets.Effects.Shaders
         /// </summary>
         public static readonly DependencyProperty DesaturationProperty =
             DependencyProperty.Register("Desaturation", typeof(double), typeof(ColorToneEffect),
-                    new UIPropertyMetadata(((double)(0.5)), PixelShaderConstantCallback(0)));
+                    new UIPropertyMetadata(0.5, PixelShaderConstantCallback(0)));
 
         public double Toned
         {
@@ -61,7 +61,7 @@ namespace SellaNex.Assets.Effects.Shaders
         /// </summary>
         public static readonly DependencyProperty TonedProperty =
             DependencyProperty.Register("Toned", typeof(double), typeof(ColorToneEffect),
-                    new UIPropertyMetadata(((double)(0.5)), PixelShaderConstantCallback(1)));
+                    new UIPropertyMetadata(0.5, PixelShaderConstantCallback(1)));
 
         public Color LightColor
         {

@@ -42,6 +42,6 @@ namespace SellaNex.Assets.Effects.Shaders
         /// </summary>
         public static readonly DependencyProperty AngleProperty =
             DependencyProperty.Register("Angle", typeof(double), typeof(HueRotateEffect),
-                    new UIPropertyMetadata(((double)(0D)), PixelShaderConstantCallback(0)));
+                    new UIPropertyMetadata(0D, PixelShaderConstantCallback(0)));
     }
 }

@@ -41,6 +41,6 @@ namespace SellaNex.Assets.Effects.Shaders
         /// </summary>
         public static readonly DependencyProperty AmountProperty =
             DependencyProperty.Register("Amount", typeof(double), typeof(SepiaEffect),
-                    new UIPropertyMetadata(((double)(0.5)), PixelShaderConstantCallback(0)));
+                    new UIPropertyMetadata(0.5, PixelShaderConstantCallback(0)));
     }
 }
