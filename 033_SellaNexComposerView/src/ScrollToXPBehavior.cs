@@ -44,7 +44,7 @@ namespace SellaNex.Composer.View
             // scrolling.
             if (e.Param != null && AssociatedObject != null && AssociatedObject.Items != null)
             {
-                foreach (object item in (IEnumerable)AssociatedObject.Items)
+                foreach (object item in AssociatedObject.Items)
                     if (item == e.Param)
                         AssociatedObject.ScrollIntoView(item);
             }

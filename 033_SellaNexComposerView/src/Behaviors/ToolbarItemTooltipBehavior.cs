@@ -57,7 +57,7 @@ namespace SellaNex.Composer.View.Behaviors
             {
                 this.InvokeOnUIThread(() =>
                 {
-                    ((IFWCommand)_item.ShowTooltipCommand).Execute(null);
+                    _item.ShowTooltipCommand.Execute(null);
                 }, DispatcherPriority.Normal);
             });
         }

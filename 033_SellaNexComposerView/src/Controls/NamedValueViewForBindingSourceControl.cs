@@ -175,9 +175,9 @@ namespace SellaNex.Composer.View.Controls
 				{
 					if (ViewModel.BindingServiceClient != null)
 					{
-						if ((object)ViewModel.BindingServiceClient.CurrentBindingSource != ViewModel.NamedValue)
+						if (ViewModel.BindingServiceClient.CurrentBindingSource != ViewModel.NamedValue)
 						{
-							ViewModel.BindingServiceClient.SetBindingSource((DesignNamedValueVM)null);
+							ViewModel.BindingServiceClient.SetBindingSource(null);
 						}
 					}
 				}

@@ -185,7 +185,7 @@ namespace SellaNex.Composer.View.Controls
 
             // The new value is read back from the property rather than from e.NewValue, so a
             // coerced or overridden value is what gets wired up.
-            refSource.OnPanelChanged(refTypedOldValue as PanelItemsCollectionVM, refTypedNewValue as PanelItemsCollectionVM);
+            refSource.OnPanelChanged(refTypedOldValue, refTypedNewValue);
         }
         protected virtual void OnPanelChanged(PanelItemsCollectionVM oldPanel, PanelItemsCollectionVM newPanel)
         {

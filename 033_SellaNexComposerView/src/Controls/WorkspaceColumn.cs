@@ -468,7 +468,7 @@ namespace SellaNex.Composer.View.Controls
             // with one row adds two rows, giving three.
             while (requiredIndex >= m_partMainGrid.RowDefinitions.Count)
             {
-                m_partMainGrid.RowDefinitions.Add(new RowDefinition { MinHeight = (double)34 });
+                m_partMainGrid.RowDefinitions.Add(new RowDefinition { MinHeight = 34 });
 
                 // Splitters number one fewer than rows, one at the bottom of every row but the
                 // last; with three rows, splitters go in rows 0 and 1.
