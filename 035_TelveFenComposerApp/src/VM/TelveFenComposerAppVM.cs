@@ -416,7 +416,7 @@ namespace TelveFenComposerApp.VM
             bool isInDesignMode = false;
             if (ServicesLocator.HasService<IPlayerRuntimeStatusService>())
             {
-                isInDesignMode = ((IIFWRuntimeService)ServicesLocator.Resolve<IPlayerRuntimeStatusService>()).IsInDesignMode;
+                isInDesignMode = ServicesLocator.Resolve<IPlayerRuntimeStatusService>().IsInDesignMode;
             }
 
             if (isInDesignMode)
