@@ -22,7 +22,7 @@ namespace SellaNex.Maps.Controls.GreatMaps.Annotations
         protected Grid m_refPARTAnnotationsMaskContainer = null;
 
         public static readonly System.Windows.DependencyProperty AnnotationConfigurationProperty = System.Windows.DependencyProperty.Register("AnnotationConfiguration", typeof(IFWAnnotationConfiguration), typeof(IFWGreatMapsAnnotationMarkerControl),
-            new System.Windows.FrameworkPropertyMetadata((IFWAnnotationConfiguration)(null), OnAnnotationConfigurationChanged));
+            new System.Windows.FrameworkPropertyMetadata(null, OnAnnotationConfigurationChanged));
         public IFWAnnotationConfiguration AnnotationConfiguration { get { return ((IFWAnnotationConfiguration)(GetValue(AnnotationConfigurationProperty))); } set { SetValue(AnnotationConfigurationProperty, value); } }
         private static void OnAnnotationConfigurationChanged(System.Windows.DependencyObject d, System.Windows.DependencyPropertyChangedEventArgs e)
         {
@@ -70,7 +70,7 @@ namespace SellaNex.Maps.Controls.GreatMaps.Annotations
 			}
 		}
 		public static readonly System.Windows.DependencyProperty	IsStrokesRenderingEnabledProperty = System.Windows.DependencyProperty.Register("IsStrokesRenderingEnabled", typeof(bool),
-            typeof(Controls.GreatMaps.Annotations.IFWGreatMapsAnnotationMarkerControl),	new FrameworkPropertyMetadata(((bool)(true)), OnIsStrokesRenderingEnabledChanged));
+            typeof(Controls.GreatMaps.Annotations.IFWGreatMapsAnnotationMarkerControl),	new FrameworkPropertyMetadata(true, OnIsStrokesRenderingEnabledChanged));
 		public bool IsStrokesRenderingEnabled { get { return ((bool)(GetValue(IsStrokesRenderingEnabledProperty))); } set { SetValue(IsStrokesRenderingEnabledProperty, value); } }
 
 		private static void OnIsStrokesRenderingEnabledChanged(System.Windows.DependencyObject d, System.Windows.DependencyPropertyChangedEventArgs e)

@@ -14,7 +14,7 @@ namespace SellaNex.Maps.Controls.GreatMaps.Annotations
         /// AffectsRender makes any new collection trigger OnRender; changes inside the same
         /// collection do not.
         /// </summary>
-        public static readonly System.Windows.DependencyProperty StrokesProperty = System.Windows.DependencyProperty.Register("Strokes", typeof    (System.Windows.Ink.StrokeCollection), typeof(Controls.GreatMaps.Annotations.IFWGreatMapsAnnotationMarkerRenderer), new     System.Windows.FrameworkPropertyMetadata(((System.Windows.Ink.StrokeCollection)(null)), FrameworkPropertyMetadataOptions.AffectsRender,     new     System.Windows.PropertyChangedCallback(OnStrokesChanged)));
+        public static readonly System.Windows.DependencyProperty StrokesProperty = System.Windows.DependencyProperty.Register("Strokes", typeof    (System.Windows.Ink.StrokeCollection), typeof(Controls.GreatMaps.Annotations.IFWGreatMapsAnnotationMarkerRenderer), new     System.Windows.FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender,     new     System.Windows.PropertyChangedCallback(OnStrokesChanged)));
 
         public StrokeCollection Strokes { get { return ((System.Windows.Ink.StrokeCollection)(GetValue(StrokesProperty))); } set       { SetValue(StrokesProperty, value); } }
 

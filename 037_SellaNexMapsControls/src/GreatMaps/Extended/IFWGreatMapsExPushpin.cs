@@ -15,7 +15,7 @@ namespace SellaNex.Maps.Controls.GreatMaps.Extended
 	{
 		public static readonly DependencyProperty GMapMarkerProperty =
 			DependencyProperty.Register("GMapMarker", typeof(GMapMarker), typeof(IFWGreatMapsExPushpin),
-				new FrameworkPropertyMetadata((GMapMarker)null, OnGMapMarkerChanged));
+				new FrameworkPropertyMetadata(null, OnGMapMarkerChanged));
 
 		public GMapMarker GMapMarker { get { return (GMapMarker)GetValue(GMapMarkerProperty); } set { SetValue(GMapMarkerProperty, value); } }
 		private static void OnGMapMarkerChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

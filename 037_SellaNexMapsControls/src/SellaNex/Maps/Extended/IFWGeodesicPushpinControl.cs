@@ -22,7 +22,7 @@ namespace SellaNex.Maps.Extended
         /// </summary>
         public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register("ViewModel",
           typeof(IFWAbstractGeodesicPushpinVM), typeof(IFWGeodesicPushpinControl),
-          new FrameworkPropertyMetadata((object) null, new PropertyChangedCallback(OnViewModelChanged)));
+          new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnViewModelChanged)));
 
         /// <summary>
         /// Gets or sets the view model exposed by this control.
