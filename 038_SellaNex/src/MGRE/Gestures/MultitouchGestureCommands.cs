@@ -46,7 +46,7 @@ namespace SellaNex.MGRE.Gestures
                 fInteractionTechniqueRotateAndTranslateTranslationOnlyAreaRatio = 1.0;
             }
 
-            return ((object)(fInteractionTechniqueRotateAndTranslateTranslationOnlyAreaRatio));
+            return fInteractionTechniqueRotateAndTranslateTranslationOnlyAreaRatio;
         }
 
 
@@ -88,7 +88,7 @@ namespace SellaNex.MGRE.Gestures
                 p.Y = 1.0;
             }
 
-            return ((object)(p));
+            return p;
         }
 
         // Creates the commands

@@ -224,7 +224,7 @@ namespace SellaNex.MGRE.Gestures
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine((String)"MultitouchGestureManager error:" + ex);
+                    Console.WriteLine("MultitouchGestureManager error:" + ex);
                 }
             }
         }
@@ -583,7 +583,7 @@ namespace SellaNex.MGRE.Gestures
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine((String)"MultitouchGestureManager error:" + ex);
+                    Console.WriteLine("MultitouchGestureManager error:" + ex);
                 }
             }
             // The event is marked handled even when TranslateInput was not found, so ancestors
@@ -745,7 +745,7 @@ namespace SellaNex.MGRE.Gestures
                     }
                     else // Resource does not exist
                     {
-                        Console.WriteLine((String)"MultitouchGestureManager: " + strResourceName + " does not exist");
+                        Console.WriteLine("MultitouchGestureManager: " + strResourceName + " does not exist");
                     }
                 }
             }
@@ -806,7 +806,7 @@ namespace SellaNex.MGRE.Gestures
                     }
                     catch (Exception ex)
                     {
-                        Console.WriteLine((String)"MultitouchGestureManager: DLL export error, " + ex);
+                        Console.WriteLine("MultitouchGestureManager: DLL export error, " + ex);
                     }
                     // Close resources stream
                     refStream.Close();
@@ -814,7 +814,7 @@ namespace SellaNex.MGRE.Gestures
                 }
                 else // Resource does not exist
                 {
-                    Console.WriteLine((String)"MultitouchGestureManager: " + strResourceName + " does not exist");
+                    Console.WriteLine("MultitouchGestureManager: " + strResourceName + " does not exist");
                 }
             }
 
@@ -830,7 +830,7 @@ namespace SellaNex.MGRE.Gestures
             }
             catch (Exception ex)
             {
-                Console.WriteLine((String)"MultitouchGestureManager: load library error, " + ex);
+                Console.WriteLine("MultitouchGestureManager: load library error, " + ex);
             }                        
         }
 
