@@ -170,7 +170,7 @@ namespace SellaNex.Presentation.Triggers
 			{
 				// Example: with DelayInSeconds 10 and the last firing at 12:00:00, activity at
 				// 12:00:07 is dropped and activity at 12:00:10 fires.
-				if (((TimeSpan)(refActivityNotificationCurrentTime - m_refLastEventDate)).TotalSeconds < DelayInSeconds)
+				if ((refActivityNotificationCurrentTime - m_refLastEventDate).TotalSeconds < DelayInSeconds)
 				{
 					return;
 				}

@@ -51,12 +51,12 @@ namespace SellaNex.Presentation.Views
                 // Only the parts the original source actually implements are filled in; the others
                 // stay null. A source that is both a domain component and a view composite
                 // supplies both.
-                IFWDomainComponentVM dc = (args as IFWTreeEventArgs).OriginalSource is IIFWDomainComponentComposite ? ((args as IFWTreeEventArgs).OriginalSource as IIFWDomainComponentComposite).DomainComponent : null;
-                IFWAbstractViewVM viewVM = (args as IFWTreeEventArgs).OriginalSource is IIFWViewComposite ? ((args as IFWTreeEventArgs).OriginalSource as IIFWViewComposite).View : null;
+                IFWDomainComponentVM dc = args.OriginalSource is IIFWDomainComponentComposite ? (args.OriginalSource as IIFWDomainComponentComposite).DomainComponent : null;
+                IFWAbstractViewVM viewVM = args.OriginalSource is IIFWViewComposite ? (args.OriginalSource as IIFWViewComposite).View : null;
                 // These three values go straight into the action arguments, so a source that
                 // matches none of the composite kinds still creates an asset with no component,
                 // view or container.
-                IFWContainerVM container = (args as IFWTreeEventArgs).OriginalSource is IIFWContainerComposite ? ((args as IFWTreeEventArgs).OriginalSource as IIFWContainerComposite).ContainerInterface : null;
+                IFWContainerVM container = args.OriginalSource is IIFWContainerComposite ? (args.OriginalSource as IIFWContainerComposite).ContainerInterface : null;
 
                 // The parameters carried by the dispatched event become the create action's
                 // arguments, so any position or size the snapshot event holds flows through
@@ -66,7 +66,7 @@ namespace SellaNex.Presentation.Views
                 //call an external action to create and render a visual based on the component.
                 CreateAssetActionVM.CreateAsset(ServicesLocator, Screen.MiddleLayer, new EventTriggerActionArguments(dc, viewVM, container, funcArgsMap));
 
-                (args as IFWTreeEventArgs).IsPropagating = false;
+                args.IsPropagating = false;
             }
         }
 
@@ -265,7 +265,7 @@ namespace SellaNex.Presentation.Views
             IIFWUriResolver resolver = ServicesLocator.Resolve<IIFWUriResolver>();
 
             // A null type asks for every compatible resolution, with no filter by asset type.
-            List<IFWUriResolutionInfos> resolutions = resolver.GetCompliantResolutions(resolvedUri, (Type)null);
+            List<IFWUriResolutionInfos> resolutions = resolver.GetCompliantResolutions(resolvedUri, null);
 
             // When nothing can resolve the address, or resolving it fails, the method returns
             // without logging anything, unlike the earlier checks.

@@ -67,7 +67,7 @@ namespace SellaNex.Presentation.Transitions.ScreenTransitions
                     initialHandler = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<TransitionModel>>(
                       ref m_objModelChanged, combinedHandler, actualHandler);
                 }
-                while ((object)initialHandler != (object)actualHandler);
+                while (initialHandler != (object)actualHandler);
             }
             // Same compare-and-swap loop as add, with Delegate.Remove; removing a handler that was
             // never added leaves the list unchanged.
@@ -84,7 +84,7 @@ namespace SellaNex.Presentation.Transitions.ScreenTransitions
                     initialHandler = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<TransitionModel>>(
                       ref m_objModelChanged, reducedHandler, actualHandler);
                 }
-                while ((object)initialHandler != (object)actualHandler);
+                while (initialHandler != (object)actualHandler);
             }
         }
 

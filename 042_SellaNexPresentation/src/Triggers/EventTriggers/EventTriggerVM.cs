@@ -484,7 +484,7 @@ namespace SellaNex.Presentation.Triggers.EventTriggers
                                          || refDispatchedEventArgs.DispatchingMode == IFWDispatchingModes.Tunnelling))
                 {
                     // Global event => stop propagation
-                    ((IFWTreeEventArgs)refDispatchedEventArgs).IsPropagating = false;
+                    refDispatchedEventArgs.IsPropagating = false;
                 }
             }
         }

@@ -133,7 +133,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
         /// </summary>
         private void ReorderAllPinboardItems(PresentationModel presentationModel)
         {
-            PresentationModel refPresentationModel = presentationModel as PresentationModel;
+            PresentationModel refPresentationModel = presentationModel;
             if (refPresentationModel == null)
                 return;
 
@@ -185,7 +185,7 @@ namespace SellaNex.Presentation.ViewModel.Bridge
         {
             const string CAROUSEL_SHOW_SHADOW_DEFINITION_NAME = "ShowCarouselShadow";
 
-            PresentationModel refPresentationModel = presentationModel as PresentationModel;
+            PresentationModel refPresentationModel = presentationModel;
             if (refPresentationModel == null)
                 return;
 

@@ -1143,7 +1143,7 @@ namespace SellaNex.Presentation.Visuals.Common
 
                         if (refResult != null)
                         {
-                            if (((object)refResult.DomainComponent).GetType().IsInheritingType(refContractType))
+                            if (refResult.DomainComponent.GetType().IsInheritingType(refContractType))
                             {
                                 refDomainComponentVM = refResult.DomainComponent;
                                 refDomainComponentVM.AddReference(null);

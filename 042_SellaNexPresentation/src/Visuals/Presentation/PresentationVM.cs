@@ -1498,7 +1498,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
             {
                 if (refOldValue.HasService<IModelVMCompositeMappingService>())
                 {
-                    ((IDisposable)refOldValue.Resolve<IModelVMCompositeMappingService>()).Dispose();
+                    refOldValue.Resolve<IModelVMCompositeMappingService>().Dispose();
                     refOldValue.Remove<IModelVMCompositeMappingService>();
                 }
 
@@ -1520,7 +1520,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
             {
                 if (refNewValue.HasService<IModelVMCompositeMappingService>())
                 {
-                    ((IDisposable)refNewValue.Resolve<IModelVMCompositeMappingService>()).Dispose();
+                    refNewValue.Resolve<IModelVMCompositeMappingService>().Dispose();
                     refNewValue.Remove<IModelVMCompositeMappingService>();
                 }
 
@@ -1680,7 +1680,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
 
         protected void OnChangeLanguageRequested(IFWTreeViewModel refSource, IFWTreeEventArgs<string> refArgs)
         {
-            Language = refArgs.Param as string;
+            Language = refArgs.Param;
         }
 
         /// <summary>

@@ -129,11 +129,11 @@ namespace SellaNex.Presentation.Visuals.Screen
                 Properties = new IPProperties<SpaceModel>(this, refNewValue);
 
                 //Attachments.
-                Attachments = new IPAttachments(this, refNewValue as CompositeModel);
+                Attachments = new IPAttachments(this, refNewValue);
 
                 //Layers.
-                m_refSyncLayersCollection = new IFWSynchronizedCollection<LayerModel, LayerVM>(refNewValue as INotifyPropertyChanged, "Layers",
-                                                                            (ItemCreatorDelegate<LayerModel, LayerVM>)CreateLayerVMItem, FinalizeRemoveLayerVM);
+                m_refSyncLayersCollection = new IFWSynchronizedCollection<LayerModel, LayerVM>(refNewValue, "Layers",
+                                                                            CreateLayerVMItem, FinalizeRemoveLayerVM);
 
                 //Synchronize properties.
                 m_bSettingModel = true;

@@ -226,8 +226,8 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
 
             if (refBitmap != null && refBitmap.Width != 0 && refBitmap.Height != 0)
             {
-                double fRatioWidth = (double)nDesiredWidth / (double)refBitmap.Width;
-                double fRatioHeight = (double)nDesiredHeight / (double)refBitmap.Height;
+                double fRatioWidth = nDesiredWidth / (double)refBitmap.Width;
+                double fRatioHeight = nDesiredHeight / (double)refBitmap.Height;
                 // The smaller ratio keeps the aspect ratio inside the requested box: 1920x1080
                 // into 800x800 gives min(0.4167, 0.7407), so 800x450.
                 double fRatio = System.Math.Min(fRatioWidth, fRatioHeight);

@@ -210,7 +210,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Asset
 				if (refMasterView != null && refMasterView.RootVisual != null)
 				{
 					// The cast throws if the root visual isn't an IFWCompositeVM.
-					refFirstExportablePart = ((IFWCompositeVM)refMasterView.RootVisual).GetFirstExportablePart();
+					refFirstExportablePart = refMasterView.RootVisual.GetFirstExportablePart();
 				}
 			}
 
@@ -227,7 +227,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Asset
 				MasterViewVM refMasterView = AssetView as MasterViewVM;
 				if (refMasterView != null && refMasterView.RootVisual != null)
 				{
-					refFirstFeaturedPart = ((IFWCompositeVM)refMasterView.RootVisual).GetFirstFeaturedPart<T>();
+					refFirstFeaturedPart = refMasterView.RootVisual.GetFirstFeaturedPart<T>();
 				}
 			}
 

@@ -644,11 +644,11 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Collection
                             {
                                 // A style is looked up by the runtime type of the view, so the
                                 // same style name can resolve differently for each view type.
-                                IFWStyleInfos refStyle = ServicesLocator.Resolve<IIFWStylesLibrary>().GetStyleByName(((IFWCollectionViewVM)CollectionView).GetType(), Model.Style);
+                                IFWStyleInfos refStyle = ServicesLocator.Resolve<IIFWStylesLibrary>().GetStyleByName(CollectionView.GetType(), Model.Style);
 
                                 if (refStyle != null)
                                 {
-                                    IFWCollectionViewVM collectionView = CollectionView as IFWCollectionViewVM;
+                                    IFWCollectionViewVM collectionView = CollectionView;
                                     if (collectionView != null)
                                         collectionView.Style = refStyle;
                                 }

@@ -243,7 +243,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.ExternalAsset
 
                 Properties = new IPProperties<ExternalAssetModel>(this, refNewValue);
 
-                Attachments = new IPAttachments(this, refNewValue) as IFWAttachments;
+                Attachments = new IPAttachments(this, refNewValue);
 
                 // These run after the new domain component exists, since the DescriptorPath and
                 // ExternalAssetName cases do nothing while TypedDomainComponent is null.

@@ -137,7 +137,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Properties
                 if (refOldParameter != null)
                 {
                     refOldParameter.ValueChanged -= OnModelParameterValueChanged;
-                    ((IFWTreeViewModel)refOldParameter).RemoveTreeEventHandler(PropertyValueModel.DataChangedTreeEvent, new IFWTreeEventHandler(OnDataChangedTreeEvent));
+                    refOldParameter.RemoveTreeEventHandler(PropertyValueModel.DataChangedTreeEvent, new IFWTreeEventHandler(OnDataChangedTreeEvent));
                 }
             }
 
@@ -157,7 +157,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Properties
                 if (refNewParameter != null)
                 {
                     refNewParameter.ValueChanged += OnModelParameterValueChanged;
-                    ((IFWTreeViewModel)refNewParameter).AddTreeEventHandler(PropertyValueModel.DataChangedTreeEvent, new IFWTreeEventHandler(OnDataChangedTreeEvent));
+                    refNewParameter.AddTreeEventHandler(PropertyValueModel.DataChangedTreeEvent, new IFWTreeEventHandler(OnDataChangedTreeEvent));
                 }
             }
         }
@@ -253,7 +253,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Properties
             if (oldValue != null)
             {
                 oldValue.ValueChanged -= OnModelParameterValueChanged;
-                ((IFWTreeViewModel)oldValue).RemoveTreeEventHandler(PropertyValueModel.DataChangedTreeEvent, new IFWTreeEventHandler(OnDataChangedTreeEvent));
+                oldValue.RemoveTreeEventHandler(PropertyValueModel.DataChangedTreeEvent, new IFWTreeEventHandler(OnDataChangedTreeEvent));
             }
 
             // Synchronization happens before the new handlers are attached, so it does not trigger
@@ -266,7 +266,7 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Properties
             if (newValue != null)
             {
                 newValue.ValueChanged += OnModelParameterValueChanged;
-                ((IFWTreeViewModel)newValue).AddTreeEventHandler(PropertyValueModel.DataChangedTreeEvent, new IFWTreeEventHandler(OnDataChangedTreeEvent));
+                newValue.AddTreeEventHandler(PropertyValueModel.DataChangedTreeEvent, new IFWTreeEventHandler(OnDataChangedTreeEvent));
             }
         }
 
