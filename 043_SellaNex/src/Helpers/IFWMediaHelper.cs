@@ -236,8 +236,8 @@ namespace SellaNex.Helpers
                                 }
 
                                 // We enforce a better thumbnail quality
-                                double dpiScaleX = (double)pixelWidth / (double)page.Size.Width;
-                                double dpiScaleY = (double)pixelHeight / (double)page.Size.Height;
+                                double dpiScaleX = pixelWidth / (double)page.Size.Width;
+                                double dpiScaleY = pixelHeight / (double)page.Size.Height;
 
                                 var renderTargetBitmap = new RenderTargetBitmap(pixelWidth,
                                     pixelHeight,
@@ -702,7 +702,7 @@ namespace SellaNex.Helpers
                     if (invokeOnUIThread && Application.Current != null && Application.Current.Dispatcher != null)
                     {
                         // Invoke callback on application dispatcher
-                        Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, (Delegate)asyncCallback, refVideoInfos);
+                        Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, asyncCallback, refVideoInfos);
                     }
                     else
                     {

@@ -238,7 +238,7 @@ namespace SellaNex.Helpers
                     // Anything that is not a BindingExpression throws rather than being converted.
                     throw new Exception();
                 }
-                return (System.Windows.Data.Binding)(be.ParentBinding);
+                return be.ParentBinding;
             }
             return base.ConvertTo(context, culture, value, destinationType);
         }

@@ -131,7 +131,7 @@ namespace SellaNex.IO
             try
             {
                 using (MemoryStream serializationStream = new MemoryStream(data))
-                    data1 = (T)new BinaryFormatter() { Binder = new BinaryBinder(typeof(T)) }.Deserialize((Stream)serializationStream);
+                    data1 = (T)new BinaryFormatter() { Binder = new BinaryBinder(typeof(T)) }.Deserialize(serializationStream);
             }
             catch (Exception ex)
             {

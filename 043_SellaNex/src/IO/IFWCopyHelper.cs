@@ -31,7 +31,7 @@ namespace SellaNex.IO
         FILE_NOT_FOUND = 2,
         PATH_NOT_FOUND = 3,
         ACCESS_DENIED = 5,
-        REQUEST_ABORTED = unchecked((int)0x000004D3),
+        REQUEST_ABORTED = unchecked(0x000004D3),
         KEY_REMOVED = -1
     }
 

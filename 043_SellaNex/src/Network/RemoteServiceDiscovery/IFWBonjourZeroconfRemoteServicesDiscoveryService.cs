@@ -237,7 +237,7 @@ namespace SellaNex.Network.RemoteServiceDiscovery
             // An empty domain registers in the default domains. Port must be set before
             // StartBrowsing.
             m_refPublishedService = new NetService("", Protocol, Name, Port);
-            (m_refPublishedService as DNSService).InvokeableObject = this;
+            m_refPublishedService.InvokeableObject = this;
 
             // A TXT record is always published. With no AdditionalData it is empty.
             if (AdditionalData != null)
@@ -277,7 +277,7 @@ namespace SellaNex.Network.RemoteServiceDiscovery
         private void SearchRemoteServices()
         {
             m_refRemoteServicesBrowser = new NetServiceBrowser();
-            (m_refRemoteServicesBrowser as DNSService).InvokeableObject = this;
+            m_refRemoteServicesBrowser.InvokeableObject = this;
             m_refRemoteServicesBrowser.DidFindService += OnDidFindService;
             m_refRemoteServicesBrowser.DidRemoveService += OnDidRemoveService;
             m_refRemoteServicesBrowser.DidFindDomain += OnDidFindDomain;
@@ -312,7 +312,7 @@ namespace SellaNex.Network.RemoteServiceDiscovery
         {
             service.DidUpdateTXT -= OnDidUpdateTXT;
             service.DidResolveService -= OnDidResolveService;
-            (service as DNSService).InvokeableObject = null;
+            service.InvokeableObject = null;
 
 
             // Removal can also be reported for services that never resolved. Their handlers are
@@ -340,7 +340,7 @@ namespace SellaNex.Network.RemoteServiceDiscovery
             service.DidUpdateTXT += OnDidUpdateTXT;
             service.DidResolveService += OnDidResolveService;
 
-            (service as DNSService).InvokeableObject = this;
+            service.InvokeableObject = this;
             service.ResolveWithTimeout(5);
         }
 
