@@ -438,7 +438,7 @@ namespace SellaNex.Presentation.Common.Helpers
                 // Catches lookup and format failures, such as an ApplicationEnum value outside the
                 // defined members. Such a value stringifies to a number like "5", which has no
                 // outer key. The method then still returns a text.
-                IFWLoggerHelper.WriteErrorEntry((ServicesLocator.Interfaces.IIFWServicesLocator)null,
+                IFWLoggerHelper.WriteErrorEntry(null,
                                                         "Error while getting title for error '" + error.ToString() + "(" + error.GetType() + ")'.",
                                                         ex,
                                                         ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
@@ -487,7 +487,7 @@ namespace SellaNex.Presentation.Common.Helpers
             }
             catch (Exception ex)
             {
-                IFWLoggerHelper.WriteErrorEntry((ServicesLocator.Interfaces.IIFWServicesLocator)null,
+                IFWLoggerHelper.WriteErrorEntry(null,
                                                         "Error while getting message for error '" + error.ToString() + "(" + error.GetType() + ")'.",
                                                         ex,
                                                         ServicesLocator.Interfaces.Logger.IFWLogPriority.High);

@@ -160,11 +160,11 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
             short refNewLicenseFloatingStatus = -1;
 
             if (IsRetainModeSelected)
-                refNewLicenseFloatingStatus = (short)0;
+                refNewLicenseFloatingStatus = 0;
 
             // Checked after retain mode, so floating wins if both flags are set.
             if (IsFloatingModeSelected)
-                refNewLicenseFloatingStatus = (short)1;
+                refNewLicenseFloatingStatus = 1;
 
             if (m_refInitialFloatingStatus != refNewLicenseFloatingStatus)
             {

@@ -624,7 +624,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                         && IFWMathHelper.TryConvertToDouble(e.TotalBytesDownloaded, out double d, CultureInfo.InvariantCulture, NumberStyles.Any)
                         && IFWMathHelper.TryConvertToDouble(e.TotalBytesToDownload, out double d2, CultureInfo.InvariantCulture, NumberStyles.Any))
                     {
-                        double p3 = (((d / d2) * (double)100));
+                        double p3 = (((d / d2) * 100));
 
                         // Convert to int for comparison
 
@@ -692,7 +692,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                     {
                         // Example: 1536 of 2048 bytes gives 75. 99 or more is capped at 99 and
                         // switches to the finalizing text.
-                        double p3 = (((d / d2) * (double)100));
+                        double p3 = (((d / d2) * 100));
 
                         // Convert to int for comparison
 

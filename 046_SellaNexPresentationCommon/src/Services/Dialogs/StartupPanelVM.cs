@@ -154,7 +154,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                         {
                             // Invoke is synchronous, so the items keep the order of the source
                             // collection in each tab.
-                            Application.Current.Dispatcher.Invoke((Action)delegate
+                            Application.Current.Dispatcher.Invoke(delegate
                             { MarketPlaceItems.Add(item as MarketPlaceItem); });
                         }
                     }
@@ -162,7 +162,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                     {
                         if (Application.Current != null && Application.Current.Dispatcher != null)
                         {
-                            Application.Current.Dispatcher.Invoke((Action)delegate
+                            Application.Current.Dispatcher.Invoke(delegate
                             { SharedWithMeItems.Add(item); });
                         }
                     }
@@ -170,7 +170,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                     {
                         if (Application.Current != null && Application.Current.Dispatcher != null)
                         {
-                            Application.Current.Dispatcher.Invoke((Action)delegate
+                            Application.Current.Dispatcher.Invoke(delegate
                             { MyExperiencesItems.Add(item); });
                         }
                     }
