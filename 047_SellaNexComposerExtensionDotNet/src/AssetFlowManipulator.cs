@@ -53,7 +53,7 @@ namespace SellaNex.Composer.Extension.DotNet
         #region Public methods
         public override ContentManipulator GetContent()
         {
-            return ContentManipulator as ContentManipulator;
+            return ContentManipulator;
         }
         #endregion
     }

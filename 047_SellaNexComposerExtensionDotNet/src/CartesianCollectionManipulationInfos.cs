@@ -64,11 +64,11 @@ namespace SellaNex.Composer.Extension.DotNet
         /// </summary>
         protected override void InitializeProperties()
         {            
-            XProperty = (Visual as DesignLocalCompositeVM).GetProperty("X");
-            YProperty = (Visual as DesignLocalCompositeVM).GetProperty("Y");
-            WidthProperty = (Visual as DesignLocalCompositeVM).GetProperty("Width");
-            HeightProperty = (Visual as DesignLocalCompositeVM).GetProperty("Height");
-            OrientationProperty = (Visual as DesignLocalCompositeVM).GetProperty("Container", "Orientation");
+            XProperty = Visual.GetProperty("X");
+            YProperty = Visual.GetProperty("Y");
+            WidthProperty = Visual.GetProperty("Width");
+            HeightProperty = Visual.GetProperty("Height");
+            OrientationProperty = Visual.GetProperty("Container", "Orientation");
 
             if (XProperty != null && YProperty != null && WidthProperty != null && HeightProperty != null && OrientationProperty != null)
             {

@@ -52,8 +52,8 @@ namespace SellaNex.Composer.Extension.DotNet
             // The editor limits input to 0 to 360 degrees with a precision of 1.
             PropertyEditor refResult = new RangePropertyEditor(this.ServicesLocator, refProperty as CircularPanelAnglePropertyVM)
             {
-                Max = (double)360,
-                Min = (double)0,
+                Max = 360,
+                Min = 0,
                 Precision = 1,
             };
             return refResult;

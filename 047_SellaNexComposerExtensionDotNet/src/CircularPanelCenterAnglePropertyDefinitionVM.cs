@@ -52,8 +52,8 @@ namespace SellaNex.Composer.Extension.DotNet
             // editor.
             PropertyEditor refResult = new RangePropertyEditor(this.ServicesLocator, refProperty as CircularPanelCenterAnglePropertyVM)
             {
-                Max = (double)360,
-                Min = (double)0,
+                Max = 360,
+                Min = 0,
                 Precision = 1,
             };
             return refResult;

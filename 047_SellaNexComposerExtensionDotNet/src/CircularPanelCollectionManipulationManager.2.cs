@@ -93,7 +93,7 @@ namespace SellaNex.Composer.Extension.DotNet
                      && !m_strContainerArray.Contains(refItemBeingAdded.Container))
                     || (refItemBeingAdded.Container == "Default"
                      && refPreviousCollectionParent != null
-                     && !(((IFWCollectionVM)refPreviousCollectionParent).CollectionView is IFWCircularPanelCollectionViewVM))
+                     && !(refPreviousCollectionParent.CollectionView is IFWCircularPanelCollectionViewVM))
                     || (refItemBeingAdded.Container == "Default"
                     && refPreviousCollectionParent == null))
                 {

@@ -61,7 +61,7 @@ namespace SellaNex.Composer.Extension.DotNet
                     // change before the action runs.
                     if (this.Manipulator != null && (this.Manipulator as ICollectionManipulator).CollectionManager != null)
                     {
-                        ((this.Manipulator as ICollectionManipulator).CollectionManager as ManipulationManager).RaiseEditionRequested();
+                        (Manipulator as ICollectionManipulator).CollectionManager.RaiseEditionRequested();
                     }
                 }));
         }

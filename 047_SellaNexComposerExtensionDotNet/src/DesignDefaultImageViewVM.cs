@@ -78,7 +78,7 @@ namespace SellaNex.Composer.Extension.DotNet
             CategoryStructureDefinition[] arrDefaultImageViewCategoryStructureDefinitions = 
             {
                 new CategoryStructureDefinition(
-                    (int)PropertyPanelRational.POS_TOOLS,
+                    PropertyPanelRational.POS_TOOLS,
                     PropertyPanelRational.TITLE_TOOLS,
                     PropertyPanelRational.ICON_TOOLS,
 

@@ -63,7 +63,7 @@ namespace SellaNex.Composer.Extension.DotNet
             {
                 new CategoryStructureDefinition
                 (
-                    (int)PropertyPanelRational.POS_APPEARANCE,
+                    PropertyPanelRational.POS_APPEARANCE,
                     PropertyPanelRational.TITLE_APPEARANCE, 
                     PropertyPanelRational.ICON_APPEARANCE,
                     new SubCategoryStructureDefinition(
@@ -80,7 +80,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 ), 
                 new CategoryStructureDefinition
                 (
-                    (int)PropertyPanelRational.POS_BEHAVIOR,
+                    PropertyPanelRational.POS_BEHAVIOR,
                     PropertyPanelRational.TITLE_BEHAVIOR, 
                     PropertyPanelRational.ICON_BEHAVIOR,
                     new SubCategoryStructureDefinition((int)DesignDefaultObject3DViewVMSubCategory.Default3DModel,

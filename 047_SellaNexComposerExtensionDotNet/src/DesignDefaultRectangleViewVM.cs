@@ -71,7 +71,7 @@ namespace SellaNex.Composer.Extension.DotNet
             {
                 new CategoryStructureDefinition
                 (
-                    (int)PropertyPanelRational.POS_APPEARANCE,
+                    PropertyPanelRational.POS_APPEARANCE,
                     PropertyPanelRational.TITLE_APPEARANCE,
                     PropertyPanelRational.ICON_APPEARANCE,
                     new SubCategoryStructureDefinition(null,PropertyPanelRational.TITLE_RECTANGLE,

@@ -65,7 +65,7 @@ namespace SellaNex.Composer.Extension.DotNet
             {
                 new CategoryStructureDefinition
                 (
-                    (int)PropertyPanelRational.POS_APPEARANCE,
+                    PropertyPanelRational.POS_APPEARANCE,
                     PropertyPanelRational.TITLE_APPEARANCE,
                     PropertyPanelRational.ICON_APPEARANCE,
                     new SubCategoryStructureDefinition((int)DesignDefaultTextViewSubCategory.Text,PropertyPanelRational.TITLE_TEXT,

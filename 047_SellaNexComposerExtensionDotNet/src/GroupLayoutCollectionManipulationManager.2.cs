@@ -756,7 +756,7 @@ namespace SellaNex.Composer.Extension.DotNet
                     else
                       if ( refSourceCollection.CollectionView is IFWCircularPanelCollectionViewVM )
                       {
-                        VisualManipulator refSourceVMManipulator = ( refSceneControl.SceneManipulationManager.GetAssociatedManipulator( refDesignComposite as DesignLocalVisualVM ) as VisualManipulator );
+                        VisualManipulator refSourceVMManipulator =  refSceneControl.SceneManipulationManager.GetAssociatedManipulator( refDesignComposite as DesignLocalVisualVM ) ;
 
                         if ( refSourceVMManipulator != null )
                         {
@@ -772,7 +772,7 @@ namespace SellaNex.Composer.Extension.DotNet
                         if ( refSourceCollection.CollectionView is IFWGroupCollectionViewVM
                           || refSourceCollection.CollectionView is IFWScatterViewCollectionViewVM )
                         {
-                          VisualManipulator refSourceVMManipulator = ( refSceneControl.SceneManipulationManager.GetAssociatedManipulator( refDesignComposite as DesignLocalVisualVM ) as VisualManipulator );
+                          VisualManipulator refSourceVMManipulator =  refSceneControl.SceneManipulationManager.GetAssociatedManipulator( refDesignComposite as DesignLocalVisualVM ) ;
 
                           if ( refSourceVMManipulator != null )
                           {
@@ -781,7 +781,7 @@ namespace SellaNex.Composer.Extension.DotNet
 
                             // Positions are measured against the inner resize panel when there is
                             // one, so they match the group's content coordinates.
-                            IFWResizePanel refResizePanel = IFWVisualHelper.FindDescendants<IFWResizePanel>( refParentControl as Visual );
+                            IFWResizePanel refResizePanel = IFWVisualHelper.FindDescendants<IFWResizePanel>( refParentControl );
                             if ( refResizePanel != null )
                               refParentControl = refResizePanel;
 
@@ -1194,7 +1194,7 @@ namespace SellaNex.Composer.Extension.DotNet
                   ( ( refDesignItemDefiniton.RuntimeInstanceId as IFWContainableVisualVM ).ContainerInterface as IIFWGroupContainerFamily ).Y * dRatio
               );
 
-              GeneralTransform refTransformBack = refScreen.TransformToDescendant( refParentControl as Visual );
+              GeneralTransform refTransformBack = refScreen.TransformToDescendant( refParentControl );
               GeneralTransform refTransform = refTransformBack.Inverse;
 
               Point refInnerPosition = refTransform.Transform( ptInternalPosition );

@@ -13,8 +13,8 @@ namespace SellaNex.Composer.Extension.DotNet
 {
     public class ItemsSizedCollectionManipulationProcessor : ManipulationProcessor
     {
-        protected object m_refLastItemWidth = (object) 0.0;
-        protected object m_refLastItemHeight = (object) 0.0;
+        protected object m_refLastItemWidth = 0.0;
+        protected object m_refLastItemHeight = 0.0;
 
         protected double m_dResizeInitialWidth;
         protected double m_dResizeInitialHeight;
@@ -36,8 +36,8 @@ namespace SellaNex.Composer.Extension.DotNet
             if (ManipulationManagers.Count() > 0)
             {
                 KeyValuePair<CollectionManipulationManager, Dictionary<VisualManipulator, bool>> kvpManipulationManager = ManipulationManagers.First();
-                DesignPropertyVM refItemWidth = ((DesignLocalCompositeVM)kvpManipulationManager.Key.DesignCollection).GetProperty("Item width");
-                DesignPropertyVM refItemHeight = ((DesignLocalCompositeVM)ManipulationManagers.First().Key.DesignCollection).GetProperty("Item height");
+                DesignPropertyVM refItemWidth = kvpManipulationManager.Key.DesignCollection.GetProperty("Item width");
+                DesignPropertyVM refItemHeight = ManipulationManagers.First().Key.DesignCollection.GetProperty("Item height");
 
                 SetProperties(refItemWidth.CurrentValue, refItemHeight.CurrentValue);
             }
@@ -48,8 +48,8 @@ namespace SellaNex.Composer.Extension.DotNet
             if (ManipulationManagers.Count() > 0)
             {
                 KeyValuePair<CollectionManipulationManager, Dictionary<VisualManipulator, bool>> kvpManipulationManager = ManipulationManagers.First();
-                DesignPropertyVM refItemWidth = ((DesignLocalCompositeVM)kvpManipulationManager.Key.DesignCollection).GetProperty("Item width");
-                DesignPropertyVM refItemHeight = ((DesignLocalCompositeVM)ManipulationManagers.First().Key.DesignCollection).GetProperty("Item height");
+                DesignPropertyVM refItemWidth = kvpManipulationManager.Key.DesignCollection.GetProperty("Item width");
+                DesignPropertyVM refItemHeight = ManipulationManagers.First().Key.DesignCollection.GetProperty("Item height");
                 m_refLastItemWidth = refItemWidth.CurrentValue;
                 m_refLastItemHeight = refItemHeight.CurrentValue;
 
@@ -68,8 +68,8 @@ namespace SellaNex.Composer.Extension.DotNet
             if (ManipulationManagers.Count() > 0)
             {
                 KeyValuePair<CollectionManipulationManager, Dictionary<VisualManipulator, bool>> kvpManipulationManager = ManipulationManagers.First();
-                DesignPropertyVM refItemWidthProperty = ((DesignLocalCompositeVM)kvpManipulationManager.Key.DesignCollection).GetProperty("Item width");
-                DesignPropertyVM refItemHeightProperty = ((DesignLocalCompositeVM)ManipulationManagers.First().Key.DesignCollection).GetProperty("Item height");
+                DesignPropertyVM refItemWidthProperty = kvpManipulationManager.Key.DesignCollection.GetProperty("Item width");
+                DesignPropertyVM refItemHeightProperty = ManipulationManagers.First().Key.DesignCollection.GetProperty("Item height");
 
                 if ((refItemWidthProperty.Value as DesignBindingValueVM) == null) { refItemWidthProperty.SetValue(new DesignExplicityValueVM(refItemWidth)); }
                 if ((refItemHeightProperty.Value as DesignBindingValueVM) == null) { refItemHeightProperty.SetValue(new DesignExplicityValueVM(refItemHeight)); }
@@ -88,8 +88,8 @@ namespace SellaNex.Composer.Extension.DotNet
 
             DesignLocalCollectionVM refDesignLocalCollectionVM = ManipulationManagers.First().Key.DesignCollection;
             
-            m_dResizeInitialWidth = (double)((DesignLocalCompositeVM)refDesignLocalCollectionVM).GetProperty("Item width").CurrentValue;
-            m_dResizeInitialHeight = (double)((DesignLocalCompositeVM)refDesignLocalCollectionVM).GetProperty("Item height").CurrentValue;
+            m_dResizeInitialWidth = (double)refDesignLocalCollectionVM.GetProperty("Item width").CurrentValue;
+            m_dResizeInitialHeight = (double)refDesignLocalCollectionVM.GetProperty("Item height").CurrentValue;
 
 
             bool bDoNotUpdateProperty = refResizeManipulationIntent.KeepContentUnchanged;
@@ -103,9 +103,9 @@ namespace SellaNex.Composer.Extension.DotNet
                                                 || refResizeManipulationIntent.Direction == ResizeDirections.eTopRight;
 
 
-            (((DesignLocalCompositeVM)refDesignLocalCollectionVM).GetProperty("Item width") as DesignItemsWidthPropertyVM).InitializeContinueousPropertyChange(bDoNotUpdateProperty, bModifyItemsWidthPropertyValue);
+            (refDesignLocalCollectionVM.GetProperty("Item width") as DesignItemsWidthPropertyVM).InitializeContinueousPropertyChange(bDoNotUpdateProperty, bModifyItemsWidthPropertyValue);
 
-            (((DesignLocalCompositeVM)refDesignLocalCollectionVM).GetProperty("Item height") as DesignItemsHeightPropertyVM).InitializeContinueousPropertyChange(bDoNotUpdateProperty, bModifyItemsHeightPropertyValue);
+            (refDesignLocalCollectionVM.GetProperty("Item height") as DesignItemsHeightPropertyVM).InitializeContinueousPropertyChange(bDoNotUpdateProperty, bModifyItemsHeightPropertyValue);
 
         }
 
@@ -131,8 +131,8 @@ namespace SellaNex.Composer.Extension.DotNet
 
 
             DesignLocalCollectionVM refDesignLocalCollectionVM = ManipulationManagers.First().Key.DesignCollection;
-            ((DesignLocalCompositeVM)refDesignLocalCollectionVM).GetProperty("Item width").EndContinueousPropertyChange();
-            ((DesignLocalCompositeVM)refDesignLocalCollectionVM).GetProperty("Item height").EndContinueousPropertyChange();
+            refDesignLocalCollectionVM.GetProperty("Item width").EndContinueousPropertyChange();
+            refDesignLocalCollectionVM.GetProperty("Item height").EndContinueousPropertyChange();
         }
     }
 }

@@ -238,7 +238,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             ManipulationThumb refManipulationThumb = (ManipulationThumb)d;
 	        CompositeModel refOldAdornedItemModel = (CompositeModel)(e.OldValue);
-            CompositeModel refNewAdornedItemModel = (CompositeModel)(refManipulationThumb.VisualModel);
+            CompositeModel refNewAdornedItemModel = refManipulationThumb.VisualModel;
 	        refManipulationThumb.OnVisualModelChanged(refOldAdornedItemModel, refNewAdornedItemModel);
         }
         #endregion
@@ -271,7 +271,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             ManipulationThumb refManipulationThumb = (ManipulationThumb)d;
             DesignLocalCompositeVM refOldAdornedItemComposite = (DesignLocalCompositeVM)(e.OldValue);
-            DesignLocalCompositeVM refNewAdornedItemComposite = (DesignLocalCompositeVM)(refManipulationThumb.DesignComposite);
+            DesignLocalCompositeVM refNewAdornedItemComposite = refManipulationThumb.DesignComposite;
 	        refManipulationThumb.OnDesignCompositeChanged(refOldAdornedItemComposite, refNewAdornedItemComposite);
         }
         #endregion
@@ -888,7 +888,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 bItemFound = false;
                 foreach (CompositeModel refComposite2 in lstSelectedAdornedComposites)
                 {
-                    if ((object)refComposite != (object)refComposite2 && refComposite.IsTreeDescendantOf(refComposite2))
+                    if (refComposite != refComposite2 && refComposite.IsTreeDescendantOf(refComposite2))
                     {
                         bItemFound = true;
                         break;

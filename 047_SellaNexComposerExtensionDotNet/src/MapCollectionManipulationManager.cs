@@ -193,9 +193,9 @@ namespace SellaNex.Composer.Extension.DotNet
                 e.PropertyName == "Heading")
             {
                 if (refContainer.Visual != null &&
-                    m_mapChildrenToManipulator.ContainsKey((IFWContainableVisualVM)refContainer.Visual))
+                    m_mapChildrenToManipulator.ContainsKey(refContainer.Visual))
                 {
-                    VisualManipulator refManipulator = m_mapChildrenToManipulator[(IFWContainableVisualVM)refContainer.Visual];
+                    VisualManipulator refManipulator = m_mapChildrenToManipulator[refContainer.Visual];
                     UpdateManipulatorBoundingBox(refManipulator);
                 }
             }

@@ -62,13 +62,13 @@ namespace SellaNex.Composer.Extension.DotNet
                 {
                     // Fails if the item is not below the parent element; the catch then falls back
                     // to heading 0 with a downward start vector.
-                    GeneralTransform reftrsBetweenRefParentAndRefItem = AdornedItem.TransformToAncestor((Visual)m_refParentAdornedElement);
+                    GeneralTransform reftrsBetweenRefParentAndRefItem = AdornedItem.TransformToAncestor(m_refParentAdornedElement);
 
                     // Here the heading stays in degrees, unlike the radians used by the resize
                     // handles.
                     m_dOrigineAngle = ((IIFWMapContainerFamily)refContainer.ContainerInterface).Heading;
                     m_ptCenterPoint = reftrsBetweenRefParentAndRefItem.Transform(new Point(((FrameworkElement)AdornedItem).ActualWidth / 2, ((FrameworkElement)AdornedItem).ActualHeight / 2));
-                    Point posStart = e.GetPosition((IInputElement)m_refParentAdornedElement);
+                    Point posStart = e.GetPosition(m_refParentAdornedElement);
                     m_vctStartVector = Point.Subtract(posStart, m_ptCenterPoint);
                 }
                 catch (Exception)

@@ -794,12 +794,12 @@ namespace SellaNex.Composer.Extension.DotNet
                 {
                     // X and Y are set to the view centre only when the item has no X property of
                     // its own. Existing positions are kept.
-                    if (refItemBeingAdded == null || ((refItemBeingAdded as CompositeModel).Properties != null && (refItemBeingAdded as CompositeModel).Properties.Where((PropertyModel x) => x.Name == "X").FirstOrDefault() == null))
+                    if (refItemBeingAdded == null || (refItemBeingAdded.Properties != null && refItemBeingAdded.Properties.Where((PropertyModel x) => x.Name == "X").FirstOrDefault() == null))
                     {
                         refResult.SetExplicitPropertyValue("X", "Container", Math.Round((ViewControl as FrameworkElement).ActualWidth / 2.0));
                     }
 
-                    if (refItemBeingAdded == null || ((refItemBeingAdded as CompositeModel).Properties != null && (refItemBeingAdded as CompositeModel).Properties.Where((PropertyModel x) => x.Name == "Y").FirstOrDefault() == null))
+                    if (refItemBeingAdded == null || (refItemBeingAdded.Properties != null && refItemBeingAdded.Properties.Where((PropertyModel x) => x.Name == "Y").FirstOrDefault() == null))
                     {
                         refResult.SetExplicitPropertyValue("Y", "Container", Math.Round((ViewControl as FrameworkElement).ActualHeight / 2.0));
                     }
@@ -840,7 +840,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 double? refAreaAngle = null;
 
                 SceneControl sceneControl = ServicesLocator.Resolve<IVisualConfigurationService>() as SceneControl;
-                DesignLocalCompositeVM refDesignLocalComposite = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refItemBeingAdded as ContainableVisualModel, "PbCoMM_CnItMvFrCo_1") as DesignLocalCompositeVM;
+                DesignLocalCompositeVM refDesignLocalComposite = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refItemBeingAdded, "PbCoMM_CnItMvFrCo_1");
                 if (refDesignLocalComposite != null && refDesignLocalComposite.Definition is DesignLocalCompositeDefinitionVM)
                 {
                     DesignLocalCollectionVM refDesignLocalCollection = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(Collection.Model, "PbCoMM_CnItMvFrCo_2") as DesignLocalCollectionVM;
@@ -982,7 +982,7 @@ namespace SellaNex.Composer.Extension.DotNet
 
             double? dWidth = null;
             double? dHeight = null;
-            foreach (PropertyModel refPropertyModel in (refItemBeingAdded as CompositeModel).Properties)
+            foreach (PropertyModel refPropertyModel in refItemBeingAdded.Properties)
             {
                 if (refPropertyModel.Value is ResourcePropertyValueModel)
                 {
@@ -1016,8 +1016,8 @@ namespace SellaNex.Composer.Extension.DotNet
 
             if (dWidth != null && dHeight != null)
             {
-                PropertyModel refWidthPropertyModel = (refItemBeingAdded as CompositeModel).Properties.Where((PropertyModel element) => element.Name == "Width" && element.Type == PartEnumType.Design).FirstOrDefault();
-                PropertyModel refHeigthPropertyModel = (refItemBeingAdded as CompositeModel).Properties.Where((PropertyModel element) => element.Name == "Height" && element.Type == PartEnumType.Design).FirstOrDefault();
+                PropertyModel refWidthPropertyModel = refItemBeingAdded.Properties.Where((PropertyModel element) => element.Name == "Width" && element.Type == PartEnumType.Design).FirstOrDefault();
+                PropertyModel refHeigthPropertyModel = refItemBeingAdded.Properties.Where((PropertyModel element) => element.Name == "Height" && element.Type == PartEnumType.Design).FirstOrDefault();
                 // The size is applied only when the item has neither a design Width nor a design
                 // Height already.
                 if (refWidthPropertyModel == null && refHeigthPropertyModel == null)
@@ -1028,8 +1028,8 @@ namespace SellaNex.Composer.Extension.DotNet
             }
             else
             {
-                PropertyModel refWidthPropertyModel = (refItemBeingAdded as CompositeModel).Properties.Where((PropertyModel element) => element.Name == "Width" && element.Type == PartEnumType.Design).FirstOrDefault();
-                PropertyModel refHeigthPropertyModel = (refItemBeingAdded as CompositeModel).Properties.Where((PropertyModel element) => element.Name == "Height" && element.Type == PartEnumType.Design).FirstOrDefault();
+                PropertyModel refWidthPropertyModel = refItemBeingAdded.Properties.Where((PropertyModel element) => element.Name == "Width" && element.Type == PartEnumType.Design).FirstOrDefault();
+                PropertyModel refHeigthPropertyModel = refItemBeingAdded.Properties.Where((PropertyModel element) => element.Name == "Height" && element.Type == PartEnumType.Design).FirstOrDefault();
                 if (refWidthPropertyModel == null && refHeigthPropertyModel == null)
                 {
                     // When no resource size is found, new items get this fixed default size.
@@ -1047,7 +1047,7 @@ namespace SellaNex.Composer.Extension.DotNet
 
             if (Collection != null && Collection.VisualControl != null)
             {
-                DesignLocalCompositeVM refDesignLocalComposite = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refItem as ContainableVisualModel, "PbCoMM_CnItWiOf") as DesignLocalCompositeVM;
+                DesignLocalCompositeVM refDesignLocalComposite = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refItem, "PbCoMM_CnItWiOf");
                 if (refDesignLocalComposite != null && refDesignLocalComposite.Definition != null && refDesignLocalComposite.Definition is DesignLocalCompositeDefinitionVM)
                 {
                     DesignLocalCompositeDefinitionVM refDesignLocalCompositeDefinition = refDesignLocalComposite.Definition as DesignLocalCompositeDefinitionVM;

@@ -1265,7 +1265,7 @@ namespace SellaNex.Composer.Extension.DotNet
                         var xaml = HtmlToXamlConverter.ConvertHtmlToXaml(htmlBody, false);
                         // Overwrites the system clipboard with the converted XAML, so a later
                         // paste anywhere gets the XAML and not the source HTML.
-                        Clipboard.SetData(System.Windows.DataFormats.Xaml, (object)xaml);
+                        Clipboard.SetData(System.Windows.DataFormats.Xaml, xaml);
                         m_refRichTextBox.Paste();
                     }
                 }

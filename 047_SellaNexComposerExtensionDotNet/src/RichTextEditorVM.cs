@@ -853,7 +853,7 @@ namespace SellaNex.Composer.Extension.DotNet
 				try
 			    {
 			        //HTML To XAML
-		            string refHtmlContent = ((object)(m_refTextProperty.Editor.DesignNamedValue.Value as DesignExplicityValueVM).ExplicitValue).ToString();
+		            string refHtmlContent = (m_refTextProperty.Editor.DesignNamedValue.Value as DesignExplicityValueVM).ExplicitValue.ToString();
 			        string refXAMLContent = Parsers.Html.HtmlToXamlConverter.ConvertHtmlToXaml(refHtmlContent, false);
 			        //XAML To Section
 			        Documents.Section refFlowDocument = ParseXAML(refXAMLContent);

@@ -292,7 +292,7 @@ namespace SellaNex.Composer.Extension.DotNet
 
                     // The mouse position is taken relative to the scatter canvas, the same space
                     // as X/Y, so the start vector and the pivot are comparable.
-                    Point ptCurrentMousePosition = e.GetPosition(m_refParentAdornedElement as IInputElement);
+                    Point ptCurrentMousePosition = e.GetPosition(m_refParentAdornedElement);
                     m_vctStartVector = Point.Subtract(ptCurrentMousePosition, m_ptCenterPoint);
                 }
             }

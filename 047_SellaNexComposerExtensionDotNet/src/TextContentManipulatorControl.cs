@@ -244,11 +244,11 @@ namespace SellaNex.Composer.Extension.DotNet
 			{
 				// The lookup strings must match the composite's property names exactly. A missing
 				// name yields null, and that aspect is then left as it is.
-				m_refSampleTextPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("SampleText") as DesignPropertyVM;
+				m_refSampleTextPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("SampleText");
 
 				#region update Text properties
 
-				m_refTextDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Text") as DesignPropertyVM;
+				m_refTextDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Text");
 				if (m_refTextDesignPropertyVM != null)
 				{
 					// The binding state is computed before the handlers are attached, so it is
@@ -259,39 +259,39 @@ namespace SellaNex.Composer.Extension.DotNet
 					m_refTextDesignPropertyVM.CurrentValueChanged += OnTextDesignProperties_CurrentValueChanged;
 				}
 
-				m_refFontDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Font") as DesignPropertyVM;
+				m_refFontDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Font");
 				if (m_refFontDesignPropertyVM != null)
 					m_refFontDesignPropertyVM.CurrentValueChanged += OnTextDesignProperties_CurrentValueChanged;
 
-				m_refFontSizeDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Font size") as DesignPropertyVM;
+				m_refFontSizeDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Font size");
 				if (m_refFontSizeDesignPropertyVM != null)
 					m_refFontSizeDesignPropertyVM.CurrentValueChanged += OnTextDesignProperties_CurrentValueChanged;
 
-				m_refFontColorDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Font color") as DesignPropertyVM;
+				m_refFontColorDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Font color");
 				if (m_refFontColorDesignPropertyVM != null)
 					m_refFontColorDesignPropertyVM.CurrentValueChanged += OnTextDesignProperties_CurrentValueChanged;
 
-				m_refBoldDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Bold") as DesignPropertyVM;
+				m_refBoldDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Bold");
 				if (m_refBoldDesignPropertyVM != null)
 					m_refBoldDesignPropertyVM.CurrentValueChanged += OnTextDesignProperties_CurrentValueChanged;
 
-				m_refItalicDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Italic") as DesignPropertyVM;
+				m_refItalicDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Italic");
 				if (m_refItalicDesignPropertyVM != null)
 					m_refItalicDesignPropertyVM.CurrentValueChanged += OnTextDesignProperties_CurrentValueChanged;
 
-				m_refUnderlineDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Underline") as DesignPropertyVM;
+				m_refUnderlineDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Underline");
 				if (m_refUnderlineDesignPropertyVM != null)
 					m_refUnderlineDesignPropertyVM.CurrentValueChanged += OnTextDesignProperties_CurrentValueChanged;
 
-				m_refLineWrapDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Line wrap") as DesignPropertyVM;
+				m_refLineWrapDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Line wrap");
 				if (m_refLineWrapDesignPropertyVM != null)
 					m_refLineWrapDesignPropertyVM.CurrentValueChanged += OnTextDesignProperties_CurrentValueChanged;
 
-				m_refAlignmentDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Horizontal alignment") as DesignPropertyVM;
+				m_refAlignmentDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Horizontal alignment");
 				if (m_refAlignmentDesignPropertyVM != null)
 					m_refAlignmentDesignPropertyVM.CurrentValueChanged += OnTextDesignProperties_CurrentValueChanged;
 
-				m_refVerticalAlignmentDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Vertical alignment") as DesignPropertyVM;
+				m_refVerticalAlignmentDesignPropertyVM = m_refTextContentManipulator.VisualManipulator.DesignComposite.GetProperty("Vertical alignment");
 				if (m_refVerticalAlignmentDesignPropertyVM != null)
 					m_refVerticalAlignmentDesignPropertyVM.CurrentValueChanged += OnTextDesignProperties_CurrentValueChanged;
 

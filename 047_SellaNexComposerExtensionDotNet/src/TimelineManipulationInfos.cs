@@ -44,10 +44,10 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             if (Timeline != null)
             {
-                StartDateProperty = ((DesignLocalCompositeVM)Visual).GetProperty("Start date");
-                YProperty = ((DesignLocalCompositeVM)Visual).GetProperty("Y");
-                WidthProperty = ((DesignLocalCompositeVM)Visual).GetProperty("Width");
-                HeightProperty = ((DesignLocalCompositeVM)Visual).GetProperty("Height");
+                StartDateProperty = Visual.GetProperty("Start date");
+                YProperty = Visual.GetProperty("Y");
+                WidthProperty = Visual.GetProperty("Width");
+                HeightProperty = Visual.GetProperty("Height");
 
                 if (StartDateProperty != null && YProperty != null && WidthProperty != null && HeightProperty != null)
                 {

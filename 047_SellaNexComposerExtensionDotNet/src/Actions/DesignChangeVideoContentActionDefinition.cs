@@ -16,7 +16,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
     public class DesignChangeVideoContentActionDefinition : DesignDotNetChangeContentActionDefinition
     {
         public DesignChangeVideoContentActionDefinition(IIFWServicesLocator refServicesLocator)
-            : base(refServicesLocator, ((IFWClassInfos)IFWDomainComponentInfos.GetInfosForType(typeof(IFWVideoDCVM)))
+            : base(refServicesLocator, IFWDomainComponentInfos.GetInfosForType(typeof(IFWVideoDCVM))
               .GetTypeMethodByName("ChangeContentWithMediaControl", false), PartEnumType.Domain,
               "Video", "Replace current content with new content located at a specified URI.", "Video", "Content", "Video")
         {

@@ -19,7 +19,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
     public class DesignSetMapViewportActionDefinition : DesignMethodActionDefinitionVM
     {
         public DesignSetMapViewportActionDefinition(IIFWServicesLocator refServicesLocator)
-            : base(refServicesLocator, ((IFWClassInfos)refServicesLocator.Resolve<IIFWCollectionViewsLibrary>().GetInfos(typeof(IFWMapCollectionViewVM))).GetTypeMethodByName("SetMapViewport", false), PartEnumType.Invalid, true)
+            : base(refServicesLocator, refServicesLocator.Resolve<IIFWCollectionViewsLibrary>().GetInfos(typeof(IFWMapCollectionViewVM)).GetTypeMethodByName("SetMapViewport", false), PartEnumType.Invalid, true)
         {
             // The same display name is used by the timeline action, so Category is what tells the
             // two apart.

@@ -19,7 +19,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
     public class DesignSetViewportActionDefinition : DesignMethodActionDefinitionVM
     {
         public DesignSetViewportActionDefinition(IIFWServicesLocator refServicesLocator)
-            : base(refServicesLocator, ((IFWClassInfos)refServicesLocator.Resolve<IIFWCollectionViewsLibrary>().GetInfos(typeof(IFWTimelineCollectionViewVM))).GetTypeMethodByName("SetViewport", false), PartEnumType.Invalid, false)
+            : base(refServicesLocator, refServicesLocator.Resolve<IIFWCollectionViewsLibrary>().GetInfos(typeof(IFWTimelineCollectionViewVM)).GetTypeMethodByName("SetViewport", false), PartEnumType.Invalid, false)
         {
             Name = "Set viewport";
             Description = "Set current timeline viewport.";

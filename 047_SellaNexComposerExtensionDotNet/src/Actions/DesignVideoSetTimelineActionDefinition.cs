@@ -15,7 +15,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
     public class DesignVideoSetTimelineActionDefinition : DesignMethodActionDefinitionVM
     {
         public DesignVideoSetTimelineActionDefinition(IIFWServicesLocator refServicesLocator)
-            : base(refServicesLocator, ((IFWClassInfos)IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultVideoViewVM))).GetTypeMethodByName("SetTimeline", false), PartEnumType.Asset, false)
+            : base(refServicesLocator, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultVideoViewVM)).GetTypeMethodByName("SetTimeline", false), PartEnumType.Asset, false)
         {
 
             // Name and description are set after the base constructor and override anything it

@@ -206,7 +206,7 @@ namespace SellaNex.Composer.Extension.DotNet.Actions
             if (m_refViewportParameterStub != null)
             {
                 m_refViewportParameterStub.ValueModelChanged -= OnInitialStartDateValueModelChanged;
-                ((IFWDisposableObject)m_refViewportParameterStub).Dispose();
+                m_refViewportParameterStub.Dispose();
                 m_refViewportParameterStub = null;
             }
 

@@ -118,7 +118,7 @@ namespace SellaNex.Composer.Extension.DotNet.Controls
                 this.Viewport.Latitude = this.GreatMaps.Latitude;
                 this.Viewport.Longitude = this.GreatMaps.Longitude;
                 // Zoom is read from the GMap.NET control itself.
-                this.Viewport.Zoom = ((GMapControl)this.GreatMaps).Zoom;
+                this.Viewport.Zoom = GreatMaps.Zoom;
                 this.m_bIsUserInput = false;
             }
         }
@@ -156,7 +156,7 @@ namespace SellaNex.Composer.Extension.DotNet.Controls
             }
             // Guards the map event raised by this write, so it is not copied back to the viewport.
             this.m_bInternalChanges = true;
-            ((GMapControl)this.GreatMaps).Zoom = this.Viewport.Zoom;
+            GreatMaps.Zoom = this.Viewport.Zoom;
             this.m_bInternalChanges = false;
         }
 

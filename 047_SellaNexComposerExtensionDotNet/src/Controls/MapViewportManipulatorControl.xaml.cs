@@ -175,7 +175,7 @@ namespace SellaNex.Composer.Extension.DotNet.Controls
                     // The composite is fetched under a reference key and released with the same
                     // key at the end; both strings must stay identical.
                     DesignLocalCompositeVM viewportPropertyModel = collectionManipulationManager.ServicesLocator.Resolve<IDesignCompositeManager>().
-                        GetDesignComposite((CompositeModel)collectionManipulationManager.Model, "MapVMCtr_UVMFCV");
+                        GetDesignComposite(collectionManipulationManager.Model, "MapVMCtr_UVMFCV");
                     var latPropertyModel =
                         viewportPropertyModel.GetProperty("Latitude");
                     var lonPropertyModel =

@@ -184,11 +184,11 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
                 // Clearing Target first lets OnTargetChanged release the target and restore its
                 // properties before the action itself is released.
                 Target = null;
-                ((IFWDisposableObject)oldDesignAction).RemoveReference("AEOv_DA");
+                oldDesignAction.RemoveReference("AEOv_DA");
             }
             if (newDesignAction != null)
             {
-                ((IFWDisposableObject)newDesignAction).AddReference("AEOv_DA");
+                newDesignAction.AddReference("AEOv_DA");
                 // GetTarget is given the "AEOv_ODAC" tag, and the reference under that tag is
                 // released right away. Target keeps its own reference under "AEOv_T".
                 AbstractDesignCompositeVM tempComposite = newDesignAction.GetTarget("AEOv_ODAC");
@@ -197,7 +197,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
                     // If the composite is not a DesignLocalVisualVM, Target becomes null even
                     // though a composite was found.
                     Target = tempComposite as DesignLocalVisualVM;
-                    ((IFWDisposableObject)tempComposite).RemoveReference("AEOv_ODAC");
+                    tempComposite.RemoveReference("AEOv_ODAC");
                 }
             }
         }
@@ -270,11 +270,11 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
                 // Clearing TargetViewModel first makes the old view model restore its original
                 // properties while the old target is still referenced.
                 TargetViewModel = null;
-                ((IFWDisposableObject)oldTarget).RemoveReference("AEOv_T");
+                oldTarget.RemoveReference("AEOv_T");
             }
             if (newTarget != null)
             {
-                ((IFWDisposableObject)newTarget).AddReference("AEOv_T");
+                newTarget.AddReference("AEOv_T");
                 // TargetViewModel is set only when the definition is a
                 // DesignLocalCompositeDefinitionVM. For any other target it stays unchanged.
                 if (Target.Definition != null && Target.Definition is DesignLocalCompositeDefinitionVM)
@@ -289,11 +289,11 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
                 // The original properties are restored before the reference is released, so that
                 // the view model is still alive when they are written back.
                 RecallEditedItemOriginalProperties(oldTarget);
-                ((IFWDisposableObject)oldTarget).RemoveReference("AEOv_T");
+                oldTarget.RemoveReference("AEOv_T");
             }
             if (newTarget != null)
             {
-                ((IFWDisposableObject)newTarget).AddReference("AEOv_T");
+                newTarget.AddReference("AEOv_T");
                 // The original values must be stored before the view model is moved to its
                 // animation start state. Swapping these two calls would store the start state as
                 // the original.
@@ -348,7 +348,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
                     // TargetViewModel must be an IFWContainableVisualVM, and its tree parent an
                     // IFWCollectionVM, or these casts give null and the access throws.
                     m_refItemAdornerContent.EditedControl = (TargetViewModel as IFWContainableVisualVM).VisualControl as FrameworkElement;
-                    m_refItemAdornerContent.CollectionControl = ((TargetViewModel as IFWTreeViewModel).Parent as IFWCollectionVM).VisualControl as FrameworkElement;
+                    m_refItemAdornerContent.CollectionControl = (TargetViewModel.Parent as IFWCollectionVM).VisualControl as FrameworkElement;
                     //create the item adorner
                     m_refItemAdorner = new EditionOverlayAdorner((TargetViewModel as IFWContainableVisualVM).VisualControl as UIElement, m_refItemAdornerContent);
                     //add the adorner

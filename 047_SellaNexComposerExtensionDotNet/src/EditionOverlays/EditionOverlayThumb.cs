@@ -449,11 +449,11 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
             // the new one kept while the thumb points to it.
             if (oldTarget != null)
             {
-                ((IFWDisposableObject)oldTarget).RemoveReference("EOTh_T");
+                oldTarget.RemoveReference("EOTh_T");
             }
             if (newTarget != null)
             {
-                ((IFWDisposableObject)newTarget).AddReference("EOTh_T");
+                newTarget.AddReference("EOTh_T");
             }
         }
 
@@ -483,7 +483,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
                     // If the target is not a DesignLocalCompositeVM, Target becomes null, but the
                     // temporary reference is still released.
                     this.Target = refTarget as SellaNex.Composer.Common.DesignLocalCompositeVM;
-                    ((IFWDisposableObject)refTarget).RemoveReference("EOT_ODAC");
+                    refTarget.RemoveReference("EOT_ODAC");
                 }
             }
         }

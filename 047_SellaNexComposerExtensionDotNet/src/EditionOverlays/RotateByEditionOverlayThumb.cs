@@ -117,7 +117,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
                         UndoHelper.TryStartActionRecording(DesignAction.ServicesLocator, "Moving element");
                         // The current offset is first snapped down to a 15 multiple, so 20 becomes
                         // 15 and then a Right press gives 30.
-                        double dAngle = ((int) Convert.ToInt32(objArgValue) / m_dDefaultStep) * m_dDefaultStep;
+                        double dAngle = (Convert.ToInt32(objArgValue) / m_dDefaultStep) * m_dDefaultStep;
 
                         if (refKey == Key.Right)
                         {

@@ -137,7 +137,7 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
                         UndoHelper.TryStartActionRecording(DesignAction.ServicesLocator, "Moving element");
                         // Snaps down to 15, then wraps into 0 to 360 before stepping, so the
                         // result may be -15 or 375.
-                        double dAngle = ((int)Convert.ToInt32(objArgValue) / m_dDefaultStep) * m_dDefaultStep;
+                        double dAngle = (Convert.ToInt32(objArgValue) / m_dDefaultStep) * m_dDefaultStep;
 
                         if (dAngle > 360)
                         {

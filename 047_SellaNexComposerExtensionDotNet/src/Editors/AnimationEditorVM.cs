@@ -51,10 +51,10 @@ namespace SellaNex.Composer.Extension.DotNet.Editors
                 do
                 {
                     l_EventHandler = l_EventHandler2;
-                    IFWPropertyChangedEventHandler<IFWDelegateCommand> l_Handler = (IFWPropertyChangedEventHandler<IFWDelegateCommand>)System.Delegate.Combine((System.Delegate)l_EventHandler, (System.Delegate)value);
+                    IFWPropertyChangedEventHandler<IFWDelegateCommand> l_Handler = (IFWPropertyChangedEventHandler<IFWDelegateCommand>)System.Delegate.Combine(l_EventHandler, value);
                     l_EventHandler2 = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWDelegateCommand>>(ref m_PropertyChangedEventHandler, l_Handler, l_EventHandler);
                 }
-                while ((object)l_EventHandler2 != (object)l_EventHandler);
+                while (l_EventHandler2 != (object)l_EventHandler);
             }
 
             remove
@@ -64,10 +64,10 @@ namespace SellaNex.Composer.Extension.DotNet.Editors
                 do
                 {
                     l_EventHandler = l_EventHandler2;
-                    IFWPropertyChangedEventHandler<IFWDelegateCommand> l_Handler = (IFWPropertyChangedEventHandler<IFWDelegateCommand>)System.Delegate.Remove((System.Delegate)l_EventHandler, (System.Delegate)value);
+                    IFWPropertyChangedEventHandler<IFWDelegateCommand> l_Handler = (IFWPropertyChangedEventHandler<IFWDelegateCommand>)System.Delegate.Remove(l_EventHandler, value);
                     l_EventHandler2 = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWDelegateCommand>>(ref m_PropertyChangedEventHandler, l_Handler, l_EventHandler);
                 }
-                while ((object)l_EventHandler2 != (object)l_EventHandler);
+                while (l_EventHandler2 != (object)l_EventHandler);
             }
         }
 
@@ -94,7 +94,7 @@ namespace SellaNex.Composer.Extension.DotNet.Editors
             // The overlay is built fresh on each execution and replaces whatever overlay the
             // service currently holds.
             IEditionOverlay l_refEditionOverlay = CreateEditionOverlay();
-            ((IVisualConfigurationService)ServicesLocator.Resolve<IVisualConfigurationService>()).SetEditionOverlay(l_refEditionOverlay);
+            ServicesLocator.Resolve<IVisualConfigurationService>().SetEditionOverlay(l_refEditionOverlay);
         }
 
         protected abstract IEditionOverlay CreateEditionOverlay();
@@ -110,19 +110,19 @@ namespace SellaNex.Composer.Extension.DotNet.Editors
 
                 if (l_refDesignComposite != null)
                 {
-                    if (l_refDesignComposite.Definition != null && (object)l_refDesignComposite.Definition is DesignLocalCompositeDefinitionVM)
+                    if (l_refDesignComposite.Definition != null && l_refDesignComposite.Definition is DesignLocalCompositeDefinitionVM)
                     {
                         // Editing from the scene needs a local composite whose runtime instance is
                         // a visual view model.
-                        if (((DesignCompositeDefinitionVM)((object)l_refDesignComposite.Definition as DesignLocalCompositeDefinitionVM)).RuntimeInstanceId != null &&
-                            ((DesignCompositeDefinitionVM)((object)l_refDesignComposite.Definition as DesignLocalCompositeDefinitionVM)).RuntimeInstanceId is IFWVisualVM)
+                        if (((object)l_refDesignComposite.Definition as DesignLocalCompositeDefinitionVM).RuntimeInstanceId != null &&
+                            ((object)l_refDesignComposite.Definition as DesignLocalCompositeDefinitionVM).RuntimeInstanceId is IFWVisualVM)
                         {
                             // Update Reference Counter
                             l_refDesignComposite.RemoveReference("AEd_CEEFS");
 
                             // The reference is already released here; the visual is read
                             // afterwards, and the command is enabled only once its control exists.
-                            if ((((DesignCompositeDefinitionVM)((object)l_refDesignComposite.Definition as DesignLocalCompositeDefinitionVM)).RuntimeInstanceId as IFWVisualVM).VisualControl != null)
+                            if ((((object)l_refDesignComposite.Definition as DesignLocalCompositeDefinitionVM).RuntimeInstanceId as IFWVisualVM).VisualControl != null)
                             {
                                 return true;
                             }
@@ -148,7 +148,7 @@ namespace SellaNex.Composer.Extension.DotNet.Editors
         /// </summary>
         public override void Dispose()
         {
-            ((IVisualConfigurationService)ServicesLocator.Resolve<IVisualConfigurationService>()).SetEditionOverlay(null);
+            ServicesLocator.Resolve<IVisualConfigurationService>().SetEditionOverlay(null);
             base.Dispose();
         }
     }

@@ -104,7 +104,7 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
         {
             if (Composite != null)
             {
-                SellaNex.ServicesLocator.Interfaces.IIFWServicesLocator services = (Composite as AbstractDesignCompositeVM).ServicesLocator;
+                SellaNex.ServicesLocator.Interfaces.IIFWServicesLocator services = Composite.ServicesLocator;
                 // No adjustments are made during undo or redo. The recorded changes already
                 // restore these values, and extra sets would add new undo steps.
                 if (!UndoHelper.IsPerformingUndoRedo(services))

@@ -79,7 +79,7 @@ namespace SellaNex.Composer.Extension.DotNet.Impactors
             {
                 // Convert.ToBoolean gives false for a null value instead of throwing, so a missing
                 // value hides the option.
-                bool visible = Convert.ToBoolean((object)AreLogEnabledProperty.CurrentValue);
+                bool visible = Convert.ToBoolean(AreLogEnabledProperty.CurrentValue);
                 NamedValueViewVM EnableSceneNavigationDataTrackingView = this.PropertiesView.GetPropertyEditor("EnableSceneNavigationDataTracking");
                 if (EnableSceneNavigationDataTrackingView != null)
                 {

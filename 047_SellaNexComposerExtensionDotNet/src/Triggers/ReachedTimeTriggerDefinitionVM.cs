@@ -69,9 +69,9 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
                 }
             };
 
-            ((EventTriggerModel)l_refEventTrigger).ConditionsList.Conditions.Add(l_refComparisonCondition);
-            ((EventTriggerModel)l_refEventTrigger).ConditionsList.Conditions.Add(new SellaNex.Presentation.Model.Conditions.List.ConditionsListModel());
-            ((EventTriggerModel)l_refEventTrigger).ConditionsList.Operator = ConditionsListOperator.And;
+            l_refEventTrigger.ConditionsList.Conditions.Add(l_refComparisonCondition);
+            l_refEventTrigger.ConditionsList.Conditions.Add(new SellaNex.Presentation.Model.Conditions.List.ConditionsListModel());
+            l_refEventTrigger.ConditionsList.Operator = ConditionsListOperator.And;
 
             // Conditions[0] must stay the comparison because IsMatchingTrigger reads only index 0;
             // the empty nested list follows it under And.

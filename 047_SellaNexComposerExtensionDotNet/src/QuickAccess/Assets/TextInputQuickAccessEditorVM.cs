@@ -84,7 +84,7 @@ namespace SellaNex.Composer.Extension.DotNet.QuickAccess.Assets
         
         protected virtual bool ValidateFormatEditorChange(NamedValueViewVM refOldValue, NamedValueViewVM refRequestedValue)
         {
-            return ((object)refOldValue != (object)refRequestedValue);
+            return (refOldValue != refRequestedValue);
         }
         
         protected virtual void HandleFormatEditorChanged(NamedValueViewVM refOldValue, NamedValueViewVM refNewValue)

@@ -25,7 +25,7 @@ namespace SellaNex.Composer.Extension.DotNet.QuickAccess.Collections
           // kind.
           if(this.ValidateCurtainApertureEditorChange(valueOld, value))
           {
-            this.m_refCurtainApertureEditor = (SellaNex.Composer.Common.NamedValueViewVM)value;
+            this.m_refCurtainApertureEditor = value;
             // The hook runs after the field is updated but before any notification. An override
             // therefore sees the new value in place and can finish its own work before listeners
             // react.
@@ -85,7 +85,7 @@ namespace SellaNex.Composer.Extension.DotNet.QuickAccess.Collections
           // hook, notifies by name, then raises WingSpanEditorChanged.
           if(this.ValidateWingSpanEditorChange(valueOld, value))
           {
-            this.m_refWingSpanEditor = (SellaNex.Composer.Common.NamedValueViewVM)value;
+            this.m_refWingSpanEditor = value;
             this.HandleWingSpanEditorChanged(valueOld, this.m_refWingSpanEditor);
             NotifyPropertyChanged("WingSpanEditor");
             RaiseWingSpanEditorChanged(valueOld, this.m_refWingSpanEditor);
@@ -131,7 +131,7 @@ namespace SellaNex.Composer.Extension.DotNet.QuickAccess.Collections
           // notifies by name, then raises ExpansionFactorEditorChanged.
           if(this.ValidateExpansionFactorEditorChange(valueOld, value))
           {
-            this.m_refExpansionFactorEditor = (SellaNex.Composer.Common.NamedValueViewVM)value;
+            this.m_refExpansionFactorEditor = value;
             this.HandleExpansionFactorEditorChanged(valueOld, this.m_refExpansionFactorEditor);
             NotifyPropertyChanged("ExpansionFactorEditor");
             RaiseExpansionFactorEditorChanged(valueOld, this.m_refExpansionFactorEditor);

@@ -25,7 +25,7 @@ namespace SellaNex.Composer.Extension.DotNet.QuickAccess.Collections
           // raised.
           if(this.ValidateOrientationEditorChange(valueOld, value))
           {
-            this.m_refOrientationEditor = (SellaNex.Composer.Common.NamedValueViewVM)value;
+            this.m_refOrientationEditor = value;
             // The hook runs after the field holds the new editor and before any listener is told.
             // Work done in an override is therefore complete before bindings or subscribers react.
             this.HandleOrientationEditorChanged(valueOld, this.m_refOrientationEditor);
@@ -84,7 +84,7 @@ namespace SellaNex.Composer.Extension.DotNet.QuickAccess.Collections
           // by name, then raise RowsEditorChanged.
           if(this.ValidateRowsEditorChange(valueOld, value))
           {
-            this.m_refRowsEditor = (SellaNex.Composer.Common.NamedValueViewVM)value;
+            this.m_refRowsEditor = value;
             this.HandleRowsEditorChanged(valueOld, this.m_refRowsEditor);
             NotifyPropertyChanged("RowsEditor");
             RaiseRowsEditorChanged(valueOld, this.m_refRowsEditor);
@@ -130,7 +130,7 @@ namespace SellaNex.Composer.Extension.DotNet.QuickAccess.Collections
           // by name, then raise ColumnsEditorChanged.
           if(this.ValidateColumnsEditorChange(valueOld, value))
           {
-            this.m_refColumnsEditor = (SellaNex.Composer.Common.NamedValueViewVM)value;
+            this.m_refColumnsEditor = value;
             this.HandleColumnsEditorChanged(valueOld, this.m_refColumnsEditor);
             NotifyPropertyChanged("ColumnsEditor");
             RaiseColumnsEditorChanged(valueOld, this.m_refColumnsEditor);
@@ -176,7 +176,7 @@ namespace SellaNex.Composer.Extension.DotNet.QuickAccess.Collections
           // by name, then raise ItemSpacingEditorChanged.
           if(this.ValidateItemSpacingEditorChange(valueOld, value))
           {
-            this.m_refItemSpacingEditor = (SellaNex.Composer.Common.NamedValueViewVM)value;
+            this.m_refItemSpacingEditor = value;
             this.HandleItemSpacingEditorChanged(valueOld, this.m_refItemSpacingEditor);
             NotifyPropertyChanged("ItemSpacingEditor");
             RaiseItemSpacingEditorChanged(valueOld, this.m_refItemSpacingEditor);

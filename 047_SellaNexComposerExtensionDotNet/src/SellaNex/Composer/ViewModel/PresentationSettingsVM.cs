@@ -111,9 +111,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = PresentationNameChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<string>)System.Delegate.Combine((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<string>)System.Delegate.Combine(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref PresentationNameChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref PresentationNameChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 			remove
 			{
@@ -122,9 +122,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = PresentationNameChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<string>)System.Delegate.Remove((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<string>)System.Delegate.Remove(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref PresentationNameChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref PresentationNameChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 		}
 		
@@ -163,9 +163,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = PresentationWidthChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<int>)System.Delegate.Combine((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<int>)System.Delegate.Combine(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref PresentationWidthChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref PresentationWidthChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 			remove
 			{
@@ -174,9 +174,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = PresentationWidthChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<int>)System.Delegate.Remove((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<int>)System.Delegate.Remove(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref PresentationWidthChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref PresentationWidthChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 		}
 		protected void RaisePresentationWidthChanged(int refOldValue, int refNewValue)
@@ -213,9 +213,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = PresentationHeightChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<int>)System.Delegate.Combine((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<int>)System.Delegate.Combine(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref PresentationHeightChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref PresentationHeightChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 			remove
 			{
@@ -224,9 +224,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = PresentationHeightChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<int>)System.Delegate.Remove((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<int>)System.Delegate.Remove(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref PresentationHeightChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref PresentationHeightChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 		}
 		protected void RaisePresentationHeightChanged(int refOldValue, int refNewValue)
@@ -263,9 +263,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = PresentationPlatformChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<Platform>)System.Delegate.Combine((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<Platform>)System.Delegate.Combine(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref PresentationPlatformChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref PresentationPlatformChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 			remove
 			{
@@ -274,9 +274,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = PresentationPlatformChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<Platform>)System.Delegate.Remove((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<Platform>)System.Delegate.Remove(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref PresentationPlatformChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref PresentationPlatformChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 		}
 		protected void RaisePresentationPlatformChanged(Platform refOldValue, Platform refNewValue)
@@ -368,9 +368,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = KeyboardLanguageChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<IFWKeyboardLanguage>)System.Delegate.Combine((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<IFWKeyboardLanguage>)System.Delegate.Combine(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref KeyboardLanguageChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref KeyboardLanguageChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 			remove
 			{
@@ -379,9 +379,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = KeyboardLanguageChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<IFWKeyboardLanguage>)System.Delegate.Remove((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<IFWKeyboardLanguage>)System.Delegate.Remove(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref KeyboardLanguageChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref KeyboardLanguageChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 		}
 		protected void RaiseKeyboardLanguageChanged(IFWKeyboardLanguage refOldValue, IFWKeyboardLanguage refNewValue)
@@ -441,9 +441,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = AvailableKeyboardLanguagesChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<IFWObservableCollection<IFWKeyboardLanguage>>)System.Delegate.Combine((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<IFWObservableCollection<IFWKeyboardLanguage>>)System.Delegate.Combine(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref AvailableKeyboardLanguagesChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref AvailableKeyboardLanguagesChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 			remove
 			{
@@ -452,9 +452,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = AvailableKeyboardLanguagesChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<IFWObservableCollection<IFWKeyboardLanguage>>)System.Delegate.Remove((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<IFWObservableCollection<IFWKeyboardLanguage>>)System.Delegate.Remove(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref AvailableKeyboardLanguagesChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref AvailableKeyboardLanguagesChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 		}
 		protected void RaiseAvailableKeyboardLanguagesChanged(IFWObservableCollection<IFWKeyboardLanguage> refOldValue, IFWObservableCollection<IFWKeyboardLanguage> refNewValue)
@@ -685,9 +685,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = StyleWindowDialogChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<StyleWindowVM>)System.Delegate.Combine((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<StyleWindowVM>)System.Delegate.Combine(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref StyleWindowDialogChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref StyleWindowDialogChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 			remove
 			{
@@ -696,9 +696,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = StyleWindowDialogChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<StyleWindowVM>)System.Delegate.Remove((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<StyleWindowVM>)System.Delegate.Remove(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref StyleWindowDialogChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref StyleWindowDialogChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 		}
 		protected void RaiseStyleWindowDialogChanged(StyleWindowVM refOldValue, StyleWindowVM refNewValue)
@@ -774,9 +774,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = NavigateWithKeyboardEnabledChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<bool>)System.Delegate.Combine((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<bool>)System.Delegate.Combine(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref NavigateWithKeyboardEnabledChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref NavigateWithKeyboardEnabledChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 			remove
 			{
@@ -785,9 +785,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = NavigateWithKeyboardEnabledChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<bool>)System.Delegate.Remove((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<bool>)System.Delegate.Remove(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref NavigateWithKeyboardEnabledChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref NavigateWithKeyboardEnabledChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 		}
 		protected void RaiseNavigateWithKeyboardEnabledChanged(bool refOldValue, bool refNewValue)
@@ -845,9 +845,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = ShowProjectSettingsChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<IFWDelegateCommand>)System.Delegate.Combine((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<IFWDelegateCommand>)System.Delegate.Combine(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref ShowProjectSettingsChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref ShowProjectSettingsChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 			remove
 			{
@@ -856,9 +856,9 @@ namespace SellaNex.Composer.ViewModel
 				do
 				{
 					oldValue = ShowProjectSettingsChangedEvent;
-					newValue = (IFWPropertyChangedEventHandler<IFWDelegateCommand>)System.Delegate.Remove((System.Delegate)oldValue, (System.Delegate)value);
+					newValue = (IFWPropertyChangedEventHandler<IFWDelegateCommand>)System.Delegate.Remove(oldValue, value);
 				}
-				while ((object)System.Threading.Interlocked.CompareExchange(ref ShowProjectSettingsChangedEvent, newValue, oldValue) != (object)oldValue);
+				while (System.Threading.Interlocked.CompareExchange(ref ShowProjectSettingsChangedEvent, newValue, oldValue) != (object)oldValue);
 			}
 		}
 		protected void RaiseShowProjectSettingsChanged(IFWDelegateCommand refOldValue, IFWDelegateCommand refNewValue)
