@@ -39,7 +39,7 @@ namespace SpaceContent.Plugin.Composer.View
                 }
 
                 this.vm.IsSelectedChanged += vm_IsSelectedChanged;
-                ((SellaNex.SystemCore.IFWDisposableObject)this.vm).Disposed += vm_Disposed;
+                vm.Disposed += vm_Disposed;
             }
         }
 
@@ -51,7 +51,7 @@ namespace SpaceContent.Plugin.Composer.View
             if (vm != null)
             {
                 this.vm.IsSelectedChanged -= vm_IsSelectedChanged;
-                ((SellaNex.SystemCore.IFWDisposableObject)this.vm).Disposed -= vm_Disposed;
+                vm.Disposed -= vm_Disposed;
             }
         }
 
@@ -94,7 +94,7 @@ namespace SpaceContent.Plugin.Composer.View
             if (this.vm != null)
             {
                 this.vm.IsSelectedChanged -= vm_IsSelectedChanged;
-                ((SellaNex.SystemCore.IFWDisposableObject)this.vm).Disposed -= vm_Disposed;
+                vm.Disposed -= vm_Disposed;
             }
 
             base.OnDetaching();

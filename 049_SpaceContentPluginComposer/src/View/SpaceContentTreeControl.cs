@@ -463,11 +463,11 @@ bool newCanDragData = oSpaceContentTreeControl.CanDragData;
                                     ISelectableObject refCanBeSelectedObject = null;
                                     if (nodeHit is CompositeNodeVM)
                                     {
-                                        refCanBeSelectedObject = (nodeHit as CompositeNodeVM).Composite as ISelectableObject;
+                                        refCanBeSelectedObject = (nodeHit as CompositeNodeVM).Composite;
                                     }
                                     else if(nodeHit is CollectionDataProviderNodeVM)
                                     {
-                                        refCanBeSelectedObject = (nodeHit as CollectionDataProviderNodeVM).DataSource as ISelectableObject;
+                                        refCanBeSelectedObject = (nodeHit as CollectionDataProviderNodeVM).DataSource;
                                     }
                                     
                                     bool bIsSourceContainerDragged = false;

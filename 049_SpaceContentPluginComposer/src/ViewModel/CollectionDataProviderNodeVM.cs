@@ -312,7 +312,7 @@ namespace SpaceContent.Plugin.Composer.ViewModel
                 // This reads the Model property rather than refNewValue. The two are the same here
                 // only because the Model setter stores the field before it calls this handler.
                 DataSource = designComposite.GetDataSourceFromModel(Model);
-                (designComposite as IFWDisposableObject).RemoveReference("CDPNd_HMC");
+                designComposite.RemoveReference("CDPNd_HMC");
 
                 refNewValue.MasterChanged += OnMasterChanged;
                 refNewValue.DataSourceChanged += OnDataSourceChanged;
@@ -332,12 +332,12 @@ namespace SpaceContent.Plugin.Composer.ViewModel
                 // new data source's own IsSelected.
                 IsSelected = false;
 
-                (refOldValue as IFWDisposableObject).RemoveReference("CDPNd_C");
+                refOldValue.RemoveReference("CDPNd_C");
             }
 
             if (refNewValue != null)
             {
-                (refNewValue as IFWDisposableObject).AddReference("CDPNd_C");
+                refNewValue.AddReference("CDPNd_C");
 
                 IsSelected = refNewValue.IsSelected;
             }
@@ -460,7 +460,7 @@ namespace SpaceContent.Plugin.Composer.ViewModel
                         }
                     }
 
-                    (designComposite as IFWDisposableObject).RemoveReference("CollDPN_SEDSN");
+                    designComposite.RemoveReference("CollDPN_SEDSN");
                 }
             }
             DataSourceName = strFinalDataSourceName;

@@ -30,7 +30,7 @@ namespace SpaceContent.Plugin.Composer.ViewModel
 
                 // Spaces are stripped so the composite name can form a setting key; every layer of
                 // one composite shares this single key.
-                string refCompositionNameId = (Composite as AbstractDesignCompositeVM).Name.Replace(" ", string.Empty);
+                string refCompositionNameId = Composite.Name.Replace(" ", string.Empty);
                 // For a composite named "My Screen" the key becomes "MyScreen_Layer_IsExpanded".
                 string refName = refCompositionNameId + "_Layer" + "_IsExpanded";
 
