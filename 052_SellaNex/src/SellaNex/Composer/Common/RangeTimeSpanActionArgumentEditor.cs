@@ -115,7 +115,7 @@ namespace SellaNex.Composer.Common
                     IFWPropertyChangedEventHandler<TimeSpan> refNewEventHandler = (IFWPropertyChangedEventHandler<TimeSpan>)System.Delegate.Combine(refExpectedEventHandler, value);
                     refEventHandler = System.Threading.Interlocked.CompareExchange(ref this.MaxValueChanged_Event, refNewEventHandler, refExpectedEventHandler);
                 }
-                while ((object)refEventHandler != (object)refExpectedEventHandler);
+                while (refEventHandler != (object)refExpectedEventHandler);
             }
             remove
             {
@@ -127,7 +127,7 @@ namespace SellaNex.Composer.Common
                     IFWPropertyChangedEventHandler<TimeSpan> refNewEventHandler = (IFWPropertyChangedEventHandler<TimeSpan>)System.Delegate.Remove(refExpectedEventHandler, value);
                     refEventHandler = System.Threading.Interlocked.CompareExchange(ref this.MaxValueChanged_Event, refNewEventHandler, refExpectedEventHandler);
                 }
-                while ((object)refEventHandler != (object)refExpectedEventHandler);
+                while (refEventHandler != (object)refExpectedEventHandler);
             }
         }
         /// <summary>
@@ -190,7 +190,7 @@ namespace SellaNex.Composer.Common
                     IFWPropertyChangedEventHandler<IFWVideoDCVM> refNewEventHandler = (IFWPropertyChangedEventHandler<IFWVideoDCVM>)System.Delegate.Combine(refExpectedEventHandler, value);
                     refEventHandler = System.Threading.Interlocked.CompareExchange(ref this.VideoChanged_Event, refNewEventHandler, refExpectedEventHandler);
                 }
-                while ((object)refEventHandler != (object)refExpectedEventHandler);
+                while (refEventHandler != (object)refExpectedEventHandler);
             }
             remove
             {
@@ -202,7 +202,7 @@ namespace SellaNex.Composer.Common
                     IFWPropertyChangedEventHandler<IFWVideoDCVM> refNewEventHandler = (IFWPropertyChangedEventHandler<IFWVideoDCVM>)System.Delegate.Remove(refExpectedEventHandler, value);
                     refEventHandler = System.Threading.Interlocked.CompareExchange(ref this.VideoChanged_Event, refNewEventHandler, refExpectedEventHandler);
                 }
-                while ((object)refEventHandler != (object)refExpectedEventHandler);
+                while (refEventHandler != (object)refExpectedEventHandler);
             }
         }
         /// <summary>
@@ -278,7 +278,7 @@ namespace SellaNex.Composer.Common
                     IFWPropertyChangedEventHandler<IFWAssetVM> refNewEventHandler = (IFWPropertyChangedEventHandler<IFWAssetVM>)System.Delegate.Combine(refExpectedEventHandler, value);
                     refEventHandler = System.Threading.Interlocked.CompareExchange(ref this.OwnerAssetChanged_Event, refNewEventHandler, refExpectedEventHandler);
                 }
-                while ((object)refEventHandler != (object)refExpectedEventHandler);
+                while (refEventHandler != (object)refExpectedEventHandler);
             }
             remove
             {
@@ -290,7 +290,7 @@ namespace SellaNex.Composer.Common
                     IFWPropertyChangedEventHandler<IFWAssetVM> refNewEventHandler = (IFWPropertyChangedEventHandler<IFWAssetVM>)System.Delegate.Remove(refExpectedEventHandler, value);
                     refEventHandler = System.Threading.Interlocked.CompareExchange(ref this.OwnerAssetChanged_Event, refNewEventHandler, refExpectedEventHandler);
                 }
-                while ((object)refEventHandler != (object)refExpectedEventHandler);
+                while (refEventHandler != (object)refExpectedEventHandler);
             }
         }
         /// <summary>

@@ -187,7 +187,7 @@ namespace SellaNex.Composer.Services
                     {
                         // Assumes every registered root has a TemplateContext whose data source is
                         // a tree view model; any other context throws here.
-                        return ((item.VisualContext as TemplateContext).DataSource as IFWTreeViewModel).Parent as
+                        return (item.VisualContext as TemplateContext).DataSource.Parent as
                                CollectionModel == refCollectionModel;
                     });
 
@@ -279,7 +279,7 @@ namespace SellaNex.Composer.Services
 
         protected void UpdateRootViewModelContainerInterface(VisualModel refMasterRootVisual)
         {
-            CollectionModel refParentCollectionModel = ((refMasterRootVisual.VisualContext as TemplateContext).DataSource as IFWTreeViewModel).Parent as  CollectionModel;
+            CollectionModel refParentCollectionModel = (refMasterRootVisual.VisualContext as TemplateContext).DataSource.Parent as  CollectionModel;
 
             if (m_mapTemplateRootModelsToRootAssetWithMasterView.ContainsKey(refMasterRootVisual))
             {
@@ -288,8 +288,8 @@ namespace SellaNex.Composer.Services
                 IFWCollectionViewInfos refCollectionViewInfos = null;
                 // An empty or whitespace Visual name skips the lookup, and a failed lookup also
                 // falls back to the default collection view.
-                if (!string.IsNullOrWhiteSpace((refParentCollectionModel as VisualModel).Visual))
-                    refCollectionViewInfos = ServicesLocator.Resolve<IIFWCollectionViewsLibrary>().GetInfos((refParentCollectionModel as VisualModel).Visual);
+                if (!string.IsNullOrWhiteSpace(refParentCollectionModel.Visual))
+                    refCollectionViewInfos = ServicesLocator.Resolve<IIFWCollectionViewsLibrary>().GetInfos(refParentCollectionModel.Visual);
                 if (refCollectionViewInfos == null)
                     refCollectionViewInfos = ServicesLocator.Resolve<IIFWCollectionViewsLibrary>().GetDefaultCollectionView();
 
@@ -303,7 +303,7 @@ namespace SellaNex.Composer.Services
                     refContainerVariationInfos = ServicesLocator.Resolve<IIFWContainersLibrary>().GetContainerVariationInfos((refMasterRootVisual as ContainableVisualModel).Container);
 
                 IFWContainerInterfaceInfos refContainerInterfaceInfos = ServicesLocator.Resolve<IIFWContainersLibrary>().GetContainerInterfaceInfos(refContainerFamilyInfos, refContainerVariationInfos, false);
-                (refRootAsset as IFWContainableVisualVM).ContainerInterface = ServicesLocator.Resolve<IIFWContainersLibrary>().CreateContainerInterface(refContainerInterfaceInfos);
+                refRootAsset.ContainerInterface = ServicesLocator.Resolve<IIFWContainersLibrary>().CreateContainerInterface(refContainerInterfaceInfos);
             }
         }
         #endregion

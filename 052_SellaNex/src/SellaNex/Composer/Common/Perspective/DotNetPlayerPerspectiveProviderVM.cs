@@ -207,7 +207,7 @@ namespace SellaNex.Composer.Common.Perspective
             // registered instance implements IDisposable.
             if (base.ServicesLocator.HasService<Assets.Converters.IIFWConvertersService>())
             {
-                (base.ServicesLocator.Resolve<Assets.Converters.IIFWConvertersService>() as IDisposable).Dispose();
+                base.ServicesLocator.Resolve<Assets.Converters.IIFWConvertersService>().Dispose();
                 base.ServicesLocator.Remove<Assets.Converters.IIFWConvertersService>();
             }
             // Every service added in SwitchToPerspective is removed here, so switching back

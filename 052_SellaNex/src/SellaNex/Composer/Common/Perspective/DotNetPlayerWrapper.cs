@@ -186,7 +186,7 @@ namespace SellaNex.Composer.Common.Perspective
                 // composite that no longer owns the part.
                 if (m_mapDynamicPartToOwners.ContainsKey(refLibraryItem))
                 {
-                    NotifyCompositePropertyAdded(m_mapDynamicPartToOwners[refLibraryItem], ConvertPartEnumType(refLibraryItem.PartType), (SellaNex.SystemCore.Reflection.IFWPropertyInfo)e.Param);
+                    NotifyCompositePropertyAdded(m_mapDynamicPartToOwners[refLibraryItem], ConvertPartEnumType(refLibraryItem.PartType), e.Param);
                 }
 
             }, System.Windows.Threading.DispatcherPriority.Normal);
@@ -216,7 +216,7 @@ namespace SellaNex.Composer.Common.Perspective
 
                 if (m_mapDynamicPartToOwners.ContainsKey(refLibraryItem))
                 {
-                    NotifyCompositeEventAdded(m_mapDynamicPartToOwners[refLibraryItem], ConvertPartEnumType(refLibraryItem.PartType), (SellaNex.SystemCore.Reflection.IFWEventInfo)e.Param);
+                    NotifyCompositeEventAdded(m_mapDynamicPartToOwners[refLibraryItem], ConvertPartEnumType(refLibraryItem.PartType), e.Param);
                 }
 
             }, System.Windows.Threading.DispatcherPriority.Normal);
@@ -244,7 +244,7 @@ namespace SellaNex.Composer.Common.Perspective
 
                 if (m_mapDynamicPartToOwners.ContainsKey(refLibraryItem))
                 {
-                    NotifyCompositeMethodAdded(m_mapDynamicPartToOwners[refLibraryItem], ConvertPartEnumType(refLibraryItem.PartType), (SellaNex.SystemCore.Reflection.IFWMethodInfo)e.Param);
+                    NotifyCompositeMethodAdded(m_mapDynamicPartToOwners[refLibraryItem], ConvertPartEnumType(refLibraryItem.PartType), e.Param);
                 }
 
             }, System.Windows.Threading.DispatcherPriority.Normal);
@@ -1013,7 +1013,7 @@ namespace SellaNex.Composer.Common.Perspective
                     }
 
                     refWrapperInstanceContainer.CollectionViewName = strDefinedView;
-                    refWrapperInstanceContainer.Container = IFWContainerVariationInfos.GetInfosForType(((refInstance.ContainerInterface as IFWAbstractLibraryItem).Infos as IFWContainerInterfaceInfos).Variation).Name;
+                    refWrapperInstanceContainer.Container = IFWContainerVariationInfos.GetInfosForType((refInstance.ContainerInterface.Infos as IFWContainerInterfaceInfos).Variation).Name;
 
                     return refWrapperInstanceContainer;
                 }

@@ -42,7 +42,7 @@ namespace InteractivityPanel.Plugin.Composer.DesignInfos.Infos
             // CATEGORIES DEFINITION
             CategoryStructureDefinition[] arrCategoriesInfos = new CategoryStructureDefinition[] 
             {
-                new CategoryStructureDefinition(    (int)PropertyPanelRational.POS_APPEARANCE, 
+                new CategoryStructureDefinition(    PropertyPanelRational.POS_APPEARANCE, 
                                      PropertyPanelRational.TITLE_APPEARANCE,
                                      PropertyPanelRational.ICON_APPEARANCE, 
                                     new SubCategoryStructureDefinition[] {
@@ -111,7 +111,7 @@ namespace InteractivityPanel.Plugin.Composer.DesignInfos.Infos
                                                         }),
 
 
-                new CategoryStructureDefinition(    (int)PropertyPanelRational.POS_TOOLS,
+                new CategoryStructureDefinition(    PropertyPanelRational.POS_TOOLS,
                                                     PropertyPanelRational.TITLE_TOOLS,
                                                     PropertyPanelRational.ICON_TOOLS,    
 													new SubCategoryStructureDefinition[] {
@@ -363,7 +363,7 @@ namespace InteractivityPanel.Plugin.Composer.DesignInfos.Infos
             }
             else if (refModel != null)
             {
-                return this.GetParentSpaceModel(((SellaNex.MVVM.ViewModel.TreeViewModel.IFWTreeViewModel)refModel).Parent as AbstractModel);
+                return this.GetParentSpaceModel(refModel.Parent as AbstractModel);
             }
             return null;
         }

@@ -712,7 +712,7 @@ namespace InteractivityPanel.Plugin.Composer.DesignInfos.Infos
 				// The tag passed to GetDesignComposite is paired with the RemoveReference call
 				// below, which passes the same string. Both must change together, or the reference
 				// taken here is never released.
-				DesignLocalCompositeVM refComposite = refSpace.ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite((CompositeModel)refSpace.Model, "DDSpInf_SEIBCmd");
+				DesignLocalCompositeVM refComposite = refSpace.ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refSpace.Model, "DDSpInf_SEIBCmd");
 
                 if (refComposite != null)
                 {
@@ -778,7 +778,7 @@ namespace InteractivityPanel.Plugin.Composer.DesignInfos.Infos
             {
 				// This tag is different from the image command's tag, so each command takes and
 				// releases its own reference. It must match the RemoveReference call below.
-				DesignLocalCompositeVM refComposite = refSpace.ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite((CompositeModel)refSpace.Model, "DDSpInf_SEVBCmd");
+				DesignLocalCompositeVM refComposite = refSpace.ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refSpace.Model, "DDSpInf_SEVBCmd");
 
                 if (refComposite != null)
                 {
