@@ -312,7 +312,7 @@ namespace DefaultPowerPointImporter.Plugin.Composer
                 }
                 else
                 {
-                    line = (int)Math.Floor((double)cpt / (double)itemsInCols);
+                    line = (int)Math.Floor(cpt / (double)itemsInCols);
                 }
                     
                 int col = 0;
