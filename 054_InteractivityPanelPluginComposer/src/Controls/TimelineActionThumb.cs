@@ -14,7 +14,7 @@ namespace InteractivityPanel.Plugin.Composer.Controls
     public class TimelineActionThumb : Control
     {
         public static readonly DependencyProperty IsPressedProperty = DependencyProperty.Register("IsPressed", typeof(bool), typeof(TimelineActionThumb), new FrameworkPropertyMetadata(false, OnIsPressedChanged));
-        public static readonly DependencyProperty AdornedItemProperty = DependencyProperty.Register("AdornedItem", typeof (IFWTimelineItem), typeof (TimelineActionThumb), new FrameworkPropertyMetadata((IFWTimelineItem)null, OnAdornedItemChanged));
+        public static readonly DependencyProperty AdornedItemProperty = DependencyProperty.Register("AdornedItem", typeof (IFWTimelineItem), typeof (TimelineActionThumb), new FrameworkPropertyMetadata(null, OnAdornedItemChanged));
 
         protected UIElement m_refParentAdornedElement;
         protected Point m_ptPreviousContactPosition;
@@ -123,7 +123,7 @@ namespace InteractivityPanel.Plugin.Composer.Controls
             if (AdornedItem != null && m_refParentAdornedElement != null)
             {
                 m_ptCumulatedLocalDelta = new Point(0, 0);
-                m_ptPreviousContactPosition = e.GetPosition((IInputElement)m_refParentAdornedElement);
+                m_ptPreviousContactPosition = e.GetPosition(m_refParentAdornedElement);
                 m_ptPreviousContactLocalPosition = m_refParentAdornedElement.TranslatePoint(m_ptPreviousContactPosition, AdornedItem);
                 m_ptFirstContactPosition = m_ptPreviousContactPosition;
                 // Capturing the mouse keeps move and up events coming when the pointer leaves the
@@ -148,22 +148,22 @@ namespace InteractivityPanel.Plugin.Composer.Controls
                 {
                     m_bIsMoving = true;
                 }
-                Point ptPosition = e.GetPosition((IInputElement)m_refParentAdornedElement);
+                Point ptPosition = e.GetPosition(m_refParentAdornedElement);
                 // This is the step since the last event, in parent coordinates; e.g. moving from x
                 // 100 to 104 gives 4.
-                Point ptDeltaPoint = new Point(ptPosition.X - m_ptPreviousContactPosition.X, e.GetPosition((IInputElement)m_refParentAdornedElement).Y - m_ptPreviousContactPosition.Y);
+                Point ptDeltaPoint = new Point(ptPosition.X - m_ptPreviousContactPosition.X, e.GetPosition(m_refParentAdornedElement).Y - m_ptPreviousContactPosition.Y);
                 // The first contact point is converted into item coordinates again on every move,
                 // because the item shifts as it is dragged.
                 Point ptFirstContactPosition = m_refParentAdornedElement.TranslatePoint(m_ptFirstContactPosition, AdornedItem);
-                Point ptMyPoint = e.GetPosition((IInputElement)AdornedItem);
-                Point ptLocalDeltaPoint = new Point(ptMyPoint.X - ptFirstContactPosition.X, e.GetPosition((IInputElement)AdornedItem).Y - ptFirstContactPosition.Y);
+                Point ptMyPoint = e.GetPosition(AdornedItem);
+                Point ptLocalDeltaPoint = new Point(ptMyPoint.X - ptFirstContactPosition.X, e.GetPosition(AdornedItem).Y - ptFirstContactPosition.Y);
                 // The running total of the steps is the drag offset from the first contact;
                 // subclasses read it in ManageDrag.
                 m_ptCumulatedLocalDelta.X += ptDeltaPoint.X;
                 m_ptCumulatedLocalDelta.Y += ptDeltaPoint.Y;
                 ManageDrag(ptDeltaPoint, ptLocalDeltaPoint);
-                m_ptPreviousContactPosition = e.GetPosition((IInputElement)m_refParentAdornedElement);
-                m_ptPreviousContactLocalPosition = e.GetPosition((IInputElement)this);
+                m_ptPreviousContactPosition = e.GetPosition(m_refParentAdornedElement);
+                m_ptPreviousContactLocalPosition = e.GetPosition(this);
                 e.MouseDevice.Capture(this);
             }
         }
