@@ -657,7 +657,7 @@ namespace DranoVo
                 {
                     Type = WebKeyboardEventType.Char,
                     Text = c.ToString(),
-                    NativeKeyCode =(int)c
+                    NativeKeyCode = c
                 };
                 m_refWebView.InjectKeyboardEvent(keyPress);
 

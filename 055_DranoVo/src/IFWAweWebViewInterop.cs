@@ -111,7 +111,7 @@ namespace DranoVo
             if (webView != null && webView.IsLive)
             {
                 webView.Stop();
-                ((Awesomium.Core.NativeViewModel)webView).Dispose();
+                webView.Dispose();
             }
         }
 
@@ -384,7 +384,7 @@ namespace DranoVo
                 WebKeyboardEvent e = new WebKeyboardEvent();
                 e.Type = Awesomium.Core.WebKeyboardEventType.Char;
                 e.Text = c.ToString();
-                e.NativeKeyCode = (int)c;
+                e.NativeKeyCode = c;
                 webView.InjectKeyboardEvent(e);
             }
         }
@@ -729,7 +729,7 @@ namespace DranoVo
             m_bIsDisposed = true;
             if (webView != null && !webView.IsDisposed)
             {
-                ((Awesomium.Core.NativeViewModel)webView).Dispose();
+                webView.Dispose();
                 ((IDisposable)this.m_refSurface).Dispose();
 
                 if (m_refCurrentSession.Views.Count() == 0)
@@ -739,7 +739,7 @@ namespace DranoVo
                         m_refGlobalSession = null;
                     }
 
-                    ((Awesomium.Core.NativeViewModel)m_refCurrentSession).Dispose();
+                    m_refCurrentSession.Dispose();
                 }
             }
         }

@@ -562,7 +562,7 @@ namespace DranoVo
             weKe.Text = c.ToString();
             // For a Char event the character itself serves as both the text and the native key
             // code.
-            weKe.NativeKeyCode = (int)c;
+            weKe.NativeKeyCode = c;
 
             if (m_refAweDispatcher == null)
                 return;
