@@ -148,7 +148,7 @@ namespace SellaNex.Composer.Extension.Common.Editors
                 // definition to DesignConverterInputDefinitionVM; an input of another type makes
                 // the lambda throw. With no script input, refInput is null and the script editor
                 // is still built.
-                DesignConverterInputVM refInput = DesignConverter.Inputs.FirstOrDefault(item => (((item as DesignNamedValueVM).Definition as DesignConverterInputDefinitionVM).ConverterInputType == ConverterInputTypes.eConstant));
+                DesignConverterInputVM refInput = DesignConverter.Inputs.FirstOrDefault(item => ((item.Definition as DesignConverterInputDefinitionVM).ConverterInputType == ConverterInputTypes.eConstant));
                 // Assigning through the property runs HandleScriptEditorChanged, which moves the
                 // "ECEd_HFEC" tag from the previous script editor to this one.
                 ScriptEditor = new EvalConverterScriptInputEditorVM(ServicesLocator, refInput);
