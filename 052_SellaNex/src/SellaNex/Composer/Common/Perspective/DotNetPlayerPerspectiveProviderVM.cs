@@ -203,8 +203,7 @@ namespace SellaNex.Composer.Common.Perspective
             // The player context service is removed here even though it was added in the
             // constructor; a later switch registers it again.
             base.ServicesLocator.Remove<Assets.Bindings.Services.IIFWBindingService>();
-            // Only the converters service is disposed before removal; the cast assumes the
-            // registered instance implements IDisposable.
+            // Only the converters service is disposed before removal.
             if (base.ServicesLocator.HasService<Assets.Converters.IIFWConvertersService>())
             {
                 base.ServicesLocator.Resolve<Assets.Converters.IIFWConvertersService>().Dispose();
