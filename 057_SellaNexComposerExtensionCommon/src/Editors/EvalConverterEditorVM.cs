@@ -144,10 +144,10 @@ namespace SellaNex.Composer.Extension.Common.Editors
             {
                 refNewValue.AddReference("ECEd_HDCC");
                 // Uses the property, which already holds the new value because the setter assigns
-                // before calling this handler. Each input is cast to DesignNamedValueVM and its
-                // definition to DesignConverterInputDefinitionVM; an input of another type makes
-                // the lambda throw. With no script input, refInput is null and the script editor
-                // is still built.
+                // before calling this handler. Each input's definition is cast to
+                // DesignConverterInputDefinitionVM; a definition of another type makes the lambda
+                // throw. With no script input, refInput is null and the script editor is still
+                // built.
                 DesignConverterInputVM refInput = DesignConverter.Inputs.FirstOrDefault(item => ((item.Definition as DesignConverterInputDefinitionVM).ConverterInputType == ConverterInputTypes.eConstant));
                 // Assigning through the property runs HandleScriptEditorChanged, which moves the
                 // "ECEd_HFEC" tag from the previous script editor to this one.
