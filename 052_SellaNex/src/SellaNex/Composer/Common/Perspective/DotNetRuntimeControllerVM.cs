@@ -256,8 +256,7 @@ namespace SellaNex.Composer.Common.Perspective
                 return m_mapTemporaryModelToInstance[refModel];
             }    
             
-            IFWCompositeVM refInstance = ServicesLocator.Resolve<IModelVMCompositeMappingService>().GetCompositeVM(refModel);
-            return refInstance;
+            return ServicesLocator.Resolve<IModelVMCompositeMappingService>().GetCompositeVM(refModel);
         }
 
         /// <summary>
@@ -609,9 +608,7 @@ namespace SellaNex.Composer.Common.Perspective
 
             List<ExternalAssetVM> refItems = ServicesLocator.Resolve<IPlayerExportInterfaceService>().GetExportInterfaces();
 
-            List<ExternalAssetModel> refResult = refItems.Select(refItem => refItem.Model).ToList();
-
-            return refResult;
+            return refItems.Select(refItem => refItem.Model).ToList();
         }
 
         #endregion //Methods

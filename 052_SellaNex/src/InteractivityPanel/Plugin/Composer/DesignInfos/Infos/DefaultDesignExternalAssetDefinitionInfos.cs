@@ -61,8 +61,7 @@ namespace InteractivityPanel.Plugin.Composer.DesignInfos.Infos
         public virtual List<DesignTriggerDefinitionVM> GetVirtualTriggers(DesignCompositeDefinitionVM refComposite)
         {
             IIFWServicesLocator refLoc = refComposite.ServicesLocator;
-            List<DesignTriggerDefinitionVM> refList = new List<DesignTriggerDefinitionVM>();
-            return refList;
+            return new List<DesignTriggerDefinitionVM>();
         }
 
         /// <summary>
