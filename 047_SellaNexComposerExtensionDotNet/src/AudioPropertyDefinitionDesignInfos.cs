@@ -20,9 +20,7 @@ namespace SellaNex.Composer.Extension.DotNet
 
 		protected override List<string> GetAssetViewBlackListedProperties()
 		{
-			List<string> lstToRemove = base.GetAssetViewBlackListedProperties();
-
-			return lstToRemove;
+			return base.GetAssetViewBlackListedProperties();
 		}
 	}
 }

@@ -65,8 +65,7 @@ namespace SellaNex.Composer.Extension.DotNet
         /// </summary>
         public override DesignPropertiesSet ConfigureScreenRectangleToCollection(System.Windows.Rect rctScreenRectangle)
         {
-            DesignPropertiesSet propertiesSet = new DesignPropertiesSet();
-            return propertiesSet;
+            return new DesignPropertiesSet();
         }
 
         /// <summary>

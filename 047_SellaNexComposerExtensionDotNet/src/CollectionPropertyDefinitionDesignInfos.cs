@@ -12,9 +12,7 @@ namespace SellaNex.Composer.Extension.DotNet
         /// </summary>
         protected override List<string> GetCollectionViewBlackListedProperties()
         {
-            List<string> blacklist = new List<string>();
-
-            return blacklist;
+            return new List<string>();
         }
     }
 }

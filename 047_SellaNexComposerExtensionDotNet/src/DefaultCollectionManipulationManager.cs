@@ -40,8 +40,7 @@ namespace SellaNex.Composer.Extension.DotNet
 
         public override DesignPropertiesSet ConfigureScreenRectangleToCollection(Rect rctScreenRectangle)
         {
-            DesignPropertiesSet propertiesSet = new DesignPropertiesSet();
-            return propertiesSet;
+            return new DesignPropertiesSet();
         }
 
         /// <summary>

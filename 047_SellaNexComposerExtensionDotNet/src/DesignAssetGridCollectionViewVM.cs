@@ -109,9 +109,7 @@ namespace SellaNex.Composer.Extension.DotNet
         /// </summary>
         public override List<DesignPropertyDefinitionVM> DeclareCustomProperties(DesignCompositeDefinitionVM refCompositeDefinition)
         {
-            List<DesignPropertyDefinitionVM> lstCustomProperties = base.DeclareCustomProperties(refCompositeDefinition);
-
-            return lstCustomProperties;
+            return base.DeclareCustomProperties(refCompositeDefinition);
         }
 
         /// <summary>
@@ -119,9 +117,7 @@ namespace SellaNex.Composer.Extension.DotNet
         /// </summary>
         public override List<string> DeclareIgnoredGeneratedProperties(DesignCompositeDefinitionVM refCompositeDefinition)
         {
-            List<string> lstIgnoredGeneratedProperties = base.DeclareIgnoredGeneratedProperties(refCompositeDefinition);
-
-            return lstIgnoredGeneratedProperties;
+            return base.DeclareIgnoredGeneratedProperties(refCompositeDefinition);
         }
 
         /// <summary>

@@ -104,9 +104,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             // No names are added, so ellipses hide exactly the generated triggers the base class
             // hides.
-            List<string> result = base.DeclareIgnoredGeneratedTriggers(refComposite);
-
-            return result;
+            return base.DeclareIgnoredGeneratedTriggers(refComposite);
         }
 
         #endregion

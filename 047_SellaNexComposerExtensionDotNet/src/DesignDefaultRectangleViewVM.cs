@@ -104,9 +104,7 @@ namespace SellaNex.Composer.Extension.DotNet
         public override List<string> DeclareIgnoredGeneratedTriggers(DesignCompositeDefinitionVM refCompositeDefinition)
         {
             // Nothing is added, so rectangles hide the same generated triggers as the base class.
-            List<string> result = base.DeclareIgnoredGeneratedTriggers(refCompositeDefinition);
-
-            return result;
+            return base.DeclareIgnoredGeneratedTriggers(refCompositeDefinition);
         }
 
         #endregion

@@ -95,8 +95,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             // A fresh empty list is returned on every call, so callers may add to it without
             // affecting other calls.
-            List<DesignPropertyDefinitionVM> result = new List<DesignPropertyDefinitionVM>();
-            return result;
+            return new List<DesignPropertyDefinitionVM>();
         }
 
         /// <summary>
@@ -104,8 +103,7 @@ namespace SellaNex.Composer.Extension.DotNet
         /// </summary>
         public override List<SellaNex.Composer.Common.DesignActionDefinitionVM> DeclareCustomAction(DesignCompositeDefinitionVM refCompositeDefinition)
         {
-            List<SellaNex.Composer.Common.DesignActionDefinitionVM> result = new List<SellaNex.Composer.Common.DesignActionDefinitionVM>();
-            return result;
+            return new List<SellaNex.Composer.Common.DesignActionDefinitionVM>();
        }
 
         #region Behavior
@@ -119,8 +117,7 @@ namespace SellaNex.Composer.Extension.DotNet
         public override List<string> DeclareIgnoredGeneratedProperties(DesignCompositeDefinitionVM refCompositeDefinition)
         {
             // The base list is passed through unchanged.
-            List<string> result = base.DeclareIgnoredGeneratedProperties(refCompositeDefinition);
-            return result;
+            return base.DeclareIgnoredGeneratedProperties(refCompositeDefinition);
         }
 
         /// <summary>
@@ -131,9 +128,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             // Unlike the other views, the base ignore list is not used, so every generated action
             // stays visible for text.
-            List<string> result = new List<string>();
-
-            return result;
+            return new List<string>();
         }
 
         #endregion

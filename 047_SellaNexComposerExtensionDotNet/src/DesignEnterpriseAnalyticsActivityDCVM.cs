@@ -41,9 +41,7 @@ namespace SellaNex.Composer.Extension.DotNet
         public override List<DesignTriggerDefinitionVM> DeclareCustomEventTrigger(DesignCompositeDefinitionVM refCompositeDefinition)
         {
             // The list is always empty, so this part declares no custom event triggers.
-            List<DesignTriggerDefinitionVM> result = new List<DesignTriggerDefinitionVM>();
-
-            return result;
+            return new List<DesignTriggerDefinitionVM>();
         }
 
         /// <summary>
@@ -84,9 +82,7 @@ namespace SellaNex.Composer.Extension.DotNet
             // This starts from a new empty list instead of the base list. As a result, no
             // generated property is hidden for this part, not even those the base class would
             // hide.
-            List<string> baseGeneratedProperties = new List<string>();
-
-            return baseGeneratedProperties;
+            return new List<string>();
         }
 
         /// <summary>

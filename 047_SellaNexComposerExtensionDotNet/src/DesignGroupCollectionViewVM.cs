@@ -106,9 +106,7 @@ namespace SellaNex.Composer.Extension.DotNet
         /// </summary>
         public override System.Collections.Generic.List<DesignTriggerDefinitionVM> DeclareCustomEventTrigger(DesignCompositeDefinitionVM refComposite)
         {
-            var refFinalList = base.DeclareCustomEventTrigger(refComposite);
-
-            return refFinalList;
+            return base.DeclareCustomEventTrigger(refComposite);
         }
         #endregion
     }

@@ -97,9 +97,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             // Adds no triggers of its own, so the pinboard exposes exactly the triggers the base
             // class declares.
-            var lstRes = base.DeclareCustomEventTrigger(refComposite);
-
-            return lstRes;
+            return base.DeclareCustomEventTrigger(refComposite);
         }
     }
 }

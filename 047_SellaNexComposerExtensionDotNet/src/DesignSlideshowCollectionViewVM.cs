@@ -92,8 +92,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             // Returns a new empty list, so the slideshow exposes no custom triggers, not even the
             // base class ones.
-            var todotrigger22 = new List<DesignTriggerDefinitionVM>();
-            return todotrigger22;
+            return new List<DesignTriggerDefinitionVM>();
         }
 
         public override List<string> DeclareIgnoredGeneratedProperties(DesignCompositeDefinitionVM refCompositeDefinition)

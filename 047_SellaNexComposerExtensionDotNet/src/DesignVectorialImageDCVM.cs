@@ -23,8 +23,7 @@ namespace SellaNex.Composer.Extension.DotNet
         /// </summary>
         public override List<DesignTriggerDefinitionVM> DeclareCustomEventTrigger(DesignCompositeDefinitionVM refCompositeDefinition)
         {
-            var lstTrigger = new List<DesignTriggerDefinitionVM>();
-            return lstTrigger;
+            return new List<DesignTriggerDefinitionVM>();
         }
 
 

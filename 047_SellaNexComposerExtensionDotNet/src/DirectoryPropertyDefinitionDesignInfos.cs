@@ -11,16 +11,12 @@ namespace SellaNex.Composer.Extension.DotNet
 		protected override List<string> GetDomainBlackListedProperties()
 		{
 			//remove the source and items in property panel
-			List<string> lstToRemove = new List<string> { "Source", "Items" };
-
-			return lstToRemove;
+			return new List<string> { "Source", "Items" };
 		}
 
 		protected override List<string> GetAssetViewBlackListedProperties()
 		{
-			List<string> lstToRemove = new List<string>();
-
-			return lstToRemove;
+			return new List<string>();
 		}
 	}
 

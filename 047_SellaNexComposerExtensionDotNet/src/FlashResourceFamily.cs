@@ -67,8 +67,7 @@ namespace SellaNex.Composer.Extension.DotNet
             get
             {
                 string strDaxDir = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(GetType().Assembly.Location), "Resources", "DotNet", "Resources");
-                string strDaxPackage = System.IO.Path.Combine(strDaxDir, "Flash", "Flash.dax");
-                return strDaxPackage;
+                return System.IO.Path.Combine(strDaxDir, "Flash", "Flash.dax");
             }
         }
 

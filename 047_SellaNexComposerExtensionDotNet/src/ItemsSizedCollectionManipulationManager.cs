@@ -77,8 +77,7 @@ namespace SellaNex.Composer.Extension.DotNet
         /// </summary>
         public override DesignPropertiesSet ConfigureScreenRectangleToCollection(Rect rctScreenRectangle)
         {
-            DesignPropertiesSet refDesignPropertiesSet = new DesignPropertiesSet();
-            return refDesignPropertiesSet;
+            return new DesignPropertiesSet();
         }
 
         /// <summary>

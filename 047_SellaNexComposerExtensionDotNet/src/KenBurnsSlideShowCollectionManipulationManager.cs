@@ -51,23 +51,17 @@ namespace SellaNex.Composer.Extension.DotNet
         /// </summary>
         public override DesignPropertiesSet ConfigureScreenRectangleToCollection(Rect rctScreenRectangle)
         {
-            DesignPropertiesSet refDesignPropertiesSet = new DesignPropertiesSet();
-
-            return refDesignPropertiesSet;
+            return new DesignPropertiesSet();
         }
 
         public override DesignPropertiesSet ConfigureItemAddedAtDefaultPosition(CollectionVM refPreviousCollectionParent, ContainableVisualModel refItemBeingAdded)
         {
-            DesignPropertiesSet refDesignPropertiesSet = new DesignPropertiesSet();
-
-            return refDesignPropertiesSet;
+            return new DesignPropertiesSet();
         }
 
         public override DesignPropertiesSet ConfigureItemAddedAtPosition(ContainableVisualModel refItemBeingAdded, Point ptAddingPosition)
         {
-            DesignPropertiesSet refDesignPropertiesSet = new DesignPropertiesSet();
-
-            return refDesignPropertiesSet;
+            return new DesignPropertiesSet();
         }
 
         public override DesignPropertiesSet ConfigureSizeOfItemAddedWithSource(ContainableVisualModel refItemBeingAdded)

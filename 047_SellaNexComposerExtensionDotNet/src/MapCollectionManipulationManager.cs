@@ -791,8 +791,7 @@ namespace SellaNex.Composer.Extension.DotNet
 
         public override ManipulationManagerAdornerController GetAdornerController()
         {
-            MapManipulationManagerAdornerController refAdornerController = new MapManipulationManagerAdornerController(this);
-            return refAdornerController;
+            return new MapManipulationManagerAdornerController(this);
         }
 
         #endregion Advanced Stuff

@@ -12,16 +12,12 @@ namespace SellaNex.Composer.Extension.DotNet
 		protected override List<string> GetDomainBlackListedProperties()
 		{
 			//remove the source in property panel
-			List<string> lstToRemove = new List<string> { "Source" };
-
-			return lstToRemove;
+			return new List<string> { "Source" };
 		}
 
 		protected override List<string> GetAssetViewBlackListedProperties()
 		{
-			List<string> lstToRemove = new List<string>();
-
-			return lstToRemove;
+			return new List<string>();
 		}
 	}
 }

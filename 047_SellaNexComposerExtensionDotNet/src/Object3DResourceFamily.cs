@@ -61,8 +61,7 @@ namespace SellaNex.Composer.Extension.DotNet
             get
             {
                 string strDaxDir = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), @"Resources", @"DotNet", @"Resources");
-                string strDaxPackage = Path.Combine(strDaxDir, "3D object", "3D object.dax");
-                return strDaxPackage;
+                return Path.Combine(strDaxDir, "3D object", "3D object.dax");
             }
         }
 

@@ -363,8 +363,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             // A new controller is built on every call, so callers get a distinct overlay instance
             // each time.
-            Scene.Plugin.Composer.Controls.VisualAdornerController newAdornerController = new CollectionAdornerController(this);
-            return newAdornerController;
+            return new CollectionAdornerController(this);
         }
 
         #endregion
@@ -405,8 +404,7 @@ namespace SellaNex.Composer.Extension.DotNet
         /// <returns>Le contrôleur.</returns>
         public override Scene.Plugin.Composer.Controls.VisualAdornerController GetAdornerController()
         {
-            Scene.Plugin.Composer.Controls.VisualAdornerController newAdornerController = new CollectionAdornerController(this);
-            return newAdornerController;
+            return new CollectionAdornerController(this);
         }
 
         #endregion
@@ -443,8 +441,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             // The true argument is the only difference from the proportional handler, which passes
             // false to the same controller type.
-            Scene.Plugin.Composer.Controls.VisualAdornerController newAdornerController = new ScatterViewAdornerController(this, true);
-            return newAdornerController;
+            return new ScatterViewAdornerController(this, true);
         }
 
         #endregion
@@ -479,8 +476,7 @@ namespace SellaNex.Composer.Extension.DotNet
         /// <returns>Le contrôleur.</returns>
         public override Scene.Plugin.Composer.Controls.VisualAdornerController GetAdornerController()
         {
-            Scene.Plugin.Composer.Controls.VisualAdornerController newAdornerController = new ScatterViewAdornerController(this, false);
-            return newAdornerController;
+            return new ScatterViewAdornerController(this, false);
         }
 
         #endregion
@@ -530,8 +526,7 @@ namespace SellaNex.Composer.Extension.DotNet
         /// <returns>Le contrôleur.</returns>
         public override Scene.Plugin.Composer.Controls.VisualAdornerController GetAdornerController()
         {
-            Scene.Plugin.Composer.Controls.VisualAdornerController newAdornerController = new RichTextAdornerController(this);
-            return newAdornerController;
+            return new RichTextAdornerController(this);
         }
 
         #endregion
@@ -581,8 +576,7 @@ namespace SellaNex.Composer.Extension.DotNet
         /// <returns>Le contrôleur.</returns>
         public override Scene.Plugin.Composer.Controls.VisualAdornerController GetAdornerController()
         {
-            Scene.Plugin.Composer.Controls.VisualAdornerController newAdornerController = new TextAdornerController(this);
-            return newAdornerController;
+            return new TextAdornerController(this);
         }
 
         #endregion

@@ -10,16 +10,12 @@ namespace SellaNex.Composer.Extension.DotNet
 	{
 		protected override List<string> GetDomainBlackListedProperties()
 		{
-			List<string> lstToRemove = new List<string> { "Text" };
-
-			return lstToRemove;
+			return new List<string> { "Text" };
 		}
 
 		protected override List<string> GetAssetViewBlackListedProperties()
 		{
-			List<string> lstToRemove = new List<string>();
-
-			return lstToRemove;
+			return new List<string>();
 		}
 	}
 }

@@ -61,8 +61,7 @@ namespace SellaNex.Composer.Extension.DotNet
 
         public override DesignPropertiesSet ConfigureScreenRectangleToCollection(Rect rctScreenRectangle)
         {
-            DesignPropertiesSet designPropSet = new DesignPropertiesSet();
-            return designPropSet;
+            return new DesignPropertiesSet();
         }
 
         public override DesignPropertiesSet ConfigureItemAddedAtDefaultPosition(CollectionVM refPreviousCollectionParent, ContainableVisualModel refItemBeingAdded)

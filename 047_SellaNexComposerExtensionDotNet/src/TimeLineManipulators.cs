@@ -93,8 +93,7 @@ namespace SellaNex.Composer.Extension.DotNet
         /// <returns>Le contrôleur.</returns>
         public override Scene.Plugin.Composer.Controls.VisualAdornerController GetAdornerController()
         {
-            Scene.Plugin.Composer.Controls.VisualAdornerController newAdornerController = new CollectionAdornerController(this);
-            return newAdornerController;
+            return new CollectionAdornerController(this);
         }
 
         #endregion
@@ -131,8 +130,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             // The true argument is passed to the container controller as is; no other timeline
             // handler uses this controller.
-            Scene.Plugin.Composer.Controls.VisualAdornerController newAdornerController = new ContainerAdornerController(this, true);
-            return newAdornerController;
+            return new ContainerAdornerController(this, true);
         }
 
         #endregion
@@ -173,8 +171,7 @@ namespace SellaNex.Composer.Extension.DotNet
         /// <returns>Le contrôleur.</returns>
         public override Scene.Plugin.Composer.Controls.VisualAdornerController GetAdornerController()
         {
-            Scene.Plugin.Composer.Controls.VisualAdornerController newAdornerController = new CollectionAdornerController(this);
-            return newAdornerController;
+            return new CollectionAdornerController(this);
         }
 
         #endregion
@@ -211,8 +208,7 @@ namespace SellaNex.Composer.Extension.DotNet
             // Unlike the scatter view rich text handler, this class does not override
             // HandleIsEditingContentChanged, so the content manipulator's visibility is not tied
             // to editing here.
-            Scene.Plugin.Composer.Controls.VisualAdornerController newAdornerController = new RichTextAdornerController(this);
-            return newAdornerController;
+            return new RichTextAdornerController(this);
         }
 
         #endregion
@@ -248,8 +244,7 @@ namespace SellaNex.Composer.Extension.DotNet
         {
             // As for rich text in a timeline, visibility of the text content manipulator is left
             // to the base class behaviour.
-            Scene.Plugin.Composer.Controls.VisualAdornerController newAdornerController = new TextAdornerController(this);
-            return newAdornerController;
+            return new TextAdornerController(this);
         }
 
         #endregion

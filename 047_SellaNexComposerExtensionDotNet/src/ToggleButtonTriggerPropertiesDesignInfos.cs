@@ -10,9 +10,7 @@ namespace SellaNex.Composer.Extension.DotNet
 	{
 		protected override List<string> GetDomainBlackListedProperties()
 		{
-			List<string> lstToRemove = new List<string>();
-
-			return lstToRemove;
+			return new List<string>();
 		}
 
 		protected override List<string> GetAssetViewBlackListedProperties()

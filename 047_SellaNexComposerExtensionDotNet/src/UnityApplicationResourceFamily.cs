@@ -43,8 +43,7 @@ namespace SellaNex.Composer.Extension.DotNet
         /// </summary>
         public override IAsyncCopyTask CreateCopyTask(string currentProjectFolder)
         {
-            AsyncUnityApplicationCopyTask refCopyTask = new AsyncUnityApplicationCopyTask(currentProjectFolder);
-            return refCopyTask;
+            return new AsyncUnityApplicationCopyTask(currentProjectFolder);
         }
 
         public override string LocalDirectoryName
@@ -65,8 +64,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 string strDaxDir = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), @"Resources", @"DotNet", @"Resources");
                 // The folder and package names contain a space and must match the shipped resource
                 // folder exactly.
-                string strDaxPackage = Path.Combine(strDaxDir, "Unity application", "Unity application.dax");
-                return strDaxPackage;
+                return Path.Combine(strDaxDir, "Unity application", "Unity application.dax");
             }
         }
 

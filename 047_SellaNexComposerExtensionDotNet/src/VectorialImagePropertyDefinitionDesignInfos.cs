@@ -19,9 +19,7 @@ namespace SellaNex.Composer.Extension.DotNet
 
 		protected override List<string> GetAssetViewBlackListedProperties()
 		{
-			List<string> lstToRemove = base.GetAssetViewBlackListedProperties();
-
-			return lstToRemove;
+			return base.GetAssetViewBlackListedProperties();
 		}
       }
 }

@@ -43,8 +43,7 @@ namespace SellaNex.Composer.Extension.DotNet
                 string strDaxDir = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), @"Resources", @"DotNet", @"Resources");
                 // The folder and package names contain a space and must match the shipped "Web
                 // browser" resource folder.
-                string strDaxPackage = Path.Combine(strDaxDir, "Web browser", "Web browser.dax");
-                return strDaxPackage;
+                return Path.Combine(strDaxDir, "Web browser", "Web browser.dax");
                 }
             }
 

@@ -65,8 +65,7 @@ namespace SellaNex.Composer.Extension.DotNet.Sections
         /// </summary>
         protected virtual bool ValidateAngularOffsetEditorChange(PropertyEditor refOldValue, PropertyEditor refRequestedValue)
         {
-            bool bIsChangeValid = (refOldValue != refRequestedValue);
-            return bIsChangeValid;
+            return refOldValue != refRequestedValue;
         }
 
         /// <summary>
@@ -123,8 +122,7 @@ namespace SellaNex.Composer.Extension.DotNet.Sections
 
         protected virtual bool ValidateVerticalOffsetEditorChange(PropertyEditor refOldValue, PropertyEditor refRequestedValue)
         {
-            bool bIsChangeValid = (refOldValue != refRequestedValue);
-            return bIsChangeValid;
+            return refOldValue != refRequestedValue;
         }
 
         protected virtual void HandleVerticalOffsetEditorChanged(PropertyEditor refOldValue, PropertyEditor refNewValue)
@@ -176,8 +174,7 @@ namespace SellaNex.Composer.Extension.DotNet.Sections
 
         protected virtual bool ValidateDepthEditorChange(PropertyEditor refOldValue, PropertyEditor refRequestedValue)
         {
-            bool bIsChangeValid = (refOldValue != refRequestedValue);
-            return bIsChangeValid;
+            return refOldValue != refRequestedValue;
         }
 
         protected virtual void HandleDepthEditorChanged(PropertyEditor refOldValue, PropertyEditor refNewValue)

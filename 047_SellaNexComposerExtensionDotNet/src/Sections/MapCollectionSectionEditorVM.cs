@@ -65,8 +65,7 @@ namespace SellaNex.Composer.Extension.DotNet.Sections
         /// </summary>
         protected virtual bool ValidateLatitudeEditorChange(PropertyEditor refOldValue, PropertyEditor refRequestedValue)
         {
-            bool bIsChangeValid = (refOldValue != refRequestedValue);
-            return bIsChangeValid;
+            return refOldValue != refRequestedValue;
         }
 
         protected virtual void HandleLatitudeEditorChanged(PropertyEditor refOldValue, PropertyEditor refNewValue)
@@ -119,8 +118,7 @@ namespace SellaNex.Composer.Extension.DotNet.Sections
 
         protected virtual bool ValidateLongitudeEditorChange(PropertyEditor refOldValue, PropertyEditor refRequestedValue)
         {
-            bool bIsChangeValid = (refOldValue != refRequestedValue);
-            return bIsChangeValid;
+            return refOldValue != refRequestedValue;
         }
 
         protected virtual void HandleLongitudeEditorChanged(PropertyEditor refOldValue, PropertyEditor refNewValue)
@@ -172,8 +170,7 @@ namespace SellaNex.Composer.Extension.DotNet.Sections
 
         protected virtual bool ValidateZoomEditorChange(PropertyEditor refOldValue, PropertyEditor refRequestedValue)
         {
-            bool bIsChangeValid = (refOldValue != refRequestedValue);
-            return bIsChangeValid;
+            return refOldValue != refRequestedValue;
         }
 
         protected virtual void HandleZoomEditorChanged(PropertyEditor refOldValue, PropertyEditor refNewValue)

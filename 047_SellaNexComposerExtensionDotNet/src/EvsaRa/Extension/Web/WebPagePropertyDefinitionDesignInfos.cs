@@ -18,8 +18,7 @@ namespace EvsaRa.Extension.Web
         protected override List<string> GetAssetViewBlackListedProperties()
         {
             // An empty list means no asset view property is hidden.
-            var lst = new List<string>();
-            return lst;
+            return new List<string>();
         }
 
     }

@@ -49,8 +49,7 @@ namespace SellaNex.Composer.Assets
             {
                 string strDaxDir = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "Resources", "DotNet", "Resources");
                 // Shares the Image package with the Photoshop and vectorial image families.
-                string strDaxPackage = Path.Combine(strDaxDir, "Image", "Image.dax");
-                return strDaxPackage;
+                return Path.Combine(strDaxDir, "Image", "Image.dax");
             }
         }
         public override string Name

@@ -57,8 +57,7 @@ namespace SellaNex.Composer.Assets
             { 
                 string strDaxDir = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), @"Resources", @"DotNet", @"Resources");
                 // Points at the Image package, the same as the raster image family.
-                string strDaxPackage = Path.Combine(strDaxDir, "Image", "Image.dax"); 
-                return strDaxPackage; 
+                return Path.Combine(strDaxDir, "Image", "Image.dax"); 
             }
         }
 

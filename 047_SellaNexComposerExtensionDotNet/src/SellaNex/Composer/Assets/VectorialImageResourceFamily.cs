@@ -42,8 +42,7 @@ namespace SellaNex.Composer.Assets
             { 
                 string strDaxDir = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), @"Resources", @"DotNet", @"Resources");
                 // Reuses the raster Image package rather than a vector-specific one.
-                string strDaxPackage = Path.Combine(strDaxDir, "Image", "Image.dax"); 
-                return strDaxPackage; 
+                return Path.Combine(strDaxDir, "Image", "Image.dax"); 
             }
         }
         public override string Name

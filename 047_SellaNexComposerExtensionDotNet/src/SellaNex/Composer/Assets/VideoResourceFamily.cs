@@ -67,8 +67,7 @@ namespace SellaNex.Composer.Assets
             get
             {
                 string strDaxDir = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), @"Resources", @"DotNet", @"Resources");
-                string strDaxPackage = Path.Combine(strDaxDir, "Video", "Video.dax");
-                return strDaxPackage;
+                return Path.Combine(strDaxDir, "Video", "Video.dax");
             }
         }
 
