@@ -56,12 +56,12 @@ namespace SellaNex.Composer.Extension.Common.Time
             // The argument names "hours", "minutes" and "seconds" must match the ArgumentName
             // values written by CreateTrigger and tested by IsMatchingTrigger. The comparison is
             // case-sensitive, so "Hours" would not match.
-            var args = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(Int32)), "hours", "hours", ComparisonConditionOperator.Equal, "");
-            Arguments.Add(args);
-            var args1 = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(Int32)), "minutes", "minutes", ComparisonConditionOperator.Equal, "");
-            Arguments.Add(args1);
-            var args2 = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(Int32)), "seconds", "seconds", ComparisonConditionOperator.Equal, "");
-            Arguments.Add(args2);
+            var refHoursArgument = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(Int32)), "hours", "hours", ComparisonConditionOperator.Equal, "");
+            Arguments.Add(refHoursArgument);
+            var refMinutesArgument = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(Int32)), "minutes", "minutes", ComparisonConditionOperator.Equal, "");
+            Arguments.Add(refMinutesArgument);
+            var refSecondsArgument = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(Int32)), "seconds", "seconds", ComparisonConditionOperator.Equal, "");
+            Arguments.Add(refSecondsArgument);
         }
 
         #endregion
@@ -84,32 +84,32 @@ namespace SellaNex.Composer.Extension.Common.Time
             refEventTrigger.EventName = "timeChanged";
             refEventTrigger.EventType = PartEnumType.Context;
 
-            var cond1 = new ComparisonConditionModel();
+            var refHoursCondition = new ComparisonConditionModel();
             // The auto-trigger tag marks the condition as part of the trigger definition.
             // IsMatchingTrigger only inspects tagged conditions. The tag also makes
             // TimeChangedTriggerDefinitionVM reject this trigger, because that class requires zero
             // tagged conditions.
-            cond1.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
-            cond1.Operator = ComparisonConditionOperator.Equal;
-            cond1.LeftOperand =  new ArgumentParameterModel() { ArgumentName = "hours" };
+            refHoursCondition.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
+            refHoursCondition.Operator = ComparisonConditionOperator.Equal;
+            refHoursCondition.LeftOperand =  new ArgumentParameterModel() { ArgumentName = "hours" };
             // The value is the string "0", not an Int32, because explicit values are stored as
             // text. It is meant to be replaced with the target hour.
-            cond1.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "0" } };
-            refEventTrigger.ConditionsList.Conditions.Add(cond1);
+            refHoursCondition.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "0" } };
+            refEventTrigger.ConditionsList.Conditions.Add(refHoursCondition);
 
-            var cond2 = new ComparisonConditionModel();
-            cond2.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
-            cond2.Operator = ComparisonConditionOperator.Equal;
-            cond2.LeftOperand = new ArgumentParameterModel() { ArgumentName = "minutes" };
-            cond2.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "0" } };
-            refEventTrigger.ConditionsList.Conditions.Add(cond2);
+            var refMinutesCondition = new ComparisonConditionModel();
+            refMinutesCondition.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
+            refMinutesCondition.Operator = ComparisonConditionOperator.Equal;
+            refMinutesCondition.LeftOperand = new ArgumentParameterModel() { ArgumentName = "minutes" };
+            refMinutesCondition.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "0" } };
+            refEventTrigger.ConditionsList.Conditions.Add(refMinutesCondition);
             
-            var cond3 = new ComparisonConditionModel();
-            cond3.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
-            cond3.Operator = ComparisonConditionOperator.Equal;
-            cond3.LeftOperand = new ArgumentParameterModel() { ArgumentName = "seconds" };
-            cond3.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "0" } };
-            refEventTrigger.ConditionsList.Conditions.Add(cond3);
+            var refSecondsCondition = new ComparisonConditionModel();
+            refSecondsCondition.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
+            refSecondsCondition.Operator = ComparisonConditionOperator.Equal;
+            refSecondsCondition.LeftOperand = new ArgumentParameterModel() { ArgumentName = "seconds" };
+            refSecondsCondition.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "0" } };
+            refEventTrigger.ConditionsList.Conditions.Add(refSecondsCondition);
             
             // An empty condition list is added as a fourth entry after the three tagged ones. The
             // list therefore holds 4 items, which still passes the ">= 3" test in

@@ -56,12 +56,12 @@ namespace SellaNex.Composer.Extension.Common.Time
             // The "Hours", "Minutes" and "Seconds" spellings must stay identical to the
             // ArgumentName values in CreateTrigger and IsMatchingTrigger. The string comparisons
             // there are case-sensitive.
-            var args = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(Int32)), "Hours", "Hours", ComparisonConditionOperator.Equal, "");
-            Arguments.Add(args);
-            var args1 = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(Int32)), "Minutes", "Minutes", ComparisonConditionOperator.Equal, "");
-            Arguments.Add(args1);
-            var args2 = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(Int32)), "Seconds", "Seconds", ComparisonConditionOperator.Equal, "");
-            Arguments.Add(args2);
+            var refHoursArgument = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(Int32)), "Hours", "Hours", ComparisonConditionOperator.Equal, "");
+            Arguments.Add(refHoursArgument);
+            var refMinutesArgument = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(Int32)), "Minutes", "Minutes", ComparisonConditionOperator.Equal, "");
+            Arguments.Add(refMinutesArgument);
+            var refSecondsArgument = new DesignConditionTriggerArgumentDefinitionVM(ServicesLocator, IFWExplicitTypeDescriptor.GetTypeDescriptor(typeof(Int32)), "Seconds", "Seconds", ComparisonConditionOperator.Equal, "");
+            Arguments.Add(refSecondsArgument);
         }
 
         #endregion
@@ -81,32 +81,32 @@ namespace SellaNex.Composer.Extension.Common.Time
             refEventTrigger.EventName = "TimeChanged";
             refEventTrigger.EventType = PartEnumType.Context;
 
-            var cond1 = new ComparisonConditionModel();
+            var refHoursCondition = new ComparisonConditionModel();
             // The auto-trigger tag marks this condition as part of the definition. Removing it
             // would stop IsMatchingTrigger from recognising the trigger. It would also let
             // TimeChangedTriggerDefinitionVM claim the trigger, because that class matches when no
             // tagged condition is present.
-            cond1.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
-            cond1.Operator = ComparisonConditionOperator.Equal;
-            cond1.LeftOperand =  new ArgumentParameterModel() { ArgumentName = "Hours" };
+            refHoursCondition.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
+            refHoursCondition.Operator = ComparisonConditionOperator.Equal;
+            refHoursCondition.LeftOperand =  new ArgumentParameterModel() { ArgumentName = "Hours" };
             // The value is stored as the text "0" and is meant to be replaced with the target
             // hour.
-            cond1.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "0" } };
-            refEventTrigger.ConditionsList.Conditions.Add(cond1);
+            refHoursCondition.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "0" } };
+            refEventTrigger.ConditionsList.Conditions.Add(refHoursCondition);
 
-            var cond2 = new ComparisonConditionModel();
-            cond2.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
-            cond2.Operator = ComparisonConditionOperator.Equal;
-            cond2.LeftOperand = new ArgumentParameterModel() { ArgumentName = "Minutes" };
-            cond2.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "0" } };
-            refEventTrigger.ConditionsList.Conditions.Add(cond2);
+            var refMinutesCondition = new ComparisonConditionModel();
+            refMinutesCondition.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
+            refMinutesCondition.Operator = ComparisonConditionOperator.Equal;
+            refMinutesCondition.LeftOperand = new ArgumentParameterModel() { ArgumentName = "Minutes" };
+            refMinutesCondition.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "0" } };
+            refEventTrigger.ConditionsList.Conditions.Add(refMinutesCondition);
             
-            var cond3 = new ComparisonConditionModel();
-            cond3.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
-            cond3.Operator = ComparisonConditionOperator.Equal;
-            cond3.LeftOperand = new ArgumentParameterModel() { ArgumentName = "Seconds" };
-            cond3.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "0" } };
-            refEventTrigger.ConditionsList.Conditions.Add(cond3);
+            var refSecondsCondition = new ComparisonConditionModel();
+            refSecondsCondition.SetExtensionValue(DesignConditionalEventTriggerDefinitionVM.c_strAutoTriggerConditionToken, "true");
+            refSecondsCondition.Operator = ComparisonConditionOperator.Equal;
+            refSecondsCondition.LeftOperand = new ArgumentParameterModel() { ArgumentName = "Seconds" };
+            refSecondsCondition.RightOperand = new ValueParameterModel() { Value = new ValuePropertyValueModel() { ExplicitValue = "0" } };
+            refEventTrigger.ConditionsList.Conditions.Add(refSecondsCondition);
             
             // An empty condition list follows the three tagged conditions, so the list holds 4
             // entries. IsMatchingTrigger only reads indexes 0 to 2, and its ">= 3" test allows
