@@ -233,17 +233,17 @@ namespace SellaNex.Composer.Extension.DotNet
             // A separate instance is created for each registration even though the settings are
             // identical. Sharing one instance across several keys would make any later change to
             // it visible under all of them.
-            var designInfos = new DefaultDesignAssetVisualsInfos<WebcamSectionEditorVM, WebcamIconDefinition, WebcamQuickAccessEditorVM>(refServicesLocator, false);
-            designInfos.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWVlcWebcamViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWGroupCollectionViewVM)).Name, null);
+            var webcamInGroupDesignInfos = new DefaultDesignAssetVisualsInfos<WebcamSectionEditorVM, WebcamIconDefinition, WebcamQuickAccessEditorVM>(refServicesLocator, false);
+            webcamInGroupDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(webcamInGroupDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWVlcWebcamViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWGroupCollectionViewVM)).Name, null);
 
-            var designInfos1 = new DefaultDesignAssetVisualsInfos<WebcamSectionEditorVM, WebcamIconDefinition, WebcamQuickAccessEditorVM>(refServicesLocator, false);
-            designInfos1.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos1, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWVlcWebcamViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWPinContainerVariation)).Name);
+            var webcamInPinContainerDesignInfos = new DefaultDesignAssetVisualsInfos<WebcamSectionEditorVM, WebcamIconDefinition, WebcamQuickAccessEditorVM>(refServicesLocator, false);
+            webcamInPinContainerDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(webcamInPinContainerDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWVlcWebcamViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWPinContainerVariation)).Name);
 
-            var designInfos2 = new DefaultDesignAssetVisualsInfos<WebcamSectionEditorVM, WebcamIconDefinition, WebcamQuickAccessEditorVM>(refServicesLocator, false);
-            designInfos2.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos2, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWVlcWebcamViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWStaticContainerVariation)).Name);
+            var webcamInStaticContainerDesignInfos = new DefaultDesignAssetVisualsInfos<WebcamSectionEditorVM, WebcamIconDefinition, WebcamQuickAccessEditorVM>(refServicesLocator, false);
+            webcamInStaticContainerDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(webcamInStaticContainerDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWVlcWebcamViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWStaticContainerVariation)).Name);
 
             RegisterAssetDesignInfos<IPropertyPainterProperties>(new DeepZoomPropertyDefinitionDesignInfos(), null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDeepZoomViewVM)).Name, null, null);
             RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(new DefaultDesignAssetVisualsInfos<AssetWithSourceSectionEditorVM, DeepZoomIconDefinition, AssetWithSourceSectionEditorVM>(refServicesLocator, true), null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDeepZoomViewVM)).Name, null, null);
@@ -264,17 +264,17 @@ namespace SellaNex.Composer.Extension.DotNet
             RegisterAssetDesignInfos<IPropertyPainterProperties>(new RichTextPropertyDefinitionDesignInfos(), null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultRichTextViewVM)).Name, null, null);
             RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(new DefaultDesignAssetVisualsInfos<RichTextSectionEditorVM, RichTextIconDefinition, RichTextQuickAccessEditorVM>(refServicesLocator, true), null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultRichTextViewVM)).Name, null, null);
 
-            var designInfos3 = new DefaultDesignAssetVisualsInfos<RichTextSectionEditorVM, RichTextIconDefinition, RichTextQuickAccessEditorVM>(refServicesLocator, true);
-            designInfos3.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos3, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultRichTextViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWGroupCollectionViewVM)).Name, null);
+            var richTextInGroupDesignInfos = new DefaultDesignAssetVisualsInfos<RichTextSectionEditorVM, RichTextIconDefinition, RichTextQuickAccessEditorVM>(refServicesLocator, true);
+            richTextInGroupDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(richTextInGroupDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultRichTextViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWGroupCollectionViewVM)).Name, null);
 
-            var designInfos4 = new DefaultDesignAssetVisualsInfos<RichTextSectionEditorVM, RichTextIconDefinition, RichTextQuickAccessEditorVM>(refServicesLocator, true);
-            designInfos4.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos4, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultRichTextViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWPinContainerVariation)).Name);
+            var richTextInPinContainerDesignInfos = new DefaultDesignAssetVisualsInfos<RichTextSectionEditorVM, RichTextIconDefinition, RichTextQuickAccessEditorVM>(refServicesLocator, true);
+            richTextInPinContainerDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(richTextInPinContainerDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultRichTextViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWPinContainerVariation)).Name);
 
-            var designInfos5 = new DefaultDesignAssetVisualsInfos<RichTextSectionEditorVM, RichTextIconDefinition, RichTextQuickAccessEditorVM>(refServicesLocator, true);
-            designInfos5.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos5, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultRichTextViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWStaticContainerVariation)).Name);
+            var richTextInStaticContainerDesignInfos = new DefaultDesignAssetVisualsInfos<RichTextSectionEditorVM, RichTextIconDefinition, RichTextQuickAccessEditorVM>(refServicesLocator, true);
+            richTextInStaticContainerDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(richTextInStaticContainerDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultRichTextViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWStaticContainerVariation)).Name);
 
             RegisterAssetDesignInfos<IContainerInitializerDesignInfo>(new DefaultContainerInitializerDesignInfo("Static", ""), IFWDomainComponentInfos.GetInfosForType(typeof(IFWRichTextDCVM)).Name, null, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, null);
             // Text and rich text inside a group start in the "Scale" container variation.
@@ -282,17 +282,17 @@ namespace SellaNex.Composer.Extension.DotNet
             RegisterAssetDesignInfos<IPropertyPainterProperties>(new TextPropertyDefinitionDesignInfos(), IFWDomainComponentInfos.GetInfosForType(typeof(IFWTextDCVM)).Name, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultTextViewVM)).Name, null, null);
             RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(new DefaultDesignAssetVisualsInfos<SimpleTextSectionEditorVM, DefaultTextIconDefinition, SimpleTextQuickAccessEditorVM>(refServicesLocator, true), null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultTextViewVM)).Name, null, null);
 
-            var designInfos6 = new DefaultDesignAssetVisualsInfos<SimpleTextSectionEditorVM, DefaultTextIconDefinition, SimpleTextQuickAccessEditorVM>(refServicesLocator, true);
-            designInfos6.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos6, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultTextViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWGroupCollectionViewVM)).Name, null);
+            var textInGroupDesignInfos = new DefaultDesignAssetVisualsInfos<SimpleTextSectionEditorVM, DefaultTextIconDefinition, SimpleTextQuickAccessEditorVM>(refServicesLocator, true);
+            textInGroupDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(textInGroupDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultTextViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWGroupCollectionViewVM)).Name, null);
 
-            var designInfos7 = new DefaultDesignAssetVisualsInfos<SimpleTextSectionEditorVM, DefaultTextIconDefinition, SimpleTextQuickAccessEditorVM>(refServicesLocator, true);
-            designInfos7.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos7, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultTextViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWPinContainerVariation)).Name);
+            var textInPinContainerDesignInfos = new DefaultDesignAssetVisualsInfos<SimpleTextSectionEditorVM, DefaultTextIconDefinition, SimpleTextQuickAccessEditorVM>(refServicesLocator, true);
+            textInPinContainerDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(textInPinContainerDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultTextViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWPinContainerVariation)).Name);
 
-            var designInfos8 = new DefaultDesignAssetVisualsInfos<SimpleTextSectionEditorVM, DefaultTextIconDefinition, SimpleTextQuickAccessEditorVM>(refServicesLocator, true);
-            designInfos8.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos8, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultTextViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWStaticContainerVariation)).Name);
+            var textInStaticContainerDesignInfos = new DefaultDesignAssetVisualsInfos<SimpleTextSectionEditorVM, DefaultTextIconDefinition, SimpleTextQuickAccessEditorVM>(refServicesLocator, true);
+            textInStaticContainerDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(textInStaticContainerDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultTextViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWStaticContainerVariation)).Name);
 
             RegisterAssetDesignInfos<IContainerInitializerDesignInfo>(new DefaultContainerInitializerDesignInfo("Static", ""), IFWDomainComponentInfos.GetInfosForType(typeof(IFWTextDCVM)).Name, null, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, null);
             RegisterAssetDesignInfos<IContainerInitializerDesignInfo>(new DefaultContainerInitializerDesignInfo("Scale", ""), IFWDomainComponentInfos.GetInfosForType(typeof(IFWTextDCVM)).Name, null, IFWCollectionViewInfos.GetInfosForType(typeof(IFWGroupCollectionViewVM)).Name, null);
@@ -305,47 +305,47 @@ namespace SellaNex.Composer.Extension.DotNet
             RegisterAssetDesignInfos<IContainerInitializerDesignInfo>(new DefaultContainerInitializerDesignInfo("Static", ""), null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultExportToUSBActivityViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, null);
             RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(new DefaultDesignAssetVisualsInfos<ShapeSectionEditorVM, RectangleIconDefinition, ShapeQuickAccessEditorVM>(refServicesLocator, false), null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultRectangleViewVM)).Name, null, null);
 
-            var designInfos9 = new DefaultDesignAssetVisualsInfos<ShapeSectionEditorVM, RectangleIconDefinition, ShapeQuickAccessEditorVM>(refServicesLocator, false);
-            designInfos9.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos9, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultRectangleViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWGroupCollectionViewVM)).Name, null);
+            var rectangleInGroupDesignInfos = new DefaultDesignAssetVisualsInfos<ShapeSectionEditorVM, RectangleIconDefinition, ShapeQuickAccessEditorVM>(refServicesLocator, false);
+            rectangleInGroupDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(rectangleInGroupDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultRectangleViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWGroupCollectionViewVM)).Name, null);
 
-            var designInfos10 = new DefaultDesignAssetVisualsInfos<ShapeSectionEditorVM, RectangleIconDefinition, ShapeQuickAccessEditorVM>(refServicesLocator, false);
-            designInfos10.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos10, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultRectangleViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWPinContainerVariation)).Name);
+            var rectangleInPinContainerDesignInfos = new DefaultDesignAssetVisualsInfos<ShapeSectionEditorVM, RectangleIconDefinition, ShapeQuickAccessEditorVM>(refServicesLocator, false);
+            rectangleInPinContainerDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(rectangleInPinContainerDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultRectangleViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWPinContainerVariation)).Name);
 
-            var designInfos11 = new DefaultDesignAssetVisualsInfos<ShapeSectionEditorVM, RectangleIconDefinition, ShapeQuickAccessEditorVM>(refServicesLocator, false);
-            designInfos11.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos11, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultRectangleViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWStaticContainerVariation)).Name);
+            var rectangleInStaticContainerDesignInfos = new DefaultDesignAssetVisualsInfos<ShapeSectionEditorVM, RectangleIconDefinition, ShapeQuickAccessEditorVM>(refServicesLocator, false);
+            rectangleInStaticContainerDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(rectangleInStaticContainerDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultRectangleViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWStaticContainerVariation)).Name);
 
             RegisterAssetDesignInfos<IContainerInitializerDesignInfo>(new DefaultContainerInitializerDesignInfo("Static", ""), null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultRectangleViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, null);
             RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(new DefaultDesignAssetVisualsInfos<ShapeSectionEditorVM, EllipseIconDefinition, ShapeQuickAccessEditorVM>(refServicesLocator, false), null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultEllipseViewVM)).Name, null, null);
 
-            var designInfos12 = new DefaultDesignAssetVisualsInfos<ShapeSectionEditorVM, EllipseIconDefinition, ShapeQuickAccessEditorVM>(refServicesLocator, false);
-            designInfos12.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos12, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultEllipseViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWGroupCollectionViewVM)).Name, null);
+            var ellipseInGroupDesignInfos = new DefaultDesignAssetVisualsInfos<ShapeSectionEditorVM, EllipseIconDefinition, ShapeQuickAccessEditorVM>(refServicesLocator, false);
+            ellipseInGroupDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(ellipseInGroupDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultEllipseViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWGroupCollectionViewVM)).Name, null);
 
-            var designInfos13 = new DefaultDesignAssetVisualsInfos<ShapeSectionEditorVM, EllipseIconDefinition, ShapeQuickAccessEditorVM>(refServicesLocator, false);
-            designInfos13.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos13, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultEllipseViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWPinContainerVariation)).Name);
+            var ellipseInPinContainerDesignInfos = new DefaultDesignAssetVisualsInfos<ShapeSectionEditorVM, EllipseIconDefinition, ShapeQuickAccessEditorVM>(refServicesLocator, false);
+            ellipseInPinContainerDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(ellipseInPinContainerDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultEllipseViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWPinContainerVariation)).Name);
 
-            var designInfos14 = new DefaultDesignAssetVisualsInfos<ShapeSectionEditorVM, EllipseIconDefinition, ShapeQuickAccessEditorVM>(refServicesLocator, false);
-            designInfos14.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos14, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultEllipseViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWStaticContainerVariation)).Name);
+            var ellipseInStaticContainerDesignInfos = new DefaultDesignAssetVisualsInfos<ShapeSectionEditorVM, EllipseIconDefinition, ShapeQuickAccessEditorVM>(refServicesLocator, false);
+            ellipseInStaticContainerDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(ellipseInStaticContainerDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultEllipseViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWStaticContainerVariation)).Name);
 
             RegisterAssetDesignInfos<IContainerInitializerDesignInfo>(new DefaultContainerInitializerDesignInfo("Static", ""), null, IFWAssetViewInfos.GetInfosForType(typeof(IFWDefaultEllipseViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, null);
             RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(new DefaultDesignAssetVisualsInfos<LinearGaugeSectionEditorVM, LinearGaugeIconDefinition, LinearGaugeSectionEditorVM>(refServicesLocator, false), null, IFWAssetViewInfos.GetInfosForType(typeof(IFWLinearGaugeViewVM)).Name, null, null);
 
-            var designInfos15 = new DefaultDesignAssetVisualsInfos<LinearGaugeSectionEditorVM, LinearGaugeIconDefinition, LinearGaugeSectionEditorVM>(refServicesLocator, false);
-            designInfos15.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos15, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWLinearGaugeViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWGroupCollectionViewVM)).Name, null);
+            var linearGaugeInGroupDesignInfos = new DefaultDesignAssetVisualsInfos<LinearGaugeSectionEditorVM, LinearGaugeIconDefinition, LinearGaugeSectionEditorVM>(refServicesLocator, false);
+            linearGaugeInGroupDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(linearGaugeInGroupDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWLinearGaugeViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWGroupCollectionViewVM)).Name, null);
 
-            var designInfos16 = new DefaultDesignAssetVisualsInfos<LinearGaugeSectionEditorVM, LinearGaugeIconDefinition, LinearGaugeSectionEditorVM>(refServicesLocator, false);
-            designInfos16.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos16, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWLinearGaugeViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWPinContainerVariation)).Name);
+            var linearGaugeInPinContainerDesignInfos = new DefaultDesignAssetVisualsInfos<LinearGaugeSectionEditorVM, LinearGaugeIconDefinition, LinearGaugeSectionEditorVM>(refServicesLocator, false);
+            linearGaugeInPinContainerDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(linearGaugeInPinContainerDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWLinearGaugeViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWPinContainerVariation)).Name);
 
-            var designInfos17 = new DefaultDesignAssetVisualsInfos<LinearGaugeSectionEditorVM, LinearGaugeIconDefinition, LinearGaugeSectionEditorVM>(refServicesLocator, false);
-            designInfos17.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos17, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWLinearGaugeViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWStaticContainerVariation)).Name);
+            var linearGaugeInStaticContainerDesignInfos = new DefaultDesignAssetVisualsInfos<LinearGaugeSectionEditorVM, LinearGaugeIconDefinition, LinearGaugeSectionEditorVM>(refServicesLocator, false);
+            linearGaugeInStaticContainerDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(linearGaugeInStaticContainerDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWLinearGaugeViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWStaticContainerVariation)).Name);
 
             RegisterAssetDesignInfos<IContainerInitializerDesignInfo>(new DefaultContainerInitializerDesignInfo("Static", ""), IFWDomainComponentInfos.GetInfosForType(typeof(IFWLinearGaugeDCVM)).Name, null, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, null);
             RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(new DefaultDesignAssetVisualsInfos<ScratchCardSectionEditorVM, ScratchCardIconDefinition, ScratchCardSectionEditorVM>(refServicesLocator, false), null, IFWAssetViewInfos.GetInfosForType(typeof(IFWScratchCardViewVM)).Name, null, null);
@@ -354,17 +354,17 @@ namespace SellaNex.Composer.Extension.DotNet
             RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(new DefaultDesignAssetVisualsInfos<HTML5GreyboxSectionEditorVM, HTML5GreyboxIconDefinition, HTML5GreyboxSectionEditorVM>(refServicesLocator, false), IFWDomainComponentInfos.GetInfosForType(typeof(IFWHTML5GreyboxDCVM)).Name, IFWAssetViewInfos.GetInfosForType(typeof(IFWHTML5GreyboxViewVM)).Name, null, null);
             RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(new DefaultDesignAssetVisualsInfos<YoutubeSectionEditorVM, YoutubeIconDefinition, MediaQuickAccessEditorVM>(refServicesLocator, true), null, IFWAssetViewInfos.GetInfosForType(typeof(IFWYoutubeViewVM)).Name, null, null);
 
-            var designInfos18 = new DefaultDesignAssetVisualsInfos<YoutubeSectionEditorVM, YoutubeIconDefinition, MediaQuickAccessEditorVM>(refServicesLocator, true);
-            designInfos18.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos18, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWYoutubeViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWGroupCollectionViewVM)).Name, null);
+            var youtubeInGroupDesignInfos = new DefaultDesignAssetVisualsInfos<YoutubeSectionEditorVM, YoutubeIconDefinition, MediaQuickAccessEditorVM>(refServicesLocator, true);
+            youtubeInGroupDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(youtubeInGroupDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWYoutubeViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWGroupCollectionViewVM)).Name, null);
 
-            var designInfos19 = new DefaultDesignAssetVisualsInfos<YoutubeSectionEditorVM, YoutubeIconDefinition, MediaQuickAccessEditorVM>(refServicesLocator, true);
-            designInfos19.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos19, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWYoutubeViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWPinContainerVariation)).Name);
+            var youtubeInPinContainerDesignInfos = new DefaultDesignAssetVisualsInfos<YoutubeSectionEditorVM, YoutubeIconDefinition, MediaQuickAccessEditorVM>(refServicesLocator, true);
+            youtubeInPinContainerDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(youtubeInPinContainerDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWYoutubeViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWPinContainerVariation)).Name);
 
-            var designInfos20 = new DefaultDesignAssetVisualsInfos<YoutubeSectionEditorVM, YoutubeIconDefinition, MediaQuickAccessEditorVM>(refServicesLocator, true);
-            designInfos20.BlacklistGestureTrigger = false;
-            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(designInfos20, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWYoutubeViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWStaticContainerVariation)).Name);
+            var youtubeInStaticContainerDesignInfos = new DefaultDesignAssetVisualsInfos<YoutubeSectionEditorVM, YoutubeIconDefinition, MediaQuickAccessEditorVM>(refServicesLocator, true);
+            youtubeInStaticContainerDesignInfos.BlacklistGestureTrigger = false;
+            RegisterAssetDesignInfos<IDesignCompositeDefinitionInfos>(youtubeInStaticContainerDesignInfos, null, IFWAssetViewInfos.GetInfosForType(typeof(IFWYoutubeViewVM)).Name, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, IFWContainerVariationInfos.GetInfosForType(typeof(IIFWStaticContainerVariation)).Name);
 
             RegisterAssetDesignInfos<IContainerInitializerDesignInfo>(new DefaultContainerInitializerDesignInfo("Pin", ""), IFWDomainComponentInfos.GetInfosForType(typeof(IFWYoutubeDCVM)).Name, null, IFWCollectionViewInfos.GetInfosForType(typeof(IFWScatterViewCollectionViewVM)).Name, null);
             RegisterAssetDesignInfos<IPropertyPainterProperties>(new ButtonTriggerPropertiesDesignInfos(), IFWDomainComponentInfos.GetInfosForType(typeof(IFWTriggerDCVM)).Name, IFWAssetViewInfos.GetInfosForType(typeof(IFWButtonTriggerViewVM)).Name, null, null);
