@@ -768,9 +768,9 @@ namespace SellaNex.Composer.Extension.DotNet
                         if (dWidth > 100 || dHeight > 100)
                         {
                             // size should not be greater than 100 pixels (for map view)
-                            double r1 = 100 / dWidth;
-                            double r2 = 100 / dHeight;
-                            double ratio = Math.Min(r1, r2);
+                            double dWidthRatio = 100 / dWidth;
+                            double dHeightRatio = 100 / dHeight;
+                            double ratio = Math.Min(dWidthRatio, dHeightRatio);
                             dWidth *= ratio;
                             dHeight *= ratio;
                         }
