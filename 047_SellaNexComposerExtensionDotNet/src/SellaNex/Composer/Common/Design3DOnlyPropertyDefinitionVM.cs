@@ -43,9 +43,8 @@ namespace SellaNex.Composer.Common
                 // The count is of selected items that are not visuals or whose renderer context is
                 // not "WPF 3D"; editing is allowed only when that count is zero, and an empty
                 // selection also allows it.
-                bool b = (((refProvider as CompositesSelectionAgregateVM).Composites.Where(item => !(item.Definition.RuntimeInstanceId is SellaNex.Assets.Visuals.IFWVisualVM) || 
+                return (((refProvider as CompositesSelectionAgregateVM).Composites.Where(item => !(item.Definition.RuntimeInstanceId is SellaNex.Assets.Visuals.IFWVisualVM) || 
                     (item.Definition.RuntimeInstanceId as SellaNex.Assets.Visuals.IFWVisualVM).CurrentRendererContext != "WPF 3D").Count()) == 0 ? true : false);
-                return b;
             }
 
             return false;
