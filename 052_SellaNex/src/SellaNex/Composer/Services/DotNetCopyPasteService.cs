@@ -228,8 +228,8 @@ namespace SellaNex.Composer.Services
                 // dispose the selection.
                 if ((refParentRuntimeInstanceID as CollectionVM).MaxRealizedItemsCount == -1)
                 {
-                    object o = refVisualConfigurationService.GetVisualReferenceRuntimeInstanceID(refNewGroupCollection);
-                    FrameworkElement refFrameworkElement = (o as IFWVisualVM).VisualControl as FrameworkElement;
+                    object refNewGroupRuntimeInstanceID = refVisualConfigurationService.GetVisualReferenceRuntimeInstanceID(refNewGroupCollection);
+                    FrameworkElement refFrameworkElement = (refNewGroupRuntimeInstanceID as IFWVisualVM).VisualControl as FrameworkElement;
                     bool hasAlreadyFired = false;
                     if (refFrameworkElement == null)
                     {
@@ -237,7 +237,7 @@ namespace SellaNex.Composer.Services
                         // selection must not be disposed here in that case.
                         m_refPendingNewGroup = refNewCollectionModel;
                         m_lstPendingGroupedVisuals = refSelectedVisuals;
-                        (o as IFWVisualVM).VisualControlChanged += OnNewGroupVisualControlChanged;
+                        (refNewGroupRuntimeInstanceID as IFWVisualVM).VisualControlChanged += OnNewGroupVisualControlChanged;
                         hasAlreadyFired = true;
                     }
                     else
