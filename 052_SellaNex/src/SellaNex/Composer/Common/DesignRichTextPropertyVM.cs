@@ -591,12 +591,11 @@ namespace SellaNex.Composer.Common
         {
             if (OwnerModel != null && Definition != null)
             {
-                PropertyModel p = OwnerModel.Properties
+                TextPropertyModel = OwnerModel.Properties
                     .Where(item =>
                         item.Name == "Text"
                      && item.Type == PartEnumType.Input)
                     .FirstOrDefault();
-                TextPropertyModel = p;
             }
             else
             {
