@@ -70,21 +70,21 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         {
             if (refTriggerModel is EventTriggerModel)
             {
-                EventTriggerModel t = refTriggerModel as EventTriggerModel;
-                if (t.EventName == "KeyPressed" && t.EventType == PartEnumType.APPLICATION)
+                EventTriggerModel refEventTrigger = refTriggerModel as EventTriggerModel;
+                if (refEventTrigger.EventName == "KeyPressed" && refEventTrigger.EventType == PartEnumType.APPLICATION)
                 {
-                    if (t.ConditionsList.Conditions.Count() >= 1)
+                    if (refEventTrigger.ConditionsList.Conditions.Count() >= 1)
                     {
-                        ComparisonConditionModel c = t.ConditionsList.Conditions[0] as ComparisonConditionModel;
-                        if (c != null && c.GetExtensionValue("AutoTriggerCondition") != null)
+                        ComparisonConditionModel refComparison = refEventTrigger.ConditionsList.Conditions[0] as ComparisonConditionModel;
+                        if (refComparison != null && refComparison.GetExtensionValue("AutoTriggerCondition") != null)
                         {
-                            var left = c.LeftOperand as ArgumentParameterModel;
-                            var right = c.RightOperand as ValueParameterModel;
+                            var left = refComparison.LeftOperand as ArgumentParameterModel;
+                            var right = refComparison.RightOperand as ValueParameterModel;
 
                             // The shortcut is compared with right.Value.Data, not ExplicitValue;
                             // the comparison is case and format sensitive as plain string
                             // equality.
-                            if (c.Operator == ComparisonConditionOperator.Equal && left != null && right != null
+                            if (refComparison.Operator == ComparisonConditionOperator.Equal && left != null && right != null
                                 && left.ArgumentName == "Keys" && _shortcut.Equals(right.Value.Data))
                                 return true;
                         }

@@ -44,11 +44,11 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         {
             if (refTriggerModel is EventTriggerModel)
             {
-                EventTriggerModel t = refTriggerModel as EventTriggerModel;
-                if (t.EventName == "PageChanged" && t.EventType == PartEnumType.APPLICATION)
+                EventTriggerModel refEventTrigger = refTriggerModel as EventTriggerModel;
+                if (refEventTrigger.EventName == "PageChanged" && refEventTrigger.EventType == PartEnumType.APPLICATION)
                 {
                     // Trigger don't have a paginator page number range (auto-condition)
-                    if (t.ConditionsList.Conditions.Where(item => item.GetExtensionValue("AutoTriggerCondition") != null).Count() == 0)
+                    if (refEventTrigger.ConditionsList.Conditions.Where(item => item.GetExtensionValue("AutoTriggerCondition") != null).Count() == 0)
                         return true;
                 }
             }

@@ -67,18 +67,18 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         {
             if (refTriggerModel is EventTriggerModel)
             {
-                EventTriggerModel t = refTriggerModel as EventTriggerModel;
-                if (t.EventName == "PageChanged" && t.EventType == PartEnumType.APPLICATION)
+                EventTriggerModel refEventTrigger = refTriggerModel as EventTriggerModel;
+                if (refEventTrigger.EventName == "PageChanged" && refEventTrigger.EventType == PartEnumType.APPLICATION)
                 {
-                    if (t.ConditionsList.Conditions.Count() >= 1)
+                    if (refEventTrigger.ConditionsList.Conditions.Count() >= 1)
                     {
-                        ComparisonConditionModel c = t.ConditionsList.Conditions[0] as ComparisonConditionModel;
+                        ComparisonConditionModel refComparison = refEventTrigger.ConditionsList.Conditions[0] as ComparisonConditionModel;
                         // The type checks come before the cast below, so left cannot be null when
                         // its name is read.
-                        if (c != null && c.GetExtensionValue("AutoTriggerCondition") != null && c.Operator == ComparisonConditionOperator.Equal
-                            && c.LeftOperand is ArgumentParameterModel && c.RightOperand is ValueParameterModel)
+                        if (refComparison != null && refComparison.GetExtensionValue("AutoTriggerCondition") != null && refComparison.Operator == ComparisonConditionOperator.Equal
+                            && refComparison.LeftOperand is ArgumentParameterModel && refComparison.RightOperand is ValueParameterModel)
                         {
-                            var left = c.LeftOperand as ArgumentParameterModel;
+                            var left = refComparison.LeftOperand as ArgumentParameterModel;
                             if (left.ArgumentName == "PageNumber")
                                 return true;
                         }

@@ -60,18 +60,18 @@ namespace SellaNex.Composer.Extension.DotNet.Triggers
         {
             if (refTriggerModel is EventTriggerModel)
             {
-                EventTriggerModel t = refTriggerModel as EventTriggerModel;
-                if (t.EventName == "ScratchedRatioChanged" && t.EventType == PartEnumType.Visual)
+                EventTriggerModel refEventTrigger = refTriggerModel as EventTriggerModel;
+                if (refEventTrigger.EventName == "ScratchedRatioChanged" && refEventTrigger.EventType == PartEnumType.Visual)
                 {
-                    if (t.ConditionsList.Conditions.Count() >= 1)
+                    if (refEventTrigger.ConditionsList.Conditions.Count() >= 1)
                     {
-                        ComparisonConditionModel c = t.ConditionsList.Conditions[0] as ComparisonConditionModel;
+                        ComparisonConditionModel refComparison = refEventTrigger.ConditionsList.Conditions[0] as ComparisonConditionModel;
                         // Operator, marker and operand types must all match what CreateTrigger
                         // builds, and the type checks precede the cast below.
-                        if (c != null && c.GetExtensionValue("AutoTriggerCondition") != null && c.Operator == ComparisonConditionOperator.GreaterThanOrEqual
-                            && c.LeftOperand is ArgumentParameterModel && c.RightOperand is ValueParameterModel)
+                        if (refComparison != null && refComparison.GetExtensionValue("AutoTriggerCondition") != null && refComparison.Operator == ComparisonConditionOperator.GreaterThanOrEqual
+                            && refComparison.LeftOperand is ArgumentParameterModel && refComparison.RightOperand is ValueParameterModel)
                         {
-                            var left = c.LeftOperand as ArgumentParameterModel;
+                            var left = refComparison.LeftOperand as ArgumentParameterModel;
                             if (left.ArgumentName == "ScratchedPercentage")
                                 return true;
                         }
