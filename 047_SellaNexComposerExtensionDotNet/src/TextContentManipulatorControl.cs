@@ -394,8 +394,7 @@ namespace SellaNex.Composer.Extension.DotNet
 
 			// The document always ends with a paragraph break, and these trims stop that break
 			// from being added to the stored value.
-			string res = xml.TrimEnd('\n');
-			return res.TrimEnd('\r');
+			return xml.TrimEnd('\n').TrimEnd('\r');
 		}
 
 		/// <summary>
