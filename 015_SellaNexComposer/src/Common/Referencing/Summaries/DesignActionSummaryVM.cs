@@ -380,7 +380,7 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
 
         #endregion
 
-        #region CALTATIXDisposable Implementation
+        #region IFWDisposableObject Implementation
 
         public override void Dispose()
         {
