@@ -1523,8 +1523,7 @@ namespace SellaNex.Composer.Common
         {
             if (refSource != null)
             {
-                // The argument's editor is cast to NamedValueEditor. A null argument gives a null
-                // view, which the setters treat as "no editor".
+                // A null argument gives a null view, which the setters treat as "no editor".
                 return new NamedValueViewForEditionVM(ServicesLocator, refSource.CreateActionArgumentEditor(), null) { ShowCaption = false };
             }
             return null;

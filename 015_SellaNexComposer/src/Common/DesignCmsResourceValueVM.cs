@@ -85,8 +85,7 @@ namespace SellaNex.Composer.Common
             if (obj != null
                 && resVal != null)
             {
-                // The casts force reference identity, so only the same resource instance counts as
-                // equal, even if the model type overloads ==.
+                // Compared by reference, so only the same resource instance counts as equal.
                 return Resource == resVal.Resource;
             }
             else

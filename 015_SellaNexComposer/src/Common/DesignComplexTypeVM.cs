@@ -103,7 +103,7 @@ namespace SellaNex.Composer.Common
 			// Complex types are presented to the system as plain object; the real shape lives in
 			// ComplexType.
 			SystemType = typeof(object);
-			// The cast selects the descriptor constructor, so dynamic descriptors build their
+			// This picks the descriptor constructor, so dynamic descriptors build their
 			// properties from IFWDynamicObjectTypeDescriptor.Properties.
 			ComplexType = new DesignComplexTypeDefinitionVM(refServicesLocator, refTypeDescriptor);
 		}

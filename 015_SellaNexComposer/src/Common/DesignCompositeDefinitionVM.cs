@@ -1087,7 +1087,7 @@ namespace SellaNex.Composer.Common
 
 		/// <summary>
 		/// "ADCD_CI" must match the tag released in OnCollectionItemRemoved. Items must be view
-		/// models that implement IFWDisposableObject, or the cast yields null and the call throws.
+		/// models (IFWViewModel), or the cast yields null and the call throws.
 		/// </summary>
 		protected void OnCollectionItemAdded(object sender, InnerEventArgs::IFWGenericEventArgs<object> e)
 		{

@@ -257,9 +257,8 @@ namespace SellaNex.Composer.Common
       // assignment only raises notifications.
       ParameterName = strArgumentName;
 
-      // The cast assumes CreateActionArgumentEditor returns a NamedValueEditor; any other type
-      // throws InvalidCastException here. DesignActionArgument must be non-null by this point, or
-      // this line throws NullReferenceException.
+      // DesignActionArgument must be non-null by this point, or this line throws
+      // NullReferenceException.
       ParameterValueEdition = new NamedValueViewForEditionVM(ServicesLocator, DesignActionArgument.CreateActionArgumentEditor(), BindingServiceClient);
       // The caption is hidden in this editor.
       ParameterValueEdition.ShowCaption = false;

@@ -184,8 +184,7 @@ namespace SellaNex.Composer.Common
         /// </summary>
         protected NamedValueViewForEditionVM CreateEditor(DesignActionArgumentVM refSource)
         {
-            // The cast assumes CreateActionArgumentEditor returns a NamedValueEditor. The editor
-            // gets the current BindingServiceClient when it is built.
+            // The editor gets the current BindingServiceClient when it is built.
             return new NamedValueViewForEditionVM(ServicesLocator, refSource.CreateActionArgumentEditor()
                     , BindingServiceClient);
         }

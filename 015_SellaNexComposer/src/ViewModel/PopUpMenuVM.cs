@@ -259,7 +259,6 @@ namespace SellaNex.Composer.ViewModel
 
         void PopUpMenuVM_MenuItemAdded(object sender, PopUpMenuEventArgs e)
         {
-            // The cast throws if the service sends any other MenuItemInfos type.
             PopUpMenuItemInfos itemInfos = e.MenuItem;
             PopUpMenuItemVM menuItem = CreateVMForInfos(itemInfos);
             PopUpMenuItemVM parentMenuItem = null;

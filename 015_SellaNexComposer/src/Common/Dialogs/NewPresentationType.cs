@@ -202,7 +202,7 @@ namespace SellaNex.Composer.Common.Dialogs
         /// </summary>
         protected virtual void ComputeRectSize()
         {
-            // Both operands are cast to double so the ratio is not truncated by integer division.
+            // The height is cast to double so the ratio is not truncated by integer division.
             var sizeRatio = PresentationWidth / (double)PresentationHeight;
 
             if (sizeRatio < 1)

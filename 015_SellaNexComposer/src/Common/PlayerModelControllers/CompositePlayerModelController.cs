@@ -115,7 +115,7 @@ namespace SellaNex.Composer.Common.PlayerModelControllers
                          m_refNestedController .SynchronizePlayerModel( );
                     }
                     // Visuals that are neither asset nor collection leave the nested controller
-                    // null, and this cast then throws.
+                    // null, and this line then throws.
                     m_refModelController.AddToCollection(  m_refNestedController .ModelInstanceId, m_refOwnerModelInstanceId, index );
                 }
             }

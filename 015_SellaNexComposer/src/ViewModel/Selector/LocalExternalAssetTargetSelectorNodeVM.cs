@@ -197,8 +197,6 @@ namespace SellaNex.Composer.ViewModel.Selector
                 {
                     foreach (var designExternalAsset in refPresentationExternalAssets)
                     {
-                        // The "as" cast adds null when the item is not a DesignLocalCompositeVM;
-                        // ExternalAssets can therefore hold nulls.
                         ExternalAssets.Add(designExternalAsset);
                         if (designExternalAsset.ExternalAssetType != null)
                         {

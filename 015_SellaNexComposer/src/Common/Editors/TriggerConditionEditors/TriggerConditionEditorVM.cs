@@ -455,8 +455,7 @@ namespace SellaNex.Composer.Common.Editors.TriggerConditionEditors
 
 			// At this point BindingServiceClient has not been set yet, so the operand editors
 			// start without a client. HandleBindingServiceClientChanged passes one on to them
-			// later when it is assigned. The cast requires that CreateTriggerArgumentEditor return
-			// a NamedValueEditor.
+			// later when it is assigned.
 			LeftOperandEdition = new NamedValueViewForEditionVM(ServicesLocator, DesignTriggerCondition.LeftOperand.CreateTriggerArgumentEditor(), BindingServiceClient);
             LeftOperandEdition.ShowCaption = false;
 			RightOperandEdition = new NamedValueViewForEditionVM(ServicesLocator, DesignTriggerCondition.RightOperand.CreateTriggerArgumentEditor(), BindingServiceClient);

@@ -191,7 +191,6 @@ namespace SellaNex.Composer.Common.ViewModels.TriggerEditors
         /// <returns>The editor.</returns>
         protected NamedValueViewForEditionVM CreateEditor(DesignTriggerArgumentVM refSource)
         {
-            // The cast fails at runtime if an argument's editor is not a NamedValueEditor.
             return new NamedValueViewForEditionVM(ServicesLocator, refSource.CreateTriggerArgumentEditor(), BindingServiceClient);
         }
         /// <summary>
