@@ -39,9 +39,7 @@ namespace SellaNex.Composer.Common
         {
             // The owner model is passed only when the property is a DesignCompositePropertyVM, and
             // null otherwise.
-            var refPropertyEditor = new BackgroundTypePropertyEditor(this.ServicesLocator, refProperty, refProperty is DesignCompositePropertyVM ? (refProperty as DesignCompositePropertyVM).OwnerModel : null);
-
-            return refPropertyEditor;
+            return new BackgroundTypePropertyEditor(this.ServicesLocator, refProperty, refProperty is DesignCompositePropertyVM ? (refProperty as DesignCompositePropertyVM).OwnerModel : null);
         }
         #endregion
     }

@@ -737,17 +737,13 @@ namespace SellaNex.Composer.Common
         /// </summary>
         public DesignPropertyVM GetProperty(string strPropertyName)
         {
-            var property = Properties.Where((item) => item.Definition.Name == strPropertyName).FirstOrDefault();
-
-            return property;
+            return Properties.Where((item) => item.Definition.Name == strPropertyName).FirstOrDefault();
         }
 
 
         public DesignPropertyVM GetPropertyFromModel(CMSResourceModel refResourceModel)
         {
-            var property = Properties.Where(item => (item as DesignCmsPropertyVM).ResourceModel == refResourceModel).FirstOrDefault();
-
-            return property;
+            return Properties.Where(item => (item as DesignCmsPropertyVM).ResourceModel == refResourceModel).FirstOrDefault();
         }
 
 

@@ -550,8 +550,7 @@ namespace SellaNex.Composer.Common
         {
             // Matches on the definition name and returns the first match. The result is null when
             // no property has that name.
-            DesignPropertyVM objWantedProperty = Properties.Where(item => item.Definition.Name == strPropertyName).FirstOrDefault();
-            return objWantedProperty;
+            return Properties.Where(item => item.Definition.Name == strPropertyName).FirstOrDefault();
         }
 
         /// <summary>Gets the property that match with the specified path</summary>

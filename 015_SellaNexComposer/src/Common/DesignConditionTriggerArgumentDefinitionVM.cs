@@ -129,8 +129,7 @@ namespace SellaNex.Composer.Common
 
         public override DesignTriggerArgumentVM CreateDesignTriggerArgument(DesignTriggerVM refTrigger)
         {
-            DesignConditionTriggerArgumentVM refConditionTriggerArg = new DesignConditionTriggerArgumentVM(refTrigger.ServicesLocator, refTrigger, this);
-            return refConditionTriggerArg;
+            return new DesignConditionTriggerArgumentVM(refTrigger.ServicesLocator, refTrigger, this);
         }
 
         #endregion

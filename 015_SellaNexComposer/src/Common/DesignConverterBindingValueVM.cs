@@ -321,9 +321,7 @@ namespace SellaNex.Composer.Common
             // The model is cloned with this instance's services locator, which is null for
             // instances built by the two-argument constructor.
             var l_refModel = Model.Clone(this.m_refServicesLocator) as ConvertedPropertyValueModel;
-            var l_refDesign = new DesignConverterBindingValueVM(Definition, l_refModel);
-
-            return l_refDesign;
+            return new DesignConverterBindingValueVM(Definition, l_refModel);
         }
 
         public override bool Equals(object obj)

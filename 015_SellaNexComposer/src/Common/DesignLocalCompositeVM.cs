@@ -558,8 +558,7 @@ namespace SellaNex.Composer.Common
             if (refSource is TriggerModel)
             {
                 DesignTriggerDefinitionVM triggerDefinition = GetDesignTriggerDefinitionForModel(refSource as TriggerModel);
-                DesignTriggerVM value = new DesignTriggerVM(ServicesLocator, Model, refSource as TriggerModel, triggerDefinition);
-                return value;
+                return new DesignTriggerVM(ServicesLocator, Model, refSource as TriggerModel, triggerDefinition);
             }
             return null;
         }

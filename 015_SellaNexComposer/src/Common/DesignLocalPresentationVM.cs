@@ -815,8 +815,7 @@ namespace SellaNex.Composer.Common
         /// </summary>
         protected DesignLocalExternalAssetVM CreateDesignConvertersProvider(ExternalConvertersModel refConverterModel)
         {
-            DesignLocalExternalAssetVM result = this.ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refConverterModel, "DLPr_CrDC") as DesignLocalExternalAssetVM;
-            return result;
+            return this.ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refConverterModel, "DLPr_CrDC") as DesignLocalExternalAssetVM;
         }
 
         protected void FinalizeDesignConvertersProvider(DesignLocalExternalAssetVM refItem)

@@ -331,8 +331,7 @@ namespace SellaNex.Composer.Common
                 // The space composite is fetched under the "DLS_SI" tag, so it already carries
                 // that reference, while child sequences gain it in RegisterSequenceItem;
                 // UnregisterSequenceItem removes the tag from both kinds.
-                DesignLocalSpaceVM vrefSpaceVM = (ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite((refSource as SpaceSequenceItemModel).GetSpace(), "DLS_SI")) as DesignLocalSpaceVM;
-                return vrefSpaceVM;
+                return (ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite((refSource as SpaceSequenceItemModel).GetSpace(), "DLS_SI")) as DesignLocalSpaceVM;
             }
             return null;
         }

@@ -98,9 +98,7 @@ namespace SellaNex.Composer.Common
                     // Drops empty segments produced by leading, trailing or doubled separators.
                     var lstValidRelPath = lstStrContextBindingPath.Where(item => !string.IsNullOrWhiteSpace(item)).ToList();
 
-                    var lstObjectsFound = FindChildFromName(templateContext.RootVisual, lstValidRelPath);
-
-                    return lstObjectsFound;
+                    return FindChildFromName(templateContext.RootVisual, lstValidRelPath);
                 }
             }
 

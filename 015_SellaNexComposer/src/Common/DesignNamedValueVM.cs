@@ -702,9 +702,7 @@ namespace SellaNex.Composer.Common
                      {
                         var refExternalAssetModel = refExternalAsset.Model as ExternalAssetModel;
 
-                        var refCompositeBindingValue = new DesignCompositeBindingValueVM(refExternalAssetModel, strContextPropertyShortPath);
-
-                        return refCompositeBindingValue;
+                        return new DesignCompositeBindingValueVM(refExternalAssetModel, strContextPropertyShortPath);
                      }
                   }
                   return new DesignDefaultValueVM();
@@ -840,8 +838,7 @@ namespace SellaNex.Composer.Common
                         strValueShortPath = strValueShortPath.Replace("[CURRENT]", "[1]");
 
                         // Change value type to ContextProperty fetching
-                        var refContextPropertyValue = new DesignContextPropertyFetchingValueVM("DomainComponent/" + strValueShortPath);
-                        return refContextPropertyValue;
+                        return new DesignContextPropertyFetchingValueVM("DomainComponent/" + strValueShortPath);
                      }
                   }
                   else
@@ -866,9 +863,7 @@ namespace SellaNex.Composer.Common
                   {
                      var refExternalAssetModel = refExternalAsset.Model as ExternalAssetModel;
 
-                     var refCompositeBindingValue = new DesignCompositeBindingValueVM(refExternalAssetModel, strOldPath);
-
-                     return refCompositeBindingValue;
+                     return new DesignCompositeBindingValueVM(refExternalAssetModel, strOldPath);
                   }
 
                   return new DesignDefaultValueVM();

@@ -211,8 +211,7 @@ namespace SellaNex.Composer.Common
         //In particolare la proprietà è settata solo se il valore(CurrentValue) fornito è diverso dal null.
         public override DesignValueVM GetDefaultValue()
         {
-            var res = new DesignExplicityValueVM(200d);
-            return res;
+            return new DesignExplicityValueVM(200d);
         }
 
 

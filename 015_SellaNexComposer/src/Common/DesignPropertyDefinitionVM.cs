@@ -178,8 +178,7 @@ namespace SellaNex.Composer.Common
                     if (lstProperties.Count() == 0)
                     {
                         // Encapsulate the design property definition to disable the modifications
-                        DesignChildPropertyDefinitionVM refResult = new DesignChildPropertyDefinitionVM(ServicesLocator, refDesignProperty.ValueType, refDesignProperty.Name, strBindingPath + "/" + strNextProperty, refDesignProperty.Description);
-                        return refResult;
+                        return new DesignChildPropertyDefinitionVM(ServicesLocator, refDesignProperty.ValueType, refDesignProperty.Name, strBindingPath + "/" + strNextProperty, refDesignProperty.Description);
                     }
                     else
                     {
@@ -207,8 +206,7 @@ namespace SellaNex.Composer.Common
                     {
                         if (lstProperties.Count() == 0) // Encapsulate the design property definition to disable the modifications
                         {
-                            DesignChildPropertyDefinitionVM refResult = new DesignChildPropertyDefinitionVM(ServicesLocator, refCollectionType.ItemsType, "Collection item", strBindingPath + "/" + strNextProperty, "");
-                            return refResult;
+                            return new DesignChildPropertyDefinitionVM(ServicesLocator, refCollectionType.ItemsType, "Collection item", strBindingPath + "/" + strNextProperty, "");
                         }
                         else
                         {

@@ -522,9 +522,7 @@ using Microsoft.Windows.Controls;
         /// <returns></returns>
         protected virtual bool ValidateStatusChange(ResourceDefinitionStatus refOldValue, ResourceDefinitionStatus refRequestedValue)
         {
-            bool bResult = (refOldValue != refRequestedValue);
-
-            return bResult;
+            return refOldValue != refRequestedValue;
         }
 
         protected virtual void HandleStatusChanged(ResourceDefinitionStatus refOldValue, ResourceDefinitionStatus refNewValue)

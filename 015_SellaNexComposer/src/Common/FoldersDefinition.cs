@@ -469,9 +469,7 @@ namespace SellaNex.Composer.Common
             // TryCreate and returns null rather than being resolved against the current directory.
             if (Uri.TryCreate(dataPath, UriKind.Absolute, out refDataUri))
             {
-                string refRelativePathToData = GetRelativePathToData(refDataUri);
-
-                return refRelativePathToData;
+                return GetRelativePathToData(refDataUri);
             }
 
             return null;

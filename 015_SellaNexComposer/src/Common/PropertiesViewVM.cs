@@ -653,9 +653,7 @@ namespace SellaNex.Composer.Common
         {
             // Returns null when no category has this name, including after empty categories are
             // dropped by a rebuild.
-            PropertiesCategoryVM refCategory = Categories.Where(item => item.Name == strCategoryName).FirstOrDefault();
-
-            return refCategory;
+            return Categories.Where(item => item.Name == strCategoryName).FirstOrDefault();
         }
 
         /// <summary>

@@ -194,9 +194,7 @@ namespace SellaNex.Composer.Extensibility
                 Type theType = m_mapNativeConverterNamesToDefinitionType[strName];
 
                 // Create instance of just iteam type with only one constructor.
-                DesignNativeConverterDefinitionVM designInitiaitonInfos = Activator.CreateInstance(theType, new object[] { ServicesLocator, strName, refMethodInfos }) as DesignNativeConverterDefinitionVM;
-
-                return designInitiaitonInfos;
+                return Activator.CreateInstance(theType, new object[] { ServicesLocator, strName, refMethodInfos }) as DesignNativeConverterDefinitionVM;
             }
             return null;
         }
@@ -220,9 +218,7 @@ namespace SellaNex.Composer.Extensibility
                 Type theType = tupleResult.Item3;
 
                 // Create instance of just iteam type with only one constructor.
-                DesignExternalAssetConverterDefinitionVM designInitiaitonInfos = Activator.CreateInstance(theType, new object[] { ServicesLocator, refExternalAssetDescriptor, tupleResult.Item2, refMethodInfos }) as DesignExternalAssetConverterDefinitionVM;
-
-                return designInitiaitonInfos;
+                return Activator.CreateInstance(theType, new object[] { ServicesLocator, refExternalAssetDescriptor, tupleResult.Item2, refMethodInfos }) as DesignExternalAssetConverterDefinitionVM;
             }
             return null;
         }

@@ -812,9 +812,7 @@ namespace SellaNex.Composer.Extensibility
         protected virtual NamedValueViewVM CreateEditor(DesignPropertyVM refSource)
         {
             PropertyEditor refEditor = (refSource.Definition as DesignPropertyDefinitionVM).CreatePropertyEditor(refSource);
-            NamedValueViewVM refView = CreatePropertyView(refEditor);
-
-            return refView;
+            return CreatePropertyView(refEditor);
         }
 
         /// <summary>

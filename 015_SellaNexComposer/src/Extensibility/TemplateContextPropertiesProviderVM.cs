@@ -333,9 +333,7 @@ namespace SellaNex.Composer.Extensibility
         {
             // Compares against the definition name, not the binding path. If several properties
             // share a name, the first one wins, and null is returned when none match.
-            DesignPropertyVM refProperty = Properties.Where(item => item.Definition.Name == strPropertyName).FirstOrDefault();
-
-            return refProperty;
+            return Properties.Where(item => item.Definition.Name == strPropertyName).FirstOrDefault();
         }
 
         /// <summary>

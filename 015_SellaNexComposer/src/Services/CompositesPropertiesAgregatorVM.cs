@@ -515,9 +515,7 @@ namespace SellaNex.Composer.Services
                 Common.Interfaces.Editors.IPropertiesSectionEditor    refGeneralPropertiesSection = bForceUndefinedGeneralEditorType == false && typeGeneralSelectionEditor != null ? Activator.CreateInstance(typeGeneralSelectionEditor) as Common.Interfaces.Editors.IPropertiesSectionEditor : null;
                 Common.Interfaces.Editors.IPropertiesSectionEditor    refMainPropertiesSection = bForceUndefinedMainEditorType == false && typeMainSelectionEditor != null ? Activator.CreateInstance(typeMainSelectionEditor) as Common.Interfaces.Editors.IPropertiesSectionEditor : null;
                 Common.Interfaces.Editors.IPropertiesSectionEditor    refSecondaryPropertiesSection = bForceUndefinedSecondaryEditorType == false && typeSecondarySelectionEditor != null ? Activator.CreateInstance(typeSecondarySelectionEditor) as Common.Interfaces.Editors.IPropertiesSectionEditor : null;
-                PropertiesSectionDescription                          refPropertiesSectionDescription = new PropertiesSectionDescription(refGeneralPropertiesSection, refMainPropertiesSection, refSecondaryPropertiesSection, null);
-
-                return refPropertiesSectionDescription;
+                return new PropertiesSectionDescription(refGeneralPropertiesSection, refMainPropertiesSection, refSecondaryPropertiesSection, null);
             }
         }
 

@@ -426,8 +426,7 @@ namespace SellaNex.Composer.Services
         {
             // This returns null when no property has this definition name, and the first match
             // when several share it.
-            DesignPropertyVM refPropertyVM = Properties.Where(item => item.Definition.Name == strPropertyName).FirstOrDefault();
-            return refPropertyVM;
+            return Properties.Where(item => item.Definition.Name == strPropertyName).FirstOrDefault();
         }
 
 

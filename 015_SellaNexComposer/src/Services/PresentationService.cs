@@ -2713,8 +2713,7 @@ namespace SellaNex.Composer.Services
             // A file that is not .ifx keeps its full name, including its extension.
             if (extension != ".ifx")
             {
-                string val = Path.GetFileName(strNameWithExtensions);
-                return val;
+                return Path.GetFileName(strNameWithExtensions);
             }
             // A middle extension other than .free or .pro is treated as part of the name.
             if (levelExtension != ".free" && levelExtension != ".pro")

@@ -549,8 +549,7 @@ namespace SellaNex.Composer.Services
                 {
                     m_bIsNameResourceExisting = false;
                     bShouldContinue = false;
-                    var result = ShowReplaceDuplicatePopup(path, bIsIconResource);
-                    return result;
+                    return ShowReplaceDuplicatePopup(path, bIsIconResource);
                 }
                 else
                     bForceAddResource = false;
@@ -2088,9 +2087,7 @@ namespace SellaNex.Composer.Services
                  MarkResourceRemoved(resource); 
             }          
 
-            bool resultRemove = refPresentationService.RemoveResource(resource.Model);
-			
-			return resultRemove;
+            return refPresentationService.RemoveResource(resource.Model);
         }
 
         /// <summary>
@@ -2674,8 +2671,7 @@ namespace SellaNex.Composer.Services
         {
             IResourceFamilyLibrary refResourceFamilyLibrary = this.ServicesLocator.Resolve<IResourceFamilyLibrary>();
             DesignResourceFamily refFamily = refResourceFamilyLibrary.GetResourceFamilyByExtension(strExtension);
-            string filter = refFamily.Name + " files|" + refFamily.ExtensionsFilter;
-            return filter;
+            return refFamily.Name + " files|" + refFamily.ExtensionsFilter;
         }
 
         public string GetFiltersWithDescription(IResourcePropertyDefinition refResourcePropertyDefinition)
@@ -2683,16 +2679,14 @@ namespace SellaNex.Composer.Services
             IResourceFamilyLibrary refResourceFamilyLibrary = this.ServicesLocator.Resolve<IResourceFamilyLibrary>();
             string strFamilyName = GetFamilyNameFromDesignPropertyModel(refResourcePropertyDefinition);
             DesignResourceFamily refFamily = refResourceFamilyLibrary.GetResourceFamilyByName(strFamilyName);
-            string filter = refFamily.Name + " files|" + refFamily.ExtensionsFilter;
-            return filter;
+            return refFamily.Name + " files|" + refFamily.ExtensionsFilter;
         }
 
         public string GetFiltersWithDescriptionForFamilyName(string strFamilyName)
         {
             IResourceFamilyLibrary refResourceFamilyLibrary = this.ServicesLocator.Resolve<IResourceFamilyLibrary>();
             DesignResourceFamily refFamily = refResourceFamilyLibrary.GetResourceFamilyByName(strFamilyName);
-            string filter = refFamily.Name + " files|" + refFamily.ExtensionsFilter;
-            return filter;
+            return refFamily.Name + " files|" + refFamily.ExtensionsFilter;
         }
 
         /// <summary>

@@ -1281,9 +1281,7 @@ namespace SellaNex.Composer.Services
         /// </summary>
         protected T CreateSelectionViewItem<T>(ISelectableObject refSelectableObject) where T : ISelectableObject
         {
-            T refItem = (T)refSelectableObject;
-
-            return refItem;
+            return (T)refSelectableObject;
         }
 
         protected void FinalizeSelectionViewItem<T>(T refSelectionViewObject) where T : ISelectableObject

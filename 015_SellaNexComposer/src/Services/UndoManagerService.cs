@@ -224,8 +224,7 @@ namespace SellaNex.Composer.Services
 			UndoManager refUndoManager = GetUndoManagerForPresentation( refPresentation );
 			if ( refUndoManager != null )
 			{
-				bool bRep = refUndoManager.Undo();
-				return bRep;
+				return refUndoManager.Undo();
 			}
 			return false;
 		}
@@ -235,8 +234,7 @@ namespace SellaNex.Composer.Services
 			UndoManager refUndoManager = GetUndoManagerForPresentation( refPresentation );
 			if ( refUndoManager != null )
 			{
-				bool bRep = refUndoManager.Redo();
-				return bRep;
+				return refUndoManager.Redo();
 			}
 
 			return false;

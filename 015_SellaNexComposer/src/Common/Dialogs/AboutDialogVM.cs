@@ -225,8 +225,7 @@ namespace SellaNex.Composer.Common.Dialogs
             {
                 // The end year comes from the local clock each time the property is read.
                 string vstrYear = DateTime.Now.Year.ToString();
-                string vstrCopyright = "Copyright (c) 2009-"+vstrYear+" SellaNex. All rights reserved."; 
-                return vstrCopyright;
+                return "Copyright (c) 2009-"+vstrYear+" SellaNex. All rights reserved.";
             }
         }
 

@@ -136,9 +136,7 @@ namespace SellaNex.Composer.Common.Helpers
             string fileDir = Path.GetDirectoryName(projectFile);
             string fileNameWithoutExt = GetSimpleFileName(projectFile);
             string recoveryFileName = fileNameWithoutExt + RecoveryFileExtension;
-            var recoveryFileNameWithPath = Path.Combine(fileDir, recoveryFileName);
-
-            return recoveryFileNameWithPath;
+            return Path.Combine(fileDir, recoveryFileName);
         }
     }
 }

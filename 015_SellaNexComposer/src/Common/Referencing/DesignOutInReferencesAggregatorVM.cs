@@ -358,8 +358,7 @@ namespace SellaNex.Composer.Common.Referencing
             // The summary is built from TopContext, the same context that the filter checked. Only
             // contexts that pass EvaluateReferenceSummaryForReferenceContextCreation reach this
             // method.
-            DesignReferenceSummaryVM refReferenceSummaryVM = DesignReferenceSummaryVM.BuildReferenceSummary(this.ServicesLocator, refReferenceContext.TopContext, false);
-            return refReferenceSummaryVM;
+            return DesignReferenceSummaryVM.BuildReferenceSummary(this.ServicesLocator, refReferenceContext.TopContext, false);
         }
 
         /// <summary>

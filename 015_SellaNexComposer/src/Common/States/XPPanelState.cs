@@ -94,9 +94,7 @@ namespace SellaNex.Composer.Common.States
             // A change is accepted only when the new reference differs from the old one. Setting
             // the same panel again does nothing, so handlers are never wired twice and no change
             // event is raised.
-            var bParamsAreValid = refRequestedValue != refOldValue;
-
-            return bParamsAreValid;
+            return refRequestedValue != refOldValue;
         }
 
         #endregion
@@ -201,9 +199,7 @@ namespace SellaNex.Composer.Common.States
         protected virtual bool ValidateShowXPPanelCommandChange(IFWDelegateCommand refOldValue,
             IFWDelegateCommand refRequestedValue)
         {
-            var bParamsAreValid = refRequestedValue != refOldValue;
-
-            return bParamsAreValid;
+            return refRequestedValue != refOldValue;
         }
 
         #endregion

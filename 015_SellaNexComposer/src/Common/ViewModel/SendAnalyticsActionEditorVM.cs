@@ -530,9 +530,7 @@ namespace SellaNex.Composer.Common.ViewModel
         {
             string strParamName = (refSource.Definition != null) ? refSource.Definition.Name : null;
 
-            EnterpriseAnalyticsArgumentEditor refResult = new EnterpriseAnalyticsArgumentEditor(ServicesLocator, refSource, BindingServiceClient, AvailableParamNames, strParamName);
-
-            return refResult;
+            return new EnterpriseAnalyticsArgumentEditor(ServicesLocator, refSource, BindingServiceClient, AvailableParamNames, strParamName);
         }
 
         /// <summary>

@@ -206,9 +206,7 @@ namespace SellaNex.Composer.Contracts.Services
             if ((InputModifierKeys & ModifierKeys.Alt) == ModifierKeys.Alt)
                 strModifiersKeys += "Alt+";
 
-            string strResult = strModifiersKeys + strKeyboardShortcut;
-
-            return strResult;
+            return strModifiersKeys + strKeyboardShortcut;
         }
     }
 

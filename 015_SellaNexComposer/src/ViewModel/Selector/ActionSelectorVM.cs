@@ -763,8 +763,7 @@ namespace SellaNex.Composer.ViewModel.Selector
             foreach (var pair in m_refInvokeServiceTargetActionsDesignInfosToNodes)
                 if (pair.Key.AreTheSame(refActionDefinition) == true)
                 {
-                    List<TreeNodeVM> refNodes = m_refInvokeServiceTargetActionsDesignInfosToNodes[pair.Key];
-                    return refNodes;
+                    return m_refInvokeServiceTargetActionsDesignInfosToNodes[pair.Key];
                 }
 
             return null;
@@ -781,8 +780,7 @@ namespace SellaNex.Composer.ViewModel.Selector
             foreach (var pair in m_refGlobalActionDefinitionToNodes)
                 if (pair.Key.AreTheSame(refActionDefinition) == true)
                 {
-                    List<TreeNodeVM> refNodes = m_refGlobalActionDefinitionToNodes[pair.Key];
-                    return refNodes;
+                    return m_refGlobalActionDefinitionToNodes[pair.Key];
                 }
 
             return null;

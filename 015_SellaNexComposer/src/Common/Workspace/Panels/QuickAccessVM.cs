@@ -105,8 +105,7 @@ namespace SellaNex.Composer.Common.Workspace.Panels
         {
             // Assigning the current value again does nothing: no notification and no event. The
             // same rule applies to every property in this class.
-            bool blnIsValid = (refOldValue != refRequestedValue);
-            return blnIsValid;
+            return refOldValue != refRequestedValue;
         }
 
         /// <summary>
@@ -175,8 +174,7 @@ namespace SellaNex.Composer.Common.Workspace.Panels
         /// <returns><c>True</c> if the requested value must be set; <c>false</c> otherwise</returns>
         protected virtual bool ValidatePropertiesSectionChange(PropertiesSectionDescription refOldValue, PropertiesSectionDescription refRequestedValue)
         {
-            bool blnIsValid = (refOldValue != refRequestedValue);
-            return blnIsValid;
+            return refOldValue != refRequestedValue;
         }
 
         /// <summary>
@@ -245,8 +243,7 @@ namespace SellaNex.Composer.Common.Workspace.Panels
         /// <returns><c>True</c> if the requested value must be set; <c>false</c> otherwise</returns>
         protected virtual bool ValidateTriggersDetailsChange(CrossReferenceTriggersDetailsVM refOldValue, CrossReferenceTriggersDetailsVM refRequestedValue)
         {
-            bool blnIsValid = (refOldValue != refRequestedValue);
-            return blnIsValid;
+            return refOldValue != refRequestedValue;
         }
 
         /// <summary>
@@ -314,8 +311,7 @@ namespace SellaNex.Composer.Common.Workspace.Panels
         /// <returns><c>True</c> if the requested value must be set; <c>false</c> otherwise</returns>
         protected virtual bool ValidateCopyPainterServiceChange(ICopyPainterService refOldValue, ICopyPainterService refRequestedValue)
         {
-            bool blnIsValid = (refOldValue != refRequestedValue);
-            return blnIsValid;
+            return refOldValue != refRequestedValue;
         }
 
         /// <summary>
@@ -381,8 +377,7 @@ namespace SellaNex.Composer.Common.Workspace.Panels
         /// <returns><c>True</c> if the requested value must be set; <c>false</c> otherwise</returns>
         protected virtual bool ValidateCopyPasteServiceChange(ICopyPasteService refOldValue, ICopyPasteService refRequestedValue)
         {
-            bool blnIsValid = (refOldValue != refRequestedValue);
-            return blnIsValid;
+            return refOldValue != refRequestedValue;
         }
 
         /// <summary>
@@ -448,8 +443,7 @@ namespace SellaNex.Composer.Common.Workspace.Panels
         /// <returns><c>True</c> if the requested value must be set; <c>false</c> otherwise</returns>
         protected virtual bool ValidateDesignCompositeChange(DesignLocalCompositeVM refOldValue, DesignLocalCompositeVM refRequestedValue)
         {
-            bool blnIsValid = (refOldValue != refRequestedValue);
-            return blnIsValid;
+            return refOldValue != refRequestedValue;
         }
 
         /// <summary>
@@ -528,8 +522,7 @@ namespace SellaNex.Composer.Common.Workspace.Panels
         /// <returns><c>True</c> if the requested value must be set; <c>false</c> otherwise</returns>
         protected virtual bool ValidateCrossReferenceIndicatorsChange(CrossReferenceIndicatorsVM refOldValue, CrossReferenceIndicatorsVM refRequestedValue)
         {
-            bool blnIsValid = (refOldValue != refRequestedValue);
-            return blnIsValid;
+            return refOldValue != refRequestedValue;
         }
 
         /// <summary>

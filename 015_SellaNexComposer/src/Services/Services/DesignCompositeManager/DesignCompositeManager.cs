@@ -429,8 +429,7 @@ namespace SellaNex.Composer.Services.Services.DesignCompositeManager
                 if (refUri.Composite != null)
                 {
                     // Compose final full path
-                    string strRes = refUri.Composite.Name + "://DomainComponent/" + refUri.PropertyPath + "/[CURRENT]/" + strCurrentBindingPath;
-                    return strRes;
+                    return refUri.Composite.Name + "://DomainComponent/" + refUri.PropertyPath + "/[CURRENT]/" + strCurrentBindingPath;
                 }
             }
             else if (refProvider.DataSource.Uri is BindingPropertyValueModel)
