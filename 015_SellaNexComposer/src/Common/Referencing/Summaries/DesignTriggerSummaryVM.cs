@@ -153,32 +153,32 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
             // concurrent subscriptions are never lost.
             add
             {
-                IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM>> obj;
-                var thisObj = _TriggerArgumentsSummariesChanged;
+                IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM>> refExpectedHandler;
+                var refCurrentHandler = _TriggerArgumentsSummariesChanged;
                 do
                 {
-                    obj = thisObj;
-                    var obj2 = (IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM>>)
-                        Delegate.Combine(obj, value);
-                    thisObj = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM>>>(ref _TriggerArgumentsSummariesChanged, obj2, obj);
+                    refExpectedHandler = refCurrentHandler;
+                    var refNewHandler = (IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM>>)
+                        Delegate.Combine(refExpectedHandler, value);
+                    refCurrentHandler = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM>>>(ref _TriggerArgumentsSummariesChanged, refNewHandler, refExpectedHandler);
                 }
-                while (thisObj != (object)obj);
+                while (refCurrentHandler != (object)refExpectedHandler);
             }
 
             // This mirrors add: Delegate.Remove is retried through CompareExchange until it
             // applies to the list that was read.
             remove
             {
-                IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM>> obj;
-                var thisObj = _TriggerArgumentsSummariesChanged;
+                IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM>> refExpectedHandler;
+                var refCurrentHandler = _TriggerArgumentsSummariesChanged;
                 do
                 {
-                    obj = thisObj;
-                    var obj2 = (IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM>>)
-                        Delegate.Remove(obj, value);
-                    thisObj = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM>>>(ref _TriggerArgumentsSummariesChanged, obj2, obj);
+                    refExpectedHandler = refCurrentHandler;
+                    var refNewHandler = (IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM>>)
+                        Delegate.Remove(refExpectedHandler, value);
+                    refCurrentHandler = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM>>>(ref _TriggerArgumentsSummariesChanged, refNewHandler, refExpectedHandler);
                 }
-                while (thisObj != (object)obj);
+                while (refCurrentHandler != (object)refExpectedHandler);
             }
         }
 
@@ -217,30 +217,30 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
         {
             add
             {
-                IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignActionVM, DesignActionSummaryVM>> obj;
-                var thisObj = _ActionsChanged;
+                IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignActionVM, DesignActionSummaryVM>> refExpectedHandler;
+                var refCurrentHandler = _ActionsChanged;
                 do
                 {
-                    obj = thisObj;
-                    var obj2 = (IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignActionVM, DesignActionSummaryVM>>)
-                        Delegate.Combine(obj, value);
-                    thisObj = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignActionVM, DesignActionSummaryVM>>>(ref _ActionsChanged, obj2, obj);
+                    refExpectedHandler = refCurrentHandler;
+                    var refNewHandler = (IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignActionVM, DesignActionSummaryVM>>)
+                        Delegate.Combine(refExpectedHandler, value);
+                    refCurrentHandler = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignActionVM, DesignActionSummaryVM>>>(ref _ActionsChanged, refNewHandler, refExpectedHandler);
                 }
-                while (thisObj != (object)obj);
+                while (refCurrentHandler != (object)refExpectedHandler);
             }
 
             remove
             {
-                IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignActionVM, DesignActionSummaryVM>> obj;
-                var thisObj = _ActionsChanged;
+                IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignActionVM, DesignActionSummaryVM>> refExpectedHandler;
+                var refCurrentHandler = _ActionsChanged;
                 do
                 {
-                    obj = thisObj;
-                    var obj2 = (IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignActionVM, DesignActionSummaryVM>>)
-                        Delegate.Remove(obj, value);
-                    thisObj = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignActionVM, DesignActionSummaryVM>>>(ref _ActionsChanged, obj2, obj);
+                    refExpectedHandler = refCurrentHandler;
+                    var refNewHandler = (IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignActionVM, DesignActionSummaryVM>>)
+                        Delegate.Remove(refExpectedHandler, value);
+                    refCurrentHandler = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignActionVM, DesignActionSummaryVM>>>(ref _ActionsChanged, refNewHandler, refExpectedHandler);
                 }
-                while (thisObj != (object)obj);
+                while (refCurrentHandler != (object)refExpectedHandler);
             }
         }
 
@@ -277,30 +277,30 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
         {
             add
             {
-                IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerConditionVM, DesignConditionSummaryVM>> obj;
-                var thisObj = _ConditionsChanged;
+                IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerConditionVM, DesignConditionSummaryVM>> refExpectedHandler;
+                var refCurrentHandler = _ConditionsChanged;
                 do
                 {
-                    obj = thisObj;
-                    var obj2 = (IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerConditionVM, DesignConditionSummaryVM>>)
-                        Delegate.Combine(obj, value);
-                    thisObj = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerConditionVM, DesignConditionSummaryVM>>>(ref _ConditionsChanged, obj2, obj);
+                    refExpectedHandler = refCurrentHandler;
+                    var refNewHandler = (IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerConditionVM, DesignConditionSummaryVM>>)
+                        Delegate.Combine(refExpectedHandler, value);
+                    refCurrentHandler = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerConditionVM, DesignConditionSummaryVM>>>(ref _ConditionsChanged, refNewHandler, refExpectedHandler);
                 }
-                while (thisObj != (object)obj);
+                while (refCurrentHandler != (object)refExpectedHandler);
             }
 
             remove
             {
-                IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerConditionVM, DesignConditionSummaryVM>> obj;
-                var thisObj = _ConditionsChanged;
+                IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerConditionVM, DesignConditionSummaryVM>> refExpectedHandler;
+                var refCurrentHandler = _ConditionsChanged;
                 do
                 {
-                    obj = thisObj;
-                    var obj2 = (IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerConditionVM, DesignConditionSummaryVM>>)
-                        Delegate.Remove(obj, value);
-                    thisObj = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerConditionVM, DesignConditionSummaryVM>>>(ref _ConditionsChanged, obj2, obj);
+                    refExpectedHandler = refCurrentHandler;
+                    var refNewHandler = (IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerConditionVM, DesignConditionSummaryVM>>)
+                        Delegate.Remove(refExpectedHandler, value);
+                    refCurrentHandler = System.Threading.Interlocked.CompareExchange<IFWPropertyChangedEventHandler<IFWSynchronizedCollection<DesignTriggerConditionVM, DesignConditionSummaryVM>>>(ref _ConditionsChanged, refNewHandler, refExpectedHandler);
                 }
-                while (thisObj != (object)obj);
+                while (refCurrentHandler != (object)refExpectedHandler);
             }
         }
 
