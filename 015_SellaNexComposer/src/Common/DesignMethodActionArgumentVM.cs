@@ -331,12 +331,12 @@ namespace SellaNex.Composer.Common
                     ConvertedPropertyValueModel cpvm = (Value as DesignConverterBindingValueVM).Model;
                     // The converter instance is detached while the value is added to the
                     // collection and put back afterwards, so the add never sees it attached.
-                    PropertyValueModel tmp = cpvm.ConverterInstance;
+                    PropertyValueModel refConverterInstance = cpvm.ConverterInstance;
                     cpvm.ConverterInstance = null;
                     vpm.Value = cpvm;
                     PARAM.Parameter = vpm;
                     ism.Parameters.Add(PARAM);
-                    cpvm.ConverterInstance = tmp;
+                    cpvm.ConverterInstance = refConverterInstance;
                 }
                 // Binding value comming from visual's and model's parameters
                 else if (Value is DesignCompositeBindingValueVM)

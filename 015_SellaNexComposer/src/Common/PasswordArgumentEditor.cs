@@ -285,19 +285,19 @@ namespace SellaNex.Composer.Common
 
                     m_strInternalPasswordEdition = m_strInternalPasswordEdition.Insert(nStart, strExtract);
 
-                    string strTmp = String.Empty;
+                    string strMaskedText = String.Empty;
 
                     // Everything before the edit is shown masked and the rest is shown as typed.
                     // Example: "ab" plus "c" at offset 2 gives two mask characters followed by
                     // "c".
                     for (int i = 0; i < strText.Length && i < nStart; i++)
                     {
-                        strTmp = strTmp + IFWEncryptedString.PasswordReplacementChar;
+                        strMaskedText = strMaskedText + IFWEncryptedString.PasswordReplacementChar;
                     }
 
-                    strTmp += strText.Substring(nStart, strText.Length - nStart);
+                    strMaskedText += strText.Substring(nStart, strText.Length - nStart);
 
-                    strText = strTmp;
+                    strText = strMaskedText;
                 }
             }
 

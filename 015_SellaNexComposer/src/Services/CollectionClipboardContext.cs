@@ -67,8 +67,8 @@ namespace SellaNex.Composer.Services
             {
                 // A paste target inside a collection is widened to the nearest enclosing
                 // collection. If there is none, the given container is kept.
-                var refTemp = PresentationModelHelper.GetAncestor<CollectionModel>(refContainer);
-                refContainer = refTemp ?? refContainer;
+                var refCollection = PresentationModelHelper.GetAncestor<CollectionModel>(refContainer);
+                refContainer = refCollection ?? refContainer;
 
                 // Pasting onto a space redirects to the first layer whose name matches the
                 // original layer. If no layer matches, the space itself stays the container.
@@ -87,19 +87,19 @@ namespace SellaNex.Composer.Services
 
             // The position defaults to (0, 0) when the attached X or Y property is missing or does
             // not hold a plain value.
-            var m = new Point();
+            var position = new Point();
             var xProp = m_refPastedGroup.Properties.Where(p => p.Type == PartEnumType.AttachedProperty && p.Name == "X").FirstOrDefault();
             if (xProp != null && xProp.Value is ValuePropertyValueModel)
             {
                 // The value is parsed with the invariant culture, so a stored "12.5" reads as 12.5
                 // under any UI locale.
-                m.X = double.Parse(xProp.RuntimeData.ToString(), CultureInfo.InvariantCulture);
+                position.X = double.Parse(xProp.RuntimeData.ToString(), CultureInfo.InvariantCulture);
             }
 
             var yProp = m_refPastedGroup.Properties.Where(p => p.Type == PartEnumType.AttachedProperty && p.Name == "Y").FirstOrDefault();
             if (yProp != null && yProp.Value is ValuePropertyValueModel)
             {
-                m.Y = double.Parse(yProp.RuntimeData.ToString(), CultureInfo.InvariantCulture);
+                position.Y = double.Parse(yProp.RuntimeData.ToString(), CultureInfo.InvariantCulture);
             }
 
             // Pasting back onto the layer the element was copied from shifts it by 15 on both
@@ -107,13 +107,13 @@ namespace SellaNex.Composer.Services
             // keeps the stored position.
             if (refContainer == OriginalLayer)
             {
-                m.X += 15;
-                m.Y += 15;
+                position.X += 15;
+                position.Y += 15;
             }
 
             if (ServicesLocator.HasService<IPresentationService>())
             {
-                ServicesLocator.Resolve<IPresentationService>().AddCollectionModelToINamedModelWithPosition(m_refPastedGroup, refContainer as CompositeModel, m, 0, 0);
+                ServicesLocator.Resolve<IPresentationService>().AddCollectionModelToINamedModelWithPosition(m_refPastedGroup, refContainer as CompositeModel, position, 0, 0);
                 //then link eventual inner VisualModels to their appropriate visual parents
                 var childVC = m_refPastedGroup.VisualContext;
                 if (ServicesLocator.HasService<IDesignCompositeManager>())

@@ -983,11 +983,11 @@ namespace SellaNex.Composer.Services
 
                         if (refNamedValueViewVM is NamedValueViewForEditionVM)
                         {
-                            NamedValueViewForEditionVM tmp = refNamedValueViewVM as NamedValueViewForEditionVM;
-                            if (tmp.BindingServiceClient != null && tmp.NamedValue != null)
+                            NamedValueViewForEditionVM refEditionVM = refNamedValueViewVM as NamedValueViewForEditionVM;
+                            if (refEditionVM.BindingServiceClient != null && refEditionVM.NamedValue != null)
                             {
-                                tmp.BindingServiceClient.SetBindingTarget(null);
-                                tmp.BindingServiceClient.SetBindingTarget(tmp.NamedValue);
+                                refEditionVM.BindingServiceClient.SetBindingTarget(null);
+                                refEditionVM.BindingServiceClient.SetBindingTarget(refEditionVM.NamedValue);
                             }
                         }
                         bindingServiceClientEmpty.SetBindingSource(target.NamedValue);

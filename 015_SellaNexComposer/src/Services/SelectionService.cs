@@ -1373,9 +1373,9 @@ namespace SellaNex.Composer.Services
                 if (refAssetModel.Parent is VisualCollectionItemProviderModel ||
                     refAssetModel.Parent is DataSourceCollectionItemProviderModel)
                 {
-                    IFWTreeViewModel r = refAssetModel.Parent;
-                    if (r.Parent is INamedModel)
-                        return r.Parent as INamedModel;
+                    IFWTreeViewModel refItemProvider = refAssetModel.Parent;
+                    if (refItemProvider.Parent is INamedModel)
+                        return refItemProvider.Parent as INamedModel;
                 }
                 //parent is VisualPropertyValueModel or ResourcePropertyValueModel
                 //goto grand parent

@@ -253,10 +253,10 @@ namespace SellaNex.Composer.Common.ViewModel
             get { return m_refRemoteTarget; }
             set
             {
-                var tmp = m_refRemoteTarget;
+                var oldValue = m_refRemoteTarget;
                 this.m_refRemoteTarget = value;
                 this.NotifyPropertyChanged("RemoteTarget");
-                this.HandleRemoteTargetChanged(tmp, this.m_refRemoteTarget);
+                this.HandleRemoteTargetChanged(oldValue, this.m_refRemoteTarget);
             }
         }
 

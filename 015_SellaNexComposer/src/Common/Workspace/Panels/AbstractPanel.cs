@@ -47,16 +47,16 @@ namespace SellaNex.Composer.Common.Workspace.Panels
                 // the field is assigned, then the Handle hook runs, and only then come
                 // PropertyChanged and the typed event. Handle hooks therefore already see the new
                 // value through the property, and listeners see a fully updated panel.
-                PanelSettings refTmp = m_refSettings;
+                PanelSettings refOldValue = m_refSettings;
 
                 // The default rule rejects an assignment of the same reference, so re-setting the
                 // current settings neither re-subscribes nor raises events.
-                if (ValidateSettingsChange(refTmp, value))
+                if (ValidateSettingsChange(refOldValue, value))
                 {
                     m_refSettings = value;
-                    HandleSettingsChanged(refTmp, m_refSettings);
+                    HandleSettingsChanged(refOldValue, m_refSettings);
                     NotifyPropertyChanged("Settings");
-                    RaiseSettingsChanged(refTmp, m_refSettings);
+                    RaiseSettingsChanged(refOldValue, m_refSettings);
                 }
             }
         }
@@ -112,14 +112,14 @@ namespace SellaNex.Composer.Common.Workspace.Panels
             get { return m_refWorkspaceState; }
             set
             {
-                ComposerState refTmp = m_refWorkspaceState;
+                ComposerState refOldValue = m_refWorkspaceState;
 
-                if (ValidateWorkspaceStateChange(refTmp, value))
+                if (ValidateWorkspaceStateChange(refOldValue, value))
                 {
                     m_refWorkspaceState = value;
-                    HandleWorkspaceStateChanged(refTmp, m_refWorkspaceState);
+                    HandleWorkspaceStateChanged(refOldValue, m_refWorkspaceState);
                     NotifyPropertyChanged("WorkspaceState");
-                    RaiseWorkspaceStateChanged(refTmp, m_refWorkspaceState);
+                    RaiseWorkspaceStateChanged(refOldValue, m_refWorkspaceState);
                 }
             }
         }
@@ -189,14 +189,14 @@ namespace SellaNex.Composer.Common.Workspace.Panels
             get { return m_refHelp; }
             protected set
             {
-                PanelHelpVM refTmp = m_refHelp;
+                PanelHelpVM refOldValue = m_refHelp;
 
-                if (ValidateHelpChange(refTmp, value))
+                if (ValidateHelpChange(refOldValue, value))
                 {
                     m_refHelp = value;
-                    HandleHelpChanged(refTmp, m_refHelp);
+                    HandleHelpChanged(refOldValue, m_refHelp);
                     NotifyPropertyChanged("Help");
-                    RaiseHelpChanged(refTmp, m_refHelp);
+                    RaiseHelpChanged(refOldValue, m_refHelp);
                 }
             }
         }
@@ -239,14 +239,14 @@ namespace SellaNex.Composer.Common.Workspace.Panels
             get { return m_refIsVisible; }
             set
             {
-                bool refTmp = m_refIsVisible;
+                bool refOldValue = m_refIsVisible;
 
-                if (ValidateIsVisibleChange(refTmp, value))
+                if (ValidateIsVisibleChange(refOldValue, value))
                 {
                     m_refIsVisible = value;
-                    HandleIsVisibleChanged(refTmp, m_refIsVisible);
+                    HandleIsVisibleChanged(refOldValue, m_refIsVisible);
                     NotifyPropertyChanged("IsVisible");
-                    RaiseIsVisibleChanged(refTmp, m_refIsVisible);
+                    RaiseIsVisibleChanged(refOldValue, m_refIsVisible);
                 }
             }
         }
@@ -306,14 +306,14 @@ namespace SellaNex.Composer.Common.Workspace.Panels
             get { return m_refIsEnabled; }
             set
             {
-                bool refTmp = m_refIsEnabled;
+                bool refOldValue = m_refIsEnabled;
 
-                if (ValidateIsEnabledChange(refTmp, value))
+                if (ValidateIsEnabledChange(refOldValue, value))
                 {
                     m_refIsEnabled = value;
-                    HandleIsEnabledChanged(refTmp, m_refIsEnabled);
+                    HandleIsEnabledChanged(refOldValue, m_refIsEnabled);
                     NotifyPropertyChanged("IsEnabled");
-                    RaiseIsEnabledChanged(refTmp, m_refIsEnabled);
+                    RaiseIsEnabledChanged(refOldValue, m_refIsEnabled);
                 }
             }
         }
@@ -349,14 +349,14 @@ namespace SellaNex.Composer.Common.Workspace.Panels
             get { return m_refIsFocused; }
             set
             {
-                bool refTmp = m_refIsFocused;
+                bool refOldValue = m_refIsFocused;
 
-                if (ValidateIsFocusedChange(refTmp, value))
+                if (ValidateIsFocusedChange(refOldValue, value))
                 {
                     m_refIsFocused = value;
-                    HandleIsFocusedChanged(refTmp, m_refIsFocused);
+                    HandleIsFocusedChanged(refOldValue, m_refIsFocused);
                     NotifyPropertyChanged("IsFocused");
-                    RaiseIsFocusedChanged(refTmp, m_refIsFocused);
+                    RaiseIsFocusedChanged(refOldValue, m_refIsFocused);
                 }
             }
         }
@@ -400,14 +400,14 @@ namespace SellaNex.Composer.Common.Workspace.Panels
             get { return m_refIsDockingEnabled; }
             protected set
             {
-                bool refTmp = m_refIsDockingEnabled;
+                bool refOldValue = m_refIsDockingEnabled;
 
-                if (ValidateIsDockingEnabledChange(refTmp, value))
+                if (ValidateIsDockingEnabledChange(refOldValue, value))
                 {
                     m_refIsDockingEnabled = value;
-                    HandleIsDockingEnabledChanged(refTmp, m_refIsDockingEnabled);
+                    HandleIsDockingEnabledChanged(refOldValue, m_refIsDockingEnabled);
                     NotifyPropertyChanged("IsDockingEnabled");
-                    RaiseIsDockingEnabledChanged(refTmp, m_refIsDockingEnabled);
+                    RaiseIsDockingEnabledChanged(refOldValue, m_refIsDockingEnabled);
                 }
             }
         }
@@ -458,14 +458,14 @@ namespace SellaNex.Composer.Common.Workspace.Panels
             get { return m_refNotificationCount; }
             protected set
             {
-                int refTmp = m_refNotificationCount;
+                int refOldValue = m_refNotificationCount;
 
-                if (ValidateNotificationCountChange(refTmp, value))
+                if (ValidateNotificationCountChange(refOldValue, value))
                 {
                     m_refNotificationCount = value;
-                    HandleNotificationCountChanged(refTmp, m_refNotificationCount);
+                    HandleNotificationCountChanged(refOldValue, m_refNotificationCount);
                     NotifyPropertyChanged("NotificationCount");
-                    RaiseNotificationCountChanged(refTmp, m_refNotificationCount);
+                    RaiseNotificationCountChanged(refOldValue, m_refNotificationCount);
                 }
             }
         }
@@ -508,14 +508,14 @@ namespace SellaNex.Composer.Common.Workspace.Panels
             get { return m_refIsTemporaryModeEnabled; }
             protected set
             {
-                bool refTmp = m_refIsTemporaryModeEnabled;
+                bool refOldValue = m_refIsTemporaryModeEnabled;
 
-                if (ValidateIsTemporaryModeEnabledChange(refTmp, value))
+                if (ValidateIsTemporaryModeEnabledChange(refOldValue, value))
                 {
                     m_refIsTemporaryModeEnabled = value;
-                    HandleIsTemporaryModeEnabledChanged(refTmp, m_refIsTemporaryModeEnabled);
+                    HandleIsTemporaryModeEnabledChanged(refOldValue, m_refIsTemporaryModeEnabled);
                     NotifyPropertyChanged("IsTemporaryModeEnabled");
-                    RaiseIsTemporaryModeEnabledChanged(refTmp, m_refIsTemporaryModeEnabled);
+                    RaiseIsTemporaryModeEnabledChanged(refOldValue, m_refIsTemporaryModeEnabled);
                 }
             }
         }
@@ -554,14 +554,14 @@ namespace SellaNex.Composer.Common.Workspace.Panels
             get { return m_refCanBeMinimized; }
             protected set
             {
-                bool refTmp = m_refCanBeMinimized;
+                bool refOldValue = m_refCanBeMinimized;
 
-                if (ValidateCanBeMinimizedChange(refTmp, value))
+                if (ValidateCanBeMinimizedChange(refOldValue, value))
                 {
                     m_refCanBeMinimized = value;
-                    HandleCanBeMinimizedChanged(refTmp, m_refCanBeMinimized);
+                    HandleCanBeMinimizedChanged(refOldValue, m_refCanBeMinimized);
                     NotifyPropertyChanged("CanBeMinimized");
-                    RaiseCanBeMinimizedChanged(refTmp, m_refCanBeMinimized);
+                    RaiseCanBeMinimizedChanged(refOldValue, m_refCanBeMinimized);
                 }
             }
         }
@@ -619,14 +619,14 @@ namespace SellaNex.Composer.Common.Workspace.Panels
             get { return m_refAnimateVisibility; }
             set
             {
-                bool refTmp = m_refAnimateVisibility;
+                bool refOldValue = m_refAnimateVisibility;
 
-                if (ValidateAnimateVisibilityChange(refTmp, value))
+                if (ValidateAnimateVisibilityChange(refOldValue, value))
                 {
                     m_refAnimateVisibility = value;
-                    HandleAnimateVisibilityChanged(refTmp, m_refAnimateVisibility);
+                    HandleAnimateVisibilityChanged(refOldValue, m_refAnimateVisibility);
                     NotifyPropertyChanged("AnimateVisibility");
-                    RaiseAnimateVisibilityChanged(refTmp, m_refAnimateVisibility);
+                    RaiseAnimateVisibilityChanged(refOldValue, m_refAnimateVisibility);
                 }
             }
         }
@@ -718,14 +718,14 @@ namespace SellaNex.Composer.Common.Workspace.Panels
             get { return m_refShowCommand; }
             protected set
             {
-                IFWDelegateCommand refTmp = m_refShowCommand;
+                IFWDelegateCommand refOldValue = m_refShowCommand;
 
-                if (ValidateShowCommandChange(refTmp, value))
+                if (ValidateShowCommandChange(refOldValue, value))
                 {
                     m_refShowCommand = value;
-                    HandleShowCommandChanged(refTmp, m_refShowCommand);
+                    HandleShowCommandChanged(refOldValue, m_refShowCommand);
                     NotifyPropertyChanged("ShowCommand");
-                    RaiseShowCommandChanged(refTmp, m_refShowCommand);
+                    RaiseShowCommandChanged(refOldValue, m_refShowCommand);
                 }
             }
         }
@@ -762,14 +762,14 @@ namespace SellaNex.Composer.Common.Workspace.Panels
             get { return m_refHideCommand; }
             protected set
             {
-                IFWDelegateCommand refTmp = m_refHideCommand;
+                IFWDelegateCommand refOldValue = m_refHideCommand;
 
-                if (ValidateHideCommandChange(refTmp, value))
+                if (ValidateHideCommandChange(refOldValue, value))
                 {
                     m_refHideCommand = value;
-                    HandleHideCommandChanged(refTmp, m_refHideCommand);
+                    HandleHideCommandChanged(refOldValue, m_refHideCommand);
                     NotifyPropertyChanged("HideCommand");
-                    RaiseHideCommandChanged(refTmp, m_refHideCommand);
+                    RaiseHideCommandChanged(refOldValue, m_refHideCommand);
                 }
             }
         }
@@ -806,14 +806,14 @@ namespace SellaNex.Composer.Common.Workspace.Panels
             get { return m_refToggleVisibilityCommand; }
             protected set
             {
-                IFWDelegateCommand refTmp = m_refToggleVisibilityCommand;
+                IFWDelegateCommand refOldValue = m_refToggleVisibilityCommand;
 
-                if (ValidateToggleVisibilityCommandChange(refTmp, value))
+                if (ValidateToggleVisibilityCommandChange(refOldValue, value))
                 {
                     m_refToggleVisibilityCommand = value;
-                    HandleToggleVisibilityCommandChanged(refTmp, m_refToggleVisibilityCommand);
+                    HandleToggleVisibilityCommandChanged(refOldValue, m_refToggleVisibilityCommand);
                     NotifyPropertyChanged("ToggleVisibilityCommand");
-                    RaiseToggleVisibilityCommandChanged(refTmp, m_refToggleVisibilityCommand);
+                    RaiseToggleVisibilityCommandChanged(refOldValue, m_refToggleVisibilityCommand);
                 }
             }
         }
