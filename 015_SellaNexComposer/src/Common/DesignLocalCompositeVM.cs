@@ -645,11 +645,10 @@ namespace SellaNex.Composer.Common
         public DesignPropertyVM GetProperty(string strPropertyFamily, string strPropertyName)
         {
             // Unlike the single-name overload, this one requires Properties to be non-null.
-            DesignPropertyVM value = Properties.Where(item 
+            return Properties.Where(item 
                 => (item.Definition != null) &&
                     ((item.Definition as DesignPropertyDefinitionVM).Family == strPropertyFamily) && 
                     (item.Definition.Name == strPropertyName)).FirstOrDefault();
-            return value;
         }
 
         public DesignPropertyVM GetProperty(string strPropertyName)

@@ -277,9 +277,7 @@ namespace SellaNex.Composer.Common
         {
             // Returns the first match when several properties share a name, and null when none do;
             // every item must have a non-null Definition.
-            DesignPropertyVM dspPropertyToAcquire =
-                   Properties.Where(item => item.Definition.Name == strPropertyName).FirstOrDefault();
-            return dspPropertyToAcquire;
+            return Properties.Where(item => item.Definition.Name == strPropertyName).FirstOrDefault();
         }
         
         /// <summary>

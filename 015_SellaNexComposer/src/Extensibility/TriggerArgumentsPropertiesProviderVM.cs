@@ -254,9 +254,7 @@ namespace SellaNex.Composer.Extensibility
         /// </summary>
         public DesignPropertyVM GetProperty(string strPropertyName)
         {
-            DesignPropertyVM property =
-                Properties.Where(item => item.Definition.Name == strPropertyName).FirstOrDefault();
-            return property;
+            return Properties.Where(item => item.Definition.Name == strPropertyName).FirstOrDefault();
         }
 
         public DesignPropertyVM GetPropertyForBindingPath(string strPropertyPath, string strReferenceTag)

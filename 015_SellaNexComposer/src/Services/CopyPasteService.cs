@@ -1335,12 +1335,11 @@ namespace SellaNex.Composer.Services
                         if (lstRoots.Count() == 1)
                         {
                             var refCommonParent = lstRoots.First();
-                            var lstTemp = dicNotConsolidated.
+                            return dicNotConsolidated.
                                           Select(item => item).
                                           OrderBy(item => refCommonParent.Providers.IndexOf(item.Key.Parent as CollectionItemProviderModel)).
                                           Select(item => item.Value).
                                           ToList();
-                            return lstTemp;
                         }
                     }
                 }

@@ -99,9 +99,8 @@ namespace SellaNex.Composer.Services
         {
             // Returns the first item whose token matches, or null when none does; duplicate tokens
             // shadow later ones.
-            MainMenuItemInfos itemInfos = refMainMenuItems.Find(delegate(MainMenuItemInfos menuItem)
+            return refMainMenuItems.Find(delegate(MainMenuItemInfos menuItem)
                                 { return menuItem.Token == strToken; });    
-            return itemInfos;
         }
 
         /// <summary>

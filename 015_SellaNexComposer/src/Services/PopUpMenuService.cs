@@ -136,9 +136,8 @@ namespace SellaNex.Composer.Services
         {
             // Matching is by header text, so the first item with that header wins when headers
             // repeat.
-            PopUpMenuItemInfos itemInfos = refMainMenuItems.Find(delegate(PopUpMenuItemInfos menuItem)
+            return refMainMenuItems.Find(delegate(PopUpMenuItemInfos menuItem)
                                 { return menuItem.Header == strHeader; });
-            return itemInfos;
         }
 
         /// <summary>
