@@ -277,7 +277,7 @@ namespace SellaNex.Composer.Extensibility
         /// The order matters here. Setting the trigger to null clears the list through the
         /// still-attached handlers, releasing the item references and then the trigger reference.
         /// Only after that is the collection detached by setting it to null, and Properties must
-        /// still be non-null at line 246.
+        /// still be non-null when it is cleared.
         /// </summary>
         public override void Dispose()
         {

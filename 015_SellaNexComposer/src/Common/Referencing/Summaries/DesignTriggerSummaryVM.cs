@@ -184,8 +184,8 @@ namespace SellaNex.Composer.Common.Referencing.Summaries
 
         protected void RaiseTriggerArgumentsSummariesChanged(IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM> refOldValue, IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM> refNewValue)
         {
-            // The field is read twice, once for the null test and once for the call. Lines 236 and
-            // 296 do the same.
+            // The field is read twice, once for the null test and once for the call.
+            // RaiseActionsChanged and RaiseConditionsChanged do the same.
             if (_TriggerArgumentsSummariesChanged != null)
             {
                 _TriggerArgumentsSummariesChanged(this, new IFWPropertyChangedEventArgs<IFWSynchronizedCollection<DesignTriggerArgumentVM, DesignTriggerArgumentReferenceSummaryVM>>(refOldValue, refNewValue));
