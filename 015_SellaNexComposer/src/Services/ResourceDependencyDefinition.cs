@@ -13,13 +13,10 @@ namespace SellaNex.Composer.Services
         public long Length { get; protected set; }
         public DateTime? LastModificationDate { get; protected set; }
 
-        /// <summary>
-        /// Despite its name, strLength is a numeric size, not a string.
-        /// </summary>
-        public ResourceDependencyDefinition(string strURI, long strLength, DateTime? refLastModificationDate)
+        public ResourceDependencyDefinition(string strURI, long lLength, DateTime? refLastModificationDate)
         {
             URI = strURI;
-            Length = strLength;
+            Length = lLength;
             LastModificationDate = refLastModificationDate;
         }
     }
