@@ -710,14 +710,14 @@ namespace SellaNex.Composer.Common.ViewModel
                 // This check only runs for a name that is not blank, so First() always has a
                 // character to read.
                 bool bIsStartWithDigit = Char.IsDigit(strNewName.First());
-                // Despite the name, this flag is true when the name has more than 32 characters. A
-                // 32-character name passes and a 33-character name fails.
-                bool bIsLt31Char = (strNewName.Count() > 32);
+                // True when the name has more than 32 characters. A 32-character name passes and
+                // a 33-character name fails.
+                bool bIsLongerThan32Chars = (strNewName.Count() > 32);
 
                 // A name is accepted only when it is unused, not reserved, made only of allowed
                 // characters, does not start with a digit and is at most 32 characters long.
                 if (refParamModel == null && !bInExclusionList
-                    && (bNormalizeByteName && !bIsStartWithDigit && !bIsLt31Char))
+                    && (bNormalizeByteName && !bIsStartWithDigit && !bIsLongerThan32Chars))
                 {
                     // A true bIsParameterCreated with an existing model is a rename. The model and
                     // its matching argument definition are renamed in place, so the editor is
@@ -792,7 +792,7 @@ namespace SellaNex.Composer.Common.ViewModel
                     {
                         refEditor.ErrorMessage = "A parameter name can't start with a digit character.";
                     }
-                    else if (bIsLt31Char)
+                    else if (bIsLongerThan32Chars)
                     {
                         refEditor.ErrorMessage = "A parameter name can't be longer than 32 characters.";
                     }
