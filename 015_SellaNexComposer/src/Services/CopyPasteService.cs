@@ -1187,8 +1187,8 @@ namespace SellaNex.Composer.Services
             if (this.m_refSelectionService.Selection.Count() > 0)
             {
                 Dictionary<DesignLocalVisualVM, System.Windows.Point> dicMovements = new Dictionary<DesignLocalVisualVM, System.Windows.Point>();
-                // For vertical spreading this holds the sum of heights, despite its name.
-                double dSumOfWidths = 0;
+                // The sum of widths for horizontal spreading, of heights for vertical spreading.
+                double dSumOfSizes = 0;
                 List<KeyValuePair<DesignLocalVisualVM, Rect>> lstBoundingBoxes = new List<KeyValuePair<DesignLocalVisualVM, Rect>>();
                 foreach (var designVisual in lstDesignVisuals)
                 {
@@ -1198,11 +1198,11 @@ namespace SellaNex.Composer.Services
                         lstBoundingBoxes.Add(new KeyValuePair<DesignLocalVisualVM, Rect>(designVisual, refBoundingBox));
                         if (eSpreadingType == SpreadSpacingsTypes.eHorizontalSpreadSpacings)
                         {
-                            dSumOfWidths += refBoundingBox.Width;
+                            dSumOfSizes += refBoundingBox.Width;
                         }
                         else if (eSpreadingType == SpreadSpacingsTypes.eVerticalSpreadSpacings)
                         {
-                            dSumOfWidths += refBoundingBox.Height;
+                            dSumOfSizes += refBoundingBox.Height;
                         }
                     }
                 }
@@ -1235,7 +1235,7 @@ namespace SellaNex.Composer.Services
                         // (width 20) and Left 90 (width 10) give an extent of 100 and widths of
                         // 40, so each gap is 30. The middle box moves from Left 50 to 40, an
                         // offset of -10.
-                        dSpreadSpacings = (dNetContent - dSumOfWidths) / (lstBoundingBoxes.Count() - 1);
+                        dSpreadSpacings = (dNetContent - dSumOfSizes) / (lstBoundingBoxes.Count() - 1);
                         var refCurrent = refFirst.Value;
                         dPosition = refCurrent.Right + dSpreadSpacings;
                     }
@@ -1243,7 +1243,7 @@ namespace SellaNex.Composer.Services
                     {
                         var refCurrentRect = refLast.Value;
                         dNetContent = refCurrentRect.Bottom - refFirst.Value.Top;
-                        dSpreadSpacings = (dNetContent - dSumOfWidths) / (lstBoundingBoxes.Count() - 1);
+                        dSpreadSpacings = (dNetContent - dSumOfSizes) / (lstBoundingBoxes.Count() - 1);
                         dPosition = refFirst.Value.Bottom + dSpreadSpacings;
                     }
 
