@@ -790,7 +790,7 @@ namespace SellaNex.Composer.Common
 
 
 
-                int n = 0;
+                int nColumnIndex = 0;
                 // This loop walks the bindable-only list built above.
                 foreach (DesignPropertyDefinitionVM refDescriptorProp in lstProperties)
                 {
@@ -813,9 +813,9 @@ namespace SellaNex.Composer.Common
                     refProvider.Visual = CreateVisualForProperty(refDescriptorProp.Name, refDescriptorProp.BindingName, refDescriptorProp.ValueType, refExternalAsset, strPropertyPath, valueSample, nSizes - 4, nHeight);
 
                     // The X and Y values are column centres within the group. Example: with nSizes
-                    // 200 and nHeight 50, the third column (n = 2) sits at X = 2 * 200 + 100 = 500
+                    // 200 and nHeight 50, the third column (nColumnIndex = 2) sits at X = 2 * 200 + 100 = 500
                     // and Y = 25.
-                    int nX = n * nSizes + nSizes / 2;
+                    int nX = nColumnIndex * nSizes + nSizes / 2;
                     int nY = nHeight / 2;
 
                     refProvider.Visual.Container = "Resize";
@@ -824,7 +824,7 @@ namespace SellaNex.Composer.Common
 
                     refContainerModel.Providers.Add(refProvider);
 
-                    n++;
+                    nColumnIndex++;
                 }
 
                 return refContainerModel;

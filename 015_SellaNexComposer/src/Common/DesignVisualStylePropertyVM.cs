@@ -495,10 +495,10 @@ namespace SellaNex.Composer.Common
             {
                 if (refPropertyModel.Value is ValuePropertyValueModel)
                 {
-                    double d = 0;
-                    if (IFWMathHelper.TryConvertToDouble((refPropertyModel.Value as ValuePropertyValueModel).ExplicitValue, out d, CultureInfo.InvariantCulture, NumberStyles.Any))
+                    double dValue = 0;
+                    if (IFWMathHelper.TryConvertToDouble((refPropertyModel.Value as ValuePropertyValueModel).ExplicitValue, out dValue, CultureInfo.InvariantCulture, NumberStyles.Any))
                     {
-                        return d;
+                        return dValue;
                     }
                 }
                 else if (refPropertyModel.Value is VisualPropertyValueModel)

@@ -20,18 +20,18 @@ namespace SellaNex.Composer.Common.Workspace.Settings
             }
             set
             {
-                bool c = m_refHasBeenRead;
+                bool refOldValue = m_refHasBeenRead;
                 // A request equal to the current value is dropped here, so no hook or notification
                 // runs for it. An override may also refuse real changes.
-                if (this.ValidateHasBeenReadChange(c, value))
+                if (this.ValidateHasBeenReadChange(refOldValue, value))
                 {
                     m_refHasBeenRead = value;
                     // The field is already updated here, so an override of the hook reads the new
                     // value. Notifications follow it in this order: the general property-changed
                     // first, then the typed event with the old and new values.
-                    this.HandleHasBeenReadChanged(c, this.m_refHasBeenRead);
+                    this.HandleHasBeenReadChanged(refOldValue, this.m_refHasBeenRead);
                     this.NotifyPropertyChanged("HasBeenRead");
-                    this.RaiseHasBeenReadChanged(c, this.m_refHasBeenRead);
+                    this.RaiseHasBeenReadChanged(refOldValue, this.m_refHasBeenRead);
                 }
             }
         }
@@ -95,16 +95,16 @@ namespace SellaNex.Composer.Common.Workspace.Settings
             }
             set
             {
-                bool c = m_refIsVisible;
-                if (this.ValidateIsVisibleChange(c, value))
+                bool refOldValue = m_refIsVisible;
+                if (this.ValidateIsVisibleChange(refOldValue, value))
                 {
                     m_refIsVisible = value;
                     // The field is assigned before the hook runs so that the hook, and anything it
                     // sets, reads the new value. The hook then runs before the notifications, so
                     // its side effects fire first.
-                    this.HandleIsVisibleChanged(c, this.m_refIsVisible);
+                    this.HandleIsVisibleChanged(refOldValue, this.m_refIsVisible);
                     this.NotifyPropertyChanged("IsVisible");
-                    this.RaiseIsVisibleChanged(c, this.m_refIsVisible);
+                    this.RaiseIsVisibleChanged(refOldValue, this.m_refIsVisible);
                 }
             }
         }
