@@ -1652,7 +1652,7 @@ namespace SellaNex.Composer.Common
 
                 if (designCatalog != null && refExternalAssetsDescriptors != null && (refExternalAssetsDescriptors.Count > 0))
                 {
-                    string tmpStr = string.Empty;
+                    string strSheetSizes = string.Empty;
                     foreach (var desc in refExternalAssetsDescriptors)
                     {
                         DesignLocalExternalAssetVM externalAsset = this.GetExternalAssetByOriginalName(desc.Summary.Name);
@@ -1670,11 +1670,11 @@ namespace SellaNex.Composer.Common
                                     nbColumns = excelSheet.ColumnHeaders.Count;
 
                                 var nbRows = excelSheet.Count;
-                                tmpStr += " | " + nbColumns + "columns x " + nbRows + "rows";
+                                strSheetSizes += " | " + nbColumns + "columns x " + nbRows + "rows";
                             }
                         }
                     }
-                    strRes += tmpStr;
+                    strRes += strSheetSizes;
                 }
             }
 

@@ -497,10 +497,10 @@ namespace SellaNex.Composer.Common
                     // Children are deleted without prompting; the selectable each one returns is
                     // only released, because the selection after this removal was already chosen
                     // above.
-                    var vrefSelectionAfterRemove2 = vrefSequenceItem.Delete("DLSeq_Del", isPopupAllowed: false);
-                    if (vrefSelectionAfterRemove2 != null)
+                    var vrefChildSelectionAfterRemove = vrefSequenceItem.Delete("DLSeq_Del", isPopupAllowed: false);
+                    if (vrefChildSelectionAfterRemove != null)
                     {
-                        vrefSelectionAfterRemove2.RemoveReference("DLSeq_Del");
+                        vrefChildSelectionAfterRemove.RemoveReference("DLSeq_Del");
                     }
                 }
             }

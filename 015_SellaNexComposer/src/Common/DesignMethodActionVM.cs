@@ -114,11 +114,11 @@ namespace SellaNex.Composer.Common
 
                                         foreach (var strPropertyName in refInfos.ImpactedProperties)
                                         {
-                                            object refTmpValue = null;
+                                            object refInitialValue = null;
                                             // Values are read before StartActionPreview so the map
                                             // holds the state before animation.
-                                            refRuntimeController.GetCompositeProperty(runtimeTargetId, (this.m_refModel as SellaNex.Presentation.Model.Actions.InvokeServiceModel).Type, strPropertyName, out refTmpValue);
-                                            m_mapAnimatedPropertiesInitialValuesPool[strPropertyName] = refTmpValue;
+                                            refRuntimeController.GetCompositeProperty(runtimeTargetId, (this.m_refModel as SellaNex.Presentation.Model.Actions.InvokeServiceModel).Type, strPropertyName, out refInitialValue);
+                                            m_mapAnimatedPropertiesInitialValuesPool[strPropertyName] = refInitialValue;
                                         }
                                     }
                                     #endregion

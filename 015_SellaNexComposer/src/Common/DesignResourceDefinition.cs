@@ -1582,22 +1582,22 @@ using Microsoft.Windows.Controls;
             // trailing "\" uses the segment before it, e.g. "C:\pics\" gives "pics".
             if (strPath.StartsWith("/"))
             {
-                string[] tmpArray = strPath.Split('/');
-                string strTmp = tmpArray[(tmpArray.Length - 1)];
+                string[] strSegments = strPath.Split('/');
+                string strLastSegment = strSegments[(strSegments.Length - 1)];
 
-                strName = strTmp.Replace("/", "");
+                strName = strLastSegment.Replace("/", "");
             }
             else
             {
-                string[] tmpArray = strPath.Split('\\');
-                string strTmp = tmpArray[(tmpArray.Length - 1)];
+                string[] strSegments = strPath.Split('\\');
+                string strLastSegment = strSegments[(strSegments.Length - 1)];
 
-                if (strTmp.Length == 0)
+                if (strLastSegment.Length == 0)
                 {
                     // A bare "\" has only empty segments, so this yields an empty name.
-                    strTmp = tmpArray[(tmpArray.Length - 2)];
+                    strLastSegment = strSegments[(strSegments.Length - 2)];
                 }
-                strName = strTmp.Replace("\\", "");
+                strName = strLastSegment.Replace("\\", "");
             }
 
             return strName;

@@ -1428,11 +1428,11 @@ namespace SellaNex.Composer.Common
             // tag, so a property is disposed only once every caller has released it.
             if (m_mapPropertyNamesToProperties.ContainsKey(strBindingName))
             {
-                DesignTriggerPropertyVM refDesignTriggerPropertyVM1 = m_mapPropertyNamesToProperties[strBindingName];
+                DesignTriggerPropertyVM refCachedTriggerPropertyVM = m_mapPropertyNamesToProperties[strBindingName];
 
-                refDesignTriggerPropertyVM1.AddReference(strReferenceTag);
+                refCachedTriggerPropertyVM.AddReference(strReferenceTag);
 
-                return refDesignTriggerPropertyVM1;
+                return refCachedTriggerPropertyVM;
             }
 
             // Returns null when the definition has no property with this binding name. This

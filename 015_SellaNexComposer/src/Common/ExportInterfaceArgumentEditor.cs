@@ -86,11 +86,11 @@ namespace SellaNex.Composer.Common
                 else
                 {
                     var lRes = ServicesLocator.Resolve<IPlayerPerspectiveProviderService>().PlayerPerspectiveProvider.RuntimeController;
-                    var lTmp = lRes.GetAvailableExportInterfaces();
+                    var lInterfaces = lRes.GetAvailableExportInterfaces();
                     // Looked up by name, so the first interface with a matching name wins. A name
                     // that is no longer available stores nothing, yet the selection still shows
                     // it.
-                    var lInterface = lTmp.FirstOrDefault(ia => ia.Name == refNewValue);
+                    var lInterface = lInterfaces.FirstOrDefault(ia => ia.Name == refNewValue);
 
                     if (lInterface != null)
                     {

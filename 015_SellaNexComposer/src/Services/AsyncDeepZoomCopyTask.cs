@@ -76,13 +76,13 @@ namespace SellaNex.Composer.Services
                             }
 
                             // An optional "<base>_images" folder is copied the same way.
-                            string strSourceSubFolder2 = System.IO.Path.Combine(dispatcherFi.DirectoryName,
+                            string strSourceImagesSubFolder = System.IO.Path.Combine(dispatcherFi.DirectoryName,
                                 System.IO.Path.GetFileNameWithoutExtension(dispatcherFi.Name) + "_images");
 
-                            if (Directory.Exists(strSourceSubFolder2))
+                            if (Directory.Exists(strSourceImagesSubFolder))
                             {
                                 string destSubFolder = System.IO.Path.Combine(strDestinationFolder, strDeepZoomname + "_images");
-                                CopyFolder(strSourceSubFolder2, destSubFolder);
+                                CopyFolder(strSourceImagesSubFolder, destSubFolder);
                             }
                         }
 

@@ -39,7 +39,7 @@ namespace SellaNex.Composer.Common.ViewModel
             {
                 // The old value is kept so the handler and the event both receive the old and new
                 // collections.
-                var refTmp = m_refSpaces;
+                var refOldValue = m_refSpaces;
                 if (m_refSpaces == value)
                 {
                     return;
@@ -49,9 +49,9 @@ namespace SellaNex.Composer.Common.ViewModel
                 // notification, then the typed event, so subscribers see any side effects of the
                 // handler.
                 m_refSpaces = value;
-                this.HandleSpacesChanged(refTmp, m_refSpaces);
+                this.HandleSpacesChanged(refOldValue, m_refSpaces);
                 this.NotifyPropertyChanged("Spaces");
-                this.RaiseSpacesChanged(refTmp, m_refSpaces);
+                this.RaiseSpacesChanged(refOldValue, m_refSpaces);
             }
         }
 
@@ -89,7 +89,7 @@ namespace SellaNex.Composer.Common.ViewModel
 
             set
             {
-                var refTmp = m_refSelectedSpace;
+                var refOldValue = m_refSelectedSpace;
                 if (m_refSelectedSpace == value)
                 {
                     return;
@@ -98,9 +98,9 @@ namespace SellaNex.Composer.Common.ViewModel
                 // Assigning the field before the handler lets HandleSelectedSpaceChanged write the
                 // new target to the action before bindings and subscribers are notified.
                 m_refSelectedSpace = value;
-                this.HandleSelectedSpaceChanged(refTmp, m_refSelectedSpace);
+                this.HandleSelectedSpaceChanged(refOldValue, m_refSelectedSpace);
                 this.NotifyPropertyChanged("SelectedSpace");
-                this.RaiseSelectedSpaceChanged(refTmp, m_refSelectedSpace);
+                this.RaiseSelectedSpaceChanged(refOldValue, m_refSelectedSpace);
             }
         }
 
@@ -146,16 +146,16 @@ namespace SellaNex.Composer.Common.ViewModel
 
             set
             {
-                var refTmp = m_refTransitions;
+                var refOldValue = m_refTransitions;
                 if (m_refTransitions == value)
                 {
                     return;
                 }
 
                 m_refTransitions = value;
-                this.HandleTransitionsChanged(refTmp, m_refTransitions);
+                this.HandleTransitionsChanged(refOldValue, m_refTransitions);
                 this.NotifyPropertyChanged("Transitions");
-                this.RaiseTransitionsChanged(refTmp, m_refTransitions);
+                this.RaiseTransitionsChanged(refOldValue, m_refTransitions);
             }
         }
 
