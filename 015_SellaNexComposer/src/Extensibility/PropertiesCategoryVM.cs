@@ -164,15 +164,15 @@ namespace SellaNex.Composer.Extensibility
             }
         }
 
-        protected int m_bBindingsCount;
+        protected int m_nBindingsCount;
         public int BindingsCount
         {
-            get { return m_bBindingsCount; }
+            get { return m_nBindingsCount; }
             set
             {
-                if (m_bBindingsCount != value)
+                if (m_nBindingsCount != value)
                 {
-                    m_bBindingsCount = value;
+                    m_nBindingsCount = value;
                     NotifyPropertyChanged("BindingsCount");
                 }
             }
