@@ -9,7 +9,7 @@ namespace SellaNex.Composer.Services
         /// </summary>
         string m_strState = "Waiting...";
         int m_progress;
-        bool m_strIsProgressShown;
+        bool m_bIsProgressShown;
 
         #region String Properties
 
@@ -34,8 +34,8 @@ namespace SellaNex.Composer.Services
         #region bool Properties
         public bool IsProgressShown
         {
-            get { return m_strIsProgressShown; }
-            set { m_strIsProgressShown = value; NotifyPropertyChanged("IsProgressShown"); }
+            get { return m_bIsProgressShown; }
+            set { m_bIsProgressShown = value; NotifyPropertyChanged("IsProgressShown"); }
         }
         #endregion
     }
