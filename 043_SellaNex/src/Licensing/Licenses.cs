@@ -365,7 +365,7 @@ namespace SellaNex.Licensing
             {
                 if (value == null)
                 { data = null; return; }
-                StringDictionary map = value;
+                StringDictionary map = value as StringDictionary;
                 string dataString = "";
                 foreach (string key in map.Keys)
                     dataString += string.Format(";{0}={1}", key, map[key]);
