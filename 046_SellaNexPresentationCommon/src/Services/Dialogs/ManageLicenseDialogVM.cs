@@ -160,11 +160,11 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
             short refNewLicenseFloatingStatus = -1;
 
             if (IsRetainModeSelected)
-                refNewLicenseFloatingStatus = 0;
+                refNewLicenseFloatingStatus = (short)0;
 
             // Checked after retain mode, so floating wins if both flags are set.
             if (IsFloatingModeSelected)
-                refNewLicenseFloatingStatus = 1;
+                refNewLicenseFloatingStatus = (short)1;
 
             if (m_refInitialFloatingStatus != refNewLicenseFloatingStatus)
             {
