@@ -54,8 +54,7 @@ namespace SellaNex.Controls.Common
             // NullReferenceException. The field is read twice, so a subscriber removed on another
             // thread between test and call can still cause that exception; this class relies on
             // being used from the UI thread.
-            bool flag = IsShiftPressedChanged != null;
-            if (flag)
+            if (IsShiftPressedChanged != null)
             {
                 // The typed args carry both values, so a subscriber can tell a press (false to
                 // true) from a release (true to false) without keeping its own copy of the state.
@@ -103,8 +102,7 @@ namespace SellaNex.Controls.Common
 
         protected void RaiseIsCtrlPressedChanged(bool refOldValue, bool refNewValue)
         {
-            bool flag = IsCtrlPressedChanged != null;
-            if (flag)
+            if (IsCtrlPressedChanged != null)
             {
                 IsCtrlPressedChanged.Invoke(this, new IFWPropertyChangedEventArgs<bool>(refOldValue, refNewValue));
             }
@@ -146,8 +144,7 @@ namespace SellaNex.Controls.Common
 
         protected void RaiseIsAltPressedChanged(bool refOldValue, bool refNewValue)
         {
-            bool flag = IsAltPressedChanged != null;
-            if (flag)
+            if (IsAltPressedChanged != null)
             {
                 IsAltPressedChanged.Invoke(this, new IFWPropertyChangedEventArgs<bool>(refOldValue, refNewValue));
             }
@@ -189,8 +186,7 @@ namespace SellaNex.Controls.Common
 
         protected void RaiseIsAltGrPressedChanged(bool refOldValue, bool refNewValue)
         {
-            bool flag = IsAltGrPressedChanged != null;
-            if (flag)
+            if (IsAltGrPressedChanged != null)
             {
                 IsAltGrPressedChanged.Invoke(this, new IFWPropertyChangedEventArgs<bool>(refOldValue, refNewValue));
             }
@@ -236,8 +232,7 @@ namespace SellaNex.Controls.Common
 
         protected void RaiseIsMajPressedChanged(bool refOldValue, bool refNewValue)
         {
-            bool flag = IsMajPressedChanged != null;
-            if (flag)
+            if (IsMajPressedChanged != null)
             {
                 IsMajPressedChanged.Invoke(this, new IFWPropertyChangedEventArgs<bool>(refOldValue, refNewValue));
             }
@@ -281,8 +276,7 @@ namespace SellaNex.Controls.Common
 
         protected void RaiseButtonTypeChanged(IFWKeyboardSystemKey refOldValue, IFWKeyboardSystemKey refNewValue)
         {
-            bool flag = ButtonTypeChanged != null;
-            if (flag)
+            if (ButtonTypeChanged != null)
             {
                 ButtonTypeChanged.Invoke(this, new IFWPropertyChangedEventArgs<IFWKeyboardSystemKey>(refOldValue, refNewValue));
             }
@@ -324,8 +318,7 @@ namespace SellaNex.Controls.Common
 
         protected void RaiseContentChanged(string refOldValue, string refNewValue)
         {
-            bool flag = ContentChanged != null;
-            if (flag)
+            if (ContentChanged != null)
             {
                 ContentChanged.Invoke(this, new IFWPropertyChangedEventArgs<string>(refOldValue, refNewValue));
             }
@@ -374,8 +367,7 @@ namespace SellaNex.Controls.Common
 
         protected void RaiseHideInDefaultModeChanged(bool refOldValue, bool refNewValue)
         {
-            bool flag = HideInDefaultModeChanged != null;
-            if (flag)
+            if (HideInDefaultModeChanged != null)
             {
                 HideInDefaultModeChanged.Invoke(this, new IFWPropertyChangedEventArgs<bool>(refOldValue, refNewValue));
             }
