@@ -77,8 +77,7 @@ namespace SellaNex.Behaviors
 
         protected virtual object CoerceMinDisplacement(object value)
         {
-            var coercedValue = (double)value;
-            return coercedValue;
+            return (double)value;
         }
 
         /// <summary>

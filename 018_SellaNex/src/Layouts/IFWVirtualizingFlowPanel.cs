@@ -576,16 +576,14 @@ namespace SellaNex.Layouts
             int halfMaxVisibleItems = (MaxVisibleItems - 1) / 2;
             // May be negative or past the last item near the ends of the list; callers must clamp
             // it.
-            int itemIndex = pivotIndex - halfMaxVisibleItems;
-            return itemIndex;
+            return pivotIndex - halfMaxVisibleItems;
         }
 
         protected override int GetLastVisibleItemIndex()
         {
             int pivotIndex = GetPivotIndex();
             int halfMaxVisibleItems = (MaxVisibleItems - 1) / 2;
-            int itemIndex = pivotIndex + halfMaxVisibleItems;
-            return itemIndex;
+            return pivotIndex + halfMaxVisibleItems;
         }
 
         protected override int GetMaxVisibleItems()

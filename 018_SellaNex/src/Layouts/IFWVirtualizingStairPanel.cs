@@ -52,9 +52,7 @@ namespace SellaNex.Layouts
 		{
 			// At least 3 items stay visible, which keeps the first visible index a few steps
 			// behind the pivot.
-			int newMaxVisibleItems = Math.Max(3, (int)value);
-
-			return newMaxVisibleItems;
+			return Math.Max(3, (int)value);
 		}
 
 		#endregion //MaxVisibleItems
@@ -600,8 +598,7 @@ namespace SellaNex.Layouts
         protected override int GetLastVisibleItemIndex()
         {
             int nMid = GetPivotIndex();
-            int nMiddle = nMid + 1;
-            return nMiddle;
+            return nMid + 1;
         }
 
         /// <summary>

@@ -34,9 +34,7 @@ namespace SellaNex.Controls.Common
             var textures = GetAssimpTextures(scene);
             var brushes = new Dictionary<string, Brush>();
 
-            Model3DGroup rootModel3D = FromAssimpNode(scene, assimpRootNode, source, textures, brushes, importLights);
-
-            return rootModel3D;
+            return FromAssimpNode(scene, assimpRootNode, source, textures, brushes, importLights);
         }
 
         /// <summary>

@@ -99,9 +99,7 @@ namespace SellaNex.Controls.Common
         /// </summary>
         private static Object CoerceBrushSize(DependencyObject d, Object value)
         {
-            int newValue = (int)value;
-
-            return newValue;
+            return (int)value;
         }
         #endregion
 

@@ -276,8 +276,7 @@ namespace SellaNex.Controls.Common
             // Built from two corner points, so the box spans from the top-left to the bottom-right
             // of every screen. Example: 1920x1080 at (0,0) plus 1280x1024 at (-1280,0) gives Left
             // -1280, Top 0, Width 3200, Height 1080.
-            Rect boundingBox = new Rect(new System.Windows.Point(minX, minY), new System.Windows.Point(maxX, maxY));
-            return boundingBox;
+            return new Rect(new System.Windows.Point(minX, minY), new System.Windows.Point(maxX, maxY));
         }
         #endregion Display
 

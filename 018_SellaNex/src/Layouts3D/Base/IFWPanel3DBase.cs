@@ -148,16 +148,14 @@ namespace SellaNex.Layouts3D.Base
 
         protected virtual Viewport3D CreateViewport3D()
         {
-            Viewport3D viewport = new Viewport3D();
-            return viewport;
+            return new Viewport3D();
         }
 
         protected virtual Camera CreateCamera()
         {
             // Orthographic camera at z = 5 looking down -Z with width 5, so the view is not
             // distorted by perspective.
-            OrthographicCamera camera = new OrthographicCamera(new Point3D(0, 0, 5), new Vector3D(0, 0, -1), new Vector3D(0, 1, 0), 5);
-            return camera;
+            return new OrthographicCamera(new Point3D(0, 0, 5), new Vector3D(0, 0, -1), new Vector3D(0, 1, 0), 5);
         }
 
         protected virtual ModelVisual3D CreateLight()

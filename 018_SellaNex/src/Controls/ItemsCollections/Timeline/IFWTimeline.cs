@@ -517,8 +517,7 @@ namespace SellaNex.Controls.ItemsCollections.Timeline
 
         protected override DependencyObject GetContainerForItemOverride()
         {
-            var refTimelineItem = new IFWTimelineItem();
-            return refTimelineItem;
+            return new IFWTimelineItem();
         }
 
         protected override bool IsItemItsOwnContainerOverride(object item)

@@ -266,8 +266,7 @@ namespace SellaNex.Controls.ItemsCollections.Timeline
             TimeSpan offsetTimeSpan = date - this.StartDate;
             // Example: a view of 10 days over 1000 px puts a date 2.5 days after StartDate at X =
             // 250. Dates outside the view give X < 0 or X > width.
-            Point curPoint = new Point((offsetTimeSpan.Ticks / (double)this.Duration.Ticks) * this.ActualWidth, 0);
-            return curPoint;
+            return new Point((offsetTimeSpan.Ticks / (double)this.Duration.Ticks) * this.ActualWidth, 0);
         }
 
         public override DateTime GetDateFromPoint( Point point )
