@@ -247,9 +247,7 @@ namespace SellaNex.WebBrowser
         private static object CoerceVolume(DependencyObject d, object value)
         {
             var videoAsset = ((IFWYoutubeControl)d);
-            var newValue = (double)value;
-
-            return newValue;
+            return (double)value;
         }
 
         public double Speed
@@ -272,9 +270,7 @@ namespace SellaNex.WebBrowser
         private static object CoerceSpeed(DependencyObject d, object value)
         {
             var youtubeControl = ((IFWYoutubeControl)d);
-            var newValue = (double)value;
-
-            return newValue;
+            return (double)value;
         }
 
         public bool PauseWhenHidden
