@@ -194,8 +194,7 @@ namespace SellaNex.Input
 
         public Ellipse GetEllipse(IInputElement relativeTo)
         {
-            Ellipse refEllipse = null;
-            return refEllipse;
+            return null;
         }
         public TagData GetTagData()
         {
