@@ -229,8 +229,8 @@ namespace SellaNex.Controls.Containers
 
         static IFWScrollViewer()
         {
-            var d = typeof(IFWScrollViewer);
-            FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(d, new FrameworkPropertyMetadata(d));
+            var type = typeof(IFWScrollViewer);
+            FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(type, new FrameworkPropertyMetadata(type));
         }
 
         public IFWScrollViewer()

@@ -158,10 +158,10 @@ namespace SellaNex.Controls.ItemsCollections
 
         static IFWListBoxItem()
         {
-            var dp = typeof(IFWListBoxItem);
+            var type = typeof(IFWListBoxItem);
             // The type itself is used as the default style key, so a theme style keyed on
             // IFWListBoxItem applies.
-            DefaultStyleKeyProperty.OverrideMetadata(dp, new FrameworkPropertyMetadata(dp));
+            DefaultStyleKeyProperty.OverrideMetadata(type, new FrameworkPropertyMetadata(type));
 
             // Items let their parent take capture by default, so a scrolling container can take
             // over a drag started on an item.
