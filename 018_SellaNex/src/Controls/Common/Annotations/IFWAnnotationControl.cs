@@ -50,12 +50,12 @@ namespace SellaNex.Controls.Common.Annotations
 
         private static void OnStrokesChanged( DependencyObject d, DependencyPropertyChangedEventArgs e )
         {
-            var vm = ( IFWAnnotationControl ) d;
+            var annotationControl = ( IFWAnnotationControl ) d;
 
             var oldValue = e.OldValue as StrokeCollection;
-            var newValue = vm.Strokes;
+            var newValue = annotationControl.Strokes;
 
-            vm.OnStrokesChanged( oldValue, newValue );
+            annotationControl.OnStrokesChanged( oldValue, newValue );
         }
 
         protected virtual void OnStrokesChanged( StrokeCollection oldStrokes, StrokeCollection newStrokes )
@@ -80,12 +80,12 @@ namespace SellaNex.Controls.Common.Annotations
 
         private static void OnAnnotationStateChanged( DependencyObject d, DependencyPropertyChangedEventArgs e )
         {
-            var vm = ( IFWAnnotationControl ) d;
+            var annotationControl = ( IFWAnnotationControl ) d;
 
             var oldValue = ( IFWAnnotationStates ) e.OldValue;
-            var newValue = vm.AnnotationState;
+            var newValue = annotationControl.AnnotationState;
 
-            vm.OnAnnotationStateChanged( oldValue, newValue );
+            annotationControl.OnAnnotationStateChanged( oldValue, newValue );
         }
 
         /// <summary>
@@ -120,12 +120,12 @@ namespace SellaNex.Controls.Common.Annotations
 
         private static void OnAnnotationConfigurationChanged( DependencyObject d, DependencyPropertyChangedEventArgs e )
         {
-            var vm = ( IFWAnnotationControl ) d;
+            var annotationControl = ( IFWAnnotationControl ) d;
 
             var oldValue = ( SellaNex.Common.IFWAnnotationConfiguration ) e.OldValue;
-            var newValue = vm.AnnotationConfiguration;
+            var newValue = annotationControl.AnnotationConfiguration;
 
-            vm.OnAnnotationConfigurationChanged( oldValue, newValue );
+            annotationControl.OnAnnotationConfigurationChanged( oldValue, newValue );
         }
 
         /// <summary>
@@ -189,12 +189,12 @@ namespace SellaNex.Controls.Common.Annotations
 
         private static void OnAnnotationConfigurationIsToolActivatedChanged( DependencyObject d, DependencyPropertyChangedEventArgs e )
         {
-            var vm = ( IFWAnnotationControl ) d;
+            var annotationControl = ( IFWAnnotationControl ) d;
 
             var oldValue = ( bool ) e.OldValue;
-            var newValue = vm.IsToolActivated;
+            var newValue = annotationControl.IsToolActivated;
 
-            vm.OnAnnotationConfigurationIsToolActivatedChanged( oldValue, newValue );
+            annotationControl.OnAnnotationConfigurationIsToolActivatedChanged( oldValue, newValue );
         }
 
         protected virtual void OnAnnotationConfigurationIsToolActivatedChanged( bool oldIsToolActivated, bool newIsToolActivated )
@@ -217,12 +217,12 @@ namespace SellaNex.Controls.Common.Annotations
 
         private static void OnServicesLocatorChanged( DependencyObject d, DependencyPropertyChangedEventArgs e )
         {
-            var vm = ( IFWAnnotationControl ) d;
+            var annotationControl = ( IFWAnnotationControl ) d;
 
             var oldValue = ( SellaNex.ServicesLocator.Interfaces.IIFWServicesLocator ) e.OldValue;
-            var newValue = vm.ServicesLocator;
+            var newValue = annotationControl.ServicesLocator;
 
-            vm.OnServicesLocatorChanged( oldValue, newValue );
+            annotationControl.OnServicesLocatorChanged( oldValue, newValue );
         }
 
         protected virtual void OnServicesLocatorChanged( SellaNex.ServicesLocator.Interfaces.IIFWServicesLocator oldServicesLocator, SellaNex.ServicesLocator.Interfaces.IIFWServicesLocator newServicesLocator )
@@ -241,12 +241,12 @@ namespace SellaNex.Controls.Common.Annotations
 
         private static void OnEditionModeFeedbackChanged( DependencyObject d, DependencyPropertyChangedEventArgs e )
         {
-            var vm = ( IFWAnnotationControl ) d;
+            var annotationControl = ( IFWAnnotationControl ) d;
 
             var oldValue = ( Features.IIFWFeedbackProvider ) e.OldValue;
-            var newValue = vm.EditionModeFeedback;
+            var newValue = annotationControl.EditionModeFeedback;
 
-            vm.OnEditionModeFeedbackChanged( oldValue, newValue );
+            annotationControl.OnEditionModeFeedbackChanged( oldValue, newValue );
         }
 
         /// <summary>
