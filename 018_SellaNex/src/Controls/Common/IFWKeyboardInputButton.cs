@@ -676,11 +676,11 @@ namespace SellaNex.Controls.Common
         /// </summary>
         private void OnDataContextDisposed(object sender, EventArgs e)
         {
-            var obj = sender as IIFWDisposable;
+            var dataContext = sender as IIFWDisposable;
 
-            if (obj != null)
+            if (dataContext != null)
             {
-                obj.Disposed -= OnDataContextDisposed;
+                dataContext.Disposed -= OnDataContextDisposed;
             }
 
             Dispose();

@@ -54,10 +54,10 @@ namespace SellaNex.Controls.Common
         /// <param name="e">IsPressOnEnterEnabled old and new values.</param>
         private static void OnIsPressOnEnterEnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWRadioButton obj = (IFWRadioButton)d;
+            IFWRadioButton radioButton = (IFWRadioButton)d;
             bool oldIsPressOnEnterEnabled = (bool)e.OldValue;
-            bool newIsPressOnEnterEnabled = obj.IsPressOnEnterEnabled;
-            obj.OnIsPressOnEnterEnabledChanged(oldIsPressOnEnterEnabled, newIsPressOnEnterEnabled);
+            bool newIsPressOnEnterEnabled = radioButton.IsPressOnEnterEnabled;
+            radioButton.OnIsPressOnEnterEnabledChanged(oldIsPressOnEnterEnabled, newIsPressOnEnterEnabled);
         }
 
         /// <summary>

@@ -39,12 +39,12 @@ namespace SellaNex.Controls.Common
 
         private static void OnBrushHarshnessChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWScratchCard obj = (IFWScratchCard)d;
+            IFWScratchCard scratchCard = (IFWScratchCard)d;
 
             double oldBrushHarshness = (double)e.OldValue;
-            double newBrushHarshness = obj.BrushHarshness;
+            double newBrushHarshness = scratchCard.BrushHarshness;
 
-            obj.OnBrushHarshnessChanged(oldBrushHarshness, newBrushHarshness);
+            scratchCard.OnBrushHarshnessChanged(oldBrushHarshness, newBrushHarshness);
         }
 
         protected virtual void OnBrushHarshnessChanged(double oldBrushHarshness, double newBrushHarshness)
@@ -81,12 +81,12 @@ namespace SellaNex.Controls.Common
 
         private static void OnBrushSizeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWScratchCard obj = (IFWScratchCard)d;
+            IFWScratchCard scratchCard = (IFWScratchCard)d;
 
             int oldBrushSize = (int)e.OldValue;
-            int newBrushSize = obj.BrushSize;
+            int newBrushSize = scratchCard.BrushSize;
 
-            obj.OnBrushSizeChanged(oldBrushSize, newBrushSize);
+            scratchCard.OnBrushSizeChanged(oldBrushSize, newBrushSize);
         }
 
         protected virtual void OnBrushSizeChanged(int oldBrushSize, int newBrushSize)
@@ -120,12 +120,12 @@ namespace SellaNex.Controls.Common
 
         private static void OnScratchedRatioChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWScratchCard obj = (IFWScratchCard)d;
+            IFWScratchCard scratchCard = (IFWScratchCard)d;
 
             int oldScratchedRatio = (int)e.OldValue;
-            int newScratchedRatio = obj.ScratchedRatio;
+            int newScratchedRatio = scratchCard.ScratchedRatio;
 
-            obj.OnScratchedRatioChanged(oldScratchedRatio, newScratchedRatio);
+            scratchCard.OnScratchedRatioChanged(oldScratchedRatio, newScratchedRatio);
         }
 
         protected virtual void OnScratchedRatioChanged(int oldScratchedRatio, int newScratchedRatio)

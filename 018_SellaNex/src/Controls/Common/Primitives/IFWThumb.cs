@@ -30,10 +30,10 @@ namespace SellaNex.Controls.Common.Primitives
 
 		private static void OnIsInertiaEnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			var obj = (IFWThumb)d;
+			var thumb = (IFWThumb)d;
 			var oldValue = (bool)e.OldValue;
-			var newValue = obj.IsInertiaEnabled;
-			obj.OnIsInertiaEnabledChanged(oldValue, newValue);
+			var newValue = thumb.IsInertiaEnabled;
+			thumb.OnIsInertiaEnabledChanged(oldValue, newValue);
 		}
 
 		protected virtual void OnIsInertiaEnabledChanged(bool oldIsInertiaEnabled, bool newIsInertiaEnabled)

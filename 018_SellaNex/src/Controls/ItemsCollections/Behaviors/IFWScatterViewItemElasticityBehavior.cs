@@ -70,10 +70,10 @@ namespace SellaNex.Controls.ItemsCollections.Behaviors
 
 		private static void OnIsEnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			var obj = (IFWScatterViewItemElasticityBehavior)d;
+			var behavior = (IFWScatterViewItemElasticityBehavior)d;
 			var oldValue = (bool)e.OldValue;
-			var newValue = obj.IsEnabled;
-			obj.OnIsEnabledChanged(oldValue, newValue);
+			var newValue = behavior.IsEnabled;
+			behavior.OnIsEnabledChanged(oldValue, newValue);
 		}
 
 		protected virtual void OnIsEnabledChanged(bool oldIsEnabled, bool newIsEnabled)
