@@ -111,7 +111,7 @@ namespace SellaNex.Triggers
 		{
 			// Before attach there is no AssociatedObject to subscribe on; OnAttached reads the
 			// current flag instead, so the change is not lost.
-			if (m_dIsAttached)
+			if (m_bIsAttached)
 			{
 				// Each change toggles the value, so one add is always paired with one remove and
 				// the handler never ends up subscribed twice.
@@ -174,7 +174,7 @@ namespace SellaNex.Triggers
 		{
 			// Same rule as for contact down: before attach the flag is only stored and OnAttached
 			// applies it.
-			if (m_dIsAttached)
+			if (m_bIsAttached)
 			{
 				bool lListening = (bool)e.NewValue;
 				if (lListening)
@@ -230,7 +230,7 @@ namespace SellaNex.Triggers
 		{
 			// Same rule as for contact down: before attach the flag is only stored and OnAttached
 			// applies it.
-			if (m_dIsAttached)
+			if (m_bIsAttached)
 			{
 				bool lListening = (bool)e.NewValue;
 				if (lListening)
@@ -276,7 +276,7 @@ namespace SellaNex.Triggers
 
 				// Set before the timer exists so the listening-flag callbacks can subscribe from
 				// here on.
-				m_dIsAttached = true;
+				m_bIsAttached = true;
 
 				// The interval is fixed here from the current TimeoutInSeconds; later changes go
 				// through OnTimeoutInSecondsChanged.
@@ -307,7 +307,7 @@ namespace SellaNex.Triggers
 				m_inactivityTimer.Stop();
 				m_inactivityTimer.Elapsed -= this.OnInactivityTimerElapsed;
 				m_inactivityTimer = null;
-				m_dIsAttached = false;
+				m_bIsAttached = false;
 
 				// Removal follows the current flags, matching what the change callbacks keep
 				// subscribed.
@@ -421,7 +421,7 @@ namespace SellaNex.Triggers
 
 		protected Timer m_inactivityTimer;
 
-		protected bool m_dIsAttached;
+		protected bool m_bIsAttached;
 
 	}
 }
