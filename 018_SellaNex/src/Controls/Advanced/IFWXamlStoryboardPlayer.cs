@@ -715,8 +715,8 @@ namespace SellaNex.Controls.Advanced
         public static readonly DependencyProperty LoadSourceProperty = DependencyProperty.Register("LoadSource", typeof(bool), typeof(IFWXamlStoryboardPlayer), new FrameworkPropertyMetadata(true, new PropertyChangedCallback(OnLoadSourceChanged)));
         private static void OnLoadSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWXamlStoryboardPlayer r = (IFWXamlStoryboardPlayer)d;
-            r.OnLoadSourceChanged((bool)e.OldValue, r.LoadSource);
+            IFWXamlStoryboardPlayer refInstance = (IFWXamlStoryboardPlayer)d;
+            refInstance.OnLoadSourceChanged((bool)e.OldValue, refInstance.LoadSource);
         }
         protected virtual void OnLoadSourceChanged(bool oldLoadSource, bool newLoadSource) { }
 

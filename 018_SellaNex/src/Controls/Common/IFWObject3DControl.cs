@@ -136,10 +136,10 @@ namespace SellaNex.Controls.Common
 
         private static void OnSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWObject3DControl o = (IFWObject3DControl)d;
+            IFWObject3DControl control = (IFWObject3DControl)d;
             var oldValue = (string)e.OldValue;
-            string newValue = o.Source;
-            o.OnSourceChanged(oldValue, newValue);
+            string newValue = control.Source;
+            control.OnSourceChanged(oldValue, newValue);
         }
 
         /// <summary>
@@ -201,10 +201,10 @@ namespace SellaNex.Controls.Common
 
         private static void OnModel3DChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWObject3DControl o = (IFWObject3DControl)d;
+            IFWObject3DControl control = (IFWObject3DControl)d;
             var oldValue = (Visual3D)e.OldValue;
-            Visual3D newValue = o.Model3D;
-            o.OnModel3DChanged(oldValue, newValue);
+            Visual3D newValue = control.Model3D;
+            control.OnModel3DChanged(oldValue, newValue);
         }
 
         /// <summary>
@@ -240,10 +240,10 @@ namespace SellaNex.Controls.Common
 
         private static void OnIsUsingCameraSpaceTransformationsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWObject3DControl o = (IFWObject3DControl)d;
+            IFWObject3DControl control = (IFWObject3DControl)d;
             var oldIsUsingCameraSpaceTransformations = (bool)e.OldValue;
-            bool newIsUsingCameraSpaceTransformations = o.IsUsingCameraSpaceTransformations;
-            o.OnIsUsingCameraSpaceTransformationsChanged(oldIsUsingCameraSpaceTransformations, newIsUsingCameraSpaceTransformations);
+            bool newIsUsingCameraSpaceTransformations = control.IsUsingCameraSpaceTransformations;
+            control.OnIsUsingCameraSpaceTransformationsChanged(oldIsUsingCameraSpaceTransformations, newIsUsingCameraSpaceTransformations);
         }
 
         /// <summary>
@@ -287,10 +287,10 @@ namespace SellaNex.Controls.Common
 
         private static void OnRotationXChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWObject3DControl o = (IFWObject3DControl)d;
+            IFWObject3DControl control = (IFWObject3DControl)d;
             var oldValue = (double)e.OldValue;
-            double newValue = o.RotationX;
-            o.OnRotationXChanged(oldValue, newValue);
+            double newValue = control.RotationX;
+            control.OnRotationXChanged(oldValue, newValue);
         }
 
         /// <summary>
@@ -336,10 +336,10 @@ namespace SellaNex.Controls.Common
 
         private static void OnRotationYChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWObject3DControl o = (IFWObject3DControl)d;
+            IFWObject3DControl control = (IFWObject3DControl)d;
             var oldValue = (double)e.OldValue;
-            double newValue = o.RotationY;
-            o.OnRotationYChanged(oldValue, newValue);
+            double newValue = control.RotationY;
+            control.OnRotationYChanged(oldValue, newValue);
         }
 
         /// <summary>
@@ -385,10 +385,10 @@ namespace SellaNex.Controls.Common
 
         private static void OnRotationZChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWObject3DControl o = (IFWObject3DControl)d;
+            IFWObject3DControl control = (IFWObject3DControl)d;
             var oldValue = (double)e.OldValue;
-            double newValue = o.RotationZ;
-            o.OnRotationZChanged(oldValue, newValue);
+            double newValue = control.RotationZ;
+            control.OnRotationZChanged(oldValue, newValue);
         }
 
         /// <summary>
@@ -434,10 +434,10 @@ namespace SellaNex.Controls.Common
 
         private static void OnMinZoomChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWObject3DControl o = (IFWObject3DControl)d;
+            IFWObject3DControl control = (IFWObject3DControl)d;
             var oldValue = (double)e.OldValue;
-            double newValue = o.MinZoom;
-            o.OnMinZoomChanged(oldValue, newValue);
+            double newValue = control.MinZoom;
+            control.OnMinZoomChanged(oldValue, newValue);
         }
 
         /// <summary>
@@ -472,10 +472,10 @@ namespace SellaNex.Controls.Common
 
         private static void OnMaxZoomChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWObject3DControl o = (IFWObject3DControl)d;
+            IFWObject3DControl control = (IFWObject3DControl)d;
             var oldValue = (double)e.OldValue;
-            double newValue = o.MaxZoom;
-            o.OnMaxZoomChanged(oldValue, newValue);
+            double newValue = control.MaxZoom;
+            control.OnMaxZoomChanged(oldValue, newValue);
         }
 
         /// <summary>
@@ -547,10 +547,10 @@ namespace SellaNex.Controls.Common
 
         private static void OnDefaultRotationXChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWObject3DControl o = (IFWObject3DControl)d;
+            IFWObject3DControl control = (IFWObject3DControl)d;
             var oldValue = (double)e.OldValue;
-            double newValue = o.DefaultRotationX;
-            o.OnDefaultRotationXChanged(oldValue, newValue);
+            double newValue = control.DefaultRotationX;
+            control.OnDefaultRotationXChanged(oldValue, newValue);
         }
 
         /// <summary>
@@ -587,10 +587,10 @@ namespace SellaNex.Controls.Common
 
         private static void OnDefaultRotationYChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWObject3DControl o = (IFWObject3DControl)d;
+            IFWObject3DControl control = (IFWObject3DControl)d;
             var oldValue = (double)e.OldValue;
-            double newValue = o.DefaultRotationY;
-            o.OnDefaultRotationYChanged(oldValue, newValue);
+            double newValue = control.DefaultRotationY;
+            control.OnDefaultRotationYChanged(oldValue, newValue);
         }
 
         /// <summary>
@@ -626,10 +626,10 @@ namespace SellaNex.Controls.Common
 
         private static void OnDefaultRotationZChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWObject3DControl o = (IFWObject3DControl)d;
+            IFWObject3DControl control = (IFWObject3DControl)d;
             var oldValue = (double)e.OldValue;
-            double newValue = o.DefaultRotationZ;
-            o.OnDefaultRotationZChanged(oldValue, newValue);
+            double newValue = control.DefaultRotationZ;
+            control.OnDefaultRotationZChanged(oldValue, newValue);
         }
 
         /// <summary>
@@ -665,10 +665,10 @@ namespace SellaNex.Controls.Common
 
         private static void OnDefaultZoomChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IFWObject3DControl o = (IFWObject3DControl)d;
+            IFWObject3DControl control = (IFWObject3DControl)d;
             var oldValue = (double)e.OldValue;
-            double newValue = o.DefaultZoom;
-            o.OnDefaultZoomChanged(oldValue, newValue);
+            double newValue = control.DefaultZoom;
+            control.OnDefaultZoomChanged(oldValue, newValue);
         }
 
         /// <summary>
