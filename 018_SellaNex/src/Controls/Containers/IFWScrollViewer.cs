@@ -235,7 +235,7 @@ namespace SellaNex.Controls.Containers
 
         public IFWScrollViewer()
         {
-            // Created once per instance and never used again in the shown code.
+            // Created once per instance and never used again in this class.
             this.m_refCaptureThief = new IFWCaptureThief(this);
 
             // ScrollViewer Commands
