@@ -147,7 +147,7 @@ namespace SellaNex.MGRE.Gestures
         public Int32 nID;
 
         /// <summary>
-        /// Stored as a raw integer; the shown code does not convert it to MultitouchGestureName.
+        /// Stored as a raw integer; this struct does not convert it to MultitouchGestureName.
         /// </summary>
         public Int32 eEventType;
 
