@@ -169,11 +169,11 @@ namespace SellaNex.WebBrowser
         }
         private static void OnTimeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var videoAsset = ((IFWYoutubeControl)d);
+            var youtubeControl = ((IFWYoutubeControl)d);
             var oldValue = (TimeSpan)e.OldValue;
-            var newValue = videoAsset.Time;
+            var newValue = youtubeControl.Time;
 
-            videoAsset.OnTimeChanged(oldValue, newValue);
+            youtubeControl.OnTimeChanged(oldValue, newValue);
         }
         protected virtual void OnTimeChanged(TimeSpan oldTime, TimeSpan newTime)
         {
@@ -190,11 +190,11 @@ namespace SellaNex.WebBrowser
         }
         private static void OnIsLoopChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var videoAsset = ((IFWYoutubeControl)d);
+            var youtubeControl = ((IFWYoutubeControl)d);
             var oldValue = (bool)e.OldValue;
-            var newValue = videoAsset.IsLoop;
+            var newValue = youtubeControl.IsLoop;
 
-            videoAsset.OnIsLoopChanged(oldValue, newValue);
+            youtubeControl.OnIsLoopChanged(oldValue, newValue);
         }
         protected virtual void OnIsLoopChanged(bool oldIsLoop, bool newIsLoop)
         {
@@ -211,11 +211,11 @@ namespace SellaNex.WebBrowser
         }
         private static void OnIsPlayAtLoadChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var videoAsset = ((IFWYoutubeControl)d);
+            var youtubeControl = ((IFWYoutubeControl)d);
             var oldValue = (bool)e.OldValue;
-            var newValue = videoAsset.IsPlayAtLoad;
+            var newValue = youtubeControl.IsPlayAtLoad;
 
-            videoAsset.OnIsPlayAtLoadChanged(oldValue, newValue);
+            youtubeControl.OnIsPlayAtLoadChanged(oldValue, newValue);
         }
         protected virtual void OnIsPlayAtLoadChanged(bool oldIsPlayAtLoad, bool newIsPlayAtLoad)
         {
@@ -231,11 +231,11 @@ namespace SellaNex.WebBrowser
         }
         private static void OnVolumeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var videoAsset = ((IFWYoutubeControl)d);
+            var youtubeControl = ((IFWYoutubeControl)d);
             var oldValue = (double)e.OldValue;
-            var newValue = videoAsset.Volume;
+            var newValue = youtubeControl.Volume;
 
-            videoAsset.OnVolumeChanged(oldValue, newValue);
+            youtubeControl.OnVolumeChanged(oldValue, newValue);
         }
         protected virtual void OnVolumeChanged(double oldVolume, double newVolume)
         {
@@ -246,7 +246,7 @@ namespace SellaNex.WebBrowser
         /// </summary>
         private static object CoerceVolume(DependencyObject d, object value)
         {
-            var videoAsset = ((IFWYoutubeControl)d);
+            var youtubeControl = ((IFWYoutubeControl)d);
             return (double)value;
         }
 
@@ -257,11 +257,11 @@ namespace SellaNex.WebBrowser
         }
         private static void OnSpeedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var videoAsset = ((IFWYoutubeControl)d);
+            var youtubeControl = ((IFWYoutubeControl)d);
             var oldValue = (double)e.OldValue;
-            var newValue = videoAsset.Speed;
+            var newValue = youtubeControl.Speed;
 
-            videoAsset.OnSpeedChanged(oldValue, newValue);
+            youtubeControl.OnSpeedChanged(oldValue, newValue);
         }
         protected virtual void OnSpeedChanged(double oldSpeed, double newSpeed)
         {
@@ -280,11 +280,11 @@ namespace SellaNex.WebBrowser
         }
         private static void OnPauseWhenHiddenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var videoAsset = ((IFWYoutubeControl)d);
+            var youtubeControl = ((IFWYoutubeControl)d);
             var oldValue = (bool)e.OldValue;
-            var newValue = videoAsset.PauseWhenHidden;
+            var newValue = youtubeControl.PauseWhenHidden;
 
-            videoAsset.OnPauseWhenHiddenChanged(oldValue, newValue);
+            youtubeControl.OnPauseWhenHiddenChanged(oldValue, newValue);
         }
         protected virtual void OnPauseWhenHiddenChanged(bool oldPauseWhenHidden, bool newPauseWhenHidden)
         {
@@ -298,11 +298,11 @@ namespace SellaNex.WebBrowser
         }
         private static void OnAutoplayOnRewindChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var videoAsset = ((IFWYoutubeControl)d);
+            var youtubeControl = ((IFWYoutubeControl)d);
             var oldValue = (bool)e.OldValue;
-            var newValue = videoAsset.AutoplayOnRewind;
+            var newValue = youtubeControl.AutoplayOnRewind;
 
-            videoAsset.OnAutoplayOnRewindChanged(oldValue, newValue);
+            youtubeControl.OnAutoplayOnRewindChanged(oldValue, newValue);
         }
         protected virtual void OnAutoplayOnRewindChanged(bool oldAutoplayOnRewind, bool newAutoplayOnRewind)
         {
@@ -316,11 +316,11 @@ namespace SellaNex.WebBrowser
         }
         private static void OnYoutubeURLOrIDChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var videoAsset = ((IFWYoutubeControl)d);
+            var youtubeControl = ((IFWYoutubeControl)d);
             var oldValue = (string)e.OldValue;
-            var newValue = videoAsset.YoutubeURLOrID;
+            var newValue = youtubeControl.YoutubeURLOrID;
 
-            videoAsset.OnYoutubeURLOrIDChanged(oldValue, newValue);
+            youtubeControl.OnYoutubeURLOrIDChanged(oldValue, newValue);
         }
         protected virtual void OnYoutubeURLOrIDChanged(string oldYoutubeURLOrID, string newYoutubeURLOrID)
         {
@@ -338,11 +338,11 @@ namespace SellaNex.WebBrowser
         }
         private static void OnIsUIVisibleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var videoAsset = ((IFWYoutubeControl)d);
+            var youtubeControl = ((IFWYoutubeControl)d);
             var oldValue = (bool)e.OldValue;
-            var newValue = videoAsset.IsUIVisible;
+            var newValue = youtubeControl.IsUIVisible;
 
-            videoAsset.OnIsUIVisibleChanged(oldValue, newValue);
+            youtubeControl.OnIsUIVisibleChanged(oldValue, newValue);
         }
         #endregion
 
