@@ -43,7 +43,7 @@ namespace SellaNex.WebBrowser
         private bool m_isTemplateApplied;
         private double m_refVirtualScroll = 0;
 
-        private int i;
+        private int m_nRenderedFrameCount;
         private bool renderChanged;
         private FrameworkElement m_refContent;
         private IFWKeyboard m_refKeyboard;
@@ -1528,14 +1528,14 @@ namespace SellaNex.WebBrowser
         /// </summary>
         private void CompositionTarget_Rendering(object sender, EventArgs e)
         {
-            i++;
-            if (i % 3 == 0 && renderChanged)
+            m_nRenderedFrameCount++;
+            if (m_nRenderedFrameCount % 3 == 0 && renderChanged)
             {
                 // The body is scaled first and then translated by the accumulated offsets. Because
                 // CSS applies the translate inside the scaled space, the on-screen shift is the
                 // offset times the scale.
                 m_refIFWWebView.InjectJavascript("document.body.style.webkitTransform = 'scale(" + m_refCurrentScale.ToString(CultureInfo.InvariantCulture) + "," + m_refCurrentScale.ToString(CultureInfo.InvariantCulture) + ")'+'translate(" + ((int)m_refCurrentX).ToString(CultureInfo.InvariantCulture) + "px," + ((int)m_refCurrentY).ToString(CultureInfo.InvariantCulture) + "px)'");
-                i = 0;
+                m_nRenderedFrameCount = 0;
                 renderChanged = false;
             }
         }
