@@ -200,20 +200,20 @@ namespace SellaNex.Controls.Common.Media
           // Only when the image must shrink is a smaller integer fraction searched for.
           if (imageRatio.Width < 1)
           {
-            double refSecondTest = 1;
+            double refCandidateMultiplier = 1;
             int refMultiplicationCoefficient = 1;
             // Tries 1/2, 1/3, ... while still above the ratio, keeping the last fraction that
             // divides both dimensions exactly. Example: 1920x1080 with ratio 0.3 tries 1/2 and 1/3
             // (both divide evenly), so the multiplier becomes 1/3 and the format is 640x360.
-            while (imageRatio.Width < refSecondTest)
+            while (imageRatio.Width < refCandidateMultiplier)
             {
               if (Math.Abs((refUIRatio.Width / refMultiplicationCoefficient) % 1) < double.Epsilon
                 && Math.Abs((refUIRatio.Height / refMultiplicationCoefficient) % 1) < double.Epsilon)
               {
-                refMultiplier = refSecondTest;
+                refMultiplier = refCandidateMultiplier;
               }
               refMultiplicationCoefficient++;
-              refSecondTest = (double)1 / refMultiplicationCoefficient;
+              refCandidateMultiplier = (double)1 / refMultiplicationCoefficient;
             }
           }
 
