@@ -1561,29 +1561,29 @@ namespace SellaNex.Controls.Common
         {
             IFWKeysCollection refRow = GetRow(nRowIndex);
 
-            double nComputedWidth = 0;
+            double dComputedWidth = 0;
 
             for (int nI = 0; nI < refRow.Count; nI++)
             {
                 IFWAbstractKeyboardButtonViewModel refLetterKey = refRow[nI];
 
-                nComputedWidth += refLetterKey.Width;
+                dComputedWidth += refLetterKey.Width;
 
                 if (nI == 0)
                 {
-                    nComputedWidth += refLetterKey.Margin.Right;
+                    dComputedWidth += refLetterKey.Margin.Right;
                 }
                 else if (nI == refRow.Count - 1)
                 {
-                    nComputedWidth += refLetterKey.Margin.Left;
+                    dComputedWidth += refLetterKey.Margin.Left;
                 }
                 else
                 {
-                    nComputedWidth += refLetterKey.Margin.Left + refLetterKey.Margin.Right;
+                    dComputedWidth += refLetterKey.Margin.Left + refLetterKey.Margin.Right;
                 }
             }
 
-            return nComputedWidth;
+            return dComputedWidth;
         }
 
         /// <summary>
@@ -1596,29 +1596,29 @@ namespace SellaNex.Controls.Common
         {
             #region Computing Width
 
-            double nMaxWidth = 0;
+            double dMaxWidth = 0;
 
             for (int nRow = 0; nRow < KeysByRows.Count; nRow++)
             {
-                double nComputedWidth = 0;
+                double dComputedWidth = 0;
 
                 IFWKeysCollection refRow = KeysByRows[nRow];
 
                 for (int nColumn = 0; nColumn < refRow.Count; nColumn++)
                 {
                     IFWAbstractKeyboardButtonViewModel refKey = refRow[nColumn];
-                    nComputedWidth += refKey.Width + refKey.Margin.Left + refKey.Margin.Right;
+                    dComputedWidth += refKey.Width + refKey.Margin.Left + refKey.Margin.Right;
                 }
 
-                nMaxWidth = Math.Max(nMaxWidth, nComputedWidth);
+                dMaxWidth = Math.Max(dMaxWidth, dComputedWidth);
             }
 
-            nMaxWidth += Margin.Left + Margin.Right;
+            dMaxWidth += Margin.Left + Margin.Right;
             #endregion
 
             #region Computing Height
 
-            double nComputedHeight = 0;
+            double dComputedHeight = 0;
 
             for (int nRow = 0; nRow < KeysByRows.Count; nRow++)
             {
@@ -1627,15 +1627,15 @@ namespace SellaNex.Controls.Common
                 // Only the first key of each row sets that row's height.
                 IFWAbstractKeyboardButtonViewModel refKey = refRow[0];
 
-                nComputedHeight += refKey.Height + refKey.Margin.Top + refKey.Margin.Bottom;
+                dComputedHeight += refKey.Height + refKey.Margin.Top + refKey.Margin.Bottom;
             }
 
-            nComputedHeight += Margin.Top + Margin.Bottom;
+            dComputedHeight += Margin.Top + Margin.Bottom;
 
             #endregion
 
-            Width = nMaxWidth;
-            Height = nComputedHeight;
+            Width = dMaxWidth;
+            Height = dComputedHeight;
         }
 
         #endregion
