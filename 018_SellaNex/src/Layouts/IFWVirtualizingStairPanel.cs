@@ -445,7 +445,7 @@ namespace SellaNex.Layouts
             // can come back onto the curve.
             child.Visibility = Visibility.Visible;
 
-            Point sizCurvePos = new Point();
+            Point ptCurvePos = new Point();
 
             //item out of the curve
             bool bCurveSuccess = false;
@@ -456,12 +456,12 @@ namespace SellaNex.Layouts
                 Point ptTangent;
                 // The curve lives in a unit square. X is the depth fraction and Y is the height
                 // fraction, both read at this fraction of the path length.
-                m_refHeightPathGeometry.GetPointAtFractionLength(itemCorrectedAbscissa, out sizCurvePos, out ptTangent);
+                m_refHeightPathGeometry.GetPointAtFractionLength(itemCorrectedAbscissa, out ptCurvePos, out ptTangent);
                 bCurveSuccess = true;
 
                 child.Opacity = 1;
             }
-            else if (itemCorrectedAbscissa < 0 && ExtrapolatePointAtNegativeFractionLength(itemCorrectedAbscissa, out sizCurvePos))
+            else if (itemCorrectedAbscissa < 0 && ExtrapolatePointAtNegativeFractionLength(itemCorrectedAbscissa, out ptCurvePos))
             {
                 //item not too high to go out of the curve
                 bCurveSuccess = true;
@@ -482,8 +482,8 @@ namespace SellaNex.Layouts
                     // pulls deeper items toward that edge. Example: height 600, Y 0, X 0.5 and
                     // DepthFactor 1.5 give a depth of 1.75 and a top of 342.9 minus the child's
                     // height.
-                    dHauteur = sizReferenceSize.Height - sizCurvePos.Y * sizReferenceSize.Height; //hauteur dans le repere de l'elt considere, a plat
-                    dProfondeurChild = sizCurvePos.X * DepthFactor + 1; //profondeur de l'element
+                    dHauteur = sizReferenceSize.Height - ptCurvePos.Y * sizReferenceSize.Height; //hauteur dans le repere de l'elt considere, a plat
+                    dProfondeurChild = ptCurvePos.X * DepthFactor + 1; //profondeur de l'element
 
                     //attention, les elements sont contruits de haut en bas. [0 0] designe donc le point en haut a gauche
                     return new Point(0 / dProfondeurChild + itemHalfWidth - child.DesiredSize.Width / 2, dHauteur / dProfondeurChild - child.DesiredSize.Height);
@@ -491,10 +491,10 @@ namespace SellaNex.Layouts
                 else if (StairPanelAnchorMode == IFWStairPanelAnchorMode.eVerticalAnchoredTop)
                 {
                     //attention, a cause des offset horizontaux en VB, il faut inverser et la courbe, et multiplier par -1 les coefficients dY et on obtient le meme resultat qu'avec une courbe construite de haut en bas
-                    dHauteur = sizReferenceSize.Height - sizCurvePos.Y * sizReferenceSize.Height; //hauteur dans le repere de l'elt considere, a plat
+                    dHauteur = sizReferenceSize.Height - ptCurvePos.Y * sizReferenceSize.Height; //hauteur dans le repere de l'elt considere, a plat
                     // Same height and depth as the bottom mode, but subtracted from the panel
                     // height, so the stack mirrors and hangs from the top edge.
-                    dProfondeurChild = sizCurvePos.X * DepthFactor + 1; //profondeur de l'element
+                    dProfondeurChild = ptCurvePos.X * DepthFactor + 1; //profondeur de l'element
 
                     //attention, les elements sont contruits de haut en bas. [0 0] designe donc le point en haut a gauche
                     return new Point(0 / dProfondeurChild + itemHalfWidth - child.DesiredSize.Width / 2, sizReferenceSize.Height - (dHauteur / dProfondeurChild));
@@ -503,20 +503,20 @@ namespace SellaNex.Layouts
                 {
                     //attention, a cause des offset verticaux en HL, il faut inverser et la courbe, et multiplier par -1 les coefficients dY et on obtient le meme resultat qu'avec une courbe construite de gauche a droite
 
-                    dHauteur = sizReferenceSize.Width - sizCurvePos.Y * sizReferenceSize.Width; //hauteur dans le repere de l'elt considere, a plat
+                    dHauteur = sizReferenceSize.Width - ptCurvePos.Y * sizReferenceSize.Width; //hauteur dans le repere de l'elt considere, a plat
                     // Horizontal modes reuse the curve's Y as a fraction of the width instead of
                     // the height. The item is centred vertically on half the reference height.
-                    dProfondeurChild = sizCurvePos.X * DepthFactor + 1; //profondeur de l'element
+                    dProfondeurChild = ptCurvePos.X * DepthFactor + 1; //profondeur de l'element
 
                     //attention, les elements sont contruits de gauche a droite. [0 0] designe donc le point en haut a gauche
                     return new Point(sizReferenceSize.Width - (dHauteur / dProfondeurChild), 0 / dProfondeurChild + refHalfHeight - child.DesiredSize.Height / 2);
                 }
                 else if (StairPanelAnchorMode == IFWStairPanelAnchorMode.eHorizontalAnchoredRight)
                 {
-                    dHauteur = sizReferenceSize.Width - sizCurvePos.Y * sizReferenceSize.Width; //hauteur dans le repere de l'elt considere, a plat
+                    dHauteur = sizReferenceSize.Width - ptCurvePos.Y * sizReferenceSize.Width; //hauteur dans le repere de l'elt considere, a plat
                     // Mirror of the left-anchored case. The item's right edge sits at the
                     // projected distance from the left side.
-                    dProfondeurChild = sizCurvePos.X * DepthFactor + 1; //profondeur de l'element
+                    dProfondeurChild = ptCurvePos.X * DepthFactor + 1; //profondeur de l'element
 
                     //attention, les elements sont contruits de gauche a droite. [0 0] designe donc le point en haut a gauche
                     return new Point(dHauteur / dProfondeurChild - child.DesiredSize.Width, 0 / dProfondeurChild + refHalfHeight - child.DesiredSize.Height / 2);
@@ -544,19 +544,19 @@ namespace SellaNex.Layouts
         {
             double itemCorrectedAbscissa = -currentCurvilinearAbscissa / ItemsCountOnPath;
             double fScale = 1;
-            Point sizCurvePos;
+            Point ptCurvePos;
 
             if (itemCorrectedAbscissa >= 0 && itemCorrectedAbscissa <= 1)
             {
                 //item on the curve
                 Point ptTangent;
-                m_refHeightPathGeometry.GetPointAtFractionLength(itemCorrectedAbscissa, out sizCurvePos, out ptTangent);
-                fScale = 1 / (sizCurvePos.X * DepthFactor + 1); //profondeur de l'element
+                m_refHeightPathGeometry.GetPointAtFractionLength(itemCorrectedAbscissa, out ptCurvePos, out ptTangent);
+                fScale = 1 / (ptCurvePos.X * DepthFactor + 1); //profondeur de l'element
             }
-            else if (itemCorrectedAbscissa < 0 && ExtrapolatePointAtNegativeFractionLength(itemCorrectedAbscissa, out sizCurvePos))
+            else if (itemCorrectedAbscissa < 0 && ExtrapolatePointAtNegativeFractionLength(itemCorrectedAbscissa, out ptCurvePos))
             {
                 //item not too high to go out of the curve
-                fScale = 1 / (sizCurvePos.X * DepthFactor + 1); //profondeur de l'element
+                fScale = 1 / (ptCurvePos.X * DepthFactor + 1); //profondeur de l'element
             }
 
             return fScale;
