@@ -337,21 +337,21 @@ namespace SellaNex.MGRE.Gestures
                 Matrix currentRenderTransformMatrix = transformGroup.Value;
                 // An unset (NaN) Width or Height falls back to the laid-out actual size so that
                 // the centre used for rotation and scaling is defined.
-                double iWidthCurrent = element.Width;
-                if (double.IsNaN(iWidthCurrent))
+                double dWidthCurrent = element.Width;
+                if (double.IsNaN(dWidthCurrent))
                 {
-                    iWidthCurrent = element.ActualWidth;
+                    dWidthCurrent = element.ActualWidth;
                 }
 
-                double iHeightCurrent = element.Height;
-                if (double.IsNaN(iHeightCurrent))
+                double dHeightCurrent = element.Height;
+                if (double.IsNaN(dHeightCurrent))
                 {
-                    iHeightCurrent = element.ActualHeight;
+                    dHeightCurrent = element.ActualHeight;
                 }
 
                 // The element's current centre, after its existing transform, is used as the pivot
                 // whenever translation is off, so a pure rotate or scale turns in place.
-                Point ptCurrentCenter = currentRenderTransformMatrix.Transform(new Point(iWidthCurrent / 2.0, iHeightCurrent / 2.0));
+                Point ptCurrentCenter = currentRenderTransformMatrix.Transform(new Point(dWidthCurrent / 2.0, dHeightCurrent / 2.0));
 
 
                 // Apply Translate if necessary
@@ -425,51 +425,51 @@ namespace SellaNex.MGRE.Gestures
             {
                 // Only fScaleX is read, so resizing is always uniform; fScaleY from the gesture is
                 // overwritten below with the clamped value.
-                double iFrameWorkElementScaleFactor = eventArgs.AffineTransformation2D.fScaleX;
+                double dFrameWorkElementScaleFactor = eventArgs.AffineTransformation2D.fScaleX;
                 #region Checks whether framework element has minimum size and adjusts the scale factor
-                double iFrameWorkElementWidth = double.IsNaN(element.Width) ? element.ActualWidth : element.Width;
-                double iFrameWorkElementHeight = double.IsNaN(element.Height) ? element.ActualHeight : element.Height;
+                double dFrameWorkElementWidth = double.IsNaN(element.Width) ? element.ActualWidth : element.Width;
+                double dFrameWorkElementHeight = double.IsNaN(element.Height) ? element.ActualHeight : element.Height;
 
                 // The limits start at -infinity and +infinity so that an unset bound never clamps.
                 // The largest minimum factor and the smallest maximum factor win. Example: a width
                 // of 200 with MinWidth 100 gives a minimum factor of 0.5, and MaxWidth 400 gives a
                 // maximum of 2.0.
-                double iFrameWorkElementMinimumScaleFactor_X = double.NegativeInfinity;
-                double iFrameWorkElementMinimumScaleFactor_Y = double.NegativeInfinity;
+                double dFrameWorkElementMinimumScaleFactor_X = double.NegativeInfinity;
+                double dFrameWorkElementMinimumScaleFactor_Y = double.NegativeInfinity;
                 if (!double.IsNaN(element.MinWidth))
                 {
-                    iFrameWorkElementMinimumScaleFactor_X = element.MinWidth / iFrameWorkElementWidth;
+                    dFrameWorkElementMinimumScaleFactor_X = element.MinWidth / dFrameWorkElementWidth;
                 }
                 if (!double.IsNaN(element.MinHeight))
                 {
-                    iFrameWorkElementMinimumScaleFactor_Y = element.MinHeight / iFrameWorkElementHeight;
+                    dFrameWorkElementMinimumScaleFactor_Y = element.MinHeight / dFrameWorkElementHeight;
                 }
-                double iFrameWorkElementMinimumScaleFactor = Math.Max(iFrameWorkElementMinimumScaleFactor_X, iFrameWorkElementMinimumScaleFactor_Y);
+                double dFrameWorkElementMinimumScaleFactor = Math.Max(dFrameWorkElementMinimumScaleFactor_X, dFrameWorkElementMinimumScaleFactor_Y);
 
-                double iFrameWorkElementMaximumScaleFactor_X = double.PositiveInfinity;
-                double iFrameWorkElementMaximumScaleFactor_Y = double.PositiveInfinity;
+                double dFrameWorkElementMaximumScaleFactor_X = double.PositiveInfinity;
+                double dFrameWorkElementMaximumScaleFactor_Y = double.PositiveInfinity;
                 if (!double.IsNaN(element.MaxWidth))
                 {
-                    iFrameWorkElementMaximumScaleFactor_X = element.MaxWidth / iFrameWorkElementWidth;
+                    dFrameWorkElementMaximumScaleFactor_X = element.MaxWidth / dFrameWorkElementWidth;
                 }
                 if (!double.IsNaN(element.MaxHeight))
                 {
-                    iFrameWorkElementMaximumScaleFactor_Y = element.MaxHeight / iFrameWorkElementHeight;
+                    dFrameWorkElementMaximumScaleFactor_Y = element.MaxHeight / dFrameWorkElementHeight;
                 }
-                double iFrameWorkElementMaximumScaleFactor = Math.Min(iFrameWorkElementMaximumScaleFactor_X, iFrameWorkElementMaximumScaleFactor_Y);
+                double dFrameWorkElementMaximumScaleFactor = Math.Min(dFrameWorkElementMaximumScaleFactor_X, dFrameWorkElementMaximumScaleFactor_Y);
 
-                if (iFrameWorkElementScaleFactor < iFrameWorkElementMinimumScaleFactor)
+                if (dFrameWorkElementScaleFactor < dFrameWorkElementMinimumScaleFactor)
                 {
-                    iFrameWorkElementScaleFactor = iFrameWorkElementMinimumScaleFactor;
+                    dFrameWorkElementScaleFactor = dFrameWorkElementMinimumScaleFactor;
                 }
-                if (iFrameWorkElementScaleFactor > iFrameWorkElementMaximumScaleFactor)
+                if (dFrameWorkElementScaleFactor > dFrameWorkElementMaximumScaleFactor)
                 {
-                    iFrameWorkElementScaleFactor = iFrameWorkElementMaximumScaleFactor;
+                    dFrameWorkElementScaleFactor = dFrameWorkElementMaximumScaleFactor;
                 }
 
                 AffineTransformation2D affineTransformation2D = eventArgs.AffineTransformation2D;
-                affineTransformation2D.fScaleX = (float)iFrameWorkElementScaleFactor;
-                affineTransformation2D.fScaleY = (float)iFrameWorkElementScaleFactor;
+                affineTransformation2D.fScaleX = (float)dFrameWorkElementScaleFactor;
+                affineTransformation2D.fScaleY = (float)dFrameWorkElementScaleFactor;
                 // AffineTransformation2D is read into a local, modified and assigned back, so the
                 // clamped scale is written to eventArgs itself and the caller sees it after the
                 // method returns.
@@ -483,30 +483,30 @@ namespace SellaNex.MGRE.Gestures
                 // is applied through Width/Height below; leaving it in would scale the element
                 // twice. The offsets, which include the scale-centre shift, are kept.
                 Matrix matrix = matrixTransform.Matrix;
-                matrix.M11 = (matrix.M11 / iFrameWorkElementScaleFactor);
-                matrix.M12 = (matrix.M12 / iFrameWorkElementScaleFactor);
-                matrix.M21 = (matrix.M21 / iFrameWorkElementScaleFactor);
-                matrix.M22 = (matrix.M22 / iFrameWorkElementScaleFactor);
+                matrix.M11 = (matrix.M11 / dFrameWorkElementScaleFactor);
+                matrix.M12 = (matrix.M12 / dFrameWorkElementScaleFactor);
+                matrix.M21 = (matrix.M21 / dFrameWorkElementScaleFactor);
+                matrix.M22 = (matrix.M22 / dFrameWorkElementScaleFactor);
                 #endregion Reverse action not applied on inertia
 
                 // An unset Width or Height is first seeded from the actual size, since multiplying
                 // NaN would leave it NaN.
                 if (double.IsNaN(element.Width))
                 {
-                    element.Width = element.ActualWidth * iFrameWorkElementScaleFactor;
+                    element.Width = element.ActualWidth * dFrameWorkElementScaleFactor;
                 }
                 else
                 {
-                    element.Width *= iFrameWorkElementScaleFactor;
+                    element.Width *= dFrameWorkElementScaleFactor;
                 }
 
                 if (double.IsNaN(element.Height))
                 {
-                    element.Height = element.ActualHeight * iFrameWorkElementScaleFactor;
+                    element.Height = element.ActualHeight * dFrameWorkElementScaleFactor;
                 }
                 else
                 {
-                    element.Height *= iFrameWorkElementScaleFactor;
+                    element.Height *= dFrameWorkElementScaleFactor;
                 }
 
 
@@ -577,8 +577,8 @@ namespace SellaNex.MGRE.Gestures
                     double fPreviousY = fY - fTranslation_Ty;
 
                     Point ptPrevious = parent.TranslatePoint(new Point(fPreviousX, fPreviousY), element);
-                    double iPreviousX = ptPrevious.X - ptRelativeCenterOfInertia.X;
-                    double iPreviousY = ptPrevious.Y - ptRelativeCenterOfInertia.Y;
+                    double dPreviousX = ptPrevious.X - ptRelativeCenterOfInertia.X;
+                    double dPreviousY = ptPrevious.Y - ptRelativeCenterOfInertia.Y;
                     // The check runs in the element's own coordinates: the previous touch point is
                     // taken relative to the centre of inertia and divided by the actual width and
                     // height, so the translation-only zone is an ellipse shaped like the element.
@@ -587,12 +587,12 @@ namespace SellaNex.MGRE.Gestures
                     // translation happens; at 90 px it gives 0.2025 and rotation is kept.
                     if ((Math.Abs(element.ActualWidth) > EPSILON_SIZE) && (Math.Abs(element.ActualHeight) > EPSILON_SIZE))
                     {
-                        double iPowerX = Math.Pow(iPreviousX / element.ActualWidth, 2.0);
-                        double iPowerY = Math.Pow(iPreviousY / element.ActualHeight, 2.0);
+                        double dPowerX = Math.Pow(dPreviousX / element.ActualWidth, 2.0);
+                        double dPowerY = Math.Pow(dPreviousY / element.ActualHeight, 2.0);
                         // Dividing the squared ratio by 4 turns the ratio, taken over the full
                         // width or height, into a radius: a ratio of 1.0 reaches the element's
                         // edges along both axes, and 0.0 leaves no translation-only zone at all.
-                        if ((iPowerX + iPowerY) <= (Math.Pow(fTranslationOnlyAreaRelativeRadius, 2.0) / 4.0))
+                        if ((dPowerX + dPowerY) <= (Math.Pow(fTranslationOnlyAreaRelativeRadius, 2.0) / 4.0))
                         {
                             // Don't rotate, translation only (by default the MS rotate&translate behavior
                             bApplyRotate = false;
@@ -606,16 +606,16 @@ namespace SellaNex.MGRE.Gestures
 
                     if (bApplyRotate)
                     {
-                        double iDistancePreviousMouseEventPointToCenterOfInertia = Math.Sqrt(((fPreviousX - ptRenderTransformOriginAbsoluteInParentCoordinates.X) * (fPreviousX - ptRenderTransformOriginAbsoluteInParentCoordinates.X)) + ((fPreviousY - ptRenderTransformOriginAbsoluteInParentCoordinates.Y) * (fPreviousY - ptRenderTransformOriginAbsoluteInParentCoordinates.Y)));
-                        double iDistanceToCenterOfInertia = Math.Sqrt(((fX - ptRenderTransformOriginAbsoluteInParentCoordinates.X) * (fX - ptRenderTransformOriginAbsoluteInParentCoordinates.X)) + ((fY - ptRenderTransformOriginAbsoluteInParentCoordinates.Y) * (fY - ptRenderTransformOriginAbsoluteInParentCoordinates.Y)));
+                        double dDistancePreviousMouseEventPointToCenterOfInertia = Math.Sqrt(((fPreviousX - ptRenderTransformOriginAbsoluteInParentCoordinates.X) * (fPreviousX - ptRenderTransformOriginAbsoluteInParentCoordinates.X)) + ((fPreviousY - ptRenderTransformOriginAbsoluteInParentCoordinates.Y) * (fPreviousY - ptRenderTransformOriginAbsoluteInParentCoordinates.Y)));
+                        double dDistanceToCenterOfInertia = Math.Sqrt(((fX - ptRenderTransformOriginAbsoluteInParentCoordinates.X) * (fX - ptRenderTransformOriginAbsoluteInParentCoordinates.X)) + ((fY - ptRenderTransformOriginAbsoluteInParentCoordinates.Y) * (fY - ptRenderTransformOriginAbsoluteInParentCoordinates.Y)));
 
                         // When the touch sits on the centre of inertia, either distance is zero
                         // and the cosine would divide by zero; fAngle then stays 0, so no rotation
                         // takes place even though bApplyRotate is still true.
-                        if ((Math.Abs(iDistancePreviousMouseEventPointToCenterOfInertia) > EPSILON) && (Math.Abs(iDistanceToCenterOfInertia) > EPSILON))
+                        if ((Math.Abs(dDistancePreviousMouseEventPointToCenterOfInertia) > EPSILON) && (Math.Abs(dDistanceToCenterOfInertia) > EPSILON))
                         {
-                            double iScalarProduct = ((fX - ptRenderTransformOriginAbsoluteInParentCoordinates.X) * (fPreviousX - ptRenderTransformOriginAbsoluteInParentCoordinates.X)) + ((fY - ptRenderTransformOriginAbsoluteInParentCoordinates.Y) * (fPreviousY - ptRenderTransformOriginAbsoluteInParentCoordinates.Y));
-                            double CosAngle = iScalarProduct / (iDistancePreviousMouseEventPointToCenterOfInertia * iDistanceToCenterOfInertia);
+                            double dScalarProduct = ((fX - ptRenderTransformOriginAbsoluteInParentCoordinates.X) * (fPreviousX - ptRenderTransformOriginAbsoluteInParentCoordinates.X)) + ((fY - ptRenderTransformOriginAbsoluteInParentCoordinates.Y) * (fPreviousY - ptRenderTransformOriginAbsoluteInParentCoordinates.Y));
+                            double CosAngle = dScalarProduct / (dDistancePreviousMouseEventPointToCenterOfInertia * dDistanceToCenterOfInertia);
                             // Rounding can push the cosine slightly outside [-1, 1], where
                             // Math.Acos returns NaN and the resulting transform would be
                             // corrupted.
@@ -635,8 +635,8 @@ namespace SellaNex.MGRE.Gestures
                             // angle is negated. For example, a previous vector (10, 0) and a
                             // current vector (0, -10) give 0*0 - 10*(-10) = 100 > 0, so the angle
                             // becomes -90 degrees.
-                            double iZComponentOfCrossProduct = ((fX - ptRenderTransformOriginAbsoluteInParentCoordinates.X) * (fPreviousY - ptRenderTransformOriginAbsoluteInParentCoordinates.Y)) - ((fPreviousX - ptRenderTransformOriginAbsoluteInParentCoordinates.X) * (fY - ptRenderTransformOriginAbsoluteInParentCoordinates.Y));
-                            if (iZComponentOfCrossProduct > 0.0)
+                            double dZComponentOfCrossProduct = ((fX - ptRenderTransformOriginAbsoluteInParentCoordinates.X) * (fPreviousY - ptRenderTransformOriginAbsoluteInParentCoordinates.Y)) - ((fPreviousX - ptRenderTransformOriginAbsoluteInParentCoordinates.X) * (fY - ptRenderTransformOriginAbsoluteInParentCoordinates.Y));
+                            if (dZComponentOfCrossProduct > 0.0)
                             {
                                 fAngle = -fAngle;
                             }
