@@ -18,7 +18,7 @@ namespace SellaNex.RFID
         {
             // Default None and empty tag; with an empty tag any tag in state None matches.
             m_eState = IFWRFIDState.None;
-            m_iTag = "";
+            m_strTag = "";
         }
 
 		/// <summary>
@@ -43,11 +43,11 @@ namespace SellaNex.RFID
         {
             get
             {
-                return m_iTag;
+                return m_strTag;
             }
             set
             {
-                m_iTag = value;
+                m_strTag = value;
             }
         }
 
@@ -106,7 +106,7 @@ namespace SellaNex.RFID
 
 		#region Private Members
 		IFWRFIDState m_eState;
-		string m_iTag;
+		string m_strTag;
 		#endregion
 	}
 }

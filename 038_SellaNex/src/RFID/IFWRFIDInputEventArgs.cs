@@ -20,7 +20,7 @@ namespace SellaNex.RFID
             : base(device, timestamp)
         {
             m_eState = state;
-            m_iTag = tag;
+            m_strTag = tag;
         }
 
 		/// <summary>
@@ -41,7 +41,7 @@ namespace SellaNex.RFID
         {
             get
             {
-                return m_iTag;
+                return m_strTag;
             }
         }
 
@@ -58,7 +58,7 @@ namespace SellaNex.RFID
 
 		#region Private members
 		IFWRFIDState m_eState;
-		string m_iTag;
+		string m_strTag;
 		#endregion
 	}
 }
