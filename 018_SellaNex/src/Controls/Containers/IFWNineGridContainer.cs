@@ -405,7 +405,7 @@ namespace SellaNex.Controls.Containers
             base.OnRender(drawingContext);
 
             int nmbrCornerTopLeftWdth, nmbrCornerTopRightWdth;
-            int nmbrCornerBottomLeftHght, nmbrCornerBottomRightHght;
+            int nmbrCornerTopLeftHght, nmbrCornerBottomRightHght;
 
             // In the designer no files are read. Instead, green guide lines show where the bands
             // would fall on the control.
@@ -418,26 +418,26 @@ namespace SellaNex.Controls.Containers
                     // clamped to the control size instead of the bitmap size.
                     nmbrCornerTopLeftWdth = (int)Math.Min(Math.Max(ImageBorder.Value.Left, 0), ActualWidth);
                     nmbrCornerTopRightWdth = (int)Math.Min(Math.Max(ImageBorder.Value.Right, 0), ActualWidth);
-                    nmbrCornerBottomLeftHght = (int)Math.Min(Math.Max(ImageBorder.Value.Top, 0), ActualHeight);
+                    nmbrCornerTopLeftHght = (int)Math.Min(Math.Max(ImageBorder.Value.Top, 0), ActualHeight);
                     nmbrCornerBottomRightHght = (int)Math.Min(Math.Max(ImageBorder.Value.Bottom, 0), ActualHeight);
                 }
                 else
                 {
                     nmbrCornerTopLeftWdth = (int)(ActualWidth) / 3;
                     nmbrCornerTopRightWdth = (int)(ActualWidth) / 3;
-                    nmbrCornerBottomLeftHght = (int)(ActualHeight) / 3;
+                    nmbrCornerTopLeftHght = (int)(ActualHeight) / 3;
                     nmbrCornerBottomRightHght = (int)(ActualHeight) / 3;
                 }
 
                 // A zero band, such as a control under 3 pixels with no ImageBorder, draws no
                 // guides at all.
-                if (nmbrCornerTopLeftWdth == 0 || nmbrCornerTopRightWdth == 0 || nmbrCornerBottomLeftHght == 0 || nmbrCornerBottomRightHght == 0)
+                if (nmbrCornerTopLeftWdth == 0 || nmbrCornerTopRightWdth == 0 || nmbrCornerTopLeftHght == 0 || nmbrCornerBottomRightHght == 0)
                 {
                     return;
                 }
 
                 var pen = new Pen(Brushes.LawnGreen, 2);
-                drawingContext.DrawLine(pen, new Point(0, nmbrCornerBottomLeftHght), new Point(ActualWidth, nmbrCornerBottomLeftHght));
+                drawingContext.DrawLine(pen, new Point(0, nmbrCornerTopLeftHght), new Point(ActualWidth, nmbrCornerTopLeftHght));
                 drawingContext.DrawLine(pen, new Point(0, ActualHeight - nmbrCornerBottomRightHght), new Point(ActualWidth, ActualHeight - nmbrCornerBottomRightHght));
                 drawingContext.DrawLine(pen, new Point(nmbrCornerTopLeftWdth, 0), new Point(nmbrCornerTopLeftWdth, ActualHeight));
                 drawingContext.DrawLine(pen, new Point(ActualWidth - nmbrCornerTopRightWdth, 0), new Point(ActualWidth - nmbrCornerTopRightWdth, ActualHeight));
@@ -553,9 +553,9 @@ namespace SellaNex.Controls.Containers
             {
                 var filePath = IFWFileHelper.GetAbsolutePath(ImageURI);
                 var imgNmeNoExtension = Path.ChangeExtension(filePath, null) + "|" + (IFWFileHelper.IsFile(ImageURI) ? File.GetLastWriteTimeUtc(filePath).Ticks : 0);
-                var iBdrWdth = 0;
-                var iBdrHght = 0;
-                int iCornerTopLeftWdth, iCornerTopRightWdth, iCornerBottomLeftHght, iCornerBottomRightHght;
+                var iLeftWdth = 0;
+                var iRightWdth = 0;
+                int iTopHght, iBottomHght, iCornerBottomLeftHght, iCornerBottomRightHght;
 
                 var iB = ImageBorder;
                 if (iB.HasValue)
@@ -564,140 +564,140 @@ namespace SellaNex.Controls.Containers
                     // right column width, Top for the top row height and Bottom for the bottom row
                     // height. Each is clamped to the bitmap size, and fractions are truncated by
                     // the int cast.
-                    iBdrWdth = (int)Math.Min(Math.Max(ImageBorder.Value.Left, 0), bitmapOriginal.Width);
-                    iBdrHght = (int)Math.Min(Math.Max(ImageBorder.Value.Right, 0), bitmapOriginal.Width);
-                    iCornerTopLeftWdth = (int)Math.Min(Math.Max(ImageBorder.Value.Top, 0), bitmapOriginal.Height);
-                    iCornerTopRightWdth = (int)Math.Min(Math.Max(ImageBorder.Value.Bottom, 0), bitmapOriginal.Height);
+                    iLeftWdth = (int)Math.Min(Math.Max(ImageBorder.Value.Left, 0), bitmapOriginal.Width);
+                    iRightWdth = (int)Math.Min(Math.Max(ImageBorder.Value.Right, 0), bitmapOriginal.Width);
+                    iTopHght = (int)Math.Min(Math.Max(ImageBorder.Value.Top, 0), bitmapOriginal.Height);
+                    iBottomHght = (int)Math.Min(Math.Max(ImageBorder.Value.Bottom, 0), bitmapOriginal.Height);
                 }
                 else
                 {
                     // Without ImageBorder each band is a third of the bitmap with integer
                     // division. For example, a 90x60 picture gives columns of 30 and rows of 20,
                     // leaving a 30x20 centre.
-                    iBdrWdth = (bitmapOriginal.Width) / 3;
-                    iBdrHght = (bitmapOriginal.Width) / 3;
-                    iCornerTopLeftWdth = (bitmapOriginal.Height) / 3;
-                    iCornerTopRightWdth = (bitmapOriginal.Height) / 3;
+                    iLeftWdth = (bitmapOriginal.Width) / 3;
+                    iRightWdth = (bitmapOriginal.Width) / 3;
+                    iTopHght = (bitmapOriginal.Height) / 3;
+                    iBottomHght = (bitmapOriginal.Height) / 3;
                 }
 
                 // The Thickness is built as Left, Top, Right, Bottom and is published before the
                 // zero check. OnRender reads it to place the band edges, so the bitmap size and
                 // the screen size share one border.
-                SetComputedImageBorder(new Thickness(iBdrWdth, iCornerTopLeftWdth, iBdrHght, iCornerTopRightWdth));
+                SetComputedImageBorder(new Thickness(iLeftWdth, iTopHght, iRightWdth, iBottomHght));
 
                 // A zero-sized band stops slicing here, before m_bImagesReady is set, and the nine
                 // pieces stay null. OnRender then draws nothing until a later slicing succeeds.
-                if (iBdrWdth == 0 || iBdrHght == 0 || iCornerTopLeftWdth == 0 || iCornerTopRightWdth == 0 || bitmapOriginal.Width == 0 || bitmapOriginal.Height == 0)
+                if (iLeftWdth == 0 || iRightWdth == 0 || iTopHght == 0 || iBottomHght == 0 || bitmapOriginal.Width == 0 || bitmapOriginal.Height == 0)
                 {
                     return;
                 }
 
                 //First Image: TopLeft
-                var filePath1 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iCornerTopLeftWdth + "x" + iBdrWdth, "_CornerTopLeft.png");
+                var filePath1 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iTopHght + "x" + iLeftWdth, "_CornerTopLeft.png");
                 // An existing slice file is taken as valid and loaded directly. Only a missing
                 // file is cropped and saved, and the property is set only if saving succeeds.
                 if (!File.Exists(filePath1))
                 {
-                    if (CropImage(0, 0, iBdrWdth, iCornerTopLeftWdth, bitmapOriginal, filePath1) != null)
+                    if (CropImage(0, 0, iLeftWdth, iTopHght, bitmapOriginal, filePath1) != null)
                         CornerTopLeft = new BitmapImage(new Uri(filePath1, UriKind.Absolute));
                 }
                 else
                     CornerTopLeft = new BitmapImage(new Uri(filePath1, UriKind.Absolute));
 
                 //Second Image: TopRight
-                var filePath2 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iCornerTopLeftWdth + "x" + iBdrHght, "_CornerTopRight.png");
+                var filePath2 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iTopHght + "x" + iRightWdth, "_CornerTopRight.png");
                 if (!File.Exists(filePath2))
                 {
-                    if (CropImage(bitmapOriginal.Width - iBdrHght, 0, iBdrHght, iCornerTopLeftWdth, bitmapOriginal, filePath2) != null)
+                    if (CropImage(bitmapOriginal.Width - iRightWdth, 0, iRightWdth, iTopHght, bitmapOriginal, filePath2) != null)
                         CornerTopRight = new BitmapImage(new Uri(filePath2, UriKind.Absolute));
                 }
                 else
                     CornerTopRight = new BitmapImage(new Uri(filePath2, UriKind.Absolute));
 
                 //Third Image: BottomLeft
-                var filePath3 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iCornerTopRightWdth + "x" + iBdrWdth, "_CornerBottomLeft.png");
+                var filePath3 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iBottomHght + "x" + iLeftWdth, "_CornerBottomLeft.png");
                 if (!File.Exists(filePath3))
                 {
-                    if (CropImage(0, bitmapOriginal.Height - iCornerTopRightWdth, iBdrWdth, iCornerTopRightWdth, bitmapOriginal, filePath3) != null)
+                    if (CropImage(0, bitmapOriginal.Height - iBottomHght, iLeftWdth, iBottomHght, bitmapOriginal, filePath3) != null)
                         CornerBottomLeft = new BitmapImage(new Uri(filePath3, UriKind.Absolute));
                 }
                 else
                     CornerBottomLeft = new BitmapImage(new Uri(filePath3, UriKind.Absolute));
 
                 //Fourth Image: BottomRight
-                var filePath4 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iCornerTopRightWdth + "x" + iBdrHght, "_CornerBottomRight.png");
+                var filePath4 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iBottomHght + "x" + iRightWdth, "_CornerBottomRight.png");
                 if (!File.Exists(filePath4))
                 {
-                    if (CropImage(bitmapOriginal.Width - iBdrHght, bitmapOriginal.Height - iCornerTopRightWdth, iBdrHght, iCornerTopRightWdth, bitmapOriginal, filePath4) != null)
+                    if (CropImage(bitmapOriginal.Width - iRightWdth, bitmapOriginal.Height - iBottomHght, iRightWdth, iBottomHght, bitmapOriginal, filePath4) != null)
                         CornerBottomRight = new BitmapImage(new Uri(filePath4, UriKind.Absolute));
                 }
                 else
                     CornerBottomRight = new BitmapImage(new Uri(filePath4, UriKind.Absolute));
 
                 //Fifth Image: SideLeft
-                var iSideImageWdth = iBdrWdth;
+                var iSideLeftWdth = iLeftWdth;
                 // The Max with 1 keeps a crop at least one pixel tall when the corners cover the
                 // whole height. For example, height 60 with top 30 and bottom 30 gives 1. If the
                 // clamped corners add up to more than the bitmap, the crop rectangle leaves the
                 // bitmap and Clone throws, which sends the callers into RetrySlicing.
-                var iSideImageHght = Math.Max(bitmapOriginal.Height - iCornerTopLeftWdth - iCornerTopRightWdth, 1);
+                var iSideLeftHght = Math.Max(bitmapOriginal.Height - iTopHght - iBottomHght, 1);
 
-                var filePath5 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iSideImageWdth + "x" + iSideImageHght, "_SideLeft.png");
+                var filePath5 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iSideLeftWdth + "x" + iSideLeftHght, "_SideLeft.png");
                 if (!File.Exists(filePath5))
                 {
-                    if (CropImage(0, iCornerTopLeftWdth, iSideImageWdth, iSideImageHght, bitmapOriginal, filePath5) != null)
+                    if (CropImage(0, iTopHght, iSideLeftWdth, iSideLeftHght, bitmapOriginal, filePath5) != null)
                         SideLeft = new BitmapImage(new Uri(filePath5, UriKind.Absolute));
                 }
                 else
                     SideLeft = new BitmapImage(new Uri(filePath5, UriKind.Absolute));
 
                 //Sixth Image: SideTop
-                var iSideImageWdth1 = Math.Max(bitmapOriginal.Width - iBdrHght - iBdrWdth, 1);
-                var iSideImageHght1 = iCornerTopLeftWdth;
+                var iSideTopWdth = Math.Max(bitmapOriginal.Width - iRightWdth - iLeftWdth, 1);
+                var iSideTopHght = iTopHght;
 
-                var filePath6 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iSideImageWdth1 + "x" + iSideImageHght1, "_SideTop.png");
+                var filePath6 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iSideTopWdth + "x" + iSideTopHght, "_SideTop.png");
                 if (!File.Exists(filePath6))
                 {
-                    if (CropImage(iBdrWdth, 0, iSideImageWdth1, iSideImageHght1, bitmapOriginal, filePath6) != null)
+                    if (CropImage(iLeftWdth, 0, iSideTopWdth, iSideTopHght, bitmapOriginal, filePath6) != null)
                         SideTop = new BitmapImage(new Uri(filePath6, UriKind.Absolute));
                 }
                 else
                     SideTop = new BitmapImage(new Uri(filePath6, UriKind.Absolute));
 
                 // Seventh image : SideRigth
-                var iSideImageWdth2 = iBdrHght;
-                var iSideImageHght2 = Math.Max(bitmapOriginal.Height - iCornerTopLeftWdth - iCornerTopRightWdth, 1);
+                var iSideRightWdth = iRightWdth;
+                var iSideRightHght = Math.Max(bitmapOriginal.Height - iTopHght - iBottomHght, 1);
 
-                var filePath7 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iSideImageWdth2 + "x" + iSideImageHght2, "_SideRight.png");
+                var filePath7 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iSideRightWdth + "x" + iSideRightHght, "_SideRight.png");
                 if (!File.Exists(filePath7))
                 {
-                    if (CropImage(bitmapOriginal.Width - iBdrHght, iCornerTopLeftWdth, iSideImageWdth2, iSideImageHght2, bitmapOriginal, filePath7) != null)
+                    if (CropImage(bitmapOriginal.Width - iRightWdth, iTopHght, iSideRightWdth, iSideRightHght, bitmapOriginal, filePath7) != null)
                         SideRight = new BitmapImage(new Uri(filePath7, UriKind.Absolute));
                 }
                 else
                     SideRight = new BitmapImage(new Uri(filePath7, UriKind.Absolute));
 
                 // Eight image : SideBottom
-                var iSideImageWdth3 = Math.Max(bitmapOriginal.Width - iBdrHght - iBdrWdth, 1);
-                var iSideImageHght3 = iCornerTopRightWdth;
+                var iSideBottomWdth = Math.Max(bitmapOriginal.Width - iRightWdth - iLeftWdth, 1);
+                var iSideBottomHght = iBottomHght;
 
-                var filePath8 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iSideImageWdth3 + "x" + iSideImageHght3, "_SideBottom.png");
+                var filePath8 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iSideBottomWdth + "x" + iSideBottomHght, "_SideBottom.png");
                 if (!File.Exists(filePath8))
                 {
-                    if (CropImage(iBdrWdth, bitmapOriginal.Height - iCornerTopRightWdth, iSideImageWdth3, iSideImageHght3, bitmapOriginal, filePath8) != null)
+                    if (CropImage(iLeftWdth, bitmapOriginal.Height - iBottomHght, iSideBottomWdth, iSideBottomHght, bitmapOriginal, filePath8) != null)
                         SideBottom = new BitmapImage(new Uri(filePath8, UriKind.Absolute));
                 }
                 else
                     SideBottom = new BitmapImage(new Uri(filePath8, UriKind.Absolute));
 
                 //Ninth Image: Center
-                var iSideImageWdth4 = Math.Max(bitmapOriginal.Width - iBdrHght - iBdrWdth, 1);
-                var iSideImageHght4 = Math.Max(bitmapOriginal.Height - iCornerTopLeftWdth - iCornerTopRightWdth, 1);
+                var iCenterWdth = Math.Max(bitmapOriginal.Width - iRightWdth - iLeftWdth, 1);
+                var iCenterHght = Math.Max(bitmapOriginal.Height - iTopHght - iBottomHght, 1);
 
-                var filePath9 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iSideImageWdth4 + "x" + iSideImageHght4, "_Center.png");
+                var filePath9 = GetSliceFilePath(m_strSliceCreationPath, imgNmeNoExtension, iCenterWdth + "x" + iCenterHght, "_Center.png");
                 if (!File.Exists(filePath9))
                 {
-                    if (CropImage(iBdrWdth, iCornerTopLeftWdth, iSideImageWdth4, iSideImageHght4, bitmapOriginal, filePath9) != null)
+                    if (CropImage(iLeftWdth, iTopHght, iCenterWdth, iCenterHght, bitmapOriginal, filePath9) != null)
                         Center = new BitmapImage(new Uri(filePath9, UriKind.Absolute));
                 }
                 else
