@@ -464,8 +464,8 @@ namespace SellaNex.Controls.Containers
                 if (dSideTopWidth < 0) dSideTopWidth = 0;
                 var dCornerTopRightWidth = nmbrXSectionPoint4 - nmbrXSectionPoint3;
                 if (dCornerTopRightWidth < 0) dCornerTopRightWidth = 0;
-                var dSideLeftHeight = nmbrYSectionPoint2 - nmbrYSectionPoint1;
-                if (dSideLeftHeight < 0) dSideLeftHeight = 0;
+                var dCornerTopLeftHeight = nmbrYSectionPoint2 - nmbrYSectionPoint1;
+                if (dCornerTopLeftHeight < 0) dCornerTopLeftHeight = 0;
                 var dSideRightHeight = nmbrYSectionPoint3 - nmbrYSectionPoint2;
                 if (dSideRightHeight < 0) dSideRightHeight = 0;
                 var dCornerBottomLeftHeight = nmbrYSectionPoint4 - nmbrYSectionPoint3;
@@ -489,9 +489,9 @@ namespace SellaNex.Controls.Containers
 
                     drawingContext.PushGuidelineSet(set);
 
-                    drawingContext.DrawImage(CornerTopLeft, new Rect(nmbrXSectionPoint1, nmbrYSectionPoint1, dCornerTopLeftWidth, dSideLeftHeight));
-                    drawingContext.DrawImage(SideTop, new Rect(nmbrXSectionPoint2, nmbrYSectionPoint1, dSideTopWidth, dSideLeftHeight));
-                    drawingContext.DrawImage(CornerTopRight, new Rect(nmbrXSectionPoint3, nmbrYSectionPoint1, dCornerTopRightWidth, dSideLeftHeight));
+                    drawingContext.DrawImage(CornerTopLeft, new Rect(nmbrXSectionPoint1, nmbrYSectionPoint1, dCornerTopLeftWidth, dCornerTopLeftHeight));
+                    drawingContext.DrawImage(SideTop, new Rect(nmbrXSectionPoint2, nmbrYSectionPoint1, dSideTopWidth, dCornerTopLeftHeight));
+                    drawingContext.DrawImage(CornerTopRight, new Rect(nmbrXSectionPoint3, nmbrYSectionPoint1, dCornerTopRightWidth, dCornerTopLeftHeight));
 
                     drawingContext.DrawImage(SideLeft, new Rect(nmbrXSectionPoint1, nmbrYSectionPoint2, dCornerTopLeftWidth, dSideRightHeight));
                     drawingContext.DrawImage(Center, new Rect(nmbrXSectionPoint2, nmbrYSectionPoint2, dSideTopWidth, dSideRightHeight));
