@@ -454,8 +454,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
 
             // The base coercion still runs on the constrained value, so any limits it adds apply
             // after the axis lock.
-            Point coerced = base.CoerceCenterValueOverride(candidateValue);
-            return coerced;
+            return base.CoerceCenterValueOverride(candidateValue);
         }
 
         #region Events

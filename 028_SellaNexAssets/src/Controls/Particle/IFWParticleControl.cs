@@ -91,8 +91,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceSpeed(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Double)value;
-            return newValue;
+            return (Double)value;
         }
 
         #endregion
@@ -127,8 +126,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceSpeedMin(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Double)value;
-            return newValue;
+            return (Double)value;
         }
 
         #endregion
@@ -159,8 +157,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceSpeedMax(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Double)value;
-            return newValue;
+            return (Double)value;
         }
 
         #endregion
@@ -191,8 +188,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceSize(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Double)value;
-            return newValue;
+            return (Double)value;
         }
 
         #endregion
@@ -223,8 +219,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceSizeMin(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Double)value;
-            return newValue;
+            return (Double)value;
         }
 
         #endregion
@@ -255,8 +250,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceSizeMax(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Double)value;
-            return newValue;
+            return (Double)value;
         }
 
         #endregion
@@ -287,8 +281,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceLife(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Double)value;
-            return newValue;
+            return (Double)value;
         }
 
         #endregion
@@ -319,8 +312,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceLifeMin(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Double)value;
-            return newValue;
+            return (Double)value;
         }
 
         #endregion
@@ -351,8 +343,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceLifeMax(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Double)value;
-            return newValue;
+            return (Double)value;
         }
 
         #endregion
@@ -383,8 +374,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceDirectionAngle(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Double)value;
-            return newValue;
+            return (Double)value;
         }
 
         #endregion
@@ -415,8 +405,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceConeAngle(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Double)value;
-            return newValue;
+            return (Double)value;
         }
 
         #endregion
@@ -447,8 +436,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceRotationVelocityMin(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Double)value;
-            return newValue;
+            return (Double)value;
         }
 
         #endregion
@@ -479,8 +467,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceRotationVelocityMax(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Double)value;
-            return newValue;
+            return (Double)value;
         }
 
         #endregion
@@ -511,8 +498,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceGravity(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Double)value;
-            return newValue;
+            return (Double)value;
         }
 
         #endregion
@@ -550,8 +536,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceGravityMode(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Medias.Common.IFWGravityMode)value;
-            return newValue;
+            return (Medias.Common.IFWGravityMode)value;
         }
 
         #endregion
@@ -585,8 +570,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceParticleType(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Medias.Common.IFWParticleType)value;
-            return newValue;
+            return (Medias.Common.IFWParticleType)value;
         }
 
         #endregion
@@ -620,8 +604,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceParticleEffect(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Medias.Common.IFWParticleEffect)value;
-            return newValue;
+            return (Medias.Common.IFWParticleEffect)value;
         }
 
         #endregion
@@ -652,8 +635,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceQuantity(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (int)value;
-            return newValue;
+            return (int)value;
         }
 
         #endregion
@@ -688,8 +670,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceIsDemoMode(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Boolean)value;
-            return newValue;
+            return (Boolean)value;
         }
 
         #endregion
@@ -720,8 +701,7 @@ namespace SellaNex.Assets.Controls.Particle
         private static Object CoerceActiveTouch(DependencyObject d, Object value)
         {
             var instance = (IFWParticleControl)d;
-            var newValue = (Boolean)value;
-            return newValue;
+            return (Boolean)value;
         }
 
         #endregion

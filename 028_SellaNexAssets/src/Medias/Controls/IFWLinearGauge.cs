@@ -165,9 +165,7 @@ namespace SellaNex.Assets.Medias.Controls
         static object CoerceRatioValue(DependencyObject d, object value)
         {
             var source = (IFWLinearGauge)d;
-            var newRatioValue = (double)value;
-
-            return newRatioValue;
+            return (double)value;
         }
 
         #endregion //RatioValueProperty
@@ -207,8 +205,7 @@ namespace SellaNex.Assets.Medias.Controls
         static object CoerceUpdateRatioWithAnimation(DependencyObject d, object value)
         {
             var source = (IFWLinearGauge)d;
-            var newUpdateRatioWithAnimation = (bool)value;
-            return newUpdateRatioWithAnimation;
+            return (bool)value;
         }
 
         #endregion //UpdateRatioWithAnimationProperty
@@ -244,9 +241,7 @@ namespace SellaNex.Assets.Medias.Controls
         static object CoerceMinValue(DependencyObject d, object value)
         {
             var source = (IFWLinearGauge)d;
-            var newMinValue = (double)value;
-
-            return newMinValue;
+            return (double)value;
         }
 
         #endregion //MinValueProperty
@@ -281,9 +276,7 @@ namespace SellaNex.Assets.Medias.Controls
         static object CoerceMaxValue(DependencyObject d, object value)
         {
             var source = (IFWLinearGauge)d;
-            var newMaxValue = (double)value;
-
-            return newMaxValue;
+            return (double)value;
         }
 
         #endregion //MaxValueProperty
@@ -318,9 +311,7 @@ namespace SellaNex.Assets.Medias.Controls
         static object CoerceGaugeDirectionValue(DependencyObject d, object value)
         {
             var source = (IFWLinearGauge)d;
-            var newGaugeDirectionValue = (IFWGaugeDirection)value;
-
-            return newGaugeDirectionValue;
+            return (IFWGaugeDirection)value;
         }
 
         #endregion //GaugeDirectionValueProperty
@@ -359,9 +350,7 @@ namespace SellaNex.Assets.Medias.Controls
         static object CoerceAnimClipX(DependencyObject d, object value)
         {
             var source = (IFWLinearGauge)d;
-            var newAnimClipX = (double)value;
-
-            return newAnimClipX;
+            return (double)value;
         }
 
         #endregion //AnimClipX Property
@@ -395,9 +384,7 @@ namespace SellaNex.Assets.Medias.Controls
         static object CoerceAnimClipY(DependencyObject d, object value)
         {
             var source = (IFWLinearGauge)d;
-            var newAnimClipY = (double)value;
-
-            return newAnimClipY;
+            return (double)value;
         }
 
         #endregion //AnimClipY Property
@@ -431,9 +418,7 @@ namespace SellaNex.Assets.Medias.Controls
         static object CoerceAnimClipWidth(DependencyObject d, object value)
         {
             var source = (IFWLinearGauge)d;
-            var newAnimClipWidth = (double)value;
-
-            return newAnimClipWidth;
+            return (double)value;
         }
 
         #endregion //AnimClipWidth Property
@@ -467,9 +452,7 @@ namespace SellaNex.Assets.Medias.Controls
         static object CoerceAnimClipHeight(DependencyObject d, object value)
         {
             var source = (IFWLinearGauge)d;
-            var newAnimClipHeight = (double)value;
-
-            return newAnimClipHeight;
+            return (double)value;
         }
 
         #endregion //AnimClipHeight Property

@@ -175,8 +175,7 @@ namespace SellaNex.Assets.Medias.Controls
                 // Two screen pixels divided by the on-screen length of one unit, so the caret
                 // keeps a fixed screen width. Example: at 2x zoom, 100 units span 200 pixels, d1
                 // is 2 and the scale is 1.
-                double scaleFactor = 2.0 / d1;
-                return scaleFactor;
+                return 2.0 / d1;
             }
             catch
             {

@@ -572,9 +572,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
                 }
             }
 
-            Size res = base.MeasureOverride(newConstraint);
-
-            return res;
+            return base.MeasureOverride(newConstraint);
         }
         protected override Size ArrangeOverride(Size arrangeBounds)
         {

@@ -769,9 +769,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
         /// <returns>The value to which the property was coerced.</returns>
         private static object CoerceShowScrollBar(DependencyObject d, object value)
         {
-            bool isScrollBarVisible = (bool)value;
-
-            return isScrollBarVisible;
+            return (bool)value;
         }
         #endregion
 

@@ -14,9 +14,7 @@ namespace SellaNex.Assets.Containers.ContainerControls.Converters
         {
             Thickness refInValue = (Thickness)value;
 
-            Thickness refOutValue = new Thickness(refInValue.Left, 0.0, refInValue.Right, 0.0);
-
-            return refOutValue;
+            return new Thickness(refInValue.Left, 0.0, refInValue.Right, 0.0);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -130,9 +130,7 @@ namespace SellaNex.Assets.Medias.Controls.DataModel
         private static object CoerceRole(DependencyObject d, object value)
         {
             IFWVisualModelRendererControl target = (IFWVisualModelRendererControl)d;
-            string v = (string)value;
-
-            return v;
+            return (string)value;
         }
 
 
@@ -187,9 +185,7 @@ namespace SellaNex.Assets.Medias.Controls.DataModel
         private static object CoerceVisual(DependencyObject d, object value)
         {
             IFWVisualModelRendererControl target = (IFWVisualModelRendererControl)d;
-            IFWVisualModel v = (IFWVisualModel)value;
-
-            return v;
+            return (IFWVisualModel)value;
         }
 
 

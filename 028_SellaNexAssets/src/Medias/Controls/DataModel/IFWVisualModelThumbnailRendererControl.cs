@@ -140,8 +140,7 @@ namespace SellaNex.Assets.Medias.Controls.DataModel
 		private static object CoerceRole(DependencyObject d, object value)
 		{
 			var thisInstance = (IFWVisualModelThumbnailRendererControl) d;
-			var role = (string) value;
-			return role;
+			return (string) value;
 		}
 
 		#endregion
@@ -187,8 +186,7 @@ namespace SellaNex.Assets.Medias.Controls.DataModel
 		private static object CoerceVisual(DependencyObject d, object value)
 		{
 			var thisInstance = (IFWVisualModelThumbnailRendererControl) d;
-			var visual = (IFWVisualModel) value;
-			return visual;
+			return (IFWVisualModel) value;
 		}
 
 		#endregion

@@ -114,8 +114,7 @@ namespace SellaNex.Assets.Medias.Controls.DataModel
             var coll = (IFWVisualModelsCollectionViewerControl)d;
 
             // ensure that the current index of the current media is not negative
-            var rslt = System.Math.Max((int)value, 0);
-            return rslt;
+            return System.Math.Max((int)value, 0);
         }
 
         public static readonly DependencyProperty IsCurrentMediaInteractiveProperty =
