@@ -380,8 +380,7 @@ namespace SellaNex.Assets.Controls
             {
                 return value;
             }
-            Containers.IFWContainerVM v = (Containers.IFWContainerVM)value ?? (pTypedSender.GetDefaultContainerInterface());
-            return v;
+            return (Containers.IFWContainerVM)value ?? (pTypedSender.GetDefaultContainerInterface());
         }
 
         #endregion

@@ -85,9 +85,7 @@ namespace SellaNex.Assets.PlugIns
 				var list = m_mapViewTypeToStyles[refViewType];
 				// Case-insensitive comparison via ToUpper; a null strStyleName throws here, and
 				// only the first of several same-named styles is returned.
-				var currentStyle = list.Where(item => item.Name.ToUpper() == strStyleName.ToUpper()).FirstOrDefault();
-
-				return currentStyle;
+				return list.Where(item => item.Name.ToUpper() == strStyleName.ToUpper()).FirstOrDefault();
 			}
 
 			return null;

@@ -376,9 +376,7 @@ namespace SellaNex.Assets.ViewControls
 
         protected virtual BitmapFrame TakeSnapshotOverride()
         {
-            BitmapFrame refSnapshot = IFWScreenshotMaker.GetBitmapFrameFromUIElement(this, SnapshotStretchMode, SnapshotAlignmentX, SnapshotAlignmentY);
-
-            return refSnapshot;
+            return IFWScreenshotMaker.GetBitmapFrameFromUIElement(this, SnapshotStretchMode, SnapshotAlignmentX, SnapshotAlignmentY);
         }
 
         protected virtual void RestoreAfterSnapshot()
