@@ -514,8 +514,7 @@ namespace TelveFen.Flickr.InterFaceAsset
             }
 
 
-            Uri uri = new Uri(BaseUri, new Uri(resultAsString.ToString(), UriKind.Relative));
-            return uri;
+            return new Uri(BaseUri, new Uri(resultAsString.ToString(), UriKind.Relative));
         }
 
         /// <summary>
@@ -535,8 +534,7 @@ namespace TelveFen.Flickr.InterFaceAsset
                 sb.Append(pair.Key);
                 sb.Append(pair.Value);
             }
-            string signature = Md5Hash(sb.ToString());
-            return signature;
+            return Md5Hash(sb.ToString());
         }
 
         /// <summary>
