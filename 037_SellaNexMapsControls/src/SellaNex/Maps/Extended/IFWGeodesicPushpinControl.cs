@@ -115,8 +115,7 @@ namespace SellaNex.Maps.Extended
         /// <param name="arg">Pushpin model</param>
         protected IFWPushpinSelectedRoutedEventArgs RaisePushpinSelectedEvent(IFWPushpinModel arg)
         {
-            IFWPushpinSelectedRoutedEventArgs routedEventArgs = RaisePushpinSelectedEvent(this, arg);
-            return routedEventArgs;
+            return RaisePushpinSelectedEvent(this, arg);
         }
 
         /// <summary>
