@@ -1304,11 +1304,11 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             {
                 try
                 {
-                    long dPivotIndex = GetPivotIndex();
+                    long nPivotIndex = GetPivotIndex();
                     // When scrolling stops on the already focused item there is no change
                     // callback, so the offset is snapped to that item here. A different pivot
                     // becomes the new focus and its callback does the snapping.
-                    if (dPivotIndex == FocusedCollectionItemIndex && dPivotIndex >= 0)
+                    if (nPivotIndex == FocusedCollectionItemIndex && nPivotIndex >= 0)
                     {
                         SetOldFocusedCollectionItemIndex(FocusedCollectionItemIndex);
                         StopFlick();
@@ -1324,7 +1324,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                     }
                     else
                     {
-                        FocusedCollectionItemIndex = dPivotIndex;
+                        FocusedCollectionItemIndex = nPivotIndex;
                     }
                 }
                 catch (Exception) { }

@@ -1585,7 +1585,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
         #region Update UI from data context change
         #region Media States
-        protected void UpdateVisualStates(IFWVlcVideoViewVM refAssetViewVM, bool delayed = true, int dCount = 0)
+        protected void UpdateVisualStates(IFWVlcVideoViewVM refAssetViewVM, bool delayed = true, int nCount = 0)
         {   
             if (refAssetViewVM != null)
             {
