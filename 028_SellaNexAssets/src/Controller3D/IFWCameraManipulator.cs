@@ -170,11 +170,11 @@ namespace SellaNex.Assets.Controller3D
         /// </summary>
         private IFWExtendedPoint GetInterpolatedExtendedPoint(IFWTriangle refTriangle, Point ptTestedPoint)
         {
-            IFWExtendedPoint[] array = new IFWExtendedPoint[] { m_arrPointsWithCamera[refTriangle.p1], 
+            IFWExtendedPoint[] arrTrianglePoints = new IFWExtendedPoint[] { m_arrPointsWithCamera[refTriangle.p1], 
                                                                 m_arrPointsWithCamera[refTriangle.p2], 
                                                                 m_arrPointsWithCamera[refTriangle.p3] };
 
-            IFWExtendedPoint[] array2 = (from item in array
+            IFWExtendedPoint[] arrPointsSortedByY = (from item in arrTrianglePoints
                                          orderby item.Y
                                          select item).ToArray();
 
@@ -184,19 +184,19 @@ namespace SellaNex.Assets.Controller3D
 
             // When the point is below the middle vertex, both sides start at the lowest vertex;
             // otherwise both start at the highest. Either way, both sides span the tested Y.
-            if (array2[1].Y > ptTestedPoint.Y)
+            if (arrPointsSortedByY[1].Y > ptTestedPoint.Y)
             {
-                arrSidePoints[0] = array2[0];
-                arrSidePoints[1] = array2[1];
-                arrSidePoints2[0] = array2[0];
-                arrSidePoints2[1] = array2[2];
+                arrSidePoints[0] = arrPointsSortedByY[0];
+                arrSidePoints[1] = arrPointsSortedByY[1];
+                arrSidePoints2[0] = arrPointsSortedByY[0];
+                arrSidePoints2[1] = arrPointsSortedByY[2];
             }
             else
             {
-                arrSidePoints[0] = array2[2];
-                arrSidePoints[1] = array2[0];
-                arrSidePoints2[0] = array2[2];
-                arrSidePoints2[1] = array2[1];
+                arrSidePoints[0] = arrPointsSortedByY[2];
+                arrSidePoints[1] = arrPointsSortedByY[0];
+                arrSidePoints2[0] = arrPointsSortedByY[2];
+                arrSidePoints2[1] = arrPointsSortedByY[1];
             }
 
             arrMidPoints[0] = ComputeMidExtendedPoint(arrSidePoints, ptTestedPoint);

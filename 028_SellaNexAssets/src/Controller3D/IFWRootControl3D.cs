@@ -1103,17 +1103,17 @@ namespace SellaNex.Assets.Controller3D
                 {
                     if (m_refTargetCamera.CameraHost != null)
                     {
-                        var upcast = m_refTargetCamera.CameraHost as IFWControl3D;
-                        var downcast = m_refRootEntity as Visual3D;
+                        var refCameraHost = m_refTargetCamera.CameraHost as IFWControl3D;
+                        var refRootVisual = m_refRootEntity as Visual3D;
 
-                        if (upcast != null && downcast != null) {
+                        if (refCameraHost != null && refRootVisual != null) {
                             // TransformToAncestor throws when the host is not under the root
                             // entity in the visual tree, for example while the root entity is
                             // still waiting to be added. The exception is swallowed, so the camera
                             // falls back to untransformed coordinates for that tick.
                             try
                             {
-                                transMatrix = upcast.TransformToAncestor(downcast);
+                                transMatrix = refCameraHost.TransformToAncestor(refRootVisual);
                             }
                             catch (Exception)
                             {

@@ -518,26 +518,26 @@ namespace SellaNex.Assets.Controller3D
                 // Lock-free add. The handler list is rebuilt and swapped with CompareExchange,
                 // retrying until no other thread replaced it in between.
                 IFWPropertyChangedEventHandler<IFWAbstractViewVM> refHandler = _InterfaceChanged;
-                IFWPropertyChangedEventHandler<IFWAbstractViewVM> refHandler2;
+                IFWPropertyChangedEventHandler<IFWAbstractViewVM> refExpectedHandler;
                 do
                 {
-                    refHandler2 = refHandler;
-                    IFWPropertyChangedEventHandler<IFWAbstractViewVM> refNewHandler = (IFWPropertyChangedEventHandler<IFWAbstractViewVM>)Delegate.Combine(refHandler2, value);
-                    refHandler = System.Threading.Interlocked.CompareExchange(ref _InterfaceChanged, refNewHandler, refHandler2);
-                } while (refHandler != refHandler2);
+                    refExpectedHandler = refHandler;
+                    IFWPropertyChangedEventHandler<IFWAbstractViewVM> refNewHandler = (IFWPropertyChangedEventHandler<IFWAbstractViewVM>)Delegate.Combine(refExpectedHandler, value);
+                    refHandler = System.Threading.Interlocked.CompareExchange(ref _InterfaceChanged, refNewHandler, refExpectedHandler);
+                } while (refHandler != refExpectedHandler);
             }
 
             remove
             {
                 // Lock-free remove, using the same compare-and-swap retry as add.
                 IFWPropertyChangedEventHandler<IFWAbstractViewVM> refHandler = _InterfaceChanged;
-                IFWPropertyChangedEventHandler<IFWAbstractViewVM> refHandler2;
+                IFWPropertyChangedEventHandler<IFWAbstractViewVM> refExpectedHandler;
                 do
                 {
-                    refHandler2 = refHandler;
-                    IFWPropertyChangedEventHandler<IFWAbstractViewVM> refNewHandler = (IFWPropertyChangedEventHandler<IFWAbstractViewVM>)Delegate.Remove(refHandler2, value);
-                    refHandler = System.Threading.Interlocked.CompareExchange(ref _InterfaceChanged, refNewHandler, refHandler2);
-                } while (refHandler != refHandler2);
+                    refExpectedHandler = refHandler;
+                    IFWPropertyChangedEventHandler<IFWAbstractViewVM> refNewHandler = (IFWPropertyChangedEventHandler<IFWAbstractViewVM>)Delegate.Remove(refExpectedHandler, value);
+                    refHandler = System.Threading.Interlocked.CompareExchange(ref _InterfaceChanged, refNewHandler, refExpectedHandler);
+                } while (refHandler != refExpectedHandler);
             }
         }
 
@@ -581,25 +581,25 @@ namespace SellaNex.Assets.Controller3D
             add
             {
                 IFWPropertyChangedEventHandler<T> refHandler = _TypedInterfaceChanged;
-                IFWPropertyChangedEventHandler<T> refHandler2;
+                IFWPropertyChangedEventHandler<T> refExpectedHandler;
                 do
                 {
-                    refHandler2 = refHandler;
-                    IFWPropertyChangedEventHandler<T> refNewHandler = (IFWPropertyChangedEventHandler<T>)Delegate.Combine(refHandler2, value);
-                    refHandler = System.Threading.Interlocked.CompareExchange(ref _TypedInterfaceChanged, refNewHandler, refHandler2);
-                } while (refHandler != refHandler2);
+                    refExpectedHandler = refHandler;
+                    IFWPropertyChangedEventHandler<T> refNewHandler = (IFWPropertyChangedEventHandler<T>)Delegate.Combine(refExpectedHandler, value);
+                    refHandler = System.Threading.Interlocked.CompareExchange(ref _TypedInterfaceChanged, refNewHandler, refExpectedHandler);
+                } while (refHandler != refExpectedHandler);
             }
 
             remove
             {
                 IFWPropertyChangedEventHandler<T> refHandler = _TypedInterfaceChanged;
-                IFWPropertyChangedEventHandler<T> refHandler2;
+                IFWPropertyChangedEventHandler<T> refExpectedHandler;
                 do
                 {
-                    refHandler2 = refHandler;
-                    IFWPropertyChangedEventHandler<T> refNewHandler = (IFWPropertyChangedEventHandler<T>)Delegate.Remove(refHandler2, value);
-                    refHandler = System.Threading.Interlocked.CompareExchange(ref _TypedInterfaceChanged, refNewHandler, refHandler2);
-                } while (refHandler != refHandler2);
+                    refExpectedHandler = refHandler;
+                    IFWPropertyChangedEventHandler<T> refNewHandler = (IFWPropertyChangedEventHandler<T>)Delegate.Remove(refExpectedHandler, value);
+                    refHandler = System.Threading.Interlocked.CompareExchange(ref _TypedInterfaceChanged, refNewHandler, refExpectedHandler);
+                } while (refHandler != refExpectedHandler);
             }
         }
 
@@ -625,27 +625,27 @@ namespace SellaNex.Assets.Controller3D
             add
             {
                 EventHandler refHandler = _Disposing;
-                EventHandler refHandler2;
+                EventHandler refExpectedHandler;
                 do
                 {
-                    refHandler2 = refHandler;
-                    var refNewHandler = (EventHandler)Delegate.Combine(refHandler2, value);
-                    refHandler = System.Threading.Interlocked.CompareExchange(ref _Disposing, refNewHandler, refHandler2);
+                    refExpectedHandler = refHandler;
+                    var refNewHandler = (EventHandler)Delegate.Combine(refExpectedHandler, value);
+                    refHandler = System.Threading.Interlocked.CompareExchange(ref _Disposing, refNewHandler, refExpectedHandler);
                 }
-                while (refHandler != refHandler2);
+                while (refHandler != refExpectedHandler);
             }
 
             remove
             {
                 EventHandler refHandler = _Disposing;
-                EventHandler refHandler2;
+                EventHandler refExpectedHandler;
                 do
                 {
-                    refHandler2 = refHandler;
-                    var refNewHandler = (EventHandler)Delegate.Remove(refHandler2, value);
-                    refHandler = System.Threading.Interlocked.CompareExchange(ref _Disposing, refNewHandler, refHandler2);
+                    refExpectedHandler = refHandler;
+                    var refNewHandler = (EventHandler)Delegate.Remove(refExpectedHandler, value);
+                    refHandler = System.Threading.Interlocked.CompareExchange(ref _Disposing, refNewHandler, refExpectedHandler);
                 }
-                while (refHandler != refHandler2);
+                while (refHandler != refExpectedHandler);
             }
         }
 
@@ -830,25 +830,25 @@ namespace SellaNex.Assets.Controller3D
             add
             {
                 IFWPropertyChangedEventHandler<U> refHandler = _DomainComponentChanged;
-                IFWPropertyChangedEventHandler<U> refHandler2;
+                IFWPropertyChangedEventHandler<U> refExpectedHandler;
                 do
                 {
-                    refHandler2 = refHandler;
-                    IFWPropertyChangedEventHandler<U> refNewHandler = (IFWPropertyChangedEventHandler<U>)Delegate.Combine(refHandler2, value);
-                    refHandler = System.Threading.Interlocked.CompareExchange(ref _DomainComponentChanged, refNewHandler, refHandler2);
-                } while (refHandler != refHandler2);
+                    refExpectedHandler = refHandler;
+                    IFWPropertyChangedEventHandler<U> refNewHandler = (IFWPropertyChangedEventHandler<U>)Delegate.Combine(refExpectedHandler, value);
+                    refHandler = System.Threading.Interlocked.CompareExchange(ref _DomainComponentChanged, refNewHandler, refExpectedHandler);
+                } while (refHandler != refExpectedHandler);
             }
 
             remove
             {
                 IFWPropertyChangedEventHandler<U> refHandler = _DomainComponentChanged;
-                IFWPropertyChangedEventHandler<U> refHandler2;
+                IFWPropertyChangedEventHandler<U> refExpectedHandler;
                 do
                 {
-                    refHandler2 = refHandler;
-                    IFWPropertyChangedEventHandler<U> refNewHandler = (IFWPropertyChangedEventHandler<U>)Delegate.Remove(refHandler2, value);
-                    refHandler = System.Threading.Interlocked.CompareExchange(ref _DomainComponentChanged, refNewHandler, refHandler2);
-                } while (refHandler != refHandler2);
+                    refExpectedHandler = refHandler;
+                    IFWPropertyChangedEventHandler<U> refNewHandler = (IFWPropertyChangedEventHandler<U>)Delegate.Remove(refExpectedHandler, value);
+                    refHandler = System.Threading.Interlocked.CompareExchange(ref _DomainComponentChanged, refNewHandler, refExpectedHandler);
+                } while (refHandler != refExpectedHandler);
             }
         }
 

@@ -320,25 +320,25 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             tXRandom = dExtraSign * tXRandom;
             tYRandom = dAbsSign * tYRandom;
 
-            bool bWay;
+            bool bZoomIn;
             if (this.TypedInterface.TransitionMode == IFWKenBurnsSlideShowCollectionViewVM.TransitionModes.FadeZoomInMode)
             {
-                bWay = true;
+                bZoomIn = true;
             }
             else if (this.TypedInterface.TransitionMode == IFWKenBurnsSlideShowCollectionViewVM.TransitionModes.FadeZoomOutMode)
             {
-                bWay = false;
+                bZoomIn = false;
             }
             else
             {
                 // In any other mode zoom-in or zoom-out is picked at random, each with roughly
                 // even chance.
-                bWay = RandomDouble(0, 10) > 5;
+                bZoomIn = RandomDouble(0, 10) > 5;
             }
 
             // Zoom-in starts at scale 1 with no offset and ends zoomed and panned. Zoom-out runs
             // the same path in reverse.
-            if (bWay)
+            if (bZoomIn)
             {
                 m_refPARTTransitionKenBurnsPresenter.v_Start_Zoom = 1;
                 m_refPARTTransitionKenBurnsPresenter.v_End_Zoom = dZoomFactor;

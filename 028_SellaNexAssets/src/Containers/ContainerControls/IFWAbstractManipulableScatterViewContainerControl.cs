@@ -900,15 +900,15 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             InputBindings.Add(refGestureBinding);
 
                             // Add a gesture for one finger translation with less restriction on ContactPoints than the two fingers one.
-                            MultitouchGestureBinding refGestureBinding2 = new MultitouchGestureBinding();
-                            refGestureBinding2.Command = MultitouchGestureCommands.InteractionTechniqueRotateAndTranslate;
-                            refGestureBinding2.Gesture = new MultitouchGestureManipulation
+                            MultitouchGestureBinding refOneFingerGestureBinding = new MultitouchGestureBinding();
+                            refOneFingerGestureBinding.Command = MultitouchGestureCommands.InteractionTechniqueRotateAndTranslate;
+                            refOneFingerGestureBinding.Gesture = new MultitouchGestureManipulation
                             {
                                 GestureName = MultitouchGestureName.Translate,
                                 MinContactPoints = 1,
                                 MaxContactPoints = 1
                             };
-                            InputBindings.Add(refGestureBinding2);
+                            InputBindings.Add(refOneFingerGestureBinding);
                         }
                         else if (!refContainer.AllowRotate && refContainer.AllowResize)
                         {
@@ -921,15 +921,15 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             InputBindings.Add(refGestureBinding);
 
                             // Add a gesture for one finger translation with less restriction on ContactPoints than the two fingers one.
-                            MultitouchGestureBinding refGestureBinding2 = new MultitouchGestureBinding();
-                            refGestureBinding2.Command = MultitouchGestureCommands.Translate;
-                            refGestureBinding2.Gesture = new MultitouchGestureManipulation
+                            MultitouchGestureBinding refOneFingerGestureBinding = new MultitouchGestureBinding();
+                            refOneFingerGestureBinding.Command = MultitouchGestureCommands.Translate;
+                            refOneFingerGestureBinding.Gesture = new MultitouchGestureManipulation
                             {
                                 GestureName = MultitouchGestureName.Translate,
                                 MinContactPoints = 1,
                                 MaxContactPoints = 1
                             };
-                            InputBindings.Add(refGestureBinding2);
+                            InputBindings.Add(refOneFingerGestureBinding);
                         }
                         else if (refContainer.AllowRotate && refContainer.AllowResize)
                         {
@@ -942,15 +942,15 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             InputBindings.Add(refGestureBinding);
 
                             // Add a gesture for one finger translation with less restriction on ContactPoints than the two fingers one.
-                            MultitouchGestureBinding refGestureBinding2 = new MultitouchGestureBinding();
-                            refGestureBinding2.Command = MultitouchGestureCommands.InteractionTechniqueRotateAndTranslate;
-                            refGestureBinding2.Gesture = new MultitouchGestureManipulation
+                            MultitouchGestureBinding refOneFingerGestureBinding = new MultitouchGestureBinding();
+                            refOneFingerGestureBinding.Command = MultitouchGestureCommands.InteractionTechniqueRotateAndTranslate;
+                            refOneFingerGestureBinding.Gesture = new MultitouchGestureManipulation
                             {
                                 GestureName = MultitouchGestureName.Translate,
                                 MinContactPoints = 1,
                                 MaxContactPoints = 1
                             };
-                            InputBindings.Add(refGestureBinding2);
+                            InputBindings.Add(refOneFingerGestureBinding);
                         }
                     }
                     else
@@ -971,15 +971,15 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             InputBindings.Add(refGestureBinding);
 
                             // Add a gesture for one finger translation with less restriction on ContactPoints than the two fingers one.
-                            MultitouchGestureBinding refGestureBinding2 = new MultitouchGestureBinding();
-                            refGestureBinding2.Command = MultitouchGestureCommands.InteractionTechniqueRotateAndTranslate;
-                            refGestureBinding2.Gesture = new MultitouchGestureManipulation
+                            MultitouchGestureBinding refOneFingerGestureBinding = new MultitouchGestureBinding();
+                            refOneFingerGestureBinding.Command = MultitouchGestureCommands.InteractionTechniqueRotateAndTranslate;
+                            refOneFingerGestureBinding.Gesture = new MultitouchGestureManipulation
                             {
                                 GestureName = MultitouchGestureName.Translate,
                                 MinContactPoints = 1,
                                 MaxContactPoints = 1
                             };
-                            InputBindings.Add(refGestureBinding2);
+                            InputBindings.Add(refOneFingerGestureBinding);
                         }
                         else if (!refContainer.AllowRotate && refContainer.AllowResize)
                         {
@@ -1002,15 +1002,15 @@ namespace SellaNex.Assets.Containers.ContainerControls
                             InputBindings.Add(refGestureBinding);
 
                             // Add a gesture for one finger translation with less restriction on ContactPoints than the two fingers one.
-                            MultitouchGestureBinding refGestureBinding2 = new MultitouchGestureBinding();
-                            refGestureBinding2.Command = MultitouchGestureCommands.InteractionTechniqueRotateAndTranslate;
-                            refGestureBinding2.Gesture = new MultitouchGestureManipulation
+                            MultitouchGestureBinding refOneFingerGestureBinding = new MultitouchGestureBinding();
+                            refOneFingerGestureBinding.Command = MultitouchGestureCommands.InteractionTechniqueRotateAndTranslate;
+                            refOneFingerGestureBinding.Gesture = new MultitouchGestureManipulation
                             {
                                 GestureName = MultitouchGestureName.Translate,
                                 MinContactPoints = 1,
                                 MaxContactPoints = 1
                             };
-                            InputBindings.Add(refGestureBinding2);
+                            InputBindings.Add(refOneFingerGestureBinding);
                         }
                     }
                 }

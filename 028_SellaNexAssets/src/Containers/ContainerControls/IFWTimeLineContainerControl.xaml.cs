@@ -237,15 +237,15 @@ namespace SellaNex.Assets.Containers.ContainerControls
             // The drag ghost is shown at 1.2 times the size and 0.7 opacity, and scaled around its
             // centre (origin 0.5, 0.5) so it stays under the finger.
             ScaleTransform scale = new ScaleTransform(1.2, 1.2);
-            Setter s = new Setter(FrameworkElement.RenderTransformProperty, scale);
+            Setter scaleSetter = new Setter(FrameworkElement.RenderTransformProperty, scale);
             refDecoratedDragBehaviour.DragCursorStyle = new Style();
-            refDecoratedDragBehaviour.DragCursorStyle.Setters.Add(s);
-            Setter s2 = new Setter(FrameworkElement.OpacityProperty, 0.7);
+            refDecoratedDragBehaviour.DragCursorStyle.Setters.Add(scaleSetter);
+            Setter opacitySetter = new Setter(FrameworkElement.OpacityProperty, 0.7);
 
-            refDecoratedDragBehaviour.DragCursorStyle.Setters.Add(s2);
+            refDecoratedDragBehaviour.DragCursorStyle.Setters.Add(opacitySetter);
 
-            Setter s3 = new Setter(FrameworkElement.RenderTransformOriginProperty, new Point(0.5, 0.5));
-            refDecoratedDragBehaviour.DragCursorStyle.Setters.Add(s3);
+            Setter originSetter = new Setter(FrameworkElement.RenderTransformOriginProperty, new Point(0.5, 0.5));
+            refDecoratedDragBehaviour.DragCursorStyle.Setters.Add(originSetter);
 
             if (bIsNewElement)
             {

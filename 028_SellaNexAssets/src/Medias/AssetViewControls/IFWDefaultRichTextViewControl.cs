@@ -520,7 +520,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
         public void SetFontWeight(FontWeight weight)
         {
-            var toggle = m_refPARTRichText.Selection.GetPropertyValue(TextElement.FontWeightProperty) as FontWeight?;
+            var currentFontWeight = m_refPARTRichText.Selection.GetPropertyValue(TextElement.FontWeightProperty) as FontWeight?;
             if (m_refPARTRichText.Selection.IsEmpty)
             {
                 m_refPARTRichText.SelectAll();
@@ -537,7 +537,7 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
         public void SetFontStyle(FontStyle style)
         {
-            var toggle = m_refPARTRichText.Selection.GetPropertyValue(TextElement.FontStyleProperty) as FontStyle?;
+            var currentFontStyle = m_refPARTRichText.Selection.GetPropertyValue(TextElement.FontStyleProperty) as FontStyle?;
 
             if (m_refPARTRichText.Selection.IsEmpty)
             {
@@ -559,17 +559,17 @@ namespace SellaNex.Assets.Medias.AssetViewControls
 
         public void Underline(bool value)
         {
-            var toggle = m_refPARTRichText.Selection.GetPropertyValue(Inline.TextDecorationsProperty) as TextDecorationCollection;
+            var currentDecorations = m_refPARTRichText.Selection.GetPropertyValue(Inline.TextDecorationsProperty) as TextDecorationCollection;
 
             if (m_refPARTRichText.Selection.IsEmpty)
             {
                 m_refPARTRichText.SelectAll();
 
-                if (value == true && toggle != TextDecorations.Underline)
+                if (value == true && currentDecorations != TextDecorations.Underline)
                 {
                     m_refPARTRichText.Selection.ApplyPropertyValue(Inline.TextDecorationsProperty, TextDecorations.Underline);
                 }
-                else if (value == false && toggle == TextDecorations.Underline)
+                else if (value == false && currentDecorations == TextDecorations.Underline)
                 {
                     m_refPARTRichText.Selection.ApplyPropertyValue(Inline.TextDecorationsProperty, null);
                 }
@@ -578,11 +578,11 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             }
             else
             {
-                if (value == true && toggle != TextDecorations.Underline)
+                if (value == true && currentDecorations != TextDecorations.Underline)
                 {
                     m_refPARTRichText.Selection.ApplyPropertyValue(Inline.TextDecorationsProperty, TextDecorations.Underline);
                 }
-                else if (value == false && toggle == TextDecorations.Underline)
+                else if (value == false && currentDecorations == TextDecorations.Underline)
                 {
                     m_refPARTRichText.Selection.ApplyPropertyValue(Inline.TextDecorationsProperty, null);
                 }

@@ -171,11 +171,11 @@ namespace SellaNex.Assets.Medias.Controls
             {
                 Point p0 = this.PointToScreen(new Point(0.0, 0.0));
                 Point p1 = this.PointToScreen(new Point(100.0, 0.0));
-                double d1 = Math.Sqrt((p1.X - p0.X) * (p1.X - p0.X) + (p1.Y - p0.Y) * (p1.Y - p0.Y)) / 100.0d;
+                double dPixelsPerUnit = Math.Sqrt((p1.X - p0.X) * (p1.X - p0.X) + (p1.Y - p0.Y) * (p1.Y - p0.Y)) / 100.0d;
                 // Two screen pixels divided by the on-screen length of one unit, so the caret
-                // keeps a fixed screen width. Example: at 2x zoom, 100 units span 200 pixels, d1
+                // keeps a fixed screen width. Example: at 2x zoom, 100 units span 200 pixels, dPixelsPerUnit
                 // is 2 and the scale is 1.
-                return 2.0 / d1;
+                return 2.0 / dPixelsPerUnit;
             }
             catch
             {

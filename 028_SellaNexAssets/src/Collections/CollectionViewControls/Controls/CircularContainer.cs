@@ -505,12 +505,12 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
 
         protected override void AddDragAndDropBehavior(IFWOrientation refOrientation)
         {
-            Boolean bNeweBehavior = false;
+            Boolean bIsNewBehavior = false;
             IFWCircularDragBehavior dragBehavior = GetCircularDragBehavior();
             if (dragBehavior == null)
             {
                 dragBehavior = new IFWCircularDragBehavior();
-                bNeweBehavior = true;
+                bIsNewBehavior = true;
             }
 
             // The settings are applied again each time, so calling this twice updates the existing
@@ -538,7 +538,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
             Setter transformOriginSetter = new Setter(RenderTransformOriginProperty, new Point(0.5, 0.5));
             dragBehavior.DragCursorStyle.Setters.Add(transformOriginSetter);
 
-            if (bNeweBehavior)
+            if (bIsNewBehavior)
                 Interaction.GetBehaviors(this).Add(dragBehavior);
 
             m_refLastDragAndDropBehavior = refOrientation;

@@ -424,9 +424,9 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
             base.OnSelectionChanged(e);
-            foreach (object obj in e.AddedItems)
+            foreach (object addedItem in e.AddedItems)
             {
-                ContentControl eltItem = (ContentControl)ItemContainerGenerator.ContainerFromItem(obj);
+                ContentControl eltItem = (ContentControl)ItemContainerGenerator.ContainerFromItem(addedItem);
                 if (eltItem != null)
                 {
                     eltItem.Visibility = System.Windows.Visibility.Visible;
