@@ -852,8 +852,8 @@ namespace SellaNex.Assets.ViewControls
 
                     double dOrientation = IFWVisualHelper.GetOrientation(this, refWindow);
                     RotateTransform rotationTransform = new RotateTransform(dOrientation);
-                    Point v = new Point(0, offsetY);
-                    Point transformedOffset = rotationTransform.Transform(v);
+                    Point offset = new Point(0, offsetY);
+                    Point transformedOffset = rotationTransform.Transform(offset);
 
                     Point refTopCenter = new Point(screenPosition.X + transformedOffset.X, screenPosition.Y + transformedOffset.Y);
 
