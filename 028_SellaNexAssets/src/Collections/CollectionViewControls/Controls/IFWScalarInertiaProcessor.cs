@@ -145,7 +145,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
 
             // Ticks are 100 ns, so dividing by 10000 gives milliseconds; wall-clock time can jump
             // if the system clock changes.
-            long currentMilliseconds = DateTime.Now.Ticks / 10000;
+            long currentMilliseconds = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 
             // We remove excessive samples that are outside the defined accumulation time range (currently 0.5 seconds).
             if (m_manipulationSamplesQueue.Count > 0)
@@ -198,7 +198,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
             else
             {
                 m_initialValue = initialValue;
-                m_initialTime = DateTime.Now.Ticks / 10000;
+                m_initialTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                 // Deceleration defaults to 0.999, giving a deceleration of -0.001 units per ms
                 // squared opposite to the motion's sign, e.g. velocity 2 stops after 2000 ms.
                 m_realDeceleration = (Deceleration - 1) * Math.Sign(m_initialVelocity);
@@ -237,7 +237,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
         /// <param name="e">EventArgs are not used and should be null.</param>
         protected void OnInertiaTimerTick(object sender, EventArgs e)
         {
-            double timeInterval = DateTime.Now.Ticks / 10000 - m_initialTime;
+            double timeInterval = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond - m_initialTime;
 
             // If the deceleration of the velocity changes the direction, end the inertia.
             double velocity = m_initialVelocity + m_realDeceleration * timeInterval;
