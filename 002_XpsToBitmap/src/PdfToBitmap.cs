@@ -164,10 +164,10 @@ namespace XpsToBitmap
                         // not integers are reported and skipped.
                         while (i + 1 < args.Length && !args[i + 1].StartsWith(OPTION_CHAR))
                         {
-                            int nNum;
-                            if (int.TryParse(args[++i], out nNum))
+                            int nPage;
+                            if (int.TryParse(args[++i], out nPage))
                             {
-                                m_refListPages.Add(nNum);
+                                m_refListPages.Add(nPage);
                             }
                             else
                             {
@@ -280,8 +280,8 @@ namespace XpsToBitmap
                     {
                         buffer = new MemoryStream();
                         stream.CopyTo(buffer);
-                        var vals = buffer.ToArray();
-                        pdfdoc = new PDFDoc(vals, vals.Length);
+                        var pdfBytes = buffer.ToArray();
+                        pdfdoc = new PDFDoc(pdfBytes, pdfBytes.Length);
                     }
                 }
                 else
