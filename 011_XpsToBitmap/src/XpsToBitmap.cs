@@ -68,13 +68,13 @@ namespace XpsToBitmap
                     }
                 }
 
-                Thread t = new Thread(new ThreadStart(SaveXpsPageToBitmap));
+                Thread processXpsThread = new Thread(new ThreadStart(SaveXpsPageToBitmap));
                 // WPF rendering objects (RenderTargetBitmap, DocumentPaginator pages) must be
                 // created and used on an STA thread, so the work runs on a dedicated STA thread
                 // rather than on Main's thread.
-                t.SetApartmentState(ApartmentState.STA);
-                t.Start();
-                while (t.IsAlive) ;
+                processXpsThread.SetApartmentState(ApartmentState.STA);
+                processXpsThread.Start();
+                while (processXpsThread.IsAlive) ;
             }
 
             return m_refExitCode;
