@@ -129,22 +129,22 @@ namespace SellaNex.Maps.Xml.Serializer
         protected XElement SerializePushpin(IFWPushpinModel refPushpinModel)
         {
             // Create node
-            XElement eltPushpingElement = new XElement("Pushpin");
-            SerializeModel(refPushpinModel, eltPushpingElement);
+            XElement eltPushpinElement = new XElement("Pushpin");
+            SerializeModel(refPushpinModel, eltPushpinElement);
 
             // Handle Pushpin properties
             XAttribute labelAttribute = new XAttribute("Label", refPushpinModel.Label);
-            eltPushpingElement.Add(labelAttribute);
+            eltPushpinElement.Add(labelAttribute);
 
             XAttribute descriptionAttribute = new XAttribute("Description", refPushpinModel.Description);
-            eltPushpingElement.Add(descriptionAttribute);
+            eltPushpinElement.Add(descriptionAttribute);
 
             XAttribute imagefileAttribute = new XAttribute("ImageFile", refPushpinModel.ImageFile);
-            eltPushpingElement.Add(imagefileAttribute);
+            eltPushpinElement.Add(imagefileAttribute);
 
             // Handle Pushpin position
             XElement eltPositionElement = new XElement("Position");
-            eltPushpingElement.Add(eltPositionElement);
+            eltPushpinElement.Add(eltPositionElement);
 
             if (refPushpinModel.Position != null)
             {
@@ -154,7 +154,7 @@ namespace SellaNex.Maps.Xml.Serializer
                     eltPositionElement.Add(eltXmlPositionElement);
                 }
             }
-            return eltPushpingElement;
+            return eltPushpinElement;
         }
         
         protected XElement SerializePosition(IFWPositionModel refPositionModel)
