@@ -112,11 +112,11 @@ namespace SellaNex.Maps.Controls.GreatMaps.Annotations
         /// </summary>
         public void ApplyScale(double scaleX, double scaleY)
         {
-            var scaleTransforme = new ScaleTransform(scaleX, scaleY);
+            var scaleTransform = new ScaleTransform(scaleX, scaleY);
 
             foreach (Stroke stroke in Strokes)
             {
-                stroke.Transform(scaleTransforme.Value, false);
+                stroke.Transform(scaleTransform.Value, false);
             }
         }
 
