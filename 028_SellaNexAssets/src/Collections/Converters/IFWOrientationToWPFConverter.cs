@@ -19,15 +19,15 @@ namespace SellaNex.Assets.Collections.Converters
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            IFWOrientation supportType;
+            IFWOrientation orientation;
 
             if (value is string)
-                Enum.TryParse(value as string, out supportType);
+                Enum.TryParse(value as string, out orientation);
             else if (value is IFWOrientation)
-                supportType = (IFWOrientation)value;
+                orientation = (IFWOrientation)value;
             else return Orientation.Vertical;
 
-            switch (supportType)
+            switch (orientation)
             {
                 case IFWOrientation.Horizontal:
                     return Orientation.Horizontal;

@@ -19,15 +19,15 @@ namespace SellaNex.Assets.Collections.Converters
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            IFWSelectionMode supportType;
+            IFWSelectionMode selectionMode;
 
             if (value is string)
-                Enum.TryParse(value as string, out supportType);
+                Enum.TryParse(value as string, out selectionMode);
             else if (value is IFWSelectionMode)
-                supportType = (IFWSelectionMode)value;
+                selectionMode = (IFWSelectionMode)value;
             else return SelectionMode.Single;
 
-            switch (supportType)
+            switch (selectionMode)
             {
                 case IFWSelectionMode.Single:
                     return SelectionMode.Single;
@@ -42,17 +42,16 @@ namespace SellaNex.Assets.Collections.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Despite its name, this variable holds a selection mode. Unknown values map back to
-            // Single.
-            SelectionMode orientation;
+            // Unknown values map back to Single.
+            SelectionMode selectionMode;
 
             if (value is string)
-                Enum.TryParse(value as string, out orientation);
+                Enum.TryParse(value as string, out selectionMode);
             else if (value is SelectionMode)
-                orientation = (SelectionMode)value;
+                selectionMode = (SelectionMode)value;
             else return IFWSelectionMode.Single;
 
-            switch (orientation)
+            switch (selectionMode)
             {
                 case SelectionMode.Single:
                     return IFWSelectionMode.Single;
