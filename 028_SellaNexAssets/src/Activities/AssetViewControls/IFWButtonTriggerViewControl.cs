@@ -234,14 +234,14 @@ namespace SellaNex.Assets.Activities.AssetViewControls
 
         /// <summary>
         /// A true Flat hides both volume layers, so the flag is inverted before it reaches
-        /// IsVolume1Visible and IsVolume2Visible; the parameter name does not match that meaning.
+        /// IsVolume1Visible and IsVolume2Visible.
         /// </summary>
-        protected void ManageFlat(Boolean refShowVolume)
+        protected void ManageFlat(Boolean refIsFlat)
         {
             if (m_refPARTTriggerButton != null && m_refPARTTriggerButton is IFWStratoButton)
             {
-                (m_refPARTTriggerButton as IFWStratoButton).IsVolume1Visible = !refShowVolume;
-                (m_refPARTTriggerButton as IFWStratoButton).IsVolume2Visible = !refShowVolume;
+                (m_refPARTTriggerButton as IFWStratoButton).IsVolume1Visible = !refIsFlat;
+                (m_refPARTTriggerButton as IFWStratoButton).IsVolume2Visible = !refIsFlat;
             }
         }
 

@@ -1224,9 +1224,8 @@ namespace SellaNex.Assets.Web.AssetViewControls
             if (TypedInterface == null)
                 return;
 
-            // Despite its name, isDisabled is true for the relations that let the URL box be
-            // edited.
-            var isDisabled = 
+            // True for the relations that let the URL box be edited.
+            var isUrlEditableRelation = 
                 TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerCapturingContent
                     || TypedInterface.ContainerContentRelation == ContainerContentRelations.ContainerCapturingFocusOrTapsInside
                     || TypedInterface.ContainerContentRelation == ContainerContentRelations.Content;
@@ -1234,9 +1233,9 @@ namespace SellaNex.Assets.Web.AssetViewControls
             if (m_refPARTTextCurrentURL != null)
             {
                 m_refPARTTextCurrentURL.Focusable = 
-                    isDisabled && TypedInterface.AllowUrlEdition;
+                    isUrlEditableRelation && TypedInterface.AllowUrlEdition;
                 m_refPARTTextCurrentURL.IsEnabled = 
-                    isDisabled && TypedInterface.AllowUrlEdition;
+                    isUrlEditableRelation && TypedInterface.AllowUrlEdition;
             }
 
             if (m_refPARTAddressBar != null)
