@@ -376,15 +376,15 @@ namespace SellaNex.Assets.Controller3D
                 // The grid size is clamped to at least 1 px, so a zero or negative size still
                 // yields a valid, non-NaN grid.
                 double lValidWidth = Math.Max(lMaxWidth, 1);
-                double lValidHeigth = Math.Max(lMaxHeight, 1);
+                double lValidHeight = Math.Max(lMaxHeight, 1);
                 // The grid is only written, and a refresh only queued, when the size actually
                 // changes. The mesh is still recomputed every time, because the image or
                 // PixelsPer3dUnit may have changed.
                 if (lValidWidth != m_refHostingGrid.Width ||
-                    lValidHeigth != m_refHostingGrid.Height)
+                    lValidHeight != m_refHostingGrid.Height)
                 {
                     m_refHostingGrid.Width = lValidWidth;
-                    m_refHostingGrid.Height = lValidHeigth;
+                    m_refHostingGrid.Height = lValidHeight;
                     if (bRefreshChildrenCollection)
                     {
                         DeferVisualRefresh();
@@ -462,7 +462,7 @@ namespace SellaNex.Assets.Controller3D
                 // no crop.
                 double lRatio = 1;
                 double? lAssetWidth = null;
-                double? lAssetHeigth = null;
+                double? lAssetHeight = null;
 
                 double lTextureCoor_U = 0.0;
                 double lTextureCoor_V = 0.0;
@@ -472,14 +472,14 @@ namespace SellaNex.Assets.Controller3D
                     && DomainComponent is IFWImageDCVM)
                 {
                     double ldAssetWidth = (DomainComponent as IFWImageDCVM).ImageWidth;
-                    double ldAssetHeigth = (DomainComponent as IFWImageDCVM).ImageHeight;
+                    double ldAssetHeight = (DomainComponent as IFWImageDCVM).ImageHeight;
                     // A zero width or height would give a ratio of 0 or infinity. In that case the
                     // image is ignored and the plane simply fills the grid.
-                    if (ldAssetWidth != 0 && ldAssetHeigth != 0)
+                    if (ldAssetWidth != 0 && ldAssetHeight != 0)
                     {
-                        lRatio = ldAssetWidth / ldAssetHeigth;
+                        lRatio = ldAssetWidth / ldAssetHeight;
                         lAssetWidth = ldAssetWidth;
-                        lAssetHeigth = ldAssetHeigth;
+                        lAssetHeight = ldAssetHeight;
                     }
                 }
 
@@ -487,37 +487,37 @@ namespace SellaNex.Assets.Controller3D
                 double ldTargetWidth = m_refHostingGrid.Width / PixelsPer3dUnit;
                 double ldTargetHeight = m_refHostingGrid.Height / PixelsPer3dUnit;
 
-                double ldRatioedSourceWidth, ldRatioedSourceHeigth;
-                if (lAssetWidth.HasValue && lAssetHeigth.HasValue)
+                double ldRatioedSourceWidth, ldRatioedSourceHeight;
+                if (lAssetWidth.HasValue && lAssetHeight.HasValue)
                 {
                     // These are the pixels of image per 3D unit along each axis. Example: an
                     // 800x600 image on a 4x2 target gives 200 and 300.
                     ldRatioedSourceWidth = lAssetWidth.Value / ldTargetWidth;
-                    ldRatioedSourceHeigth = lAssetHeigth.Value / ldTargetHeight;
+                    ldRatioedSourceHeight = lAssetHeight.Value / ldTargetHeight;
                     // Force plane’s ratio to ensure proper display to prevent scaling effect
                     if (ldTargetWidth >= ldTargetHeight)
                     {
-                        double ldTmpHeight = lAssetHeigth.Value / ldRatioedSourceWidth;
+                        double ldTmpHeight = lAssetHeight.Value / ldRatioedSourceWidth;
                         if (ldTmpHeight < ldTargetHeight)
                         {
                             ldTargetHeight = ldTmpHeight;
                         }
                         else
                         {
-                            double ldTmpWidth = lAssetWidth.Value / ldRatioedSourceHeigth;
+                            double ldTmpWidth = lAssetWidth.Value / ldRatioedSourceHeight;
                             ldTargetWidth = ldTmpWidth;
                         }
                     }
                     else
                     {
-                        double ldTmpWidth = lAssetWidth.Value / ldRatioedSourceHeigth;
+                        double ldTmpWidth = lAssetWidth.Value / ldRatioedSourceHeight;
                         if (ldTmpWidth < ldTargetWidth)
                         {
                             ldTargetWidth = ldTmpWidth;
                         }
                         else
                         {
-                            double ldTmpHeight = lAssetHeigth.Value / ldRatioedSourceWidth;
+                            double ldTmpHeight = lAssetHeight.Value / ldRatioedSourceWidth;
                             ldTargetHeight = ldTmpHeight;
                         }
                     }

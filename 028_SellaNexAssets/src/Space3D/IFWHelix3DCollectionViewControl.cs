@@ -187,12 +187,12 @@ namespace SellaNex.Assets.Space3D
                         m_mapContainerToVirtualIndex[refContainer] = nContainerIndex;
 
                         double dCurrentAngle = dStartingAngle + TypedInterface.AngularPace * nContainerIndex;
-                        double dCurrentHeigth = dStartingHeight + TypedInterface.VerticalOffset * SizeY * nContainerIndex;
+                        double dCurrentHeight = dStartingHeight + TypedInterface.VerticalOffset * SizeY * nContainerIndex;
 
                         // Angle 0 gives X 0 and Z equal to the Z radius, the point of the ellipse
                         // nearest a camera on +Z.
                         double dX = dRadiusMaxX * Math.Sin(dCurrentAngle * Math.PI / 180.0);
-                        double dY = dCurrentHeigth;
+                        double dY = dCurrentHeight;
                         double dZ = dRadiusMaxZ * Math.Cos(dCurrentAngle * Math.PI / 180.0);
 
                         //Tangent based on derivative of elipse parametric function and vector starting on (0,0) 

@@ -475,8 +475,8 @@ namespace SellaNex.Assets.DeepZoom.AssetViewControls.Controls
             // The cache name combines the file name without its extension and the file length in
             // bytes. For example, photo.jpg of 2048 bytes maps to photo_2048.dzi in the session
             // temp folder, so a changed file of a different size gets a new name.
-            String strThumnailName = strFileName + "_" + fileInfo.Length + s_strDEEP_ZOOM_EXTENSION;
-            strDeepZoomPath = strDirectoryPath + "\\" + strThumnailName;
+            String strThumbnailName = strFileName + "_" + fileInfo.Length + s_strDEEP_ZOOM_EXTENSION;
+            strDeepZoomPath = strDirectoryPath + "\\" + strThumbnailName;
 
             // Returns true when a cached .dzi exists that is not older than the bitmap. The out
             // path is filled even when it returns false, because callers use it as the conversion
