@@ -615,18 +615,18 @@ namespace SellaNex.Assets.ViewControls
             StopTapTimer();
 
             m_bTapDurationOK = true;
-            double dTreshold = TAP_DURATION_THRESHOLD;
+            double dThreshold = TAP_DURATION_THRESHOLD;
             if (isWaitingDoubleTapTimer)
             {
                 // The double-tap wait is half the tap duration, so 375 ms instead of 750 ms. If it
                 // expires first, the pending tap is reported as a single tap.
-                dTreshold /= 2;
+                dThreshold /= 2;
             }
             
             m_refTapTimer =
                 new DispatcherTimer()
                 {
-                    Interval = TimeSpan.FromMilliseconds(dTreshold)
+                    Interval = TimeSpan.FromMilliseconds(dThreshold)
                 };
             m_refTapTimer.Tick += OnTapTimerTick;
             m_refTapTimer.Start();
