@@ -1942,11 +1942,11 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             // The realised window holds MaxVisibleItems - 1 items on each side of the pivot.
             // Example: 9 gives (17) / 2 = 8 per side, up to 17 realised, clamped to the collection
             // bounds.
-            int step1 = (MaxVisibleItems * 2 - 1) / 2;
-            long step2 = previousIndexFocus - step1;
-            long step3 = previousIndexFocus + step1;
-            m_firstRealizedIndex = (step2 < 0) ? 0 : step2;
-            m_lastRealizedIndex = (step3 > (totalItemsCount - 1)) ? (totalItemsCount - 1) : step3;
+            int realizedItemsPerSide = (MaxVisibleItems * 2 - 1) / 2;
+            long unclampedFirstRealizedIndex = previousIndexFocus - realizedItemsPerSide;
+            long unclampedLastRealizedIndex = previousIndexFocus + realizedItemsPerSide;
+            m_firstRealizedIndex = (unclampedFirstRealizedIndex < 0) ? 0 : unclampedFirstRealizedIndex;
+            m_lastRealizedIndex = (unclampedLastRealizedIndex > (totalItemsCount - 1)) ? (totalItemsCount - 1) : unclampedLastRealizedIndex;
             if (Collection != null)
             {
                 Collection.FirstRealizedItemIndex = m_firstRealizedIndex;
@@ -1959,11 +1959,11 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             // The visible window is narrower, with (MaxVisibleItems - 1) / 2 items per side.
             // Example: 9 gives 4 per side. Coercion keeps MaxVisibleItems at least 3, so there is
             // at least one item per side.
-            int step4 = (MaxVisibleItems - 1) / 2;
-            long step5 = previousIndexFocus - step4;
-            long step6 = previousIndexFocus + step4;
-            m_firstVisibleIndex = (step5 < 0) ? 0 : step5;
-            m_lastVisibleIndex = (step6 > (totalItemsCount - 1)) ? (totalItemsCount - 1) : step6;
+            int visibleItemsPerSide = (MaxVisibleItems - 1) / 2;
+            long unclampedFirstVisibleIndex = previousIndexFocus - visibleItemsPerSide;
+            long unclampedLastVisibleIndex = previousIndexFocus + visibleItemsPerSide;
+            m_firstVisibleIndex = (unclampedFirstVisibleIndex < 0) ? 0 : unclampedFirstVisibleIndex;
+            m_lastVisibleIndex = (unclampedLastVisibleIndex > (totalItemsCount - 1)) ? (totalItemsCount - 1) : unclampedLastVisibleIndex;
         }
 
         protected virtual long GetCollectionItemsCount()
