@@ -35,8 +35,6 @@ namespace Scene.Plugin.Composer
                     this.refPopUpMenuService = ServicesLocator.Resolve<IPopUpMenuService>();
                     var designLibrary = ServicesLocator.Resolve<IPlayerPerspectiveProviderService>().PlayerPerspectiveProvider.DesignLibrary;
                     this.refPopUpMenuService.ClearMenuItems();
-                    // The cast to CompositeModel throws for a VisualModel that is not a composite,
-                    // before the null check on the view model is reached.
                     var compositeVM = ModelVMCompositeMappingServiceHelper.GetCompositeVM(ServicesLocator, refVisualModel);
                     if (compositeVM != null)
                     {

@@ -24,8 +24,8 @@ namespace Scene.Plugin.Composer.Manipulation
             set
             {
                 Manipulator refOldValue = m_refManipulator;
-                // The comparison is cast to object so that only a different instance counts as a
-                // change, whatever equality operator Manipulator defines.
+                // Manipulator defines no equality operator, so the comparison is by reference and
+                // only a different instance counts as a change.
                 if (m_refManipulator != value)
                 {
                     m_refManipulator = value;

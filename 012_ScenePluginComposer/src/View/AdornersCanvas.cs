@@ -236,7 +236,6 @@ namespace Scene.Plugin.Composer.View
                 if (!refItemAdorned.IsVisible)
                 {
                     IIFWContainerControl refCurContainer = IFWVisualHelper.FindAncestor<IIFWContainerControl>(refItemAdorned);
-                    // The cast to AbstractDesignCompositeVM throws for any other Visual type.
                     if (refCurContainer != null && refCurContainer.ContainerInterface != null && refCurContainer.ContainerInterface.Visual == refItem.Visual.Definition.RuntimeInstanceId)
                     {
                         refItemAdorned = refCurContainer as FrameworkElement;
