@@ -130,8 +130,8 @@ namespace SellaNex.Assets.DomainComponents
                 refOldValue.ItemAdded -= OnItemAdded;
                 refOldValue.ItemRemoved -= OnItemRemoved;
 
-                // Each contained contract that supports references loses exactly the one reference
-                // this collection gave it; other items are skipped.
+                // Each contained contract loses exactly the one reference this collection gave it;
+                // null items are skipped.
                 foreach (IIFWContract refContract in refOldValue)
                 {
                     IIFWReferencable refReferencable = refContract;
