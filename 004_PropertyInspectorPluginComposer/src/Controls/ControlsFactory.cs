@@ -165,9 +165,7 @@ namespace PropertyInspector.Plugin.Composer.Controls
                 {
                     return base.SelectTemplate(editorItem.EditionValue, container);
                 }
-                DataTemplate dt = FindDataTemplate(editorItem, feContainer);
-
-                return dt;
+                return FindDataTemplate(editorItem, feContainer);
             }
             return null;
         }
