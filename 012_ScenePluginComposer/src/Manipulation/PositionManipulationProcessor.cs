@@ -844,9 +844,7 @@ namespace Scene.Plugin.Composer.Manipulation
                 Vector v1 = new Vector(ptStart.X - m_ptRotationInitialCenter.X, refRotateManipulationIntent.StartRotationPosition.Y - m_ptRotationInitialCenter.Y);
                 Vector v2 = new Vector(ptCurrent.X - m_ptRotationInitialCenter.X, refRotateManipulationIntent.CurrentRotationPosition.Y - m_ptRotationInitialCenter.Y);
 
-                double dRotationAngle = Vector.AngleBetween(v1, v2);
-
-                return dRotationAngle;
+                return Vector.AngleBetween(v1, v2);
             }
             else
             {
