@@ -570,8 +570,7 @@ namespace SellaNex.Presentation.Model.CMS
         /// <returns>A list of cms resources</returns>
         public IFWObservableCollectionEx<CMSResourceModel> GetAllCMSResources()
         {
-            IFWObservableCollectionEx<CMSResourceModel> lstCmsResources = ListCategoryResources(Categories);
-            return lstCmsResources;
+            return ListCategoryResources(Categories);
         }
 
         /// <summary>

@@ -1140,8 +1140,7 @@ namespace SellaNex.Presentation.Model.Json
         {
             if (refPropertyValueModel != null)
             {
-                var jsonProp =  SerializePropertyValueToJSON(refPropertyValueModel, jsonRefElement, keyAttr);
-                return jsonProp;
+                return SerializePropertyValueToJSON(refPropertyValueModel, jsonRefElement, keyAttr);
             }
             return null;
         }

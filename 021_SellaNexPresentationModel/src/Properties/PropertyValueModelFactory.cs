@@ -186,26 +186,22 @@ namespace SellaNex.Presentation.Model.Properties
             }
             if (strUri.StartsWith("mashup://visuals/"))
             {
-                VisualPropertyValueModel ret = new VisualPropertyValueModel() { ServicesLocator = refServicesLocator };
-                return ret;
+                return new VisualPropertyValueModel() { ServicesLocator = refServicesLocator };
             }
 
             if (strUri.StartsWith("mashup://externals/"))
             {
-                ExternalAssetPropertyValueModel result = new ExternalAssetPropertyValueModel() { ServicesLocator = refServicesLocator };
-                return result;
+                return new ExternalAssetPropertyValueModel() { ServicesLocator = refServicesLocator };
             }
 
             if (strUri.StartsWith("mashup://sharedcontracts/"))
             {
-                SharedContractPropertyValueModel result = new SharedContractPropertyValueModel() { ServicesLocator = refServicesLocator };
-                return result;
+                return new SharedContractPropertyValueModel() { ServicesLocator = refServicesLocator };
             }
 
             if (strUri.StartsWith("mashup://converters/"))
             {
-                ExternalConvertersPropertyValueModel result = new ExternalConvertersPropertyValueModel() { ServicesLocator = refServicesLocator };
-                return result;
+                return new ExternalConvertersPropertyValueModel() { ServicesLocator = refServicesLocator };
             }
 
             // Try to retrieve a composite (visual or contract) (player scheme)

@@ -192,14 +192,12 @@ namespace SellaNex.Presentation.Model.Remoting
         {
             // Returns the first match on name, space and layer; with duplicates, later entries are
             // never found, and no match gives null. The comparison is exact and case-sensitive.
-            var matchItem = RemoteReferences.Select(item => new { item, remoteAssetModel = item as RemoteAssetModel }).Where(c => c.remoteAssetModel != null && c.item is RemoteAssetModel && c.remoteAssetModel.Name == strName && c.remoteAssetModel.Space == strSpace && c.remoteAssetModel.Layer == strLayer).Select(c => c.item as RemoteAssetModel).FirstOrDefault();
-            return matchItem;            
+            return RemoteReferences.Select(item => new { item, remoteAssetModel = item as RemoteAssetModel }).Where(c => c.remoteAssetModel != null && c.item is RemoteAssetModel && c.remoteAssetModel.Name == strName && c.remoteAssetModel.Space == strSpace && c.remoteAssetModel.Layer == strLayer).Select(c => c.item as RemoteAssetModel).FirstOrDefault();
         }
 
         public RemoteCollectionModel GetRemoteCollection(string strName, string strSpace, string strLayer)
         {
-            var matchItem = RemoteReferences.Select(item => new { item, remoteCollectionModel = item as RemoteCollectionModel }).Where(c => c.remoteCollectionModel != null && c.item is RemoteCollectionModel && c.remoteCollectionModel.Name == strName && c.remoteCollectionModel.Space == strSpace && c.remoteCollectionModel.Layer == strLayer).Select(c => c.item as RemoteCollectionModel).FirstOrDefault();
-            return matchItem;           
+            return RemoteReferences.Select(item => new { item, remoteCollectionModel = item as RemoteCollectionModel }).Where(c => c.remoteCollectionModel != null && c.item is RemoteCollectionModel && c.remoteCollectionModel.Name == strName && c.remoteCollectionModel.Space == strSpace && c.remoteCollectionModel.Layer == strLayer).Select(c => c.item as RemoteCollectionModel).FirstOrDefault();
         }
 
         /// <summary>
@@ -208,16 +206,14 @@ namespace SellaNex.Presentation.Model.Remoting
         /// </summary>
         public RemoteLayerModel GetRemoteLayer(string strName, string strSpace)
         {
-            var matchItem = RemoteReferences.Select(item => new { item, remoteLayerModel = item as RemoteLayerModel }).Where(c => c.remoteLayerModel != null && c.item is RemoteLayerModel && c.remoteLayerModel.Name == strName && c.remoteLayerModel.Space == strSpace).Select(c => c.item as RemoteLayerModel).FirstOrDefault();
-            return matchItem;           
+            return RemoteReferences.Select(item => new { item, remoteLayerModel = item as RemoteLayerModel }).Where(c => c.remoteLayerModel != null && c.item is RemoteLayerModel && c.remoteLayerModel.Name == strName && c.remoteLayerModel.Space == strSpace).Select(c => c.item as RemoteLayerModel).FirstOrDefault();
         }
         /// <summary>
         /// Matches on name alone, so two spaces with the same name return only the first one.
         /// </summary>
         public RemoteSpaceModel GetRemoteSpace(string strName)
         {
-            var matchItem = RemoteReferences.Select(item => new { item, remoteSpaceModel = item as RemoteSpaceModel }).Where(c => c.remoteSpaceModel != null && c.item is RemoteSpaceModel && c.remoteSpaceModel.Name == strName).Select(c => c.item as RemoteSpaceModel).FirstOrDefault();
-            return matchItem;          
+            return RemoteReferences.Select(item => new { item, remoteSpaceModel = item as RemoteSpaceModel }).Where(c => c.remoteSpaceModel != null && c.item is RemoteSpaceModel && c.remoteSpaceModel.Name == strName).Select(c => c.item as RemoteSpaceModel).FirstOrDefault();
         }
 
         /// <summary>

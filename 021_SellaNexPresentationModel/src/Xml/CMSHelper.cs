@@ -81,9 +81,7 @@ namespace SellaNex.Presentation.Model.Xml
                 // without trimming.
                 if (File.Exists(cmsPath))
                 {
-                    var configDico = File.ReadAllText(cmsPath);
-
-                    return configDico;
+                    return File.ReadAllText(cmsPath);
                 }
                 else if (bCreateNewConfig)
                 {

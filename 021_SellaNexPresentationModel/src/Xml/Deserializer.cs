@@ -4087,9 +4087,7 @@ namespace SellaNex.Presentation.Model.Xml
         protected SourceParameterModel DeserializeSourceParameter(XElement refElement)
         {
             // The element content is not read; every source parameter comes out empty.
-            SourceParameterModel refSourceParameterModel = new SourceParameterModel();
-
-            return refSourceParameterModel;
+            return new SourceParameterModel();
         }
 
         /// <summary>
@@ -6236,8 +6234,7 @@ namespace SellaNex.Presentation.Model.Xml
                 {
                     if (!Path.IsPathRooted(strPath)) 
                         strPath = ConfigurationParser.ConfigurationDirectoryPath + "\\" + strPath;
-                    FileInfo refLanguageFileInfo = new FileInfo(strPath + "\\" + "Language_" + language + ".xml");
-                    return refLanguageFileInfo;
+                    return new FileInfo(strPath + "\\" + "Language_" + language + ".xml");
                 }
             }
             return null;

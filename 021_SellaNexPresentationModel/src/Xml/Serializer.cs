@@ -1118,8 +1118,7 @@ namespace SellaNex.Presentation.Model.Xml
 
         protected XElement SerializeExitAction(ExitModel refExitModel)
         {
-            XElement xml_exit = new XElement("Exit");
-            return xml_exit;
+            return new XElement("Exit");
         }
 
         protected XElement SerializeList(ListPropertyValueModel refListModel)
@@ -1458,8 +1457,7 @@ namespace SellaNex.Presentation.Model.Xml
         {
             ipQual = string.Empty;
             Presentation = refPresentation;
-            var data = SerializePresentation(refPresentation);
-            return data;
+            return SerializePresentation(refPresentation);
         }
 
         public void SerializeFile(PresentationModel refPresentation, string strFileName, bool externalizeResources = false, bool jsonFormat = false)
@@ -2069,8 +2067,7 @@ namespace SellaNex.Presentation.Model.Xml
         {
             // XElement.Parse throws XmlException when the stored text is not well-formed XML,
             // which aborts the save.
-            XElement data = XElement.Parse(refValuePropertyValueModel.ExplicitValue);
-            return data;
+            return XElement.Parse(refValuePropertyValueModel.ExplicitValue);
         }
 
         /// <summary>
@@ -2149,8 +2146,7 @@ namespace SellaNex.Presentation.Model.Xml
                     }
                     else if (xmlPropertyValue is XCData)
                     {
-                        XAttribute ret = new XAttribute(strPropertyToken, ((XCData)(xmlPropertyValue)).Value);
-                        return ret;
+                        return new XAttribute(strPropertyToken, ((XCData)(xmlPropertyValue)).Value);
                     }
                 }
             }
