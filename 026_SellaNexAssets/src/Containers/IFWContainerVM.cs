@@ -668,8 +668,7 @@ namespace SellaNex.Assets.Containers
             bool refOldValue,
             bool refRequestedValue)
         {
-            bool refResult = refOldValue != refRequestedValue ? true : false;
-            return refResult;
+            return refOldValue != refRequestedValue ? true : false;
         }
 
         /// <summary>
@@ -865,8 +864,7 @@ namespace SellaNex.Assets.Containers
             bool refOldValue,
             bool refRequestedValue)
         {
-            bool refResult = refOldValue != refRequestedValue ? true : false;
-            return refResult;
+            return refOldValue != refRequestedValue ? true : false;
         }
 
         /// <summary>

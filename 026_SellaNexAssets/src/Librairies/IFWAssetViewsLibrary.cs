@@ -288,8 +288,7 @@ namespace SellaNex.Assets.Librairies
 		protected IFWAssetViewInfos GetHighestPriorityView(List<IFWAssetViewInfos> lstAvailableViews)
 		{
 			// An empty list gives null; on equal priority the earliest entry is kept.
-			var refRenderView = lstAvailableViews.OrderByDescending(item => item.Priority).FirstOrDefault();
-			return refRenderView;
+			return lstAvailableViews.OrderByDescending(item => item.Priority).FirstOrDefault();
 		}
 
 		#endregion

@@ -617,9 +617,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
             var availableSummaries = GetAvailableExternalAssets();
             // Returns the first summary with an exact, case-sensitive name match, or null when
             // there is none.
-            var summary = availableSummaries.FirstOrDefault(s => s.Name == name);
-            
-            return summary;
+            return availableSummaries.FirstOrDefault(s => s.Name == name);
         }
 
         /// <summary>
@@ -1380,8 +1378,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                 }
                 // The match on registered types is exact and case-sensitive. Null is returned when
                 // nothing matches.
-                var type = DynamicTypes.FirstOrDefault(descriptor => descriptor.Name == typeName);
-                return type;
+                return DynamicTypes.FirstOrDefault(descriptor => descriptor.Name == typeName);
             }
             return null;
         }

@@ -246,8 +246,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                     throw new IFWExternalAssetException("JSON is invalid !", e);
                 }
 
-                IFWExternalAssetDescriptor result = serviceFactory.CreateService(json, CreateFactoryParameters(json)) as IFWExternalAssetDescriptor;
-                return result;
+                return serviceFactory.CreateService(json, CreateFactoryParameters(json)) as IFWExternalAssetDescriptor;
             }
         }
 

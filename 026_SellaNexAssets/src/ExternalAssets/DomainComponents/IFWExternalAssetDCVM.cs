@@ -1246,9 +1246,7 @@ namespace SellaNex.Assets.ExternalAssets.DomainComponents
                 return new IFWErrorStateVM("Unable to create interface asset from '" + DescriptorPath.LocalPath + "'.");
             }
 
-            IFWAbstractStateVM refState = base.ComputeDesiredState();
-
-            return refState;
+            return base.ComputeDesiredState();
         }
         #endregion
 

@@ -78,9 +78,7 @@ namespace SellaNex.Assets.ExternalAssets.DomainComponents
             }
             // After CreateType the builder cannot take more literals, so every value must be
             // defined before this line.
-            Type tmpEnumType = tmpEnumBuilder.CreateType();
-
-            return tmpEnumType;
+            return tmpEnumBuilder.CreateType();
         }
     }
 }

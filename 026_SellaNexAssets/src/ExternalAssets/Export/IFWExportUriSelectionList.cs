@@ -65,8 +65,7 @@ namespace SellaNex.Assets.ExternalAssets.Export
         {
             // Assigning the same instance again does nothing. This keeps the reference count from
             // being released and taken again, and stops repeated change notifications.
-            bool _bIsValid = (refOldValue != refRequestedValue);
-            return _bIsValid;
+            return (refOldValue != refRequestedValue);
         }
 
         protected virtual void HandleImagesChanged(IFWSimpleDataSourceVM refOldValue, IFWSimpleDataSourceVM refNewValue)
@@ -121,8 +120,7 @@ namespace SellaNex.Assets.ExternalAssets.Export
         #region {Methods}
         protected virtual bool ValidateVideosChange(IFWSimpleDataSourceVM refOldValue, IFWSimpleDataSourceVM refRequestedValue)
         {
-            bool _bIsValid = (refOldValue != refRequestedValue);
-            return _bIsValid;
+            return (refOldValue != refRequestedValue);
         }
 
         protected virtual void HandleVideosChanged(IFWSimpleDataSourceVM refOldValue, IFWSimpleDataSourceVM refNewValue)
@@ -174,8 +172,7 @@ namespace SellaNex.Assets.ExternalAssets.Export
         #region {Methods}
         protected virtual bool ValidateDocumentsChange(IFWSimpleDataSourceVM refOldValue, IFWSimpleDataSourceVM refRequestedValue)
         {
-            bool _bIsValid = (refOldValue != refRequestedValue);
-            return _bIsValid;
+            return (refOldValue != refRequestedValue);
         }
 
         protected virtual void HandleDocumentsChanged(IFWSimpleDataSourceVM refOldValue, IFWSimpleDataSourceVM refNewValue)

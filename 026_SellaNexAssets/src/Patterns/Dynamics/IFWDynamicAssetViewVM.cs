@@ -252,8 +252,7 @@ namespace SellaNex.Assets.Patterns.Dynamics
         {
             // Case-insensitive, so it can report true for a name that Get/SetDynamicPropertyValue,
             // which use the map's exact keys, do not find.
-            bool blHasProperty = (this.DynamicProperties != null && (from p in this.DynamicProperties where p.Name.Equals(strPropertyName, StringComparison.InvariantCultureIgnoreCase) select p).Any());
-            return blHasProperty;
+            return (this.DynamicProperties != null && (from p in this.DynamicProperties where p.Name.Equals(strPropertyName, StringComparison.InvariantCultureIgnoreCase) select p).Any());
         }
 
         /// <summary>

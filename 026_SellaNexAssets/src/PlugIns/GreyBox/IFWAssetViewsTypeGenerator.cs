@@ -192,8 +192,7 @@ namespace SellaNex.Assets.PlugIns.GreyBox
         protected Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
         {
             var refAssemblies = AppDomain.CurrentDomain.GetAssemblies();
-            var refFirstMatchingAssemlby = refAssemblies.FirstOrDefault(t => t.FullName == args.Name);
-            return refFirstMatchingAssemlby;
+            return refAssemblies.FirstOrDefault(t => t.FullName == args.Name);
         }
 
         protected string GetFullAssemblyName(AssemblyName refAssemblyName)

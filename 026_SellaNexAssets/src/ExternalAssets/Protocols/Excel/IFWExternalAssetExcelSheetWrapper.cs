@@ -1092,8 +1092,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
         {
             m_nFirstDataRowIndex = Sheet.FirstRowUsed().RowNumber() + 1;
             var lastRowIndex = Sheet.LastRowUsed().RowNumber();
-            var count = (lastRowIndex - m_nFirstDataRowIndex) + 1;
-            return count;
+            return (lastRowIndex - m_nFirstDataRowIndex) + 1;
         }
 
         /// <summary>

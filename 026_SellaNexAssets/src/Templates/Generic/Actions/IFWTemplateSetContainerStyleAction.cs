@@ -43,8 +43,7 @@ namespace SellaNex.Assets.Templates.Generic.Actions
                 // style.
                 refContainableVisual.DesiredContainerStyle = AwaitedContainerStyleName;
 
-                IFWTemplatesApplyResult refApplyResult = new IFWTemplatesApplyResult { AffectsContainerStyle = true };
-                return refApplyResult;
+                return new IFWTemplatesApplyResult { AffectsContainerStyle = true };
             }
             return IFWTemplatesApplyResult.EmptyResult;
         }
