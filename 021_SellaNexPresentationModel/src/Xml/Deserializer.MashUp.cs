@@ -28,70 +28,70 @@ namespace SellaNex.Presentation.Model.Xml
             // and raised as an error.
             if (refElement.Name == "Mashup")
             {
-                ModelsMashupModel tmp = new ModelsMashupModel();
+                ModelsMashupModel modelsMashup = new ModelsMashupModel();
                 // ApiNumber is parsed with the current culture and throws on a non-numeric value;
                 // a missing attribute is not an error and falls back to 1 with a warning.
                 if (refElement.Attribute("ApiNumber") != null)
                 {
-                    tmp.ApiNumber = int.Parse(refElement.Attribute("ApiNumber").Value);
+                    modelsMashup.ApiNumber = int.Parse(refElement.Attribute("ApiNumber").Value);
                 }
                 else
                 {
                     IFWLoggerHelper.WriteWarningEntry(ServicesLocator, "No API Number defined : assuming 1...", IFWLogPriority.Medium);
-                    tmp.ApiNumber = 1;
+                    modelsMashup.ApiNumber = 1;
                 }
 
                 XAttribute name = refElement.Attribute("Name");
                 if (name != null)
                 {
-                    tmp.Name = name.Value;
+                    modelsMashup.Name = name.Value;
                 }
                 XAttribute description = refElement.Attribute("Description");
                 if (description != null)
                 {
-                    tmp.Description = description.Value;
+                    modelsMashup.Description = description.Value;
                 }
                 XAttribute category = refElement.Attribute("Category");
                 if (category != null)
                 {
-                    tmp.Category = category.Value;
+                    modelsMashup.Category = category.Value;
                 }
                 XAttribute author = refElement.Attribute("Author");
                 if (author != null)
                 {
-                    tmp.Author = author.Value;
+                    modelsMashup.Author = author.Value;
                 }
                 XAttribute authorid = refElement.Attribute("AuthorId");
                 if (authorid != null)
                 {
-                    tmp.AuthorId = authorid.Value;
+                    modelsMashup.AuthorId = authorid.Value;
                 }
                 XAttribute icon = refElement.Attribute("Icon");
                 if (icon != null)
                 {
-                    tmp.Icon = icon.Value;
+                    modelsMashup.Icon = icon.Value;
                 }
                 XAttribute originallocalpath = refElement.Attribute("OriginalLocalPath");
                 if (originallocalpath != null)
                 {
-                    tmp.OriginalLocalPath = originallocalpath.Value;
+                    modelsMashup.OriginalLocalPath = originallocalpath.Value;
                 }
                 XAttribute originaldatapath = refElement.Attribute("OriginalDataPath");
                 if (originaldatapath != null)
                 {
-                    tmp.OriginalDataPath = originaldatapath.Value;
+                    modelsMashup.OriginalDataPath = originaldatapath.Value;
                 }
                 XAttribute originalprocessid = refElement.Attribute("OriginalProcessID");
                 if (originalprocessid != null)
                 {
                     // Parsed with the invariant culture so the saved process id reads the same on
                     // any machine locale; a non-numeric value throws FormatException.
-                    tmp.OriginalProcessID = Int32.Parse(originalprocessid.Value, System.Globalization.CultureInfo.InvariantCulture);
+                    modelsMashup.OriginalProcessID = Int32.Parse(originalprocessid.Value, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 XAttribute originalxpid = refElement.Attribute("OriginalXpId");
                 if (originalxpid != null)
                 {
-                    tmp.OriginalXpId = originalxpid.Value;
+                    modelsMashup.OriginalXpId = originalxpid.Value;
                 }
 
                 // Children are dispatched by element name and appended to Roots in document order;
@@ -100,38 +100,38 @@ namespace SellaNex.Presentation.Model.Xml
                 {
                     if (element.Name == "MashupAsset")
                     {
-                        tmp.Roots.Add(DeserializeMashupAsset(element));
+                        modelsMashup.Roots.Add(DeserializeMashupAsset(element));
                     }
                     else if (element.Name == "MashupCollection")
                     {
-                        tmp.Roots.Add(DeserializeMashupCollection(element));
+                        modelsMashup.Roots.Add(DeserializeMashupCollection(element));
                     }
                     else if (element.Name == "MashupSpace")
                     {
-                        tmp.Roots.Add(DeserializeMashupSpace(element));
+                        modelsMashup.Roots.Add(DeserializeMashupSpace(element));
                     }
                     else if (element.Name == "MashupExternalAsset")
                     {
-                        tmp.Roots.Add(DeserializeMashupExternalAsset(element));
+                        modelsMashup.Roots.Add(DeserializeMashupExternalAsset(element));
                     }
                     else if (element.Name == "MashupSharedContract")
                     {
-                        tmp.Roots.Add(DeserializeMashupSharedContract(element));
+                        modelsMashup.Roots.Add(DeserializeMashupSharedContract(element));
                     }
                     else if (element.Name == "MashupExternalConverters")
                     {
-                        tmp.Roots.Add(DeserializeMashupExternalConverters(element));
+                        modelsMashup.Roots.Add(DeserializeMashupExternalConverters(element));
                     }
                     else if (element.Name == "MashupResource")
                     {
-                        tmp.Roots.Add(DeserializeMashupResource(element));
+                        modelsMashup.Roots.Add(DeserializeMashupResource(element));
                     }
                     else if (element.Name == "MashupSequence")
                     {
-                        tmp.Roots.Add(DeserializeMashupSequence(element));
+                        modelsMashup.Roots.Add(DeserializeMashupSequence(element));
                     }
                 }
-                return tmp;
+                return modelsMashup;
             }
             else
             {
@@ -150,39 +150,39 @@ namespace SellaNex.Presentation.Model.Xml
             }
             if (refElement.Name == "MashupAsset")
             {
-                MashupAssetModel tmp = new MashupAssetModel();
+                MashupAssetModel mashupAsset = new MashupAssetModel();
                 XAttribute name = refElement.Attribute("Name");
                 if (name != null)
                 {
-                    tmp.Name = name.Value;
+                    mashupAsset.Name = name.Value;
                 }
                 XAttribute contextalias = refElement.Attribute("ContextAlias");
                 if (contextalias != null)
                 {
-                    tmp.ContextAlias = contextalias.Value;
+                    mashupAsset.ContextAlias = contextalias.Value;
                 }
-                XAttribute attribute = refElement.Attribute("TargetLayer");
-                if (attribute != null)
+                XAttribute targetLayer = refElement.Attribute("TargetLayer");
+                if (targetLayer != null)
                 {
-                    tmp.TargetLayer = attribute.Value;
+                    mashupAsset.TargetLayer = targetLayer.Value;
                 }
-                XAttribute attribute3 = refElement.Attribute("CreateAsCollectionSibling");
-                if (attribute3 != null)
+                XAttribute createAsCollectionSibling = refElement.Attribute("CreateAsCollectionSibling");
+                if (createAsCollectionSibling != null)
                 {
                     // Case-insensitive test: "true", "True" and "TRUE" give true, and any other
                     // text, including "1", gives false.
-                    tmp.CreateAsCollectionSibling = attribute3.Value.ToUpper() == "TRUE";
+                    mashupAsset.CreateAsCollectionSibling = createAsCollectionSibling.Value.ToUpper() == "TRUE";
                 }
-                XAttribute tmpAbsolutePath = refElement.Attribute("OriginalAbsoluteVisualPath");
-                if (tmpAbsolutePath != null)
+                XAttribute originalAbsoluteVisualPath = refElement.Attribute("OriginalAbsoluteVisualPath");
+                if (originalAbsoluteVisualPath != null)
                 {
-                    tmp.OriginalAbsolutePath = tmpAbsolutePath.Value;
+                    mashupAsset.OriginalAbsolutePath = originalAbsoluteVisualPath.Value;
                 }
                 // Only the first child element is read; any further children are ignored. If there
                 // is no child, null is passed on and the nested deserializer decides how to fail.
-                tmp.Composite = DeserializeAsset(refElement.Elements().FirstOrDefault());
+                mashupAsset.Composite = DeserializeAsset(refElement.Elements().FirstOrDefault());
 
-                return tmp;
+                return mashupAsset;
             }
             else
             {
@@ -201,39 +201,39 @@ namespace SellaNex.Presentation.Model.Xml
             }
             if (refElement.Name == "MashupCollection")
             {
-                MashupCollectionModel tmp = new MashupCollectionModel();
+                MashupCollectionModel mashupCollection = new MashupCollectionModel();
                 XAttribute name = refElement.Attribute("Name");
                 if (name != null)
                 {
-                    tmp.Name = name.Value;
+                    mashupCollection.Name = name.Value;
                 }
                 XAttribute contextalias = refElement.Attribute("ContextAlias");
                 if (contextalias != null)
                 {
-                    tmp.ContextAlias = contextalias.Value;
+                    mashupCollection.ContextAlias = contextalias.Value;
                 }
-                XAttribute attribute = refElement.Attribute("TargetLayer");
-                if (attribute != null)
+                XAttribute targetLayer = refElement.Attribute("TargetLayer");
+                if (targetLayer != null)
                 {
-                    tmp.TargetLayer = attribute.Value;
+                    mashupCollection.TargetLayer = targetLayer.Value;
                 }
-                XAttribute attribute3 = refElement.Attribute("CreateAsCollectionSibling");
-                if (attribute3 != null)
+                XAttribute createAsCollectionSibling = refElement.Attribute("CreateAsCollectionSibling");
+                if (createAsCollectionSibling != null)
                 {
                     // Same case-insensitive comparison as for assets; anything other than "true"
                     // in some casing is false.
-                    tmp.CreateAsCollectionSibling = attribute3.Value.ToUpper() == "TRUE";
+                    mashupCollection.CreateAsCollectionSibling = createAsCollectionSibling.Value.ToUpper() == "TRUE";
                 }
-                XAttribute tmpAbsolutePath = refElement.Attribute("OriginalAbsoluteVisualPath");
-                if (tmpAbsolutePath != null)
+                XAttribute originalAbsoluteVisualPath = refElement.Attribute("OriginalAbsoluteVisualPath");
+                if (originalAbsoluteVisualPath != null)
                 {
-                    tmp.OriginalAbsolutePath = tmpAbsolutePath.Value;
+                    mashupCollection.OriginalAbsolutePath = originalAbsoluteVisualPath.Value;
                 }
                 // Same rule as for assets: only the first child is the composite collection, and
                 // an element with no children hands null to DeserializeCollection.
-                tmp.Composite = DeserializeCollection(refElement.Elements().FirstOrDefault());
+                mashupCollection.Composite = DeserializeCollection(refElement.Elements().FirstOrDefault());
 
-                return tmp;
+                return mashupCollection;
             }
             else
             {
@@ -252,26 +252,26 @@ namespace SellaNex.Presentation.Model.Xml
             }
             if (refElement.Name == "MashupSpace")
             {
-                MashupSpaceModel tmp = new MashupSpaceModel();
+                MashupSpaceModel mashupSpace = new MashupSpaceModel();
                 XAttribute name = refElement.Attribute("Name");
                 if (name != null)
                 {
-                    tmp.Name = name.Value;
+                    mashupSpace.Name = name.Value;
                 }
                 XAttribute contextalias = refElement.Attribute("ContextAlias");
                 if (contextalias != null)
                 {
-                    tmp.ContextAlias = contextalias.Value;
+                    mashupSpace.ContextAlias = contextalias.Value;
                 }
-                XAttribute tmpAbsolutePath = refElement.Attribute("OriginalAbsoluteVisualPath");
-                if (tmpAbsolutePath != null)
+                XAttribute originalAbsoluteVisualPath = refElement.Attribute("OriginalAbsoluteVisualPath");
+                if (originalAbsoluteVisualPath != null)
                 {
-                    tmp.OriginalAbsolutePath = tmpAbsolutePath.Value;
+                    mashupSpace.OriginalAbsolutePath = originalAbsoluteVisualPath.Value;
                 }
                 // Only the first child element is taken as the space; extra children are ignored.
-                tmp.Composite = DeserializeSpace(refElement.Elements().FirstOrDefault());
+                mashupSpace.Composite = DeserializeSpace(refElement.Elements().FirstOrDefault());
 
-                return tmp;
+                return mashupSpace;
             }
             else
             {
@@ -290,17 +290,17 @@ namespace SellaNex.Presentation.Model.Xml
             }
             if (refElement.Name == "MashupExternalAsset")
             {
-                MashupExternalAssetModel tmp = new MashupExternalAssetModel();
+                MashupExternalAssetModel mashupExternalAsset = new MashupExternalAssetModel();
                 XAttribute contextalias = refElement.Attribute("ContextAlias");
                 if (contextalias != null)
                 {
-                    tmp.ContextAlias = contextalias.Value;
+                    mashupExternalAsset.ContextAlias = contextalias.Value;
                 }
                 // A MashupExternalAsset with no child passes null here, which
                 // DeserializeExternalAsset logs and turns into an exception.
-                tmp.Composite = DeserializeExternalAsset(refElement.Elements().FirstOrDefault());
+                mashupExternalAsset.Composite = DeserializeExternalAsset(refElement.Elements().FirstOrDefault());
 
-                return tmp;
+                return mashupExternalAsset;
             }
             else
             {
@@ -319,16 +319,16 @@ namespace SellaNex.Presentation.Model.Xml
             }
             if (refElement.Name == "MashupSharedContract")
             {
-                MashupSharedContractModel tmp = new MashupSharedContractModel();
+                MashupSharedContractModel mashupSharedContract = new MashupSharedContractModel();
                 XAttribute contextalias = refElement.Attribute("ContextAlias");
                 if (contextalias != null)
                 {
-                    tmp.ContextAlias = contextalias.Value;
+                    mashupSharedContract.ContextAlias = contextalias.Value;
                 }
                 // Only the first child element is read as the contract.
-                tmp.Composite = DeserializeContract(refElement.Elements().FirstOrDefault());
+                mashupSharedContract.Composite = DeserializeContract(refElement.Elements().FirstOrDefault());
 
-                return tmp;
+                return mashupSharedContract;
             }
             else
             {
@@ -348,16 +348,16 @@ namespace SellaNex.Presentation.Model.Xml
             }
             if (refElement.Name == "MashupExternalConverters")
             {
-                MashupExternalConvertersModel tmp = new MashupExternalConvertersModel();
+                MashupExternalConvertersModel mashupExternalConverters = new MashupExternalConvertersModel();
                 XAttribute contextalias = refElement.Attribute("ContextAlias");
                 if (contextalias != null)
                 {
-                    tmp.ContextAlias = contextalias.Value;
+                    mashupExternalConverters.ContextAlias = contextalias.Value;
                 }
                 // Only the first child element is read as the converter set.
-                tmp.Composite = DeserializeExternalConverters(refElement.Elements().FirstOrDefault());
+                mashupExternalConverters.Composite = DeserializeExternalConverters(refElement.Elements().FirstOrDefault());
 
-                return tmp;
+                return mashupExternalConverters;
             }
             else
             {
@@ -377,16 +377,16 @@ namespace SellaNex.Presentation.Model.Xml
             }
             if (refElement.Name == "MashupResource")
             {
-                MashupResourceModel tmp = new MashupResourceModel();
+                MashupResourceModel mashupResource = new MashupResourceModel();
                 XAttribute contextalias = refElement.Attribute("ContextAlias");
                 if (contextalias != null)
                 {
-                    tmp.ContextAlias = contextalias.Value;
+                    mashupResource.ContextAlias = contextalias.Value;
                 }
                 // Only the first child element is read as the resource.
-                tmp.Resource = DeserializeResource(refElement.Elements().FirstOrDefault());
+                mashupResource.Resource = DeserializeResource(refElement.Elements().FirstOrDefault());
 
-                return tmp;
+                return mashupResource;
             }
             else
             {
@@ -406,16 +406,16 @@ namespace SellaNex.Presentation.Model.Xml
             }
             if (refElement.Name == "MashupSequence")
             {
-                MashupSequenceModel tmp = new MashupSequenceModel();
+                MashupSequenceModel mashupSequence = new MashupSequenceModel();
                 XAttribute contextalias = refElement.Attribute("ContextAlias");
                 if (contextalias != null)
                 {
-                    tmp.ContextAlias = contextalias.Value;
+                    mashupSequence.ContextAlias = contextalias.Value;
                 }
                 // Only the first child element is read as the sequence.
-                tmp.Sequence = DeserializeSequence(refElement.Elements().FirstOrDefault());
+                mashupSequence.Sequence = DeserializeSequence(refElement.Elements().FirstOrDefault());
 
-                return tmp;
+                return mashupSequence;
             }
             else
             {
@@ -613,9 +613,9 @@ namespace SellaNex.Presentation.Model.Xml
 
                     // DescriptorPath may come either from an attribute or from a child element; a
                     // null result keeps the model's default value.
-                    var tmpDescriptorPath = DeserializePropertyValueFromAttributeOrElement(refElement, "DescriptorPath");
-                    if ( tmpDescriptorPath!= null)
-                        externalAsset.DescriptorPath = tmpDescriptorPath;
+                    var descriptorPath = DeserializePropertyValueFromAttributeOrElement(refElement, "DescriptorPath");
+                    if ( descriptorPath!= null)
+                        externalAsset.DescriptorPath = descriptorPath;
                     
                     var externalAssetName = refElement.Attribute("ExternalAssetName");
                     if (externalAssetName != null)
