@@ -586,17 +586,17 @@ namespace SellaNex.Presentation.Model.MashUp
                 {
                     fullVisualPath = strFullPath.Substring("mashup://visuals/".Length);
                 }
-                List<string> list2 = fullVisualPath.Split(new[] { '/' }).ToList<string>();
+                List<string> lstPathSegments = fullVisualPath.Split(new[] { '/' }).ToList<string>();
                 // Split always yields at least one element, so this is never null. When no root
                 // visual has this name, refVisual is null and the overload returns null.
-                string refFirstItem = list2.FirstOrDefault<string>();
+                string refFirstItem = lstPathSegments.FirstOrDefault<string>();
                 if (refFirstItem != null)
                 {
                     var refVisual = (from item in Roots.Where<MashupItemModel>(item => item is MashupVisualModel && (item as MashupVisualModel).Name == refFirstItem)
                         select item as IPresentationModelNode).FirstOrDefault<IPresentationModelNode>();
-                    // The overload consumes segments from list2 while it descends, and it always
+                    // The overload consumes segments from lstPathSegments while it descends, and it always
                     // sets strPropertyPath, replacing anything set above.
-                    composite = GetCompositeByPath(refVisual, list2, out strPropertyPath);
+                    composite = GetCompositeByPath(refVisual, lstPathSegments, out strPropertyPath);
                 }
             }
             return composite;

@@ -701,9 +701,9 @@ namespace SellaNex.Presentation.Model.Services
             String[] splits = strName.Split(' ');
             String strRootName = strName.Substring(0, strName.Length - splits[splits.Length - 1].Length);
             String strResult = strRootName;
-            int num = 0;
+            int nTrailingNumber = 0;
 
-            if (!Int32.TryParse(splits[splits.Length - 1], out num))
+            if (!Int32.TryParse(splits[splits.Length - 1], out nTrailingNumber))
             {
                 strResult = strName + " ";
             }

@@ -520,12 +520,12 @@ namespace SellaNex.Presentation.Model.Style
             // The search returns the value from the first set-property action whose nested
             // property matches both name and type, in template order then action order. Non-asset
             // templates are skipped, and null means no match.
-            foreach (VisualTemplateModel temp in Templates.Templates)
+            foreach (VisualTemplateModel template in Templates.Templates)
             {
-                var assetTemp = temp as AssetTemplateModel;
-                if(assetTemp != null)
+                var assetTemplate = template as AssetTemplateModel;
+                if(assetTemplate != null)
                 {
-                    foreach (TemplateActionModel<AssetModel> action in assetTemp.Actions)
+                    foreach (TemplateActionModel<AssetModel> action in assetTemplate.Actions)
                     {
                         var setAction = action as AssetTemplateSetPropertyActionModel;
                         if (setAction != null && setAction.NestedProperty != null)
