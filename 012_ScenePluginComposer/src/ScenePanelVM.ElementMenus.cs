@@ -46,20 +46,20 @@ namespace Scene.Plugin.Composer
                             // The definition is fetched under the key "SP_ESPP" and released under
                             // the same key right after its menu is read, so the two strings must
                             // stay identical or the reference is never removed.
-                            var laDDvm = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignCompositeDefinition(refVisualModel, "SP_ESPP");
-                            if (laDDvm != null)
+                            var refCompositeDefinition = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignCompositeDefinition(refVisualModel, "SP_ESPP");
+                            if (refCompositeDefinition != null)
                             {
-                                var l_Items = laDDvm.GetPopUpMenu();
+                                var lstMenuItems = refCompositeDefinition.GetPopUpMenu();
                                 // The menu items are taken before the reference is removed, so
                                 // they stay usable after the release; moving the release above
                                 // GetPopUpMenu would read from a released definition.
-                                laDDvm.RemoveReference("SP_ESPP");
+                                refCompositeDefinition.RemoveReference("SP_ESPP");
                                 // If the element supplies no items, the menu was already cleared
                                 // above and is not shown, so a right-click on such an element
                                 // opens nothing.
-                                if (l_Items != null)
+                                if (lstMenuItems != null)
                                 {
-                                    foreach (PopUpMenuItemInfos popUp in l_Items)
+                                    foreach (PopUpMenuItemInfos popUp in lstMenuItems)
                                     {
                                         this.refPopUpMenuService.AddMenuItem(popUp);
                                     }
@@ -71,7 +71,7 @@ namespace Scene.Plugin.Composer
                         else if (this.refSelectionService != null && this.refSelectionService.Selection != null && this.refSelectionService.Selection.Count() > 1 &&
                             ServicesLocator.HasService<ICopyPainterService>() && ServicesLocator.HasService<IExtensionCommandService>())
                         {
-                            var cp = ServicesLocator.Resolve<ICopyPainterService>();
+                            var refCopyPainterService = ServicesLocator.Resolve<ICopyPainterService>();
                             // The resolved extension command service is stored in a field, so
                             // later calls see whichever instance was resolved last.
                             this.refExtensionCommandService = ServicesLocator.Resolve<IExtensionCommandService>();
@@ -300,7 +300,7 @@ namespace Scene.Plugin.Composer
                             // Shift is the only difference from plain Copy and Paste.
                             refPopUpMenuItemCopyProperties.InputModifierKeys = ModifierKeys.Control | ModifierKeys.Shift;
                             refPopUpMenuItemCopyProperties.IndexInMenu = 15;
-                            refPopUpMenuItemCopyProperties.Commands.Add(cp.CopyProperties);
+                            refPopUpMenuItemCopyProperties.Commands.Add(refCopyPainterService.CopyProperties);
                             // The clicked element's composite view model is passed as the
                             // parameter, so properties are copied from the element that was
                             // right-clicked, not from the whole selection.
@@ -313,7 +313,7 @@ namespace Scene.Plugin.Composer
                             refPopUpMenuItemPasteProperties.InputKey = Key.V;
                             refPopUpMenuItemPasteProperties.InputModifierKeys = ModifierKeys.Control | ModifierKeys.Shift;
                             refPopUpMenuItemPasteProperties.IndexInMenu = 16;
-                            refPopUpMenuItemPasteProperties.Commands.Add(cp.PasteProperties);
+                            refPopUpMenuItemPasteProperties.Commands.Add(refCopyPainterService.PasteProperties);
                             // Paste properties gets the same clicked composite as its parameter.
                             refPopUpMenuItemPasteProperties.CommandParameter = compositeVM;
                             refPopUpMenuService.AddMenuItem(refPopUpMenuItemPasteProperties);

@@ -324,9 +324,9 @@ namespace Scene.Plugin.Composer
             // Optimise the project for IFS usage.
             if (!UsePlayerWindows && ServicesLocator.HasService<IPresentationOptimizerService>())
             {
-                var st = ServicesLocator.Resolve<IPresentationOptimizerService>();
+                var refPresentationOptimizerService = ServicesLocator.Resolve<IPresentationOptimizerService>();
 
-                st.OptimizePresentation(refPresentationService.PresentationModel);
+                refPresentationOptimizerService.OptimizePresentation(refPresentationService.PresentationModel);
             }
             var refPreviewServiceProvider = new PreviewServiceProvider(PreviewWindowServicesLocator, refPresentationService.PresentationModel, startSpaceName, refPresentationService.Presentation.PlayOnly);
 

@@ -105,12 +105,12 @@ namespace Scene.Plugin.Composer.Controls
             if (values == null || !values.Any())
                 return Visibility.Collapsed;
 
-            var boolO = values.FirstOrDefault(value => value is bool);
-            var intO = values.FirstOrDefault(value => value is int);
+            var boolValue = values.FirstOrDefault(value => value is bool);
+            var intValue = values.FirstOrDefault(value => value is int);
 
-            if (boolO != null && (bool)boolO)
+            if (boolValue != null && (bool)boolValue)
             {
-                if (intO != null && (int)intO != int.MinValue)
+                if (intValue != null && (int)intValue != int.MinValue)
                 {
 
                     return Visibility.Visible;

@@ -54,9 +54,9 @@ namespace Scene.Plugin.Composer.Controls
         private static void OnGeometryChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var visualFeedback = (VisualFeedbackControl)d;
-            Geometry old = (Geometry)e.OldValue;
-            Geometry newG = visualFeedback.Geometry;
-            visualFeedback.OnGeometryChanged(old, newG);
+            Geometry oldGeometry = (Geometry)e.OldValue;
+            Geometry newGeometry = visualFeedback.Geometry;
+            visualFeedback.OnGeometryChanged(oldGeometry, newGeometry);
         }
         /// <summary>
         /// Called when the geometry property value changed.

@@ -726,15 +726,15 @@ namespace Scene.Plugin.Composer.Controls
             // example, 500 stored content units in a presenter grown to 1000 px gives zoom 2. The
             // stored height is always zero, so the MaxValue fallback drops it from the Min, and a
             // zero width leaves the zoom unchanged.
-            var z1 = Math.Min((refInitialViewportSize.Width != 0 ? Presenter.DesiredSize.Width / refInitialViewportSize.Width : double.MaxValue),
+            var newZoom = Math.Min((refInitialViewportSize.Width != 0 ? Presenter.DesiredSize.Width / refInitialViewportSize.Width : double.MaxValue),
                             (refInitialViewportSize.Height != 0 ? Presenter.DesiredSize.Height / refInitialViewportSize.Height : double.MaxValue));
 
-            if (z1 != double.MaxValue)
+            if (newZoom != double.MaxValue)
             {
                 // Setting this flag stops the zoom callback from clearing the stored width, at
                 // least for the synchronous path.
                 bIgnoreZoomProperty = true;
-                DoZoomAnimation(z1, TranslateX, TranslateY);
+                DoZoomAnimation(newZoom, TranslateX, TranslateY);
                 bIgnoreZoomProperty = false;
             }
         }
