@@ -556,8 +556,6 @@ namespace Scene.Plugin.Composer.Controls
                 // Scaling about the presenter's top-left corner keeps the mapping above exact.
                 _presenter.RenderTransformOrigin = new Point(0, 0);
 
-                var o = _presenter.DesiredSize;
-
                 // The desired size is reported to the view model only once the presenter has been
                 // measured. Otherwise it waits for the first size change.
                 if (_presenter.DesiredSize.Width > 0 && _presenter.DesiredSize.Height > 0)
@@ -570,8 +568,6 @@ namespace Scene.Plugin.Composer.Controls
                 }else
                     _presenter.SizeChanged +=OnDesiredSizeChanged;
 
-                var os = _presenter.ContentSize;
-                
                 ContentWidth  = _presenter.ContentSize.Width;
                 ContentHeight = _presenter.ContentSize.Height;
             }
@@ -580,8 +576,6 @@ namespace Scene.Plugin.Composer.Controls
         
         void OnDesiredSizeChanged(object sender, SizeChangedEventArgs e)
         {
-            var o = e.NewSize;
-
             if (e.NewSize.Width > 0 && e.NewSize.Height > 0)
             {
                 // Sizes are passed on only while loaded and non-empty.
