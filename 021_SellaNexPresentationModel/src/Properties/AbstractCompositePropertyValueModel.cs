@@ -372,24 +372,24 @@ namespace SellaNex.Presentation.Model.Properties
 
             if( refObj is AbstractCompositePropertyValueModel<T> )
             {
-                AbstractCompositePropertyValueModel<T> tmpAsset =
+                AbstractCompositePropertyValueModel<T> refSourceValue =
                         refObj as AbstractCompositePropertyValueModel<T>;
 
                 // IsBinding is copied first, since the PropertyPath setter and UpdateChildren both
                 // act on its value. For example, copying an owned value clones its composite and
                 // the clone becomes this property's child.
-                IsBinding = tmpAsset.IsBinding;
-                if (tmpAsset.IsBinding == true)
+                IsBinding = refSourceValue.IsBinding;
+                if (refSourceValue.IsBinding == true)
                 {
-                    Composite = tmpAsset.Composite;
-                    PropertyPath = tmpAsset.PropertyPath;
+                    Composite = refSourceValue.Composite;
+                    PropertyPath = refSourceValue.PropertyPath;
                 }
                 else
                 {
                     // The source composite is cloned so the copy gets its own child rather than
                     // taking the source's, whose Parent check would throw. A null source composite
                     // throws here.
-                    Composite = tmpAsset.Composite.Clone(refServicesLocator) as T;
+                    Composite = refSourceValue.Composite.Clone(refServicesLocator) as T;
                     PropertyPath = null;
 
                 }
@@ -433,9 +433,9 @@ namespace SellaNex.Presentation.Model.Properties
                 IsBinding &&
                 Composite != null)
             {
-                CompositeModel tmpM = Composite;
-                tmpM = ServicesLocator.Resolve<IPresentationModelService>().GetClonedContextReference(tmpM) as CompositeModel;
-                Composite = tmpM as T;
+                CompositeModel refComposite = Composite;
+                refComposite = ServicesLocator.Resolve<IPresentationModelService>().GetClonedContextReference(refComposite) as CompositeModel;
+                Composite = refComposite as T;
             }
         }
 

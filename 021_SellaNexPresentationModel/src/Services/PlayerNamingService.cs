@@ -84,15 +84,15 @@ namespace SellaNex.Presentation.Model.Services
             {
                 if (modelItem is SequenceModel)
                 {
-                    SequenceModel room = modelItem as SequenceModel;
+                    SequenceModel refSequence = modelItem as SequenceModel;
 
-                    if (!lstIgnoreList.Contains(room))
+                    if (!lstIgnoreList.Contains(refSequence))
                     {
                         // The nested scope is checked before this sequence's own name, so a clash
                         // deep in the tree returns false immediately.
-                        if (IsUniqueSequenceModelNameWithin(refModel, strNewName, room.Items, lstIgnoreList))
+                        if (IsUniqueSequenceModelNameWithin(refModel, strNewName, refSequence.Items, lstIgnoreList))
                         {
-                            if (room != refModel && room.Name == strNewName)
+                            if (refSequence != refModel && refSequence.Name == strNewName)
                             {
                                 strSameName = strNewName;
                             }
@@ -140,9 +140,9 @@ namespace SellaNex.Presentation.Model.Services
         public bool IsUniqueResourceModelKey(ResourceModel refModel, string strNewName)
         {
             String strSameName = "";
-            foreach (ResourceModel room in CurrentPresentationModel.Resources)
+            foreach (ResourceModel refResource in CurrentPresentationModel.Resources)
             {
-                if (room != refModel && room.Key == strNewName)
+                if (refResource != refModel && refResource.Key == strNewName)
                 {
                     strSameName = strNewName;
                 }
@@ -226,10 +226,10 @@ namespace SellaNex.Presentation.Model.Services
                 }
                 else if (model is AssetModel)
                 {
-                    AssetModel room = model as AssetModel;
+                    AssetModel refAsset = model as AssetModel;
                     // Assets are leaves. Only their own name is compared, and only when they are
                     // neither ignored nor refModel.
-                    if (!lstIgnoreList.Contains(room) && room != refModel && room.Name == strNewName)
+                    if (!lstIgnoreList.Contains(refAsset) && refAsset != refModel && refAsset.Name == strNewName)
                     {
                         strSameName = strNewName;
                     }
@@ -453,17 +453,17 @@ namespace SellaNex.Presentation.Model.Services
             {
                 if (item is SequenceModel)
                 {
-                    SequenceModel room = item as SequenceModel;
-                    if (m_lstSequenceNames.Contains(room.Name))
+                    SequenceModel refSequence = item as SequenceModel;
+                    if (m_lstSequenceNames.Contains(refSequence.Name))
                     {
                         // An empty ignore list is passed, so this sequence is checked against the
                         // whole tree, including items not visited yet.
-                        room.Name = GetUniqueSequenceModelName(room, room.Name, new List<INamedModel>());
+                        refSequence.Name = GetUniqueSequenceModelName(refSequence, refSequence.Name, new List<INamedModel>());
                     }
                     // The final name is recorded whether or not it changed, so a later duplicate
                     // of it will be renamed.
-                    m_lstSequenceNames.Add(room.Name);
-                    RenameSequencesAndSpacesForNewPresentation(room.Items);
+                    m_lstSequenceNames.Add(refSequence.Name);
+                    RenameSequencesAndSpacesForNewPresentation(refSequence.Items);
                 }
                 else if (item is SpaceSequenceItemModel)
                 {

@@ -477,10 +477,10 @@ namespace SellaNex.Presentation.Model.Style
                 // For mashup file
                 if (IsMashup)
                 {
-                    MashupInjector inj = new MashupInjector(this.ServicesLocator, Mashup);
-                    inj.ReplaceRootExternalAssetWithTargets = true;
-                    inj.ReplaceRootResourceWithTargets = true;
-                    List<SellaNex.Presentation.Model.Common.AbstractModel> injectedModels = inj.Inject(currentPresentation, null);
+                    MashupInjector injector = new MashupInjector(this.ServicesLocator, Mashup);
+                    injector.ReplaceRootExternalAssetWithTargets = true;
+                    injector.ReplaceRootResourceWithTargets = true;
+                    List<SellaNex.Presentation.Model.Common.AbstractModel> injectedModels = injector.Inject(currentPresentation, null);
                     // Find the style resource ref 
                     var res = injectedModels.OfType<SellaNex.Presentation.Model.Resources.ResourceModel>().FirstOrDefault(model => model.Type == "style");
                     if (res != null)

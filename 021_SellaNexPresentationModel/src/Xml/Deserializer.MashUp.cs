@@ -432,13 +432,13 @@ namespace SellaNex.Presentation.Model.Xml
             // NullReferenceException instead of a logged error.
             if (refElement.Name == "Alternate")
             {
-                ResourceAlternateValueModel ra = new ResourceAlternateValueModel { ServicesLocator = ServicesLocator };
+                ResourceAlternateValueModel alternateValue = new ResourceAlternateValueModel { ServicesLocator = ServicesLocator };
                 XAttribute value = refElement.Attribute("Value");
                 if (value != null)
                 {
                     // The Value attribute goes through the property-value parser rather than being
                     // stored as raw text.
-                    ra.Value = DeserializePropertyValue(value.Value, false);
+                    alternateValue.Value = DeserializePropertyValue(value.Value, false);
                 }
 
                 XAttribute length = refElement.Attribute("Length");
@@ -447,7 +447,7 @@ namespace SellaNex.Presentation.Model.Xml
                     // Length, Width and Height use culture-sensitive parsing, and each throws on
                     // text that is not a whole number in range, for example a Width above
                     // Int32.MaxValue.
-                    ra.Length = long.Parse(length.Value);
+                    alternateValue.Length = long.Parse(length.Value);
                 }
                 XAttribute lastModificationDate = refElement.Attribute("LastModificationDate");
                 if (lastModificationDate != null)
@@ -455,29 +455,29 @@ namespace SellaNex.Presentation.Model.Xml
                     // The date is parsed with the current culture, so a date saved under one
                     // locale may fail to parse or be read with day and month swapped under
                     // another.
-                    ra.LastModificationDate = DateTime.Parse(lastModificationDate.Value);
+                    alternateValue.LastModificationDate = DateTime.Parse(lastModificationDate.Value);
                 }
                 XAttribute width = refElement.Attribute("Width");
                 if (width != null)
                 {
-                    ra.Width = int.Parse(width.Value);
+                    alternateValue.Width = int.Parse(width.Value);
                 }
                 XAttribute height = refElement.Attribute("Height");
                 if (height != null)
                 {
-                    ra.Height = int.Parse(height.Value);
+                    alternateValue.Height = int.Parse(height.Value);
                 }
                 XAttribute encoding = refElement.Attribute("Encoding");
                 if (encoding != null)
                 {
-                    ra.Encoding = encoding.Value;
+                    alternateValue.Encoding = encoding.Value;
                 }
                 XAttribute archive = refElement.Attribute("Archive");
                 if (archive != null)
                 {
-                    ra.Archive = archive.Value;
+                    alternateValue.Archive = archive.Value;
                 }
-                return ra;
+                return alternateValue;
             }
             else
             {

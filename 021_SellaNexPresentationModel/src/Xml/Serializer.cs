@@ -2017,29 +2017,29 @@ namespace SellaNex.Presentation.Model.Xml
 
         public XElement SerializeCompositeReferenceBindingPropertyValue(CompositeReferenceBindingPropertyValueModel refCompositeReferenceBindingPropertyValueModel)
         {
-            XElement ret1 = new XElement(new XElement(ipQual + "ReferenceBindingValue"));
+            XElement xml_referenceBindingValue = new XElement(new XElement(ipQual + "ReferenceBindingValue"));
             if (refCompositeReferenceBindingPropertyValueModel.PropertyPath != null)
-                ret1.Add(new XAttribute(ipQual + "PropertyPath", refCompositeReferenceBindingPropertyValueModel.PropertyPath));
+                xml_referenceBindingValue.Add(new XAttribute(ipQual + "PropertyPath", refCompositeReferenceBindingPropertyValueModel.PropertyPath));
 
             var xml_fallback = SerializePropertyValueToAttributeOrElement(refCompositeReferenceBindingPropertyValueModel.FallbackValue, "FallbackValue");
             if (xml_fallback != null)
-                ret1.Add(xml_fallback);
+                xml_referenceBindingValue.Add(xml_fallback);
 
             XElement xml_reference = new XElement(ipQual + "Reference");
             xml_reference.Add(SerializeCompositeReferenceModel(refCompositeReferenceBindingPropertyValueModel.Composite));
 
-            ret1.Add(xml_reference);
+            xml_referenceBindingValue.Add(xml_reference);
 
-            return ret1;
+            return xml_referenceBindingValue;
         }
 
         public XElement SerializeResourceReferencePropertyValue(ResourceReferencePropertyValueModel refResourceReferencePropertyValueModel)
         {
-            XElement ret1 = new XElement(new XElement(ipQual + "ReferenceResourceValue"));
+            XElement xml_referenceResourceValue = new XElement(new XElement(ipQual + "ReferenceResourceValue"));
 
-            ret1.Add(SerializeResourceReferenceModel(refResourceReferencePropertyValueModel.Resource));
+            xml_referenceResourceValue.Add(SerializeResourceReferenceModel(refResourceReferencePropertyValueModel.Resource));
 
-            return ret1;
+            return xml_referenceResourceValue;
         }
 
         public XNode SerializeExernalTextPropertyValue(PropertyValueModel refPropertyValueModel)
@@ -2295,12 +2295,12 @@ namespace SellaNex.Presentation.Model.Xml
 
             if (refResourceModel.ComposerExtensions != null && refResourceModel.ComposerExtensions.Count != 0)
             {
-                var monAttributes = new XElement(ipQual + "ComposerExtensions");
-                refElement.Add(monAttributes);
+                var xml_composerExtensions = new XElement(ipQual + "ComposerExtensions");
+                refElement.Add(xml_composerExtensions);
 
-                foreach (var monAttribute in refResourceModel.ComposerExtensions)
+                foreach (var composerExtension in refResourceModel.ComposerExtensions)
                 {
-                    monAttributes.Add(SerializeComposerExtension(monAttribute));
+                    xml_composerExtensions.Add(SerializeComposerExtension(composerExtension));
                 }
             }
 
