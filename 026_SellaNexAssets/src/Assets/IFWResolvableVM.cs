@@ -286,14 +286,14 @@ namespace SellaNex.Assets.Assets
             // Needs ServicesLocator set, so the parameterless constructor alone cannot resolve.
             var refUriResolvingService = ServicesLocator.Resolve<IIFWUriResolver>();
 
-            List<IFWUriResolutionInfos> needs = refUriResolvingService.GetCompliantResolutions(Uri, Contract, new IFWUriResolutionConfiguration(true, false));
+            List<IFWUriResolutionInfos> lstCompliantResolutions = refUriResolvingService.GetCompliantResolutions(Uri, Contract, new IFWUriResolutionConfiguration(true, false));
 
-            if (needs.Count > 0)
+            if (lstCompliantResolutions.Count > 0)
             {
                 // Only the first compliant resolution is tried; none at all counts as an error.
-                var need = needs[0];
+                var refResolution = lstCompliantResolutions[0];
 
-                var refResolutionResult = refUriResolvingService.Resolve(need);
+                var refResolutionResult = refUriResolvingService.Resolve(refResolution);
 
                 if (refResolutionResult != null)
                 {

@@ -117,11 +117,11 @@ namespace SellaNex.Assets.DomainComponents
 
             foreach (object val in m_mapDynamicPropertyNameToValue.Values)
             {
-                IIFWReferencable re = val as IIFWReferencable;
+                IIFWReferencable referencable = val as IIFWReferencable;
 
-                if (re != null)
+                if (referencable != null)
                 {
-                    re.RemoveReference(null);
+                    referencable.RemoveReference(null);
                 }
             }
             // The map is cleared after the loop. Calling Remove inside the foreach would

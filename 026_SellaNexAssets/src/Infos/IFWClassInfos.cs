@@ -89,10 +89,10 @@ namespace SellaNex.Assets.Infos
             // turn; with two entries of the same name the later call decides what is kept.
             foreach (var objAttribute in lstObjAttributes)
             {
-                IFWViewModelInterfaceMetaDataAttribute mda = objAttribute as IFWViewModelInterfaceMetaDataAttribute;
-                if (mda != null)
+                IFWViewModelInterfaceMetaDataAttribute metaDataAttribute = objAttribute as IFWViewModelInterfaceMetaDataAttribute;
+                if (metaDataAttribute != null)
                 {
-                    RegisterMetadata(mda.Name, mda.Value);
+                    RegisterMetadata(metaDataAttribute.Name, metaDataAttribute.Value);
                 }
             }
         }

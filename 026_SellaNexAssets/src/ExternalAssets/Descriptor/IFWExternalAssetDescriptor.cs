@@ -1032,8 +1032,8 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                                 double max = propertyPair.Value.Maximum != null ? (double)propertyPair.Value.Maximum : double.MaxValue;
                                 constraint = new IFWComposerRangeConstraintInfo(min, max, 1);
                             }
-                            var constInfo2 = new IFWComposerInfo(propertyName, propertyPair.Value.Description, propertyPair.Value.Title, propertyPair.Value.Title, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.Input, true, readOnly, constraint);
-                            pDescriptor.RegisterMetadata("Composer", constInfo2);
+                            var composerInfo = new IFWComposerInfo(propertyName, propertyPair.Value.Description, propertyPair.Value.Title, propertyPair.Value.Title, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.Input, true, readOnly, constraint);
+                            pDescriptor.RegisterMetadata("Composer", composerInfo);
 
                             eventInfo.AddArgument(pDescriptor);
                         }
@@ -1189,7 +1189,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
 
                     // Property hints are grouped under the schema title, or under its id when
                     // there is no title.
-                    string titleA = string.IsNullOrEmpty(schema.Title) ? schema.Id : schema.Title;
+                    string groupTitle = string.IsNullOrEmpty(schema.Title) ? schema.Id : schema.Title;
                     if(schema.Properties!=null)
                     {
                         foreach (var pre in schema.Properties)
@@ -1240,7 +1240,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                                 double max = pre.Value.Maximum ?? double.MaxValue;
                                 constraint = new IFWComposerRangeConstraintInfo(min, max, 1);
                             }
-                            var constInfo = new IFWComposerInfo(propName, pre.Value.Description, pre.Value.Title, titleA, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.Input, true, readOnly, constraint);
+                            var constInfo = new IFWComposerInfo(propName, pre.Value.Description, pre.Value.Title, groupTitle, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.Input, true, readOnly, constraint);
                             pDescriptor.RegisterMetadata("Composer", constInfo);
 
                             subType.AddProperty(pDescriptor);
@@ -1467,17 +1467,17 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                         if(v != null)
                         {
                             var depVersion = IFWReflection.GetAssemblyVersion(localPath);
-                            var correct = false;
+                            var isVersionSufficient = false;
                             if (depVersion == null)
                             {
                                 IFWLoggerHelper.WriteErrorEntry(ServicesLocator, "Unable to get dependency version for '" + refPath + "' of the descriptor '" + Name + "'.");
                             }
                             else if (depVersion.CompareTo(v) >= 0)
                             {
-                                correct = true;
+                                isVersionSufficient = true;
                             }
 
-                            if (!correct)
+                            if (!isVersionSufficient)
                             {
                                 var actDepVersion = depVersion != null ? depVersion.ToString() : string.Empty;
                                 IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "System Dependency '" + refPath + "' of the descriptor '" + Name + "' is found in version '" + actDepVersion + "' but version '" + v + "' is required.");

@@ -254,7 +254,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
             int newLenght = Context.WrapperInterface.GetJavascriptArrayLength(WrappedArrayId);
 
             var refKeys = m_refWrappedItems.Keys.ToList();
-            bool dreset = false;
+            bool bNeedsReset = false;
 
             if (refKeys.Count > 0)
             {
@@ -295,7 +295,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
                             m_refWrappedItems[nRealIndex] = refExistingValue;
                             // A changed value at a cached index cannot be described as an add or a
                             // remove, so listeners get a full reset.
-                            dreset = true;
+                            bNeedsReset = true;
                         }
                         else if (refExistingValue is IFWExternalAssetJavaScriptWrapper)
                         {
@@ -312,7 +312,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
             // Assigned without raising events; the events below follow only once Count is final.
             Count = newLenght;
 
-            if (dreset)
+            if (bNeedsReset)
             {
                 RaiseCountChanged();
                 RaiseDataReset();

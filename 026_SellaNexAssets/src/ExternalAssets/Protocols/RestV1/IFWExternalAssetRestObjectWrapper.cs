@@ -40,9 +40,9 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
 
         public override bool SetDynamicPropertyValue(string strPropertyName, object refValue)
         {
-            bool setted = JsonObjectInstance.TrySetMember(strPropertyName, refValue);
+            bool isSet = JsonObjectInstance.TrySetMember(strPropertyName, refValue);
 
-            if (setted)
+            if (isSet)
             {
                 // Reads back from the JSON object, so the cached value is the wrapped form and not
                 // refValue itself.
@@ -58,7 +58,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
             // Raised whether or not the set succeeded.
             RaiseDynamicPropertyValueChanged(strPropertyName);
 
-            return setted;
+            return isSet;
         }
 
         public override bool GetDynamicPropertyValue(string strPropertyName, out object refValue)

@@ -653,8 +653,8 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV2
 			//register resultant
 			RegisterDynamicResultProperty( refMethod.ResultType, title );
 			m_refRefreshMethodInfo = new IFWDynamicMethodInfo( this, UNIQUE_METHOD_REFRESH_NAME, "Refresh the data", null, new IFWParameterInfo[ 0 ] );
-			IFWComposerInfo info2 = new IFWComposerInfo( UNIQUE_METHOD_REFRESH_NAME, "Refresh the data", UNIQUE_METHOD_REFRESH_NAME, title, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.None, true, false, null );
-			m_refRefreshMethodInfo.RegisterMetadata( "Composer", info2 );
+			IFWComposerInfo refreshComposerInfo = new IFWComposerInfo( UNIQUE_METHOD_REFRESH_NAME, "Refresh the data", UNIQUE_METHOD_REFRESH_NAME, title, string.Empty, string.Empty, string.Empty, IFWComposerResourceRole.None, true, false, null );
+			m_refRefreshMethodInfo.RegisterMetadata( "Composer", refreshComposerInfo );
 			RegisterDynamicMethod( UNIQUE_METHOD_REFRESH_NAME, m_refRefreshMethodInfo );
 
 			// An initial Refresh loads data at once; it is skipped with an error log when required
