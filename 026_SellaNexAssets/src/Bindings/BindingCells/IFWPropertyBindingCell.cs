@@ -139,9 +139,9 @@ namespace SellaNex.Assets.Bindings.BindingCells
 			}
 			else if ((m_refSourceObject as IIFWDynamicContract) != null && (m_refSourceObject as IIFWDynamicContract).HasDynamicProperty(m_strSourcePropertyName))
 			{
-				object obj = null;
-				(m_refSourceObject as IIFWDynamicContract).GetDynamicPropertyValue(m_strSourcePropertyName, out obj);
-				CellValue = obj;
+				object objValue = null;
+				(m_refSourceObject as IIFWDynamicContract).GetDynamicPropertyValue(m_strSourcePropertyName, out objValue);
+				CellValue = objValue;
 			}
 			else
 			{

@@ -324,8 +324,8 @@ namespace SellaNex.Assets.ExternalAssets.Protocols
             // Without change notifications there is no way to know which properties the method
             // touched, so every cached property is reported as changed; OnPropertyChanged reloads
             // each value and reference count.
-            var b = m_refType.IsInheritingType(typeof(INotifyPropertyChanged));
-            if (!b && m_mapDynamicPropertyNameToValue != null)
+            var bNotifiesPropertyChanged = m_refType.IsInheritingType(typeof(INotifyPropertyChanged));
+            if (!bNotifiesPropertyChanged && m_mapDynamicPropertyNameToValue != null)
             {
                 // The keys are copied first because OnPropertyChanged writes to the dictionary,
                 // and writing while enumerating its live key collection would throw.

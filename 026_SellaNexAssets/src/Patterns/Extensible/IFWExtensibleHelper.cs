@@ -30,12 +30,12 @@ namespace SellaNex.Assets.Patterns.Extensible
 			{
 				List<T> result = new List<T>();
 
-				var tmp = refExtensible.Extensions;
-				if (tmp != null)
+				var lstExtensions = refExtensible.Extensions;
+				if (lstExtensions != null)
 				{
 					// Iterates over a snapshot, so the collection can change during the loop
 					// without breaking enumeration.
-					var lstExtensionsCopy = tmp.ToList();
+					var lstExtensionsCopy = lstExtensions.ToList();
 					foreach (IIFWExtension extension in lstExtensionsCopy)
 					{
 						if (extension != null)
@@ -77,10 +77,10 @@ namespace SellaNex.Assets.Patterns.Extensible
 			try
 			{
 				List<IIFWExtension> result = new List<IIFWExtension>();
-				var tmp = refExtensible.Extensions;
-				if (tmp != null)
+				var lstExtensions = refExtensible.Extensions;
+				if (lstExtensions != null)
 				{
-					// Reads Extensions a second time rather than using tmp.
+					// Reads Extensions a second time rather than using lstExtensions.
 					var lstExtensionsCopy = refExtensible.Extensions.ToList();
 					foreach (IIFWExtension extension in lstExtensionsCopy)
 					{

@@ -387,9 +387,9 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
             IFWInternalEventRouter handler = handlerCache.GetOrAdd(info, (eventInfo) =>
             {
                 Type type = GenerateHandlerType(eventInfo);
-                IFWInternalEventRouter obj = (IFWInternalEventRouter)Activator.CreateInstance(type, eventInfo);
-                obj.EventBroker = this;
-                return obj;
+                IFWInternalEventRouter router = (IFWInternalEventRouter)Activator.CreateInstance(type, eventInfo);
+                router.EventBroker = this;
+                return router;
             });
             return handler;
         }

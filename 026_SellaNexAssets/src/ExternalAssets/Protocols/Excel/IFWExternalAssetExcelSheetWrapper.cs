@@ -1168,7 +1168,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
                 }
             }
 
-                Action go = () =>
+                Action notifyDataCountChanged = () =>
                 {
                     // -1 means no old count was pending when the task ran, and then no event is
                     // raised.
@@ -1237,11 +1237,11 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Excel
                 };
             if (Application.Current != null)
             {
-                IFWNamedTask.AddNamedTask("NotifyDataCountChanged" + ObjectUniqueId, FILTER_NOTIFICATION_DELAY, go);
+                IFWNamedTask.AddNamedTask("NotifyDataCountChanged" + ObjectUniqueId, FILTER_NOTIFICATION_DELAY, notifyDataCountChanged);
             }
             else
             {
-                go();
+                notifyDataCountChanged();
             }
         }
 

@@ -335,9 +335,9 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
 
         public override void Dispose()
         {
-            var itms = m_refWrappedItems.Values.ToList();
+            var lstWrappedItems = m_refWrappedItems.Values.ToList();
 
-            foreach (var i in itms)
+            foreach (var i in lstWrappedItems)
             {
                 i.RemoveReference();
             }
