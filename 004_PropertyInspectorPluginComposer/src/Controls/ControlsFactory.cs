@@ -182,14 +182,14 @@ namespace PropertyInspector.Plugin.Composer.Controls
             if (property != null && property.Definition != null && property.Definition.ValueType != null && property.Definition.ValueType.SystemType != null)
             {
                 Type type = property.Definition.ValueType.SystemType;
-                Type type1 = type;
+                Type currentType = type;
 
                 // According to the type, try to find the correct editor
-                res = TryFindDataTemplate(element, type1);
-                for (; res == null && type1.BaseType != null; )
+                res = TryFindDataTemplate(element, currentType);
+                for (; res == null && currentType.BaseType != null; )
                 {
-                    type1 = type1.BaseType;
-                    res = TryFindDataTemplate(element, type1);
+                    currentType = currentType.BaseType;
+                    res = TryFindDataTemplate(element, currentType);
                 }
 
                 // "complexe" is chosen only when the type itself declares a
