@@ -21,11 +21,11 @@ namespace SellaNex.Composer.Utilities
 
             if (ConverterParameter is BitmapImage)
             {
-                var rci = ConverterParameter as BitmapImage;
+                var refBitmapImage = ConverterParameter as BitmapImage;
                 // Freezing makes the image read-only and usable from other threads.
-                if (rci.CanFreeze)
-                    rci.Freeze();
-                return rci;
+                if (refBitmapImage.CanFreeze)
+                    refBitmapImage.Freeze();
+                return refBitmapImage;
             }
 
             FrameworkElement fe = values[0] as FrameworkElement;
