@@ -46,14 +46,12 @@ namespace PropertyInspector.Plugin.Composer.Converters
                             IFWComposerAttribute att = (IFWComposerAttribute)attributes[0];
                             if (att.IsBrowsable)
                             {
-                                IconifiedEnumValue entr = new IconifiedEnumValue(en);
-                                values.Add(entr);
+                                values.Add(new IconifiedEnumValue(en));
                             }
                         }
                         else
                         {
-                            IconifiedEnumValue entr = new IconifiedEnumValue(en);
-                            values.Add(entr);
+                            values.Add(new IconifiedEnumValue(en));
                         }
                     }
 
