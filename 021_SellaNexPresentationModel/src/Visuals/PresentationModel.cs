@@ -194,13 +194,13 @@ namespace SellaNex.Presentation.Model.Visuals
       get { return m_refStartUpSpace; }
       set
       {
-        SpaceModel strOldValue = m_refStartUpSpace;
-        if (ValidateStartUpSpaceChange(strOldValue, value))
+        SpaceModel refOldValue = m_refStartUpSpace;
+        if (ValidateStartUpSpaceChange(refOldValue, value))
         {
           m_refStartUpSpace = value;
-          HandleStartUpSpaceChanged(strOldValue, m_refStartUpSpace);
-          NotifyPropertyChanged("StartUpSpace", strOldValue, value);
-          RaiseStartUpSpaceChanged(strOldValue, m_refStartUpSpace);
+          HandleStartUpSpaceChanged(refOldValue, m_refStartUpSpace);
+          NotifyPropertyChanged("StartUpSpace", refOldValue, value);
+          RaiseStartUpSpaceChanged(refOldValue, m_refStartUpSpace);
         }
       }
     }
@@ -246,13 +246,13 @@ namespace SellaNex.Presentation.Model.Visuals
       get { return m_nWidth; }
       set
       {
-        int strOldValue = m_nWidth;
-        if (ValidateWidthChange(strOldValue, value))
+        int refOldValue = m_nWidth;
+        if (ValidateWidthChange(refOldValue, value))
         {
           m_nWidth = value;
-          HandleWidthChanged(strOldValue, m_nWidth);
-          NotifyPropertyChanged("Width", strOldValue, value);
-          RaiseWidthChanged(strOldValue, m_nWidth);
+          HandleWidthChanged(refOldValue, m_nWidth);
+          NotifyPropertyChanged("Width", refOldValue, value);
+          RaiseWidthChanged(refOldValue, m_nWidth);
         }
       }
     }
@@ -272,13 +272,13 @@ namespace SellaNex.Presentation.Model.Visuals
       get { return m_nHeight; }
       set
       {
-        int strOldValue = m_nHeight;
-        if (ValidateHeightChange(strOldValue, value))
+        int refOldValue = m_nHeight;
+        if (ValidateHeightChange(refOldValue, value))
         {
           m_nHeight = value;
-          HandleHeightChanged(strOldValue, m_nHeight);
-          NotifyPropertyChanged("Height", strOldValue, value);
-          RaiseHeightChanged(strOldValue, m_nHeight);
+          HandleHeightChanged(refOldValue, m_nHeight);
+          NotifyPropertyChanged("Height", refOldValue, value);
+          RaiseHeightChanged(refOldValue, m_nHeight);
         }
       }
     }
@@ -527,13 +527,13 @@ namespace SellaNex.Presentation.Model.Visuals
       get { return m_refShowLoadingIndicator; }
       set
       {
-        bool strOldValue = m_refShowLoadingIndicator;
-        if (ValidateShowLoadingIndicatorChange(strOldValue, value))
+        bool refOldValue = m_refShowLoadingIndicator;
+        if (ValidateShowLoadingIndicatorChange(refOldValue, value))
         {
           m_refShowLoadingIndicator = value;
-          HandleShowLoadingIndicatorChanged(strOldValue, m_refShowLoadingIndicator);
-          NotifyPropertyChanged("ShowLoadingIndicator", strOldValue, value);
-          RaiseShowLoadingIndicatorChanged(strOldValue, m_refShowLoadingIndicator);
+          HandleShowLoadingIndicatorChanged(refOldValue, m_refShowLoadingIndicator);
+          NotifyPropertyChanged("ShowLoadingIndicator", refOldValue, value);
+          RaiseShowLoadingIndicatorChanged(refOldValue, m_refShowLoadingIndicator);
         }
       }
     }
@@ -605,13 +605,13 @@ namespace SellaNex.Presentation.Model.Visuals
       get { return m_refAllowRemoteControl; }
       set
       {
-        bool strOldValue = m_refAllowRemoteControl;
-        if (ValidateAllowRemoteControlChange(strOldValue, value))
+        bool refOldValue = m_refAllowRemoteControl;
+        if (ValidateAllowRemoteControlChange(refOldValue, value))
         {
           m_refAllowRemoteControl = value;
-          HandleAllowRemoteControlChanged(strOldValue, m_refAllowRemoteControl);
-          NotifyPropertyChanged("AllowRemoteControl", strOldValue, value);
-          RaisAllowRemoteControlChanged(strOldValue, m_refAllowRemoteControl);
+          HandleAllowRemoteControlChanged(refOldValue, m_refAllowRemoteControl);
+          NotifyPropertyChanged("AllowRemoteControl", refOldValue, value);
+          RaisAllowRemoteControlChanged(refOldValue, m_refAllowRemoteControl);
         }
       }
     }
@@ -667,13 +667,13 @@ namespace SellaNex.Presentation.Model.Visuals
       get { return m_refApiNumber; }
       set
       {
-        int strOldValue = m_refApiNumber;
-        if (ValidateApiNumberChange(strOldValue, value))
+        int refOldValue = m_refApiNumber;
+        if (ValidateApiNumberChange(refOldValue, value))
         {
           m_refApiNumber = value;
-          HandleApiNumberChanged(strOldValue, m_refApiNumber);
+          HandleApiNumberChanged(refOldValue, m_refApiNumber);
           NotifyPropertyChanged("ApiNumber");
-          RaiseApiNumberChanged(strOldValue, m_refApiNumber);
+          RaiseApiNumberChanged(refOldValue, m_refApiNumber);
         }
       }
     }
@@ -706,11 +706,11 @@ namespace SellaNex.Presentation.Model.Visuals
       get { return m_refLastModificationDate; }
       set
       {
-        DateTime? strOldValue = m_refLastModificationDate;
+        DateTime? refOldValue = m_refLastModificationDate;
         if (m_refLastModificationDate != value)
         {
           m_refLastModificationDate = value;
-          NotifyPropertyChanged("LastModificationDate", strOldValue, value);
+          NotifyPropertyChanged("LastModificationDate", refOldValue, value);
         }
       }
     }
@@ -734,13 +734,13 @@ namespace SellaNex.Presentation.Model.Visuals
       get { return m_ePlatform; }
       set
       {
-        Platform strOldValue = m_ePlatform;
-        if (ValidatePlatformChange(strOldValue, value))
+        Platform refOldValue = m_ePlatform;
+        if (ValidatePlatformChange(refOldValue, value))
         {
           m_ePlatform = value;
-          HandlePlatformChanged(strOldValue, m_ePlatform);
-          NotifyPropertyChanged("Platform", strOldValue, value);
-          RaisePlatformChanged(strOldValue, m_ePlatform);
+          HandlePlatformChanged(refOldValue, m_ePlatform);
+          NotifyPropertyChanged("Platform", refOldValue, value);
+          RaisePlatformChanged(refOldValue, m_ePlatform);
         }
       }
     }
