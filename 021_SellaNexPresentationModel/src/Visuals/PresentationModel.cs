@@ -82,7 +82,7 @@ namespace SellaNex.Presentation.Model.Visuals
       set
       {
         string strOldValue = m_refOriginalId;
-        if (ValOriginalIdateOriginalIdChange(strOldValue, value))
+        if (ValidateOriginalIdChange(strOldValue, value))
         {
           m_refOriginalId = value;
           HandleOriginalIdChanged(strOldValue, m_refOriginalId);
@@ -102,7 +102,7 @@ namespace SellaNex.Presentation.Model.Visuals
       }
     }
 
-    protected virtual bool ValOriginalIdateOriginalIdChange(string refOldValue, string refRequestedValue)
+    protected virtual bool ValidateOriginalIdChange(string refOldValue, string refRequestedValue)
     {
       return (refOldValue != refRequestedValue);
     }
