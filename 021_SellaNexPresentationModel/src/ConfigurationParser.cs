@@ -32,8 +32,8 @@ namespace SellaNex.Presentation.Model
                     // This is set before deserializing, presumably so that relative paths are
                     // resolved against the project folder.
                     ConfigurationDirectoryPath = Path.GetDirectoryName(strFilePath);
-                    var desirializer = new Xml.Deserializer() { ServicesLocator = refServicesLocator };
-                    return desirializer.DeserializeFile(strFilePath, false);
+                    var deserializer = new Xml.Deserializer() { ServicesLocator = refServicesLocator };
+                    return deserializer.DeserializeFile(strFilePath, false);
                 }
                 else
                 {

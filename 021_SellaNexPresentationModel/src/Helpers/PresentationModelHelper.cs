@@ -1042,11 +1042,11 @@ namespace SellaNex.Presentation.Model.Helpers
                     // test fontfamilies media editor fonts
                     if (refAsset.Visual == "DefaultRichText")
                     {
-                        var fontFamilliesProperty = refAsset.Properties.FirstOrDefault(property => property.Name == "FontFamiliesList" && property.Type == PartEnumType.Domain);
-                        if (fontFamilliesProperty != null && fontFamilliesProperty.Value is ValuePropertyValueModel &&
-                             ((ValuePropertyValueModel)fontFamilliesProperty.Value).Data != null)
+                        var fontFamiliesProperty = refAsset.Properties.FirstOrDefault(property => property.Name == "FontFamiliesList" && property.Type == PartEnumType.Domain);
+                        if (fontFamiliesProperty != null && fontFamiliesProperty.Value is ValuePropertyValueModel &&
+                             ((ValuePropertyValueModel)fontFamiliesProperty.Value).Data != null)
                         {
-                            var strFontFamilies = ((ValuePropertyValueModel)fontFamilliesProperty.Value).Data.ToString();
+                            var strFontFamilies = ((ValuePropertyValueModel)fontFamiliesProperty.Value).Data.ToString();
                             if (!string.IsNullOrEmpty(strFontFamilies))
                             {
                                 // The entries are not trimmed. In "Arial, Verdana" the second

@@ -2041,8 +2041,8 @@ namespace SellaNex.Presentation.Model.Json
             }
             else if (refPropertyValueModel is ExplicitUriValueModel)
             {
-                ExplicitUriValueModel explixicUri = (ExplicitUriValueModel)refPropertyValueModel;
-                return explixicUri.ExplicitUri.ToString();
+                ExplicitUriValueModel explicitUri = (ExplicitUriValueModel)refPropertyValueModel;
+                return explicitUri.ExplicitUri.ToString();
             }
 
             string strErrorMessage = "[Serializer.SerializeUri] " + refPropertyValueModel.GetType().Name

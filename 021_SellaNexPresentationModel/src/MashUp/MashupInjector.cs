@@ -120,19 +120,19 @@ namespace SellaNex.Presentation.Model.MashUp
                                 this.ReplaceRootExternalAssetWithTargets, this.ReplaceRootResourceWithTargets);
                 // Re-Organize "roots" mashup.
                 // NOTE : Reorganize roots list in order to necessary mashup items for other mashup item is available.
-                List<MashupItemModel> ordonedRootList = (from item in this.ModelsMashup.Roots where item is MashupExternalConvertersModel 
+                List<MashupItemModel> orderedRootList = (from item in this.ModelsMashup.Roots where item is MashupExternalConvertersModel 
                                                           select item).ToList();
-                ordonedRootList.AddRange(from item in this.ModelsMashup.Roots where item is MashupSharedContractModel 
+                orderedRootList.AddRange(from item in this.ModelsMashup.Roots where item is MashupSharedContractModel 
                                           select item);
-                ordonedRootList.AddRange(from item in this.ModelsMashup.Roots where item is MashupExternalAssetModel 
+                orderedRootList.AddRange(from item in this.ModelsMashup.Roots where item is MashupExternalAssetModel 
                                           select item);
-                ordonedRootList.AddRange(from item in this.ModelsMashup.Roots where !(item is MashupExternalConvertersModel || 
+                orderedRootList.AddRange(from item in this.ModelsMashup.Roots where !(item is MashupExternalConvertersModel || 
                                                                                       item is MashupExternalAssetModel || 
                                                                                       item is MashupSharedContractModel)
                                                                                select item);
 
                 // Finalize items to be merged or injected before processing them.
-                foreach (MashupItemModel itemMashupRootModel in ordonedRootList)
+                foreach (MashupItemModel itemMashupRootModel in orderedRootList)
                 {
                     //process the alias merge or injection 
                     if (Context.HasToBeMergedToAlias(itemMashupRootModel) ||
@@ -151,7 +151,7 @@ namespace SellaNex.Presentation.Model.MashUp
 
                 // This second pass runs only after every root has been finalized by the first
                 // pass, so no root is merged or injected while another is still unfinalized.
-                foreach (MashupItemModel itemMashupRootModel in ordonedRootList)
+                foreach (MashupItemModel itemMashupRootModel in orderedRootList)
                 {
                     //process the alias merge.
                     if (Context.HasToBeMergedToAlias(itemMashupRootModel))

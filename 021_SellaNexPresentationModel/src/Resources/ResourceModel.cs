@@ -1575,8 +1575,8 @@ namespace SellaNex.Presentation.Model.Resources
 
             foreach (ResourcePropertyValueModel refNode in refs)
             {
-                var compositReferencers = refNode.GetCompositeReferencers();
-                result.AddRange(compositReferencers);
+                var compositeReferencers = refNode.GetCompositeReferencers();
+                result.AddRange(compositeReferencers);
             }
 
             return result;

@@ -113,11 +113,11 @@ namespace SellaNex.Presentation.Model.Xml
             FullfillResourceInfos(refCMSResourceModel, xmlResource);
             if (refCMSResourceModel.Value != null)
             {
-                var propertXmlValue = new XElement("Value");
+                var propertyXmlValue = new XElement("Value");
                 if(refCMSResourceModel.Value is TemplatesCollectionPropertyValueModel)
                 {
-                    propertXmlValue.Add(SerializeTemplates((refCMSResourceModel.Value) as TemplatesCollectionPropertyValueModel));
-                    xmlResource.Add(propertXmlValue);
+                    propertyXmlValue.Add(SerializeTemplates((refCMSResourceModel.Value) as TemplatesCollectionPropertyValueModel));
+                    xmlResource.Add(propertyXmlValue);
                 }
                 else
                 {
@@ -318,9 +318,9 @@ namespace SellaNex.Presentation.Model.Xml
 
             FullfillMashupItemInfos(refMashupExternalAssetModel, xml_exAsset_mashup);
 
-            var xml_externeal_asset = SerializeExternalAsset(refMashupExternalAssetModel.Composite as ExternalAssetModel);
+            var xml_external_asset = SerializeExternalAsset(refMashupExternalAssetModel.Composite as ExternalAssetModel);
 
-            xml_exAsset_mashup.Add(xml_externeal_asset);
+            xml_exAsset_mashup.Add(xml_external_asset);
 
             return xml_exAsset_mashup;
         }
@@ -1925,18 +1925,18 @@ namespace SellaNex.Presentation.Model.Xml
             xml_presentation.Add(xmlExternalAssets);
             foreach (ExternalAssetModel externalAsset in refPresentationModel.ExternalAssets)
             {
-                XElement exterbalAssetXml = SerializeExternalAsset(externalAsset);
-                xmlExternalAssets.Add(exterbalAssetXml);
+                XElement externalAssetXml = SerializeExternalAsset(externalAsset);
+                xmlExternalAssets.Add(externalAssetXml);
             }
             XElement xmlResources = new XElement(ipQual + "Resources");
             xml_presentation.Add(xmlResources);
-            foreach (ResourceModel externalAsset in refPresentationModel.Resources)
+            foreach (ResourceModel resource in refPresentationModel.Resources)
             {
                 // External resources are not written into the presentation.
-                if (!externalAsset.IsExternal)
+                if (!resource.IsExternal)
                 {
-                    XElement exterbalAssetXml = SerializeResource(externalAsset);
-                    xmlResources.Add(exterbalAssetXml);
+                    XElement resourceXml = SerializeResource(resource);
+                    xmlResources.Add(resourceXml);
                 }
             }
 
