@@ -2022,7 +2022,7 @@ namespace SellaNex.Assets.Containers
             }
             // The state change is always scheduled as a task, with or without animation, so the
             // content becomes visible through the scheduler rather than at once.
-            IFWDelegateTask delegeteTask = new IFWDelegateTask(0, () =>
+            IFWDelegateTask delegateTask = new IFWDelegateTask(0, () =>
                                     {
                                         OpeningState = IFWClosableState.Opened;
                                         UpdateResultingOpeningState();
@@ -2038,7 +2038,7 @@ namespace SellaNex.Assets.Containers
                                         }
                                     });
 
-            ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(delegeteTask);
+            ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(delegateTask);
             
            
             ServicesLocator.Resolve<IIFWTasksSchedulerService>().StopBatchTasksRegistrations();

@@ -82,8 +82,8 @@ namespace SellaNex.Assets.DomainComponents
                 do
                 {
                     eventValueExpected = eventValueOld;
-                    IFWPropertyChangedEventHandler<IFWObservableCollection<IIFWContract>> eventVakueCombination = (IFWPropertyChangedEventHandler<IFWObservableCollection<IIFWContract>>)System.Delegate.Remove(eventValueExpected, value);
-                    eventValueOld = System.Threading.Interlocked.CompareExchange(ref this.m_refItemsChanged, eventVakueCombination, eventValueExpected);
+                    IFWPropertyChangedEventHandler<IFWObservableCollection<IIFWContract>> eventValueCombination = (IFWPropertyChangedEventHandler<IFWObservableCollection<IIFWContract>>)System.Delegate.Remove(eventValueExpected, value);
+                    eventValueOld = System.Threading.Interlocked.CompareExchange(ref this.m_refItemsChanged, eventValueCombination, eventValueExpected);
                 } while (eventValueOld != (object)eventValueExpected);
             }
         }

@@ -39,10 +39,10 @@ namespace SellaNex.Assets.ExternalAssets.DomainComponents
             string tmpEnumName = Regex.Replace(name, @"[^0-9a-zA-Z]+", "") + "_Enum";
 
             AppDomain tmpCurrentDomain = AppDomain.CurrentDomain;
-            AssemblyName tmpAasemblyName = new AssemblyName(tmpEnumName);
+            AssemblyName tmpAssemblyName = new AssemblyName(tmpEnumName);
             // Each call defines a new run-only dynamic assembly, so two calls with the same name
             // give two distinct enum types that do not compare equal.
-            AssemblyBuilder tmpAssemblyBuilder = tmpCurrentDomain.DefineDynamicAssembly(tmpAasemblyName, AssemblyBuilderAccess.Run);
+            AssemblyBuilder tmpAssemblyBuilder = tmpCurrentDomain.DefineDynamicAssembly(tmpAssemblyName, AssemblyBuilderAccess.Run);
             ModuleBuilder tmpModuleBuilder = tmpAssemblyBuilder.DefineDynamicModule(tmpEnumName + "_module");
             EnumBuilder tmpEnumBuilder = tmpModuleBuilder.DefineEnum(tmpEnumName, TypeAttributes.Public, typeof(int));
 

@@ -317,10 +317,10 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Dll
                     return null;
 
 
-                var tmpRetreievedList = new List<IIFWContract>(retrievedData);
+                var tmpRetrievedList = new List<IIFWContract>(retrievedData);
                 // Null slots are removed, so the returned list can be shorter than the requested
                 // count.
-                return tmpRetreievedList.Where(i => i != null).ToList();
+                return tmpRetrievedList.Where(i => i != null).ToList();
             }
 
             return null;

@@ -251,7 +251,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
 
             // Reads the current engine length before the cache is compared, so truncation and
             // value changes are judged against the same length.
-            int newLenght = Context.WrapperInterface.GetJavascriptArrayLength(WrappedArrayId);
+            int newLength = Context.WrapperInterface.GetJavascriptArrayLength(WrappedArrayId);
 
             var refKeys = m_refWrappedItems.Keys.ToList();
             bool bNeedsReset = false;
@@ -262,7 +262,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
 
                 // Drops cached wrappers past the new end and releases their references, so
                 // shrinking the array frees them.
-                foreach (var i in refKeys.Where(i => i >= newLenght))
+                foreach (var i in refKeys.Where(i => i >= newLength))
                 {
                     IFWAbstractExternalObjectWrapper refToDelete;
 
@@ -310,7 +310,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
 
             
             // Assigned without raising events; the events below follow only once Count is final.
-            Count = newLenght;
+            Count = newLength;
 
             if (bNeedsReset)
             {

@@ -468,16 +468,16 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV2
 				}
 			}
 
-			IFWDynamicMethodInfo registredMethod = base.RegisterDynamicMethod( strMethodName, methodToRegister );
-			( registredMethod.Metadatas[ "Infos" ] ) = refRestMethodInfo;
+			IFWDynamicMethodInfo registeredMethod = base.RegisterDynamicMethod( strMethodName, methodToRegister );
+			( registeredMethod.Metadatas[ "Infos" ] ) = refRestMethodInfo;
 
 			// Keeps the Refresh method info so InvokeDynamicMethod can recognise it by reference.
 			if ( strMethodName == UNIQUE_METHOD_REFRESH_NAME )
 			{
-				m_refRefreshMethodInfo = registredMethod;
+				m_refRefreshMethodInfo = registeredMethod;
 			}
 
-			return registredMethod;
+			return registeredMethod;
 		}
 		/// <summary>
 		/// Initialize this wrapper based on its assciated type descriptor
