@@ -442,15 +442,15 @@ namespace Scene.Plugin.Composer.Manipulation
                 if (bLockRatio)
                 {
                     double dCurrentRatioX = dNewAbsoluteWidth / InitialBoundingBox.Width;
-                    double dcurrentRatioY = dNewAbsoluteHeight / InitialBoundingBox.Height;
+                    double dCurrentRatioY = dNewAbsoluteHeight / InitialBoundingBox.Height;
 
-                    if (dCurrentRatioX > dcurrentRatioY)
+                    if (dCurrentRatioX > dCurrentRatioY)
                     {
                         dNewAbsoluteHeight = InitialBoundingBox.Height * dCurrentRatioX;
                     }
                     else
                     {
-                        dNewAbsoluteWidth = InitialBoundingBox.Width * dcurrentRatioY;
+                        dNewAbsoluteWidth = InitialBoundingBox.Width * dCurrentRatioY;
                     }
                 }
 
@@ -575,15 +575,15 @@ namespace Scene.Plugin.Composer.Manipulation
                 if (bLockRatio)
                 {
                     double dCurrentRatioX = dNewWidth / manipulationInfos.Width;
-                    double dcurrentRatioY = dNewHeight / manipulationInfos.Height;
+                    double dCurrentRatioY = dNewHeight / manipulationInfos.Height;
 
-                    if (dCurrentRatioX > dcurrentRatioY)
+                    if (dCurrentRatioX > dCurrentRatioY)
                     {
                         dNewHeight = manipulationInfos.Height * dCurrentRatioX;
                     }
                     else
                     {
-                        dNewWidth = manipulationInfos.Width * dcurrentRatioY;
+                        dNewWidth = manipulationInfos.Width * dCurrentRatioY;
                     }
                 }
 
