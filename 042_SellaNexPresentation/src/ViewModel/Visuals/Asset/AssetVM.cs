@@ -209,7 +209,6 @@ namespace SellaNex.Presentation.ViewModel.Visuals.Asset
 				MasterViewVM refMasterView = AssetView as MasterViewVM;
 				if (refMasterView != null && refMasterView.RootVisual != null)
 				{
-					// The cast throws if the root visual isn't an IFWCompositeVM.
 					refFirstExportablePart = refMasterView.RootVisual.GetFirstExportablePart();
 				}
 			}
