@@ -847,8 +847,7 @@ namespace CyleRex
 				xmlDoc.XmlResolver = null;
 				xmlDoc.Load(response.GetResponseStream());
 				var node = xmlDoc.SelectSingleNode("/*/*");
-				long ret = long.Parse(node.InnerText);
-				return ret;
+				return long.Parse(node.InnerText);
 			}
         }
         

@@ -138,8 +138,7 @@ namespace CyleRex
 
                 url = parameters["url"];
 
-                Guid uid = new Guid(parameters["uid"]);
-                return uid;
+                return new Guid(parameters["uid"]);
             }
             catch
             {
