@@ -80,9 +80,7 @@ namespace SellaNex.Presentation.Librairies
         {
             // Name match is exact and case-sensitive; with duplicate names the first collected
             // entry is returned.
-            ScreenViewInfos refScreenInfos = m_lstScreenViewInfos.Where(item => item.Name == strName).FirstOrDefault();
-
-            return refScreenInfos;
+            return m_lstScreenViewInfos.Where(item => item.Name == strName).FirstOrDefault();
         }
 
         private void UpdateAvailableAssetViewsList()

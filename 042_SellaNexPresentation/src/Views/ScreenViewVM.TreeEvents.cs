@@ -49,8 +49,7 @@ namespace SellaNex.Presentation.Views
             // A change counts only when the requested value differs from the current one.
             // Subclasses may override this to reject values; returning false leaves the value and
             // all notifications untouched.
-            bool refReturn = (refOldValue != refRequestedValue);
-            return refReturn;
+            return refOldValue != refRequestedValue;
         }
 
         protected virtual void HandleIsInputVisibleChanged(bool refOldValue, bool refNewValue) { }
@@ -131,8 +130,7 @@ namespace SellaNex.Presentation.Views
         {
             // A repeated assignment of the current loading mode is rejected here, and the setter
             // then does nothing.
-            bool refReturn = (refOldValue != refRequestedValue);
-            return refReturn;
+            return refOldValue != refRequestedValue;
         }
 
         protected virtual void HandleScreenLoadingModeChanged(ScreenLoadingMode refOldValue, ScreenLoadingMode refNewValue) { }

@@ -74,9 +74,7 @@ namespace SellaNex.Presentation.Visuals.Common
 
             if (refPlayerDomainComponentsLibrary != null)
             {
-                object refValueTarget = refPlayerDomainComponentsLibrary.GetValueFromFullDomainComponentPropertyPath(refExternalCompositePropertyValueModel, refCompositeContext);
-
-                return refValueTarget;
+                return refPlayerDomainComponentsLibrary.GetValueFromFullDomainComponentPropertyPath(refExternalCompositePropertyValueModel, refCompositeContext);
             }
 
             return null;
@@ -99,9 +97,7 @@ namespace SellaNex.Presentation.Visuals.Common
 
             if (refPlayerDomainComponentsLibrary != null)
             {
-                object refValueTarget = refPlayerDomainComponentsLibrary.BindValueToFullDomainComponentPropertyPath(refExternalCompositePropertyValueModel, refTargetObject, strTargetPropertyPath, refTargetedComposite);
-
-                return refValueTarget;
+                return refPlayerDomainComponentsLibrary.BindValueToFullDomainComponentPropertyPath(refExternalCompositePropertyValueModel, refTargetObject, strTargetPropertyPath, refTargetedComposite);
             }
 
             return null;
@@ -409,9 +405,7 @@ namespace SellaNex.Presentation.Visuals.Common
             // here. It stays alive as the binding source through AssociatedBinding.
             var refConverter = new ConvertedPropertyValueVM(refConvertedPropertyValueModel.ServicesLocator, refConvertedPropertyValueModel, refTargetedComposite, null, true);
 
-            var targetObject = CreateBinding(refConvertedPropertyValueModel, refConverter, "Value", refTargetObject, strTargetPropertyPath, refTargetedComposite);
-
-            return targetObject;
+            return CreateBinding(refConvertedPropertyValueModel, refConverter, "Value", refTargetObject, strTargetPropertyPath, refTargetedComposite);
         }
 
         #endregion
