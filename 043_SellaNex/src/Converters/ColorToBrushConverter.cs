@@ -11,9 +11,7 @@ namespace SellaNex.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var color = (Color)value;
-            var solidColorBrush = new SolidColorBrush(color);
-
-            return solidColorBrush;
+            return new SolidColorBrush(color);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

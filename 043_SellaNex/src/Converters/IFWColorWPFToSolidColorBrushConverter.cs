@@ -44,8 +44,7 @@ namespace SellaNex.Converters
             {
                 SolidColorBrush scb = value as SolidColorBrush;
                 // Only the channels are copied. The brush's opacity is not folded into alpha.
-                Color c = new Color() { A = scb.Color.A, R = scb.Color.R, G = scb.Color.G, B = scb.Color.B };
-                return c;
+                return new Color() { A = scb.Color.A, R = scb.Color.R, G = scb.Color.G, B = scb.Color.B };
             }
             return null;
         }

@@ -34,8 +34,7 @@ namespace SellaNex.Converters
                 if (!IFWMathHelper.IsValidNumeric(width)) width = 0;
                 if (!IFWMathHelper.IsValidNumeric(height)) height = 0;
 
-                Rect r = new Rect(x, y, width, height);
-                return r;
+                return new Rect(x, y, width, height);
             }
 
             return new Rect();

@@ -14,9 +14,7 @@ namespace SellaNex.Converters
             Vector vDefaultValue = new Vector(0.0, -1.0);
             // The angle is measured from (0, -1), which points up on screen, then shifted by 90.
             // (0, -1) gives 90 and (1, 0) gives 180, so results run from -90 to 270.
-            double dAngle = Vector.AngleBetween(vDefaultValue, vValue) + 90;
-
-            return dAngle;
+            return Vector.AngleBetween(vDefaultValue, vValue) + 90;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

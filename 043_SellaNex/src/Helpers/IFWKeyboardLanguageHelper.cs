@@ -231,8 +231,7 @@ namespace SellaNex.Helpers
 
                 // Needs JSON that Json.NET accepts; a parse failure is caught below and null is
                 // returned.
-                JObject refJsonKeyboardLanguage = JObject.Parse(strJson);
-                return refJsonKeyboardLanguage;
+                return JObject.Parse(strJson);
             }
             catch (Exception refException)
             {

@@ -1226,8 +1226,7 @@ namespace SellaNex.Helpers
                 }
             }
 
-            string strKey = strFileName + "_" + strFileLength;
-            return strKey;
+            return strFileName + "_" + strFileLength;
         }
         #endregion COMMON HELPERS
     }

@@ -530,9 +530,7 @@ namespace SellaNex.IO
             // match; this pattern must follow the same layout GetThumbFilePath uses.
             string strSearchPattern = strName + strSize + "*"+strSuffix + strExtension;
 
-            var existingFiles = Directory.GetFiles(strStoreAbsolutePath, strSearchPattern);
-
-            return existingFiles;
+            return Directory.GetFiles(strStoreAbsolutePath, strSearchPattern);
         }
         #region Specific
 

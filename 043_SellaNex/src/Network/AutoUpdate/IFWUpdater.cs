@@ -66,8 +66,7 @@ namespace SellaNex.Network.AutoUpdate
         private static string FindServiceInstallFolder()
         {
             var folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
-            var path = string.Format("{0}\\SellaNex\\TelveFen5\\{1}", folder, "Agent");
-            return path;
+            return string.Format("{0}\\SellaNex\\TelveFen5\\{1}", folder, "Agent");
         }
 
         /// <summary>
