@@ -25,15 +25,15 @@ namespace SellaNex.Presentation.Views
         #region event fields
 
         // Handlers of the events below, kept by their add and remove accessors.
-        private IFWPropertyChangedEventHandler<Uri> ki;
-        private IFWPropertyChangedEventHandler<ColorCode> kj;
-        private IFWPropertyChangedEventHandler<double> kk;
-        private IFWPropertyChangedEventHandler<IFWInkEditingMode> kl;
-        private IFWPropertyChangedEventHandler<bool> km;
-        private IFWPropertyChangedEventHandler<ColorCode> kn;
-        private IFWPropertyChangedEventHandler<IFWAssetAnnotationConfiguration> ko;
-        private IFWPropertyChangedEventHandler<double> kp;
-        private IFWPropertyChangedEventHandler<double> kq;
+        private IFWPropertyChangedEventHandler<Uri> m_refDrawingToolsIconActivatedChanged;
+        private IFWPropertyChangedEventHandler<ColorCode> m_refStrokeColorChanged;
+        private IFWPropertyChangedEventHandler<double> m_refStrokeWidthChanged;
+        private IFWPropertyChangedEventHandler<IFWInkEditingMode> m_refEditingModeChanged;
+        private IFWPropertyChangedEventHandler<bool> m_refIsToolActivatedChanged;
+        private IFWPropertyChangedEventHandler<ColorCode> m_refAnnotationVeilColorChanged;
+        private IFWPropertyChangedEventHandler<IFWAssetAnnotationConfiguration> m_refAnnotationConfigurationChanged;
+        private IFWPropertyChangedEventHandler<double> m_refDrawingToolLocationXChanged;
+        private IFWPropertyChangedEventHandler<double> m_refDrawingToolLocationYChanged;
 
         #endregion
 
@@ -44,8 +44,8 @@ namespace SellaNex.Presentation.Views
         /// </summary>
         public event IFWPropertyChangedEventHandler<Uri> DrawingToolsIconActivatedChanged
         {
-            add { ki += value; }
-            remove { ki -= value; }
+            add { m_refDrawingToolsIconActivatedChanged += value; }
+            remove { m_refDrawingToolsIconActivatedChanged -= value; }
         }
 
         /// <summary>
@@ -55,9 +55,9 @@ namespace SellaNex.Presentation.Views
         /// <param name="refNewValue">New value</param>
         protected void RaiseDrawingToolsIconActivatedChanged(Uri refOldValue, Uri refNewValue)
         {
-            if (ki != null)
+            if (m_refDrawingToolsIconActivatedChanged != null)
             {
-                ki(this, new IFWPropertyChangedEventArgs<Uri>(refOldValue, refNewValue));
+                m_refDrawingToolsIconActivatedChanged(this, new IFWPropertyChangedEventArgs<Uri>(refOldValue, refNewValue));
             }
         }
 
@@ -132,8 +132,8 @@ namespace SellaNex.Presentation.Views
         /// </summary>
         public event IFWPropertyChangedEventHandler<ColorCode> StrokeColorChanged
         {
-            add { kj += value; }
-            remove { kj -= value; }
+            add { m_refStrokeColorChanged += value; }
+            remove { m_refStrokeColorChanged -= value; }
         }
 
         /// <summary>
@@ -143,9 +143,9 @@ namespace SellaNex.Presentation.Views
         /// <param name="refNewValue">New value</param>
         protected void RaiseStrokeColorChanged(ColorCode refOldValue, ColorCode refNewValue)
         {
-            if (kj != null)
+            if (m_refStrokeColorChanged != null)
             {
-                kj(this, new IFWPropertyChangedEventArgs<ColorCode>(refOldValue, refNewValue));
+                m_refStrokeColorChanged(this, new IFWPropertyChangedEventArgs<ColorCode>(refOldValue, refNewValue));
             }
         }
 
@@ -191,8 +191,8 @@ namespace SellaNex.Presentation.Views
         /// </summary>
         public event IFWPropertyChangedEventHandler<double> StrokeWidthChanged
         {
-            add { kk += value; }
-            remove { kk -= value; }
+            add { m_refStrokeWidthChanged += value; }
+            remove { m_refStrokeWidthChanged -= value; }
         }
 
         /// <summary>
@@ -202,9 +202,9 @@ namespace SellaNex.Presentation.Views
         /// <param name="refNewValue">New value</param>
         protected void RaiseStrokeWidthChanged(double refOldValue, double refNewValue)
         {
-            if (kk != null)
+            if (m_refStrokeWidthChanged != null)
             {
-                kk(this, new IFWPropertyChangedEventArgs<double>(refOldValue, refNewValue));
+                m_refStrokeWidthChanged(this, new IFWPropertyChangedEventArgs<double>(refOldValue, refNewValue));
             }
         }
 
@@ -255,8 +255,8 @@ namespace SellaNex.Presentation.Views
         /// </summary>
         public event IFWPropertyChangedEventHandler<IFWInkEditingMode> EditingModeChanged
         {
-            add { kl += value; }
-            remove { kl -= value; }
+            add { m_refEditingModeChanged += value; }
+            remove { m_refEditingModeChanged -= value; }
         }
 
         /// <summary>
@@ -266,9 +266,9 @@ namespace SellaNex.Presentation.Views
         /// <param name="refNewValue">New value</param>
         protected void RaiseEditingModeChanged(IFWInkEditingMode refOldValue, IFWInkEditingMode refNewValue)
         {
-            if (kl != null)
+            if (m_refEditingModeChanged != null)
             {
-                kl(this, new IFWPropertyChangedEventArgs<IFWInkEditingMode>(refOldValue, refNewValue));
+                m_refEditingModeChanged(this, new IFWPropertyChangedEventArgs<IFWInkEditingMode>(refOldValue, refNewValue));
             }
         }
 
@@ -325,8 +325,8 @@ namespace SellaNex.Presentation.Views
         /// </summary>
         public event IFWPropertyChangedEventHandler<bool> IsToolActivatedChanged
         {
-            add { km += value; }
-            remove { km -= value; }
+            add { m_refIsToolActivatedChanged += value; }
+            remove { m_refIsToolActivatedChanged -= value; }
         }
 
         /// <summary>
@@ -336,9 +336,9 @@ namespace SellaNex.Presentation.Views
         /// <param name="refNewValue">New IsToolActivated value</param>
         protected void RaiseIsToolActivatedChanged(bool refOldValue, bool refNewValue)
         {
-            if (km != null)
+            if (m_refIsToolActivatedChanged != null)
             {
-                km(this, new IFWPropertyChangedEventArgs<bool>(refOldValue, refNewValue));
+                m_refIsToolActivatedChanged(this, new IFWPropertyChangedEventArgs<bool>(refOldValue, refNewValue));
             }
         }
 
@@ -414,8 +414,8 @@ namespace SellaNex.Presentation.Views
         /// </summary>
         public event IFWPropertyChangedEventHandler<ColorCode> AnnotationVeilColorChanged
         {
-            add { kn += value; }
-            remove { kn -= value; }
+            add { m_refAnnotationVeilColorChanged += value; }
+            remove { m_refAnnotationVeilColorChanged -= value; }
         }
 
         /// <summary>
@@ -425,9 +425,9 @@ namespace SellaNex.Presentation.Views
         /// <param name="refNewValue">New value</param>
         protected void RaiseAnnotationVeilColorChanged(ColorCode refOldValue, ColorCode refNewValue)
         {
-            if (kn != null)
+            if (m_refAnnotationVeilColorChanged != null)
             {
-                kn(this, new IFWPropertyChangedEventArgs<ColorCode>(refOldValue, refNewValue));
+                m_refAnnotationVeilColorChanged(this, new IFWPropertyChangedEventArgs<ColorCode>(refOldValue, refNewValue));
             }
         }
 
@@ -489,8 +489,8 @@ namespace SellaNex.Presentation.Views
         /// </summary>
         public event IFWPropertyChangedEventHandler<IFWAssetAnnotationConfiguration> AnnotationConfigurationChanged
         {
-            add { ko += value; }
-            remove { ko -= value; }
+            add { m_refAnnotationConfigurationChanged += value; }
+            remove { m_refAnnotationConfigurationChanged -= value; }
         }
 
         /// <summary>
@@ -500,9 +500,9 @@ namespace SellaNex.Presentation.Views
         /// <param name="refNewValue">New value</param>
         protected void RaiseAnnotationConfigurationChanged(IFWAssetAnnotationConfiguration refOldValue, IFWAssetAnnotationConfiguration refNewValue)
         {
-            if (ko != null)
+            if (m_refAnnotationConfigurationChanged != null)
             {
-                ko(this, new IFWPropertyChangedEventArgs<IFWAssetAnnotationConfiguration>(refOldValue, refNewValue));
+                m_refAnnotationConfigurationChanged(this, new IFWPropertyChangedEventArgs<IFWAssetAnnotationConfiguration>(refOldValue, refNewValue));
             }
         }
 
@@ -589,8 +589,8 @@ namespace SellaNex.Presentation.Views
         /// </summary>
         public event IFWPropertyChangedEventHandler<double> DrawingToolLocationXChanged
         {
-            add { kp += value; }
-            remove { kp -= value; }
+            add { m_refDrawingToolLocationXChanged += value; }
+            remove { m_refDrawingToolLocationXChanged -= value; }
         }
 
         /// <summary>
@@ -600,9 +600,9 @@ namespace SellaNex.Presentation.Views
         /// <param name="refNewValue">New value</param>
         protected void RaiseDrawingToolLocationXChanged(double refOldValue, double refNewValue)
         {
-            if (kp != null)
+            if (m_refDrawingToolLocationXChanged != null)
             {
-                kp(this, new IFWPropertyChangedEventArgs<double>(refOldValue, refNewValue));
+                m_refDrawingToolLocationXChanged(this, new IFWPropertyChangedEventArgs<double>(refOldValue, refNewValue));
             }
         }
 
@@ -664,8 +664,8 @@ namespace SellaNex.Presentation.Views
         /// </summary>
         public event IFWPropertyChangedEventHandler<double> DrawingToolLocationYChanged
         {
-            add { kq += value; }
-            remove { kq -= value; }
+            add { m_refDrawingToolLocationYChanged += value; }
+            remove { m_refDrawingToolLocationYChanged -= value; }
         }
 
         /// <summary>
@@ -675,9 +675,9 @@ namespace SellaNex.Presentation.Views
         /// <param name="refNewValue">New value</param>
         protected void RaiseDrawingToolLocationYChanged(double refOldValue, double refNewValue)
         {
-            if (kq != null)
+            if (m_refDrawingToolLocationYChanged != null)
             {
-                kq(this, new IFWPropertyChangedEventArgs<double>(refOldValue, refNewValue));
+                m_refDrawingToolLocationYChanged(this, new IFWPropertyChangedEventArgs<double>(refOldValue, refNewValue));
             }
         }
 

@@ -31,8 +31,8 @@ namespace SellaNex.Presentation.Views
 	public partial class ScreenViewVM : IFWAbstractViewVM, IIFWAnnotateConfigurableAssetView, IIFWToolAssetView, IIFWInputHost, IIFWServicesClient
 	{
 		// Handlers of RequestContextChanged and CurrentInputVisualChanged, kept by their add and remove accessors.
-		private IFWPropertyChangedEventHandler<IFWInputRequestContext> lo;
-		private IFWPropertyChangedEventHandler<IFWInputVisualVM> lp;
+		private IFWPropertyChangedEventHandler<IFWInputRequestContext> m_refRequestContextChanged;
+		private IFWPropertyChangedEventHandler<IFWInputVisualVM> m_refCurrentInputVisualChanged;
 
 		#region VisualEvents
 		/// <summary>
@@ -203,16 +203,16 @@ namespace SellaNex.Presentation.Views
             {
                 IFWPropertyChangedEventHandler<IFWInputRequestContext> refHandler;
                 IFWPropertyChangedEventHandler<IFWInputRequestContext> refHandler2;
-                refHandler = lo;
+                refHandler = m_refRequestContextChanged;
 
                 // This is a lock-free subscribe. Combine builds a new delegate, and
-                // CompareExchange installs it only if lo was not changed by another thread
+                // CompareExchange installs it only if m_refRequestContextChanged was not changed by another thread
                 // meanwhile. Otherwise the loop retries with the fresher value.
                 do
                 {
                     refHandler2 = refHandler;
                     IFWPropertyChangedEventHandler<IFWInputRequestContext> refValue = (IFWPropertyChangedEventHandler<IFWInputRequestContext>)System.Delegate.Combine(refHandler2, value);
-                    refHandler = System.Threading.Interlocked.CompareExchange(ref lo, refValue, refHandler2);
+                    refHandler = System.Threading.Interlocked.CompareExchange(ref m_refRequestContextChanged, refValue, refHandler2);
                 }
                 while (refHandler != refHandler2);
             }
@@ -220,15 +220,15 @@ namespace SellaNex.Presentation.Views
             {
                 IFWPropertyChangedEventHandler<IFWInputRequestContext> refHandler;
                 IFWPropertyChangedEventHandler<IFWInputRequestContext> refHandler2;
-                refHandler = lo;
+                refHandler = m_refRequestContextChanged;
 
                 // This is a lock-free unsubscribe with the same retry loop as add. Removing a
-                // handler that was never added leaves lo unchanged.
+                // handler that was never added leaves m_refRequestContextChanged unchanged.
                 do
                 {
                     refHandler2 = refHandler;
                     IFWPropertyChangedEventHandler<IFWInputRequestContext> refValue = (IFWPropertyChangedEventHandler<IFWInputRequestContext>)System.Delegate.Remove(refHandler2, value);
-                    refHandler = System.Threading.Interlocked.CompareExchange(ref lo, refValue, refHandler2);
+                    refHandler = System.Threading.Interlocked.CompareExchange(ref m_refRequestContextChanged, refValue, refHandler2);
                 }
                 while (refHandler != refHandler2);
             }
@@ -236,9 +236,9 @@ namespace SellaNex.Presentation.Views
 
         protected void RaiseRequestContextChanged(IFWInputRequestContext refOldValue, IFWInputRequestContext refNewValue)
         {
-            if (lo != null)
+            if (m_refRequestContextChanged != null)
             {
-                lo(this, new IFWPropertyChangedEventArgs<IFWInputRequestContext>(refOldValue, refNewValue));
+                m_refRequestContextChanged(this, new IFWPropertyChangedEventArgs<IFWInputRequestContext>(refOldValue, refNewValue));
             }
         }
 
@@ -313,15 +313,15 @@ namespace SellaNex.Presentation.Views
             {
                 IFWPropertyChangedEventHandler<IFWInputVisualVM> refHandler;
                 IFWPropertyChangedEventHandler<IFWInputVisualVM> refHandler2;
-                refHandler = lp;
+                refHandler = m_refCurrentInputVisualChanged;
 
                 // This is the same compare-and-retry subscribe as RequestContextChanged, applied
-                // to lp.
+                // to m_refCurrentInputVisualChanged.
                 do
                 {
                     refHandler2 = refHandler;
                     IFWPropertyChangedEventHandler<IFWInputVisualVM> refValue = (IFWPropertyChangedEventHandler<IFWInputVisualVM>)System.Delegate.Combine(refHandler2, value);
-                    refHandler = System.Threading.Interlocked.CompareExchange(ref lp, refValue, refHandler2);
+                    refHandler = System.Threading.Interlocked.CompareExchange(ref m_refCurrentInputVisualChanged, refValue, refHandler2);
                 }
                 while (refHandler != refHandler2);
             }
@@ -329,14 +329,14 @@ namespace SellaNex.Presentation.Views
             {
                 IFWPropertyChangedEventHandler<IFWInputVisualVM> refHandler;
                 IFWPropertyChangedEventHandler<IFWInputVisualVM> refHandler2;
-                refHandler = lp;
+                refHandler = m_refCurrentInputVisualChanged;
 
-                // This is the same compare-and-retry unsubscribe, applied to lp.
+                // This is the same compare-and-retry unsubscribe, applied to m_refCurrentInputVisualChanged.
                 do
                 {
                     refHandler2 = refHandler;
                     IFWPropertyChangedEventHandler<IFWInputVisualVM> refValue = (IFWPropertyChangedEventHandler<IFWInputVisualVM>)System.Delegate.Remove(refHandler2, value);
-                    refHandler = System.Threading.Interlocked.CompareExchange(ref lp, refValue, refHandler2);
+                    refHandler = System.Threading.Interlocked.CompareExchange(ref m_refCurrentInputVisualChanged, refValue, refHandler2);
                 }
                 while (refHandler != refHandler2);
             }
@@ -344,9 +344,9 @@ namespace SellaNex.Presentation.Views
 
         protected void RaiseCurrentInputVisualChanged(IFWInputVisualVM refOldValue, IFWInputVisualVM refNewValue)
         {
-            if (lp != null)
+            if (m_refCurrentInputVisualChanged != null)
             {
-                lp(this, new IFWPropertyChangedEventArgs<IFWInputVisualVM>(refOldValue, refNewValue));
+                m_refCurrentInputVisualChanged(this, new IFWPropertyChangedEventArgs<IFWInputVisualVM>(refOldValue, refNewValue));
             }
         }
 
