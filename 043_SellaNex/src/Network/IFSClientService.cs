@@ -235,7 +235,7 @@ namespace SellaNex.Network
         /// Fire-and-forget: nothing is sent while UserId is empty. The client is passed as the
         /// async state so the callback can end the call.
         /// </summary>
-        public void SendReport(string action, int value1, string value3)
+        public void SendReport(string action, int iValue, string sValue)
         {
             try
             {
@@ -249,8 +249,8 @@ namespace SellaNex.Network
                                                   ApplicationName,
                                                   Version,
                                                   action,
-                                                  value1,
-                                                  value3,
+                                                  iValue,
+                                                  sValue,
                                                   OS,
                                                   m_refSessionId,
                                                   SendReportCallBack,

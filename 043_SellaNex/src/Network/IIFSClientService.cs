@@ -79,7 +79,7 @@ namespace SellaNex.Network
         /// </summary>
         void SendCrashReport(Guid crashId, SellaNex.Helpers.IFWCrashType crashType, bool isAutomaticReport, long runningTime, string SystemVersion, string SystemArch, string Exception, string Email, string SystemInfo, string Comment, string IfxContent, string strHistory = null);
         void SendCrashReport(Guid crashId, SellaNex.Helpers.IFWCrashType crashType, bool isAutomaticReport, long runningTime, string SystemVersion, string SystemArch, string Exception, string Email, string Comment, string SystemInfo, string AppVersion, string IfxContent, string strHistory = null);
-        void SendReport(string action, int value1, string value3);
+        void SendReport(string action, int iValue, string sValue);
         void UploadProject(string projectId, string ifxContent);
         void SendEmail(string to, string subject, string body, List<string> attachments);
         NetDetails GetDetails();

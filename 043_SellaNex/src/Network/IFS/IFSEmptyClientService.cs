@@ -190,8 +190,8 @@ namespace SellaNex.Network.IFS
         /// Sends a report.
         /// </summary>
         /// <param name="action">The action.</param>
-        /// <param name="value1">The extra value.</param>
-        public void SendReport(string action, int value1, string value3)
+        /// <param name="iValue">The extra value.</param>
+        public void SendReport(string action, int iValue, string sValue)
         {
         }
 
