@@ -281,7 +281,7 @@ namespace SellaNex.Presentation.Common.Services
         /// <summary>
         /// Drops the report, and ReportSent is never raised.
         /// </summary>
-        public void SendReport(string action, int value1, string value3)
+        public void SendReport(string action, int iValue, string sValue)
         {
         }
 
