@@ -77,7 +77,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 				if ((param.ExperienceType == ExperienceType.NewLocalOldCloud || param.ExperienceType == ExperienceType.OldLocalNewCloud)
 					&& ((!param.IsSharedByUser && !(param is MarketPlaceItem)) || (param.IsSharedByUser && param.HasWritingRights)))
 				{
-					string text = ServicesLocator.Resolve<IDialogService>().ShowMessageBox("Delete Confirmation", "Are you sure you want to delete the local version of this experience?", "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/question.png", null, new MessageBoxAction
+					string strChosenAction = ServicesLocator.Resolve<IDialogService>().ShowMessageBox("Delete Confirmation", "Are you sure you want to delete the local version of this experience?", "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/question.png", null, new MessageBoxAction
 					{
 						Name = "Delete",
 						DisplayName = "Delete",
@@ -96,11 +96,11 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 					});
 					// Cancel, or closing the dialog, returns a name that matches neither branch,
 					// so nothing happens.
-					if (text == "Delete")
+					if (strChosenAction == "Delete")
 					{
 						DeleteLocalExperience(param);
 					}
-					else if (text == "ReplaceWithCloudVersion")
+					else if (strChosenAction == "ReplaceWithCloudVersion")
 					{
 						// The lock is released before the download starts, so the incoming cloud
 						// copy replaces the local one without leaving the experience held by this
@@ -114,7 +114,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 				}
 				else
 				{
-					string text2 = ServicesLocator.Resolve<IDialogService>().ShowMessageBox("Delete Confirmation", "Are you sure you want to delete the local version of this experience?", "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/question.png", null, new MessageBoxAction
+					string strChosenAction = ServicesLocator.Resolve<IDialogService>().ShowMessageBox("Delete Confirmation", "Are you sure you want to delete the local version of this experience?", "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/question.png", null, new MessageBoxAction
 					{
 						Name = "Delete",
 						DisplayName = "Delete",
@@ -126,7 +126,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 						Action = () => true,
 						IsDefaultAction = true
 					});
-					if (text2 == "Delete")
+					if (strChosenAction == "Delete")
 					{
 						DeleteLocalExperience(param);
 					}
@@ -333,15 +333,15 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 			}
 			try
 			{
-				string text = IFWApplicationConfiguration.GetConfig().TelveFenServerConfiguration.McUrl;
-				text += "/experiences/Settings.aspx";
+				string strUrl = IFWApplicationConfiguration.GetConfig().TelveFenServerConfiguration.McUrl;
+				strUrl += "/experiences/Settings.aspx";
 				if (ServicesLocator != null && ServicesLocator.HasService<IIFSClientService>())
 				{
 					// The auto-login URL lets the browser open already signed in. Without that
 					// service the plain URL is opened.
-					text = ServicesLocator.Resolve<IIFSClientService>().GetMCAutoLoginUrl(text);
+					strUrl = ServicesLocator.Resolve<IIFSClientService>().GetMCAutoLoginUrl(strUrl);
 				}
-				Process.Start(text);
+				Process.Start(strUrl);
 			}
 			catch (Exception ex)
 			{
@@ -354,10 +354,10 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 			IFWApplicationConfiguration config = IFWApplicationConfiguration.GetConfig();
 			if (config != null && config.TelveFenServerConfiguration != null && !string.IsNullOrEmpty(config.TelveFenServerConfiguration.McUrl))
 			{
-				string text = config.TelveFenServerConfiguration.McUrl.ToLowerInvariant();
+				string strMcUrl = config.TelveFenServerConfiguration.McUrl.ToLowerInvariant();
 				// An integration server is detected from the host prefix of the configured URL,
 				// compared without regard to case.
-				IsIntegrationServer = text.Contains("//integration.");
+				IsIntegrationServer = strMcUrl.Contains("//integration.");
 			}
 			// The experiences are fetched on a background worker, so this returns before the panel
 			// is filled.
@@ -500,13 +500,13 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 			}
 			try
 			{
-				string text = IFWApplicationConfiguration.GetConfig().TelveFenServerConfiguration.McUrl;
-				text += "/experiences/Settings.aspx";
+				string strUrl = IFWApplicationConfiguration.GetConfig().TelveFenServerConfiguration.McUrl;
+				strUrl += "/experiences/Settings.aspx";
 				if (ServicesLocator != null && ServicesLocator.HasService<IIFSClientService>())
 				{
-					text = ServicesLocator.Resolve<IIFSClientService>().GetMCAutoLoginUrl(text);
+					strUrl = ServicesLocator.Resolve<IIFSClientService>().GetMCAutoLoginUrl(strUrl);
 				}
-				Process.Start(text);
+				Process.Start(strUrl);
 			}
 			catch (Exception ex)
 			{
@@ -523,23 +523,23 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 		{
 			try
 			{
-				string text = IFWApplicationConfiguration.GetConfig().TelveFenServerConfiguration.McUrl;
-				text += "/experiences/my-experiences.aspx";
+				string strUrl = IFWApplicationConfiguration.GetConfig().TelveFenServerConfiguration.McUrl;
+				strUrl += "/experiences/my-experiences.aspx";
 				if (!string.IsNullOrEmpty(strID))
 				{
 					// The ID comes first so the user ID is added with "&". With no ID, uid becomes
 					// the first query parameter.
-					text = text + "?xpid=" + strID;
+					strUrl = strUrl + "?xpid=" + strID;
 				}
 				if (!string.IsNullOrEmpty(UserId))
 				{
-					text = text + (text.Contains("?") ? "&uid=" : "?uid=") + UserId;
+					strUrl = strUrl + (strUrl.Contains("?") ? "&uid=" : "?uid=") + UserId;
 				}
 				if (ServicesLocator != null && ServicesLocator.HasService<IIFSClientService>())
 				{
-					text = ServicesLocator.Resolve<IIFSClientService>().GetMCAutoLoginUrl(text);
+					strUrl = ServicesLocator.Resolve<IIFSClientService>().GetMCAutoLoginUrl(strUrl);
 				}
-				Process.Start(text);
+				Process.Start(strUrl);
 			}
 			catch (Exception ex)
 			{
@@ -551,21 +551,21 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 		{
 			try
 			{
-				string text = IFWApplicationConfiguration.GetConfig().TelveFenServerConfiguration.McUrl;
-				text += "/marketplace/";
+				string strUrl = IFWApplicationConfiguration.GetConfig().TelveFenServerConfiguration.McUrl;
+				strUrl += "/marketplace/";
 				if (!string.IsNullOrEmpty(e.Param))
 				{
-					text = text + "?xpid=" + e.Param;
+					strUrl = strUrl + "?xpid=" + e.Param;
 				}
 				if (!string.IsNullOrEmpty(UserId))
 				{
-					text = text + (text.Contains("?") ? "&uid=" : "?uid=") + UserId;
+					strUrl = strUrl + (strUrl.Contains("?") ? "&uid=" : "?uid=") + UserId;
 				}
 				if (ServicesLocator != null && ServicesLocator.HasService<IIFSClientService>())
 				{
-					text = ServicesLocator.Resolve<IIFSClientService>().GetMCAutoLoginUrl(text);
+					strUrl = ServicesLocator.Resolve<IIFSClientService>().GetMCAutoLoginUrl(strUrl);
 				}
-				Process.Start(text);
+				Process.Start(strUrl);
 			}
 			catch (Exception ex)
 			{
@@ -584,14 +584,14 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 				if (m_refExperienceToBeDownloaded != null)
 				{
 					IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "Download from MC has been canceled: " + m_refExperienceToBeDownloaded.Filename + " from " + m_refExperienceToBeDownloaded.StorageName + ".", IFWLogPriority.High);
-					string text = "MC_DOWNLOAD_CANCELED";
+					string strReportAction = "MC_DOWNLOAD_CANCELED";
 					if (m_refExperienceToBeDownloaded is MarketPlaceItem)
 					{
-						text = "SAMPLE_DOWNLOAD_CANCELED";
+						strReportAction = "SAMPLE_DOWNLOAD_CANCELED";
 					}
 					// The time taken so far, read from watch, is sent with the report. A
 					// marketplace item uses a separate event name.
-					ServicesLocator.Resolve<IIFSClientService>().SendReport(text, (int)watch.ElapsedMilliseconds, m_refExperienceToBeDownloaded.Filename);
+					ServicesLocator.Resolve<IIFSClientService>().SendReport(strReportAction, (int)watch.ElapsedMilliseconds, m_refExperienceToBeDownloaded.Filename);
 				}
 			}
 			if (IsUploading)
