@@ -212,10 +212,10 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
 
                                 // The display Id is matched as text, so "01" in the file does not
                                 // match screen 1.
-                                var tmp = global.Where(a => a.attrId != null && a.attrId != null && string.Equals(a.attrId.Value, nDisplay.ToString(), StringComparison.OrdinalIgnoreCase));
-                                var con = tmp.Select(a => a.item);
+                                var matchingDisplays = global.Where(a => a.attrId != null && a.attrId != null && string.Equals(a.attrId.Value, nDisplay.ToString(), StringComparison.OrdinalIgnoreCase));
+                                var matchingConfigs = matchingDisplays.Select(a => a.item);
 
-                                XElement config = con.FirstOrDefault();
+                                XElement config = matchingConfigs.FirstOrDefault();
                                 if (config != null)
                                 {
                                     #region Find IsAbsolute param
