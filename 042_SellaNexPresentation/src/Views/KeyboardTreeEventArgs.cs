@@ -29,26 +29,26 @@ namespace SellaNex.Presentation.Views
         public static String GetKeyboardShortcut(Key key, ModifierKeys modifiers)
         {
             // Key.None gives an empty key part, so only modifiers remain, e.g. "Ctrl+".
-            String cell1Str = key == Key.None ? "" : key.ToString().Replace("Oem", "");
+            String keyStr = key == Key.None ? "" : key.ToString().Replace("Oem", "");
             // Digit keys are named D0 to D9; the two-letter check turns D5 into "5" while leaving
             // longer names such as "Delete" alone.
-            if (cell1Str.StartsWith("D") && cell1Str.Length == 2)
+            if (keyStr.StartsWith("D") && keyStr.Length == 2)
             {
-                cell1Str = cell1Str.Substring(1, 1);
+                keyStr = keyStr.Substring(1, 1);
             }
             // Modifiers are always written in the order Ctrl, Shift, Alt, whatever order they were
             // pressed, e.g. "Ctrl+Shift+A"; the Windows key is not shown.
-            String cell2Str = (modifiers & ModifierKeys.Control) == ModifierKeys.Control ? "Ctrl+" : "";
+            String modifiersStr = (modifiers & ModifierKeys.Control) == ModifierKeys.Control ? "Ctrl+" : "";
             if ((modifiers & ModifierKeys.Shift) == ModifierKeys.Shift)
             {
-                cell2Str += "Shift+";
+                modifiersStr += "Shift+";
             }
             if ((modifiers & ModifierKeys.Alt) == ModifierKeys.Alt)
             {
-                cell2Str += "Alt+";
+                modifiersStr += "Alt+";
             }
 
-            return cell2Str + cell1Str;
+            return modifiersStr + keyStr;
         }
 
         /// <summary>
