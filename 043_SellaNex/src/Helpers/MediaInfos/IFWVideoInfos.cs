@@ -24,9 +24,9 @@ namespace SellaNex.Helpers.MediaInfos
                 {
                     // Scales each axis by one side of the SAR, for example 720x576 with SAR 16:15
                     // gives 11520x8640, then scales that back to fit RealSize.
-                    Size num = new Size(RealSize.Width * SAR.Numerator, RealSize.Height * SAR.Denumerator);
-                    Size uniformRatio = IFWVisualHelper.ComputeUniformRatio(num, RealSize);
-                    return new Size(Math.Round(num.Width * uniformRatio.Width), Math.Round(num.Height * uniformRatio.Height));
+                    Size sarScaledSize = new Size(RealSize.Width * SAR.Numerator, RealSize.Height * SAR.Denumerator);
+                    Size uniformRatio = IFWVisualHelper.ComputeUniformRatio(sarScaledSize, RealSize);
+                    return new Size(Math.Round(sarScaledSize.Width * uniformRatio.Width), Math.Round(sarScaledSize.Height * uniformRatio.Height));
                 }
                 return RealSize;
             }
