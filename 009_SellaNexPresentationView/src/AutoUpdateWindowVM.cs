@@ -621,7 +621,6 @@ namespace SellaNex.Presentation.View
         {
             this.m_refAutoUpdateService.RefuseAllNewerUpdates();
 
-            //for bug #10250
             this.Later(null);
         }
 
