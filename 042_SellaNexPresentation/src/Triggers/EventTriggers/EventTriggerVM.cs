@@ -815,8 +815,8 @@ namespace SellaNex.Presentation.Triggers.EventTriggers
         /// </summary>
         protected void UpdateSourceBinding()
         {
-            EventTriggerModel m = Model as EventTriggerModel;
-            if (m == null)
+            EventTriggerModel refEventTriggerModel = Model as EventTriggerModel;
+            if (refEventTriggerModel == null)
                 return;
 
             // Without an attached object the binding cannot be resolved, so the flag stays set and
@@ -824,27 +824,27 @@ namespace SellaNex.Presentation.Triggers.EventTriggers
             if (AttachedObject == null)
                 return;
 
-            if (m.Source is SharedContractPropertyValueModel)
+            if (refEventTriggerModel.Source is SharedContractPropertyValueModel)
             {
-                Source = PresentationHelper.BindValueToFullSharedContract(m.Source as SharedContractPropertyValueModel,
+                Source = PresentationHelper.BindValueToFullSharedContract(refEventTriggerModel.Source as SharedContractPropertyValueModel,
                                                                           this, "Source",
                                                                           AttachedObject as IIFWComposite);
             }
-            else if (m.Source is ExternalAssetPropertyValueModel)
+            else if (refEventTriggerModel.Source is ExternalAssetPropertyValueModel)
             {
-                Source = PresentationHelper.BindValueToFullExternalAsset(m.Source as ExternalAssetPropertyValueModel,
+                Source = PresentationHelper.BindValueToFullExternalAsset(refEventTriggerModel.Source as ExternalAssetPropertyValueModel,
                                                                          this, "Source",
                                                                          AttachedObject as IIFWComposite);
             }
-            else if (m.Source is VisualPropertyValueModel)
+            else if (refEventTriggerModel.Source is VisualPropertyValueModel)
             {
-                Source = PresentationHelper.BindValueToFullVisualPropertyPath(m.Source as VisualPropertyValueModel,
+                Source = PresentationHelper.BindValueToFullVisualPropertyPath(refEventTriggerModel.Source as VisualPropertyValueModel,
                                                                               this, "Source",
                                                                               AttachedObject as IIFWComposite);
             }
-            else if (m.Source is BindingPropertyValueModel)
+            else if (refEventTriggerModel.Source is BindingPropertyValueModel)
             {
-                Source = PresentationHelper.BindValueToRelativeVisualPropertyPath(m.Source as BindingPropertyValueModel,
+                Source = PresentationHelper.BindValueToRelativeVisualPropertyPath(refEventTriggerModel.Source as BindingPropertyValueModel,
                                                                                   this, "Source",
                                                                                   AttachedObject as IIFWComposite);
             }

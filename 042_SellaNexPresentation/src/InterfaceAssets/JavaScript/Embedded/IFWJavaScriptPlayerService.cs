@@ -141,10 +141,10 @@ namespace SellaNex.Presentation.InterfaceAssets.JavaScript.Embedded
 				{
                     // WMI Caption gives a readable name. If the query throws, the Environment
                     // version string is used instead.
-                    object obj = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem").Get().OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
-                    if (obj != null)
+                    object refCaption = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem").Get().OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
+                    if (refCaption != null)
 					{
-						OSVersion = obj.ToString();
+						OSVersion = refCaption.ToString();
 					}
 				}
 				catch
@@ -176,10 +176,10 @@ namespace SellaNex.Presentation.InterfaceAssets.JavaScript.Embedded
                     // WMI Version gives a dotted number such as "10.0.19045". The fallback gives
                     // only the major number, such as "10", which does not start with "10." and so
                     // fails the 8.1 or 10 checks used for beacon scanning.
-                    object obj = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem").Get().OfType<ManagementObject>().Select(x => x.GetPropertyValue("Version")).FirstOrDefault();
-                    if (obj != null)
+                    object refVersion = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem").Get().OfType<ManagementObject>().Select(x => x.GetPropertyValue("Version")).FirstOrDefault();
+                    if (refVersion != null)
 					{
-						OSVersion = obj.ToString();
+						OSVersion = refVersion.ToString();
 					}
 				}
 				catch

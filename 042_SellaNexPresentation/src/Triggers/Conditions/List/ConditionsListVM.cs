@@ -204,15 +204,15 @@ namespace SellaNex.Presentation.Triggers.Conditions.List
             {
                 foreach (AbstractConditionVM refCondition in Conditions)
                 {
-                    bool b = refCondition.Evaluate(refArguments);
+                    bool bConditionMet = refCondition.Evaluate(refArguments);
                     switch (Operator)
                     {
                         case ConditionsListOperator.And:
-                            if (!b)
+                            if (!bConditionMet)
                                 return false;
                             break;
                         case ConditionsListOperator.Or:
-                            if (b)
+                            if (bConditionMet)
                                 return true;
                             break;
                     }
