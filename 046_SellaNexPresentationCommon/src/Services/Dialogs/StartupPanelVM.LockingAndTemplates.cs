@@ -526,31 +526,31 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                         string strLine2 = streamReader.ReadLine();
                         string strLine3 = streamReader.ReadLine();
 
-                        string res = string.Empty;
+                        string strIdLine = string.Empty;
                         if (!string.IsNullOrEmpty(strLine1) && strLine1.Contains("Id=\""))
                         {
-                            res = strLine1;
+                            strIdLine = strLine1;
                         }
                         else if (!string.IsNullOrEmpty(strLine2) && strLine2.Contains("Id=\""))
                         {
-                            res = strLine2;
+                            strIdLine = strLine2;
                         }
                         else if (!string.IsNullOrEmpty(strLine3) && strLine3.Contains("Id=\""))
                         {
-                            res = strLine3;
+                            strIdLine = strLine3;
                         }
 
-                        if (!string.IsNullOrEmpty(res))
+                        if (!string.IsNullOrEmpty(strIdLine))
                         {
-                            var val = res.Substring(res.IndexOf("Id=\""));
+                            var strFromId = strIdLine.Substring(strIdLine.IndexOf("Id=\""));
                             // Splitting on quotes after the Id=" match puts the value in element
                             // 1, so Id="abc" gives "abc". An empty value gives an empty string.
-                            var id = val.Split('\"');
+                            var idParts = strFromId.Split('\"');
 
                             string strExpId = string.Empty;
-                            if (!string.IsNullOrEmpty(id[1]))
+                            if (!string.IsNullOrEmpty(idParts[1]))
                             {
-                                strExpId = id[1];
+                                strExpId = idParts[1];
                             }
                             return strExpId;
                         }
