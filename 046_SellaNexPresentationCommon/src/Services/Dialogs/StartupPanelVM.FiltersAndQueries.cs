@@ -593,22 +593,22 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
 
         // The item is replaced rather than edited so that the new path goes through the
         // constructor. Its other values are copied over, and a MarketPlaceItem keeps its subtype.
-        var tmpXP = LastOpenedItems.Where(x => x.ExperienceID == strPresentationID).FirstOrDefault();
+        var refOldEntryItem = LastOpenedItems.Where(x => x.ExperienceID == strPresentationID).FirstOrDefault();
 
-        if (tmpXP != null && string.IsNullOrEmpty(tmpXP.ExperienceID) == false)
+        if (refOldEntryItem != null && string.IsNullOrEmpty(refOldEntryItem.ExperienceID) == false)
         {
-          if (tmpXP is MarketPlaceItem)
+          if (refOldEntryItem is MarketPlaceItem)
           {
             refNewEntryItem = new MarketPlaceItem(strPresentationID, newfile, IsOnline);
-            refNewEntryItem.GetValuesFromProject(tmpXP);
+            refNewEntryItem.GetValuesFromProject(refOldEntryItem);
           }
-          else if (tmpXP != null)
+          else if (refOldEntryItem != null)
           {
             refNewEntryItem = new RecentProjectItem(strPresentationID, newfile, IsOnline);
-            refNewEntryItem.GetValuesFromProject(tmpXP);
+            refNewEntryItem.GetValuesFromProject(refOldEntryItem);
           }
 
-          LastOpenedItems.Remove(tmpXP);
+          LastOpenedItems.Remove(refOldEntryItem);
         }
         else
         {
@@ -685,7 +685,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
           // If the item was already in the list, its data is written into settings. If it is new,
           // the stored settings are the source instead: only the path is updated, and the item is
           // rebuilt from what was stored.
-          if (tmpXP != null && string.IsNullOrEmpty(tmpXP.ExperienceID) == false)
+          if (refOldEntryItem != null && string.IsNullOrEmpty(refOldEntryItem.ExperienceID) == false)
           {
             PopulateSettingsFromXPData(refMatchingUserExperienceById, refNewEntryItem);
           }
