@@ -202,7 +202,7 @@ namespace SellaNex.Presentation.Views
             add
             {
                 IFWPropertyChangedEventHandler<IFWInputRequestContext> refHandler;
-                IFWPropertyChangedEventHandler<IFWInputRequestContext> refHandler2;
+                IFWPropertyChangedEventHandler<IFWInputRequestContext> refExpectedHandler;
                 refHandler = m_refRequestContextChanged;
 
                 // This is a lock-free subscribe. Combine builds a new delegate, and
@@ -210,27 +210,27 @@ namespace SellaNex.Presentation.Views
                 // meanwhile. Otherwise the loop retries with the fresher value.
                 do
                 {
-                    refHandler2 = refHandler;
-                    IFWPropertyChangedEventHandler<IFWInputRequestContext> refValue = (IFWPropertyChangedEventHandler<IFWInputRequestContext>)System.Delegate.Combine(refHandler2, value);
-                    refHandler = System.Threading.Interlocked.CompareExchange(ref m_refRequestContextChanged, refValue, refHandler2);
+                    refExpectedHandler = refHandler;
+                    IFWPropertyChangedEventHandler<IFWInputRequestContext> refValue = (IFWPropertyChangedEventHandler<IFWInputRequestContext>)System.Delegate.Combine(refExpectedHandler, value);
+                    refHandler = System.Threading.Interlocked.CompareExchange(ref m_refRequestContextChanged, refValue, refExpectedHandler);
                 }
-                while (refHandler != refHandler2);
+                while (refHandler != refExpectedHandler);
             }
             remove
             {
                 IFWPropertyChangedEventHandler<IFWInputRequestContext> refHandler;
-                IFWPropertyChangedEventHandler<IFWInputRequestContext> refHandler2;
+                IFWPropertyChangedEventHandler<IFWInputRequestContext> refExpectedHandler;
                 refHandler = m_refRequestContextChanged;
 
                 // This is a lock-free unsubscribe with the same retry loop as add. Removing a
                 // handler that was never added leaves m_refRequestContextChanged unchanged.
                 do
                 {
-                    refHandler2 = refHandler;
-                    IFWPropertyChangedEventHandler<IFWInputRequestContext> refValue = (IFWPropertyChangedEventHandler<IFWInputRequestContext>)System.Delegate.Remove(refHandler2, value);
-                    refHandler = System.Threading.Interlocked.CompareExchange(ref m_refRequestContextChanged, refValue, refHandler2);
+                    refExpectedHandler = refHandler;
+                    IFWPropertyChangedEventHandler<IFWInputRequestContext> refValue = (IFWPropertyChangedEventHandler<IFWInputRequestContext>)System.Delegate.Remove(refExpectedHandler, value);
+                    refHandler = System.Threading.Interlocked.CompareExchange(ref m_refRequestContextChanged, refValue, refExpectedHandler);
                 }
-                while (refHandler != refHandler2);
+                while (refHandler != refExpectedHandler);
             }
         }
 
@@ -312,33 +312,33 @@ namespace SellaNex.Presentation.Views
             add
             {
                 IFWPropertyChangedEventHandler<IFWInputVisualVM> refHandler;
-                IFWPropertyChangedEventHandler<IFWInputVisualVM> refHandler2;
+                IFWPropertyChangedEventHandler<IFWInputVisualVM> refExpectedHandler;
                 refHandler = m_refCurrentInputVisualChanged;
 
                 // This is the same compare-and-retry subscribe as RequestContextChanged, applied
                 // to m_refCurrentInputVisualChanged.
                 do
                 {
-                    refHandler2 = refHandler;
-                    IFWPropertyChangedEventHandler<IFWInputVisualVM> refValue = (IFWPropertyChangedEventHandler<IFWInputVisualVM>)System.Delegate.Combine(refHandler2, value);
-                    refHandler = System.Threading.Interlocked.CompareExchange(ref m_refCurrentInputVisualChanged, refValue, refHandler2);
+                    refExpectedHandler = refHandler;
+                    IFWPropertyChangedEventHandler<IFWInputVisualVM> refValue = (IFWPropertyChangedEventHandler<IFWInputVisualVM>)System.Delegate.Combine(refExpectedHandler, value);
+                    refHandler = System.Threading.Interlocked.CompareExchange(ref m_refCurrentInputVisualChanged, refValue, refExpectedHandler);
                 }
-                while (refHandler != refHandler2);
+                while (refHandler != refExpectedHandler);
             }
             remove
             {
                 IFWPropertyChangedEventHandler<IFWInputVisualVM> refHandler;
-                IFWPropertyChangedEventHandler<IFWInputVisualVM> refHandler2;
+                IFWPropertyChangedEventHandler<IFWInputVisualVM> refExpectedHandler;
                 refHandler = m_refCurrentInputVisualChanged;
 
                 // This is the same compare-and-retry unsubscribe, applied to m_refCurrentInputVisualChanged.
                 do
                 {
-                    refHandler2 = refHandler;
-                    IFWPropertyChangedEventHandler<IFWInputVisualVM> refValue = (IFWPropertyChangedEventHandler<IFWInputVisualVM>)System.Delegate.Remove(refHandler2, value);
-                    refHandler = System.Threading.Interlocked.CompareExchange(ref m_refCurrentInputVisualChanged, refValue, refHandler2);
+                    refExpectedHandler = refHandler;
+                    IFWPropertyChangedEventHandler<IFWInputVisualVM> refValue = (IFWPropertyChangedEventHandler<IFWInputVisualVM>)System.Delegate.Remove(refExpectedHandler, value);
+                    refHandler = System.Threading.Interlocked.CompareExchange(ref m_refCurrentInputVisualChanged, refValue, refExpectedHandler);
                 }
-                while (refHandler != refHandler2);
+                while (refHandler != refExpectedHandler);
             }
         }
 
