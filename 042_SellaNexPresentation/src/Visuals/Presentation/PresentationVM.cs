@@ -1802,7 +1802,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
             // control with the given transition.
             ScreenVM refTargetScreen = null;
             string strLogMsg = "";
-            string strLogMsg2 = "";
+            string strAlreadyDisplayedLogMsg = "";
             switch (refNavigationType)
             {
                 // Navigation directe
@@ -1811,7 +1811,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
                     strLogMsg = "The navigation can't be performed";
                     // This message reads CurrentScreen.Name while the target is being set up, so a
                     // GoTo with no current screen throws here before the target is checked.
-                    strLogMsg2 = "The navigation can't be performed because the space '" + CurrentScreen.Name + "' is already displayed";
+                    strAlreadyDisplayedLogMsg = "The navigation can't be performed because the space '" + CurrentScreen.Name + "' is already displayed";
                     break;
                 // Navigation en arrière (dans l'historique)
                 case NavigationType.Backward:
@@ -1829,7 +1829,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
                         }
                     }
                     strLogMsg = "The navigation history is empty. Backward navigation isn't available.";
-                    strLogMsg2 = "The backward navigation can't be performed because the space '" + strPreviousSpaceName + "' is already displayed";
+                    strAlreadyDisplayedLogMsg = "The backward navigation can't be performed because the space '" + strPreviousSpaceName + "' is already displayed";
                     break;
                 // Navigation en avant (dans l'historique)
                 case NavigationType.Forward:
@@ -1845,7 +1845,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
                         }
                     }
                     strLogMsg = "The navigation history is empty. Forward navigation isn't available.";
-                    strLogMsg2 = "The forward navigation can't be performed because the space '" + strNextSpaceName + "' is already displayed";
+                    strAlreadyDisplayedLogMsg = "The forward navigation can't be performed because the space '" + strNextSpaceName + "' is already displayed";
                     break;
                 // Navigation en arrière (dans la séquence)
                 case NavigationType.Previous:
@@ -1861,7 +1861,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
                         }
                     }
                     strLogMsg = "There isn't any previous space for the space called '" + CurrentScreen.Name + "'.";
-                    strLogMsg2 = "";
+                    strAlreadyDisplayedLogMsg = "";
                     break;
                 // Navigation en avant (dans la séquence)
                 case NavigationType.Next:
@@ -1874,7 +1874,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
                         }
                     }
                     strLogMsg = "There isn't any next space for the space called '" + CurrentScreen.Name + "'.";
-                    strLogMsg2 = "";
+                    strAlreadyDisplayedLogMsg = "";
                     break;
             }
 
@@ -1888,7 +1888,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
 
             if (refTargetScreen == CurrentScreen)
             {
-                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, strLogMsg2, IFWLogPriority.High);
+                IFWLoggerHelper.WriteWarningEntry(ServicesLocator, strAlreadyDisplayedLogMsg, IFWLogPriority.High);
                 return;
             }
 
