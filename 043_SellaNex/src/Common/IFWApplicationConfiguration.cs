@@ -56,16 +56,16 @@ namespace SellaNex.Common
             }
 
             // read config in executable
-            IFWApplicationConfiguration config2 = null;
-            config2 =
+            IFWApplicationConfiguration exeConfig = null;
+            exeConfig =
                 (IFWApplicationConfiguration)ConfigurationManager.GetSection(s_strSECTION_NAME);
             // When no section is declared anywhere, a fresh instance is returned, so callers never
             // receive null and every property reports its DefaultValue.
-            if (config2 == null)
+            if (exeConfig == null)
             {
                 return new IFWApplicationConfiguration();
             }
-            return config2;
+            return exeConfig;
         }
 
         /// <summary>
