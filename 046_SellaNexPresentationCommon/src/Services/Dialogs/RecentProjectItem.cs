@@ -1477,24 +1477,24 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
                 IsSharedWithUser = true;
 
                 // If user has write rights, thumbnail cliquable
-                var user1 = refExperience.SharedWith.Where(user => user != null && user.ShareRights != null && user.ShareRights[2]).FirstOrDefault();
-                if (user1 != null)
+                var userWithEditRights = refExperience.SharedWith.Where(user => user != null && user.ShareRights != null && user.ShareRights[2]).FirstOrDefault();
+                if (userWithEditRights != null)
                 {
                     this.SharedWithRights = SharedWithRights.SharedToEdit;
                 }
                 else
                 {
                     // If user has read-only rights, alert-thumbnail cliquable
-                    var user2 = refExperience.SharedWith.Where(user => user != null && user.ShareRights != null && user.ShareRights[1]).FirstOrDefault();
-                    if (user2 != null)
+                    var userWithReadRights = refExperience.SharedWith.Where(user => user != null && user.ShareRights != null && user.ShareRights[1]).FirstOrDefault();
+                    if (userWithReadRights != null)
                     {
                         this.SharedWithRights = SharedWithRights.SharedToRead;
                     }
                     else
                     {
                         // If user has play-only rights, no thumbnail cliquable
-                        var user3 = refExperience.SharedWith.Where(user => user != null && user.ShareRights != null && user.ShareRights[16]).FirstOrDefault();
-                        if (user3 != null)
+                        var userWithPlayRights = refExperience.SharedWith.Where(user => user != null && user.ShareRights != null && user.ShareRights[16]).FirstOrDefault();
+                        if (userWithPlayRights != null)
                         {
                             this.SharedWithRights = SharedWithRights.SharedToPlay;
                         }
