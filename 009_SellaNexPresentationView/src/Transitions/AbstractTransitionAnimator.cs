@@ -68,10 +68,10 @@ namespace SellaNex.Presentation.View.Transitions
 
         private void RaiseCompleted()
         {
-            var temp = Completed;
-            if (temp != null)
+            var handler = Completed;
+            if (handler != null)
             {
-                temp(this, new EventArgs());
+                handler(this, new EventArgs());
             }
         }
         #endregion
