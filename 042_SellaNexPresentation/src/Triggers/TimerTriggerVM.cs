@@ -84,16 +84,16 @@ namespace SellaNex.Presentation.Triggers
 		/// <summary>
 		/// short.MaxValue means repeat without limit; see OnTimerElapsed.
 		/// </summary>
-		protected int m_dNumberOfTicks = 1;
+		protected int m_nNumberOfTicks = 1;
 
 		public int NumberOfTicks
 		{
-			get { return m_dNumberOfTicks; }
+			get { return m_nNumberOfTicks; }
 			set
 			{
-				if (m_dNumberOfTicks != value)
+				if (m_nNumberOfTicks != value)
 				{
-					m_dNumberOfTicks = value;
+					m_nNumberOfTicks = value;
 					NotifyPropertyChanged("NumberOfTicks");
 				}
 			}
