@@ -368,7 +368,7 @@ namespace SellaNex.Presentation.Actions.Services
                 // Keys are method parameter names, so the case-insensitive option affects only
                 // matching, never the keys. Example: action "Speed" matched to method "speed" is
                 // stored under "speed".
-                Dictionary<string, object> lstParameters = new Dictionary<string, object>(refMethodInfos.Parameters.Length);
+                Dictionary<string, object> dicParameters = new Dictionary<string, object>(refMethodInfos.Parameters.Length);
                 bool bErrorFound = false;
 
                 // Add parameters in the correct order
@@ -390,7 +390,7 @@ namespace SellaNex.Presentation.Actions.Services
                             // applies; required parameters receive an explicit null.
                             if (oValue != null || refParameterInfo.Required)
                             {
-                                lstParameters[refParameterInfo.Name] = oValue;
+                                dicParameters[refParameterInfo.Name] = oValue;
                             }
                         }
                         catch (Exception e)
@@ -410,7 +410,7 @@ namespace SellaNex.Presentation.Actions.Services
                             {
                                 // An optional parameter with no action value is simply left out,
                                 // and no default is supplied for it.
-                                lstParameters[refParameterInfo.Name] = refParameterInfo.DefaultValue;
+                                dicParameters[refParameterInfo.Name] = refParameterInfo.DefaultValue;
                             }
                             else
                             {
@@ -427,12 +427,12 @@ namespace SellaNex.Presentation.Actions.Services
                     {
                         // The first error returns null instead of a partial dictionary, so
                         // parameters after it are never evaluated or logged.
-                        lstParameters = null;
+                        dicParameters = null;
                         break;
                     }
                 }
 
-                return lstParameters;
+                return dicParameters;
             }
         }
 
