@@ -57,7 +57,7 @@ namespace SellaNex.Common
         /// <summary>
         /// Assemblies loaded in the current domain, by full name.
         /// </summary>
-        protected Dictionary<string, Assembly> m_lstAssemblies;
+        protected Dictionary<string, Assembly> m_dicAssemblies;
 
         /// <summary>
         /// File filters used to find plugin assemblies.
@@ -453,12 +453,12 @@ namespace SellaNex.Common
             // Add the Handler on UnhandledException event
             AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
 
-            m_lstAssemblies = new Dictionary<string, Assembly>();
+            m_dicAssemblies = new Dictionary<string, Assembly>();
             // Assemblies loaded before this handler is attached are never recorded, so the resolve
             // handler below cannot return them. Plug-ins are loaded later, in InitializeServices,
             // so they are recorded.
             AppDomain.CurrentDomain.AssemblyLoad += CurrentDomainOnAssemblyLoad;
-            // The resolve handler reads m_lstAssemblies, so the dictionary must exist before
+            // The resolve handler reads m_dicAssemblies, so the dictionary must exist before
             // either handler is attached.
             AppDomain.CurrentDomain.AssemblyResolve += CurrentDomainOnAssemblyResolve;
 
@@ -507,7 +507,7 @@ namespace SellaNex.Common
             // Add the Handler on UnhandledException event
             AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
 
-            m_lstAssemblies = new Dictionary<string, Assembly>();
+            m_dicAssemblies = new Dictionary<string, Assembly>();
             AppDomain.CurrentDomain.AssemblyLoad += CurrentDomainOnAssemblyLoad;
             AppDomain.CurrentDomain.AssemblyResolve += CurrentDomainOnAssemblyResolve;
 
@@ -614,9 +614,9 @@ namespace SellaNex.Common
             CloseSession();
             StopMonitor();
 
-            if (m_lstAssemblies != null)
+            if (m_dicAssemblies != null)
             {
-                m_lstAssemblies.Clear();
+                m_dicAssemblies.Clear();
             }
 
             // Propagate to descendants
@@ -1257,7 +1257,7 @@ namespace SellaNex.Common
             Assembly refValue = null;
             // The lookup uses the assembly's full display name. A request with a different
             // version, culture or key token returns null, and normal resolution continues.
-            m_lstAssemblies.TryGetValue(args.Name, out refValue);
+            m_dicAssemblies.TryGetValue(args.Name, out refValue);
             return refValue;
         }
 
@@ -1275,7 +1275,7 @@ namespace SellaNex.Common
             var refAssembly = args.LoadedAssembly;
             // The indexer overwrites the entry, so an assembly loaded twice under the same full
             // name keeps the latest instance.
-            m_lstAssemblies[refAssembly.FullName] = refAssembly;
+            m_dicAssemblies[refAssembly.FullName] = refAssembly;
         }
 
         #endregion
