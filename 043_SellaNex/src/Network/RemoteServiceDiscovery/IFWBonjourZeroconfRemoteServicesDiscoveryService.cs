@@ -454,8 +454,8 @@ namespace SellaNex.Network.RemoteServiceDiscovery
             // array, so args {a, b, c} is passed as a plus {b, c}.
             if (args != null && args.Length > 1)
             {
-                var args2 = GetArgsAfterFirst(args);
-                var result = dispatcher.BeginInvoke(DispatcherPriority.Normal, method, args[0], args2);
+                var argsAfterFirst = GetArgsAfterFirst(args);
+                var result = dispatcher.BeginInvoke(DispatcherPriority.Normal, method, args[0], argsAfterFirst);
                 return new DispatcherAsyncResultAdapter(result);
             }
             else if (args != null)
@@ -519,9 +519,9 @@ namespace SellaNex.Network.RemoteServiceDiscovery
         {
             // The copy holds every argument except the first, so an array of 3 yields an array of
             // 2.
-            var args2 = new object[args.Length - 1];
-            Array.Copy(args, 1, args2, 0, args.Length - 1);
-            return args2;
+            var argsAfterFirst = new object[args.Length - 1];
+            Array.Copy(args, 1, argsAfterFirst, 0, args.Length - 1);
+            return argsAfterFirst;
         }
 
         public object EndInvoke(IAsyncResult result)
@@ -544,8 +544,8 @@ namespace SellaNex.Network.RemoteServiceDiscovery
 
             if (args != null && args.Length > 1)
             {
-                var args2 = GetArgsAfterFirst(args);
-                return dispatcher.Invoke(DispatcherPriority.Normal, method, args[0], args2);
+                var argsAfterFirst = GetArgsAfterFirst(args);
+                return dispatcher.Invoke(DispatcherPriority.Normal, method, args[0], argsAfterFirst);
             }
             else if (args != null)
             {
