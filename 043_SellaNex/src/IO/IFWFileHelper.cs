@@ -439,17 +439,17 @@ namespace SellaNex.IO
                     long nFileSize = 0;
 
                     // Extract the size from the thumbnail image name
-                    int nIndex1 = strThumbPath.IndexOf(s_strSIZE_SEPARATOR_BEGIN) + s_strSIZE_SEPARATOR_BEGIN.Length;
-                    int nIndex2 = strThumbPath.IndexOf(s_strSIZE_SEPARATOR_END);
+                    int nSizeBeginIndex = strThumbPath.IndexOf(s_strSIZE_SEPARATOR_BEGIN) + s_strSIZE_SEPARATOR_BEGIN.Length;
+                    int nSizeEndIndex = strThumbPath.IndexOf(s_strSIZE_SEPARATOR_END);
                    
 
-                    if (nIndex1 >= 0 && nIndex2 >= 0)
+                    if (nSizeBeginIndex >= 0 && nSizeEndIndex >= 0)
                     {
-                        int nSubstrLen = nIndex2 - nIndex1;
+                        int nSubstrLen = nSizeEndIndex - nSizeBeginIndex;
 
-                        if (nSubstrLen > 0 && (nIndex1 + nSubstrLen) <= strThumbPath.Length)
+                        if (nSubstrLen > 0 && (nSizeBeginIndex + nSubstrLen) <= strThumbPath.Length)
                         {
-                            string strSize = strThumbPath.Substring(nIndex1, nSubstrLen);
+                            string strSize = strThumbPath.Substring(nSizeBeginIndex, nSubstrLen);
                             if(!string.IsNullOrEmpty(strSize))
                             {
                                 // long.Parse throws on non-digit text between the markers; the
