@@ -128,8 +128,7 @@ namespace TeldaRio.TelveFenCloud
         {
             try
             {
-                var data = _s3.Download(Config.AWSBucket, experienceId, filename);
-                return data;
+                return _s3.Download(Config.AWSBucket, experienceId, filename);
             }
             catch (AmazonS3Exception ex)
             {
@@ -146,8 +145,7 @@ namespace TeldaRio.TelveFenCloud
         {
             try
             {
-                var length = _s3.DownloadFile(Config.AWSBucket, experienceId, filename, fileToDownload);
-                return length;
+                return _s3.DownloadFile(Config.AWSBucket, experienceId, filename, fileToDownload);
             }
             catch (AmazonS3Exception ex)
             {
@@ -270,8 +268,7 @@ namespace TeldaRio.TelveFenCloud
 
                 _s3.Upload(Config.AWSBucket, experienceId, filename, fileToUpload);
                 // The length is read after the upload, from the local file.
-                long len = new FileInfo(fileToUpload).Length;
-                return len;
+                return new FileInfo(fileToUpload).Length;
             }
             catch (AmazonS3Exception ex)
             {
@@ -298,8 +295,7 @@ namespace TeldaRio.TelveFenCloud
             {
                 try
                 {
-                    var usedSpace = _s3.UsedSpace(Config.AWSBucket);
-                    return usedSpace;
+                    return _s3.UsedSpace(Config.AWSBucket);
                 }
                 catch (AmazonS3Exception ex)
                 {
