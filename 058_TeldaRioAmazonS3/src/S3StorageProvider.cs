@@ -129,8 +129,7 @@ namespace TeldaRio.AmazonS3
             {
                 // S3 service errors are wrapped without logging, and any other error is logged
                 // first. The same pattern repeats in every member below.
-                byte[] content = _s3.Download(this.Config.AWSBucket, experienceId, filename);
-                return content;
+                return _s3.Download(this.Config.AWSBucket, experienceId, filename);
             }
             catch (Amazon.S3.AmazonS3Exception ex)
             {
@@ -151,8 +150,7 @@ namespace TeldaRio.AmazonS3
         {
             try
             {
-                long length = _s3.DownloadFile(this.Config.AWSBucket, experienceId, filename, fileToDownload);
-                return length;
+                return _s3.DownloadFile(this.Config.AWSBucket, experienceId, filename, fileToDownload);
             }
             catch (Amazon.S3.AmazonS3Exception ex)
             {
@@ -290,8 +288,7 @@ namespace TeldaRio.AmazonS3
                 if (File.Exists(fileToUpload) == false)
                     return -1;
                 this._s3.Upload(this.Config.AWSBucket, experienceId, filename, fileToUpload);
-                long length = new FileInfo(fileToUpload).Length;
-                return length;
+                return new FileInfo(fileToUpload).Length;
             }
             catch (Amazon.S3.AmazonS3Exception ex)
             {
