@@ -290,9 +290,7 @@ namespace SellaNex.Composer.Controls
         private static object CoerceAccuracy(DependencyObject d, object value)
         {
             IFWNumberTypeEditor numBox = (IFWNumberTypeEditor)d;
-            double step = (double)value;
-
-            return step;
+            return (double)value;
         }
         #endregion
 
