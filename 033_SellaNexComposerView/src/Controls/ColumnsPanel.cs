@@ -176,8 +176,7 @@ namespace SellaNex.Composer.View.Controls
         {
             // The value is passed through unchanged, so zero or negative counts reach the layout
             // code as they are.
-            var desiredColumnsCount = (int)value;
-            return desiredColumnsCount;
+            return (int)value;
         }
     }
 }

@@ -232,8 +232,7 @@ namespace SellaNex.Composer.View.Controls
         private static object CoerceColumnWidth(DependencyObject d, object value)
         {
             var refMinimizedBarControl = d as MinimizedBarControl;
-            int nCoercedValue = (int)value;
-            return nCoercedValue;
+            return (int)value;
         }
         #endregion
 
