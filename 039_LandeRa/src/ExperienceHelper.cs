@@ -384,8 +384,7 @@ namespace LandeRa
           var response = webClient.UploadValues(url, parameters);
           string jsonText = System.Text.Encoding.UTF8.GetString(response);
           JavaScriptSerializer serializer = new JavaScriptSerializer();
-          TelveFenMCConfiguration configuration = serializer.Deserialize<TelveFenMCConfiguration>(jsonText);
-          return configuration;
+          return serializer.Deserialize<TelveFenMCConfiguration>(jsonText);
         }
       }
       catch (System.Net.WebException webex)
