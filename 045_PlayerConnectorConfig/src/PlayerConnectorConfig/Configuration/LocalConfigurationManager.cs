@@ -42,8 +42,7 @@ namespace PlayerConnectorConfig.Configuration
                         {
                             // int.Parse throws on a non-numeric value instead of returning -1, so
                             // -1 only means a missing file, section or attribute.
-                            int port = int.Parse(attrib.Value);
-                            return port;
+                            return int.Parse(attrib.Value);
                         }
                     }
                 }
