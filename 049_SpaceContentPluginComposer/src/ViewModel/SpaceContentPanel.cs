@@ -980,8 +980,7 @@ namespace SpaceContent.Plugin.Composer.ViewModel
                 // collapsed branches are found too.
                 FlattenTreeForNavigation(this.Spaces[0], lstFlattenTree, false);
 
-                List<BaseNodeVM> lstResult = lstFlattenTree.Where(item => item.IsSelected).ToList();
-                return lstResult;
+                return lstFlattenTree.Where(item => item.IsSelected).ToList();
             }
 
             return new List<BaseNodeVM>();
