@@ -748,8 +748,7 @@ namespace InteractivityPanel.Plugin.Composer.ViewModels
       {
         // A trigger whose actions include any CreateAssetModel gets no thumb, so it is hidden from
         // this panel. A trigger whose Model is null also gets no thumb.
-        bool bShouldCreateThumb = refCandidate.Model.Actions.Where(item => (item is CreateAssetModel)).Count() == 0 ? true : false;
-        return bShouldCreateThumb;
+        return refCandidate.Model.Actions.Where(item => (item is CreateAssetModel)).Count() == 0 ? true : false;
       }
       return false;
     }
