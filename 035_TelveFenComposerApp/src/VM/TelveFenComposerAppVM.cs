@@ -514,12 +514,12 @@ namespace TelveFenComposerApp.VM
                     {
                         if (reg.HasKey("VERSION"))
                         {
-                            var tmp = reg.Read("VERSION");
+                            var storedVersion = reg.Read("VERSION");
                             var currentVersion = IFWApplicationDetails.ProductVersion.ToString();
                             
                             // An unchanged version leaves hasFirstRunChanged false, so a normal
                             // restart is not treated as a first run.
-                            if (tmp != currentVersion)
+                            if (storedVersion != currentVersion)
                             {
                                 reg.Write("FIRSTRUN", "1");
                                 reg.Write("VERSION", IFWApplicationDetails.ProductVersion.ToString());
