@@ -102,9 +102,9 @@ namespace LandeRa
 
 			// Every destination file starts as removed; any match found below resets it to
 			// unChanged, so only unmatched files stay removed.
-			foreach (ExperienceResourceFile temp in destination.Files)
+			foreach (ExperienceResourceFile destinationFile in destination.Files)
 			{
-				temp.Status = (int)ExperienceResourceFile._status.removed;
+				destinationFile.Status = (int)ExperienceResourceFile._status.removed;
 			}
 
 			int delta = 0;
@@ -242,8 +242,8 @@ namespace LandeRa
 			
 			if (System.IO.File.Exists(PublishedFileName))
 			{
-				List<ExperienceResourceFile> temp = IFSXmlSerializer.Deserialize<List<ExperienceResourceFile>>(PublishedFileName);
-				foreach (ExperienceResourceFile f in temp)
+				List<ExperienceResourceFile> publishedFiles = IFSXmlSerializer.Deserialize<List<ExperienceResourceFile>>(PublishedFileName);
+				foreach (ExperienceResourceFile f in publishedFiles)
 				{
 					ExperienceResourceFile file = Files.FirstOrDefault(x => x.FileName == f.FileName && x.Path == f.Path && x.Length == f.Length && x.Hash == f.Hash);
 					if (file != null)
@@ -264,14 +264,14 @@ namespace LandeRa
 		/// </summary>
 		public int PublishedManifestExport()
 		{
-			List<ExperienceResourceFile> temp = Files.Where(x => x.Status == (int)ExperienceResourceFile._status.exist).ToList();
-			if (temp.Count == 0)
+			List<ExperienceResourceFile> existingFiles = Files.Where(x => x.Status == (int)ExperienceResourceFile._status.exist).ToList();
+			if (existingFiles.Count == 0)
 			{
 				return 0;
 			}
 
-			IFSXmlSerializer.Serialize<List<ExperienceResourceFile>>(temp, PublishedFileName);
-			return temp.Count;
+			IFSXmlSerializer.Serialize<List<ExperienceResourceFile>>(existingFiles, PublishedFileName);
+			return existingFiles.Count;
 		}
 
 		public void PublishedManifestDelete()
