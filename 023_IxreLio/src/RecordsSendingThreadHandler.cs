@@ -59,8 +59,8 @@ namespace IxreLio
                         {
                             // Age comes from the FileTime number in the name, not from file system
                             // dates.
-                            var l = long.Parse(System.IO.Path.GetFileNameWithoutExtension(item));
-                            return new KeyValuePair<DateTime, string>(DateTime.FromFileTime(l), item);
+                            var fileTime = long.Parse(System.IO.Path.GetFileNameWithoutExtension(item));
+                            return new KeyValuePair<DateTime, string>(DateTime.FromFileTime(fileTime), item);
                         }).OrderBy(item => item.Key).Select(item => item.Value).FirstOrDefault();
                     }
 
@@ -124,14 +124,14 @@ namespace IxreLio
                     List<KeyValuePair<DateTime, string>> lPendingFiles = System.IO.Directory.GetFiles(m_refRecordsManager.AnalyticsRecordsFolder, "*.bin").
                         Select(item =>
                         {
-                            var l = long.Parse(System.IO.Path.GetFileNameWithoutExtension(item));
-                            return new KeyValuePair<DateTime, string>(DateTime.FromFileTime(l), item);
+                            var fileTime = long.Parse(System.IO.Path.GetFileNameWithoutExtension(item));
+                            return new KeyValuePair<DateTime, string>(DateTime.FromFileTime(fileTime), item);
                         }).ToList();
                     lPendingFiles.AddRange(System.IO.Directory.GetFiles(m_refRecordsManager.AnalyticsRecordsFolder, "*.tmp").
                         Select(item =>
                         {
-                            var l = long.Parse(System.IO.Path.GetFileNameWithoutExtension(item));
-                            return new KeyValuePair<DateTime, string>(DateTime.FromFileTime(l), item);
+                            var fileTime = long.Parse(System.IO.Path.GetFileNameWithoutExtension(item));
+                            return new KeyValuePair<DateTime, string>(DateTime.FromFileTime(fileTime), item);
                         }));
 
                     strFilesToSendInOrder = lPendingFiles.OrderBy(item => item.Key).Select(item => item.Value).ToList();
