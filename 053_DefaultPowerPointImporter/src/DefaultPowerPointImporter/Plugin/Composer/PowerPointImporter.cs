@@ -449,16 +449,16 @@ namespace DefaultPowerPointImporter.Plugin.Composer
         /// </summary>
         private ResourceModel AddAutoCleanedResourceModel(string path)
         {
-            var res = refResLibSvc.AddResource(path, "");
+            var resourceModel = refResLibSvc.AddResource(path, "");
 
-            var r = refResLibSvc.GetResourceByModel(res);
-            if (r != null)
+            var resourceDefinition = refResLibSvc.GetResourceByModel(resourceModel);
+            if (resourceDefinition != null)
             {
                 // Dictionary.Add throws if the same resource definition is registered twice.
-                resToSource.Add(r, path);
-                r.StatusChanged += OnResourceStatusChanged;
+                resToSource.Add(resourceDefinition, path);
+                resourceDefinition.StatusChanged += OnResourceStatusChanged;
             }
-            return res;
+            return resourceModel;
         }
 
         private void OnResourceStatusChanged(object sender, SellaNex.MVVM.ViewModel.IFWPropertyChangedEventArgs<ResourceDefinitionStatus> args)
