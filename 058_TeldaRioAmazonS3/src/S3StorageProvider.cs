@@ -399,10 +399,10 @@ namespace TeldaRio.AmazonS3
                 // A one-byte payload with a known value lets both the read step and the download
                 // step verify the content, not just the length.
                 byte[] data = { 127 };
-                long test = this.Write(testfolder, testfileName, data);
+                long writtenLength = this.Write(testfolder, testfileName, data);
                 // Write returns data.Length, so a result of 1 means the whole payload was
                 // accepted.
-                if (test != 1)
+                if (writtenLength != 1)
                 {
                     this.Logger.Warning("Error checking provider " + this.Name + " configuration : cannot write test file", null);
                     return false;
