@@ -271,16 +271,16 @@ namespace SellaNex.Composer.Controls
                     }
                     else
                     {
-                        string res = null;
+                        string extension = null;
                         try
                         {
-                            res = Path.GetExtension(originalValue);
+                            extension = Path.GetExtension(originalValue);
                         }
                         catch (Exception)
                         {
-                            res = null;
+                            extension = null;
                         }
-                        if (res == "") //an existing folder
+                        if (extension == "") //an existing folder
                         {
                             RestoreValue();
                             AsyncSetFocus(0);
