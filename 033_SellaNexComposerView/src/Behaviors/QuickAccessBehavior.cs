@@ -64,17 +64,17 @@ namespace SellaNex.Composer.View.Behaviors
 
         private void OnOtherWindowPreviewMouseDown(object sender, MouseButtonEventArgs args)
         {
-            var e = args.OriginalSource as FrameworkElement;
-            if (e != null && _windowContent.IsVisible)
+            var originalElement = args.OriginalSource as FrameworkElement;
+            if (originalElement != null && _windowContent.IsVisible)
             {
-                var t = e.FindAncestor<QuickAccessRequestorControl>();
-                if (t != null)
+                var requestor = originalElement.FindAncestor<QuickAccessRequestorControl>();
+                if (requestor != null)
                 {
                     // Marking the press handled stops a requestor control from receiving the click
                     // that closes the content, so it cannot reopen it in the same gesture.
                     args.Handled = true;
                 }
-                var window = e.GetWindow();
+                var window = originalElement.GetWindow();
                 if (window != null)
                 {
                     _windowContent.IsVisible = false;
