@@ -117,7 +117,7 @@ namespace IxreLio
         {
             lock (m_refRecordsManager.PromotedFilesLock)
             {
-                List<string> strFilesToSendInOrder;
+                List<string> lFilesToSendInOrder;
                 lock (m_refRecordsManager.TemporaryFileLock)
                 {
                     // Looking for pending Record files
@@ -134,11 +134,11 @@ namespace IxreLio
                             return new KeyValuePair<DateTime, string>(DateTime.FromFileTime(fileTime), item);
                         }));
 
-                    strFilesToSendInOrder = lPendingFiles.OrderBy(item => item.Key).Select(item => item.Value).ToList();
+                    lFilesToSendInOrder = lPendingFiles.OrderBy(item => item.Key).Select(item => item.Value).ToList();
 
-                    if (strFilesToSendInOrder.Count() > 0)
+                    if (lFilesToSendInOrder.Count() > 0)
                     {
-                        foreach (var strCurrentFile in strFilesToSendInOrder)
+                        foreach (var strCurrentFile in lFilesToSendInOrder)
                         {
                             // Reading and decoding sit outside the try, so a damaged file throws
                             // to the caller instead of ending the pass quietly.
