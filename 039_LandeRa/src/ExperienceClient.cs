@@ -281,8 +281,8 @@ namespace LandeRa {
                 }
 
                 // get dictionary properties id to upload
-                string dProperties = File.ReadAllText(dictionaryProperties);
-                string dictionaryPropertiesId = ManifestHelper.GetCMSDictionaryId(dProperties);
+                string dictionaryPropertiesContent = File.ReadAllText(dictionaryProperties);
+                string dictionaryPropertiesId = ManifestHelper.GetCMSDictionaryId(dictionaryPropertiesContent);
 
                 // get dictionary values to upload
                 string dictionaryValuesContent = File.ReadAllText(dictionaryValues);
@@ -314,7 +314,7 @@ namespace LandeRa {
                 }
 
                 // upload keys
-                CmsHelper.UploadDictionaryKey(CMSServerUrl, dictionaryPropertiesId, dProperties);
+                CmsHelper.UploadDictionaryKey(CMSServerUrl, dictionaryPropertiesId, dictionaryPropertiesContent);
 
                 int comparisonResult = srcValuesExperience.CompareTo(destValuesExperience);
                 // Changes avaiable on dictionary values ?
