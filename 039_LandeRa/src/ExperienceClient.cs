@@ -47,8 +47,8 @@ namespace LandeRa {
             set {
                 IsBaseUrlRewrited = true;
                 Uri url = new Uri(value);
-                Uri url2 = new Uri(baseUrl);
-                baseUrl = new UriBuilder(url.Scheme, url.Host, url.Port, url2.PathAndQuery).Uri.ToString();
+                Uri currentBaseUri = new Uri(baseUrl);
+                baseUrl = new UriBuilder(url.Scheme, url.Host, url.Port, currentBaseUri.PathAndQuery).Uri.ToString();
             }
         }
 
@@ -303,10 +303,10 @@ namespace LandeRa {
 
                 // check if changes are avaiable ?
                 Experience destValuesExperience = null;
-                string xmlDict2;
+                string destDictionaryValuesContent;
                 try {
-                    xmlDict2 = CmsHelper.DownloadDictionaryValues(CMSServerUrl, valuesId);
-                    destValuesExperience = xmlDict2 == null ? null : ManifestHelper.ExtractCmsManifest(xmlDict2, Path.GetFileName(dictionaryValues));
+                    destDictionaryValuesContent = CmsHelper.DownloadDictionaryValues(CMSServerUrl, valuesId);
+                    destValuesExperience = destDictionaryValuesContent == null ? null : ManifestHelper.ExtractCmsManifest(destDictionaryValuesContent, Path.GetFileName(dictionaryValues));
                 } catch (ExperienceException) {
                 } catch (Exception ex) {
                     Logger.Warning("Technical error on UploadCMS", ex);
@@ -550,14 +550,14 @@ namespace LandeRa {
                                     }
                                 }
                                 zip.Save(zipPath);
-                                ExperienceResourceFile zip2 = new ExperienceResourceFile();
-                                zip2.FileName = zipFileInfo.FileName;
-                                zip2.Path = "";
-                                zip2.Length = new System.IO.FileInfo(zipPath).Length;
-                                zip2.LastModificationDate = DateTime.Now;
-                                zip2.Type = "zip";
-                                zip2.Status = 1; /*ADDED*/
-                                localExperience.Files.Insert(0,zip2);
+                                ExperienceResourceFile zipResourceFile = new ExperienceResourceFile();
+                                zipResourceFile.FileName = zipFileInfo.FileName;
+                                zipResourceFile.Path = "";
+                                zipResourceFile.Length = new System.IO.FileInfo(zipPath).Length;
+                                zipResourceFile.LastModificationDate = DateTime.Now;
+                                zipResourceFile.Type = "zip";
+                                zipResourceFile.Status = 1; /*ADDED*/
+                                localExperience.Files.Insert(0,zipResourceFile);
                             } finally {
                                 if (zip != null) {
                                     zip.Dispose();
@@ -903,9 +903,9 @@ namespace LandeRa {
         public Experience Download(string url, string localFolder, bool downloadAlternate=true, bool mergeDifferential = true) {
             bool createFolder = true;
             if (IsBaseUrlRewrited) {
-                Uri url1 = new Uri(BaseUrl);
-                Uri url2 = new Uri(url);
-                url = new UriBuilder(url1.Scheme, url1.Host, url1.Port, url2.PathAndQuery).Uri.ToString();
+                Uri baseUri = new Uri(BaseUrl);
+                Uri requestedUri = new Uri(url);
+                url = new UriBuilder(baseUri.Scheme, baseUri.Host, baseUri.Port, requestedUri.PathAndQuery).Uri.ToString();
             }
             Logger.Debug(String.Format("Download({0},{1},{2})", url, localFolder, mergeDifferential));
             this._url = url;
@@ -1004,14 +1004,14 @@ namespace LandeRa {
 
                         try {
                             foreach (var zipFileInfo in zips) {
-                                var zip2 = new ExperienceResourceFile();
-                                zip2.FileName = zipFileInfo.FileName;
-                                zip2.Path = "";
-                                zip2.Length = zipFileInfo.Size;
-                                zip2.LastModificationDate = DateTime.Now;
-                                zip2.Type = "zip";
-                                zip2.Status = 1; /*ADDED*/
-                                localExperience.Files.Insert(0,zip2);
+                                var zipResourceFile = new ExperienceResourceFile();
+                                zipResourceFile.FileName = zipFileInfo.FileName;
+                                zipResourceFile.Path = "";
+                                zipResourceFile.Length = zipFileInfo.Size;
+                                zipResourceFile.LastModificationDate = DateTime.Now;
+                                zipResourceFile.Type = "zip";
+                                zipResourceFile.Status = 1; /*ADDED*/
+                                localExperience.Files.Insert(0,zipResourceFile);
                                 var toUpdate = localExperience.Files.Where(s => s.SourceFileName == zipFileInfo.FileName).ToList();
                                 foreach (var res in toUpdate) {
                                     res.Status = 0;
