@@ -107,7 +107,7 @@ namespace IxreLio
 			{
 				// Here starts the agent
 
-				bool bRunAgent2 = true;
+				bool bStartAgent = true;
 
 				// Optional
 				bool bPurgeIfNoRecordsPending = CommandLineArguments.Select( item => item.ToLower() ).Contains( "/purge-pending" );
@@ -121,12 +121,12 @@ namespace IxreLio
 					// listening.
 					if ( nNbRecordFiles == 0 )
 					{
-						bRunAgent2 = false;
+						bStartAgent = false;
 						this.Shutdown();
 					}
 				}
 
-				if ( bRunAgent2 )
+				if ( bStartAgent )
 				{
 					m_bIsRunningAgent = true;
 
