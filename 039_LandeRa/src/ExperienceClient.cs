@@ -349,7 +349,7 @@ namespace LandeRa {
                                 throw Errors.Get(6307, Path.GetFileName(filenameToUpload));
                             }
                             CmsHelper.UploadDictionaryValue(CMSServerUrl, valuesId, valuesResourceToUpload.Key, filenameToUpload);
-                            valuesResourceToUpload.Status = 2;
+                            valuesResourceToUpload.Status = (int)ExperienceResourceFile._status.exist;
                         } catch (ExperienceException eux) {
                             Logger.Warning("Error on UploadCMS", eux);
                             _onerror = true;
@@ -556,7 +556,7 @@ namespace LandeRa {
                                 zipResourceFile.Length = new System.IO.FileInfo(zipPath).Length;
                                 zipResourceFile.LastModificationDate = DateTime.Now;
                                 zipResourceFile.Type = "zip";
-                                zipResourceFile.Status = 1; /*ADDED*/
+                                zipResourceFile.Status = (int)ExperienceResourceFile._status.added;
                                 localExperience.Files.Insert(0,zipResourceFile);
                             } finally {
                                 if (zip != null) {
@@ -800,7 +800,7 @@ namespace LandeRa {
                                         throw Errors.Get(6666, System.IO.Path.GetFileName(filepath));
                                     }
                                 }
-                                xResource.Status = 2;
+                                xResource.Status = (int)ExperienceResourceFile._status.exist;
                             } catch (ExperienceException eux) {
                                 localExperience.PublishedManifestExport();
                                 Logger.Warning("Error on upload", eux);
@@ -1010,11 +1010,11 @@ namespace LandeRa {
                                 zipResourceFile.Length = zipFileInfo.Size;
                                 zipResourceFile.LastModificationDate = DateTime.Now;
                                 zipResourceFile.Type = "zip";
-                                zipResourceFile.Status = 1; /*ADDED*/
+                                zipResourceFile.Status = (int)ExperienceResourceFile._status.added;
                                 localExperience.Files.Insert(0,zipResourceFile);
                                 var toUpdate = localExperience.Files.Where(s => s.SourceFileName == zipFileInfo.FileName).ToList();
                                 foreach (var res in toUpdate) {
-                                    res.Status = 0;
+                                    res.Status = (int)ExperienceResourceFile._status.unChanged;
                                 }
                             }
                         } catch (Exception ex) {
