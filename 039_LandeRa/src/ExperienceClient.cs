@@ -188,7 +188,7 @@ namespace LandeRa {
                 throw eux;
             } catch (Exception ex) {
                 Logger.Error("Dismiss Error 6099:" + ex.ToString() + ex.StackTrace);
-                throw Errors.Get(6099, null, ex);
+                throw Errors.Get(Errors.Error.Other, null, ex);
             }
             Logger.Debug(String.Format("Dismiss({0},{1},{2},{3},{4},{5})", "***", deviceId, userId, licenseId, application, version));
         }
@@ -219,7 +219,7 @@ namespace LandeRa {
                 throw eux;
             } catch (Exception ex) {
                 Logger.Error("Open Error 6299:" + ex.ToString() + ex.StackTrace);
-                throw Errors.Get(6299, null, ex);
+                throw Errors.Get(Errors.Error.ExperienceConfigurationRequestFailedOther, null, ex);
             }
         }
         void Store_OnConfigurationChange(object sender, TeldaRio.Interface.StorageEventArgs e) {
@@ -1416,7 +1416,7 @@ namespace LandeRa {
                 throw eux;
             } catch (Exception ex) {
                 Logger.Error("Open Error 6099:" + ex.ToString() + ex.StackTrace);
-                throw Errors.Get(6099, null, ex);
+                throw Errors.Get(Errors.Error.Other, null, ex);
             }
             Logger.Debug(String.Format("Open({0},{1},{2},{3},{4},{5},{6})", "***", deviceId, userId, licenseId, application, version, mode.ToString()));
         }
@@ -1431,7 +1431,7 @@ namespace LandeRa {
                 throw eux;
             } catch (Exception ex) {
                 Logger.Error("Lock Error 6799:" + ex.ToString() + ex.StackTrace);
-                throw Errors.Get(6799, null, ex);
+                throw Errors.Get(Errors.Error.ExperienceLockStatusFailedOther, null, ex);
             }
             return false;
         }
