@@ -1097,12 +1097,12 @@ namespace PresentationTree.Plugin.Composer.ViewModel
                         }
                         else
                         {
-                            var iTemp = selectedItem;
-                            while (iTemp.Parent is BaseNodeVM && index == itemsCollection.Count - 1)
+                            var ancestor = selectedItem;
+                            while (ancestor.Parent is BaseNodeVM && index == itemsCollection.Count - 1)
                             {
-                                iTemp = iTemp.Parent;
-                                itemsCollection = GetCollectionFromNode(iTemp.Parent);
-                                index = itemsCollection.IndexOf((BaseNodeVM)iTemp);
+                                ancestor = ancestor.Parent;
+                                itemsCollection = GetCollectionFromNode(ancestor.Parent);
+                                index = itemsCollection.IndexOf((BaseNodeVM)ancestor);
                             }
 
                             // If no ancestor has a following sibling, selectedItem stays the
