@@ -28,11 +28,11 @@ namespace SellaNex.Composer.Controls.Converters
             //First of all remove all characters but the allowed : 
             //#AARRGGBB
             //#RRGGBB
-            string tempValue = ((string)value);
+            string hexValue = ((string)value);
             // Checked one character at a time, so the "+" in the pattern has no effect.
             Regex findAHCharacters = new Regex(@"[abcdefABCDEF\d]+", RegexOptions.Compiled);
             StringBuilder strBuilder = new StringBuilder();
-            char[] chars = tempValue.ToCharArray();
+            char[] chars = hexValue.ToCharArray();
             foreach (var thisChar in chars)
             {
                 if (findAHCharacters.IsMatch(thisChar.ToString()))
@@ -41,7 +41,7 @@ namespace SellaNex.Composer.Controls.Converters
                 }
             }
 
-            tempValue = strBuilder.ToString();
+            hexValue = strBuilder.ToString();
 
             string red = string.Empty;
             string green = string.Empty;
@@ -50,24 +50,24 @@ namespace SellaNex.Composer.Controls.Converters
 
             // Only 6 digits (RRGGBB, alpha FF) or 8 digits (AARRGGBB) are accepted; any other
             // count, including an empty string, returns opaque black.
-            if (tempValue.Length == 6)
+            if (hexValue.Length == 6)
             {
                 #region #rrggbb
 
-                red = tempValue.Substring(0, 2);
-                green = tempValue.Substring(2, 2);
-                blue = tempValue.Substring(4, 2);
+                red = hexValue.Substring(0, 2);
+                green = hexValue.Substring(2, 2);
+                blue = hexValue.Substring(4, 2);
 
                 #endregion
             }
-            else if (tempValue.Length == 8)
+            else if (hexValue.Length == 8)
             {
                 #region #aarrggbb
 
-                alpha = tempValue.Substring(0, 2);
-                red = tempValue.Substring(2, 2);
-                green = tempValue.Substring(4, 2);
-                blue = tempValue.Substring(6, 2);
+                alpha = hexValue.Substring(0, 2);
+                red = hexValue.Substring(2, 2);
+                green = hexValue.Substring(4, 2);
+                blue = hexValue.Substring(6, 2);
 
                 #endregion
             }
