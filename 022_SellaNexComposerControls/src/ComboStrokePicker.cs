@@ -159,18 +159,18 @@ namespace SellaNex.Composer.Controls
         /// </summary>
         public void SelectItemForStrokeInfo(IFWStrokeInfo refStrokeInfo)
         {
-            bool flag_isFound = false;
+            bool bIsFound = false;
             foreach (ComboStrokeDefinition item in AvailableStrokes)
             {
                 if (item.StrokeInfo.AreEquals(refStrokeInfo))
                 {
                     this.CurrentStroke = item;
-                    flag_isFound = true;
+                    bIsFound = true;
                     break;
                 }
             }
 
-            if (!flag_isFound)
+            if (!bIsFound)
             {
                 // With no match, CurrentStroke becomes null. This clears the list selection and
                 // still raises CurrentStrokeChanged.
