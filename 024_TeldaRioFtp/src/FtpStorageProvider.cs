@@ -649,8 +649,8 @@ namespace TeldaRio.Ftp
                 // byte value all match.
                 byte[] value = new byte[] {0x7F};
 
-                long lenght = Write(testFolder, testFile, value);
-                if (lenght != 1)
+                long writtenLength = Write(testFolder, testFile, value);
+                if (writtenLength != 1)
                     return false;
 
                 value = Read(testFolder, testFile);
