@@ -26,17 +26,17 @@ namespace LandeRa.JalvaRix
         {
             if (element.Name != "Resource") return null;
 
-            JalvaRixProductResource i = new JalvaRixProductResource();
-            i.Id = element.Attribute(XName.Get("Id")).Value;
-            i.Length = Int64.Parse(element.Attribute(XName.Get("Length")).Value);
-            i.LastModificationDate = DateTime.Parse(element.Attribute(XName.Get("LastModificationDate")).Value);
+            JalvaRixProductResource resource = new JalvaRixProductResource();
+            resource.Id = element.Attribute(XName.Get("Id")).Value;
+            resource.Length = Int64.Parse(element.Attribute(XName.Get("Length")).Value);
+            resource.LastModificationDate = DateTime.Parse(element.Attribute(XName.Get("LastModificationDate")).Value);
             XAttribute uri = element.Attribute(XName.Get("Uri"));
             if (uri != null)
             {
                 Uri u = new Uri(uri.Value, UriKind.Relative);
-                i.Uri = u;
+                resource.Uri = u;
             }
-            return i;
+            return resource;
         }
     }
 }
