@@ -1785,8 +1785,8 @@ namespace SellaNex.Composer.ViewModel
             // or the item itself.
             if (param is PopUpMenuItemInfos)
             {
-                var param2 = param as PopUpMenuItemInfos;
-                item = param2.CommandParameter as ContentLibraryItemVM;
+                var popUpMenuItem = param as PopUpMenuItemInfos;
+                item = popUpMenuItem.CommandParameter as ContentLibraryItemVM;
             }
             else if (param is ContentLibraryItemVM)
             {
