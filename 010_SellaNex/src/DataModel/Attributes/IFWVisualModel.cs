@@ -107,8 +107,7 @@ namespace SellaNex.DataModel.Attributes
 
         protected virtual bool ValidateRoleChange(IFWVisualRoleMetaModel refOldValue, IFWVisualRoleMetaModel refRequestedValue)
         {
-            // The object casts force a reference comparison, so any overloaded operators on the
-            // role type are bypassed.
+            // This is a reference comparison: the role type defines no equality operators.
             return refOldValue != refRequestedValue;
         }
 
