@@ -490,8 +490,6 @@ namespace SellaNex.Assets.Collections.CollectionViews
             tmpVisual.ContainerInterface.SetDraggableFromParentCollection(IsDragDropEnabled);
             tmpVisual.ContainerInterface.IsTapEnabled = IsTapEnabled;
 
-            // The nested view is cast to IFWAbstractViewVM without a type check; any other nested
-            // view type would throw an InvalidCastException here.
             if (tmpVisual.ContainerInterface.NestedView != null)
                 tmpVisual.ContainerInterface.NestedView.AddTapListener();
 

@@ -210,8 +210,6 @@ namespace SellaNex.Assets.Collections.DomainComponents
                     {
                         if (result.DomainComponent != null)
                         {
-                            // The as cast gives null if the component is not an IIFWContract, and
-                            // the next line then throws.
                             refContract = result.DomainComponent;
                             // Takes a reference so the component outlives the disposal of the
                             // result below.

@@ -388,7 +388,7 @@ namespace SellaNex.Assets.Medias.AssetViews
             set
             {
                 IFWColor refOldValue = m_refToolButtonsPressedColor;
-                // The comparison is by reference, because both sides are cast to object. A
+                // The comparison is by reference, as IFWColor defines no equality operator. A
                 // different IFWColor instance holding the same colour still counts as a change, so
                 // both notifications fire. Assigning the instance already held does nothing.
                 if (m_refToolButtonsPressedColor != value)
