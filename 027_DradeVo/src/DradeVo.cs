@@ -80,29 +80,29 @@ namespace DradeVo
     /// Implements both contracts over one channel of IRemotePlayerClient; Get and Set hash the key
     /// on the client before calling through.
     /// </summary>
-    public class WELTADORRemotePlayerClient : ClientBase<IRemotePlayerClient>, IRemotePlayerClient, IRemotePlayerHost
+    public class IFSRemotePlayerClient : ClientBase<IRemotePlayerClient>, IRemotePlayerClient, IRemotePlayerHost
     {
 
-        public WELTADORRemotePlayerClient()
+        public IFSRemotePlayerClient()
         {
         }
 
-        public WELTADORRemotePlayerClient(string endpointConfigurationName) :
+        public IFSRemotePlayerClient(string endpointConfigurationName) :
             base(endpointConfigurationName)
         {
         }
 
-        public WELTADORRemotePlayerClient(string endpointConfigurationName, string remoteAddress) :
+        public IFSRemotePlayerClient(string endpointConfigurationName, string remoteAddress) :
             base(endpointConfigurationName, remoteAddress)
         {
         }
 
-        public WELTADORRemotePlayerClient(string endpointConfigurationName, EndpointAddress remoteAddress) :
+        public IFSRemotePlayerClient(string endpointConfigurationName, EndpointAddress remoteAddress) :
             base(endpointConfigurationName, remoteAddress)
         {
         }
 
-        public WELTADORRemotePlayerClient(System.ServiceModel.Channels.Binding binding, EndpointAddress remoteAddress) :
+        public IFSRemotePlayerClient(System.ServiceModel.Channels.Binding binding, EndpointAddress remoteAddress) :
             base(binding, remoteAddress)
         {
         }
@@ -282,7 +282,7 @@ namespace DradeVo
     }
 
     /// <summary>
-    /// Client-side channel contract of WELTADORRemotePlayerClient: the host's operations.
+    /// Client-side channel contract of IFSRemotePlayerClient: the host's operations.
     /// </summary>
     [ServiceContract]
     public interface IRemotePlayerClient : IRemotePlayerHost

@@ -55,7 +55,7 @@ namespace Program.Tests
                     }
                 });
 
-                var client = new WELTADORRemotePlayerClient(new BasicHttpBinding(), new EndpointAddress(url));
+                var client = new IFSRemotePlayerClient(new BasicHttpBinding(), new EndpointAddress(url));
                 NetRequest request = client.Get("secret", "dev", userId, null, "app", "1.0");
                 Assert.Equal(PlayerCommand.Play, request.Command);
                 Assert.Equal("exp1", request.Argument);
