@@ -172,9 +172,7 @@ namespace SellaNex.Maths
                 dMaxB = Math.Max(dValueProjection, dMaxB);
             }
 
-            double dTauxGeneral = Math.Max(dMaxA, dMaxB)-Math.Min(dMinA, dMinB) - ((dMaxB - dMinB) + (dMaxA - dMinA));
-
-            return dTauxGeneral;
+            return Math.Max(dMaxA, dMaxB)-Math.Min(dMinA, dMinB) - ((dMaxB - dMinB) + (dMaxA - dMinA));
         }
 
         #region Triangulation
