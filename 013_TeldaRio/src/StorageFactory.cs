@@ -73,9 +73,7 @@ namespace TeldaRio
                     loadedType = LoadedTypes[type];
 
                 // This is reached for cached types, or after a failed first-load attempt.
-                var provider = (IStorageProvider)Activator.CreateInstance(loadedType, new object[] { storageId, configuration, logger });
-
-                return provider;
+                return (IStorageProvider)Activator.CreateInstance(loadedType, new object[] { storageId, configuration, logger });
             }
             catch (Exception ex)
             {
@@ -122,9 +120,7 @@ namespace TeldaRio
                 else
                     loadedType = LoadedTypes[type];
 
-                var storageProvider = (IStorageProvider)Activator.CreateInstance(loadedType, new object[] { storageId,configuration, logger });
-
-                return storageProvider;
+                return (IStorageProvider)Activator.CreateInstance(loadedType, new object[] { storageId,configuration, logger });
             }
             catch (Exception ex)
             {
