@@ -92,9 +92,7 @@ public class IFWFrameScatterViewContainerVM : IFWAbstractManipulableScatterViewC
     /// </summary>
     protected virtual bool ValidateThicknessChange(double refOldValue, double refRequestedValue)
     {
-        bool isValid = refOldValue != refRequestedValue;
-
-        return isValid;
+        return refOldValue != refRequestedValue;
     }
 
     /// <summary>
