@@ -41,15 +41,15 @@ namespace SellaNex.Assets.Medias.DomainComponents
       }
       set
       {
-        string local_1;
+        string refOldValue;
         // Order on change: validate against the old value, store, run the hook, notify bindings,
         // then raise TitleChanged with the old and new values.
-        if (this.ValidateTitleChange((local_1 = this.m_refTitle), value))
+        if (this.ValidateTitleChange((refOldValue = this.m_refTitle), value))
         {
           this.m_refTitle = value;
-          this.HandleTitleChanged(local_1, this.m_refTitle);
+          this.HandleTitleChanged(refOldValue, this.m_refTitle);
           this.NotifyPropertyChanged("Title");
-          this.RaiseTitleChanged(local_1, this.m_refTitle);
+          this.RaiseTitleChanged(refOldValue, this.m_refTitle);
         }
         return;
       }
@@ -114,13 +114,13 @@ namespace SellaNex.Assets.Medias.DomainComponents
       }
       set
       {
-        byte[] local_1;
-        if (this.ValidateImageBufferChange((local_1 = this.m_refImageBuffer), value))
+        byte[] refOldValue;
+        if (this.ValidateImageBufferChange((refOldValue = this.m_refImageBuffer), value))
         {
           this.m_refImageBuffer = value;
-          this.HandleImageBufferChanged(local_1, this.m_refImageBuffer);
+          this.HandleImageBufferChanged(refOldValue, this.m_refImageBuffer);
           this.NotifyPropertyChanged("ImageBuffer");
-          this.RaiseImageBufferChanged(local_1, this.m_refImageBuffer);
+          this.RaiseImageBufferChanged(refOldValue, this.m_refImageBuffer);
         }
         return;
       }
@@ -239,14 +239,14 @@ namespace SellaNex.Assets.Medias.DomainComponents
         {
           // If this throws, the error is logged and ImageWidth and ImageHeight keep their previous
           // values.
-          Size local_0 = IFWMediaHelper.GetImageSizeFromUri(base.Source);
+          Size imageSize = IFWMediaHelper.GetImageSizeFromUri(base.Source);
 
 
-          if (!local_0.IsEmpty)
+          if (!imageSize.IsEmpty)
           {
             // The cast truncates, so a width of 640.7 becomes 640.
-            this.ImageWidth = (int) local_0.Width;
-            this.ImageHeight = (int) local_0.Height;
+            this.ImageWidth = (int) imageSize.Width;
+            this.ImageHeight = (int) imageSize.Height;
           }
           else
           {
@@ -271,15 +271,15 @@ namespace SellaNex.Assets.Medias.DomainComponents
 
     protected override IFWAbstractStateVM ComputeDesiredState()
     {
-      IFWAbstractStateVM local_0 = base.ComputeDesiredState();
+      IFWAbstractStateVM refDesiredState = base.ComputeDesiredState();
 
 
       // A buffer overrides whatever state the base computes and forces the nominal state.
       if (this.ImageBuffer != null)
       {
-        local_0 = new IFWNominalStateVM();
+        refDesiredState = new IFWNominalStateVM();
       }
-      return local_0;
+      return refDesiredState;
     }
 
 
