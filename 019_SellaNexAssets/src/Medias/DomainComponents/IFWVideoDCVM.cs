@@ -92,28 +92,28 @@ namespace SellaNex.Assets.Medias.DomainComponents
     {
       add
       {
-        IFWPropertyChangedEventHandler<TimeSpan> slot = m_DurationChanged;
-        IFWPropertyChangedEventHandler<TimeSpan> slot2;
+        IFWPropertyChangedEventHandler<TimeSpan> refCurrentHandler = m_DurationChanged;
+        IFWPropertyChangedEventHandler<TimeSpan> refOldHandler;
         // Lock-free subscription. If another thread swapped the delegate between the read and the
         // exchange, CompareExchange returns the newer value and the combine is retried on it.
         do {
-          slot2 = slot;
-          IFWPropertyChangedEventHandler<TimeSpan> value2 = (IFWPropertyChangedEventHandler<TimeSpan>)global::System.Delegate.Combine(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_DurationChanged, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          IFWPropertyChangedEventHandler<TimeSpan> refNewHandler = (IFWPropertyChangedEventHandler<TimeSpan>)global::System.Delegate.Combine(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_DurationChanged, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
       remove
       {
-        IFWPropertyChangedEventHandler<TimeSpan> slot = m_DurationChanged;
-        IFWPropertyChangedEventHandler<TimeSpan> slot2;
+        IFWPropertyChangedEventHandler<TimeSpan> refCurrentHandler = m_DurationChanged;
+        IFWPropertyChangedEventHandler<TimeSpan> refOldHandler;
         do {
           // Same retry loop as add, so a concurrent add or remove is never lost.
-          slot2 = slot;
-          IFWPropertyChangedEventHandler<TimeSpan> value2 = (IFWPropertyChangedEventHandler<TimeSpan>)global::System.Delegate.Remove(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_DurationChanged, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          IFWPropertyChangedEventHandler<TimeSpan> refNewHandler = (IFWPropertyChangedEventHandler<TimeSpan>)global::System.Delegate.Remove(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_DurationChanged, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
     }
     protected void RaiseDurationChanged(TimeSpan refOldValue, TimeSpan refNewValue) {
@@ -150,25 +150,25 @@ namespace SellaNex.Assets.Medias.DomainComponents
     {
       add
       {
-        IFWPropertyChangedEventHandler<int> slot = m_VideoWidthChanged;
-        IFWPropertyChangedEventHandler<int> slot2;
+        IFWPropertyChangedEventHandler<int> refCurrentHandler = m_VideoWidthChanged;
+        IFWPropertyChangedEventHandler<int> refOldHandler;
         do {
-          slot2 = slot;
-          IFWPropertyChangedEventHandler<int> value2 = (IFWPropertyChangedEventHandler<int>)global::System.Delegate.Combine(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_VideoWidthChanged, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          IFWPropertyChangedEventHandler<int> refNewHandler = (IFWPropertyChangedEventHandler<int>)global::System.Delegate.Combine(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_VideoWidthChanged, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
       remove
       {
-        IFWPropertyChangedEventHandler<int> slot = m_VideoWidthChanged;
-        IFWPropertyChangedEventHandler<int> slot2;
+        IFWPropertyChangedEventHandler<int> refCurrentHandler = m_VideoWidthChanged;
+        IFWPropertyChangedEventHandler<int> refOldHandler;
         do {
-          slot2 = slot;
-          IFWPropertyChangedEventHandler<int> value2 = (IFWPropertyChangedEventHandler<int>)global::System.Delegate.Remove(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_VideoWidthChanged, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          IFWPropertyChangedEventHandler<int> refNewHandler = (IFWPropertyChangedEventHandler<int>)global::System.Delegate.Remove(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_VideoWidthChanged, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
     }
     protected void RaiseVideoWidthChanged(int refOldValue, int refNewValue) {
@@ -203,25 +203,25 @@ namespace SellaNex.Assets.Medias.DomainComponents
     {
       add
       {
-        IFWPropertyChangedEventHandler<int> slot = m_VideoHeightChanged;
-        IFWPropertyChangedEventHandler<int> slot2;
+        IFWPropertyChangedEventHandler<int> refCurrentHandler = m_VideoHeightChanged;
+        IFWPropertyChangedEventHandler<int> refOldHandler;
         do {
-          slot2 = slot;
-          IFWPropertyChangedEventHandler<int> value2 = (IFWPropertyChangedEventHandler<int>)global::System.Delegate.Combine(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_VideoHeightChanged, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          IFWPropertyChangedEventHandler<int> refNewHandler = (IFWPropertyChangedEventHandler<int>)global::System.Delegate.Combine(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_VideoHeightChanged, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
       remove
       {
-        IFWPropertyChangedEventHandler<int> slot = m_VideoHeightChanged;
-        IFWPropertyChangedEventHandler<int> slot2;
+        IFWPropertyChangedEventHandler<int> refCurrentHandler = m_VideoHeightChanged;
+        IFWPropertyChangedEventHandler<int> refOldHandler;
         do {
-          slot2 = slot;
-          IFWPropertyChangedEventHandler<int> value2 = (IFWPropertyChangedEventHandler<int>)global::System.Delegate.Remove(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_VideoHeightChanged, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          IFWPropertyChangedEventHandler<int> refNewHandler = (IFWPropertyChangedEventHandler<int>)global::System.Delegate.Remove(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_VideoHeightChanged, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
     }
     protected void RaiseVideoHeightChanged(int refOldValue, int refNewValue) {
@@ -256,25 +256,25 @@ namespace SellaNex.Assets.Medias.DomainComponents
     {
       add
       {
-        IFWPropertyChangedEventHandler<TimeSpan> slot = m_ThumbPositionChanged;
-        IFWPropertyChangedEventHandler<TimeSpan> slot2;
+        IFWPropertyChangedEventHandler<TimeSpan> refCurrentHandler = m_ThumbPositionChanged;
+        IFWPropertyChangedEventHandler<TimeSpan> refOldHandler;
         do {
-          slot2 = slot;
-          IFWPropertyChangedEventHandler<TimeSpan> value2 = (IFWPropertyChangedEventHandler<TimeSpan>)global::System.Delegate.Combine(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbPositionChanged, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          IFWPropertyChangedEventHandler<TimeSpan> refNewHandler = (IFWPropertyChangedEventHandler<TimeSpan>)global::System.Delegate.Combine(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbPositionChanged, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
       remove
       {
-        IFWPropertyChangedEventHandler<TimeSpan> slot = m_ThumbPositionChanged;
-        IFWPropertyChangedEventHandler<TimeSpan> slot2;
+        IFWPropertyChangedEventHandler<TimeSpan> refCurrentHandler = m_ThumbPositionChanged;
+        IFWPropertyChangedEventHandler<TimeSpan> refOldHandler;
         do {
-          slot2 = slot;
-          IFWPropertyChangedEventHandler<TimeSpan> value2 = (IFWPropertyChangedEventHandler<TimeSpan>)global::System.Delegate.Remove(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbPositionChanged, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          IFWPropertyChangedEventHandler<TimeSpan> refNewHandler = (IFWPropertyChangedEventHandler<TimeSpan>)global::System.Delegate.Remove(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbPositionChanged, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
     }
     protected void RaiseThumbPositionChanged(TimeSpan refOldValue, TimeSpan refNewValue) {
@@ -319,25 +319,25 @@ namespace SellaNex.Assets.Medias.DomainComponents
     {
       add
       {
-        IFWPropertyChangedEventHandler<bool> slot = m_CanSeekChanged;
-        IFWPropertyChangedEventHandler<bool> slot2;
+        IFWPropertyChangedEventHandler<bool> refCurrentHandler = m_CanSeekChanged;
+        IFWPropertyChangedEventHandler<bool> refOldHandler;
         do {
-          slot2 = slot;
-          IFWPropertyChangedEventHandler<bool> value2 = (IFWPropertyChangedEventHandler<bool>)global::System.Delegate.Combine(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_CanSeekChanged, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          IFWPropertyChangedEventHandler<bool> refNewHandler = (IFWPropertyChangedEventHandler<bool>)global::System.Delegate.Combine(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_CanSeekChanged, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
       remove
       {
-        IFWPropertyChangedEventHandler<bool> slot = m_CanSeekChanged;
-        IFWPropertyChangedEventHandler<bool> slot2;
+        IFWPropertyChangedEventHandler<bool> refCurrentHandler = m_CanSeekChanged;
+        IFWPropertyChangedEventHandler<bool> refOldHandler;
         do {
-          slot2 = slot;
-          IFWPropertyChangedEventHandler<bool> value2 = (IFWPropertyChangedEventHandler<bool>)global::System.Delegate.Remove(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_CanSeekChanged, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          IFWPropertyChangedEventHandler<bool> refNewHandler = (IFWPropertyChangedEventHandler<bool>)global::System.Delegate.Remove(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_CanSeekChanged, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
     }
     protected void RaiseCanSeekChanged(bool refOldValue, bool refNewValue) {
@@ -415,25 +415,25 @@ namespace SellaNex.Assets.Medias.DomainComponents
     {
       add
       {
-        IFWPropertyChangedEventHandler<string> slot = m_TitleChanged;
-        IFWPropertyChangedEventHandler<string> slot2;
+        IFWPropertyChangedEventHandler<string> refCurrentHandler = m_TitleChanged;
+        IFWPropertyChangedEventHandler<string> refOldHandler;
         do {
-          slot2 = slot;
-          IFWPropertyChangedEventHandler<string> value2 = (IFWPropertyChangedEventHandler<string>)global::System.Delegate.Combine(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_TitleChanged, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          IFWPropertyChangedEventHandler<string> refNewHandler = (IFWPropertyChangedEventHandler<string>)global::System.Delegate.Combine(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_TitleChanged, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
       remove
       {
-        IFWPropertyChangedEventHandler<string> slot = m_TitleChanged;
-        IFWPropertyChangedEventHandler<string> slot2;
+        IFWPropertyChangedEventHandler<string> refCurrentHandler = m_TitleChanged;
+        IFWPropertyChangedEventHandler<string> refOldHandler;
         do {
-          slot2 = slot;
-          IFWPropertyChangedEventHandler<string> value2 = (IFWPropertyChangedEventHandler<string>)global::System.Delegate.Remove(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_TitleChanged, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          IFWPropertyChangedEventHandler<string> refNewHandler = (IFWPropertyChangedEventHandler<string>)global::System.Delegate.Remove(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_TitleChanged, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
     }
     protected void RaiseTitleChanged(string refOldValue, string refNewValue) {
@@ -752,25 +752,25 @@ namespace SellaNex.Assets.Medias.DomainComponents
     {
       add
       {
-        IFWPropertyChangedEventHandler<Uri> slot = m_ThumbnailChanged;
-        IFWPropertyChangedEventHandler<Uri> slot2;
+        IFWPropertyChangedEventHandler<Uri> refCurrentHandler = m_ThumbnailChanged;
+        IFWPropertyChangedEventHandler<Uri> refOldHandler;
         do {
-          slot2 = slot;
-          IFWPropertyChangedEventHandler<Uri> value2 = (IFWPropertyChangedEventHandler<Uri>)global::System.Delegate.Combine(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbnailChanged, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          IFWPropertyChangedEventHandler<Uri> refNewHandler = (IFWPropertyChangedEventHandler<Uri>)global::System.Delegate.Combine(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbnailChanged, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
       remove
       {
-        IFWPropertyChangedEventHandler<Uri> slot = m_ThumbnailChanged;
-        IFWPropertyChangedEventHandler<Uri> slot2;
+        IFWPropertyChangedEventHandler<Uri> refCurrentHandler = m_ThumbnailChanged;
+        IFWPropertyChangedEventHandler<Uri> refOldHandler;
         do {
-          slot2 = slot;
-          IFWPropertyChangedEventHandler<Uri> value2 = (IFWPropertyChangedEventHandler<Uri>)global::System.Delegate.Remove(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbnailChanged, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          IFWPropertyChangedEventHandler<Uri> refNewHandler = (IFWPropertyChangedEventHandler<Uri>)global::System.Delegate.Remove(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbnailChanged, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
     }
     protected void RaiseThumbnailChanged(Uri refOldValue, Uri refNewValue) {
@@ -857,25 +857,25 @@ namespace SellaNex.Assets.Medias.DomainComponents
     {
       add
       {
-        EventHandler<IFWThumbnailGenerationInfos> slot = m_ThumbnailCreated;
-        EventHandler<IFWThumbnailGenerationInfos> slot2;
+        EventHandler<IFWThumbnailGenerationInfos> refCurrentHandler = m_ThumbnailCreated;
+        EventHandler<IFWThumbnailGenerationInfos> refOldHandler;
         do {
-          slot2 = slot;
-          EventHandler<IFWThumbnailGenerationInfos> value2 = (EventHandler<IFWThumbnailGenerationInfos>)global::System.Delegate.Combine(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbnailCreated, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          EventHandler<IFWThumbnailGenerationInfos> refNewHandler = (EventHandler<IFWThumbnailGenerationInfos>)global::System.Delegate.Combine(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbnailCreated, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
       remove
       {
-        EventHandler<IFWThumbnailGenerationInfos> slot = m_ThumbnailCreated;
-        EventHandler<IFWThumbnailGenerationInfos> slot2;
+        EventHandler<IFWThumbnailGenerationInfos> refCurrentHandler = m_ThumbnailCreated;
+        EventHandler<IFWThumbnailGenerationInfos> refOldHandler;
         do {
-          slot2 = slot;
-          EventHandler<IFWThumbnailGenerationInfos> value2 = (EventHandler<IFWThumbnailGenerationInfos>)global::System.Delegate.Remove(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbnailCreated, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          EventHandler<IFWThumbnailGenerationInfos> refNewHandler = (EventHandler<IFWThumbnailGenerationInfos>)global::System.Delegate.Remove(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbnailCreated, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
     }
     protected void RaiseThumbnailCreated(IFWThumbnailGenerationInfos refArgument) {
@@ -892,25 +892,25 @@ namespace SellaNex.Assets.Medias.DomainComponents
     {
       add
       {
-        EventHandler<IFWThumbnailGenerationInfos> slot = m_ThumbnailFailed;
-        EventHandler<IFWThumbnailGenerationInfos> slot2;
+        EventHandler<IFWThumbnailGenerationInfos> refCurrentHandler = m_ThumbnailFailed;
+        EventHandler<IFWThumbnailGenerationInfos> refOldHandler;
         do {
-          slot2 = slot;
-          EventHandler<IFWThumbnailGenerationInfos> value2 = (EventHandler<IFWThumbnailGenerationInfos>)global::System.Delegate.Combine(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbnailFailed, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          EventHandler<IFWThumbnailGenerationInfos> refNewHandler = (EventHandler<IFWThumbnailGenerationInfos>)global::System.Delegate.Combine(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbnailFailed, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
       remove
       {
-        EventHandler<IFWThumbnailGenerationInfos> slot = m_ThumbnailFailed;
-        EventHandler<IFWThumbnailGenerationInfos> slot2;
+        EventHandler<IFWThumbnailGenerationInfos> refCurrentHandler = m_ThumbnailFailed;
+        EventHandler<IFWThumbnailGenerationInfos> refOldHandler;
         do {
-          slot2 = slot;
-          EventHandler<IFWThumbnailGenerationInfos> value2 = (EventHandler<IFWThumbnailGenerationInfos>)global::System.Delegate.Remove(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbnailFailed, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          EventHandler<IFWThumbnailGenerationInfos> refNewHandler = (EventHandler<IFWThumbnailGenerationInfos>)global::System.Delegate.Remove(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbnailFailed, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
     }
     protected void RaiseThumbnailFailed(IFWThumbnailGenerationInfos refArgument) {
@@ -924,25 +924,25 @@ namespace SellaNex.Assets.Medias.DomainComponents
     {
       add
       {
-        EventHandler slot = m_ThumbnailInvalidated;
-        EventHandler slot2;
+        EventHandler refCurrentHandler = m_ThumbnailInvalidated;
+        EventHandler refOldHandler;
         do {
-          slot2 = slot;
-          EventHandler value2 = (EventHandler)global::System.Delegate.Combine(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbnailInvalidated, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          EventHandler refNewHandler = (EventHandler)global::System.Delegate.Combine(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbnailInvalidated, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
       remove
       {
-        EventHandler slot = m_ThumbnailInvalidated;
-        EventHandler slot2;
+        EventHandler refCurrentHandler = m_ThumbnailInvalidated;
+        EventHandler refOldHandler;
         do {
-          slot2 = slot;
-          EventHandler value2 = (EventHandler)global::System.Delegate.Remove(slot2, value);
-          slot = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbnailInvalidated, value2, slot2);
+          refOldHandler = refCurrentHandler;
+          EventHandler refNewHandler = (EventHandler)global::System.Delegate.Remove(refOldHandler, value);
+          refCurrentHandler = global::System.Threading.Interlocked.CompareExchange(ref m_ThumbnailInvalidated, refNewHandler, refOldHandler);
         }
-        while (slot != slot2);
+        while (refCurrentHandler != refOldHandler);
       }
     }
     protected void RaiseThumbnailInvalidated() {
