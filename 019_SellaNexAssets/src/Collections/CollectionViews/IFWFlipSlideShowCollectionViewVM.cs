@@ -59,29 +59,29 @@ namespace SellaNex.Assets.Collections.CollectionViews
                 // Lock-free subscription: the combined delegate is published only if the field
                 // still holds the snapshot taken, otherwise the loop retries with the newer value,
                 // so concurrent adds are not lost.
-                IFWPropertyChangedEventHandler<bool> handler = this.IFWIsTapToFlipEnabledChangedEvent;
-                IFWPropertyChangedEventHandler<bool> handler2;
+                IFWPropertyChangedEventHandler<bool> refCurrentHandler = this.IFWIsTapToFlipEnabledChangedEvent;
+                IFWPropertyChangedEventHandler<bool> refOldHandler;
                 do
                 {
-                    handler2 = handler;
-                    IFWPropertyChangedEventHandler<bool> value2 = (IFWPropertyChangedEventHandler<bool>)System.Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.IFWIsTapToFlipEnabledChangedEvent, value2, handler2);
+                    refOldHandler = refCurrentHandler;
+                    IFWPropertyChangedEventHandler<bool> refNewHandler = (IFWPropertyChangedEventHandler<bool>)System.Delegate.Combine(refOldHandler, value);
+                    refCurrentHandler = System.Threading.Interlocked.CompareExchange(ref this.IFWIsTapToFlipEnabledChangedEvent, refNewHandler, refOldHandler);
                 }
-                while (handler != (object)handler2);
+                while (refCurrentHandler != (object)refOldHandler);
             }
             remove
             {
                 // Same compare-and-swap retry as add; removing a handler that is not subscribed
                 // leaves the list unchanged.
-                IFWPropertyChangedEventHandler<bool> handler = this.IFWIsTapToFlipEnabledChangedEvent;
-                IFWPropertyChangedEventHandler<bool> handler2;
+                IFWPropertyChangedEventHandler<bool> refCurrentHandler = this.IFWIsTapToFlipEnabledChangedEvent;
+                IFWPropertyChangedEventHandler<bool> refOldHandler;
                 do
                 {
-                    handler2 = handler;
-                    IFWPropertyChangedEventHandler<bool> value2 = (IFWPropertyChangedEventHandler<bool>)System.Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.IFWIsTapToFlipEnabledChangedEvent, value2, handler2);
+                    refOldHandler = refCurrentHandler;
+                    IFWPropertyChangedEventHandler<bool> refNewHandler = (IFWPropertyChangedEventHandler<bool>)System.Delegate.Remove(refOldHandler, value);
+                    refCurrentHandler = System.Threading.Interlocked.CompareExchange(ref this.IFWIsTapToFlipEnabledChangedEvent, refNewHandler, refOldHandler);
                 }
-                while (handler != (object)handler2);
+                while (refCurrentHandler != (object)refOldHandler);
             }
         }
 
