@@ -189,14 +189,14 @@ namespace SellaNex.Common
                 else if (matches.Count > 1)
                 {
                     matches = IFWMapCoordinates.FullCoordinatesDMSRegex.Matches(value);
-                    foreach (Match match2 in matches)
+                    foreach (Match coordinatesMatch in matches)
                     {
-                        if (match2.Success)
+                        if (coordinatesMatch.Success)
                         {
-                            Match match3 = IFWMapCoordinates.DMSCoordinatesRegex.Match(match2.Groups["latitude"].Value);
-                            if (match3.Success)
+                            Match latMatch = IFWMapCoordinates.DMSCoordinatesRegex.Match(coordinatesMatch.Groups["latitude"].Value);
+                            if (latMatch.Success)
                             {
-                                match = match3;
+                                match = latMatch;
                             }
                         }
                     }
@@ -293,14 +293,14 @@ namespace SellaNex.Common
                 else if (matches.Count > 1)
                 {
                     matches = IFWMapCoordinates.FullCoordinatesDecimalRegex.Matches(value);
-                    foreach (Match match2 in matches)
+                    foreach (Match coordinatesMatch in matches)
                     {
-                        if (match2.Success)
+                        if (coordinatesMatch.Success)
                         {
-                            Match match3 = IFWMapCoordinates.DecimalCoordinatesRegex.Match(match2.Groups["latitude"].Value);
-                            if (match3.Success)
+                            Match latMatch = IFWMapCoordinates.DecimalCoordinatesRegex.Match(coordinatesMatch.Groups["latitude"].Value);
+                            if (latMatch.Success)
                             {
-                                match = match3;
+                                match = latMatch;
                             }
                         }
                     }
@@ -329,9 +329,9 @@ namespace SellaNex.Common
                 // read as millionths through the plain-number path: "48856612 2352222" gives
                 // 48.856612.
                 matches = IFWMapCoordinates.FullCoordinatesE6Regex.Matches(value);
-                foreach (Match match2 in matches)
+                foreach (Match coordinatesMatch in matches)
                 {
-                    if (match2.Success && TryParse(match2.Groups["latitude"].Value, out latitude))
+                    if (coordinatesMatch.Success && TryParse(coordinatesMatch.Groups["latitude"].Value, out latitude))
                     {
                         return true;
                     }
