@@ -212,7 +212,7 @@ namespace SellaNex.Common
                                 unsignedDecimalStyles))
                         {
                             double result = db;
-                            double temp = 0;
+                            double totalSeconds = 0;
                             string min = match.Groups["minutes"].Value.Replace(',', '.');
                             if (
                                 IFWMathHelper.TryConvertToDouble(min, out db, CultureInfo.InvariantCulture,
@@ -222,7 +222,7 @@ namespace SellaNex.Common
                             {
                                 // Minutes are converted to seconds, so minutes and seconds are
                                 // divided by 3600 together.
-                                temp += (db*60);
+                                totalSeconds += (db*60);
                             }
 
                             string sec = match.Groups["seconds"].Value.Replace(',', '.');
@@ -232,12 +232,12 @@ namespace SellaNex.Common
                                 IFWMathHelper.TryConvertToDouble(sec, out db, CultureInfo.CurrentCulture,
                                 unsignedDecimalStyles))
                             {
-                                temp += db;
+                                totalSeconds += db;
                             }
 
                             // For example, 2° 30' 36" gives 2 + (1800 + 36) / 3600 = 2.51. The
                             // result is rounded to 6 decimals, the same precision as the E6 form.
-                            result += (temp/3600);
+                            result += (totalSeconds/3600);
                             result = Math.Round(result, 6);
 
                             // An explicit sign wins over a leading letter, and a leading letter
