@@ -237,11 +237,11 @@ namespace SellaNex.Common
             // B = 178
             // 9A	38	0C	B2   9A380CB2
 
-            var b = BitConverter.ToString(parts);
+            var hex = BitConverter.ToString(parts);
             // BitConverter gives "9A-38-0C-B2"; taking out the dashes gives "9A380CB2".
-            b = b.Replace("-", string.Empty);
+            hex = hex.Replace("-", string.Empty);
 
-            return "#" + b;
+            return "#" + hex;
         }
 
         /// <summary>
