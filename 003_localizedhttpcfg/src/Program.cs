@@ -12,24 +12,24 @@ namespace localizedhttpcfg
             // the system's language, so netsh accepts it on localized Windows.
             SecurityIdentifier everyone = new System.Security.Principal.SecurityIdentifier("S-1-1-0");
             IdentityReference translate = everyone.Translate(typeof(NTAccount));
-            string[] args2 = Environment.GetCommandLineArgs();
-            if (args2.Length > 1)
+            string[] commandLineArgs = Environment.GetCommandLineArgs();
+            if (commandLineArgs.Length > 1)
             {
                 //プロセスのウィンドウスタイルを非表示に
-                for (int i = 1; i < args2.Length; i++)
+                for (int i = 1; i < commandLineArgs.Length; i++)
                 {
                     // Arguments containing a quote or ending in a backslash are skipped, since
                     // either would break the quoting of the netsh command line.
-                    if (args2[i].IndexOf('"') >= 0 || args2[i].EndsWith("\\"))
+                    if (commandLineArgs[i].IndexOf('"') >= 0 || commandLineArgs[i].EndsWith("\\"))
                     {
                         continue;
                     }
-                    string wa = "http add urlacl url=\"" + args2[i] + "\" user=\"" +
+                    string netshArguments = "http add urlacl url=\"" + commandLineArgs[i] + "\" user=\"" +
                         translate.ToString() + "\"";
                     Process pro = new Process();
                     pro.EnableRaisingEvents = false;
                     pro.StartInfo.FileName = "netsh";
-                    pro.StartInfo.Arguments = wa;
+                    pro.StartInfo.Arguments = netshArguments;
                     pro.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     pro.StartInfo.CreateNoWindow = true;
                     pro.Start();
