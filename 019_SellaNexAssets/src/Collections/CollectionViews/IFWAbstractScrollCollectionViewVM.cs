@@ -144,8 +144,8 @@ namespace SellaNex.Assets.Collections.CollectionViews
         {
             if (Collection != null && Collection.ChildrenVisuals != null)
             {
-                List<IFWContainableVisualVM> tmp = Collection.ChildrenVisuals.ToList();
-                foreach (IFWContainableVisualVM tmpVisual in tmp)
+                List<IFWContainableVisualVM> lstChildrenSnapshot = Collection.ChildrenVisuals.ToList();
+                foreach (IFWContainableVisualVM tmpVisual in lstChildrenSnapshot)
                 {
                     var tmpCont = tmpVisual.ContainerInterface;
                     if (tmpCont != null)
@@ -198,8 +198,8 @@ namespace SellaNex.Assets.Collections.CollectionViews
         {
             if (Collection != null && Collection.ChildrenVisuals != null)
             {
-                List<IFWContainableVisualVM> tmp = Collection.ChildrenVisuals.ToList();
-                foreach (IFWContainableVisualVM tmpVisual in tmp)
+                List<IFWContainableVisualVM> lstChildrenSnapshot = Collection.ChildrenVisuals.ToList();
+                foreach (IFWContainableVisualVM tmpVisual in lstChildrenSnapshot)
                 {
                     var tmpCont = tmpVisual.ContainerInterface;
                     if (tmpCont != null)
