@@ -26,11 +26,11 @@ namespace SellaNex.Assets.Activities.AssetViews
         /// <summary>
         /// Button released state image URI
         /// </summary>
-        protected Uri m_strReleasedImage;
+        protected Uri m_refReleasedImage;
         /// <summary>
         /// Button pressed state image URI
         /// </summary>
-        protected Uri m_strPressedImage;
+        protected Uri m_refPressedImage;
 
         #endregion
 
@@ -59,18 +59,18 @@ namespace SellaNex.Assets.Activities.AssetViews
         [IFWComposer(DisplayedName = "Released image", Category = "Image", IsBrowsable = true, Role = IFWComposerResourceRole.Image)]
         public Uri ReleasedImage
         {
-            get { return m_strReleasedImage; }
+            get { return m_refReleasedImage; }
             set
             {
                  
-                Uri oldvalue = m_strReleasedImage;
+                Uri oldvalue = m_refReleasedImage;
                 // Uri uses value equality for ==, so assigning an equal URI from a new instance
                 // does not raise a change.
-                if(m_strReleasedImage != value)
+                if(m_refReleasedImage != value)
                 {
-                    m_strReleasedImage = value;
+                    m_refReleasedImage = value;
                     NotifyPropertyChanged("ReleasedImage");
-                RaiseReleasedImageChanged(oldvalue, m_strReleasedImage);
+                RaiseReleasedImageChanged(oldvalue, m_refReleasedImage);
                 }
             }
         }
@@ -101,17 +101,17 @@ namespace SellaNex.Assets.Activities.AssetViews
         [IFWComposer(DisplayedName = "Pressed image", Category = "Image", IsBrowsable = true, Role = IFWComposerResourceRole.Image)]
         public Uri PressedImage
         {
-            get { return m_strPressedImage; }
+            get { return m_refPressedImage; }
             set
             {
                  
-                Uri oldvalue = m_strPressedImage;
+                Uri oldvalue = m_refPressedImage;
                 // Same equality rule as ReleasedImage: only a different URI triggers notification.
-                if(m_strPressedImage != value)
+                if(m_refPressedImage != value)
                 {
-                    m_strPressedImage = value;
+                    m_refPressedImage = value;
                     NotifyPropertyChanged("PressedImage");
-                RaisePressedImageChanged(oldvalue, m_strPressedImage);
+                RaisePressedImageChanged(oldvalue, m_refPressedImage);
                 }
             }
         }
