@@ -79,7 +79,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
         /// <summary>
         ///   Storage variable for the 'BackgroundImage' property.
         /// </summary>
-        protected Uri m_strBackgroundImage = null;
+        protected Uri m_refBackgroundImage = null;
         #endregion Background Image
 
         #region Show Background Image
@@ -630,24 +630,24 @@ namespace SellaNex.Assets.Collections.CollectionViews
         [IFWViewModelInterfaceProperty]
         public Uri BackgroundImage
         {
-            get { return m_strBackgroundImage; }
+            get { return m_refBackgroundImage; }
             set
             {
-                Uri refOldValue = this.m_strBackgroundImage;
+                Uri refOldValue = this.m_refBackgroundImage;
                 // Uri's inequality operator compares by value rather than by reference. A
                 // separately built Uri equal to the current one raises nothing, and so does null
                 // assigned over null. Going from null to an image or back does raise the
                 // notifications.
-                if (this.m_strBackgroundImage != value)
+                if (this.m_refBackgroundImage != value)
                 {
                     // Unlike the other properties, this one has no change hook, so subclasses can
                     // react only through the notifications.
-                    this.m_strBackgroundImage = value;
+                    this.m_refBackgroundImage = value;
                     NotifyPropertyChanged("BackgroundImage");
 
                     // The general notification fires before the typed event, matching the other
                     // setters.
-                    RaiseBackgroundImageChanged(refOldValue, this.m_strBackgroundImage);
+                    RaiseBackgroundImageChanged(refOldValue, this.m_refBackgroundImage);
                 }
             }
         }
