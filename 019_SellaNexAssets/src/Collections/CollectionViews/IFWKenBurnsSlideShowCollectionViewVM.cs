@@ -1039,7 +1039,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
 
         #region Graphic properties
 
-        #region ControlsXXXXX
+        #region Controls style
 
         /// <summary>
         /// This property does nothing in SlideShow
@@ -1090,7 +1090,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
             get { return base.ControlsOutlineColor; }
             set { base.ControlsOutlineColor = value; }
         }
-        #endregion ControlsXXXXX
+        #endregion Controls style
 
         #region BackgroundColorString
         /// <summary>
