@@ -25,8 +25,8 @@ namespace SellaNex.Assets.Medias.AssetViews
     public class IFWDefaultTextViewVM : IFWAssetViewVM<IIFWTextContract>
     {
         /// <summary>
-        /// Lower bound of the font size interval. The validation below compares against the literal
-        /// 1, so this constant only appears in the log message.
+        /// Lower bound of the font size interval, enforced by the range attributes and
+        /// ValidateFontSizeChange.
         /// </summary>
         private const int c_dFONTSIZE_MINIMUM = 1;
 
@@ -98,7 +98,7 @@ namespace SellaNex.Assets.Medias.AssetViews
 
         [IFWViewModelInterfaceProperty]
         [IFWComposer(DisplayedName = "Font size", IsBrowsable = true, Category = "Text")]
-        [IFWComposerRangeConstraint(Min = 1d, Max = 1638d, Precision = 1d)]
+        [IFWComposerRangeConstraint(Min = c_dFONTSIZE_MINIMUM, Max = c_dFONTSIZE_MAXIMUM, Precision = 1d)]
         public int FontSize
         {
             get
@@ -133,18 +133,15 @@ namespace SellaNex.Assets.Medias.AssetViews
         protected virtual bool ValidateFontSizeChange(double refOldValue, double refRequestedValue)
         {
             // This logs the rejection only. The value that decides the outcome comes from the
-            // return below, so both tests must keep the same bounds.
-            if (refRequestedValue < 1 || refRequestedValue > 1638)
+            // return below.
+            if (refRequestedValue < c_dFONTSIZE_MINIMUM || refRequestedValue > c_dFONTSIZE_MAXIMUM)
             {
-                // The message is built from the constants, but the test uses literals. A change to
-                // one bound must be made in the constants, in these literals and in both
-                // IFWComposerRangeConstraint attributes so that they stay in agreement.
                 IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font size is not within the interval [" + c_dFONTSIZE_MINIMUM + "," + c_dFONTSIZE_MAXIMUM + "]", IFWLogPriority.Medium);
             }
             // The interval is inclusive at both ends, and the check runs on doubles, so the int
             // argument is compared without truncation. 1 and 1638 pass, while 0 and 1639 are
             // logged and refused.
-            return ((refRequestedValue >= 1) && (refRequestedValue <= 1638));
+            return ((refRequestedValue >= c_dFONTSIZE_MINIMUM) && (refRequestedValue <= c_dFONTSIZE_MAXIMUM));
         }
 
         protected IFWTypeface m_refFont = IFWFontHelper.DefaultTypeface;
@@ -570,7 +567,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         [IFWViewModelInterfaceMethod(Description = "Change the size of the text.")]
         [IFWComposer(Category = "Text", SubCategory = "Font", Family = " ", DisplayedName = "Set font size", Description = "Change the size of the text.", IsBrowsable = true)]
         [IFWComposerAnimatedAction(ImpactedProperties = new string[] { "FontSize" })]
-        public void SetFontSize([IFWViewModelInterfaceMethodArgument(Description = "Font size", DefaultValue = 12), IFWComposer(DisplayedName = "Font size"), IFWComposerRangeConstraint(Min = 1d, Max = 1638d, Precision = 1d)] int value,
+        public void SetFontSize([IFWViewModelInterfaceMethodArgument(Description = "Font size", DefaultValue = 12), IFWComposer(DisplayedName = "Font size"), IFWComposerRangeConstraint(Min = c_dFONTSIZE_MINIMUM, Max = c_dFONTSIZE_MAXIMUM, Precision = 1d)] int value,
                                 [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d), IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration), IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
                                 [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear), IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening), IFWComposer(DisplayedName = "Tweening type")] IFWTweeningTypes eTweeningTypes,
                                 [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1), IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount), IFWComposer(DisplayedName = "Running count")] long nRunningCount,
