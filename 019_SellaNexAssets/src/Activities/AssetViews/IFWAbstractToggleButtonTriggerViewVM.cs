@@ -147,7 +147,7 @@ namespace SellaNex.Assets.Activities.AssetViews
 	    /// Get/Set the font size.
 	    /// The property is limited to [1,1638] without specifying the unit.
 	    /// </summary>
-	    [IFWComposerRangeConstraint(Min = 1, Max = 1638, Precision = 1)]
+	    [IFWComposerRangeConstraint(Min = c_dFONTSIZE_MINIMUM, Max = c_dFONTSIZE_MAXIMUM, Precision = 1)]
 	    [IFWViewModelInterfaceProperty]
         [IFWComposer(DisplayedName = "Font size", IsBrowsable = true, Category = "Text")]
 	    public int FontSize

@@ -1235,7 +1235,7 @@ namespace SellaNex.Assets.AssetViews.Medias
 		[IFWComposerAnimatedAction(ImpactedProperties=new string[]{"Volume"})]
 		[IFWComposer(Category="YouTube", SubCategory=" ", Family=" ", DisplayedName = "Set volume", Description = "Set volume of the video.", IsBrowsable = true)]
 		public void SetVolume(
-			[IFWComposerRangeConstraint(Min = 0d, Max = 1d, Precision = 0.1)]
+			[IFWComposerRangeConstraint(Min = c_dVOLUME_MINIMUM, Max = c_dVOLUME_MAXIMUM, Precision = 0.1)]
 			[IFWComposer(DisplayedName = "Volume")]
 			[IFWViewModelInterfaceMethodArgument(Description="Volume of the video", DefaultValue=0d)]
 			double dVolume,

@@ -691,7 +691,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// Gets or sets the current volume level of the video.
         /// </summary>
         /// <value>The current volume level of the video.</value>
-        [IFWComposerRangeConstraint(Min = 0.0, Max = 1.0, Precision = 0.1)]
+        [IFWComposerRangeConstraint(Min = c_dVOLUME_MINIMUM, Max = c_dVOLUME_MAXIMUM, Precision = 0.1)]
         [IFWViewModelInterfaceProperty]
         [IFWComposer(DisplayedName = "Volume", IsBrowsable = true, Category = "Video")]
         public virtual double Volume
