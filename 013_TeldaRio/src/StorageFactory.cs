@@ -45,11 +45,11 @@ namespace TeldaRio
                         // paths resolve against the provider's own folder. The previous folder is
                         // put back after construction, or when loading or construction fails.
                         System.IO.Directory.SetCurrentDirectory(path);
-                        var _LoadedAssembly = Assembly.LoadFile(filePath);
+                        var loadedAssembly = Assembly.LoadFile(filePath);
                         
                         // Takes the first exported type that implements IStorageProvider. The
                         // result is null if the library exports none.
-                        loadedType = _LoadedAssembly.GetExportedTypes().Where(exType => typeof(IStorageProvider).IsAssignableFrom(exType)).FirstOrDefault();
+                        loadedType = loadedAssembly.GetExportedTypes().Where(exType => typeof(IStorageProvider).IsAssignableFrom(exType)).FirstOrDefault();
                         // The type is cached before construction. If the constructor below throws,
                         // the error is logged and execution falls through to construct it again
                         // outside this block.
@@ -103,8 +103,8 @@ namespace TeldaRio
                         // Unlike the method above, the current folder here is the assembly folder,
                         // and it is restored before the provider is constructed.
                         System.IO.Directory.SetCurrentDirectory(directory);
-                        var _LoadedAssembly = Assembly.LoadFile(filePath);
-                        loadedType = _LoadedAssembly.GetExportedTypes().Where(exType => typeof(IStorageProvider).IsAssignableFrom(exType)).FirstOrDefault();
+                        var loadedAssembly = Assembly.LoadFile(filePath);
+                        loadedType = loadedAssembly.GetExportedTypes().Where(exType => typeof(IStorageProvider).IsAssignableFrom(exType)).FirstOrDefault();
                         // Only the type is cached here; every call builds a new provider instance.
                         LoadedTypes.Add(type, loadedType);
                         System.IO.Directory.SetCurrentDirectory(prevDir);
