@@ -793,7 +793,7 @@ namespace Scene.Plugin.Composer
           IComposerDesignLibrary refDesignLibrary = ServicesLocator.Resolve<IPlayerPerspectiveProviderService>().PlayerPerspectiveProvider.DesignLibrary;
 
           // for each layer
-          foreach ( LayerModel aryLayerModel in (  refDesignSpace .Model as SpaceModel ).Layers )
+          foreach ( LayerModel aryLayerModel in ( refDesignSpace.Model as SpaceModel ).Layers )
           {
             DesignLocalCollectionVM refLocalCollectionVM = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite( aryLayerModel, "SPACE" ) as DesignLocalCollectionVM;
             if ( refLocalCollectionVM != null )
@@ -1092,9 +1092,9 @@ namespace Scene.Plugin.Composer
         EditedManipulationManager.IsAdornerVisible = true;
       }
 
-      else if ( refManager != null && CurrentSelection.Count() == 1 &&  CurrentSelection.First() .Model is CollectionModel &&  CurrentSelection.First() .Model.IsTreeAncestorOf( refManager.Model ) )
+      else if ( refManager != null && CurrentSelection.Count() == 1 && CurrentSelection.First().Model is CollectionModel && CurrentSelection.First().Model.IsTreeAncestorOf( refManager.Model ) )
       {
-        CollectionModel refCollectionModel =  CurrentSelection.First() .Model as CollectionModel;
+        CollectionModel refCollectionModel = CurrentSelection.First().Model as CollectionModel;
 
         // select ancestor manager and show manager's adorner
         SelectedManipulators.Clear();
@@ -1115,7 +1115,7 @@ namespace Scene.Plugin.Composer
         {
           if ( refVisual is DesignLocalContainableVisualVM )
           {
-            ContainableVisualModel refModel =  refVisual .Model as ContainableVisualModel;
+            ContainableVisualModel refModel = refVisual.Model as ContainableVisualModel;
 
             if ( mapSelectedManipulator.ContainsKey( refModel ) )
             {

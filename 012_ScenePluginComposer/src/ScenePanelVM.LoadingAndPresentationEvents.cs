@@ -94,7 +94,7 @@ namespace Scene.Plugin.Composer
 				// still owns them.
 				if (PreviewWindowServicesLocator.HasService<IIFWTasksSchedulerService>())
 				{
-                    PreviewWindowServicesLocator.Resolve<IIFWTasksSchedulerService>().Dispose();
+					PreviewWindowServicesLocator.Resolve<IIFWTasksSchedulerService>().Dispose();
 					PreviewWindowServicesLocator.Remove<IIFWTasksSchedulerService>();
 				}
 
@@ -106,7 +106,7 @@ namespace Scene.Plugin.Composer
 
 				if (PreviewWindowServicesLocator.HasService<IIFWConvertersService>())
 				{
-                    PreviewWindowServicesLocator.Resolve<IIFWConvertersService>().Dispose();
+					PreviewWindowServicesLocator.Resolve<IIFWConvertersService>().Dispose();
 					PreviewWindowServicesLocator.Remove<IIFWConvertersService>();
 				}
 				
@@ -131,7 +131,7 @@ namespace Scene.Plugin.Composer
 
 				if (PreviewWindowServicesLocator.HasService<IIFWInvokationService>())
 				{
-                    PreviewWindowServicesLocator.Resolve<IIFWInvokationService>().Dispose();
+					PreviewWindowServicesLocator.Resolve<IIFWInvokationService>().Dispose();
 					PreviewWindowServicesLocator.Remove<IIFWInvokationService>();
 				}
 

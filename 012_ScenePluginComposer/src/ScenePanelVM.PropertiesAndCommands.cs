@@ -935,7 +935,7 @@ namespace Scene.Plugin.Composer
                 IFWDelegateCommand addSequenceCommand = extensionCommandService.GetCommand("ADD_SEQUENCE_COMMAND");
                 if (addSequenceCommand != null)
                 {
-                    addSequenceCommand.Execute(null);
+					addSequenceCommand.Execute(null);
 				}
 			}
         }

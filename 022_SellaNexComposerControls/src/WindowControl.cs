@@ -27,7 +27,7 @@ namespace SellaNex.Composer.Controls
 		public static readonly DependencyProperty ShowingProperty = DependencyProperty.Register("Showing",
 				typeof(Boolean), typeof(WindowControl),
 				new FrameworkPropertyMetadata(
-                    false,
+					false,
 					ShowingPropertyChangedCallback,
 					CoerceShowing));
 

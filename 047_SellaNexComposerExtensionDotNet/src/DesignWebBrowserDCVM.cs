@@ -36,7 +36,7 @@ namespace SellaNex.Composer.Extension.DotNet
             // Declares HomePage by hand so it can use the URI editor. HomePage is also listed in
             // DeclareIgnoredGeneratedProperties, which keeps the panel from showing it twice.
             return new List<DesignPropertyDefinitionVM> {
-                new DesignModelPropertyDefinitionVM(ServicesLocator, Part, (refCompositeDefinition.GetWrapperPropertyInfos(Part, "HomePage"))) { ExplicitEditorType = typeof(UriPropertyEditor)} };
+				new DesignModelPropertyDefinitionVM(ServicesLocator, Part, (refCompositeDefinition.GetWrapperPropertyInfos(Part, "HomePage"))) { ExplicitEditorType = typeof(UriPropertyEditor)} };
         }
 
         public override List<DesignActionDefinitionVM> DeclareCustomAction(DesignCompositeDefinitionVM refCompositeDefinition)

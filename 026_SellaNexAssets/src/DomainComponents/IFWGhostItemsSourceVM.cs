@@ -113,7 +113,7 @@ namespace SellaNex.Assets.DomainComponents
             // branch drops that same reference when it releases the ghost.
             m_lstGhosts.Add(__ghostItemVM);
 
-                        __ghostItemVM.AddReference("GHOST");
+            __ghostItemVM.AddReference("GHOST");
           }
         }
         else
@@ -125,7 +125,7 @@ namespace SellaNex.Assets.DomainComponents
               IIFWContract __ghostItemVM = m_lstGhosts.Last();
               m_lstGhosts.Remove(__ghostItemVM);
 
-                        __ghostItemVM.RemoveReference("GHOST");//Releasing the ghost 
+              __ghostItemVM.RemoveReference("GHOST");//Releasing the ghost 
           }
         }
       }

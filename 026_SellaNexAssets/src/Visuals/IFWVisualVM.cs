@@ -71,12 +71,12 @@ namespace SellaNex.Assets.Visuals
 				// The parent link is cleared before the reference is released, so a view freed by
 				// RemoveReference does not keep pointing back at this visual.
 				refOldView.ParentVisual = null;
-                refOldView.RemoveReference();
+				refOldView.RemoveReference();
 			}
 
 			if (refNewView != null)
 			{
-                refNewView.AddReference();
+				refNewView.AddReference();
 				refNewView.ParentVisual = this;
 				BindToPart(IFWCompositePartTypes.Visual, refNewView);
 				if (this.Templates != null && refNewView is IIFWTemplatableChild)
@@ -260,12 +260,12 @@ namespace SellaNex.Assets.Visuals
 							refVisualChild.Templates.RemoveTemplates(refOldValue);
 					}
 				}
-                refOldValue.RemoveReference();
+				refOldValue.RemoveReference();
 			}
 
 			if (refNewValue != null)
 			{
-                refNewValue.AddReference();
+				refNewValue.AddReference();
 				refNewValue.TemplateAdded += this.OnTemplatesItemAdded;
 				refNewValue.TemplateRemoved += this.OnTemplatesItemRemoved;
 				refNewValue.ApplyRequested += OnTemplatesCollectionApplyRequested;

@@ -46,7 +46,7 @@ namespace SellaNex.Composer.View.Behaviors
       // Cancelling the named task first stops a delayed show from reopening the tooltip after the
       // hide command runs.
       IFWNamedTask.CancelNamedTask("ShowToolbarTooltip");
-            _toolbar.HideTooltipCommand.Execute(null);
+      _toolbar.HideTooltipCommand.Execute(null);
     }
 
     private void OnAssociatedObjectPreviewMouseDown(object sender, MouseButtonEventArgs mouseButtonEventArgs)

@@ -60,7 +60,7 @@ namespace SellaNex.Composer.Common.Impactors
 
 				// Update to default value
 				UpdateControlsStyleDependencies();
-
+				
                 UseExperienceStyleProperty.RemoveReference("CPEI_I");
 			}
 			#endregion Properties

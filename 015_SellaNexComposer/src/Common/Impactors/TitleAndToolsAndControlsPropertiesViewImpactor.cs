@@ -44,7 +44,7 @@ namespace SellaNex.Composer.Common.Impactors
 				// Update to default value
 				UpdateControlsStyleDependencies();
 
-                UseExperienceStyleForControlsProperty.RemoveReference("TATACPEI_I");
+				UseExperienceStyleForControlsProperty.RemoveReference("TATACPEI_I");
 			}
 			#endregion Controls_General
 		}

@@ -40,7 +40,7 @@ public class TitleAndToolsPropertiesViewImpactor : TitlePropertiesViewImpactor
 				// Update to default value
 				UpdateToolButtonsStyleDependencies();
 
-                UseExperienceStyleForToolsProperty.RemoveReference("TATPEI_I");
+				UseExperienceStyleForToolsProperty.RemoveReference("TATPEI_I");
 			}
 			#endregion Tools
 		}

@@ -107,16 +107,16 @@ namespace SellaNex.Composer.Common.PlayerModelControllers
                         // The nested controller is fully built before being added, so the
                         // collection receives an instance id that already holds its properties.
                         m_refNestedController = new AssetPlayerModelController( m_refModelController, visual as Presentation.Model.Visuals.AssetModel );
-                         m_refNestedController .SynchronizePlayerModel( );
+                        m_refNestedController.SynchronizePlayerModel( );
                     }
                     else if ( visual is Presentation.Model.Visuals.CollectionModel )
                     {
                         m_refNestedController = new CollectionPlayerModelController( m_refModelController, visual as Presentation.Model.Visuals.CollectionModel );
-                         m_refNestedController .SynchronizePlayerModel( );
+                        m_refNestedController.SynchronizePlayerModel( );
                     }
                     // Visuals that are neither asset nor collection leave the nested controller
                     // null, and this line then throws.
-                    m_refModelController.AddToCollection(  m_refNestedController .ModelInstanceId, m_refOwnerModelInstanceId, index );
+                    m_refModelController.AddToCollection( m_refNestedController.ModelInstanceId, m_refOwnerModelInstanceId, index );
                 }
             }
         }

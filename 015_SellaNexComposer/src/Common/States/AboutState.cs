@@ -83,13 +83,13 @@ namespace SellaNex.Composer.Common.States
 			{
 				refOldValue.CancelEvent -= OnAboutDialogExit;
 				refOldValue.SubmitEvent -= OnAboutDialogExit;
-                refOldValue.RemoveReference();
+				refOldValue.RemoveReference();
 			}
 			// The reference is taken before subscribing, so the dialog is held for as long as its
 			// events can reach this state.
 			if (refNewValue != null)
 			{
-                refNewValue.AddReference();
+				refNewValue.AddReference();
 				refNewValue.CancelEvent += OnAboutDialogExit;
 				refNewValue.SubmitEvent += OnAboutDialogExit;
 			}
