@@ -104,7 +104,7 @@ namespace SellaNex.Presentation.Views
       set
       {
         // Unlike the setters guarded by a Validate hook, this one has no equality check. Assigning
-        // the current value still runs HandleShowAnnotateButtonChanged, NotifyPropertyChanged and
+        // the current value still runs HandleShowDrawingToolsChanged, NotifyPropertyChanged and
         // ShowDrawingToolsChanged, with old and new values equal.
         bool l_refOldValue = m_refShowDrawingTools;
         m_refShowDrawingTools = value;
@@ -112,10 +112,10 @@ namespace SellaNex.Presentation.Views
         // The hook runs after the field is assigned and before any listener is told. An override
         // therefore sees the new value in m_refShowDrawingTools, and whatever it changes is
         // already in place when bound views and ShowDrawingToolsChanged subscribers react.
-        HandleShowAnnotateButtonChanged(l_refOldValue, m_refShowDrawingTools);
+        HandleShowDrawingToolsChanged(l_refOldValue, m_refShowDrawingTools);
 
         NotifyPropertyChanged("ShowDrawingTools");
-        RaiseShowAnnotateButtonChanged(l_refOldValue, m_refShowDrawingTools);
+        RaiseShowDrawingToolsChanged(l_refOldValue, m_refShowDrawingTools);
       }
     }
 
@@ -125,10 +125,9 @@ namespace SellaNex.Presentation.Views
     public event IFWPropertyChangedEventHandler<bool>           ShowDrawingToolsChanged;
 
     /// <summary>
-    /// Despite its name, this raises ShowDrawingToolsChanged, and the ShowDrawingTools setter calls
-    /// it after NotifyPropertyChanged.
+    /// The ShowDrawingTools setter calls this after NotifyPropertyChanged.
     /// </summary>
-    protected void RaiseShowAnnotateButtonChanged(bool refOldValue, bool refNewValue)
+    protected void RaiseShowDrawingToolsChanged(bool refOldValue, bool refNewValue)
     {
       if (ShowDrawingToolsChanged != null)
       {
@@ -141,7 +140,7 @@ namespace SellaNex.Presentation.Views
       \param[in] refOldValue ShowDrawingTools's value before set.
       \param[in] refNewValue ShowDrawingTools's value after set.
     */
-    protected virtual void HandleShowAnnotateButtonChanged(bool refOldValue, bool refNewValue)
+    protected virtual void HandleShowDrawingToolsChanged(bool refOldValue, bool refNewValue)
     {
     }
 

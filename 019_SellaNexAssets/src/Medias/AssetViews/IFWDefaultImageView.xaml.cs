@@ -189,23 +189,21 @@ namespace SellaNex.Assets.Medias.AssetViews
 
                 m_refShowDrawingTools = value;
 
-                // The handler and the raise method keep the older annotate button names but act on
-                // ShowDrawingTools.
-                this.HandleShowAnnotateButtonChanged(refOldValue, m_refShowDrawingTools);
+                this.HandleShowDrawingToolsChanged(refOldValue, m_refShowDrawingTools);
 
                 this.NotifyPropertyChanged("ShowDrawingTools");
-                this.RaiseShowAnnotateButtonChanged(refOldValue, m_refShowDrawingTools);
+                this.RaiseShowDrawingToolsChanged(refOldValue, m_refShowDrawingTools);
             }
         }
         public event IFWPropertyChangedEventHandler<bool> ShowDrawingToolsChanged;
-        protected void RaiseShowAnnotateButtonChanged(bool refOldValue, bool refNewValue)
+        protected void RaiseShowDrawingToolsChanged(bool refOldValue, bool refNewValue)
         {
             if (this.ShowDrawingToolsChanged != null)
             {
                 this.ShowDrawingToolsChanged(this, new IFWPropertyChangedEventArgs<bool>(refOldValue, refNewValue));
             }
         }
-        protected virtual void HandleShowAnnotateButtonChanged(bool refOldValue, bool refNewValue) { }
+        protected virtual void HandleShowDrawingToolsChanged(bool refOldValue, bool refNewValue) { }
         /// <summary>
         /// Indicates the colors that are available.
         /// </summary>

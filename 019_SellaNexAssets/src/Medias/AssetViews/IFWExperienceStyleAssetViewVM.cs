@@ -1419,17 +1419,14 @@ namespace SellaNex.Assets.Medias.AssetViews
 
                 // Subclasses react to the new visibility through this hook. It runs before the
                 // notifications, matching the order used by the other setters.
-                this.HandleShowAnnotateButtonChanged(refOldValue, m_refShowDrawingTools);
+                this.HandleShowDrawingToolsChanged(refOldValue, m_refShowDrawingTools);
 
                 this.NotifyPropertyChanged("ShowDrawingTools");
-                this.RaiseShowAnnotateButtonChanged(refOldValue, m_refShowDrawingTools);
+                this.RaiseShowDrawingToolsChanged(refOldValue, m_refShowDrawingTools);
             }
         }
         public event ViewModel.IFWPropertyChangedEventHandler<bool> ShowDrawingToolsChanged;
-        /// <summary>
-        /// This method raises ShowDrawingToolsChanged despite its name.
-        /// </summary>
-        protected void RaiseShowAnnotateButtonChanged(bool refOldValue, bool refNewValue)
+        protected void RaiseShowDrawingToolsChanged(bool refOldValue, bool refNewValue)
         {
             if (this.ShowDrawingToolsChanged != null)
             {
@@ -1440,7 +1437,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// The default does nothing. Overrides run inside the setter on every assignment, including
         /// repeated values.
         /// </summary>
-        protected virtual void HandleShowAnnotateButtonChanged(bool refOldValue, bool refNewValue)
+        protected virtual void HandleShowDrawingToolsChanged(bool refOldValue, bool refNewValue)
         {
 
         }
