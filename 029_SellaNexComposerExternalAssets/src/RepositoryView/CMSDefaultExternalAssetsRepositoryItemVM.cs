@@ -86,12 +86,12 @@ namespace SellaNex.Composer.ExternalAssets.RepositoryView
             UndoHelper.TryStartActionRecording(this.ServicesLocator, "Add a new CMS dictionnary", null, false);
             try
             {
-                // Despite its name, the flag is true when the presentation already has CMS items;
-                // with no presentation model it is false.
-                var isEmpty = ServicesLocator.Resolve<IPresentationService>().PresentationModel != null ? ServicesLocator.Resolve<IPresentationService>().PresentationModel.CMSItems.Any() : false;
+                // The flag is true when the presentation already has CMS items; with no
+                // presentation model it is false.
+                var hasCmsItems = ServicesLocator.Resolve<IPresentationService>().PresentationModel != null ? ServicesLocator.Resolve<IPresentationService>().PresentationModel.CMSItems.Any() : false;
                 // A new data store is added only when none exists yet; otherwise the panel just
                 // closes.
-                if (!isEmpty)
+                if (!hasCmsItems)
                 {
                     RaiseDataStoreInstanceToAddToPresentation();
                 }
