@@ -614,25 +614,25 @@ namespace SellaNex.Presentation.ViewModel.Services
                             }
                         }
 
-                        // Despite its name, this flag is true when the service should be kept. It
-                        // becomes false only when both GUIDs are present and equal. If either GUID
-                        // is missing, the service is kept.
-                        bool bDiscardBecauseFound = false; // we do not allow a player to send to itself...
+                        // The flag is true when the service should be kept. It becomes false only
+                        // when both GUIDs are present and equal. If either GUID is missing, the
+                        // service is kept.
+                        bool bKeepService = false; // we do not allow a player to send to itself...
                         if (bHostOk)
                         {
                             if (bPresentationOk)
                             {
-                                bDiscardBecauseFound = true;
+                                bKeepService = true;
 
                                 string strRemoteServiceGUID = refIFWRemoteService.GetAdditionalDataByKey("GUID");
 
                                 if (!String.IsNullOrEmpty(strRemoteServiceGUID) && !String.IsNullOrEmpty(refIIFWRemoteServicesDiscoveryService.InternalGUID))
                                 {
                                     // Important: we discard the Remote ID found by the RemoteServices part... to handle the case where we discovered ourself:
-                                    bDiscardBecauseFound = strRemoteServiceGUID != refIIFWRemoteServicesDiscoveryService.InternalGUID;
+                                    bKeepService = strRemoteServiceGUID != refIIFWRemoteServicesDiscoveryService.InternalGUID;
                                 }
 
-                                if (bDiscardBecauseFound)
+                                if (bKeepService)
                                 {
                                     // Perfect, this one matches
                                     if (listMatchingRemoteServices == null)
