@@ -140,13 +140,13 @@ namespace InteractivityPanel.Plugin.Composer.Controls
             IFWTimelineItem refAdornedItem = AdornedItem;
             if (m_refTimelinePanel != null && refAdornedItem != null)
             {
-                // This is pixels per 100 ms, despite the name; e.g. 1000 pixels over 10 s gives
+                // This is pixels per 100 ms; e.g. 1000 pixels over 10 s gives
                 // 1000 / 100 = 10.
-                double dWidthBySecond = m_refTimelinePanel.ActualWidth /
+                double dWidthBy100Ms = m_refTimelinePanel.ActualWidth /
                     (m_refTimelinePanel.Duration.TotalMilliseconds / 100);
                 // Truncation moves only whole 100 ms steps; with 10 pixels per step, a 25-pixel
                 // drag moves 200 ms.
-                int nOffsetStepToStart = (int)(dCumulatedOffsetX / dWidthBySecond);
+                int nOffsetStepToStart = (int)(dCumulatedOffsetX / dWidthBy100Ms);
                 DateTime newDate = m_datOriginalStartDate.AddMilliseconds(nOffsetStepToStart*100);
                 // A move that would place the action before the panel's start date is ignored, and
                 // the item keeps its previous date.

@@ -140,14 +140,14 @@ namespace InteractivityPanel.Plugin.Composer.Controls
             TimeSpan timeSpanIncrement;
             if (refAdornedElement != null && m_refTimelinePanel != null)
             {
-              // Despite its name, this is pixels per 100 ms column, so a drag snaps to whole 100
+              // This is pixels per 100 ms column, so a drag snaps to whole 100
               // ms steps. Example: a 1000 px panel spanning 10 s gives 1000 / 100 = 10 px per
               // column.
-              var dPixelsPerMillisec = m_refTimelinePanel.ActualWidth / (m_refTimelinePanel.Duration.TotalMilliseconds / 100.0);
+              var dPixelsPer100Ms = m_refTimelinePanel.ActualWidth / (m_refTimelinePanel.Duration.TotalMilliseconds / 100.0);
 
               // The cast truncates toward zero, so with 10 px per column a drag of 25 px gives 2
               // columns and one of -25 px gives -2.
-              int iColumnsIncrement = (int)(dDeltaX / dPixelsPerMillisec);
+              int iColumnsIncrement = (int)(dDeltaX / dPixelsPer100Ms);
 
               timeSpanIncrement = m_timeOriginalDuration.Add(TimeSpan.FromMilliseconds(iColumnsIncrement * 100));
 
@@ -162,9 +162,9 @@ namespace InteractivityPanel.Plugin.Composer.Controls
           {
             if (refAdornedElement != null && m_refTimelinePanel != null)
             {
-              var dPixelsPerMillisec = m_refTimelinePanel.ActualWidth / (m_refTimelinePanel.Duration.TotalMilliseconds / 100.0);
+              var dPixelsPer100Ms = m_refTimelinePanel.ActualWidth / (m_refTimelinePanel.Duration.TotalMilliseconds / 100.0);
 
-              int iColumnsIncrement = (int)(dDeltaX / dPixelsPerMillisec);
+              int iColumnsIncrement = (int)(dDeltaX / dPixelsPer100Ms);
 
               // Moving the left edge shifts the start while the end stays put, so the duration
               // changes by the opposite amount.
