@@ -23,10 +23,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 
 using SellaNex.Composer.Common.Workspace;
-using SellaNex.Composer.Common;
 using SellaNex.Composer.Contracts;
-using SellaNex.Composer.Contracts.Services;
-using SellaNex.Composer.Extensibility.Attributes;
 using SellaNex.Composer.ViewServices;
 using SellaNex.Presentation.Common;
 using SellaNex.Presentation.Model.Contracts;

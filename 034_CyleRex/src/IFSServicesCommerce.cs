@@ -8,7 +8,6 @@ using System.ServiceModel;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Security.Policy;
-using System.Security.Cryptography;
 
 namespace CyleRex
 {

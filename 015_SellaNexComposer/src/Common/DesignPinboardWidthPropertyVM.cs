@@ -15,7 +15,6 @@ using SellaNex.Presentation.Model;
 using SellaNex.Presentation.Model.CollectionItemProviders;
 using SellaNex.Composer.Common.Perspective;
 
-using SellaNex.ServicesLocator.Interfaces;
 
 namespace SellaNex.Composer.Common
 {

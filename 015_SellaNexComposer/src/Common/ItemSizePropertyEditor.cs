@@ -14,7 +14,6 @@ namespace SellaNex.Composer.Common
 
     using Interfaces.Services;
 
-    using SellaNex.Composer.Common.Interfaces.Services;
 
     using SellaNex.MVVM.ViewModel;
     using SellaNex.ServicesLocator.Interfaces;
@@ -26,7 +25,6 @@ namespace SellaNex.Composer.Common
 
 
     using SellaNex.Composer.Extensibility.Helpers;
-    using SellaNex.Composer.Extensibility.Librairies;
     using SellaNex.ServicesLocator;
 
     /// <summary>

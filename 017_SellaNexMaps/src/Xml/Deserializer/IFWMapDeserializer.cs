@@ -9,7 +9,6 @@ using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Maps.Model;
 using SellaNex.Maps.Model.Position;
 using SellaNex.Helpers;
-using System.Xml;
 using System.Globalization;
 using SellaNex.ServicesLocator.Interfaces.Logger;
 

@@ -3,7 +3,6 @@ using System.Xml.Linq;
 using SellaNex.ServicesLocator.Interfaces;
 using SellaNex.Maps.Model;
 using SellaNex.Helpers;
-using System.Xml;
 using SellaNex.Maps.Model.Position;
 using System.Globalization;
 
