@@ -58,12 +58,12 @@ namespace SellaNex.Composer.Controls
         private static object CoerceTimeSpanValue(DependencyObject d, object value)
         {
             TimeSpanEditor crEditorTimeSpan = (TimeSpanEditor)d;
-            TimeSpan dValue = (TimeSpan)value;
+            TimeSpan timValue = (TimeSpan)value;
             // Values above the maximum are clamped rather than rejected; values below zero are not
             // clamped here.
-            if (dValue > crEditorTimeSpan.MaxTimeSpanValue)
-                dValue = crEditorTimeSpan.MaxTimeSpanValue;
-            return dValue;
+            if (timValue > crEditorTimeSpan.MaxTimeSpanValue)
+                timValue = crEditorTimeSpan.MaxTimeSpanValue;
+            return timValue;
         }
         #endregion
 
@@ -135,12 +135,12 @@ namespace SellaNex.Composer.Controls
         private static object CoerceMaxTimeSpanValue(DependencyObject d, object value)
         {
             TimeSpanEditor crEditorTimeSpan = (TimeSpanEditor)d;
-            TimeSpan dMaxValue = (TimeSpan)value;
+            TimeSpan timMaxValue = (TimeSpan)value;
             // Zero or negative maximums mean no limit, so the default TimeSpan.MaxValue is used
             // instead.
-            if (dMaxValue <= TimeSpan.Zero)
+            if (timMaxValue <= TimeSpan.Zero)
                 return TimeSpan.MaxValue;
-            return dMaxValue;
+            return timMaxValue;
         }
         #endregion
 
