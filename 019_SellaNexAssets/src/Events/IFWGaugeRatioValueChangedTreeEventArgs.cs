@@ -24,10 +24,10 @@ namespace SellaNex.Assets.Events
         /// <summary>
         /// The event is always RATIO_VALUE_CHANGED.
         /// </summary>
-        public IFWGaugeRatioValueChangedTreeEventArgs(IFWTreeViewModel refSource, double nRatioValue)
+        public IFWGaugeRatioValueChangedTreeEventArgs(IFWTreeViewModel refSource, double dRatioValue)
             : base(RATIO_VALUE_CHANGED, refSource)
         {
-            RatioValue = nRatioValue;
+            RatioValue = dRatioValue;
         }
     }
 }

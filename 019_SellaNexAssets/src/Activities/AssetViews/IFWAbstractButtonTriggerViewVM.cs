@@ -28,8 +28,8 @@ namespace SellaNex.Assets.Activities.AssetViews
         /// These bounds are shared by the composer range attribute on FontSize and by
         /// ValidateFontSizeChange, so that the editor and runtime checks agree.
         /// </summary>
-        private const int c_dFONTSIZE_MINIMUM = 1;
-        private const int c_dFONTSIZE_MAXIMUM = 1638;
+        private const int c_nFONTSIZE_MINIMUM = 1;
+        private const int c_nFONTSIZE_MAXIMUM = 1638;
 
         /// <summary>
         /// Tree event raised when the button is triggered.
@@ -179,7 +179,7 @@ namespace SellaNex.Assets.Activities.AssetViews
         /// Gets or sets the value that indicates the size of the button Text.
         /// </summary>
         [IFWViewModelInterfacePropertyAttribute]
-        [IFWComposerRangeConstraintAttribute(Min = c_dFONTSIZE_MINIMUM, Max = c_dFONTSIZE_MAXIMUM, Precision = 1)]
+        [IFWComposerRangeConstraintAttribute(Min = c_nFONTSIZE_MINIMUM, Max = c_nFONTSIZE_MAXIMUM, Precision = 1)]
         [IFWComposerAttribute(DisplayedName = "Font size", IsBrowsable = true, Category = "Text")]
         public int FontSize
         {
@@ -230,14 +230,14 @@ namespace SellaNex.Assets.Activities.AssetViews
             // Both bounds are inclusive. With the constants 1 and 1638, a size of 1638 is accepted
             // and 1639 or 0 is rejected. Rejected values are logged and the current size is kept,
             // so the setter never throws.
-            if (refRequestedValue < c_dFONTSIZE_MINIMUM || refRequestedValue > c_dFONTSIZE_MAXIMUM)
+            if (refRequestedValue < c_nFONTSIZE_MINIMUM || refRequestedValue > c_nFONTSIZE_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font size is not within the interval [" + c_dFONTSIZE_MINIMUM + "," + c_dFONTSIZE_MAXIMUM + "]", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font size is not within the interval [" + c_nFONTSIZE_MINIMUM + "," + c_nFONTSIZE_MAXIMUM + "]", SellaNex.ServicesLocator.Interfaces.Logger.IFWLogPriority.High);
             }
             // This check repeats the condition above instead of returning from inside the if. An
             // override that changes the bounds must change both places so that logging and the
             // result agree.
-            return (refRequestedValue >= c_dFONTSIZE_MINIMUM && refRequestedValue <= c_dFONTSIZE_MAXIMUM);
+            return (refRequestedValue >= c_nFONTSIZE_MINIMUM && refRequestedValue <= c_nFONTSIZE_MAXIMUM);
         }
         #endregion
 

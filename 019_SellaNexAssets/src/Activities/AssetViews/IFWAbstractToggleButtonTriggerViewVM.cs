@@ -24,8 +24,8 @@ namespace SellaNex.Assets.Activities.AssetViews
         /// These bounds must stay equal to the Min and Max of the range attribute on FontSize. The
         /// composer constrains input with the attribute, but the setter enforces these constants.
         /// </summary>
-        private const int c_dFONTSIZE_MINIMUM = 1;
-        private const int c_dFONTSIZE_MAXIMUM = 1638;
+        private const int c_nFONTSIZE_MINIMUM = 1;
+        private const int c_nFONTSIZE_MAXIMUM = 1638;
 
         #region Text
 
@@ -147,7 +147,7 @@ namespace SellaNex.Assets.Activities.AssetViews
 	    /// Get/Set the font size.
 	    /// The property is limited to [1,1638] without specifying the unit.
 	    /// </summary>
-	    [IFWComposerRangeConstraint(Min = c_dFONTSIZE_MINIMUM, Max = c_dFONTSIZE_MAXIMUM, Precision = 1)]
+	    [IFWComposerRangeConstraint(Min = c_nFONTSIZE_MINIMUM, Max = c_nFONTSIZE_MAXIMUM, Precision = 1)]
 	    [IFWViewModelInterfaceProperty]
         [IFWComposer(DisplayedName = "Font size", IsBrowsable = true, Category = "Text")]
 	    public int FontSize
@@ -193,13 +193,13 @@ namespace SellaNex.Assets.Activities.AssetViews
             // The parameters are double, so the int constants and the int FontSize widen without
             // loss. Both bounds are inclusive: 1 and 1638 pass, while 0 and 1639 are logged and
             // rejected.
-            if (refRequestedValue < c_dFONTSIZE_MINIMUM || refRequestedValue > c_dFONTSIZE_MAXIMUM)
+            if (refRequestedValue < c_nFONTSIZE_MINIMUM || refRequestedValue > c_nFONTSIZE_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font size is not within the interval [" + c_dFONTSIZE_MINIMUM + "," + c_dFONTSIZE_MAXIMUM + "]", IFWLogPriority.Medium);
+                IFWLoggerHelper.WriteDebugEntry(ServicesLocator, "Font size is not within the interval [" + c_nFONTSIZE_MINIMUM + "," + c_nFONTSIZE_MAXIMUM + "]", IFWLogPriority.Medium);
             }
             // When the check fails, the setter leaves the old size unchanged and raises no event.
             // The warning above is the only trace of the rejected value.
-            return refRequestedValue >= c_dFONTSIZE_MINIMUM && refRequestedValue <= c_dFONTSIZE_MAXIMUM;
+            return refRequestedValue >= c_nFONTSIZE_MINIMUM && refRequestedValue <= c_nFONTSIZE_MAXIMUM;
         }
         
         #endregion

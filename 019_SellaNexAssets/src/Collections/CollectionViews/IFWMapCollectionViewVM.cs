@@ -485,11 +485,11 @@ namespace SellaNex.Assets.Collections.CollectionViews
                 RemoveTreeEventHandler(IFWMapDisplayModeChangedTreeEventArgs.DISPLAY_MODE_CHANGED, value);
             }
         }
-        protected void RaiseDisplayModeChanged(IFWMapDisplayMode dOldValue, IFWMapDisplayMode dNewValue)
+        protected void RaiseDisplayModeChanged(IFWMapDisplayMode refOldValue, IFWMapDisplayMode refNewValue)
         {
             // The old and new values travel in the event args, and this view model is passed as
             // the source.
-            RaiseEvent(new IFWMapDisplayModeChangedTreeEventArgs(this, dOldValue, dNewValue));
+            RaiseEvent(new IFWMapDisplayModeChangedTreeEventArgs(this, refOldValue, refNewValue));
         }
         #endregion
 

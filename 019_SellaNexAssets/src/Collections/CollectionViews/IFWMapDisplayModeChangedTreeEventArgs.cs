@@ -25,14 +25,13 @@ namespace SellaNex.Assets.Collections.CollectionViews
         #region Methods
 
         /// <summary>
-        /// Parameters keep a "d" prefix although they are IFWMapDisplayMode values, not doubles;
-        /// both are stored unchanged, with no check that they differ.
+        /// Both display modes are stored unchanged, with no check that they differ.
         /// </summary>
-        public IFWMapDisplayModeChangedTreeEventArgs(IFWTreeViewModel refSource, IFWMapDisplayMode dOldDisplayMode, IFWMapDisplayMode dNewDisplayMode)
+        public IFWMapDisplayModeChangedTreeEventArgs(IFWTreeViewModel refSource, IFWMapDisplayMode refOldDisplayMode, IFWMapDisplayMode refNewDisplayMode)
             : base(DISPLAY_MODE_CHANGED, refSource)
         {
-            OldDisplayMode = dOldDisplayMode;
-            NewDisplayMode = dNewDisplayMode;
+            OldDisplayMode = refOldDisplayMode;
+            NewDisplayMode = refNewDisplayMode;
         }
 
         #endregion

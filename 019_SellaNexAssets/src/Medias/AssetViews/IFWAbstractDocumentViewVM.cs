@@ -1504,10 +1504,10 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// <summary>
         /// Method to raise the PageChanged event
         /// </summary>
-        public void RaisePageChanged(int dNewValue)
+        public void RaisePageChanged(int nNewValue)
         {
             // The event arguments carry the new page number and use this view as the source.
-            RaiseEvent(new IFWPageChangedTreeEventArgs(this, dNewValue));
+            RaiseEvent(new IFWPageChangedTreeEventArgs(this, nNewValue));
         }
         #endregion
         #endregion

@@ -2288,23 +2288,23 @@ namespace SellaNex.Assets.Medias.AssetViews
                 // The reset animates the Current* properties, not
                 // XRotation/YRotation/ZRotation/Zoom. Those four stay the configured targets, and
                 // the view tracks the Current* values.
-                IFWDoubleAnimationTask dXAnimation = new IFWDoubleAnimationTask(0, this, "CurrentXRotation", XRotation, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dYAnimation = new IFWDoubleAnimationTask(0, this, "CurrentYRotation", YRotation, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dZAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZRotation", ZRotation, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dZoomAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZoom", Zoom, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask refXAnimation = new IFWDoubleAnimationTask(0, this, "CurrentXRotation", XRotation, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask refYAnimation = new IFWDoubleAnimationTask(0, this, "CurrentYRotation", YRotation, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask refZAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZRotation", ZRotation, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask refZoomAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZoom", Zoom, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
                 // This fires ViewportResetted only after the 1000 delay, so listeners see it once
                 // the four one-second animations have had time to run. If the animation duration
                 // changes, this delay has to change with it.
-                IFWDelegateTask dDelegate = new IFWDelegateTask(1000, () =>
+                IFWDelegateTask refDelegateTask = new IFWDelegateTask(1000, () =>
                 {
                     RaiseViewportResetted();
                 });
 
-                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(dXAnimation);
-                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(dYAnimation);
-                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(dZAnimation);
-                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(dZoomAnimation);
-                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(dDelegate);
+                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(refXAnimation);
+                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(refYAnimation);
+                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(refZAnimation);
+                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(refZoomAnimation);
+                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(refDelegateTask);
 
                 // Every StartBatchTasksRegistrations must be paired with this call. An exception
                 // thrown between the two leaves the batch open.
@@ -2387,23 +2387,23 @@ namespace SellaNex.Assets.Medias.AssetViews
                 // SetViewport accepts dX, dY, dZ and dZoom without checking them. The range
                 // attributes only constrain the composer's input, so code callers can animate
                 // outside 0..360 or 0.5..10.
-                IFWDoubleAnimationTask dXAnimation = new IFWDoubleAnimationTask(0, this, "CurrentXRotation", dX, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dYAnimation = new IFWDoubleAnimationTask(0, this, "CurrentYRotation", dY, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dZAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZRotation", dZ, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
-                IFWDoubleAnimationTask dZoomAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZoom", dZoom, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask refXAnimation = new IFWDoubleAnimationTask(0, this, "CurrentXRotation", dX, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask refYAnimation = new IFWDoubleAnimationTask(0, this, "CurrentYRotation", dY, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask refZAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZRotation", dZ, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
+                IFWDoubleAnimationTask refZoomAnimation = new IFWDoubleAnimationTask(0, this, "CurrentZoom", dZoom, TimeSpan.FromSeconds(1).Ticks, IFWTweeningTypes.eEaseInOut, 1, IFWAnimationRepeatBehaviors.eAutoReverse, null, TimeSpan.FromSeconds(0).Ticks, false);
                 // ViewportChanged carries the requested values, not whatever the Current*
                 // properties reached. This matters if another animation or user interaction
                 // interrupts this one.
-                IFWDelegateTask dDelegate = new IFWDelegateTask(1000, () =>
+                IFWDelegateTask refDelegateTask = new IFWDelegateTask(1000, () =>
                 {
                     RaiseViewportChanged(dX, dY, dZ, dZoom);
                 });
 
-                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(dXAnimation);
-                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(dYAnimation);
-                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(dZAnimation);
-                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(dZoomAnimation);
-                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(dDelegate);
+                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(refXAnimation);
+                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(refYAnimation);
+                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(refZAnimation);
+                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(refZoomAnimation);
+                ServicesLocator.Resolve<IIFWTasksSchedulerService>().AddTask(refDelegateTask);
 
                 ServicesLocator.Resolve<IIFWTasksSchedulerService>().StopBatchTasksRegistrations();
             }

@@ -28,13 +28,13 @@ namespace SellaNex.Assets.Medias.AssetViews
         /// Lower bound of the font size interval, enforced by the range attributes and
         /// ValidateFontSizeChange.
         /// </summary>
-        private const int c_dFONTSIZE_MINIMUM = 1;
+        private const int c_nFONTSIZE_MINIMUM = 1;
 
         /// <summary>
         /// Read as hexadecimal, 0x666 is 1638 in decimal, and that is the maximum the range
         /// attributes and ValidateFontSizeChange enforce.
         /// </summary>
-        private const int c_dFONTSIZE_MAXIMUM = 0x666;
+        private const int c_nFONTSIZE_MAXIMUM = 0x666;
 
         protected IFWColor m_refFontColor = new IFWColor("#FFFFFFFF");
 
@@ -98,7 +98,7 @@ namespace SellaNex.Assets.Medias.AssetViews
 
         [IFWViewModelInterfaceProperty]
         [IFWComposer(DisplayedName = "Font size", IsBrowsable = true, Category = "Text")]
-        [IFWComposerRangeConstraint(Min = c_dFONTSIZE_MINIMUM, Max = c_dFONTSIZE_MAXIMUM, Precision = 1d)]
+        [IFWComposerRangeConstraint(Min = c_nFONTSIZE_MINIMUM, Max = c_nFONTSIZE_MAXIMUM, Precision = 1d)]
         public int FontSize
         {
             get
@@ -134,14 +134,14 @@ namespace SellaNex.Assets.Medias.AssetViews
         {
             // This logs the rejection only. The value that decides the outcome comes from the
             // return below.
-            if (refRequestedValue < c_dFONTSIZE_MINIMUM || refRequestedValue > c_dFONTSIZE_MAXIMUM)
+            if (refRequestedValue < c_nFONTSIZE_MINIMUM || refRequestedValue > c_nFONTSIZE_MAXIMUM)
             {
-                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font size is not within the interval [" + c_dFONTSIZE_MINIMUM + "," + c_dFONTSIZE_MAXIMUM + "]", IFWLogPriority.Medium);
+                IFWLoggerHelper.WriteDebugEntry(this.ServicesLocator, "Font size is not within the interval [" + c_nFONTSIZE_MINIMUM + "," + c_nFONTSIZE_MAXIMUM + "]", IFWLogPriority.Medium);
             }
             // The interval is inclusive at both ends, and the check runs on doubles, so the int
             // argument is compared without truncation. 1 and 1638 pass, while 0 and 1639 are
             // logged and refused.
-            return ((refRequestedValue >= c_dFONTSIZE_MINIMUM) && (refRequestedValue <= c_dFONTSIZE_MAXIMUM));
+            return ((refRequestedValue >= c_nFONTSIZE_MINIMUM) && (refRequestedValue <= c_nFONTSIZE_MAXIMUM));
         }
 
         protected IFWTypeface m_refFont = IFWFontHelper.DefaultTypeface;
@@ -567,7 +567,7 @@ namespace SellaNex.Assets.Medias.AssetViews
         [IFWViewModelInterfaceMethod(Description = "Change the size of the text.")]
         [IFWComposer(Category = "Text", SubCategory = "Font", Family = " ", DisplayedName = "Set font size", Description = "Change the size of the text.", IsBrowsable = true)]
         [IFWComposerAnimatedAction(ImpactedProperties = new string[] { "FontSize" })]
-        public void SetFontSize([IFWViewModelInterfaceMethodArgument(Description = "Font size", DefaultValue = 12), IFWComposer(DisplayedName = "Font size"), IFWComposerRangeConstraint(Min = c_dFONTSIZE_MINIMUM, Max = c_dFONTSIZE_MAXIMUM, Precision = 1d)] int value,
+        public void SetFontSize([IFWViewModelInterfaceMethodArgument(Description = "Font size", DefaultValue = 12), IFWComposer(DisplayedName = "Font size"), IFWComposerRangeConstraint(Min = c_nFONTSIZE_MINIMUM, Max = c_nFONTSIZE_MAXIMUM, Precision = 1d)] int value,
                                 [IFWViewModelInterfaceMethodArgument(Description = "Duration", DefaultValue = 0.5d), IFWComposerParameter(Role = IFWComposerParameterRoles.eDuration), IFWComposer(DisplayedName = "Duration (in seconds)")] double dDuration,
                                 [IFWViewModelInterfaceMethodArgument(Description = "Tweening type", DefaultValue = IFWTweeningTypes.eLinear), IFWComposerParameter(Role = IFWComposerParameterRoles.eTweening), IFWComposer(DisplayedName = "Tweening type")] IFWTweeningTypes eTweeningTypes,
                                 [IFWViewModelInterfaceMethodArgument(Description = "Running count", DefaultValue = 1), IFWComposerParameter(Role = IFWComposerParameterRoles.eRunningCount), IFWComposer(DisplayedName = "Running count")] long nRunningCount,

@@ -672,12 +672,12 @@ namespace SellaNex.Assets.Medias.DomainComponents
 		/// <summary>
 		/// Raises RatioValueChanged event.
 		/// </summary>
-		/// <param name="nNewValue">The next value of RatioValue</param>
-		public void RaiseRatioValueChanged(double nNewValue)
+		/// <param name="dNewValue">The next value of RatioValue</param>
+		public void RaiseRatioValueChanged(double dNewValue)
 		{
 			// The event carries the already coerced value that was stored, not the value
 			// originally requested.
-			RaiseEvent(new IFWGaugeRatioValueChangedTreeEventArgs(this, nNewValue));
+			RaiseEvent(new IFWGaugeRatioValueChangedTreeEventArgs(this, dNewValue));
 		}
 		#endregion Events
 

@@ -39,14 +39,14 @@ namespace SellaNex.Assets.Web.AssetViews.Events
         /// Constructeur.
         /// </summary>
         /// <param name="refSource">Source de l'événement.</param>
-        /// <param name="dOldInteractionMode">The interaction mode to leave.</param>
-        /// <param name="dNewInteractionMode">The interaction mode to enter.</param>
-        public IFWInteractionModeChangedTreeEventArgs(IFWTreeViewModel refSource, InteractionMode dOldInteractionMode, InteractionMode dNewInteractionMode)
+        /// <param name="refOldInteractionMode">The interaction mode to leave.</param>
+        /// <param name="refNewInteractionMode">The interaction mode to enter.</param>
+        public IFWInteractionModeChangedTreeEventArgs(IFWTreeViewModel refSource, InteractionMode refOldInteractionMode, InteractionMode refNewInteractionMode)
             : base(INTERACTION_MODE_CHANGED, refSource)
         {
             // Both modes are stored as given, with no check that they differ.
-            this.OldInteractionMode = dOldInteractionMode;
-            this.NewInteractionMode = dNewInteractionMode;
+            this.OldInteractionMode = refOldInteractionMode;
+            this.NewInteractionMode = refNewInteractionMode;
         }
         #endregion // CONSTRUCTEURS
     }
