@@ -234,10 +234,10 @@ namespace SellaNex.Helpers
         /// <summary>
         /// Get the category of the char
         /// </summary>
-        /// <param name="strChar">The char</param>
-        public static UnicodeCategory GetUnicodeCategory(Char strChar)
+        /// <param name="cChar">The char</param>
+        public static UnicodeCategory GetUnicodeCategory(Char cChar)
         {
-            return Char.GetUnicodeCategory(strChar);
+            return Char.GetUnicodeCategory(cChar);
         }
 
         #endregion

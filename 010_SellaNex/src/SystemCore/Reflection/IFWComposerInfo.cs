@@ -374,7 +374,7 @@ namespace SellaNex.SystemCore.Reflection
       /// nothing, so an empty string or false gives no event.
       /// </summary>
       public IFWComposerInfo(string strName, string strDescription, string strDisplayedName, string strCategory, string strSubcategory,string strOldcategory,string strFamily,
-         IFWComposerResourceRole strRole, bool bIsBrowsable, bool bIsReadOnly, IFWAbstractComposerConstraintInfo refConstraint)
+         IFWComposerResourceRole refRole, bool bIsBrowsable, bool bIsReadOnly, IFWAbstractComposerConstraintInfo refConstraint)
          : base(strName)
       {
          Description = strDescription;
@@ -383,7 +383,7 @@ namespace SellaNex.SystemCore.Reflection
          SubCategory = strSubcategory;
          OldCategory = strOldcategory;
          Family = strFamily;
-         Role = strRole;
+         Role = refRole;
          IsBrowsable = bIsBrowsable;
          IsReadOnly = bIsReadOnly;
          Constraint = refConstraint;
