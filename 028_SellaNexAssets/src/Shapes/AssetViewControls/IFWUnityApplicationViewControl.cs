@@ -176,7 +176,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
                 {
                     if (DomainComponent.IsRunning)
                     {
-                        IntPtr nHWND = DomainComponent.UnityWindowHandle;
+                        IntPtr refHWND = DomainComponent.UnityWindowHandle;
 
                         OnRenderingInputDeviceDown(e.GetPosition(m_refPARTRendering));
                         // Capturing the mouse keeps move and up events coming to this image even
@@ -194,7 +194,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
             {
                 if (DomainComponent.IsRunning)
                 {
-                    IntPtr nHWND = DomainComponent.UnityWindowHandle;
+                    IntPtr refHWND = DomainComponent.UnityWindowHandle;
 
                     OnRenderingInputDeviceMove(e.GetPosition(m_refPARTRendering));
                 }
@@ -208,7 +208,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
             {
                 if (DomainComponent.IsRunning)
                 {
-                    IntPtr nHWND = DomainComponent.UnityWindowHandle;
+                    IntPtr refHWND = DomainComponent.UnityWindowHandle;
 
                     OnRenderingInputDeviceUp(e.GetPosition(m_refPARTRendering));
                 }
@@ -225,7 +225,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
                 {
                     if (DomainComponent.IsRunning)
                     {
-                        IntPtr nHWND = DomainComponent.UnityWindowHandle;
+                        IntPtr refHWND = DomainComponent.UnityWindowHandle;
 
                         // Only one touch device is tracked at a time. Other fingers are ignored
                         // until the captured one lifts or loses capture.
@@ -245,7 +245,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
         {
             if (DomainComponent.IsRunning)
             {
-                IntPtr nHWND = DomainComponent.UnityWindowHandle;
+                IntPtr refHWND = DomainComponent.UnityWindowHandle;
 
                 if (m_refCapturedDevice != null && e.TouchDevice == m_refCapturedDevice)
                 {
@@ -261,7 +261,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
             {
                 if (DomainComponent.IsRunning)
                 {
-                    IntPtr nHWND = DomainComponent.UnityWindowHandle;
+                    IntPtr refHWND = DomainComponent.UnityWindowHandle;
 
                     if (m_refCapturedDevice != null)
                     {
@@ -282,7 +282,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
             {
                 if (DomainComponent.IsRunning)
                 {
-                    IntPtr nHWND = DomainComponent.UnityWindowHandle;
+                    IntPtr refHWND = DomainComponent.UnityWindowHandle;
 
                     if (m_refCapturedDevice != null)
                     {
@@ -596,7 +596,7 @@ namespace SellaNex.Assets.Shapes.AssetViewControls
                         if (Math.Abs(nWidth - m_nLastWindowWidth) > nThreshold || Math.Abs(nHeight - m_nLastWindowHeight) > nThreshold)
                         {
                             IFWUnityApplicationDCVM refDomainComponent = DomainComponent as IFWUnityApplicationDCVM;
-                            IntPtr nHWND = refDomainComponent.UnityWindowHandle;
+                            IntPtr refHWND = refDomainComponent.UnityWindowHandle;
                             // The window is placed at x=10000, which keeps it off the visible
                             // area, and it is neither activated nor reordered.
                             if(SetWindowPos(refDomainComponent.UnityWindowHandle, HWND_BOTTOM, 10000, 0, nWidth, nHeight, SWP_NOACTIVATE | SWP_NOZORDER | SWP_NOOWNERZORDER))

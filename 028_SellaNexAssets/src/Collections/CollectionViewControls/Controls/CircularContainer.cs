@@ -265,9 +265,9 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
         private static void OnBackgroundColorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             CircularContainer ccCircularArc = (CircularContainer)d;
-            IFWColor dOldBackgroundColor = (IFWColor)e.OldValue;
-            IFWColor dNewBackgroundColor = ccCircularArc.BackgroundColor;
-            ccCircularArc.OnBackgroundColorChanged(dOldBackgroundColor, dNewBackgroundColor);
+            IFWColor refOldBackgroundColor = (IFWColor)e.OldValue;
+            IFWColor refNewBackgroundColor = ccCircularArc.BackgroundColor;
+            ccCircularArc.OnBackgroundColorChanged(refOldBackgroundColor, refNewBackgroundColor);
         }
         protected virtual void OnBackgroundColorChanged(IFWColor oldBackgroundColor, IFWColor newBackgroundColor) { }
 
