@@ -643,13 +643,13 @@ namespace SellaNex.Assets.DomainComponents
             IFWFileExistingStatus refNewFileExistingStatus = IFWFileExistingStatus.NonExistent;
             try
             {
-                bool? nExistenceTest = Exist(currentSource, this);
+                bool? bExistenceTest = Exist(currentSource, this);
                 // A null result means the URI is remote and its existence is not checked here, so
                 // it counts as existing; only an explicit false, or an exception caught below,
                 // yields DoesNotExist.
-                if (nExistenceTest == null || nExistenceTest == true)
+                if (bExistenceTest == null || bExistenceTest == true)
                     refNewFileExistingStatus = IFWFileExistingStatus.Existing;
-                else if (nExistenceTest == false)
+                else if (bExistenceTest == false)
                     refNewFileExistingStatus = IFWFileExistingStatus.NonExistent;
             }
             // handle error

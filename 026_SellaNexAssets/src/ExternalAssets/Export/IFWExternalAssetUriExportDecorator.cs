@@ -112,13 +112,13 @@ namespace SellaNex.Assets.ExternalAssets.Export
             get { return m_refStorageUnit; }
             set
             {
-                StorageUnit iRefOldValue = m_refStorageUnit;
-                if (ValidateItemsSizeStorageUnitChange(iRefOldValue, value))
+                StorageUnit refOldValue = m_refStorageUnit;
+                if (ValidateItemsSizeStorageUnitChange(refOldValue, value))
                 {
                     m_refStorageUnit = value;
-                    HandleItemsSizeStorageUnitChanged(iRefOldValue, m_refStorageUnit);
+                    HandleItemsSizeStorageUnitChanged(refOldValue, m_refStorageUnit);
                     NotifyPropertyChanged("ItemsSizeStorageUnit");
-                    RaiseItemsSizeStorageUnitChanged(iRefOldValue, m_refStorageUnit);
+                    RaiseItemsSizeStorageUnitChanged(refOldValue, m_refStorageUnit);
                 }
             }
         }
@@ -259,23 +259,23 @@ namespace SellaNex.Assets.ExternalAssets.Export
 
             // Only the range starting at StartIndex and spanning ItemsCount entries is read, so
             // only the items counted by the base class are summed.
-            List<IIFWContract> iAssets = m_refExportSelectionList.GetData(m_refExportSelectionList.StartIndex, ItemsCount);
+            List<IIFWContract> lstAssets = m_refExportSelectionList.GetData(m_refExportSelectionList.StartIndex, ItemsCount);
 
             // If the list returns null, or holds no exported URIs, the total resets to zero.
             IFWFileSize iTotalFileSize = 0;
 
-            if (iAssets != null)
+            if (lstAssets != null)
             {
-                IFWExportedUri iExportedAsset;
+                IFWExportedUri refExportedAsset;
 
-                foreach (IIFWContract iAsset in iAssets)
+                foreach (IIFWContract refAsset in lstAssets)
                 {
                     // Queued contracts that are not IFWExportedUri are skipped and add nothing to
                     // the size.
-                    iExportedAsset = iAsset as IFWExportedUri;
-                    if (iExportedAsset != null)
+                    refExportedAsset = refAsset as IFWExportedUri;
+                    if (refExportedAsset != null)
                     {
-                        iTotalFileSize += iExportedAsset.FileSize;
+                        iTotalFileSize += refExportedAsset.FileSize;
                     }
                 }
             }

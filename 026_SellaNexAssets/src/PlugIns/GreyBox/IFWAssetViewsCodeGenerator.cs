@@ -558,12 +558,12 @@ namespace SellaNex.Assets.PlugIns.GreyBox
                 {
                     // A single Read call is assumed to fill the buffer; a stream returning fewer
                     // bytes would leave trailing zero bytes in the template.
-                    byte[] bBytes = new byte[refTemplateStream.Length];
-                    refTemplateStream.Read(bBytes, 0, (int)refTemplateStream.Length);
+                    byte[] arrBytes = new byte[refTemplateStream.Length];
+                    refTemplateStream.Read(arrBytes, 0, (int)refTemplateStream.Length);
 
                     // Any failure while reading is swallowed, so the template comes back null and
                     // the later Replace calls throw.
-                    strOut = System.Text.Encoding.UTF8.GetString(bBytes);
+                    strOut = System.Text.Encoding.UTF8.GetString(arrBytes);
                 }
                 catch (Exception)
                 {

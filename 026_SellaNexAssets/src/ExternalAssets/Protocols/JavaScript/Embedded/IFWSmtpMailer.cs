@@ -26,7 +26,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded
         /// <summary>
         /// Default limit of 10 MiB (10 × 1024 × 1024 bytes), used until init() sets another.
         /// </summary>
-        private long m_dMaxAttachmentSize = 10485760L;
+        private long m_nMaxAttachmentSize = 10485760L;
 
         public string UserName { get; set; }
 
@@ -48,7 +48,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded
         /// </summary>
         public void init(string smtpServer, int smtpPort, string userName, string password, int maxAttachmentSize) {
             UserName = userName;
-            m_dMaxAttachmentSize = maxAttachmentSize;
+            m_nMaxAttachmentSize = maxAttachmentSize;
             m_MailClient = new SmtpClient(smtpServer, smtpPort);
             // Timeout is in milliseconds: 180000 is three minutes per send.
             m_MailClient.Timeout = 180000;
@@ -80,7 +80,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded
                 }
                 // The oversize check stops sending only when an "error" callback is supplied;
                 // without one the mail is still sent.
-                if (totalSize > m_dMaxAttachmentSize && callbacks != null && callbacks.ContainsKey("error")) {
+                if (totalSize > m_nMaxAttachmentSize && callbacks != null && callbacks.ContainsKey("error")) {
                     JavascriptFunction callback = callbacks["error"] as JavascriptFunction;
                     if (callback != null && !m_refContext.HasBeenDisposed) {
                         callback.Call("mail too big");
