@@ -208,14 +208,14 @@ namespace SellaNex.Presentation.Triggers.EventTriggers
             }
             set
             {
-                object strOldValue = m_refSource;
+                object refOldValue = m_refSource;
                 // Setting the same source again does nothing, so listeners are not attached twice.
-                if (ValidateSourceChange(strOldValue, value))
+                if (ValidateSourceChange(refOldValue, value))
                 {
                     m_refSource = value;
-                    HandleSourceChanged(strOldValue, m_refSource);
+                    HandleSourceChanged(refOldValue, m_refSource);
                     NotifyPropertyChanged("Source");
-                    RaiseSourceChanged(strOldValue, m_refSource);
+                    RaiseSourceChanged(refOldValue, m_refSource);
                 }
             }
         }

@@ -805,8 +805,8 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
                             string strActionName = !string.IsNullOrEmpty(strAction) ? HttpUtility.UrlDecode(strAction) : null;
                             if (!string.IsNullOrEmpty(strActionName))
                             {
-                                Dictionary<string, string> dArguments = RemoteControlHelper.GetWebserviceArguments();
-                                bResult = playerService.CurrentSpaceExecuteAction(strActionName, dArguments);
+                                Dictionary<string, string> dicArguments = RemoteControlHelper.GetWebserviceArguments();
+                                bResult = playerService.CurrentSpaceExecuteAction(strActionName, dicArguments);
                             }
                         }
                         catch (Exception e)
@@ -860,8 +860,8 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
                                 return false;
                             }
                             string strTarget = !string.IsNullOrEmpty(Target) ? HttpUtility.UrlDecode(Target) : null;
-                            Dictionary<string, string> dArguments = RemoteControlHelper.GetWebserviceArguments();
-                            bResult = playerService.CurrentSpaceAddActionToAssetOrCollection(strAssetName, strTrigger, strTarget, strActionName, dArguments);
+                            Dictionary<string, string> dicArguments = RemoteControlHelper.GetWebserviceArguments();
+                            bResult = playerService.CurrentSpaceAddActionToAssetOrCollection(strAssetName, strTrigger, strTarget, strActionName, dicArguments);
                         }
                         catch (Exception e)
                         {
@@ -1193,8 +1193,8 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
                             string strActionName = !string.IsNullOrEmpty(strAction) ? HttpUtility.UrlDecode(strAction) : null;
                             if (!string.IsNullOrEmpty(strAssetOrCollectionName) && !string.IsNullOrEmpty(strActionName))
                             {
-                                Dictionary<string, string> dArguments = RemoteControlHelper.GetWebserviceArguments();
-                                bResult = playerService.CurrentSpaceExecuteAssetOrCollectionAction(strAssetOrCollectionName, strActionName, dArguments);
+                                Dictionary<string, string> dicArguments = RemoteControlHelper.GetWebserviceArguments();
+                                bResult = playerService.CurrentSpaceExecuteAssetOrCollectionAction(strAssetOrCollectionName, strActionName, dicArguments);
                             }
                         }
                         catch (Exception e)
@@ -1596,8 +1596,8 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
                             string strActionName = !string.IsNullOrEmpty(strAction) ? HttpUtility.UrlDecode(strAction) : null;
                             if (!string.IsNullOrEmpty(strContractNames) && !string.IsNullOrEmpty(strActionName))
                             {
-                                Dictionary<string, string> dArguments = RemoteControlHelper.GetWebserviceArguments();
-                                bResult = playerService.SharedContractExecuteAction(strContractNames, strActionName, dArguments);
+                                Dictionary<string, string> dicArguments = RemoteControlHelper.GetWebserviceArguments();
+                                bResult = playerService.SharedContractExecuteAction(strContractNames, strActionName, dicArguments);
                             }
                         }
                         catch (Exception e)
