@@ -75,7 +75,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
             string strLockedByName,
             ExperienceStatusType refExperienceStatus,
             bool bIsCreateMyXP,
-            string bPlatform)
+            string strPlatform)
         {
             this.ExperienceID = strID;
             this.ExperiencePath = strPath;
@@ -92,7 +92,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
             this.ExperienceStatus = refExperienceStatus;
             this.IsCreateMyXP = bIsCreateMyXP;
             this.IsMarketExperience = false;
-            this.Platform = bPlatform;
+            this.Platform = strPlatform;
         }
 
 		/// <summary>
@@ -113,7 +113,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
             string strLockedByName,
             ExperienceStatusType refExperienceStatus,
             bool bIsCreateMyXP,
-            string bPlatform,
+            string strPlatform,
             bool bIsFree,
             bool bIsPurchased,
             int nRank,
@@ -138,7 +138,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
             this.LockedByName = strLockedByName;
             this.ExperienceStatus = refExperienceStatus;
             this.IsCreateMyXP = bIsCreateMyXP;
-            this.Platform = bPlatform;
+            this.Platform = strPlatform;
             this.IsMarketExperience = true;
             this.IsMarketFree = bIsFree;
             this.IsMarketPurchased = bIsPurchased;
