@@ -350,10 +350,10 @@ namespace SellaNex.Helpers
         /// <summary>
         /// Saves several UIElements side by side as a single PNG file.
         /// </summary>
-        public static void SaveUIElementListAsPNG(Dictionary<UIElement, Tuple<double, double>> lstElementSources, string strPNGFilename, Stretch stretchMode = Stretch.None)
+        public static void SaveUIElementListAsPNG(Dictionary<UIElement, Tuple<double, double>> dicElementSources, string strPNGFilename, Stretch stretchMode = Stretch.None)
         {
             // A null result from an empty or zero-sized list causes the save step to do nothing.
-            BitmapFrame refBitmapFrame = GetBitmapFrameFromUIElementList(lstElementSources, stretchMode);
+            BitmapFrame refBitmapFrame = GetBitmapFrameFromUIElementList(dicElementSources, stretchMode);
             SaveBitmapFrameAsPNG(refBitmapFrame, strPNGFilename);
         }
 
