@@ -277,7 +277,7 @@ namespace SellaNex.Presentation.View
                 Size refScreenSize = new System.Windows.Size(ActualWidth, ActualHeight);
                 // The same scaling is used for the watermark and countdown in OnRenderSizeChanged.
                 Size refUniformRatio = IFWVisualHelper.ComputeUniformRatio(refBaseVisualSize, refScreenSize);
-                double nCountdownWidth = refBaseCountdownSize.Width * refUniformRatio.Width;
+                double dCountdownWidth = refBaseCountdownSize.Width * refUniformRatio.Width;
 
                 Storyboard m_refStoryboardShowWatermarkAnimation = new Storyboard();
                 TransformGroup refTransformGroup = new TransformGroup();
@@ -289,7 +289,7 @@ namespace SellaNex.Presentation.View
                 m_refPART_FreeCountdown.RenderTransformOrigin = new System.Windows.Point(0.5, 0.5);
 
                 DoubleAnimationUsingKeyFrames refAnim1 = new DoubleAnimationUsingKeyFrames();
-                refAnim1.KeyFrames.Add(new EasingDoubleKeyFrame(-(nCountdownWidth),
+                refAnim1.KeyFrames.Add(new EasingDoubleKeyFrame(-(dCountdownWidth),
                                                                 KeyTime.FromTimeSpan(TimeSpan.Zero),
                                                                 new PowerEase() { EasingMode = EasingMode.EaseInOut }));
                 refAnim1.KeyFrames.Add(new EasingDoubleKeyFrame(0,
@@ -961,9 +961,9 @@ namespace SellaNex.Presentation.View
             m_refPART_FreeCountdown.Height = refBaseCountdownSize.Height * refUniformRatio.Height;
 
             // the countdown label font size (Free use only)
-            double nLabelFontSize = nInitialCountdownFontSize;
-            m_refPART_FreeCountdownTextBlock.FontSize = nLabelFontSize * refUniformRatio.Height;
-            m_refPART_FREECountdownTextBlockLabel.FontSize = nLabelFontSize * refUniformRatio.Height;
+            double dLabelFontSize = nInitialCountdownFontSize;
+            m_refPART_FreeCountdownTextBlock.FontSize = dLabelFontSize * refUniformRatio.Height;
+            m_refPART_FREECountdownTextBlockLabel.FontSize = dLabelFontSize * refUniformRatio.Height;
 
             m_refWatermarkObserver.IsActive = true;
         }
@@ -1379,8 +1379,8 @@ namespace SellaNex.Presentation.View
             }
 
             // Checking if we have to flip up-side down or to revert to normal
-            double nFromAngle = IFWMathHelper.Equal(m_refPresentation.Orientation, 0) ? 180 : 0;
-            double nToAngle = IFWMathHelper.Equal(m_refPresentation.Orientation, 0) ? 360 : m_refPresentation.Orientation;
+            double dFromAngle = IFWMathHelper.Equal(m_refPresentation.Orientation, 0) ? 180 : 0;
+            double dToAngle = IFWMathHelper.Equal(m_refPresentation.Orientation, 0) ? 360 : m_refPresentation.Orientation;
 
             // The scale peaks at 1.2 halfway through and returns to 1 at the end. For a 1000 ms
             // flip the peak comes at 500 ms.
@@ -1390,22 +1390,22 @@ namespace SellaNex.Presentation.View
             m_refStoryboardUsedToFlipPresentation = new Storyboard();
             m_refStoryboardUsedToFlipPresentation.Duration = refZoomOutTimeSpan;
             // With FillBehavior Stop the animated values are dropped when the flip ends. The
-            // rotation then rests on the RotateTransform built with nToAngle.
+            // rotation then rests on the RotateTransform built with dToAngle.
             m_refStoryboardUsedToFlipPresentation.FillBehavior = FillBehavior.Stop;
             TransformGroup refTransformGroup = new TransformGroup();
             refTransformGroup.Children.Add(new ScaleTransform());
             refTransformGroup.Children.Add(new SkewTransform());
-            refTransformGroup.Children.Add(new RotateTransform(nToAngle));
+            refTransformGroup.Children.Add(new RotateTransform(dToAngle));
             refTransformGroup.Children.Add(new TranslateTransform());
             m_refPART_Viewbox.RenderTransform = refTransformGroup;
             m_refPART_Viewbox.RenderTransformOrigin = new System.Windows.Point(0.5, 0.5);
 
             DoubleAnimationUsingKeyFrames refAnim1 = new DoubleAnimationUsingKeyFrames();
             refAnim1.FillBehavior = System.Windows.Media.Animation.FillBehavior.HoldEnd;
-            refAnim1.KeyFrames.Add(new EasingDoubleKeyFrame(nFromAngle,
+            refAnim1.KeyFrames.Add(new EasingDoubleKeyFrame(dFromAngle,
                                                             KeyTime.FromTimeSpan(TimeSpan.Zero),
                                                             new PowerEase() { EasingMode = EasingMode.EaseInOut }));
-            refAnim1.KeyFrames.Add(new EasingDoubleKeyFrame(nToAngle,
+            refAnim1.KeyFrames.Add(new EasingDoubleKeyFrame(dToAngle,
                                                             KeyTime.FromTimeSpan(refZoomOutTimeSpan),
                                                             new PowerEase() { EasingMode = EasingMode.EaseInOut }));
 
