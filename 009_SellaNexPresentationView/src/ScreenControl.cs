@@ -184,7 +184,7 @@ namespace SellaNex.Presentation.View
 
             Size DefaultReturnedSize = new Size(dbSnapshotWidth, dbSnapshotHeight);
 
-            double dMaxPixelCount = dbSnapshotWidth * dbSnapshotHeight;
+            double dbMaxPixelCount = dbSnapshotWidth * dbSnapshotHeight;
 
             try
             {
@@ -200,11 +200,11 @@ namespace SellaNex.Presentation.View
 
                     Size ReturnedSize = new Size(dbSnapshotWidth, dbSnapshotHeight);
 
-                    double dPixelCount = dbSnapshotWidth * dbSnapshotHeight;
+                    double dbPixelCount = dbSnapshotWidth * dbSnapshotHeight;
 
                     // The budget is 800*450 = 360000 pixels. A view at or under the budget is
                     // captured at its own size.
-                    if (dPixelCount <= dMaxPixelCount)
+                    if (dbPixelCount <= dbMaxPixelCount)
                     {
                         return ReturnedSize;
                     }
@@ -214,12 +214,12 @@ namespace SellaNex.Presentation.View
                         // 1920x1080 the ratio is 1.777…, 360000 / 1.777… = 202500, and its square
                         // root gives a height of 450 and a width of 800. For 1000x1000 the result
                         // is 600x600.
-                        double dRatio = dbSnapshotWidth / dbSnapshotHeight;
+                        double dbRatio = dbSnapshotWidth / dbSnapshotHeight;
 
                         // The cast truncates the height to whole pixels, but the width is left
                         // fractional.
-                        dbSnapshotHeight = (int)Math.Sqrt(dMaxPixelCount / dRatio);
-                        dbSnapshotWidth = dRatio * dbSnapshotHeight;
+                        dbSnapshotHeight = (int)Math.Sqrt(dbMaxPixelCount / dbRatio);
+                        dbSnapshotWidth = dbRatio * dbSnapshotHeight;
 
                         return new Size(dbSnapshotWidth, dbSnapshotHeight);
                     }
