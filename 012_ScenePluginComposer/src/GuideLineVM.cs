@@ -63,11 +63,11 @@ namespace Scene.Plugin.Composer
 		}
 
 		public event IFWPropertyChangedEventHandler<double> ValueOnRulerChanged;
-		protected void RaiseValueOnRulerChanged(double nOldValue, double nNewValue)
+		protected void RaiseValueOnRulerChanged(double dOldValue, double dNewValue)
 		{
 			if (ValueOnRulerChanged != null)
 			{
-				ValueOnRulerChanged(this, new IFWPropertyChangedEventArgs<double>(nOldValue, nNewValue));
+				ValueOnRulerChanged(this, new IFWPropertyChangedEventArgs<double>(dOldValue, dNewValue));
 			}
 		}
 

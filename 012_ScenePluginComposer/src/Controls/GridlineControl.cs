@@ -305,10 +305,10 @@ namespace Scene.Plugin.Composer.Controls
         {		// divide the viewport into x segment of equal distances
 			// With ActualHeight 600 and Zoom 2, there are 300 units, covering the units from
 			// CountShiftY up to CountShiftY+300.
-			double nSegments = ActualHeight / Zoom;
+			double dSegments = ActualHeight / Zoom;
 			
 			// truncate the number of shifted segments
-			double nVisibleSegmentPosition = Math.Truncate(CountShiftY);
+			double dVisibleSegmentPosition = Math.Truncate(CountShiftY);
 			
 			// if truncation produced rounding down then jump to the next segment
 			// so that the last partially visible segment just before the the ruler
@@ -317,14 +317,14 @@ namespace Scene.Plugin.Composer.Controls
 			// Without this change the last partially visible segments only had a line
 			// drawn at its right or bottom border. The segment right at the ruler would not have
 			// a line drawn for it at all as it was considered fully invisible
-			if (nVisibleSegmentPosition < CountShiftY)
+			if (dVisibleSegmentPosition < CountShiftY)
 			{
-				nVisibleSegmentPosition++;
+				dVisibleSegmentPosition++;
 			}
 			
 			// Example: CountShiftY 2.5 and Zoom 10. The loop starts at i=3, and that line is drawn
 			// at (3-2.5)*10 = 5 px.
-			for (double i = nVisibleSegmentPosition; i < nSegments + CountShiftY; ++i)
+			for (double i = dVisibleSegmentPosition; i < dSegments + CountShiftY; ++i)
 			{
                 double dPosition = (i - CountShiftY) * Zoom;
                 // Only whole multiples of SpacingStep get a line. With the default 320, lines fall
@@ -340,10 +340,10 @@ namespace Scene.Plugin.Composer.Controls
         private void DrawVerticalLines(DrawingContext drawingContext)
         {		// divide the viewport into x segment of equal distances
 			// Same unit count as the horizontal pass, but using the width and CountShiftX.
-			double nSegments = ActualWidth / Zoom;
+			double dSegments = ActualWidth / Zoom;
 			
 			// truncate the number of shifted segments
-			double nVisibleSegmentPosition = Math.Truncate(CountShiftX);
+			double dVisibleSegmentPosition = Math.Truncate(CountShiftX);
 			
 			// if truncation produced rounding down then jump to the next segment
 			// so that the last partially visible segment just before the the ruler
@@ -352,14 +352,14 @@ namespace Scene.Plugin.Composer.Controls
 			// Without this change the last partially visible segments only had a line
 			// drawn at its right or bottom border. The segment right at the ruler would not have
 			// a line drawn for it at all as it was considered fully invisible
-			if (nVisibleSegmentPosition < CountShiftX)
+			if (dVisibleSegmentPosition < CountShiftX)
 			{
-				nVisibleSegmentPosition++;
+				dVisibleSegmentPosition++;
 			}
 			
 			// Example: CountShiftX 0 and Zoom 1 on a 1000 px wide control. Units 0 through 999 are
 			// visited, and with step 320 lines are drawn at x = 0, 320, 640 and 960.
-			for (double i = nVisibleSegmentPosition; i < nSegments + CountShiftX; ++i)
+			for (double i = dVisibleSegmentPosition; i < dSegments + CountShiftX; ++i)
 			{
                 double dPosition = (i - CountShiftX) * Zoom;
                 if (i % SpacingStep == 0)

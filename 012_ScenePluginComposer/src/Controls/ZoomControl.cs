@@ -27,7 +27,7 @@ namespace Scene.Plugin.Composer.Controls
         /// This is the distance in content units that the view centre may move beyond each content
         /// edge.
         /// </summary>
-        private const int c_dArtboardMargin = 20000;
+        private const int c_nArtboardMargin = 20000;
 
         #region Public Properties
 
@@ -894,11 +894,11 @@ namespace Scene.Plugin.Composer.Controls
 
         private Tuple<double, double> ComputeScrollValues(double zoom, double contentSize, double desiredSize)
         {
-            // The view centre may travel from c_dArtboardMargin before the content's left/top edge
-            // to c_dArtboardMargin past its right/bottom edge, less half of the visible span. For
+            // The view centre may travel from c_nArtboardMargin before the content's left/top edge
+            // to c_nArtboardMargin past its right/bottom edge, less half of the visible span. For
             // example, with content 1000, desired 800 and zoom 2 the visible half-span is 200,
             // which gives (-19800, 20800). TranslateX is then kept within [-20800, 19800].
-            return new Tuple<double, double>(-c_dArtboardMargin + (desiredSize / zoom) / 2, c_dArtboardMargin + contentSize - (desiredSize / zoom) / 2);
+            return new Tuple<double, double>(-c_nArtboardMargin + (desiredSize / zoom) / 2, c_nArtboardMargin + contentSize - (desiredSize / zoom) / 2);
         }
 
         private void UpdateViewPortSize()
