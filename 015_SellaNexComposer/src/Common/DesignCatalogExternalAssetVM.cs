@@ -185,14 +185,14 @@ namespace SellaNex.Composer.Common
         /// "C:\Cat\a.ifd" with "img\i.png" gives "C:\Cat\img\i.png". Other sources use path as it
         /// stands. Empty path gives null.
         /// </summary>
-        protected Uri GetAbsoluteUriForPath(Uri strSource, string path)
+        protected Uri GetAbsoluteUriForPath(Uri refSource, string path)
         {
             if(String.IsNullOrEmpty(path))
                 return null;
 
-            if(strSource.IsFile)
+            if(refSource.IsFile)
             {
-                String directory = System.IO.Path.GetDirectoryName(strSource.LocalPath);
+                String directory = System.IO.Path.GetDirectoryName(refSource.LocalPath);
                 return new Uri(directory + "\\" + path, UriKind.RelativeOrAbsolute);
             }
             

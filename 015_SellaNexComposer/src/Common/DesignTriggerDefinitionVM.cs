@@ -323,15 +323,15 @@ namespace SellaNex.Composer.Common
         /// directory with a backslash, e.g. source C:\lib\triggers.xml and path icons\a.png give
         /// C:\lib\icons\a.png; for any other source the path is returned unchanged.
         /// </summary>
-        protected string GetPath(Uri strSource, string path)
+        protected string GetPath(Uri refSource, string path)
         {
             if (String.IsNullOrEmpty(path))
                 return null;
 
-            if (strSource.IsFile)
+            if (refSource.IsFile)
             {
                 // Get directory of source file in order to make relative paths in file absolute
-                string dir = System.IO.Path.GetDirectoryName(strSource.LocalPath);
+                string dir = System.IO.Path.GetDirectoryName(refSource.LocalPath);
                 return (dir + @"\" + path);
             }
             else

@@ -184,10 +184,10 @@ namespace SellaNex.Composer.Common
       }
     }
     public event IFWPropertyChangedEventHandler<bool> HasErrorChanged;
-    protected void RaiseHasErrorChanged(bool strOldHasError, bool strNewHasError)
+    protected void RaiseHasErrorChanged(bool bOldHasError, bool bNewHasError)
     {
       if (HasErrorChanged != null)
-        HasErrorChanged(this, new IFWPropertyChangedEventArgs<bool>(strOldHasError, strNewHasError));
+        HasErrorChanged(this, new IFWPropertyChangedEventArgs<bool>(bOldHasError, bNewHasError));
     }
 
     public string ErrorMessage

@@ -59,11 +59,11 @@ namespace SellaNex.Composer.Common
         /// property.
         /// </summary>
         public event IFWPropertyChangedEventHandler<IEnumerable<string>> AvailableSuggestionsChanged;
-        protected void RaiseAvailableSuggestionsChanged(IEnumerable<string> strOldValue, IEnumerable<string> strNewValue)
+        protected void RaiseAvailableSuggestionsChanged(IEnumerable<string> refOldValue, IEnumerable<string> refNewValue)
         {
             if (AvailableSuggestionsChanged != null)
             {
-                AvailableSuggestionsChanged(this, new IFWPropertyChangedEventArgs<IEnumerable<string>>(strOldValue, strNewValue));
+                AvailableSuggestionsChanged(this, new IFWPropertyChangedEventArgs<IEnumerable<string>>(refOldValue, refNewValue));
             }
         }
 
@@ -126,11 +126,11 @@ namespace SellaNex.Composer.Common
         }
 
         public event IFWPropertyChangedEventHandler<bool> IsErrorVisibleChanged;
-        protected void RaiseIsErrorVisibleChanged(bool strOldValue, bool strNewValue)
+        protected void RaiseIsErrorVisibleChanged(bool bOldValue, bool bNewValue)
         {
             if (IsErrorVisibleChanged != null)
             {
-                IsErrorVisibleChanged(this, new IFWPropertyChangedEventArgs<bool>(strOldValue, strNewValue));
+                IsErrorVisibleChanged(this, new IFWPropertyChangedEventArgs<bool>(bOldValue, bNewValue));
             }
         }
         #endregion
@@ -151,7 +151,7 @@ namespace SellaNex.Composer.Common
         /// Empty hooks. They are private, so a subclass method with the same name does not replace
         /// them and is never called from these setters.
         /// </summary>
-        private void HandleAvailableSuggestionsChanged(IEnumerable<string> strOldValue, IEnumerable<string> strNewValue)
+        private void HandleAvailableSuggestionsChanged(IEnumerable<string> refOldValue, IEnumerable<string> refNewValue)
         {
         }
 

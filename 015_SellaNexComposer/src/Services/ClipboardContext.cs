@@ -304,17 +304,17 @@ namespace SellaNex.Composer.Services
 
             PropertyModel oXPropertyModel, oYPropertyModel;
 
-            double? iX = null, iY = null;
+            double? dX = null, dY = null;
 
             // Only a plain value is read as a position; a property bound to another value leaves
             // the coordinate null.
             oXPropertyModel = this.m_refPastedAsset.Properties.Where(p => p.Type == Presentation.Model.Common.PartEnumType.Parameter && p.Name == "X").FirstOrDefault();
             if (oXPropertyModel != null && oXPropertyModel.Value is ValuePropertyValueModel)
-                iX = double.Parse((oXPropertyModel.RuntimeData).ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                dX = double.Parse((oXPropertyModel.RuntimeData).ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
             oYPropertyModel = this.m_refPastedAsset.Properties.Where(p => p.Type == Presentation.Model.Common.PartEnumType.Parameter && p.Name == "Y").FirstOrDefault();
             if (oYPropertyModel != null && oYPropertyModel.Value is ValuePropertyValueModel)
-                iY = double.Parse((oYPropertyModel.RuntimeData).ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                dY = double.Parse((oYPropertyModel.RuntimeData).ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
             // Offsetting only on the original layer keeps the copy from sitting exactly on its
             // source; for example X 100 becomes 115. Each paste starts from the freshly recloned
@@ -322,13 +322,13 @@ namespace SellaNex.Composer.Services
             if (refContainer == OriginalLayer)
             {
                 this.m_pasteCount++;
-                if (iX.HasValue)
-                    iX = iX.Value + 15;
-                if (iY.HasValue)
-                    iY = iY.Value + 15;
+                if (dX.HasValue)
+                    dX = dX.Value + 15;
+                if (dY.HasValue)
+                    dY = dY.Value + 15;
             }
 
-            this.ServicesLocator.Resolve<IPresentationService>().AddAssetWithPosition(m_refPastedAsset, refContainer, iX, iY, 0d, 0d);
+            this.ServicesLocator.Resolve<IPresentationService>().AddAssetWithPosition(m_refPastedAsset, refContainer, dX, dY, 0d, 0d);
 
             VisualContext refVisualContext = this.m_refPastedAsset.VisualContext;
 

@@ -389,14 +389,14 @@ namespace SellaNex.Composer.Common.ExternalAssets
         /// C:\pkg\desc.json gives C:\pkg\icons/a.png; for any other source the path is used as
         /// given.
         /// </summary>
-        protected Uri GetAbsoluteUriForPath(Uri strSource, string path)
+        protected Uri GetAbsoluteUriForPath(Uri refSource, string path)
         {
             if (string.IsNullOrEmpty(path))
                 return null;
 
-            if (strSource.IsFile)
+            if (refSource.IsFile)
             {
-                var fullPathParentFolder = Path.GetDirectoryName(strSource.LocalPath);
+                var fullPathParentFolder = Path.GetDirectoryName(refSource.LocalPath);
                 return new Uri(fullPathParentFolder + "\\" + path, UriKind.RelativeOrAbsolute);
             }
             else

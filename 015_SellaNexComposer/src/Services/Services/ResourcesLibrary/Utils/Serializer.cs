@@ -20,8 +20,8 @@ namespace SellaNex.Composer.Services.Services.ResourcesLibrary.Utils
         public void SerializeObject(string filename, ObjectToSerialize objectToSerialize)
         {
             Stream stream = File.Open(filename, FileMode.OpenOrCreate);
-            BinaryFormatter bFormatter = new BinaryFormatter();
-            bFormatter.Serialize(stream, objectToSerialize);
+            BinaryFormatter refFormatter = new BinaryFormatter();
+            refFormatter.Serialize(stream, objectToSerialize);
             stream.Close();
         }
 
@@ -37,10 +37,10 @@ namespace SellaNex.Composer.Services.Services.ResourcesLibrary.Utils
             Stream stream = File.Open(filename, FileMode.Open);
             try
             {
-                BinaryFormatter bFormatter = new BinaryFormatter();
+                BinaryFormatter refFormatter = new BinaryFormatter();
                 // Limits which types the stream may create before any object is built.
-                bFormatter.Binder = new AllowedTypesBinder();
-                objectToSerialize = (ObjectToSerialize)bFormatter.Deserialize(stream);
+                refFormatter.Binder = new AllowedTypesBinder();
+                objectToSerialize = (ObjectToSerialize)refFormatter.Deserialize(stream);
             }
             catch (Exception e)
             {
