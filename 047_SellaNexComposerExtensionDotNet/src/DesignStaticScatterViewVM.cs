@@ -141,25 +141,25 @@ namespace SellaNex.Composer.Extension.DotNet
 		{
 			base.AttachedToDefinition(refCompositeDefinition);
 
-			Dictionary<string, PropertyValueModel> lstDefaultValues = new Dictionary<string, PropertyValueModel>();
+			Dictionary<string, PropertyValueModel> dicDefaultValues = new Dictionary<string, PropertyValueModel>();
 			// Both image properties default to the same file.
-			lstDefaultValues.Add("MinimizedImage", new DataUriValueModel() { DataRelativePath = "DefaultAssets/DefaultMinimized.png" });
-			lstDefaultValues.Add("MinimizedPressedImage", new DataUriValueModel() { DataRelativePath = "DefaultAssets/DefaultMinimized.png" });
+			dicDefaultValues.Add("MinimizedImage", new DataUriValueModel() { DataRelativePath = "DefaultAssets/DefaultMinimized.png" });
+			dicDefaultValues.Add("MinimizedPressedImage", new DataUriValueModel() { DataRelativePath = "DefaultAssets/DefaultMinimized.png" });
 
 			// remove existing properties
 			foreach (PropertyModel curProperty in refCompositeDefinition.Model.Properties)
 			{
 				// Only keys present in the dictionary are removed. Model properties with other
 				// names do not affect it.
-				if (lstDefaultValues.ContainsKey(curProperty.Name))
+				if (dicDefaultValues.ContainsKey(curProperty.Name))
 				{
-					lstDefaultValues.Remove(curProperty.Name);
+					dicDefaultValues.Remove(curProperty.Name);
 				}
 			}
 
 			PropertyModel pProperty;
 			// Add missing properties
-			foreach (KeyValuePair<string, PropertyValueModel> item in lstDefaultValues)
+			foreach (KeyValuePair<string, PropertyValueModel> item in dicDefaultValues)
 			{
 				pProperty = new PropertyModel() { Name = item.Key, Type = PartEnumType.Pinboard };
 				refCompositeDefinition.Model.Properties.Add(pProperty);

@@ -1291,9 +1291,9 @@ namespace SellaNex.Composer.Extension.DotNet
               && m_mapManipulatorToBoundingBox.ContainsKey( item ) );
 
         // For vertical lines
-        double[] dReference, dTarget;
+        double[] arrReference, arrTarget;
         // For horizontal lines
-        double[] dReference2, dTarget2;
+        double[] arrReference2, arrTarget2;
 
         // Only items that have a cached bounding box take part, so an item whose container is not
         // a group container never produces or attracts lines.
@@ -1301,33 +1301,33 @@ namespace SellaNex.Composer.Extension.DotNet
         {
           Rect refReferenceBoundingBox = m_mapManipulatorToBoundingBox[refReferenceManipulator];
 
-          dReference = new double[3];
+          arrReference = new double[3];
 
-          dReference[0] = refReferenceBoundingBox.Left;
-          dReference[1] = ( refReferenceBoundingBox.Left + refReferenceBoundingBox.Right ) / 2;
-          dReference[2] = refReferenceBoundingBox.Right;
+          arrReference[0] = refReferenceBoundingBox.Left;
+          arrReference[1] = ( refReferenceBoundingBox.Left + refReferenceBoundingBox.Right ) / 2;
+          arrReference[2] = refReferenceBoundingBox.Right;
 
-          dReference2 = new double[3];
+          arrReference2 = new double[3];
 
-          dReference2[0] = refReferenceBoundingBox.Top;
-          dReference2[1] = ( refReferenceBoundingBox.Top + refReferenceBoundingBox.Bottom ) / 2;
-          dReference2[2] = refReferenceBoundingBox.Bottom;
+          arrReference2[0] = refReferenceBoundingBox.Top;
+          arrReference2[1] = ( refReferenceBoundingBox.Top + refReferenceBoundingBox.Bottom ) / 2;
+          arrReference2[2] = refReferenceBoundingBox.Bottom;
 
           foreach ( Manipulator refTargetManipulator in refTargetManipulators )
           {
             Rect refTargetBoundingBox = this.m_mapManipulatorToBoundingBox[refTargetManipulator];
 
-            dTarget = new double[3];
+            arrTarget = new double[3];
 
-            dTarget[0] = refTargetBoundingBox.Left;
-            dTarget[1] = ( refTargetBoundingBox.Left + refTargetBoundingBox.Right ) / 2;
-            dTarget[2] = refTargetBoundingBox.Right;
+            arrTarget[0] = refTargetBoundingBox.Left;
+            arrTarget[1] = ( refTargetBoundingBox.Left + refTargetBoundingBox.Right ) / 2;
+            arrTarget[2] = refTargetBoundingBox.Right;
 
-            dTarget2 = new double[3];
+            arrTarget2 = new double[3];
 
-            dTarget2[0] = refTargetBoundingBox.Top;
-            dTarget2[1] = ( refTargetBoundingBox.Top + refTargetBoundingBox.Bottom ) / 2;
-            dTarget2[2] = refTargetBoundingBox.Bottom;
+            arrTarget2[0] = refTargetBoundingBox.Top;
+            arrTarget2[1] = ( refTargetBoundingBox.Top + refTargetBoundingBox.Bottom ) / 2;
+            arrTarget2[2] = refTargetBoundingBox.Bottom;
 
             for ( int i = 0; i != 3; i++ ) //target
             {
@@ -1341,7 +1341,7 @@ namespace SellaNex.Composer.Extension.DotNet
                   // Every pairing of left, centre and right of the target with left, centre and
                   // right of the reference is tested, giving 9 comparisons per axis for each pair
                   // of items.
-                  double dDeltaVertical = dTarget[i] - dReference[j];
+                  double dDeltaVertical = arrTarget[i] - arrReference[j];
 
                   // Half the threshold is used on each side, so with a threshold of 10 a target
                   // edge within 5 units of a reference edge produces a line.
@@ -1349,14 +1349,14 @@ namespace SellaNex.Composer.Extension.DotNet
                   {
                     VerticalAlignmentLineVM refVerticalLine = new VerticalAlignmentLineVM();
 
-                    refVerticalLine.HorizontalPosition = dTarget[i];
+                    refVerticalLine.HorizontalPosition = arrTarget[i];
                     // The line spans from the higher top to the lower bottom of the two boxes, so
                     // it covers both items. For tops of 20 and 50 and bottoms of 80 and 120 it
                     // runs from 20 to 120.
-                    refVerticalLine.VerticalLineStart = Math.Min( dTarget2[0], dReference2[0] );
-                    refVerticalLine.VerticalLineEnd = Math.Max( dTarget2[2], dReference2[2] );
-                    refVerticalLine.Reference = new Point( refVerticalLine.HorizontalPosition, dTarget2[1] );
-                    refVerticalLine.Target = new Point( dReference[j], dReference2[1] );
+                    refVerticalLine.VerticalLineStart = Math.Min( arrTarget2[0], arrReference2[0] );
+                    refVerticalLine.VerticalLineEnd = Math.Max( arrTarget2[2], arrReference2[2] );
+                    refVerticalLine.Reference = new Point( refVerticalLine.HorizontalPosition, arrTarget2[1] );
+                    refVerticalLine.Target = new Point( arrReference[j], arrReference2[1] );
 
                     lstVerticalAlignmentLines.Add( refVerticalLine );
                   }
@@ -1365,19 +1365,19 @@ namespace SellaNex.Composer.Extension.DotNet
                 if ( lstHorizontalAlignmentLines.Count < 40 )
                 {
                   #region Horizontal
-                  double dDeltaHorizontal = dTarget2[i] - dReference2[j];
+                  double dDeltaHorizontal = arrTarget2[i] - arrReference2[j];
 
                   if ( Math.Abs( dDeltaHorizontal ) <= dLineThreshold / 2 )
                   {
                     HorizontalAlignmentLineVM refHorizontalLine = new HorizontalAlignmentLineVM();
 
-                    refHorizontalLine.VerticalPosition = dTarget2[i];
+                    refHorizontalLine.VerticalPosition = arrTarget2[i];
                     // The line spans from the leftmost left edge to the rightmost right edge of
                     // the two boxes, so it covers both items.
-                    refHorizontalLine.HorizontalLineStart = Math.Min( dTarget[0], dReference[0] );
-                    refHorizontalLine.HorizontalLineEnd = Math.Max( dTarget[2], dReference[2] );
-                    refHorizontalLine.Reference = new Point( dTarget[1], refHorizontalLine.VerticalPosition );
-                    refHorizontalLine.Target = new Point( dReference[1], dReference2[j] );
+                    refHorizontalLine.HorizontalLineStart = Math.Min( arrTarget[0], arrReference[0] );
+                    refHorizontalLine.HorizontalLineEnd = Math.Max( arrTarget[2], arrReference[2] );
+                    refHorizontalLine.Reference = new Point( arrTarget[1], refHorizontalLine.VerticalPosition );
+                    refHorizontalLine.Target = new Point( arrReference[1], arrReference2[j] );
 
                     lstHorizontalAlignmentLines.Add( refHorizontalLine );
                   }

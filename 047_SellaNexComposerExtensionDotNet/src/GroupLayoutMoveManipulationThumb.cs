@@ -79,16 +79,16 @@ namespace SellaNex.Composer.Extension.DotNet
                 Double dY = (Double)DesignComposite.GetModelProperty("Y").CurrentValue;
 
                 //modify the drag operation when the shift key is pressed
-                Int32 dStep = refModifierKeys == ModifierKeys.Shift ? m_dShiftStep : m_dDefaultStep;
+                Int32 nStep = refModifierKeys == ModifierKeys.Shift ? m_dShiftStep : m_dDefaultStep;
 
                 if (refKey == Key.Right)
-                    dX += dStep;
+                    dX += nStep;
                 else if (refKey == Key.Left)
-                    dX -= dStep;
+                    dX -= nStep;
                 else if (refKey == Key.Down)
-                    dY += dStep;
+                    dY += nStep;
                 else if (refKey == Key.Up)
-                    dY -= dStep;
+                    dY -= nStep;
 
                 UpdatePositionProperties((Int32)dX, (Int32)dY, true);
             }

@@ -61,24 +61,24 @@ namespace SellaNex.Composer.Extension.DotNet
                 if (map != null)
                 {
                     Point currentPosition = map.GetCurrentLocalPosition();
-                    int dNewX = (int)currentPosition.X;
-                    int dNewY = (int)currentPosition.Y;
+                    int nNewX = (int)currentPosition.X;
+                    int nNewY = (int)currentPosition.Y;
 
                     // Holding Shift uses the larger step; any other modifier uses the default
                     // step.
-                    int dOffset = (refModifierKeys == ModifierKeys.Shift) ? m_dShiftStep : m_dDefaultStep;
+                    int nOffset = (refModifierKeys == ModifierKeys.Shift) ? m_dShiftStep : m_dDefaultStep;
 
                     if (refKey == Key.Right)
-                        dNewX += dOffset;
+                        nNewX += nOffset;
                     else if (refKey == Key.Left)
-                        dNewX -= dOffset;
+                        nNewX -= nOffset;
                     else if (refKey == Key.Down)
-                        dNewY += dOffset;
+                        nNewY += nOffset;
                     else if (refKey == Key.Up)
-                        dNewY -= dOffset;
+                        nNewY -= nOffset;
 
                     // Keyboard nudges are undoable, unlike drag updates.
-                    UpdatePositionProperties(dNewX, dNewY, true);
+                    UpdatePositionProperties(nNewX, nNewY, true);
                 }
             }
         }

@@ -97,9 +97,9 @@ namespace SellaNex.Composer.Extension.DotNet
             {
                 // With left Shift held, only the axis with the larger travel is kept and truncated
                 // to whole units; on a tie (e.g. 5 and -5) Y wins.
-                Double iAbsoluteX = Math.Abs(m_ptCumulatedLocalDelta.X);
-                Double iAbsoluteY = Math.Abs(m_ptCumulatedLocalDelta.Y);
-                if (iAbsoluteX > iAbsoluteY)
+                Double dAbsoluteX = Math.Abs(m_ptCumulatedLocalDelta.X);
+                Double dAbsoluteY = Math.Abs(m_ptCumulatedLocalDelta.Y);
+                if (dAbsoluteX > dAbsoluteY)
                 {
                     dCumulatedOffsetX = (Int32)m_ptCumulatedLocalDelta.X;
                     dCumulatedOffsetY = 0;

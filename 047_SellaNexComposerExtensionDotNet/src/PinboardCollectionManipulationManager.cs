@@ -627,15 +627,15 @@ namespace SellaNex.Composer.Extension.DotNet
                 {
                     Rect refStaticBoundingBox = m_mapManipulatorToBoundingBox[refStaticManipulator];
 
-                    double[] dStaticVerticalPositions = { refStaticBoundingBox.Left, (refStaticBoundingBox.Left + refStaticBoundingBox.Right) / 2, refStaticBoundingBox.Right };
-                    double[] dStaticHorizontalPositions = { refStaticBoundingBox.Top, (refStaticBoundingBox.Top + refStaticBoundingBox.Bottom) / 2, refStaticBoundingBox.Bottom };
+                    double[] arrStaticVerticalPositions = { refStaticBoundingBox.Left, (refStaticBoundingBox.Left + refStaticBoundingBox.Right) / 2, refStaticBoundingBox.Right };
+                    double[] arrStaticHorizontalPositions = { refStaticBoundingBox.Top, (refStaticBoundingBox.Top + refStaticBoundingBox.Bottom) / 2, refStaticBoundingBox.Bottom };
 
                     foreach (Manipulator refDynamicManipulator in refDynamicManipulators)
                     {
                         Rect refDynamicBoundingBox = m_mapManipulatorToBoundingBox[refDynamicManipulator];
 
-                        double[] dDynamicVerticalPositions = { refDynamicBoundingBox.Left, (refDynamicBoundingBox.Left + refDynamicBoundingBox.Right) / 2, refDynamicBoundingBox.Right };
-                        double[] dDynamicHorizontalPositions = { refDynamicBoundingBox.Top, (refDynamicBoundingBox.Top + refDynamicBoundingBox.Bottom) / 2, refDynamicBoundingBox.Bottom };
+                        double[] arrDynamicVerticalPositions = { refDynamicBoundingBox.Left, (refDynamicBoundingBox.Left + refDynamicBoundingBox.Right) / 2, refDynamicBoundingBox.Right };
+                        double[] arrDynamicHorizontalPositions = { refDynamicBoundingBox.Top, (refDynamicBoundingBox.Top + refDynamicBoundingBox.Bottom) / 2, refDynamicBoundingBox.Bottom };
 
                         // Edges and centres are compared pairwise: left, centre and right against
                         // each other, and top, centre and bottom against each other. That is 9
@@ -647,7 +647,7 @@ namespace SellaNex.Composer.Extension.DotNet
                                 if (lstVerticalAlignmentLines.Count < nMaxLines)
                                 {
                                     //compute vertical lines
-                                    double dDistance = dDynamicVerticalPositions[i] - dStaticVerticalPositions[j];
+                                    double dDistance = arrDynamicVerticalPositions[i] - arrStaticVerticalPositions[j];
                                     // The threshold is a full band width, so positions match when
                                     // they are within half of it. With the default 1.0, positions
                                     // 10.4 and 10.0 align, but 10.6 and 10.0 do not.
@@ -655,14 +655,14 @@ namespace SellaNex.Composer.Extension.DotNet
                                     {
                                         VerticalAlignmentLineVM refVerticalAlignmentLine = new VerticalAlignmentLineVM();
 
-                                        refVerticalAlignmentLine.HorizontalPosition = dDynamicVerticalPositions[i];
+                                        refVerticalAlignmentLine.HorizontalPosition = arrDynamicVerticalPositions[i];
                                         // The vertical line spans from the higher top to the lower
                                         // bottom of the two boxes, so it covers both items.
-                                        refVerticalAlignmentLine.VerticalLineStart = Math.Min(dDynamicHorizontalPositions[0], dStaticHorizontalPositions[0]);
-                                        refVerticalAlignmentLine.VerticalLineEnd = Math.Max(dDynamicHorizontalPositions[2], dStaticHorizontalPositions[2]);
+                                        refVerticalAlignmentLine.VerticalLineStart = Math.Min(arrDynamicHorizontalPositions[0], arrStaticHorizontalPositions[0]);
+                                        refVerticalAlignmentLine.VerticalLineEnd = Math.Max(arrDynamicHorizontalPositions[2], arrStaticHorizontalPositions[2]);
 
-                                        refVerticalAlignmentLine.Reference = new Point(refVerticalAlignmentLine.HorizontalPosition, dDynamicHorizontalPositions[1]);
-                                        refVerticalAlignmentLine.Target = new Point(dStaticVerticalPositions[j], dStaticHorizontalPositions[1]);
+                                        refVerticalAlignmentLine.Reference = new Point(refVerticalAlignmentLine.HorizontalPosition, arrDynamicHorizontalPositions[1]);
+                                        refVerticalAlignmentLine.Target = new Point(arrStaticVerticalPositions[j], arrStaticHorizontalPositions[1]);
 
                                         lstVerticalAlignmentLines.Add(refVerticalAlignmentLine);
                                     }
@@ -671,19 +671,19 @@ namespace SellaNex.Composer.Extension.DotNet
                                 if (lstHorizontalAlignmentLines.Count < nMaxLines)
                                 {
                                     //compute horizontal lines
-                                    double dDistance = dDynamicHorizontalPositions[i] - dStaticHorizontalPositions[j];
+                                    double dDistance = arrDynamicHorizontalPositions[i] - arrStaticHorizontalPositions[j];
                                     if (Math.Abs(dDistance) <= dLineThreshold / 2.0)
                                     {
                                         HorizontalAlignmentLineVM refHorizontalAlignmentLine = new HorizontalAlignmentLineVM();
 
-                                        refHorizontalAlignmentLine.VerticalPosition = dDynamicHorizontalPositions[i];
-                                        refHorizontalAlignmentLine.HorizontalLineStart = Math.Min(dDynamicVerticalPositions[0], dStaticVerticalPositions[0]);
-                                        refHorizontalAlignmentLine.HorizontalLineEnd = Math.Max(dDynamicVerticalPositions[2], dStaticVerticalPositions[2]);
+                                        refHorizontalAlignmentLine.VerticalPosition = arrDynamicHorizontalPositions[i];
+                                        refHorizontalAlignmentLine.HorizontalLineStart = Math.Min(arrDynamicVerticalPositions[0], arrStaticVerticalPositions[0]);
+                                        refHorizontalAlignmentLine.HorizontalLineEnd = Math.Max(arrDynamicVerticalPositions[2], arrStaticVerticalPositions[2]);
 
-                                        refHorizontalAlignmentLine.Reference = new Point(dDynamicVerticalPositions[1], refHorizontalAlignmentLine.VerticalPosition);
+                                        refHorizontalAlignmentLine.Reference = new Point(arrDynamicVerticalPositions[1], refHorizontalAlignmentLine.VerticalPosition);
                                         // The target x is the static item's horizontal centre, and
                                         // its y is the matched static edge.
-                                        refHorizontalAlignmentLine.Target = new Point(dStaticVerticalPositions[1], dStaticHorizontalPositions[j]);
+                                        refHorizontalAlignmentLine.Target = new Point(arrStaticVerticalPositions[1], arrStaticHorizontalPositions[j]);
 
                                         lstHorizontalAlignmentLines.Add(refHorizontalAlignmentLine);
                                     }

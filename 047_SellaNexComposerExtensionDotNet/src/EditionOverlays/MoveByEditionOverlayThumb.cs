@@ -157,22 +157,22 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
                         double dX = Convert.ToDouble(objX);
                         double dY = Convert.ToDouble(objY);
                         // Shift alone gives a step of 10 and otherwise the step is 1.
-                        int dStep = refModifierKeys == ModifierKeys.Shift ? m_dShiftStep : m_dDefaultStep;
+                        int nStep = refModifierKeys == ModifierKeys.Shift ? m_dShiftStep : m_dDefaultStep;
                         if (refKey == Key.Right)
                         {
-                            dX += dStep;
+                            dX += nStep;
                         }
                         else if (refKey == Key.Left)
                         {
-                            dX -= dStep;
+                            dX -= nStep;
                         }
                         else if (refKey == Key.Down)
                         {
-                            dY += dStep;
+                            dY += nStep;
                         }
                         else if (refKey == Key.Up)
                         {
-                            dY -= dStep;
+                            dY -= nStep;
                         }
 
                         UpdateArgument("X offset", null, ((int)dX).ToString(System.Globalization.CultureInfo.InvariantCulture));

@@ -104,31 +104,31 @@ namespace SellaNex.Composer.Extension.DotNet.EditionOverlays
                         // One key press is one undo entry.
                         UndoHelper.TryStartActionRecording(DesignAction.ServicesLocator, "Moving element");
                         // Convert.ToInt32 on a string throws if the value is not an integer.
-                        int dX = Convert.ToInt32(objX);
-                        int dY = Convert.ToInt32(objY);
+                        int nX = Convert.ToInt32(objX);
+                        int nY = Convert.ToInt32(objY);
 
                         // The step is 10 with Shift alone and 1 otherwise.
-                        int dStep = refModifierKeys == ModifierKeys.Shift ? m_dShiftStep : m_dDefaultStep;
+                        int nStep = refModifierKeys == ModifierKeys.Shift ? m_dShiftStep : m_dDefaultStep;
 
                         if (refKey == Key.Right)
                         {
-                            dX += dStep;
+                            nX += nStep;
                         }
                         else if (refKey == Key.Left)
                         {
-                            dX -= dStep;
+                            nX -= nStep;
                         }
                         else if (refKey == Key.Down)
                         {
-                            dY += dStep;
+                            nY += nStep;
                         }
                         else if (refKey == Key.Up)
                         {
-                            dY -= dStep;
+                            nY -= nStep;
                         }
 
-                        UpdateArgument("X", "X", dX.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                        UpdateArgument("Y", "Y", dY.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        UpdateArgument("X", "X", nX.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        UpdateArgument("Y", "Y", nY.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         UndoHelper.TryStopActionRecording(DesignAction.ServicesLocator);
                     }
 
