@@ -15,6 +15,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Threading;
+using System.Xml;
 using SellaNex.Assets.Attributes;
 using SellaNex.Assets.Medias.AssetViews;
 using SellaNex.Assets.Medias.Contracts;
@@ -1226,6 +1227,10 @@ namespace SellaNex.Assets.Medias.AssetViewControls
                 parserContext.XmlnsDictionary.Add("x", "http://schemas.microsoft.com/winfx/2006/xaml");
                 try
                 {
+                    // Markup that is not plain document content is never handed to the loader.
+                    if (!IsDocumentMarkup(source))
+                        return null;
+
                     var result = XamlReader.Load(source_byte_str, parserContext);
 
                     //if not, return null to try other method
@@ -1246,6 +1251,61 @@ namespace SellaNex.Assets.Medias.AssetViewControls
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// Every element must be in the presentation namespace (or none) and name a document
+        /// element of System.Windows.Documents, or a Freezable of System.Windows.Media or
+        /// System.Windows; only x:Name, x:Key and x:Uid are allowed, and no markup extension.
+        /// </summary>
+        private static bool IsDocumentMarkup(string source)
+        {
+            var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
+            using (var reader = XmlReader.Create(new StringReader(source), settings))
+            {
+                while (reader.Read())
+                {
+                    if (reader.NodeType != XmlNodeType.Element)
+                        continue;
+                    // A property element such as "Paragraph.TextAlignment" is checked by its owner type.
+                    if (!IsPresentationNamespace(reader.NamespaceURI) || !IsDocumentType(reader.LocalName.Split('.')[0]))
+                        return false;
+                    while (reader.MoveToNextAttribute())
+                    {
+                        var ns = reader.NamespaceURI;
+                        if (ns == "http://www.w3.org/2000/xmlns/" || ns == "http://www.w3.org/XML/1998/namespace")
+                            continue;
+                        if (ns == "http://schemas.microsoft.com/winfx/2006/xaml")
+                        {
+                            if (reader.LocalName != "Name" && reader.LocalName != "Key" && reader.LocalName != "Uid")
+                                return false;
+                            continue;
+                        }
+                        if (!IsPresentationNamespace(ns))
+                            return false;
+                        // "{}" escapes a literal value; any other leading "{" is a markup extension.
+                        var value = reader.Value.TrimStart();
+                        if (value.StartsWith("{") && !value.StartsWith("{}"))
+                            return false;
+                    }
+                    reader.MoveToElement();
+                }
+            }
+            return true;
+        }
+
+        private static bool IsPresentationNamespace(string ns)
+        {
+            return string.IsNullOrEmpty(ns) || ns == "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
+        }
+
+        private static bool IsDocumentType(string name)
+        {
+            var type = typeof(FlowDocument).Assembly.GetType("System.Windows.Documents." + name);
+            if (type != null)
+                return typeof(FrameworkContentElement).IsAssignableFrom(type);
+            type = typeof(Brush).Assembly.GetType("System.Windows.Media." + name) ?? typeof(Brush).Assembly.GetType("System.Windows." + name);
+            return type != null && typeof(Freezable).IsAssignableFrom(type);
         }
 
         protected Section ParseXAML(string source)
