@@ -42,7 +42,7 @@ namespace SellaNex.Presentation.View
                 // any command.
                 vm.NoCommand.Execute(null);
             }
-            Input.TouchExtensions.StartForcingMouseUsage();
+            Input.TouchExtensions.StopForcingMouseUsage();
         }
 
         /// <summary>
