@@ -75,14 +75,14 @@ namespace SellaNex.Presentation.View.Transitions
             else if (Direction == SlideTransitionDirections.RightToLeft)
             {
                 strTransformString = "(RenderTransform).(TranslateTransform.X)";
-                dblSourceValue = refTransitionHost.ActualWidth;
-                dblTargetValue = -refTransitionHost.ActualWidth;
+                dblSourceValue = -refTransitionHost.ActualWidth;
+                dblTargetValue = refTransitionHost.ActualWidth;
             }
             else if (Direction == SlideTransitionDirections.LeftToRight)
             {
                 strTransformString = "(RenderTransform).(TranslateTransform.X)";
-                dblSourceValue = -refTransitionHost.ActualWidth;
-                dblTargetValue = refTransitionHost.ActualWidth;
+                dblSourceValue = refTransitionHost.ActualWidth;
+                dblTargetValue = -refTransitionHost.ActualWidth;
             }
 
             if (SourceElement != null)
