@@ -459,7 +459,7 @@ namespace SellaNex.Controls.Common
                     else
                     {
                         // The key is pressed through Microsoft TestApi, which injects real input.
-                        // The matching Release is sent only from the in-bounds release branch.
+                        // The matching Release is sent on every release, in bounds or not.
                         if (UseSystemInput) { Microsoft.Test.Keyboard.Press(m_KeyValue); }
 
                         // With Pressed mode, SendKey is raised on press and on every repeat. With
@@ -478,12 +478,15 @@ namespace SellaNex.Controls.Common
                     }
                 }
             }
-            else if (IFWVisualHelper.IsWithinElementBounds(this, m_ptLastTouchPositionOnMove))
+            else
             {
-                IFWKeyboardSystemButton.RaiseSystemKeyUpEvent(this);
+                // A release off the button still lets the key go, but raises neither SystemKeyUp
+                // nor SendKey.
+                bool bWithinBounds = IFWVisualHelper.IsWithinElementBounds(this, m_ptLastTouchPositionOnMove);
+                if (bWithinBounds) { IFWKeyboardSystemButton.RaiseSystemKeyUpEvent(this); }
 
-                // A modifier flag is flipped again on release, so each press and release within
-                // bounds toggles it twice.
+                // A modifier flag is flipped again on release, so each press and release toggles
+                // it twice.
                 if ((m_KeyValue == Key.LeftShift) || (m_KeyValue == Key.RightShift)
                     || (m_KeyValue == Key.LeftCtrl) || (m_KeyValue == Key.RightCtrl)
                     || (m_KeyValue == Key.LeftAlt) || (m_KeyValue == Key.RightAlt) 
@@ -499,7 +502,7 @@ namespace SellaNex.Controls.Common
                     if (IsLongPressActivated) { m_refTimer.Stop(); }
                     if (UseSystemInput) { Microsoft.Test.Keyboard.Release(m_KeyValue); }
 
-                    if (ClickMode == ClickMode.Release) { RaiseSendKeyEvent(); }
+                    if (ClickMode == ClickMode.Release && bWithinBounds) { RaiseSendKeyEvent(); }
                 }
             }
         }
