@@ -1611,8 +1611,8 @@ namespace SellaNex.Controls.Common
             {
                 // A disabled axis zeroes the translation that drives it: horizontal drag feeds the
                 // Y rotation and vertical drag the X rotation.
-                double dx = IsRotationXEnabled ? eventArgs.AffineTransformation2D.fTx : 0;
-                double dy = IsRotationYEnabled ? eventArgs.AffineTransformation2D.fTy : 0;
+                double dx = IsRotationYEnabled ? eventArgs.AffineTransformation2D.fTx : 0;
+                double dy = IsRotationXEnabled ? eventArgs.AffineTransformation2D.fTy : 0;
                 RotateXY(dx, dy);
             }
         }
