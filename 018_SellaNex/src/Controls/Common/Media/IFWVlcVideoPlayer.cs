@@ -107,7 +107,9 @@ namespace SellaNex.Controls.Common.Media
         {
             if (oldSource != null && m_refCurrentMedia != null)
             {
-                if (CurrentState != IFWMediaState.Stopped)
+                // A media that ended on its last image leaves the state Closed with the player
+                // still alive, so that player is released too.
+                if (CurrentState != IFWMediaState.Stopped || m_refVideoPlayer != null)
                 {
                     this.StopAndDispose();
                 }
