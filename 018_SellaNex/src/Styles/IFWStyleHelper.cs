@@ -112,7 +112,7 @@ namespace SellaNex.Styles
             return (IFWTriggerCollection)d.GetValue(TriggersProperty);
         }
 
-        public static void SetTriggers(DependencyObject d, IFWBehaviorCollection value)
+        public static void SetTriggers(DependencyObject d, IFWTriggerCollection value)
         {
             d.SetValue(TriggersProperty, value);
         }
