@@ -301,6 +301,24 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void JavascriptPromise_WaitGivesUpWhenItsTimeoutEnds()
+        {
+            var wrapperInterface = new SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded.IFWJavaScripWrapperInterface(null, null);
+            var promise = new SellaNex.Assets.ExternalAssets.Protocols.JavaScript.IFWJavascriptPromiseWrapper(wrapperInterface, wrapperInterface.newInvokeId());
+            // The context is cleared, so the promise never settles.
+            wrapperInterface.Dispose();
+
+            var wait = System.Threading.Tasks.Task.Run(() =>
+            {
+                IFWExternalAsyncResult result;
+                return promise.Wait(50, out result);
+            });
+
+            Assert.True(wait.Wait(5000));
+            Assert.False(wait.Result);
+        }
+
+        [Fact]
         public void UnsignedDescriptor_IsRefusedBelowTheEnterpriseEdition()
         {
             // No licence is installed: the edition level is below ENTERPRISE and the signature of

@@ -27,7 +27,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols
                 task = Task<IFWExternalAsyncResult>.Factory.StartNew((o) =>
                 {
                     IFWExternalAsyncResult result;
-                    ((IFWAbstractExternalAsyncResultWrapper)o).Wait(0, out result);
+                    ((IFWAbstractExternalAsyncResultWrapper)o).Wait(System.Threading.Timeout.Infinite, out result);
                     return result;
                 }, wrapper);
                 tasks.Add(task);

@@ -31,7 +31,8 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
         }
 
         /// <summary>
-        /// The timeout is not used; WaitOne blocks until the promise settles.
+        /// Waits at most timeout milliseconds (Timeout.Infinite waits until the promise settles) and
+        /// returns false if it has not settled by then.
         /// </summary>
         public override bool Wait(int timeout, out IFWExternalAsyncResult result)
         {
@@ -48,7 +49,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
 
             try
             {
-                if (_waitHandle.WaitOne())
+                if (_waitHandle.WaitOne(timeout))
                 {
                     result.Value = _result;
                     result.Error = _error;
