@@ -151,8 +151,6 @@ namespace SellaNex.Assets.Templates.Generic
             IFWTemplateCondition<T> refCondition = e.Param as IFWTemplateCondition<T>;
             if (refCondition != null)
             {
-                // A condition gains a reference only here, when added to a live collection; items
-                // already present when the collection is swapped in get none.
                 refCondition.AddReference();
                 refCondition.ServicesLocator = ServicesLocator;
             }
@@ -230,11 +228,13 @@ namespace SellaNex.Assets.Templates.Generic
                 refOldValue.ItemAdded -= OnConditionsItemAdded;
                 refOldValue.ItemRemoved -= OnConditionsItemRemoved;
 
-                // Conditions in the old collection only lose their locator; unlike actions, no
-                // reference is released on a swap.
+                // Like actions, conditions are released on a swap and the new ones referenced
+                // below, so each condition held by the current collection carries one reference
+                // from this template.
                 foreach (IFWTemplateCondition<T> _condition in refOldValue)
                 {
                     _condition.ServicesLocator = null;
+                    _condition.RemoveReference();
                 }
             }
 
@@ -245,6 +245,7 @@ namespace SellaNex.Assets.Templates.Generic
 
                 foreach(IFWTemplateCondition<T> _condition in refNewValue)
                 {
+                    _condition.AddReference();
                     _condition.ServicesLocator = ServicesLocator;
                 }
             }

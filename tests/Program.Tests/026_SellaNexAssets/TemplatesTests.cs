@@ -1,0 +1,38 @@
+using SellaNex.Assets.Templates.Asset;
+using SellaNex.Assets.Templates.Asset.Conditions;
+using SellaNex.Assets.Templates.Generic.Conditions;
+using SellaNex.Assets.Visuals;
+using SellaNex.SystemCore;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class TemplatesTests
+    {
+        [Fact]
+        public void Template_ConditionSwappedInStaysAliveAfterItsRemoval()
+        {
+            var condition = new IFWAssetTemplateContractTypeCondition();
+            // Another owner holds the condition too.
+            condition.AddReference();
+            var template = new IFWAssetTemplate();
+            template.Conditions = new IFWObservableCollection<IFWTemplateCondition<IFWVisualVM>> { condition };
+
+            template.Conditions.Remove(condition);
+
+            Assert.False(condition.HasBeenDisposed);
+        }
+
+        [Fact]
+        public void Template_ConditionSwappedOutIsReleased()
+        {
+            var condition = new IFWAssetTemplateContractTypeCondition();
+            var template = new IFWAssetTemplate();
+            template.Conditions.Add(condition);
+
+            template.Conditions = new IFWObservableCollection<IFWTemplateCondition<IFWVisualVM>>();
+
+            Assert.True(condition.HasBeenDisposed);
+        }
+    }
+}
