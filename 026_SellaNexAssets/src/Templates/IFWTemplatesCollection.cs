@@ -17,7 +17,8 @@ namespace SellaNex.Assets.Templates
 {
     /// <summary>
     /// Ordered, inheritable set of templates applied to a visual. Each template added gets the
-    /// current services locator and forwards its apply requests through ApplyRequested.
+    /// current services locator, unless it is inherited and so keeps its owner's, and forwards its
+    /// apply requests through ApplyRequested.
     /// </summary>
     public class IFWTemplatesCollection
         : IFWTreeViewModel
@@ -112,7 +113,8 @@ namespace SellaNex.Assets.Templates
                 // so the two calls must stay paired.
                 refTemplate.AddReference(null);
 
-                refTemplate.ServicesLocator = this.ServicesLocator;
+                if (!m_refInheritedTemplatesPriority.ContainsKey(refTemplate))
+                    refTemplate.ServicesLocator = this.ServicesLocator;
 
                 refTemplate.RequestApplyTemplate += OnChildTemplateApplyRequested;
 
@@ -125,7 +127,8 @@ namespace SellaNex.Assets.Templates
             if (refTemplate != null)
             {
                 refTemplate.RequestApplyTemplate -= OnChildTemplateApplyRequested;
-                refTemplate.ServicesLocator = null;
+                if (!m_refInheritedTemplatesPriority.ContainsKey(refTemplate))
+                    refTemplate.ServicesLocator = null;
                 // The priority entry is dropped here so a later re-inheritance can Add the
                 // template again without a duplicate-key exception.
                 m_refInheritedTemplatesPriority.Remove(refTemplate);
@@ -147,7 +150,8 @@ namespace SellaNex.Assets.Templates
             {
                 foreach (var refTemplate in this.Templates)
                 {
-                    refTemplate.ServicesLocator = this.ServicesLocator;
+                    if (!m_refInheritedTemplatesPriority.ContainsKey(refTemplate))
+                        refTemplate.ServicesLocator = this.ServicesLocator;
                 }
             }
         }

@@ -1,7 +1,9 @@
+using SellaNex.Assets.Templates;
 using SellaNex.Assets.Templates.Asset;
 using SellaNex.Assets.Templates.Asset.Conditions;
 using SellaNex.Assets.Templates.Generic.Conditions;
 using SellaNex.Assets.Visuals;
+using SellaNex.ServicesLocator;
 using SellaNex.SystemCore;
 using Xunit;
 
@@ -33,6 +35,22 @@ namespace Program.Tests
             template.Conditions = new IFWObservableCollection<IFWTemplateCondition<IFWVisualVM>>();
 
             Assert.True(condition.HasBeenDisposed);
+        }
+
+        [Fact]
+        public void TemplatesCollection_InheritedTemplateKeepsItsOwnersLocator()
+        {
+            var locator = new IFWServicesLocator();
+            var parent = new IFWTemplatesCollection { ServicesLocator = locator };
+            var template = new IFWAssetTemplate { PropagateTemplate = true };
+            parent.AddTemplate(template);
+
+            var child = new IFWTemplatesCollection { ServicesLocator = new IFWServicesLocator() };
+            child.InheritTemplates(parent);
+            Assert.Same(locator, template.ServicesLocator);
+
+            child.Dispose();
+            Assert.Same(locator, template.ServicesLocator);
         }
     }
 }
