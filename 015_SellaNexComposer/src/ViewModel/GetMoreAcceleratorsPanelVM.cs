@@ -39,7 +39,7 @@ namespace SellaNex.Composer.ViewModel
                 return "Get More Design Accelerators";
             }
         }
-        private const string DESIGN_ACCELERATORS_URL = "http://data.vendor.example/startuppanel/5.2/designAccelerator.xml";
+        private const string DESIGN_ACCELERATORS_URL = "https://data.vendor.example/startuppanel/5.2/designAccelerator.xml";
         private const string DOWNLOAD_ERROR_MESSAGE = "Error while downloading design accelerator file, please check your Internet Connection and try again";
         private const string ERROR_IMAGE = "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/error.png";
         private const string INFORMATION_IMAGE = "pack://application:,,,/SellaNex.Presentation.Common;Component/Resources/Images/information.png";
