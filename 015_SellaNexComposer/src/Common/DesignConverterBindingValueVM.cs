@@ -328,7 +328,11 @@ namespace SellaNex.Composer.Common
         {
             if (obj != null && obj is DesignConverterBindingValueVM)
             {
-                return true;
+                // Equal when they use the same converter definition and their inputs hold equal
+                // values.
+                DesignConverterBindingValueVM refValue = obj as DesignConverterBindingValueVM;
+                return Definition == refValue.Definition
+                    && (Inputs == null ? refValue.Inputs == null : refValue.Inputs != null && Inputs.Select(item => item.Value).SequenceEqual(refValue.Inputs.Select(item => item.Value)));
             }
 
             return base.Equals(obj);
