@@ -225,10 +225,14 @@ namespace SellaNex.Composer.Common.Referencing.ReferenceNodes
                 refNewValue.DataSourceProviderChanged += OnReferenceContextDataSourceProviderChanged;
                 // The manager's result is cast with as, so a composite that is not a
                 // DesignLocalCollectionVM leaves DesignCollection null.
-                DesignCollection = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refComposite: refNewValue.Collection, strDesignCompositeReferenceTag: "DDSRN_HRCC") as DesignLocalCollectionVM;
+                DesignLocalCompositeVM refComposite = ServicesLocator.Resolve<IDesignCompositeManager>().GetDesignComposite(refComposite: refNewValue.Collection, strDesignCompositeReferenceTag: "DDSRN_HRCC");
+                DesignCollection = refComposite as DesignLocalCollectionVM;
                 // This releases the temporary "DDSRN_HRCC" hold; the setter above has already
                 // added the node's own hold, so the collection stays referenced.
-                DesignCollection.RemoveReference("DDSRN_HRCC");
+                if (refComposite != null)
+                {
+                    refComposite.RemoveReference("DDSRN_HRCC");
+                }
             }
         }
         #endregion
