@@ -851,6 +851,13 @@ namespace SellaNex.Composer.Common.ViewModel
 
         public void UpdateTimeLineDeferred()
         {
+            // A rebuild queued before Dispose runs after the timeline is gone, so it has nothing
+            // to rebuild.
+            if (ActionsTimeline == null)
+            {
+                return;
+            }
+
             // Items are disposed and removed before the rebuild, because every pass creates fresh
             // timeline objects for the current actions.
             ActionsTimeline.ClearDisposingItems();
