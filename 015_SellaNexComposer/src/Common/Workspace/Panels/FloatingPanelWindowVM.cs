@@ -1,5 +1,6 @@
 using System;
 using SellaNex.MVVM.ViewModel;
+using SellaNex.Composer.Common.Workspace.Settings;
 using SellaNex.Presentation.Common.Interfaces.Dialogs;
 using SellaNex.Interfaces;
 
@@ -106,6 +107,7 @@ namespace SellaNex.Composer.Common.Workspace.Panels
             if (refOldValue != null)
             {
                 refOldValue.IsVisibleChanged -= OnPanelIsVisibleChanged;
+                refOldValue.SettingsChanged -= OnPanelSettingsChanged;
                 refOldValue.Settings.TopChanged -= OnPanelTopChanged;
                 refOldValue.Settings.LeftChanged -= OnPanelLeftChanged;
                 refOldValue.Settings.WidthChanged -= OnPanelWidthChanged;
@@ -133,6 +135,7 @@ namespace SellaNex.Composer.Common.Workspace.Panels
                 MaxHeight = refNewValue.Settings.MaxHeight;
 
                 refNewValue.IsVisibleChanged += OnPanelIsVisibleChanged;
+                refNewValue.SettingsChanged += OnPanelSettingsChanged;
                 refNewValue.Settings.TopChanged += OnPanelTopChanged;
                 refNewValue.Settings.LeftChanged += OnPanelLeftChanged;
                 refNewValue.Settings.WidthChanged += OnPanelWidthChanged;
@@ -231,6 +234,42 @@ namespace SellaNex.Composer.Common.Workspace.Panels
             // Mirror of HandleIsVisibleChanged: a panel shown or hidden elsewhere shows or hides
             // this window.
             IsVisible = args.NewValue;
+        }
+
+        /// <summary>
+        /// Method called when the attached panel settings object is replaced
+        /// </summary>
+        /// <param name="sender">source of the event</param>
+        /// <param name="args">information about the event</param>
+        private void OnPanelSettingsChanged(object sender, IFWPropertyChangedEventArgs<PanelSettings> args)
+        {
+            // The window moves its subscriptions to the new settings and copies their state, as
+            // when the panel is attached.
+            if (args.OldValue != null)
+            {
+                args.OldValue.TopChanged -= OnPanelTopChanged;
+                args.OldValue.LeftChanged -= OnPanelLeftChanged;
+                args.OldValue.WidthChanged -= OnPanelWidthChanged;
+                args.OldValue.HeightChanged -= OnPanelHeightChanged;
+            }
+
+            if (args.NewValue != null)
+            {
+                Top = args.NewValue.Top;
+                Left = args.NewValue.Left;
+                Width = args.NewValue.Width;
+                Height = args.NewValue.Height;
+
+                MinWidth = args.NewValue.MinWidth;
+                MinHeight = args.NewValue.MinHeight;
+                MaxWidth = args.NewValue.MaxWidth;
+                MaxHeight = args.NewValue.MaxHeight;
+
+                args.NewValue.TopChanged += OnPanelTopChanged;
+                args.NewValue.LeftChanged += OnPanelLeftChanged;
+                args.NewValue.WidthChanged += OnPanelWidthChanged;
+                args.NewValue.HeightChanged += OnPanelHeightChanged;
+            }
         }
 
         /// <summary>
