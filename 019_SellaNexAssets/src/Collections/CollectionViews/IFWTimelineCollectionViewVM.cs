@@ -378,7 +378,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
 			Viewport = new IFWTimelineViewport();
 
 			// Computes Duration from the default field dates. Those dates bypass the property
-			// setters, so nothing else sets it.
+			// setters; the viewport assignment above has already computed it the same way.
 			ComputeDuration();
 		}
 
@@ -510,7 +510,8 @@ namespace SellaNex.Assets.Collections.CollectionViews
 		/// <summary>
 		/// Handlers are detached from the old viewport before the base handling runs. The new
 		/// viewport is coerced to the date range before handlers are attached, so the initial
-		/// coercion does not raise ReachedDate.
+		/// coercion does not raise ReachedDate. Duration is computed first, because the coercion
+		/// limits the frame by it.
 		/// </summary>
 		protected override void HandleViewportChanged(IFWTimelineViewport refOldValue, IFWTimelineViewport refNewValue)
 		{
@@ -524,6 +525,7 @@ namespace SellaNex.Assets.Collections.CollectionViews
 
 			if (refNewValue != null)
 			{
+				ComputeDuration();
 				CoerceViewport();
 
 				refNewValue.TimeFrameStartChanged += OnViewportTimeFrameStartChanged;
