@@ -130,11 +130,15 @@ namespace SellaNex.Presentation.Model.CMS
 
 		protected virtual void HandleValueChanged(PropertyValueModel refOldValue, PropertyValueModel refNewValue)
 		{
-			// Only a resource-backed value updates RuntimeData; switching to null or a plain value
-			// leaves the previous RuntimeData in place.
+			// A resource-backed value supplies RuntimeData; switching to null or a plain value
+			// falls back to the active language value or to DefaultValue, as in the base resource.
 			if (refNewValue != null && refNewValue is ResourcePropertyValueModel && (refNewValue as ResourcePropertyValueModel).Resource != null)
 			{
 				RuntimeData = refNewValue.Data;
+			}
+			else
+			{
+				RuntimeData = RuntimeLanguageValue != null ? (RuntimeLanguageValue.Value != null ? RuntimeLanguageValue.Value.Data : null) : (DefaultValue != null ? DefaultValue.Data : null);
 			}
 		}
 

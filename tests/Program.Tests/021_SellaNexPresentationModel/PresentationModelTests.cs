@@ -6,6 +6,7 @@ using SellaNex.Presentation.Common.Helpers;
 using SellaNex.Presentation.Common.Services;
 using SellaNex.Presentation.Model;
 using SellaNex.Presentation.Model.Actions;
+using SellaNex.Presentation.Model.CMS;
 using SellaNex.Presentation.Model.CollectionItemProviders;
 using SellaNex.Presentation.Model.Common;
 using SellaNex.Presentation.Model.Json;
@@ -222,6 +223,19 @@ namespace Program.Tests
             var copy = (InvokeServiceModel)action.Clone(locator);
 
             Assert.Equal("DomainComponent/Play", copy.PropertyPath);
+        }
+
+        [Fact]
+        public void CmsResource_FallsBackToItsDefaultData_WhenItsValueIsNoLongerAResource()
+        {
+            var logo = new ResourceModel { Key = "logo", DefaultValue = new ValuePropertyValueModel { ExplicitValue = "logo.png" } };
+            var cms = new CMSResourceModel { DefaultValue = new ValuePropertyValueModel { ExplicitValue = "default.png" } };
+            cms.Value = new ResourcePropertyValueModel { Resource = logo };
+            Assert.Equal("logo.png", cms.RuntimeData);
+
+            cms.Value = null;
+
+            Assert.Equal("default.png", cms.RuntimeData);
         }
 
         [Fact]
