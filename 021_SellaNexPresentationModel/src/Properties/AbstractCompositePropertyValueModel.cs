@@ -49,9 +49,9 @@ namespace SellaNex.Presentation.Model.Properties
             {
                 bool refOldIsBinding = m_refIsBinding;
 
-                // The change is rejected when the value is unchanged or a PropertyPath is set, so
-                // a path-bound property cannot be turned into an owned value until its path is
-                // cleared.
+                // The change is rejected when the value is unchanged, or when it would turn a
+                // property with a PropertyPath into an owned value; that needs the path cleared
+                // first.
                 if (ValidateIsBindingChange(refOldIsBinding, value) == true)
                 {
                     m_refIsBinding = value;
@@ -92,7 +92,7 @@ namespace SellaNex.Presentation.Model.Properties
         protected virtual bool ValidateIsBindingChange(bool refOldValue, bool refRequestedValue)
         {
             // if is binding replace by value, property path must be cleared
-            return refOldValue != refRequestedValue && string.IsNullOrEmpty(PropertyPath);
+            return refOldValue != refRequestedValue && (refRequestedValue || string.IsNullOrEmpty(PropertyPath));
         }
 
         #endregion

@@ -239,6 +239,16 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void OwnedValue_BecomesABinding_WhenGivenAPropertyPath()
+        {
+            var value = new VisualPropertyValueModel { IsBinding = false };
+
+            value.PropertyPath = "DomainComponent/Source";
+
+            Assert.True(value.IsBinding);
+        }
+
+        [Fact]
         public void FullPath_OutsideAPresentation_KeepsASegmentThatRepeatsTheRootsName()
         {
             var menu = new SpaceModel { Name = "Menu" };
