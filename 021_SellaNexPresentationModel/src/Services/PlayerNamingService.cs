@@ -73,7 +73,7 @@ namespace SellaNex.Presentation.Model.Services
         /// <summary>
         /// Returns false when any sequence in the scope, at any nesting depth, other than refModel
         /// already carries strNewName. An ignored sequence is skipped together with its whole
-        /// subtree, not just its own name.
+        /// subtree, not just its own name; refModel's own subtree is still searched.
         /// </summary>
         public bool IsUniqueSequenceModelNameWithin(SequenceModel refModel, string strNewName, ICollection colScope, List<INamedModel> lstIgnoreList)
         {
@@ -86,7 +86,7 @@ namespace SellaNex.Presentation.Model.Services
                 {
                     SequenceModel refSequence = modelItem as SequenceModel;
 
-                    if (!lstIgnoreList.Contains(refSequence))
+                    if (!lstIgnoreList.Contains(refSequence) || refSequence == refModel)
                     {
                         // The nested scope is checked before this sequence's own name, so a clash
                         // deep in the tree returns false immediately.
@@ -206,9 +206,9 @@ namespace SellaNex.Presentation.Model.Services
                         }
                     }
                     // This check runs after the children are gathered but before recursing into
-                    // them. An ignored collection therefore hides its whole subtree, not only its
-                    // own name.
-                    if (lstIgnoreList.Contains(group))
+                    // them. An ignored collection other than refModel therefore hides its whole
+                    // subtree, not only its own name.
+                    if (lstIgnoreList.Contains(group) && group != refModel)
                     {
                         continue;
                     }

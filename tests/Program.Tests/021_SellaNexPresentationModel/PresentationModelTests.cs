@@ -249,6 +249,18 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void RenamingACollection_ToTheNameOfItsOwnChild_PicksAnotherName()
+        {
+            var collection = new CollectionModel { Name = "C1", ServicesLocator = locator };
+            l1.Providers.Add(new VisualCollectionItemProviderModel { Visual = collection });
+            collection.Providers.Add(new VisualCollectionItemProviderModel { Visual = new AssetModel { Name = "Logo", Type = "Image", ServicesLocator = locator } });
+
+            collection.Name = "Logo";
+
+            Assert.Equal("Logo 1", collection.Name);
+        }
+
+        [Fact]
         public void FullPath_OutsideAPresentation_KeepsASegmentThatRepeatsTheRootsName()
         {
             var menu = new SpaceModel { Name = "Menu" };
