@@ -15,6 +15,7 @@ using SellaNex.Presentation.Model.Model.ReferenceContext;
 using SellaNex.Presentation.Model.Properties;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Services;
+using SellaNex.Presentation.Model.Templates.Asset;
 using SellaNex.Presentation.Model.Triggers;
 using SellaNex.Presentation.Model.Uris;
 using SellaNex.Presentation.Model.Visuals;
@@ -258,6 +259,16 @@ namespace Program.Tests
             collection.Name = "Logo";
 
             Assert.Equal("Logo 1", collection.Name);
+        }
+
+        [Fact]
+        public void Clone_OfATemplate_KeepsItsPropagation()
+        {
+            var template = new AssetTemplateModel { PropagateTemplate = false };
+
+            var copy = (AssetTemplateModel)template.Clone(locator);
+
+            Assert.False(copy.PropagateTemplate);
         }
 
         [Fact]

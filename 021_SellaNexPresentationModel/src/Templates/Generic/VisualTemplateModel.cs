@@ -331,7 +331,8 @@ namespace SellaNex.Presentation.Model.Templates.Generic
         protected override void FillPropertiesFrom(object refObj, ServicesLocator.Interfaces.IIFWServicesLocator refServicesLocator)
         {
             // The base copies its own state first. Then this level copies Visual, Style,
-            // Conditions and Actions through the setters, which raise change events on the copy.
+            // Conditions, PropagateTemplate and Actions through the setters, which raise change
+            // events on the copy.
             base.FillPropertiesFrom(refObj, refServicesLocator);
 
             // The copy is skipped when the source is another kind of object, leaving these
@@ -354,8 +355,7 @@ namespace SellaNex.Presentation.Model.Templates.Generic
                         Conditions.Add(_template.Clone(refServicesLocator) as TemplateConditionModel<T>);
                     }
                 }
-                // PropagateTemplate is not copied here. The copy keeps whatever value it already
-                // held.
+                PropagateTemplate = _visualContainableTemplate.PropagateTemplate;
                 Actions = new IFWObservableCollectionEx<TemplateActionModel<T>>();
                 if (_visualContainableTemplate.Actions != null)
                 {
