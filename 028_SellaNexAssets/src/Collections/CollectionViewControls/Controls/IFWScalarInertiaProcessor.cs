@@ -224,8 +224,8 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
             IsRunning = false;
             m_manipulationSamplesQueue.Clear();
 
-            // Raises InertiaCompleted even when no inertia was running. When called from a tick,
-            // completion is raised twice, the second time with value 0.
+            // Raises InertiaCompleted even when no inertia was running; a tick that ends the motion
+            // relies on this single raise.
             RaiseInertiaCompleted(previousValue, 0);
         }
         #endregion Triggers methods
@@ -246,7 +246,6 @@ namespace SellaNex.Assets.Collections.CollectionViewControls.Controls
             // just like falling under the threshold.
             if (Math.Abs(velocity) <= INERTIA_COMPLETION_VELOCITY_THRESHOLD || Math.Sign(velocity) == Math.Sign(m_realDeceleration))
             {
-                RaiseInertiaCompleted(m_currentValue, velocity);
                 StopInertia();
                 return;
             }
