@@ -478,8 +478,9 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         protected override void OnIsSynchronizedChanged(bool oldIsSynchronized, bool newIsSynchronized)
         {
             base.OnIsSynchronizedChanged(oldIsSynchronized, newIsSynchronized);
-            if (newIsSynchronized && m_bHasToStartInitialScrollEffect)
+            if (newIsSynchronized && (m_bHasToStartInitialScrollEffect || m_bHasToInitializeScrollOffset))
             {
+                bool bHasToStartInitialScrollEffect = m_bHasToStartInitialScrollEffect;
                 m_bHasToStartInitialScrollEffect = false;
                 // Loaded priority lets layout finish first, so the extent is known before the
                 // offset is placed and the hint starts.
@@ -490,7 +491,8 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                         m_bHasToInitializeScrollOffset = false;
                         InitializeScrollOffset();
                     }
-                    StartIdleAnimation();
+                    if (bHasToStartInitialScrollEffect)
+                        StartIdleAnimation();
                 }));
             }
         }
