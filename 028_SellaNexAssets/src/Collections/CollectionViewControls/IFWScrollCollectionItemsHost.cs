@@ -597,21 +597,21 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         }
 
         /// <summary>
-        /// Throw an exception. For our particular panel LineLeft doesn't make sence.
+        /// Passed to SetHorizontalOffset, which ignores it. For our particular panel LineLeft doesn't make sence.
         /// </summary>
         public void LineLeft()
         {
             // Horizontal scrolling is not supported; a horizontal scroll command reaching this
-            // panel throws.
-            throw new InvalidOperationException();
+            // panel leaves the offset unchanged.
+            SetHorizontalOffset(HorizontalOffset - 10);
         }
 
         /// <summary>
-        /// Throw an exception. For our particular panel LineRight doesn't make sence.
+        /// Passed to SetHorizontalOffset, which ignores it. For our particular panel LineRight doesn't make sence.
         /// </summary>
         public void LineRight()
         {
-            throw new InvalidOperationException();
+            SetHorizontalOffset(HorizontalOffset + 10);
         }
 
         /// <summary>
@@ -625,39 +625,39 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         }
 
         /// <summary>
-        /// The MouseWheelLeft function throw an exception.
+        /// The MouseWheelLeft function is passed to SetHorizontalOffset, which ignores it.
         /// For our particular panel MouseWheelLeft doesn't make sence.
         /// </summary>
         public void MouseWheelLeft()
         {
-            throw new InvalidOperationException();
+            SetHorizontalOffset(HorizontalOffset - 10);
         }
 
         /// <summary>
-        /// The MouseWheelRight function throw an exception.
+        /// The MouseWheelRight function is passed to SetHorizontalOffset, which ignores it.
         /// For our particular panel MouseWheelRight doesn't make sence.
         /// </summary>
         public void MouseWheelRight()
         {
-            throw new InvalidOperationException();
+            SetHorizontalOffset(HorizontalOffset + 10);
         }
 
         /// <summary>
-        /// The PageLeft function throw an exception.
+        /// The PageLeft function is passed to SetHorizontalOffset, which ignores it.
         /// For our particular panel PageLeft doesn't make sence.
         /// </summary>
         public void PageLeft()
         {
-            throw new InvalidOperationException();
+            SetHorizontalOffset(HorizontalOffset - m_sizViewport.Width);
         }
 
         /// <summary>
-        /// The PageRight function throw an exception.
+        /// The PageRight function is passed to SetHorizontalOffset, which ignores it.
         /// For our particular panel PageRight doesn't make sence.
         /// </summary>
         public void PageRight()
         {
-            throw new InvalidOperationException();
+            SetHorizontalOffset(HorizontalOffset + m_sizViewport.Width);
         }
 
         /// <summary>
