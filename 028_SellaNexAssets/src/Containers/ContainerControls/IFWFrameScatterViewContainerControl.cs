@@ -286,10 +286,10 @@ namespace SellaNex.Assets.Containers.ContainerControls
         {
             if (m_refPARTInteractionBlocker != null)
             {
-                // The blocker is shown only while the container is active.
+                // The blocker is shown only while the container is inactive.
                 m_refPARTInteractionBlocker.Visibility = IsActive
-                                                        ? Visibility.Visible
-                                                        : Visibility.Collapsed;
+                                                        ? Visibility.Collapsed
+                                                        : Visibility.Visible;
 
             }
         }
