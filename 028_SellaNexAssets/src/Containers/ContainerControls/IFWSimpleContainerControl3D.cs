@@ -12,7 +12,7 @@ namespace SellaNex.Assets.Containers.ContainerControls
     /// Places nested content from an externally set Position and raises PositionChanged so others
     /// can follow it.
     /// </summary>
-    [IFWViewControlDefinition(InterfaceType = typeof(IFWSimple3DContainerVM))]
+    [IFWViewControlDefinition(InterfaceType = typeof(IFWSimple3DContainerVM), Renderer = "WPF 3D")]
     public class IFWSimpleContainerControl3D : IFWAbstractContainer3DControl<IFWSimple3DContainerVM>
     {
         /// <summary>
