@@ -259,7 +259,7 @@ namespace SellaNex.Assets.DeepZoom.AssetViewControls.Controls
             // Manipulation lasts as long as any touch or the mouse is captured inside the control.
             // When the last capture ends, the canvas is scaled with a factor of 1 at the origin,
             // passing both flags as true.
-            if (e.Property.Name == "AreAnyTouchesCapturedWithin" || e.Property.Name == "IsMouseCapturedWithin")
+            if (e.Property.Name == "AreAnyTouchesCapturedWithin" || e.Property.Name == "IsMouseCaptureWithin")
             {
                 if (AreAnyTouchesCapturedWithin || IsMouseCaptureWithin)
                 {
