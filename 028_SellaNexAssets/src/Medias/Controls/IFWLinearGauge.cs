@@ -668,15 +668,15 @@ namespace SellaNex.Assets.Medias.Controls
                             UpdateWithoutAnimation(0, 0, dRatioWidth, m_PART_ForegroundImage.ActualHeight);
 
                         break;
-                    // Only the height shrinks with the origin at 0, so the revealed strip is
-                    // anchored to the top of the clip area and grows downward in layout terms.
+                    // The clip is shifted down by the unrevealed height, so the revealed strip is
+                    // anchored to the bottom of the clip area and grows upward.
                     case IFWGaugeDirection.BottomToTop:
                         dRatioHeight = (dMinValueCalcul * m_PART_ForegroundImage.ActualHeight) / dMinMaxRatio;
 
                         if (UpdateRatioWithAnimation)
-                            UpdateStoryboard(0, 0, m_PART_ForegroundImage.ActualWidth, dRatioHeight);
+                            UpdateStoryboard(0, m_PART_ForegroundImage.ActualHeight - dRatioHeight, m_PART_ForegroundImage.ActualWidth, dRatioHeight);
                         else
-                            UpdateWithoutAnimation(0, 0, m_PART_ForegroundImage.ActualWidth, dRatioHeight);
+                            UpdateWithoutAnimation(0, m_PART_ForegroundImage.ActualHeight - dRatioHeight, m_PART_ForegroundImage.ActualWidth, dRatioHeight);
 
                         break;
                     // The full width is kept and the clip is shifted right by the unrevealed
