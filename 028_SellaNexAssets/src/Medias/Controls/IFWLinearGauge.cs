@@ -691,15 +691,15 @@ namespace SellaNex.Assets.Medias.Controls
                             UpdateWithoutAnimation(m_PART_ForegroundImage.ActualWidth - dAnimClipX, 0, m_PART_ForegroundImage.ActualWidth, m_PART_ForegroundImage.ActualHeight);
 
                         break;
-                    // Same as RightToLeft on the vertical axis: Y = ActualHeight minus the
-                    // revealed height, so the visible band is the bottom portion.
+                    // Same as LeftToRight on the vertical axis: only the height shrinks with the
+                    // origin at 0, so the visible band is the top portion.
                     case IFWGaugeDirection.TopToBottom:
                         double dAnimClipY = (dMinValueCalcul * m_PART_ForegroundImage.ActualHeight) / dMinMaxRatio;
 
                         if (UpdateRatioWithAnimation)
-                            UpdateStoryboard(0, m_PART_ForegroundImage.ActualHeight - dAnimClipY, m_PART_ForegroundImage.ActualWidth, m_PART_ForegroundImage.ActualHeight);
+                            UpdateStoryboard(0, 0, m_PART_ForegroundImage.ActualWidth, dAnimClipY);
                         else
-                            UpdateWithoutAnimation(0, m_PART_ForegroundImage.ActualHeight - dAnimClipY, m_PART_ForegroundImage.ActualWidth, m_PART_ForegroundImage.ActualHeight);
+                            UpdateWithoutAnimation(0, 0, m_PART_ForegroundImage.ActualWidth, dAnimClipY);
 
                         break;
                 }
