@@ -301,10 +301,10 @@ namespace SellaNex.Maps.Controls.GreatMaps.Extended.ViewModel
 
             if (refLayerItemControl.Shape != null)
             {
+                Control control = refLayerItemControl.Shape as Control;
                 if (refLayerItemControl.Shape is IDisposable)
                     (refLayerItemControl.Shape as IDisposable).Dispose();
 
-                Control control = refLayerItemControl.Shape as Control;
                 if (control != null && m_lstPushpinControls.Contains(control))
                 {
                     m_lstPushpinControls.Remove(control);
