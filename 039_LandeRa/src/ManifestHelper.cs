@@ -84,27 +84,30 @@ namespace LandeRa
                 }
             }
 
-            Uri snapshotUri = new Uri(experience.Snapshot); 
-            string sPath = string.Format("{0}{1}", experience.DataPath, Path.GetDirectoryName(snapshotUri.AbsolutePath));
-            string sFilename = Path.GetFileName(experience.Snapshot);
-
-            ExperienceResourceFile snapshotResx = experience.Files.FirstOrDefault(x => x.Path == sPath && x.FileName == sFilename);
-
-            if (snapshotResx == null)
+            Uri snapshotUri;
+            if (Uri.TryCreate(experience.Snapshot, UriKind.Absolute, out snapshotUri))
             {
-                snapshotResx = new ExperienceResourceFile();
-                snapshotResx.FileName = sFilename;
-                snapshotResx.Length = -1;
-                snapshotResx.LastModificationDate = experience.LastModificationDate;
-                snapshotResx.Type = "snapshot";
-                snapshotResx.IsDefaultSnapshot = true;
-                snapshotResx.Uri = snapshotUri;
-                snapshotResx.Path = sPath;
-                experience.Files.Add(snapshotResx);
-            }
-            else
-            {
-                snapshotResx.IsDefaultSnapshot = true;
+                string sPath = string.Format("{0}{1}", experience.DataPath, Path.GetDirectoryName(snapshotUri.AbsolutePath));
+                string sFilename = Path.GetFileName(experience.Snapshot);
+
+                ExperienceResourceFile snapshotResx = experience.Files.FirstOrDefault(x => x.Path == sPath && x.FileName == sFilename);
+
+                if (snapshotResx == null)
+                {
+                    snapshotResx = new ExperienceResourceFile();
+                    snapshotResx.FileName = sFilename;
+                    snapshotResx.Length = -1;
+                    snapshotResx.LastModificationDate = experience.LastModificationDate;
+                    snapshotResx.Type = "snapshot";
+                    snapshotResx.IsDefaultSnapshot = true;
+                    snapshotResx.Uri = snapshotUri;
+                    snapshotResx.Path = sPath;
+                    experience.Files.Add(snapshotResx);
+                }
+                else
+                {
+                    snapshotResx.IsDefaultSnapshot = true;
+                }
             }
 
             experience.Files.Sort();

@@ -235,6 +235,14 @@ namespace Program.Tests
             Assert.Equal("", files.Single(f => f.FileName == "LICENSE").Type);
         }
 
+        [Fact]
+        public void ExtractManifest_WithoutSnapshotPath_KeepsTheResources()
+        {
+            var experience = ManifestHelper.ExtractManifest("<Presentation Name=\"Demo\"><Resources><Resource Type=\"uri\" DefaultValue=\"player://data/img/a.png\" /></Resources></Presentation>");
+
+            Assert.Equal("a.png", experience.Files.Single().FileName);
+        }
+
         void WriteFile(string name, string content)
         {
             string path = Path.Combine(folder, name);
