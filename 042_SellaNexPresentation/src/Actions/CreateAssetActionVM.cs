@@ -218,9 +218,7 @@ namespace SellaNex.Presentation.Actions
                         }
                         else
                         {
-                            // Here cloneView is always null, so formatting this message throws a
-                            // NullReferenceException.
-                            IFWLoggerHelper.WriteWarningEntry(refTargetVisualsCollection.ServicesLocator, String.Format("The  default image style can't be found for the '{0}' renderer interface of asset '{1}'.", cloneAssetVM.AssetView.Infos.Name, cloneView.Infos.Name), IFWLogPriority.Medium);
+                            IFWLoggerHelper.WriteWarningEntry(refTargetVisualsCollection.ServicesLocator, String.Format("The  default image style can't be found for the '{0}' renderer interface of asset '{1}'.", cloneAssetVM.AssetView.Infos.Name, cloneDomainComponent.Infos.Name), IFWLogPriority.Medium);
                         }
                     }
                 }                
