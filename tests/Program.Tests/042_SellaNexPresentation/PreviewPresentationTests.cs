@@ -63,5 +63,15 @@ namespace Program.Tests
 
             Assert.Equal("S3", presentation.CurrentScreen.Name);
         }
+
+        // A presentation saved without a language previews with no language.
+        [Fact]
+        public void AModelWithoutALanguageGivesAPresentationWithNoLanguage()
+        {
+            var model = new PresentationModel { ServicesLocator = locator, Name = "P2", Language = null };
+            model.Spaces.Add(new SpaceModel { Name = "S1" });
+
+            Assert.Equal("", new PresentationVM(locator, model).Language);
+        }
     }
 }

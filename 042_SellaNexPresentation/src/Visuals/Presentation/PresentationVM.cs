@@ -709,7 +709,7 @@ namespace SellaNex.Presentation.Visuals.Presentation
                 string refOldValue = m_refLanguage;
                 if (ValidateLanguageChange(refOldValue, value))
                 {
-                    m_refLanguage = value;
+                    m_refLanguage = value ?? "";
 
                     HandleLanguageChanged(refOldValue, m_refLanguage);
                     NotifyPropertyChanged("Language");
@@ -1576,8 +1576,8 @@ namespace SellaNex.Presentation.Visuals.Presentation
         protected virtual bool ValidateLanguageChange(string refOldValue, string refRequestedValue)
         {
             // Language comparison ignores case, so "FR" and "fr" count as the same language and
-            // raise no change; a null old or new value throws here.
-            return refOldValue.ToLower() != refRequestedValue.ToLower();
+            // raise no change; a null new value counts as no language, like "".
+            return !string.Equals(refOldValue, refRequestedValue ?? "", StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
