@@ -235,11 +235,11 @@ namespace SellaNex.Network
                 // The request is dequeued before starting, so DownloadRemaining excludes the one
                 // in progress; e.g. three queued gives 2 after the first starts.
                 this.CurrentRequest = m_refDownloadQueue.Dequeue();
+                IsBusy = true ;
                 if (!m_refDownloadWorker.IsBusy)
                 {
                     m_refDownloadWorker.Download(this.CurrentRequest);
                 }
-                IsBusy = true ;
             }
 
             DownloadRemaining = m_refDownloadQueue.Count;
