@@ -220,14 +220,14 @@ namespace SellaNex.Network
         /// </summary>
         protected virtual void DownloadNext()
         {
-            // An empty queue ends the batch: the worker is disposed, then AllDownloadFinished is
-            // raised, and IsBusy clears last.
+            // An empty queue ends the batch: the worker is disposed and IsBusy clears, then
+            // AllDownloadFinished is raised, so its handlers can start a new batch.
             if (m_refDownloadQueue.Count == 0)
             {
                 /// No more download ... it is finished
                 DisposeDownloadWorker();
-                RaiseAllDownloadFinished();
                 IsBusy = false;
+                RaiseAllDownloadFinished();
             }
             else
             {

@@ -28,5 +28,23 @@ namespace Program.Tests
 
             Assert.Equal(2, nCompleted);
         }
+
+        [Fact]
+        public void ARequestQueuedWhenAllDownloadsFinishedIsDownloaded()
+        {
+            var service = new IFWDownloaderService();
+            int nCompleted = 0;
+            service.DownloadCompleted += (sender, e) => nCompleted++;
+            service.AllDownloadFinished += (sender, e) =>
+            {
+                if (nCompleted == 1)
+                    service.Download(Request());
+            };
+
+            service.Download(Request());
+            File.Delete(file);
+
+            Assert.Equal(2, nCompleted);
+        }
     }
 }
