@@ -313,14 +313,14 @@ namespace SellaNex.Composer.Extension.DotNet
                         posY = m_ptOriginalPosition.Y + (m_sizOriginalSize.Height - adornedHeight) / 2;
             }
 
-            // Values are truncated to integers and formatted with the invariant culture, so the
-            // stored strings never depend on the user's decimal separator. Position is written
-            // before the size check, so it is updated even when the size is not.
-            UpdateProperty("X", ((int)posX).ToString(System.Globalization.CultureInfo.InvariantCulture), false);
-            UpdateProperty("Y", ((int)posY).ToString(System.Globalization.CultureInfo.InvariantCulture), false);
-            // A non-positive size is never written, though the position above already has been.
+            // A non-positive size ends the update before anything is written, so the position is
+            // not moved for a size that is never stored.
             if (adornedWidth <= 0 || adornedHeight <= 0)
                 return;
+            // Values are truncated to integers and formatted with the invariant culture, so the
+            // stored strings never depend on the user's decimal separator.
+            UpdateProperty("X", ((int)posX).ToString(System.Globalization.CultureInfo.InvariantCulture), false);
+            UpdateProperty("Y", ((int)posY).ToString(System.Globalization.CultureInfo.InvariantCulture), false);
             // The initial size is written together with the current size so both stay equal after
             // a resize.
             UpdateProperty("InitialWidth", ((int)adornedWidth).ToString(System.Globalization.CultureInfo.InvariantCulture), false);
