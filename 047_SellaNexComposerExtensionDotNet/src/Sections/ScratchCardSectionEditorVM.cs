@@ -113,12 +113,12 @@ namespace SellaNex.Composer.Extension.DotNet.Sections
         protected override void UpdateEditors()
         {
             base.UpdateEditors();
-            // Without a PropertiesView, SourceEditor keeps its previous value.
+            // Without a PropertiesView, the editors keep their previous values.
             if (PropertiesView != null)
             {
-                // UpdateEditors fills only SourceEditor. The two brush editors are changed only
-                // when a caller sets them directly.
                 SourceEditor = PropertiesView.GetPropertyEditor("Source", null);
+                BrushSizeEditor = PropertiesView.GetPropertyEditor("BrushSize", null);
+                BrushHarshnessEditor = PropertiesView.GetPropertyEditor("BrushHarshness", null);
             }
         }
     }
