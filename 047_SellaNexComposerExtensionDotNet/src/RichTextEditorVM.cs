@@ -743,7 +743,7 @@ namespace SellaNex.Composer.Extension.DotNet
 			// The font family list is computed once, from the content stored when this object is
 			// built.
 			if (m_refFontFamiliesListProperty != null)
-				m_refFontFamiliesListProperty.CurrentValue = GetFontList();
+				m_refFontFamiliesListProperty.CurrentValue = string.Join(",", GetFontList());
 			
             m_cmdToggleBoldCommand = new IFWDelegateCommand(ExecuteToggleBoldCommand);
             m_cmdToggleItalicCommand = new IFWDelegateCommand(ExecuteToggleItalicCommand);

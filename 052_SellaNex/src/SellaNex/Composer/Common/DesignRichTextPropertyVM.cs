@@ -748,8 +748,8 @@ namespace SellaNex.Composer.Common
                     var fontListProperty = designComposite.GetProperty("FontFamiliesList");
                     if (fontListProperty != null)
                     {
-                        // The published value is the List's ToString() result, not the font names.
-                        fontListProperty.CurrentValue = GetFontList().ToString();
+                        // The font names are published as one comma-separated string.
+                        fontListProperty.CurrentValue = string.Join(",", GetFontList());
                     }
                     designComposite.RemoveReference("DRTP_UFL");
                 }
