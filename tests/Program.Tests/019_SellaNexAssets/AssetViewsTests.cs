@@ -158,6 +158,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void XmlData_UpdateFreesTheOldNestedChildren()
+        {
+            var element = System.Xml.Linq.XElement.Parse("<data><list><item id=\"1\"/></list></data>");
+            var data = new IFWXmlDataDCVM(element);
+            object objList;
+            data.GetDynamicPropertyValue("list", out objList);
+            IFWXmlDataDCVM refOldChild = ((IFWObservableCollection<IFWXmlDataDCVM>)objList)[0];
+
+            data.UpdateFromElement(element);
+
+            Assert.True(refOldChild.HasBeenDisposed);
+        }
+
+        [Fact]
         public void AssetGrid_ScrollDirectionFollowsTheAxis()
         {
             var grid = new IFWAssetGridCollectionViewVM();

@@ -112,10 +112,7 @@ namespace SellaNex.Assets.ExternalAsset.DomainComponents
                 {
                     IFWXmlDataDCVM refChild = new IFWXmlDataDCVM(refChildElement);
                     refChild.ServicesLocator = ServicesLocator;
-                    // The reference is taken here when the child is created. OnChildAdded also
-                    // adds one for contract children, so the counts have to stay balanced with
-                    // OnChildRemoved.
-                    refChild.AddReference();
+                    // OnChildAdded takes the child's reference, which OnChildRemoved releases.
                     Children.Add(refChild);
                     refAttrMap.Add(refChild);
                 }
