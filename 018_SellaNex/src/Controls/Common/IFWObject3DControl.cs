@@ -2358,12 +2358,14 @@ namespace SellaNex.Controls.Common
             {
                 if (enabled)
                 {
-                    // Nothing changes unless the loaded file supplied a camera. The current camera
-                    // is kept so disabling can restore it.
+                    // Nothing changes unless the loaded file supplied a camera. The template's
+                    // camera is kept the first time only, so a later file camera never replaces it
+                    // and disabling can restore it.
                     if (m_resourceCamera != null)
                     {
                         //save old camera
-                        m_defaultCamera = m_viewport3D.Camera;
+                        if (m_defaultCamera == null)
+                            m_defaultCamera = m_viewport3D.Camera;
                         //set camera received from file
                         m_viewport3D.Camera = m_resourceCamera;
                         //To update parameters inside camera
