@@ -424,9 +424,8 @@ namespace SellaNex.Assets.DomainComponents
         {
             get
             {
-                // Both the null-source and the local branches of ComputeFileExistingStatus set
-                // this flag, so a read that follows them returns the cached field, which holds 0
-                // unless GetSize has already run.
+                // The null-source branch of ComputeFileExistingStatus sets this flag with a size
+                // of 0; after a completed remote check the field holds the size read there.
                 if (m_bFileSizeAlreadyComputed)
                     return m_refFileSize;
 
@@ -609,9 +608,8 @@ namespace SellaNex.Assets.DomainComponents
                 // A local file is checked on the calling thread, so the status is known before
                 // this method returns.
                 FileExistingStatus = DoComputeFileExistingStatus(refCurrentSource);
-                m_bFileSizeAlreadyComputed = true;
-                // The size value itself is not read here; the flag only stops FileSize from
-                // calling GetSize later.
+                // The check is over, so the next FileSize read calls GetSize and caches the size.
+                m_bFileSizeComputing = false;
                 return;
             }
 
@@ -693,10 +691,11 @@ namespace SellaNex.Assets.DomainComponents
             if (tasks == null || tasks.Length == 0)
                 return;
             m_bFileSizeComputing = false;
-            // Only a task that ran to completion sets the status and marks the size as computed;
+            // Only a task that ran to completion sets the status and reads and caches the size;
             // otherwise the status stays Undefined and the state stays Loading.
             if (tasks[0].Status == TaskStatus.RanToCompletion)
             {
+                m_refFileSize = (IFWFileSize)GetSize(Source, this);
                 m_bFileSizeAlreadyComputed = true;
                 FileExistingStatus = tasks[0].Result;
             }

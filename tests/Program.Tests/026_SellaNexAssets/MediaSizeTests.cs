@@ -14,6 +14,10 @@ namespace Program.Tests
             public override string LocalFilePath { get { return CachedPath; } }
         }
 
+        private class LocalMediaVM : IFWMediaVM
+        {
+        }
+
         [Fact]
         public void CachedMedia_SizeIsReadFromTheCachedCopy()
         {
@@ -28,6 +32,23 @@ namespace Program.Tests
             finally
             {
                 File.Delete(cachedPath);
+            }
+        }
+
+        [Fact]
+        public void LocalMedia_FileSizeIsTheLengthOfTheFile()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "026-" + Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllBytes(path, new byte[1234]);
+            try
+            {
+                var media = new LocalMediaVM { Source = new Uri(path) };
+
+                Assert.Equal(1234L, (long)media.FileSize);
+            }
+            finally
+            {
+                File.Delete(path);
             }
         }
     }
