@@ -319,6 +319,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void JavascriptPromise_ThenCalledFromAHandlerRuns()
+        {
+            var wrapperInterface = new SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded.IFWJavaScripWrapperInterface(null, null);
+            string id = wrapperInterface.newInvokeId();
+            var promise = new SellaNex.Assets.ExternalAssets.Protocols.JavaScript.IFWJavascriptPromiseWrapper(wrapperInterface, id);
+            object chained = null;
+            promise.Then(first => promise.Then(second => chained = second.Value));
+
+            wrapperInterface.notifyPromiseTerminated(id, 42);
+
+            Assert.Equal(42, chained);
+        }
+
+        [Fact]
         public void UnsignedDescriptor_IsRefusedBelowTheEnterpriseEdition()
         {
             // No licence is installed: the edition level is below ENTERPRISE and the signature of

@@ -18,6 +18,7 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
         private string _promiseId;
 
         private List<IFWExternalAsyncResultHandler> _actions;
+        private object _actionsLock = new object();
         private object _result;
         private string _error;
         private System.Threading.EventWaitHandle _waitHandle = new System.Threading.EventWaitHandle(false, System.Threading.EventResetMode.ManualReset);
@@ -68,23 +69,32 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
         public override void Then(IFWExternalAsyncResultHandler action)
         {
 
-            // A handler added after settling is called at once on the caller's thread.
-            if (_isTerminated)
+            // A handler added after settling is called at once on the caller's thread. The lock
+            // makes the completion either find the handler in the list or be seen here.
+            bool isTerminated;
+            lock (_actionsLock)
+            {
+                isTerminated = _isTerminated;
+                if (!isTerminated)
+                {
+                    if (_actions == null)
+                        _actions = new List<IFWExternalAsyncResultHandler>();
+                    _actions.Add(action);
+                }
+            }
+            if (isTerminated)
             {
                 action(new IFWExternalAsyncResult() { OrigineWrapper = this, Value = _result, Error = _error });
-            }
-            else
-            {
-                if (_actions == null)
-                    _actions = new List<IFWExternalAsyncResultHandler>();
-                _actions.Add(action);
             }
         }
 
         public override void CancelAction(IFWExternalAsyncResultHandler action)
         {
-            if (_actions != null)
-                _actions.Remove(action);
+            lock (_actionsLock)
+            {
+                if (_actions != null)
+                    _actions.Remove(action);
+            }
         }
 
         void OnInvokeTerminated(object sender, IFWJavaScriptAsyncEventArgs args)
@@ -93,19 +103,27 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.JavaScript
             // others.
             if (args.InvokeId.Equals(_promiseId))
             {
-                _result = args.Result;
-                _error = args.Error;
-
-                // Handlers run on the thread that raised the completion, before waiting threads
-                // are released.
-                if (_actions != null)
+                // The promise counts as settled from here, so a Then that comes later, even from
+                // a handler below, calls its handler at once instead of adding it to the list.
+                List<IFWExternalAsyncResultHandler> actions;
+                lock (_actionsLock)
                 {
-                    foreach (IFWExternalAsyncResultHandler action in _actions)
+                    _result = args.Result;
+                    _error = args.Error;
+                    _isTerminated = true;
+                    actions = _actions;
+                    _actions = null;
+                }
+
+                // Handlers run on the thread that raised the completion, outside the lock, before
+                // threads already blocked in Wait are released (a later Wait answers at once).
+                if (actions != null)
+                {
+                    foreach (IFWExternalAsyncResultHandler action in actions)
                     {
                         action(new IFWExternalAsyncResult() { OrigineWrapper = this, Value = args.Result, Error = args.Error });
                     }
-                    _actions.Clear();
-                    _actions = null;
+                    actions.Clear();
                 }
 
                 // Must come before Dispose, which closes the handle.
