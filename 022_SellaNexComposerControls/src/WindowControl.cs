@@ -132,8 +132,10 @@ namespace SellaNex.Composer.Controls
 
 		#region WindowStyle
 
+		// Bound to the window, so the default is None, the only style a window with the default
+		// AllowTransparency of true can be shown with.
 		public static readonly DependencyProperty WindowStyleProperty
-			= DependencyProperty.Register("WindowStyle", typeof(WindowStyle), typeof(WindowControl), new FrameworkPropertyMetadata(WindowStyle.SingleBorderWindow));
+			= DependencyProperty.Register("WindowStyle", typeof(WindowStyle), typeof(WindowControl), new FrameworkPropertyMetadata(WindowStyle.None));
 
 		public WindowStyle WindowStyle
 		{
@@ -573,6 +575,9 @@ namespace SellaNex.Composer.Controls
 					// window itself, such as resizing or a state change, do not flow back to this
 					// control.
 					BindControlToWindow("Topmost", Window.TopmostProperty);
+
+					// Bound before AllowTransparency, which a window accepts only with WindowStyle None.
+					BindControlToWindow("WindowStyle", Window.WindowStyleProperty);
 
 					bool allowTransparency = true;
 
