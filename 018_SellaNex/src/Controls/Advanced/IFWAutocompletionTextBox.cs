@@ -501,12 +501,13 @@ namespace SellaNex.Controls.Advanced
             {
                 // The popup opens on every text change past the threshold, even when empty, so the
                 // no-suggestion message can be shown. The template must provide both the list and
-                // the message parts, and EffectiveSuggestions must be set, or this branch throws.
+                // the message parts. With no EffectiveSuggestions the popup shows the message as when
+                // the list is empty.
                 if (this.Text.Length >= MinCharactersForSuggestions)
                 {
                     m_PARTSuggestionsPopup.IsOpen = true;
 
-                    if (EffectiveSuggestions.Count > 0)
+                    if (EffectiveSuggestions != null && EffectiveSuggestions.Count > 0)
                     {
                         m_PARTSuggestionsList.Visibility = Visibility.Visible;
                         m_PARTMessage.Visibility = Visibility.Hidden;
