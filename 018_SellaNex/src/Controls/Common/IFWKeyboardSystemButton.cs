@@ -499,7 +499,7 @@ namespace SellaNex.Controls.Common
                     // Stopping the timer here prevents a repeat from firing after the key has been
                     // released. A repeat that is already queued on the dispatcher still checks
                     // IsPressed before restarting.
-                    if (IsLongPressActivated) { m_refTimer.Stop(); }
+                    if (IsLongPressActivated && m_refTimer != null) { m_refTimer.Stop(); }
                     if (UseSystemInput) { Microsoft.Test.Keyboard.Release(m_KeyValue); }
 
                     if (ClickMode == ClickMode.Release && bWithinBounds) { RaiseSendKeyEvent(); }
