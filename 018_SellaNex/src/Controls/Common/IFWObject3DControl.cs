@@ -1579,6 +1579,11 @@ namespace SellaNex.Controls.Common
         protected override void OnMouseWheel(MouseWheelEventArgs e)
         {
             base.OnMouseWheel(e);
+            if (!IsZoomEnabled)
+            {
+                e.Handled = true;
+                return;
+            }
             // A wheel step is a short manipulation. IsManipulating goes true and back to false
             // around the zoom change, so both transitions are raised.
             SetIsManipulating(true);
@@ -1593,6 +1598,8 @@ namespace SellaNex.Controls.Common
             {
                 v -= 0.05;
             }
+            // A running reset animation would otherwise override the new local value.
+            StopResetAnimations();
             Zoom = ClampValue(v, MinZoom, MaxZoom);
             e.Handled = true;
             SetIsManipulating(false);
