@@ -1087,11 +1087,14 @@ namespace SellaNex.Controls.Common.Media
         }
 
         /// <summary>
-        /// Plays at load when PlayAtLoad is set or an earlier Play was deferred. If the control is
-        /// hidden and PauseWhenHidden is set, the request is kept for when it becomes visible.
+        /// Rebuilds the renderer released at unload for a player that is still running. Plays at
+        /// load when PlayAtLoad is set or an earlier Play was deferred. If the control is hidden and
+        /// PauseWhenHidden is set, the request is kept for when it becomes visible.
         /// </summary>
         protected virtual void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
         {
+            this.InitializeVideoRenderer();
+
             if (this.PlayAtLoad || m_bShouldPlayAtLoad)
             {
                 if (!this.PauseWhenHidden || this.IsVisible)
@@ -1102,14 +1105,15 @@ namespace SellaNex.Controls.Common.Media
         }
 
         /// <summary>
-        /// The renderer is released when the control is unloaded. The player keeps running until it
-        /// is stopped or the control is disposed.
+        /// The renderer is released when the control is unloaded and built again on the next load.
+        /// The player keeps running until it is stopped or the control is disposed.
         /// </summary>
         protected virtual void OnUnloaded(object sender, RoutedEventArgs routedEventArgs)
         {
             var renderer = this.m_refVideoRenderer;
             this.RemoveVideoRenderer(renderer);
             this.m_refVideoRenderer = null;
+            this.m_bRendererInitialized = false;
         }
 
         /// <summary>
