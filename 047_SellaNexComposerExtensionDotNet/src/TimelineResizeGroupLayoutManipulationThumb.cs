@@ -12,7 +12,7 @@ namespace SellaNex.Composer.Extension.DotNet
     /// <summary>
     /// Resize thumb for timeline items. The left handle moves the start date in whole time units
     /// and narrows the item to match. The right handle changes the width. The top and bottom
-    /// handles change the height and move Y so the item stays centered.
+    /// handles change the height and move Y so the opposite edge stays in place.
     /// </summary>
     class TimelineResizeGroupLayoutManipulationThumb : ResizeManipulationThumb
     {
@@ -305,17 +305,17 @@ namespace SellaNex.Composer.Extension.DotNet
                 newHeight = newWidth / m_dRatio;
             }
             double newY = m_dOriginalY + realDelta.Y + realDelta2.Y;
-            // When a limit is hit, Y is moved by half the height change, so the item stays
-            // centered on its original Y.
+            // When a limit is hit, Y (the item's top) follows the clamped height, so the edge
+            // opposite the dragged handle stays where it was.
             if (minMaxWidthCrossed || minMaxHeightCrossed)
             {
                 if (VerticalAlignment == VerticalAlignment.Bottom)
                 {
-                    newY = m_dOriginalY - ((m_sizOriginalSize.Height - newHeight) / 2);
+                    newY = m_dOriginalY;
                 }
                 else if (VerticalAlignment == VerticalAlignment.Top)
                 {
-                    newY = m_dOriginalY + ((m_sizOriginalSize.Height - newHeight) / 2);
+                    newY = m_dOriginalY + (m_sizOriginalSize.Height - newHeight);
                 }
             }
 

@@ -299,17 +299,17 @@ namespace SellaNex.Composer.Extension.DotNet
 
             // computedSize is always zero here, so it adds nothing to Y.
             double currentY = m_dOriginalY + computedPosition.Y + computedSize.Y;
-            // When a limit was hit, Y is recentered by half of the height change instead of
-            // following the pointer.
+            // When a limit was hit, Y (the item's top) follows the clamped height instead of the
+            // pointer, so the edge opposite the dragged handle stays where it was.
             if (minMaxWidthCrossed || minMaxHeightCrossed)
             {
                 if (VerticalAlignment == VerticalAlignment.Bottom)
                 {
-                    currentY = m_dOriginalY - ((m_sizOriginalSize.Height - newHeight) / 2);
+                    currentY = m_dOriginalY;
                 }
                 else if (VerticalAlignment == VerticalAlignment.Top)
                 {
-                    currentY = m_dOriginalY + ((m_sizOriginalSize.Height - newHeight) / 2);
+                    currentY = m_dOriginalY + (m_sizOriginalSize.Height - newHeight);
                 }
             }
 
