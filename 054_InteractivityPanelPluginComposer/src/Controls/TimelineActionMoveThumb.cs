@@ -75,7 +75,7 @@ namespace InteractivityPanel.Plugin.Composer.Controls
                 int dStep = refModifierKeys == ModifierKeys.Shift ? m_dShiftStep : m_dDefaultStep;
                 if (refKey == Key.Right)
                 {
-                    if (m_refTimelinePanel.Duration <= TimeSpan.FromMilliseconds(m_nMilisecondThreshold))
+                    if (m_refTimelinePanel.Duration <= TimeSpan.FromSeconds(m_nSecondThreshold))
                     {
                         datToTrans = datToTrans.AddSeconds(1);
                     }
@@ -93,7 +93,7 @@ namespace InteractivityPanel.Plugin.Composer.Controls
                 }
                 else if (refKey == Key.Left)
                 {
-                    if (m_refTimelinePanel.Duration <= TimeSpan.FromMilliseconds(m_nMilisecondThreshold))
+                    if (m_refTimelinePanel.Duration <= TimeSpan.FromSeconds(m_nSecondThreshold))
                     {
                         datToTrans = datToTrans.AddSeconds(-1);
                     }
