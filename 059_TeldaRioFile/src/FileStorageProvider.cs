@@ -320,7 +320,7 @@ namespace TeldaRio.File
                 byte[] buffer = new byte[bufferSize];
                 int readsofar = 0;
 
-                using (FileStream source = new FileStream(fileToUpload, FileMode.Open))
+                using (FileStream source = new FileStream(fileToUpload, FileMode.Open, FileAccess.Read))
                 {
                     // FileMode.Create truncates an existing file, so a rewrite fully replaces the
                     // old content.

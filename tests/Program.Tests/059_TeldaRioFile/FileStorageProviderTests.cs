@@ -24,5 +24,23 @@ namespace Program.Tests
             Assert.True(provider.Exists("xp", "media/b.bin"));
             Directory.Delete(store, true);
         }
+
+        [Fact]
+        public void Write_UploadsAFileThatAnotherReaderHasOpen()
+        {
+            var store = Path.Combine(Path.GetTempPath(), "TeldaRioFile_" + Guid.NewGuid().ToString("N"));
+            var provider = StorageFactory.GetStorageProviderStatic(1, "File",
+                IFSXmlSerializer.StringSerialize(new FileStorageConfiguration { BaseDirectory = store }), new DefaultLogger());
+            var source = Path.GetTempFileName();
+            File.WriteAllBytes(source, new byte[] { 1, 2, 3 });
+
+            using (new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Equal(3, provider.Write("xp", "a.bin", source));
+            }
+
+            File.Delete(source);
+            Directory.Delete(store, true);
+        }
     }
 }
