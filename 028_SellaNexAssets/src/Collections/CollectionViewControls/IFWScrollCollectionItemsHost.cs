@@ -464,6 +464,13 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                     m_refOwner.InvalidateScrollInfo();
                 }
             }
+
+            // A smaller extent or a larger viewport can leave the offset past the end, so it is
+            // clamped again before the realized range is computed from it.
+            if (m_ptOffset.Y > 0 && m_ptOffset.Y + m_sizViewport.Height > m_sizExtent.Height)
+            {
+                SetVerticalOffset(m_ptOffset.Y);
+            }
         }
 
         #endregion
