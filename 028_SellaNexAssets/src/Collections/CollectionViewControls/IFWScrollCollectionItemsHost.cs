@@ -153,6 +153,9 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         protected void OnItemsWidthChanged(object sender, IFWPropertyChangedEventArgs<double> args)
         {
             UpdateVisibleItemsProperties();
+
+            InvalidateMeasure();
+            InvalidateArrange();
         }
 
         /// <summary>
@@ -163,6 +166,9 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         protected void OnItemsHeightChanged(object sender, IFWPropertyChangedEventArgs<double> args)
         {
             UpdateVisibleItemsProperties();
+
+            InvalidateMeasure();
+            InvalidateArrange();
         }
 
         /// <summary>
