@@ -766,17 +766,18 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             // running animation.
             if (m_parentSelector != null && m_parentSelector.IsVisible == true && ParentScrollViewer != null && IsVisible == true)
             {
-                // The destination is always computed from ItemsHeight and the vertical offset,
-                // even when Orientation is Horizontal.
-                double destination = i * ItemsHeight;
+                // The destination and the animated offset follow Orientation: ItemsHeight and the
+                // vertical offset, or ItemsWidth and the horizontal offset.
+                DependencyProperty offsetProperty = Orientation == Orientation.Vertical ? IFWScrollViewer.VerticalScrollOffsetProperty : IFWScrollViewer.HorizontalScrollOffsetProperty;
+                double destination = i * (Orientation == Orientation.Vertical ? ItemsHeight : ItemsWidth);
 
                 // The animation runs only when RecenterTime is above 50 and the wheel is more than
                 // 5 units away from the target. Otherwise it jumps straight to the item.
                 // RecenterTime is read as milliseconds in the Duration below.
-                if (RecenterTime > 50 && Math.Abs(ParentScrollViewer.VerticalScrollOffset - destination) > 5)
+                if (RecenterTime > 50 && Math.Abs((double)ParentScrollViewer.GetValue(offsetProperty) - destination) > 5)
                 {
                     // Launch animation
-                    m_offsetAnimation = new DoubleAnimation(ParentScrollViewer.VerticalScrollOffset,
+                    m_offsetAnimation = new DoubleAnimation((double)ParentScrollViewer.GetValue(offsetProperty),
                         destination, new Duration(TimeSpan.FromMilliseconds(RecenterTime)));
                     m_offsetAnimation.Completed += OnOffsetAnimationCompleted;
                     // The easing function is applied only when the duration is above 100; shorter
@@ -784,7 +785,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                     if (RecenterTime > 100)
                         m_offsetAnimation.EasingFunction = AnimationEasing;
                     RaiseAnimationStartedEvent();
-                    ParentScrollViewer.BeginAnimation(IFWScrollViewer.VerticalScrollOffsetProperty, m_offsetAnimation);
+                    ParentScrollViewer.BeginAnimation(offsetProperty, m_offsetAnimation);
                 }
                 else
                     GoToItemWithoutAnimation(i);
@@ -793,8 +794,10 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
 
         private void GoToItemWithoutAnimation(int nItemIndex)
         {
-            double destination = nItemIndex * ItemsHeight;
-            ParentScrollViewer.VerticalScrollOffset = destination;
+            if (Orientation == Orientation.Vertical)
+                ParentScrollViewer.VerticalScrollOffset = nItemIndex * ItemsHeight;
+            else
+                ParentScrollViewer.HorizontalScrollOffset = nItemIndex * ItemsWidth;
             int newIndex = GetPivotIndex();
             if (FocusedItemIndex != newIndex)
             {
@@ -816,9 +819,10 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                     // clearing the animation makes the property fall back to its base value.
                     // Writing the value back afterwards leaves the wheel where it visibly stopped
                     // instead of jumping.
-                    double value = ParentScrollViewer.VerticalScrollOffset;
-                    ParentScrollViewer.BeginAnimation(IFWScrollViewer.VerticalScrollOffsetProperty, null);
-                    ParentScrollViewer.VerticalScrollOffset = value;
+                    DependencyProperty offsetProperty = Orientation == Orientation.Vertical ? IFWScrollViewer.VerticalScrollOffsetProperty : IFWScrollViewer.HorizontalScrollOffsetProperty;
+                    double value = (double)ParentScrollViewer.GetValue(offsetProperty);
+                    ParentScrollViewer.BeginAnimation(offsetProperty, null);
+                    ParentScrollViewer.SetValue(offsetProperty, value);
                 }
                 m_offsetAnimation = null;
             }
