@@ -583,6 +583,7 @@ namespace SellaNex.Assets.DeepZoom.AssetViewControls.Controls
         {
             if (m_refBitmapToDeepZoomProcess != null)
             {
+                bool bWasRunning = m_bIsBitmapToDeepZoomProcessRunning;
                 if (m_bIsBitmapToDeepZoomProcessRunning)
                 {
                     m_bIsBitmapToDeepZoomProcessRunning = false;
@@ -591,6 +592,15 @@ namespace SellaNex.Assets.DeepZoom.AssetViewControls.Controls
                 m_refBitmapToDeepZoomProcess.Exited -= OnBitmapToDeepZoomProcessExited;
                 m_refBitmapToDeepZoomProcess = null;
                 DeleteDeepZoomFiles(m_refMultiScaleImageCreationInfos);
+                // A killed conversion never reaches the exited handling, so its path is released
+                // here, once its output is gone, and waiting controls can take it over.
+                if (bWasRunning)
+                {
+                    lock (m_refLockForBitmapToDeepZoomStoreAccess)
+                    {
+                        IFWBitmapToDeepZoomStore.Instance.RemoveBitmapPath(m_refMultiScaleImageCreationInfos.Source);
+                    }
+                }
             }
         }
 
