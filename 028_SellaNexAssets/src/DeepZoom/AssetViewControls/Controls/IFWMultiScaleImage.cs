@@ -133,6 +133,9 @@ namespace SellaNex.Assets.DeepZoom.AssetViewControls.Controls
                     // case file is already a deepzoom file
                     if (IsDeepZoomFile(filePath, ServicesLocator))
                     {
+                        // A conversion still running for the previous bitmap is stopped, so its
+                        // exit cannot replace this Source.
+                        DisposeBitmapToDeepZoomProcess();
                         Source = new DeepZoomImageTileSource(newImageSource);
                     }
                     else if (IsBitmapFile(filePath, ServicesLocator))
