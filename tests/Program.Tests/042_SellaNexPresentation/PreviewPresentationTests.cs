@@ -64,6 +64,17 @@ namespace Program.Tests
             Assert.Equal("S3", presentation.CurrentScreen.Name);
         }
 
+        // The preview shows no space while the selected space name is unknown; going to a space then shows it.
+        [Fact]
+        public void GoingToASpaceWhileNoneIsShownShowsIt()
+        {
+            ((IPlayerRuntimeStatusService)locator.Resolve<IIFWRuntimeService>()).CurrentSpaceNameInDesignMode = "Unknown";
+
+            locator.Resolve<IPlayerNavigationService>().GotoSpace("S2");
+
+            Assert.Equal("S2", presentation.CurrentScreen.Name);
+        }
+
         // A presentation saved without a language previews with no language.
         [Fact]
         public void AModelWithoutALanguageGivesAPresentationWithNoLanguage()

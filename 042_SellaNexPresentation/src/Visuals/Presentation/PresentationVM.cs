@@ -1809,9 +1809,8 @@ namespace SellaNex.Presentation.Visuals.Presentation
                 case NavigationType.Normal:
                     refTargetScreen = GetScreenByName(strTargetScreenName);
                     strLogMsg = "The navigation can't be performed";
-                    // This message reads CurrentScreen.Name while the target is being set up, so a
-                    // GoTo with no current screen throws here before the target is checked.
-                    strAlreadyDisplayedLogMsg = "The navigation can't be performed because the space '" + CurrentScreen.Name + "' is already displayed";
+                    // The message names the target, which is the current screen whenever it is used.
+                    strAlreadyDisplayedLogMsg = "The navigation can't be performed because the space '" + strTargetScreenName + "' is already displayed";
                     break;
                 // Navigation en arrière (dans l'historique)
                 case NavigationType.Backward:
@@ -1933,16 +1932,19 @@ namespace SellaNex.Presentation.Visuals.Presentation
             }
 
             // History is updated before CurrentScreen changes, because each push records the name
-            // of the screen being left; GoTo, GoPrevious and GoNext start a new branch and so
-            // clear the forward stack, while Backward and Forward move the current name onto the
-            // opposite stack.
+            // of the screen being left (a GoTo with no current screen leaves none to record);
+            // GoTo, GoPrevious and GoNext start a new branch and so clear the forward stack, while
+            // Backward and Forward move the current name onto the opposite stack.
             switch (refNavigationType)
             {
                 // Navigation directe
                 case NavigationType.Normal:
                 case NavigationType.Previous:
                 case NavigationType.Next:
-                    PreviousScreens.Push(CurrentScreen.Name);
+                    if (CurrentScreen != null)
+                    {
+                        PreviousScreens.Push(CurrentScreen.Name);
+                    }
                     NextScreens.Clear();
                     break;
                 // Navigation en arrière (dans l'historique)
