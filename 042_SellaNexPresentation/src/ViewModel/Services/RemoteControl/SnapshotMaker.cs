@@ -54,9 +54,13 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
         {
             if (refWindow != null)
             {
-                // RestoreBounds gives the normal-state bounds, so a maximized or minimized window
-                // is captured at its restored position and size, not what is on screen.
-                Rect rectBounds = refWindow.RestoreBounds;
+                // RestoreBounds gives the normal-state bounds, so a maximized window is taken from
+                // its on-screen corners instead; a minimized window is captured at its restored
+                // position and size, not what is on screen.
+                Rect rectBounds = refWindow.WindowState == WindowState.Maximized
+                        ? new Rect(refWindow.PointToScreen(new System.Windows.Point(0, 0)),
+                                refWindow.PointToScreen(new System.Windows.Point(refWindow.ActualWidth, refWindow.ActualHeight)))
+                        : refWindow.RestoreBounds;
 
                 return GetAreaSnapshotAsStream(rectBounds, nQuality, nDesiredWith, nDesiredHeight);
             }
@@ -168,7 +172,10 @@ namespace SellaNex.Presentation.ViewModel.Services.RemoteControl
 
             if (refWindow != null)
             {
-                Rect rectBounds = refWindow.RestoreBounds;
+                Rect rectBounds = refWindow.WindowState == WindowState.Maximized
+                        ? new Rect(refWindow.PointToScreen(new System.Windows.Point(0, 0)),
+                                refWindow.PointToScreen(new System.Windows.Point(refWindow.ActualWidth, refWindow.ActualHeight)))
+                        : refWindow.RestoreBounds;
 
                 refSnapshot = GetAreaSnapshot((int)rectBounds.Left, (int)rectBounds.Top, (int)rectBounds.Width, (int)rectBounds.Height);
             }
