@@ -52,9 +52,9 @@ namespace SellaNex.Converters
             if (bindingString == null)
                 return DependencyProperty.UnsetValue;
 
-            // This returns the parameter's member regardless of the boolean, so even false selects
-            // it. This is the usual radio-button pattern.
-            return Enum.Parse(targetType, bindingString);
+            // Only true selects the parameter's member; false (a radio button being unchecked
+            // because another one was selected) leaves the source unchanged.
+            return true.Equals(value) ? Enum.Parse(targetType, bindingString) : Binding.DoNothing;
         }
     }
 }
