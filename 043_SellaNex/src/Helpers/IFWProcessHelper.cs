@@ -17,30 +17,36 @@ namespace SellaNex.Helpers
             // The key is path plus arguments, so callers starting the same command share one
             // running process and each one receives its own token.
             var processId = processPath + "_" + arguments;
-            // GetOrAdd can run the factory more than once under a race, but only the stored
-            // instance is used, and that instance is the one that gets started.
-            var processTaskInfo = _processesTaskInfos.GetOrAdd(processId, id =>
-                {
-                    var process = new System.Diagnostics.Process
+            // The lookup and the token registration are made under the table lock that removal also
+            // takes, so an entry whose process has ended and been removed is never joined, and a
+            // token registered before the removal is told the result.
+            IFWProcessTaskInfo processTaskInfo;
+            IFWProcessCancellationToken token;
+            lock (_processesTaskInfos)
+            {
+                processTaskInfo = _processesTaskInfos.GetOrAdd(processId, id =>
                     {
-                        StartInfo = new System.Diagnostics.ProcessStartInfo
+                        var process = new System.Diagnostics.Process
                         {
-                            FileName = processPath,
-                            WorkingDirectory = System.IO.Path.GetDirectoryName(processPath),
-                            CreateNoWindow = true,
-                            UseShellExecute = false,
-                            Arguments = arguments,
-                            RedirectStandardOutput = true,
-                            RedirectStandardError = true
-                        },
-                        EnableRaisingEvents = true
-                    };
-                    return new IFWProcessTaskInfo(System.IO.Path.GetFileName(processPath), id, process, priority);
-                });
+                            StartInfo = new System.Diagnostics.ProcessStartInfo
+                            {
+                                FileName = processPath,
+                                WorkingDirectory = System.IO.Path.GetDirectoryName(processPath),
+                                CreateNoWindow = true,
+                                UseShellExecute = false,
+                                Arguments = arguments,
+                                RedirectStandardOutput = true,
+                                RedirectStandardError = true
+                            },
+                            EnableRaisingEvents = true
+                        };
+                        return new IFWProcessTaskInfo(System.IO.Path.GetFileName(processPath), id, process, priority);
+                    });
 
-            // The token is registered before the start attempt, so this caller also receives the
-            // result if the start fails at once.
-            var token = processTaskInfo.GetCancellationToken(processResultHandler, processOutputDataHandler, processErrorDataHandler);
+                // The token is registered before the start attempt, so this caller also receives the
+                // result if the start fails at once.
+                token = processTaskInfo.GetCancellationToken(processResultHandler, processOutputDataHandler, processErrorDataHandler);
+            }
             processTaskInfo.TryStartProcess();
             return token;
         }
@@ -53,7 +59,8 @@ namespace SellaNex.Helpers
         internal static void RemoveProcessInfos(String processId)
         {
             IFWProcessTaskInfo processTaskInfo;
-            _processesTaskInfos.TryRemove(processId, out processTaskInfo);
+            lock (_processesTaskInfos)
+                _processesTaskInfos.TryRemove(processId, out processTaskInfo);
         }
     }
 }
