@@ -85,8 +85,8 @@ namespace LandeRa {
 
         public int pingTimeout = 600000;
         public int[] FibonacciSerie = new int[] { 1, 1, 2, 3, 5, 8, 13 };
-        private static System.Threading.Timer _timer;
-        private static System.Threading.Timer _pingTimer;
+        private System.Threading.Timer _timer;
+        private System.Threading.Timer _pingTimer;
 
         private bool _stopUploadNotification = true;
         private bool _stopDownloadNotification = true;

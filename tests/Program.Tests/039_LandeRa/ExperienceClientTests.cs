@@ -226,6 +226,33 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void Upload_AfterAnotherClientIsClosed_KeepsItsProgressTimer()
+        {
+            using (var server = new SharingServer(root))
+            {
+                WriteIfx("snapshot.png", "img/a.png");
+                var logger = new RecordingLogger();
+                var client = NewClient(server);
+                client.Logger = logger;
+                NewClient(server).Close();
+
+                client.Open(SecurityKey, "device", "user", "licence", "Composer", "1.0", id, -1, ExperienceClient.Mode.Write);
+                string[] errors;
+                try
+                {
+                    client.Upload(ifx);
+                    errors = logger.Errors.ToArray();
+                }
+                finally
+                {
+                    client.Close();
+                }
+
+                Assert.DoesNotContain("Unmanaged error on notification", errors);
+            }
+        }
+
+        [Fact]
         public void LoadFromPartialDownload_TakesAFileWithoutExtension()
         {
             WriteFile("LICENSE", "text");
@@ -323,6 +350,15 @@ namespace Program.Tests
             {
                 Assert.Equal(File.ReadAllBytes(Path.Combine(expected, name)), File.ReadAllBytes(Path.Combine(actual, name)));
             }
+        }
+
+        sealed class RecordingLogger : LandeRa.Log.ILogger
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Errors = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            public void Debug(string message) { }
+            public void Info(string message) { }
+            public void Warning(string message, Exception ex = null) { }
+            public void Error(string message, Exception ex = null) { Errors.Enqueue(message); }
         }
 
         /// <summary>
