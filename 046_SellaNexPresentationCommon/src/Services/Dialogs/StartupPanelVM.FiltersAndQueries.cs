@@ -684,7 +684,7 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
         {
           // If the item was already in the list, its data is written into settings. If it is new,
           // the stored settings are the source instead: only the path is updated, and the item is
-          // rebuilt from what was stored.
+          // rebuilt from what was stored and takes the new item's place in the list.
           if (refOldEntryItem != null && string.IsNullOrEmpty(refOldEntryItem.ExperienceID) == false)
           {
             PopulateSettingsFromXPData(refMatchingUserExperienceById, refNewEntryItem);
@@ -696,7 +696,9 @@ namespace SellaNex.Presentation.Common.Services.Dialogs
               refMatchingUserExperienceById.ExperiencePath = refNewEntryItem.Filename;
             }
 
+            LastOpenedItems.Remove(refNewEntryItem);
             refNewEntryItem = RetrieveXPDataFromSettings(refMatchingUserExperienceById);
+            LastOpenedItems.Add(refNewEntryItem);
           }
         }
         else
