@@ -263,9 +263,15 @@ using Microsoft.Windows.Controls;
                         }
                         catch (Exception)
                         {
-                            // A failed rename lookup leaves strPath as the plain combined path;
-                            // the steps below still run and set Status back to Available.
+                            // The copy failed, so the steps below keep the resource on the file it
+                            // was read from, and that file is taken off the list removed on close.
                             Status = ResourceDefinitionStatus.NotFound;
+                            strPath = FilePath;
+                            strNewName = Path.GetFileName(FilePath);
+                            if (m_refResourcesLibraryService != null)
+                            {
+                                m_refResourcesLibraryService.UpdateRemovedResourcesList(FilePath);
+                            }
                         }
                     }
 
