@@ -240,10 +240,12 @@ namespace SellaNex.Presentation.Model.Properties
             if (refOldValue != null)
             {
                 // Detach from the old composite first, so a replaced composite no longer forwards
-                // name changes or counts this property among its referencers.
+                // name changes, counts this property among its referencers or stays its child.
                 refOldValue.NameChanged -= OnCompositeNameChanged;
 
                 refOldValue.RemoveReferencer(this);
+                if (refOldValue.Parent == this)
+                    Children.Remove(refOldValue);
             }
 
             if (refNewValue != null)

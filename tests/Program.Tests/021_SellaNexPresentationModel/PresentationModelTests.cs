@@ -250,6 +250,19 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void OwnedValue_GivenAnotherComposite_KeepsOnlyTheNewOneAsChild()
+        {
+            var first = new AssetModel { Name = "A1", Type = "Image", ServicesLocator = locator };
+            var second = new AssetModel { Name = "A2", Type = "Image", ServicesLocator = locator };
+            var value = new VisualPropertyValueModel { IsBinding = false, Composite = first };
+
+            value.Composite = second;
+
+            Assert.Same(second, Assert.Single(value.Children));
+            Assert.Null(first.Parent);
+        }
+
+        [Fact]
         public void RenamingACollection_ToTheNameOfItsOwnChild_PicksAnotherName()
         {
             var collection = new CollectionModel { Name = "C1", ServicesLocator = locator };
