@@ -5376,6 +5376,23 @@ namespace SellaNex.Presentation.Model.Xml
 		{
 			try
 			{
+				// A reused deserializer drops the results and pending links of an earlier call, so
+				// they are neither finalized again against this document nor returned.
+				Presentation = null;
+				ModelsMashup = null;
+				CMSItemModel = null;
+				m_lstLanguages.Clear();
+				m_mapRemoteActionToTarget.Clear();
+				m_mapInvokeServiceModelToTarget.Clear();
+				m_mapInvokeServiceModelToTargetXObject.Clear();
+				m_mapNavigateModelToRequestedSpace.Clear();
+				m_mapSpaceSequenceItemToReferencedSpace.Clear();
+				m_mapResourcePropertyValueToResourceKey.Clear();
+				m_mapSharedContractPropertyToContractName.Clear();
+				m_mapExternalPropertyToExternalAssetName.Clear();
+				m_mapVisualPropertyToVisualPath.Clear();
+				m_mapCreateAssetModelToTarget.Clear();
+
 				var stringReader = new StringReader(strXmlString);
 
 				GetXmlReaderSettings();

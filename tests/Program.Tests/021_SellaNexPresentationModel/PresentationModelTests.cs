@@ -263,6 +263,19 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ReusedDeserializer_ReturnsTheCmsReadAfterAMashup()
+        {
+            var builder = new MashupBuilder(locator) { MashupUnreferencedExternalAssets = true, MashupUnreferencedResources = true, AddDependenciesForUnreferencedItems = true };
+            string clipboard = new Serializer { ServicesLocator = locator }.SerializeModelsMashupModel(builder.Generate(new[] { (AbstractModel)AddAsset("A1") }.ToList())).ToString();
+            var deserializer = new Deserializer { ServicesLocator = locator };
+            Assert.IsType<ModelsMashupModel>(deserializer.DeserializeString(clipboard, true));
+
+            var cms = Assert.IsType<CMSModel>(deserializer.DeserializeString("<CMS Key=\"news\" Name=\"News\" />", true));
+
+            Assert.Equal("news", cms.Key);
+        }
+
+        [Fact]
         public void RenamingACollection_ToTheNameOfItsOwnChild_PicksAnotherName()
         {
             var collection = new CollectionModel { Name = "C1", ServicesLocator = locator };
