@@ -301,6 +301,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void GenerateDescriptor_ReportsFailure_WhenTheDescriptorCannotBeWritten()
+        {
+            string workbookPath = Path.Combine(m_Folder, "stock.xlsx");
+            using (var workbook = new XLWorkbook())
+            {
+                workbook.AddWorksheet("Products").Cell(1, 1).Value = "Name";
+                workbook.SaveAs(workbookPath);
+            }
+            var manager = new IFWExternalAssetDescriptorManager { ServicesLocator = m_Locator };
+
+            Assert.False(manager.GenerateDescriptor(workbookPath, Path.Combine(m_Folder, "missing", "stock.ifd")));
+        }
+
+        [Fact]
         public void JavascriptPromise_WaitGivesUpWhenItsTimeoutEnds()
         {
             var wrapperInterface = new SellaNex.Assets.ExternalAssets.Protocols.JavaScript.Embedded.IFWJavaScripWrapperInterface(null, null);

@@ -35,6 +35,8 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
         private Dictionary<Uri, IFWExternalAssetDescriptor> m_refDescriptors = new Dictionary<Uri, IFWExternalAssetDescriptor>();
         public IIFWServicesLocator ServicesLocator { get; set; }
         private bool m_bIsDescriptorRegenerating;
+        // Whether the last WriteDescriptor call put a signed descriptor in place.
+        private bool m_bIsDescriptorWritten;
 
         public event EventHandler<IFWGenericEventArgs<string>> ContextFileChanged;
 
@@ -135,6 +137,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
 
         public void WriteDescriptor(IIFWExternalAssetDescriptor descriptor, string filePath)
         {
+            m_bIsDescriptorWritten = false;
             try
             {
                 // The file is written and signed under a temporary path first, so the target is
@@ -163,6 +166,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
                 IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "ExcelUpdateDebug: Old ifd file successfully deleted: " + filePath, IFWLogPriority.Medium);
                 File.Move(tempDescriptorPath, filePath);
                 IFWLoggerHelper.WriteGeneralEntry(ServicesLocator, "ExcelUpdateDebug: New ifd successfully moved from " + tempDescriptorPath + " to " + filePath, IFWLogPriority.Medium);
+                m_bIsDescriptorWritten = true;
                 m_bIsDescriptorRegenerating = false;
             }
             catch (Exception ex)
@@ -194,7 +198,7 @@ namespace SellaNex.Assets.ExternalAssets.Descriptor
             }
 
             WriteDescriptor(descriptor, descriptorFilePath);
-            return true;
+            return m_bIsDescriptorWritten;
         }
 
         /// <summary>
