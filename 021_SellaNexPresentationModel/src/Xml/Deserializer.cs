@@ -5218,10 +5218,23 @@ namespace SellaNex.Presentation.Model.Xml
 		{
 			try
 			{
-				// Only Presentation is cleared here, so a Mashup or CMS root leaves this null and
-				// the method returns null. Those results are read from ModelsMashup or
-				// CMSItemModel instead.
+				// The results and pending links of an earlier call are dropped. A Mashup or CMS root
+				// leaves Presentation null and the method returns null. Those results are read
+				// from ModelsMashup or CMSItemModel instead.
 				Presentation = null;
+				ModelsMashup = null;
+				CMSItemModel = null;
+				m_lstLanguages.Clear();
+				m_mapRemoteActionToTarget.Clear();
+				m_mapInvokeServiceModelToTarget.Clear();
+				m_mapInvokeServiceModelToTargetXObject.Clear();
+				m_mapNavigateModelToRequestedSpace.Clear();
+				m_mapSpaceSequenceItemToReferencedSpace.Clear();
+				m_mapResourcePropertyValueToResourceKey.Clear();
+				m_mapSharedContractPropertyToContractName.Clear();
+				m_mapExternalPropertyToExternalAssetName.Clear();
+				m_mapVisualPropertyToVisualPath.Clear();
+				m_mapCreateAssetModelToTarget.Clear();
 
 				XmlReaderSettings xmlReaderSettings = GetXmlReaderSettings();
 				XDocument document;
@@ -5307,6 +5320,19 @@ namespace SellaNex.Presentation.Model.Xml
 			try
 			{
 				Presentation = null;
+				ModelsMashup = null;
+				CMSItemModel = null;
+				m_lstLanguages.Clear();
+				m_mapRemoteActionToTarget.Clear();
+				m_mapInvokeServiceModelToTarget.Clear();
+				m_mapInvokeServiceModelToTargetXObject.Clear();
+				m_mapNavigateModelToRequestedSpace.Clear();
+				m_mapSpaceSequenceItemToReferencedSpace.Clear();
+				m_mapResourcePropertyValueToResourceKey.Clear();
+				m_mapSharedContractPropertyToContractName.Clear();
+				m_mapExternalPropertyToExternalAssetName.Clear();
+				m_mapVisualPropertyToVisualPath.Clear();
+				m_mapCreateAssetModelToTarget.Clear();
 
 				GetXmlReaderSettings();
 
