@@ -207,9 +207,9 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
             //Update loaded items properties considering new scroll infos
             UpdateVisibleItemsProperties();
 
-            // Returns the whole constraint as the desired size; the extent is reported through
-            // IScrollInfo rather than through measure.
-            return constraint;
+            // Returns the viewport as the desired size: the constraint, with the extent on an
+            // unbounded side; the extent is reported through IScrollInfo rather than through measure.
+            return m_sizViewport;
         }
 
         /// <summary>
@@ -417,7 +417,7 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                 //If we have infinite row width, available width is all items width
                 if (availableSize.Width == Double.PositiveInfinity)
                 {
-                    return Collection.ItemsCount;
+                    return Math.Max(1, Collection.ItemsCount);
                 }
 
                 // At least one column is returned even when the width is smaller than one item.
@@ -440,8 +440,9 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
         private void UpdateScrollInfo(Size availableSize)
         {
             // Called from measure with the constraint, so the viewport equals the size offered by
-            // the owning ScrollViewer.
+            // the owning ScrollViewer; on an unbounded side the whole extent is in view.
             Size sExtent = CalculateExtent(availableSize);
+            Size sViewport = new Size(Double.IsInfinity(availableSize.Width) ? sExtent.Width : availableSize.Width, Double.IsInfinity(availableSize.Height) ? sExtent.Height : availableSize.Height);
 
             // The owner is invalidated only on a real change, so measuring with the same size
             // again does not cause another update.
@@ -458,10 +459,10 @@ namespace SellaNex.Assets.Collections.CollectionViewControls
                 }
             }
 
-            if (availableSize != m_sizViewport)
+            if (sViewport != m_sizViewport)
             {
                 //New viewport
-                m_sizViewport = availableSize;
+                m_sizViewport = sViewport;
 
                 //Update scroll information
                 if (m_refOwner != null)
