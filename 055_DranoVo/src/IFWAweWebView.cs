@@ -824,9 +824,8 @@ namespace DranoVo
         {
             if (m_refWebView != null)
             {
-                // Only cookies are cleared, and they belong to the session, which may be shared by
-                // other views.
-                m_refWebView.WebSession.ClearCookies();
+                // The cache belongs to the session, which may be shared by other views.
+                m_refWebView.WebSession.ClearCache();
             }
         }
 

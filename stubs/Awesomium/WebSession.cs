@@ -1,6 +1,6 @@
 // Stands in for Awesomium.Core.WebSession and NativeViewModel of Awesomium.NET: a browsing session
 // shared by views (preferences, data folder), and the disposable base of sessions and views. The
-// stand-in keeps no cookies and runs no downloads.
+// stand-in keeps no cookies or cache and runs no downloads.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -66,6 +66,13 @@ namespace Awesomium.Core
         /// The stand-in stores no cookies, so there are none to clear.
         /// </summary>
         public void ClearCookies()
+        {
+        }
+
+        /// <summary>
+        /// The stand-in caches nothing, so there is nothing to clear.
+        /// </summary>
+        public void ClearCache()
         {
         }
 
