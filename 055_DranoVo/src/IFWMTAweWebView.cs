@@ -298,9 +298,9 @@ namespace DranoVo
         /// </summary>
         void webView_LoadingFrame(object sender, LoadingFrameEventArgs e)
         {
-            // When a document is already ready and a new frame starts loading, the current load is
-            // stopped first.
-            if (webView.IsDocumentReady)
+            // When a document is already ready and a new subframe starts loading, the current load
+            // is stopped first. A new main frame load starts a new document, so it is not stopped.
+            if (webView.IsDocumentReady && !e.IsMainFrame)
             {
                 webView.Stop();
             }
