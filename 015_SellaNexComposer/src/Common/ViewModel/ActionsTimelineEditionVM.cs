@@ -575,8 +575,10 @@ namespace SellaNex.Composer.Common.ViewModel
 		protected void OnTriggerActionsChanged(object sender, IFWPropertyChangedEventArgs<IFWSynchronizedCollection<ActionModel, DesignActionVM>> args)
 		{
 			// Replacing the whole actions collection moves the item event subscriptions through
-			// the Actions setter. It does not rebuild the timeline by itself.
+			// the Actions setter, then rebuilds the timeline for the new actions.
 			Actions = args.NewValue;
+
+			UpdateActionsTimeline();
 		}
 
 		/// <summary>
