@@ -122,18 +122,19 @@ namespace SellaNex.Helpers.Video
         }
 
         /// <summary>
-        /// Re-checks every second with no upper limit. A stream that never finishes buffering keeps
-        /// this looping.
+        /// Re-checks every second, for at most 30 seconds like the opening watchdog. A stream that
+        /// never finishes buffering has its frame taken when that time is up.
         /// </summary>
         private static void WaitEndBuffering(MediaPlayer refMediaPlayer)
         {
-            System.Threading.Thread.Sleep(1000);
+            int nSeconds = 0;
 
             // We wait until the buffering is finished:
-            if (refMediaPlayer.IsBuffering || refMediaPlayer.DownloadProgress < 1)
+            do
             {
-                WaitEndBuffering(refMediaPlayer);
+                System.Threading.Thread.Sleep(1000);
             }
+            while ((refMediaPlayer.IsBuffering || refMediaPlayer.DownloadProgress < 1) && ++nSeconds < 30);
         }
 
         /// <summary>
