@@ -397,10 +397,11 @@ namespace SellaNex.Controls.Common
                 case IFWKeyboardSystemKey.Insert:
                     m_KeyValue = Key.Insert;
                     break;
-                // End and Beginning leave KeyValue at whatever the previous type had set, or at
-                // the default Shift key.
                 case IFWKeyboardSystemKey.End:
+                    m_KeyValue = Key.End;
+                    break;
                 case IFWKeyboardSystemKey.Beginning:
+                    m_KeyValue = Key.Home;
                     break;
             }
         }

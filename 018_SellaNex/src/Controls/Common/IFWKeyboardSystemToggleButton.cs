@@ -309,6 +309,14 @@ namespace SellaNex.Controls.Common
                 case IFWKeyboardSystemKey.Insert:
                     m_KeyValue = Key.Insert;
                     break;
+
+                case IFWKeyboardSystemKey.End:
+                    m_KeyValue = Key.End;
+                    break;
+
+                case IFWKeyboardSystemKey.Beginning:
+                    m_KeyValue = Key.Home;
+                    break;
             }
         }
 
