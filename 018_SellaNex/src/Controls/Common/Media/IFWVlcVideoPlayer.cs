@@ -115,6 +115,7 @@ namespace SellaNex.Controls.Common.Media
                 }
 
                 this.DisposeMedia(m_refCurrentMedia);
+                m_refCurrentMedia = null;
             }
 
             m_refRetievedInfos = null;
@@ -1930,6 +1931,7 @@ namespace SellaNex.Controls.Common.Media
 
                 if (m_refCurrentMedia != null)
                     DisposeMedia(m_refCurrentMedia);
+                m_refCurrentMedia = null;
 
                 var renderer = this.m_refVideoRenderer;
                 this.RemoveVideoRenderer(renderer);
