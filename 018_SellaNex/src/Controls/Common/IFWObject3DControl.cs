@@ -2041,9 +2041,9 @@ namespace SellaNex.Controls.Common
             }
             else
             {
-                // The object-space path adds the gesture angle unconverted, as radians, to a
-                // property held in degrees.
-                RotationZ += da;
+                // The object-space path converts the gesture angle the same way. Z is the last
+                // rotation applied, so this turns the object as the camera-space path does.
+                RotationZ += -da/Math.PI*180;
             }
         }
 
