@@ -832,7 +832,12 @@ namespace SellaNex.Controls.Common
             DependencyProperty.Register("IsLightEnabled",
                                         typeof(bool),
                                         typeof(IFWObject3DControl),
-                                        new FrameworkPropertyMetadata(false));
+                                        new FrameworkPropertyMetadata(false, OnIsLightEnabledChanged));
+
+        private static void OnIsLightEnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((IFWObject3DControl)d).EnableLights((bool)e.NewValue);
+        }
 
         /// <summary>
         /// IsLightEnabled dependency property accessor.
@@ -842,12 +847,7 @@ namespace SellaNex.Controls.Common
         public bool IsLightEnabled
         {
             get { return (bool)GetValue(IsLightEnabledProperty); }
-            set {
-                // This side effect runs only through the CLR setter. Bindings, styles and SetValue
-                // change the property without calling EnableLights.
-                SetValue(IsLightEnabledProperty, value);
-                EnableLights(value);
-            }
+            set { SetValue(IsLightEnabledProperty, value); }
         }
 
         /// <summary>
@@ -861,7 +861,12 @@ namespace SellaNex.Controls.Common
             DependencyProperty.Register("IsCameraEnabled",
                                         typeof(bool),
                                         typeof(IFWObject3DControl),
-                                        new FrameworkPropertyMetadata(false));
+                                        new FrameworkPropertyMetadata(false, OnIsCameraEnabledChanged));
+
+        private static void OnIsCameraEnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((IFWObject3DControl)d).EnableCameras((bool)e.NewValue);
+        }
 
         /// <summary>
         /// IsCameraEnabled dependency property accessor.
@@ -871,10 +876,7 @@ namespace SellaNex.Controls.Common
         public bool IsCameraEnabled
         {
             get { return (bool)GetValue(IsCameraEnabledProperty); }
-            set {
-                SetValue(IsCameraEnabledProperty, value);
-                EnableCameras(value);
-            }
+            set { SetValue(IsCameraEnabledProperty, value); }
         }
 
 
