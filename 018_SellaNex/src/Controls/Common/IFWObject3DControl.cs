@@ -1751,13 +1751,19 @@ namespace SellaNex.Controls.Common
 
             try
             {
-                // Relative paths are resolved against the process working directory. Only an
-                // overlong path is caught here; other invalid paths throw to the caller.
+                // Relative paths are resolved against the process working directory. An overlong
+                // path or one with invalid characters or format marks the loading as failed.
                 source = Path.GetFullPath(source);
             }
             catch (PathTooLongException)
             {
                 IFWLoggerHelper.WriteWarningEntry(null, "Path is too long " + source);
+                IsLoadingFailed = true;
+                return;
+            }
+            catch (Exception ex) when (ex is ArgumentException || ex is NotSupportedException)
+            {
+                IFWLoggerHelper.WriteWarningEntry(null, "Path is invalid " + source);
                 IsLoadingFailed = true;
                 return;
             }
