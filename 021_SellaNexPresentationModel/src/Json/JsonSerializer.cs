@@ -1351,9 +1351,14 @@ namespace SellaNex.Presentation.Model.Json
             {
                 var jsonAction = SerializeActionToJSON(refRemoteActionModel.Action);
                 // The inner action's top-level keys are merged into the remote-action content next
-                // to "target". The inner action carries its own delay, so the remote action's own
-                // delay is written only when there is no inner action.
-                jsonAction.ToList().ForEach(x => jsonElementContent.Add(x.Key, x.Value));
+                // to "target". A flat inner action with its own "target" (navigate or invoke service)
+                // is written whole under its action type instead, like a wrapped action, so both
+                // targets are kept. The inner action carries its own delay, so the remote action's
+                // own delay is written only when there is no inner action.
+                if (jsonAction.Keys.Any(jsonElementContent.ContainsKey))
+                    jsonElementContent.Add((string)jsonAction[JsonHelper.ActionType], jsonAction);
+                else
+                    jsonAction.ToList().ForEach(x => jsonElementContent.Add(x.Key, x.Value));
             }
             else
             {

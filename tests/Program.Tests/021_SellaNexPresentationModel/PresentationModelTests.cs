@@ -13,6 +13,7 @@ using SellaNex.Presentation.Model.Json;
 using SellaNex.Presentation.Model.MashUp;
 using SellaNex.Presentation.Model.Model.ReferenceContext;
 using SellaNex.Presentation.Model.Properties;
+using SellaNex.Presentation.Model.Remoting;
 using SellaNex.Presentation.Model.Resources;
 using SellaNex.Presentation.Model.Services;
 using SellaNex.Presentation.Model.Templates.Asset;
@@ -183,6 +184,20 @@ namespace Program.Tests
             string json = Newtonsoft.Json.JsonConvert.SerializeObject(new JsonSerializer { ServicesLocator = locator }.SerializeAssetToJSON(asset, null));
 
             Assert.Contains("{\"actionsGroup\":{\"actionsGroup\":[{", json);
+        }
+
+        [Fact]
+        public void JsonAsset_WritesARemoteNavigate_WithBothTargets()
+        {
+            var asset = AddAsset("A1");
+            var trigger = new EventTriggerModel { Name = "T1", EventName = "Click" };
+            asset.Attachments.Add(trigger);
+            var remote = new RemotePresentationModel { RemotePresentationTargeting = new RemotePresentationStrictTargetingModel { DeviceName = "D1", PresentationName = "P2" } };
+            trigger.Actions.Add(new RemoteActionModel { Target = remote, Action = new NavigateModel { Target = new VisualPropertyValueModel { Composite = s2 } } });
+
+            string json = Newtonsoft.Json.JsonConvert.SerializeObject(new JsonSerializer { ServicesLocator = locator }.SerializeAssetToJSON(asset, null));
+
+            Assert.Contains("{\"remoteAction\":{\"target\":\"D1/P2\",\"navigate\":{\"actionType\":\"navigate\",\"target\":", json);
         }
 
         [Fact]
