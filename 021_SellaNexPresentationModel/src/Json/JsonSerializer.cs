@@ -1354,7 +1354,10 @@ namespace SellaNex.Presentation.Model.Json
                 // to "target". A flat inner action with its own "target" (navigate or invoke service)
                 // is written whole under its action type instead, like a wrapped action, so both
                 // targets are kept. The inner action carries its own delay, so the remote action's
-                // own delay is written only when there is no inner action.
+                // own delay is written only when there is no inner action. A deprecated CreateAsset
+                // action yields null and is left out, as in a trigger.
+                if (jsonAction == null)
+                    return jsonElementRoot;
                 if (jsonAction.Keys.Any(jsonElementContent.ContainsKey))
                     jsonElementContent.Add((string)jsonAction[JsonHelper.ActionType], jsonAction);
                 else

@@ -201,6 +201,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void JsonAsset_WritesARemoteCreateAsset_AsARemoteActionWithoutItsAction()
+        {
+            var asset = AddAsset("A1");
+            var trigger = new EventTriggerModel { Name = "T1", EventName = "Click" };
+            asset.Attachments.Add(trigger);
+            var remote = new RemotePresentationModel { RemotePresentationTargeting = new RemotePresentationStrictTargetingModel { DeviceName = "D1", PresentationName = "P2" } };
+            trigger.Actions.Add(new RemoteActionModel { Target = remote, Action = new CreateAssetModel() });
+
+            string json = Newtonsoft.Json.JsonConvert.SerializeObject(new JsonSerializer { ServicesLocator = locator }.SerializeAssetToJSON(asset, null));
+
+            Assert.Contains("{\"remoteAction\":{\"target\":\"D1/P2\"}}", json);
+        }
+
+        [Fact]
         public void Save_WritesTemplatesWhoseResourceIsGone_AsEmpty()
         {
             var asset = AddAsset("A1");
