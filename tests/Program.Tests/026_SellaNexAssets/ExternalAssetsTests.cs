@@ -4,11 +4,14 @@ using System.IO;
 using System.Linq;
 using ClosedXML.Excel;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using SellaNex.Assets.Contracts;
 using SellaNex.Assets.ExternalAssets.Descriptor;
 using SellaNex.Assets.ExternalAssets.Protocols;
 using SellaNex.Assets.ExternalAssets.Protocols.Excel;
 using SellaNex.Assets.ExternalAssets.Protocols.RestV1;
+using SellaNex.Assets.ExternalAssets.Protocols.RestV1.DynamicJSON;
+using SellaNex.Interfaces;
 using SellaNex.Licensing;
 using SellaNex.ServicesLocator;
 using SellaNex.ServicesLocator.Interfaces;
@@ -292,6 +295,40 @@ namespace Program.Tests
             {
                 System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             }
+        }
+
+        [Fact]
+        public void RestObject_ReleasesTheObjectItReplaces_AndKeepsTheNewOne()
+        {
+            var protocol = new IFWExternalAssetRestProtocol(m_Locator, null);
+            var person = new IFWExternalAssetRestObjectWrapper(null, new DynamicJsonObject(JObject.Parse("{ \"address\": { \"city\": \"Paris\" } }")), protocol, m_Locator);
+            object oldAddress, newAddress;
+            person.GetDynamicPropertyValue("address", out oldAddress);
+
+            person.SetDynamicPropertyValue("address", new DynamicJsonObject(JObject.Parse("{ \"city\": \"Rome\" }")));
+            person.GetDynamicPropertyValue("address", out newAddress);
+
+            Assert.Equal(0, ((IIFWReferencable)oldAddress).ReferencesCount);
+            Assert.Equal(1, ((IIFWReferencable)newAddress).ReferencesCount);
+        }
+
+        [Fact]
+        public void JsonFileObject_ReleasesTheObjectItReplaces()
+        {
+            File.WriteAllText(Path.Combine(m_Folder, "team.json"), "{ \"lead\": { \"name\": \"Ada\" } }");
+            var descriptor = ReadDescriptor("team.ifd", new Dictionary<string, object>
+            {
+                { "name", "team" }, { "version", "1.0" }, { "protocol", "file_json" },
+                { "if.dependencies", new[] { "team.json" } },
+                { "resources", new Dictionary<string, object> { { "Team", new Dictionary<string, object> { { "isInterfaceAsset", true } } } } }
+            });
+            var team = (SellaNex.Assets.DomainComponents.IFWAbstractDynamicDCVM)IFWExternalAssetFactory.CreateProtocolFromDescriptor(m_Locator, descriptor).GetPropertyValue("Team");
+            object oldLead;
+            team.GetDynamicPropertyValue("lead", out oldLead);
+
+            team.SetDynamicPropertyValue("lead", new DynamicJsonObject(JObject.Parse("{ \"name\": \"Alan\" }")));
+
+            Assert.Equal(0, ((IIFWReferencable)oldLead).ReferencesCount);
         }
 
         [Fact]

@@ -42,11 +42,18 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
         {
             bool isSet = JsonObjectInstance.TrySetMember(strPropertyName, refValue);
 
+            object refOldValue;
+            m_mapDynamicPropertyNameToValue.TryGetValue(strPropertyName, out refOldValue);
+
             if (isSet)
             {
                 // Reads back from the JSON object, so the cached value is the wrapped form and not
-                // refValue itself.
-                m_mapDynamicPropertyNameToValue[strPropertyName] = GetPropertyValueFromInternalInstance(strPropertyName);
+                // refValue itself. The cache takes a reference on it, as on a first read.
+                var refNewValue = GetPropertyValueFromInternalInstance(strPropertyName);
+                if (refNewValue is IIFWReferencable)
+                    (refNewValue as IIFWReferencable).AddReference();
+
+                m_mapDynamicPropertyNameToValue[strPropertyName] = refNewValue;
             }
             else
             {
@@ -54,6 +61,10 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.RestV1
                 // as found.
                 m_mapDynamicPropertyNameToValue[strPropertyName] = null;
             }
+
+            // The value it replaces loses the reference the cache took on it.
+            if (refOldValue is IIFWReferencable)
+                (refOldValue as IIFWReferencable).RemoveReference();
 
             // Raised whether or not the set succeeded.
             RaiseDynamicPropertyValueChanged(strPropertyName);

@@ -35,6 +35,8 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format.JSON
         public override bool SetDynamicPropertyValue(string strPropertyName, object refValue)
         {
             var bResult = JsonObjectInstance.TrySetMember(strPropertyName, refValue);
+            object refOldValue;
+            m_mapDynamicPropertyNameToValue.TryGetValue(strPropertyName, out refOldValue);
             if (bResult)
             {
                 // Force new wrapping, new value have to be taken from json object
@@ -52,6 +54,12 @@ namespace SellaNex.Assets.ExternalAssets.Protocols.Format.JSON
             else
             {
                 m_mapDynamicPropertyNameToValue[strPropertyName] = null;
+            }
+
+            // The value it replaces loses the reference the cache took on it.
+            if (refOldValue is IIFWReferencable)
+            {
+                ((IIFWReferencable)refOldValue).RemoveReference();
             }
 
             // The change event is raised on both success and failure.
