@@ -129,8 +129,8 @@ namespace LandeRa
                             //Occurs when a file is missing in server experience
                             try
                             {
-                                // A failed file is skipped and the download goes on, except a
-                                // missing descriptor file, which aborts it.
+                                // A failed file aborts the download, so the descriptor is never
+                                // moved in with a file it lists missing.
                                 client.DownloadFile(fileUri, destFile, (totalBytesToReceive, bytesReceived, lastbytesReceived) => FileProgressNotify(totalBytesToReceive, bytesReceived, lastbytesReceived));
                             }
                             catch (Exception e)
@@ -138,6 +138,7 @@ namespace LandeRa
                                 //in this case, an experience xml file has been removed in the backoffice
                                 if(xrf.FileName.EndsWith(Constants.EXPERIENCE_EXTENTION))
                                     throw new Exception("ifx file not found:" + e.ToString());
+                                throw new Exception("file not downloaded:" + xrf.Path + "/" + xrf.FileName + " " + e.ToString());
                             }
 
                             // Cancelling takes effect only between files, so the current file is

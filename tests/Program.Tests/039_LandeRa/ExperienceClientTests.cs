@@ -212,6 +212,23 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void Downloader_WithAFileMissingOnTheServer_FailsAndKeepsNoDescriptor()
+        {
+            using (var server = new SharingServer(root))
+            using (var downloader = new Downloader(100))
+            {
+                WriteIfx("snapshot.png", "img/a.png", "img/b.png");
+                Publish(server);
+                File.Delete(server.Stored(id, "img/b.png"));
+                string target = Path.Combine(root, "first");
+
+                Assert.ThrowsAny<Exception>(() => downloader.Download(server.Url + "/xp/v2/" + id + "/Demo.ifx", target));
+
+                Assert.False(File.Exists(Path.Combine(target, IfxHelper.GetShortId(id), "Demo.ifx")));
+            }
+        }
+
+        [Fact]
         public void UploadFile_WithProgress_TellsTheProgressAndSends()
         {
             using (var server = new SharingServer(root))
