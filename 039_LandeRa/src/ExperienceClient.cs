@@ -1158,14 +1158,10 @@ namespace LandeRa {
                                                 store.Read(localExperience.Id, resPath, localFile);
                                                 retry = false;
                                             }
-                                            catch (StorageProviderException ex)
+                                            catch (StorageProviderException ex) when (!String.IsNullOrEmpty(ex.MessageToDisplay))
                                             {
-                                                if (!String.IsNullOrEmpty(ex.MessageToDisplay))
-                                                {
-                                                    Logger.Error("Upload Error 6413:" + ex.InnerException.ToString()+ex.InnerException.StackTrace);
-                                                    throw Errors.Get(6413, ex.MessageToDisplay);
-                                                }
-                                                throw;
+                                                Logger.Error("Upload Error 6413:" + ex.InnerException.ToString()+ex.InnerException.StackTrace);
+                                                throw Errors.Get(6413, ex.MessageToDisplay);
                                             }
                                             catch (Exception ex)
                                             {

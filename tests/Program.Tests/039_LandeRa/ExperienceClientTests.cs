@@ -229,6 +229,21 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void Download_FromThePrivateFileStorage_RetriesAFailedRead()
+        {
+            using (var server = new SharingServer(root, Path.Combine(root, "store")))
+            {
+                WriteIfx("snapshot.png", "img/a.png", "img/b.png");
+                Publish(server);
+                string stored = Directory.GetFiles(Path.Combine(root, "store"), "b.png", SearchOption.AllDirectories).Single();
+                File.Move(stored, stored + ".away");
+                var logger = new RecordingLogger { Warned = m => { if (File.Exists(stored + ".away")) File.Move(stored + ".away", stored); } };
+
+                AssertSameFiles(folder, Download(server, logger));
+            }
+        }
+
+        [Fact]
         public void UploadFile_WithProgress_TellsTheProgressAndSends()
         {
             using (var server = new SharingServer(root))
@@ -341,11 +356,15 @@ namespace Program.Tests
             }
         }
 
-        string Download(SharingServer server)
+        string Download(SharingServer server, RecordingLogger logger = null)
         {
             string target = Path.Combine(root, "download");
             Directory.CreateDirectory(target);
             var client = NewClient(server);
+            if (logger != null)
+            {
+                client.Logger = logger;
+            }
             client.Open(SecurityKey, "device", "user", "licence", "Composer", "1.0", id, -1, ExperienceClient.Mode.Read);
             try
             {
@@ -372,9 +391,10 @@ namespace Program.Tests
         sealed class RecordingLogger : LandeRa.Log.ILogger
         {
             public readonly System.Collections.Concurrent.ConcurrentQueue<string> Errors = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            public Action<string> Warned;
             public void Debug(string message) { }
             public void Info(string message) { }
-            public void Warning(string message, Exception ex = null) { }
+            public void Warning(string message, Exception ex = null) { if (Warned != null) Warned(message); }
             public void Error(string message, Exception ex = null) { Errors.Enqueue(message); }
         }
 
