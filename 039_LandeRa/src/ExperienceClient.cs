@@ -864,7 +864,7 @@ namespace LandeRa {
                             }
                         }
                     }
-                    while (!published) {
+                    while (!published && !Canceled) {
                         published = ExperienceHelper.GetExperienceStatus(BaseUrl, this._experienceId, this._securityKey, _deviceId, _userId, _licenseId, _application, _version);
                         Thread.Sleep(1000);
                     }
